@@ -1,0 +1,29 @@
+using Layout;
+using Rendering;
+
+namespace App.Contracts
+{
+	/// <summary>
+	/// A GridView is added to the patches on construction. The machine starts in ActiveState and
+	/// ends in IdleState.
+	/// </summary>
+	public class ComponentContainer : StateBase<ComponentContainer>
+	{
+		private ControlBase control;
+
+		public ComponentContainer()
+		{
+			GetPatches().Add(new GridView());
+		}
+
+		public override NodeState<ComponentContainer> InitialNode()
+		{
+			return base.GetState<ActiveState>();
+		}
+
+		public override NodeState<ComponentContainer> FinalNode()
+		{
+			return base.GetState<IdleState>();
+		}
+	}
+}

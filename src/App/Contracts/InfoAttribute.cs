@@ -1,0 +1,8 @@
+using System;
+
+namespace App.Contracts
+{
+	public class InfoAttribute : Attribute
+	{
+	}
+}

@@ -1,0 +1,9 @@
+using Gameplay;
+using Scripting;
+
+namespace App.Contracts
+{
+	internal class MessageHandler : ComponentSlot<Worker>
+	{
+	}
+}

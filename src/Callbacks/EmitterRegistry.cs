@@ -1,0 +1,9 @@
+namespace Callbacks;
+
+/// <summary>
+/// Has no members and holds no state.
+/// </summary>
+internal class EmitterRegistry
+{
+
+}

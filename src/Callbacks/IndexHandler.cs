@@ -1,0 +1,7 @@
+namespace Callbacks
+{
+  /// <summary>
+  /// Called with a single int index.
+  /// </summary>
+  public delegate void IndexHandler(int index);
+}

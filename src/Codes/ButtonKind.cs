@@ -1,0 +1,15 @@
+namespace Codes
+{
+  /// <summary>
+  /// Contiguous values 0–5. Default is Option0.
+  /// </summary>
+  public enum ButtonKind
+  {
+    Option0 = 0,
+    Option1 = 1,
+    Option2 = 2,
+    Option3 = 3,
+    Option4 = 4,
+    Option5 = 5
+  }
+}

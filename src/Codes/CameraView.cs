@@ -1,0 +1,12 @@
+namespace Codes
+{
+  /// <summary>
+  /// Three values, 0–2. Default is Option0.
+  /// </summary>
+  public enum CameraView
+  {
+    Option0 = 0,
+    Option1 = 1,
+    Option2 = 2
+  }
+}

@@ -1,0 +1,13 @@
+namespace Codes
+{
+  /// <summary>
+  /// Contiguous values 0–3. Default is Option0.
+  /// </summary>
+  public enum EnemyKind
+  {
+    Option0 = 0,
+    Option1 = 1,
+    Option2 = 2,
+    Option3 = 3
+  }
+}

@@ -1,0 +1,11 @@
+namespace Codes
+{
+  /// <summary>
+  /// Two values. Default is Option0.
+  /// </summary>
+  public enum Language
+  {
+    Option0 = 0,
+    Option1 = 1
+  }
+}

@@ -1,0 +1,16 @@
+namespace Codes
+{
+  /// <summary>
+  /// Contiguous values 0–6. Default is Option0.
+  /// </summary>
+  public enum LayoutKind
+  {
+    Option0 = 0,
+    Option1 = 1,
+    Option2 = 2,
+    Option3 = 3,
+    Option4 = 4,
+    Option5 = 5,
+    Option6 = 6
+  }
+}

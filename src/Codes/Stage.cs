@@ -1,0 +1,30 @@
+namespace Codes
+{
+  /// <summary>
+  /// Contiguous values 0–16.
+  /// </summary>
+  public enum Stage
+  {
+    Option0 = 0,
+    /// <summary>
+    /// Shares 0 with Option0, so ToString on 0 may return either name.
+    /// </summary>
+    Alias0 = 0,
+    Option1 = 1,
+    Option2 = 2,
+    Option3 = 3,
+    Option4 = 4,
+    Option5 = 5,
+    Option6 = 6,
+    Option7 = 7,
+    Option8 = 8,
+    Option9 = 9,
+    Option10 = 10,
+    Option11 = 11,
+    Option12 = 12,
+    Option13 = 13,
+    Option14 = 14,
+    Option15 = 15,
+    Option16 = 16
+  }
+}

@@ -1,0 +1,15 @@
+using Microsoft.Xna.Framework.Input;
+using Callbacks;
+
+namespace Contracts
+{
+  /// <summary>
+  /// Exposes the binding table and a lookup for a two-key combination.
+  /// </summary>
+  public interface IKeyBindings
+  {
+    iy.Action2 Bindings();
+
+    string FindBinding(Keys first, Keys second);
+  }
+}

@@ -1,0 +1,101 @@
+using System;
+using ms = global::System;
+
+namespace Core
+{
+    /// <summary>
+    /// Ok is zero and every other value is an error. Values are sequential and passed to native
+    /// code, so they must not be renumbered.
+    /// </summary>
+    public enum ResultCode : int
+    {
+        Ok = 0,
+        BadCommand = 1,
+        ChannelAllocate = 2,
+        ChannelStolen = 3,
+        Dma = 4,
+        DspConnection = 5,
+        DspDontProcess = 6,
+        DspFormat = 7,
+        DspInUse = 8,
+        DspNotFound = 9,
+        DspReserved = 10,
+        DspSilence = 11,
+        DspType = 12,
+        FileBad = 13,
+        FileCouldNotSeek = 14,
+        FileDiskEjected = 15,
+        /// <summary>
+        /// FileEof and FileEndOfData are separate codes, 16 and 17.
+        /// </summary>
+        FileEof = 16,
+        FileEndOfData = 17,
+        FileNotFound = 18,
+        Format = 19,
+        HeaderMismatch = 20,
+        Http = 21,
+        HttpAccess = 22,
+        HttpProxyAuth = 23,
+        HttpServerError = 24,
+        HttpTimeout = 25,
+        Initialization = 26,
+        Initialized = 27,
+        Internal = 28,
+        InvalidFloat = 29,
+        InvalidHandle = 30,
+        InvalidParam = 31,
+        InvalidPosition = 32,
+        InvalidSpeaker = 33,
+        InvalidSyncPoint = 34,
+        InvalidThread = 35,
+        InvalidVector = 36,
+        MaxAudible = 37,
+        Memory = 38,
+        MemoryCantPoint = 39,
+        Needs3D = 40,
+        NeedsHardware = 41,
+        NetConnect = 42,
+        NetSocketError = 43,
+        NetUrl = 44,
+        NetWouldBlock = 45,
+        NotReady = 46,
+        OutputAllocated = 47,
+        OutputCreateBuffer = 48,
+        OutputDriverCall = 49,
+        OutputFormat = 50,
+        OutputInit = 51,
+        OutputNoDrivers = 52,
+        Plugin = 53,
+        PluginMissing = 54,
+        PluginResource = 55,
+        PluginVersion = 56,
+        Record = 57,
+        ReverbChannelGroup = 58,
+        ReverbInstance = 59,
+        Subsounds = 60,
+        SubsoundAllocated = 61,
+        SubsoundCantMove = 62,
+        TagNotFound = 63,
+        TooManyChannels = 64,
+        Truncated = 65,
+        Unimplemented = 66,
+        Uninitialized = 67,
+        Unsupported = 68,
+        Version = 69,
+        /// <summary>
+        /// Codes from 70 to 76 are event and studio results.
+        /// </summary>
+        EventAlreadyLoaded = 70,
+        EventLiveUpdateBusy = 71,
+        EventLiveUpdateMismatch = 72,
+        EventLiveUpdateTimeout = 73,
+        EventNotFound = 74,
+        StudioUninitialized = 75,
+        StudioNotLoaded = 76,
+        InvalidString = 77,
+        AlreadyLocked = 78,
+        NotLocked = 79,
+        RecordDisconnected = 80,
+        TooManySamples = 81,
+    }
+}

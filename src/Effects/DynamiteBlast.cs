@@ -1,0 +1,115 @@
+using App.Contracts;
+using Callbacks;
+using Gameplay;
+using Layout;
+using Profiles;
+using Protocols;
+using Screens;
+using Scripting;
+using Statistics;
+using Microsoft.Xna.Framework;
+namespace Effects
+{
+	/// <summary>
+	/// Plays the explosion sound and particles, and spawns a piece explosion for each worker caught
+	/// in the radius.
+	/// </summary>
+	public class DynamiteBlast : Context, IScalable, IUpdatable
+	{
+		private sealed class DynamiteBlastContext
+		{
+			public DynamiteBlast Owner;
+
+			public UpdateContext Input;
+
+			public float RadiusSquared;
+
+			/// <summary>
+			/// Always returns true, so the area query visits every entity.
+			/// </summary>
+			internal bool ApplyBlastTo(IEntity entity)
+			{
+				Vector3 position = entity.J();
+				float distanceSquared = (position - Owner.center).LengthSquared();
+				// Distance is compared squared against RadiusSquared to avoid a square root.
+				if (entity is Worker && (entity as Context).DCP && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
+				{
+					Owner.A(new ModelExplosion((entity as Worker).RenderState.c(), position, entity.Velocity(), entity.Position()));
+				}
+				return true;
+			}
+		}
+
+		private Sender centerSync;
+
+		private Sender radiusSync;
+
+		private Vector3 center;
+
+		private float radius;
+
+		public override void SyncState(ref LqBuffer buffer)
+		{
+			buffer.Push(centerSync, radiusSync, BEE);
+		}
+
+		public override void InitializeSync()
+		{
+			base.InitializeSync();
+			centerSync = LqFactory.Create(Priority.Medium, delegate(Context context)
+			{
+				Vector3 center = (context as DynamiteBlast).center;
+				return center;
+			}, delegate(Context context, Vector3 value)
+			{
+				(context as DynamiteBlast).center = value;
+			});
+			radiusSync = LqFactory.Create(Priority.Medium, delegate(Context context)
+			{
+				float radius = (context as DynamiteBlast).radius;
+				return radius;
+			}, delegate(Context context, float value)
+			{
+				(context as DynamiteBlast).radius = value;
+			});
+		}
+
+		public DynamiteBlast(Vector3 center, float radius)
+			: base(Switch.On)
+		{
+			this.center = center;
+			this.radius = radius;
+		}
+
+		public int Scale()
+		{
+			return 0;
+		}
+
+		public void Resize(UpdateContext update)
+		{
+			DynamiteBlastContext context = new DynamiteBlastContext();
+			context.Owner = this;
+			context.Input = update;
+			GameContext.GetCurrent().GetUserSession().A("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
+			// The query box is 2r on each side, a square around the circle; ApplyBlastTo then
+			// trims to the circle.
+			AreaQuery area = new AreaQuery(new Vector2(center.X, center.Y), 2f * radius, 2f * radius);
+			context.RadiusSquared = radius * radius;
+			A(context.ApplyBlastTo, ref area);
+			Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
+			// Z is raised to at least 0.01 before the emitter is placed, after the sound and query
+			// used the original center.
+			if (center.Z < 0.01f)
+			{
+				center.Z = 0.01f;
+			}
+			// Radius 2.5 or less uses the normal explosion, larger radii the large one.
+			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Explosion : Contracts.ParticleEmitter.EmitterMode.LargeExplosion);
+			emitter.Position(center);
+			emitter.Restart();
+			A(new Emitter(emitter, true));
+			F(false);
+		}
+	}
+}

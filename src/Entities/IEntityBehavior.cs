@@ -1,0 +1,14 @@
+using ms = global::System;
+using p = Microsoft.Xna.Framework;
+
+namespace Entities
+{
+    /// <summary>
+    /// A behavior that is activated and deactivated by entity events.
+    /// </summary>
+    public interface IEntityBehavior : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
+    {
+        void Activate(Interop2.EntityEvent entityEvent);
+        void Deactivate(Interop2.EntityEvent entityEvent);
+    }
+}

@@ -1,0 +1,13 @@
+using ms = global::System;
+using p = Microsoft.Xna.Framework;
+
+namespace Entities
+{
+    /// <summary>
+    /// Places the entity in response to an event.
+    /// </summary>
+    public interface IEntityPlacer : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
+    {
+        void Place(Interop2.EntityEvent entityEvent);
+    }
+}

@@ -1,0 +1,14 @@
+using ms = global::System;
+using p = Microsoft.Xna.Framework;
+
+namespace Entities
+{
+    /// <summary>
+    /// BeginResize and EndResize bracket a resize.
+    /// </summary>
+    public interface IEntityResizer : Layout.IEntity, Scripting.IScriptable
+    {
+        void BeginResize(Interop2.EntityEvent entityEvent);
+        void EndResize(Interop2.EntityEvent entityEvent);
+    }
+}

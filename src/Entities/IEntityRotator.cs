@@ -1,0 +1,20 @@
+using ms = global::System;
+using p = Microsoft.Xna.Framework;
+
+namespace Entities
+{
+    /// <summary>
+    /// Rotation handling: BeginRotate and EndRotate bracket a continuous rotate.
+    /// </summary>
+    public interface IEntityRotator : Layout.IEntity, Scripting.IScriptable
+    {
+        void RotateLeft(Interop2.EntityEvent entityEvent);
+        void RotateRight(Interop2.EntityEvent entityEvent);
+        /// <summary>
+        /// Returns the entity to its default rotation.
+        /// </summary>
+        void ResetRotation(Interop2.EntityEvent entityEvent);
+        void BeginRotate(Interop2.EntityEvent entityEvent);
+        void EndRotate(Interop2.EntityEvent entityEvent);
+    }
+}

@@ -1,0 +1,101 @@
+using Effects;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Profiles;
+using Protocols;
+using Screens;
+using Statistics;
+using Support;
+using System;
+
+using Contracts;
+
+namespace Entities
+{
+    public class PauseMenu : RenderPass
+    {
+        public PauseMenu()
+        {
+            this.a(true);
+            this.aXk = 1f;
+            this.aXK = 1f;
+            this.BuildMenu();
+        }
+
+        private void BuildMenu()
+        {
+            this.menu = new Menu(Strings.GetText(Strings.Instance.Pause), new Action(this.Resume), null);
+            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialResume), new Action(this.Resume)));
+            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialRestart), Strings.GetText(Strings.Instance.TutorialRestartQuestion), new Action(this.Restart)));
+            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialSkip), Strings.GetText(Strings.Instance.TutorialSkipQuestion), new Action(this.Skip)));
+            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialQuit), Strings.GetText(Strings.Instance.TutorialQuitQuestion), new Action(this.Quit)));
+            var audioGroup = this.menu.A(null, Strings.GetText(Strings.Instance.Audio));
+            ((SliderEntry)this.menu.A(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.MusicVolume), Strings.GetText(Strings.Instance.MusicVolumeDescription), GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate (float volume)
+            {
+                GameContext.GetCurrent().GetUserSession().A(volume);
+            }))).A(delegate (float volume)
+            {
+                GameContext.GetCurrent().GetUserSession().A(volume);
+            });
+            ((SliderEntry)this.menu.A(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.SoundVolume), Strings.GetText(Strings.Instance.SoundVolumeDescription), GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate (float volume)
+            {
+                GameContext.GetCurrent().GetUserSession().C(volume);
+            }))).A(delegate (float volume)
+            {
+                GameContext.GetCurrent().GetUserSession().C(volume);
+            });
+        }
+
+        private void LeaveTutorial(bool restart)
+        {
+            GameContext.GetCurrent().GetUserSession().D(1f);
+            this.aXM.f();
+            this.aXM.A(new WorldGenerationScreen(restart, false, null));
+        }
+
+        public void Resume()
+        {
+            this.g();
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            base.Update(gameTime);
+            this.menu.A(gameTime);
+        }
+
+        public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
+        {
+            renderer.Batcher();
+            renderer.Batcher().BeginWorldSpace(this.aXJ, this.aXj);
+            this.menu.A(renderer.Batcher(), gameTime, this.aXj);
+            renderer.Batcher().EndWorldSpace();
+        }
+
+
+
+        private void Restart()
+        {
+            this.LeaveTutorial(true);
+        }
+
+        private void Skip()
+        {
+            this.LeaveTutorial(false);
+        }
+
+        private void Quit()
+        {
+            GameContext.GetCurrent().GetUserSession().D(1f);
+            this.aXM.f();
+            if (GameContext.GetCurrent().GetSettings().A<bool>("tutorialPlayed", false))
+            {
+                this.aXM.A(new GameplayScreen(new LobbyScreen(), false));
+                return;
+            }
+            this.aXM.A(new GameplayScreen(new TutorialLobbyScreen(), true));
+        }
+
+        private Menu menu;
+    }
+}

@@ -1,0 +1,13 @@
+using Callbacks;
+using Layout;
+
+namespace Entities {
+  /// <summary>
+  /// Label that only syncs the base state sender.
+  /// </summary>
+  public sealed class PlainLabel : TextWidget {
+    public override void Render(ref LqBuffer buffer) {
+      buffer.Append(StateSender);
+    }
+  }
+}

@@ -1,0 +1,97 @@
+using System;
+using Callbacks;
+using Components;
+using Gameplay;
+using Layout;
+using Presentation;
+using Profiles;
+using Protocols;
+using Scripting;
+using Statistics;
+using Wagons;
+
+namespace Entities
+{
+  /// <summary>
+  /// One-shot update that puts a bought wagon into the train, then puts itself to sleep.
+  /// </summary>
+  public sealed class WagonCoupler : Context, IScalable, IUpdatable
+  {
+    private Sender wagonSync;
+    private Wagon wagon;
+    
+    public override void Serialize(ref LqBuffer buffer)
+    {
+      buffer.PushAll(wagonSync, (Sender)BaseSync);
+    }
+    public override void Initialize()
+    {
+      base.Initialize();
+      // The wagon is synced as a reference, resolved on the receiving side through LookupContext.
+      wagonSync = NetSerializers.CreateReference(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
+    }
+    public WagonCoupler(Wagon wagon) : base(Switch.On)
+    {
+      this.wagon = wagon;
+    }
+    public int Scale()
+    {
+      return 0;
+    }
+    public void Resize(UpdateContext context)
+    {
+      if (wagon != null && wagon.GetLayer() != null)
+      {
+        if ((!IsReplica) && !(wagon is ActivatableEntity))
+        {
+          GameContext.GetCurrent().GetMenuController().Highlight(wagon.Thrust(), 0);
+          GameContext.GetCurrent().GetMenuController().Refresh();
+        }
+        // Only the authoritative, active copy changes the train; replicas just receive the result.
+        if (IsActive && (!IsReplica) && (!((ShopItem)wagon).GetLayer()))
+        {
+          WagonBase newWagon = WagonBase.Create(wagon.Thrust());
+          newWagon.SetDrag(wagon.Drag());
+          bool placed = false;
+          if (wagon.GetLayer().GetTrain().HasSpace())
+          {
+            wagon.GetLayer().GetTrain().Insert(wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer()) + 1, newWagon);
+            placed = true;
+            if (!IsReplica)
+            {
+              // The last argument is false for an insert and true for a replace.
+              GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
+            }
+          }
+          else
+          {
+            int index = wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer());
+            WagonBase existing = wagon.GetLayer().GetTrain().GetWagons()[index];
+            if (wagon.GetLayer().GetTrain().CanReplace(existing, wagon.GetSlot() != null))
+            {
+              wagon.GetLayer().GetTrain().Replace(index, newWagon);
+              placed = true;
+              if (!IsReplica)
+              {
+                GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
+              }
+            }
+          }
+          // Detach the bought wagon only after success; if nothing was placed it stays as it was.
+          if (placed)
+          {
+            ((ShopItem)wagon).ApplyState(true);
+            ((SceneNode)wagon).Parent = null;
+            wagon.SetTrain(null);
+            if (wagon is ActivatableEntity)
+            {
+              newWagon.Activate();
+            }
+          }
+        }
+      }
+      // Always sleeps afterwards, even when nothing was placed, so this runs once.
+      SetAwake(false);
+    }
+  }
+}

@@ -1,0 +1,71 @@
+using Callbacks;
+using Components;
+using Entities;
+using Interop2;
+using Profiles;
+using Rendering;
+using Screens;
+using Scripting;
+using Statistics;
+
+namespace Game.Terrain
+{
+    public class RadioSpeaker : SceneObject, IRenderContext
+    {
+        private bool playing;
+
+        public override void Render(ref LqBuffer q)
+        {
+            q.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public override bool IsIdle()
+        {
+            return idle;
+        }
+
+        [System.Runtime.CompilerServices.SpecialName]
+        public override bool IsPlaying()
+        {
+            return this.playing;
+        }
+
+        private bool idle = true;
+
+        public RadioSpeaker() : base(false, Priority.Medium, Switch.On)
+        {
+            renderState = GetPrimaryService().A("Radio_1_Big");
+        }
+
+        public override void Remove(FrameContext q)
+        {
+            // Skips the base update when the speaker is neither solid nor seen by the camera.
+            if (!IsSolid && !IsVisibleToCamera)
+            {
+                return;
+            }
+            base.Remove(q);
+        }
+
+        public void UpdateSignal(UpdateContext q)
+        {
+            // The state only changes while the renderer's D() is true. Otherwise the previous
+            // flags are kept.
+            if (global::Protocols.GameContext.GetCurrent().GetRenderer().D())
+            {
+                TrackMap map = q.Input;
+                // An empty map, a map with no parts, or an EmptyTile at cell (0,0) counts as
+                // silent.
+                if (map == null || map.GetMapParts().a() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
+                {
+                    this.idle = true;
+                    this.playing = false;
+                    return;
+                }
+                this.idle = false;
+                this.playing = true;
+            }
+        }
+    }
+}

@@ -1,0 +1,38 @@
+using Microsoft.Xna.Framework;
+using Callbacks;
+using Contracts;
+using Game.Terrain;
+using Scripting;
+
+namespace Gameplay
+{
+    /// <summary>
+    /// Axe tool; the warning countdown runs 2 seconds.
+    /// </summary>
+    public class Barrel : Tool
+    {
+        public override void WriteState(ref LqBuffer buffer)
+        {
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+        }
+
+        public Barrel() : base("Axe", 2f)
+        {
+            this.renderState = GetPrimaryService().A("Axe_1");
+            this.restAnimation = AnimationData.Type.Floor;
+            this.RenderState.A(this.restAnimation);
+        }
+
+        public override void ReleaseChildren()
+        {
+            base.ReleaseChildren();
+        }
+
+        protected override void OnParentAssigned(IMovable parent)
+        {
+            base.OnParentAssigned(parent);
+            // Pickup sound plays after the base handler, which for Tool does nothing.
+            GetTertiaryService().A("sfx_axe_pickup", new Vector3?(this.WorldPosition), GetKind(), null);
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using Components;
+using Contracts;
+using Profiles;
+using Protocols;
+using Wagons;
+
+namespace Gameplay
+{
+	public class EngineShelf : Post
+	{
+		/// <summary>
+		/// One slot for each entry in ownedAchievements. Items are built lazily by CreateItem.
+		/// </summary>
+		public EngineShelf() : base(true, null, ProgressSaveData.ownedAchievements.Count, 2, 3, Strings.GetText(Strings.Instance.Engines))
+		{
+			base.columnOffset = 2;
+			base.itemOffsetX = 1f;
+			base.UpdateLayout();
+			this.alwaysVisible = true;
+			this.label.SetAlignment(Hint.Alignment.Center);
+			this.itemFactory = new Func<int, SceneObject>(this.CreateItem);
+		}
+
+		private SceneObject CreateItem(int index)
+		{
+			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
+			if (ProgressSaveData.ownedAchievements.Count <= index)
+			{
+				return null;
+			}
+			Kind kind = ProgressSaveData.ownedAchievements[index];
+			// Every engine is shown. Whether it is unlocked decides its active state.
+			return new LinkedLocomotive(progress.unlockedAchievements.Contains(kind), kind);
+		}
+	}
+}

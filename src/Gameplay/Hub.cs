@@ -1,0 +1,159 @@
+using Microsoft.Xna.Framework;
+using Callbacks;
+using Discord;
+using Entities;
+using Game.Terrain;
+using Interop2;
+using Profiles;
+using Protocols;
+using Screens;
+using Scripting;
+using Statistics;
+using Wagons2;
+
+namespace Gameplay
+{
+	/// <summary>
+	/// Shop slot holding at most one wagon, drawing a type icon over it; never connects to track.
+	/// </summary>
+	public class Hub : TrackPiece, IEventSink
+	{
+		private Sender wagonSignal;
+
+		private Entry iconEntry;
+
+		private WagonBase wagon;
+
+		private Vector3 iconOffset = new Vector3(0f, 0f, 1.3f);
+
+		public override void WriteState(ref LqBuffer buffer)
+		{
+			buffer.PushAll(wagonSignal, activeSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+		}
+
+		public WagonBase GetWagon()
+		{
+			return wagon;
+		}
+
+		public void SetWagon(WagonBase value)
+		{
+			wagon = value;
+			if (wagon != null)
+			{
+				if (wagon is CraftWagon)
+				{
+					// Wagon types not listed keep the previous icon, since iconEntry is not reset
+					// here.
+					iconEntry = GetPrimaryService().B("PowerUps/Track/Track");
+				}
+				else if (wagon is TankWagon)
+				{
+					iconEntry = GetPrimaryService().B("PowerUps/Tank/Tank");
+				}
+				else if (wagon is DynamiteWagon2)
+				{
+					iconEntry = GetPrimaryService().B("PowerUps/Dynamite/Dynamite");
+				}
+				if (wagon != null)
+				{
+					GetWagon().A(this);
+					// Sound and particles only when DCS holds, so syncing a wagon in elsewhere
+					// does not replay them unless that holds.
+					if (DCS)
+					{
+						GameContext.GetCurrent().GetUserSession().A("sfx_shop_item_place", position, GetLayer(), null);
+						ParticleEmitter emitter = new ParticleEmitter(wagon.RenderState.c(), ParticleEmitter.EmitterPreset.Default);
+						emitter.Position(wagon.WorldPosition);
+						emitter.Velocity(wagon.Velocity());
+						emitter.Restart();
+						A((Context)new Emitter(emitter, false));
+					}
+				}
+			}
+		}
+
+		public override void ApplyAnimations()
+		{
+			base.ApplyAnimations();
+			wagonSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as Hub).GetWagon(), delegate(Context entity, WagonBase value)
+			{
+				(entity as Hub).SetWagon(value);
+			}, d);
+		}
+
+		public Hub(WagonBase wagon)
+			: base(true, false)
+		{
+			SetWagon(wagon);
+			Selectable = false;
+			if (wagon != null)
+			{
+				PlaceWagon(wagon);
+			}
+		}
+
+		public void PlaceWagon(WagonBase wagon)
+		{
+			if (wagon != null)
+			{
+				SetWagon(wagon);
+				GetWagon().A(this);
+				if (!GetWagon().DCS)
+				{
+					// Adds the wagon as a child only when DCS is false on it, so it is not added
+					// twice.
+					A((Context)GetWagon());
+				}
+				wagonSignal.Remove(this);
+			}
+		}
+
+		public WagonBase TakeWagon()
+		{
+			// Unlink the wagon from this slot before clearing the field; throws if the slot is
+			// empty.
+			GetWagon().A((Hub)null);
+			WagonBase result = GetWagon();
+			SetWagon(null);
+			wagonSignal.Remove(this);
+			return result;
+		}
+
+		public override void Add(FrameContext frame)
+		{
+			base.Add(frame);
+			if (wagon != null)
+			{
+				wagon.Add(frame);
+			}
+		}
+
+		public override void Remove(FrameContext frame)
+		{
+			base.Remove(frame);
+			if (wagon != null)
+			{
+				wagon.Remove(frame);
+			}
+		}
+
+		public override bool IsOpenTowards(TrackMap map)
+		{
+			return false;
+		}
+
+		public void Handle(FrameContext frame)
+		{
+			if (GameContext.GetCurrent().GetDebugMode())
+			{
+				return;
+			}
+			if (iconEntry != null && GetWagon() != null)
+			{
+				// Icon drawn 1.3 units above the slot.
+				frame.Input2.b().A(iconEntry, WorldPosition + iconOffset, 1f);
+			}
+		}
+	}
+}

@@ -1,0 +1,37 @@
+using System;
+using Components;
+using Contracts;
+using Profiles;
+using Protocols;
+using Wagons;
+
+namespace Gameplay
+{
+	public class LimitedEngineShelf : Post
+	{
+		/// <summary>
+		/// The last entry of ownedAchievements is left out of both the slot count and CreateItem.
+		/// </summary>
+		public LimitedEngineShelf() : base(true, null, ProgressSaveData.ownedAchievements.Count - 1, 2, 3, Strings.GetText(Strings.Instance.Engines))
+		{
+			base.columnOffset = 2;
+			base.itemOffsetX = 1f;
+			base.UpdateLayout();
+			this.alwaysVisible = true;
+			this.label.SetAlignment(Hint.Alignment.Center);
+			this.itemFactory = new Func<int, SceneObject>(this.CreateItem);
+		}
+
+		private SceneObject CreateItem(int index)
+		{
+			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
+			// Must match the count passed to base, or an index could read the excluded last entry.
+			if (ProgressSaveData.ownedAchievements.Count - 1 <= index)
+			{
+				return null;
+			}
+			Kind kind = ProgressSaveData.ownedAchievements[index];
+			return new LinkedLocomotive(progress.unlockedAchievements.Contains(kind), kind);
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using Microsoft.Xna.Framework;
+using Callbacks;
+using Contracts;
+using Game.Terrain;
+using Scripting;
+
+namespace Gameplay
+{
+	/// <summary>
+	/// Pickaxe tool; the warning countdown runs 2 seconds.
+	/// </summary>
+	public class Rock : Tool
+	{
+		public override void WriteState(ref LqBuffer buffer)
+		{
+			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+		}
+
+		public Rock()
+			: base("Pickaxe", 2f)
+		{
+			renderState = GetPrimaryService().A("Pickaxe_1");
+			restAnimation = AnimationData.Type.Floor;
+			RenderState.A(restAnimation);
+		}
+
+		public override void ReleaseChildren()
+		{
+			base.ReleaseChildren();
+		}
+
+		protected override void OnParentAssigned(IMovable parent)
+		{
+			base.OnParentAssigned(parent);
+			// Pickup sound plays after the base handler, which for Tool does nothing.
+			GetTertiaryService().A("sfx_pickaxe_pickup", new Vector3?(WorldPosition), GetKind(), null);
+		}
+	}
+}

@@ -1,0 +1,123 @@
+using System;
+using System.Collections.Generic;
+using Components;
+using Contracts;
+using Discord;
+using Effects;
+using Microsoft.Xna.Framework;
+using Presentation;
+using Profiles;
+using Protocols;
+using Screens;
+using Statistics;
+using Wagons;
+
+namespace Gameplay
+{
+	public class WagonShelf : Post
+	{
+		public WagonShelf() : base(true, null, ProgressSaveData.GetTrackedStatistics().Count, 3, 2, Strings.GetText(Strings.Instance.Wagons))
+		{
+			base.columnOffset = 2;
+			base.itemOffsetX = 0f;
+			base.UpdateLayout();
+			this.alwaysVisible = true;
+			this.label.SetAlignment(Hint.Alignment.Left);
+			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
+			List<ItemKind> kinds = ProgressSaveData.GetTrackedStatistics();
+			// The constructed StandScreen is discarded. Only its constructor side effects remain.
+			new StandScreen(null);
+			for (int i = 0; i < kinds.Count; i++)
+			{
+				int count = 0;
+				ItemKind kind = kinds[i];
+				int tier = 0;
+				bool more = true;
+				// Tiers are counted from 0 up to the wagon's MaxTier, so a kind with MaxTier 2
+				// gets 3 slots. The entities built here are not kept.
+				while (more)
+				{
+					// A tier is unlocked when the recorded statistic for the kind is at least that
+					// tier.
+					ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.Contains((int)kind) && progress.intStatistics.GetValue((int)kind) >= tier, kind, tier);
+					entity.SetQuantity(tier);
+					WagonBase wagon = WagonBase.ForKind(kind);
+					more = (tier < wagon.MaxTier);
+					tier++;
+					count++;
+				}
+				this.tierCounts.Add(count);
+			}
+		}
+
+		private ActivatableEntity CreateItem(int index, int tier)
+		{
+			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
+			List<ItemKind> kinds = ProgressSaveData.GetTrackedStatistics();
+			new StandScreen(null);
+			if (kinds.Count <= index)
+			{
+				return null;
+			}
+			ItemKind kind = kinds[index];
+			ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.Contains((int)kind) && progress.intStatistics.GetValue((int)kind) >= tier, kind, tier);
+			entity.SetQuantity(tier);
+			return entity;
+		}
+
+		protected override void Place(UpdateContext context, bool clear)
+		{
+			if (this.IsSpawned)
+			{
+				int x = (int)this.WorldPosition.X + this.columnOffset;
+				int top = (int)this.WorldPosition.Y - 2;
+				int first = this.GetPage() * this.columnsPerPage;
+				for (int i = 0; i < this.columnsPerPage; i++)
+				{
+					int y = top;
+					for (int j = 0; j < 3; j++)
+					{
+						if (clear)
+						{
+							SceneObject node = context.Input.GetNodeOnTile((GridPoint2)PairFactory.Create<int, int>(x, y));
+							context.Input.PlaceNodeAt(null, (GridPoint2)PairFactory.Create<int, int>(x, y), false);
+							if (node != null)
+							{
+								this.items.Remove(node);
+							}
+						}
+						else
+						{
+							// Stops at the first column past the item count, which can leave part
+							// of the page empty.
+							if (base.itemCount <= first + i)
+							{
+								return;
+							}
+							// Only empty tiles within the kind's tier count are filled, so placing
+							// again does not duplicate items.
+							if (this.tierCounts[first + i] > j && context.Input.GetNodeOnTile((GridPoint2)PairFactory.Create<int, int>(x, y)) == null)
+							{
+								ActivatableEntity entity = this.CreateItem(first + i, j);
+								context.Input.PlaceNodeAt(entity, (GridPoint2)PairFactory.Create<int, int>(x, y), false);
+								((SceneNode)entity).Position2 = new Vector3(this.itemOffsetX, 0f, 0f);
+								if (entity != null)
+								{
+									((ShopItem)entity).GetPrimaryService();
+								}
+								this.items.Add(entity);
+							}
+						}
+						// Tiers stack downward from the top, two tiles apart.
+						y -= this.rowSpacing;
+					}
+					x += this.columnSpacing;
+				}
+			}
+		}
+
+		private int rowSpacing = 2;
+
+		private List<int> tierCounts = new List<int>();
+	}
+}

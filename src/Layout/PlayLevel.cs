@@ -1,0 +1,52 @@
+namespace Layout
+{
+    using App.Contracts;
+    using Contracts;
+    using Discord;
+    using Effects;
+    using Entities;
+    using Protocols;
+    using Rendering;
+    using Screens;
+
+    public class PlayLevel : LevelBase
+    {
+        public bool LockedFlag;
+
+        public int DepthLevel;
+
+        /// <summary>
+        /// The palette is filled with default blocks first, so cells the control leaves empty still
+        /// hold a block after PlaceChunk.
+        /// </summary>
+        public PlayLevel(ControlBase control, Kind kind = Kind.DefaultPalette) : base(kind, control.Width, control.Height)
+        {
+            // Replaces any overlay the control already had, which changes the caller's object.
+            control.Overlay = new GridBounds(Scalar.C(), Scalar.C());
+            this.SetTiles(new WorldObject[this.GetColumns(), control.Height]);
+
+            for (int x = 0; x < this.GetColumns(); x++)
+            {
+                for (int y = 0; y < control.Height; y++)
+                {
+                    this.GetTiles()[x, y] = new BlockObject(Kind.DefaultPalette, (GridPoint2)PairFactory.A(x, y));
+                }
+            }
+
+            this.PlaceChunk(control, false);
+        }
+
+        /// <summary>
+        /// A locked level counts as terminal.
+        /// </summary>
+        public override bool IsTerminal
+        {
+            get => this.LockedFlag;
+        }
+
+        public override int GetSpawnRadius()
+        {
+            return this.DepthLevel;
+        }
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Writes the boolean value, and text at valueText.
+    /// </summary>
+    public delegate Core.ResultCode DspGetBoolCallback(ref Dsp.DspState state, Int32 index, ref Boolean value, ms.IntPtr valueText);
+}

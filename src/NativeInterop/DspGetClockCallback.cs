@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Outputs the clock, offset and length.
+    /// </summary>
+    public delegate Core.ResultCode DspGetClockCallback(ref Dsp.DspState state, out UInt64 clock, out UInt32 offset, out UInt32 length);
+}

@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Writes the sample rate into rate.
+    /// </summary>
+    public delegate Core.ResultCode DspGetSampleRateCallback(ref Dsp.DspState state, ref UInt32 rate);
+}

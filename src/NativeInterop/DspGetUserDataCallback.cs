@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Outputs the user data pointer.
+    /// </summary>
+    public delegate Core.ResultCode DspGetUserDataCallback(ref Dsp.DspState state, out ms.IntPtr userData);
+}

@@ -1,0 +1,9 @@
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Resets the DSP state.
+    /// </summary>
+    public delegate Core.ResultCode DspResetCallback(ref Dsp.DspState state);
+}

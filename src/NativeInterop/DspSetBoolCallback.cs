@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Sets the boolean parameter at index.
+    /// </summary>
+    public delegate Core.ResultCode DspSetBoolCallback(ref Dsp.DspState state, Int32 index, Boolean value);
+}

@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Sets the float parameter at index.
+    /// </summary>
+    public delegate Core.ResultCode DspSetFloatCallback(ref Dsp.DspState state, Int32 index, Single value);
+}

@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Sets the position within the DSP state.
+    /// </summary>
+    public delegate Core.ResultCode DspSetPositionCallback(ref Dsp.DspState state, UInt32 position);
+}

@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Mixes for the given stage.
+    /// </summary>
+    public delegate Core.ResultCode DspSystemMixCallback(ref Dsp.DspState state, Int32 stage);
+}

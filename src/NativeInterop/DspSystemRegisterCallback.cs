@@ -1,0 +1,9 @@
+using ms = global::System;
+
+namespace NativeInterop
+{
+    /// <summary>
+    /// Registers with the DSP system.
+    /// </summary>
+    public delegate Core.ResultCode DspSystemRegisterCallback(ref Dsp.DspState state);
+}

@@ -1,0 +1,62 @@
+using System.Collections.Generic;
+using Discord;
+using Entities;
+using Gameplay;
+using Microsoft.Xna.Framework;
+using Protocols;
+using Scripting;
+using Statistics;
+
+namespace Presentation
+{
+    /// <summary>
+    /// Behaviour that walks to the point the track locator gives for the worker's position.
+    /// </summary>
+    internal class MoveToEngineTask : AimingBehaviour
+    {
+        private Vector3 lastEnginePosition;
+
+        public MoveToEngineTask()
+        {
+        }
+
+        public override void OnStart(Worker q, TrackMap r)
+        {
+            lastEnginePosition = r.TrackLocator(q.Position2, q).GetPosition();
+            base.OnStart(q, r);
+        }
+
+        public override BehaviorResult<Worker> Execute(UpdateContext q, Worker r)
+        {
+            if (GameContext.GetCurrent().GetViewManager().StationFade > 0)
+            {
+                return null;
+            }
+            Vector3 enginePosition = q.Input.TrackLocator(r.Position2, r).GetPosition();
+            // Repath once that point moves more than 0.25 units (squared 0.0625).
+            if (!HasPath() || (lastEnginePosition - enginePosition).LengthSquared() > 0.0625f)
+            {
+                Vector3 unitPosition = r.WorldPosition;
+                // The score does not depend on the tile it is given, so every tile scores the
+                // same, 1/(1+squared distance).
+                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, (GridPoint2 q2) => 1f / (1f + (enginePosition - unitPosition).LengthSquared()), null, 30, -1);
+                if (linkedList != null)
+                {
+                    lastEnginePosition = enginePosition;
+                    SetPath(linkedList, enginePosition);
+                }
+                else
+                {
+                    return FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoEngineAccess);
+                }
+            }
+            BehaviorResult<Worker> jl = base.Execute(q, r);
+            // A failed path also ends the task quietly.
+            if (jl == null || PathFailed)
+            {
+                return null;
+            }
+            return jl;
+        }
+    }
+}

@@ -1,0 +1,11 @@
+using Protocols;
+
+namespace Profiles
+{
+	/// <summary>
+	/// Adds nothing to Strings.
+	/// </summary>
+	public class LocalizedBase : Strings
+	{
+	}
+}

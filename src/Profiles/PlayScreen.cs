@@ -1,0 +1,176 @@
+using Callbacks;
+using Components;
+using Effects;
+using Entities;
+using Interop2;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Presentation;
+using Protocols;
+using Screens;
+using Statistics;
+using Support;
+
+namespace Profiles
+{
+    public class PlayScreen : IScreen
+    {
+        public PlayScreen(Scripting.GameSession session)
+        {
+            aXK = 0f;
+            aXk = 0f;
+            this.session = session;
+            trackMap = session.c<TrackMap>();
+            tutorialLevel = (TutorialLevel)session.c<LevelBase>();
+            sceneRenderer = session.C<SceneRenderer>();
+        }
+
+        public override void OnEnter()
+        {
+            GameContext.GetCurrent().GetUserSession().B();
+            blueprintRenderer.ResetObjects();
+            blueprintRenderer.DistortionEnabled(false);
+            blueprintRenderer.BlurScale(0f);
+            blueprintRenderer.DistortionAmount(2f);
+            tutorial = new TutorialController(trackMap, this.tutorialLevel, this.aXM, trackMap.GetUnits().Count);
+            session.A((Scripting.Context)tutorial);
+            blueprintRenderer.ObjectRenderer().A(trackMap, new GameTime(), false);
+            int playerCount = trackMap.GetUnits().Count;
+            switch (playerCount)
+            {
+                case 1:
+                    break;
+                case 2:
+                    break;
+                case 3:
+                    {
+                        GameContext.GetCurrent().GetUserSession().D(0.5f);
+                        break;
+                    }
+                case 4:
+                    {
+                        GameContext.GetCurrent().GetUserSession().D(0.5f);
+                        break;
+                    }
+            }
+            this.helpWidget = new SpriteWidget((StackPanel)NodeBuilder.CreateStyled(new Vector4?(new Vector4(0.01f)), new Vector4?(new Vector4(0.01f)), new Color?(MenuFactory2.OverlayColor), null, null, null, new GameEngine.Align?(GameEngine.Align.Right | GameEngine.Align.Down), new GameEngine.AxisMatch?(GameEngine.AxisMatch.None), null, null).WithStyle(new RichText(Strings.BuildPromptForCurrentGroups(Strings.GetText(Strings.Instance.BtnHelp), new ControllerState.Button[1]
+            {
+                ControllerState.Button.Help
+            }), false), null, null, null, null, null, null, null, null, null, null), false);
+            session.A((Scripting.Context)this.helpWidget);
+        }
+
+        public override void OnExit()
+        {
+            if (ownsTrackMap)
+            {
+                trackMap.ReleaseChildren();
+            }
+            trackMap = null;
+        }
+
+        public override void Update(GameTime gameTime)
+        {
+            this.exitCountdown.Update(gameTime);
+            if (this.exitCountdown.IsExpired())
+            {
+                this.aXM.f();
+                this.aXM.A((IScreen)new WorldGenerationScreen(false, false, null));
+                GameContext.GetCurrent().GetUserSession().D(1f);
+            }
+            else if (!exitCountdown.IsRunning())
+            {
+                if (!started)
+                {
+                    started = true;
+                }
+                base.Update(gameTime);
+                HandleInput();
+                this.UpdateSession(gameTime);
+            }
+        }
+
+        private void HandleInput()
+        {
+            if (this.aXf.A(ControllerState.Button.Help, true, false, null))
+            {
+                this.tutorial.ShowStepMessage();
+            }
+            if (this.aXf.A(ControllerState.Button.Menu, true, false, null))
+            {
+                MenuFactory.OpenPauseMenu(this.aXf.A(ControllerState.Button.Menu, true));
+            }
+        }
+
+        public override void UpdateIdleTimer(GameTime gameTime)
+        {
+            base.UpdateIdleTimer(gameTime);
+            if (GameContext.GetCurrent().GetDebugModeFlag())
+            {
+                if (!idleCountdown.IsRunning())
+                {
+                    idleCountdown.Start();
+                }
+                if (!this.aXf.A(ControllerState.Button.ReplayResume, false, false, null) && !this.aXf.A(ControllerState.Button.ReplayHalt, false, false, null) && !this.aXf.A(ControllerState.Button.Dash, false, false, null) && !this.aXf.A(ControllerState.Button.Help, false, false, null) && !this.aXf.A(ControllerState.Button.ReplayFaster, false, null) && !this.aXf.A(ControllerState.Button.ReplaySlower, false, null) && !this.aXf.A(ControllerState.Button.GameDown, false, null) && !this.aXf.A(ControllerState.Button.GameRight, false, null) && !this.aXf.A(ControllerState.Button.GameLeft, false, null) && !this.aXf.A(ControllerState.Button.GameUp, false, null))
+                {
+                    idleCountdown.Update(gameTime);
+                }
+                else
+                {
+                    idleCountdown.Stop();
+                    idleCountdown.Start();
+                }
+                if (this.idleCountdown.IsExpired())
+                {
+                    Protocols.GameSession.e();
+                    this.aXM.f();
+                    this.tutorial.F(true);
+                    this.aXM.A((IScreen)new GameplayScreen(new MainMenuScreen(), false));
+                    this.aXM.A((IScreen)new VideoScreen());
+                }
+            }
+        }
+
+        private void UpdateSession(GameTime gameTime)
+        {
+            this.session.A(gameTime);
+            if (this.tutorial.CurrentStep == TutorialController.TutorialStep.Stopped)
+            {
+                this.exitCountdown.Start();
+            }
+        }
+
+        public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
+        {
+            this.sceneRenderer.set_Enabled(this.aXm && !this.exitCountdown.IsRunning());
+            this.session.A(target, renderer, gameTime);
+            if (this.exitCountdown.IsRunning() && !this.exitCountdown.IsExpired())
+            {
+                renderer.Batcher().FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
+            }
+            renderer.Batcher();
+        }
+
+        private bool ownsTrackMap = true;
+
+        private TrackMap trackMap;
+
+        private TutorialController tutorial;
+
+        private Countdown exitCountdown = new Countdown(2f, Priority.Low, null, false);
+
+        private TutorialLevel tutorialLevel;
+
+        private BlueprintRenderer blueprintRenderer = GameContext.GetCurrent().GetViewManager();
+
+        private bool started;
+
+        private Scripting.GameSession session;
+
+        private SceneRenderer sceneRenderer;
+
+        private SpriteWidget helpWidget;
+
+        private Countdown idleCountdown = new Countdown(45f, Priority.Low, null, false);
+    }
+}

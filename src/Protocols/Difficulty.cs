@@ -1,0 +1,14 @@
+using ms = global::System;
+
+namespace Protocols
+{
+    /// <summary>
+    /// Difficulty levels from easy to hard.
+    /// </summary>
+    public enum Difficulty : int
+    {
+        Easy,
+        Normal,
+        Hard,
+    }
+}

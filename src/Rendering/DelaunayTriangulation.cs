@@ -1,0 +1,281 @@
+using Protocols;
+using Profiles;
+using Effects;
+using System.Collections.Generic;
+using Discord;
+using System.Linq;
+using App.Contracts;
+using Scripting;
+using Microsoft.Xna.Framework;
+
+namespace Rendering {
+	public class DelaunayTriangulation {
+		public struct Triangle {
+			public int vertexA;
+
+			public int vertexB;
+
+			public int vertexC;
+
+			public GridBounds circumcenter;
+
+			public Scalar radiusSquared;
+
+			private static Scalar two = (Scalar)2;
+
+			/// <summary>
+			/// The indices are sorted ascending so that a shared edge always produces the same
+			/// (smaller, larger) pair key.
+			/// </summary>
+			public Triangle(int q, int r, int s, List<GridBounds> t) {
+				if (q > s) {
+					int num = q;
+					q = s;
+					s = num;
+				}
+				if (q > r) {
+					int num2 = q;
+					q = r;
+					r = num2;
+				}
+				if (r > s) {
+					int num3 = r;
+					r = s;
+					s = num3;
+				}
+				vertexA = q;
+				vertexB = r;
+				vertexC = s;
+				circumcenter = GridBounds.A();
+				radiusSquared = Scalar.C();
+				ComputeCircumcircle(t);
+			}
+
+			/// <summary>
+			/// The circumcentre is found by solving the two perpendicular-bisector equations, and
+			/// the denominator is twice a cross product. When it is near zero the points are
+			/// collinear, so the centre of their bounding box is used instead. For example,
+			/// (0,0),(1,1),(2,2) gives centre (1,1) and radiusSquared 2.
+			/// </summary>
+			public void ComputeCircumcircle(List<GridBounds> q) {
+				GridBounds first = q[vertexA];
+				GridBounds m = q[vertexB];
+				GridBounds o = q[vertexC];
+				Scalar h = m.Z - first.Z;
+				Scalar i = m.z - first.z;
+				Scalar d2 = o.Z - first.Z;
+				Scalar d3 = o.z - first.z;
+				Scalar d4 = h * (first.Z + m.Z) + i * (first.z + m.z);
+				Scalar d5 = d2 * (first.Z + o.Z) + d3 * (first.z + o.z);
+				Scalar denominator = two * (h * (o.z - m.z) - i * (o.Z - m.Z));
+				Scalar hP2;
+				Scalar hP3;
+				if (Scalar.e(denominator) < Scalar.G()) {
+					Scalar d6 = Scalar.a(first.Z, m.Z, o.Z);
+					Scalar d7 = Scalar.a(first.z, m.z, o.z);
+					Scalar d8 = Scalar.A(first.Z, m.Z, o.Z);
+					Scalar d9 = Scalar.A(first.z, m.z, o.z);
+					circumcenter = new GridBounds(d6 + d8, d7 + d9) / two;
+					hP2 = circumcenter.Z - d6;
+					hP3 = circumcenter.z - d7;
+				} else {
+					Scalar d10 = (d3 * d4 - i * d5) / denominator;
+					Scalar d11 = (h * d5 - d2 * d4) / denominator;
+					circumcenter = new GridBounds(d10, d11);
+					hP2 = circumcenter.Z - first.Z;
+					hP3 = circumcenter.z - first.z;
+				}
+				radiusSquared = hP2 * hP2 + hP3 * hP3;
+			}
+		}
+
+		public static bool IsLogging = false;
+
+		public List<Triangle> triangles = new List<Triangle>();
+		private HashSet<GridPoint2> edgeSet = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
+
+		public void Log(int q, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) {
+			if (IsLogging) {
+				Protocols.Log.Write($"{q, 6}:{line, 6}", Protocols.Log.LogLevel.Info);
+			}
+		}
+
+		public void LogValue(Scalar q, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) {
+			if (IsLogging) {
+				Protocols.Log.Write($"{q, 6}:{line, 6}", Protocols.Log.LogLevel.Info);
+			}
+		}
+
+		public void LogPoint(GridBounds q, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) {
+			if (IsLogging) {
+				Protocols.Log.Write($"{q.Z, 6}|{q.z, 6}:{line, 6}", Protocols.Log.LogLevel.Info);
+			}
+		}
+
+		/// <summary>
+		/// With fewer than three points this returns null. Otherwise the four rectangle corners are
+		/// appended to the caller's list at indices count..count+3. Two starting triangles that
+		/// share the count+1/count+2 diagonal then cover the rectangle, and those corner vertices
+		/// stay in the result.
+		/// </summary>
+		public static DelaunayTriangulation Triangulate(List<GridBounds> points, GridBounds min, GridBounds max) {
+			if (points.Count < 3) {
+				return null;
+			}
+			GridBounds m = new GridBounds(min.Z, max.z);
+			GridBounds m2 = new GridBounds(max.Z, min.z);
+			int count = points.Count;
+			points.Add(min);
+			points.Add(m);
+			points.Add(m2);
+			points.Add(max);
+			DelaunayTriangulation obj = new DelaunayTriangulation();
+			obj.triangles.Add(new Triangle(count, count + 1, count + 2, points));
+			obj.triangles.Add(new Triangle(count + 3, count + 1, count + 2, points));
+			for (int i = 0; i < count; i++) {
+				obj.InsertPoint(i, points);
+			}
+			return obj;
+		}
+
+		private void InsertPoint(int q, List<GridBounds> r) {
+			edgeSet.Clear();
+			GridBounds point = r[q];
+			LogValue(point.Z);
+			LogValue(point.z);
+			// Iterating backwards keeps RemoveAt from skipping entries.
+			for (int num = triangles.Count - 1; num >= 0; num--) {
+				Triangle value = triangles[num];
+				LogValue(value.radiusSquared);
+				Log(value.vertexA);
+				Log(value.vertexB);
+				Log(value.vertexC);
+				LogPoint(value.circumcenter);
+				Scalar hP = GridBounds.B(value.circumcenter, point);
+				LogValue(hP);
+				// The comparison is strict, so a value equal to radiusSquared keeps the triangle.
+				if (hP < value.radiusSquared) {
+					Pair<int, int> edge = PairFactory.A(value.vertexA, value.vertexB);
+					// Edges are toggled: an edge shared by two removed triangles cancels out,
+					// leaving only the cavity boundary that gets joined to the new point.
+					if (!edgeSet.Remove((GridPoint2)edge)) {
+						edgeSet.Add((GridPoint2)edge);
+					}
+					edge = PairFactory.A(value.vertexA, value.vertexC);
+					if (!edgeSet.Remove((GridPoint2)edge)) {
+						edgeSet.Add((GridPoint2)edge);
+					}
+					edge = PairFactory.A(value.vertexB, value.vertexC);
+					if (!edgeSet.Remove((GridPoint2)edge)) {
+						edgeSet.Add((GridPoint2)edge);
+					}
+					triangles.RemoveAt(num);
+				}
+			}
+			foreach (GridPoint2 item in edgeSet) {
+				triangles.Add(new Triangle(item.A(), item.a(), q, r));
+				LogPoint(triangles.Last().circumcenter);
+				LogValue(triangles.Last().radiusSquared);
+			}
+			// Sorting by vertex indices keeps triangle order independent of removal order.
+			triangles.Sort((first, second) => {
+				int num2 = first.vertexA - second.vertexA;
+				if (num2 == 0) {
+					num2 = first.vertexB - second.vertexB;
+				}
+				if (num2 == 0) {
+					num2 = first.vertexC - second.vertexC;
+				}
+				return num2;
+			});
+		}
+
+		public string SerializeGraph(List<GridBounds> q) {
+			HashSet<int>[] neighborSets = new HashSet<int>[q.Count];
+			for (int i = 0; i < q.Count; i++) {
+				neighborSets[i] = new HashSet<int>();
+			}
+			// Because each triangle's vertices are ascending, each edge is stored once, on its
+			// lower-index vertex.
+			foreach (Triangle item in triangles) {
+				neighborSets[item.vertexA].Add(item.vertexB);
+				neighborSets[item.vertexA].Add(item.vertexC);
+				neighborSets[item.vertexB].Add(item.vertexC);
+			}
+			return GraphvizExporter.ToDotString(q.Select((point, index) => new GraphvizExporter.GraphNode(index.ToString()) {
+				Id = index.ToString(),
+				Position = new Vector2((float)point.Z, (float)point.z),
+				Edges = neighborSets[index].Select(neighbor => new GraphvizExporter.GraphEdge(neighbor.ToString())).ToList()
+			}), false);
+		}
+
+		/// <summary>
+		/// Seed 0 selects a fixed default seed. The test places 100 points in a 10 by 20 box, with
+		/// logging enabled only for the run.
+		/// </summary>
+		public static void RunSeededTest(uint q = 0u) {
+			IsLogging = true;
+			Scalar hP = (Scalar)10;
+			Scalar hP2 = (Scalar)20;
+			List<GridBounds> list = new List<GridBounds>();
+			Loader rnd = ((q > 0) ? new Loader(q, 0uL) : new Loader(4919uL, 0uL));
+			Protocols.Log.Write($"Start Delauney with Seed {q}", Protocols.Log.LogLevel.Info);
+			for (int i = 0; i < 100; i++) {
+				list.Add(new GridBounds(rnd.NextFloat() * hP, rnd.NextFloat() * hP2));
+			}
+			Triangulate(list, GridBounds.A(), new GridBounds(hP, hP2));
+			IsLogging = false;
+		}
+	}
+
+
+
+	internal class BoundedGrid<T0> {
+		private int stride;
+		public int originX;
+		private int columnCount;
+		private T0[] cells;
+
+		public void Resize(int q, int r) {
+			// Two padding rows are added, so valid Y runs from -1 to r. For example, q=3, r=4
+			// gives stride 6 and 18 cells.
+			r += 2;
+			// An array that is already large enough is reused and cleared rather than reallocated.
+			if (cells == null || cells.Length < q * r) {
+				cells = new T0[q * r];
+			} else {
+				Clear();
+			}
+			stride = r;
+			columnCount = q;
+		}
+
+		public T0 this[GridPoint2 q] {
+			get {
+				if (q.BGo < originX) {
+					throw new System.IndexOutOfRangeException();
+				}
+				// The index is (x - originX) * stride + y + 1. For example, (originX+1, -1) maps
+				// to index 6 when stride is 6.
+				return cells[(q.BGo - originX) * stride + q.BGP + 1];
+			}
+			set {
+				if (q.BGo < originX) {
+					throw new System.IndexOutOfRangeException();
+				}
+				cells[(q.BGo - originX) * stride + q.BGP + 1] = value;
+			}
+		}
+
+		public void Clear() {
+			System.Array.Clear(cells, 0, cells.Length);
+		}
+
+		public bool InBounds(GridPoint2 q) {
+			if (q.BGo >= originX && q.BGo - originX < columnCount && q.BGP >= -1) {
+				return q.BGP < stride - 1;
+			}
+			return false;
+		}
+	}
+}

@@ -1,0 +1,12 @@
+using ms = global::System;
+
+namespace Rendering
+{
+    /// <summary>
+    /// Executes the pass with a scripting context.
+    /// </summary>
+    public interface IRenderPass
+    {
+        void Execute(Scripting.Context context);
+    }
+}

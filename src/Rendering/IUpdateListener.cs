@@ -1,0 +1,13 @@
+using ms = global::System;
+using p = Microsoft.Xna.Framework;
+
+namespace Rendering
+{
+    /// <summary>
+    /// Called with an entity event on update.
+    /// </summary>
+    public interface IUpdateListener
+    {
+        void OnUpdate(Interop2.EntityEvent entityEvent);
+    }
+}

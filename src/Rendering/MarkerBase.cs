@@ -1,0 +1,4 @@
+namespace Rendering {
+    public class MarkerBase {
+    }
+}

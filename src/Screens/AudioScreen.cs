@@ -1,0 +1,59 @@
+using System;
+using Entities;
+using Gameplay;
+using Profiles;
+using Protocols;
+using Scripting;
+namespace Screens
+{
+    public partial class AudioScreen : GameModeBase
+    {
+        public override void BuildItems()
+        {
+            A("Audio");
+            var soundManager = GameContext.GetCurrent().GetUserSession();
+            var menu = new MenuBuilder();
+            // Volumes are held as 0–1 floats and shown as whole percents. For example, 0.456 shows
+            // as 46, and picking 46 applies 0.46. The saved value is the integer percent.
+            var sfxSlider = new VolumeSlider(Strings.Instance.SoundVolume, (int)Math.Round(soundManager.GetEffectiveEffectsVolume() * 100.0f), (a) =>
+            {
+                soundManager.ApplyEffectsVolume(a / 100.0f);
+                GameContext.GetCurrent().GetSettings().a("soundvolume", a);
+            });
+            var musicSlider = new VolumeSlider(Strings.Instance.MusicVolume, (int)Math.Round(soundManager.GetEffectiveMusicVolume() * 100.0f), (a) =>
+            {
+				soundManager.ApplyMusicVolume(a / 100.0f);
+				GameContext.GetCurrent().GetSettings().a("musicvolume", a);
+            });
+            menu.A(sfxSlider);
+            menu.A(musicSlider);
+
+            menu.A(this);
+            A((q, r) =>
+            {
+                NavigateTo(q, new SettingsScreen());
+            }, false);
+            b(false);
+        }
+
+        public AudioScreen() : base(Switch.Off)
+        {
+
+        }
+
+        private partial class VolumeSlider : SelectorControl<int>
+        {
+            private Action<int> valueChanged;
+
+            /// <summary>
+            /// The callback runs after the base has updated the selection, so SelectedValue is the
+            /// new value. A null callback is skipped.
+            /// </summary>
+            protected override void Attach(int i)
+            {
+                base.Attach(i);
+                valueChanged?.Invoke(SelectedValue());
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using Entities;
+using Gameplay;
+using Profiles;
+using Protocols;
+using Scripting;
+namespace Screens
+{
+    public class ControllerScreen : GameModeBase
+    {
+        public override void BuildItems()
+        {
+            A("Controls");
+            var menu = new MenuBuilder();
+
+            // Starts from the controller's current state. Each change is applied first and then
+            // saved under "rumble".
+            var toggle = new ToggleButton(Strings.Instance.EnableVibration, GamePadController.IsEnabled(), (enabled, q, r) =>
+            {
+                GamePadController.SetEnabled(enabled);
+                GameContext.GetCurrent().GetSettings().a("rumble", enabled);
+            }, Switch.On, true);
+
+            menu.A(toggle);
+
+            menu.A(this);
+            A((q, r) =>
+            {
+                NavigateTo(q, new SettingsScreen());
+            }, false);
+            b(false);
+        }
+
+        public ControllerScreen() : base(Switch.Off)
+        {
+        }
+    }
+}

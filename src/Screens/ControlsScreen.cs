@@ -1,0 +1,27 @@
+using Entities;
+using Profiles;
+using Scripting;
+namespace Screens
+{
+    /// <summary>
+    /// Has no items of its own besides the back action, which returns to SettingsScreen.
+    /// </summary>
+    public class ControlsScreen : GameModeBase
+    {
+        public override void BuildItems()
+        {
+            A("Controls");
+            var menu = new MenuBuilder();
+            menu.A(this);
+            A((q, r) =>
+            {
+                NavigateTo(q, new SettingsScreen());
+            }, false);
+            b(false);
+        }
+
+        public ControlsScreen() : base(Switch.Off)
+        {
+        }
+    }
+}

@@ -1,0 +1,119 @@
+using System.Collections.Generic;
+
+using Effects;
+
+using Protocols;
+
+using Contracts;
+
+using Callbacks;
+
+using Statistics;
+
+using Scripting;
+
+using Profiles;
+
+using Layout;
+
+using Entities;
+
+using Gameplay;
+
+namespace Screens
+{
+	public class NetworkScreen : GameModeBase
+	{
+		public NetworkScreen() : base(Switch.Off)
+		{
+
+		}
+
+		/// <summary>
+		/// While replays are enabled and the online button does not accept the current input, the
+		/// full-version message is shown. onlineBlocked keeps it from being shown again on every
+		/// update. When the condition ends, a(context.Input) runs once and the flag is cleared.
+		/// </summary>
+		public override void Attach(UpdateContext context)
+		{
+			if (GameContext.EnableReplays && onlineButton != null && !onlineButton.aR().a(context.Input.aG()))
+			{
+				if (!onlineBlocked)
+				{
+					onlineBlocked = true;
+					CNR.a(Strings.GetText(Strings.Instance.OnlineFullVersionOnly));
+					CNR.cOs.p();
+				}
+			}
+			else if (onlineBlocked)
+			{
+				a(context.Input);
+				onlineBlocked = false;
+			}
+			base.Attach(context);
+		}
+
+		private void OpenOnlineLobby(UpdateContext context, Worker worker)
+		{
+			// Navigation goes through GameApp.Profiler.A instead of happening directly.
+			GameApp.Profiler.A(-1, delegate
+			{
+				NavigateTo(context, new OnlineLobbyScreen());
+			});
+		}
+
+		public override void BuildItems()
+		{
+			A("Network");
+			var menu = new MenuBuilder();
+			menu.A(new BackActionButton(Strings.Instance.Local, null, StartLocal, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+
+			onlineButton = new BackActionButton(Strings.Instance.Online, null, OpenOnlineLobby, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, false, false);
+			menu.A(onlineButton);
+
+			var tutorialButton = new TutorialStartButton(Strings.Instance.PlayTutorialStandHere, null, (context) =>
+			{
+				// Adds one entry per session, with -1 in the second slot. It then calls f() on the
+				// renderer before pushing world generation with a tutorial SaveCode.
+				var list = new List<Quad<int, int, int, Controller>>();
+				var loader = new Loader();
+				foreach (var session in Protocols.GameSession.D())
+				{
+					list.Add(PairFactory.A(session.B(), -1, session.a(), session.aPw));
+				}
+				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Mode.Option0);
+				GameContext.GetCurrent().GetRenderer().f();
+				GameContext.GetCurrent().GetRenderer().A(new WorldGenerationScreen(true, saveCode, list, null, false));
+			}, Axis.Option0, Switch.Off);
+			menu.A(tutorialButton);
+
+			menu.A(this);
+			A((q, r) =>
+			{
+				NavigateTo(q, new MainMenuScreen());
+			}, false);
+			b(false);
+		}
+
+		private void StartLocal(UpdateContext context, Worker worker)
+		{
+			OpenLobby(context, false, false);
+		}
+
+		/// <summary>
+		/// first and second are passed to LobbyScreen; local play passes false for both.
+		/// </summary>
+		private void OpenLobby(UpdateContext context, bool first, bool second)
+		{
+			NavigateTo(context, new LobbyScreen(first, second, false, true));
+		}
+
+		public override void NavigateTo(UpdateContext context, GameModeBase next)
+		{
+			base.NavigateTo(context, next);
+		}
+
+		private bool onlineBlocked;
+		private BackActionButton onlineButton;
+	}
+}

@@ -1,0 +1,42 @@
+using System;
+using Gameplay;
+using Microsoft.Xna.Framework;
+
+namespace Screens
+{
+	/// <summary>
+	/// Opening screen with the menu and the wagons panel. A worker action switches to the progress
+	/// menu.
+	/// </summary>
+	public class OpeningScreen : Entities.GameModeBase
+	{
+		public OpeningScreen() : base(Scripting.Switch.Off)
+		{
+		}
+
+		public override void BuildScreen()
+		{
+			Profiles.MenuBuilder menu = new Profiles.MenuBuilder();
+			menu.Attach(this);
+			WagonsPanel panel = new WagonsPanel();
+			panel.Position2 = new Vector3(-6f, 3f, 0f);
+			panel.Attach(this);
+			A(new Action<Statistics.UpdateContext, Worker>(OpenProgressMenu), false);
+			b(false);
+		}
+
+		public override void OnActivate(Statistics.UpdateContext context, Entities.GameModeBase next)
+		{
+			// The first aF() entry is disposed and b() is called before the base switch to the
+			// next mode.
+			context.Input.aF().A(0).Dispose();
+			context.Input.aF().b();
+			base.OnActivate(context, next);
+		}
+
+		private void OpenProgressMenu(Statistics.UpdateContext context, Worker worker)
+		{
+			OnActivate(context, new ProgressMenuScreen());
+		}
+	}
+}

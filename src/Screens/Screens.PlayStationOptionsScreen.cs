@@ -1,0 +1,40 @@
+namespace Screens {
+	using System;
+	using Protocols;
+	using Entities;
+	using Gameplay;
+	using Profiles;
+	using Scripting;
+	using Statistics;
+	/// <summary>
+	/// Screen with one toggle for the PlayStation network-only option.
+	/// </summary>
+	public class PlayStationOptionsScreen : GameModeBase {
+		public override void ac() {
+			A("Settings");
+			MenuBuilder lJ = new MenuBuilder();
+			// Starts from the stored "PlayStationOnly" value, which defaults to false. Every
+			// toggle is saved right away.
+			lJ.A(new ToggleButton(Strings.Instance.PlayStationNetworkOnly, GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false), PlayStationCallbacks.SaveAction ?? (PlayStationCallbacks.SaveAction = new Action<bool, UpdateContext, Worker>(PlayStationCallbacks.Instance.SavePlayStationOnly)), Switch.On, true));
+			lJ.A(this);
+			A(new Action<UpdateContext, Worker>(OnBack), false);
+			b(false);
+		}
+		public PlayStationOptionsScreen()
+			: base(Switch.Off) {
+		}
+		void OnBack(UpdateContext context, Worker worker) {
+			this.A(context, new SettingsScreen());
+		}
+		[Serializable]
+		sealed class PlayStationCallbacks {
+			public static Action<bool, UpdateContext, Worker> SaveAction;
+			public static readonly PlayStationCallbacks Instance = new PlayStationCallbacks();
+			public PlayStationCallbacks() {
+			}
+			internal void SavePlayStationOnly(bool enabled, UpdateContext context, Worker worker) {
+				GameContext.GetCurrent().GetSettings().a("PlayStationOnly", enabled);
+			}
+		}
+	}
+}

@@ -1,0 +1,175 @@
+using System;
+using System.Collections.Generic;
+using Protocols;
+using Statistics;
+using Callbacks;
+using Rendering;
+using Scripting;
+using Profiles;
+using Effects;
+using Entities;
+using Contracts;
+using Microsoft.Xna.Framework;
+
+namespace Screens
+{
+	public class ScrollingActionPanel : ActionPanel
+	{
+		private Sender LabelBinding;
+
+		private string pendingLabel;
+
+		private string currentLabel;
+
+		private Quad<int, float, float, string> labelState;
+
+		public override void RegisterBindings(ref LqBuffer q)
+		{
+			q.A(StateBinding, LabelBinding, ResultBinding, (Sender)BEE);
+		}
+
+		private Quad<int, float, float, string> GetLabelState()
+		{
+			return labelState;
+		}
+
+		private void SetLabelState(Quad<int, float, float, string> q)
+		{
+			// The icon string is not in the change test, so a new icon with the same counts does
+			// not refresh the text.
+			if (q.CkD != labelState.CkD || q.Ckd != labelState.Ckd || q.CkE != labelState.CkE)
+			{
+				labelState = q;
+				float r = labelState.CkE;
+				float s = labelState.Ckd;
+				Strings.Instance u = (Strings.Instance)labelState.CkD;
+				string text;
+				if (r == 0f && s == 0f)
+				{
+					text = Strings.GetText(u);
+				}
+				else
+				{
+					// Uses the same layout as the base class, label (s/r).
+					text = string.Format(Strings.GetText(u) + " ({1}/{2})", (object)r, (object)s, (object)r);
+				}
+				// With no icon name, the text is built with no icon prefix.
+				if (string.IsNullOrEmpty(q.Cke))
+				{
+					SetText(Strings.BuildPromptFromBindings(text, new List<SpriteAnimation>()));
+				}
+				else
+				{
+					SetText(Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().c(q.Cke) }));
+				}
+				LabelBinding.Remove(this);
+			}
+		}
+
+		public override void Initialize()
+		{
+			base.Initialize();
+			// The base text binding is released because this panel sends its text through
+			// LabelBinding instead.
+			TextBinding.TryRelease();
+			LabelBinding = LqFactory.Create<Quad<int, float, float, string>>(Priority.High, ScrollingPanelCache.LabelStateGetter ?? (ScrollingPanelCache.LabelStateGetter = new ValueFactory<Quad<int, float, float, string>>(ScrollingPanelCache.Instance.ReadLabelState)), ScrollingPanelCache.LabelStateSetter ?? (ScrollingPanelCache.LabelStateSetter = new ItemHandler<Quad<int, float, float, string>>(ScrollingPanelCache.Instance.WriteLabelState)));
+		}
+
+		public ScrollingActionPanel()
+		{
+		}
+
+		/// <summary>
+		/// Works like BeginAction but carries a label; a queued label replaces any earlier one
+		/// along with the action.
+		/// </summary>
+		public void BeginLabeledAction(UpdateContext q, ISceneNode r, string s)
+		{
+			GameContext.GetCurrent().GetGameEvents().B(SortOrder.awH);
+			ActionContext.World = q;
+			ActionContext.Scene = GameContext.GetCurrent().GetGameEvents().b(SortOrder.awH);
+			if (GetState() == ActionPanel.ActionState.Idle && r != null)
+			{
+				base.SetState(ActionPanel.ActionState.Entering);
+				CurrentAction = r;
+				currentLabel = s;
+				ActiveAction = CurrentAction;
+				CountdownSnapshot<int, float, float> snapshot = CurrentAction.A(ActionContext);
+				SetLabelState(PairFactory.A<int, float, float, string>(snapshot.Ckb, snapshot.CkC, snapshot.Ckc, currentLabel));
+				Timer.Start();
+				return;
+			}
+			pendingLabel = s;
+			PendingAction = r;
+			FinishAction();
+		}
+
+		public override void Attach(UpdateContext q)
+		{
+			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired())
+			{
+				Timer.Stop();
+				base.SetState(ActionPanel.ActionState.Idle);
+				CurrentAction = PendingAction;
+				// The pending label is promoted with the action but is not cleared, so it stays
+				// until the next queue call.
+				currentLabel = pendingLabel;
+				PendingAction = null;
+				if (CurrentAction != null)
+				{
+					ActiveAction = CurrentAction;
+					tint = Color.Black;
+					base.SetState(ActionPanel.ActionState.Entering);
+					Timer.Start();
+					CountdownSnapshot<int, float, float> snapshot = CurrentAction.A(ActionContext);
+					SetLabelState(PairFactory.A<int, float, float, string>(snapshot.Ckb, snapshot.CkC, snapshot.Ckc, currentLabel));
+					return;
+				}
+			}
+			else
+			{
+				if (GetState() == ActionPanel.ActionState.Entering && Timer.IsExpired())
+				{
+					base.SetState(ActionPanel.ActionState.Active);
+					Timer.Stop();
+					return;
+				}
+				if (GetState() == ActionPanel.ActionState.Active && CurrentAction != null)
+				{
+					EvaluateAction(q);
+					CountdownSnapshot<int, float, float> snapshot2 = CurrentAction.A(ActionContext);
+					SetLabelState(PairFactory.A<int, float, float, string>(snapshot2.Ckb, snapshot2.CkC, snapshot2.Ckc, currentLabel));
+				}
+			}
+		}
+
+		[Serializable]
+		private sealed class ScrollingPanelCache
+		{
+			public static ValueFactory<Quad<int, float, float, string>> LabelStateGetter;
+
+			public static ItemHandler<Quad<int, float, float, string>> LabelStateSetter;
+
+			public static readonly ScrollingPanelCache Instance;
+
+			static ScrollingPanelCache()
+			{
+				Instance = new ScrollingPanelCache();
+			}
+
+			public ScrollingPanelCache()
+			{
+			}
+
+			internal Quad<int, float, float, string> ReadLabelState(Context q)
+			{
+				return ((ScrollingActionPanel)q).GetLabelState();
+			}
+
+			internal void WriteLabelState(Context q, Quad<int, float, float, string> r)
+			{
+				((ScrollingActionPanel)q).SetLabelState(r);
+			}
+		}
+	}
+}

@@ -1,0 +1,200 @@
+using System;
+using System.Collections.Generic;
+using Callbacks;
+using Contracts;
+using Discord;
+using Effects;
+using Entities;
+using Gameplay;
+using Profiles;
+using Protocols;
+using Scripting;
+using Statistics;
+using Support;
+using RenderQuality = Support.BlueprintRenderer.RenderQuality;
+
+namespace Screens
+{
+	/// <summary>
+	/// Video settings: render quality, window mode and resolution. Each choice takes effect at once
+	/// and is then saved to settings.
+	/// </summary>
+	public class VideoSettingsScreen : GameModeBase
+	{
+		public VideoSettingsScreen() : base(Switch.Off)
+		{
+			var currentDisplayMode = Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.CurrentDisplayMode;
+			Console.WriteLine(currentDisplayMode.Width);
+			Console.WriteLine(currentDisplayMode.Height);
+		}
+
+		public override void BuildItems()
+		{
+			A("Graphics");
+			var menu = new MenuBuilder();
+			BackActionButton qualityButton = null;
+			// Each item closes the popup before it applies its choice. The lambdas capture
+			// qualityPopup before it is assigned, but it is set before any item can be picked.
+			qualityButton = new BackActionButton(Strings.Instance.Quality, "\n" + QualityLabels.QualityName(GameContext.GetCurrent().GetViewManager().GetMode()), (q, r) =>
+			{
+				OptInPanel qualityPopup = null;
+				var list = new List<LayoutElement>();
+				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Disabled), () =>
+				{
+					qualityPopup.g();
+					ApplyQuality(RenderQuality.Disabled, qualityButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Minimal), () =>
+				{
+					qualityPopup.g();
+					ApplyQuality(RenderQuality.Minimal, qualityButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Low), () =>
+				{
+					qualityPopup.g();
+					ApplyQuality(RenderQuality.Low, qualityButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Medium), () =>
+				{
+					qualityPopup.g();
+					ApplyQuality(RenderQuality.Medium, qualityButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.High), () =>
+				{
+					qualityPopup.g();
+					ApplyQuality(RenderQuality.High, qualityButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Ultra), () =>
+				{
+					qualityPopup.g();
+					ApplyQuality(RenderQuality.Ultra, qualityButton);
+				}));
+
+				qualityPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
+			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
+			qualityButton.b(2.5f);
+			menu.A(qualityButton);
+			BackActionButton windowButton = null;
+			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.A(GameApp.GetWindowMode()), (q, r) =>
+			{
+				OptInPanel windowModePopup = null;
+				var list = new List<LayoutElement>();
+				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Fullscreen), () =>
+				{
+					windowModePopup.g();
+					ApplyWindowMode(StatisticsScope.aXY, windowButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Windowed), () =>
+				{
+					windowModePopup.g();
+					ApplyWindowMode(StatisticsScope.aXy, windowButton);
+				}));
+				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.BorderlessWindowed), () =>
+				{
+					windowModePopup.g();
+					ApplyWindowMode(StatisticsScope.aXZ, windowButton);
+				}));
+				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
+			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
+			windowButton.b(2.5f);
+			menu.A(windowButton);
+
+			// The resolution list is rebuilt from the adapter's supported modes each time the
+			// popup opens, which replaces the initial list.
+			resolutionButton = new BackActionButton(Strings.Instance.None, "", (q, r) =>
+			{
+				OptInPanel resolutionPopup = null;
+				var list = new List<LayoutElement>();
+				supportedResolutions = new List<GridPoint2>();
+				foreach (var displayMode in Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
+				{
+					var resolution = PairFactory.A(displayMode.Width, displayMode.Height);
+					// The adapter can report the same width and height more than once, so only the
+					// first of each size is kept.
+					if (!supportedResolutions.Contains(resolution))
+					{
+						supportedResolutions.Add(resolution);
+					}
+				}
+				// Items are added in the reverse order of the adapter's enumeration.
+				for (int i = supportedResolutions.Count - 1; i >= 0; i--)
+				{
+					// Declared inside the loop, so each item's lambda captures its own resolution.
+					var resolution = supportedResolutions[i];
+					list.Add(MenuFactory2.CreateActionItem(resolution.BGo.ToString() + "x" + resolution.BGP.ToString(), () =>
+					{
+						resolutionPopup.g();
+						// The resolution is applied first and saved afterwards.
+						GameApp.ApplyResolution(resolution.BGo, resolution.BGP);
+						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.BGo);
+						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.BGP);
+						RefreshResolutionLabel();
+					}));
+				}
+				resolutionPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Resolution), list, null, true, null);
+			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
+			resolutionButton.b(2.5f);
+			RefreshResolutionLabel();
+			menu.A(resolutionButton);
+
+			menu.A(this);
+			A((q, r) =>
+			{
+				NavigateTo(q, new SettingsScreen());
+			}, false);
+			b(false);
+		}
+
+		/// <summary>
+		/// The label always shows GameApp.FullscreenResolution, read fresh on each call.
+		/// </summary>
+		private void RefreshResolutionLabel()
+		{
+			resolutionButton.D(true);
+			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.BGo.ToString() + "x" + GameApp.FullscreenResolution.BGP.ToString(), Axis.Option0, null);
+		}
+
+		/// <summary>
+		/// Saves the mode and the resolution GameApp holds after the switch, so the stored size
+		/// matches the new mode.
+		/// </summary>
+		private void ApplyWindowMode(StatisticsScope mode, BackActionButton windowButton)
+		{
+			GameApp.SetWindowMode(mode);
+			GameContext.GetCurrent().GetSettings().a("windowmode", (int)mode);
+			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.BGo);
+			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.BGP);
+			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
+
+			RefreshResolutionLabel();
+		}
+
+		/// <summary>
+		/// Applied to the view manager first, then saved as its integer value.
+		/// </summary>
+		private void ApplyQuality(RenderQuality quality, BackActionButton qualityButton)
+		{
+			GameContext.GetCurrent().GetViewManager().SetMode(quality, false);
+			GameContext.GetCurrent().GetSettings().a("quality", (int)quality);
+			qualityButton.A(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
+		}
+
+		/// <summary>
+		/// These starting entries are replaced when the resolution popup opens.
+		/// </summary>
+		private List<GridPoint2> supportedResolutions = new List<GridPoint2>
+		{
+			PairFactory.A(3840, 2160),
+			PairFactory.A(2048, 1080),
+			PairFactory.A(1920, 1080),
+			PairFactory.A(1920, 1200),
+			PairFactory.A(1600, 1200),
+			PairFactory.A(1024, 768),
+			PairFactory.A(1440, 960),
+			PairFactory.A(1440, 900),
+			PairFactory.A(1280, 720)
+		};
+
+		private BackActionButton resolutionButton;
+	}
+}

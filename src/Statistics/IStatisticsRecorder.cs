@@ -1,0 +1,14 @@
+using System;
+using ms = global::System;
+
+namespace Statistics
+{
+    /// <summary>
+    /// CanRecord checks a component before Record is called with it.
+    /// </summary>
+    public interface IStatisticsRecorder
+    {
+        Boolean CanRecord(Components.Component component);
+        void Record(Components.Component component);
+    }
+}

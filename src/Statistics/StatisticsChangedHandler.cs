@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace Statistics
+{
+    /// <summary>
+    /// The flag reports whether the entry changed.
+    /// </summary>
+    public delegate void StatisticsChangedHandler(StatisticsEntry entry, Boolean changed);
+}

@@ -1,0 +1,10 @@
+using System;
+using ms = global::System;
+
+namespace Statistics
+{
+    /// <summary>
+    /// Merges two samples with a weight; merged reports whether a merge took place.
+    /// </summary>
+    public delegate T StatisticsMerge<T>(Callbacks.Sample<T> first, Callbacks.Sample<T> second, Double weight, out Boolean merged);
+}

@@ -1,0 +1,13 @@
+namespace Support
+{
+  /// <summary>
+  /// Byte-backed, so any value must fit in 0–255.
+  /// </summary>
+  public enum Flavor : byte
+  {
+    Option0 = 0,
+    Option1 = 1,
+    Option2 = 2,
+    Option3 = 3
+  }
+}

@@ -1,0 +1,7 @@
+namespace Support
+{
+  internal interface IUpdatable
+  {
+    void Update();
+  }
+}

@@ -1,0 +1,77 @@
+using Callbacks;
+using Components;
+using Contracts;
+using Effects;
+using Interop2;
+using Layout;
+using Scripting;
+using Wagons2;
+
+namespace Wagons
+{
+	/// <summary>
+	/// Large robot that always reports itself as chasing and never idle, and draws with permission
+	/// flags taken from its physics state.
+	/// </summary>
+	public class BotBig : Robot, IRenderable, IUpdatable
+	{
+		public override void WriteState(ref LqBuffer buffer)
+		{
+			buffer.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+		}
+
+		public override bool IsIdle
+		{
+			get
+			{
+				return false;
+			}
+		}
+
+		public override bool IsChasing
+		{
+			get
+			{
+				return true;
+			}
+		}
+
+		public BotBig() : base(false)
+		{
+			renderState = ((SceneObject) this).GetPrimaryService().A("Bot_Big");
+		}
+
+		public void Draw(Blueprint blueprint, float scale)
+		{
+			// The robot is stamped onto the blueprint at its position with size 4.
+			blueprint.A(Position2, 0f, 4f, scale);
+		}
+
+		public override void Remove(FrameContext frame)
+		{
+			if (!this.DCs)
+			{
+				// Each physics property adds its own permission bit, so the combinations
+				// accumulate.
+				Permissions permissions = Permissions.None;
+				if (this.IsSolid)
+				{
+					permissions |= Permissions.Option8;
+				}
+				if (this.IsMovable)
+				{
+					permissions |= Permissions.Option4;
+				}
+				if (this.Pinned)
+				{
+					permissions |= Permissions.Option2;
+				}
+				if (this.HasPendingOverride)
+				{
+					permissions |= Permissions.Option1;
+				}
+				renderState.A(TransformMatrix, frame.Input2, permissions);
+			}
+		}
+	}
+}

@@ -1,0 +1,39 @@
+using Components;
+using Gameplay;
+
+namespace Wagons
+{
+    public class Fence : AttachableItem
+    {
+        private const string FirstModel = "Fence_1";
+        private const string SecondModel = "Fence_2";
+
+        /// <summary>
+        /// Picks the model from the rotation step. Steps 0 to 3 use "Fence_1" and steps 4 to 7 use
+        /// "Fence_2". Any other step keeps the current model.
+        /// </summary>
+        protected override void OnRotationChanged()
+        {
+            switch (GetLayer())
+            {
+                case AttachableItem.RotationStep.Step0:
+                case AttachableItem.RotationStep.Step1:
+                case AttachableItem.RotationStep.Step2:
+                case AttachableItem.RotationStep.Step3:
+                    renderState = ((SceneObject)this).GetPrimaryService().A(FirstModel);
+                    return;
+
+                case AttachableItem.RotationStep.Step4:
+                case AttachableItem.RotationStep.Step5:
+                case AttachableItem.RotationStep.Step6:
+                case AttachableItem.RotationStep.Step7:
+                    renderState = ((SceneObject)this).GetPrimaryService().A(SecondModel);
+                    return;
+            }
+        }
+
+        public Fence() : base("Fence_1", 0f, 0.5f, 0.5f, new Profiles.Shape(1f, 1f, 0f, 0f))
+        {
+        }
+    }
+}

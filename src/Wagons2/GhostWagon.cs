@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using Callbacks;
+using Components;
+using Contracts;
+using Effects;
+using Gameplay;
+using Microsoft.Xna.Framework;
+using Protocols;
+using Scripting;
+
+namespace Wagons2
+{
+	/// <summary>
+	/// Pinned and unsettled from construction, with a raised offset of 1.125 in Z.
+	/// </summary>
+	public class GhostWagon : WagonBase
+	{
+		public GhostWagon() : base("GhostWagon_1", 1.6f, 0.75f, Switch.On)
+		{
+			this.Settled = false;
+			this.renderState.A(AnimationData.Type.IdleGhostWagon);
+			this.Pinned = true;
+			this.coH = new Vector3(0f, 0f, 1.125f);
+		}
+
+		public override void Serialize(ref LqBuffer buffer)
+		{
+			buffer.A(cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+		}
+
+		public override ItemKind Kind()
+		{
+			return ItemKind.Ghost;
+		}
+
+		public override string FormatDescription(string format)
+		{
+			return string.Format(format, 1);
+		}
+
+		public override List<Pair<string, string>> GetStatPairs()
+		{
+			return new List<Pair<string, string>>
+			{
+				PairFactory.A<string, string>("1", "+" + this.BE().ToString())
+			};
+		}
+
+		public bool HasMinimumLevel(int level)
+		{
+			return this.Be() >= level;
+		}
+	}
+}

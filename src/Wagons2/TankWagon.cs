@@ -1,0 +1,200 @@
+namespace Wagons2
+{
+    using System.Collections.Generic;
+    using Support;
+    using Protocols;
+    using Callbacks;
+    using Scripting;
+    using Interop2;
+    using Profiles;
+    using Effects;
+    using Game.Terrain;
+    using Wagons;
+    using Contracts;
+    using Gameplay;
+    using Components;
+    using Statistics;
+    using Microsoft.Xna.Framework;
+    /// <summary>
+    /// A wagon that mirrors the locomotive's heat in its tank colour and can carry an energy
+    /// shield.
+    /// </summary>
+    internal class TankWagon : WagonBase
+    {
+        private ModelAsset tankModel;
+
+        public override void SerializeState(ref LqBuffer q)
+        {
+            q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
+        }
+
+        public override ItemKind GetItemKind() {
+            return ItemKind.TankWagon;
+        }
+
+        public float GetMaxSpeed() {
+            // At tier 0 this is 30, and 30 more for each tier.
+            return (1 + this.GetTier()) * 30f;
+        }
+
+        public float GetSpeedForLevel(int q) {
+            return (1 + q) * 30f;
+        }
+
+        public float GetShieldStrength() {
+            return 3f + 1.6f * (float)this.GetTier();
+        }
+
+        /// <summary>
+        /// Shows the percentage gain over a speed lower by 30. For example, at tier 1 the speed is
+        /// 60, giving 100*(60/30 - 1) = 100. At tier 0 this divides by zero.
+        /// </summary>
+        public override string FormatDescription(string q) {
+            float r = this.GetMaxSpeed();
+            r = 100f * (r / (r - 30f) - 1f);
+            return string.Format(q, r.ToString());
+        }
+
+        public override List<Pair<string, string>> GetStatLines() {
+            return new List<Pair<string, string>>() {
+                PairFactory.Create(Strings.FormatSeconds(this.GetSpeedForLevel(0)), "+" + Strings.FormatSeconds(this.GetSpeedForLevel(this.GetLevel()) - this.GetSpeedForLevel(0)))
+            };
+        }
+
+        private Train GetTrain() {
+            return this.GetConvoy()?.GetLocomotive();
+        }
+
+        private EnergyShield GetShield() {
+            return this.FindChild<EnergyShield>();
+        }
+
+        public TankWagon()
+            : base("TankWagon_1", 1.6f, 0.75f, Switch.On)
+        {
+            this.tankModel = this.GetPrimaryService().GetModel("TankWagon_1_Tank");
+            this.smokeEmitter.Position(new Vector3(0f, 0f, 0.9f));
+            this.topOffset = new Vector3(0f, 0f, 1.05f);
+        }
+
+        protected override List<Pair<MeshNode, Vector4?>> GetMeshParts() {
+            return new List<Pair<MeshNode, Vector4?>>() {
+                PairFactory.Create(this.renderState.GetMesh(), default(Vector4?)),
+                PairFactory.Create(this.tankModel.GetMesh(), new Vector4?(this.GetTankColor()))
+            };
+        }
+
+        /// <summary>
+        /// A shield is spawned only when the wagon is switched on.
+        /// </summary>
+        protected override void OnToggled(bool q) {
+            base.OnToggled(q);
+            if (q) {
+                EnergyShield r = new EnergyShield("EnergyShield_5");
+                r.SetLayer(this.GetLayer());
+                r.Parent = this;
+                this.Spawn((Context)r);
+            }
+        }
+
+        protected override void RefreshModels() {
+            base.RefreshModels();
+            // The model index is level + 1, limited to the range 1 to 3.
+            int q = this.GetLevel() + 1;
+            if (q >= 3) {
+                q = 3;
+            }
+
+            if (q <= 1) {
+                q = 1;
+            }
+
+            this.renderState = this.GetPrimaryService().GetModel("TankWagon_" + q.ToString());
+            this.tankModel = this.GetPrimaryService().GetModel("TankWagon_" + q.ToString() + "_Tank");
+        }
+
+        protected override void OnUpgraded() {
+            base.OnUpgraded();
+            if (this.GetShield() != null) {
+                this.GetShield().SetStrength(this.GetShieldStrength());
+            }
+        }
+
+        public override bool CanInteractWith(Worker q, SceneObject r) {
+            if (r is TierUnit) {
+                return false;
+            }
+
+            return (r is Passenger && this.GetLevel() < this.capacity) || (r is Breakable && (r as Breakable).IsFilled() && base.Drag() >= this.refillThreshold && this.canRefill);
+        }
+
+        /// <summary>
+        /// Refilling cools both the wagon and the locomotive. It does nothing without a locomotive.
+        /// </summary>
+        protected override void OnActionStarted(UpdateContext q, Worker r, SceneObject s) {
+            if (this.GetTrain() == null) {
+                return;
+            }
+
+            if (s is Breakable) {
+                this.SetHeat(0f);
+                this.GetTrain().SetHeat(0f);
+                (s as Breakable).ApplyState(false);
+                (s as Breakable).Consume();
+                this.Spawn((Context)new CarBinding(this.GetTrain()));
+            }
+        }
+
+        protected override void OnActionUpdated(UpdateContext q, Worker r, SceneObject s) {
+            return;
+        }
+
+        private float GetFillFraction() {
+            return base.Drag() / this.maxHeat;
+        }
+
+        protected override void ApplyTerrain() {
+            base.ApplyTerrain();
+            if (this.GetShield() != null) {
+                this.GetShield().SetLayer(this.GetLayer());
+            }
+        }
+
+        protected override void OnReleased() {
+            base.OnReleased();
+            this.GetShield()?.SetAwake(false);
+        }
+
+        /// <summary>
+        /// Each frame the wagon copies the locomotive's heat limit and current heat.
+        /// </summary>
+        public override void Add(FrameContext q) {
+            base.Add(q);
+            if (this.GetTrain() == null) {
+                return;
+            }
+
+            this.Mass(this.GetTrain().GetHeatLimit());
+            this.SetHeat(this.GetTrain().Drag());
+        }
+
+        public override void DrawParts(Matrix q, Matrix r, FrameContext s, Permissions u) {
+            base.DrawParts(q, r, s, u);
+            this.tankModel.DrawTinted(r, this.GetTankColor(), s.Input2, u);
+        }
+
+        private Vector4 GetTankColor() {
+            return Vector4.Lerp(this.GetPrimaryService().GetPaletteColor(15).ToVector4(), this.GetPrimaryService().GetPaletteColor(16).ToVector4(), this.GetFillFraction());
+        }
+
+        public override void DrawNormal(FrameContext q) {
+            base.DrawNormal(q);
+            this.tankModel.Draw(this.TransformMatrix, q.Input2, Permissions.Combo143);
+        }
+
+        public override void DrawHighlighted(FrameContext q) {
+            base.DrawHighlighted(q);
+            this.tankModel.Draw(this.TransformMatrix, q.Input2, Permissions.Combo76);
+        }
+    }
+}
