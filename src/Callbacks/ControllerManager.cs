@@ -457,10 +457,10 @@ private  bool IsKeyboardAvailable()
         }
         public static    Protocols.GameSession FindTouch(Controller controller)
         {
-            foreach (Protocols.GameSession iSlot in Protocols.GameSession.D()) {
+            foreach (Protocols.GameSession iSlot in Protocols.GameSession.GetAll()) {
                 // A session is bound either to the controller itself or to one of its split
                 // halves.
-                if (iSlot.aPw != null && ((iSlot.aPw == controller) || (iSlot.aPw.GetParent() == controller))) {
+                if (iSlot.Controller != null && ((iSlot.Controller == controller) || (iSlot.Controller.GetParent() == controller))) {
                     return iSlot;
                 }
             }
@@ -472,8 +472,8 @@ private  bool IsKeyboardAvailable()
         public   static    int CountTouches(Controller controller)
         {
             int num = 0;
-            foreach (Protocols.GameSession iSlot in Protocols.GameSession.D()) {
-                if (iSlot.aPw != null && ((iSlot.aPw == controller) || (iSlot.aPw.GetParent() == controller))) {
+            foreach (Protocols.GameSession iSlot in Protocols.GameSession.GetAll()) {
+                if (iSlot.Controller != null && ((iSlot.Controller == controller) || (iSlot.Controller.GetParent() == controller))) {
                     num++;
                 }
             }

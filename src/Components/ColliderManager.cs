@@ -9,6 +9,7 @@ using Scripting;
 using Interop2;
 using Layout;
 using Presentation;
+using GameSession = Scripting.GameSession;
 
 namespace Components
 {

@@ -8,6 +8,7 @@ using Presentation;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Scripting.GameSession;
 
 namespace Components
 {

@@ -690,7 +690,7 @@ namespace Profiles
 
 		public ButtonPrompt(string q, ControllerState.Button[] r, bool bs = false)
 		{
-			prompt = PairFactory.A<string, ControllerState.Button[]>(q, r);
+			prompt = PairFactory.Create<string, ControllerState.Button[]>(q, r);
 			useAltFont = bs;
 		}
 
@@ -713,11 +713,11 @@ namespace Profiles
 			// so Update can detect changes.
 			if (frame.Input == null)
 			{
-				text = Strings.BuildPromptWithFallback(prompt.Cka, prompt.CkB);
+				text = Strings.BuildPromptWithFallback(prompt.First, prompt.Second);
 			}
 			else
 			{
-				text = Strings.BuildPromptForGroup(prompt.Cka, frame.Input, prompt.CkB);
+				text = Strings.BuildPromptForGroup(prompt.First, frame.Input, prompt.Second);
 			}
 			lastController = frame.Input;
 			measuredAt = GameContext.GetCurrent().GetWorldState().elapsedMilliseconds;

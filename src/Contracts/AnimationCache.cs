@@ -109,10 +109,10 @@ namespace Contracts
 			private void ExpandToFrameCount()
 			{
 				int frameCount = AnimationData.FrameCounts[animationType];
-				float[] dx = transforms.Ckd;
-				float[] dy = transforms.CkE;
-				float[] dz = transforms.Cke;
-				CountdownSnapshot<float, float, float>[] rotations = transforms.CkD;
+				float[] dx = transforms.Second;
+				float[] dy = transforms.Third;
+				float[] dz = transforms.Fourth;
+				CountdownSnapshot<float, float, float>[] rotations = transforms.First;
 				if (frameCount > 1)
 				{
 					if (dx.Count() == 1)
@@ -132,7 +132,7 @@ namespace Contracts
 						rotations = Enumerable.Repeat(rotations[0], frameCount).ToArray();
 					}
 				}
-				transforms = PairFactory.A(rotations, dx, dy, dz);
+				transforms = PairFactory.Create(rotations, dx, dy, dz);
 			}
 
 			/// <summary>
@@ -155,8 +155,8 @@ namespace Contracts
 					// yaw/pitch/roll rotation, then the translation. Because of this the offsets
 					// are applied in the rotated frame's parent space and are not rotated
 					// themselves.
-					transform *= Matrix.CreateFromYawPitchRoll(0f - transforms.CkD[i].CkC, 0f - transforms.CkD[i].Ckb, 0f - transforms.CkD[i].Ckc);
-					transform *= Matrix.CreateTranslation(new Vector3(transforms.Ckd[i], transforms.CkE[i], transforms.Cke[i]));
+					transform *= Matrix.CreateFromYawPitchRoll(0f - transforms.First[i].Second, 0f - transforms.First[i].First, 0f - transforms.First[i].Third);
+					transform *= Matrix.CreateTranslation(new Vector3(transforms.Second[i], transforms.Third[i], transforms.Fourth[i]));
 					MeshNode frame = baseNode.CloneWithTransform(baseNode.AlphaOffset, transform);
 					// The clone copies render order and parent from the base node, so frames draw
 					// and attach like the original.
@@ -202,7 +202,7 @@ namespace Contracts
 
 			public CacheBuilder WithRotation(float q, float r, float s)
 			{
-				return this.SetRotations(PairFactory.A(q, r, s));
+				return this.SetRotations(PairFactory.Create(q, r, s));
 			}
 
 			/// <summary>
@@ -211,25 +211,25 @@ namespace Contracts
 			/// </summary>
 			public CacheBuilder SetRotations(params CountdownSnapshot<float, float, float>[] rotation)
 			{
-				transforms.CkD = rotation;
+				transforms.First = rotation;
 				return this;
 			}
 
 			public CacheBuilder SetOffsetsX(params float[] dx)
 			{
-				transforms.Ckd = dx;
+				transforms.Second = dx;
 				return this;
 			}
 
 			public CacheBuilder SetOffsetsY(params float[] dy)
 			{
-				transforms.CkE = dy;
+				transforms.Third = dy;
 				return this;
 			}
 
 			public void SetOffsetsZ(params float[] dz)
 			{
-				transforms.Cke = dz;
+				transforms.Fourth = dz;
 				Register();
 			}
 

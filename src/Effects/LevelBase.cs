@@ -21,6 +21,7 @@ using Scripting;
 using Screens;
 using Statistics;
 using Support;
+using GameSession = Protocols.GameSession;
 
 namespace Effects
 {

@@ -39,7 +39,7 @@ namespace Effects
 
         private TimeTracker burnTimer = new TimeTracker(Priority.High);
 
-        private GridPoint2 currentCell = (GridPoint2)PairFactory.A<int, int>(0, 0);
+        private GridPoint2 currentCell = (GridPoint2)PairFactory.Create<int, int>(0, 0);
 
         private GridPoint2 nextCell = new GridPoint2(-1, -1);
 
@@ -1076,7 +1076,7 @@ namespace Effects
                 WagonBase wagon = this.GetWagons()[i];
                 if (!(wagon is Wagons2.Train))
                 {
-                    savedConsist.Add(PairFactory.A<ItemKind, int>(wagon.ax(), wagon.BE()));
+                    savedConsist.Add(PairFactory.Create<ItemKind, int>(wagon.ax(), wagon.BE()));
                 }
             }
         }
@@ -1097,12 +1097,12 @@ namespace Effects
             {
                 foreach (Pair<ItemKind, int> entry in list)
                 {
-                    if (entry.Cka != ItemKind.apo)
+                    if (entry.First != ItemKind.apo)
                     {
-                        WagonBase wagon = WagonBase.B(entry.Cka);
-                        int level = entry.CkB;
+                        WagonBase wagon = WagonBase.B(entry.First);
+                        int level = entry.Second;
                         int num = 0;
-                        if (!GameContext.GetCurrent().GetMenuController().BsZ.A((int)((byte)entry.Cka), out num))
+                        if (!GameContext.GetCurrent().GetMenuController().BsZ.A((int)((byte)entry.First), out num))
                         {
                             num = 0;
                         }

@@ -473,7 +473,7 @@ namespace Effects
                             cursors[r].A(Callbacks.ControllerState.Button.MainAction);
                             cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
                         }
-                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.A(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
+                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.Create(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
                         if (placed is global::Game.Terrain.TrackPiece)
                         {
                             stepDone[r] = true;

@@ -117,12 +117,12 @@ namespace Entities
 		{
 			// The text is rebuilt only when one of the three fields changes, so the per-frame
 			// calls from Attach stay cheap.
-			if (q.Ckb != progress.Ckb || q.CkC != progress.CkC || q.Ckc != progress.Ckc)
+			if (q.First != progress.First || q.Second != progress.Second || q.Third != progress.Third)
 			{
 				progress = q;
-				float r = progress.Ckc;
-				float s = progress.CkC;
-				Strings.Instance u = (Strings.Instance)progress.Ckb;
+				float r = progress.Third;
+				float s = progress.Second;
+				Strings.Instance u = (Strings.Instance)progress.First;
 				string text;
 				// With both counts at zero, only the label is shown.
 				if (r == 0f && s == 0f)
@@ -152,7 +152,7 @@ namespace Entities
 		{
 			// The first snapshot has zero counts, so the first real snapshot differs from it and
 			// builds the text.
-			progress = PairFactory.A<int, float, float>(244, 0f, 0f);
+			progress = PairFactory.Create<int, float, float>(244, 0f, 0f);
 			ActionContext = new StepContext();
 			tint = new Color(30, 30, 30, 180);
 		}

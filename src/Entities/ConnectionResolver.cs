@@ -6,6 +6,7 @@ using Game.Terrain;
 using Presentation;
 using Protocols;
 using Scripting;
+using GameSession = Scripting.GameSession;
 
 namespace Entities
 {

@@ -7,6 +7,7 @@ using Presentation;
 using Protocols;
 using Scripting;
 using Support;
+using GameSession = Scripting.GameSession;
 
 namespace Entities {
 	public class EmptyGameSystem : ISession, IDisposable, IPresentationPass, IRenderLayerPass {

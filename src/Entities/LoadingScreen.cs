@@ -16,6 +16,7 @@ using Screens;
 using Scripting;
 using Statistics;
 using Support;
+using GameSession = Scripting.GameSession;
 
 namespace Entities
 {

@@ -50,12 +50,12 @@ namespace Entities
             for (int x = offset; x < GetColumns(); x++)
                 for (int y = 0; y < GetRows(); y++)
                     if (GetTiles()[x, y] == null)
-                        GetTiles()[x, y] = new BlockObject(GetTheme(), (GridPoint2)PairFactory.A(x, y));
+                        GetTiles()[x, y] = new BlockObject(GetTheme(), (GridPoint2)PairFactory.Create(x, y));
 
             for (int x = offset; x < offset + firstMap.GetColumns(); x++)
                 for (int y = 0; y < GetRows() - 11; y++) {
                     GetTiles()[x, y] = firstMap.GetTiles()[x - offset, y];
-                    GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.A(x, y);
+                    GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.Create(x, y);
                     GetTiles()[x + ErosionGenerator.Scale, y + 11] = secondMap.GetTiles()[x - offset, y].Clone(new GridPoint2(x + ErosionGenerator.Scale, y + 11));
                 }
         }

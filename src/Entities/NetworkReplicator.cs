@@ -13,6 +13,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Scripting.GameSession;
 
 namespace Entities
 {

@@ -46,7 +46,7 @@ namespace Entities
             {
                 return;
             }
-            Pair<string, string> pair = PairFactory.A<string, string>((string)voterId, (string)targetId);
+            Pair<string, string> pair = PairFactory.Create<string, string>((string)voterId, (string)targetId);
             bool handled = false;
             bool added = false;
             if (q.Input.CoX.IsAssigned && !q.Input.DCs && !q.Input.CoX.Get(q.Input).Contains(pair))
@@ -109,7 +109,7 @@ namespace Entities
 
             internal bool MatchesTarget(Pair<string, string> q)
             {
-                return q.CkB == targetName;
+                return q.Second == targetName;
             }
         }
     }

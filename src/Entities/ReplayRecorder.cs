@@ -16,6 +16,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Text;
 using System.Threading.Tasks;
+using GameSession = Scripting.GameSession;
 
 namespace Entities
 {

@@ -257,10 +257,10 @@ namespace Entities {
                         // shares its player's persistent id.
                         if (_saveCode.GetGameMode() == GameEngine.GameMode.QuickVS && GameContext.GetCurrent().GetShowChat()) {
                             if (_playerSlots.Count == 1) {
-                                _playerSlots.Add(PairFactory.Create<Int32, Int32, Int32, Controller>(AssetLibrary.LevelCount, _playerSlots[0].Second, Protocols.GameSession.BotId, null));
+                                _playerSlots.Add(PairFactory.Create<Int32, Int32, Int32, Controller>(AssetLibrary.LevelCount, _playerSlots[0].Second, Protocols.GameSession.DefaultLocalId, null));
                             }
                             if (secondTeam.Count == 1) {
-                                secondTeam.Add(PairFactory.Create<Int32, Int32, Int32, Controller>(AssetLibrary.LevelCount, secondTeam[0].Second, Protocols.GameSession.BotId, null));
+                                secondTeam.Add(PairFactory.Create<Int32, Int32, Int32, Controller>(AssetLibrary.LevelCount, secondTeam[0].Second, Protocols.GameSession.DefaultLocalId, null));
                             }
                         }
 

@@ -17,6 +17,7 @@ using Protocols;
 using Scripting;
 using Statistics;
 using Support;
+using GameSession = Scripting.GameSession;
 
 namespace Entities {
 	public class SaveManager : ISession, IDisposable, IPresentationPass {

@@ -142,7 +142,7 @@ namespace Gameplay
 				foreach (int characterId in group)
 				{
 					var actor = new WorkerActor(characterId);
-					a.Input.A(actor, PairFactory.A(x, y + 2 * index), false);
+					a.Input.A(actor, PairFactory.Create(x, y + 2 * index), false);
 					// Characters missing from the filtered list are pinned.
 					actor.Pinned = !list.Contains(characterId);
 					index++;

@@ -305,8 +305,8 @@ namespace Gameplay
 			A(new DynamiteBlast(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> hit in hits)
 			{
-				SceneObject source = hit.Cka;
-				Vector3 origin = hit.CkB;
+				SceneObject source = hit.First;
+				Vector3 origin = hit.Second;
 				A(new ModelExplosion(source.RenderState.c(), origin, source.Velocity(), source.Position()));
 			}
 			// Scans a 2B by 2B grid of offsets from -B to B-1 and keeps cells strictly inside
@@ -327,12 +327,12 @@ namespace Gameplay
 						// Only cells whose DCY is above zero get a sprite.
 						if (map.GetTileAtCell(cellX, cellY).DCY > 0f)
 						{
-							A(new EffectSprite(PairFactory.A(cellX, cellY), false));
+							A(new EffectSprite(PairFactory.Create(cellX, cellY), false));
 						}
 					}
 				}
 			}
-			OnSplash?.Invoke(hits.Select((Pair<SceneObject, Vector3> hit) => hit.Cka).ToList());
+			OnSplash?.Invoke(hits.Select((Pair<SceneObject, Vector3> hit) => hit.First).ToList());
 		}
 
 		/// <summary>

@@ -326,7 +326,7 @@ namespace Gameplay
             int y = (int)WorldPosition.Y - 2;
             for (int j = 0; j < ColumnCount; j++)
             {
-                context.Input.A((Components.SceneObject)null, Effects.PairFactory.A(x, y), false);
+                context.Input.A((Components.SceneObject)null, Effects.PairFactory.Create(x, y), false);
                 x += SlotSpacing;
             }
         }
@@ -380,19 +380,19 @@ namespace Gameplay
             {
                 if (redrawButtons)
                 {
-                    Components.SceneObject existing = context.Input.B(Effects.PairFactory.A(x, y));
+                    Components.SceneObject existing = context.Input.B(Effects.PairFactory.Create(x, y));
                     if (existing != null)
                     {
                         // The removed object leaves SpawnedItems so the compact parent check no
                         // longer touches it.
                         SpawnedItems.Remove(existing);
                     }
-                    context.Input.A((Components.SceneObject)null, Effects.PairFactory.A(x, y), false);
+                    context.Input.A((Components.SceneObject)null, Effects.PairFactory.Create(x, y), false);
                 }
-                else if (firstIndex + j < itemCount && context.Input.B(Effects.PairFactory.A(x, y)) == null)
+                else if (firstIndex + j < itemCount && context.Input.B(Effects.PairFactory.Create(x, y)) == null)
                 {
                     Components.SceneObject newItem = ItemProvider(firstIndex + j);
-                    context.Input.A(newItem, Effects.PairFactory.A(x, y), false);
+                    context.Input.A(newItem, Effects.PairFactory.Create(x, y), false);
                     ((Presentation.SceneNode)newItem).Position2 = new Vector3(ItemOffsetX, 0f, 0f);
                     if (newItem is ShopItem)
                     {

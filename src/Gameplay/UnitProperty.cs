@@ -49,7 +49,7 @@ namespace Gameplay
                 ((SceneNode)porte).Position2 = new Vector3(0f, 0f, 0.25f);
                 // The entrance runs Left to Down. SpawnWaterChain copies these ends onto every
                 // track it spawns.
-                porte.SetEnds(PairFactory.A(TrackPiece.Direction.Left, TrackPiece.Direction.Down));
+                porte.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Down));
             }
 
             ((SceneNode)this).PositionZ = 0;

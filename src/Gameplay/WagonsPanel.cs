@@ -52,7 +52,7 @@ namespace Gameplay
 				Wagons.Locomotive locomotive = new Wagons.Locomotive(stand, kind);
 				locomotive.Halted = true;
 				locomotive.Pinned = !progress.unlockedAchievements.Contains(kind);
-				context.Input.A(locomotive, Effects.PairFactory.A(column, row + 2 * index), false);
+				context.Input.A(locomotive, Effects.PairFactory.Create(column, row + 2 * index), false);
 				index++;
 				if (!locomotive.Pinned)
 				{
@@ -73,7 +73,7 @@ namespace Gameplay
 					// A wagon is locked when its statistic is missing or its recorded value is
 					// below the wagon's quantity. A recorded 2 unlocks quantities 0 to 2.
 					wagon.Pinned = !progress.intStatistics.a(wagon.Thrust()) || progress.intStatistics.A(wagon.Thrust()) < index;
-					context.Input.A(wagon, Effects.PairFactory.A(column, row + 2 * index), false);
+					context.Input.A(wagon, Effects.PairFactory.Create(column, row + 2 * index), false);
 					WagonBase wagonBase = WagonBase.B(item);
 					// This is tested before index grows, so quantities 0 through coD are all
 					// placed, giving coD + 1 wagons. The loop always places at least one.

@@ -52,7 +52,7 @@ namespace Layout
 		public Effects.CountdownSnapshot<int, float, float> CreateSpawnRequest(Rendering.StepContext data)
 		{
 			// A plain branch carries no value or multiplier, so both are zero.
-			return Effects.PairFactory.A((int)this.id, 0f, 0f);
+			return Effects.PairFactory.Create((int)this.id, 0f, 0f);
 		}
 		/// <inheritdoc />
 		public Rendering.RenderMode Resolve(Rendering.StepContext q)

@@ -37,7 +37,7 @@ namespace Layout
                     Dictionary<GridPoint2, Tile> regions = inputState_.ToGrid().Neighbors.BuildRegions(false, true, 5, false);
 
                     for (int y = 0; y < inputState_.GetHeight(); y++)
-                        startGrid.Tiles.Add(regions[(GridPoint2)PairFactory.A(startGrid.GetColumns() - 1, y)]);
+                        startGrid.Tiles.Add(regions[(GridPoint2)PairFactory.Create(startGrid.GetColumns() - 1, y)]);
 
                     foreach (Tile tile in startGrid.Tiles.Where(t => t != null)) {
                         tile.Anchor.Z = (Scalar)0.5f;
@@ -77,7 +77,7 @@ namespace Layout
                 return new WeightedGrid(Kind.Option1, 10, 20, 10);
 
             // Records the winning turn and tick in the seed sink.
-            Rng.Record(PairFactory.A(solver.Turn, solver.Tick()));
+            Rng.Record(PairFactory.Create(solver.Turn, solver.Tick()));
 
             WeightedGrid firstMap = solver.BuildMap();
             WeightedGrid secondMap = solver.BuildMap();

@@ -150,7 +150,7 @@ namespace Layout
             }
 
             foreach (var b in logic.Tiles) {
-                b.Anchor.X = Scalar.Half ();
+                b.Anchor.X = Scalar.Half;
                 b.SetLocation (b.Anchor);
             }
 

@@ -97,19 +97,19 @@ namespace Layout
                 // Position3 always repeats the same (x, y) that is then passed to SetTile. This
                 // holds in every block of this method, so a tile moved to a new cell must have
                 // both values changed together.
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(0, 0, tile);
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(0, 1, tile);
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(0, 2, tile);
             }
@@ -119,7 +119,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 3, tile);
                 }
@@ -128,7 +128,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 4, tile);
                 }
@@ -139,7 +139,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 5, tile);
                 }
@@ -148,7 +148,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 6, tile);
                 }
@@ -157,7 +157,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 7, tile);
                 }
@@ -166,7 +166,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 8);
                     // (0,8) is one of the few terrain cells given Kind.Option0 instead of
                     // Kind.Option1. The others are (8,3), (10,7), (11,0), (11,3), (12,0), (12,2),
                     // (12,4), (13,0), (13,3), (13,4), (14,0) to (14,5) and (14,8). No tree, rock
@@ -179,13 +179,13 @@ namespace Layout
                 // Crater tiles fill (0,0) to (0,2), (1,0), (1,1), (2,0) and (3,0). They are the
                 // only tiles in this map that receive no placed content.
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(1, 0, tile);
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(1, 1, tile);
             }
@@ -194,7 +194,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 2, tile);
                 }
@@ -203,7 +203,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 3, tile);
                 }
@@ -212,7 +212,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 4, tile);
                 }
@@ -221,7 +221,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 5, tile);
                 }
@@ -230,7 +230,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 6, tile);
                 }
@@ -239,7 +239,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 7, tile);
                 }
@@ -248,14 +248,14 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 8, tile);
                 }
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(2, 0, tile);
             }
@@ -264,7 +264,7 @@ namespace Layout
                 // (2,1) is Planted and pairs with Tree5.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 1, tile);
                 }
@@ -273,7 +273,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 2, tile);
                 }
@@ -283,7 +283,7 @@ namespace Layout
                 // (2,3) is Planted and pairs with Tree7.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 3, tile);
                 }
@@ -292,7 +292,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 4, tile);
                 }
@@ -301,7 +301,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 5, tile);
                 }
@@ -310,7 +310,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 6, tile);
                 }
@@ -319,7 +319,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 7, tile);
                 }
@@ -328,14 +328,14 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 8, tile);
                 }
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(3, 0, tile);
             }
@@ -344,7 +344,7 @@ namespace Layout
                 // (3,1) is Planted and pairs with Tree8.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 1, tile);
                 }
@@ -353,7 +353,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 2, tile);
                 }
@@ -362,7 +362,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 3, tile);
                 }
@@ -371,7 +371,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 4, tile);
                 }
@@ -380,7 +380,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 5, tile);
                 }
@@ -389,7 +389,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 6, tile);
                 }
@@ -398,7 +398,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 7, tile);
                 }
@@ -407,7 +407,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 8, tile);
                 }
@@ -416,7 +416,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 0);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 0, tile);
                 }
@@ -426,7 +426,7 @@ namespace Layout
                 // (4,1) is Planted and pairs with Tree12.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 1, tile);
                 }
@@ -435,7 +435,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 2, tile);
                 }
@@ -445,7 +445,7 @@ namespace Layout
                 // (4,3) is Planted and pairs with Tree14.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 3, tile);
                 }
@@ -454,7 +454,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 4, tile);
                 }
@@ -463,7 +463,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 5, tile);
                 }
@@ -472,7 +472,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 6, tile);
                 }
@@ -481,7 +481,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 7, tile);
                 }
@@ -490,7 +490,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 8, tile);
                 }
@@ -499,13 +499,13 @@ namespace Layout
                 // Rock tiles start in column 5 and take only rows 0 and 1 there. Row 2 of column 5
                 // is a Plant holding Tree15.
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(5, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(5, 1, tile);
             }
@@ -513,7 +513,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 2, tile);
                 }
@@ -522,7 +522,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 3, tile);
                 }
@@ -531,7 +531,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 4, tile);
                 }
@@ -540,7 +540,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 5, tile);
                 }
@@ -549,7 +549,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 6, tile);
                 }
@@ -558,7 +558,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 7, tile);
                 }
@@ -567,7 +567,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 8, tile);
                 }
@@ -576,19 +576,19 @@ namespace Layout
                 // Columns 6 to 10 each hold Rock tiles in rows 0 to 2, seventeen Rock tiles in all
                 // with column 5.
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(6, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(6, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(6, 2, tile);
             }
@@ -596,7 +596,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 3, tile);
                 }
@@ -605,7 +605,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 4, tile);
                 }
@@ -614,7 +614,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 5, tile);
                 }
@@ -623,7 +623,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 6, tile);
                 }
@@ -632,7 +632,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 7, tile);
                 }
@@ -641,26 +641,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(7, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(7, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(7, 2, tile);
             }
@@ -668,7 +668,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 3, tile);
                 }
@@ -677,7 +677,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 4, tile);
                 }
@@ -686,7 +686,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 5, tile);
                 }
@@ -695,7 +695,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 6, tile);
                 }
@@ -704,7 +704,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 7, tile);
                 }
@@ -713,26 +713,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(8, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(8, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(8, 2, tile);
             }
@@ -740,7 +740,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 3);
                     // (8,3) is a terrain cell with Kind.Option0 in the middle of otherwise Option1
                     // terrain.
                     tile.SetKind(Kind.Option0);
@@ -751,7 +751,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 4, tile);
                 }
@@ -760,7 +760,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 5, tile);
                 }
@@ -769,7 +769,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 6, tile);
                 }
@@ -778,7 +778,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 7, tile);
                 }
@@ -787,26 +787,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(9, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(9, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(9, 2, tile);
             }
@@ -814,7 +814,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 3, tile);
                 }
@@ -823,7 +823,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 4, tile);
                 }
@@ -832,7 +832,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 5, tile);
                 }
@@ -841,7 +841,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 6, tile);
                 }
@@ -850,7 +850,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 7, tile);
                 }
@@ -859,26 +859,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(10, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(10, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(10, 2, tile);
             }
@@ -886,7 +886,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 3, tile);
                 }
@@ -895,7 +895,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 4, tile);
                 }
@@ -904,7 +904,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 5, tile);
                 }
@@ -913,7 +913,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 6, tile);
                 }
@@ -922,7 +922,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 7);
                     tile.SetKind(Kind.Option0);
                     SetTile(10, 7, tile);
                 }
@@ -931,7 +931,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 8, tile);
                 }
@@ -942,7 +942,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(11, 0, tile);
                 }
@@ -951,7 +951,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 1, tile);
                 }
@@ -960,7 +960,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 2, tile);
                 }
@@ -969,7 +969,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 3);
                     tile.SetKind(Kind.Option0);
                     SetTile(11, 3, tile);
                 }
@@ -978,7 +978,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 4, tile);
                 }
@@ -987,7 +987,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 5, tile);
                 }
@@ -996,7 +996,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 6, tile);
                 }
@@ -1005,7 +1005,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 7, tile);
                 }
@@ -1014,7 +1014,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 8, tile);
                 }
@@ -1023,7 +1023,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(12, 0, tile);
                 }
@@ -1032,7 +1032,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 1, tile);
                 }
@@ -1041,7 +1041,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 2);
                     tile.SetKind(Kind.Option0);
                     SetTile(12, 2, tile);
                 }
@@ -1050,7 +1050,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 3, tile);
                 }
@@ -1059,7 +1059,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 4);
                     tile.SetKind(Kind.Option0);
                     SetTile(12, 4, tile);
                 }
@@ -1068,7 +1068,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 5, tile);
                 }
@@ -1077,7 +1077,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 6, tile);
                 }
@@ -1086,7 +1086,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 7, tile);
                 }
@@ -1095,7 +1095,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 8, tile);
                 }
@@ -1104,7 +1104,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(13, 0, tile);
                 }
@@ -1113,7 +1113,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 1, tile);
                 }
@@ -1122,7 +1122,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 2, tile);
                 }
@@ -1131,7 +1131,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 3);
                     tile.SetKind(Kind.Option0);
                     SetTile(13, 3, tile);
                 }
@@ -1140,7 +1140,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 4);
                     tile.SetKind(Kind.Option0);
                     SetTile(13, 4, tile);
                 }
@@ -1149,7 +1149,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 5, tile);
                 }
@@ -1158,7 +1158,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 6, tile);
                 }
@@ -1167,7 +1167,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 7, tile);
                 }
@@ -1176,7 +1176,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 8, tile);
                 }
@@ -1187,7 +1187,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 0, tile);
                 }
@@ -1196,7 +1196,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 1);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 1, tile);
                 }
@@ -1205,7 +1205,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 2);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 2, tile);
                 }
@@ -1214,7 +1214,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 3);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 3, tile);
                 }
@@ -1223,7 +1223,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 4);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 4, tile);
                 }
@@ -1232,7 +1232,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 5);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 5, tile);
                 }
@@ -1241,7 +1241,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(14, 6, tile);
                 }
@@ -1250,7 +1250,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(14, 7, tile);
                 }
@@ -1259,7 +1259,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 8);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 8, tile);
                 }

@@ -56,7 +56,7 @@ namespace Layout
             HashSet<Tile> mapSpots = new HashSet<Tile>();
             
             for (int iter = 0; iter < innerArray.GetLength(1); iter++) {
-                mapSpots.Add(calc1[(GridPoint2)PairFactory.A(innerArray.GetLength(0) - 1, iter)]);
+                mapSpots.Add(calc1[(GridPoint2)PairFactory.Create(innerArray.GetLength(0) - 1, iter)]);
             }
             
             foreach (Tile s in mapSpots) {
@@ -121,8 +121,8 @@ namespace Layout
             // Fill the first half of the map and copy it into the second half
             for (int iter = 0; iter < lengthOfMap; iter++) {
                 if (isSecondRailroadNotned) {
-                    result[iter, limitY] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, limitY));
-                    result[iter, limitY + 1] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, limitY * 2 + 1));
+                    result[iter, limitY] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY));
+                    result[iter, limitY + 1] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY * 2 + 1));
 
                 }
                 for (int iter2 = 0; iter2 < limitY; iter2++) {
@@ -133,21 +133,21 @@ namespace Layout
                     // seed is a block; column 0 is always road, so the track entrance stays open.
                     if (iter2 == rowOffset || iter2 == rowOffset - 1)
                     {
-                        if (nearestMapSpot.CkB.GetFirstConnector().kind != CullMode.Bbx || iter < 1 )
+                        if (nearestMapSpot.Second.GetFirstConnector().kind != CullMode.Bbx || iter < 1 )
                         {
-                            result[iter, iter2] = conectorRoad.GetFirstConnector().CreateTile((GridPoint2)PairFactory.A(iter, iter2), n, inputWithBlocks);
+                            result[iter, iter2] = conectorRoad.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
                             result[iter, iter2].Highlight();
                             continue;
                         }
                     }
-                    if (nearestMapSpot.CkB.GetFirstConnector().kind == CullMode.Bbx)
+                    if (nearestMapSpot.Second.GetFirstConnector().kind == CullMode.Bbx)
                     {
-                        result[iter, iter2] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, iter2));
+                        result[iter, iter2] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, iter2));
 
                     }
                     else
                     {
-                        result[iter, iter2] = nearestMapSpot.CkB.GetFirstConnector().CreateTile((GridPoint2)PairFactory.A(iter, iter2), n, inputWithBlocks);
+                        result[iter, iter2] = nearestMapSpot.Second.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
                         result[iter, iter2].Highlight();
                     }
                 }
@@ -170,9 +170,9 @@ namespace Layout
         /// <returns>Pair of distance and mapSpot nearest to the point.</returns>
         private static Pair<Scalar, Tile> FindNearest(HashSet<Tile> mapSpots, GridBounds currentPoint)
         {
-            // Starts from Scalar.c() so that any closer seed replaces it; with an empty set the
+            // Starts from Scalar.MaxValue() so that any closer seed replaces it; with an empty set the
             // returned tile is null.
-            Scalar nearestHeight = Scalar.c();
+            Scalar nearestHeight = Scalar.MaxValue();
             Tile desiredPath = null;
 
             foreach (Tile path in mapSpots) {
@@ -184,7 +184,7 @@ namespace Layout
                 }
             }
 
-            return PairFactory.A(nearestHeight, desiredPath);
+            return PairFactory.Create(nearestHeight, desiredPath);
         }
 
         public class VoronoiMap : LevelBase {
@@ -361,7 +361,7 @@ namespace Layout
                 }
 
             v1.IsDirty(true);
-            v1.Overlay = new GridBounds(Scalar.C(), Scalar.C());
+            v1.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
 
             ControlBase[] v2 = new ControlBase[] { v1 };
             
@@ -481,7 +481,7 @@ namespace Layout
                 
                 for (int x = 0; x < GetColumns(); x++)
                     for (int y = 0; y < GetRows(); y++)
-                        GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.A(x, y);
+                        GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.Create(x, y);
             }
             
         }

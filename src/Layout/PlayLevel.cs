@@ -22,14 +22,14 @@ namespace Layout
         public PlayLevel(ControlBase control, Kind kind = Kind.DefaultPalette) : base(kind, control.Width, control.Height)
         {
             // Replaces any overlay the control already had, which changes the caller's object.
-            control.Overlay = new GridBounds(Scalar.C(), Scalar.C());
+            control.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
             this.SetTiles(new WorldObject[this.GetColumns(), control.Height]);
 
             for (int x = 0; x < this.GetColumns(); x++)
             {
                 for (int y = 0; y < control.Height; y++)
                 {
-                    this.GetTiles()[x, y] = new BlockObject(Kind.DefaultPalette, (GridPoint2)PairFactory.A(x, y));
+                    this.GetTiles()[x, y] = new BlockObject(Kind.DefaultPalette, (GridPoint2)PairFactory.Create(x, y));
                 }
             }
 

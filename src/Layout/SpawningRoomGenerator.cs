@@ -72,11 +72,11 @@ namespace Layout
                     if (cell.IsHighlighted)
                         squarePartCopy.SetTile(x, y, cell);
                     else
-                        squarePartCopy.SetTile(x, y, new EmptyTile((GridPoint2)PairFactory.A(x, y)));
+                        squarePartCopy.SetTile(x, y, new EmptyTile((GridPoint2)PairFactory.Create(x, y)));
                 }
 
             squarePartCopy.IsDirty(true);
-            squarePartCopy.Overlay = new GridBounds(Scalar.C(), Scalar.C());
+            squarePartCopy.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
 
             return new FilledMap(squarePartCopy, pathOfSideRoom, Size, inputState_.GetHeight(), rowOffset);
         }
@@ -99,7 +99,7 @@ namespace Layout
                 for (int x = 0; x < lengthOfMap_; x++)
                     for (int y = 0; y < width_; y++)
                         if (GetTiles()[x, y] == null)
-                            GetTiles()[x, y] = new EmptyTile((GridPoint2)PairFactory.A(x, y));
+                            GetTiles()[x, y] = new EmptyTile((GridPoint2)PairFactory.Create(x, y));
                 
                 RowOffset = rowOffset;
             }

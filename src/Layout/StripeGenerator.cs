@@ -31,8 +31,8 @@ namespace Layout
                 PlaceChunk(upperPart, false);
 
                 for (int x = 0; x < 15; x++) {
-                    GetTiles()[x, 9] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.A(x, 9));
-                    GetTiles()[x, 10] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.A(x, 10));
+                    GetTiles()[x, 9] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.Create(x, 9));
+                    GetTiles()[x, 10] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.Create(x, 10));
                 }
             }
 

@@ -100,7 +100,7 @@ namespace Layout
 		{
 			float monument = this.monuments(data.Scene);
 			float count = this.ComputeMultiplier(data);
-			return Effects.PairFactory.A((int)this.id, monument, count);
+			return Effects.PairFactory.Create((int)this.id, monument, count);
 		}
 		/// <inheritdoc />
 		public Rendering.RenderMode Resolve(Rendering.StepContext q)

@@ -46,9 +46,9 @@ namespace Layout
                     for (int y = 0; y < height_; y++) {
                         // Option5 is filled with crater tiles and every other kind with blocks.
                         if (kind_ == Kind.Option5)
-                            GetTiles()[x, y] = new CraterTile(kind_, (GridPoint2)PairFactory.A(x, y), false, 0);
+                            GetTiles()[x, y] = new CraterTile(kind_, (GridPoint2)PairFactory.Create(x, y), false, 0);
                         else
-                            GetTiles()[x, y] = new BlockObject(kind_, (GridPoint2)PairFactory.A(x, y));
+                            GetTiles()[x, y] = new BlockObject(kind_, (GridPoint2)PairFactory.Create(x, y));
                     }
                 }
             }

@@ -144,7 +144,7 @@ namespace Layout
 				this.rawValues.TryGetValue((int)key, out entry);
 				// Bumps the byte version, starting from 0 for a new key so the first write is
 				// version 1; after 255 it wraps to 0.
-				this.rawValues[(int)key] = PairFactory.A(++entry.Cka, bytes);
+				this.rawValues[(int)key] = PairFactory.Create(++entry.First, bytes);
 				// Notifies the sync sender that the values dictionary changed.
 				this.valuesSender.Remove(this);
 				return;
@@ -198,18 +198,18 @@ namespace Layout
 			{
 				return default(TValue);
 			}
-			version = raw.Cka;
+			version = raw.First;
 			Pair<byte, object> cached;
 			bool found = this.cachedValues.TryGetValue(key, out cached);
 			// Bytes are returned whenever the cache is missing or stale, telling the caller to
 			// decode again.
-			if (cached.Cka != raw.Cka)
+			if (cached.First != raw.First)
 			{
-				bytes = raw.CkB;
+				bytes = raw.Second;
 			}
-			if (found && cached.Cka == raw.Cka)
+			if (found && cached.First == raw.First)
 			{
-				return cached.CkB as TValue;
+				return cached.Second as TValue;
 			}
 			return default(TValue);
 		}
@@ -221,7 +221,7 @@ namespace Layout
 			bool found = this.rawValues.TryGetValue((int)key, out raw);
 			if (found)
 			{
-				bytes = raw.CkB;
+				bytes = raw.Second;
 			}
 			return found;
 		}
@@ -230,10 +230,10 @@ namespace Layout
 		{
 			bytes = null;
 			Pair<byte, byte[]> raw;
-			if (this.rawValues.TryGetValue((int)key, out raw) && version != raw.Cka)
+			if (this.rawValues.TryGetValue((int)key, out raw) && version != raw.First)
 			{
-				version = raw.Cka;
-				bytes = raw.CkB;
+				version = raw.First;
+				bytes = raw.Second;
 				return true;
 			}
 			return false;
@@ -247,7 +247,7 @@ namespace Layout
 			if (bytes != null)
 			{
 				text = Encoding.UTF8.GetString(bytes);
-				this.cachedValues[key] = PairFactory.A<byte, object>(version, text);
+				this.cachedValues[key] = PairFactory.Create<byte, object>(version, text);
 			}
 			if (text == null)
 			{
@@ -287,7 +287,7 @@ namespace Layout
 					this.A(created as Context);
 				}
 				cached = created;
-				this.cachedValues[key] = PairFactory.A<byte, object>(version, cached);
+				this.cachedValues[key] = PairFactory.Create<byte, object>(version, cached);
 			}
 			if (cached != null)
 			{

@@ -9,6 +9,6 @@ namespace Presentation
     /// </summary>
     public interface IRenderLayerPass : Scripting.ISession, ms.IDisposable
     {
-        void Render(p.Graphics.RenderTarget2D target, Support.Scene scene, p.GameTime gameTime, p.GameTime elapsedTime);
+        void Render(p.Graphics.RenderTarget2D target, Support.BlueprintRenderer scene, p.GameTime gameTime, p.GameTime elapsedTime);
     }
 }

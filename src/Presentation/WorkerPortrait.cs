@@ -25,14 +25,14 @@ namespace Presentation {
 
         public override Vector2 Measure(LayoutContext context) {
             if (context.Input != null)
-                foreach (var session in GameSession.D()) {
-                    if (session.aPw == context.Input) {
+                foreach (var session in GameSession.GetAll()) {
+                    if (session.Controller == context.Input) {
                         // The texture is reloaded only when the worker index changes, so it is not
                         // loaded again every frame.
-                        if (this.workerIndex != session.B()) {
-                            Texture = GameContext.GetCurrent().GetScreenManager().LoadSettings("Characters/Worker_" + session.B());
+                        if (this.workerIndex != session.GetPlayerIndex()) {
+                            Texture = GameContext.GetCurrent().GetScreenManager().LoadSettings("Characters/Worker_" + session.GetPlayerIndex());
                             this.hasWorker = true;
-                            this.workerIndex = session.B();
+                            this.workerIndex = session.GetPlayerIndex();
                         }
 
                         break;
@@ -44,12 +44,12 @@ namespace Presentation {
 
         public override bool Update(GameTime gameTime, Controller input) {
             if (input != null) {
-                foreach (var session in GameSession.D()) {
-                    if (session.aPw == input) {
-                        if (this.workerIndex != session.B()) {
-                            Texture = GameContext.GetCurrent().GetScreenManager().LoadSettings("Characters/Worker_" + session.B());
+                foreach (var session in GameSession.GetAll()) {
+                    if (session.Controller == input) {
+                        if (this.workerIndex != session.GetPlayerIndex()) {
+                            Texture = GameContext.GetCurrent().GetScreenManager().LoadSettings("Characters/Worker_" + session.GetPlayerIndex());
                             this.hasWorker = true;
-                            this.workerIndex = session.B();
+                            this.workerIndex = session.GetPlayerIndex();
                         }
 
                         break;

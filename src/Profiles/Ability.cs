@@ -43,7 +43,7 @@ namespace Profiles
 
         public Pair<string, Entry> CreateEntry()
         {
-            return PairFactory.A<string, Entry>(DisplayName(), LoadAsset());
+            return PairFactory.Create<string, Entry>(DisplayName(), LoadAsset());
         }
 
         public Entry LoadAsset()

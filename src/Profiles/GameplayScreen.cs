@@ -388,15 +388,15 @@ namespace Profiles
         /// </summary>
         public void SpawnPlayers()
         {
-            foreach (Protocols.GameSession current in Protocols.GameSession.D())
+            foreach (Protocols.GameSession current in Protocols.GameSession.GetAll())
             {
-                Worker worker = new Worker(0, current.B(), current.aPw, -1);
-                worker.SetToolIndex(current.a());
-                if (!TrackMap.IsNearCenter(current.b(), 0.9f))
+                Worker worker = new Worker(0, current.GetPlayerIndex(), current.Controller, -1);
+                worker.SetToolIndex(current.GetLocalId());
+                if (!TrackMap.IsNearCenter(current.GetPosition(), 0.9f))
                 {
-                    current.A(GameModeBase.A((Loader)null));
+                    current.SetPosition(GameModeBase.A((Loader)null));
                 }
-                ((SceneNode)worker).Position2 = current.b();
+                ((SceneNode)worker).Position2 = current.GetPosition();
                 this.session.A(worker);
             }
         }
@@ -685,7 +685,7 @@ namespace Profiles
             }
             // Joining is allowed only while there are fewer than 4 local sessions and the mode
             // accepts joins. In the online lobby, assignment waits for the profiler callback.
-            if (currentMap != null && currentMode != null && currentMode.ab() && Protocols.GameSession.d() < 4)
+            if (currentMap != null && currentMode != null && currentMode.ab() && Protocols.GameSession.GetLocalCount() < 4)
             {
                 this.joiningController = this.aXf.FindPressed(ControllerState.Button.Join, false);
                 if (this.joiningController != null && this.joiningController.IsUsable())
@@ -785,7 +785,7 @@ namespace Profiles
                                     {
                                         nextMode = new MainMenuScreen();
                                     }
-                                    Protocols.GameSession.D().First().A(dcu);
+                                    Protocols.GameSession.GetAll().First().A(dcu);
                                     this.aXM.f();
                                     this.aXM.A((IScreen)new GameplayScreen(nextMode, true));
                                 }

@@ -40,7 +40,7 @@ namespace Profiles
     {
       this.Emit(new List<Pair<MeshNode, Vector4?>>()
       {
-        PairFactory.A<MeshNode, Vector4?>(mesh, new Vector4?())
+        PairFactory.Create<MeshNode, Vector4?>(mesh, new Vector4?())
       }, preset);
     }
 
@@ -351,20 +351,20 @@ namespace Profiles
       var entry = this.meshes[index];
       // An entry whose mesh is null spawns nothing this time; a pooled particle already popped is
       // not returned to the pool.
-      if (entry.Cka == null)
+      if (entry.First == null)
       {
         return;
       }
-      var vertex = entry.Cka.GetMeshData().A(this.random);
+      var vertex = entry.First.GetMeshData().A(this.random);
       var identity = Matrix.Identity;
       // Multiplying by the identity leaves WorldMatrix unchanged, so the vertex goes straight into
       // world space.
       var worldPosition = Vector3.Transform(vertex.Position, identity * this.WorldMatrix);
       var velocity = this.positionFunc(worldPosition, this.random) + this.offset;
-      if (entry.CkB.HasValue)
+      if (entry.Second.HasValue)
       {
         // tint is an emitter field, so it keeps the last spawned particle's color.
-        this.tint = entry.CkB.Value;
+        this.tint = entry.Second.Value;
       }
       else
       {

@@ -122,7 +122,7 @@ namespace Profiles {
                     foreach (Worker worker in map.GetUnits()) {
                         if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {
-                                if (player.GetLocalIndex() == worker.GetToolIndex() && worker.IsAlive) {
+                                if (player.GetLocalId() == worker.GetToolIndex() && worker.IsAlive) {
                                     worker.SetAssignedController(player.Controller);
                                 }
                             }
@@ -281,7 +281,7 @@ namespace Profiles {
                 if (level.HasOpenSlots(map) && GameContext.GetCurrent().GetShowChat()) {
                     Log.Write("Create BOT character", Log.LogLevel.Info);
                     Worker newBot = new Worker(0, AssetLibrary.LevelCount, null, -1);
-                    newBot.SetToolIndex(Protocols.GameSession.BotId);
+                    newBot.SetToolIndex(Protocols.GameSession.DefaultLocalId);
                     newBot.stateMachine.SetEnabled(true);
                     level.OnUnitPlaced(newBot);
                     _session.Add(newBot);

@@ -182,14 +182,14 @@ namespace Protocols
 
         public CountdownSnapshot<float, float, bool> Snapshot()
         {
-            return PairFactory.A<float, float, bool>(Duration, remaining, IsRunning);
+            return PairFactory.Create<float, float, bool>(Duration, remaining, IsRunning);
         }
 
         public void Restore(CountdownSnapshot<float, float, bool> snapshot)
         {
-            Duration = snapshot.Ckb;
-            remaining = snapshot.CkC;
-            IsRunning = snapshot.Ckc;
+            Duration = snapshot.First;
+            remaining = snapshot.Second;
+            IsRunning = snapshot.Third;
         }
     }
 }

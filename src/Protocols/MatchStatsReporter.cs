@@ -4,6 +4,7 @@ namespace Protocols {
 	using Gameplay;
 	using Scripting;
 	using Statistics;
+	using GameSession = Scripting.GameSession;
 
 	public static class MatchStatsReporter {
 

@@ -21,6 +21,8 @@ using Statistics;
 using Support;
 
 namespace Protocols {
+	using GameSession = Scripting.GameSession;
+
 	/// <summary>
 	/// Builds the settings panel for one controller and applies choices as they are made. Most
 	/// choices are saved at once; language and themed-menu changes are acted on only when the panel
@@ -378,7 +380,7 @@ namespace Protocols {
 			// The adapter reports the same size once per format and refresh rate. Only the first
 			// of each width and height is kept, in adapter order.
 			foreach (var displayMode in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes) {
-				var size = PairFactory.A<Int32, Int32>(displayMode.Width, displayMode.Height);
+				var size = PairFactory.Create<Int32, Int32>(displayMode.Width, displayMode.Height);
 				if (!this.resolutions.Contains((GridPoint2) size)) {
 					this.resolutions.Add((GridPoint2) size);
 				}

@@ -112,13 +112,13 @@ namespace Protocols
 
         public Pair<float, bool> Snapshot()
         {
-            return PairFactory.A<float, bool>(Elapsed, IsRunning);
+            return PairFactory.Create<float, bool>(Elapsed, IsRunning);
         }
 
         public void Restore(Pair<float, bool> pair)
         {
-            Elapsed = pair.Cka;
-            IsRunning = pair.CkB;
+            Elapsed = pair.First;
+            IsRunning = pair.Second;
         }
     }
 }

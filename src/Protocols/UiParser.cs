@@ -298,7 +298,7 @@ namespace Protocols
             var tokenizer = new JsonParser();
             var result = tokenizer.Parse(arg1, out tokens);
             if ((int)result < 0) throw new JsonParseException(tokens.Last(), arg1, string.Format("Trying to parse data for name '{0}' failed! result is {1}", key, result));
-            dataSources[key] = PairFactory.A(tokens, arg1);
+            dataSources[key] = PairFactory.Create(tokens, arg1);
         }
 
         public void RegisterElementFactory(string key, Func<string[], StackPanel.ContainerCallback> funcB)
@@ -319,7 +319,7 @@ namespace Protocols
             var name = args[0];
             var values = args.Skip(1).ToArray();
             var template = templates[name];
-            return InstantiateTemplate(template.Cka, template.CkB, values);
+            return InstantiateTemplate(template.First, template.Second, values);
         }
 
         private LayoutElement InstantiateTemplate(string template, string variable, string[] values)
@@ -365,8 +365,8 @@ namespace Protocols
                 } else
                 {
                     var fmm = dataSources[isFor];
-                    innerTokens = fmm.Cka;
-                    innerRaw = fmm.CkB;
+                    innerTokens = fmm.First;
+                    innerRaw = fmm.Second;
                 }
                 index++;
             } else
@@ -637,7 +637,7 @@ namespace Protocols
                     {
                         foreach (var v in properties)
                         {
-                            ApplyAttribute(e, v.Cka, v.CkB);
+                            ApplyAttribute(e, v.First, v.Second);
                         }
                     }
                 }
@@ -746,7 +746,7 @@ namespace Protocols
                 {
                     var a = tokens[++index].GetText(raw);
                     var b = tokens[++index].GetText(raw);
-                    properties[i] = PairFactory.A(a, b);
+                    properties[i] = PairFactory.Create(a, b);
                 }
                 parts[name] = properties;
                 index++;
@@ -778,7 +778,7 @@ namespace Protocols
                 var definition = tokens[index].GetText(raw);
                 index++;
                 var name = tokens[index].GetText(raw);
-                result[value] = PairFactory.A(name, definition);
+                result[value] = PairFactory.Create(name, definition);
 
                 var iOld = tokens[index].End;
                 while (tokens[index].Start <= iOld) index++;
@@ -1241,12 +1241,12 @@ namespace Protocols
                 {
                     position -= lineStart;
                 }
-                return PairFactory.A(line, position, text.Substring(lineStart + 1, lineEnd - lineStart - 1));
+                return PairFactory.Create(line, position, text.Substring(lineStart + 1, lineEnd - lineStart - 1));
             }
 
             private static string Format(string message, CountdownSnapshot<int, int, string> location)
             {
-                return string.Format("JSONError! in line {0}:{1} \r\n  line is {2} \r\n {3}", location.Ckb, location.CkC, location.Ckc, message);
+                return string.Format("JSONError! in line {0}:{1} \r\n  line is {2} \r\n {3}", location.First, location.Second, location.Third, message);
             }
 
             public JsonParseException(int position, string text, string message) : base(Format(message, Locate(text, position)))

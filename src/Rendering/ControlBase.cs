@@ -114,7 +114,7 @@ namespace Rendering
                 {
                     for(int xIdx = 0; xIdx < this.Width; xIdx++)
                     {
-                        this.Tiles[xIdx, yIdx] = new TerrainTile(layer, (GridPoint2)PairFactory.A(xIdx, yIdx), false);
+                        this.Tiles[xIdx, yIdx] = new TerrainTile(layer, (GridPoint2)PairFactory.Create(xIdx, yIdx), false);
                     }
                 }
             }
@@ -294,7 +294,7 @@ namespace Rendering
         /// <param name="gens">The tile to place in to the cell's location.</param>
         public virtual void SetTile(int xIdx, int yIdx, WorldObject gens)
         {
-            this.SetTile((GridPoint2)PairFactory.A(xIdx, yIdx), gens);
+            this.SetTile((GridPoint2)PairFactory.Create(xIdx, yIdx), gens);
         }
 
         /// <summary>
@@ -313,7 +313,7 @@ namespace Rendering
 
         public virtual void AddContentAt(int xIdx, int yIdx, SceneObject entity)
         {
-            this.AddContent((GridPoint2)PairFactory.A(xIdx, yIdx), entity);
+            this.AddContent((GridPoint2)PairFactory.Create(xIdx, yIdx), entity);
         }
 
         /// <summary>
@@ -348,7 +348,7 @@ namespace Rendering
         /// <param name="entity">The object to place in to the cell's location.</param>
         public virtual void PlaceContentAt(int xIdx, int yIdx, SceneObject entity)
         {
-            this.PlaceContent((GridPoint2)PairFactory.A(xIdx, yIdx), entity);
+            this.PlaceContent((GridPoint2)PairFactory.Create(xIdx, yIdx), entity);
         }
 
         /// <summary>

@@ -47,7 +47,7 @@ namespace Rendering {
 				vertexB = r;
 				vertexC = s;
 				circumcenter = GridBounds.A();
-				radiusSquared = Scalar.C();
+				radiusSquared = Scalar.Zero();
 				ComputeCircumcircle(t);
 			}
 
@@ -70,11 +70,11 @@ namespace Rendering {
 				Scalar denominator = two * (h * (o.z - m.z) - i * (o.Z - m.Z));
 				Scalar hP2;
 				Scalar hP3;
-				if (Scalar.e(denominator) < Scalar.G()) {
-					Scalar d6 = Scalar.a(first.Z, m.Z, o.Z);
-					Scalar d7 = Scalar.a(first.z, m.z, o.z);
-					Scalar d8 = Scalar.A(first.Z, m.Z, o.Z);
-					Scalar d9 = Scalar.A(first.z, m.z, o.z);
+				if (Scalar.Abs(denominator) < Scalar.Small) {
+					Scalar d6 = Scalar.Min(first.Z, m.Z, o.Z);
+					Scalar d7 = Scalar.Min(first.z, m.z, o.z);
+					Scalar d8 = Scalar.Max(first.Z, m.Z, o.Z);
+					Scalar d9 = Scalar.Max(first.z, m.z, o.z);
 					circumcenter = new GridBounds(d6 + d8, d7 + d9) / two;
 					hP2 = circumcenter.Z - d6;
 					hP3 = circumcenter.z - d7;
@@ -155,17 +155,17 @@ namespace Rendering {
 				LogValue(hP);
 				// The comparison is strict, so a value equal to radiusSquared keeps the triangle.
 				if (hP < value.radiusSquared) {
-					Pair<int, int> edge = PairFactory.A(value.vertexA, value.vertexB);
+					Pair<int, int> edge = PairFactory.Create(value.vertexA, value.vertexB);
 					// Edges are toggled: an edge shared by two removed triangles cancels out,
 					// leaving only the cavity boundary that gets joined to the new point.
 					if (!edgeSet.Remove((GridPoint2)edge)) {
 						edgeSet.Add((GridPoint2)edge);
 					}
-					edge = PairFactory.A(value.vertexA, value.vertexC);
+					edge = PairFactory.Create(value.vertexA, value.vertexC);
 					if (!edgeSet.Remove((GridPoint2)edge)) {
 						edgeSet.Add((GridPoint2)edge);
 					}
-					edge = PairFactory.A(value.vertexB, value.vertexC);
+					edge = PairFactory.Create(value.vertexB, value.vertexC);
 					if (!edgeSet.Remove((GridPoint2)edge)) {
 						edgeSet.Add((GridPoint2)edge);
 					}

@@ -25,7 +25,7 @@ namespace Rendering
         {
             if(swap)
             {
-                return (GridPoint2)PairFactory.A(loc.Y, loc.X);
+                return (GridPoint2)PairFactory.Create(loc.Y, loc.X);
             }
 
             return loc;
@@ -36,7 +36,7 @@ namespace Rendering
         /// </summary>
         private GridPoint2 PositionAbsToRel(int x, int y, bool swap)
         {
-            return this.PositionAbsToRel((GridPoint2)PairFactory.A(x, y), swap);
+            return this.PositionAbsToRel((GridPoint2)PairFactory.Create(x, y), swap);
         }
 
         public ControlBase Generate()
@@ -117,23 +117,23 @@ namespace Rendering
                     {
                         // Each rock is made with position (0, 0) and placed by cell index. The
                         // loop uses raw x and y, not PositionAbsToRel.
-                        world.SetTile(x, y, new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), fHeight));
+                        world.SetTile(x, y, new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), fHeight));
                     }
                 }
             }
 
             // Flanks the start and end track cells with low rocks across the track row.
-            world.SetTile(PositionAbsToRel(2, baseY - 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), 1.2f));
-            world.SetTile(PositionAbsToRel(2, baseY + 0, vertical), new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), 1.2f));
-            world.SetTile(PositionAbsToRel(2, baseY + 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), 1.2f));
+            world.SetTile(PositionAbsToRel(2, baseY - 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
+            world.SetTile(PositionAbsToRel(2, baseY + 0, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
+            world.SetTile(PositionAbsToRel(2, baseY + 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
 
-            world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY - 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), 1.2f));
-            world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY - 0, vertical), new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), 1.2f));
-            world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY + 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.A(0, 0), 1.2f));
+            world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY - 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
+            world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY - 0, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
+            world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY + 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
 
             // The cart is added to the free list using the unswapped position (0, baseY), unlike
             // the track pieces placed below.
-            world.AddContent((GridPoint2)PairFactory.A(0, baseY), cart);
+            world.AddContent((GridPoint2)PairFactory.Create(0, baseY), cart);
             world.PlaceContent(PositionAbsToRel(0, baseY, vertical), link1);
             world.PlaceContent(PositionAbsToRel(1, baseY, vertical), link2);
             world.PlaceContent(PositionAbsToRel(2, baseY, vertical), locA);

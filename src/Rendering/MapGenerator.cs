@@ -338,7 +338,7 @@ namespace Rendering
                         } else {
                             SceneObject piece = null;
                             // One piece in twenty is a Pickup whatever the geometry is.
-                            bool useRandomPiece = random.NextFloat() < Scalar.FromRatio(1, 20);
+                            bool useRandomPiece = random.NextFloat() < Scalar.Ratio(1, 20);
                             if (useRandomPiece) {
                                 piece = new Pickup();
                             } else {

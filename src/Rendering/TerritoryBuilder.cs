@@ -104,14 +104,14 @@ namespace Rendering {
 							}
 						}
 						if (!flag) {
-							queue2.Enqueue((GridPoint2)PairFactory.A(i, j));
+							queue2.Enqueue((GridPoint2)PairFactory.Create(i, j));
 						}
 					}
 				}
 			}
 			// With no peaks, flooding starts from cell (0,0) so every cell is still reached.
 			if (queue2.Count == 0) {
-				queue2.Enqueue((GridPoint2)PairFactory.A(0, 0));
+				queue2.Enqueue((GridPoint2)PairFactory.Create(0, 0));
 			}
 			while (queue2.Count > 0) {
 				GridPoint2 seed = queue2.Dequeue();
@@ -140,12 +140,12 @@ namespace Rendering {
 							}
 							tile.Offset += new Vector2(cell.A(), cell.a());
 							num3++;
-							tile.Cells.Add((GridPoint2)PairFactory.A(cell.A(), cell.a()));
+							tile.Cells.Add((GridPoint2)PairFactory.Create(cell.A(), cell.a()));
 							for (int j3 = 0; j3 < 4; j3++) {
 								int num4 = cell.A() - ((j3 == 0) ? 1 : 0) + ((j3 == 1) ? 1 : 0);
 								int num5 = cell.a() - ((j3 == 2) ? 1 : 0) + ((j3 == 3) ? 1 : 0);
 								if (num4 >= 0 && num5 >= 0 && num4 < width && num5 < height) {
-									GridPoint2 neighbor = (GridPoint2)PairFactory.A(num4, num5);
+									GridPoint2 neighbor = (GridPoint2)PairFactory.Create(num4, num5);
 									// A neighbour across a border becomes a seed for a later
 									// region. Cells already assigned are skipped when they are
 									// dequeued.

@@ -263,9 +263,9 @@ namespace Rendering
 
         public Scalar ComputeScaledCost(int q, int r)
         {
-            // Scale is Scalar.E() minus Distance/Range, so the cost shrinks as Distance grows
+            // Scale is Scalar.One() minus Distance/Range, so the cost shrinks as Distance grows
             // toward Range.
-            Scalar scale = Scalar.E() - Scalar.A(Distance, Range);
+            Scalar scale = Scalar.One() - Scalar.Ratio(Distance, Range);
             // With Range 20, q 7 and r 3, the base is 24 before the multiplier and the scale are
             // applied.
             return (Scalar)(Range + Math.Abs(q - r)) * multiplier * scale;
@@ -347,10 +347,10 @@ namespace Rendering
                         // random value.
                         return CullMode.Forest;
                     case Mode.Option2:
-                        weights.ScaleWeight(CullMode.Forest, Scalar.A(100));
+                        weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(100));
                         break;
                     case Mode.Option3:
-                        weights.ScaleWeight(CullMode.Forest, Scalar.A(100));
+                        weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(100));
                         break;
                 }
             }
@@ -363,28 +363,28 @@ namespace Rendering
                         // Low ranks (below 11) get a much heavier Forest weight than higher ranks.
                         if (Rank < 11)
                         {
-                            weights.ScaleWeight(CullMode.Forest, Scalar.A(500));
+                            weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(500));
                         }
                         else
                         {
-                            weights.ScaleWeight(CullMode.Forest, Scalar.A(5));
+                            weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(5));
                         }
                         break;
                     case Mode.Option2:
                         weights.ScaleWeight(CullMode.Road, (Scalar)3);
                         weights.ScaleWeight(CullMode.Water, (Scalar)2);
-                        weights.ScaleWeight(CullMode.Forest, Scalar.A(100));
+                        weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(100));
                         break;
                     case Mode.Option3:
                         weights.ScaleWeight(CullMode.Road, (Scalar)2);
-                        weights.ScaleWeight(CullMode.Forest, Scalar.A(100));
+                        weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(100));
                         break;
                 }
             }
-            // Terrain kind Option7 scales Water by Scalar.A(5) on top of the mode weights.
+            // Terrain kind Option7 scales Water by Scalar.FromInt(5) on top of the mode weights.
             if (State == Kind.Option7)
             {
-                weights.ScaleWeight(CullMode.Water, Scalar.A(5));
+                weights.ScaleWeight(CullMode.Water, Scalar.FromInt(5));
             }
             return weights.PickFrom(random);
         }
@@ -411,19 +411,19 @@ namespace Rendering
             switch (Level)
             {
                 case Mode.Option4:
-                    multiplier = Scalar.A(3, 2);
+                    multiplier = Scalar.Ratio(3, 2);
                     break;
                 case Mode.Option0:
                     multiplier = (Scalar)2;
                     break;
                 case Mode.Option1:
-                    multiplier = Scalar.A(9, 4);
+                    multiplier = Scalar.Ratio(9, 4);
                     break;
                 case Mode.Option2:
-                    multiplier = Scalar.A(11, 4);
+                    multiplier = Scalar.Ratio(11, 4);
                     break;
                 case Mode.Option3:
-                    multiplier = Scalar.A(11, 4);
+                    multiplier = Scalar.Ratio(11, 4);
                     break;
             }
             // Option4 takes its own multiplier and is then treated as Option0 in every later
@@ -438,11 +438,11 @@ namespace Rendering
             {
                 if (targetingHandler == new CellRules.RuleHandler(CellRules.SetSteepRules))
                 {
-                    bonusFactor = Scalar.A(4, 5);
+                    bonusFactor = Scalar.Ratio(4, 5);
                 }
                 else if (targetingHandler == new CellRules.RuleHandler(CellRules.SetSlopeRules))
                 {
-                    bonusFactor = Scalar.A(4, 5);
+                    bonusFactor = Scalar.Ratio(4, 5);
                 }
             }
             Kind state = State;
@@ -455,7 +455,7 @@ namespace Rendering
                 SetStrength((Scalar)2);
                 // Kinds Option1 and Option2 multiply bonusFactor here and are excluded from the
                 // branch below.
-                bonusFactor *= Scalar.A(20);
+                bonusFactor *= Scalar.FromInt(20);
             }
             else if (state == Kind.Option2)
             {
@@ -463,7 +463,7 @@ namespace Rendering
                 SetAttackSpeed(2);
                 SetSecondaryElement((Scalar)4);
                 SetStrength((Scalar)2);
-                bonusFactor *= Scalar.A(10);
+                bonusFactor *= Scalar.FromInt(10);
             }
             // When replays are enabled, every kind other than Option1 and Option2 takes this fixed
             // setup and skips the per-kind switch.
@@ -472,7 +472,7 @@ namespace Rendering
                 SetIsSplashing(true);
                 SetCooldown(1);
                 SetAttackSpeed(1922);
-                bonusFactor = Scalar.A(1);
+                bonusFactor = Scalar.FromInt(1);
             }
             else
             {
@@ -484,19 +484,19 @@ namespace Rendering
                         SetAttackSpeed(0);
                         SetSecondaryElement((Scalar)4);
                         SetStrength((Scalar)2);
-                        bonusFactor *= Scalar.A(3, 25);
+                        bonusFactor *= Scalar.Ratio(3, 25);
                         break;
                     case Kind.Option3:
                         SetAttackSpeed(2);
                         SetSecondaryElement((Scalar)3);
                         SetStrength((Scalar)2);
-                        bonusFactor *= Scalar.A(3, 40);
+                        bonusFactor *= Scalar.Ratio(3, 40);
                         break;
                     case Kind.Option6:
                         SetAttackSpeed(2);
                         SetSecondaryElement((Scalar)4);
-                        SetStrength(Scalar.A(5, 2));
-                        bonusFactor *= Scalar.A(3, 40);
+                        SetStrength(Scalar.Ratio(5, 2));
+                        bonusFactor *= Scalar.Ratio(3, 40);
                         break;
                     case Kind.Option5:
                         SetIsEnabledByDefault(false);
@@ -505,7 +505,7 @@ namespace Rendering
                         SetAttackSpeed(0);
                         SetSecondaryElement((Scalar)3);
                         SetStrength((Scalar)2);
-                        bonusFactor *= Scalar.A(5);
+                        bonusFactor *= Scalar.FromInt(5);
                         // The swap tests the handler as it stands at this point, so a handler set
                         // here is not reconsidered in later steps.
                         if (targetingHandler == new CellRules.RuleHandler(CellRules.SetBlockedRules))
@@ -523,7 +523,7 @@ namespace Rendering
                         SetIsSplashing(true);
                         SetCooldown(2);
                         SetStrength((Scalar)2);
-                        bonusFactor *= Scalar.A(5);
+                        bonusFactor *= Scalar.FromInt(5);
                         SetIsChaining(true);
                         if (targetingHandler == new CellRules.RuleHandler(CellRules.SetBlockedRules))
                         {
@@ -547,7 +547,7 @@ namespace Rendering
                 }
                 else
                 {
-                    bonusFactor *= Scalar.A(3, 2);
+                    bonusFactor *= Scalar.Ratio(3, 2);
                 }
                 SetReload(10000);
                 // Kind Option5 keeps the cooldown of 5 set by the switch above.

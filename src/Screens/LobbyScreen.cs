@@ -23,6 +23,7 @@ using Scripting;
 using Statistics;
 using Support;
 using Wagons2;
+using GameSession = Protocols.GameSession;
 
 namespace Screens
 {

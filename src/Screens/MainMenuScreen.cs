@@ -12,6 +12,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Protocols.GameSession;
 
 namespace Screens
 {
@@ -296,7 +297,7 @@ namespace Screens
             {
                 context.Input.GetWorkers().ForEach(worker =>
                 {
-                    GameSession.Join(worker);
+                    GameSession.AssignWorker(worker);
                     ((Context)worker).SetLocked(false);
                     ResetHint(context.Input);
                 });

@@ -77,9 +77,9 @@ namespace Screens
 				// renderer before pushing world generation with a tutorial SaveCode.
 				var list = new List<Quad<int, int, int, Controller>>();
 				var loader = new Loader();
-				foreach (var session in Protocols.GameSession.D())
+				foreach (var session in Protocols.GameSession.GetAll())
 				{
-					list.Add(PairFactory.A(session.B(), -1, session.a(), session.aPw));
+					list.Add(PairFactory.Create(session.GetPlayerIndex(), -1, session.GetLocalId(), session.Controller));
 				}
 				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Mode.Option0);
 				GameContext.GetCurrent().GetRenderer().f();

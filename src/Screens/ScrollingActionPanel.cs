@@ -37,12 +37,12 @@ namespace Screens
 		{
 			// The icon string is not in the change test, so a new icon with the same counts does
 			// not refresh the text.
-			if (q.CkD != labelState.CkD || q.Ckd != labelState.Ckd || q.CkE != labelState.CkE)
+			if (q.First != labelState.First || q.Second != labelState.Second || q.Third != labelState.Third)
 			{
 				labelState = q;
-				float r = labelState.CkE;
-				float s = labelState.Ckd;
-				Strings.Instance u = (Strings.Instance)labelState.CkD;
+				float r = labelState.Third;
+				float s = labelState.Second;
+				Strings.Instance u = (Strings.Instance)labelState.First;
 				string text;
 				if (r == 0f && s == 0f)
 				{
@@ -54,13 +54,13 @@ namespace Screens
 					text = string.Format(Strings.GetText(u) + " ({1}/{2})", (object)r, (object)s, (object)r);
 				}
 				// With no icon name, the text is built with no icon prefix.
-				if (string.IsNullOrEmpty(q.Cke))
+				if (string.IsNullOrEmpty(q.Fourth))
 				{
 					SetText(Strings.BuildPromptFromBindings(text, new List<SpriteAnimation>()));
 				}
 				else
 				{
-					SetText(Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().c(q.Cke) }));
+					SetText(Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().c(q.Fourth) }));
 				}
 				LabelBinding.Remove(this);
 			}
@@ -95,7 +95,7 @@ namespace Screens
 				currentLabel = s;
 				ActiveAction = CurrentAction;
 				CountdownSnapshot<int, float, float> snapshot = CurrentAction.A(ActionContext);
-				SetLabelState(PairFactory.A<int, float, float, string>(snapshot.Ckb, snapshot.CkC, snapshot.Ckc, currentLabel));
+				SetLabelState(PairFactory.Create<int, float, float, string>(snapshot.First, snapshot.Second, snapshot.Third, currentLabel));
 				Timer.Start();
 				return;
 			}
@@ -122,7 +122,7 @@ namespace Screens
 					base.SetState(ActionPanel.ActionState.Entering);
 					Timer.Start();
 					CountdownSnapshot<int, float, float> snapshot = CurrentAction.A(ActionContext);
-					SetLabelState(PairFactory.A<int, float, float, string>(snapshot.Ckb, snapshot.CkC, snapshot.Ckc, currentLabel));
+					SetLabelState(PairFactory.Create<int, float, float, string>(snapshot.First, snapshot.Second, snapshot.Third, currentLabel));
 					return;
 				}
 			}
@@ -138,7 +138,7 @@ namespace Screens
 				{
 					EvaluateAction(q);
 					CountdownSnapshot<int, float, float> snapshot2 = CurrentAction.A(ActionContext);
-					SetLabelState(PairFactory.A<int, float, float, string>(snapshot2.Ckb, snapshot2.CkC, snapshot2.Ckc, currentLabel));
+					SetLabelState(PairFactory.Create<int, float, float, string>(snapshot2.First, snapshot2.Second, snapshot2.Third, currentLabel));
 				}
 			}
 		}

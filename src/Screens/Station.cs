@@ -172,7 +172,7 @@ namespace Screens
             }
             layout.Style = style;
             // The overlay is offset by the same 5-column stationOffset used to place the shelves.
-            layout.Overlay = new App.Contracts.GridBounds((Protocols.Scalar)stationOffset, Protocols.Scalar.Default());
+            layout.Overlay = new App.Contracts.GridBounds((Protocols.Scalar)stationOffset, Protocols.Scalar.Zero());
             grid = layout;
             return layout;
         }

@@ -4,6 +4,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Scripting.GameSession;
 
 namespace Screens
 {

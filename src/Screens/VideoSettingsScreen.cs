@@ -108,7 +108,7 @@ namespace Screens
 				supportedResolutions = new List<GridPoint2>();
 				foreach (var displayMode in Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
 				{
-					var resolution = PairFactory.A(displayMode.Width, displayMode.Height);
+					var resolution = PairFactory.Create(displayMode.Width, displayMode.Height);
 					// The adapter can report the same width and height more than once, so only the
 					// first of each size is kept.
 					if (!supportedResolutions.Contains(resolution))
@@ -184,15 +184,15 @@ namespace Screens
 		/// </summary>
 		private List<GridPoint2> supportedResolutions = new List<GridPoint2>
 		{
-			PairFactory.A(3840, 2160),
-			PairFactory.A(2048, 1080),
-			PairFactory.A(1920, 1080),
-			PairFactory.A(1920, 1200),
-			PairFactory.A(1600, 1200),
-			PairFactory.A(1024, 768),
-			PairFactory.A(1440, 960),
-			PairFactory.A(1440, 900),
-			PairFactory.A(1280, 720)
+			PairFactory.Create(3840, 2160),
+			PairFactory.Create(2048, 1080),
+			PairFactory.Create(1920, 1080),
+			PairFactory.Create(1920, 1200),
+			PairFactory.Create(1600, 1200),
+			PairFactory.Create(1024, 768),
+			PairFactory.Create(1440, 960),
+			PairFactory.Create(1440, 900),
+			PairFactory.Create(1280, 720)
 		};
 
 		private BackActionButton resolutionButton;

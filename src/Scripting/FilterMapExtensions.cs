@@ -74,11 +74,11 @@ namespace Scripting {
 			/// <returns>True if the collection has more items</returns>
 			public Boolean MoveNext() {
 				while(inner.MoveNext()) {
-					// The selector's Cka decides whether the item is kept; CkB is the mapped
+					// The selector's First decides whether the item is kept; Second is the mapped
 					// value. Items that are rejected are skipped without touching current.
 					Pair<bool, T2> result = selector(inner.Current);
-					if(result.Cka) {
-						current = result.CkB;
+					if(result.First) {
+						current = result.Second;
 						return true;
 					}
 				}

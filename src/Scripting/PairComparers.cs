@@ -11,11 +11,11 @@ namespace Scripting {
 		/// Sort comparer for pairs of ints, for timers stored in PriorityQueues.
 		/// </summary>
 		public static readonly Comparer<Pair<Int32, Int32>> PairOrder = Comparer<Pair<Int32, Int32>>.Create((x, y) => {
-			// Orders by Cka first, then by CkB. The subtraction can overflow for operands far
+			// Orders by First first, then by Second. The subtraction can overflow for operands far
 			// apart, for example Int32.MinValue minus 1, which flips the sign of the result.
-			int result = x.Cka - y.Cka;
+			int result = x.First - y.First;
 			if(result == 0) {
-				result = x.CkB - y.CkB;
+				result = x.Second - y.Second;
 			}
 			return result;
 		});

@@ -167,28 +167,28 @@ namespace Scripting {
         }
 
         /// <summary>
-        /// Pairs sort ascending by Cka. On equal Cka below 0.5, the first wagon is placed first
+        /// Pairs sort ascending by First. On equal First below 0.5, the first wagon is placed first
         /// when it is a DynamiteWagon2 or not a BoxWagon. Otherwise it is placed after. At 0.5 and
         /// above, ties always put the first argument first.
         /// </summary>
         private int CompareWagonPairs(Effects.Pair<float, Gameplay.WagonBase> first, Effects.Pair<float, Gameplay.WagonBase> second) {
-            if (first.Cka == second.Cka) {
-                if (first.Cka < 0.5f) {
-                    if (first.CkB is Wagons2.DynamiteWagon2) {
+            if (first.First == second.First) {
+                if (first.First < 0.5f) {
+                    if (first.Second is Wagons2.DynamiteWagon2) {
                         return -1;
                     }
-                    if (!(first.CkB is Wagons2.BoxWagon)) {
+                    if (!(first.Second is Wagons2.BoxWagon)) {
                         return -1;
                     }
                     return 1;
                 } else {
-                    if (!(first.CkB is Wagons2.BoxWagon)) {
+                    if (!(first.Second is Wagons2.BoxWagon)) {
                         return -1;
                     }
                     return -1;
                 }
             }
-            return first.Cka.CompareTo(second.Cka);
+            return first.First.CompareTo(second.First);
         }
 
         protected override void PlanBehavior(IBehavior<Gameplay.Worker> previous, Gameplay.Worker worker, Entities.TrackMap map) {
@@ -255,10 +255,10 @@ namespace Scripting {
                         }
                         if (!(wagon is Wagons2.TransformerWagon)) {
                             if (wagon.a(MaterialKind.Stone)) {
-                                this.stoneWagons.Add(Effects.PairFactory.A<float, Gameplay.WagonBase>(wagon.A(MaterialKind.Stone), wagon));
+                                this.stoneWagons.Add(Effects.PairFactory.Create<float, Gameplay.WagonBase>(wagon.A(MaterialKind.Stone), wagon));
                             }
                             if (wagon.a(MaterialKind.Wood)) {
-                                this.woodWagons.Add(Effects.PairFactory.A<float, Gameplay.WagonBase>(wagon.A(MaterialKind.Wood), wagon));
+                                this.woodWagons.Add(Effects.PairFactory.Create<float, Gameplay.WagonBase>(wagon.A(MaterialKind.Wood), wagon));
                             }
                         }
                         if (wagon is Wagons2.BoxWagon) {
@@ -706,15 +706,15 @@ namespace Scripting {
                                 }
                                 if (targetWagon == null) {
                                     if (cargoFilter.cargoKind.GetKind() == MaterialKind.Wood && this.woodWagons.Count > 0) {
-                                        targetWagon = this.woodWagons.First().CkB;
+                                        targetWagon = this.woodWagons.First().Second;
                                     } else if (cargoFilter.cargoKind.GetKind() == MaterialKind.Stone && this.stoneWagons.Count > 0) {
-                                        targetWagon = this.stoneWagons.First().CkB;
+                                        targetWagon = this.stoneWagons.First().Second;
                                     }
                                 }
                             } else if (cargoFilter.cargoKind.GetKind() == MaterialKind.Wood && this.woodWagons.Count > 0) {
-                                targetWagon = this.woodWagons.First().CkB;
+                                targetWagon = this.woodWagons.First().Second;
                             } else if (cargoFilter.cargoKind.GetKind() == MaterialKind.Stone && this.stoneWagons.Count > 0) {
-                                targetWagon = this.stoneWagons.First().CkB;
+                                targetWagon = this.stoneWagons.First().Second;
                             }
                             if (targetWagon != null) {
                                 // Wood or stone taken to a non-box wagon is limited to one item

@@ -11,6 +11,7 @@ using Scripting;
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using GameSession = Scripting.GameSession;
 
 namespace Statistics
 {

@@ -26,6 +26,7 @@ using Protocols;
 using Rendering;
 using Screens;
 using Scripting;
+using GameSession = Scripting.GameSession;
 
 namespace Statistics
 {

@@ -48,7 +48,7 @@ namespace Statistics {
             LoadOptions powerups = null;
             foreach (Quad<LoadOptions, bool, string, int> entry in SaveFileSystem.B())
             {
-                powerups = entry.CkD;
+                powerups = entry.First;
                 break;
             }
 

@@ -23,6 +23,7 @@ using Interop2;
 using Layout;
 using Effects;
 using Components;
+using GameSession = Scripting.GameSession;
 
 namespace Support
 {

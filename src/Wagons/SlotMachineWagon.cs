@@ -48,7 +48,7 @@ namespace Wagons
     private ModelAsset topWheel;
     private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(EmptySets.BfE);
     // Store the last sequence.
-    private Pair<AccessMode, AccessMode> lastOutcome = PairFactory.A<AccessMode, AccessMode>(AccessMode.Off, AccessMode.Off);
+    private Pair<AccessMode, AccessMode> lastOutcome = PairFactory.Create<AccessMode, AccessMode>(AccessMode.Off, AccessMode.Off);
     /// <summary>
     /// The lever, top spin and bottom spin timers are all sampled and synchronised, so clients can
     /// replay the same animation.
@@ -155,11 +155,11 @@ namespace Wagons
       if (topSpin.IsExpired() && bottomSpin.IsExpired())
       {
         topSpin.Stop();
-        topOffset.Set(3 * (int) lastOutcome.Cka, this);
+        topOffset.Set(3 * (int) lastOutcome.First, this);
         bottomSpin.Stop();
-        bottomOffset.Set(3 * (int) lastOutcome.CkB, this);
-        if (lastOutcome.Cka == lastOutcome.CkB)
-          this.DropPrize(q.Input, lastOutcome.Cka);
+        bottomOffset.Set(3 * (int) lastOutcome.Second, this);
+        if (lastOutcome.First == lastOutcome.Second)
+          this.DropPrize(q.Input, lastOutcome.First);
       }
       // Once the lever is past 70% of its pull and no wheel is turning, the outcome is chosen and
       // both spins start.
@@ -167,9 +167,9 @@ namespace Wagons
       {
         lastOutcome = PickOutcome();
         // Sets the starting point for the top wheel.
-        float val1 = WheelStart(lastOutcome.Cka, (int) topOffset);
+        float val1 = WheelStart(lastOutcome.First, (int) topOffset);
         // Sets the starting point for the bottom wheel.
-        float val2 = WheelStart(lastOutcome.CkB, (int) bottomOffset);
+        float val2 = WheelStart(lastOutcome.Second, (int) bottomOffset);
 
         // The bottom wheel is always made to stop strictly after the top one, by adding whole
         // turns. For example, with top 3.25 and bottom 2.5, the bottom becomes 3.5.
@@ -261,7 +261,7 @@ namespace Wagons
     private Pair<AccessMode, AccessMode> PickOutcome()
     {
       GridPoint2 tile = outcomeTable.PickFrom(rng);
-      return PairFactory.A<AccessMode, AccessMode>((AccessMode) tile.A(), (AccessMode) tile.a());
+      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.A(), (AccessMode) tile.a());
     }
 
     // Place the wheel starting point to match the sequence.

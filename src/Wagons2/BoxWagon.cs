@@ -112,7 +112,7 @@ namespace Wagons2
 		{
 			// Shows the bonus as twice the level, for example "+4" at level 2.
 			return new List<Pair<string, string>> {
-				PairFactory.A<string, string>("3", "+" + (2 * WagonBase.BE()))
+				PairFactory.Create<string, string>("3", "+" + (2 * WagonBase.BE()))
 			};
 		}
 

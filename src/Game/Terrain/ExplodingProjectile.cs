@@ -178,11 +178,11 @@ namespace Game.Terrain
 			A(new TentacleStrike(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> item2 in list2)
 			{
-				SceneObject cka = item2.Cka;
-				Vector3 ckB = item2.CkB;
+				SceneObject cka = item2.First;
+				Vector3 ckB = item2.Second;
 				A(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
-			OnSplash?.Invoke(list2.Select((Pair<SceneObject, Vector3> q) => q.Cka).ToList());
+			OnSplash?.Invoke(list2.Select((Pair<SceneObject, Vector3> q) => q.First).ToList());
 		}
 
 		protected virtual Vector3 GetCenter()

@@ -39,7 +39,7 @@ namespace Game.Terrain {
     /// Initializes a new instance of <see cref="HardRock"/>
     /// </summary>
     public HardRock()
-        : this(Contracts.Kind.Option1, Effects.PairFactory.A<int, int>(0, 0), InitialDepth()) {
+        : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), InitialDepth()) {
     }
     
     /// <summary>

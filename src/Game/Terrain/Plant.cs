@@ -27,7 +27,7 @@ namespace Game.Terrain {
         /// Initializes a new instance of <see cref="Plant"/>
         /// </summary>
         public Plant()
-            : this(Contracts.Kind.Option1, Effects.PairFactory.A<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
+            : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
         }
         
         public override void ApplyAnimations() {
@@ -81,7 +81,7 @@ namespace Game.Terrain {
             }
             // The cache is static and keyed by biome and origin, so each combination builds a
             // PropertyState only once in the process; the dictionary is not locked.
-            var key = Effects.PairFactory.A(GetKind(), Attach());
+            var key = Effects.PairFactory.Create(GetKind(), Attach());
             if (tintCache.ContainsKey(key)) {
                 tint = tintCache[key];
                 return;

@@ -531,7 +531,7 @@ namespace Game.Terrain
 			// Identity comparison keeps pieces that compare equal as distinct entries.
 			HashSet<TrackPiece> visited = new HashSet<TrackPiece>(IdentityComparer<TrackPiece>.Instance);
 			TrackPiece current = unit.GetWaterEntity();
-			current.SetEnds(PairFactory.A(TrackPiece.Direction.Left, TrackPiece.Direction.Right));
+			current.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Right));
 			GridPoint2 cell = TrackMap.ToTile(current.DCV);
 			ActiveBolt.TryAppendCar(current, true, true);
 			// Once null is in the set, a null lookup counts as visited and ends that branch.

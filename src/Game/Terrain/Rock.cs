@@ -70,7 +70,7 @@ namespace Game.Terrain {
     /// Initializes a new instance of <see cref="Rock"/>
     /// </summary>
     public Rock()
-        : this(Contracts.Kind.Option1, Effects.PairFactory.A<int, int>(0, 0)) {
+        : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0)) {
     }
 
     protected override Components.SceneObject CreateOccupant() {
