@@ -8,9 +8,16 @@ namespace App.Contracts
     internal static class EmbeddedData
     {
         /// <summary>
-        /// Never assigned here, so it stays null.
+        /// The localisation table, embedded in the assembly under the name "EmbeddedData.bytes".
         /// </summary>
         public static readonly byte[] bytes;
+
+        static EmbeddedData()
+        {
+            using var stream = new System.IO.MemoryStream();
+            typeof(EmbeddedData).Assembly.GetManifestResourceStream("EmbeddedData.bytes").CopyTo(stream);
+            bytes = stream.ToArray();
+        }
     }
 
     public struct GlyphLayout

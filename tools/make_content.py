@@ -1,0 +1,237 @@
+#!/usr/bin/env python3
+"""Writes the game's placeholder content (blank art in its plainest loadable form) into a folder.
+
+Usage: make_content.py <src folder> <output Content folder>
+The art, fonts, shaders and models of the game are not in the repository: this makes blank
+stand-ins in the formats the code reads (XNB for MonoGame's ContentManager, the custom binary
+formats of Profiles/files.xnb.cs), and copies the data files shipped in src/Content.
+"""
+import os, re, shutil, struct, sys
+
+SRC, OUT = sys.argv[1], sys.argv[2]
+XNA = ", Microsoft.Xna.Framework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=842cf8be1de50553"
+XNAG = ", Microsoft.Xna.Framework.Graphics, Version=4.0.0.0, Culture=neutral, PublicKeyToken=842cf8be1de50553"
+listed = []
+
+
+def write(path, data):
+    full = os.path.join(OUT, path)
+    os.makedirs(os.path.dirname(full), exist_ok=True)
+    with open(full, "wb") as f:
+        f.write(data)
+    listed.append(path)
+
+
+def s7(n):
+    out = b""
+    while n >= 0x80:
+        out += bytes([n & 0x7F | 0x80])
+        n >>= 7
+    return out + bytes([n])
+
+
+def string(text):
+    data = text.encode("utf-8")
+    return s7(len(data)) + data
+
+
+def xnb(readers, body):
+    """An uncompressed XNB file: the type readers, no shared resources, one object (type id 1)."""
+    head = s7(len(readers)) + b"".join(string(r) + struct.pack("<i", 0) for r in readers) + s7(0)
+    payload = head + s7(1) + body
+    return b"XNBw" + bytes([5, 0]) + struct.pack("<I", 10 + len(payload)) + payload
+
+
+def texture_body(width, height, rgba=(0, 0, 0, 0)):
+    pixels = bytes(rgba) * (width * height)
+    return struct.pack("<iIII", 0, width, height, 1) + struct.pack("<I", len(pixels)) + pixels
+
+
+def texture(width=4, height=4, rgba=(0, 0, 0, 0)):
+    return xnb(["Microsoft.Xna.Framework.Content.Texture2DReader" + XNAG], texture_body(width, height, rgba))
+
+
+def sprite_font(size):
+    """A SpriteFont with blank glyphs for ASCII, Latin-1 and the inline icons U+E000..U+E004."""
+    chars = [chr(c) for c in range(32, 127)] + [chr(c) for c in range(160, 256)] + [chr(c) for c in range(0xE000, 0xE005)]
+    width = size // 2 + 1
+    rect = lambda x, y, w, h: struct.pack("<iiii", x, y, w, h)
+    readers = ["Microsoft.Xna.Framework.Content.SpriteFontReader" + XNAG,
+               "Microsoft.Xna.Framework.Content.Texture2DReader" + XNAG,
+               "Microsoft.Xna.Framework.Content.ListReader`1[[Microsoft.Xna.Framework.Rectangle" + XNA + "]]",
+               "Microsoft.Xna.Framework.Content.RectangleReader",
+               "Microsoft.Xna.Framework.Content.ListReader`1[[System.Char, mscorlib, Version=4.0.0.0, Culture=neutral, PublicKeyToken=b77a5c561934e089]]",
+               "Microsoft.Xna.Framework.Content.CharReader",
+               "Microsoft.Xna.Framework.Content.ListReader`1[[Microsoft.Xna.Framework.Vector3" + XNA + "]]",
+               "Microsoft.Xna.Framework.Content.Vector3Reader"]
+    n = len(chars)
+    body = s7(2) + texture_body(width, size)
+    body += s7(3) + struct.pack("<i", n) + rect(0, 0, width, size) * n
+    body += s7(3) + struct.pack("<i", n) + rect(0, 0, width, size) * n
+    body += s7(5) + struct.pack("<i", n) + "".join(chars).encode("utf-8")
+    body += struct.pack("<if", size, 0.0)
+    body += s7(7) + struct.pack("<i", n) + struct.pack("<fff", 0.0, float(width), 0.0) * n
+    body += b"\x01" + b"?"
+    return xnb(readers, body)
+
+
+# --- Effects: a placeholder MGFX (MonoGame's OpenGL effect format) -------------------------------
+SCENE_VS = """#ifdef GL_ES
+precision highp float;
+#endif
+uniform vec4 vs_uniforms_vec4[5];
+uniform vec4 posFixup;
+attribute vec4 vs_v0;
+attribute vec4 vs_v1;
+varying vec4 vFrontColor;
+void main()
+{
+	gl_Position = vec4(dot(vs_v0, vs_uniforms_vec4[0]), dot(vs_v0, vs_uniforms_vec4[1]), dot(vs_v0, vs_uniforms_vec4[2]), dot(vs_v0, vs_uniforms_vec4[3]));
+	vFrontColor = vs_v1 * vs_uniforms_vec4[4];
+	gl_Position.y = gl_Position.y * posFixup.y;
+	gl_Position.xy += posFixup.zw * gl_Position.ww;
+	gl_Position.z = gl_Position.z * 2.0 - gl_Position.w;
+}
+"""
+COLOR_PS = """#ifdef GL_ES
+precision mediump float;
+#endif
+varying vec4 vFrontColor;
+void main()
+{
+	gl_FragColor = vFrontColor;
+}
+"""
+SCREEN_PS = """#ifdef GL_ES
+precision mediump float;
+#endif
+uniform vec4 ps_uniforms_vec4[1];
+uniform sampler2D ps_s0;
+void main()
+{
+	gl_FragColor = texture2D(ps_s0, gl_FragCoord.xy * ps_uniforms_vec4[0].xy);
+}
+"""
+# name, class (0 scalar, 1 vector, 2 matrix, 3 object), type (1 bool, 3 single, 7 texture2D), rows, columns, elements
+PARAMETERS = [
+    ("xWorldViewProjection", 2, 3, 4, 4, 0), ("xColor", 1, 3, 1, 4, 0), ("xScreenTexelSize", 1, 3, 1, 2, 0),
+    ("xLightsWorldViewProjection", 2, 3, 4, 4, 0), ("xWorld", 2, 3, 4, 4, 0), ("xLightPos", 1, 3, 1, 3, 0),
+    ("xLightDir", 1, 3, 1, 3, 0), ("xLightColor", 1, 3, 1, 3, 0), ("xCameraPosition", 1, 3, 1, 3, 0),
+    ("xMapCenter", 1, 3, 1, 3, 0), ("xLightPower", 0, 3, 1, 1, 0), ("xAmbient", 0, 3, 1, 1, 0),
+    ("xBoilerHeight", 0, 3, 1, 1, 0), ("xTexelSize", 1, 3, 1, 2, 0), ("xFogAmount", 0, 3, 1, 1, 0),
+    ("xDistortionUniform", 0, 3, 1, 1, 0), ("xDistortionScale", 0, 3, 1, 1, 0), ("xBlurScale", 0, 3, 1, 1, 0),
+    ("xBlurStart", 0, 3, 1, 1, 0), ("xBlurEnd", 0, 3, 1, 1, 0), ("xHeatPosition", 1, 3, 1, 3, 0),
+    ("xTime", 0, 3, 1, 1, 0), ("xBlueprintOrigin", 1, 3, 1, 2, 0), ("xBlueprintScale", 1, 3, 1, 2, 0),
+    ("xBlueprintCenter", 1, 3, 1, 3, 0), ("xBlueprintRadius", 0, 3, 1, 1, 0), ("xShowOnBlueprint", 0, 1, 1, 1, 0),
+    ("xShowOnNonBlueprint", 0, 1, 1, 1, 0), ("xEnableSSAO", 0, 1, 1, 1, 0), ("xRatio", 0, 3, 1, 1, 0),
+    ("xBlueprintTextureOffset", 1, 3, 1, 2, 0), ("xBlueprintTextureSize", 1, 3, 1, 2, 0),
+    ("xBlueprintTextureMax", 1, 3, 1, 2, 0), ("xPostProcessColor", 1, 3, 1, 3, 0),
+    ("xPostProcessColorUniform", 0, 3, 1, 1, 0), ("xDepthOffset", 1, 3, 1, 3, 0),
+    ("SampleWeights", 0, 3, 1, 1, 32), ("SampleOffsets", 1, 3, 1, 2, 32),
+    ("xShadowMap", 3, 7, 0, 0, 0), ("xScreenTexture", 3, 7, 0, 0, 0), ("xBlueprintTexture", 3, 7, 0, 0, 0),
+]
+SCREEN_TECHNIQUES = ["Distort", "LampsInstanced", "PostProcessWithLampsInstanced", "BlackAndWhite"]
+SCENE_TECHNIQUES = ["Simplest", "ShadowMapInstancedComposite", "ShadowMap", "ShadowMapTextured", "ShadowedSceneVertexColor",
+                    "ShadowedSceneVertexColorBlueprintRadius", "ShadowedSceneVertexColorWater", "ShadowedSceneVertexColorLava",
+                    "ShadowedSceneBlueprint", "ShadowedSceneTextured", "ShadowedScene", "ShadowedSceneBlueprintRadius",
+                    "ShadowedSceneInstancedComposite", "ShadowedSceneInstancedCompositeEnergyShield"]
+
+
+def parameter(name, cls, typ, rows, cols, elements):
+    one = lambda n: bytes([cls, typ]) + string(n) + string("") + struct.pack("<i", 0) + bytes([rows, cols])
+    if elements:
+        element = one("") + struct.pack("<ii", 0, 0) + (struct.pack("<f", 0.0) * (rows * cols) if typ in (1, 2, 3) else b"")
+        return one(name) + struct.pack("<i", elements) + element * elements + struct.pack("<i", 0)
+    data = struct.pack("<f", 1.0 if name == "xColor" else 0.0) * (rows * cols) if typ in (1, 2, 3) else b""
+    return one(name) + struct.pack("<ii", 0, 0) + data
+
+
+def shader(vertex, code, samplers, cbuffers, attributes):
+    out = bytes([1 if vertex else 0]) + struct.pack("<i", len(code)) + code.encode("ascii")
+    out += bytes([len(samplers)]) + b"".join(bytes([0, 0, 0, 0]) + string(n) + bytes([p]) for n, p in samplers)
+    out += bytes([len(cbuffers)]) + bytes(cbuffers)
+    out += bytes([len(attributes)]) + b"".join(string(n) + bytes([u, 0]) + struct.pack("<h", 0) for n, u in attributes)
+    return out
+
+
+def effect():
+    index = {p[0]: i for i, p in enumerate(PARAMETERS)}
+    body = struct.pack("<i", 2)
+    body += string("vs_uniforms_vec4") + struct.pack("<hi", 80, 2) + struct.pack("<iH", index["xWorldViewProjection"], 0) + struct.pack("<iH", index["xColor"], 64)
+    body += string("ps_uniforms_vec4") + struct.pack("<hi", 16, 1) + struct.pack("<iH", index["xScreenTexelSize"], 0)
+    body += struct.pack("<i", 3)
+    body += shader(True, SCENE_VS, [], [0], [("vs_v0", 0), ("vs_v1", 1)])
+    body += shader(False, COLOR_PS, [], [], [])
+    body += shader(False, SCREEN_PS, [("ps_s0", index["xScreenTexture"])], [1], [])
+    body += struct.pack("<i", len(PARAMETERS)) + b"".join(parameter(*p) for p in PARAMETERS)
+    techniques = [(t, 2) for t in SCREEN_TECHNIQUES] + [(t, 1) for t in SCENE_TECHNIQUES]
+    body += struct.pack("<i", len(techniques))
+    for name, pixel in techniques:
+        body += string(name) + struct.pack("<ii", 0, 1) + string("") + struct.pack("<iii", 0, 0, pixel) + b"\x00\x00\x00"
+    mgfx = b"MGFX" + bytes([10, 0]) + struct.pack("<i", 0x52414C31) + body + b"MGFX"
+    return xnb(["Microsoft.Xna.Framework.Content.EffectReader" + XNAG], struct.pack("<i", len(mgfx)) + mgfx)
+
+
+# --- Models: meshes/models.xnb in AssetLibrary.LoadModelGroups' format, one box per name ---------
+def box_mesh(colour=0xFFB0B0B0):
+    corners = [(x, y, z) for x in (-0.4, 0.4) for y in (-0.4, 0.4) for z in (0.0, 0.8)]
+    faces = [(0, 1, 3, 2), (4, 6, 7, 5), (0, 4, 5, 1), (2, 3, 7, 6), (0, 2, 6, 4), (1, 5, 7, 3)]
+    verts, tris = b"", b""
+    for f, face in enumerate(faces):
+        for c in face:
+            verts += struct.pack("<ffffffI", *corners[c], 0.0, 0.0, 1.0, colour)
+        b = f * 4
+        tris += struct.pack("<iiiiii", b, b + 1, b + 2, b, b + 2, b + 3)
+    return struct.pack("<i", 24) + verts + struct.pack("<i", 12) + tris
+
+
+def models(names):
+    out = struct.pack("<i", len(names))
+    for name in names:
+        out += struct.pack("<q", 0) + string(name) + string("") + b"\x00" + struct.pack("<i", -1)
+        out += struct.pack("<i", 1) + string("Idle") + struct.pack("<i", 1) + box_mesh()
+    return out
+
+
+def model_names():
+    """Every string literal in src/ that names a model: a capitalised word, with _N suffixes."""
+    names = set()
+    for folder, _, files in os.walk(SRC):
+        for file in files:
+            if file.endswith(".cs"):
+                text = open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
+                names.update(re.findall(r'"([A-Z][A-Za-z0-9]*(?:_[A-Za-z0-9]+)*)"', text))
+    return sorted(names)
+
+
+def main():
+    shutil.rmtree(OUT, ignore_errors=True)
+    data = os.path.join(SRC, "Content")
+    for folder, _, files in os.walk(data):
+        for file in files:
+            rel = os.path.relpath(os.path.join(folder, file), data)
+            write(rel, open(os.path.join(folder, file), "rb").read())
+    for name, size in (("font", 24), ("fontUnicode", 24), ("polyrail", 40), ("monorail", 16)):
+        write("fonts/%s.xnb" % name, sprite_font(size))
+    for ttf, source in (("NotoSansCJKjp-Bold.otf", "/usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf"),
+                        ("m6x11ed.ttf", "/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf")):
+        write("fonts/" + ttf, open(source, "rb").read())
+    for sprite in ("Splashscreen/Splashscreen_1080p", "Splashscreen/Splashscreen_4K", "Update/Underwater",
+                   "Booth/BoothBannerReplay", "Booth/BoothBannerInGame", "Update/DemoBanner720h", "Update/DemoBanner1080h",
+                   "Update/DemoBanner2160h", "Textures/Grid_1", "Textures/CircleGrid_2", "Textures/CircleGrid_3",
+                   "Textures/Blueprint_Skewed_1080p", "Textures/Blueprint_Skewed_4K") + tuple("Loading_Icon/Loading_Icon_%d" % i for i in range(8)):
+        write("sprites/%s.xnb" % sprite, texture())
+    # The atlas index: one blank page and no named frames beyond a placeholder.
+    write("sprites/tex_0.xnb", texture(64, 64))
+    path = "\\Blank.png".encode("utf-8")
+    write("sprites/info", struct.pack("<i", len(path)) + path + struct.pack("<i8if", 0, 0, 0, 4, 4, 0, 0, 4, 4, 1.0) + b"\x00")
+    for shader_name in ("shadowShader", "shadowShader.HQ"):
+        write("shaders/%s.xnb" % shader_name, effect())
+    names = model_names()
+    write("meshes/models.xnb", models(names))
+    files = sorted(listed)
+    with open(os.path.join(OUT, "files.xnb"), "w") as f:
+        f.write("\n".join(p.replace("/", "\\") for p in files) + "\n")
+
+
+main()
