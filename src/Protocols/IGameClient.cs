@@ -31,7 +31,7 @@ namespace Protocols
         IItemSource GetItemSource(Int32 index);
         Discord.Entry FindEntry(ms.String key);
         Boolean IsConnected();
-        void ReportWagon(WagonKind kind, Int32 level, Layout.GridPosition position, Int32 count, ms.String name);
+        void ReportWagon(WagonKind kind, Int32 level, Layout.SaveCode position, Int32 count, ms.String name);
         void Shutdown();
         void Update();
         void Flush();

@@ -11,12 +11,12 @@ namespace Protocols
         /// <summary>
         /// Level, rotation, timestamp, seed and tool are all passed with the spawn.
         /// </summary>
-        void SpawnWagon(Shared.WagonData data, Layout.GridPosition position, Int32 ownerId, Int32 level, Boolean upgraded, Single rotation, Int64 timestamp, Int32 seed, ToolKind tool);
+        void SpawnWagon(Effects.StatisticsRecord data, Layout.SaveCode position, Int32 ownerId, Int32 level, Boolean upgraded, Single rotation, Int64 timestamp, Int32 seed, ToolKind tool);
         void RemoveWagons(ms.Collections.Generic.List<Int64> ids);
         void SetItem(Contracts.Kind kind, ItemKind item, Int32 amount, Single delay, Boolean force);
         /// <summary>
         /// The four 64-bit values travel together with the snapshot and tick.
         /// </summary>
-        void Synchronize(UInt64 id, Rendering.Snapshot snapshot, Int64 tick, UInt64 first, UInt64 second, UInt64 third, UInt64 fourth);
+        void Synchronize(UInt64 id, Rendering.Tower snapshot, Int64 tick, UInt64 first, UInt64 second, UInt64 third, UInt64 fourth);
     }
 }
