@@ -8,6 +8,7 @@ using Microsoft.Xna.Framework;
 using App.Native;
 using App.NativeLayouts;
 using AudioInterop;
+using c;
 using Core;
 using Protocols;
 using Statistics;

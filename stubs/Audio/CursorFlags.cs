@@ -1,3 +1,4 @@
+// Moved from src/Core: the audio engine's own layout, used by the audio stand-in (stubs/Audio) and by App/Native.
 using System;
 using ms = global::System;
 
