@@ -347,9 +347,9 @@ private  bool IsKeyboardAvailable()
                                 }
                             }
                             Entities.SaveManager.ResetLastSaveSize();
-                            Protocols.GameContext.GetCurrent().GetRenderer().f();
+                            Protocols.GameContext.GetCurrent().GetRenderer().ClearScreens();
                             Statistics.GameApp.GetActiveScreen().a();
-                            Protocols.GameContext.GetCurrent().GetRenderer().A(new Profiles.GameplayScreen(new Screens.MainMenuScreen(), true));
+                            Protocols.GameContext.GetCurrent().GetRenderer().AddScreen(new Profiles.GameplayScreen(new Screens.MainMenuScreen(), true));
                             return;
                     case ControllerState.Idle:
                             Statistics.GameApp.FileStorage.A(split.controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, split.controllerNames, split.controllerIds);
@@ -362,8 +362,8 @@ private  bool IsKeyboardAvailable()
             // Having enough controllers again while in Retry closes an open OptInPanel, so the
             // retry prompt does not outlive the shortage.
             if(state == ControllerState.Retry){
-            if (Protocols.GameContext.GetCurrent().GetRenderer().a() as Profiles.OptInPanel != null) {
-                (Protocols.GameContext.GetCurrent().GetRenderer().a() as Profiles.OptInPanel).g();
+            if (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel != null) {
+                (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel).g();
             }
             }
             state = ControllerState.Idle;

@@ -184,7 +184,7 @@ namespace Profiles
 
 			Root.OwnerNode = Root;
 
-			a(true);
+			IsPopup = true;
 		}
 
 		protected void AddChild(LayoutElement f)
@@ -204,7 +204,7 @@ namespace Profiles
 			// A panel built with the placeholder controller inherits the input of the overlay
 			// panel beneath it. If the resulting controller is not being touched, the panel runs
 			// without input and never subscribes to disconnects.
-			var pan = aXM.a() as OptInPanel;
+			var pan = ScreenManager.GetScreen() as OptInPanel;
 			if (ActiveInput == placeholderController && pan != null)
 			{
 				ActiveInput = pan.ActiveInput;
@@ -270,7 +270,7 @@ namespace Profiles
 		public Controller? ActiveInput;
 		public bool TraverseChildren;
 
-		public override void Render(Microsoft.Xna.Framework.Graphics.RenderTarget2D? t, BlueprintRenderer p, Microsoft.Xna.Framework.GameTime q)
+		public override void Draw(Microsoft.Xna.Framework.Graphics.RenderTarget2D? t, BlueprintRenderer p, Microsoft.Xna.Framework.GameTime q)
 		{
 			if (!Root.IsArranged)
 			{
@@ -295,7 +295,7 @@ namespace Profiles
 			var pun = p.Batcher();
 			p.Batcher().ClearOverlay();
 			pun.DrawOverlayTarget(null, null);
-			Root.Draw(pun, q, drawOffset, aXj);
+			Root.Draw(pun, q, drawOffset, FadeAlpha);
 			pun.EndBatch();
 			p.Batcher().PresentOverlay(t);
 		}
@@ -309,7 +309,7 @@ namespace Profiles
 				// panel keeps running without input, under a fresh layout.
 				if (KeepOpen)
 				{
-					g();
+					ExitScreen();
 					return;
 				}
 				else
@@ -382,7 +382,7 @@ namespace Profiles
 				ClearSelection();
 				if (AutoClose)
 				{
-					g();
+					ExitScreen();
 				}
 			}
 			// Runs a second time because Update may have reset elements.

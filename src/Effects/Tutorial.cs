@@ -21,7 +21,7 @@ namespace Effects {
 		/// Shows the help prompt.
 		/// </summary>
     public HelpHint() : base() {
-      IsOverlay = true;
+      IsPopup = true;
     }
 
 		public override void Initialize() {
@@ -34,7 +34,7 @@ namespace Effects {
 		/// <param name="gameTime">Time of the current game.</param>
 		public override void Update(GameTime gameTime) {
 			if(GameContext.GetCurrent().GetWorldState().WasButtonPressed(ControllerState.Button.Help, false, true)) {
-				Close();
+				ExitScreen();
 			} else {
 				base.Update(gameTime);
 			}

@@ -903,7 +903,7 @@ namespace Effects
             }
             if (q.Name() != string.Empty)
             {
-                renderer.A(new Entities.ReadyCheckScreen(trackMap.GetUnits(), q, null));
+                renderer.AddScreen(new Entities.ReadyCheckScreen(trackMap.GetUnits(), q, null));
             }
         }
 

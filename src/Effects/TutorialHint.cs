@@ -51,7 +51,7 @@ namespace Effects
         anchor = position;
         textOffset = offset;
         text = description;
-        IsOverlay = true;
+        IsPopup = true;
         boxPosition = framePosition;
         boxSize = frameSize;
 			}
@@ -64,7 +64,7 @@ namespace Effects
 				isScaled = true;
         textOffset = offset;
         text = description;
-        IsOverlay = true;
+        IsPopup = true;
         boxSize = frameSize * Protocols.GameContext.GetCurrent().GetViewManager().ViewportHeight * Protocols.GameContext.GetCurrent().GetViewManager().Batcher.Scale;
         boxPosition = anchor - boxSize / 2;
       }
@@ -78,7 +78,7 @@ namespace Effects
 				isScaled = true;
         textOffset = offset;
         text = description;
-        IsOverlay = true;
+        IsPopup = true;
 				boxSize = frameSize * Protocols.GameContext.GetCurrent().GetViewManager().ViewportHeight * Protocols.GameContext.GetCurrent().GetViewManager().Batcher.Scale;
       }
 
@@ -98,7 +98,7 @@ namespace Effects
 		/// <param name="gameTime">Time of the current game.</param>
 		public override void Update(GameTime gameTime) {
 			if(Protocols.GameContext.GetCurrent().GetWorldState().WasButtonPressed(continueButton, false, useDefaultButton)) {
-				Close();
+				ExitScreen();
 			} else {
 				base.Update(gameTime);
 			}
@@ -152,7 +152,7 @@ namespace Effects
 			if(!isScaled) {
 				border = (int)(borderRatio * height * overlay.Scale);
 			}
-      Microsoft.Xna.Framework.Color color = BackdropColor * Opacity;
+      Microsoft.Xna.Framework.Color color = BackdropColor * FadeAlpha;
       overlay.DrawRectangleAt(0, 0, position.X - border, height, Vector2.Zero, color); // left shadow
       overlay.DrawRectangleAt(position.X - border, 0, size.X + 2 * border, position.Y - border, Vector2.Zero, color); // upper shadow
       overlay.DrawRectangleAt(position.X - border, position.Y + size.Y + border, size.X + 2 * border, height - (position.Y + size.Y + border), Vector2.Zero, color); // lower shadow
@@ -170,7 +170,7 @@ namespace Effects
       float height = renderer.ViewportHeight;
       float width = renderer.ViewportWidth;
       float border = 0.005f * height;
-      Microsoft.Xna.Framework.Color color = BackdropColor * Opacity;
+      Microsoft.Xna.Framework.Color color = BackdropColor * FadeAlpha;
       overlay.DrawScaledTexture(Vector2.Zero, new Vector2(boxPosition.X - border, height), Vector2.Zero, color); // left shadow
       overlay.DrawScaledTexture(new Vector2(boxPosition.X - border, 0), new Vector2(boxSize.X + 2 * border, boxPosition.Y - border), Vector2.Zero, color); // upper shadow
       overlay.DrawScaledTexture(new Vector2(boxPosition.X - border, boxPosition.Y + boxSize.Y + border), new Vector2(boxSize.X + 2 * border, height - (boxPosition.Y + boxSize.Y + border)), Vector2.Zero, color); // lower shadow

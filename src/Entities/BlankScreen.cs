@@ -11,7 +11,7 @@ namespace Entities
 
 		public BlankScreen(Profiles.ReplayScreen replay, TrackMap map)
 		{
-			a(true);
+			IsPopup = true;
 			replayScreen = replay;
 			trackMap = map;
 		}

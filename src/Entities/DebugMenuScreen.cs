@@ -140,19 +140,19 @@ namespace Entities
 
         private void CallOnClick()
         {
-            Fade();
+            ExitScreen();
         }
 
         private void PlayReplay()
         {
             Stream stream = TitleContainer.OpenStream("Content/replays/replay1.xnb");
-            ScreenStack.Clear();
-            ScreenStack.Push(new ReplayScreen(stream, 1f, null, null));
+            ScreenManager.ClearScreens();
+            ScreenManager.AddScreen(new ReplayScreen(stream, 1f, null, null));
         }
 
         private void QuitGame()
         {
-            ScreenStack.Clear();
+            ScreenManager.ClearScreens();
             GameContext.GetCurrent().Quit();
         }
     }

@@ -68,7 +68,7 @@ namespace Entities
             // The loading screen is shown only once the parent panel has finished closing.
             parent.OnClosed = () =>
             {
-                GameContext.GetCurrent().GetRenderer().A(screen);
+                GameContext.GetCurrent().GetRenderer().AddScreen(screen);
             };
         }
 
@@ -139,7 +139,7 @@ namespace Entities
             parent.g();
             parent.OnClosed = () =>
             {
-                GameContext.GetCurrent().GetRenderer().A(screen);
+                GameContext.GetCurrent().GetRenderer().AddScreen(screen);
             };
         }
 
@@ -161,7 +161,7 @@ namespace Entities
             parent.g();
             parent.OnClosed = () =>
             {
-                GameContext.GetCurrent().GetRenderer().A(screen);
+                GameContext.GetCurrent().GetRenderer().AddScreen(screen);
             };
         }
 

@@ -17,8 +17,8 @@ namespace Entities
         public PauseMenu()
         {
             this.a(true);
-            this.aXk = 1f;
-            this.aXK = 1f;
+            this.TransitionOnTime = 1f;
+            this.TransitionOffTime = 1f;
             this.BuildMenu();
         }
 
@@ -49,13 +49,13 @@ namespace Entities
         private void LeaveTutorial(bool restart)
         {
             GameContext.GetCurrent().GetUserSession().D(1f);
-            this.aXM.f();
-            this.aXM.A(new WorldGenerationScreen(restart, false, null));
+            this.ScreenManager.ClearScreens();
+            this.ScreenManager.AddScreen(new WorldGenerationScreen(restart, false, null));
         }
 
         public void Resume()
         {
-            this.g();
+            this.ExitScreen();
         }
 
         public override void Update(GameTime gameTime)
@@ -67,8 +67,8 @@ namespace Entities
         public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
             renderer.Batcher();
-            renderer.Batcher().BeginWorldSpace(this.aXJ, this.aXj);
-            this.menu.A(renderer.Batcher(), gameTime, this.aXj);
+            renderer.Batcher().BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
+            this.menu.A(renderer.Batcher(), gameTime, this.FadeAlpha);
             renderer.Batcher().EndWorldSpace();
         }
 
@@ -87,13 +87,13 @@ namespace Entities
         private void Quit()
         {
             GameContext.GetCurrent().GetUserSession().D(1f);
-            this.aXM.f();
+            this.ScreenManager.ClearScreens();
             if (GameContext.GetCurrent().GetSettings().A<bool>("tutorialPlayed", false))
             {
-                this.aXM.A(new GameplayScreen(new LobbyScreen(), false));
+                this.ScreenManager.AddScreen(new GameplayScreen(new LobbyScreen(), false));
                 return;
             }
-            this.aXM.A(new GameplayScreen(new TutorialLobbyScreen(), true));
+            this.ScreenManager.AddScreen(new GameplayScreen(new TutorialLobbyScreen(), true));
         }
 
         private Menu menu;

@@ -21,7 +21,7 @@ namespace Entities
         public ReadyCheckScreen(List<Worker> workers, ShapeTimeline message, IController network = null)
         {
             this.network = network;
-            aXk = 0.5f;
+            TransitionOnTime = 0.5f;
             this.players = workers.Where(delegate (Worker worker)
             {
                 return !((ComponentSlot<Worker>)worker.stateMachine).A();
@@ -78,7 +78,7 @@ namespace Entities
             {
                 if (this.readyStates.Values.All(ready => ready))
                 {
-                    this.g();
+                    this.ExitScreen();
                 }
             }
             else
@@ -86,12 +86,12 @@ namespace Entities
                 ServerEntry networkNode = this.network.CreateView();
                 if (!this.network.IsReady() || networkNode == null)
                 {
-                    this.g();
+                    this.ExitScreen();
                     return;
                 }
                 if (networkNode.Connection != RunState.Running)
                 {
-                    this.g();
+                    this.ExitScreen();
                 }
                 if (this.network.HasPending())
                 {

@@ -24,7 +24,7 @@ namespace Entities
 		{
 			session = gameSession;
 			controller = inputController;
-			a(true);
+			IsPopup = true;
 			replayScreen = replay;
 			isPauseMenu = isPause;
 			highScores = highScoreTable;
@@ -46,8 +46,8 @@ namespace Entities
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
 		{
 			r.Batcher();
-			r.Batcher().a(aXJ, aXj);
-			menu.A(r.Batcher(), s, aXj);
+			r.Batcher().a(MenuOffset, FadeAlpha);
+			menu.A(r.Batcher(), s, FadeAlpha);
 			r.Batcher().c();
 		}
 
@@ -83,19 +83,19 @@ namespace Entities
 
 		private void OnResume()
 		{
-			g();
+			ExitScreen();
 		}
 
 		private void OnQuitToLobby()
 		{
-			aXM.f();
-			aXM.A(new Profiles.GameplayScreen(new global::Game.Terrain.SaveTaskScene(), false));
+			ScreenManager.ClearScreens();
+			ScreenManager.AddScreen(new Profiles.GameplayScreen(new global::Game.Terrain.SaveTaskScene(), false));
 		}
 
 		private void OnQuitToMain()
 		{
-			aXM.f();
-			aXM.A(new Profiles.GameplayScreen((GameModeBase)null, false));
+			ScreenManager.ClearScreens();
+			ScreenManager.AddScreen(new Profiles.GameplayScreen((GameModeBase)null, false));
 		}
 
 		/// <summary>
@@ -104,7 +104,7 @@ namespace Entities
 		/// </summary>
 		private void OnRestartReplay()
 		{
-			g();
+			ExitScreen();
 			replayScreen.ResetReplay();
 		}
 

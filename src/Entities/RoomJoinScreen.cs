@@ -85,8 +85,8 @@ namespace Entities {
 
         #region Update / Draw
 
-        public override void OnEnter() {
-            base.OnEnter();
+        public override void Initialize() {
+            base.Initialize();
             WorldGenerationScreen.LoadLoadingAssets();
         }
 

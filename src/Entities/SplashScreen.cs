@@ -17,25 +17,25 @@ namespace Entities
 
         public SplashScreen()
         {
-            timeoutBeforeFadeout = 1.5f;
-            AlphaValue = 1.5f;
+            TransitionOnTime = 1.5f;
+            TransitionOffTime = 1.5f;
         }
 
         private void CheckAutoStart()
         {
-            Fade();
-            ScreenStack.Push(new GameplayScreen(null, false));
+            ExitScreen();
+            ScreenManager.AddScreen(new GameplayScreen(null, false));
         }
 
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            if (GetGameLoadingState() == IScreen.ActionState.Done)
+            if (GetState() == IScreen.ActionState.Active)
             {
                 return;
             }
 
-            if (GetGameLoadingState() == IScreen.ActionState.Running && !timer.IsRunning())
+            if (GetState() == IScreen.ActionState.Running && !timer.IsRunning())
             {
                 timer.Start();
             }
@@ -43,7 +43,7 @@ namespace Entities
             timer.Update(gameTime);
 
             MouseState mouseState = Mouse.GetState();
-            if (timer.IsExpired() || controllerContext.GetButtonState(ControllerState.Button.MenuAccept, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuBack, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuDown, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuUp, false, null) || mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed || mouseState.MiddleButton == ButtonState.Pressed)
+            if (timer.IsExpired() || Input.GetButtonState(ControllerState.Button.MenuAccept, false, null) || Input.GetButtonState(ControllerState.Button.MenuBack, false, null) || Input.GetButtonState(ControllerState.Button.MenuDown, false, null) || Input.GetButtonState(ControllerState.Button.MenuUp, false, null) || mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed || mouseState.MiddleButton == ButtonState.Pressed)
             {
                 CheckAutoStart();
             }
@@ -74,7 +74,7 @@ namespace Entities
                 y = x / num1;
                 y1 = (renderer.ViewportHeight() - y) / 2f;
             }
-            sourceTexture.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(new Rectangle(0, 0, sourceTexture.GetWidth(), sourceTexture.GetHeight())), ApplyFade(Color.White), 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
+            sourceTexture.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(new Rectangle(0, 0, sourceTexture.GetWidth(), sourceTexture.GetHeight())), Color.White * FadeAlpha, 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
             batcher.GetSpriteBatch().End();
         }
     }

@@ -193,7 +193,7 @@ namespace Entities
         /// </summary>
         void SetMapParts (List <TileMap > parts)
         {
-            GameContext.GetCurrent ().GetRenderer ().RedrawRequested = 1;
+            GameContext.GetCurrent ().GetRenderer ().PendingFrames = 1;
             int capacity = 0;
             // Capacity only grows back here, never shrinks. If there are more incoming parts than
             // the old capacity, the buffer stays sized to the incoming array.
@@ -316,7 +316,7 @@ namespace Entities
                 AddChild (part);
             }
             PartsSync.Remove (this);
-            GameContext.GetCurrent ().GetRenderer ().RedrawRequested = 1;
+            GameContext.GetCurrent ().GetRenderer ().PendingFrames = 1;
             // Starts one column left of the new part, so the last column of the previous part also
             // gets its neighbourhood refreshed against the new tiles.
             for (int x = part.OffsetX - 1; x < part.GetWidth () + part.OffsetX; x++) {

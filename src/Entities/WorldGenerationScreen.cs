@@ -65,8 +65,8 @@ namespace Entities
         {
             this.skipIntroCheck = skipIntroLevelObjectCheck;
             this.savedGame = WorldGenerationScreen.ReadSaveData(savedGameData);
-            timeoutBeforeFadeout = 0.0f;
-            AlphaValue = 0.0f;
+            TransitionOnTime = 0.0f;
+            TransitionOffTime = 0.0f;
             WorldGenerationScreen.lastSaveCode = savedGameSeed;
             WorldGenerationScreen.lastSkipIntroCheck = skipIntroLevelObjectCheck;
             WorldGenerationScreen.lastItems = items;
@@ -121,19 +121,19 @@ namespace Entities
         {
             base.Update(gameTime);
 
-            if (GetGameLoadingState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
+            if (GetState() != IScreen.ActionState.Active && saveCode.GetGameMode() == GameMode.None)
             {
                 GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
                 GameContext.GetCurrent().GetSettings().Flush();
 
-                ScreenStack.Clear();
+                ScreenManager.ClearScreens();
 
-                ScreenStack.Push(new GameplayScreen(new NetworkScreen(), true));
+                ScreenManager.AddScreen(new GameplayScreen(new NetworkScreen(), true));
 
                 return;
             }
 
-            if (GetGameLoadingState() == IScreen.ActionState.Running)
+            if (GetState() == IScreen.ActionState.Running)
             {
                 if (delayFrames <= 0)
                 {
@@ -145,9 +145,9 @@ namespace Entities
                     }
                     else
                     {
-                        Fade();
+                        ExitScreen();
 
-                        ScreenStack.Push(nextScreen);
+                        ScreenManager.AddScreen(nextScreen);
                     }
                 }
                 delayFrames--;
@@ -160,14 +160,14 @@ namespace Entities
 
             try
             {
-                ScreenStack.Clear();
+                ScreenManager.ClearScreens();
 
                 // Load savegame data
                 saveManager.SetSaveBuffer(savedGame.Item2);
                 LoadOptions loadOptions = saveManager.LoadFromBuffer(savedGame.Item2, savedGame.Item3);
 
                 GameplayScreen2 gameplayScreen = new GameplayScreen2(session, false);
-                ScreenStack.Push(gameplayScreen);
+                ScreenManager.AddScreen(gameplayScreen);
                 if (!string.IsNullOrEmpty(savedGame.Item1) && loadOptions.LoadedVersion >= 3)
                 {
                     gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().Find(savedGame.Item1);
@@ -183,8 +183,8 @@ namespace Entities
                 {
                 }, false);
 
-                ScreenStack.Clear();
-                ScreenStack.Push(new GameplayScreen(new LobbyScreen(), false));
+                ScreenManager.ClearScreens();
+                ScreenManager.AddScreen(new GameplayScreen(new LobbyScreen(), false));
             }
         }
 
@@ -197,7 +197,7 @@ namespace Entities
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenStack.Layer = 2;
+                ScreenManager.PendingFrames = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 

@@ -121,7 +121,7 @@ namespace Gameplay
 
             // A busy renderer resets the countdown, so input is taken only after ten quiet frames
             // in a row.
-            if (GameContext.GetCurrent().GetRenderer().IsBusy())
+            if (GameContext.GetCurrent().GetRenderer().IsTransitioning())
             {
                 initialDelay = 10;
                 return;
@@ -237,7 +237,7 @@ namespace Gameplay
                 return;
             }
 
-            if (GameContext.GetCurrent().GetRenderer().IsBusy())
+            if (GameContext.GetCurrent().GetRenderer().IsTransitioning())
             {
                 initialDelay = 10;
                 return;

@@ -264,9 +264,9 @@ namespace Entities
 			this.matchStartTime = c;
 			this.session = a;
 			this.isOnline = b;
-			base.a(true);
-			this.aXk = 1f;
-			this.aXK = 1f;
+			IsPopup = true;
+			this.TransitionOnTime = 1f;
+			this.TransitionOffTime = 1f;
 			this.BuildMenu();
 			this.train = a.c<Effects.Train>();
 			// Only offline sessions call the pause here; Resume's offline branch calls the
@@ -276,9 +276,9 @@ namespace Entities
 				global::Protocols.GameContext.GetCurrent().GetUserSession().A();
 			}
 		}
-		public override void Update()
+		public override void Initialize()
 		{
-			base.Update();
+			base.Initialize();
 			// This runs on every Update while either condition holds, so AddDebugEntries may be
 			// called more than once; each call appends a full new set of entries.
 			if (global::Protocols.GameContext.GetCurrent().GetLobby().C() || global::Protocols.GameContext.GetCurrent().GetWorldState().A(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
@@ -504,15 +504,15 @@ namespace Entities
 		}
 		public void Resume()
 		{
-			((Statistics.IScreen)this).g();
+			this.ExitScreen();
 			if (!this.isOnline)
 			{
 				global::Protocols.GameContext.GetCurrent().GetUserSession().a();
 			}
 		}
-		public override void UpdateMenu(Microsoft.Xna.Framework.GameTime a)
+		public override void LateUpdate(Microsoft.Xna.Framework.GameTime a)
 		{
-			base.UpdateMenu(a);
+			base.LateUpdate(a);
 			this.menu.A(a);
 		}
 		/// <summary>
@@ -529,8 +529,8 @@ namespace Entities
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D a, Support.BlueprintRenderer b, Microsoft.Xna.Framework.GameTime c)
 		{
 			b.Batcher();
-			b.Batcher().a(this.aXJ, this.aXj);
-			this.menu.A(b.Batcher(), c, this.aXj);
+			b.Batcher().a(this.MenuOffset, this.FadeAlpha);
+			this.menu.A(b.Batcher(), c, this.FadeAlpha);
 			b.Batcher().c();
 		}
 		private void QuitToLobbyOnline()
@@ -538,21 +538,21 @@ namespace Entities
 			// The match is reported before the screen stack is changed, while the session is still
 			// live. ToolKind apZ marks a quit and apy marks a restart.
 			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, true, global::Protocols.ToolKind.apZ);
-			// f() is called on aXM before the new screen is pushed onto it.
-			this.aXM.f();
-			this.aXM.A(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
+			// The stack is cleared before the new screen is pushed onto it.
+			this.ScreenManager.ClearScreens();
+			this.ScreenManager.AddScreen(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
 		}
 		private void QuitToLobby()
 		{
 			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, false, global::Protocols.ToolKind.apZ);
-			this.aXM.f();
-			this.aXM.A(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
+			this.ScreenManager.ClearScreens();
+			this.ScreenManager.AddScreen(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
 		}
 		private void RestartGame()
 		{
 			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, false, global::Protocols.ToolKind.apy);
-			this.aXM.f();
-			this.aXM.A(new WorldGenerationScreen(false, false, null));
+			this.ScreenManager.ClearScreens();
+			this.ScreenManager.AddScreen(new WorldGenerationScreen(false, false, null));
 		}
 		private void SetTrainSpeed(float q)
 		{

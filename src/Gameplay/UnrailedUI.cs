@@ -190,7 +190,7 @@ namespace Gameplay
 
 		public void Apply(UpdateContext context)
 		{
-			if (GameContext.GetCurrent().GetRenderer().F())
+			if (GameContext.GetCurrent().GetRenderer().IsTransitioning())
 				return;
 			if (this.currentFrame > 0)
 			{
@@ -208,7 +208,7 @@ namespace Gameplay
 			Worker worker = textBox.B(context.Input.aG(), TargetFilter());
 			if (worker != null)
 			{
-				var optInPanel = GameContext.GetCurrent().GetRenderer().a() as OptInPanel;
+				var optInPanel = GameContext.GetCurrent().GetRenderer().GetScreen() as OptInPanel;
 				// While an OptInPanel is up, the selection is held back and no cooldown starts, so
 				// it can fire once the panel is gone.
 				if (optInPanel != null)
@@ -351,7 +351,7 @@ namespace Gameplay
 			if (worker != null)
 			{
 				// While an OptInPanel is up, the press is ignored and the state is left unchanged.
-				var optInPanel = GameContext.GetCurrent().GetRenderer().a() as OptInPanel;
+				var optInPanel = GameContext.GetCurrent().GetRenderer().GetScreen() as OptInPanel;
 				if (optInPanel != null)
 					return;
 				// Order: the state flips first, Toggled then receives the new state, and

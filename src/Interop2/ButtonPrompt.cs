@@ -63,7 +63,7 @@ namespace Interop2 {
             if (this.rebound) {
                 this.lastReboundTime = gameTime.TotalGameTime;
                 this.rebound = false;
-                GameContext.GetCurrent().GetRenderer().aXn = 2;
+                GameContext.GetCurrent().GetRenderer().PendingFrames = 2;
                 Reset();
             }
             else if (this.allowRebind && (Parent as StackPanel).GetHorizontalSpace() &&

@@ -24,7 +24,7 @@ namespace Interop2 {
         /// Screen to return to; on back, both this screen and the previous one are exited together.
         /// </summary>
         public DemoScreen(IScreen previous) {
-            a(true);
+            IsPopup = true;
             this.previousScreen = previous;
             // Languages not listed keep the default title and message scales.
             switch (Strings.GetCurrentLanguage()) {
@@ -75,8 +75,8 @@ namespace Interop2 {
             renderer.Batcher().DrawRichText2D(this.prompt.Name(), this.prompt.GetShapesAt(gameTime), new Vector2(1.09f, 0.54f), Vector2.Zero, this.font, 0.00033333333f, Color.White, Axis.Option2);
             renderer.Batcher().EndBatch();
         }
-        public override void LoadContent() {
-            GameContext.GetCurrent().GetRenderer().aXP = 0;
+        public override void Initialize() {
+            GameContext.GetCurrent().GetRenderer().PendingFrames = 0;
             // The 720p banner is picked only when the fullscreen width is exactly 1280; every
             // other resolution uses the 1080p art.
             if (GameApp.FullscreenResolution.BGo == 1280)
@@ -92,7 +92,7 @@ namespace Interop2 {
             else
                 this.prompt = Strings.BuildPromptForCurrentGroups(Strings.GetText(Strings.Instance.BtnSeeMore) + " " + Strings.GetText(Strings.Instance.BtnBack), new ControllerState.Button[]
                     {ControllerState.Button.MenuAccept, ControllerState.Button.MenuBack});
-            base.LoadContent();
+            base.Initialize();
         }
 
         public override void Update(GameTime gameTime) {
@@ -100,8 +100,8 @@ namespace Interop2 {
             // Back is checked before accept, so pressing both in one frame leaves the screen
             // instead of opening the store.
             if (GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, false)) {
-                g();
-                this.previousScreen.g();
+                ExitScreen();
+                this.previousScreen.ExitScreen();
             }
             else {
                 if (!GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuAccept, false, false))
@@ -111,15 +111,15 @@ namespace Interop2 {
                 if (GameApp.AllowPause)
                     GameApp.FileStorage.c("steam://purchase/STEAM_APP_ID");
                 else
-                    g();
+                    ExitScreen();
             }
         }
 
         /// <summary>
         /// Undoes the renderer and view state that this screen changed on load.
         /// </summary>
-        public override void UnloadContent() {
-            base.UnloadContent();
+        public override void Unload() {
+            base.Unload();
             GameContext.GetCurrent().GetRenderer().A();
             GameContext.GetCurrent().GetViewManager().K();
         }

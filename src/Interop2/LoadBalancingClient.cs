@@ -205,9 +205,9 @@ namespace Interop2
             connectingScreen = new OptInPanel(content);
             connectingScreen.IsBlocking = true;
             IRenderer renderer = GameContext.GetCurrent().GetRenderer();
-            if (renderer.GetScreen() != null && !renderer.GetScreen().IsClosing() && renderer.GetScreen().GetActionState() == IScreen.ActionState.Idle && !(renderer.GetScreen() is OptInPanel))
+            if (renderer.GetScreen() != null && !renderer.GetScreen().IsExiting() && renderer.GetScreen().GetState() == IScreen.ActionState.Active && !(renderer.GetScreen() is OptInPanel))
             {
-                renderer.Show(connectingScreen);
+                renderer.AddScreen(connectingScreen);
             }
 
             this.connectTask = Task.Run(() =>

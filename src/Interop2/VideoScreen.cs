@@ -25,8 +25,8 @@ namespace Interop2 {
 
         private Texture2D frame;
 
-        public override void LoadContent() {
-            base.LoadContent();
+        public override void Initialize() {
+            base.Initialize();
             this.font = GameContext.GetCurrent().GetScreenManager().Font();
             this.backPrompt = Strings.BuildPromptForCurrentGroups(Strings.GetText(Strings.Instance.BtnBack), new ControllerState.Button[]
                 {ControllerState.Button.MenuBack});
@@ -41,7 +41,7 @@ namespace Interop2 {
         /// Video resources are released before the music stops; the player cannot be reused after
         /// this because it is disposed.
         /// </summary>
-        public override void UnloadContent() {
+        public override void Unload() {
             DisposeVideo();
             MediaPlayer.Stop();
         }
@@ -53,11 +53,11 @@ namespace Interop2 {
             if (GameContext.GetCurrent().GetDebugModeFlag()) {
                 // In debug mode, any of several replay and action buttons exits, so the video can
                 // run as an attract loop; otherwise only back exits.
-                if (this.aXf.A(ControllerState.Button.ReplayResume, false, false) || this.aXf.A(ControllerState.Button.ReplayHalt, false, false) || this.aXf.A(ControllerState.Button.Dash, false, false) || this.aXf.A(ControllerState.Button.Help, false, false) || this.aXf.A(ControllerState.Button.ReplayFaster, false) || this.aXf.A(ControllerState.Button.ReplaySlower, false))
-                    g();
+                if (this.Input.A(ControllerState.Button.ReplayResume, false, false) || this.Input.A(ControllerState.Button.ReplayHalt, false, false) || this.Input.A(ControllerState.Button.Dash, false, false) || this.Input.A(ControllerState.Button.Help, false, false) || this.Input.A(ControllerState.Button.ReplayFaster, false) || this.Input.A(ControllerState.Button.ReplaySlower, false))
+                    ExitScreen();
             }
-            else if (this.aXf.A(ControllerState.Button.MenuBack, false, false))
-                g();
+            else if (this.Input.A(ControllerState.Button.MenuBack, false, false))
+                ExitScreen();
         }
 
         /// <summary>
@@ -100,13 +100,13 @@ namespace Interop2 {
             // underneath has to show through.
             renderer.Batcher().GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.Opaque);
             renderer.Batcher().GetSpriteBatch().Draw(frame, new Rectangle(0, 0, width, height), Color.White);
-            if (this.d() && !GameContext.GetCurrent().GetDebugModeFlag())
+            if (IsActive() && !GameContext.GetCurrent().GetDebugModeFlag())
                 renderer.Batcher().DrawRichText2D(this.backPrompt.Name(), this.backPrompt.GetShapesAt(gameTime), new Vector2(width * 0.99f, height * 0.95f), Vector2.Zero, this.font, 0.00033333333f * height, Color.White, Axis.Option2);
             renderer.Batcher().GetSpriteBatch().End();
             if (GameContext.GetCurrent().GetDebugModeFlag()) {
                 // The debug text is drawn in world space and moves with a sine wave of period
                 // about 4.4 seconds (2π × 700 ms).
-                renderer.Batcher().BeginWorldSpace(this.aXJ, this.aXj * (float) Math.Sin(gameTime.TotalGameTime.TotalMilliseconds / 700.0));
+                renderer.Batcher().BeginWorldSpace(this.MenuOffset, this.FadeAlpha * (float) Math.Sin(gameTime.TotalGameTime.TotalMilliseconds / 700.0));
                 renderer.Batcher().DrawStringAligned("press any button to continue", new Vector2(1600f, 625f), Vector2.Zero, this.aXG.b(), 0.8f,
                     Axis.Option2);
                 renderer.Batcher().EndWorldSpace();

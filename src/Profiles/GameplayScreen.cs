@@ -188,8 +188,8 @@ namespace Profiles
                 this.spawnPlayersOnEnter = true;
             }
             this.mode = q;
-            this.aXK = 0f;
-            this.aXk = 0f;
+            this.TransitionOffTime = 0f;
+            this.TransitionOnTime = 0f;
             // The countdown starts only in the debug-mode-flag build. Update restarts it on any
             // input and opens the demo video once it expires.
             this.demoCountdown = new Countdown(GameContext.GetCurrent().GetScrollSpeed(), Priority.Low, (Action)null, false);
@@ -239,8 +239,8 @@ namespace Profiles
             this.session = q;
             this.map = q.c<TrackMap>();
             this.mode = r;
-            this.aXK = 0f;
-            this.aXk = 0f;
+            this.TransitionOffTime = 0f;
+            this.TransitionOnTime = 0f;
         }
 
         public static Vector3 MakeOffset(float q)
@@ -323,16 +323,16 @@ namespace Profiles
         /// The order matters. The world must exist before AddCharacter places the mode in it, and
         /// the mode field is cleared last, once it is owned by the session.
         /// </summary>
-        public override void Enter()
+        public override void Initialize()
         {
-            base.Enter();
+            base.Initialize();
             GameContext.GetCurrent().GetUserSession().A(true);
             GameContext.GetCurrent().GetUserSession().B();
             GameContext.GetCurrent().GetViewManager().ResetSettings();
             GameContext.GetCurrent().GetRenderer().G();
             this.StartAmbientMusic();
-            this.aXK = 0f;
-            this.aXk = 0f;
+            this.TransitionOffTime = 0f;
+            this.TransitionOnTime = 0f;
             if (this.session == null)
             {
                 this.BuildWorld();
@@ -433,9 +433,9 @@ namespace Profiles
         /// Disposes the session and drops both references, so Update and Draw must not run on this
         /// screen afterwards.
         /// </summary>
-        public override void Exit()
+        public override void Unload()
         {
-            base.Exit();
+            base.Unload();
             base.A(true);
             if (this.session != null)
             {
@@ -453,12 +453,12 @@ namespace Profiles
         /// </summary>
         public override void Update(GameTime q)
         {
-            if (base.b())
+            if (IsExiting())
             {
                 return;
             }
             base.Update(q);
-            float totalSeconds = this.aXj;
+            float totalSeconds = this.FadeAlpha;
             GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(CameraDistance, 10f, 0f);
             if (GameplayScreen.pendingHighscore != null && GameContext.GetCurrent().GetShowGrid())
             {
@@ -467,7 +467,7 @@ namespace Profiles
             }
             this.map = this.session.c<TrackMap>();
             // With no map, no map parts, or an empty tile at (0,0), the zoom grows with the fourth
-            // power of aXj. For example, 0.5 gives 0.0625 × 60 = 3.75. Once terrain is present the
+            // power of FadeAlpha. For example, 0.5 gives 0.0625 × 60 = 3.75. Once terrain is present the
             // zoom is 0.
             if (this.map == null || this.map.GetMapParts().a() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
             {
@@ -552,11 +552,11 @@ namespace Profiles
                 this.ambientPlaying = true;
             }
             this.session.A(q);
-            if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.aXM.a() is VideoScreen))
+            if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.ScreenManager.GetScreen() is VideoScreen))
             {
                 // Any listed button held or pressed restarts the idle timer. Only a frame with
                 // none of them lets the timer run down.
-                if (!this.aXf.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.aXf.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.aXf.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.aXf.IsPressed(ControllerState.Button.Help, false, false, null) && !this.aXf.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.aXf.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameUp, false, null))
+                if (!this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Help, false, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameUp, false, null))
                 {
                     this.demoCountdown.Update(q);
                 }
@@ -570,10 +570,10 @@ namespace Profiles
                     // screen with the video pushed on top, so closing the video returns to a new
                     // menu. The return skips the rest of the frame.
                     VideoScreen nextGameState = new VideoScreen();
-                    GameContext.GetCurrent().GetRenderer().f();
+                    GameContext.GetCurrent().GetRenderer().ClearScreens();
                     Protocols.GameSession.e();
-                    GameContext.GetCurrent().GetRenderer().A((IScreen)new GameplayScreen(new MainMenuScreen(), false));
-                    GameContext.GetCurrent().GetRenderer().A((IScreen)nextGameState);
+                    GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)new GameplayScreen(new MainMenuScreen(), false));
+                    GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)nextGameState);
                     return;
                 }
             }
@@ -614,13 +614,13 @@ namespace Profiles
         /// level on a join code, handles the menu button, joins, character changes and theme swaps,
         /// and records distance statistics.
         /// </summary>
-        public override void UpdatePlayers(GameTime q)
+        public override void LateUpdate(GameTime q)
         {
-            if (base.b())
+            if (IsExiting())
             {
                 return;
             }
-            base.UpdatePlayers(q);
+            base.LateUpdate(q);
             if (GameplayScreen.CurrentSetting() == Kind.Option6)
             {
                 bool flag2 = GameContext.GetCurrent().GetSettings().A("UnderwaterVision", true);
@@ -638,7 +638,7 @@ namespace Profiles
                 settingsManager.PostProcessEnabled = true;
             }
             GameModeBase currentMode = this.session.c<GameModeBase>();
-            if (base.d() && !(currentMode is SaveTaskScene) && SaveManager.GetScratchBuffer() != null)
+            if (IsActive() && !(currentMode is SaveTaskScene) && SaveManager.GetScratchBuffer() != null)
             {
                 SaveManager.FlushLastSave();
             }
@@ -666,28 +666,28 @@ namespace Profiles
             }
             // Checked a second time because the steps above can change the base state within the
             // same frame.
-            if (base.b())
+            if (IsExiting())
             {
                 return;
             }
             GameplayScreen.IsSwitchReady = this.session.C<NetworkReplicator>().HasReplicatedState();
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
-                Controller controllerInfo = this.aXf.FindHeld(ControllerState.Button.Menu, true);
+                Controller controllerInfo = this.Input.FindHeld(ControllerState.Button.Menu, true);
                 if (controllerInfo != null)
                 {
                     MenuFactory.OpenDemoMenu(controllerInfo);
                 }
             }
-            else if (this.aXf.IsPressed(ControllerState.Button.Menu, true, false, null))
+            else if (this.Input.IsPressed(ControllerState.Button.Menu, true, false, null))
             {
-                MenuFactory.OpenDemoMenu(this.aXf.FindPressed(ControllerState.Button.Menu, true));
+                MenuFactory.OpenDemoMenu(this.Input.FindPressed(ControllerState.Button.Menu, true));
             }
             // Joining is allowed only while there are fewer than 4 local sessions and the mode
             // accepts joins. In the online lobby, assignment waits for the profiler callback.
             if (currentMap != null && currentMode != null && currentMode.ab() && Protocols.GameSession.GetLocalCount() < 4)
             {
-                this.joiningController = this.aXf.FindPressed(ControllerState.Button.Join, false);
+                this.joiningController = this.Input.FindPressed(ControllerState.Button.Join, false);
                 if (this.joiningController != null && this.joiningController.IsUsable())
                 {
                     if (currentMode is OnlineLobbyScreen)
@@ -766,7 +766,7 @@ namespace Profiles
                                     // spot.
                                     Vector3 dcu = ((SceneNode)currentMap.GetUnits()[0]).Position2;
                                     GameContext.GetCurrent().GetRenderer().H<GameplayScreen>();
-                                    GameContext.GetCurrent().GetRenderer().aXn = 1;
+                                    GameContext.GetCurrent().GetRenderer().PendingFrames = 1;
                                     GameModeBase nextMode = null;
                                     try
                                     {
@@ -786,8 +786,8 @@ namespace Profiles
                                         nextMode = new MainMenuScreen();
                                     }
                                     Protocols.GameSession.GetAll().First().A(dcu);
-                                    this.aXM.f();
-                                    this.aXM.A((IScreen)new GameplayScreen(nextMode, true));
+                                    this.ScreenManager.ClearScreens();
+                                    this.ScreenManager.AddScreen((IScreen)new GameplayScreen(nextMode, true));
                                 }
                             }
                         }
@@ -816,7 +816,7 @@ namespace Profiles
         public override void Draw(RenderTarget2D q, BlueprintRenderer r, GameTime s)
         {
             GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
-            this.aXM.aXn = (this.session.C<SceneRenderer>().NoCameras ? 2 : 0);
+            this.ScreenManager.PendingFrames = (this.session.C<SceneRenderer>().NoCameras ? 2 : 0);
             this.session.A(q, r, s);
         }
 
@@ -826,7 +826,7 @@ namespace Profiles
         /// </summary>
         internal void BuildWorld()
         {
-            this.aXM.aXn = 5;
+            this.ScreenManager.PendingFrames = 5;
             bool hadPreviousGame = this.session != null;
             if (this.session != null)
             {

@@ -211,9 +211,9 @@ namespace Profiles
 			this.TransitionOnTime = 0f;
 			this.TransitionOffTime = 0f;
 		}
-		public override void OnActivated()
+		public override void Initialize()
 		{
-			base.OnActivated();
+			base.Initialize();
 			// The popup never takes input, so the screen underneath keeps getting control while
 			// the notice is visible.
 			base.SetAcceptsInput(false);

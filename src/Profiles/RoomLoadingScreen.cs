@@ -132,7 +132,7 @@ namespace Profiles {
             }
         }
 
-        public override void OnEnter() {
+        public override void Initialize() {
             if (_startedAsMaster) {
                 _viewManager.ResetObjects();
             } else {
@@ -143,8 +143,8 @@ namespace Profiles {
             _session.Add(new MinimapOverlay());
         }
 
-        public override void OnExit() {
-            base.OnExit();
+        public override void Unload() {
+            base.Unload();
             if (_disposeOnExit) {
                 _session.Dispose();
                 _disposeOnExit = false;
@@ -525,8 +525,8 @@ namespace Profiles {
         /// Handles input, the open state of the room and leaving the room.
         /// </summary>
         /// <param name="gameTime">Time since last Update() call.</param>
-        public override void UpdateOverlay(GameTime gameTime) {
-            base.UpdateOverlay(gameTime);
+        public override void LateUpdate(GameTime gameTime) {
+            base.LateUpdate(gameTime);
             HandleInput();
 
             if (_levels.Items().Count == 0) {

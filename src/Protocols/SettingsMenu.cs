@@ -48,7 +48,7 @@ namespace Protocols {
 		/// </summary>
 		private void Build() {
 			if (this.panel != null) {
-				this.panel.G();
+				this.panel.ScreenManager?.HideScreen(this.panel);
 			}
 			// Every Setup call must run before LoadUi, because the layout file reads the arrays
 			// and element factories they register. Any exception leaves the old or null panel in
@@ -103,9 +103,9 @@ namespace Protocols {
 				catch (Exception) {
 					mode = new MainMenuScreen();
 				}
-				GameContext.GetCurrent().GetRenderer().f();
+				GameContext.GetCurrent().GetRenderer().ClearScreens();
 				GameplayScreen.ResolveSetting();
-				GameContext.GetCurrent().GetRenderer().A(new GameplayScreen(mode, true));
+				GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(mode, true));
 			}
 		}
 
@@ -206,7 +206,7 @@ namespace Protocols {
 				return new StackPanel.ContainerCallback(sender => {
 					this.controller.Poll();
 					((LayoutElement) sender.OwnerNode).ResetTree();
-					GameContext.GetCurrent().GetRenderer().aXn = 2;
+					GameContext.GetCurrent().GetRenderer().PendingFrames = 2;
 				});
 			});
 			this.parser.RegisterElementFactory("UiButtonLegend", args => {
@@ -581,7 +581,7 @@ namespace Protocols {
 			(this.parser.GetNamedElement("switch") as SwitchGroup).SelectIndex(menuIndex);
 			this.RefreshScreen();
 			this.panel.UpdateFrame();
-			GameContext.GetCurrent().GetRenderer().aXn = 0;
+			GameContext.GetCurrent().GetRenderer().PendingFrames = 0;
 		}
 
 		private void SetupPlayStation() {
@@ -678,7 +678,7 @@ namespace Protocols {
 		public void RefreshScreen() {
 			// Nothing is shown if the panel was never built.
 			if (this.panel != null) {
-				GameContext.GetCurrent().GetRenderer().A(this.panel);
+				GameContext.GetCurrent().GetRenderer().AddScreen(this.panel);
 			}
 		}
 	}

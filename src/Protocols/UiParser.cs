@@ -1150,7 +1150,7 @@ namespace Protocols
                     }
                 }
                 var screens = GameContext.GetCurrent().GetRenderer();
-                screens.a();
+                screens.GetScreen();
                 zis.OwnerNode.IsDirty = false;
                 var am = GameContext.GetCurrent();
 
@@ -1170,8 +1170,8 @@ namespace Protocols
                                 if (!replay.HasBlockedContent())
                                 {
                                     replay.SetPaused(true);
-                                    screens.f();
-                                    screens.A(replay);
+                                    screens.ClearScreens();
+                                    screens.AddScreen(replay);
                                 }
                             };
                         }
@@ -1184,8 +1184,8 @@ namespace Protocols
                             {
                                 if (replay != null)
                                 {
-                                    screens.f();
-                                    screens.A(new GameplayScreen(null, true));
+                                    screens.ClearScreens();
+                                    screens.AddScreen(new GameplayScreen(null, true));
                                 }
                             }, false);
                         }

@@ -158,7 +158,7 @@ namespace Screens
                 {
                     GameContext.GetCurrent().GetRenderer().ClearScreens();
                     InfoScreen screen = new InfoScreen();
-                    GameContext.GetCurrent().GetRenderer().PushScreen(screen);
+                    GameContext.GetCurrent().GetRenderer().AddScreen(screen);
                 }, Hint.Alignment.BottomLeft, Axis.Option0, Switch.Off, null, true, false);
                 page_markAchievement.Parent = this;
                 AddPage(page_markAchievement);
@@ -240,7 +240,7 @@ namespace Screens
             {
                 BackActionButton fullVersion = new BackActionButton(Strings.Instance.None, "", (c, p) =>
                 {
-                    GameContext.GetCurrent().GetRenderer().PushScreen(new VideoScreen());
+                    GameContext.GetCurrent().GetRenderer().AddScreen(new VideoScreen());
                 }, Hint.Alignment.Top, Axis.Option0, Switch.Off, null, true, false);
                 fullVersion.GetTextBox().SetColor(AssetLibrary.PaletteColorOf(93).ToVector4());
                 fullVersion.GetTextBox().SetText(Strings.GetText(Strings.Instance.MoreInfoWithoutButton), null);

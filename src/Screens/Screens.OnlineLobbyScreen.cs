@@ -189,7 +189,7 @@ namespace Screens {
 			StackPanel ms = MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Connecting), Strings.GetText(Strings.Instance.PleaseWait), false);
 			connectingPopup = new OptInPanel(ms);
 			connectingPopup.aXi = true;
-			GameContext.GetCurrent().GetRenderer().A(connectingPopup);
+			GameContext.GetCurrent().GetRenderer().AddScreen(connectingPopup);
 			GameApp.GetActiveScreen().A(new Action<bool>(state.OnConnectingClosed));
 		}
 		/// <summary>

@@ -81,7 +81,7 @@ namespace Screens {
 			menu.owner = this;
 			menu.state = context;
 			// Nothing opens when the renderer's F() check is true.
-			if (GameContext.GetCurrent().GetRenderer().F()) {
+			if (GameContext.GetCurrent().GetRenderer().IsTransitioning()) {
 				return;
 			}
 			menu.languageMenu = new StackPanel();
@@ -147,8 +147,8 @@ namespace Screens {
 			/// presses cannot stack them.
 			/// </summary>
 			internal void OpenCredits(UpdateContext context, Worker worker) {
-				if (!(GameContext.GetCurrent().GetRenderer().a() is CreditsScreen)) {
-					GameContext.GetCurrent().GetRenderer().A(new CreditsScreen());
+				if (!(GameContext.GetCurrent().GetRenderer().GetScreen() is CreditsScreen)) {
+					GameContext.GetCurrent().GetRenderer().AddScreen(new CreditsScreen());
 				}
 			}
 			internal void OpenStorePage(UpdateContext context, Worker worker) {

@@ -572,7 +572,7 @@ namespace Statistics
 			// Any change of user ends the process.
 			this.context.UserChanged += (object q, EventArgs r) => Process.GetCurrentProcess().Kill();
 			GameContext.GetCurrent().GetScreenManager().Load();
-			GameContext.GetCurrent().GetRenderer().PushOverlay(new LoadingScreen2());
+			GameContext.GetCurrent().GetRenderer().AddScreen(new LoadingScreen2());
 		}
 
 		protected override void UnloadContent()

@@ -95,7 +95,7 @@ namespace Statistics {
 		/// </summary>
 		public static OptInPanel CreateListDialog(string title, List<LayoutElement> items, OptInPanel parent, bool showButtons = true, Controller input = null) {
 			// The parent is hidden while the dialog is up.
-			parent?.G();
+			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
@@ -106,17 +106,17 @@ namespace Statistics {
 				input = parent?.ActiveInput;
 			}
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, input);
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialogue);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
 			if (parent != null) {
 				dialogue.OnClosed += () => {
 					// The parent is shown again on close only if it is not already on screen, to
 					// avoid pushing it a second time.
-					if (!((IScreen)parent).b()) {
-						GameContext.GetCurrent().GetRenderer().A((IScreen)parent);
+					if (!((IScreen)parent).IsExiting()) {
+						GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)parent);
 					}
 				};
-				// The dialog copies aXm from the parent.
-				dialogue.aXm = parent.aXm;
+				// The dialog is a popup when its parent is one.
+				dialogue.IsPopup = parent.IsPopup;
 			}
 			return dialogue;
 		}
@@ -125,19 +125,19 @@ namespace Statistics {
 		/// Creates a dialogue with a title, a subtitle and a list of elements.
 		/// </summary>
 		public static OptInPanel CreateTitledListDialog(string title, string subtitle, List<LayoutElement> items, OptInPanel parent, bool showButtons = true) {
-			parent?.G();
+			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialogue);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
 			if (parent != null) {
 				// Unlike CreateListDialog, this pushes the parent on close without checking
 				// whether it is already shown.
-				dialogue.OnClosed += () => { GameContext.GetCurrent().GetRenderer().A((IScreen)parent); };
-				dialogue.aXm = parent.aXm;
+				dialogue.OnClosed += () => { GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)parent); };
+				dialogue.IsPopup = parent.IsPopup;
 			}
 			return dialogue;
 		}
@@ -146,7 +146,7 @@ namespace Statistics {
 		/// Creates a dialogue with a title, a subtitle, a leading element and a list of elements.
 		/// </summary>
 		public static OptInPanel CreateTitledItemDialog(string title, string subtitle, LayoutElement item, List<LayoutElement> items, OptInPanel parent, bool showButtons = true) {
-			parent?.G();
+			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), OverlayColor, null, null, null, null, null, null, null, false)
@@ -154,10 +154,10 @@ namespace Statistics {
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialogue);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
 			if (parent != null) {
-				dialogue.OnClosed += () => { GameContext.GetCurrent().GetRenderer().A((IScreen)parent); };
-				dialogue.aXm = parent.aXm;
+				dialogue.OnClosed += () => { GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)parent); };
+				dialogue.IsPopup = parent.IsPopup;
 			}
 			return dialogue;
 		}
@@ -253,7 +253,7 @@ namespace Statistics {
 				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(content, null, null, OverlayColor, null, true, true, null, null, null, 0.4f, null, null);
 			OptInPanel popup = new OptInPanel((StackPanel)body.A(withBackButton ? BuildSelectBackMenu() : BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null));
-			GameContext.GetCurrent().GetRenderer().A((IScreen)popup);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)popup);
 			return popup;
 		}
 
@@ -287,7 +287,7 @@ namespace Statistics {
 						onAccept?.Invoke();
 					});
 			OptInPanel dialog = new OptInPanel((StackPanel)root.A(body, null, null, null, null, null, null, negative ? Align.CenterV | Align.Left : Align.CenterV | Align.Right, AxisMatch.None, null, null, null, null));
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialog);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
 
@@ -307,7 +307,7 @@ namespace Statistics {
 					},
 					prompt => { });
 			OptInPanel dialog = new OptInPanel((StackPanel)root.A(body, null, null, null, null, null, null, negative ? Align.CenterV | Align.Left : Align.CenterV | Align.Right, AxisMatch.None, null, null, null, null));
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialog);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
 
@@ -330,7 +330,7 @@ namespace Statistics {
 					}, () => { }, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
 				},
 				prompt => { }));
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialog);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
 
@@ -351,7 +351,7 @@ namespace Statistics {
 					prompt.MarkRootDirty();
 					onSelected?.Invoke();
 				}));
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialog);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
 
@@ -382,7 +382,7 @@ namespace Statistics {
 					prompt.MarkRootDirty();
 					onSelected?.Invoke();
 				}));
-			GameContext.GetCurrent().GetRenderer().A((IScreen)dialog);
+			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
 
