@@ -24,7 +24,7 @@ namespace Presentation {
 
 		public void Resize(UpdateContext cbp) {
 			if (!BrokenDown) {
-				GameContext.GetCurrent().GetSaveManager().unlockAchievement(AchievementID.DeliveryForce);
+				GameContext.GetCurrent().GetSaveManager().UnlockAchievement(AchievementID.DeliveryForce);
 			}
 		}
 

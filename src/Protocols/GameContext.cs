@@ -36,9 +36,9 @@ namespace Protocols
         private Interop2.ISaveManager saveManager;
         private GraphicsDevice graphicsDevice;
         private ContentManager content;
-        private Callbacks.ControllerManager menuController;
+        private Profiles.ProgressSaveData menuController;
         private DebugOverlay lobby;
-        private Profiles.ProgressSaveData worldState;
+        private Callbacks.ControllerManager worldState;
         private Statistics.StatisticsRegistry gameEvents;
         private Contracts.SavedSettings settings;
         private Callbacks.ClockSync replayRecorder;
@@ -494,7 +494,7 @@ namespace Protocols
             // The context is made current before the services are built, so any constructor that
             // reads GetCurrent() sees this context.
             context.MakeCurrent();
-            context.SetMenuController(new Profiles.NullControllerManager());
+            context.SetWorldState(new Profiles.NullControllerManager());
             context.SetSettings(new Contracts.SavedSettings());
             context.SetScreenManager(new Profiles.GameScreen());
             context.SetUserSession(new Profiles.NullSoundManager());
@@ -502,7 +502,7 @@ namespace Protocols
             context.SetLobby(new DebugOverlay());
             context.SetGameEvents(new Statistics.StatisticsRegistry());
             context.SetRenderer(new Statistics.IRenderer(null));
-            context.SetWorldState(new Profiles.ProgressSaveData());
+            context.SetMenuController(new Profiles.ProgressSaveData());
             if (withClockSync)
             {
                 context.SetReplayRecorder(new Callbacks.ClockSync());
@@ -578,8 +578,8 @@ namespace Protocols
         private void Initialize(Func<ContentManager, Contracts.IGameHost> createHost)
         {
             SetGameEvents(new Statistics.StatisticsRegistry());
-            SetWorldState(new Profiles.ProgressSaveData());
-            GetWorldState().LoadProgress();
+            SetMenuController(new Profiles.ProgressSaveData());
+            GetMenuController().LoadProgress();
             SetSettings(new Contracts.SavedSettings());
             GetSettings().Load();
             // The settings keys differ from the fields they fill. Keep each key as it is, or
@@ -601,7 +601,7 @@ namespace Protocols
             SetScreenManager(createHost(GetContent()));
             SetRenderer(new Statistics.IRenderer(GetGraphicsDevice()));
             SetViewManager(new Support.BlueprintRenderer(GetGraphicsDevice()));
-            SetMenuController(new Callbacks.ControllerManager());
+            SetWorldState(new Callbacks.ControllerManager());
             SetUserSession(new Statistics.SoundManager());
             SetSaveManager(new Interop2.ISaveManager());
             SetReplayRecorder(new Callbacks.ClockSync());
@@ -621,8 +621,8 @@ namespace Protocols
             // instance is the current one.
             GetCurrent().GetGameEvents().ResetAndGet(Statistics.SortOrder.Ascending);
             GetCurrent().GetGameEvents().ResetAndGet(Statistics.SortOrder.Descending);
-            SetWorldState(new Profiles.ProgressSaveData());
-            GetWorldState().LoadProgress();
+            SetMenuController(new Profiles.ProgressSaveData());
+            GetMenuController().LoadProgress();
             SetSettings(new Contracts.SavedSettings());
             GetSettings().Load();
             SetSaveManager(new Interop2.ISaveManager());
@@ -779,13 +779,13 @@ namespace Protocols
         }
 
         [SpecialName]
-        public Callbacks.ControllerManager GetMenuController()
+        public Profiles.ProgressSaveData GetMenuController()
         {
             return menuController;
         }
 
         [SpecialName]
-        private void SetMenuController(Callbacks.ControllerManager value)
+        private void SetMenuController(Profiles.ProgressSaveData value)
         {
             menuController = value;
         }
@@ -803,13 +803,13 @@ namespace Protocols
         }
 
         [SpecialName]
-        public Profiles.ProgressSaveData GetWorldState()
+        public Callbacks.ControllerManager GetWorldState()
         {
             return worldState;
         }
 
         [SpecialName]
-        private void SetWorldState(Profiles.ProgressSaveData value)
+        private void SetWorldState(Callbacks.ControllerManager value)
         {
             worldState = value;
         }

@@ -49,7 +49,7 @@ namespace Statistics
 				screens.Remove(screen);
 			}
 			screen.ScreenManager = this;
-			screen.Input = GameContext.GetCurrent().GetMenuController();
+			screen.Input = GameContext.GetCurrent().GetWorldState();
 			screen.isCovered = false;
 			screens.Add(screen);
 			screen.Initialize();
