@@ -4,11 +4,11 @@ using ms = global::System;
 namespace Core
 {
     /// <summary>
-    /// A key and value string.
+    /// A region's name and its master server address (host:port).
     /// </summary>
     public struct StringPair
     {
-        public ms.String Key;
-        public ms.String Value;
+        public ms.String Name;
+        public ms.String Address;
     }
 }
