@@ -112,7 +112,7 @@ namespace Contracts
         }
         this.ApplyRumbleSetting();
         Console.WriteLine("SavedSettings.Load() returning true.");
-        Analytics.B();
+        Analytics.LoadBlockList();
         return true;
       }
       Console.WriteLine("SavedSettings.Load() returning false.");

@@ -497,7 +497,7 @@ namespace Entities
                     foreach (var peerId in syncedPeers)
                     {
                         var peer = GameApp.GetActiveScreen().Find(peerId);
-                        if (peer != null && Analytics.RequiresHandshake(peer.RawId))
+                        if (peer != null && Analytics.IsPlayerBlocked(peer.RawId))
                         {
                             handshakePeers.Add(peerId);
 
@@ -525,7 +525,7 @@ namespace Entities
                             {
                                 SendLobbyData(peerId);
                             }
-                            else if (Analytics.RequiresHandshake(peer.RawId))
+                            else if (Analytics.IsPlayerBlocked(peer.RawId))
                             {
                                 handshakeTimer = 0;
                                 handshakePeers.Add(peerId);

@@ -41,8 +41,8 @@ namespace Screens
 				if (!onlineBlocked)
 				{
 					onlineBlocked = true;
-					CNR.a(Strings.GetText(Strings.Instance.OnlineFullVersionOnly));
-					CNR.cOs.p();
+					hintLabel.SetText(Strings.GetText(Strings.Instance.OnlineFullVersionOnly));
+					hintLabel.Panel.Show();
 				}
 			}
 			else if (onlineBlocked)

@@ -33,11 +33,11 @@ namespace Screens {
 			UpdateHint(context);
 		}
 		/// <summary>
-		/// Does nothing without CNR. The hint text is rewritten only when the hovered toggle
+		/// Does nothing without hintLabel. The hint text is rewritten only when the hovered toggle
 		/// changes, not on every update.
 		/// </summary>
 		void UpdateHint(UpdateContext context) {
-			if (CNR == null) {
+			if (hintLabel == null) {
 				return;
 			}
 			Strings.Instance iD = Strings.Instance.None;
@@ -53,8 +53,8 @@ namespace Screens {
 				if (shownHint == Strings.Instance.None) {
 					this.a(context.Input);
 				} else {
-					CNR.a(Strings.GetText(shownHint));
-					CNR.cOs.p();
+					hintLabel.SetText(Strings.GetText(shownHint));
+					hintLabel.Panel.Show();
 				}
 			}
 		}

@@ -53,9 +53,9 @@ namespace Screens {
 			lJ.A(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
 			lJ2.A(new Vector3(9.5f, 0f, 0f));
-			// When Analytics.BGu is set, the ban dialog appears on the first build only. The
+			// When Analytics.BannedFromLobbies is set, the ban dialog appears on the first build only. The
 			// buttons are still created below.
-			if (Analytics.BGu && !banNoticeShown) {
+			if (Analytics.BannedFromLobbies && !banNoticeShown) {
 				// The close callback is created once and cached in a static, so rebuilds reuse the
 				// same delegate.
 				if (LobbyCallbacks.NoOpNotice == null) {
@@ -161,11 +161,11 @@ namespace Screens {
 				pendingJoinTarget = null;
 			}
 			if (timeAttackButton != null) {
-				// When the time attack button is hovered, its description goes to CNR. Otherwise
+				// When the time attack button is hovered, its description goes to hintLabel. Otherwise
 				// the default hint is restored from input.
 				if (timeAttackButton.GetTextBox().A(context.Input.aG(), null) != null) {
-					CNR?.a(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
-					CNR?.cOs.p();
+					hintLabel?.SetText(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
+					hintLabel?.Panel.Show();
 				} else {
 					a(context.Input);
 				}
@@ -218,14 +218,14 @@ namespace Screens {
 		}
 		/// <summary>
 		/// Private lobbies skip the ban check. Public and time attack lobbies show the ban dialog
-		/// and stop when Analytics.BGu is set.
+		/// and stop when Analytics.BannedFromLobbies is set.
 		/// </summary>
 		void StartLobby(UpdateContext context, bool privateLobby, bool timeAttack = false) {
 			LobbyScreen oH = null;
 			if (privateLobby) {
 				oH = new LobbyScreen(GameApp.GetActiveScreen().d(), true);
 			} else {
-				if (Analytics.BGu) {
+				if (Analytics.BannedFromLobbies) {
 					if (LobbyCallbacks.NoOpBanNotice == null) {
 						LobbyCallbacks.NoOpBanNotice = new Action(LobbyCallbacks.Instance.OnBanNoticeClosed);
 					}
@@ -277,7 +277,7 @@ namespace Screens {
 			RegionSaveState state = new RegionSaveState();
 			state.owner = this;
 			state.selection = worker;
-			if (Analytics.BGu) {
+			if (Analytics.BannedFromLobbies) {
 				if (LobbyCallbacks.NoOpRestartNotice == null) {
 					LobbyCallbacks.NoOpRestartNotice = new Action(LobbyCallbacks.Instance.OnRestartNoticeClosed);
 				}

@@ -429,7 +429,7 @@ namespace Screens
 			PitWallWrapper wrapper = new PitWallWrapper(character);
 			chunk.PlaceContentAt(column, row, wrapper);
 			chunk.PlaceContentAt(column + 1, row, character);
-			Bumper bumper = new Bumper();
+			TrackEnd bumper = new TrackEnd();
 			chunk.PlaceContentAt(8, row - 1, bumper);
 			// The loop uses <= 7, so it adds 8 pieces.
 			for (int i = 0; i <= 7; i++)
@@ -509,7 +509,7 @@ namespace Screens
 			chunk.ScrollY(2);
 			chunk.PlaceContentAt(0, 2, new TrackPiece(true, false));
 			chunk.PlaceContentAt(1, 2, new Hub(null));
-			chunk.PlaceContentAt(2, 2, new Bumper());
+			chunk.PlaceContentAt(2, 2, new TrackEnd());
 			Character character = new Character(skin);
 			PitWallWrapper wrapper = new PitWallWrapper(character);
 			chunk.PlaceContentAt(0, 3, wrapper);
@@ -1271,7 +1271,7 @@ namespace Screens
 		/// Skips a resource held by a live parent that is not a tile. The search radius is 15
 		/// cells.
 		/// </summary>
-		private void PlaceNearHead(UpdateContext context, ResourceObject resource)
+		private void PlaceNearHead(UpdateContext context, Tool resource)
 		{
 			Vector3 head = Board2.GetHeadCar().WorldPosition;
 			Vector3 below = Board2.GetHeadCar().WorldPosition + new Vector3(0f, -1f, 0f);
@@ -1289,7 +1289,7 @@ namespace Screens
 			}
 		}
 
-		private void PlaceAtHead(UpdateContext context, ResourceObject resource)
+		private void PlaceAtHead(UpdateContext context, Tool resource)
 		{
 			Vector3 head = Board2.GetHeadCar().WorldPosition;
 			if (context.Input.TryFindRoute(head, resource, out var headTile, 15))

@@ -105,7 +105,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	/// </summary>
 	public void SetTile(int x, int y, WorldObject tile) {
 		if (tile == null)
-			Log.Write("Warning! Setting null tile!", LogLevel.Info);
+			Log.Write("Warning! Setting null tile!", Log.LogLevel.Info);
 		if (tiles[x, y] != null)
 			tiles[x, y].Destroy(false);
 		if (tile != null && !tile.IsAttached)
@@ -195,7 +195,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		for (int x = 0; x < GetWidth(); ++x) {
 			for (int y = 0; y < GetHeight(); ++y) {
 				if (tiles[x, y] == null) {
-					Log.Write("Missing tile at (" + x.ToString() + ", " + y.ToString() + ") xOffset=" + OffsetX.ToString(), LogLevel.Error);
+					Log.Write("Missing tile at (" + x.ToString() + ", " + y.ToString() + ") xOffset=" + OffsetX.ToString(), Log.LogLevel.Error);
 					tiles[x, y] = new TerrainTile(GetTerrainType(), (GridPoint2)PairFactory.Create<int, int>(x, y), false);
 				}
 			}
