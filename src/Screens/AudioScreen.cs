@@ -10,7 +10,7 @@ namespace Screens
     {
         public override void BuildItems()
         {
-            A("Audio");
+            SetModName("Audio");
             var soundManager = GameContext.GetCurrent().GetUserSession();
             var menu = new MenuBuilder();
             // Volumes are held as 0–1 floats and shown as whole percents. For example, 0.456 shows
@@ -29,11 +29,11 @@ namespace Screens
             menu.A(musicSlider);
 
             menu.A(this);
-            A((q, r) =>
+            SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());
             }, false);
-            b(false);
+            SetNetworked(false);
         }
 
         public AudioScreen() : base(Switch.Off)

@@ -27,11 +27,11 @@ namespace Screens
 				menu.A(new UnlockProgressBar());
 			}
 			menu.A(this);
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new ProgressMenuScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 		}
 
 		public override void NavigateTo(UpdateContext context, GameModeBase next)

@@ -9,7 +9,7 @@ namespace Screens
     {
         public override void BuildItems()
         {
-            A("Controls");
+            SetModName("Controls");
             var menu = new MenuBuilder();
 
             // Starts from the controller's current state. Each change is applied first and then
@@ -23,11 +23,11 @@ namespace Screens
             menu.A(toggle);
 
             menu.A(this);
-            A((q, r) =>
+            SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());
             }, false);
-            b(false);
+            SetNetworked(false);
         }
 
         public ControllerScreen() : base(Switch.Off)

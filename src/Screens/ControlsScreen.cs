@@ -10,14 +10,14 @@ namespace Screens
     {
         public override void BuildItems()
         {
-            A("Controls");
+            SetModName("Controls");
             var menu = new MenuBuilder();
             menu.A(this);
-            A((q, r) =>
+            SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());
             }, false);
-            b(false);
+            SetNetworked(false);
         }
 
         public ControlsScreen() : base(Switch.Off)

@@ -874,7 +874,7 @@ namespace Screens
             } else {
                 OnlineLobbyScreen onlineLobby = new OnlineLobbyScreen();
                 gameplay.AddCharacter(onlineLobby, true);
-                onlineLobby.OpenScreen(context, next);
+                onlineLobby.NavigateTo(context, next);
             }
             GameContext.GetCurrent().GetRenderer().Commit();
         }

@@ -41,18 +41,18 @@ namespace Screens
         {
         }
 
-        public override void OnTransition(UpdateContext context, GameModeBase next)
+        public override void NavigateTo(UpdateContext context, GameModeBase next)
         {
             // Locks the companion entity before the base transition runs, so it stops reacting
             // while the screen leaves.
             page_markAchievement2?.SetLocked(true);
 
-            base.OnTransition(context, next);
+            base.NavigateTo(context, next);
         }
 
-        public override void OnUpdate(UpdateContext context)
+        public override void Attach(UpdateContext context)
         {
-            base.OnUpdate(context);
+            base.Attach(context);
             // Only warns when replays are enabled. The achievements warning also needs a
             // translation of its text, because otherwise there is nothing to show.
             if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetWorkers()) && GameContext.EnableReplays)
@@ -300,7 +300,7 @@ namespace Screens
                     ((Context)worker).SetLocked(false);
                     ResetHint(context.Input);
                 });
-                OnTransition(context, new IntroScreen());
+                NavigateTo(context, new IntroScreen());
                 return;
             }
             GameContext.GetCurrent().ShowPlayUnavailable();
@@ -308,27 +308,27 @@ namespace Screens
 
         private void SelectContinue(UpdateContext context, Worker p)
         {
-            OnTransition(context, new LobbyScreen(false, false, false, true));
+            NavigateTo(context, new LobbyScreen(false, false, false, true));
         }
 
         private void SelectPlay(UpdateContext context, Worker p)
         {
-            OnTransition(context, new TutorialLobbyScreen());
+            NavigateTo(context, new TutorialLobbyScreen());
         }
 
         private void SelectLoad(UpdateContext context, Worker p)
         {
-            OnTransition(context, new NetworkScreen());
+            NavigateTo(context, new NetworkScreen());
         }
 
         private void SelectProgress(UpdateContext context, Worker p)
         {
-            OnTransition(context, new ProgressHubScreen());
+            NavigateTo(context, new ProgressHubScreen());
         }
 
         private void SelectSettings(UpdateContext context, Worker p)
         {
-            OnTransition(context, new SettingsScreen());
+            NavigateTo(context, new SettingsScreen());
         }
 
         private void SelectPlayRequest(UpdateContext context, Worker p)

@@ -47,7 +47,7 @@ namespace Screens
 			}
 			else if (onlineBlocked)
 			{
-				a(context.Input);
+				ResetHint(context.Input);
 				onlineBlocked = false;
 			}
 			base.Attach(context);
@@ -64,7 +64,7 @@ namespace Screens
 
 		public override void BuildItems()
 		{
-			A("Network");
+			SetModName("Network");
 			var menu = new MenuBuilder();
 			menu.A(new BackActionButton(Strings.Instance.Local, null, StartLocal, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 
@@ -88,11 +88,11 @@ namespace Screens
 			menu.A(tutorialButton);
 
 			menu.A(this);
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new MainMenuScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 		}
 
 		private void StartLocal(UpdateContext context, Worker worker)

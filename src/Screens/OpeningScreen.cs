@@ -14,29 +14,29 @@ namespace Screens
 		{
 		}
 
-		public override void BuildScreen()
+		public override void BuildItems()
 		{
 			Profiles.MenuBuilder menu = new Profiles.MenuBuilder();
 			menu.Attach(this);
 			WagonsPanel panel = new WagonsPanel();
 			panel.Position2 = new Vector3(-6f, 3f, 0f);
 			panel.Attach(this);
-			A(new Action<Statistics.UpdateContext, Worker>(OpenProgressMenu), false);
-			b(false);
+			SetStartHandler(new Action<Statistics.UpdateContext, Worker>(OpenProgressMenu), false);
+			SetNetworked(false);
 		}
 
-		public override void OnActivate(Statistics.UpdateContext context, Entities.GameModeBase next)
+		public override void NavigateTo(Statistics.UpdateContext context, Entities.GameModeBase next)
 		{
 			// The first aF() entry is disposed and b() is called before the base switch to the
 			// next mode.
 			context.Input.aF().A(0).Dispose();
 			context.Input.aF().b();
-			base.OnActivate(context, next);
+			base.NavigateTo(context, next);
 		}
 
 		private void OpenProgressMenu(Statistics.UpdateContext context, Worker worker)
 		{
-			OnActivate(context, new ProgressMenuScreen());
+			NavigateTo(context, new ProgressMenuScreen());
 		}
 	}
 }

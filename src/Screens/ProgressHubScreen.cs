@@ -70,13 +70,13 @@ namespace Screens
 			characterCarousel.at();
 			wagonCarousel.at();
 
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new MainMenuScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 
-			A("Progress");
+			SetModName("Progress");
 		}
 
 		/// <summary>

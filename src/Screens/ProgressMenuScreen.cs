@@ -26,11 +26,11 @@ namespace Screens
 			menu.A(new BackActionButton(Strings.Instance.WagonProgress, null, OpenWagonProgress, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 
 			menu.A(this);
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new MainMenuScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 		}
 
 		public override void NavigateTo(UpdateContext context, GameModeBase next)

@@ -15,8 +15,8 @@ namespace Screens {
 		ToggleButton motionSicknessToggle;
 		ToggleButton colorBlindnessToggle;
 		Strings.Instance shownHint;
-		public override void ac() {
-			A("Accessibility");
+		public override void BuildItems() {
+			SetModName("Accessibility");
 			MenuBuilder lJ = new MenuBuilder();
 			// Each toggle starts from its stored value, defaulting to off. A change is saved
 			// straight to settings.
@@ -25,11 +25,11 @@ namespace Screens {
 			colorBlindnessToggle = new ToggleButton(Strings.Instance.ColorBlindnessMode, GameContext.GetCurrent().GetSettings().A("EnableColorBlindnessMode", false), AccessibilityCallbacks.colorBlindnessChanged ?? (AccessibilityCallbacks.colorBlindnessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveColorBlindness)), Switch.On, true);
 			lJ.A(colorBlindnessToggle);
 			lJ.A(this);
-			A(new Action<UpdateContext, Worker>(OnBack), false);
-			b(false);
+			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
+			SetNetworked(false);
 		}
-		public override void A(UpdateContext context) {
-			base.A(context);
+		public override void Attach(UpdateContext context) {
+			base.Attach(context);
 			UpdateHint(context);
 		}
 		/// <summary>
@@ -51,7 +51,7 @@ namespace Screens {
 				shownHint = iD;
 				// When no toggle is hovered, the default hint is restored from input.
 				if (shownHint == Strings.Instance.None) {
-					this.a(context.Input);
+					this.ResetHint(context.Input);
 				} else {
 					hintLabel.SetText(Strings.GetText(shownHint));
 					hintLabel.Panel.Show();
@@ -59,14 +59,14 @@ namespace Screens {
 			}
 		}
 		public void ReopenAccessibility(UpdateContext context) {
-			this.A(context, new LanguageScreen());
+			this.NavigateTo(context, new LanguageScreen());
 			F(false);
 		}
 		public AccessibilityScreen()
 			: base(Switch.Off) {
 		}
 		void OnBack(UpdateContext context, Worker worker) {
-			this.A(context, new SettingsScreen());
+			this.NavigateTo(context, new SettingsScreen());
 		}
 		[Serializable]
 		sealed class AccessibilityCallbacks {

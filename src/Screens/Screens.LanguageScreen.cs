@@ -10,26 +10,26 @@ namespace Screens {
 	/// Language screen holding a single LanguagePicker.
 	/// </summary>
 	public class LanguageScreen : GameModeBase {
-		public override void ac() {
-			A("Language");
+		public override void BuildItems() {
+			SetModName("Language");
 			MenuBuilder lJ = new MenuBuilder();
 			lJ.A(new LanguagePicker());
 			lJ.A(this);
-			A(new Action<UpdateContext, Worker>(OnBack), false);
-			b(false);
+			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
+			SetNetworked(false);
 		}
 		/// <summary>
 		/// Called by LanguagePicker after a change, so the screen is rebuilt with the new strings.
 		/// </summary>
 		public void ReopenLanguage(UpdateContext context) {
-			this.A(context, new LanguageScreen());
+			this.NavigateTo(context, new LanguageScreen());
 			F(false);
 		}
 		public LanguageScreen()
 			: base(Switch.Off) {
 		}
 		void OnBack(UpdateContext context, Worker worker) {
-			this.A(context, new SettingsScreen());
+			this.NavigateTo(context, new SettingsScreen());
 		}
 	}
 }

@@ -44,8 +44,8 @@ namespace Screens {
 		public Layer Layer() {
 			return Scripting.Layer.Back;
 		}
-		public override void BuildMenu() {
-			A("Network");
+		public override void BuildItems() {
+			SetModName("Network");
 			MenuBuilder lJ = new MenuBuilder();
 			randomMatchButton = new BackActionButton(Strings.Instance.RandomMatching, null, new Action<UpdateContext, Worker>(OnRandomMatch), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false);
 			lJ.A((IPositioned)randomMatchButton);
@@ -115,8 +115,8 @@ namespace Screens {
 			// Both columns attach to this screen only after all their buttons are added.
 			lJ.A(this);
 			lJ2.A(this);
-			A(new Action<UpdateContext, Worker>(OnBack), false);
-			b(false);
+			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
+			SetNetworked(false);
 		}
 		/// <summary>
 		/// "cn" is the only region that switches the active screen to its true variant. Any other
@@ -135,7 +135,7 @@ namespace Screens {
 		/// from the connecting popup, performs a queued join, and updates the hover hints.
 		/// </summary>
 		public void Attach(UpdateContext context) {
-			base.A(context);
+			base.Attach(context);
 			string @string = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty);
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
@@ -167,7 +167,7 @@ namespace Screens {
 					hintLabel?.SetText(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
 					hintLabel?.Panel.Show();
 				} else {
-					a(context.Input);
+					ResetHint(context.Input);
 				}
 			}
 			randomMatchButton.GetTextBox().A(context.Input.aG(), null);
@@ -241,10 +241,10 @@ namespace Screens {
 			if (oH.IsConnecting()) {
 				return;
 			}
-			OpenScreen(context, oH);
+			NavigateTo(context, oH);
 		}
-		public override void OpenScreen(UpdateContext context, GameModeBase next) {
-			base.OpenScreen(context, next);
+		public override void NavigateTo(UpdateContext context, GameModeBase next) {
+			base.NavigateTo(context, next);
 		}
 		public OnlineLobbyScreen()
 			: base(Switch.Off) {
@@ -256,7 +256,7 @@ namespace Screens {
 			this.StartLobby(context, true, false);
 		}
 		void OnJoinPrivate(UpdateContext context, Worker worker) {
-			this.OpenScreen(context, new LobbyJoiner(""));
+			this.NavigateTo(context, new LobbyJoiner(""));
 		}
 		void OnRegion(UpdateContext context, Worker worker) {
 			this.ShowRegionChoice(new Action<RegionCode>(SaveRegion), true, worker.GetAssignedController());
@@ -294,7 +294,7 @@ namespace Screens {
 			this.StartLobby(context, false, true);
 		}
 		void OnBack(UpdateContext context, Worker worker) {
-			this.OpenScreen(context, new NetworkScreen());
+			this.NavigateTo(context, new NetworkScreen());
 		}
 		void OnRegionMenuClosed() {
 			regionMenuOpen = false;

@@ -10,21 +10,21 @@ namespace Screens {
 	/// Screen with one toggle for the PlayStation network-only option.
 	/// </summary>
 	public class PlayStationOptionsScreen : GameModeBase {
-		public override void ac() {
-			A("Settings");
+		public override void BuildItems() {
+			SetModName("Settings");
 			MenuBuilder lJ = new MenuBuilder();
 			// Starts from the stored "PlayStationOnly" value, which defaults to false. Every
 			// toggle is saved right away.
 			lJ.A(new ToggleButton(Strings.Instance.PlayStationNetworkOnly, GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false), PlayStationCallbacks.SaveAction ?? (PlayStationCallbacks.SaveAction = new Action<bool, UpdateContext, Worker>(PlayStationCallbacks.Instance.SavePlayStationOnly)), Switch.On, true));
 			lJ.A(this);
-			A(new Action<UpdateContext, Worker>(OnBack), false);
-			b(false);
+			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
+			SetNetworked(false);
 		}
 		public PlayStationOptionsScreen()
 			: base(Switch.Off) {
 		}
 		void OnBack(UpdateContext context, Worker worker) {
-			this.A(context, new SettingsScreen());
+			this.NavigateTo(context, new SettingsScreen());
 		}
 		[Serializable]
 		sealed class PlayStationCallbacks {

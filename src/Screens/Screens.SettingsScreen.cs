@@ -16,8 +16,8 @@ namespace Screens {
 	/// camera is in use.
 	/// </summary>
 	public class SettingsScreen : GameModeBase {
-		public override void ac() {
-			A("Settings");
+		public override void BuildItems() {
+			SetModName("Settings");
 			MenuBuilder lJ = new MenuBuilder();
 			lJ.BZy = 0.5f;
 			lJ.A(new BackActionButton(Strings.Instance.Language, null, new Action<UpdateContext, Worker>(OpenLanguageMenu), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
@@ -69,8 +69,8 @@ namespace Screens {
 			}
 			lJ.A(this);
 			lJ2.A(this);
-			A(new Action<UpdateContext, Worker>(OnBack), false);
-			b(false);
+			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
+			SetNetworked(false);
 		}
 		/// <summary>
 		/// Popup listing every supported language among the IDs 0 to 17. Choosing one applies it
@@ -105,35 +105,35 @@ namespace Screens {
 		/// language.
 		/// </summary>
 		void ReopenSettings(UpdateContext context) {
-			this.A(context, new SettingsScreen());
+			this.NavigateTo(context, new SettingsScreen());
 			F(false);
 		}
 		public SettingsScreen()
 			: base(Switch.Off) {
 		}
 		void OpenGraphics(UpdateContext context, Worker worker) {
-			this.A(context, new VideoSettingsScreen());
+			this.NavigateTo(context, new VideoSettingsScreen());
 		}
 		void OpenControllersWrapped(UpdateContext context, Worker worker) {
-			this.A(context, new ControllerScreen());
+			this.NavigateTo(context, new ControllerScreen());
 		}
 		void OpenControllers(UpdateContext context, Worker worker) {
-			this.A(context, new ControllerScreen());
+			this.NavigateTo(context, new ControllerScreen());
 		}
 		void OpenAudio(UpdateContext context, Worker worker) {
-			this.A(context, new AudioScreen());
+			this.NavigateTo(context, new AudioScreen());
 		}
 		void OpenSupporterPack(UpdateContext context, Worker worker) {
-			this.A(context, new SupporterPackScreen());
+			this.NavigateTo(context, new SupporterPackScreen());
 		}
 		void OpenAccessibilityWrapped(UpdateContext context, Worker worker) {
-			this.A(context, new AccessibilityScreen());
+			this.NavigateTo(context, new AccessibilityScreen());
 		}
 		void OpenAccessibility(UpdateContext context, Worker worker) {
-			this.A(context, new AccessibilityScreen());
+			this.NavigateTo(context, new AccessibilityScreen());
 		}
 		void OnBack(UpdateContext context, Worker worker) {
-			this.A(context, new MainMenuScreen());
+			this.NavigateTo(context, new MainMenuScreen());
 		}
 		[Serializable]
 		sealed class SettingsCallbacks {

@@ -13,7 +13,7 @@ namespace Screens
 	/// </summary>
 	public class SupporterPackScreen : GameModeBase
 	{
-		public override void ConfigureItems()
+		public override void BuildItems()
 		{
 			this.SetModName("SupporterPack");
 			MenuBuilder menuList = new MenuBuilder();

@@ -30,7 +30,7 @@ namespace Screens
 
 		public override void BuildItems()
 		{
-			A("Graphics");
+			SetModName("Graphics");
 			var menu = new MenuBuilder();
 			BackActionButton qualityButton = null;
 			// Each item closes the popup before it applies its choice. The lambdas capture
@@ -138,11 +138,11 @@ namespace Screens
 			menu.A(resolutionButton);
 
 			menu.A(this);
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new SettingsScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 		}
 
 		/// <summary>
