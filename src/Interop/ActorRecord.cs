@@ -8,7 +8,7 @@ namespace Interop
   /// stay one byte.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (ActorRecord.TypeCode)]
+  [Records.Interop.RecordId (ActorRecord.TypeCode)]
   public struct ActorRecord
   {
     /// <summary>

@@ -8,7 +8,7 @@ namespace Interop
   /// ushorts share one 4-byte slot.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (BoundsRecord.TypeCode)]
+  [Records.Interop.RecordId (BoundsRecord.TypeCode)]
   public struct BoundsRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Kind is one byte, padded by 3 so Value sits at offset 4. The record is 8 bytes.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (CodeRecord.TypeCode)]
+  [Records.Interop.RecordId (CodeRecord.TypeCode)]
   public struct CodeRecord
   {
     /// <summary>

@@ -8,7 +8,7 @@ namespace Interop
   /// changes the native layout.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (CountRecord.TypeCode)]
+  [Records.Interop.RecordId (CountRecord.TypeCode)]
   public struct CountRecord
   {
     /// <summary>

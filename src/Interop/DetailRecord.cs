@@ -7,7 +7,7 @@ namespace Interop
   /// Id 0–7, IsReady 8, Description 9–136, then padding puts Major at 140 and Minor at 144.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (DetailRecord.TypeCode)]
+  [Records.Interop.RecordId (DetailRecord.TypeCode)]
   public struct DetailRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Size = 1 gives the field-less record a one-byte native size, so the tag alone is sent.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4, Size = 1)]
-  [G.RecordId (EmptyRecord.TypeCode)]
+  [Records.Interop.RecordId (EmptyRecord.TypeCode)]
   public struct EmptyRecord
   {
     /// <summary>

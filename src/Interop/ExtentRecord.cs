@@ -7,7 +7,7 @@ namespace Interop
   /// Pack = 4 puts Size at offset 4, not 8. Kind sits at 12, making the record 16 bytes.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (ExtentRecord.TypeCode)]
+  [Records.Interop.RecordId (ExtentRecord.TypeCode)]
   public struct ExtentRecord
   {
     /// <summary>

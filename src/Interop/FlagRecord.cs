@@ -7,7 +7,7 @@ namespace Interop
   /// Pack = 4 layout. The one-byte bool is padded, so Options starts at offset 4.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (FlagRecord.TypeCode)]
+  [Records.Interop.RecordId (FlagRecord.TypeCode)]
   public struct FlagRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Pack = 4: Handle takes bytes 0–7 and Owner starts at 8, giving 12 bytes in all.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (HandleRecord.TypeCode)]
+  [Records.Interop.RecordId (HandleRecord.TypeCode)]
   public struct HandleRecord
   {
     /// <summary>

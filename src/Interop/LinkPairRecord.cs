@@ -7,7 +7,7 @@ namespace Interop
   /// Source and Target share a type, so swapping their order changes meaning silently.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (LinkPairRecord.TypeCode)]
+  [Records.Interop.RecordId (LinkPairRecord.TypeCode)]
   public struct LinkPairRecord
   {
     /// <summary>

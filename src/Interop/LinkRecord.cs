@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout. Link is carried as a ShopKind integer.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (LinkRecord.TypeCode)]
+  [Records.Interop.RecordId (LinkRecord.TypeCode)]
   public struct LinkRecord
   {
     /// <summary>

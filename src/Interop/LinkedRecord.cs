@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout, with Weight as a trailing 32-bit int.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (LinkedRecord.TypeCode)]
+  [Records.Interop.RecordId (LinkedRecord.TypeCode)]
   public struct LinkedRecord
   {
     /// <summary>

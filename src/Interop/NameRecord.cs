@@ -7,7 +7,7 @@ namespace Interop
   /// Inline buffer of 512 ANSI chars. Longer names are cut to 511 chars plus a terminator.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (NameRecord.TypeCode)]
+  [Records.Interop.RecordId (NameRecord.TypeCode)]
   public struct NameRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Same layout as PositionPair but a different tag.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (OffsetPair.TypeCode)]
+  [Records.Interop.RecordId (OffsetPair.TypeCode)]
   public struct OffsetPair
   {
     /// <summary>

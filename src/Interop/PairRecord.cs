@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout: Owner first, then Target.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (PairRecord.TypeCode)]
+  [Records.Interop.RecordId (PairRecord.TypeCode)]
   public struct PairRecord
   {
     /// <summary>

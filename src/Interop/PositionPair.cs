@@ -7,7 +7,7 @@ namespace Interop
   /// Same fields as OffsetPair. Only the tag tells the two apart.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (PositionPair.TypeCode)]
+  [Records.Interop.RecordId (PositionPair.TypeCode)]
   public struct PositionPair
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Minimum is a Range and Maximum is a Target. The two types differ despite the paired names.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (RangeRecord.TypeCode)]
+  [Records.Interop.RecordId (RangeRecord.TypeCode)]
   public struct RangeRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout. Path is carried as a PlayState integer.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (RouteRecord.TypeCode)]
+  [Records.Interop.RecordId (RouteRecord.TypeCode)]
   public struct RouteRecord
   {
     /// <summary>

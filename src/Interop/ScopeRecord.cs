@@ -7,7 +7,7 @@ namespace Interop
   /// A single ActionCode. A default value of 0 has no named member.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (ScopeRecord.TypeCode)]
+  [Records.Interop.RecordId (ScopeRecord.TypeCode)]
   public struct ScopeRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout. Low and High are separate 32-bit fields.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (SessionRecord.TypeCode)]
+  [Records.Interop.RecordId (SessionRecord.TypeCode)]
   public struct SessionRecord
   {
     /// <summary>

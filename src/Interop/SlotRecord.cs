@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout, with IsLocked as the trailing one-byte bool.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (SlotRecord.TypeCode)]
+  [Records.Interop.RecordId (SlotRecord.TypeCode)]
   public struct SlotRecord
   {
     /// <summary>

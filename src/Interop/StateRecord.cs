@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout. Level is a single byte after State.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (StateRecord.TypeCode)]
+  [Records.Interop.RecordId (StateRecord.TypeCode)]
   public struct StateRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Only an Owner code. The tag carries the rest of the meaning.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (TagRecord.TypeCode)]
+  [Records.Interop.RecordId (TagRecord.TypeCode)]
   public struct TagRecord
   {
     /// <summary>

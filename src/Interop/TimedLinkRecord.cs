@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout, with Owner, Target, then Time.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (TimedLinkRecord.TypeCode)]
+  [Records.Interop.RecordId (TimedLinkRecord.TypeCode)]
   public struct TimedLinkRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout, with Time first and Owner after.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (TimedRecord.TypeCode)]
+  [Records.Interop.RecordId (TimedRecord.TypeCode)]
   public struct TimedRecord
   {
     /// <summary>

@@ -8,7 +8,7 @@ namespace Interop
   /// The native side reads this layout, so field order is part of the format.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (TitleRecord.TypeCode)]
+  [Records.Interop.RecordId (TitleRecord.TypeCode)]
   public struct TitleRecord
   {
     /// <summary>

@@ -7,7 +7,7 @@ namespace Interop
   /// Owner at 0 and the one-byte IsOn at 4. Padded to 8 bytes.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (ToggleRecord.TypeCode)]
+  [Records.Interop.RecordId (ToggleRecord.TypeCode)]
   public struct ToggleRecord
   {
     /// <summary>

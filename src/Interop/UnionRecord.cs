@@ -7,7 +7,7 @@ namespace Interop
   /// Explicit layout: the offsets below fix each field's position no matter the declaration order.
   /// </summary>
   [StructLayout (LayoutKind.Explicit, Pack = 4)]
-  [G.RecordId (UnionRecord.TypeCode)]
+  [Records.Interop.RecordId (UnionRecord.TypeCode)]
   public struct UnionRecord
   {
     /// <summary>
@@ -22,6 +22,6 @@ namespace Interop
     [FieldOffset (8)]
     public Codes.ActionCode Owner;
     [FieldOffset (12)]
-    public G.ViewHandle View;
+    public Records.Interop.ViewHandle View;
   }
 }

@@ -7,7 +7,7 @@ namespace Interop
   /// Field order defines the native layout, with IsValid as the trailing one-byte bool.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (ValueRecord.TypeCode)]
+  [Records.Interop.RecordId (ValueRecord.TypeCode)]
   public struct ValueRecord
   {
     /// <summary>

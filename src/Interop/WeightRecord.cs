@@ -7,7 +7,7 @@ namespace Interop
   /// Pack = 4: Weight takes bytes 0–7 and IsActive sits at 8. The record is padded to 12 bytes.
   /// </summary>
   [StructLayout (LayoutKind.Sequential, Pack = 4)]
-  [G.RecordId (WeightRecord.TypeCode)]
+  [Records.Interop.RecordId (WeightRecord.TypeCode)]
   public struct WeightRecord
   {
     /// <summary>

@@ -131,7 +131,7 @@ namespace Presentation
                 GameContext.SetIsEditorMode(true);
                 GameContext.AllowTelemetry = true;
             }
-            if (SteamApps.a((Range)(uint)GameAppId) && !GameContext.EnableReplays)
+            if (SteamApps.a((Support.Range)(uint)GameAppId) && !GameContext.EnableReplays)
             {
                 GameContext.SetUseDebugCamera(true);
             }
@@ -508,7 +508,7 @@ namespace Presentation
             {
                 if (ep.Level != 0)
                 {
-                    SteamUserStats.A(ep.State, Visibility.age, scoreCollector.Quantity(), null, 0);
+                    SteamUserStats.A(ep.State, (int)Visibility.Option1, scoreCollector.Quantity(), null, 0);
                 }
                 callbacks.Remove(cb);
             });
@@ -521,7 +521,7 @@ namespace Presentation
         /// </summary>
         public bool RequestServerTicket(string errorMessage, string actionName, bool usePasswordKeyboard, int maxChars, Action<bool, string> onDone)
         {
-            bool result = FrameCapture.A(Difficulty.Option0, (Language)(usePasswordKeyboard ? 1 : 0), errorMessage, (uint)maxChars, actionName);
+            bool result = FrameCapture.A((int)Codes.Difficulty.Option0, (int)(Language)(usePasswordKeyboard ? 1 : 0), errorMessage, (uint)maxChars, actionName);
             if (result)
             {
                 textInputCallback = onDone;
