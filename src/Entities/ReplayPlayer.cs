@@ -213,7 +213,7 @@ namespace Entities
             }
             // Each part is its own compressed stream with its own version and label header. The
             // previous part's reader is disposed above before this one replaces it.
-            Presentation.CompressionStream stream = new Presentation.CompressionStream(new MemoryStream(part), global::App.Contracts.Visibility.Decompress);
+            System.IO.Compression.DeflateStream stream = new System.IO.Compression.DeflateStream(new MemoryStream(part), System.IO.Compression.CompressionMode.Decompress);
             reader = new BinaryReader(stream);
             formatVersion = reader.ReadInt32();
             recordingLabel = reader.ReadString();

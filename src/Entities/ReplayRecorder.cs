@@ -91,7 +91,7 @@ namespace Entities
             isRecording = true;
             timelines = new TimelineManager(entityCreator, false);
             replayStream = new ReplayStream(ReplayBuffer);
-            compressedStream = new BufferedStream2(new CompressionStream(replayStream, InputKey.Default, true), 1048576, 1024);
+            compressedStream = new BufferedStream2(new System.IO.Compression.DeflateStream(replayStream, System.IO.Compression.CompressionLevel.Optimal, true), 1048576, 1024);
 
             var frameRate = GameContext.GetCurrent().GetVolume();
             frameRate = frameRate > 0 ? frameRate : defaultFrameRate;
@@ -257,7 +257,7 @@ namespace Entities
                 compressedStream.Dispose();
                 replayStream.EndPart();
 
-                compressedStream = new BufferedStream2(new CompressionStream(replayStream, InputKey.Default, true), 1048576, 1024);
+                compressedStream = new BufferedStream2(new System.IO.Compression.DeflateStream(replayStream, System.IO.Compression.CompressionLevel.Optimal, true), 1048576, 1024);
                 writer = new BinaryWriter(compressedStream, Encoding.Default, true);
                 elapsedSinceFrame = 0;
                 writer.Write(FormatVersion);

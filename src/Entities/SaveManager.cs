@@ -124,7 +124,7 @@ namespace Entities {
 			var timelines = new TimelineManager(new EntityCreator(), false);
 			int savedCrashCount = 0;
 			var loadOptions = new LoadOptions();
-			using (var unzipStream = new CompressionStream(stream, Visibility.Read, true)) {
+			using (var unzipStream = new DeflateStream(stream, CompressionMode.Decompress, true)) {
 				using (var reader = new BinaryReader(unzipStream)) {
 					savedCrashCount = reader.ReadInt32();
 					crashCount = savedCrashCount;
@@ -228,7 +228,7 @@ namespace Entities {
 			}
 			session.GetEntityManager().Update(null, null);
 			using (var ms = new MemoryStream(LastCheckpoint)) {
-				using (var zipStream = new CompressionStream(ms, InputKey.Fast, true)) {
+				using (var zipStream = new DeflateStream(ms, CompressionLevel.Fastest, true)) {
 					zipStream.SetFlushMode(BlendMode.Sync);
 					using (var writer = new BinaryWriter(zipStream)) {
 						var options = new LoadOptions(level);
@@ -267,12 +267,12 @@ namespace Entities {
 			}
 			long position = 0L;
 			using (var ms = new MemoryStream(buffer)) {
-				using (var stream = new CompressionStream(ms, InputKey.Optimal, true)) {
+				using (var stream = new DeflateStream(ms, CompressionLevel.Optimal, true)) {
 					using (var writer = new BinaryWriter(stream)) {
 						writer.Write(savedCrashCount);
 						if (fromCheckpoint) {
 							using (var lastCheckPointStream = new MemoryStream(LastCheckpoint, 0, CheckpointSize)) {
-								using (var unzipLastCheckpointStream = new CompressionStream(lastCheckPointStream, Visibility.Read, true)) {
+								using (var unzipLastCheckpointStream = new DeflateStream(lastCheckPointStream, CompressionMode.Decompress, true)) {
 									Console.WriteLine("CreateSaveGameData.keepAliveWriteStreamCopyToStream(unzipLastCheckpointStream, stream)");
 									keepAliveWriteStreamCopyToStream(unzipLastCheckpointStream, stream);
 								}
@@ -467,7 +467,7 @@ namespace Entities {
 		}
 
 		static LoadOptions CreateMetaDataFromFileStream(Stream stream, bool fullSGD) {
-			using (var stream1 = new CompressionStream(stream, Visibility.Read, true))
+			using (var stream1 = new DeflateStream(stream, CompressionMode.Decompress, true))
 			{
 				using (var serializationTempBinaryReader = new BinaryReader(stream1))
 				{
