@@ -110,7 +110,7 @@ namespace Presentation
 				// Any exception while creating or wiring the client falls through to the catch,
 				// which leaves the service disabled instead of failing game startup.
 				discordClient = new DiscordClient(ClientId, 1ul);
-				discordClient.A(DiscordFlags.BHm, new DiscordClient.dzj(delegate(DiscordFlags level, string message)
+				discordClient.A(DiscordFlags.Debug, new DiscordClient.dzj(delegate(DiscordFlags level, string message)
 				{
 					Console.WriteLine("DiscordLog[{0}] {1}", level, message);
 				}));
@@ -133,13 +133,13 @@ namespace Presentation
 					{
 						MenuFactory2.CreateConfirmDialog(Strings.GetText(Strings.Instance.AllowToJoin), string.Format(Strings.GetText(Strings.Instance.DiscordUserXWantsToJoinYourGame), user.Details), delegate
 						{
-							activityManager.A(userId, DiscordActivityType.BHV, new ActivityManager.C(delegate(DiscordEntityKind result)
+							activityManager.A(userId, DiscordActivityType.Yes, new ActivityManager.C(delegate(DiscordEntityKind result)
 							{
 								Console.WriteLine("Result join req: {0}", result);
 							}));
 						}, delegate
 						{
-							activityManager.A(userId, DiscordActivityType.BHu, new ActivityManager.C(delegate(DiscordEntityKind result)
+							activityManager.A(userId, DiscordActivityType.No, new ActivityManager.C(delegate(DiscordEntityKind result)
 							{
 								Console.WriteLine("Result join req: {0}", result);
 							}));
@@ -285,8 +285,8 @@ namespace Presentation
 			}
 			DiscordLobby activity = default(DiscordLobby);
 			activity.LobbyMetadata = details;
-			activity.BIf.BIa = secret;
-			activity.BIG = true;
+			activity.Assets.Join = secret;
+			activity.Instance = true;
 			// Party size is published only for lobbies that have a non-empty secret. Other states
 			// show no party, and the size cap is fixed at 4.
 			if (playerCount > 0)
@@ -295,33 +295,33 @@ namespace Presentation
 				{
 					if (secret != string.Empty)
 					{
-						activity.BIF.BhZ = "party_id" + secret;
-						activity.BIF.Bhz.BhY = playerCount;
-						activity.BIF.Bhz.Bhy = 4;
+						activity.Image.Id = "party_id" + secret;
+						activity.Image.Size.Current = playerCount;
+						activity.Image.Size.Max = 4;
 					}
 				}
 			}
 			switch (kind)
 			{
 			case WagonKind.Quick2:
-				activity.BIe.BhW = "large_image_quick";
-				activity.BIe.Bhw = "quick";
+				activity.Party.LargeImage = "large_image_quick";
+				activity.Party.LargeText = "quick";
 				break;
 			case WagonKind.Endless2:
-				activity.BIe.BhW = "large_image_endless";
-				activity.BIe.Bhw = "endless";
+				activity.Party.LargeImage = "large_image_endless";
+				activity.Party.LargeText = "endless";
 				break;
 			case WagonKind.Versus:
-				activity.BIe.BhW = "large_image_versus";
-				activity.BIe.Bhw = "versus";
+				activity.Party.LargeImage = "large_image_versus";
+				activity.Party.LargeText = "versus";
 				break;
 			case WagonKind.TimeAttack2:
-				activity.BIe.BhW = "large_image_endless";
-				activity.BIe.Bhw = "time";
+				activity.Party.LargeImage = "large_image_endless";
+				activity.Party.LargeText = "time";
 				break;
 			default:
-				activity.BIe.BhW = "large_image_default";
-				activity.BIe.Bhw = "Unrailed!";
+				activity.Party.LargeImage = "large_image_default";
+				activity.Party.LargeText = "Unrailed!";
 				break;
 			}
 			activityManager.A(activity, new ActivityManager.B(delegate(DiscordEntityKind result)
