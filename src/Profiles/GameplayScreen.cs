@@ -188,8 +188,8 @@ namespace Profiles
                 this.spawnPlayersOnEnter = true;
             }
             this.mode = q;
-            this.aXK = 0f;
-            this.aXk = 0f;
+            this.TransitionOnTime = 0f;
+            this.TransitionOffTime = 0f;
             // The countdown starts only in the debug-mode-flag build. Update restarts it on any
             // input and opens the demo video once it expires.
             this.demoCountdown = new Countdown(GameContext.GetCurrent().GetScrollSpeed(), Priority.Low, (Action)null, false);
@@ -239,8 +239,8 @@ namespace Profiles
             this.session = q;
             this.map = q.c<TrackMap>();
             this.mode = r;
-            this.aXK = 0f;
-            this.aXk = 0f;
+            this.TransitionOnTime = 0f;
+            this.TransitionOffTime = 0f;
         }
 
         public static Vector3 MakeOffset(float q)
@@ -331,8 +331,8 @@ namespace Profiles
             GameContext.GetCurrent().GetViewManager().ResetSettings();
             GameContext.GetCurrent().GetRenderer().G();
             this.StartAmbientMusic();
-            this.aXK = 0f;
-            this.aXk = 0f;
+            this.TransitionOnTime = 0f;
+            this.TransitionOffTime = 0f;
             if (this.session == null)
             {
                 this.BuildWorld();
@@ -552,11 +552,11 @@ namespace Profiles
                 this.ambientPlaying = true;
             }
             this.session.A(q);
-            if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.aXM.a() is VideoScreen))
+            if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.ScreenManager.a() is VideoScreen))
             {
                 // Any listed button held or pressed restarts the idle timer. Only a frame with
                 // none of them lets the timer run down.
-                if (!this.aXf.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.aXf.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.aXf.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.aXf.IsPressed(ControllerState.Button.Help, false, false, null) && !this.aXf.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.aXf.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.aXf.IsTriggered(ControllerState.Button.GameUp, false, null))
+                if (!this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Help, false, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameUp, false, null))
                 {
                     this.demoCountdown.Update(q);
                 }
@@ -673,21 +673,21 @@ namespace Profiles
             GameplayScreen.IsSwitchReady = this.session.C<NetworkReplicator>().HasReplicatedState();
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
-                Controller controllerInfo = this.aXf.FindHeld(ControllerState.Button.Menu, true);
+                Controller controllerInfo = this.Input.FindHeld(ControllerState.Button.Menu, true);
                 if (controllerInfo != null)
                 {
                     MenuFactory.OpenDemoMenu(controllerInfo);
                 }
             }
-            else if (this.aXf.IsPressed(ControllerState.Button.Menu, true, false, null))
+            else if (this.Input.IsPressed(ControllerState.Button.Menu, true, false, null))
             {
-                MenuFactory.OpenDemoMenu(this.aXf.FindPressed(ControllerState.Button.Menu, true));
+                MenuFactory.OpenDemoMenu(this.Input.FindPressed(ControllerState.Button.Menu, true));
             }
             // Joining is allowed only while there are fewer than 4 local sessions and the mode
             // accepts joins. In the online lobby, assignment waits for the profiler callback.
             if (currentMap != null && currentMode != null && currentMode.ab() && Protocols.GameSession.d() < 4)
             {
-                this.joiningController = this.aXf.FindPressed(ControllerState.Button.Join, false);
+                this.joiningController = this.Input.FindPressed(ControllerState.Button.Join, false);
                 if (this.joiningController != null && this.joiningController.IsUsable())
                 {
                     if (currentMode is OnlineLobbyScreen)
@@ -786,8 +786,8 @@ namespace Profiles
                                         nextMode = new MainMenuScreen();
                                     }
                                     Protocols.GameSession.D().First().A(dcu);
-                                    this.aXM.f();
-                                    this.aXM.A((IScreen)new GameplayScreen(nextMode, true));
+                                    this.ScreenManager.ClearScreens();
+                                    this.ScreenManager.AddScreen((IScreen)new GameplayScreen(nextMode, true));
                                 }
                             }
                         }
@@ -816,7 +816,7 @@ namespace Profiles
         public override void Draw(RenderTarget2D q, BlueprintRenderer r, GameTime s)
         {
             GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
-            this.aXM.aXn = (this.session.C<SceneRenderer>().NoCameras ? 2 : 0);
+            this.ScreenManager.aXn = (this.session.C<SceneRenderer>().NoCameras ? 2 : 0);
             this.session.A(q, r, s);
         }
 
@@ -826,7 +826,7 @@ namespace Profiles
         /// </summary>
         internal void BuildWorld()
         {
-            this.aXM.aXn = 5;
+            this.ScreenManager.aXn = 5;
             bool hadPreviousGame = this.session != null;
             if (this.session != null)
             {

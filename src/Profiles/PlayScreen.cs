@@ -17,8 +17,8 @@ namespace Profiles
     {
         public PlayScreen(Scripting.GameSession session)
         {
-            aXK = 0f;
-            aXk = 0f;
+            TransitionOnTime = 0f;
+            TransitionOffTime = 0f;
             this.session = session;
             trackMap = session.c<TrackMap>();
             tutorialLevel = (TutorialLevel)session.c<LevelBase>();
@@ -32,7 +32,7 @@ namespace Profiles
             blueprintRenderer.DistortionEnabled(false);
             blueprintRenderer.BlurScale(0f);
             blueprintRenderer.DistortionAmount(2f);
-            tutorial = new TutorialController(trackMap, this.tutorialLevel, this.aXM, trackMap.GetUnits().Count);
+            tutorial = new TutorialController(trackMap, this.tutorialLevel, this.ScreenManager, trackMap.GetUnits().Count);
             session.A((Scripting.Context)tutorial);
             blueprintRenderer.ObjectRenderer().A(trackMap, new GameTime(), false);
             int playerCount = trackMap.GetUnits().Count;
@@ -74,8 +74,8 @@ namespace Profiles
             this.exitCountdown.Update(gameTime);
             if (this.exitCountdown.IsExpired())
             {
-                this.aXM.f();
-                this.aXM.A((IScreen)new WorldGenerationScreen(false, false, null));
+                this.ScreenManager.ClearScreens();
+                this.ScreenManager.AddScreen((IScreen)new WorldGenerationScreen(false, false, null));
                 GameContext.GetCurrent().GetUserSession().D(1f);
             }
             else if (!exitCountdown.IsRunning())
@@ -92,13 +92,13 @@ namespace Profiles
 
         private void HandleInput()
         {
-            if (this.aXf.A(ControllerState.Button.Help, true, false, null))
+            if (this.Input.IsPressed(ControllerState.Button.Help, true, false, null))
             {
                 this.tutorial.ShowStepMessage();
             }
-            if (this.aXf.A(ControllerState.Button.Menu, true, false, null))
+            if (this.Input.IsPressed(ControllerState.Button.Menu, true, false, null))
             {
-                MenuFactory.OpenPauseMenu(this.aXf.A(ControllerState.Button.Menu, true));
+                MenuFactory.OpenPauseMenu(this.Input.FindPressed(ControllerState.Button.Menu, true));
             }
         }
 
@@ -111,7 +111,7 @@ namespace Profiles
                 {
                     idleCountdown.Start();
                 }
-                if (!this.aXf.A(ControllerState.Button.ReplayResume, false, false, null) && !this.aXf.A(ControllerState.Button.ReplayHalt, false, false, null) && !this.aXf.A(ControllerState.Button.Dash, false, false, null) && !this.aXf.A(ControllerState.Button.Help, false, false, null) && !this.aXf.A(ControllerState.Button.ReplayFaster, false, null) && !this.aXf.A(ControllerState.Button.ReplaySlower, false, null) && !this.aXf.A(ControllerState.Button.GameDown, false, null) && !this.aXf.A(ControllerState.Button.GameRight, false, null) && !this.aXf.A(ControllerState.Button.GameLeft, false, null) && !this.aXf.A(ControllerState.Button.GameUp, false, null))
+                if (!this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Help, false, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameUp, false, null))
                 {
                     idleCountdown.Update(gameTime);
                 }
@@ -123,10 +123,10 @@ namespace Profiles
                 if (this.idleCountdown.IsExpired())
                 {
                     Protocols.GameSession.e();
-                    this.aXM.f();
+                    this.ScreenManager.ClearScreens();
                     this.tutorial.F(true);
-                    this.aXM.A((IScreen)new GameplayScreen(new MainMenuScreen(), false));
-                    this.aXM.A((IScreen)new VideoScreen());
+                    this.ScreenManager.AddScreen((IScreen)new GameplayScreen(new MainMenuScreen(), false));
+                    this.ScreenManager.AddScreen((IScreen)new VideoScreen());
                 }
             }
         }

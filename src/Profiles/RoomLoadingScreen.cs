@@ -647,7 +647,7 @@ namespace Profiles {
         /// </summary>
         private void HandleInput() {
             if (Input.IsPressed(ControllerState.Button.Respawn, false, false, null)) {
-                Controller controller = Input.GetPressingController(ControllerState.Button.Respawn, true);
+                Controller controller = Input.FindPressed(ControllerState.Button.Respawn, true);
                 Worker worker = null;
                 if (_levels.Items().Count > 0) {
                     foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
@@ -664,7 +664,7 @@ namespace Profiles {
                     return;
                 }
             } else if (Input.IsPressed(ControllerState.Button.RespawnBot, false, false, null)) {
-                Controller controller = Input.GetPressingController(ControllerState.Button.RespawnBot, true);
+                Controller controller = Input.FindPressed(ControllerState.Button.RespawnBot, true);
                 if (_levels.Items().Count > 0) {
                     LevelBase level = _levels.Items().First();
                     foreach (Worker worker in level.Map.GetUnits()) {
@@ -685,7 +685,7 @@ namespace Profiles {
                     }
                 }
             } else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null)) {
-                Controller controller = Input.GetPressingController(ControllerState.Button.Menu, true);
+                Controller controller = Input.FindPressed(ControllerState.Button.Menu, true);
                 Worker worker = null;
                 if (_levels.Items().Count > 0) {
                     foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
