@@ -42,7 +42,7 @@ namespace Presentation {
             if (!this.root.IsArranged) {
                 this.EnsureArranged();
             }
-            Contracts.OverlayRenderer overlay = renderer.Batcher();
+            Contracts.OverlayRenderer overlay = renderer.Batcher;
             // The shared sprite batch is ended before drawing the tree and restarted afterwards,
             // so the overlay's own batch never nests inside an open one.
             overlay.GetSpriteBatch().End();
@@ -51,7 +51,7 @@ namespace Presentation {
         }
 
         public void DrawTree(Support.BlueprintRenderer renderer, GameTime gameTime) {
-            Contracts.OverlayRenderer overlay = renderer.Batcher();
+            Contracts.OverlayRenderer overlay = renderer.Batcher;
             overlay.DrawOverlayTarget(null, null);
             if (this.followAnchor) {
                 // Anchor must be set whenever followAnchor is true; the anchor position plus
@@ -67,7 +67,7 @@ namespace Presentation {
             // Layout space is the viewport aspect ratio divided by the batcher scale; a 1920x1080
             // view at scale 2 gives height 0.5 and width about 0.889.
             float width = (float)view.ViewportWidth() / view.ViewportHeight();
-            float scale = Protocols.GameContext.GetCurrent().GetViewManager().Batcher().Scale;
+            float scale = Protocols.GameContext.GetCurrent().GetViewManager().Batcher.Scale;
             float height = 1f / scale;
             width *= height;
             // Measuring and arranging repeat until the root reports arranged, since one pass may

@@ -247,7 +247,7 @@ namespace Profiles
 		public override void Update(GameTime q)
 		{
 			base.Update(q);
-			float scale = GameContext.GetCurrent().GetViewManager().Batcher().Scale;
+			float scale = GameContext.GetCurrent().GetViewManager().Batcher.Scale;
 			// A change in UI scale makes the cached layout wrong, so it is reset and rebuilt below
 			// with the new scale.
 			bool scaleChanged = scale != this.lastScale;
@@ -300,7 +300,7 @@ namespace Profiles
 			// The available layout size is aspect ratio by 1 in scaled units. For example,
 			// 1920x1080 at scale 1 gives about 1.78 by 1.
 			float num = (float)renderer.ViewportWidth() / (float)renderer.ViewportHeight();
-			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Vector2(num, 1f) / renderer.Batcher().Scale);
+			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Vector2(num, 1f) / renderer.Batcher.Scale);
 			// Measuring repeats until the content reports itself arranged. Arrangement follows
 			// only after that, so the draw check in Draw stays false until the layout is complete.
 			while (!this.content.IsArranged)
@@ -331,12 +331,12 @@ namespace Profiles
 			bool flag = !this.content.IsArranged;
 			if (!flag)
 			{
-				OverlayRenderer batcher = r.Batcher();
-				r.Batcher().ClearOverlay();
+				OverlayRenderer batcher = r.Batcher;
+				r.Batcher.ClearOverlay();
 				batcher.DrawOverlayTarget(null, null);
 				this.content.Draw(batcher, s, this.offset, 1f);
 				batcher.EndBatch();
-				r.Batcher().PresentOverlay(q);
+				r.Batcher.PresentOverlay(q);
 			}
 		}
 		private static NotificationQueue queue = new NotificationQueue();

@@ -146,7 +146,7 @@ namespace Profiles
             this.session.A(target, renderer, gameTime);
             if (this.exitCountdown.IsRunning() && !this.exitCountdown.IsExpired())
             {
-                renderer.Batcher().FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
+                renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
             }
             renderer.Batcher();
         }

@@ -15,9 +15,9 @@ namespace Profiles
 		/// </summary>
 		public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
 		{
-			renderer.Batcher().E();
-			this.DrawContent(renderer.Batcher().auJ, renderer, gameTime);
-			renderer.Batcher().A(target);
+			renderer.Batcher.ClearOverlay();
+			this.DrawContent(renderer.Batcher.OverlayTarget, renderer, gameTime);
+			renderer.Batcher.PresentOverlay(target);
 		}
 	}
 }
