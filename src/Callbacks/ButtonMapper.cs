@@ -709,7 +709,7 @@ namespace Callbacks
                 l_StringBuilder.AppendLine($"None:{l_Button}");
             }
             l_StringBuilder.AppendLine($"$DeadZone:{_deadZone}");
-            GameApp.FileStorage.Write(_fileName + ".txt", l_StringBuilder.ToString());
+            GameApp.FileStorage.WriteText(_fileName + ".txt", l_StringBuilder.ToString());
         }
 
         /// <summary>
@@ -725,7 +725,7 @@ namespace Callbacks
                 return false;
             }
 
-            var fileText = GameApp.FileStorage.Read(fileName).Result;
+            var fileText = GameApp.FileStorage.ReadText(fileName).Result;
 
             string[] fileLines = fileText.Split('\n');
 

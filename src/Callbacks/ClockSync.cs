@@ -128,7 +128,7 @@ namespace Callbacks
             this.thread.IsBackground = true;
             this.thread.Start();
 
-            GameApp.FileStorage.A(this.thread, ThreadPriority.Highest);
+            GameApp.FileStorage.SetPriority(this.thread, ThreadPriority.Highest);
             this.stopwatch.Start();
         }
 

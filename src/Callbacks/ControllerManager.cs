@@ -69,7 +69,7 @@ namespace Callbacks
             internal void ApplyIdle()
             {
                 owner.state = ControllerState.Idle;
-                Statistics.GameApp.FileStorage.A(controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, controllerNames, controllerIds);
+                Statistics.GameApp.FileStorage.Batch(controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, controllerNames, controllerIds);
             }
 
             internal void ApplyReset()
@@ -352,7 +352,7 @@ private  bool IsKeyboardAvailable()
                             Protocols.GameContext.GetCurrent().GetRenderer().A(new Profiles.GameplayScreen(new Screens.MainMenuScreen(), true));
                             return;
                     case ControllerState.Idle:
-                            Statistics.GameApp.FileStorage.A(split.controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, split.controllerNames, split.controllerIds);
+                            Statistics.GameApp.FileStorage.Batch(split.controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, split.controllerNames, split.controllerIds);
                             return;
                     default:
                             return;

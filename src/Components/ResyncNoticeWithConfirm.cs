@@ -160,7 +160,7 @@ namespace Profiles
 
 		public static void ShowAutoUploadOptIn()
 		{
-			MenuFactory2.CreateConfirmDialog(Strings.GetText(Strings.Instance.AutoUploadOptInTitle)!, Strings.GetText(Strings.Instance.AutoUploadOptInText)!, () => GameApp.FileStorage.a("OptIn.txt", "optin"), delegate { }, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
+			MenuFactory2.CreateConfirmDialog(Strings.GetText(Strings.Instance.AutoUploadOptInTitle)!, Strings.GetText(Strings.Instance.AutoUploadOptInText)!, () => GameApp.FileStorage.WriteText("OptIn.txt", "optin"), delegate { }, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
 		}
 
 		public bool AutoClose = true;

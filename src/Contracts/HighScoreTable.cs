@@ -144,13 +144,13 @@ namespace Contracts
 			}
 			if (!loaded)
 			{
-				bool flag = GameApp.FileStorage.A(fileName).Result;
+				bool flag = GameApp.FileStorage.Exists(fileName).Result;
 				string text = string.Empty;
 				if (flag)
 				{
 					try
 					{
-						text = GameApp.FileStorage.b(fileName).Result;
+						text = GameApp.FileStorage.ReadText(fileName).Result;
 					}
 					catch (Exception obj)
 					{
@@ -186,7 +186,7 @@ namespace Contracts
 				stringBuilder.Append(item.Score);
 				stringBuilder.Append('|');
 			}
-			GameApp.FileStorage?.a(fileName, stringBuilder.ToString());
+			GameApp.FileStorage?.WriteText(fileName, stringBuilder.ToString());
 		}
 
 		public void Clear()

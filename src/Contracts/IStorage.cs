@@ -18,11 +18,7 @@ namespace Contracts
     /// </summary>
     Task<bool> Exists(string path);
 
-    /// <summary>
-    /// Remove and Delete are distinct members. Check which one an implementation uses before
-    /// swapping them.
-    /// </summary>
-    void Remove(string path);
+    void CreateDirectory(string path);
 
     Task<Stream> OpenStream(string path);
 
@@ -30,7 +26,7 @@ namespace Contracts
 
     void Copy(string source, string destination);
 
-    Task MoveAsync(string source, string destination);
+    Task WriteText(string path, string text);
 
     string Describe(string path);
 
@@ -41,9 +37,9 @@ namespace Contracts
     /// </summary>
     void WriteBytes(string path, byte[] data, int offset, int count);
 
-    void Create(string path);
-
     void Delete(string path);
+
+    void OpenUrl(string url);
 
     /// <summary>
     /// The repair flag is passed straight through to the implementation.
@@ -53,9 +49,9 @@ namespace Contracts
     /// <summary>
     /// Asynchronous counterpart to the texture load. The bool result reports the load outcome.
     /// </summary>
-    Task<bool> LoadAsync(string path, LoadOptions options, bool repair);
+    Task<bool> WriteResults(string path, LoadOptions options, bool repair);
 
-    Profiles.Lz.Delta Apply(int index, Profiles.Lz.Delta delta);
+    Profiles.GamePadController.Delta OverrideGamepadLayout(int index, Profiles.GamePadController.Delta delta);
 
     /// <summary>
     /// names and values are parallel arrays, paired with count.

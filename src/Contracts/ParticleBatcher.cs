@@ -35,7 +35,7 @@ namespace Contracts
 			// Sized to MaxInstances so SetData of up to count entries always fits.
 			instanceBuffer  = new DynamicVertexBuffer(Device, typeof(InstancedVertex), MaxInstances, BufferUsage.WriteOnly);
 
-			geometryBinding = new VertexBufferBinding(effect.A(), 0, 0);
+			geometryBinding = new VertexBufferBinding(effect.GetVertexBuffer(), 0, 0);
 			// Stream 1 advances once per instance (frequency 1), stream 0 holds the shared
 			// geometry.
 			instanceBinding = new VertexBufferBinding(instanceBuffer, 0, 1);
@@ -44,7 +44,7 @@ namespace Contracts
 		public void	Dispose2()
 		{
 			instanceBuffer.Dispose();
-			effect.C();
+			effect.DisposeBuffers();
 		}
 
 		public void Reset()
@@ -129,12 +129,12 @@ namespace Contracts
 			}
 
 			App.Contracts.VertexBufferExtensions.SetTwoVertexBuffers(Device, geometryBinding, instanceBinding);
-			Device.Indices = effect.a();
+			Device.Indices = effect.GetIndexBuffer();
 
 			renderer.ApplyColorParameters(Matrix.Identity, technique, false, Vector4.One);
 			renderer.Effect().CurrentTechnique.Passes[0].Apply();
 
-			App.Contracts.GraphicsDeviceExtensions.DrawInstanced(Device, PrimitiveType.TriangleList, 0, 0, effect.B(), count);
+			App.Contracts.GraphicsDeviceExtensions.DrawInstanced(Device, PrimitiveType.TriangleList, 0, 0, effect.GetPrimitiveCount(), count);
 		}
 	}
 }

@@ -146,7 +146,7 @@ namespace Contracts
       }
       string text = this.BuildText().ToString();
       // Started without waiting, so a following Load may still read the old file.
-      GameApp.FileStorage.MoveAsync(settingsFileName, text);
+      GameApp.FileStorage.WriteText(settingsFileName, text);
     }
 
     public const string PlayStationOnly = "PlayStationOnly";

@@ -1078,12 +1078,12 @@ namespace Effects
                 if (!busy)
                 {
                     busy = true;
-                    GameApp.FileStorage.SetBusy(true);
+                    GameApp.FileStorage.SetEnabled(true);
                 }
             }
             if (busy)
             {
-                GameApp.FileStorage.SetBusy(false);
+                GameApp.FileStorage.SetEnabled(false);
             }
         }
 
@@ -1099,13 +1099,13 @@ namespace Effects
                 if (!this.waitingForParts)
                 {
                     this.waitingForParts = true;
-                    GameApp.FileStorage.SetBusy(true);
+                    GameApp.FileStorage.SetEnabled(true);
                 }
                 return false;
             }
             if (this.waitingForParts)
             {
-                GameApp.FileStorage.SetBusy(false);
+                GameApp.FileStorage.SetEnabled(false);
                 this.waitingForParts = false;
             }
             return true;

@@ -40,7 +40,7 @@ namespace Entities
             {
                 menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.ExportFiles), Strings.GetText(Strings.Instance.ExportFilesQuersion), delegate ()
                 {
-                    GameApp.FileStorage.Export();
+                    GameApp.FileStorage.Flush();
                 }));
             }
 

@@ -384,13 +384,13 @@ namespace Entities
         /// </summary>
         public static Profiles.LoadOptions LoadProfile(string path)
         {
-            if (string.IsNullOrEmpty(path) || !Statistics.GameApp.FileStorage.ExistsAsync(path).Result)
+            if (string.IsNullOrEmpty(path) || !Statistics.GameApp.FileStorage.Exists(path).Result)
             {
                 return null;
             }
             try
             {
-                using (Stream stream = Statistics.GameApp.FileStorage.OpenReadAsync(path).Result)
+                using (Stream stream = Statistics.GameApp.FileStorage.OpenStream(path).Result)
                 {
                     using (BinaryReader profileReader = new BinaryReader(stream))
                     {

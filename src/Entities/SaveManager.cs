@@ -106,7 +106,7 @@ namespace Entities {
 		}
 
 		public static Stream OpenFile(string fileName) {
-			return DecryptCoreStreamDataCoreFunction(GameApp.FileStorage.OpenFile(fileName).Result, -1);
+			return DecryptCoreStreamDataCoreFunction(GameApp.FileStorage.OpenStream(fileName).Result, -1);
 		}
 
 		public LoadOptions LoadFromBuffer(byte[] data, int length) {
@@ -341,7 +341,7 @@ namespace Entities {
 			try {
 				int encryptSize;
 				byte[] encryptedData = EncyptSaveGameBinaryData(data, length, out encryptSize);
-				GameApp.FileStorage.CreateFile(littleFileName, encryptedData, 0, encryptSize);
+				GameApp.FileStorage.WriteBytes(littleFileName, encryptedData, 0, encryptSize);
 				return true;
 			} catch(Exception e) {
 				Log.Write("Error: cound not write savegame to disc", Log.LogLevel.Error);
@@ -350,9 +350,9 @@ namespace Entities {
 			return false;
 		}
 		public static void SplitSaveFile(string fileName) {
-			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.FileExists(fileName).Result) { return; }
+			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.Exists(fileName).Result) { return; }
 
-				using (var stream = new BinaryReader(GameApp.FileStorage.OpenFile(fileName).Result, System.Text.Encoding.Default))
+				using (var stream = new BinaryReader(GameApp.FileStorage.OpenStream(fileName).Result, System.Text.Encoding.Default))
 				{
 					var saveGameData = new LoadOptions();
 					saveGameData.ReadFields(stream);
@@ -368,11 +368,11 @@ namespace Entities {
 						fileData = msStream.ToArray();
 						if (i == 0)
 						{
-							GameApp.FileStorage.CreateFile(fileName + ".plain", fileData, 0, fileData.Length);
+							GameApp.FileStorage.WriteBytes(fileName + ".plain", fileData, 0, fileData.Length);
 						}
 						else
 						{
-							GameApp.FileStorage.CreateFile(fileName + ".plain." + i.ToString(), fileData, 0, fileData.Length);
+							GameApp.FileStorage.WriteBytes(fileName + ".plain." + i.ToString(), fileData, 0, fileData.Length);
 						}
 					}
 				}
@@ -395,12 +395,12 @@ namespace Entities {
 		}
 
 		public static void DecompressSaveFile(string fileName) {
-			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.FileExists(fileName).Result) { return; }
+			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.Exists(fileName).Result) { return; }
 
 			Stream stream = null;
 			try {
 				GameApp.TickScreen();
-				stream = GameApp.FileStorage.OpenFile(fileName).Result;
+				stream = GameApp.FileStorage.OpenStream(fileName).Result;
 
 				//get all bytes
 				var gameStateDecryptedStream = DecryptCoreStreamDataCoreFunction(stream, -1);
@@ -408,7 +408,7 @@ namespace Entities {
 				gameStateDecryptedStream.CopyTo(ms);
 				var gameStateBytes = ms.ToArray();
 
-				GameApp.FileStorage.CreateFile(fileName + ".plain", gameStateBytes, 0, gameStateBytes.Length);
+				GameApp.FileStorage.WriteBytes(fileName + ".plain", gameStateBytes, 0, gameStateBytes.Length);
 			} catch(Exception e) {
 				Log.Write(e.ToString(), Log.LogLevel.Error);
 			} finally {
@@ -419,12 +419,12 @@ namespace Entities {
 		}
 
 		public static LoadOptions ReadSaveFile(string fileName) {
-			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.FileExists(fileName).Result) { return null; }
+			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.Exists(fileName).Result) { return null; }
 
 			Stream stream = null;
 			try {
 				GameApp.TickScreen();
-				stream = GameApp.FileStorage.OpenFile(fileName).Result;
+				stream = GameApp.FileStorage.OpenStream(fileName).Result;
 				return CreateMetaDataFromFileStream(DecryptCoreStreamDataCoreFunction(stream, -1), false);
 			} catch(Exception e) {
 				Log.Write(e.ToString(), Log.LogLevel.Error);

@@ -109,7 +109,7 @@ namespace Interop2 {
                 // With the flag clear, accept only closes this screen and leaves the previous one
                 // active.
                 if (GameApp.AllowPause)
-                    GameApp.FileStorage.c("steam://purchase/STEAM_APP_ID");
+                    GameApp.FileStorage.OpenUrl("steam://purchase/STEAM_APP_ID");
                 else
                     g();
             }

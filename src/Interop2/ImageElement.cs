@@ -46,7 +46,7 @@ namespace Interop2
 			if (!string.IsNullOrEmpty(q))
 			{
 				// The cache is bypassed only when DisableCache is set.
-				texture2D = GameApp.FileStorage.A(q, !DisableCache);
+				texture2D = GameApp.FileStorage.LoadTexture(q, !DisableCache);
 			}
 			// A failed load keeps any texture already loaded, so LoadTexture never clears the
 			// image.
@@ -63,7 +63,7 @@ namespace Interop2
 				Microsoft.Xna.Framework.Graphics.Texture2D texture2D = null;
 				if (!string.IsNullOrEmpty(TexturePath))
 				{
-					texture2D = GameApp.FileStorage.A(TexturePath, !DisableCache);
+					texture2D = GameApp.FileStorage.LoadTexture(TexturePath, !DisableCache);
 				}
 				if (texture2D != null)
 				{

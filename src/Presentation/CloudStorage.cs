@@ -16,12 +16,6 @@ namespace Presentation
 
 		private Microsoft.Xna.Framework.Storage.StorageContainer replayContainer;
 
-		private nint[] controllerDevices=(nint[])System.Reflection.Assembly
-			.GetAssembly(typeof(Microsoft.Xna.Framework.Vector3))
-			.GetType("Microsoft.Xna.Framework.SDL2_FNAPlatform")
-			.GetField("INTERNAL_devices",System.Reflection.BindingFlags.Static|System.Reflection.BindingFlags.NonPublic)
-			.GetValue(null);
-
 		static CloudStorage()
 		{
 			RootFolder=System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData)+"\\Zallelia Entertainment GmbH\\Unrailed\\";
@@ -130,14 +124,14 @@ namespace Presentation
 				{
 					if(!Owner.Exists(ReplayPath+".notsubmitted").Result)
 					{
-						Owner.MoveAsync(ReplayPath+".notsubmitted","");
+						Owner.WriteText(ReplayPath+".notsubmitted","");
 					}
 				}
 				else
 				{
 					if(Owner.Exists(ReplayPath+".notsubmitted").Result)
 					{
-						Owner.Create(ReplayPath+".notsubmitted");
+						Owner.Delete(ReplayPath+".notsubmitted");
 					}
 					string[] w=v.Split(' ');
 					if(w.Length==4)
@@ -324,7 +318,7 @@ namespace Presentation
 			this.SyncContainers();
 		}
 
-		public void Create(string q)
+		public void Delete(string q)
 		{
 			Microsoft.Xna.Framework.Storage.StorageContainer r=GetContainer(q);
 			Trace(q,"Delete");
@@ -402,12 +396,11 @@ namespace Presentation
 			return new string[0];
 		}
 
-		public void Delete(string q)
+		public void OpenUrl(string q)
 		{
 			try
 			{
-				new System.Diagnostics.ProcessStartInfo(q);
-				System.Diagnostics.Process.Start(q);
+				System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(q){UseShellExecute=true});
 			}
 			catch(System.Exception r)
 			{
@@ -511,7 +504,7 @@ namespace Presentation
 			return z;
 		}
 
-		public System.Threading.Tasks.Task MoveAsync(string q,string r)
+		public System.Threading.Tasks.Task WriteText(string q,string r)
 		{
 			Trace(q,"WriteS");
 			byte[] s=System.Text.Encoding.UTF8.GetBytes(r);
@@ -539,7 +532,7 @@ namespace Presentation
 			return r;
 		}
 
-		public System.Threading.Tasks.Task<bool> LoadAsync(string q,Profiles.LoadOptions r,bool s)
+		public System.Threading.Tasks.Task<bool> WriteResults(string q,Profiles.LoadOptions r,bool s)
 		{
 			ReplayUploadJob t=new ReplayUploadJob();
 			t.Owner=this;
@@ -603,12 +596,7 @@ namespace Presentation
 
 		private void DetectControllerType(int q,string r,ref Profiles.GamePadController.Delta s)
 		{
-			SDL2.SDL.SDL_GameControllerType t=SDL2.SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_UNKNOWN;
-			nint u=controllerDevices[q];
-			if(u!=System.IntPtr.Zero)
-			{
-				t=SDL2.SDL.SDL_GameControllerGetType(u);
-			}
+			SDL2.SDL.SDL_GameControllerType t=SDL2.SDL.SDL_GameControllerTypeForIndex(q);
 			switch(t)
 			{
 			case SDL2.SDL.SDL_GameControllerType.SDL_CONTROLLER_TYPE_NINTENDO_SWITCH_PRO:
@@ -625,7 +613,7 @@ namespace Presentation
 			}
 		}
 
-		public Profiles.GamePadController.Delta Apply(int q,Profiles.GamePadController.Delta r)
+		public Profiles.GamePadController.Delta OverrideGamepadLayout(int q,Profiles.GamePadController.Delta r)
 		{
 			string s=SDL2.SDL.SDL_JoystickNameForIndex(q);
 			if(s!=null)
@@ -635,7 +623,7 @@ namespace Presentation
 			return r;
 		}
 
-		public void Remove(string q)
+		public void CreateDirectory(string q)
 		{
 			Trace(q,"Mkdir");
 			GetContainer(q).CreateDirectory(q);

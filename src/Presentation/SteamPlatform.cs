@@ -645,7 +645,7 @@ namespace Presentation
             {
                 blockListBuilder.AppendLine(id);
             }
-            GameApp.FileStorage.a("blocklist.txt", blockListBuilder.ToString());
+            GameApp.FileStorage.WriteText("blocklist.txt", blockListBuilder.ToString());
         }
         /// <summary>
         /// The file is read only if it exists; a read error leaves the current list unchanged.
@@ -654,13 +654,13 @@ namespace Presentation
         public void LoadBlockList()
         {
             string text = null;
-            if (!GameApp.FileStorage.A("blocklist.txt").Result)
+            if (!GameApp.FileStorage.Exists("blocklist.txt").Result)
             {
                 return;
             }
             try
             {
-                text = GameApp.FileStorage.b("blocklist.txt").Result;
+                text = GameApp.FileStorage.ReadText("blocklist.txt").Result;
             }
             catch (Exception)
             {

@@ -171,11 +171,11 @@ namespace Profiles
             if (q == null)
             {
                 int num = GameApp.GetActiveScreen().e();
-                // A LevelScreen is opened from Locale only when its length equals the value
+                // A LobbyJoiner is opened from Locale only when its length equals the value
                 // returned by the active screen; otherwise the intro is used.
                 if (GameApp.Locale.Length == num)
                 {
-                    q = new LevelScreen(GameApp.Locale);
+                    q = new LobbyJoiner(GameApp.Locale);
                 }
                 else if (GameContext.GetCurrent().GetDebugMode())
                 {
@@ -642,20 +642,20 @@ namespace Profiles
             {
                 SaveManager.FlushLastSave();
             }
-            // A join code replaces the active mode with a LevelScreen placed at the same start
+            // A join code replaces the active mode with a LobbyJoiner placed at the same start
             // point as AddCharacter uses.
             if (this.joinCode != string.Empty && currentMode != null && !(currentMode is LobbyScreen))
             {
                 GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
                 currentMode.F(false);
-                currentMode = new LevelScreen(this.joinCode);
+                currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
                 this.session.A(currentMode);
                 currentMode.ac();
                 this.joinCode = string.Empty;
             }
-            if (currentMode is LevelScreen || currentMode is OnlineLobbyScreen)
+            if (currentMode is LobbyJoiner || currentMode is OnlineLobbyScreen)
             {
                 this.session.C<NetworkReplicator>().ResetTimer();
             }

@@ -155,7 +155,7 @@ namespace Profiles
 		/// constructor runs.
 		/// </summary>
 		public ReplayScreen(string path, float speed = 1f, Statistics.IScreen returnTo = null, Callbacks.IController inputController = null)
-			: this(Statistics.GameApp.FileStorage.B(path).Result, speed, returnTo, inputController)
+			: this(Statistics.GameApp.FileStorage.OpenStream(path).Result, speed, returnTo, inputController)
 		{
 			replayPath = path;
 		}
@@ -601,7 +601,7 @@ namespace Profiles
 
 		public System.Threading.Tasks.Task<bool> SaveReplayAsync()
 		{
-			return Statistics.GameApp.FileStorage.A(replayPath, player.Profile, true);
+			return Statistics.GameApp.FileStorage.WriteResults(replayPath, player.Profile, true);
 		}
 
 		public override void Draw(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)

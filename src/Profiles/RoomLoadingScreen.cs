@@ -605,7 +605,7 @@ namespace Profiles {
             Task<String> replayTask = _replayRecorder.SaveReplayAsync(modeName + " " + level.GetModeSetting().ToString(), saveResults && _startedAsMaster && allowOpen);
 
             if (allowOpen & saveResults) {
-                GameApp.FileStorage.Sync();
+                GameApp.FileStorage.Refresh();
             }
 
             Boolean hasSpecialTrack = false;

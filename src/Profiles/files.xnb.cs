@@ -803,7 +803,7 @@ namespace Profiles
 				Console.WriteLine("   Warning: no platform file access");
 				return false;
 			}
-			if (!GameApp.FileStorage.A("language.txt").Result)
+			if (!GameApp.FileStorage.Exists("language.txt").Result)
 			{
 				Console.WriteLine("   Warning: no language.txt");
 				return false;
@@ -811,7 +811,7 @@ namespace Profiles
 			Strings.LanguageID languageID;
 			// The saved text must match a LanguageID member name exactly as Enum.TryParse reads
 			// it, with no ignore-case flag. Anything else falls back to the default language.
-			if (!Enum.TryParse<Strings.LanguageID>(GameApp.FileStorage.b("language.txt").Result, out languageID))
+			if (!Enum.TryParse<Strings.LanguageID>(GameApp.FileStorage.ReadText("language.txt").Result, out languageID))
 			{
 				Console.WriteLine("   Warning: failed reading or parsing language.txt");
 				return false;

@@ -1202,7 +1202,7 @@ namespace Protocols
             // The null-conditional call means nothing is saved while no file storage is available;
             // the language still changes in memory.
             if (persist)
-                Statistics.GameApp.FileStorage?.a("language.txt", language.ToString());
+                Statistics.GameApp.FileStorage?.WriteText("language.txt", language.ToString());
         }
 
         /// <summary>

@@ -152,7 +152,7 @@ namespace Screens {
 				}
 			}
 			internal void OpenStorePage(UpdateContext context, Worker worker) {
-				GameApp.FileStorage.c("https://store.steampowered.com/app/1150940/");
+				GameApp.FileStorage.OpenUrl("https://store.steampowered.com/app/1150940/");
 			}
 		}
 		sealed class LanguageMenuState {

@@ -553,8 +553,8 @@ namespace Statistics
 			StringBuilder stringBuilder = new StringBuilder();
 			StringBuilder stringBuilder2 = new StringBuilder();
 			GameContext.GetCurrent().GetViewManager().ExportMesh(q.Enumerate(), "./meshShot.mat", stringBuilder, stringBuilder2);
-			GameApp.FileStorage.MoveAsync("meshShot.obj", stringBuilder.ToString());
-			GameApp.FileStorage.MoveAsync("meshShot.mat", stringBuilder2.ToString());
+			GameApp.FileStorage.WriteText("meshShot.obj", stringBuilder.ToString());
+			GameApp.FileStorage.WriteText("meshShot.mat", stringBuilder2.ToString());
 		}
 
 		protected override void LoadContent()

@@ -62,7 +62,7 @@ namespace Statistics {
 
             string out_file = SaveFileSystem.a();
             try {
-                GameApp.FileStorage.A (out_file, newData, 0, (int)newLength);
+                GameApp.FileStorage.WriteBytes (out_file, newData, 0, (int)newLength);
 
                 // The replay is written once and played back to build fresh load options, then
                 // rebuilt from the raw bytes with them and written again.
@@ -78,7 +78,7 @@ namespace Statistics {
                 stream2.SaveState (powerups);
                 newLength = stream2.Position;
 
-                GameApp.FileStorage.A (out_file, newData, 0, (int)newLength);
+                GameApp.FileStorage.WriteBytes (out_file, newData, 0, (int)newLength);
             } catch (Exception) {
             }
         }
