@@ -31,7 +31,7 @@ namespace Callbacks
 
         System.Threading.Tasks.Task<bool> ValidateAsync(string name, bool force);
 
-        System.Collections.Generic.IReadOnlyCollection<Profiles.Ls> GetEntries();
+        System.Collections.Generic.IReadOnlyCollection<Profiles.PlayerInfo> GetEntries();
 
         iN CreateView();
 
@@ -115,7 +115,7 @@ namespace Callbacks
 
         void Commit();
 
-        void Load(System.Collections.Generic.IReadOnlyCollection<Profiles.Ls> entries);
+        void Load(System.Collections.Generic.IReadOnlyCollection<Profiles.PlayerInfo> entries);
 
         void Finish();
 

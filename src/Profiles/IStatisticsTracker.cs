@@ -10,19 +10,19 @@ namespace Profiles
     /// </summary>
     public interface IStatisticsTracker : Statistics.IStatisticsStore
     {
-        Single Get(Players.PlayerId player, StatisticsType type);
-        Single GetTotal(StatisticsType type);
+        Single GetAtPosition(Gameplay.Worker player, StatisticsType type);
+        Single GetGlobal(StatisticsType type);
         /// <summary>
         /// Counts the values that satisfy the predicate.
         /// </summary>
-        Int32 Count(StatisticsType type, ms.Func<Single, Boolean> predicate);
-        Int32 CountPlayers(StatisticsType type);
+        Int32 CountMatching(StatisticsType type, ms.Func<Single, Boolean> predicate);
+        Int32 CountPositive(StatisticsType type);
         /// <summary>
-        /// includeLocal chooses whether local values count toward the aggregate.
+        /// currentLevelOnly limits the maximum to the current level's values.
         /// </summary>
-        Single GetAggregate(StatisticsType type, Boolean includeLocal);
-        void Set(Players.PlayerId player, StatisticsType type, Single value);
-        void Add(Players.PlayerId player, StatisticsType type, Single value);
-        void SetMax(Players.PlayerId player, StatisticsType type, Single value);
+        Single GetMaximum(StatisticsType type, Boolean currentLevelOnly);
+        void SetAtPosition(Gameplay.Worker player, StatisticsType type, Single value);
+        void AddAtPosition(Gameplay.Worker player, StatisticsType type, Single value);
+        void MaxAtPosition(Gameplay.Worker player, StatisticsType type, Single value);
     }
 }
