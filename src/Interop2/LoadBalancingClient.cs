@@ -1107,7 +1107,7 @@ namespace Interop2
                         for (int j = 0; j < playerCount; j++)
                         {
                             PlayerInfo player = new PlayerInfo();
-                            player.ReadFrom(reader);
+                            player.Read(reader);
                             player.IsLocal = kvp.Value.IsLocal();
                             player.PersistentId = kvp.Value.ActorNumber;
                             player.IsMaster = kvp.Value.IsMaster();
@@ -1144,7 +1144,7 @@ namespace Interop2
             binaryWriter.Write(players.Count);
             foreach (PlayerInfo player in players)
             {
-                player.WriteTo(binaryWriter);
+                player.Write(binaryWriter);
             }
 
             binaryWriter.Flush();

@@ -120,12 +120,12 @@ namespace Layout
         /// </summary>
         public void WriteState(BinaryWriter writer)
         {
-            counter.Save(writer);
+            counter.Write(writer);
             WriteHeader(writer);
         }
         public void ReadState(BinaryReader reader)
         {
-            counter.Load(reader);
+            counter.Read(reader);
             ReadHeader(reader);
         }
         public void WriteHeader(BinaryWriter writer)

@@ -11,7 +11,7 @@ namespace Profiles
     public interface IStatisticsTracker : Statistics.IStatisticsStore
     {
         Single GetAtPosition(Gameplay.Worker player, StatisticsType type);
-        Single GetGlobal(StatisticsType type);
+        Single SumForCurrentLevel(StatisticsType type);
         /// <summary>
         /// Counts the values that satisfy the predicate.
         /// </summary>

@@ -118,7 +118,7 @@ namespace Profiles {
 			, (int)Progress.GetGameMode(), Crashes, UniqueGameId, screenShotData, MaxPlayers);
 		}
 
-		public void Save(BinaryWriter writer) {
+		public void Write(BinaryWriter writer) {
 			using (var ms = new MemoryStream()) {
 				using (var writerToStoreInto = new BinaryWriter(ms)) {
 					this.WriteFields(writerToStoreInto);
@@ -127,7 +127,7 @@ namespace Profiles {
 				}
 			}
 		}
-		public void Load(BinaryReader reader) {
+		public void Read(BinaryReader reader) {
 			using (var ms = new MemoryStream(decrypt(reader.ReadString()))) {
 				using (var readerToReadFrom = new BinaryReader(ms)) {
 					this.ReadFields(readerToReadFrom);

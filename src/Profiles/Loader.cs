@@ -48,13 +48,13 @@ namespace Profiles
         {
         }
 
-        public void Save(System.IO.BinaryWriter writer)
+        public void Write(System.IO.BinaryWriter writer)
         {
             writer.Write(state);
             writer.Write(increment);
         }
 
-        public void Load(System.IO.BinaryReader reader)
+        public void Read(System.IO.BinaryReader reader)
         {
             state = reader.ReadUInt64();
             increment = reader.ReadUInt64();

@@ -23,10 +23,10 @@ namespace Profiles
         public NetworkPlayerState State;
 
         /// <summary>
-        /// Must read fields in exactly the order WriteTo writes them: int32 id, int16 index, byte
+        /// Must read fields in exactly the order Write writes them: int32 id, int16 index, byte
         /// team, X, Y, byte state.
         /// </summary>
-        public void ReadFrom(BinaryReader q)
+        public void Read(BinaryReader q)
         {
             this.PlayerId = q.ReadInt32();
             this.PlayerIndex = q.ReadInt16();
@@ -39,7 +39,7 @@ namespace Profiles
             this.State = (NetworkPlayerState)q.ReadByte();
         }
 
-        public void WriteTo(System.IO.BinaryWriter q)
+        public void Write(System.IO.BinaryWriter q)
         {
             q.Write(this.PlayerId);
             q.Write(this.PlayerIndex);

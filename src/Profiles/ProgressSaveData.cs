@@ -356,7 +356,7 @@ namespace Profiles
           {
             using (BinaryReader binaryReader = new BinaryReader(memoryStream))
             {
-              this.ReadFrom(binaryReader);
+              this.Read(binaryReader);
               this.isDirty = false;
             }
           }
@@ -379,7 +379,7 @@ namespace Profiles
                 {
                   using (BinaryReader binaryReader2 = new BinaryReader(memoryStream2))
                   {
-                    this.ReadFrom(binaryReader2);
+                    this.Read(binaryReader2);
                     this.isDirty = false;
                   }
                 }
@@ -410,7 +410,7 @@ namespace Profiles
       {
         using (BinaryWriter binaryWriter = new BinaryWriter(memoryStream))
         {
-          this.WriteTo(binaryWriter);
+          this.Write(binaryWriter);
           binaryWriter.Flush();
           memoryStream.Flush();
           // Only the bytes written so far are encrypted, not the full 1 MiB buffer.
@@ -426,10 +426,10 @@ namespace Profiles
     }
 
     /// <summary>
-    /// Field order must match ReadFrom exactly. The leading 5 is the save version; new fields go at
+    /// Field order must match Read exactly. The leading 5 is the save version; new fields go at
     /// the end with a higher version.
     /// </summary>
-    public void WriteTo(BinaryWriter writer)
+    public void Write(BinaryWriter writer)
     {
       writer.Write(5);
       writer.Write(this.intStatistics.GetCount());
@@ -483,7 +483,7 @@ namespace Profiles
     /// Float statistics and flags are cleared first, but int statistics, achievements, blocked ids
     /// and seen ids are merged into existing data.
     /// </summary>
-    public void ReadFrom(BinaryReader reader)
+    public void Read(BinaryReader reader)
     {
       this.floatStatistics.Clear();
       this.flags.Clear();
