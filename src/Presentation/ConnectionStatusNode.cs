@@ -40,7 +40,7 @@ namespace Presentation {
 
         public override bool Update(GameTime gameTime, Controller controller) {
             this.refreshTimer.Update(gameTime);
-            if (this.refreshTimer.IsExpired()) {
+            if (this.refreshTimer.IsExpired) {
                 this.refreshTimer.Stop();
                 this.refreshTimer.Start();
                 double ping = NetworkReplicator.GetCurrentGameState().GetPing(this.playerIndex);

@@ -162,7 +162,7 @@ namespace Presentation
                 }
 
                 retryCountdown.ApplyState(q);
-                if (!retryCountdown.IsExpired())
+                if (!retryCountdown.IsExpired)
                 {
                     r.Thrust(Vector3.Zero);
                     return this;

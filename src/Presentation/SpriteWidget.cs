@@ -66,7 +66,7 @@ namespace Presentation {
             Support.BlueprintRenderer view = Protocols.GameContext.GetCurrent().GetViewManager();
             // Layout space is the viewport aspect ratio divided by the batcher scale; a 1920x1080
             // view at scale 2 gives height 0.5 and width about 0.889.
-            float width = (float)view.ViewportWidth() / view.ViewportHeight();
+            float width = (float)view.ViewportWidth / view.ViewportHeight;
             float scale = Protocols.GameContext.GetCurrent().GetViewManager().Batcher.Scale;
             float height = 1f / scale;
             width *= height;

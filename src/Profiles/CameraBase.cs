@@ -254,7 +254,7 @@ namespace Profiles
 		public virtual void Update(BlueprintRenderer renderer, TrackMap map, GameTime gameTime)
 		{
 			this.shakeTimer.Update(gameTime);
-			if (this.shakeTimer.IsRunning())
+			if (this.shakeTimer.IsRunning)
 			{
 				// The falloff is quadratic: at progress 0.5 it is 0.25, and at the end it is 0, so
 				// the shake dies out smoothly. X and Y get the same sine, so the shake runs along

@@ -13,16 +13,14 @@ namespace Profiles
     public class FixedSizeScreen : BlueprintRenderer {
         public FixedSizeScreen() : base(null) { }
 
-        [SpecialName]
-        public override int ViewportWidth()
+        public override int ViewportWidth
         {
-            return 1920;
+            get { return 1920; }
         }
 
-        [SpecialName]
-        public override int ViewportHeight()
+        public override int ViewportHeight
         {
-            return 1020;
+            get { return 1020; }
         }
 
         /// <summary>

@@ -120,7 +120,7 @@ namespace Profiles
             VibrationCooldown.Update(gameTime);
             // Motors are only stopped here when a timed Rumble runs out; the per-side Vibration
             // path keeps its own timers.
-            if (VibrationCooldown.IsExpired())
+            if (VibrationCooldown.IsExpired)
             {
                 if (IsEnabled())
                 {
@@ -172,14 +172,14 @@ namespace Profiles
             // Trigger pressure is always 0 here, so SecondaryAction is never derived from it on
             // this path.
             Replayable.Update(b, a, vector, vector2, gameTime, false);
-            if (HorizontalBuffer.IsExpired())
+            if (HorizontalBuffer.IsExpired)
             {
                 // Re-emits held horizontal directions (menu and game) as new presses, so a
                 // direction held through the buffer window counts as pressed a second time.
                 Replayable.SetPressedButtons(Replayable.GetPressedButtons() | Replayable.GetButtons() & (ControllerState.Button.MenuLeft | ControllerState.Button.MenuRight | ControllerState.Button.GameLeft | ControllerState.Button.GameRight));
                 HorizontalBuffer.Stop();
             }
-            if (VerticalBuffer.IsExpired())
+            if (VerticalBuffer.IsExpired)
             {
                 Replayable.SetPressedButtons(Replayable.GetPressedButtons() | Replayable.GetButtons() & (ControllerState.Button.MenuUp | ControllerState.Button.MenuDown | ControllerState.Button.GameUp | ControllerState.Button.GameDown));
                 VerticalBuffer.Stop();
@@ -264,7 +264,7 @@ namespace Profiles
         private void Vibration(SideController.Side side, float strength)
         {
             // A full-pad Rumble in progress is cancelled before per-side vibration takes over.
-            if (VibrationCooldown.IsRunning())
+            if (VibrationCooldown.IsRunning)
             {
                 if (IsEnabled())
                 {
@@ -440,7 +440,7 @@ namespace Profiles
             protected override void Update(GameTime gameTime, InputState globlaInputs)
             {
                 VibrationCooldown.Update(gameTime);
-                if (VibrationCooldown.IsExpired())
+                if (VibrationCooldown.IsExpired)
                 {
                     Owner.Vibration(LookSide, 0f);
                     VibrationCooldown.Stop();
@@ -488,14 +488,14 @@ namespace Profiles
                 // The stick is passed as both primary and secondary, so this half's second stick
                 // value is ignored.
                 Replayable.Update(buttons, num, vector, vector, gameTime, false);
-                if (HorizontalBuffer.IsExpired())
+                if (HorizontalBuffer.IsExpired)
                 {
                     // Only game directions are re-pressed here; menu directions are not buffered
                     // for halves.
                     Replayable.SetPressedButtons(Replayable.GetPressedButtons() | Replayable.GetButtons() & (ControllerState.Button.GameLeft | ControllerState.Button.GameRight));
                     HorizontalBuffer.Stop();
                 }
-                if (VerticalBuffer.IsExpired())
+                if (VerticalBuffer.IsExpired)
                 {
                     Replayable.SetPressedButtons(Replayable.GetPressedButtons() | Replayable.GetButtons() & (ControllerState.Button.GameUp | ControllerState.Button.GameDown));
                     VerticalBuffer.Stop();

@@ -299,7 +299,7 @@ namespace Profiles
 			BlueprintRenderer renderer = GameContext.GetCurrent().GetViewManager();
 			// The available layout size is aspect ratio by 1 in scaled units. For example,
 			// 1920x1080 at scale 1 gives about 1.78 by 1.
-			float num = (float)renderer.ViewportWidth() / (float)renderer.ViewportHeight();
+			float num = (float)renderer.ViewportWidth / (float)renderer.ViewportHeight;
 			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Vector2(num, 1f) / renderer.Batcher.Scale);
 			// Measuring repeats until the content reports itself arranged. Arrangement follows
 			// only after that, so the draw check in Draw stays false until the layout is complete.

@@ -297,7 +297,7 @@ namespace Profiles
     public void Update(Microsoft.Xna.Framework.GameTime gameTime)
     {
       this.autoSaveTimer.Update(gameTime);
-      if (this.isDirty && this.autoSaveTimer.IsExpired())
+      if (this.isDirty && this.autoSaveTimer.IsExpired)
       {
         this.SaveProgress();
         this.autoSaveTimer.Start();

@@ -282,7 +282,7 @@ namespace Profiles
 				idleTimer.Start();
 			}
 			idleTimer.Update(q);
-			if (idleTimer.IsExpired())
+			if (idleTimer.IsExpired)
 			{
 				Protocols.GameSession.e();
 				ScreenManager.ClearScreens();
@@ -615,7 +615,7 @@ namespace Profiles
 				if (paused)
 				{
 					hudTimer.Update(s);
-					hudHidden = hudTimer.IsExpired();
+					hudHidden = hudTimer.IsExpired;
 				}
 				if (!base.d())
 				{
@@ -634,8 +634,8 @@ namespace Profiles
 					{
 						return;
 					}
-					float width = r.ViewportWidth();
-					float height = r.ViewportHeight();
+					float width = r.ViewportWidth;
+					float height = r.ViewportHeight;
 					// The prompt text scale follows viewport height; at 1080 pixels high and
 					// batcher scale 1 it is about 0.22.
 					float scaleFactor = 0.0002037037f;
