@@ -321,8 +321,8 @@ namespace Gameplay
 			// Trailing "|" characters are stripped so a copy made while editing leaves out the
 			// cursor.
 			string seed = InputLabel.J().TrimEnd("|".ToCharArray());
-			bool copied = Statistics.GameApp.Telemetry.A(seed, Protocols.SkinKind.apw);
-			Protocols.Log.Write(Statistics.GameApp.Telemetry.A(Protocols.SkinKind.apw), Protocols.Log.LogLevel.Info);
+			bool copied = Statistics.GameApp.Telemetry.SetClipboardText(seed, Protocols.SkinKind.Default);
+			Protocols.Log.Write(Statistics.GameApp.Telemetry.GetClipboardText(Protocols.SkinKind.Default), Protocols.Log.LogLevel.Info);
 			if (!copied)
 			{
 				Protocols.Log.Write("Couldn't copy content to clipboard!", Protocols.Log.LogLevel.Info);
@@ -340,7 +340,7 @@ namespace Gameplay
 		/// </summary>
 		protected virtual void PasteSeed()
 		{
-			string text = Statistics.GameApp.Telemetry.A(Protocols.SkinKind.apw);
+			string text = Statistics.GameApp.Telemetry.GetClipboardText(Protocols.SkinKind.Default);
 			if (IsValidSeed(text))
 			{
 				InputLabel.A(text, (List<Discord.Entry>)null);

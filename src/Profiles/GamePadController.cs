@@ -161,7 +161,7 @@ namespace Profiles
             ControllerState.Button b = ControllerState.Button.None;
             Vector2 vector = Vector2.Zero;
             Vector2 vector2 = Vector2.Zero;
-            GamePadState gamePadState = globlaInputs.GamePads[Port];
+            GamePadState gamePadState = globlaInputs.GamePads()[Port];
             Replayable.PacketNumber = gamePadState.PacketNumber;
             // b is overwritten by Poll below, so this mask has no effect on what is stored.
             if (!IsUsable())
@@ -478,7 +478,7 @@ namespace Profiles
                 Vector2 vector = Vector2.Zero;
                 Vector2 vector2 = Vector2.Zero;
                 ControllerState.Button buttons = ControllerState.Button.None;
-                GamePadState gamePadState = globlaInputs.GamePads[GetOwnerPort()];
+                GamePadState gamePadState = globlaInputs.GamePads()[GetOwnerPort()];
                 Replayable.PacketNumber = gamePadState.PacketNumber;
                 Inputs?.Poll(gamePadState, out buttons, out vector, out vector2);
                 if (!IsUsable())

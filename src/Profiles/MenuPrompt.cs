@@ -52,9 +52,9 @@ namespace Profiles
 			{
 				// The MainAction press is consumed too, so the same button press cannot also
 				// trigger an action elsewhere this frame.
-				if (this.theme.ConsumePress(ControllerState.Button.MenuAccept, false, true, controller))
+				if (this.theme.IsPressed(ControllerState.Button.MenuAccept, false, true, controller))
 				{
-					this.theme.ConsumePress(ControllerState.Button.MainAction, false, true, controller);
+					this.theme.IsPressed(ControllerState.Button.MainAction, false, true, controller);
 					this.Confirmed?.Invoke(this);
 					if (this.closeOnAnswer)
 					{
@@ -63,9 +63,9 @@ namespace Profiles
 				}
 				// MenuBack and Menu both cancel; the second is only checked if the first was not
 				// consumed.
-				if (this.theme.ConsumePress(ControllerState.Button.MenuBack, false, true, controller) || this.theme.ConsumePress(ControllerState.Button.Menu, false, true, controller))
+				if (this.theme.IsPressed(ControllerState.Button.MenuBack, false, true, controller) || this.theme.IsPressed(ControllerState.Button.Menu, false, true, controller))
 				{
-					this.theme.ConsumePress(ControllerState.Button.MainAction, false, true, controller);
+					this.theme.IsPressed(ControllerState.Button.MainAction, false, true, controller);
 					this.Cancelled?.Invoke(this);
 					if (this.closeOnAnswer)
 					{

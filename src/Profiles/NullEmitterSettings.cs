@@ -4,16 +4,16 @@ using Protocols;
 namespace Profiles;
 
 /// <summary>
-/// Answers every lookup with an empty string and reports every key as absent.
+/// A clipboard that holds nothing: reading gives an empty string and writing fails.
 /// </summary>
 public class NullEmitterSettings : ILocalizable
 {
-	public string A(SkinKind kind)
+	public string GetClipboardText(SkinKind kind)
 	{
 		return "";
 	}
 
-	public bool A(string key, SkinKind kind = SkinKind.apw)
+	public bool SetClipboardText(string text, SkinKind kind = SkinKind.Default)
 	{
 		return false;
 	}

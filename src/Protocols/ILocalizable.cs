@@ -4,11 +4,11 @@ using ms = global::System;
 namespace Protocols
 {
     /// <summary>
-    /// Returns text for a skin kind, which is Default when omitted.
+    /// Reads and writes the clipboard text; the kind picks the clipboard and is Default when omitted.
     /// </summary>
     public interface ILocalizable
     {
-        ms.String GetText(SkinKind kind = SkinKind.Default);
-        Boolean HasText(ms.String key, SkinKind kind = SkinKind.Default);
+        ms.String GetClipboardText(SkinKind kind = SkinKind.Default);
+        Boolean SetClipboardText(ms.String text, SkinKind kind = SkinKind.Default);
     }
 }

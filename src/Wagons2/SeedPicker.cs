@@ -172,7 +172,7 @@ namespace Wagons2
     protected override void CopySeed()
     {
       string q = new Layout.SaveCode(GetSeed(), currentGameMode, currentDifficulty).ToString();
-      bool flag = global::Statistics.GameApp.Telemetry.SetClipboardText(q, global::Protocols.SkinKind.Clipboard);
+      bool flag = global::Statistics.GameApp.Telemetry.SetClipboardText(q, global::Protocols.SkinKind.Default);
       global::Protocols.Log.Write("Copy: " + q, global::Protocols.Log.LogLevel.Info);
       if (flag)
         return;
@@ -181,7 +181,7 @@ namespace Wagons2
 
     protected override void PasteSeed()
     {
-      string str = global::Statistics.GameApp.Telemetry.GetClipboardText(global::Protocols.SkinKind.Clipboard);
+      string str = global::Statistics.GameApp.Telemetry.GetClipboardText(global::Protocols.SkinKind.Default);
       // Invalid clipboard text is ignored, but the text is still refreshed.
       if (IsValidSeedText(str))
       {
