@@ -213,7 +213,7 @@ namespace Entities
             }
             // Each part is its own compressed stream with its own version and label header. The
             // previous part's reader is disposed above before this one replaces it.
-            Presentation.CompressionStream stream = new Presentation.CompressionStream(new MemoryStream(part), global::App.Contracts.Visibility.Decompress);
+            System.IO.Compression.DeflateStream stream = new System.IO.Compression.DeflateStream(new MemoryStream(part), System.IO.Compression.CompressionMode.Decompress);
             reader = new BinaryReader(stream);
             formatVersion = reader.ReadInt32();
             recordingLabel = reader.ReadString();
@@ -384,13 +384,13 @@ namespace Entities
         /// </summary>
         public static Profiles.LoadOptions LoadProfile(string path)
         {
-            if (string.IsNullOrEmpty(path) || !Statistics.GameApp.FileStorage.ExistsAsync(path).Result)
+            if (string.IsNullOrEmpty(path) || !Statistics.GameApp.FileStorage.Exists(path).Result)
             {
                 return null;
             }
             try
             {
-                using (Stream stream = Statistics.GameApp.FileStorage.OpenReadAsync(path).Result)
+                using (Stream stream = Statistics.GameApp.FileStorage.OpenStream(path).Result)
                 {
                     using (BinaryReader profileReader = new BinaryReader(stream))
                     {
