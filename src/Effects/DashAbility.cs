@@ -41,7 +41,7 @@ namespace Effects
 				this.F(false);
 				return;
 			}
-			Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
+			Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
 			string emitterName = context.Screen.a(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), (string)null);
 			// A worker using the hearth dash emitter that has DCP set is moved over to the plain
 			// dash emitter key.

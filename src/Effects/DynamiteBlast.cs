@@ -91,7 +91,7 @@ namespace Effects
 			DynamiteBlastContext context = new DynamiteBlastContext();
 			context.Owner = this;
 			context.Input = update;
-			GameContext.GetCurrent().GetUserSession().A("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
 			// The query box is 2r on each side, a square around the circle; ApplyBlastTo then
 			// trims to the circle.
 			AreaQuery area = new AreaQuery(new Vector2(center.X, center.Y), 2f * radius, 2f * radius);

@@ -703,34 +703,34 @@ namespace Effects
                 switch (this.CurrentMusic)
                 {
                     case MusicTheme.InGame:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_ingame_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_ingame_atm");
                         break;
                     case MusicTheme.Winter:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_winter_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                         break;
                     case MusicTheme.Lava:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_lava_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
                         break;
                     case MusicTheme.Desert:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_desert_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                         break;
                     case MusicTheme.Mars:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_mars_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_mars_atm");
                         break;
                     case MusicTheme.Credits:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_credits_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_credits_atm");
                         break;
                     case MusicTheme.Underwater:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_underwater_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                         break;
                     default:
-                        GameContext.GetCurrent().GetUserSession().SetAmbiencePlaying(false);
+                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(false);
                         break;
                 }
             }
             if (!this.IsMusicAllowed(theme))
             {
-                GameContext.GetCurrent().GetUserSession().StopMusic(true);
+                GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
             }
             else if (!GameContext.GetCurrent().GetUserSession().IsMusicPlaying() || this.QueuedMusic != theme)
             {
@@ -860,7 +860,7 @@ namespace Effects
                 if (sky != this.CurrentSky)
                 {
                     this.CurrentSky = sky;
-                    GameContext.GetCurrent().GetUserSession().SetAtmosphere(sky, 3f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(sky, 3f);
                 }
             }
         }

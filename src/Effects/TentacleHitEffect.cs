@@ -51,7 +51,7 @@ namespace Effects
 
 		public void Resize(UpdateContext q)
 		{
-			GameContext.GetCurrent().GetUserSession().A("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
             // Target may be null for ground or object hits, in which case only the sound and
             // particles play.
             if ((Context)target != null && ((Context)target).DCP && target.CanAcceptItem(q.Input))

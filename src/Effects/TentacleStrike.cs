@@ -52,7 +52,7 @@ namespace Effects
 
 		public void Resize(UpdateContext q)
 		{
-			GameContext.GetCurrent().GetUserSession().A("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
 			// A square query of side 2*radius narrows the candidates, then the squared-distance
 			// test keeps only those inside the circle.
 			AreaQuery area = new AreaQuery(new Vector2(position.X, position.Y), 2f * radius, 2f * radius);

@@ -73,7 +73,7 @@ namespace Effects
 			// The throw sound plays once, on the first update.
 			if (!hasPlayedSound)
 			{
-				GameContext.GetCurrent().GetUserSession().A("sfx_bandit_throws", WorldPosition, context.Input.c(WorldPosition), null);
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_throws", WorldPosition, context.Input.c(WorldPosition), null);
 				hasPlayedSound = true;
 			}
 

@@ -1569,18 +1569,18 @@ namespace Effects
                 // than that distance, unless the warning is muted.
                 if (q.Input.GetTrackChain(this, null).Count <= num4 && !this.crashWarningMuted)
                 {
-                    GameContext.GetCurrent().GetUserSession().A("sfx_train_crash_warning", this.GetTender().WorldPosition, this.GetTrainClass(), "trainCrashWarning" + this.GetPathId().ToString());
+                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_train_crash_warning", this.GetTender().WorldPosition, this.GetTrainClass(), "trainCrashWarning" + this.GetPathId().ToString());
                     this.GetTender()?.SetWarningVisible(true);
                     return;
                 }
-                GameContext.GetCurrent().GetUserSession().a("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
                 this.GetTender()?.SetWarningVisible(false);
             }
         }
 
         protected virtual void StopCrashWarning()
         {
-            GameContext.GetCurrent().GetUserSession().a("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
         }
 
         private void PlaceOnStraight(TrackPiece q, ITrackPiece r, float s)

@@ -34,7 +34,7 @@ namespace Interop2 {
             // The music is started here once; Draw restarts it each time the video loops, so the
             // two stay roughly in step.
             MediaPlayer.Play(this.music);
-            MediaPlayer.Volume = GameContext.GetCurrent().GetUserSession().D();
+            MediaPlayer.Volume = GameContext.GetCurrent().GetUserSession().SetMusicPlaying();
             this.PlayVideo();
         }
         /// <summary>

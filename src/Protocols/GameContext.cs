@@ -343,7 +343,7 @@ namespace Protocols
                                                             // becomes (-0.5, 0.5). The node's position is
                                                             // subtracted so that the result is a move relative
                                                             // to where the node is now.
-                                                            Vector3 offset = GetCurrent().GetViewManager().Camera().Unproject(new Vector2(screenPoint.X * 2f - 1f, 1f - screenPoint.Y * 2f)) - node.WorldPosition;
+                                                            Vector3 offset = GetCurrent().GetViewManager().Camera.Unproject(new Vector2(screenPoint.X * 2f - 1f, 1f - screenPoint.Y * 2f)) - node.WorldPosition;
                                                             // Z is zeroed so that only the X/Y position changes
                                                             // and the node keeps its height. The same is done in
                                                             // the two-argument form above.

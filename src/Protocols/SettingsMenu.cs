@@ -283,20 +283,20 @@ namespace Protocols {
 			// 0.8 shows and saves as 80. An unknown argument yields no element.
 			this.parser.RegisterElementFactory("AudioVolume", args => {
 				if (args[0] == "Music") {
-					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().c() * 100), 100){ValueChanged = value => {
-						GameContext.GetCurrent().GetUserSession().A(value / 100f);
+					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetMusicVolume() * 100), 100){ValueChanged = value => {
+						GameContext.GetCurrent().GetUserSession().SetMusicVolume(value / 100f);
 						GameContext.GetCurrent().GetSettings().a("musicvolume", value);
 					}};
 				}
 				else if (args[0] == "Sound") {
-					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().e() * 100), 100){ValueChanged = value => {
-						GameContext.GetCurrent().GetUserSession().C(value / 100f);
+					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetEffectsVolume() * 100), 100){ValueChanged = value => {
+						GameContext.GetCurrent().GetUserSession().SetEffectsVolume(value / 100f);
 						GameContext.GetCurrent().GetSettings().a("soundvolume", value);
 					}};
 				}
 				else if (args[0] == "Atmosphere") {
-					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().E() * 100), 100){ValueChanged = value => {
-						GameContext.GetCurrent().GetUserSession().b(value / 100f);
+					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetAtmosphereVolume() * 100), 100){ValueChanged = value => {
+						GameContext.GetCurrent().GetUserSession().SetAtmosphereVolume(value / 100f);
 						GameContext.GetCurrent().GetSettings().a("atmospherevolume", value);
 					}};
 				}

@@ -82,17 +82,17 @@ namespace Screens
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Fullscreen), () =>
 				{
 					windowModePopup.g();
-					ApplyWindowMode(StatisticsScope.aXY, windowButton);
+					ApplyWindowMode(StatisticsScope.Fullscreen, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Windowed), () =>
 				{
 					windowModePopup.g();
-					ApplyWindowMode(StatisticsScope.aXy, windowButton);
+					ApplyWindowMode(StatisticsScope.Windowed, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.BorderlessWindowed), () =>
 				{
 					windowModePopup.g();
-					ApplyWindowMode(StatisticsScope.aXZ, windowButton);
+					ApplyWindowMode(StatisticsScope.BorderlessWindowed, windowButton);
 				}));
 				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);

@@ -283,7 +283,7 @@ namespace Statistics
 			GameApp.GraphicsManager.ApplyChanges();
 			if (GameContext.HasCurrent())
 			{
-				GameContext.GetCurrent().GetViewManager().Invalidate();
+				GameContext.GetCurrent().GetViewManager().UpdateLayout();
 				GameContext.GetCurrent().GetRenderer().OnResize();
 			}
 		}
@@ -331,7 +331,7 @@ namespace Statistics
 			GameApp.GraphicsManager.ApplyChanges();
 			if (GameContext.HasCurrent())
 			{
-				GameContext.GetCurrent().GetViewManager().Invalidate();
+				GameContext.GetCurrent().GetViewManager().UpdateLayout();
 				GameContext.GetCurrent().GetRenderer().OnResize();
 			}
 		}
@@ -415,9 +415,9 @@ namespace Statistics
 			{
 				Tower.ResetLimit(1);
 			}
-			GameContext.GetCurrent().GetUserSession().Reset();
+			GameContext.GetCurrent().GetUserSession().StopAllSounds();
 			TrackMap map = new TrackMap();
-			LevelBase level = null;
+			Effects.LevelBase level = null;
 			// The mode in the save code takes precedence over the requested one when deciding on
 			// the store.
 			if ((t != null ? t.GetGameMode() : r) == GameMode.TimeAttack && GameApp.GetActiveHost().GetIsConnected())
@@ -427,9 +427,9 @@ namespace Statistics
 			q.Add(map);
 			if (GameContext.GetCurrent().GetViewManager() != null)
 			{
-				GameContext.GetCurrent().GetViewManager().Reset();
-				q.Add(GameContext.GetCurrent().GetViewManager().GetCamera());
-				q.Add(GameContext.GetCurrent().GetViewManager().GetLighting());
+				GameContext.GetCurrent().GetViewManager().Reinitialize();
+				q.Add(GameContext.GetCurrent().GetViewManager().Camera);
+				q.Add(GameContext.GetCurrent().GetViewManager().ObjectRenderer);
 			}
 			if (t == null)
 			{
@@ -441,8 +441,8 @@ namespace Statistics
 				case GameMode.Tutorial:
 					BonusSpawner.Active = false;
 					level = new TutorialLevel(map, s.Count<Quad<int, int, int, Controller>>());
-					q.Add(GameContext.GetCurrent().GetViewManager().GetLighting(), false);
-					q.SetEnabled<ReplayRecorder>(true);
+					q.Add(GameContext.GetCurrent().GetViewManager().ObjectRenderer, false);
+					q.SetSystemPaused<ReplayRecorder>(true);
 					break;
 				case GameMode.Endless:
 					BonusSpawner.Active = false;
@@ -472,7 +472,7 @@ namespace Statistics
 					BonusSpawner.Active = false;
 					if (GameContext.AllowTelemetry)
 					{
-						level = new BotLevel(map, t);
+						level = new EndlessRougeScene(map, t);
 					}
 					else
 					{
@@ -485,7 +485,7 @@ namespace Statistics
 				case GameMode.EndlessRouge:
 					if (GameContext.AllowTelemetry)
 					{
-						level = new BotLevel(map, t);
+						level = new EndlessRougeScene(map, t);
 					}
 					else
 					{
@@ -510,7 +510,7 @@ namespace Statistics
 			{
 				num++;
 			}
-			return q.Get<LevelBase>().StartGame(q.Enumerate(), num, u);
+			return q.FindEntity<Effects.LevelBase>().StartGame(q.Enumerate(), num, u);
 		}
 
 		/// <summary>
@@ -519,7 +519,7 @@ namespace Statistics
 		/// </summary>
 		public static void PlaceStartingBlocks(GameSession q, GameMode r, IEnumerable<Quad<int, int, int, Controller>> s, SaveCode t = null, bool u = false)
 		{
-			LevelBase level = q.Get<LevelBase>();
+			Effects.LevelBase level = q.FindEntity<Effects.LevelBase>();
 			bool flag = true;
 			if (r == GameMode.BotsOnly)
 			{
@@ -553,7 +553,7 @@ namespace Statistics
 		{
 			StringBuilder stringBuilder = new StringBuilder();
 			StringBuilder stringBuilder2 = new StringBuilder();
-			GameContext.GetCurrent().GetViewManager().ExportMesh(q.Enumerate(), "./meshShot.mat", stringBuilder, stringBuilder2);
+			GameContext.GetCurrent().GetViewManager().ExportObj(q.GetEntityManager(), "./meshShot.mat", stringBuilder, stringBuilder2);
 			GameApp.FileStorage.WriteText("meshShot.obj", stringBuilder.ToString());
 			GameApp.FileStorage.WriteText("meshShot.mat", stringBuilder2.ToString());
 		}
@@ -571,15 +571,15 @@ namespace Statistics
 			GameApp.FileStorage.LoadTexture("Test1234", false);
 			// Any change of user ends the process.
 			this.context.UserChanged += (object q, EventArgs r) => Process.GetCurrentProcess().Kill();
-			GameContext.GetCurrent().GetScreenManager().Load();
+			GameContext.GetCurrent().GetScreenManager().Pause();
 			GameContext.GetCurrent().GetRenderer().AddScreen(new LoadingScreen2());
 		}
 
 		protected override void UnloadContent()
 		{
 			GameApp.GetActiveScreen().Pause();
-			GameContext.GetCurrent().GetViewManager().Unload();
-			GameContext.GetCurrent().GetScreenManager().Unload();
+			GameContext.GetCurrent().GetViewManager().DisposeBuffers();
+			GameContext.GetCurrent().GetScreenManager().Stop();
 		}
 
 		/// <summary>
@@ -593,11 +593,11 @@ namespace Statistics
 			GameContext.FlushSyncLock();
 			ScheduledCallback.UpdateAll(q);
 			GameContext.GetCurrent().GetWorldState().Update(q);
-			GameContext.GetCurrent().GetScreenManager()?.GetFocused()?.Refresh();
+			GameContext.GetCurrent().GetScreenManager()?.Screen()?.UpdateListener();
 			GameContext.GetCurrent().GetUserSession().Update(q);
 			GameContext.GetCurrent().GetRenderer().Update(q);
 			GameContext.GetCurrent().GetMenuController().Update(q);
-			if (GameContext.GetCurrent().GetScreenManager().IsInGame())
+			if (GameContext.GetCurrent().GetScreenManager().IsReady())
 			{
 				GameContext.GetCurrent().GetSaveManager().Update(q);
 			}
@@ -611,7 +611,7 @@ namespace Statistics
 			DebugOverlay.CheatMenu.HandleInput(GameContext.GetCurrent().GetWorldState());
 		}
 
-		protected override void OnExiting(object q, EventArgs r)
+		protected override void OnExiting(object q, ExitingEventArgs r)
 		{
 		}
 

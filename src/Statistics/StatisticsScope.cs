@@ -3,12 +3,12 @@ using ms = global::System;
 namespace Statistics
 {
     /// <summary>
-    /// Where statistics come from: local, online or both.
+    /// The window mode, as saved in the "windowmode" setting.
     /// </summary>
     public enum StatisticsScope : int
     {
-        Local,
-        Online,
-        All,
+        Windowed,
+        Fullscreen,
+        BorderlessWindowed,
     }
 }
