@@ -168,7 +168,7 @@ namespace Entities
 			ActionContext.Scene = record;
 			// Two modes finish the action with a result; the other two only record the result and
 			// leave the action running.
-			RenderMode mode = CurrentAction.a(ActionContext);
+			RenderMode mode = CurrentAction.Resolve(ActionContext);
 			if (mode == RenderMode.BBL)
 			{
 				succeeded = false;
@@ -205,7 +205,7 @@ namespace Entities
 				SetState(ActionPanel.ActionState.Entering);
 				CurrentAction = r;
 				ActiveAction = CurrentAction;
-				SetProgress(CurrentAction.A(ActionContext));
+				SetProgress(CurrentAction.CreateSpawnRequest(ActionContext));
 				Timer.Start();
 				return;
 			}
@@ -252,7 +252,7 @@ namespace Entities
 					tint = Color.Black;
 					SetState(ActionPanel.ActionState.Entering);
 					Timer.Start();
-					SetProgress(CurrentAction.A(ActionContext));
+					SetProgress(CurrentAction.CreateSpawnRequest(ActionContext));
 					return;
 				}
 			}
@@ -267,7 +267,7 @@ namespace Entities
 				if (GetState() == ActionPanel.ActionState.Active && CurrentAction != null)
 				{
 					EvaluateAction(q);
-					SetProgress(CurrentAction.A(ActionContext));
+					SetProgress(CurrentAction.CreateSpawnRequest(ActionContext));
 				}
 			}
 		}

@@ -440,7 +440,7 @@ namespace Layout
 			open.Push ( start );
 			SearchNode current = new SearchNode ( 0, 0, false );
 
-			while ( open.GetCount ( ) > 0 ) {
+			while ( open.Count ( ) > 0 ) {
 				current = open.Pop ( );
 				int slot = IndexOf(current.X, current.Y, current.Parity);
 				// Stale heap entries pop after their slot is settled and are skipped.

@@ -169,7 +169,7 @@ namespace Layout
 			// read from itemIds.
 			this.index.A(this.itemIds[item]);
 			this.itemIds.Remove(item);
-			item.a(this);
+			item.RemoveListener(this);
 			// Dropping the dirty entry keeps the next flush from updating an id that no longer
 			// exists.
 			this.dirtyItems.Remove(item);
@@ -177,10 +177,10 @@ namespace Layout
 
 		private void AddItem(T0 item)
 		{
-			App.Contracts.AreaQuery area = this.ToArea(item.g());
+			App.Contracts.AreaQuery area = this.ToArea(item.GetBounds());
 			int id = this.index.A(ref area, item);
 			this.itemIds.Add(item, id);
-			item.A(this);
+			item.AddListener(this);
 		}
 
 		/// <summary>
@@ -194,7 +194,7 @@ namespace Layout
 		private void UpdateItem(T0 item)
 		{
 			this.isUpdating = true;
-			App.Contracts.AreaQuery area = this.ToArea(item.g());
+			App.Contracts.AreaQuery area = this.ToArea(item.GetBounds());
 			Microsoft.Xna.Framework.Vector2 motion = Microsoft.Xna.Framework.Vector2.Zero;
 			// Physics bodies pass their last step as motion, with Z dropped; other items move with
 			// zero motion.

@@ -704,7 +704,7 @@ namespace Presentation
 
         private static void InvokeListener(IRenderPass listener, SceneNode node)
         {
-            listener.Notify(node);
+            listener.TrackDirty(node);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Rendering
     /// </summary>
     class DebugEventLog
     {
-        Dictionary<ulong, Dictionary<ulong, Tuple5<ulong, ulong, ulong, string, Kind>>> _embeddedMessages = new Dictionary<ulong, Dictionary<ulong, Tuple5<ulong, ulong, ulong, string, Kind>>>();
+        Dictionary<ulong, Dictionary<ulong, System.Tuple<ulong, ulong, ulong, string, Kind>>> _embeddedMessages = new Dictionary<ulong, Dictionary<ulong, System.Tuple<ulong, ulong, ulong, string, Kind>>>();
 
         [Conditional("DEBUG")]
         public void RecordEvent(ulong seed, ulong floorIndex, ulong msgIndex, string message, Kind levelType)
@@ -26,7 +26,7 @@ namespace Rendering
                     lock (this)
                     {
                         if (!_embeddedMessages.ContainsKey(seed))
-                            _embeddedMessages[seed] = new Dictionary<ulong, Tuple5<ulong, ulong, ulong, string, Kind>>();
+                            _embeddedMessages[seed] = new Dictionary<ulong, System.Tuple<ulong, ulong, ulong, string, Kind>>();
                     }
                 }
                 var seedDic = _embeddedMessages[seed];

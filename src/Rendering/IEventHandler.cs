@@ -7,6 +7,6 @@ namespace Rendering
     /// </summary>
     public interface IEventHandler
     {
-        void Handle(Interop2.EntityEvent entityEvent);
+        void HandleEvent(Interop2.FrameContext frame);
     }
 }

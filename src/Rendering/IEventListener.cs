@@ -7,6 +7,6 @@ namespace Rendering
     /// </summary>
     public interface IEventListener
     {
-        void OnEvent(Interop2.EntityEvent entityEvent);
+        void OnEvent(Interop2.FrameContext frame);
     }
 }

@@ -6,10 +6,10 @@ namespace Rendering
     using Statistics;
 
     /// <summary>
-    /// Applies a statistics context.
+    /// Prepares for a frame with its frame context.
     /// </summary>
     public interface IRenderContext
     {
-        void Apply(StatisticsContext context);
+        void Prepare(Interop2.FrameContext context);
     }
 }

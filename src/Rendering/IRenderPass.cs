@@ -7,6 +7,6 @@ namespace Rendering
     /// </summary>
     public interface IRenderPass
     {
-        void Execute(Scripting.Context context);
+        void TrackDirty(Scripting.Context context);
     }
 }

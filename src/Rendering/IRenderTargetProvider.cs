@@ -8,9 +8,9 @@ namespace Rendering
     /// </summary>
     public interface IRenderTargetProvider
     {
-        Boolean IsReady { get; }
-        UInt64 TargetId { get; }
-        Shared.Pair<UInt64, UInt64> Size { get; }
-        void Resize(Shared.Pair<UInt64, UInt64> size);
+        Boolean IsFinished();
+        UInt64 GetKey();
+        Effects.Pair<UInt64, UInt64> GetRecord();
+        void Record(Effects.Pair<UInt64, UInt64> size);
     }
 }

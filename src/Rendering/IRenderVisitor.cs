@@ -4,11 +4,12 @@ using p = Microsoft.Xna.Framework;
 namespace Rendering
 {
     /// <summary>
-    /// Enter and Leave bracket a render pass.
+    /// AddListener and RemoveListener bracket a render pass; GetBounds is the area it is indexed by.
     /// </summary>
     public interface IRenderVisitor
     {
-        void Enter(IRenderPass pass);
-        void Leave(IRenderPass pass);
+        void AddListener(IRenderPass pass);
+        void RemoveListener(IRenderPass pass);
+        p.BoundingBox GetBounds();
     }
 }

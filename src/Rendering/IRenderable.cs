@@ -5,24 +5,25 @@ using p = Microsoft.Xna.Framework;
 namespace Rendering
 {
     /// <summary>
-    /// Rendering lifecycle: Load, then per-frame Update and Draw, then Unload.
+    /// Rendering lifecycle of one frame: OnBeginFrame, the scene passes, then the overlay passes.
     /// </summary>
     public interface IRenderable
     {
-        void Load(Support.Scene scene);
+        void OnBeginFrame(Support.BlueprintRenderer renderer);
         /// <summary>
-        /// Update and Draw each come in two overloads, one taking a scene and one a world.
+        /// ProcessDeferred, ApplyFinalizers and DrawOverlays take the renderer and the game time;
+        /// RenderPostPass and RenderSprites take the overlay renderer.
         /// </summary>
-        void Update(Support.Scene scene, p.GameTime gameTime);
-        void Draw(Support.Scene scene, p.GameTime gameTime);
-        void DrawOverlay(Support.Scene scene, p.GameTime gameTime);
+        void ProcessDeferred(Support.BlueprintRenderer renderer, p.GameTime gameTime);
+        void ApplyFinalizers(Support.BlueprintRenderer renderer, p.GameTime gameTime);
+        void DrawOverlays(Support.BlueprintRenderer renderer, p.GameTime gameTime);
         /// <summary>
-        /// Prepare receives the viewport and a scale factor.
+        /// UpdateHud receives the blueprint and an alpha factor.
         /// </summary>
-        void Prepare(Shared.Viewport viewport, Single scale);
-        void Update(Contracts.World world, p.GameTime gameTime);
-        void Draw(Contracts.World world, p.GameTime gameTime);
-        void Unload(Support.Scene scene);
-        Single GetDepth();
+        void UpdateHud(Effects.Blueprint blueprint, Single alpha);
+        void RenderPostPass(Contracts.OverlayRenderer overlay, p.GameTime gameTime);
+        void RenderSprites(Contracts.OverlayRenderer overlay, p.GameTime gameTime);
+        void RenderScene(Support.BlueprintRenderer renderer);
+        Single GetCameraZoom();
     }
 }

@@ -12,10 +12,11 @@ namespace Rendering
         /// <summary>
         /// Returns an integer and two floats for the given key.
         /// </summary>
-        Shared.Triple<Int32, Single, Single> GetRange(NodeKey key);
-        RenderMode GetMode(NodeKey key);
+        Effects.CountdownSnapshot<Int32, Single, Single> CreateSpawnRequest(StepContext key);
+        RenderMode Resolve(StepContext key);
         ms.Collections.Generic.IEnumerable<ISceneNode> GetChildren();
-        ISceneNode Parent { get; set; }
-        Boolean Contains(NodeKey key);
+        ISceneNode Parent();
+        void Parent(ISceneNode parent);
+        Boolean IsAvailable(StepContext key);
     }
 }

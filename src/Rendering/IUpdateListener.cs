@@ -8,6 +8,6 @@ namespace Rendering
     /// </summary>
     public interface IUpdateListener
     {
-        void OnUpdate(Interop2.EntityEvent entityEvent);
+        void Update(Interop2.FrameContext frame);
     }
 }

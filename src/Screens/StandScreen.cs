@@ -445,7 +445,7 @@ namespace Screens
 				this.UpdateLabels();
 				if (this.RenderPasses != null)
 				{
-					ObjectLookup.ForEach<IRenderPass, StandScreen>(this.RenderPasses, (IRenderPass pass, StandScreen screen) => pass.Apply(screen), this);
+					ObjectLookup.ForEach<IRenderPass, StandScreen>(this.RenderPasses, (IRenderPass pass, StandScreen screen) => pass.TrackDirty(screen), this);
 				}
 			}
 			// The stopped flag is raised once per stand visit, so the tutorial is added at most

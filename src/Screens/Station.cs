@@ -233,7 +233,7 @@ namespace Screens
                 }
                 else
                 {
-                    Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.Visit(visited), this);
+                    Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.TrackDirty(visited), this);
                 }
             }
             if (!this.GetStationActive() && this.HasAuthority)

@@ -497,7 +497,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 				bounds = GetStaticTiles().GetBounds();
 				List<IRenderPass> passes = RenderPasses;
 				if (passes != null)
-					ObjectLookup.ForEach<IRenderPass, TileMap>(passes, (pass, map) => pass.Apply(map), this);
+					ObjectLookup.ForEach<IRenderPass, TileMap>(passes, (pass, map) => pass.TrackDirty(map), this);
 			}
 			needsRebuild = false;
 		}

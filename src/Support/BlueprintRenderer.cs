@@ -1068,11 +1068,11 @@ namespace Support
         public void Draw(RenderTarget2D oOutputTarget, TrackMap cGameplayState, IRenderable cGameModeManager, GameTime dGameTime, bool bDontApplyFilters = true)
         {
             this.HandleZoomInput();
-            cGameModeManager.PrepareFrame(this);
+            cGameModeManager.OnBeginFrame(this);
             this.Camera.Update(this, cGameplayState, dGameTime);
             this.UpdateLighting();
             this.viewProjection = this.Camera.GetViewMatrix() * this.Camera.GetProjection();
-            this.lightViewProjection = this.ComputeLightMatrix(cGameModeManager.GetTopHeight());
+            this.lightViewProjection = this.ComputeLightMatrix(cGameModeManager.GetCameraZoom());
             this.PrepareObjects(cGameModeManager, dGameTime);
             this.Device.DepthStencilState = DepthStencilState.Default;
             this.Device.SamplerStates[0] = SamplerState.LinearWrap;
@@ -1126,14 +1126,14 @@ namespace Support
             this.DrawEffects(cGameModeManager, dGameTime);
             if (GameContext.EnableAudio)
             {
-                cGameModeManager.DrawUnderlay(this.Batcher, dGameTime);
+                cGameModeManager.RenderPostPass(this.Batcher, dGameTime);
             }
             // PostProcess reads screenTarget and binds oOutputTarget. On the direct path it still
             // clears and redraws the output through objectRenderer.Present.
             this.PostProcess(oOutputTarget, cGameModeManager, dGameTime, true);
             if (GameContext.EnableAudio)
             {
-                cGameModeManager.DrawOverlay(this.Batcher, dGameTime);
+                cGameModeManager.RenderSprites(this.Batcher, dGameTime);
             }
         }
         public void CaptureScreenshot()
@@ -1168,7 +1168,7 @@ namespace Support
 
         private void DrawEffects(IRenderable cGameModeManager, GameTime dGameTime)
         {
-            cGameModeManager.DrawEffects(this);
+            cGameModeManager.RenderScene(this);
         }
 
         public void DrawTexture(RenderTarget2D texture)
@@ -1599,7 +1599,7 @@ namespace Support
         private void PrepareObjects(IRenderable cGameModeManager, GameTime dGameTime)
         {
             this.ClearDirtyObjects();
-            cGameModeManager.QueueObjects(this, dGameTime);
+            cGameModeManager.ProcessDeferred(this, dGameTime);
         }
 
         private void DrawSceneObjects(IRenderable cGameModeManager, GameTime dGameTime)
@@ -1608,10 +1608,10 @@ namespace Support
             this.ApplyTechniqueParameters(dGameTime, this.texturedTechnique);
             this.ApplyTechniqueParameters(dGameTime, this.vertexColorTechnique);
             this.ApplyTechniqueParameters(dGameTime, this.shadowedTechnique);
-            cGameModeManager.DrawScene(this, dGameTime);
+            cGameModeManager.ApplyFinalizers(this, dGameTime);
             this.DrawBlueprintOverlay(cGameModeManager, dGameTime);
             this.DrawObjects(dGameTime);
-            cGameModeManager.DrawAfterScene(this, dGameTime);
+            cGameModeManager.DrawOverlays(this, dGameTime);
         }
 
         private void DrawBlueprintOverlay(IRenderable cGameModeManager, GameTime dGameTime)
