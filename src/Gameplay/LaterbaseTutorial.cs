@@ -136,7 +136,7 @@ namespace Screens
             return Color.Transparent;
         }
 
-        public EmptyTile(GridPoint2 loc) : base(Contracts.Kind.DefaultPalette, loc)
+        public EmptyTile(GridPoint2 loc) : base(Contracts.Kind.Option0, loc)
         {
             // Always hidden, and the tint is transparent, so it takes space without drawing.
             this.Hidden = true;

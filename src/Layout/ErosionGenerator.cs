@@ -8,6 +8,7 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -27,7 +28,7 @@ namespace Layout
         /// </summary>
         public static readonly int Scale = (int)Math.Round((double)(GameContext.GetCurrent().GetZoomLevel() * 11f));
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             // With no WeightedGrid, a start grid is seeded from the regions in the input's last
             // column; if inputState_ is also null, mapState_ stays as given.

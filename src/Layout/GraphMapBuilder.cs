@@ -27,7 +27,7 @@ namespace Layout
 
         private int height;
 
-        private Kind _color = Contracts.Kind.DefaultPalette;
+        private Kind _color = Contracts.Kind.Option0;
 
         public Kind IsOpenEnded () {
             return _color;
@@ -102,7 +102,7 @@ namespace Layout
             return minB;
         }
 
-        public override LevelBase Generate (LevelBase last, TileMap map) {
+        public override LevelBase Generate (LevelBase last, Screens.TileMap map) {
 
             Loader bo = new Loader ();
 
@@ -131,7 +131,7 @@ namespace Layout
                 }
             }
 
-            var logic = new WeightedGrid (Contracts.Kind.DefaultPalette, Size, height, 8);
+            var logic = new WeightedGrid (Contracts.Kind.Option0, Size, height, 8);
             var bricks = logic.GetTiles ();
 
             for (var y = 0; y < height; y++) {

@@ -131,9 +131,9 @@ namespace Layout
         /// <summary>
         /// The base constructor runs before this body, so the grid size and the blocked default are
         /// already in place when CellWidth is called. The two 20s fix the layout at 20 by 20, and
-        /// Kind.Blocked makes every cell start blocked until something opens it.
+        /// Kind.Option0, the default biome, is the layer of the flat ground.
         /// </summary>
-        public GridLayout() : base(20, 20, true, Kind.Blocked)
+        public GridLayout() : base(20, 20, true, Kind.Option0)
         {
             // This is the only step in the constructor. Any setup that depends on the base grid
             // has to go after this call, not before the base constructor.

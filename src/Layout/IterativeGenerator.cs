@@ -17,7 +17,7 @@ namespace Layout
             Rng = rng_;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             // mapState_ must be a non-null WeightedGrid, because of this call and the cast below.
             Tower path = new Tower(mapState_.GetRows());

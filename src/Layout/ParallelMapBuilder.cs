@@ -99,7 +99,7 @@ namespace Layout
             }
         }
 
-        public override LevelBase Generate(LevelBase last, TileMap map) {
+        public override LevelBase Generate(LevelBase last, Screens.TileMap map) {
 
             // A previous WeightedGrid is reused as it is; otherwise, when a tile map is given, a
             // grid is seeded from the map's last column.
@@ -153,7 +153,7 @@ namespace Layout
             var result = GenerationWorker.RunParallel (WorkerCount, act);
 
             if (result == null) {
-                return new WeightedGrid (Contracts.Kind.DefaultPalette, 10, 20, 10);
+                return new WeightedGrid (Contracts.Kind.Option0, 10, 20, 10);
             } 
             else {
                 var ret = result.BuildMap ();

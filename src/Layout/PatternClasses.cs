@@ -11,6 +11,7 @@ using Profiles;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -38,7 +39,7 @@ namespace Layout
         /// <summary>
         /// Interpretate a pattern.
         /// </summary>
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             WorldObject[,] innerArray = inputState_.tiles;
             Kind tileKind = inputState_.GetTerrainType();
@@ -133,14 +134,14 @@ namespace Layout
                     // seed is a block; column 0 is always road, so the track entrance stays open.
                     if (iter2 == rowOffset || iter2 == rowOffset - 1)
                     {
-                        if (nearestMapSpot.CkB.GetFirstConnector().kind != CullMode.Bbx || iter < 1 )
+                        if (nearestMapSpot.CkB.GetFirstConnector().kind != CullMode.Blocked || iter < 1 )
                         {
                             result[iter, iter2] = conectorRoad.GetFirstConnector().CreateTile((GridPoint2)PairFactory.A(iter, iter2), n, inputWithBlocks);
                             result[iter, iter2].Highlight();
                             continue;
                         }
                     }
-                    if (nearestMapSpot.CkB.GetFirstConnector().kind == CullMode.Bbx)
+                    if (nearestMapSpot.CkB.GetFirstConnector().kind == CullMode.Blocked)
                     {
                         result[iter, iter2] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, iter2));
 
@@ -218,7 +219,7 @@ namespace Layout
             generator = generator_;
         }
         
-        public override LevelBase Generate(LevelBase previousPart_, TileMap inputHelper)
+        public override LevelBase Generate(LevelBase previousPart_, Screens.TileMap inputHelper)
         {
             var squareToAppend = new FixedMap(generator);
             return squareToAppend;
@@ -314,7 +315,7 @@ namespace Layout
             return path;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputHelper)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputHelper)
         {
             int heightOfMap = 0;
 

@@ -8,6 +8,7 @@ namespace Layout
     using Protocols;
     using Rendering;
     using Screens;
+    using LevelBase = Rendering.LevelBase;
 
     public class PlayLevel : LevelBase
     {
@@ -19,7 +20,7 @@ namespace Layout
         /// The palette is filled with default blocks first, so cells the control leaves empty still
         /// hold a block after PlaceChunk.
         /// </summary>
-        public PlayLevel(ControlBase control, Kind kind = Kind.DefaultPalette) : base(kind, control.Width, control.Height)
+        public PlayLevel(ControlBase control, Kind kind = Kind.Option0) : base(kind, control.Width, control.Height)
         {
             // Replaces any overlay the control already had, which changes the caller's object.
             control.Overlay = new GridBounds(Scalar.C(), Scalar.C());
@@ -29,7 +30,7 @@ namespace Layout
             {
                 for (int y = 0; y < control.Height; y++)
                 {
-                    this.GetTiles()[x, y] = new BlockObject(Kind.DefaultPalette, (GridPoint2)PairFactory.A(x, y));
+                    this.GetTiles()[x, y] = new BlockObject(Kind.Option0, (GridPoint2)PairFactory.A(x, y));
                 }
             }
 

@@ -94,7 +94,7 @@ namespace Layout
             ulong x = 0;
             if (owner is Blueprint)
                 x = 1;
-            else if (owner is LevelBase)
+            else if (owner is Effects.LevelBase)
                 x = 2;
             else if (owner is StandScreen)
                 x = 3;

@@ -7,6 +7,7 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -20,7 +21,7 @@ namespace Layout
             sideRoomSquarePartShape = sideRoomSquarePartShape_;
         }
         
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_) {
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_) {
             // Row offset is fixed at 11 here, and Complete is cleared so the result reports itself
             // as not terminal.
             return new SparseFillGenerator.FilledMap(sideRoomHorizontalPath, sideRoomSquarePartShape, Size, inputState_.GetHeight(), 11) {
@@ -37,7 +38,7 @@ namespace Layout
             Kind = pathOfSideRoom_.Style;
         }
         
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             int heightOfMap = 0;
             WorldObject[,] squaredMap;

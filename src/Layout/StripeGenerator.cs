@@ -10,7 +10,7 @@ namespace Layout
 {
     internal class StripeGenerator : Generator
     {
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return new StripeMap(inputState_.GetHeight());
         }

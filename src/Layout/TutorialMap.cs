@@ -42,8 +42,8 @@ namespace Layout
             {
                 for(var y = 0; y < IsOpenEnded (); y++)
                 {
-                    firstLayout[x, y] = new PlaceholderProp(Contracts.Kind.DefaultPalette,new GridPoint2(x,y),true);
-                    secondLayout[x, y] = new PlaceholderProp(Contracts.Kind.DefaultPalette, new GridPoint2(x, y), true);
+                    firstLayout[x, y] = new PlaceholderProp(Contracts.Kind.Option0,new GridPoint2(x,y),true);
+                    secondLayout[x, y] = new PlaceholderProp(Contracts.Kind.Option0, new GridPoint2(x, y), true);
                     
                 }
             }
@@ -87,7 +87,7 @@ namespace Layout
 		/// </summary>
 		void AddPlatform (int offsetX, int offsetY) {
 
-			var c = Contracts.Kind.DefaultPalette;
+			var c = Contracts.Kind.Option0;
 
 			for(int dx =0; dx <11; dx++) {
 				for(int dy =0; dy <9; dy++) {
@@ -116,7 +116,7 @@ namespace Layout
             return DefaultHeight;
         }
 
-		public override LevelBase Generate (LevelBase last, TileMap map) {
+		public override LevelBase Generate (LevelBase last, Screens.TileMap map) {
 
             cycle++;
 
@@ -138,7 +138,7 @@ namespace Layout
             {
                 for (var y = 0; y < IsOpenEnded(); y++)
                 {
-                    newActual[x, y] = new PlaceholderProp(Contracts.Kind.DefaultPalette, new GridPoint2(x, y), true);
+                    newActual[x, y] = new PlaceholderProp(Contracts.Kind.Option0, new GridPoint2(x, y), true);
                 }
             }
 
@@ -150,7 +150,7 @@ namespace Layout
 
         public class TutorialLevel: LevelBase
         {
-            public TutorialLevel (WorldObject[,] actual) : base (Contracts.Kind.DefaultPalette, actual.GetLength (0), actual.GetLength (1))
+            public TutorialLevel (WorldObject[,] actual) : base (Contracts.Kind.Option0, actual.GetLength (0), actual.GetLength (1))
             {
                 SetTiles (actual);
             }

@@ -25,7 +25,7 @@ namespace Layout
             Kind = kind_;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return new UniformMap(Size, heightOfMap, Kind, Level);
         }

@@ -17,7 +17,7 @@ namespace Layout
             mapPreset = new PlayLevel(shaftGenerator, Kind.Option1);
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return mapPreset;
         }

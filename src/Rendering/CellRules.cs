@@ -63,7 +63,7 @@ namespace Rendering
 		}
 		public static void SetBlockedRules ( WeightedTable <CullMode> table , GridBounds bounds, int size )
 		{
-			table.Add ( CullMode.Mountain );
+			table.Add ( CullMode.Blocked );
 		}
 
 		public static void SetUniformRules ( WeightedTable<CullMode> table , GridBounds bounds, int size )

@@ -95,7 +95,7 @@ namespace Rendering
         /// <summary>
         /// By default the grid is filled with flat ground tiles.
         /// </summary>
-        public ControlBase(int width = 20, int depth = 20, bool generateFlatGround = true, Kind layer = Kind.Blocked)
+        public ControlBase(int width = 20, int depth = 20, bool generateFlatGround = true, Kind layer = Kind.Option0)
         {
             this.ScrollX = 0;
             this.ScrollY = 0;
@@ -506,7 +506,7 @@ namespace Rendering
                     if(this.Width - x < split)
                         xSplit = this.Width - x;
                     passSegWidth = x;
-                    segment = new ControlBase(20, 20, true, Kind.Blocked);
+                    segment = new ControlBase(20, 20, true, Kind.Option0);
                     // Sets the fields directly, because the Width and Height setters would run
                     // Resize. The arrays are then replaced so the flat ground from the constructor
                     // is dropped.

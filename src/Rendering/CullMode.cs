@@ -3,16 +3,16 @@ using ms = global::System;
 namespace Rendering
 {
     /// <summary>
-    /// The values are explicit and not in declaration order; Frustum, Occlusion and Custom sit
+    /// The values are explicit and not in declaration order; Stone, Blocked and Forest sit
     /// apart at 100, 101 and 200.
     /// </summary>
     public enum CullMode : int
     {
-        Back = 3,
-        None = 1,
-        Front = 2,
-        Custom = 200,
-        Frustum = 100,
-        Occlusion = 101,
+        Water = 3,
+        Sand = 1,
+        Road = 2,
+        Forest = 200,
+        Stone = 100,
+        Blocked = 101,
     }
 }

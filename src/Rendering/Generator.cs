@@ -14,7 +14,7 @@ namespace Rendering
         public Kind Kind;
         public Mode Style;
 
-        public abstract LevelBase Generate(LevelBase mapState_, TileMap inputState_);
+        public abstract LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_);
 
         public int Size = 20;
         public CellRules.RuleHandler Filter = CellRules.SetDefaults;

@@ -45,7 +45,7 @@ namespace Rendering
             // This overrides the random choice, so only the vertical branch below ever runs.
             vertical = true;
 
-            Kind layer = Kind.DefaultPalette;
+            Kind layer = Kind.Option0;
             TrackSegment locA = new TrackSegment();
             TrackSegment locB = new TrackSegment();
             if (vertical)
@@ -91,7 +91,7 @@ namespace Rendering
 
             // The grid is always 7 by 10, whatever width and depth were drawn. Writes outside it
             // are dropped by SetTile and PlaceContent.
-            ControlBase world = new ControlBase(width: 7, depth: 10, generateFlatGround: true, Kind.Blocked);
+            ControlBase world = new ControlBase(width: 7, depth: 10, generateFlatGround: true, Kind.Option0);
             
             // Un-hides the three track cells at each end of the row.
             world.GetTile(PositionAbsToRel(0, baseY, vertical)).Hidden = false;

@@ -1280,7 +1280,7 @@ namespace Rendering
                         case CullMode.Stone:
                             c = (flag ? 't' : 'T');
                             break;
-                        case CullMode.Rock:
+                        case CullMode.Blocked:
                             c = (flag ? 'b' : 'B');
                             break;
                     }
@@ -1421,7 +1421,7 @@ namespace Rendering
                     case CullMode.Stone:
                         ok.FillColor = "forestgreen";
                         break;
-                    case CullMode.Rock:
+                    case CullMode.Blocked:
                         ok.FillColor = "gray55";
                         break;
                 }

@@ -213,13 +213,13 @@ namespace Rendering {
             if(horizontal) {
                 // Each piece is three cells along the corridor axis: the rock carrying its segment
                 // at the inner end and two plain tiles holding links.
-                first = new ControlBase(3, 1, true, Kind.Blocked);
-                second = new ControlBase(3, 1, true, Kind.Blocked);
-                HardRock rock = new HardRock(Kind.Blocked, new GridPoint2(2, 0), 1.2f);
+                first = new ControlBase(3, 1, true, Kind.Option0);
+                second = new ControlBase(3, 1, true, Kind.Option0);
+                HardRock rock = new HardRock(Kind.Option0, new GridPoint2(2, 0), 1.2f);
                 rock.Occupant = segments[0];
                 first.SetTile(2, 0, rock);
-                first.SetTile(1, 0, new TerrainTile(Kind.Blocked, new GridPoint2(1, 0), false));
-                first.SetTile(0, 0, new TerrainTile(Kind.Blocked, new GridPoint2(0, 0), false));
+                first.SetTile(1, 0, new TerrainTile(Kind.Option0, new GridPoint2(1, 0), false));
+                first.SetTile(0, 0, new TerrainTile(Kind.Option0, new GridPoint2(0, 0), false));
                 first.PlaceContentAt(0, 0, links[0]);
                 first.PlaceContentAt(1, 0, links[1]);
                 first.PlaceContentAt(2, 0, segments[0]);
@@ -227,11 +227,11 @@ namespace Rendering {
                 first.TileAt(1, 0).Hidden = false;
                 segments[0].TurnAround();
                 segments[1].Refresh2();
-                rock = new HardRock(Kind.Blocked, new GridPoint2(0, 0), 1.2f);
+                rock = new HardRock(Kind.Option0, new GridPoint2(0, 0), 1.2f);
                 rock.Occupant = segments[1];
                 second.SetTile(0, 0, rock);
-                second.SetTile(1, 0, new TerrainTile(Kind.Blocked, new GridPoint2(1, 0), false));
-                second.SetTile(2, 0, new TerrainTile(Kind.Blocked, new GridPoint2(2, 0), false));
+                second.SetTile(1, 0, new TerrainTile(Kind.Option0, new GridPoint2(1, 0), false));
+                second.SetTile(2, 0, new TerrainTile(Kind.Option0, new GridPoint2(2, 0), false));
                 second.PlaceContentAt(2, 0, links[2]);
                 second.PlaceContentAt(1, 0, links[3]);
                 second.PlaceContentAt(0, 0, segments[1]);
@@ -240,23 +240,23 @@ namespace Rendering {
                 // The cart sits in the middle cell of the first piece, over links[1].
                 first.AddContentAt(1, 0, cart);
             } else {
-                first = new ControlBase(1, 3, true, Kind.Blocked);
-                second = new ControlBase(1, 3, true, Kind.Blocked);
-                HardRock rock = new HardRock(Kind.Blocked, new GridPoint2(0, 2), 1.2f);
+                first = new ControlBase(1, 3, true, Kind.Option0);
+                second = new ControlBase(1, 3, true, Kind.Option0);
+                HardRock rock = new HardRock(Kind.Option0, new GridPoint2(0, 2), 1.2f);
                 rock.Occupant = segments[0];
                 first.SetTile(0, 2, rock);
-                first.SetTile(0, 1, new TerrainTile(Kind.Blocked, new GridPoint2(0, 1), false));
-                first.SetTile(0, 0, new TerrainTile(Kind.Blocked, new GridPoint2(0, 0), false));
+                first.SetTile(0, 1, new TerrainTile(Kind.Option0, new GridPoint2(0, 1), false));
+                first.SetTile(0, 0, new TerrainTile(Kind.Option0, new GridPoint2(0, 0), false));
                 first.TileAt(0, 1).Hidden = false;
                 first.TileAt(0, 0).Hidden = false;
                 first.PlaceContentAt(0, 0, links[0]);
                 first.PlaceContentAt(0, 1, links[1]);
                 first.PlaceContentAt(0, 2, segments[0]);
-                rock = new HardRock(Kind.Blocked, new GridPoint2(0, 0), 1.2f);
+                rock = new HardRock(Kind.Option0, new GridPoint2(0, 0), 1.2f);
                 rock.Occupant = segments[1];
                 second.SetTile(0, 0, rock);
-                second.SetTile(0, 1, new TerrainTile(Kind.Blocked, new GridPoint2(0, 1), false));
-                second.SetTile(0, 2, new TerrainTile(Kind.Blocked, new GridPoint2(0, 2), false));
+                second.SetTile(0, 1, new TerrainTile(Kind.Option0, new GridPoint2(0, 1), false));
+                second.SetTile(0, 2, new TerrainTile(Kind.Option0, new GridPoint2(0, 2), false));
                 second.PlaceContentAt(0, 2, links[2]);
                 second.PlaceContentAt(0, 1, links[3]);
                 second.PlaceContentAt(0, 0, segments[1]);

@@ -327,7 +327,7 @@ namespace Rendering
         {
             // Every terrain starts disabled, so only the terrains the handler turns back on can be
             // picked.
-            weights.Disable(CullMode.Bbx);
+            weights.Disable(CullMode.Blocked);
             weights.Disable(CullMode.Forest);
             weights.Disable(CullMode.Road);
             weights.Disable(CullMode.Sand);

@@ -51,7 +51,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	private bool buildAll;
 	public bool Suppressed;
 	private HashSet<GridPoint2> visibleCells;
-	private LevelBase mapData;
+	private Rendering.LevelBase mapData;
 	private Kind terrainType;
 	private Dictionary<Vector2, bool> cellFlags;
 	private MeshBuilder dynamicTiles;
@@ -60,7 +60,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	public TileMap() : base(Switch.On) {
 	}
 
-	public TileMap(int offsetX, LevelBase mapData, TileMap northMap = null, int layer = 10) : this() {
+	public TileMap(int offsetX, Rendering.LevelBase mapData, TileMap northMap = null, int layer = 10) : this() {
 		this.mapData = mapData;
 		this.SetTerrainType(mapData.GetTheme());
 		this.OffsetX = offsetX;
@@ -187,7 +187,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 			(context, value) => ((TileMap)context).SetTerrainType((Kind)value));
 	}
 
-	public LevelBase GetMapData() {
+	public Rendering.LevelBase GetMapData() {
 		return mapData;
 	}
 
