@@ -105,7 +105,7 @@ namespace Layout
                 jk
             }, ExtraLayers));
             Rendering.Tower jk2 = this.CreateLayer(r.GetHeight(), Kind, usePoison);
-            Rendering.MapGenerator jr = new Rendering.MapGenerator(Rng.NextSeed(), array2, jk2, null);
+            Rendering.MapGenerator jr = new Rendering.MapGenerator(Rng.GetKey(), array2, jk2, null);
             jr.SetStartY(num2);
             ParallelMapBuilder.RunStages(jr, true);
             // The built map is wrapped so the result reports itself as terminal.
@@ -118,12 +118,9 @@ namespace Layout
         public class LayerCopy : WeightedGrid
         {
             private WeightedGrid source;
-            public override bool IsTerminal
+            public override bool IsTerminal()
             {
-                get
-                {
-                    return true;
-                }
+                return true;
             }
             public LayerCopy(WeightedGrid q) : base(q.GetTheme(), q.GetColumns(), q.GetRows(), 0)
             {

@@ -88,7 +88,7 @@ namespace Layout
                     {
                         // Cells that are not highlighted are filled with default blocks, so the
                         // copy has no gaps.
-                        jk.SetTile(k, l, Screens.BlockObject.CreateDefault());
+                        jk.SetTile(k, l, Screens.BlockObject.Attach());
                     }
                 }
             }
@@ -101,7 +101,7 @@ namespace Layout
                 jk
             }, ExtraLayers));
             Rendering.Tower jk2 = this.CreateLayer(r.GetHeight(), Kind);
-            Rendering.MapGenerator jr = new Rendering.MapGenerator(Rng.NextSeed(), array2, jk2, null);
+            Rendering.MapGenerator jr = new Rendering.MapGenerator(Rng.GetKey(), array2, jk2, null);
             jr.SetStartY(maxRepairs);
             ParallelMapBuilder.RunStages(jr, true);
             return jr.BuildMap();

@@ -184,7 +184,7 @@ namespace Layout
 				{
 					// The height comes from the next unused RockHeights entry. The first rock, in
 					// row 0 at y 11, gets 0.02468389.
-					HardRock rock = new HardRock();
+					Game.Terrain.HardRock rock = new Game.Terrain.HardRock();
 					rock.SetBaseHeight(RockHeights[rockIndex]);
 					rockIndex++;
 					return this.FinishTile(rock);

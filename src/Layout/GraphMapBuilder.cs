@@ -10,6 +10,7 @@ namespace Layout
     using Profiles;
     using Protocols;
     using Screens;
+    using LevelBase = Rendering.LevelBase;
 
     /// <summary>
     /// Grows terrain regions from 13 fixed seed points: each cell takes the region of the nearest

@@ -9,6 +9,8 @@ using Contracts;
 using Effects;
 using Components;
 using Game.Terrain;
+using Rock = Game.Terrain.Rock;
+using Tower = Wagons.Tower;
 
 namespace Layout
 {

@@ -9,6 +9,7 @@ namespace Layout
     using Effects;
     using Protocols;
     using Screens;
+    using LevelBase = Rendering.LevelBase;
     using Statistics;
 
     /// <summary>
@@ -107,7 +108,7 @@ namespace Layout
 
             if (grid == null && map != null) {
                 var seeded = new WeightedGrid (map.GetTerrainType (), map.GetWidth (), map.GetHeight (), map.GetLayer ());
-                Dictionary<GridPoint2, Tile> lookup = map.ToGrid ().Neighbors.ToTileLookup (false, true, 5, false);
+                Dictionary<GridPoint2, Tile> lookup = map.ToGrid ().Neighbors.BuildRegions (false, true, 5, false);
 
                 // This loop runs up to the map height, and each pass reads the tile at the grid's
                 // last column with x as the row; the lookup throws if that point is missing.
@@ -145,7 +146,7 @@ namespace Layout
                 tower.SetIsStunning (GetMirrored ());
                 tower.SetIsBuffed (false);
                 tower.ApplyUpgrade ();
-                return new MapGenerator (Rng.Clone (), IsOpenEnded (), tower, grid);
+                return new MapGenerator (Rng.GetKey (), IsOpenEnded (), tower, grid);
             });
 
             // RunParallel returns null only after its own failure has gone to the crash handler; a
@@ -159,7 +160,7 @@ namespace Layout
                 var ret = result.BuildMap ();
                 // Rng is advanced by the winning turn and tick, so the next level does not reuse
                 // the random stream this one used.
-                Rng.Advance (PairFactory.Create (result.Turn, result.Tick ()));
+                Rng.Record (PairFactory.Create (result.Turn, result.Tick ()));
                 return ret;
             }
         }

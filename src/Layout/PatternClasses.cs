@@ -98,7 +98,7 @@ namespace Layout
 
                 Tile newPath = new Tile();
                 newPath.Style = tileKind;
-                newPath.SetFirstConnector(new TileBehavior((WorldObject)BlockObject.ar(), newPath));
+                newPath.SetFirstConnector(new TileBehavior((WorldObject)BlockObject.Attach(), newPath));
                 newPath.Anchor = new GridBounds(randomX, randomY);
                 mapSpots.Add(newPath);
             }
@@ -197,7 +197,7 @@ namespace Layout
                 rowOffset = rowOffset_;
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => rowOffset;
 
@@ -247,7 +247,7 @@ namespace Layout
                 PlaceChunk(CreateFrame(), false);
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
             
             public override int GetSpawnRadius() => 10;
             
@@ -426,7 +426,7 @@ namespace Layout
             /// <value>Tiles, which are shared between cycles.</value>
             public List<WorldObject> ExtraTiles;
 
-            public override bool IsTerminal => true;
+            public override bool IsTerminal() => true;
 
             /// <summary>
             /// Columns come from the primary grid and rows from the secondary, so both grids are

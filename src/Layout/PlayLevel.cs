@@ -20,15 +20,15 @@ namespace Layout
         /// The palette is filled with default blocks first, so cells the control leaves empty still
         /// hold a block after PlaceChunk.
         /// </summary>
-        public PlayLevel(ControlBase control, Kind kind = Kind.Option0) : base(kind, control.Width, control.Height)
+        public PlayLevel(ControlBase control, Kind kind = Kind.Option0) : base(kind, control.Width(), control.Height())
         {
             // Replaces any overlay the control already had, which changes the caller's object.
             control.Overlay = new GridBounds(Scalar.C(), Scalar.C());
-            this.SetTiles(new WorldObject[this.GetColumns(), control.Height]);
+            this.SetTiles(new WorldObject[this.GetColumns(), control.Height()]);
 
             for (int x = 0; x < this.GetColumns(); x++)
             {
-                for (int y = 0; y < control.Height; y++)
+                for (int y = 0; y < control.Height(); y++)
                 {
                     this.GetTiles()[x, y] = new BlockObject(Kind.Option0, (GridPoint2)PairFactory.A(x, y));
                 }
@@ -40,9 +40,9 @@ namespace Layout
         /// <summary>
         /// A locked level counts as terminal.
         /// </summary>
-        public override bool IsTerminal
+        public override bool IsTerminal()
         {
-            get => this.LockedFlag;
+            return this.LockedFlag;
         }
 
         public override int GetSpawnRadius()

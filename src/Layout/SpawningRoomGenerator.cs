@@ -105,7 +105,7 @@ namespace Layout
                 RowOffset = rowOffset;
             }
 
-            public override bool IsTerminal => Complete;
+            public override bool IsTerminal() => Complete;
 
             public override int GetSpawnRadius() {
                 return RowOffset;

@@ -5,6 +5,7 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -36,7 +37,7 @@ namespace Layout
                 }
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => 5;
         }

@@ -113,7 +113,7 @@ namespace Layout
                 category = RenderLayer.Tree;
             else if (Tile is Game.Terrain.Rock && (Tile.FindChild<ObjectProperty>() != null) && !Tile.FindChild<ObjectProperty>().IsDepleted)
                 category = RenderLayer.Rock;
-            else if (Tile is HardRock)
+            else if (Tile is Game.Terrain.HardRock)
                 category = RenderLayer.Mountain;
             else if (Tile is BlockObject)
                 category = RenderLayer.Block;

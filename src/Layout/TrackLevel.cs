@@ -147,7 +147,7 @@ namespace Layout
 			{
 				case 'R':
 				{
-					HardRock hardRock = new HardRock();
+					Game.Terrain.HardRock hardRock = new Game.Terrain.HardRock();
 					hardRock.SetBaseHeight(RockHeights[rock++]);
 					return hardRock;
 				}

@@ -10,6 +10,7 @@ namespace Layout
     using Game.Terrain;
     using Gameplay;
     using Screens;
+    using LevelBase = Rendering.LevelBase;
 
     /// <summary>
     /// Serves two fixed tutorial layouts, one per call, then empty placeholder levels. It keeps

@@ -5,6 +5,7 @@ using Entities;
 using Game.Terrain;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -53,7 +54,7 @@ namespace Layout
                 }
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => rowOffset;
         }

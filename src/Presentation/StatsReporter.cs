@@ -44,7 +44,7 @@ namespace Presentation
         {
         }
 
-        public void OnTowerEvent(ulong id, Tower tower, long time, ulong value1, ulong value2, ulong value3, ulong value4)
+        public void ReportGeneration(ulong id, Tower tower, long time, ulong value1, ulong value2, ulong value3, ulong value4)
         {
         }
 

@@ -17,6 +17,6 @@ namespace Protocols
         /// <summary>
         /// The four 64-bit values travel together with the snapshot and tick.
         /// </summary>
-        void Synchronize(UInt64 id, Rendering.Tower snapshot, Int64 tick, UInt64 first, UInt64 second, UInt64 third, UInt64 fourth);
+        void ReportGeneration(UInt64 id, Rendering.Tower snapshot, Int64 tick, UInt64 first, UInt64 second, UInt64 third, UInt64 fourth);
     }
 }

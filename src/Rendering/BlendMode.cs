@@ -4,24 +4,24 @@ using ms = global::System;
 namespace Rendering
 {
     /// <summary>
-    /// Stored in one byte; Normal is zero and is the default.
+    /// Stored in one byte; one value per kind of tile connection.
     /// </summary>
     public enum BlendMode : Byte
     {
-        Normal,
-        Additive,
-        Multiply,
-        Screen,
-        Overlay,
-        Darken,
-        Lighten,
-        ColorDodge,
-        ColorBurn,
-        HardLight,
-        SoftLight,
-        Difference,
-        Exclusion,
-        Hue,
+        Bridge,
+        Grass,
+        Property,
+        TrackHorizontal,
+        TrackLeftUp,
+        TrackLeftDown,
+        TrackUpRight,
+        TrackDownRight,
+        TrackVertical,
+        Rock,
+        Barrel,
+        Breakable,
+        Wood,
+        Stone,
         Saturation,
         Luminosity,
     }

@@ -45,29 +45,17 @@ namespace Rendering
 
         public GridBounds Overlay;
 
-        public int CellWidth
-        {
-            get => this.cellWidth;
-            private set => this.cellWidth = value;
-        }
+        public int CellWidth() => this.cellWidth;
 
-        public int CellHeight
-        {
-            get => this.cellHeight;
-            private set => this.cellHeight = value;
-        }
+        public int CellHeight() => this.cellHeight;
 
-        public int ScrollX
-        {
-            get => this.scrollX;
-            set => this.scrollX = value;
-        }
+        public int ScrollX() => this.scrollX;
 
-        public int ScrollY
-        {
-            get => this.scrollY;
-            set => this.scrollY = value;
-        }
+        public void ScrollX(int value) => this.scrollX = value;
+
+        public int ScrollY() => this.scrollY;
+
+        public void ScrollY(int value) => this.scrollY = value;
 
         /// <summary>
         /// Exposes the same list instance as Entities, so callers can add to or remove from it
@@ -78,11 +66,7 @@ namespace Rendering
             get => this.Entities;
         }
 
-        public List<SceneObject> ContentList
-        {
-            get => this.contentList;
-            private set => this.contentList = value;
-        }
+        public List<SceneObject> ContentList() => this.contentList;
 
         protected List<Entity> Entities = new List<Entity>();
 
@@ -97,8 +81,8 @@ namespace Rendering
         /// </summary>
         public ControlBase(int width = 20, int depth = 20, bool generateFlatGround = true, Kind layer = Kind.Option0)
         {
-            this.ScrollX = 0;
-            this.ScrollY = 0;
+            this.ScrollX(0);
+            this.ScrollY(0);
 
             this.width = width;
             this.height = depth;
@@ -110,9 +94,9 @@ namespace Rendering
 
             if(generateFlatGround)
             {
-                for(int yIdx = 0; yIdx < this.Height; yIdx++)
+                for(int yIdx = 0; yIdx < this.Height(); yIdx++)
                 {
-                    for(int xIdx = 0; xIdx < this.Width; xIdx++)
+                    for(int xIdx = 0; xIdx < this.Width(); xIdx++)
                     {
                         this.Tiles[xIdx, yIdx] = new TerrainTile(layer, (GridPoint2)PairFactory.A(xIdx, yIdx), false);
                     }
@@ -127,37 +111,31 @@ namespace Rendering
 
         public void SetCellSize(int cellWidth, int cellHeight)
         {
-            this.CellHeight = cellHeight;
-            this.CellWidth = cellWidth;
+            this.cellHeight = cellHeight;
+            this.cellWidth = cellWidth;
         }
 
-        public int Width
+        public int Width() => this.width;
+
+        // Setting Width or Height reallocates both grids right away, so setting both in turn
+        // copies the grid twice.
+        public void Width(int value)
         {
-            get => this.width;
-            // Setting Width or Height reallocates both grids right away, so setting both in turn
-            // copies the grid twice.
-            set
-            {
-                this.width = value;
-                this.Resize();
-            }
+            this.width = value;
+            this.Resize();
         }
 
-        public int Height
+        public int Height() => this.height;
+
+        public void Height(int value)
         {
-            get => this.height;
-            set
-            {
-                this.height = value;
-                this.Resize();
-            }
+            this.height = value;
+            this.Resize();
         }
 
-        public bool IsDirty
-        {
-            get => this.isDirty;
-            internal set => this.isDirty = value;
-        }
+        public bool IsDirty() => this.isDirty;
+
+        public void IsDirty(bool value) => this.isDirty = value;
 
         /// <summary>
         /// New cells are left null, not filled with ground, even when the grid was built with flat
@@ -256,7 +234,7 @@ namespace Rendering
         {
             // Returns null outside the grid, while TileAt returns an empty block object. Callers
             // of each must handle the different result.
-            if (xIdx < 0 || yIdx < 0 || xIdx >= this.Width || yIdx >= this.Height)
+            if (xIdx < 0 || yIdx < 0 || xIdx >= this.Width() || yIdx >= this.Height())
                 return null;
 
             return this.Contents[xIdx, yIdx];
@@ -280,8 +258,8 @@ namespace Rendering
         /// <returns></returns>
         public WorldObject TileAt(int xIdx, int yIdx)
         {
-            if (xIdx < 0 || yIdx < 0 || xIdx >= this.Width || yIdx >= this.Height)
-                return BlockObject.Empty();
+            if (xIdx < 0 || yIdx < 0 || xIdx >= this.Width() || yIdx >= this.Height())
+                return BlockObject.Attach();
 
             return this.Tiles[xIdx, yIdx];
         }
@@ -305,7 +283,7 @@ namespace Rendering
         public virtual void SetTile(GridPoint2 loc, WorldObject ground)
         {
             // Writes outside the grid are dropped without an error.
-            if (loc.X >= this.Width || loc.Y >= this.Height || loc.X < 0 || loc.Y < 0)
+            if (loc.X >= this.Width() || loc.Y >= this.Height() || loc.X < 0 || loc.Y < 0)
                 return;
 
             this.Tiles[loc.X, loc.Y] = ground;
@@ -321,11 +299,11 @@ namespace Rendering
         /// </summary>
         public virtual void AddContent(GridPoint2 loc, SceneObject entity)
         {
-            if (loc.X >= this.Width || loc.Y >= this.Height || loc.X < 0 || loc.Y < 0)
+            if (loc.X >= this.Width() || loc.Y >= this.Height() || loc.X < 0 || loc.Y < 0)
                 return;
 
             // Appended without a duplicate check, so adding the same object twice lists it twice.
-            this.ContentList.Add(entity);
+            this.ContentList().Add(entity);
 
             WorldObject ground = this.GetTile(loc);
             if (ground != null && entity != null)
@@ -359,7 +337,7 @@ namespace Rendering
         /// <param name="entity">The object to place in to the location.</param>
         public virtual void PlaceContent(GridPoint2 loc, SceneObject entity)
         {
-            if (loc.X >= this.Width || loc.Y >= this.Height || loc.X < 0 || loc.Y < 0)
+            if (loc.X >= this.Width() || loc.Y >= this.Height() || loc.X < 0 || loc.Y < 0)
                 return;
 
             if (entity != null)
@@ -398,7 +376,7 @@ namespace Rendering
         public SceneObject FindFirst(Func<SceneObject, bool> filter)
         {
             // Searches the free list before the grid, so a listed object wins over a placed one.
-            foreach(SceneObject entity in this.ContentList)
+            foreach(SceneObject entity in this.ContentList())
             {
                 if(filter.Invoke(entity))
                     return entity;
@@ -429,7 +407,7 @@ namespace Rendering
         public List<SceneObject> FindAll(Func<SceneObject, bool> filter)
         {
             List<SceneObject> results = new List<SceneObject>();
-            foreach(SceneObject entity in this.ContentList)
+            foreach(SceneObject entity in this.ContentList())
             {
                 if(filter.Invoke(entity))
                     results.Add(entity);
@@ -461,7 +439,7 @@ namespace Rendering
         public List<C> GetContentsOfType<C>()
         {
             List<C> results = new List<C>();
-            foreach(SceneObject entity in this.ContentList)
+            foreach(SceneObject entity in this.ContentList())
             {
                 if(entity is C)
                     results.Add((C)(object)entity);
@@ -490,12 +468,12 @@ namespace Rendering
         /// </summary>
         public List<ControlBase> SplitIntoChunks(int split = 35)
         {
-            List<ControlBase> segments = new List<ControlBase>((int)Math.Ceiling((float)this.Width / split));
+            List<ControlBase> segments = new List<ControlBase>((int)Math.Ceiling((float)this.Width() / split));
 
             ControlBase segment = null;
             int passSegWidth = 0;
             int xSplit = split;
-            for (int x = 0; x < this.Width; x++)
+            for (int x = 0; x < this.Width(); x++)
             {
                 if(x % split == 0)
                 {
@@ -503,20 +481,20 @@ namespace Rendering
                         segments.Add(segment);
                     // Only the final, shorter slice shrinks xSplit; earlier slices use the full
                     // split.
-                    if(this.Width - x < split)
-                        xSplit = this.Width - x;
+                    if(this.Width() - x < split)
+                        xSplit = this.Width() - x;
                     passSegWidth = x;
                     segment = new ControlBase(20, 20, true, Kind.Option0);
                     // Sets the fields directly, because the Width and Height setters would run
                     // Resize. The arrays are then replaced so the flat ground from the constructor
                     // is dropped.
                     segment.width = xSplit;
-                    segment.height = this.Height;
-                    segment.Tiles = new WorldObject[xSplit, this.Height];
-                    segment.Contents = new SceneObject[xSplit, this.Height];
+                    segment.height = this.Height();
+                    segment.Tiles = new WorldObject[xSplit, this.Height()];
+                    segment.Contents = new SceneObject[xSplit, this.Height()];
                 }
                 
-                for(int y = 0; y < this.Height; y++)
+                for(int y = 0; y < this.Height(); y++)
                 {
                     // Passing a null object clears the slice cell. A non-null one is re-parented
                     // to the shared tile.
@@ -525,7 +503,7 @@ namespace Rendering
                 }
             }
             if(segment != null)
-                if(segment.Width > 0)
+                if(segment.Width() > 0)
                     segments.Add(segment);
 
             return segments;

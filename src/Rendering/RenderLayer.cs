@@ -4,15 +4,15 @@ using ms = global::System;
 namespace Rendering
 {
     /// <summary>
-    /// Stored in one byte; layers run from background up to interface.
+    /// Stored in one byte; the category of a map tile.
     /// </summary>
     public enum RenderLayer : Byte
     {
-        Background,
-        Terrain,
-        Objects,
-        Effects,
-        Overlay,
-        Interface,
+        Tree,
+        Rock,
+        Mountain,
+        Block,
+        Crater,
+        Plain,
     }
 }
