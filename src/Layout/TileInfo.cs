@@ -57,7 +57,7 @@ namespace Layout
                     n = nd;
             }
 
-            foreach (IMovable e in n.GetChildObjects())
+            foreach (IMovable e in n.GetComponents(typeof(IMovable)))
             {
                 MaterialBlock block;
                 if (ObjectLookup.TryGet<TrackPiece, IMovable>(e, out TrackPiece track))

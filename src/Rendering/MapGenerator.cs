@@ -386,8 +386,8 @@ namespace Rendering
             if (WaterPlan() != null) {
                 if (settings.GetIsBuffed()) {
                     objects[WaterPlan().bestGoal.X, WaterPlan().bestGoal.Y].Occupant = new UnitProperty(true, true);
-                    if (settings.State == Kind.Option6 && objects[WaterPlan().bestGoal.X, WaterPlan().bestGoal.Y] is HardRock) {
-                        (objects[WaterPlan().bestGoal.X, WaterPlan().bestGoal.Y] as HardRock).SetBaseHeight(1f);
+                    if (settings.State == Kind.Option6 && objects[WaterPlan().bestGoal.X, WaterPlan().bestGoal.Y] is Game.Terrain.HardRock) {
+                        (objects[WaterPlan().bestGoal.X, WaterPlan().bestGoal.Y] as Game.Terrain.HardRock).SetBaseHeight(1f);
                     }
                 }
                 // The frontier cell is replaced with a plain TerrainTile before its occupant is
@@ -685,7 +685,7 @@ namespace Rendering
             terrainWasteys.Style = settings.State;
             // Breaks up the shared river tile so that no single water region gets too big. The
             // limit is 2 when Level is None and 5 otherwise.
-            RegionPartitioner.SplitLargeRegions(newDict, settings.Level == Mode.None ? 2 : 5);
+            RegionPartitioner.SplitLargeRegions(newDict, settings.Level == Mode.Option0 ? 2 : 5);
             foreach (KeyValuePair<GridPoint2, Tile> item5 in newDict) {
                 cells[item5.Key.X, item5.Key.Y] = item5.Value;
             }
@@ -786,7 +786,7 @@ namespace Rendering
             // river cells crossed.
             pathFinder.Initialize(WaterCost, new int[] { 0, 1, 0, 0 });
             if (!settings.GetIsChaining()) {
-                if ((settings.Level == Mode.Option4 || settings.Level == Mode.None || settings.Level == Mode.Option1) && settings.State != Kind.Option5) {
+                if ((settings.Level == Mode.Option4 || settings.Level == Mode.Option0 || settings.Level == Mode.Option1) && settings.State != Kind.Option5) {
                     if (!pathFinder.TracePath(new GridPoint2(Settings().Distance, startY), new GridPoint2(settings.Range - 1, endY), true)) {
                         this.ReportFailure(false, "NoPathCost", 0);
                     }
@@ -814,9 +814,9 @@ namespace Rendering
                     return false;
                 }
             }
-            else if (cost >= 25 || settings.Level != Mode.None || settings.State != Kind.Option5) {
+            else if (cost >= 25 || settings.Level != Mode.Option0 || settings.State != Kind.Option5) {
                 if (cost >= 5 || settings.State != Kind.Option4) {
-                    if (cost > 1 && (settings.Level == Mode.None || settings.Level == Mode.Option1)) {
+                    if (cost > 1 && (settings.Level == Mode.Option0 || settings.Level == Mode.Option1)) {
                         this.ReportFailure(false, "CostToHigh", cost);
                         return false;
                     }
@@ -944,10 +944,10 @@ namespace Rendering
                     return PathSearchBase.Terrain2.Steep;
                 }
                 switch (shore.ClassifyCell(x, y)) {
-                    case CellGrid.CellState.None:
+                    case CellGrid.CellState.Empty:
                         return PathSearchBase.Terrain2.Blocked;
-                    case CellGrid.CellState.UpToDown:
-                    case CellGrid.CellState.DownToUp:
+                    case CellGrid.CellState.Single:
+                    case CellGrid.CellState.Pair:
                         return PathSearchBase.Terrain2.Rough;
                     default:
                         return PathSearchBase.Terrain2.Steep;
@@ -995,9 +995,9 @@ namespace Rendering
                     if (item2.Y > 0 && item2.Y < settings.Rank - 1 && item2.X > 0 && item2.X < settings.Range - 1) {
                         var cellState = shore.ClassifyCell(item2.X, item2.Y);
                         switch (cellState) {
-                            case CellGrid.CellState.None:
-                            case CellGrid.CellState.UpToDown:
-                            case CellGrid.CellState.DownToUp:
+                            case CellGrid.CellState.Empty:
+                            case CellGrid.CellState.Single:
+                            case CellGrid.CellState.Pair:
                                 break;
                             default:
                                 blockedCells.Remove(item2);
