@@ -11,6 +11,7 @@ using Profiles;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -38,7 +39,7 @@ namespace Layout
         /// <summary>
         /// Interpretate a pattern.
         /// </summary>
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             WorldObject[,] innerArray = inputState_.tiles;
             Kind tileKind = inputState_.GetTerrainType();
@@ -56,7 +57,7 @@ namespace Layout
             HashSet<Tile> mapSpots = new HashSet<Tile>();
             
             for (int iter = 0; iter < innerArray.GetLength(1); iter++) {
-                mapSpots.Add(calc1[(GridPoint2)PairFactory.Create(innerArray.GetLength(0) - 1, iter)]);
+                mapSpots.Add(calc1[(GridPoint2)PairFactory.A(innerArray.GetLength(0) - 1, iter)]);
             }
             
             foreach (Tile s in mapSpots) {
@@ -97,7 +98,7 @@ namespace Layout
 
                 Tile newPath = new Tile();
                 newPath.Style = tileKind;
-                newPath.SetFirstConnector(new TileBehavior((WorldObject)BlockObject.ar(), newPath));
+                newPath.SetFirstConnector(new TileBehavior((WorldObject)BlockObject.Attach(), newPath));
                 newPath.Anchor = new GridBounds(randomX, randomY);
                 mapSpots.Add(newPath);
             }
@@ -121,8 +122,8 @@ namespace Layout
             // Fill the first half of the map and copy it into the second half
             for (int iter = 0; iter < lengthOfMap; iter++) {
                 if (isSecondRailroadNotned) {
-                    result[iter, limitY] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY));
-                    result[iter, limitY + 1] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY * 2 + 1));
+                    result[iter, limitY] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, limitY));
+                    result[iter, limitY + 1] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, limitY * 2 + 1));
 
                 }
                 for (int iter2 = 0; iter2 < limitY; iter2++) {
@@ -133,21 +134,21 @@ namespace Layout
                     // seed is a block; column 0 is always road, so the track entrance stays open.
                     if (iter2 == rowOffset || iter2 == rowOffset - 1)
                     {
-                        if (nearestMapSpot.Second.GetFirstConnector().kind != CullMode.Bbx || iter < 1 )
+                        if (nearestMapSpot.CkB.GetFirstConnector().kind != CullMode.Blocked || iter < 1 )
                         {
-                            result[iter, iter2] = conectorRoad.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
+                            result[iter, iter2] = conectorRoad.GetFirstConnector().CreateTile((GridPoint2)PairFactory.A(iter, iter2), n, inputWithBlocks);
                             result[iter, iter2].Highlight();
                             continue;
                         }
                     }
-                    if (nearestMapSpot.Second.GetFirstConnector().kind == CullMode.Bbx)
+                    if (nearestMapSpot.CkB.GetFirstConnector().kind == CullMode.Blocked)
                     {
-                        result[iter, iter2] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, iter2));
+                        result[iter, iter2] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, iter2));
 
                     }
                     else
                     {
-                        result[iter, iter2] = nearestMapSpot.Second.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
+                        result[iter, iter2] = nearestMapSpot.CkB.GetFirstConnector().CreateTile((GridPoint2)PairFactory.A(iter, iter2), n, inputWithBlocks);
                         result[iter, iter2].Highlight();
                     }
                 }
@@ -170,9 +171,9 @@ namespace Layout
         /// <returns>Pair of distance and mapSpot nearest to the point.</returns>
         private static Pair<Scalar, Tile> FindNearest(HashSet<Tile> mapSpots, GridBounds currentPoint)
         {
-            // Starts from Scalar.MaxValue() so that any closer seed replaces it; with an empty set the
+            // Starts from Scalar.c() so that any closer seed replaces it; with an empty set the
             // returned tile is null.
-            Scalar nearestHeight = Scalar.MaxValue();
+            Scalar nearestHeight = Scalar.c();
             Tile desiredPath = null;
 
             foreach (Tile path in mapSpots) {
@@ -184,7 +185,7 @@ namespace Layout
                 }
             }
 
-            return PairFactory.Create(nearestHeight, desiredPath);
+            return PairFactory.A(nearestHeight, desiredPath);
         }
 
         public class VoronoiMap : LevelBase {
@@ -196,7 +197,7 @@ namespace Layout
                 rowOffset = rowOffset_;
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => rowOffset;
 
@@ -218,7 +219,7 @@ namespace Layout
             generator = generator_;
         }
         
-        public override LevelBase Generate(LevelBase previousPart_, TileMap inputHelper)
+        public override LevelBase Generate(LevelBase previousPart_, Screens.TileMap inputHelper)
         {
             var squareToAppend = new FixedMap(generator);
             return squareToAppend;
@@ -246,7 +247,7 @@ namespace Layout
                 PlaceChunk(CreateFrame(), false);
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
             
             public override int GetSpawnRadius() => 10;
             
@@ -314,7 +315,7 @@ namespace Layout
             return path;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputHelper)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputHelper)
         {
             int heightOfMap = 0;
 
@@ -361,7 +362,7 @@ namespace Layout
                 }
 
             v1.IsDirty(true);
-            v1.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
+            v1.Overlay = new GridBounds(Scalar.C(), Scalar.C());
 
             ControlBase[] v2 = new ControlBase[] { v1 };
             
@@ -425,7 +426,7 @@ namespace Layout
             /// <value>Tiles, which are shared between cycles.</value>
             public List<WorldObject> ExtraTiles;
 
-            public override bool IsTerminal => true;
+            public override bool IsTerminal() => true;
 
             /// <summary>
             /// Columns come from the primary grid and rows from the secondary, so both grids are
@@ -481,7 +482,7 @@ namespace Layout
                 
                 for (int x = 0; x < GetColumns(); x++)
                     for (int y = 0; y < GetRows(); y++)
-                        GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.Create(x, y);
+                        GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.A(x, y);
             }
             
         }
