@@ -1,22 +1,679 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Callbacks;
+using Components;
+using Discord;
+using Entities;
 using Game.Terrain;
+using Interop2;
 using Microsoft.Xna.Framework;
+using Presentation;
 using Profiles;
+using Protocols;
 using Scripting;
 using Statistics;
+using Support;
 
 namespace Gameplay
 {
 	/// <summary>
-	/// The player character: a worker on a team, steered by a controller, who carries tools and
-	/// items, takes from and gives to wagons, and can dash, burn, be stunned or die.
+	/// The player character: a worker with a character id, steered by a controller (or by its
+	/// work planner when it is a bot), who carries tools and items, takes from and gives to
+	/// wagons, and can dash, burn, be stunned or die.
 	/// </summary>
 	public class Worker : PhysicsBody
 	{
-		public Worker(int column, int team, Controller controller, int skin) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.High, Switch.On)
+		/// <summary>
+		/// Walking speed in units a second before speedMultiplier and boosts.
+		/// </summary>
+		public const float WalkSpeed = 3.5f;
+
+		private const float DashSpeed = 9f;
+
+		private const float DashTime = 0.15f;
+
+		private const float DashCooldown = 0.8f;
+
+		private const float EmoteTime = 2f;
+
+		private const float BoostTime = 10f;
+
+		/// <summary>
+		/// Distance in front of the worker where items are carried and placed.
+		/// </summary>
+		private const float ReachDistance = 0.8f;
+
+		public Worker(int index, int workerId, Controller controller, int toolIndex) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.High, Switch.On)
 		{
+			this.workerId = workerId;
+			this.controller = controller;
+			this.toolIndex = toolIndex;
+			this.stateMachine = new WagonWorkPlanner();
+			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
+			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
 		}
+
+		public Controller GetAssignedController()
+		{
+			return controller;
+		}
+
+		public void SetAssignedController(Controller value)
+		{
+			controller = value;
+		}
+
+		/// <summary>
+		/// A worker whose controller is switched off ignores its input but keeps its controller.
+		/// </summary>
+		public void SetControllerActive(bool value)
+		{
+			controllerActive = value;
+		}
+
+		/// <summary>
+		/// The character id (which worker model, name and colour this player has).
+		/// </summary>
+		public int GetWorkerId()
+		{
+			return workerId;
+		}
+
+		public Color GetWorkerColor()
+		{
+			return AssetLibrary.GetCharacterColor(workerId);
+		}
+
+		public Entry GetBodySprite()
+		{
+			return GameContext.GetCurrent().GetScreenManager().LoadSettings("Characters/Worker_" + workerId);
+		}
+
+		/// <summary>
+		/// The local player index of this worker on its machine.
+		/// </summary>
+		public int GetToolIndex()
+		{
+			return toolIndex;
+		}
+
+		public void SetToolIndex(int value)
+		{
+			toolIndex = value;
+		}
+
+		/// <summary>
+		/// The character ids the given workers use.
+		/// </summary>
+		public static HashSet<int> GetWorkerIds(IEnumerable<Worker> workers)
+		{
+			return new HashSet<int>(workers.Select(worker => worker.workerId));
+		}
+
+		/// <summary>
+		/// The player entry of this worker: the one with its local index on its owner's machine.
+		/// </summary>
+		public PlayerInfo GetWorkerIds(IEnumerable<PlayerInfo> players)
+		{
+			foreach (PlayerInfo player in players)
+			{
+				if (player.PlayerId == toolIndex && player.PersistentId == Slots.GetOrDefault2(-1, this))
+				{
+					return player;
+				}
+			}
+			return null;
+		}
+
+		public bool IsLocal
+		{
+			get
+			{
+				return controller != null;
+			}
+		}
+
+		/// <summary>
+		/// A bot is steered by its work planner instead of a controller.
+		/// </summary>
+		public bool IsBot
+		{
+			get
+			{
+				return controller == null && stateMachine.IsAutoMode;
+			}
+		}
+
+		/// <summary>
+		/// A worker taken off the map counts as dead.
+		/// </summary>
+		public bool IsDead()
+		{
+			return Removed;
+		}
+
+		public bool IsAlive
+		{
+			get
+			{
+				return !Removed;
+			}
+		}
+
+		public bool IsRemoved
+		{
+			get
+			{
+				return Removed;
+			}
+		}
+
+		/// <summary>
+		/// Active while it is alive, enabled and not set aside.
+		/// </summary>
+		public bool IsActive
+		{
+			get
+			{
+				return IsAlive && !isDisabled;
+			}
+		}
+
+		public bool IsHidden
+		{
+			get
+			{
+				return isDisabled || Removed;
+			}
+		}
+
+		/// <summary>
+		/// Set once the worker has been placed and has run its first update.
+		/// </summary>
+		public bool IsSetUp
+		{
+			get
+			{
+				return firstUpdate;
+			}
+		}
+
+		public bool GetFirstUpdate()
+		{
+			return firstUpdate;
+		}
+
+		public void SetAwake(bool value)
+		{
+			awake = value;
+			if (!value)
+			{
+				Thrust(Vector3.Zero);
+			}
+		}
+
+		public void SetTutorialActive(bool value)
+		{
+			tutorialActive = value;
+		}
+
+		public void SetJoinPromptVisible(bool value)
+		{
+			if (value == (joinPrompt != null))
+			{
+				return;
+			}
+			if (value)
+			{
+				joinPrompt = LabelFactory.CreateEmojiLabel("Join");
+				joinPrompt.BaseOffset = new Vector3(0f, 0f, 1.6f);
+				Attach(joinPrompt);
+			}
+			else
+			{
+				joinPrompt.BeginFadeOut();
+				joinPrompt = null;
+			}
+		}
+
+		/// <summary>
+		/// Shows the named emoji above the worker for two seconds, replacing the one shown.
+		/// </summary>
+		public void ShowEmote(string name)
+		{
+			if (emoteEffect != null)
+			{
+				emoteEffect.BeginFadeOut();
+			}
+			emoteEffect = LabelFactory.CreateEmojiLabel(name);
+			emoteEffect.BaseOffset = new Vector3(0f, 0f, 1.6f);
+			Attach(emoteEffect);
+			emoteTimer.Restart(EmoteTime);
+		}
+
+		/// <summary>
+		/// Shows the named emoji above the worker for the given number of seconds.
+		/// </summary>
+		public void ShowMessage(string name, float seconds)
+		{
+			ShowEmote(name);
+			emoteTimer.Restart(seconds);
+		}
+
+		public void AddStatusFlags(CommodityFlags flags)
+		{
+			statusFlags |= flags;
+			boostTimer.Restart(BoostTime);
+		}
+
+		/// <summary>
+		/// A speed boost (milk) is on while boost flags are set and their time has not run out.
+		/// </summary>
+		public bool HasSpeedBoost()
+		{
+			return statusFlags != CommodityFlags.None && !boostTimer.IsExpired;
+		}
+
+		/// <summary>
+		/// The shield of the buff wagon counts as a jump boost while its time lasts.
+		/// </summary>
+		public bool HasJumpBoost()
+		{
+			return (statusFlags & CommodityFlags.Extra) != 0 && !boostTimer.IsExpired;
+		}
+
+		public bool IsBurning()
+		{
+			return !burnTimer.IsExpired;
+		}
+
+		/// <summary>
+		/// Sets the worker on fire for the given seconds.
+		/// </summary>
+		public void Ignite(float seconds)
+		{
+			burnTimer.Restart(seconds);
+		}
+
+		/// <summary>
+		/// A frightened worker is confused: its stick works the other way round until it passes.
+		/// </summary>
+		public bool IsConfused()
+		{
+			return !confusionTimer.IsExpired;
+		}
+
+		public void Frighten(float seconds)
+		{
+			confusionTimer.Restart(seconds);
+		}
+
+		public float GetJetpackFuel()
+		{
+			return jetpackFuel;
+		}
+
+		public Countdown GetCarryTimer()
+		{
+			return carryTimer;
+		}
+
+		/// <summary>
+		/// How many stackable items the worker can carry at once.
+		/// </summary>
+		public int GetCarryCapacity()
+		{
+			return WagonWorkPlanner.CarryCapacity;
+		}
+
+		/// <summary>
+		/// The point in front of the worker where carried items are held and placed.
+		/// </summary>
+		public Vector3 GetCarryPoint()
+		{
+			return WorldPosition + ReachDistance * Facing();
+		}
+
+		public SceneObject GetCarriedItem()
+		{
+			return FindChild<SceneObject>();
+		}
+
+		private Vector3 Facing()
+		{
+			return new Vector3((float) Math.Cos(rotation.Z), (float) Math.Sin(rotation.Z), 0f);
+		}
+
+		/// <summary>
+		/// Starts a dash in the facing direction when the last one has cooled down.
+		/// </summary>
+		public bool TryDash()
+		{
+			if (Removed || !dashCooldown.IsExpired)
+			{
+				return false;
+			}
+			dashTimer.Restart(DashTime);
+			dashCooldown.Restart(DashCooldown);
+			return true;
+		}
+
+		/// <summary>
+		/// Steers toward the direction of the stick (or the given direction) at the worker's
+		/// speed: dashing, boosts and speedMultiplier raise it.
+		/// </summary>
+		private void Walk(Vector2 stick)
+		{
+			if (IsConfused())
+			{
+				stick = -stick;
+			}
+			float speed = WalkSpeed * speedMultiplier;
+			if (HasSpeedBoost())
+			{
+				speed *= 1.5f;
+			}
+			if (!dashTimer.IsExpired)
+			{
+				Thrust(Facing() * DashSpeed);
+				return;
+			}
+			if (stick.LengthSquared() < ControllerState.DeadZone * ControllerState.DeadZone)
+			{
+				Thrust(Vector3.Zero);
+				return;
+			}
+			rotation.Z = (float) Math.Atan2(stick.Y, stick.X);
+			InvalidateMatrix();
+			Thrust(new Vector3(stick, 0f) * speed);
+		}
+
+		/// <summary>
+		/// Turns the worker to where it moves.
+		/// </summary>
+		public void UpdateRotationFromAim()
+		{
+			Vector3 velocity = Velocity2();
+			if (velocity.X * velocity.X + velocity.Y * velocity.Y > 0.01f)
+			{
+				rotation.Z = (float) Math.Atan2(velocity.Y, velocity.X);
+				InvalidateMatrix();
+			}
+		}
+
+		/// <summary>
+		/// Shakes the worker's controller with the given strength for the given seconds, as a
+		/// nudge when something happens to it.
+		/// </summary>
+		public void MoveTowardTarget(float strength, float seconds)
+		{
+			if (controller != null)
+			{
+				controller.Rumble(strength, seconds);
+			}
+		}
+
+		/// <summary>
+		/// Picks up the item at the given point if the hands are free.
+		/// </summary>
+		public bool TryTakeItem(TrackMap map, bool force)
+		{
+			if (GetCarriedItem() != null && !force)
+			{
+				return false;
+			}
+			SceneObject item = map.GetNodeForPlacement(GetCarryPoint(), true, true, this);
+			if (item == null || item is Worker || (!force && !item.IsMovable))
+			{
+				return false;
+			}
+			if (GetCarriedItem() != null)
+			{
+				DropCarried(map);
+			}
+			Hold(item);
+			return true;
+		}
+
+		private void Hold(SceneObject item)
+		{
+			item.Parent = this;
+			item.Position2 = new Vector3(ReachDistance, 0f, 0.5f);
+			carryTimer.Restart(0.3f);
+		}
+
+		private void DropCarried(TrackMap map)
+		{
+			SceneObject item = GetCarriedItem();
+			if (item != null)
+			{
+				item.ClearParentKeepingTransform();
+				map.TryPlaceNode(item, GetCarryPoint());
+			}
+		}
+
+		/// <summary>
+		/// Puts what the worker carries down at the given point; a track piece joins the track end
+		/// through the map.
+		/// </summary>
+		public bool PlaceItem(TrackMap map, Vector3 position, TrackPiece previous = null)
+		{
+			SceneObject item = GetCarriedItem();
+			if (item == null)
+			{
+				return false;
+			}
+			TrackPiece track = item as TrackPiece;
+			if (track != null && map.TryConnectTrack(track, position, this, previous, true))
+			{
+				item.ClearParentKeepingTransform();
+				return map.TryConnectTrack(track, position, this, previous, false);
+			}
+			if (!map.CanPlaceOnPart(item, position, true, true, this))
+			{
+				return false;
+			}
+			item.ClearParentKeepingTransform();
+			return map.TryPlaceNode(item, position);
+		}
+
+		/// <summary>
+		/// The main action at a point: put down what is carried, or else pick up what lies there.
+		/// </summary>
+		public void InteractAt(TrackMap map, Vector3 position)
+		{
+			if (GetCarriedItem() != null)
+			{
+				PlaceItem(map, position);
+				return;
+			}
+			SceneObject item = map.GetNodeForPlacement(position, true, true, this);
+			if (item != null && !(item is Worker) && item.IsMovable)
+			{
+				Hold(item);
+			}
+		}
+
+		/// <summary>
+		/// Works on what stands in front with the carried tool (chopping, mining, filling).
+		/// </summary>
+		public void UpdateSurfaceAction(UpdateContext context)
+		{
+			SceneObject node = context.Input.GetNodeAt(GetCarryPoint(), false);
+			if (node != null && node != this)
+			{
+				node.ProcessAction(context, this, GetCarriedItem());
+			}
+		}
+
+		/// <summary>
+		/// Takes one piece out of a wagon into the hands.
+		/// </summary>
+		public void TakeFromWagon(WagonBase wagon)
+		{
+			SceneObject piece = wagon.PickAt(GetCarryPoint());
+			if (piece != null && GetCarriedItem() == null)
+			{
+				Hold(piece);
+			}
+		}
+
+		/// <summary>
+		/// Gives carried pieces to the wagon, at most limit of them.
+		/// </summary>
+		public void DeliverTo(WagonBase wagon, int limit)
+		{
+			int given = 0;
+			foreach (SceneObject item in GetChildren<SceneObject>().ToList())
+			{
+				if (given >= limit)
+				{
+					break;
+				}
+				if (wagon.TryLink(item, true))
+				{
+					given++;
+				}
+			}
+		}
+
+		public void RideOn(Creature creature)
+		{
+			((SceneNode) this).Parent = creature;
+			Position2 = new Vector3(0f, 0f, 0.6f);
+		}
+
+		/// <summary>
+		/// Steps to the middle of its stand area (the tile it stands on).
+		/// </summary>
+		public void SnapToWorkSite()
+		{
+			Position2 = TrackMap.TileToWorld(TrackMap.ToTile(Position2));
+			Velocity(Vector3.Zero);
+		}
+
+		public void RemoveFromMap(TrackMap map)
+		{
+			DropCarried(map);
+			map.GetUnits().Remove(this);
+			Destroy();
+		}
+
+		/// <summary>
+		/// Asks for the worker to be sent again in full on the next sync.
+		/// </summary>
+		public void RequestRefresh()
+		{
+			xNotifier.Remove(this);
+			yNotifier.Remove(this);
+			zNotifier.Remove(this);
+		}
+
+		/// <summary>
+		/// One update: timers, then the controller's stick, dash and actions, unless the input is
+		/// locked, the worker is disabled, asleep or dead, or a bot steers it.
+		/// </summary>
+		public void Attach(UpdateContext context)
+		{
+			firstUpdate = true;
+			emoteTimer.ApplyState(context);
+			dashTimer.ApplyState(context);
+			dashCooldown.ApplyState(context);
+			boostTimer.ApplyState(context);
+			burnTimer.ApplyState(context);
+			confusionTimer.ApplyState(context);
+			carryTimer.ApplyState(context);
+			if (emoteEffect != null && emoteTimer.IsExpired)
+			{
+				emoteEffect.BeginFadeOut();
+				emoteEffect = null;
+			}
+			if (boostTimer.IsExpired)
+			{
+				statusFlags = CommodityFlags.None;
+			}
+			if (Removed || isDisabled || !awake || InputLocked || !controllerActive || controller == null)
+			{
+				return;
+			}
+			ControllerState state = controller.GetState();
+			Walk(state.GetStick());
+			if (controller.ConsumePress(ControllerState.Button.Dash, false))
+			{
+				TryDash();
+			}
+			if (controller.ConsumePress(ControllerState.Button.MainAction, false))
+			{
+				InteractAt(context.Input, GetCarryPoint());
+			}
+			if (controller.IsHeld(ControllerState.Button.SecondaryAction))
+			{
+				UpdateSurfaceAction(context);
+			}
+		}
+
+		public WagonWorkPlanner stateMachine;
+
+		public TrackedValue<string> displayNameProperty;
+
+		public TrackedValue<string> leaderboardNameProperty;
+
+		public bool isDisabled;
+
+		public float speedMultiplier = 1f;
+
+		public bool InputLocked;
+
+		public bool IsConfirmPressed
+		{
+			get
+			{
+				return controller != null && controller.IsHeld(ControllerState.Button.MenuAccept);
+			}
+		}
+
+		/// <summary>
+		/// Set while only one player plays; the nameplate then leaves out the ping readout.
+		/// </summary>
+		public bool ForceSinglePlayer;
+
+		public bool IsZoomedIn;
+
+		public FadeTransition emoteEffect;
+
+		private FadeTransition joinPrompt;
+
+		private int workerId;
+
+		private int toolIndex;
+
+		private Controller controller;
+
+		private bool controllerActive = true;
+
+		private bool awake = true;
+
+		private bool tutorialActive;
+
+		private bool firstUpdate;
+
+		private float jetpackFuel = 10f;
+
+		private CommodityFlags statusFlags;
+
+		private Countdown emoteTimer = new Countdown(EmoteTime, Priority.Low, null, false);
+
+		private Countdown dashTimer = new Countdown(DashTime, Priority.Low, null, false);
+
+		private Countdown dashCooldown = new Countdown(DashCooldown, Priority.Low, null, false);
+
+		private Countdown boostTimer = new Countdown(BoostTime, Priority.Low, null, false);
+
+		private Countdown burnTimer = new Countdown(0f, Priority.Low, null, false);
+
+		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
+
+		private Countdown carryTimer = new Countdown(0.3f, Priority.Low, null, false);
 	}
 }
