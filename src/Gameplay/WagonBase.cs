@@ -1,21 +1,290 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Callbacks;
+using Components;
+using Effects;
 using Game.Terrain;
+using Interop2;
 using Microsoft.Xna.Framework;
 using Profiles;
+using Protocols;
 using Scripting;
 using Statistics;
 
 namespace Gameplay
 {
 	/// <summary>
-	/// Base of every wagon: a model on the train with a level, cargo and coupling.
+	/// Base of every wagon: a model on the train with a level, a place between its front and
+	/// back neighbours, and the state every wagon shares (burning, destroyed, disabled).
 	/// </summary>
 	public abstract class WagonBase : PhysicsBody
 	{
-		protected WagonBase(string model, float length, float height, Switch state) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.High, state)
+		/// <summary>
+		/// Wagons go from level 0 to 2 (model suffixes 1 to 3).
+		/// </summary>
+		public const int HighestLevel = 2;
+
+		protected WagonBase(string model, float length, float width, Switch state) : base(false, 1f, 1f, 0.9f, new Shape(length, width, 0f, 0f), Priority.High, state)
 		{
+			this.modelName = model;
+			this.renderState = GetPrimaryService().LoadModel(model);
 		}
+
+		/// <summary>
+		/// The kind of wagon this is (the item kind the shop and the saved consist use).
+		/// </summary>
+		public abstract ItemKind GetKind();
+
+		/// <summary>
+		/// Makes a new wagon of the given kind. Each wagon type with a constructor without
+		/// arguments is made once to learn its kind; null when no type has that kind.
+		/// </summary>
+		public static WagonBase Create(ItemKind kind)
+		{
+			if (kinds == null)
+			{
+				kinds = new Dictionary<ItemKind, Type>();
+				foreach (Type type in typeof(WagonBase).Assembly.GetTypes())
+				{
+					if (!type.IsAbstract && typeof(WagonBase).IsAssignableFrom(type) && type.GetConstructor(Type.EmptyTypes) != null)
+					{
+						WagonBase sample = (WagonBase) Activator.CreateInstance(type);
+						if (!kinds.ContainsKey(sample.GetKind()))
+						{
+							kinds[sample.GetKind()] = type;
+						}
+					}
+				}
+			}
+			Type found;
+			if (!kinds.TryGetValue(kind, out found))
+			{
+				return null;
+			}
+			return (WagonBase) Activator.CreateInstance(found);
+		}
+
+		public override void Initialize()
+		{
+			base.Initialize();
+			this.upgradeSync = LqFactory.Create<int>(Priority.High, (Context q) => (q as WagonBase).level, (Context q, int r) => (q as WagonBase).SetLevel(r));
+			this.slotSync = LqFactory.Create<int>(Priority.High, (Context q) => (q as WagonBase).boost, (Context q, int r) => (q as WagonBase).boost = r);
+			this.indexSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).disabled, (Context q, bool r) => (q as WagonBase).disabled = r);
+			this.burnSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).burning, (Context q, bool r) => (q as WagonBase).burning = r);
+			this.damageSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).broken, (Context q, bool r) => (q as WagonBase).broken = r);
+		}
+
+		public int GetLevel()
+		{
+			return level;
+		}
+
+		/// <summary>
+		/// Sets the level, kept within 0..MaxLevel, and loads the model of that level.
+		/// </summary>
+		public void SetLevel(int value)
+		{
+			value = Math.Max(0, Math.Min(MaxLevel, value));
+			if (value == level)
+			{
+				return;
+			}
+			level = value;
+			upgradeSync.Remove(this);
+			RefreshLevelVisuals();
+		}
+
+		public virtual int MaxLevel
+		{
+			get
+			{
+				return HighestLevel;
+			}
+		}
+
+		/// <summary>
+		/// The level with the boost a supercharger gives on top.
+		/// </summary>
+		public int GetBoostedLevel()
+		{
+			return level + boost;
+		}
+
+		public Effects.Train GetTrain()
+		{
+			return train;
+		}
+
+		public void SetTrain(Effects.Train value)
+		{
+			train = value;
+		}
+
+		/// <summary>
+		/// The wagon coupled in front of this one, null for the first.
+		/// </summary>
+		public void SetFrontWagon(WagonBase value)
+		{
+			frontWagon = value;
+		}
+
+		/// <summary>
+		/// The wagon coupled behind this one, null for the last.
+		/// </summary>
+		public void SetBackWagon(WagonBase value)
+		{
+			backWagon = value;
+		}
+
+		/// <summary>
+		/// A burning wagon keeps burning until it is put out; it does no work meanwhile.
+		/// </summary>
+		public bool IsBurning()
+		{
+			return burning;
+		}
+
+		/// <summary>
+		/// A broken (destroyed) wagon does no work.
+		/// </summary>
+		public bool IsBroken()
+		{
+			return broken || burning;
+		}
+
+		/// <summary>
+		/// A disabled wagon (switched off by the level) does no work and is not drawn as busy.
+		/// </summary>
+		public bool IsDisabled()
+		{
+			return disabled || IsBroken();
+		}
+
+		public bool IsHidden()
+		{
+			return !IsVisibleToCamera;
+		}
+
+		/// <summary>
+		/// Only the machine that owns the wagon changes its state; the others follow the sync.
+		/// </summary>
+		public bool IsAuthority
+		{
+			get
+			{
+				return IsMaster;
+			}
+		}
+
+		/// <summary>
+		/// Called after the train has set every wagon's neighbours.
+		/// </summary>
+		public virtual void ResetState()
+		{
+			RefreshLevelVisuals();
+		}
+
+		/// <summary>
+		/// Loads the model of the current level: the model name with the level's suffix 1..3.
+		/// </summary>
+		protected virtual void RefreshLevelVisuals()
+		{
+			int underscore = modelName.LastIndexOf('_');
+			if (underscore < 0)
+			{
+				return;
+			}
+			string model = modelName.Substring(0, underscore + 1) + Math.Min(3, Math.Max(1, level + 1));
+			this.renderState = GetPrimaryService().LoadModel(model);
+		}
+
+		/// <summary>
+		/// The text for the next level: wagons fill in the numbers their level changes.
+		/// </summary>
+		public virtual string FormatDescription(string format)
+		{
+			return format;
+		}
+
+		/// <summary>
+		/// The label text: wagons fill in their current numbers.
+		/// </summary>
+		public virtual string FormatLabel(string format)
+		{
+			return format;
+		}
+
+		/// <summary>
+		/// The rows of the info panel: the level, then what each wagon adds.
+		/// </summary>
+		public virtual List<Pair<string, string>> GetStats()
+		{
+			return new List<Pair<string, string>> { PairFactory.Create<string, string>("1", (GetLevel() + 1).ToString()) };
+		}
+
+		/// <summary>
+		/// Drops what the wagon holds onto the ground around it, as when it breaks.
+		/// </summary>
+		protected virtual void DropCargo()
+		{
+			foreach (SceneObject item in GetChildren<SceneObject>().ToList())
+			{
+				item.ClearParentKeepingTransform();
+			}
+		}
+
+		/// <summary>
+		/// One update: a wagon that breaks drops its cargo once.
+		/// </summary>
+		public virtual void Attach(UpdateContext context)
+		{
+			if (IsBroken() && !cargoDropped)
+			{
+				DropCargo();
+				cargoDropped = true;
+			}
+			else if (!IsBroken())
+			{
+				cargoDropped = false;
+			}
+		}
+
+		/// <summary>
+		/// Where the level label of the wagon sits above it.
+		/// </summary>
+		public Vector3 labelAnchor = new Vector3(0f, 0f, 1f);
+
+		protected Sender upgradeSync;
+
+		protected Sender slotSync;
+
+		protected Sender indexSync;
+
+		protected Sender burnSync;
+
+		protected Sender damageSync;
+
+		private static Dictionary<ItemKind, Type> kinds;
+
+		private readonly string modelName;
+
+		private int level;
+
+		private int boost;
+
+		private bool burning;
+
+		private bool broken;
+
+		private bool disabled;
+
+		private bool cargoDropped;
+
+		private Effects.Train train;
+
+		private WagonBase frontWagon;
+
+		private WagonBase backWagon;
 	}
 }

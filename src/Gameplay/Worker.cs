@@ -50,6 +50,7 @@ namespace Gameplay
 			this.controller = controller;
 			this.toolIndex = toolIndex;
 			this.stateMachine = new WagonWorkPlanner();
+			this.renderState = GetPrimaryService().LoadModel("Worker_" + workerId);
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
 		}
