@@ -1,20 +1,118 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using Callbacks;
+using Gameplay;
 using Microsoft.Xna.Framework;
 using Presentation;
 using Profiles;
+using Protocols;
 using Scripting;
 using Statistics;
 
 namespace Entities
 {
 	/// <summary>
-	/// Base of the in-world menu screens: buttons are text entities workers stand on.
+	/// Base of the in-world menu screens: each builds its buttons (text entities the workers
+	/// stand on) in BuildItems, runs a back or start handler on the menu buttons, and hands over
+	/// to the next screen with NavigateTo.
 	/// </summary>
 	public abstract class GameModeBase : SceneNode
 	{
 		protected GameModeBase(Switch state) : base(state)
 		{
 		}
+
+		/// <summary>
+		/// Builds the screen's buttons and texts; runs when the screen is added to its session.
+		/// </summary>
+		public abstract void BuildItems();
+
+		/// <summary>
+		/// The name of the screen ("Settings", "Audio", ...), set while it builds its items.
+		/// </summary>
+		public void SetModName(string name)
+		{
+			modName = name;
+		}
+
+		/// <summary>
+		/// The handler the menu buttons run with the worker whose controller pressed them: the
+		/// start (menu) button when onStart, else the back button.
+		/// </summary>
+		public void SetStartHandler(Action<UpdateContext, Worker> handler, bool onStart)
+		{
+			startHandler = handler;
+			startOnMenuButton = onStart;
+		}
+
+		/// <summary>
+		/// Whether the screen's state is sent to the other players of an online game.
+		/// </summary>
+		public void SetNetworked(bool value)
+		{
+			networked = value;
+		}
+
+		/// <summary>
+		/// Whether players may join (with the join button) while this screen is shown.
+		/// </summary>
+		public virtual bool CanAcceptPlayers()
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// The map whose workers use this screen; null while it is not linked.
+		/// </summary>
+		public void SetTrackMap(TrackMap map)
+		{
+			trackMap = map;
+		}
+
+		/// <summary>
+		/// One update: a worker whose controller presses the handler's button runs it.
+		/// </summary>
+		public virtual void Attach(UpdateContext context)
+		{
+			if (startHandler == null || context.Input == null)
+			{
+				return;
+			}
+			ControllerState.Button button = startOnMenuButton ? ControllerState.Button.Menu : ControllerState.Button.MenuBack;
+			foreach (Worker worker in context.Input.GetUnits().ToList())
+			{
+				Controller controller = worker.GetAssignedController();
+				if (controller != null && controller.ConsumePress(button, false))
+				{
+					startHandler(context, worker);
+					return;
+				}
+			}
+		}
+
+		/// <summary>
+		/// Replaces this screen with next: next takes this screen's place and map, builds its
+		/// items and joins the session, and this screen is removed.
+		/// </summary>
+		public virtual void NavigateTo(UpdateContext context, GameModeBase next)
+		{
+			GameSession session = GameContext.GetCurrent().GetEntities().Last<GameSession>();
+			next.Position2 = Position2;
+			next.SetTrackMap(context.Input ?? trackMap);
+			next.BuildItems();
+			session.A(next);
+			Destroy();
+		}
+
+		private string modName = "";
+
+		private Action<UpdateContext, Worker> startHandler;
+
+		private bool startOnMenuButton;
+
+		private bool networked;
+
+		private TrackMap trackMap;
 	}
 }
