@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Callbacks;
+using Contracts;
 using Components;
 using Discord;
 using Entities;
@@ -40,6 +41,13 @@ namespace Gameplay
 		private const float BoostTime = 10f;
 
 		/// <summary>
+		/// Seconds a full breath lasts under water.
+		/// </summary>
+		private const float BreathTime = 20f;
+
+		private const float StunTime = 2f;
+
+		/// <summary>
 		/// Distance in front of the worker where items are carried and placed.
 		/// </summary>
 		private const float ReachDistance = 0.8f;
@@ -50,7 +58,7 @@ namespace Gameplay
 			this.controller = controller;
 			this.toolIndex = toolIndex;
 			this.stateMachine = new WagonWorkPlanner();
-			this.renderState = GetPrimaryService().LoadModel("Worker_" + workerId);
+			RefreshHatSprite();
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
 		}
@@ -84,6 +92,57 @@ namespace Gameplay
 		public Color GetWorkerColor()
 		{
 			return AssetLibrary.GetCharacterColor(workerId);
+		}
+
+		public string GetDisplayName()
+		{
+			return displayNameProperty.GetOrDefault2("", this);
+		}
+
+		/// <summary>
+		/// Reloads the worker's model: character 31 wears its hat while the sombrero setting is
+		/// on.
+		/// </summary>
+		public void RefreshHatSprite()
+		{
+			string model = "Worker_" + workerId;
+			if (workerId == 31 && GameContext.GetCurrent().GetSettings().GetBool(SavedSettings.SombreroEnable, false))
+			{
+				model += "_With_Hat";
+			}
+			this.renderState = GetPrimaryService().LoadModel(model);
+		}
+
+		/// <summary>
+		/// Switches to the next available character that no other worker uses.
+		/// </summary>
+		public void SelectNextCharacter(HashSet<int> taken)
+		{
+			SelectCharacter(taken, 1);
+		}
+
+		/// <summary>
+		/// Switches to the previous available character that no other worker uses.
+		/// </summary>
+		public void SelectPreviousCharacter(HashSet<int> taken)
+		{
+			SelectCharacter(taken, -1);
+		}
+
+		private void SelectCharacter(HashSet<int> taken, int step)
+		{
+			List<int> ids = AssetLibrary.GetAvailableIds();
+			int start = Math.Max(0, ids.IndexOf(workerId));
+			for (int i = 1; i < ids.Count; i++)
+			{
+				int id = ids[((start + step * i) % ids.Count + ids.Count) % ids.Count];
+				if (!taken.Contains(id))
+				{
+					workerId = id;
+					RefreshHatSprite();
+					return;
+				}
+			}
 		}
 
 		public Entry GetBodySprite()
@@ -277,29 +336,40 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The shield of the buff wagon counts as a jump boost while its time lasts.
-		/// </summary>
-		public bool HasJumpBoost()
-		{
-			return (statusFlags & CommodityFlags.Extra) != 0 && !boostTimer.IsExpired;
-		}
-
-		public bool IsBurning()
-		{
-			return !burnTimer.IsExpired;
-		}
-
-		/// <summary>
-		/// Sets the worker on fire for the given seconds.
-		/// </summary>
-		public void Ignite(float seconds)
-		{
-			burnTimer.Restart(seconds);
-		}
-
-		/// <summary>
 		/// A frightened worker is confused: its stick works the other way round until it passes.
 		/// </summary>
+		/// <summary>
+		/// While a wagon's boost lasts the worker's tool works on trees and iron alike.
+		/// </summary>
+		public bool IsBurning()
+		{
+			return HasSpeedBoost();
+		}
+
+		/// <summary>
+		/// Breath left under water, from 1 (full) down to 0.
+		/// </summary>
+		public float GetBreathFuel()
+		{
+			return breathFuel;
+		}
+
+		/// <summary>
+		/// Fills the breath up (a geyser does this), to the given amount or to full.
+		/// </summary>
+		public void ResetBreathTimer(float? amount)
+		{
+			breathFuel = amount ?? 1f;
+		}
+
+		/// <summary>
+		/// A stunned worker (out of breath) cannot move or act until it recovers.
+		/// </summary>
+		public bool IsStunned()
+		{
+			return !stunTimer.IsExpired;
+		}
+
 		public bool IsConfused()
 		{
 			return !confusionTimer.IsExpired;
@@ -308,11 +378,6 @@ namespace Gameplay
 		public void Frighten(float seconds)
 		{
 			confusionTimer.Restart(seconds);
-		}
-
-		public float GetJetpackFuel()
-		{
-			return jetpackFuel;
 		}
 
 		public Countdown GetCarryTimer()
@@ -582,9 +647,19 @@ namespace Gameplay
 			dashTimer.ApplyState(context);
 			dashCooldown.ApplyState(context);
 			boostTimer.ApplyState(context);
-			burnTimer.ApplyState(context);
 			confusionTimer.ApplyState(context);
 			carryTimer.ApplyState(context);
+			stunTimer.ApplyState(context);
+			if (GameplayScreen.CurrentSetting() == Kind.Option6)
+			{
+				breathFuel -= (float) context.Time.ElapsedGameTime.TotalSeconds / BreathTime;
+				if (breathFuel <= 0f)
+				{
+					// Out of breath: the worker is stunned and surfaces with full breath.
+					stunTimer.Restart(StunTime);
+					breathFuel = 1f;
+				}
+			}
 			if (emoteEffect != null && emoteTimer.IsExpired)
 			{
 				emoteEffect.BeginFadeOut();
@@ -594,7 +669,7 @@ namespace Gameplay
 			{
 				statusFlags = CommodityFlags.None;
 			}
-			if (Removed || isDisabled || !awake || InputLocked || !controllerActive || controller == null)
+			if (Removed || isDisabled || !awake || IsStunned() || InputLocked || !controllerActive || controller == null)
 			{
 				return;
 			}
@@ -659,7 +734,7 @@ namespace Gameplay
 
 		private bool firstUpdate;
 
-		private float jetpackFuel = 10f;
+		private float breathFuel = 1f;
 
 		private CommodityFlags statusFlags;
 
@@ -671,7 +746,7 @@ namespace Gameplay
 
 		private Countdown boostTimer = new Countdown(BoostTime, Priority.Low, null, false);
 
-		private Countdown burnTimer = new Countdown(0f, Priority.Low, null, false);
+		private Countdown stunTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
 
