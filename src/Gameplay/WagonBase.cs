@@ -16,7 +16,7 @@ namespace Gameplay
 {
 	/// <summary>
 	/// Base of every wagon: a model on the train with a level, a place between its front and
-	/// back neighbours, and the state every wagon shares (burning, destroyed, disabled).
+	/// back neighbours, heat, and the state every wagon shares (on fire, running).
 	/// </summary>
 	public abstract class WagonBase : PhysicsBody
 	{
@@ -28,6 +28,7 @@ namespace Gameplay
 		protected WagonBase(string model, float length, float width, Switch state) : base(false, 1f, 1f, 0.9f, new Shape(length, width, 0f, 0f), Priority.High, state)
 		{
 			this.modelName = model;
+			this.length = length;
 			this.renderState = GetPrimaryService().LoadModel(model);
 		}
 
@@ -70,9 +71,9 @@ namespace Gameplay
 			base.Initialize();
 			this.upgradeSync = LqFactory.Create<int>(Priority.High, (Context q) => (q as WagonBase).level, (Context q, int r) => (q as WagonBase).SetLevel(r));
 			this.slotSync = LqFactory.Create<int>(Priority.High, (Context q) => (q as WagonBase).boost, (Context q, int r) => (q as WagonBase).boost = r);
-			this.indexSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).disabled, (Context q, bool r) => (q as WagonBase).disabled = r);
-			this.burnSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).burning, (Context q, bool r) => (q as WagonBase).burning = r);
-			this.damageSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).broken, (Context q, bool r) => (q as WagonBase).broken = r);
+			this.indexSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).running, (Context q, bool r) => (q as WagonBase).running = r);
+			this.burnSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).broken, (Context q, bool r) => (q as WagonBase).broken = r);
+			this.damageSync = LqFactory.Create<float>(Priority.High, (Context q) => (q as WagonBase).heat, (Context q, float r) => (q as WagonBase).heat = r);
 		}
 
 		public int GetLevel()
@@ -95,13 +96,10 @@ namespace Gameplay
 			RefreshLevelVisuals();
 		}
 
-		public virtual int MaxLevel
-		{
-			get
-			{
-				return HighestLevel;
-			}
-		}
+		/// <summary>
+		/// The highest level this kind of wagon reaches.
+		/// </summary>
+		public int MaxLevel = HighestLevel;
 
 		/// <summary>
 		/// The level with the boost a supercharger gives on top.
@@ -138,27 +136,76 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// A burning wagon keeps burning until it is put out; it does no work meanwhile.
+		/// The length the wagon takes up on the track.
 		/// </summary>
-		public bool IsBurning()
+		public float GetLength()
 		{
-			return burning;
+			return length;
+		}
+
+		public float GetHeat()
+		{
+			return heat;
+		}
+
+		public void SetHeat(float value)
+		{
+			if (heat != value)
+			{
+				heat = value;
+				damageSync.Remove(this);
+			}
 		}
 
 		/// <summary>
-		/// A broken (destroyed) wagon does no work.
+		/// The heat at which the wagon catches fire.
+		/// </summary>
+		public float GetMaxHeat()
+		{
+			return maxHeat;
+		}
+
+		/// <summary>
+		/// Heat as a share of the maximum, 0 to 1.
+		/// </summary>
+		public float GetHeatFraction()
+		{
+			return heat / maxHeat;
+		}
+
+		/// <summary>
+		/// A broken wagon is on fire: it does no work until it is put out.
 		/// </summary>
 		public bool IsBroken()
 		{
-			return broken || burning;
+			return broken;
+		}
+
+		public void SetBroken(bool value)
+		{
+			if (broken != value)
+			{
+				broken = value;
+				burnSync.Remove(this);
+			}
 		}
 
 		/// <summary>
-		/// A disabled wagon (switched off by the level) does no work and is not drawn as busy.
+		/// The train starts moving: its wagons run from now on.
 		/// </summary>
-		public bool IsDisabled()
+		public virtual void StartEngine()
 		{
-			return disabled || IsBroken();
+			running = true;
+			indexSync.Remove(this);
+		}
+
+		/// <summary>
+		/// The train stops (its brakes are released to a halt).
+		/// </summary>
+		public virtual void StopEngine()
+		{
+			running = false;
+			indexSync.Remove(this);
 		}
 
 		public bool IsHidden()
@@ -235,10 +282,15 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// One update: a wagon that breaks drops its cargo once.
+		/// One update: a running wagon whose heat reaches the maximum catches fire, and a wagon
+		/// that catches fire drops its cargo once.
 		/// </summary>
 		public virtual void Attach(UpdateContext context)
 		{
+			if (running && IsAuthority && !broken && heat >= maxHeat)
+			{
+				SetBroken(true);
+			}
 			if (IsBroken() && !cargoDropped)
 			{
 				DropCargo();
@@ -273,11 +325,18 @@ namespace Gameplay
 
 		private int boost;
 
-		private bool burning;
-
 		private bool broken;
 
-		private bool disabled;
+		private bool running;
+
+		private float heat;
+
+		private readonly float length;
+
+		/// <summary>
+		/// The heat at which the wagon catches fire; wagons that overheat sooner lower it.
+		/// </summary>
+		protected float maxHeat = 100f;
 
 		private bool cargoDropped;
 
