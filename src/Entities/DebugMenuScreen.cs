@@ -146,13 +146,13 @@ namespace Entities
         private void PlayReplay()
         {
             Stream stream = TitleContainer.OpenStream("Content/replays/replay1.xnb");
-            ScreenStack.Clear();
-            ScreenStack.Push(new ReplayScreen(stream, 1f, null, null));
+            ScreenManager.ClearScreens();
+            ScreenManager.AddScreen(new ReplayScreen(stream, 1f, null, null));
         }
 
         private void QuitGame()
         {
-            ScreenStack.Clear();
+            ScreenManager.ClearScreens();
             GameContext.GetCurrent().Quit();
         }
     }

@@ -33,7 +33,7 @@ namespace Entities
 
         private void CallOnClick()
         {
-            ScreenStack.Remove(this);
+            ScreenManager.RemoveScreen(this);
         }
 
         public override void Update(GameTime time)

@@ -75,16 +75,16 @@ namespace Entities
 
         private void AdvanceToMainMenu()
         {
-            ScreenStack.Clear();
+            ScreenManager.ClearScreens();
             if (GameContext.GetCurrent().AllowReconnect)
             {
                 Tower.ResetLimit(1000);
                 SaveCode saveCode = new SaveCode(1234u, GameMode.Demo, Mode.Option2);
-                ScreenStack.Push(new WorldGenerationScreen(false, saveCode, new List<Quad<int, int, int, Controller>>(), null, true));
+                ScreenManager.AddScreen(new WorldGenerationScreen(false, saveCode, new List<Quad<int, int, int, Controller>>(), null, true));
                 return;
             }
 
-            ScreenStack.Push(new GameplayScreen(null, false));
+            ScreenManager.AddScreen(new GameplayScreen(null, false));
         }
 
         public override void Update(GameTime time)

@@ -349,7 +349,7 @@ namespace Entities
                 }
                 else
                 {
-                    target = Contracts.BiomeExtensions.NextBiome(((Tutorials.SceneObject)train.GetTender()).GetLayer());
+                    target = Contracts.BiomeExtensions.NextBiome(((Components.SceneObject)train.GetTender()).GetLayer());
                 }
             }
             Protocols.GameContext.GetCurrent().GetUserSession().IsFastForwarding = true;
@@ -414,7 +414,7 @@ namespace Entities
     /// </summary>
     public class SceneRenderer : Scripting.ISession, IDisposable, Presentation.IPresentationPass, Presentation.IRenderLayerPass, Rendering.IRenderable
     {
-        private Layout.SpatialIndex<Tutorials.IComposite> composites;
+        private Layout.SpatialIndex<Components.IComposite> composites;
 
         private Layout.SpatialIndex<IEntityBehavior> behaviors;
 
@@ -482,7 +482,7 @@ namespace Entities
 
         public void Attach(Scripting.GameSession session)
         {
-            composites = new Layout.SpatialIndex<Tutorials.IComposite>(session.GetWorld());
+            composites = new Layout.SpatialIndex<Components.IComposite>(session.GetWorld());
             behaviors = new Layout.SpatialIndex<IEntityBehavior>(session.GetWorld());
             frameContext = new Interop2.FrameContext();
             frameContext.Input2 = Protocols.GameContext.GetCurrent().GetViewManager();
@@ -561,10 +561,10 @@ namespace Entities
                     resizer.PreUpdate(frameContext);
                 }
             }
-            composites.QueryMatching(delegate (Tutorials.IComposite composite)
+            composites.QueryMatching(delegate (Components.IComposite composite)
             {
-                Tutorials.SceneObject sceneObject;
-                if (Support.ObjectLookup.TryCast<Tutorials.SceneObject, Tutorials.IComposite>(composite, out sceneObject))
+                Components.SceneObject sceneObject;
+                if (Support.ObjectLookup.TryCast<Components.SceneObject, Components.IComposite>(composite, out sceneObject))
                 {
                     bool isSolid = sceneObject.IsSolid;
                     bool isMovable = sceneObject.IsMovable;
@@ -627,14 +627,14 @@ namespace Entities
         {
         }
 
-        public IEnumerable<Tutorials.SceneObject> GetVisibleObjects()
+        public IEnumerable<Components.SceneObject> GetVisibleObjects()
         {
-            List<Tutorials.SceneObject> visible = new List<Tutorials.SceneObject>();
-            composites.QueryMatching(delegate (Tutorials.IComposite composite)
+            List<Components.SceneObject> visible = new List<Components.SceneObject>();
+            composites.QueryMatching(delegate (Components.IComposite composite)
             {
-                if ((composite is Tutorials.SceneObject) && (composite as Tutorials.SceneObject).IsMovable)
+                if ((composite is Components.SceneObject) && (composite as Components.SceneObject).IsMovable)
                 {
-                    visible.Add(composite as Tutorials.SceneObject);
+                    visible.Add(composite as Components.SceneObject);
                 }
                 return true;
             }, ref visibleArea);
@@ -654,11 +654,11 @@ namespace Entities
             }
             // Deferred composites keep their Add state until every composite has been visited. All
             // other composites are removed straight away.
-            List<Tutorials.IComposite> deferred = new List<Tutorials.IComposite>();
-            composites.QueryMatching(delegate (Tutorials.IComposite composite)
+            List<Components.IComposite> deferred = new List<Components.IComposite>();
+            composites.QueryMatching(delegate (Components.IComposite composite)
             {
-                Tutorials.SceneObject sceneObject;
-                if (Support.ObjectLookup.TryCast<Tutorials.SceneObject, Tutorials.IComposite>(composite, out sceneObject))
+                Components.SceneObject sceneObject;
+                if (Support.ObjectLookup.TryCast<Components.SceneObject, Components.IComposite>(composite, out sceneObject))
                 {
                     bool isSolid = sceneObject.IsSolid;
                     bool isMovable = sceneObject.IsMovable;
@@ -686,7 +686,7 @@ namespace Entities
                 processedCount++;
                 return true;
             }, ref visibleArea);
-            foreach (Tutorials.IComposite composite in deferred)
+            foreach (Components.IComposite composite in deferred)
             {
                 composite.Remove(frameContext);
             }

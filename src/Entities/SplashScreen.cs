@@ -24,7 +24,7 @@ namespace Entities
         private void CheckAutoStart()
         {
             Fade();
-            ScreenStack.Push(new GameplayScreen(null, false));
+            ScreenManager.AddScreen(new GameplayScreen(null, false));
         }
 
         public override void Update(GameTime gameTime)

@@ -125,9 +125,9 @@ namespace Entities
                 GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
                 GameContext.GetCurrent().GetSettings().Flush();
 
-                ScreenStack.Clear();
+                ScreenManager.ClearScreens();
 
-                ScreenStack.Push(new GameplayScreen(new NetworkScreen(), true));
+                ScreenManager.AddScreen(new GameplayScreen(new NetworkScreen(), true));
 
                 return;
             }
@@ -146,7 +146,7 @@ namespace Entities
                     {
                         Fade();
 
-                        ScreenStack.Push(nextScreen);
+                        ScreenManager.AddScreen(nextScreen);
                     }
                 }
                 delayFrames--;
@@ -159,14 +159,14 @@ namespace Entities
 
             try
             {
-                ScreenStack.Clear();
+                ScreenManager.ClearScreens();
 
                 // Load savegame data
                 saveManager.SetSaveBuffer(savedGame.Item2);
                 LoadOptions loadOptions = saveManager.LoadFromBuffer(savedGame.Item2, savedGame.Item3);
 
                 GameplayScreen2 gameplayScreen = new GameplayScreen2(session, false);
-                ScreenStack.Push(gameplayScreen);
+                ScreenManager.AddScreen(gameplayScreen);
                 if (!string.IsNullOrEmpty(savedGame.Item1) && loadOptions.LoadedVersion >= 3)
                 {
                     gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().Find(savedGame.Item1);
@@ -182,8 +182,8 @@ namespace Entities
                 {
                 }, false);
 
-                ScreenStack.Clear();
-                ScreenStack.Push(new GameplayScreen(new LobbyScreen(), false));
+                ScreenManager.ClearScreens();
+                ScreenManager.AddScreen(new GameplayScreen(new LobbyScreen(), false));
             }
         }
 
@@ -196,7 +196,7 @@ namespace Entities
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenStack.Layer = 2;
+                ScreenManager.Layer = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 
