@@ -324,8 +324,8 @@ namespace Entities
                     // Only tiles that are both highlighted and selected are skipped.
                     if (!part.GetTileLocal (x, y).IsHighlighted || !part.GetTileLocal (x, y).IsSelected) {
                         IMovable node = GetNodeAtCell (x, y);
-                        if (node is IStatisticsSink) {
-                            (node as IStatisticsSink).UpdateNeighbors (GetNeighborhood (x, y), GetPartWidth (x));
+                        if (node is INeighborAware) {
+                            (node as INeighborAware).UpdateNeighbors (GetNeighborhood (x, y), GetPartWidth (x));
                         }
                     }
                 }
@@ -1160,7 +1160,7 @@ namespace Entities
         {
             SceneObject occupant = GetNodeAtCell (x, y);
             WorldObject tile = GetTileAtCell (x, y);
-            if (occupant == null || occupant is Worker || occupant is PassableObject) {
+            if (occupant == null || occupant is Worker || occupant is UnitProperty) {
                 return tile.Hidden && tile.CanEnter (node);
             }
             SpawnArea area;
@@ -1438,7 +1438,7 @@ namespace Entities
             if (parent == null) {
                 shared = false;
             } else {
-                IEnumerable <TrackPiece > siblings = EntityQuery.FindChildren <TrackPiece >(parent);
+                IEnumerable <TrackPiece > siblings = ((SceneNode)parent).GetChildren <TrackPiece >();
                 shared = siblings != null && siblings.Count () > 1;
             }
             return track.ConnectedRail == null && !shared && !(track is Hub);

@@ -23,6 +23,11 @@ namespace Gameplay
             this.RenderState.A(this.restAnimation);
         }
 
+        /// <summary>
+        /// Set once this axe has felled a tree.
+        /// </summary>
+        public bool hasFelled;
+
         public override void ReleaseChildren()
         {
             base.ReleaseChildren();

@@ -16,7 +16,7 @@ namespace Gameplay
 	/// Station entity whose model is chosen from its Kind; Option6 stations also switch model on
 	/// activation and let workers pass until activated.
 	/// </summary>
-	public class Character : PhysicsBody, Scripting.IUpdatable, lU, ja, IRenderVisitor
+	public class Character : PhysicsBody, Scripting.IUpdatable, lU, IKinematic, IRenderVisitor
 	{
 		private ModelAsset maskModel;
 

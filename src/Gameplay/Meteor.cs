@@ -172,7 +172,7 @@ namespace Gameplay
 					hide = true;
 					drop = true;
 				}
-				else if (!(target is Hub) && !(target is om))
+				else if (!(target is Hub) && !(target is TrackEnd))
 				{
 					TrackPiece track;
 					if (ObjectLookup.A<TrackPiece, SceneObject>(target, out track))
@@ -391,7 +391,7 @@ namespace Gameplay
 				q.GetTint();
 				BridgeSupport support = q.FindChild<BridgeSupport>();
 				TrackPiece track = support?.FindChild<TrackPiece>();
-				// Tiles that hold fixed or disabled track on a bridge support, a Hub or an om are
+				// Tiles that hold fixed or disabled track on a bridge support, a Hub or a track end are
 				// left without a crater.
 				if (support != null && track != null && (track.IsDisabled || track.IsFixed))
 				{
@@ -401,7 +401,7 @@ namespace Gameplay
 				{
 					return;
 				}
-				if (q.FindChild<om>() != null)
+				if (q.FindChild<TrackEnd>() != null)
 				{
 					return;
 				}

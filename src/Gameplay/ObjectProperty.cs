@@ -334,7 +334,7 @@ namespace Gameplay
 				this.SetVelocity(Vector3.Zero);
 				this.SetAwake(false);
 				if (Ability.ContainsAbility<GoldenPickaxe>()) {
-					base.Spawn(BonusDrop.Create(this.Position2));
+					base.Spawn(new CoinDropper(this.Position2));
 				}
 			}
 		}
@@ -368,8 +368,8 @@ namespace Gameplay
 			}
 			// Stats and the tool's flag count only the hit that depletes the rock.
 			if (this.IsDepleted) {
-				ToolItem tool;
-				if (ObjectLookup.TryCast<ToolItem, SceneObject>(s, out tool)) {
+				Rock tool;
+				if (ObjectLookup.TryCast<Rock, SceneObject>(s, out tool)) {
 					tool.hasMined = true;
 				}
 				StatisticsUpdate.Schedule(this, StatisticsType.RocksMined, StatisticsCategory.Mining, 1f, r, null);

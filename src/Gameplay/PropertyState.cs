@@ -396,7 +396,7 @@ namespace Gameplay
 			}
 			if (this.IsFullyChopped)
 			{
-				ChoppingTool tool = s as ChoppingTool;
+				Barrel tool = s as Barrel;
 				if (tool != null)
 				{
 					tool.hasFelled = true;

@@ -24,6 +24,11 @@ namespace Gameplay
 			RenderState.A(restAnimation);
 		}
 
+		/// <summary>
+		/// Set once this pickaxe has mined a rock down.
+		/// </summary>
+		public bool hasMined;
+
 		public override void ReleaseChildren()
 		{
 			base.ReleaseChildren();

@@ -14,11 +14,11 @@ using Statistics;
 
 namespace Gameplay
 {
-    public class UnitProperty : PhysicsBody, IStatisticsSource, IAffected, ja
+    public class UnitProperty : PhysicsBody, IStatisticsSource, IAffected, Entities.IKinematic
     {
         private bool waterShown = false;
 
-        public oF watcher;
+        public PlayScene watcher;
 
         private bool heightSet = false;
 
@@ -161,7 +161,7 @@ namespace Gameplay
         protected override void NotifyWatcher()
         {
             base.NotifyWatcher();
-            watcher?.A(this);
+            watcher?.AssignUnit(this);
         }
 
         public override void ReleaseChildren()

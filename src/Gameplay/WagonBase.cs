@@ -214,17 +214,6 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// Only the machine that owns the wagon changes its state; the others follow the sync.
-		/// </summary>
-		public bool IsAuthority
-		{
-			get
-			{
-				return IsMaster;
-			}
-		}
-
-		/// <summary>
 		/// Called after the train has set every wagon's neighbours.
 		/// </summary>
 		public virtual void ResetState()
@@ -287,7 +276,7 @@ namespace Gameplay
 		/// </summary>
 		public virtual void Attach(UpdateContext context)
 		{
-			if (running && IsAuthority && !broken && heat >= maxHeat)
+			if (running && IsLocalAuthority && !broken && heat >= maxHeat)
 			{
 				SetBroken(true);
 			}
