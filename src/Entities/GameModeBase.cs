@@ -97,7 +97,7 @@ namespace Entities
 		/// </summary>
 		public virtual void NavigateTo(UpdateContext context, GameModeBase next)
 		{
-			GameSession session = GameContext.GetCurrent().GetEntities().Last<GameSession>();
+			Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
 			next.Position2 = Position2;
 			next.SetTrackMap(context.Input ?? trackMap);
 			next.BuildItems();

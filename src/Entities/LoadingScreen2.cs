@@ -41,7 +41,7 @@ namespace Entities
 
         public LoadingScreen2()
         {
-            loadingSequence = Assets.GetLoadingSequence();
+            loadingSequence = GameContext.GetCurrent().GetScreenManager().GetLoadingSequence();
             timeoutBeforeFadeout = 0.0f;
             AlphaValue = 1.5f;
         }
@@ -132,9 +132,9 @@ namespace Entities
             batcher.GetSpriteBatch().Begin();
             Entry background;
             if (GameApp.FullscreenResolution.Height <= 1080)
-                background = Assets.Load("");
+                background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
             else
-                background = Assets.Load("");
+                background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
             float x = renderer.ViewportWidth();
             float y = renderer.ViewportHeight();
             float num1 = (float)background.GetWidth() / (float)background.GetHeight();

@@ -57,7 +57,7 @@ namespace Entities
 
             batcher.GetSpriteBatch().Begin();
 
-            Entry sourceTexture = Assets.Load("");
+            Entry sourceTexture = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
 
             float x = renderer.ViewportWidth();
             float y = renderer.ViewportHeight();
