@@ -276,10 +276,10 @@ namespace Components
             
         }
 
-        protected IGameHost GetPrimaryService()                => GameContext.GetCurrent().GetScreenManager();
+        public IGameHost GetPrimaryService()                   => GameContext.GetCurrent().GetScreenManager();
 
         protected ControllerManager GetSecondaryService()      => GameContext.GetCurrent().GetWorldState();
-        protected SoundManager GetTertiaryService()            => GameContext.GetCurrent().GetUserSession();
+        public SoundManager GetTertiaryService()               => GameContext.GetCurrent().GetUserSession();
 
         protected float GetBaseScale()                         => 1f;
 

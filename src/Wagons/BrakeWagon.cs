@@ -26,7 +26,7 @@ namespace Wagons
         {
             // The order of senders here is the wire order; the reading side must consume them in
             // the same order, so insert or remove entries in both places together.
-            q.PushAll(this.levelSync, this.releaseSync, this.countSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.enabledSync);
+            q.PushAll(this.levelSync, this.releaseSync, this.countSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
         }
 
         /// <summary>

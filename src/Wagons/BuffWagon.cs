@@ -30,14 +30,14 @@ namespace Wagons
 	{
 		public override void CollectReferences(ref LqBuffer q)
 		{
-			q.A(
+			q.PushAll(
 				TargetFinder,
 				ChargeNotifier,
-				cOz,
-				coA,
-				coa,
-				coB,
-				cob,
+				upgradeSync,
+				slotSync,
+				indexSync,
+				burnSync,
+				damageSync,
 				PositionXMotion,
 				PositionYMotion,
 				VelocityXMotion,
@@ -49,7 +49,7 @@ namespace Wagons
 				zNotifier,
 				worldNotifier,
 				parentNotifier,
-				BEE);
+				Slot);
 		}
 		
 		public override ItemKind Kind

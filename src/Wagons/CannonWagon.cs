@@ -92,7 +92,7 @@ namespace Wagons
             buffer.PushAll(trainSender, reloadTimerSender, shotTimerSender, aimSender, stateSender, workersSender, shotSender,
                 indexSender, linkSender, loadSender, speedSender, cargoSender,
                 PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
-                updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
+                updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public override ItemKind Category => ItemKind.CannonWagon;

@@ -29,7 +29,7 @@ namespace Wagons
         public override void WriteState(ref LqBuffer q)
         {
             // The order of senders here is the wire order and must match the reading side.
-            q.PushAll(this.designSync, this.loadedSync, this.collectedSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.enabledSync);
+            q.PushAll(this.designSync, this.loadedSync, this.collectedSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
         }
 
         public override ItemKind CarKind()

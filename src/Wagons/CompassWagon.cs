@@ -55,7 +55,7 @@ namespace Wagons
 
 		public override void WriteBindings(ref LqBuffer q)
 		{
-			q.PushAll(stateBinding, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			q.PushAll(stateBinding, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 		private NeedleState GetNeedleState()
 		{

@@ -41,7 +41,7 @@ namespace Wagons
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsDraggable

@@ -28,15 +28,15 @@ namespace Wagons
 	{
 		public override void CollectReferences(ref LqBuffer q)
 		{
-			q.A(
+			q.PushAll(
 				PowerNotifier,
 				RateNotifier,
 				linkedOreNotifier,
-				cOz,
-				coA,
-				coa,
-				coB,
-				cob,
+				upgradeSync,
+				slotSync,
+				indexSync,
+				burnSync,
+				damageSync,
 				PositionXMotion,
 				PositionYMotion,
 				VelocityXMotion,
@@ -48,7 +48,7 @@ namespace Wagons
 				zNotifier,
 				worldNotifier,
 				parentNotifier,
-				BEE);
+				Slot);
 		}
 		
 		private float fuelDuration = 15f;

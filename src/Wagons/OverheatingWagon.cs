@@ -42,7 +42,7 @@ namespace Wagons
         /// </summary>
         public override void SerializeState(ref LqBuffer q)
         {
-            q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
+            q.PushAll(this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }
         private static float cooldownRate = 15f;
 

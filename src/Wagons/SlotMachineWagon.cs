@@ -63,7 +63,7 @@ namespace Wagons
 
     public override void SyncState(ref LqBuffer q)
     {
-      q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+      q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
     }
 
     public override ItemKind WagonKind()
@@ -390,7 +390,7 @@ namespace Wagons
 
       public override void A(ref LqBuffer q)
       {
-        q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+        q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
       }
 
       public override void ApplyAnimations()

@@ -12,7 +12,7 @@ namespace Wagons
         /// </summary>
         public override void Render(ref LqBuffer q)
         {
-            q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public Tower() : base("Tower_1", 0f, 0.5f, 0.5f, new Profiles.Shape(2f, 2f, 0f, 0f))

@@ -33,7 +33,7 @@ namespace Wagons2
 
         public override void Draw(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(homeCellChannel, behaviorChannel, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.PushAll(homeCellChannel, behaviorChannel, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         private Components.SceneObject GetCarriedItem()

@@ -20,7 +20,7 @@ namespace Wagons2
 	{
 		public override void WriteTo(ref LqBuffer buffer)
 		{
-			buffer.PushAll(WagonBase.cOz, WagonBase.coA, WagonBase.coa, WagonBase.coB, WagonBase.cob, WagonBase.PositionXMotion, WagonBase.PositionYMotion, WagonBase.VelocityXMotion, WagonBase.VelocityYMotion, WagonBase.StateMotion, WagonBase.updateQueue, WagonBase.xNotifier, WagonBase.yNotifier, WagonBase.zNotifier, WagonBase.worldNotifier, WagonBase.parentNotifier, WagonBase.BEE);
+			buffer.PushAll(upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		[SpecialName]

@@ -51,7 +51,7 @@ namespace Wagons2
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
 			// The order of channels pushed here fixes the sync layout, so it has to stay matched
 			// with every peer that reads this state.
-			buffer.PushAll(bodyAnimation, animationSet, pathSearch, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+			buffer.PushAll(bodyAnimation, animationSet, pathSearch, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 		}
 		[System.Runtime.CompilerServices.SpecialName]
 		public override Microsoft.Xna.Framework.Vector3 GetLookOffset () {

@@ -82,7 +82,7 @@ namespace Wagons2
     {
       // The order of the senders here makes up the sync layout, so keep it the same on every
       // player.
-      q.PushAll(Behavior, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)activeSender);
+      q.PushAll(Behavior, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
     }
 
     public override Vector3 GetLookOffset()

@@ -13,7 +13,7 @@ namespace Wagons2 {
 /// </summary>
 internal class CraftStation:CarriedObject {
 public override void Serialize(ref LqBuffer q) {
-q.PushAll(PositionXMotion,PositionYMotion,VelocityXMotion,VelocityYMotion,StateMotion,updateQueue,xNotifier,yNotifier,zNotifier,worldNotifier,parentNotifier,(Sender)StateSender);
+q.PushAll(PositionXMotion,PositionYMotion,VelocityXMotion,VelocityYMotion,StateMotion,updateQueue,xNotifier,yNotifier,zNotifier,worldNotifier,parentNotifier,(Sender)Slot);
 }
 public override bool HasCraftTarget() {
 return HeldEntity!=null;

@@ -43,7 +43,7 @@ namespace Wagons2
         /// </summary>
         public override void SyncState(ref LqBuffer q)
         {
-            q.PushAll(onCraftingChanged, onPendingCraftChanged, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(onCraftingChanged, onPendingCraftChanged, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public override ItemKind Category()

@@ -18,8 +18,8 @@ namespace Wagons2
 
         public override void WriteState(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(this.craftedItemSync, this.cOz, this.coA, this.coa, this.coB, this.cob, this.PositionXMotion, this.PositionYMotion
-              , this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.BEE);
+            buffer.PushAll(this.craftedItemSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion
+              , this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
         }
 
         private readonly Vector3 leftOffset = new Vector3(-0.27f, 0, 0.5f);

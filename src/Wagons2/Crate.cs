@@ -39,7 +39,7 @@ namespace Wagons2
 
 		public override void WriteState(ref LqBuffer buffer)
 		{
-			buffer.PushAll(modelNameSender, positionSender, spawnPositionSender, stateSender, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
+			buffer.PushAll(modelNameSender, positionSender, spawnPositionSender, stateSender, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool KeepOnNonBlueprint()

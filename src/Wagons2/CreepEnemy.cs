@@ -25,7 +25,7 @@ namespace Wagons2
 		{
 			// The push order here must match on every peer, because the state and target senders
 			// come first and the shared base channels follow.
-			buffer.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override void ApplyAnimations()

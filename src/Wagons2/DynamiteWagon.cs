@@ -44,7 +44,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 	public override void Visit(ref LqBuffer buffer) {
-		buffer.PushAll(fuseSender, wagonSender1, wagonSender2, wagonSender3, wagonSender4, wagonSender5, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)entitySender);
+		buffer.PushAll(fuseSender, wagonSender1, wagonSender2, wagonSender3, wagonSender4, wagonSender5, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 	}
 
 	public override ItemKind GetKind() {

@@ -69,7 +69,7 @@ namespace Wagons2
 
 		public override void WriteState(ref LqBuffer buffer)
 		{
-			buffer.PushAll(valueSignal, labelSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(valueSignal, labelSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override void ApplyAnimations()

@@ -26,7 +26,7 @@ namespace Wagons2
 
     public override void WriteBindings(ref LqBuffer q)
     {
-      q.PushAll(this.offsetSync, this.heightBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.BEE);
+      q.PushAll(this.offsetSync, this.heightBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
     }
 
     public override void ApplyAnimations()

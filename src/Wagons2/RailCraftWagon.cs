@@ -38,7 +38,7 @@ namespace Wagons2
         {
             // The order of senders pushed here is the order the buffer carries them, so it has to
             // match on every peer.
-            q.PushAll(craftSlotChanged, railSlotChanged, outputChanged, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(craftSlotChanged, railSlotChanged, outputChanged, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public override ItemKind Category()

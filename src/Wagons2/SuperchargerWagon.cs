@@ -30,7 +30,7 @@ namespace Wagons2
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.timerNotifier, this.heldCargoNotifier, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(this.timerNotifier, this.heldCargoNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override float GetProgress(MaterialBlock.MaterialKind kind)
