@@ -62,20 +62,20 @@ namespace Callbacks {
     /// Every Add overload pushes in argument order and skips dead handles, so later live handles
     /// move down to fill the gaps.
     /// </summary>
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s) {
       Push(q);
       Push(r);
       Push(s);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t) {
       Push(q);
       Push(r);
       Push(s);
       Push(t);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u) {
       Push(q);
       Push(r);
       Push(s);
@@ -83,7 +83,7 @@ namespace Callbacks {
       Push(u);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v) {
       Push(q);
       Push(r);
       Push(s);
@@ -92,7 +92,7 @@ namespace Callbacks {
       Push(v);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w) {
       Push(q);
       Push(r);
       Push(s);
@@ -102,7 +102,7 @@ namespace Callbacks {
       Push(w);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x) {
       Push(q);
       Push(r);
       Push(s);
@@ -113,7 +113,7 @@ namespace Callbacks {
       Push(x);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y) {
       Push(q);
       Push(r);
       Push(s);
@@ -125,7 +125,7 @@ namespace Callbacks {
       Push(y);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z) {
       Push(q);
       Push(r);
       Push(s);
@@ -138,7 +138,7 @@ namespace Callbacks {
       Push(z);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa) {
       Push(q);
       Push(r);
       Push(s);
@@ -152,7 +152,7 @@ namespace Callbacks {
       Push(aa);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab) {
       Push(q);
       Push(r);
       Push(s);
@@ -167,7 +167,7 @@ namespace Callbacks {
       Push(ab);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac) {
       Push(q);
       Push(r);
       Push(s);
@@ -183,7 +183,7 @@ namespace Callbacks {
       Push(ac);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad) {
       Push(q);
       Push(r);
       Push(s);
@@ -200,7 +200,7 @@ namespace Callbacks {
       Push(ad);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae) {
       Push(q);
       Push(r);
       Push(s);
@@ -218,7 +218,7 @@ namespace Callbacks {
       Push(ae);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af) {
       Push(q);
       Push(r);
       Push(s);
@@ -237,7 +237,7 @@ namespace Callbacks {
       Push(af);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag) {
       Push(q);
       Push(r);
       Push(s);
@@ -257,7 +257,7 @@ namespace Callbacks {
       Push(ag);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah) {
       Push(q);
       Push(r);
       Push(s);
@@ -278,7 +278,7 @@ namespace Callbacks {
       Push(ah);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai) {
       Push(q);
       Push(r);
       Push(s);
@@ -300,7 +300,7 @@ namespace Callbacks {
       Push(ai);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj) {
       Push(q);
       Push(r);
       Push(s);
@@ -323,7 +323,7 @@ namespace Callbacks {
       Push(aj);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak) {
       Push(q);
       Push(r);
       Push(s);
@@ -347,7 +347,7 @@ namespace Callbacks {
       Push(ak);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al) {
       Push(q);
       Push(r);
       Push(s);
@@ -372,7 +372,7 @@ namespace Callbacks {
       Push(al);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am) {
       Push(q);
       Push(r);
       Push(s);
@@ -398,7 +398,7 @@ namespace Callbacks {
       Push(am);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an) {
       Push(q);
       Push(r);
       Push(s);
@@ -425,7 +425,7 @@ namespace Callbacks {
       Push(an);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao) {
       Push(q);
       Push(r);
       Push(s);
@@ -453,7 +453,7 @@ namespace Callbacks {
       Push(ao);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap) {
       Push(q);
       Push(r);
       Push(s);
@@ -482,7 +482,7 @@ namespace Callbacks {
       Push(ap);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq) {
       Push(q);
       Push(r);
       Push(s);
@@ -512,7 +512,7 @@ namespace Callbacks {
       Push(aq);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar) {
       Push(q);
       Push(r);
       Push(s);
@@ -543,7 +543,7 @@ namespace Callbacks {
       Push(ar);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as) {
       Push(q);
       Push(r);
       Push(s);
@@ -575,7 +575,7 @@ namespace Callbacks {
       Push(@as);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as, Profiles.Sender at) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as, Profiles.Sender at) {
       Push(q);
       Push(r);
       Push(s);
@@ -608,7 +608,7 @@ namespace Callbacks {
       Push(at);
     }
 
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as, Profiles.Sender at, Profiles.Sender au) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as, Profiles.Sender at, Profiles.Sender au) {
       Push(q);
       Push(r);
       Push(s);
@@ -646,7 +646,7 @@ namespace Callbacks {
     /// Thirty-two handles fill the buffer completely, so this overload fits only when count is 0 on
     /// entry.
     /// </summary>
-    public void Add(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as, Profiles.Sender at, Profiles.Sender au, Profiles.Sender av) {
+    public void PushAll(Profiles.Sender q, Profiles.Sender r, Profiles.Sender s, Profiles.Sender t, Profiles.Sender u, Profiles.Sender v, Profiles.Sender w, Profiles.Sender x, Profiles.Sender y, Profiles.Sender z, Profiles.Sender aa, Profiles.Sender ab, Profiles.Sender ac, Profiles.Sender ad, Profiles.Sender ae, Profiles.Sender af, Profiles.Sender ag, Profiles.Sender ah, Profiles.Sender ai, Profiles.Sender aj, Profiles.Sender ak, Profiles.Sender al, Profiles.Sender am, Profiles.Sender an, Profiles.Sender ao, Profiles.Sender ap, Profiles.Sender aq, Profiles.Sender ar, Profiles.Sender @as, Profiles.Sender at, Profiles.Sender au, Profiles.Sender av) {
       Push(q);
       Push(r);
       Push(s);

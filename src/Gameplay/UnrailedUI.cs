@@ -240,7 +240,7 @@ namespace Gameplay
 
 		public override void Visit(ref LqBuffer buffer)
 		{
-			buffer.Add(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}
 
 		public bool IsOn()

@@ -54,7 +54,7 @@ namespace Screens
 
 		public override void Visit(ref LqBuffer buffer)
 		{
-			buffer.Add(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}
 
 		public Scripting.Layer Layer()

@@ -34,7 +34,7 @@ namespace Screens
 
 		public override void Visit(ref LqBuffer buffer)
 		{
-			buffer.Add(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}
 
 		public override Vector3 Position5()

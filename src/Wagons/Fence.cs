@@ -16,17 +16,17 @@ namespace Wagons
         {
             switch (GetLayer())
             {
-                case AttachableItem.RotationStep.Step0:
-                case AttachableItem.RotationStep.Step1:
-                case AttachableItem.RotationStep.Step2:
-                case AttachableItem.RotationStep.Step3:
+                case AttachableItem.RotationStep.Angle270First:
+                case AttachableItem.RotationStep.Angle180First:
+                case AttachableItem.RotationStep.Angle0First:
+                case AttachableItem.RotationStep.Angle90First:
                     renderState = ((SceneObject)this).GetPrimaryService().A(FirstModel);
                     return;
 
-                case AttachableItem.RotationStep.Step4:
-                case AttachableItem.RotationStep.Step5:
-                case AttachableItem.RotationStep.Step6:
-                case AttachableItem.RotationStep.Step7:
+                case AttachableItem.RotationStep.Angle270Second:
+                case AttachableItem.RotationStep.Angle180Second:
+                case AttachableItem.RotationStep.Angle0Second:
+                case AttachableItem.RotationStep.Angle90Second:
                     renderState = ((SceneObject)this).GetPrimaryService().A(SecondModel);
                     return;
             }

@@ -8,9 +8,9 @@ namespace Wagons2
     public class Balcony : AttachableItem, IT
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public override float GetBaseHeight()
+        public override float DepthScale
         {
-            return 0f;
+            get { return 0f; }
         }
 
         public Balcony() : base("Balcony_2", 0f, 0.5f, 0.5f, new Profiles.Shape(1.5f, 1.5f, 0f, 0f))
