@@ -10,7 +10,7 @@ namespace Wagons2
   {
     public override void Sync(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(stateSync, labelSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(toggleBinding, stateBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public CheckpointsOption(bool q) : base(global::Protocols.Strings.Instance.Checkpoints, q, null, Scripting.Switch.On, false)
@@ -19,7 +19,7 @@ namespace Wagons2
       SetOn(q);
     }
 
-    protected override void ResetLabel(Statistics.UpdateContext q)
+    protected override void OnActivated(Statistics.UpdateContext q)
     {
       LobbyScreen lobby;
       if (!global::Support.ObjectLookup.TryCast<LobbyScreen, Scripting.IMovable>(Parent, out lobby))
@@ -30,7 +30,7 @@ namespace Wagons2
     /// <summary>
     /// Only endless mode can toggle it, and not at kids difficulty; with replays on it never can.
     /// </summary>
-    protected override bool IsSelectable(Statistics.UpdateContext q)
+    protected override bool CanActivate(Statistics.UpdateContext q)
     {
       if (global::Protocols.GameContext.EnableReplays)
         return false;
@@ -42,7 +42,7 @@ namespace Wagons2
       return false;
     }
 
-    public override void Update(Statistics.UpdateContext q)
+    public override void Apply(Statistics.UpdateContext q)
     {
       LobbyScreen lobby;
       if (global::Support.ObjectLookup.TryCast<LobbyScreen, Scripting.IMovable>(Parent, out lobby))
@@ -53,7 +53,7 @@ namespace Wagons2
         else if (lobby.GameMode() == GameEngine.GameMode.EndlessRouge && lobby.Difficulty() == Contracts.Mode.Option4 && !IsOn())
           SetOn(true);
       }
-      base.Update(q);
+      base.Apply(q);
     }
   }
 }

@@ -9,7 +9,7 @@ namespace Wagons2
   {
     public override void Sync(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(stateSync, labelSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(toggleBinding, stateBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public RandomJoinOption(bool q) : base(global::Protocols.Strings.Instance.AllowRandomPlayersToJoin, q, null, Scripting.Switch.On, false)

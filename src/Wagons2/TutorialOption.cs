@@ -9,7 +9,7 @@ namespace Wagons2
   {
     public override void Sync(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(labelSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(stateBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public TutorialOption() : base(global::Protocols.Strings.Instance.PlayTutorial, true, null, Scripting.Switch.On, false)
