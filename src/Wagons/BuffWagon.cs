@@ -160,7 +160,7 @@ namespace Wagons
 		{
 			get
 			{
-				return ChargeCapacityFor(Be());
+				return ChargeCapacityFor(GetBoostedLevel());
 			}
 		}
 		
@@ -174,14 +174,14 @@ namespace Wagons
 		/// </summary>
 		private float ComputePulseRadius()
 		{
-			return 3f + 0.5f * ((float)(BE()));
+			return 3f + 0.5f * ((float)(GetLevel()));
 		}
 		
 		public override string FormatDescription(string q)
 		{
 			// Shows the capacity gained at this level, which is always 3 because the capacity
 			// formula is linear.
-			float num = ChargeCapacityFor(Be()) - ChargeCapacityFor(Be() - 1);
+			float num = ChargeCapacityFor(GetBoostedLevel()) - ChargeCapacityFor(GetBoostedLevel() - 1);
 			return string.Format(q, num.ToString("0"));
 		}
 		
@@ -189,9 +189,9 @@ namespace Wagons
 		{
 			List<Pair<string, string>> list = new List<Pair<string, string>>();
 			float num = ChargeCapacityFor(0);
-			// Base capacity followed by the bonus at the level BE() reports, e.g. "6" and "+6" at
+			// Base capacity followed by the bonus at the level GetLevel() reports, e.g. "6" and "+6" at
 			// level 2.
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (ChargeCapacityFor(BE()) - ChargeCapacityFor(0)).ToString()));
+			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (ChargeCapacityFor(GetLevel()) - ChargeCapacityFor(0)).ToString()));
 			list.Add(PairFactory.A<string, string>("Emoji/Bucket", null));
 			return list;
 		}
@@ -246,7 +246,7 @@ namespace Wagons
 		{
 			base.ApplyVariantSprite();
 			// Sprite variant is level + 1, clamped to 1..3, so levels beyond 2 reuse BuffWagon_3.
-			int num = BE() + 1;
+			int num = GetLevel() + 1;
 			if (num >= 3)
 			{
 				num = 3;
@@ -266,7 +266,7 @@ namespace Wagons
 			}
 			// Any Breakable links here. When r is true this only answers whether it could link,
 			// and nothing is moved.
-			if (q is Breakable && !B())
+			if (q is Breakable && !IsBurning())
 			{
 				if (!r)
 				{
@@ -327,7 +327,7 @@ namespace Wagons
 				}
 				// Charge only rises while the bucket sits on this wagon. If it is carried away,
 				// charge drains at drainRate per second until it floors at 0.
-				if (this.bucket.Parent == this && !this.B())
+				if (this.bucket.Parent == this && !this.IsBurning())
 				{
 					Charge = Charge + (float)(q.Time.ElapsedGameTime.TotalSeconds) * chargeRate;
 				}
@@ -381,7 +381,7 @@ namespace Wagons
 					{
 						CommodityFlags flags = CommodityFlags.apc;
 						// From level 1 the shielded worker also receives the apb flag.
-						if (Be() >= 1)
+						if (GetBoostedLevel() >= 1)
 						{
 							flags |= CommodityFlags.apb;
 						}
@@ -426,7 +426,7 @@ namespace Wagons
 			base.Add(q);
 			if (IsVisibleToCamera)
 			{
-				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + Bg().GetPathId().ToString())?.A(false);
+				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + GetTrain().GetPathId().ToString())?.A(false);
 				return;
 			}
 			if (this.bucket != null && Charge >= this.readyThreshold)

@@ -97,25 +97,25 @@ namespace Wagons
 				return;
 			}
 			base.UpdateState(q);
-			if (Bg() == null)
+			if (GetTrain() == null)
 			{
 				return;
 			}
-			if (BE() == 1)
+			if (GetLevel() == 1)
 			{
 				TrackPiece lastTrack = null;
-				if (!q.Input.OptimalPaths.ContainsKey(Bg()))
+				if (!q.Input.OptimalPaths.ContainsKey(GetTrain()))
 				{
 					SetNeedleState(NeedleState.Lost);
 					return;
 				}
-				GridPoint2[] s = q.Input.OptimalPaths[Bg()];
+				GridPoint2[] s = q.Input.OptimalPaths[GetTrain()];
 				if (s == null)
 				{
 					SetNeedleState(NeedleState.Lost);
 					return;
 				}
-				TrackPiece headTrack = Bg().aq();
+				TrackPiece headTrack = GetTrain().aq();
 				GridPoint2 ab = TrackMap.ToTile(headTrack.WorldPosition);
 				int num = Array.IndexOf<GridPoint2>(s, ab);
 				// A single recompute is tried when the head leaves the path. If it still cannot be
@@ -200,8 +200,8 @@ namespace Wagons
 		protected override void RefreshSprite()
 		{
 			base.RefreshSprite();
-			// Sprite index is BE()+1, clamped to 1..2.
-			int num = BE() + 1;
+			// Sprite index is GetLevel()+1, clamped to 1..2.
+			int num = GetLevel() + 1;
 			if (num >= 2)
 			{
 				num = 2;
@@ -216,7 +216,7 @@ namespace Wagons
 		public override void DrawNeedle(FrameContext q)
 		{
 			base.DrawNeedle(q);
-			if (B() || Bg() == null)
+			if (IsBurning() || GetTrain() == null)
 			{
 				return;
 			}
@@ -224,19 +224,19 @@ namespace Wagons
 			{
 				return;
 			}
-			int num = BE();
+			int num = GetLevel();
 			switch (num)
 			{
 			case 0:
 			{
 				// A target at (-1,-1) stands for no target, so no needle is drawn.
-				if (Bg().X().BGo == -1 && Bg().X().BGP == -1)
+				if (GetTrain().X().BGo == -1 && GetTrain().X().BGP == -1)
 				{
 					break;
 				}
-				if (!b())
+				if (!IsBroken())
 				{
-					Vector3 vector = q.Input.GetTileCenter(Bg().X()) - WorldPosition;
+					Vector3 vector = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;
 					needleModel.A(matrix, q.Input2, Permissions.Combo12);
 				}
@@ -247,7 +247,7 @@ namespace Wagons
 			{
 				if (GameContext.AllowTelemetry)
 				{
-					Vector3 vector2 = q.Input.GetTileCenter(Bg().X()) - WorldPosition;
+					Vector3 vector2 = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					float num2 = (float)System.Math.Atan2(vector2.Y, vector2.X);
 					symbolsModel.A(4);
 					Matrix matrix2 = Matrix.CreateScale(scale) * Matrix.CreateRotationZ(num2) * Matrix.CreateTranslation(WorldPosition);

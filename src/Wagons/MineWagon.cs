@@ -79,9 +79,9 @@ namespace Wagons
 		{
 			get
 			{
-				if (Be() > 2)
+				if (GetBoostedLevel() > 2)
 				{
-					return BeamLengthFor(3) / (3f + ((float)(Be())) - 2f);
+					return BeamLengthFor(3) / (3f + ((float)(GetBoostedLevel())) - 2f);
 				}
 				return ((float)(BeamLength)) / 3f;
 			}
@@ -138,7 +138,7 @@ namespace Wagons
 		/// </summary>
 		private float IntervalFor(int q)
 		{
-			if (Be() <= 2)
+			if (GetBoostedLevel() <= 2)
 			{
 				return Math.Max(BeamDuration, 5f - ((float)(q)) * 0.5f);
 			}
@@ -149,7 +149,7 @@ namespace Wagons
 		{
 			get
 			{
-				return IntervalFor(Be());
+				return IntervalFor(GetBoostedLevel());
 			}
 		}
 		
@@ -157,7 +157,7 @@ namespace Wagons
 		{
 			get
 			{
-				return 3 + Be();
+				return 3 + GetBoostedLevel();
 			}
 		}
 		
@@ -173,16 +173,16 @@ namespace Wagons
 		{
 			get
 			{
-				return BeamLengthFor(Be());
+				return BeamLengthFor(GetBoostedLevel());
 			}
 		}
 		
 		public override string FormatDescription(string q)
 		{
 			float num = 1f;
-			float num2 = BeamLengthFor(Be()) - BeamLengthFor(Be() - 1);
+			float num2 = BeamLengthFor(GetBoostedLevel()) - BeamLengthFor(GetBoostedLevel() - 1);
 			// Speed-up expressed as a percent. Level 1 gives 5/4.5 - 1, shown as "11".
-			float num3 = 100f * (IntervalFor(Be() - 1) / IntervalFor(Be()) - 1f);
+			float num3 = 100f * (IntervalFor(GetBoostedLevel() - 1) / IntervalFor(GetBoostedLevel()) - 1f);
 			return string.Format(q, num2.ToString("0"), num3.ToString("0"), num.ToString("0"));
 		}
 		
@@ -190,10 +190,10 @@ namespace Wagons
 		{
 			List<Pair<string, string>> list = new List<Pair<string, string>>();
 			int num = BeamLengthFor(0);
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (BeamLengthFor(BE()) - BeamLengthFor(0)).ToString()));
+			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
 			float num2 = IntervalFor(0);
-			list.Add(PairFactory.A<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(BE())).ToString()));
-			list.Add(PairFactory.A<string, string>("3", "+" + (2 * BE()).ToString()));
+			list.Add(PairFactory.A<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
+			list.Add(PairFactory.A<string, string>("3", "+" + (2 * GetLevel()).ToString()));
 			list.Add(PairFactory.A<string, string>("Emoji/Iron", null));
 			return list;
 		}
@@ -242,7 +242,7 @@ namespace Wagons
 		protected override void ApplyVariantSprite()
 		{
 			base.ApplyVariantSprite();
-			int num = BE() + 1;
+			int num = GetLevel() + 1;
 			if (num >= 3)
 			{
 				num = 3;
@@ -272,7 +272,7 @@ namespace Wagons
 			{
 				return true;
 			}
-			if (CanTake(q) && !B())
+			if (CanTake(q) && !IsBurning())
 			{
 				if (!r)
 				{
@@ -289,7 +289,7 @@ namespace Wagons
 		/// </summary>
 		public override SceneObject PickAt(Vector3 q)
 		{
-			if (B())
+			if (IsBurning())
 			{
 				return null;
 			}
@@ -381,7 +381,7 @@ namespace Wagons
 				return;
 			}
 			base.Attach(q);
-			if (!B() && !IsVisibleToCamera)
+			if (!IsBurning() && !IsVisibleToCamera)
 			{
 				this.fuelTimer.ApplyState(q);
 				// When fuel runs out, the ore being burned is destroyed and the next stone is
@@ -505,12 +505,12 @@ namespace Wagons
 			if (this.fuelTimer.IsRunning() && !IsVisibleToCamera)
 			{
 				RenderState.A(AnimationData.Type.Crunch);
-				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + Bg()?.GetPathId());
+				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + GetTrain()?.GetPathId());
 			}
 			else
 			{
 				RenderState.A(AnimationData.Type.Idle);
-				GetTertiaryService().GetSoundHandle("WMine" + Bg()?.GetPathId())?.A(false);
+				GetTertiaryService().GetSoundHandle("WMine" + GetTrain()?.GetPathId())?.A(false);
 			}
 			this.leftBeam.Update(q, true);
 			this.rightBeam.Update(q, true);

@@ -161,7 +161,7 @@ namespace Wagons
 
         protected override void ApplyTerrain() {
             base.ApplyTerrain();
-            if (this.GetOverheatActive() || this.GetConvoy() != null && this.GetConvoy().IsRunning()) {
+            if (this.GetOverheatActive() || this.GetTrain() != null && this.GetTrain().IsRunning()) {
                 this.SetWarningVisible(BiomeExtensions.IsNatural(this.GetLayer()));
             }
         }

@@ -193,7 +193,7 @@ namespace Wagons
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
-      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.B()))
+      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
       {
         GetTertiaryService().A("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
@@ -204,7 +204,7 @@ namespace Wagons
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
       // DCq holds actually starts the timer.
-      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.B()))
+      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
       {
         if (!q && DCq)
         {
@@ -232,8 +232,8 @@ namespace Wagons
       float num = 0.95f;
       // The wheel height follows the upgrade level, matching the larger models chosen in
       // SetupVisuals.
-      if (this.BE() == 1) num = 1.05f;
-      if (this.BE() == 2) num = 1.1f;
+      if (this.GetLevel() == 1) num = 1.05f;
+      if (this.GetLevel() == 2) num = 1.1f;
       s.Input2.A(topWheel.c(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
       s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
@@ -295,26 +295,26 @@ namespace Wagons
           if (rng.NextBool())
           {
             // The block count grows with level. Level 0 gives 2 blocks and level 2 gives 6.
-            for (int index = 0; index < (this.Be() + 1)*2; ++index)
+            for (int index = 0; index < (this.GetBoostedLevel() + 1)*2; ++index)
               new MaterialBlock(MaterialBlock.MaterialKind.Wood, MaterialBlock.WoodType.Dark).Parent = r;
             break;
           }
-          for (int index = 0; index < (this.Be() + 1)*2; ++index)
+          for (int index = 0; index < (this.GetBoostedLevel() + 1)*2; ++index)
             new MaterialBlock(MaterialBlock.MaterialKind.Stone, MaterialBlock.WoodType.Dark).Parent = r;
           break;
         case AccessMode.Off:
           // The Off symbol detonates a dynamite on the wagon itself instead of launching it as a
           // prize.
-          Dynamite dynamite = new Dynamite(this.Be());
+          Dynamite dynamite = new Dynamite(this.GetBoostedLevel());
           this.A(dynamite);
           dynamite.Parent = this;
           dynamite.Trigger();
           break;
         case AccessMode.Read:
-          new Dynamite(this.Be()).Parent = r;
+          new Dynamite(this.GetBoostedLevel()).Parent = r;
           break;
         case AccessMode.Write:
-          for (int index = 0; index < this.Be() + 1; ++index)
+          for (int index = 0; index < this.GetBoostedLevel() + 1; ++index)
             new TrackPiece().Parent = r;
           break;
       }
@@ -356,7 +356,7 @@ namespace Wagons
       base.SetupVisuals();
       // The model index is the level plus one, clamped to the range 1 to 3, because only three
       // model sizes are used.
-      int num = this.BE() + 1;
+      int num = this.GetLevel() + 1;
       if (num >= 3) num = 3;
       if (num <= 1) num = 1;
       this.renderState = this.GetPrimaryService().A("SlotMachineWagon_" + num);

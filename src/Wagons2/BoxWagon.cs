@@ -161,7 +161,7 @@ namespace Wagons2
 		public override bool CanAddOfKind(MaterialBlock.MaterialKind kind)
 		{
 			// No kind may be added while either of these conditions holds, even below capacity.
-			if (this.B() || this.b())
+			if (this.IsBurning() || this.IsBroken())
 			{
 				return false;
 			}
@@ -220,7 +220,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return false;
 			}
@@ -254,7 +254,7 @@ namespace Wagons2
 
 		public override SceneObject FindNearest(Vector3 position)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -283,7 +283,7 @@ namespace Wagons2
 
 		public override SceneObject TryGetSlot(SceneObject item, bool simulate)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -312,7 +312,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return false;
 			}
@@ -336,7 +336,7 @@ namespace Wagons2
 		{
 			if (!GameContext.GetCurrent().GetDebugMode())
 			{
-				this.b();
+				this.IsBroken();
 			}
 		}
 
@@ -376,9 +376,9 @@ namespace Wagons2
 			}
 			// Crafting wagons reached through this link are asked to refresh after every layout,
 			// since they may depend on this wagon's contents.
-			if (this.Bg() != null)
+			if (this.GetTrain() != null)
 			{
-				using (IEnumerator<CraftingWagon> enumerator = this.Bg().aU<CraftingWagon>().GetEnumerator())
+				using (IEnumerator<CraftingWagon> enumerator = this.GetTrain().aU<CraftingWagon>().GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{

@@ -172,11 +172,11 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A placement is refused outright while B() or b() holds, even when the piece would fit.
+        /// A placement is refused outright while IsBurning() or IsBroken() holds, even when the piece would fit.
         /// </summary>
         public override bool CanAcceptPlacement(Worker pk, SceneObject v)
         {
-            if (B() || b())
+            if (IsBurning() || IsBroken())
             {
                 return false;
             }
@@ -205,7 +205,7 @@ namespace Wagons2
 
         public bool CanHoldPiece(SceneObject v)
         {
-            if (B() || b())
+            if (IsBurning() || IsBroken())
             {
                 return false;
             }
@@ -325,7 +325,7 @@ namespace Wagons2
 
         public override SceneObject TakeCraftOutput()
         {
-            if (B())
+            if (IsBurning())
             {
                 return null;
             }
@@ -345,7 +345,7 @@ namespace Wagons2
 
         public override bool TryAcceptPiece(SceneObject v, bool dryRun)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -389,7 +389,7 @@ namespace Wagons2
         /// </summary>
         public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
         {
-            if (B())
+            if (IsBurning())
             {
                 return null;
             }
@@ -418,7 +418,7 @@ namespace Wagons2
 
         public override bool CanAcceptPiece(SceneObject v)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -444,7 +444,7 @@ namespace Wagons2
 
         public override void TickCraft(UpdateContext q)
         {
-            if (!B())
+            if (!IsBurning())
             {
                 // Arrangement only sets a flag, so StartCraftIfReady runs once on the next tick
                 // and not in the middle of rearranging.

@@ -57,7 +57,7 @@ namespace Wagons2
 
         private int MaxOutputs()
         {
-            return this.CapacityForLevel(this.Be());
+            return this.CapacityForLevel(this.GetBoostedLevel());
         }
 
         private int CapacityForLevel(int level)
@@ -67,7 +67,7 @@ namespace Wagons2
 
         public override string FormatEfficiency(string format)
         {
-            float percent = 100f * (((this.ComputeWeight((this.BE() - 1), (this.Be() - 1)) / this.ComputeWeight(this.BE(), this.Be())) - 1f));
+            float percent = 100f * (((this.ComputeWeight((this.GetLevel() - 1), (this.GetBoostedLevel() - 1)) / this.ComputeWeight(this.GetLevel(), this.GetBoostedLevel())) - 1f));
             return string.Format(format, percent.ToString("0"), 2);
         }
 
@@ -79,9 +79,9 @@ namespace Wagons2
         public override List<Effects.Pair<string, string>> BuildStats()
         {
             List<Effects.Pair<string, string>> rows = new
-                List<Effects.Pair<string, string>>() {Effects.PairFactory.A(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.BE(), this.BE()) - this.ComputeWeight(0, 0)))};
+                List<Effects.Pair<string, string>>() {Effects.PairFactory.A(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.GetLevel(), this.GetLevel()) - this.ComputeWeight(0, 0)))};
             int baseCapacity = this.CapacityForLevel(0);
-            rows.Add(Effects.PairFactory.A((baseCapacity.ToString() ?? ""), "+" + (this.CapacityForLevel(this.BE()) - this.CapacityForLevel(0))));
+            rows.Add(Effects.PairFactory.A((baseCapacity.ToString() ?? ""), "+" + (this.CapacityForLevel(this.GetLevel()) - this.CapacityForLevel(0))));
             rows.Add(Effects.PairFactory.A("Emoji/Wood", "Emoji/Iron"));
             return rows;
         }
@@ -186,20 +186,20 @@ namespace Wagons2
                         this.craftTimer.Restart(this.ComputeRate());
                     }
 
-                    if ((this.Bg() != null))
+                    if ((this.GetTrain() != null))
                     {
-                        int level = Math.Max(1, Math.Min(this.BE() + 1, 3));
+                        int level = Math.Max(1, Math.Min(this.GetLevel() + 1, 3));
                         if (this.soundLevel != level)
                         {
                             this.soundLevel = level;
-                            this.GetTertiaryService().a("TrainCrafting" + this.Bg().ah())?.Stop(false);
+                            this.GetTertiaryService().a("TrainCrafting" + this.GetTrain().ah())?.Stop(false);
                         }
 
-                        Statistics.SoundHandle sound = this.GetTertiaryService().a("TrainCrafting" + this.Bg().ah());
+                        Statistics.SoundHandle sound = this.GetTertiaryService().a("TrainCrafting" + this.GetTrain().ah());
                         if (sound == null)
                         {
-                            this.GetTertiaryService().A("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.Bg().ah());
-                            sound = this.GetTertiaryService().a("TrainCrafting" + this.Bg().ah());
+                            this.GetTertiaryService().A("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().ah());
+                            sound = this.GetTertiaryService().a("TrainCrafting" + this.GetTrain().ah());
                         }
                         else
                         {
@@ -227,9 +227,9 @@ namespace Wagons2
                 }
                 else
                 {
-                    if ((this.Bg() != null))
+                    if ((this.GetTrain() != null))
                     {
-                        this.GetTertiaryService().b("TrainCrafting" + this.Bg().ah());
+                        this.GetTertiaryService().b("TrainCrafting" + this.GetTrain().ah());
                     }
                 }
             }
@@ -259,7 +259,7 @@ namespace Wagons2
         {
             base.UpdateVisual();
 
-            var level = this.BE() + 1;
+            var level = this.GetLevel() + 1;
             if (level >= 3)
             {
                 level = 3;
@@ -274,14 +274,14 @@ namespace Wagons2
 
         private IEnumerable<BoxWagon> NeighbourBoxWagons()
         {
-            if (this.Bg() == null)
+            if (this.GetTrain() == null)
             {
                 IEnumerable<BoxWagon> none = new List<BoxWagon>();
                 return none;
             }
             else
             {
-                return this.Bg().aU<BoxWagon>();
+                return this.GetTrain().aU<BoxWagon>();
             }
         }
 
@@ -299,7 +299,7 @@ namespace Wagons2
 
         protected float ComputeRate()
         {
-            return this.ComputeWeight(this.BE(), this.Be());
+            return this.ComputeWeight(this.GetLevel(), this.GetBoostedLevel());
         }
 
         protected override void ResetChildren()
@@ -318,7 +318,7 @@ namespace Wagons2
 
         public override Components.SceneObject FindSelectable()
         {
-            if (this.B() || IsVisibleToCamera)
+            if (this.IsBurning() || IsVisibleToCamera)
             {
                 return null;
             }
@@ -427,13 +427,13 @@ namespace Wagons2
 
         private void UpdateActivityStatistics(Statistics.UpdateContext context)
         {
-            if (this.B())
+            if (this.IsBurning())
             {
                 activityTracker.Clear2();
             }
             else
             {
-                if ((!IsVisibleToCamera && this.Bg() != null) && this.Bg().af())
+                if ((!IsVisibleToCamera && this.GetTrain() != null) && this.GetTrain().af())
                 {
                     if (this.craftTimer.IsRunning())
                     {
@@ -485,7 +485,7 @@ namespace Wagons2
 
         public override Components.SceneObject PickAt(Vector3 position)
         {
-            if (this.B())
+            if (this.IsBurning())
             {
                 return null;
             }
@@ -497,7 +497,7 @@ namespace Wagons2
 
         public override bool TryLink(Components.SceneObject target, bool apply)
         {
-            if (this.B())
+            if (this.IsBurning())
             {
                 return false;
             }
@@ -509,19 +509,19 @@ namespace Wagons2
 
         public override Components.SceneObject ResolveLink(Components.SceneObject target, bool apply)
         {
-            this.B();
+            this.IsBurning();
             return null;
         }
 
         public override bool CanLinkTo(Components.SceneObject target)
         {
-            this.B();
+            this.IsBurning();
             return false;
         }
 
         public override void Tick(Statistics.UpdateContext context)
         {
-            if (!this.B())
+            if (!this.IsBurning())
             {
                 this.craftTimer.ApplyState(context);
                 if (this.craftTimer.IsExpired())
@@ -554,7 +554,7 @@ namespace Wagons2
             {
                 this.RenderState.A(false);
                 this.GetCraftedItem().RenderState.A(false);
-                if (this.BE() == 0)
+                if (this.GetLevel() == 0)
                 {
                     this.RenderState.A(Contracts.AnimationData.Type.Craft1);
                     this.GetCraftedItem().RenderState.A(Contracts.AnimationData.Type.Craft1);
@@ -563,7 +563,7 @@ namespace Wagons2
                         track.RenderState.A(Contracts.AnimationData.Type.IdleCraft1);
                     }
                 }
-                else if (this.BE() == 1)
+                else if (this.GetLevel() == 1)
                 {
                     this.RenderState.A(Contracts.AnimationData.Type.Craft2);
                     this.GetCraftedItem().RenderState.A(Contracts.AnimationData.Type.Craft2B);
@@ -573,7 +573,7 @@ namespace Wagons2
                         track.RenderState.A(this.craftTimer, true);
                     }
                 }
-                else if (this.BE() >= 2)
+                else if (this.GetLevel() >= 2)
                 {
                     this.RenderState.A(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
                     this.GetCraftedItem().RenderState.A(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
@@ -588,7 +588,7 @@ namespace Wagons2
             }
             else
             {
-                if (this.BE() == 0)
+                if (this.GetLevel() == 0)
                 {
                     this.RenderState.A(Contracts.AnimationData.Type.Idle);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
@@ -596,7 +596,7 @@ namespace Wagons2
                         track.RenderState.A(Contracts.AnimationData.Type.IdleCraft1);
                     }
                 }
-                else if (this.BE() == 1)
+                else if (this.GetLevel() == 1)
                 {
                     this.RenderState.A(Contracts.AnimationData.Type.Idle);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
@@ -604,7 +604,7 @@ namespace Wagons2
                         track.RenderState.A(Contracts.AnimationData.Type.IdleCraft2);
                     }
                 }
-                else if (this.BE() >= 2)
+                else if (this.GetLevel() >= 2)
                 {
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
@@ -613,9 +613,9 @@ namespace Wagons2
                 }
             }
 
-            if (this.craftTimer.IsExpired() && this.Bg() != null)
+            if (this.craftTimer.IsExpired() && this.GetTrain() != null)
             {
-                this.GetTertiaryService().b("TrainCrafting" + this.Bg().ah());
+                this.GetTertiaryService().b("TrainCrafting" + this.GetTrain().ah());
             }
         }
 

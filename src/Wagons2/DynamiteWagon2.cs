@@ -87,7 +87,7 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to Be() where DCq
+        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where DCq
         /// holds.
         /// </summary>
         public override void SpawnDynamite()
@@ -101,8 +101,8 @@ namespace Wagons2
         protected override void UpdateSkin()
         {
             base.UpdateSkin();
-            // The skin index is BE() + 1 clamped to 1..3, e.g. BE() = 5 gives "DynamiteWagon_3".
-            int num = BE() + 1;
+            // The skin index is GetLevel() + 1 clamped to 1..3, e.g. GetLevel() = 5 gives "DynamiteWagon_3".
+            int num = GetLevel() + 1;
             if (num >= 3)
             {
                 num = 3;
@@ -126,9 +126,9 @@ namespace Wagons2
         protected override void SyncDynamite()
         {
             base.SyncDynamite();
-            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != Be())
+            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
             {
-                GetDynamite().SetFuseCount(Be());
+                GetDynamite().SetFuseCount(GetBoostedLevel());
             }
         }
 
@@ -143,7 +143,7 @@ namespace Wagons2
             return new List<Pair<string, string>>
             {
                 PairFactory.A<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
-                PairFactory.A<string, string>("3", "+" + BE()), PairFactory.A<string, string>("Emoji/Iron", (string)null)
+                PairFactory.A<string, string>("3", "+" + GetLevel()), PairFactory.A<string, string>("Emoji/Iron", (string)null)
             };
         }
 
@@ -245,7 +245,7 @@ namespace Wagons2
                 return true;
             }
 
-            if (CanAcceptDynamite(v) && !B())
+            if (CanAcceptDynamite(v) && !IsBurning())
             {
                 if (!dryRun)
                 {
@@ -305,7 +305,7 @@ namespace Wagons2
             }
 
             fuseTimer.Restart(FuseDuration());
-            Dynamite pn = new Dynamite(Be());
+            Dynamite pn = new Dynamite(GetBoostedLevel());
             pn.Parent = this;
             pn.Position2 = Vector3.Zero;
             A(pn);
@@ -314,9 +314,9 @@ namespace Wagons2
         public override void TickWagon(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
-            // The fuse runs only while B() is false and the wagon is not visible to the camera;
+            // The fuse runs only while IsBurning() is false and the wagon is not visible to the camera;
             // otherwise it pauses.
-            if (!B() && !IsVisibleToCamera)
+            if (!IsBurning() && !IsVisibleToCamera)
             {
                 if (GetDynamite() != null)
                 {
@@ -336,7 +336,7 @@ namespace Wagons2
                     GetIron().F(false);
                 }
 
-                if (GetDynamite() == null && GetIron() != null && !b())
+                if (GetDynamite() == null && GetIron() != null && !IsBroken())
                 {
                     RespawnDynamite();
                 }
@@ -408,7 +408,7 @@ namespace Wagons2
 
         public void DrawFuseCountdown(FrameContext q)
         {
-            if (!b() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
+            if (!IsBroken() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.

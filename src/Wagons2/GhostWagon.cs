@@ -42,13 +42,13 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.BE().ToString())
+				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString())
 			};
 		}
 
 		public bool HasMinimumLevel(int level)
 		{
-			return this.Be() >= level;
+			return this.GetBoostedLevel() >= level;
 		}
 	}
 }

@@ -142,7 +142,7 @@ namespace Wagons2
 
         public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -193,7 +193,7 @@ namespace Wagons2
             railSlotChanged.Remove(this);
             // The sound is keyed by this wagon, so CancelRailCraft can find and stop the same
             // sound instance.
-            GetTertiaryService().A("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + Bg().ah());
+            GetTertiaryService().A("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + GetTrain().ah());
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Wagons2
         {
             if (!HasBothSlots())
             {
-                GetTertiaryService().a("TrainCrafting" + Bg().ah()).A(false);
+                GetTertiaryService().a("TrainCrafting" + GetTrain().ah()).A(false);
             }
         }
 
@@ -225,7 +225,7 @@ namespace Wagons2
         {
             // Selectable is cleared even when nothing is returned.
             Selectable = false;
-            if (B())
+            if (IsBurning())
             {
                 return null;
             }
@@ -243,7 +243,7 @@ namespace Wagons2
 
         public override bool TryAcceptPiece(SceneObject v, bool dryRun)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -303,7 +303,7 @@ namespace Wagons2
 
         public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
         {
-            if (B())
+            if (IsBurning())
             {
                 return null;
             }
@@ -345,7 +345,7 @@ namespace Wagons2
 
         public override bool CanAcceptPiece(SceneObject v)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -379,7 +379,7 @@ namespace Wagons2
 
         public override void TickCraft(UpdateContext q)
         {
-            if (!B())
+            if (!IsBurning())
             {
                 craftingHolder.ApplyState(q);
                 if (craftingHolder.IsExpired())

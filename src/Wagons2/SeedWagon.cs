@@ -37,16 +37,16 @@ namespace Wagons2
 		}
 
 		/// <summary>
-		/// Nothing runs while Bg() is null, because the tile kind to plant comes from it.
+		/// Nothing runs while GetTrain() is null, because the tile kind to plant comes from it.
 		/// </summary>
 		public override void HandleInteraction(UpdateContext context)
 		{
-			if (this.Bg() == null)
+			if (this.GetTrain() == null)
 			{
 				return;
 			}
 			base.HandleInteraction(context);
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return;
 			}
@@ -55,7 +55,7 @@ namespace Wagons2
 				this.seedTimer.Start();
 			}
 			this.seedTimer.ApplyState(context);
-			Kind kind = this.Bg().aJ();
+			Kind kind = this.GetTrain().aJ();
 			if (this.seedTimer.IsExpired())
 			{
 				SceneObject seed;
@@ -69,8 +69,8 @@ namespace Wagons2
 				{
 					seed = new PropertyState(PropertyState.TreeOrigin.Planted, kind);
 				}
-				(seed as PropertyState)?.ChopTo(this.BE() - 1);
-				(seed as ObjectProperty)?.AddMineLevel(this.BE() - 1);
+				(seed as PropertyState)?.ChopTo(this.GetLevel() - 1);
+				(seed as ObjectProperty)?.AddMineLevel(this.GetLevel() - 1);
 				GridPoint2 tile;
 				// Searches up to 3 tiles out for a free tile with no TrackPiece nearby; if none is
 				// found the timer stays expired and placement is retried on the next update.
@@ -85,7 +85,7 @@ namespace Wagons2
 		protected override void UpdateSprite()
 		{
 			base.UpdateSprite();
-			int level = this.BE() + 1;
+			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{
 				level = 3;

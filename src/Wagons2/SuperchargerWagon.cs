@@ -99,7 +99,7 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.BE().ToString()),
+				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString()),
 				PairFactory.A<string, string>("Emoji/Iron", null)
 			};
 		}
@@ -125,7 +125,7 @@ namespace Wagons2
 		protected override void UpdateSprite()
 		{
 			base.UpdateSprite();
-			int level = this.BE() + 1;
+			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{
 				level = 3;
@@ -139,9 +139,9 @@ namespace Wagons2
 
 		public bool HasSupportLevel(int level)
 		{
-			// Needs at least one carried block and a wagon level (BE() + 1) of at least the
+			// Needs at least one carried block and a wagon level (GetLevel() + 1) of at least the
 			// requested level.
-			return !(this.GetFirstCargo() == null) && this.BE() + 1 >= level;
+			return !(this.GetFirstCargo() == null) && this.GetLevel() + 1 >= level;
 		}
 
 		protected override void ResetState()
@@ -164,7 +164,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.CanAcceptTarget(target) && !this.B())
+			if (this.CanAcceptTarget(target) && !this.IsBurning())
 			{
 				if (!simulate)
 				{
@@ -178,7 +178,7 @@ namespace Wagons2
 
 		public override SceneObject FindOtherTarget(Vector3 position)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -213,8 +213,8 @@ namespace Wagons2
 		public override void HandleInteraction(UpdateContext context)
 		{
 			base.HandleInteraction(context);
-			// Consumption pauses while B() is true or IsVisibleToCamera is set.
-			if (this.B() || this.IsVisibleToCamera)
+			// Consumption pauses while IsBurning() is true or IsVisibleToCamera is set.
+			if (this.IsBurning() || this.IsVisibleToCamera)
 			{
 				return;
 			}
@@ -245,7 +245,7 @@ namespace Wagons2
 			base.OnRemoved();
 			Vector3 offset = this.cargoOffset;
 			// Level 0 uses a different sprite, so the cargo stack is shifted by baseLevelOffset.
-			if (this.BE() == 0)
+			if (this.GetLevel() == 0)
 			{
 				offset += this.baseLevelOffset;
 			}

@@ -62,7 +62,7 @@ namespace Wagons2
         }
 
         private Train GetTrain() {
-            return this.GetConvoy()?.GetLocomotive();
+            return base.GetTrain()?.GetTender();
         }
 
         private EnergyShield GetShield() {

@@ -356,7 +356,7 @@ namespace Wagons2
         public void UpdateCountdown(float q) {
             this.countdownVisible = q > 0f && q < 1f;
             if (this.countdownVisible) {
-                SoundCue? r = this.GetTertiaryService().PlaySound("sfx_train_counter", new Vector3?(this.WorldPosition), this.GetConvoy().GetLocomotive().GetLayer(), "TrainCountdownSound");
+                SoundCue? r = this.GetTertiaryService().PlaySound("sfx_train_counter", new Vector3?(this.WorldPosition), this.GetTrain().GetTender().GetLayer(), "TrainCountdownSound");
                 if (r.HasValue) {
                     this.countdownSound = r.Value;
                 }
@@ -448,13 +448,13 @@ namespace Wagons2
                 this.SetLabelVisible(true);
                 // The text is rebuilt only when the wagon count changes or the label is marked
                 // dirty.
-                if (this.GetConvoy() != null && (this.labelDirty || this.lastWagonCount != this.GetConvoy().GetWagons().Count)) {
-                    this.lastWagonCount = this.GetConvoy().GetWagons().Count;
+                if (this.GetTrain() != null && (this.labelDirty || this.lastWagonCount != this.GetTrain().GetWagons().Count)) {
+                    this.lastWagonCount = this.GetTrain().GetWagons().Count;
                     this.labelDirty = false;
                     // Both counts exclude the locomotive itself. For example, 4 wagons with a
                     // maximum of 6 shows "3 of 5".
-                    int r = this.GetConvoy().GetWagons().Count - 1;
-                    int s = this.GetConvoy().GetMaxWagons() - 1;
+                    int r = this.GetTrain().GetWagons().Count - 1;
+                    int s = this.GetTrain().GetMaxWagons() - 1;
                     String u = string.Format(Strings.GetText(Strings.Instance.XOfYWagons), r, s);
                     this.wagonLabel.AppendText(u);
                 }
@@ -478,7 +478,7 @@ namespace Wagons2
                 return;
             }
 
-            if (this.lastSpeed < 2f && this.GetConvoy().GetSpeed() >= 2f) {
+            if (this.lastSpeed < 2f && this.GetTrain().GetSpeed() >= 2f) {
                 SoundCue? r = this.quickLoopSound;
                 if (!r.HasValue) {
                 } else {
@@ -491,8 +491,8 @@ namespace Wagons2
                     s.GetValueOrDefault().SetMuted(true);
                 }
 
-                this.lastSpeed = this.GetConvoy().GetSpeed();
-            } else if (this.lastSpeed >= 2f && this.GetConvoy().GetSpeed() < 2f) {
+                this.lastSpeed = this.GetTrain().GetSpeed();
+            } else if (this.lastSpeed >= 2f && this.GetTrain().GetSpeed() < 2f) {
                 SoundCue? u = this.quickLoopSound;
                 if (!u.HasValue) {
                 } else {
@@ -505,7 +505,7 @@ namespace Wagons2
                     ab.GetValueOrDefault().SetMuted(false);
                 }
 
-                this.lastSpeed = this.GetConvoy().GetSpeed();
+                this.lastSpeed = this.GetTrain().GetSpeed();
             }
 
             // Reapplies the layer's ambient setting to both loops when the layer changes.
@@ -555,7 +555,7 @@ namespace Wagons2
             // nothing until both are present.
             this.loopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySound("sfx_train_loop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
             this.quickLoopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySound("sfx_train_loop_quicker", new Vector3?(this.WorldPosition), this.GetLayer(), null);
-            if (this.GetConvoy().GetSpeed() < 2f) {
+            if (this.GetTrain().GetSpeed() < 2f) {
                 SoundCue? ah = this.loopSound;
                 if (!ah.HasValue) {
                 } else {

@@ -66,7 +66,7 @@ namespace Wagons2
 
 		private Vector3 GetInputOffset()
 		{
-			if (this.BE() == 0)
+			if (this.GetLevel() == 0)
 			{
 				return this.baseInputOffset;
 			}
@@ -75,12 +75,12 @@ namespace Wagons2
 
 		private int GetCapacity()
 		{
-			return 3 + this.Be();
+			return 3 + this.GetBoostedLevel();
 		}
 
 		private int GetMaxConverted()
 		{
-			return 3 + this.Be();
+			return 3 + this.GetBoostedLevel();
 		}
 
 		private float GetConversionTime(int level)
@@ -92,14 +92,14 @@ namespace Wagons2
 
 		private float GetConversionDuration()
 		{
-			return this.GetConversionTime(this.Be());
+			return this.GetConversionTime(this.GetBoostedLevel());
 		}
 
 		public override string FormatDescription(string format)
 		{
 			// Percentage gain over the previous level, e.g. level 1: 100 * (5 / 2.75 - 1) = 82%.
 			// At level 0 the previous level is -1, which gives 7.25 s.
-			float speedup = 100f * (this.GetConversionTime(this.Be() - 1) / this.GetConversionTime(this.Be()) - 1f);
+			float speedup = 100f * (this.GetConversionTime(this.GetBoostedLevel() - 1) / this.GetConversionTime(this.GetBoostedLevel()) - 1f);
 			int capacityBonus = 1;
 			return string.Format(format, speedup.ToString("0"), capacityBonus.ToString("0"));
 		}
@@ -108,8 +108,8 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.BE()) - this.GetConversionTime(0))),
-				PairFactory.A<string, string>("3", "+" + this.BE().ToString()),
+				PairFactory.A<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.GetLevel()) - this.GetConversionTime(0))),
+				PairFactory.A<string, string>("3", "+" + this.GetLevel().ToString()),
 				PairFactory.A<string, string>("Emoji/Wood", "Emoji/Iron")
 			};
 		}
@@ -139,7 +139,7 @@ namespace Wagons2
 		{
 			base.UpdateSprite();
 			// Clamps the sprite index to 1..3, so levels beyond 2 reuse the top sprite.
-			int level = this.BE() + 1;
+			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{
 				level = 3;
@@ -226,7 +226,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.B() || !this.CanAcceptTarget(target))
+			if (this.IsBurning() || !this.CanAcceptTarget(target))
 			{
 				return false;
 			}
@@ -262,7 +262,7 @@ namespace Wagons2
 
 		public override SceneObject FindNearestCargo(Vector3 position)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -287,7 +287,7 @@ namespace Wagons2
 
 		public SceneObject FindCargoOfKind(MaterialBlock.MaterialKind kind)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -306,15 +306,15 @@ namespace Wagons2
 			base.UpdateState(frame);
 			this.particles.Position(this.WorldPosition + this.GetInputOffset());
 			this.particles.Update(frame, true);
-			if (this.B() && this.particles.IsActive())
+			if (this.IsBurning() && this.particles.IsActive())
 			{
 				this.particles.Stop();
 			}
-			if (!this.B() && !this.particles.IsActive())
+			if (!this.IsBurning() && !this.particles.IsActive())
 			{
 				this.particles.Restart();
 			}
-			if (!this.B())
+			if (!this.IsBurning())
 			{
 				this.feedTimer.ApplyState(frame);
 			}
@@ -405,7 +405,7 @@ namespace Wagons2
 		public override void HandleInteraction(UpdateContext context)
 		{
 			base.HandleInteraction(context);
-			if (!this.B())
+			if (!this.IsBurning())
 			{
 				this.conversionTimer.ApplyState(context);
 				int pending = this.CountPendingCargo();
