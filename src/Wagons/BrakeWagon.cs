@@ -116,9 +116,9 @@ namespace Wagons
             return this.labelOffset1;
         }
 
-        public override ItemKind CarKind()
+        public override ItemKind GetKind()
         {
-            return ItemKind.BrakeWagon;
+            return ItemKind.Brake;
         }
 
         public override void Initialize()

@@ -52,12 +52,9 @@ namespace Wagons
 				Slot);
 		}
 		
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get
-			{
-				return ItemKind.apq;
-			}
+				return ItemKind.Buff;
 		}
 		
 		public override float GetFillRatio(MaterialBlock.MaterialKind q)

@@ -95,7 +95,7 @@ namespace Wagons
                 updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
-        public override ItemKind Category => ItemKind.CannonWagon;
+        public override ItemKind GetKind() => ItemKind.Cannon;
 
         public override void Initialize()
         {

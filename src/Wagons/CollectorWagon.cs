@@ -32,9 +32,9 @@ namespace Wagons
             q.PushAll(this.designSync, this.loadedSync, this.collectedSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
         }
 
-        public override ItemKind CarKind()
+        public override ItemKind GetKind()
         {
-            return ItemKind.CollectorWagon;
+            return ItemKind.Collector;
         }
 
         private MaterialBlock GetLoadedBlock()

@@ -48,9 +48,9 @@ namespace Wagons
 		private static readonly Matrix NeedleTransform = Matrix.CreateScale(NeedleWidth.X, NeedleHeight.Y, 0.1f) * Matrix.CreateTranslation(0f, 0f, -0.1f);
 		private const int GridHeight = 5;
 		private const int GridWidth = 7;
-		public override ItemKind GetLayer()
+		public override ItemKind GetKind()
 		{
-			return ItemKind.apj;
+			return ItemKind.Compass;
 		}
 
 		public override void WriteBindings(ref LqBuffer q)

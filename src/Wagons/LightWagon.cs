@@ -41,9 +41,9 @@ namespace Wagons
 				(Sender) baseSync);
 		}
 
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get { return ItemKind.Light; }
+			return ItemKind.Light;
 		}
 
 		MaterialBlock Fuel

@@ -124,12 +124,9 @@ namespace Wagons
 			this.linked = (Context)q != (Context)null;
 		}
 		
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get
-			{
-				return ItemKind.app;
-			}
+				return ItemKind.Mine;
 		}
 		
 		/// <summary>

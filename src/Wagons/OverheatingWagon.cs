@@ -48,7 +48,7 @@ namespace Wagons
 
         private static float warmupLimit = 30f;
 
-        public override ItemKind GetItemKind() {
+        public override ItemKind GetKind() {
             return ItemKind.Locomotive;
         }
 

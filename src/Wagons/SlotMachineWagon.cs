@@ -66,9 +66,9 @@ namespace Wagons
       q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
     }
 
-    public override ItemKind WagonKind()
+    public override ItemKind GetKind()
     {
-      return ItemKind.apQ;
+      return ItemKind.SlotMachine;
     }
 
     public override void Load()

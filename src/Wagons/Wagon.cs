@@ -134,7 +134,7 @@ namespace Wagons
 				nameId = Strings.Instance.TransformerWagonName;
 				descriptionExtended = Strings.Instance.TransformerWagonDescriptionExtended;
 				break;
-			case ItemKind.Slot:
+			case ItemKind.SlotMachine:
 				base.SetIndex (1);
 				descriptionId = Strings.Instance.SlotWagonDescription;
 				upgradeId = Strings.Instance.SlotWagonUpgrade;
@@ -176,7 +176,7 @@ namespace Wagons
 				nameId = Strings.Instance.DynamiteWagonName;
 				descriptionExtended = Strings.Instance.DynamiteWagonDescriptionExtended;
 				break;
-			case ItemKind.BucketBuff:
+			case ItemKind.Buff:
 				base.SetIndex (2);
 				descriptionId = Strings.Instance.BucketBuffWagonDescription;
 				// Only level 1 gets the first upgrade text; every other level, including 0, gets
@@ -209,7 +209,7 @@ namespace Wagons
 				nameId = Strings.Instance.CollectorWagonName;
 				descriptionExtended = Strings.Instance.CollectorWagonDescriptionExtended;
 				break;
-			case ItemKind.Miner:
+			case ItemKind.Mine:
 				base.SetIndex (2);
 				descriptionId = Strings.Instance.MinerWagonDescription;
 				upgradeId = Strings.Instance.MinerWagonUpgrade;

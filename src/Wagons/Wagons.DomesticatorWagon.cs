@@ -34,9 +34,9 @@ namespace Wagons
 				(Sender) baseSync);
 		}
 
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get { return ItemKind.Domesticator; }
+			return ItemKind.Domesticator;
 		}
 
 		/// <summary>

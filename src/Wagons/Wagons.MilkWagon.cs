@@ -59,9 +59,9 @@ namespace Wagons
 				(Sender) baseSync);
 		}
 
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get { return ItemKind.Milk; }
+			return ItemKind.Milk;
 		}
 
 		public override bool CanAcceptLamp(SceneObject item)

@@ -10,9 +10,9 @@ namespace Wagons
 	/// </summary>
 	public class PortalWagon : WagonBase
 	{
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get { return ItemKind.Portal; }
+			return ItemKind.Portal;
 		}
 
 		public PortalWagon()

@@ -24,9 +24,9 @@ namespace Wagons2
 		}
 
 		[SpecialName]
-		public override ItemKind GetCategory()
+		public override ItemKind GetKind()
 		{
-			return ItemKind.apL;
+			return ItemKind.Box;
 		}
 
 		public bool MatchesEntry(SceneObject item)

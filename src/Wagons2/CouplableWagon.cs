@@ -15,8 +15,8 @@ namespace Wagons2 {
 			buffer.PushAll (upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override ItemKind WagonType() {
-			return ItemKind.apL;
+		public override ItemKind GetKind() {
+			return ItemKind.Box;
 		}
 
 		public CouplableWagon()

@@ -42,7 +42,7 @@ namespace Wagons2
             q.PushAll(fuseChanged, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
-        public override ItemKind Category()
+        public override ItemKind GetKind()
         {
             return ItemKind.DynamiteWagon;
         }

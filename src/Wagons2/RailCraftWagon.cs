@@ -41,7 +41,7 @@ namespace Wagons2
             q.PushAll(craftSlotChanged, railSlotChanged, outputChanged, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
-        public override ItemKind Category()
+        public override ItemKind GetKind()
         {
             return ItemKind.CraftingWagon;
         }

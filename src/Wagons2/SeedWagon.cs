@@ -25,7 +25,7 @@ namespace Wagons2
 			buffer.PushAll(this.timerNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override ItemKind Kind()
+		public override ItemKind GetKind()
 		{
 			return ItemKind.Seed;
 		}

@@ -44,7 +44,7 @@ namespace Wagons2
 			return 1f;
 		}
 
-		public override ItemKind Kind()
+		public override ItemKind GetKind()
 		{
 			return ItemKind.Supercharger;
 		}

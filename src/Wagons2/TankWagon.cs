@@ -28,8 +28,8 @@ namespace Wagons2
             q.PushAll(this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }
 
-        public override ItemKind GetItemKind() {
-            return ItemKind.TankWagon;
+        public override ItemKind GetKind() {
+            return ItemKind.Tank;
         }
 
         public float GetMaxSpeed() {

@@ -122,7 +122,7 @@ namespace Wagons2
             this.ApplyTerrain();
         }
 
-        public override ItemKind GetItemKind() {
+        public override ItemKind GetKind() {
             return ItemKind.Locomotive;
         }
 

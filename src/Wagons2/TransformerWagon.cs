@@ -38,7 +38,7 @@ namespace Wagons2
 			buffer.PushAll(this.attachmentNotifier, this.slotNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override ItemKind Kind()
+		public override ItemKind GetKind()
 		{
 			return ItemKind.Transformer;
 		}
