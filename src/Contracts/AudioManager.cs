@@ -123,7 +123,7 @@ namespace Contracts
 
     public void SetBusVolume(BusEnum bus, float volume)
     {
-      this.GetBus(bus).A(volume);
+      this.GetBus(bus).SetVolume(volume);
     }
 
     public void SetParameter(string name, float value, bool ignoreSeekSpeed = true)
@@ -140,11 +140,11 @@ namespace Contracts
       AudioBusHandle handle = this.GetBus(BusEnum.Effects);
       handle.A(false);
       handle = this.GetBus(BusEnum.Effects);
-      handle.A(immediate ? VolumeLevel.CX : VolumeLevel.CY);
+      handle.StopAllEvents(immediate ? VolumeLevel.Immediate : VolumeLevel.FadeOut);
       handle = this.GetBus(BusEnum.Music);
       handle.A(false);
       handle = this.GetBus(BusEnum.Music);
-      handle.A(immediate ? VolumeLevel.CX : VolumeLevel.CY);
+      handle.StopAllEvents(immediate ? VolumeLevel.Immediate : VolumeLevel.FadeOut);
     }
 
     public void PauseEffects()
@@ -171,21 +171,21 @@ namespace Contracts
       Vector3 scale = context.GetViewManager().I().Q();
       listener.Position = new Vector3Float
       {
-        FW = position.X,
-        Fw = position.Y,
-        FX = position.Z
+        X = position.X,
+        Y = position.Y,
+        Z = position.Z
       };
       listener.Pivot = new Vector3Float
       {
-        FW = pivot.X,
-        Fw = pivot.Y,
-        FX = pivot.Z
+        X = pivot.X,
+        Y = pivot.Y,
+        Z = pivot.Z
       };
       listener.Scale = new Vector3Float
       {
-        FW = scale.X,
-        Fw = scale.Y,
-        FX = scale.Z
+        X = scale.X,
+        Y = scale.Y,
+        Z = scale.Z
       };
       listener.Rotation = default(Vector3Float);
     }

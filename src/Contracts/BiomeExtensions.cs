@@ -184,17 +184,17 @@ namespace Contracts
 			switch (q)
 			{
 			case Kind.Option5:
-				r.A("SpaceSound", 1f, false);
+				r.SetParameter("SpaceSound", 1f, false);
 				break;
 			case Kind.Option6:
-				r.A("SpaceSound", 3f, false);
+				r.SetParameter("SpaceSound", 3f, false);
 				break;
 			case Kind.Option7:
 			case Kind.Option8:
-				r.A("SpaceSound", 2f, false);
+				r.SetParameter("SpaceSound", 2f, false);
 				break;
 			default:
-				r.A("SpaceSound", 0f, false);
+				r.SetParameter("SpaceSound", 0f, false);
 				break;
 			}
 		}

@@ -191,8 +191,8 @@ namespace Gameplay
 			if (fillCue.HasValue)
 			{
 				// Fades the cue, stops it and clears it so the next fill can start a new one.
-				fillCue?.A(VolumeLevel.Nk);
-				fillCue?.a();
+				fillCue?.Stop(VolumeLevel.FadeOut);
+				fillCue?.Release();
 				fillCue = null;
 			}
 		}
@@ -245,8 +245,8 @@ namespace Gameplay
 
 		private void StopFillSound()
 		{
-			fillCue?.A(VolumeLevel.Nk);
-			fillCue?.a();
+			fillCue?.Stop(VolumeLevel.FadeOut);
+			fillCue?.Release();
 			fillCue = null;
 		}
 

@@ -439,7 +439,7 @@ namespace Wagons
             }
             else
             {
-                this.GetTertiaryService().GetSoundHandle("wagonBrake")?.SetPlaying(false);
+                this.GetTertiaryService().GetSoundHandle("wagonBrake")?.Stop(false);
             }
             // Closing takes priority over opening: while the cooldown runs, the door plays its
             // close animation synced to closeTimer.

@@ -423,7 +423,7 @@ namespace Wagons
 			base.Add(q);
 			if (IsVisibleToCamera)
 			{
-				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + GetTrain().GetPathId().ToString())?.A(false);
+				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + GetTrain().GetPathId().ToString())?.Stop(false);
 				return;
 			}
 			if (this.bucket != null && Charge >= this.readyThreshold)

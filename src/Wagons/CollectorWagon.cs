@@ -282,7 +282,7 @@ namespace Wagons
                 return;
             }
             RenderState.SetAnimation(AnimationData.Type.Idle);
-            GetTertiaryService().GetSoundHandle("WColl" + GetTrain()?.GetPathId().ToString())?.SetPlaying(false);
+            GetTertiaryService().GetSoundHandle("WColl" + GetTrain()?.GetPathId().ToString())?.Stop(false);
         }
 
         private Sender loadedSync,

@@ -265,11 +265,11 @@ namespace Wagons
 					// the advice cue.
 					if (GetNeedleState() != NeedleState.Fault && GetNeedleState() != NeedleState.Fault)
 					{
-						((SceneObject)this).GetTertiaryService().A("sfx_wagon_compass_2_advice", WorldPosition, ((SceneObject)this).GetLayer());
+						((SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_wagon_compass_2_advice", WorldPosition, ((SceneObject)this).GetLayer());
 					}
 					else if (GetNeedleState() == NeedleState.Fault)
 					{
-						((SceneObject)this).GetTertiaryService().A("sfx_wagon_compass_2_fault", WorldPosition, ((SceneObject)this).GetLayer());
+						((SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_wagon_compass_2_fault", WorldPosition, ((SceneObject)this).GetLayer());
 					}
 				}
 				// Saved after drawing, so a sound plays only on the frame where the state changes.

@@ -507,7 +507,7 @@ namespace Wagons
 			else
 			{
 				RenderState.A(AnimationData.Type.Idle);
-				GetTertiaryService().GetSoundHandle("WMine" + GetTrain()?.GetPathId())?.A(false);
+				GetTertiaryService().GetSoundHandle("WMine" + GetTrain()?.GetPathId())?.Stop(false);
 			}
 			this.leftBeam.Update(q, true);
 			this.rightBeam.Update(q, true);

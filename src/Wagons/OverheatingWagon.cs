@@ -139,21 +139,21 @@ namespace Wagons
                     // The warning sound plays from 75% heat (45 of 60) and stops at full heat.
                     if ((double)this.GetHeatFraction() >= 0.75) {
                         if (this.GetHeatFraction() < 1f) {
-                            this.GetTertiaryService().PlaySound("sfx_train_overheating", new Vector3?(this.WorldPosition), this.GetLayer(), "TrainOverheatSound");
+                            this.GetTertiaryService().PlaySoundByName("sfx_train_overheating", new Vector3?(this.WorldPosition), this.GetLayer(), "TrainOverheatSound");
                         } else
                         if (this.GetHeatFraction() >= 1f) {
-                            this.GetTertiaryService().StopSoundByKey("TrainOverheatSound");
+                            this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
                         }
 
                         if (this.overheatTimer.IsExpired() && base.Drag() < this.GetHeatLimit()) {
                             this.overheatTimer.Restart(overheatDuration);
                         }
                     } else {
-                        this.GetTertiaryService().StopSoundByKey("TrainOverheatSound");
+                        this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
                     }
                 }
             } else {
-                this.GetTertiaryService().StopSoundByKey("TrainOverheatSound");
+                this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
             }
 
             base.Attach(q);

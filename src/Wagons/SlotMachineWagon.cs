@@ -195,7 +195,7 @@ namespace Wagons
       // the wheels are idle.
       if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
       {
-        GetTertiaryService().A("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
+        GetTertiaryService().PlaySoundByName("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
         {
           DashObject.RequestClose();

@@ -218,7 +218,7 @@ namespace Wagons
 						target.Z = 0f;
 						ropes.Add(new Rope(anchor + ropeAnchorOffset, target + passenger.GetLookOffset(), 4, 0.1f));
 						passenger.PlaySound(true, null);
-						GetTertiaryService().PlaySound("sfx_wagon_milk_connect", anchor, GetLayer(), null);
+						GetTertiaryService().PlaySoundByName("sfx_wagon_milk_connect", anchor, GetLayer(), null);
 					}
 					else
 						ropesPending = true;
@@ -305,7 +305,7 @@ namespace Wagons
 			{
 				if (!mustManuallyBeAccepted)
 				{
-					GameContext.GetCurrent().GetUserSession().PlaySound("sfx_wagon_milk_drink",
+					GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_wagon_milk_drink",
 						WorldPosition, GetLayer(), null);
 
 					if (hint != null && dashShown)

@@ -48,7 +48,7 @@ namespace Wagons
         }
 
         protected override void OnSpawn() {
-            this.GetTertiaryService().PlaySound("sfx_animal_pickup_walrus", new Vector3?(this.WorldPosition), this.CurrentTile, null);
+            this.GetTertiaryService().PlaySoundByName("sfx_animal_pickup_walrus", new Vector3?(this.WorldPosition), this.CurrentTile, null);
         }
     }
 }

@@ -602,7 +602,7 @@ namespace Wagons2
 
                 if (stolen)
                 {
-                    Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_bandit_steals", WorldPosition, CurrentTile);
+                    Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_steals", WorldPosition, CurrentTile);
 
                     Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aOS, Statistics.StatisticsCategory.awD, 1f);
                 }

@@ -379,7 +379,7 @@ namespace Wagons2
 			}
 		}
 		protected override void OnSpawn () {
-			((Components.SceneObject)this).GetTertiaryService().A("sfx_animal_pickup_blob", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
+			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_blob", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
 		private void Roam ( Statistics.UpdateContext context ) {
 			if (null == path) {

@@ -380,7 +380,7 @@ namespace Wagons2
 				renderState.A(false);
 				renderState.A(stateTimer, false);
 				if (stateTimer.IsExpired()) {
-					((Components.SceneObject)this).GetTertiaryService().A("sfx_bucket_ripped", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
+					((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_bucket_ripped", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 				}
 			}
 			else {
@@ -400,7 +400,7 @@ namespace Wagons2
 			previousState = currentState;
 		}
 		protected override void OnSpawn () {
-			((Components.SceneObject)this).GetTertiaryService().A("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
+			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
 		public int GetPriority () {
 			return 10;

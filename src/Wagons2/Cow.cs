@@ -297,7 +297,7 @@ namespace Wagons2
 
     protected override void OnSpawn()
     {
-      base.GetTertiaryService().PlayAt("sfx_animal_pickup_cow", new Vector3?(WorldPosition), CurrentTile, (string)null);
+      base.GetTertiaryService().PlaySoundByName("sfx_animal_pickup_cow", new Vector3?(WorldPosition), CurrentTile, (string)null);
     }
 
     public int GetScore()

@@ -192,14 +192,14 @@ namespace Wagons2
                         if (this.soundLevel != level)
                         {
                             this.soundLevel = level;
-                            this.GetTertiaryService().a("TrainCrafting" + this.GetTrain().ah())?.Stop(false);
+                            this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah())?.Stop(false);
                         }
 
-                        Statistics.SoundHandle sound = this.GetTertiaryService().a("TrainCrafting" + this.GetTrain().ah());
+                        Statistics.SoundHandle sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah());
                         if (sound == null)
                         {
-                            this.GetTertiaryService().A("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().ah());
-                            sound = this.GetTertiaryService().a("TrainCrafting" + this.GetTrain().ah());
+                            this.GetTertiaryService().PlaySoundByName("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().ah());
+                            sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah());
                         }
                         else
                         {
@@ -229,7 +229,7 @@ namespace Wagons2
                 {
                     if ((this.GetTrain() != null))
                     {
-                        this.GetTertiaryService().b("TrainCrafting" + this.GetTrain().ah());
+                        this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().ah());
                     }
                 }
             }
@@ -615,7 +615,7 @@ namespace Wagons2
 
             if (this.craftTimer.IsExpired() && this.GetTrain() != null)
             {
-                this.GetTertiaryService().b("TrainCrafting" + this.GetTrain().ah());
+                this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().ah());
             }
         }
 

@@ -268,7 +268,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 				renderState.SetFrame((int)Math.Round((1f - num) * (float)(AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1)));
 				// The sound is requested on every animation update inside that window, not only
 				// once.
-				GetTertiaryService().PlaySound("sfx_wagon_dynamite", WorldPosition, GetLayer(), null);
+				GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", WorldPosition, GetLayer(), null);
 			} else {
 				renderState.PlayAnimation(AnimationData.Type.Idle);
 			}

@@ -384,7 +384,7 @@ namespace Wagons2
                     // the last frame, e.g. 1.25 s left with 9 frames gives frame 4.
                     num = fuseTimer.Remaining() / CountdownThreshold;
                     renderState.A((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
-                    GetTertiaryService().A("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
+                    GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
                 }
                 else
                 {

@@ -131,16 +131,16 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 				UpdateInflation(context,true);
 				if(inflateSound==null || inflateSound.IsStopped()){
 					string soundId="BlowFish"+seededRandom.Next().ToString();
-					GetTertiaryService().PlaySound("sfx_pufferfish_loading_short",WorldPosition,((Components.SceneObject)this).GetLayer(),soundId);
-					inflateSound=GetTertiaryService().GetSound(soundId);
+					GetTertiaryService().PlaySoundByName("sfx_pufferfish_loading_short",WorldPosition,((Components.SceneObject)this).GetLayer(),soundId);
+					inflateSound=GetTertiaryService().GetSoundHandle(soundId);
 					inflateSound?.SetScaledVolume(inflation);
 				}
 				break;
 			case PufferfishState.Idle:
 				// When the fish drops from Hunting to Idle, its inflation sound is silenced.
 				if(previousState==PufferfishState.Hunting && inflateSound!=null){
-					inflateSound.voice.Value.SetLevel(App.NativeLayouts.VolumeLevel.Silent);
-					inflateSound.voice.Value.Stop();
+					inflateSound.voice.Value.Stop(App.NativeLayouts.VolumeLevel.Immediate);
+					inflateSound.voice.Value.Release();
 				}
 				if(flockTargets.Count>0){
 					Microsoft.Xna.Framework.Vector3 force=ComputeFlockForce(flockTargets,FlockCohesion,FlockAlignment,4f);
@@ -267,7 +267,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	}
 	
 	protected override void OnSpawn(){
-		GetTertiaryService().PlaySound("sfx_pufferfish_pickup",WorldPosition,CurrentTile,null);
+		GetTertiaryService().PlaySoundByName("sfx_pufferfish_pickup",WorldPosition,CurrentTile,null);
 	}
 	
 	public int PointValue(){

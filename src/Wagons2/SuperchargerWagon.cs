@@ -203,11 +203,11 @@ namespace Wagons2
 			if (this.GetFirstCargo() != null && !this.IsVisibleToCamera)
 			{
 				this.renderState.A(AnimationData.Type.IdleSuperchargerWagon);
-				this.GetTertiaryService().A("sfx_wagon_supercharger", new Vector3?(this.WorldPosition), this.GetLayer(), "superchargeSound");
+				this.GetTertiaryService().PlaySoundByName("sfx_wagon_supercharger", new Vector3?(this.WorldPosition), this.GetLayer(), "superchargeSound");
 				return;
 			}
 			this.renderState.A(AnimationData.Type.Idle);
-			this.GetTertiaryService().B("superchargeSound");
+			this.GetTertiaryService().StopSoundByName("superchargeSound");
 		}
 
 		public override void HandleInteraction(UpdateContext context)

@@ -356,7 +356,7 @@ namespace Wagons2
         public void UpdateCountdown(float q) {
             this.countdownVisible = q > 0f && q < 1f;
             if (this.countdownVisible) {
-                SoundCue? r = this.GetTertiaryService().PlaySound("sfx_train_counter", new Vector3?(this.WorldPosition), this.GetTrain().GetTender().GetLayer(), "TrainCountdownSound");
+                SoundCue? r = this.GetTertiaryService().PlaySoundByName("sfx_train_counter", new Vector3?(this.WorldPosition), this.GetTrain().GetTender().GetLayer(), "TrainCountdownSound");
                 if (r.HasValue) {
                     this.countdownSound = r.Value;
                 }
@@ -541,7 +541,7 @@ namespace Wagons2
         /// </summary>
         public override void StartEngine() {
             base.StartEngine();
-            this.GetTertiaryService().PlaySound("sfx_train_station", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+            this.GetTertiaryService().PlaySoundByName("sfx_train_station", new Vector3?(this.WorldPosition), this.GetLayer(), null);
             this.ApplyTypeEffects();
             if (this.loopSound.HasValue) {
                 this.GetTertiaryService().StopSound(this.loopSound);
@@ -553,8 +553,8 @@ namespace Wagons2
 
             // The loops come from the user session and may be null. UpdateLoopSounds then does
             // nothing until both are present.
-            this.loopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySound("sfx_train_loop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
-            this.quickLoopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySound("sfx_train_loop_quicker", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+            this.loopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySoundByName("sfx_train_loop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+            this.quickLoopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySoundByName("sfx_train_loop_quicker", new Vector3?(this.WorldPosition), this.GetLayer(), null);
             if (this.GetTrain().GetSpeed() < 2f) {
                 SoundCue? ah = this.loopSound;
                 if (!ah.HasValue) {
@@ -589,7 +589,7 @@ namespace Wagons2
             base.StopEngine();
             this.StopEffects();
             if (this.stopSoundPending) {
-                this.GetTertiaryService().PlaySound("sfx_train_stop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+                this.GetTertiaryService().PlaySoundByName("sfx_train_stop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
                 this.stopSoundPending = false;
             }
 

@@ -327,7 +327,7 @@ namespace Wagons2
 			if (this.feedTimer.IsExpired())
 			{
 				this.feedTimer.Stop();
-				this.GetTertiaryService().A("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+				this.GetTertiaryService().PlaySoundByName("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
 			}
 			// Passing !DCq lets only the Z coordinate be set when DCq is true, leaving X and Y to
 			// be driven elsewhere.
