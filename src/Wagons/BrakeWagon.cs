@@ -187,9 +187,9 @@ namespace Wagons
 
         public FadeTransition DashMarker;
 
-        protected override void AttachDash()
+        protected override void AttachSprite()
         {
-            base.AttachDash();
+            base.AttachSprite();
             this.DashMarker = LabelFactory.CreateEmojiLabel("Dash");
             this.DashMarker.BaseOffset = new Vector3(0f, 0f, 1.6f);
             (this as SceneNode).Attach(this.DashMarker);
@@ -401,7 +401,7 @@ namespace Wagons
             return string.Format(q, num2 + "s", num4);
         }
 
-        public override List<Pair<string, string>> BuildInfoRows()
+        public override List<Pair<string, string>> GetStats()
         {
             List<Pair<string, string>> list = new List<Pair<string, string>>();
             list.Add(PairFactory.Create<string, string>("Emoji/Dash", null));

@@ -231,17 +231,17 @@ namespace Wagons
 		
 		protected Vector3 bucketOffset;
 		
-		protected override void AttachModel()
+		protected override void AttachSprite()
 		{
-			base.AttachModel();
+			base.AttachSprite();
 			this.BucketModel = LabelFactory.CreateEmojiLabel("Bucket");
 			this.BucketModel.BaseOffset = this.bucketOffset;
 			Attach(this.BucketModel);
 		}
 		
-		protected override void ApplyVariantSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.ApplyVariantSprite();
+			base.RefreshLevelVisuals();
 			// Sprite variant is level + 1, clamped to 1..3, so levels beyond 2 reuse BuffWagon_3.
 			int num = GetLevel() + 1;
 			if (num >= 3)
@@ -464,9 +464,9 @@ namespace Wagons
 			}
 		}
 		
-		protected override void Cleanup()
+		protected override void ReleaseCargo()
 		{
-			base.Cleanup();
+			base.ReleaseCargo();
 			if (this.BucketModel != null)
 			{
 				this.BucketModel.F(false);

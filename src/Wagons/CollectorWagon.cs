@@ -124,7 +124,7 @@ namespace Wagons
             return 1f;
         }
 
-        public override string FormatSummary(string q)
+        public override string FormatDescription(string q)
         {
             // Percentage speed-up from the last upgrade, e.g. intervals 2.0 to 1.5 give (2.0/1.5 -
             // 1)*100 = 33%.
@@ -134,7 +134,7 @@ namespace Wagons
             return string.Format(q, num2.ToString("0"), num3.ToString("0"), num.ToString("0"));
         }
 
-        public override List<Pair<string, string>> BuildInfoRows()
+        public override List<Pair<string, string>> GetStats()
         {
             List<Pair<string, string>> list = new List<Pair<string, string>>();
             int baseRange = this.RangeForLevel(0);
@@ -178,17 +178,17 @@ namespace Wagons
             this.repeller = new WagonRepeller(this);
         }
 
-        protected override void AttachWoodMarker()
+        protected override void AttachSprite()
         {
-            base.AttachWoodMarker();
+            base.AttachSprite();
             this.WoodMarker = LabelFactory.CreateEmojiLabel("Wood");
             this.WoodMarker.BaseOffset = this.woodOffset;
             (this as SceneNode).Attach(this.WoodMarker);
         }
 
-        protected override void RefreshVisuals()
+        protected override void RefreshLevelVisuals()
         {
-            base.RefreshVisuals();
+            base.RefreshLevelVisuals();
             int num = GetLevel() + 1;
             if (num >= 3)
             {
@@ -453,7 +453,7 @@ namespace Wagons
             base.OnDetach();
         }
 
-        protected override void OnRemove()
+        protected override void ReleaseCargo()
         {
             this.repeller.Stop();
             if (IsAuthority)
@@ -466,7 +466,7 @@ namespace Wagons
                 this.WoodMarker.Destroy(false);
                 this.WoodMarker = null;
             }
-            base.OnRemove();
+            base.ReleaseCargo();
             // Iterate over a copy, because destroying a child removes it from Children.
             foreach (IMovable child in new List<IMovable>(this.Children))
             {

@@ -197,9 +197,9 @@ namespace Wagons
 			return q.BGo * 5 + q.BGP;
 		}
 
-		protected override void RefreshSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshSprite();
+			base.RefreshLevelVisuals();
 			// Sprite index is GetLevel()+1, clamped to 1..2.
 			int num = GetLevel() + 1;
 			if (num >= 2)

@@ -100,7 +100,7 @@ namespace Wagons
 			get { return FindChild<MaterialBlock>(); }
 		}
 
-		public override string FormatLabel(string format)
+		public override string FormatDescription(string format)
 		{
 			// The label shows the radius gained by the last level, always 6.
 			float gain = RadiusForLevel(GetBoostedLevel()) - RadiusForLevel(GetBoostedLevel() - 1);
@@ -152,9 +152,9 @@ namespace Wagons
 			Attach(GlowEffect);
 		}
 
-		protected override void RefreshModel()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshModel();
+			base.RefreshLevelVisuals();
 			int newLevel = GetUpgradeLevel() + 1;
 			if (newLevel >= 2)
 				newLevel = 2;

@@ -228,17 +228,17 @@ namespace Wagons
 			this.rightBeam.Scale(new Vector3(C(), this.stepLength, 0.1f));
 		}
 		
-		protected override void AttachModel()
+		protected override void AttachSprite()
 		{
-			base.AttachModel();
+			base.AttachSprite();
 			this.OreModel = LabelFactory.CreateEmojiLabel("Iron");
 			this.OreModel.BaseOffset = this.oreOffset;
 			Attach(this.OreModel);
 		}
 		
-		protected override void ApplyVariantSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.ApplyVariantSprite();
+			base.RefreshLevelVisuals();
 			int num = GetLevel() + 1;
 			if (num >= 3)
 			{
@@ -520,7 +520,7 @@ namespace Wagons
 			this.rightBeam.Draw(q.Input2);
 		}
 		
-		protected override void OnDeactivate()
+		protected override void OnDetach()
 		{
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
@@ -529,12 +529,12 @@ namespace Wagons
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();
 			}
-			base.OnDeactivate();
+			base.OnDetach();
 		}
 		
-		protected override void Cleanup()
+		protected override void ReleaseCargo()
 		{
-			base.Cleanup();
+			base.ReleaseCargo();
 			if (this.OreModel != null)
 			{
 				this.OreModel.F(false);

@@ -133,9 +133,9 @@ namespace Wagons
       bottomWheel.A(false);
     }
 
-    protected override void CreateDash()
+    protected override void AttachSprite()
     {
-      base.CreateDash();
+      base.AttachSprite();
       DashObject = LabelFactory.CreateEmojiLabel("Dash");
       DashObject.BaseOffset = new Vector3(0.0f, 0.0f, 1.6f);
       Attach(DashObject);
@@ -216,9 +216,9 @@ namespace Wagons
       return false;
     }
 
-    protected override void OnRemoved()
+    protected override void ReleaseCargo()
     {
-      base.OnRemoved();
+      base.ReleaseCargo();
       if (DashObject != null)
       {
         DashObject.F(false);
@@ -351,9 +351,9 @@ namespace Wagons
     }
 
     // Different sized slot machines. By Level.
-    protected override void SetupVisuals()
+    protected override void RefreshLevelVisuals()
     {
-      base.SetupVisuals();
+      base.RefreshLevelVisuals();
       // The model index is the level plus one, clamped to the range 1 to 3, because only three
       // model sizes are used.
       int num = this.GetLevel() + 1;

@@ -96,14 +96,14 @@ namespace Wagons
 			: base("MilkWagon_1", 1.6f, 0.75f, Switch.On)
 		{
 			cooldown = new Countdown(10f, Priority.High, null, false);
-			RefreshModel();
+			RefreshLevelVisuals();
 			hand = GetPrimaryService().LoadModel("Hand_1");
 			hand.PlayAnimation(AnimationData.Type.Pet);
 		}
 
-		protected override void RefreshModel()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshModel();
+			base.RefreshLevelVisuals();
 			int newLevel = GetUpgradeLevel() + 1;
 			// Only models 1 to 3 exist, so the upgrade level is clamped into that range.
 			if (newLevel >= 3)

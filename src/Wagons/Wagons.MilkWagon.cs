@@ -116,7 +116,7 @@ namespace Wagons
 			return milk;
 		}
 
-		public override string FormatLabel(string format)
+		public override string FormatDescription(string format)
 		{
 			return string.Format(format, 2);
 		}
@@ -264,7 +264,7 @@ namespace Wagons
 			milkOffset = new Vector3(0f, 0f, 0.625f);
 			ropes = new List<Rope>();
 			passengers = new List<Creature>();
-			RefreshModel();
+			RefreshLevelVisuals();
 
 			plungerModel = GetPrimaryService().LoadMesh("Plunger_1", AnimationData.Type.Idle);
 			herdLeaders = new List<PhysicsBody>();
@@ -350,9 +350,9 @@ namespace Wagons
 			AttachPassengers();
 		}
 
-		protected override void RefreshModel()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshModel();
+			base.RefreshLevelVisuals();
 			int level = GetUpgradeLevel() + 1;
 			if (level >= 3)
 				level = 3;
@@ -514,7 +514,7 @@ namespace Wagons
 					if (stage >= 1 && stage <= 6)
 					{
 						if (milkStages == null)
-							RefreshModel();
+							RefreshLevelVisuals();
 						milkStages[stage - 1].Draw(grounded, state.Input2, permissions);
 					}
 				}

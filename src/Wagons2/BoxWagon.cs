@@ -103,12 +103,12 @@ namespace Wagons2
 			return WagonBase.Be() * 2 + 3;
 		}
 
-		public override string FormatLabel(string format)
+		public override string FormatDescription(string format)
 		{
 			return string.Format(format, 2);
 		}
 
-		public override List<Pair<string, string>> BuildInfoRows()
+		public override List<Pair<string, string>> GetStats()
 		{
 			// Shows the bonus as twice the level, for example "+4" at level 2.
 			return new List<Pair<string, string>> {
@@ -122,18 +122,18 @@ namespace Wagons2
 			this.coH = new Vector3(0f, 0f, 0.725f);
 		}
 
-		protected override void Setup()
+		protected override void AttachSprite()
 		{
-			base.Setup();
+			base.AttachSprite();
 			this.Body = LabelFactory.CreateEmojiPair("Wood", "Iron");
 			// The label floats 1.6 units above the wagon.
 			this.Body.BaseOffset = new Vector3(0f, 0f, 1.6f);
 			this.Attach(this.Body);
 		}
 
-		protected override void SelectVariant()
+		protected override void RefreshLevelVisuals()
 		{
-			base.SelectVariant();
+			base.RefreshLevelVisuals();
 			// The variant is the level plus one, clamped to 1..3, so any level of 2 or more uses
 			// "BoxWagon_3" and a negative level still uses "BoxWagon_1".
 			int num = WagonBase.BE() + 1;
@@ -395,9 +395,9 @@ namespace Wagons2
 			}
 		}
 
-		protected override void ReleaseResources()
+		protected override void ReleaseCargo()
 		{
-			base.ReleaseResources();
+			base.ReleaseCargo();
 			// The label is released and cleared here so a later layout pass cannot close it a
 			// second time.
 			if (this.Body != null)

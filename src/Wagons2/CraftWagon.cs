@@ -159,9 +159,9 @@ namespace Wagons2
             craftTimer = new Countdown(CraftSeconds, Priority.Low, null, false);
         }
 
-        protected override void ReleaseItems()
+        protected override void ReleaseCargo()
         {
-            base.ReleaseItems();
+            base.ReleaseCargo();
             // Iterates over a copy because releasing a child detaches it and changes Children
             // during the loop.
             List<IMovable> list = new List<IMovable>(Children);

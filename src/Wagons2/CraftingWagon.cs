@@ -65,7 +65,7 @@ namespace Wagons2
             return (level * 2) + 3;
         }
 
-        public override string FormatEfficiency(string format)
+        public override string FormatDescription(string format)
         {
             float percent = 100f * (((this.ComputeWeight((this.GetLevel() - 1), (this.GetBoostedLevel() - 1)) / this.ComputeWeight(this.GetLevel(), this.GetBoostedLevel())) - 1f));
             return string.Format(format, percent.ToString("0"), 2);
@@ -255,9 +255,9 @@ namespace Wagons2
             }
         }
 
-        protected override void UpdateVisual()
+        protected override void RefreshLevelVisuals()
         {
-            base.UpdateVisual();
+            base.RefreshLevelVisuals();
 
             var level = this.GetLevel() + 1;
             if (level >= 3)
@@ -302,9 +302,9 @@ namespace Wagons2
             return this.ComputeWeight(this.GetLevel(), this.GetBoostedLevel());
         }
 
-        protected override void ResetChildren()
+        protected override void ReleaseCargo()
         {
-            base.ResetChildren();
+            base.ReleaseCargo();
             foreach (Scripting.IMovable child in new List<Scripting.IMovable>(this.Children))
             {
                 ((Scripting.Context) child).F(false);

@@ -101,8 +101,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return DynamiteWagonFastTime;
 	}
 
-	protected override void UpdateSkin() {
-		base.UpdateSkin();
+	protected override void RefreshLevelVisuals() {
+		base.RefreshLevelVisuals();
 		// Load plus one, clamped to 1..3, picks the skin: a load of 0 gives _1, 1 gives _2, and 2
 		// or more gives _3.
 		int num = getLoad() + 1;
@@ -121,8 +121,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	protected override void SyncCraftLevel() {
-		base.SyncCraftLevel();
+	protected override void SyncDynamite() {
+		base.SyncDynamite();
 		// Only the authoritative side writes the fuse count, so that the inventory size is
 		// mirrored onto the held dynamite.
 		if (IsAuthoritative && GetDynamite() != null && GetDynamite().GetFuseCount() != getInventory()) {
@@ -130,11 +130,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	public override string FormatText(string labelFormat) {
+	public override string FormatDescription(string labelFormat) {
 		return string.Format(labelFormat, 2);
 	}
 
-	public override List<Pair<string, string>> GetLabels() {
+	public override List<Pair<string, string>> GetStats() {
 		return new List<Pair<string, string>>
 		{
 			PairFactory.Create<string, string>(Strings.FormatSeconds(DynamiteWagonFastTime), (string)null),
@@ -153,26 +153,26 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		base.OnReset();
 	}
 
-    protected override void ReleaseCraft() {
+    protected override void TickDynamite() {
 		if (Fuse.IsExpired() && GetDynamite() != null) {
 			GetDynamite().Trigger();
 		}
-		base.ReleaseCraft();
+		base.TickDynamite();
 	}
 
-	protected override void ValidateCraft() {
-		base.ValidateCraft();
+	protected override void CheckDynamite() {
+		base.CheckDynamite();
 	}
 
 	/// <summary>
 	/// base.ClearCraft runs both before and after the dynamite is triggered.
 	/// </summary>
-	protected override void ClearCraft() {
-		base.ClearCraft();
+	protected override void ReleaseCargo() {
+		base.ReleaseCargo();
 		if (GetDynamite() != null) {
 			GetDynamite().Trigger();
 		}
-		base.ClearCraft();
+		base.ReleaseCargo();
 	}
 
 	public bool IsFuseLit() {

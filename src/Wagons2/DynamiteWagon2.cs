@@ -98,9 +98,9 @@ namespace Wagons2
             fuseTimer.Reset(true);
         }
 
-        protected override void UpdateSkin()
+        protected override void RefreshLevelVisuals()
         {
-            base.UpdateSkin();
+            base.RefreshLevelVisuals();
             // The skin index is GetLevel() + 1 clamped to 1..3, e.g. GetLevel() = 5 gives "DynamiteWagon_3".
             int num = GetLevel() + 1;
             if (num >= 3)
@@ -132,13 +132,13 @@ namespace Wagons2
             }
         }
 
-        public override string FormatLabel(string locKey)
+        public override string FormatDescription(string locKey)
         {
             // The label key is always filled with the number 2.
             return string.Format(locKey, 2);
         }
 
-        public override List<Pair<string, string>> BuildLabels()
+        public override List<Pair<string, string>> GetStats()
         {
             return new List<Pair<string, string>>
             {
@@ -168,9 +168,9 @@ namespace Wagons2
             fuseTimer = new Countdown(FuseSeconds, Priority.High, null, false);
         }
 
-        protected override void LoadIronStack()
+        protected override void AttachSprite()
         {
-            base.LoadIronStack();
+            base.AttachSprite();
             ironStack = LabelFactory.CreateEmojiLabel("Iron");
             ironStack.BaseOffset = ironOffset;
             Attach(ironStack);
@@ -196,9 +196,9 @@ namespace Wagons2
             base.CheckDynamite();
         }
 
-        protected override void ReleaseItems()
+        protected override void ReleaseCargo()
         {
-            base.ReleaseItems();
+            base.ReleaseCargo();
             // A dynamite still on board goes off when the wagon releases its items.
             if (GetDynamite() != null)
             {

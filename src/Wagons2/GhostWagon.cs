@@ -38,7 +38,7 @@ namespace Wagons2
 			return string.Format(format, 1);
 		}
 
-		public override List<Pair<string, string>> GetStatPairs()
+		public override List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>>
 			{

@@ -208,9 +208,9 @@ namespace Wagons2
             }
         }
 
-        protected override void UpdateStoredPieces()
+        protected override void ApplyTerrain()
         {
-            base.UpdateStoredPieces();
+            base.ApplyTerrain();
             // Where DCq holds, stored track pieces follow the wagon's layer after every update.
             if (DCq)
             {

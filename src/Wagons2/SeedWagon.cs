@@ -82,9 +82,9 @@ namespace Wagons2
 			}
 		}
 
-		protected override void UpdateSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.UpdateSprite();
+			base.RefreshLevelVisuals();
 			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{

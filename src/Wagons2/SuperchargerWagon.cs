@@ -95,7 +95,7 @@ namespace Wagons2
 			return string.Format(format, 1);
 		}
 
-		public override List<Pair<string, string>> GetStatPairs()
+		public override List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>>
 			{
@@ -114,17 +114,17 @@ namespace Wagons2
 			}, new Func<int, Context>(this.d));
 		}
 
-		protected override void SetupRecipe()
+		protected override void AttachSprite()
 		{
-			base.SetupRecipe();
+			base.AttachSprite();
 			this.ironRecipe = LabelFactory.CreateEmojiLabel("Iron");
 			this.ironRecipe.BaseOffset = this.recipeOffset;
 			this.Attach(this.ironRecipe);
 		}
 
-		protected override void UpdateSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.UpdateSprite();
+			base.RefreshLevelVisuals();
 			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{
@@ -144,9 +144,9 @@ namespace Wagons2
 			return !(this.GetFirstCargo() == null) && this.GetLevel() + 1 >= level;
 		}
 
-		protected override void ResetState()
+		protected override void ReleaseCargo()
 		{
-			base.ResetState();
+			base.ReleaseCargo();
 			if (this.ironRecipe != null)
 			{
 				this.ironRecipe.F(false);

@@ -55,7 +55,7 @@ namespace Wagons2
             return string.Format(q, r.ToString());
         }
 
-        public override List<Pair<string, string>> GetStatLines() {
+        public override List<Pair<string, string>> GetStats() {
             return new List<Pair<string, string>>() {
                 PairFactory.Create(Strings.FormatSeconds(this.GetSpeedForLevel(0)), "+" + Strings.FormatSeconds(this.GetSpeedForLevel(this.GetLevel()) - this.GetSpeedForLevel(0)))
             };
@@ -97,8 +97,8 @@ namespace Wagons2
             }
         }
 
-        protected override void RefreshModels() {
-            base.RefreshModels();
+        protected override void RefreshLevelVisuals() {
+            base.RefreshLevelVisuals();
             // The model index is level + 1, limited to the range 1 to 3.
             int q = this.GetLevel() + 1;
             if (q >= 3) {

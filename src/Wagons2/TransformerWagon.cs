@@ -104,7 +104,7 @@ namespace Wagons2
 			return string.Format(format, speedup.ToString("0"), capacityBonus.ToString("0"));
 		}
 
-		public override List<Pair<string, string>> GetStatPairs()
+		public override List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>>
 			{
@@ -127,17 +127,17 @@ namespace Wagons2
 			}, new Func<int, Context>(this.d));
 		}
 
-		protected override void SetupRecipe()
+		protected override void AttachSprite()
 		{
-			base.SetupRecipe();
+			base.AttachSprite();
 			this.recipeLabel = LabelFactory.CreateEmojiPair("Wood", "Iron");
 			this.recipeLabel.BaseOffset = new Vector3(0f, 0f, 1.6f);
 			this.Attach(this.recipeLabel);
 		}
 
-		protected override void UpdateSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.UpdateSprite();
+			base.RefreshLevelVisuals();
 			// Clamps the sprite index to 1..3, so levels beyond 2 reuse the top sprite.
 			int level = this.GetLevel() + 1;
 			if (level >= 3)
@@ -242,9 +242,9 @@ namespace Wagons2
 			return false;
 		}
 
-		protected override void ResetState()
+		protected override void ReleaseCargo()
 		{
-			base.ResetState();
+			base.ReleaseCargo();
 			if (this.recipeLabel != null)
 			{
 				this.recipeLabel.F(false);
@@ -257,7 +257,7 @@ namespace Wagons2
 			}
 			this.convertedCargo.Clear();
 			this.attachmentNotifier.Remove(this);
-			base.ResetState();
+			base.ReleaseCargo();
 		}
 
 		public override SceneObject FindNearestCargo(Vector3 position)
