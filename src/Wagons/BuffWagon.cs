@@ -30,14 +30,14 @@ namespace Wagons
 	{
 		public override void CollectReferences(ref LqBuffer q)
 		{
-			q.A(
+			q.PushAll(
 				TargetFinder,
 				ChargeNotifier,
-				cOz,
-				coA,
-				coa,
-				coB,
-				cob,
+				upgradeSync,
+				slotSync,
+				indexSync,
+				burnSync,
+				damageSync,
 				PositionXMotion,
 				PositionYMotion,
 				VelocityXMotion,
@@ -49,15 +49,12 @@ namespace Wagons
 				zNotifier,
 				worldNotifier,
 				parentNotifier,
-				BEE);
+				Slot);
 		}
 		
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get
-			{
-				return ItemKind.apq;
-			}
+				return ItemKind.Buff;
 		}
 		
 		public override float GetFillRatio(MaterialBlock.MaterialKind q)
@@ -160,7 +157,7 @@ namespace Wagons
 		{
 			get
 			{
-				return ChargeCapacityFor(Be());
+				return ChargeCapacityFor(GetBoostedLevel());
 			}
 		}
 		
@@ -174,14 +171,14 @@ namespace Wagons
 		/// </summary>
 		private float ComputePulseRadius()
 		{
-			return 3f + 0.5f * ((float)(BE()));
+			return 3f + 0.5f * ((float)(GetLevel()));
 		}
 		
 		public override string FormatDescription(string q)
 		{
 			// Shows the capacity gained at this level, which is always 3 because the capacity
 			// formula is linear.
-			float num = ChargeCapacityFor(Be()) - ChargeCapacityFor(Be() - 1);
+			float num = ChargeCapacityFor(GetBoostedLevel()) - ChargeCapacityFor(GetBoostedLevel() - 1);
 			return string.Format(q, num.ToString("0"));
 		}
 		
@@ -189,10 +186,10 @@ namespace Wagons
 		{
 			List<Pair<string, string>> list = new List<Pair<string, string>>();
 			float num = ChargeCapacityFor(0);
-			// Base capacity followed by the bonus at the level BE() reports, e.g. "6" and "+6" at
+			// Base capacity followed by the bonus at the level GetLevel() reports, e.g. "6" and "+6" at
 			// level 2.
-			list.Add(PairFactory.Create<string, string>(num.ToString(), "+" + (ChargeCapacityFor(BE()) - ChargeCapacityFor(0)).ToString()));
-			list.Add(PairFactory.Create<string, string>("Emoji/Bucket", null));
+			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (ChargeCapacityFor(GetLevel()) - ChargeCapacityFor(0)).ToString()));
+			list.Add(PairFactory.A<string, string>("Emoji/Bucket", null));
 			return list;
 		}
 
@@ -234,19 +231,19 @@ namespace Wagons
 		
 		protected Vector3 bucketOffset;
 		
-		protected override void AttachModel()
+		protected override void AttachSprite()
 		{
-			base.AttachModel();
+			base.AttachSprite();
 			this.BucketModel = LabelFactory.CreateEmojiLabel("Bucket");
 			this.BucketModel.BaseOffset = this.bucketOffset;
 			Attach(this.BucketModel);
 		}
 		
-		protected override void ApplyVariantSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.ApplyVariantSprite();
+			base.RefreshLevelVisuals();
 			// Sprite variant is level + 1, clamped to 1..3, so levels beyond 2 reuse BuffWagon_3.
-			int num = BE() + 1;
+			int num = GetLevel() + 1;
 			if (num >= 3)
 			{
 				num = 3;
@@ -266,7 +263,7 @@ namespace Wagons
 			}
 			// Any Breakable links here. When r is true this only answers whether it could link,
 			// and nothing is moved.
-			if (q is Breakable && !B())
+			if (q is Breakable && !IsBurning())
 			{
 				if (!r)
 				{
@@ -327,7 +324,7 @@ namespace Wagons
 				}
 				// Charge only rises while the bucket sits on this wagon. If it is carried away,
 				// charge drains at drainRate per second until it floors at 0.
-				if (this.bucket.Parent == this && !this.B())
+				if (this.bucket.Parent == this && !this.IsBurning())
 				{
 					Charge = Charge + (float)(q.Time.ElapsedGameTime.TotalSeconds) * chargeRate;
 				}
@@ -381,7 +378,7 @@ namespace Wagons
 					{
 						CommodityFlags flags = CommodityFlags.apc;
 						// From level 1 the shielded worker also receives the apb flag.
-						if (Be() >= 1)
+						if (GetBoostedLevel() >= 1)
 						{
 							flags |= CommodityFlags.apb;
 						}
@@ -414,7 +411,7 @@ namespace Wagons
 						int num5 = center.BGP + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
-							A(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
+							A(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));
 						}
 					}
 				}
@@ -426,7 +423,7 @@ namespace Wagons
 			base.Add(q);
 			if (IsVisibleToCamera)
 			{
-				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + Bg().GetPathId().ToString())?.A(false);
+				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + GetTrain().GetPathId().ToString())?.Stop(false);
 				return;
 			}
 			if (this.bucket != null && Charge >= this.readyThreshold)
@@ -467,9 +464,9 @@ namespace Wagons
 			}
 		}
 		
-		protected override void Cleanup()
+		protected override void ReleaseCargo()
 		{
-			base.Cleanup();
+			base.ReleaseCargo();
 			if (this.BucketModel != null)
 			{
 				this.BucketModel.F(false);

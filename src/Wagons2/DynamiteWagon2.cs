@@ -39,10 +39,10 @@ namespace Wagons2
 
         public override void SyncState(ref LqBuffer q)
         {
-            q.PushAll(fuseChanged, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(fuseChanged, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
-        public override ItemKind Category()
+        public override ItemKind GetKind()
         {
             return ItemKind.DynamiteWagon;
         }
@@ -87,7 +87,7 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to Be() where DCq
+        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where DCq
         /// holds.
         /// </summary>
         public override void SpawnDynamite()
@@ -98,11 +98,11 @@ namespace Wagons2
             fuseTimer.Reset(true);
         }
 
-        protected override void UpdateSkin()
+        protected override void RefreshLevelVisuals()
         {
-            base.UpdateSkin();
-            // The skin index is BE() + 1 clamped to 1..3, e.g. BE() = 5 gives "DynamiteWagon_3".
-            int num = BE() + 1;
+            base.RefreshLevelVisuals();
+            // The skin index is GetLevel() + 1 clamped to 1..3, e.g. GetLevel() = 5 gives "DynamiteWagon_3".
+            int num = GetLevel() + 1;
             if (num >= 3)
             {
                 num = 3;
@@ -126,24 +126,24 @@ namespace Wagons2
         protected override void SyncDynamite()
         {
             base.SyncDynamite();
-            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != Be())
+            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
             {
-                GetDynamite().SetFuseCount(Be());
+                GetDynamite().SetFuseCount(GetBoostedLevel());
             }
         }
 
-        public override string FormatLabel(string locKey)
+        public override string FormatDescription(string locKey)
         {
             // The label key is always filled with the number 2.
             return string.Format(locKey, 2);
         }
 
-        public override List<Pair<string, string>> BuildLabels()
+        public override List<Pair<string, string>> GetStats()
         {
             return new List<Pair<string, string>>
             {
-                PairFactory.Create<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
-                PairFactory.Create<string, string>("3", "+" + BE()), PairFactory.Create<string, string>("Emoji/Iron", (string)null)
+                PairFactory.A<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
+                PairFactory.A<string, string>("3", "+" + GetLevel()), PairFactory.A<string, string>("Emoji/Iron", (string)null)
             };
         }
 
@@ -168,9 +168,9 @@ namespace Wagons2
             fuseTimer = new Countdown(FuseSeconds, Priority.High, null, false);
         }
 
-        protected override void LoadIronStack()
+        protected override void AttachSprite()
         {
-            base.LoadIronStack();
+            base.AttachSprite();
             ironStack = LabelFactory.CreateEmojiLabel("Iron");
             ironStack.BaseOffset = ironOffset;
             Attach(ironStack);
@@ -196,9 +196,9 @@ namespace Wagons2
             base.CheckDynamite();
         }
 
-        protected override void ReleaseItems()
+        protected override void ReleaseCargo()
         {
-            base.ReleaseItems();
+            base.ReleaseCargo();
             // A dynamite still on board goes off when the wagon releases its items.
             if (GetDynamite() != null)
             {
@@ -245,7 +245,7 @@ namespace Wagons2
                 return true;
             }
 
-            if (CanAcceptDynamite(v) && !B())
+            if (CanAcceptDynamite(v) && !IsBurning())
             {
                 if (!dryRun)
                 {
@@ -305,7 +305,7 @@ namespace Wagons2
             }
 
             fuseTimer.Restart(FuseDuration());
-            Dynamite pn = new Dynamite(Be());
+            Dynamite pn = new Dynamite(GetBoostedLevel());
             pn.Parent = this;
             pn.Position2 = Vector3.Zero;
             A(pn);
@@ -314,9 +314,9 @@ namespace Wagons2
         public override void TickWagon(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
-            // The fuse runs only while B() is false and the wagon is not visible to the camera;
+            // The fuse runs only while IsBurning() is false and the wagon is not visible to the camera;
             // otherwise it pauses.
-            if (!B() && !IsVisibleToCamera)
+            if (!IsBurning() && !IsVisibleToCamera)
             {
                 if (GetDynamite() != null)
                 {
@@ -336,7 +336,7 @@ namespace Wagons2
                     GetIron().F(false);
                 }
 
-                if (GetDynamite() == null && GetIron() != null && !b())
+                if (GetDynamite() == null && GetIron() != null && !IsBroken())
                 {
                     RespawnDynamite();
                 }
@@ -384,7 +384,7 @@ namespace Wagons2
                     // the last frame, e.g. 1.25 s left with 9 frames gives frame 4.
                     num = fuseTimer.Remaining() / CountdownThreshold;
                     renderState.A((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
-                    GetTertiaryService().A("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
+                    GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
                 }
                 else
                 {
@@ -408,7 +408,7 @@ namespace Wagons2
 
         public void DrawFuseCountdown(FrameContext q)
         {
-            if (!b() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
+            if (!IsBroken() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.
