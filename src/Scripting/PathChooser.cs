@@ -4,24 +4,24 @@ namespace Scripting
 	{
 		public PathChooser()
 		{
-			this.A(false);
+			this.SetActive(false);
 		}
 
-		protected override void Decide(IBehavior<Gameplay.Worker> q, Gameplay.Worker r, Entities.TrackMap s)
+		protected override void PlanBehavior(Presentation.BehaviorResult<Gameplay.Worker> q, Gameplay.Worker r, Entities.TrackMap s)
 		{
 			// A worker that already has a layer moves straight to it instead of searching.
 			if (r.GetLayer() != null)
 			{
-				this.b(new Presentation.MoveToTask());
+				this.SetBehavior(new Presentation.MoveToTask());
 				return;
 			}
-			this.b(new PathToTargetAction());
+			this.SetBehavior(new PathToTargetAction());
 		}
 
 		private class PathToTargetAction : AimingBehaviour
 		{
 
-			public override IBehavior<Gameplay.Worker> Execute(Statistics.UpdateContext q, Gameplay.Worker r)
+			public override Presentation.BehaviorResult<Gameplay.Worker> Execute(Statistics.UpdateContext q, Gameplay.Worker r)
 			{
 				var Akm = new PathContext();
 				Akm.Context = q;
@@ -30,7 +30,7 @@ namespace Scripting
 					return null;
 				}
 				// A route already held is reused without searching again.
-				if (!this.A())
+				if (!this.HasPath())
 				{
 					Akm.Destination = default(Discord.GridPoint2);
 					Akm.Destination.A(-1);
@@ -50,14 +50,14 @@ namespace Scripting
 					// No route within range ends this behavior by returning null.
 					if (dbl != null)
 					{
-						this.A(dbl);
+						this.SetPath(dbl);
 					}
 					else
 					{
 						return null;
 					}
 				}
-				IBehavior<Gameplay.Worker> Abm = base.Execute(Akm.Context, r);
+				Presentation.BehaviorResult<Gameplay.Worker> Abm = base.Execute(Akm.Context, r);
 				if (Abm == null)
 				{
 					return null;

@@ -19,7 +19,7 @@ namespace Scripting {
             // of finishing the old task.
             set {
                 this.mode = value;
-                base.b((IBehavior<Gameplay.Worker>)null);
+                base.SetBehavior((Presentation.BehaviorResult<Gameplay.Worker>)null);
             }
         }
 
@@ -148,7 +148,7 @@ namespace Scripting {
             woodBridgeModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("Bridge_wood");
             gridGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("GridGround");
             gridTexture = Protocols.GameContext.GetCurrent().GetScreenManager().B("Textures/Grid_1");
-            base.A(false);
+            base.SetActive(false);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Scripting {
             return first.Cka.CompareTo(second.Cka);
         }
 
-        protected override void PlanBehavior(IBehavior<Gameplay.Worker> previous, Gameplay.Worker worker, Entities.TrackMap map) {
+        protected override void PlanBehavior(Presentation.BehaviorResult<Gameplay.Worker> previous, Gameplay.Worker worker, Entities.TrackMap map) {
             PlanContext context = new PlanContext();
             context.routeMap = map;
             context.planner = this;
@@ -373,7 +373,7 @@ namespace Scripting {
                 context.wantsDynamite = true;
             }
             context.targetObject = context.worker.GetLayer();
-            IBehavior<Gameplay.Worker> behavior = null;
+            Presentation.BehaviorResult<Gameplay.Worker> behavior = null;
             Gameplay.Worker controlledWorker = this.FindControlledWorker(context.routeMap);
             // While aOl is above zero, the worker only emotes at the score-screen buttons. The
             // behavior is dropped when the continue or lobby button is not near the view centre
@@ -420,33 +420,33 @@ namespace Scripting {
                         emoteName = "Sad";
                     } else {
                         if (step.context.worker.GetFirstUpdate()) {
-                            this.b(new Presentation.AngryChaseBehavior(controlledWorker));
+                            this.SetBehavior(new Presentation.AngryChaseBehavior(controlledWorker));
                             return;
                         }
-                        this.b(new TimedWaitBehavior(2f));
+                        this.SetBehavior(new TimedWaitBehavior(2f));
                         return;
                     }
                     step.context.worker.ShowEmote(emoteName);
-                    this.b(new TimedWaitBehavior(10f));
+                    this.SetBehavior(new TimedWaitBehavior(10f));
                     return;
                 }
                 if (this.IsMode(WorkMode.PickaxeFocus)) {
                     this.LastErrorReason = ErrorReason.None;
-                    this.b(new Presentation.ThinkBehavior());
+                    this.SetBehavior(new Presentation.ThinkBehavior());
                     return;
                 } else if (this.IsMode(WorkMode.ShovelFocus)) {
                     this.LastErrorReason = ErrorReason.None;
-                    this.b(new Presentation.HeartEyesBehavior());
+                    this.SetBehavior(new Presentation.HeartEyesBehavior());
                     return;
                 } else if (!Contracts.BiomeExtensions.IsNatural(this.train.aJ()) && step.context.worker.GetJetpackFuel() < 9f) {
-                    this.b(new Presentation.ShieldGuardBehavior());
+                    this.SetBehavior(new Presentation.ShieldGuardBehavior());
                     return;
                 } else if (this.train.aJ() == Contracts.Kind.Option8) {
                     if (step.context.targetObject != null) {
-                        this.b(new Presentation.MoveToTask());
+                        this.SetBehavior(new Presentation.MoveToTask());
                         return;
                     }
-                    this.b(new Presentation.FollowFirstUnitBehavior());
+                    this.SetBehavior(new Presentation.FollowFirstUnitBehavior());
                     return;
                 } else {
                     this.UpdateTrackPlan(step.context.routeMap, this.train, step.context.worker, step.context.trackChain, step.context.wantsTrack);
@@ -465,9 +465,9 @@ namespace Scripting {
                     // is already near the view centre (0.95).
                     if (!this.idleTurn || this.IsAutoMode && this.IsMode(WorkMode.Neutral)) {
                         if (!Entities.TrackMap.IsNearCenter(position, 0.95f)) {
-                            this.b(new Presentation.MoveToEngineTask());
+                            this.SetBehavior(new Presentation.MoveToEngineTask());
                         } else {
-                            this.b(new TimedWaitBehavior());
+                            this.SetBehavior(new TimedWaitBehavior());
                         }
                         this.idleTurn = true;
                         return;
@@ -552,19 +552,19 @@ namespace Scripting {
                                 if (search.step.context.carriedWagon != null && search.step.context.routeMap.GetActiveBuilding() != null && search.step.context.routeMap.GetActiveBuilding().Parent is Wagons.BuffWagon) {
                                     if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.aJ()) || search.step.context.carriedWagon.IsFull()) {
                                         behavior = new Presentation.PickupFromWagonTask(search.step.context.carriedWagon, 2);
-                                        this.b(behavior);
+                                        this.SetBehavior(behavior);
                                         return;
                                     } else {
                                         this.LastErrorReason = ErrorReason.WaitingForWagonNeedingWater;
                                         behavior = new TimedWaitBehavior();
-                                        this.b(behavior);
+                                        this.SetBehavior(behavior);
                                         return;
                                     }
                                 } else if (this.IsAutoMode && search.step.context.carriedWagon == null && !search.step.needsSlowRoute && this.needyWagons.Count <= 0) {
                                     if (!(search.step.context.routeMap.GetActiveBuilding() != null) || search.step.context.routeMap.GetActiveBuilding().Bg()) {
                                         this.LastErrorReason = ErrorReason.WaitingForWagonNeedingWater;
                                         behavior = new TimedWaitBehavior();
-                                        this.b(behavior);
+                                        this.SetBehavior(behavior);
                                         return;
                                     }
                                 }
@@ -857,8 +857,8 @@ namespace Scripting {
             }
             // The behavior reports its failures through ReportError. That stores the reason for
             // the next round and returns no replacement.
-            behavior.BFd = new Func<ErrorReason, IBehavior<Gameplay.Worker>>(context.ReportError);
-            this.b(behavior);
+            behavior.FallbackFactory = new Func<ErrorReason, Presentation.BehaviorResult<Gameplay.Worker>>(context.ReportError);
+            this.SetBehavior(behavior);
             // The unreachable flags last one round. They are cleared after the behavior is set.
             this.treeUnreachable = false;
             this.ironUnreachable = false;
@@ -1295,7 +1295,7 @@ namespace Scripting {
         }
 
         public void RequestIdle() {
-            this.b(new AngryIdleBehavior());
+            this.SetBehavior(new AngryIdleBehavior());
         }
 
         /// <summary>
@@ -1399,9 +1399,9 @@ namespace Scripting {
         private Gameplay.Worker FindControlledWorker(Entities.TrackMap routeMap) {
             for (int i = 0; i < routeMap.GetUnits().Count; i++) {
                 Gameplay.Worker unit = routeMap.GetUnits()[i];
-                // The controlled worker is the first unit whose state machine reports A() as false
+                // The controlled worker is the first unit whose state machine reports IsActive() as false
                 // and that stands on this planner's train.
-                if (!((TaskBehavior<Gameplay.Worker>)unit.stateMachine).A() && this.train == routeMap.TrackLocator(unit.WorldPosition, unit)) {
+                if (!((TaskBehavior<Gameplay.Worker>)unit.stateMachine).IsActive() && this.train == routeMap.TrackLocator(unit.WorldPosition, unit)) {
                     return unit;
                 }
             }
@@ -1409,7 +1409,7 @@ namespace Scripting {
         }
 
         public bool MatchesTarget(Entities.TrackMap routeMap, Gameplay.Worker worker) {
-            return base.A() && (!((TaskBehavior<Gameplay.Worker>)worker.stateMachine).A() && this.train == routeMap.TrackLocator(worker.WorldPosition, worker));
+            return base.IsActive() && (!((TaskBehavior<Gameplay.Worker>)worker.stateMachine).IsActive() && this.train == routeMap.TrackLocator(worker.WorldPosition, worker));
         }
 
         /// <summary>
@@ -1478,7 +1478,7 @@ namespace Scripting {
         /// Dropping the current behavior forces a fresh plan on the next update.
         /// </summary>
         internal void ResetPlan() {
-            base.b((IBehavior<Gameplay.Worker>)null);
+            base.SetBehavior((Presentation.BehaviorResult<Gameplay.Worker>)null);
         }
 
         /// <summary>
@@ -1520,8 +1520,8 @@ namespace Scripting {
             public AngryIdleBehavior() : base(0.6f, 1.2f) {
             }
 
-            public override void ApplyIdleEffect(Gameplay.Worker worker, Entities.TrackMap routeMap) {
-                base.ApplyIdleEffect(worker, routeMap);
+            public override void OnStart(Gameplay.Worker worker, Entities.TrackMap routeMap) {
+                base.OnStart(worker, routeMap);
                 worker.ShowEmote("Angry");
             }
 
@@ -1529,10 +1529,10 @@ namespace Scripting {
             /// The worker drifts with its velocity and turns toward its aim while the angry pause
             /// runs.
             /// </summary>
-            public override IBehavior<Gameplay.Worker> AdvanceIdle(Statistics.UpdateContext context, Gameplay.Worker worker) {
+            public override Presentation.BehaviorResult<Gameplay.Worker> Execute(Statistics.UpdateContext context, Gameplay.Worker worker) {
                 ((Game.Terrain.PhysicsBody)worker).Drift(worker.Velocity2());
                 worker.UpdateRotationFromAim();
-                return base.AdvanceIdle(context, worker);
+                return base.Execute(context, worker);
             }
         }
 
@@ -1615,7 +1615,7 @@ namespace Scripting {
             /// Storing the reason feeds the manual-mode unreachable flags on the next planning
             /// round.
             /// </summary>
-            internal IBehavior<Gameplay.Worker> ReportError(ErrorReason reason) {
+            internal Presentation.BehaviorResult<Gameplay.Worker> ReportError(ErrorReason reason) {
                 this.planner.LastErrorReason = reason;
                 return null;
             }

@@ -1,0 +1,10 @@
+namespace Scripting
+{
+	/// <summary>
+	/// Common base of the entity capability interfaces (IMovement, IScalable, IRenderable,
+	/// IBuffer, IComposite). It has no members of its own.
+	/// </summary>
+	public interface jg
+	{
+	}
+}
