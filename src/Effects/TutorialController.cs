@@ -836,12 +836,12 @@ namespace Effects
         /// On a bridge support the object is attached to the support rather than replacing the
         /// node, so existing bridges stay intact.
         /// </summary>
-        private void PlaceObject(global::Game.Terrain.oR q, Discord.GridPoint2 r)
+        private void PlaceObject(global::Game.Terrain.Tool q, Discord.GridPoint2 r)
         {
             var s = trackMap.GetNodeOnTile(r);
             if (s is global::Game.Terrain.BridgeSupport)
             {
-                ((global::Game.Terrain.BridgeSupport)s).A(q, false);
+                ((global::Game.Terrain.BridgeSupport)s).TryLink(q, false);
                 return;
             }
             trackMap.PlaceNodeAt(q, r, false);

@@ -223,7 +223,7 @@ namespace Gameplay
 							hide = false;
 							drop = false;
 						}
-						else if (target is oR)
+						else if (target is Tool)
 						{
 							drop = true;
 						}

@@ -76,8 +76,8 @@ namespace Game.Terrain
 
         public override bool CanInteractWith(Worker q, SceneObject r)
         {
-            // A worker can interact while empty-handed or carrying a block, oR or dynamite.
-            return this.IsNearCart() && (r is MaterialBlock || r is oR || r == null || r is Dynamite);
+            // A worker can interact while empty-handed or carrying a block, a tool or dynamite.
+            return this.IsNearCart() && (r is MaterialBlock || r is Tool || r == null || r is Dynamite);
         }
 
         public override SceneObject FindSelectable()

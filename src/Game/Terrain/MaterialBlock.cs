@@ -299,9 +299,9 @@ namespace Game.Terrain
 		}
 
 		/// <summary>
-		/// A worker may hold 10 blocks; any other parent holds 8.
+		/// A block held by a worker draws in layer 10; any other in layer 8.
 		/// </summary>
-		public int GetMaxStack()
+		public int GetRenderLayer()
 		{
 			if (!(Parent is Worker))
 			{
@@ -310,7 +310,7 @@ namespace Game.Terrain
 			return 10;
 		}
 
-		public void DrawNormal(FrameContext frame)
+		public void PlayCloseAnimation(FrameContext frame)
 		{
 			// Nothing is drawn while a Bandit holds the block.
 			if (Parent is Bandit)
@@ -321,7 +321,7 @@ namespace Game.Terrain
 			renderState.Draw(Matrix.CreateTranslation(0f, 0f, 0.08f) * TransformMatrix, frame.Input2, Permissions.Combo139);
 		}
 
-		public void DrawHighlighted(FrameContext frame)
+		public void PlayOpenAnimation(FrameContext frame)
 		{
 			if (Parent is Bandit)
 			{

@@ -23,7 +23,7 @@ namespace Game.Terrain
     /// </summary>
     public class Tool : SceneObject, IUpdateListener, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IDrawable
     {
-        public int GetPriority()
+        public int GetRenderLayer()
         {
             return 10;
         }
@@ -46,12 +46,12 @@ namespace Game.Terrain
             base.OnParentChanged(parent);
         }
 
-        public void DrawFront(FrameContext frame)
+        public void PlayCloseAnimation(FrameContext frame)
         {
             renderState.A(TransformMatrix, frame.Input2, Permissions.Combo139);
         }
 
-        public void DrawBack(FrameContext frame)
+        public void PlayOpenAnimation(FrameContext frame)
         {
             renderState.A(TransformMatrix, frame.Input2, Permissions.Combo72);
         }

@@ -961,7 +961,7 @@ namespace Game.Terrain
         /// <summary>
         /// Worker-held pieces get priority 10; all others get 5.
         /// </summary>
-        public int GetPriority()
+        public int GetRenderLayer()
         {
             if (!(Parent is Worker))
             {
@@ -970,7 +970,7 @@ namespace Game.Terrain
             return 10;
         }
 
-        public void DrawFront(FrameContext frame)
+        public void PlayCloseAnimation(FrameContext frame)
         {
             if (!(this.Parent is UnitProperty))
             {
@@ -980,7 +980,7 @@ namespace Game.Terrain
             }
         }
 
-        public void DrawBack(FrameContext frame)
+        public void PlayOpenAnimation(FrameContext frame)
         {
             this.renderState.Draw(this.TransformMatrix * Matrix.CreateTranslation(0f, -0.1f, 0.1f), frame.Input2, Permissions.Combo72);
         }

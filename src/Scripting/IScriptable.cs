@@ -2,9 +2,9 @@ namespace Scripting
 {
 	/// <summary>
 	/// Common base of the entity capability interfaces (IMovement, IScalable, IRenderable,
-	/// IBuffer, IComposite). It has no members of its own.
+	/// IBuffer, IComposite, IEntityMover, IEntityBehavior, ...). It has no members of its own.
 	/// </summary>
-	public interface jg
+	public interface IScriptable
 	{
 	}
 }
