@@ -9,7 +9,7 @@ namespace Callbacks
     /// <summary>
     /// Besides position, this sends the view state byte and the selection binding.
     /// </summary>
-    public override void Sync(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -5,7 +5,7 @@ namespace Callbacks
   public class GameModePicker : Gameplay.SelectorControl<GameEngine.GameMode>
   {
     protected Profiles.Sender ByteSync;
-    public override void Sync(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

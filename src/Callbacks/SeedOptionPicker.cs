@@ -15,7 +15,7 @@ namespace Callbacks
     private Contracts.Mode difficulty;
     private Profiles.Sender ticksSync;
     private int seedTicks;
-    public override void Sync(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(ticksSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -29,7 +29,7 @@ namespace Components {
         /// </summary>
         private readonly Countdown BabelTimer = new Countdown(10f, Priority.Low, null, false);
 
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(stepVisual, (Sender)WHITE);
         }
 

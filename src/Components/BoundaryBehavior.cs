@@ -25,7 +25,7 @@ namespace Components
 			this.checkLeftEdge = checkLeftEdge;
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(link, ActiveState);
 		}

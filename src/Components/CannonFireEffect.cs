@@ -18,7 +18,7 @@ namespace Components
         private Sender locationSender;
         private Vector3 location;
 
-        public override void SyncState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(locationSender, baseSender);
         }

@@ -17,7 +17,7 @@ namespace Components
         private Sender effectSender;
         private Vector3 location;
 
-        public override void SyncState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(locationSender, effectSender, baseSender);
         }

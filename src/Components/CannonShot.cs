@@ -44,7 +44,7 @@ namespace Components
         public event EventHandler<EventArgs> Finished;
         public event EventHandler<EventArgs> Launched;
 
-        public override void SyncState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(positionSensor, speedSensor, targetSender, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
         }

@@ -19,7 +19,7 @@ namespace Components
 {
     class ChallengeScene : Effects.LevelBase
     {
-        public override void WriteFields(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The team count is synced ahead of the base level fields.
             q.A(teamCountSync, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, BEE);

@@ -19,7 +19,7 @@ namespace Components
 		private MilkWagon wagon;
 		private Creature passenger;
 
-		public override void SyncState(ref LqBuffer state)
+		public override void Serialize(ref LqBuffer state)
 		{
 			state.PushAll(wagonSync, passengerSync, (Sender) baseSync);
 		}

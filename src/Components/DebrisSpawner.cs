@@ -24,7 +24,7 @@ namespace Components
     {
         private List<FloatingDebris> debris = new List<FloatingDebris>();
         private Countdown spawnTimer;
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender)baseChannel);
         }

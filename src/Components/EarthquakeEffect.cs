@@ -35,7 +35,7 @@ namespace Components
         private Countdown rotateTimer = new Countdown(1f, Priority.Low, (Action)null, false);
         private Countdown shakeTimer = new Countdown(2.5f, Priority.Low, (Action)null, false);
         private Countdown settleTimer = new Countdown(1f, Priority.Low, (Action)null, false);
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             // The target angle travels on its own channel so every peer rotates the camera toward
             // the same value.

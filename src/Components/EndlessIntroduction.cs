@@ -19,7 +19,7 @@ namespace Components {
         private Character _character;
         private ToolbarPanel _toolbar;
 
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 

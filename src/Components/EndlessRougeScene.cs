@@ -111,7 +111,7 @@ namespace Components
             shifterEnabled = new StringShifter().IsEnabled();
         }
 
-        public override void RegisterBindings(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(DistanceChanged, BoltChanged, SkullChanged, PrimaryChanged, ScoreboardChanged, ModeChanged, RootChanged, SpeedChanged, ThrottleChanged, SwapChanged, PauseChanged, MapChanged, DifficultyChanged, TileCountChanged, ProgressChanged, FinishChanged, InputHandlerChanged, TrackerChanged, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncSender);
         }
@@ -373,7 +373,7 @@ namespace Components
             }
             chunk.TileAt(3, row).Locked = false;
             TrackEnd end = new TrackEnd();
-            end.SetRotation(new Vector3(0f, 0f, 3.1415927f));
+            end.SetVelocity(new Vector3(0f, 0f, 3.1415927f));
             chunk.PlaceContentAt(0, row - 1, end);
             for (int column = 1; column <= 9; column++)
             {

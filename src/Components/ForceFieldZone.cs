@@ -22,7 +22,7 @@ namespace Components
         private ParticleEmitter emitter;
         private Loader random;
         private bool alwaysGrow;
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(stateChannel, (Sender)baseChannel);
         }

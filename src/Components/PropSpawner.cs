@@ -29,7 +29,7 @@ namespace Components
             return 0;
         }
 
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(SyncedPosition, SyncedModelName, baseSender);
         }

@@ -17,7 +17,7 @@ namespace Components {
         private CannonWagon _modeSelect;
         private ToolbarPanel _loadoutSelector;
 
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 

@@ -55,7 +55,7 @@ namespace Components
 			seedSource = new TimeTracker(Priority.High);
 		}
 
-		public override void WriteState(ref LqBuffer s)
+		public override void Serialize(ref LqBuffer s)
 		{
 			s.PushAll(scoreTracker, pieceBindings, rowCounter, columnCounter, tileBindings, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncObject);
 		}
@@ -426,7 +426,7 @@ namespace Components
 			// The end piece is rotated by pi so it faces left and caps the start of the line at
 			// column 0; the station chunk omits it.
 			TrackEnd trackEnd = new TrackEnd();
-			trackEnd.SetRotation(new Vector3(0f, 0f, MathHelper.Pi));
+			trackEnd.SetVelocity(new Vector3(0f, 0f, MathHelper.Pi));
 			stationChunk.PlaceContentAt(0, rowIndex - 1, trackEnd);
 
 			for (int column = 1; column <= 11; column++)

@@ -10,7 +10,7 @@ namespace Components {
     /// construction.
     /// </summary>
     public class SandboxIntroduction : TutorialStep {
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(stepVisual, (Sender)WHITE);
         }
         /// <summary>

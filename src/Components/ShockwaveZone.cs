@@ -21,7 +21,7 @@ namespace Components
     {
         private int maxParticles = 100;
         private ParticleEmitter emitter;
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender)baseChannel);
         }

@@ -18,7 +18,7 @@ namespace Components
   public class ShopTutorialStep : TutorialStep {
     bool wasVisible;
 
-    public override void ApplyVisuals(ref LqBuffer buffer) {
+    public override void Serialize(ref LqBuffer buffer) {
 			buffer.PushAll(stepVisual, (Sender)ParentSender);
     }
 

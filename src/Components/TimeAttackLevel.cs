@@ -221,7 +221,7 @@ namespace Components
 			}
 		}
 
-		public override void Draw(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(DifficultySync, StreakSync, TimerSync, ClockSync, ScoreSync, TrackSync, CounterSync, GateSync, ModeSync, BlockSync, PauseSync, PieceSync, BonusSync, LevelSync, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BaseSync);
 		}

@@ -17,7 +17,7 @@ namespace Components {
         protected Sender LeftHint;
         protected Sender RightHint;
 
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 

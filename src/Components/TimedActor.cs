@@ -38,7 +38,7 @@ namespace Components
 		{
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(link2, link, ActiveState);
 		}

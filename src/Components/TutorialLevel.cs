@@ -22,7 +22,7 @@ namespace Components
 	/// </summary>
 	public class TutorialLevel : LevelBase
 	{
-		public override void Render(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(this.MapStore, this.ValueStore, this.ModeStore, this.TimerStore, this.TerrainStore, this.ActionStore, this.StepStore, this.PlayerStore, this.TimeStore, this.CountStore, this.PausedStore, this.TickStore, this.BoardStore, this.StateStore);
 		}

@@ -24,7 +24,7 @@ namespace Effects
 
     private Creature pickup;
 
-    public override void WriteTo(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(pickupSender, ownerSender, (Sender)activeSender);
     }

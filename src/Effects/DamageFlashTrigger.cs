@@ -20,7 +20,7 @@ namespace Effects
             return 0;
         }
 
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender) this.baseChannel);
         }

@@ -48,7 +48,7 @@ namespace Effects
 
 		private float radius;
 
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push(centerSync, radiusSync, BEE);
 		}

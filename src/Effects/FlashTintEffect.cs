@@ -16,7 +16,7 @@ namespace Effects
         {
         }
 
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender)baseChannel);
         }

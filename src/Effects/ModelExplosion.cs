@@ -38,7 +38,7 @@ namespace Effects
 		/// <summary>
 		/// Wire order must match the receiving side.
 		/// </summary>
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, BEE);
 		}

@@ -89,7 +89,7 @@ namespace Effects
 			this.ViewMatrix = Matrix.CreateLookAt(Vector3.Zero, this.GetLookDirection(), this.ComputeUpVector());
 		}
 
-		public override void AcceptVisitor(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(this.Updater, BaseSender);
 		}

@@ -69,7 +69,7 @@ namespace Effects
 		/// <summary>
 		/// Pushes only the achievement sender and the base sender into the buffer.
 		/// </summary>
-		public override void A(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll
 			(

@@ -20,7 +20,7 @@ namespace Effects
 
     private float range;
 
-    public override void WriteTo(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(targetSender, rangeSender, (Sender)activeSender);
     }

@@ -8,7 +8,7 @@ namespace Effects
     /// </summary>
     public class ScreenFlash : ActorBase
     {
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender)this.baseChannel);
         }

@@ -18,7 +18,7 @@ namespace Effects
 		private StatisticsUpdateData debugData;
 		private Sender sender;
 
-		public override void Process(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(sender, baseSender);
 		}

@@ -25,7 +25,7 @@ namespace Effects
 
 		private Vector3 position;
 
-		public override void SaveState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(targetSync, positionSync, BEE);
 		}

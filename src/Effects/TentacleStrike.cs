@@ -26,7 +26,7 @@ namespace Effects
 
 		private float radius;
 
-		public override void SaveState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(positionSync, radiusSync, BEE);
 		}

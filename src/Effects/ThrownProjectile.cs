@@ -30,7 +30,7 @@ namespace Effects
 
 		private bool hasPlayedSound;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.BEE);
 		}

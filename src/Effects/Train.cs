@@ -47,7 +47,7 @@ namespace Effects
         /// The push order of the senders is part of the saved state; it has to stay in step with
         /// the code that reads it back.
         /// </summary>
-        public override void SaveState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(
                 this.speedLimitSync,

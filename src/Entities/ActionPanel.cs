@@ -56,7 +56,7 @@ namespace Entities
 
 		protected Countdown Timer = new Countdown(3f, Priority.Low, null, false);
 
-		public override void RegisterBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(StateBinding, TextBinding, ResultBinding, (Sender)BEE);
 		}

@@ -36,7 +36,7 @@ namespace Entities
 
 		private const int IconSpacing = 2;
 
-		public override void Bind(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Append((Sender)BaseSender);
 		}

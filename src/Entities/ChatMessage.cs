@@ -19,7 +19,7 @@ namespace Entities
 
 		private Sender ownerSender;
 
-		public override void Bind(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			// Both senders must be created in Initialize before Bind pushes them.
 			buffer.PushAll(textSender, ownerSender, (Sender)BaseSender);

@@ -10,7 +10,7 @@ namespace Entities
     {
         protected Profiles.Sender liftSync;
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(liftSync, base.BaseSync);
         }

@@ -6,7 +6,7 @@ namespace Entities
 	public class MenuScreen : Scripting.Context, Layout.IScalable, Scripting.IUpdatable
 	{
 		/// <inheritdoc />
-		public override void RegisterEntities(ref Callbacks.LqBuffer q)
+		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
 			q.Append((Profiles.Sender)BEE);
 		}

@@ -19,7 +19,7 @@ namespace Entities
 
 		public float MiningRate;
 
-		public override void RegisterBindings(ref Callbacks.LqBuffer q)
+		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
 			q.Append(BEE);
 		}

@@ -6,7 +6,7 @@ namespace Entities {
   /// Label that only syncs the base state sender.
   /// </summary>
   public sealed class PlainLabel : TextWidget {
-    public override void Render(ref LqBuffer buffer) {
+    public override void Serialize(ref LqBuffer buffer) {
       buffer.Append(StateSender);
     }
   }

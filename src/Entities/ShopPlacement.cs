@@ -14,7 +14,7 @@ namespace Entities
 
         private Effects.Train train;
 
-        public override void Write(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(locomotiveSync, trainSync, BEE);
         }

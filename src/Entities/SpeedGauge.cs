@@ -44,7 +44,7 @@ namespace Entities
 
 		private Mode mode;
 
-		public override void RegisterBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)BEE);
 		}

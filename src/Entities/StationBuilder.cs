@@ -23,7 +23,7 @@ namespace Entities
 
         private Profiles.Sender characterSync;
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(tileSync, stationSync, characterSync, base.BaseSync);
         }

@@ -20,7 +20,7 @@ namespace Entities {
 
     private WagonWorkPlanner.WorkMode lastMode;
 
-    public override void Render(ref LqBuffer buffer) {
+    public override void Serialize(ref LqBuffer buffer) {
       buffer.Append(StateSender);
     }
 

@@ -20,7 +20,7 @@ namespace Entities
 
 		public int RemainingSeconds;
 
-		public override void RegisterBindings(ref Callbacks.LqBuffer q)
+		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
 			q.Append(BEE);
 		}

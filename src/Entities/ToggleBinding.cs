@@ -13,7 +13,7 @@ namespace Entities
 	/// </summary>
 	public sealed class ToggleBinding : Context, IScalable, IUpdatable
 	{
-		public override void RegisterBindings(ref LqBuffer r)
+		public override void Serialize(ref LqBuffer r)
 		{
 			r.A(flagSender, sliderSender, BEE);
 		}

@@ -121,7 +121,7 @@ namespace Entities
             SetMapPartsBuffer (new RingBuffer <TileMap>(4));
             Pathfinder = new Rendering.PathFinder (this);
         }
-        public override void WriteState (ref LqBuffer buffer)
+        public override void Serialize (ref LqBuffer buffer)
         {
             buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)BaseSync);
         }

@@ -17,7 +17,7 @@ namespace Entities {
 
     private bool wasWarning;
 
-    public override void Render(ref LqBuffer buffer) {
+    public override void Serialize(ref LqBuffer buffer) {
       buffer.PushAll(warningSender, StateSender);
     }
 

@@ -20,7 +20,7 @@ namespace Entities
 
 		private string iconName;
 
-		public override void RegisterBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(ValueBinding, IconBinding, (Sender)BEE);
 		}

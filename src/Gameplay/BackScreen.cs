@@ -10,7 +10,7 @@ namespace Gameplay
   public class BackScreen : BackActionButton
   {
     protected Profiles.Sender ByteSync;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -11,7 +11,7 @@ namespace Gameplay
     /// </summary>
     public class Barrel : Tool
     {
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

@@ -46,7 +46,7 @@ namespace Gameplay
 
 		private FadeTransition filledWarningLabel;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}

@@ -28,7 +28,7 @@ namespace Gameplay
 		/// Order of pushed channels defines the sync layout, so subclasses that push extra signals
 		/// put them first and keep this sequence after them.
 		/// </summary>
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}

@@ -13,7 +13,7 @@ namespace Gameplay
 
         private const float RiseHeight = 1.5f;
 
-        public override void Write(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

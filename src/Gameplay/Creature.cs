@@ -689,7 +689,7 @@ namespace Wagons2
          this.InvalidateMatrix();
       }
       
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -780,7 +780,7 @@ namespace Wagons2
    {
       private Flock<Sheep> flock;
 
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -855,7 +855,7 @@ namespace Wagons2
       public float lastRefreshTime;
       public bool hasFlag;
       
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -1154,7 +1154,7 @@ namespace Wagons2
       /// isBigChannel comes first so the right model is loaded before the other state arrives,
       /// assuming Push keeps the order given.
       /// </summary>
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.isBigChannel, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }

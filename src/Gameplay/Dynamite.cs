@@ -38,7 +38,7 @@ namespace Gameplay
 
 		protected AnimationData.Type Animation;
 
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push(DrawBinding, fuseSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}

@@ -10,7 +10,7 @@ namespace Gameplay
 	/// </summary>
 	internal class GrassTile : PhysicsBody
 	{
-		public override void WriteState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerNotifier);
 		}

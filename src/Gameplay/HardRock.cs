@@ -19,7 +19,7 @@ namespace Gameplay
 	/// </summary>
 	public class HardRock : PhysicsBody, IStatisticsSink, INeighborAware
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 

@@ -26,7 +26,7 @@ namespace Gameplay
 
 		private Vector3 iconOffset = new Vector3(0f, 0f, 1.3f);
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(wagonSignal, activeSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}

@@ -41,7 +41,7 @@ namespace Gameplay
             ); 
         }
 
-        public override void Describe(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(this.stateSender, this.HeightProperty, this.VisibleProperty, this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.BEE);
         }
@@ -91,7 +91,7 @@ namespace Screens
     /// </summary>
     internal class EmptyTile : WorldObject
     {
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.BEE);
         }

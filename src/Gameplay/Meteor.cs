@@ -47,7 +47,7 @@ namespace Gameplay
 		private Countdown cooldown = new Countdown(0.5f, Priority.Low, null, false);
 		private HashSet<SceneObject> affected = new HashSet<SceneObject>();
 
-		public override void WriteBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}
@@ -445,7 +445,7 @@ namespace Gameplay
 			private Color tint;
 			private Countdown lifetime = new Countdown(3f, Priority.Low, null, false);
 
-			public override void WriteBindings(ref LqBuffer q)
+			public override void Serialize(ref LqBuffer q)
 			{
 				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)BEE);
 			}
@@ -505,7 +505,7 @@ namespace Gameplay
 			private Vector3 direction;
 			private MeshNode mesh;
 
-			public override void WriteBindings(ref LqBuffer q)
+			public override void Serialize(ref LqBuffer q)
 			{
 				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)BEE);
 			}

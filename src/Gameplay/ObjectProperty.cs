@@ -30,7 +30,7 @@ namespace Gameplay
 	/// </summary>
 	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IUpdatable, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 

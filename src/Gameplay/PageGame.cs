@@ -26,7 +26,7 @@ namespace Gameplay
         /// The push order must match the order the receiving side reads in, so reordering these
         /// senders breaks every replicated button.
         /// </summary>
-        public override void SerializeState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(SlotIndex, SlotChanged, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
         }
@@ -191,7 +191,7 @@ namespace Gameplay
     {
         protected Sender SlotIndex;
 
-        public override void SerializeState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
         }

@@ -127,7 +127,7 @@ namespace Gameplay
             }
         }
 
-        public override void SaveState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
         }

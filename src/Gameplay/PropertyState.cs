@@ -50,7 +50,7 @@ namespace Gameplay
 
 		private MaterialBlock.WoodType woodType;
 
-		public override void WriteState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			// The three tree channels come first, ahead of the shared physics channels; the reader
 			// must consume them in the same order.

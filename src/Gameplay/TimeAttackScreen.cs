@@ -8,7 +8,7 @@ namespace Gameplay
   public class TimeAttackScreen : Components.TextEntity
   {
     protected Contracts.Hint TimeAttackGrid;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

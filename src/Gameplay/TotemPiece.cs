@@ -5,7 +5,7 @@ namespace Gameplay
 {
     public class TotemPiece : Game.Terrain.ScrewPart, Statistics.IDrawable, Game.Terrain.IUpdatable, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
     {
-        public override void Write(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, StateSync);
         }

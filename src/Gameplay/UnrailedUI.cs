@@ -238,7 +238,7 @@ namespace Gameplay
 
 		private bool _confirmed;
 
-		public override void Visit(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Add(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}

@@ -26,7 +26,7 @@ namespace Gameplay
 	/// </summary>
 	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, IUpdatable
 	{
-		public override void Sync(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}

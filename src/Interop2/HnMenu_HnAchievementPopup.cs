@@ -52,7 +52,7 @@ namespace Wagons2
 				this.body = body;
 			}
 
-			public override void WriteState(ref LqBuffer buffer)
+			public override void Serialize(ref LqBuffer buffer)
 			{
 				buffer.Append(this.ActiveState);
 			}
@@ -76,7 +76,7 @@ namespace Wagons2
 			base.ReleaseChildren();
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, ActiveState);
 		}

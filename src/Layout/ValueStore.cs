@@ -84,7 +84,7 @@ namespace Layout
 				this.payloadSender = LqFactory.Create<byte[]>(Priority.Low, PendingWriteAccessors.payloadGetter ?? (PendingWriteAccessors.payloadGetter = new ValueFactory<byte[]>(PendingWriteAccessors.accessors.GetPayload)), PendingWriteAccessors.payloadSetter ?? (PendingWriteAccessors.payloadSetter = new ItemHandler<byte[]>(PendingWriteAccessors.accessors.SetPayload)));
 			}
 
-			public override void A(ref LqBuffer buffer)
+			public override void Serialize(ref LqBuffer buffer)
 			{
 				buffer.Push((Sender)BEE);
 				buffer.Push(this.keySender);
@@ -302,7 +302,7 @@ namespace Layout
 			this.valuesSender = LqFactory.Create<Dictionary<int, Pair<byte, byte[]>>>(Priority.High, ValueStoreAccessors.getterCache ?? (ValueStoreAccessors.getterCache = new ValueFactory<Dictionary<int, Pair<byte, byte[]>>>(ValueStoreAccessors.accessors.GetValues)), ValueStoreAccessors.setterCache ?? (ValueStoreAccessors.setterCache = new ItemHandler<Dictionary<int, Pair<byte, byte[]>>>(ValueStoreAccessors.accessors.SetValues)));
 		}
 
-		public override void A(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push((Sender)this.DCO);
 			buffer.Push(this.valuesSender);

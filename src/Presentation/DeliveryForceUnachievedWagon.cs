@@ -38,7 +38,7 @@ namespace Presentation {
 
 		private Vector3 beginPos;
 
-		public override void SyncState(ref LqBuffer buffer) {
+		public override void Serialize(ref LqBuffer buffer) {
 			buffer.PushAll(positionSender, (Sender)entitySender);
 		}
 

@@ -91,7 +91,7 @@ namespace Profiles
 			this.Updater = NetSerializers.CreateSender(Priority.High, new ValueFactory<float>(context => (context as CameraBase).GetOffsetX()), new ItemHandler<float>((context, value) => (context as CameraBase).MoveX(value)), new Func<bool>(this.ShouldSync));
 		}
 
-		public override void AcceptVisitor(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(this.Updater, BaseSender);
 		}

@@ -12,7 +12,7 @@ namespace Statistics
         /// </summary>
         private static int lastSelectedIndex;
 
-        public override void Attach(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
         }

@@ -8,7 +8,7 @@ namespace Statistics
     /// </summary>
     public interface IStatisticsFilter
     {
-        Boolean Accepts(Components.Component component, Int32 value);
-        Boolean Rejects(Components.Component component, Int32 value);
+        Boolean Accepts(Components.SceneObject component, Int32 value);
+        Boolean Rejects(Components.SceneObject component, Int32 value);
     }
 }

@@ -8,7 +8,7 @@ namespace Statistics
     /// </summary>
     public interface IStatisticsRecorder
     {
-        Boolean CanRecord(Components.Component component);
-        void Record(Components.Component component);
+        Boolean CanRecord(Components.SceneObject component);
+        void Record(Components.SceneObject component);
     }
 }

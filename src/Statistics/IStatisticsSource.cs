@@ -7,6 +7,6 @@ namespace Statistics
     /// </summary>
     internal interface IStatisticsSource
     {
-        Components.Component GetComponent();
+        Components.SceneObject GetComponent();
     }
 }

@@ -5,5 +5,5 @@ namespace Statistics
     /// <summary>
     /// Receives a batch of components at once.
     /// </summary>
-    public delegate void StatisticsBatchHandler(ms.Collections.Generic.IEnumerable<Components.Component> components);
+    public delegate void StatisticsBatchHandler(ms.Collections.Generic.IEnumerable<Components.SceneObject> components);
 }

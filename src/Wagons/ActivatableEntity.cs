@@ -11,7 +11,7 @@ namespace Wagons
         protected Profiles.Sender StateRef;
         private bool isActive;
 
-        public override void SerializeState(ref Callbacks.LqBuffer q)
+        public override void Serialize(ref Callbacks.LqBuffer q)
         {
             // StateRef is pushed first, ahead of the inherited senders, so the active flag travels
             // with the rest of the wagon state.

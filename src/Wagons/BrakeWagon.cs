@@ -22,7 +22,7 @@ namespace Wagons
     /// </summary>
     public class BrakeWagon : WagonBase, IEventHandler
     {
-        public override void WriteState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The order of senders here is the wire order; the reading side must consume them in
             // the same order, so insert or remove entries in both places together.

@@ -28,7 +28,7 @@ namespace Wagons
 	/// </summary>
 	public class BuffWagon : WagonBase, IStatisticsRecorder, IUpdateListener, IRenderContext
 	{
-		public override void CollectReferences(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(
 				TargetFinder,

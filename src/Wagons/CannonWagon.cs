@@ -87,7 +87,7 @@ namespace Wagons
         /// The push order must match on every peer, so keep senders in this sequence when adding
         /// fields.
         /// </summary>
-        public override void SyncState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(trainSender, reloadTimerSender, shotTimerSender, aimSender, stateSender, workersSender, shotSender,
                 indexSender, linkSender, loadSender, speedSender, cargoSender,

@@ -26,7 +26,7 @@ namespace Wagons
     /// </summary>
     public class CollectorWagon : WagonBase, IStatisticsRecorder
     {
-        public override void WriteState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The order of senders here is the wire order and must match the reading side.
             q.PushAll(this.designSync, this.loadedSync, this.collectedSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.enabledSync);

@@ -53,7 +53,7 @@ namespace Wagons
 			return ItemKind.apj;
 		}
 
-		public override void WriteBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(stateBinding, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}

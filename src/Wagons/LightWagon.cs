@@ -33,7 +33,7 @@ namespace Wagons
 		bool hasLampTarget;
 		public FadeTransition GlowEffect;
 
-		public override void SyncState(ref LqBuffer state)
+		public override void Serialize(ref LqBuffer state)
 		{
 			state.PushAll(LampSprite, fuelSync, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,

@@ -26,7 +26,7 @@ namespace Wagons
 	/// </summary>
 	public class MineWagon : WagonBase, IStatisticsRecorder
 	{
-		public override void CollectReferences(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(
 				PowerNotifier,

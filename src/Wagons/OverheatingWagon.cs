@@ -40,7 +40,7 @@ namespace Wagons
         /// Pushes fewer channels than Train, with no position or xyz notifiers; any reader must
         /// match this order.
         /// </summary>
-        public override void SerializeState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
         }

@@ -61,7 +61,7 @@ namespace Wagons
     private TrackedValue<int> bottomOffset;
     public FadeTransition DashObject;
 
-    public override void SyncState(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
     }
@@ -388,7 +388,7 @@ namespace Wagons
       protected Sender rotationSync;
       public float Restitution = 0.9f;
 
-      public override void A(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
         q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
       }

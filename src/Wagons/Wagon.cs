@@ -33,7 +33,7 @@ namespace Wagons
 		private int upgradeLevel;
 
 		public MeshBuilder Slot2 () { return this.meshBuilder; }
-		public override void SerializeState (ref LqBuffer buffer)
+		public override void Serialize (ref LqBuffer buffer)
 		{
 			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BaseEntitySync);
 		}

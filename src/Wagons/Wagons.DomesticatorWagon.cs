@@ -26,7 +26,7 @@ namespace Wagons
 		Matrix handTransform;
 		Countdown cooldown;
 
-		public override void SyncState(ref LqBuffer state)
+		public override void Serialize(ref LqBuffer state)
 		{
 			state.PushAll(levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,

@@ -51,7 +51,7 @@ namespace Wagons
 		List<Rope> ropes;
 		List<Creature> passengers;
 
-		public override void SyncState(ref LqBuffer state)
+		public override void Serialize(ref LqBuffer state)
 		{
 			state.PushAll(ProgressSprite, PassengerBinding, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,

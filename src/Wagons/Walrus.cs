@@ -20,7 +20,7 @@ namespace Wagons
         /// Pushes the synced channels in a fixed order; any reader must take them in this same
         /// order.
         /// </summary>
-        public override void WriteTo(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.Push(this.Behavior, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
         }

@@ -31,7 +31,7 @@ namespace Wagons2
         private Profiles.Sender homeCellChannel;
         private Profiles.Sender behaviorChannel;
 
-        public override void Draw(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(homeCellChannel, behaviorChannel, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

@@ -18,7 +18,7 @@ namespace Wagons2
 {
 	public class BoxWagon : WagonBase, IStatisticsRecorder
 	{
-		public override void WriteTo(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(WagonBase.cOz, WagonBase.coA, WagonBase.coa, WagonBase.coB, WagonBase.cob, WagonBase.PositionXMotion, WagonBase.PositionYMotion, WagonBase.VelocityXMotion, WagonBase.VelocityYMotion, WagonBase.StateMotion, WagonBase.updateQueue, WagonBase.xNotifier, WagonBase.yNotifier, WagonBase.zNotifier, WagonBase.worldNotifier, WagonBase.parentNotifier, WagonBase.BEE);
 		}

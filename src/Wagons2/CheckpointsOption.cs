@@ -8,7 +8,7 @@ namespace Wagons2
   /// </summary>
   public class CheckpointsOption : Gameplay.ToggleButton
   {
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(stateSync, labelSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -78,7 +78,7 @@ namespace Wagons2
 
     private bool hasLeader;
 
-    public override void WriteTo(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       // The order of the senders here makes up the sync layout, so keep it the same on every
       // player.

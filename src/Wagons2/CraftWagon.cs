@@ -41,7 +41,7 @@ namespace Wagons2
         /// The order of senders pushed here is the order the buffer carries them, so it has to
         /// match on every peer.
         /// </summary>
-        public override void SyncState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(onCraftingChanged, onPendingCraftChanged, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }

@@ -16,7 +16,7 @@ namespace Wagons2
             this.cod = true;
         }
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(this.craftedItemSync, this.cOz, this.coA, this.coa, this.coB, this.cob, this.PositionXMotion, this.PositionYMotion
               , this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.BEE);

@@ -37,7 +37,7 @@ namespace Wagons2
 
 		private Sender modelNameSender;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(modelNameSender, positionSender, spawnPositionSender, stateSender, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
 		}

@@ -21,7 +21,7 @@ namespace Wagons2
 	/// </summary>
 	public class CreepEnemy : Creature
 	{
-		public override void Sync(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			// The push order here must match on every peer, because the state and target senders
 			// come first and the shared base channels follow.

@@ -37,7 +37,7 @@ namespace Wagons2
 
         public FadeTransition ironStack;
 
-        public override void SyncState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(fuseChanged, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }

@@ -11,7 +11,7 @@ namespace Wagons2
         private float currentSpeed;
         protected Vector3 PreviousDirection;
 
-        public override void Draw(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

@@ -24,7 +24,7 @@ namespace Wagons2
   {
     private Sender offsetSync;
 
-    public override void WriteBindings(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(this.offsetSync, this.heightBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.BEE);
     }

@@ -34,7 +34,7 @@ namespace Wagons2
 
         private const float CraftSeconds = 3f;
 
-        public override void SyncState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The order of senders pushed here is the order the buffer carries them, so it has to
             // match on every peer.

@@ -14,7 +14,7 @@ namespace Wagons2
     private Profiles.Sender seedSync;
     private uint seed;
     private uint previousSeed;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(PartSync, seedSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -23,7 +23,7 @@ namespace Wagons2
     {
         private ModelAsset tankModel;
 
-        public override void SerializeState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
         }

@@ -7,7 +7,7 @@ namespace Wagons2
   /// </summary>
   public class TutorialOption : Gameplay.ToggleButton
   {
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(labelSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -18,7 +18,7 @@ namespace Game.Terrain
         private bool airborne;
         private bool descending;
 
-        public override void Draw(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

@@ -16,7 +16,7 @@ namespace Game.Terrain
 
         protected MineCart cart;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }

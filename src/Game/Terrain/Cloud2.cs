@@ -16,7 +16,7 @@ namespace Game.Terrain
             return Scripting.Layer.Front;
         }
 
-        public override void Draw(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

@@ -14,7 +14,7 @@ namespace Game.Terrain
         private static Contracts.MeshNode[] craterOverlayModels;
         private short rotation;
 
-        public override void Save(ref Callbacks.LqBuffer q)
+        public override void Serialize(ref Callbacks.LqBuffer q)
         {
             q.PushAll(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, syncNotifier);
         }

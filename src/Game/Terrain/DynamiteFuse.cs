@@ -19,7 +19,7 @@ namespace Game.Terrain
             this.fuseState = this.fuseTimer.Sampler();
         }
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(fuseState, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
         }

@@ -44,7 +44,7 @@ namespace Game.Terrain
 
 		private Kind marker;
 
-		public override void SyncState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(DrawBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}

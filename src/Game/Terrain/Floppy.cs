@@ -7,7 +7,7 @@ namespace Game.Terrain
     /// </summary>
     public class Floppy : Components.SceneObject
     {
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
         }

@@ -37,7 +37,7 @@ namespace Game.Terrain
 		/// Pushes only the shared scene-object senders; this tile adds no state of its own to the
 		/// buffer.
 		/// </summary>
-		public override void Draw(ref Callbacks.LqBuffer q) {
+		public override void Serialize(ref Callbacks.LqBuffer q) {
 			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 

@@ -25,7 +25,7 @@ namespace Game.Terrain {
     public byte Variant;
     protected Protocols.ColorChannels CellInfo;
     
-    public override void Describe(ref Callbacks.LqBuffer q) {
+    public override void Serialize(ref Callbacks.LqBuffer q) {
         q.A(HeightProperty, VisibleProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, BEE);
     }
     /// <summary>

@@ -8,7 +8,7 @@ namespace Game.Terrain
   /// </summary>
   public class LobbyMenu : Screens.FloatingTitle
   {
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -49,7 +49,7 @@ namespace Game.Terrain
 
 		protected AnimationData.Type ThrowAnimation;
 
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			// Order is the wire order of synced fields; the reading side must push and pull them
 			// in this same sequence.

@@ -46,7 +46,7 @@ namespace Game.Terrain
 
         private float progress;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(startSender, endSender, stateSender, progressSender, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }

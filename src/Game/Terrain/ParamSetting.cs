@@ -24,7 +24,7 @@ namespace Game.Terrain
 	/// </summary>
 	public class ParamSetting : SceneObject, IAffected
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 

@@ -15,7 +15,7 @@ namespace Game.Terrain
 	/// </summary>
 	public class PingDraft : PingLine, IMovement, Scripting.IUpdatable
 	{
-		public override void Render(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.BEE);
 		}

@@ -30,7 +30,7 @@ namespace Game.Terrain
 
 		private const float NearDistanceSquared = 0.9025f;
 
-		public override void Render(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.BEE);
 		}

@@ -7,7 +7,7 @@ namespace Game.Terrain {
         private Gameplay.PropertyState.TreeOrigin treeOrigin;
         protected Profiles.Sender GrowthProperty;
         protected Profiles.Sender TintProperty;
-        public override void Describe(ref Callbacks.LqBuffer q) {
+        public override void Serialize(ref Callbacks.LqBuffer q) {
             q.A(GrowthProperty, TintProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, BEE);
         }
         public Gameplay.PropertyState.TreeOrigin Attach() {

@@ -22,7 +22,7 @@ namespace Game.Terrain
 	/// </summary>
 	public class Plant2 : SceneObject
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 

@@ -39,9 +39,9 @@ namespace Game.Terrain
 		public PlayScene(TrackMap map, SaveCode saveCode): base(map, saveCode)
 		{
 		}
-		public override void SaveState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
-			base.SaveState(ref buffer);
+			base.Serialize(ref buffer);
 			buffer.Push(slotSender);
 		}
 		public override void Initialize()

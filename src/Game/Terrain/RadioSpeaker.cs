@@ -14,7 +14,7 @@ namespace Game.Terrain
     {
         private bool playing;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }

@@ -20,7 +20,7 @@ namespace Game.Terrain {
     /// </summary>
     protected Contracts.ModelAsset TileSet;
     
-    public override void Describe(ref Callbacks.LqBuffer q) {
+    public override void Serialize(ref Callbacks.LqBuffer q) {
         q.A(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, BEE);
     }
 

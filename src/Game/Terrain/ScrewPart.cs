@@ -11,7 +11,7 @@ namespace Game.Terrain
 
         protected Contracts.ParticleEmitter ScrewBody;
 
-        public override void Write(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }

@@ -10,7 +10,7 @@ namespace Game.Terrain
     protected Profiles.Sender ByteSync;
     private char sessionSuffix;
     private bool hideSessionId;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

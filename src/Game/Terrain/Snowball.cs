@@ -45,7 +45,7 @@ namespace Game.Terrain
 
 		private Kind marker;
 
-		public override void SaveState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(TargetBinding, ElapsedBinding, VelocityBinding, PositionBinding, updateQueue, worldNotifier, parentNotifier, BEE);
 		}

@@ -16,7 +16,7 @@ namespace Game.Terrain
 	/// </summary>
 	public class TargetBlock : Components.SceneObject
 	{
-		public override void Draw(ref Callbacks.LqBuffer q) {
+		public override void Serialize(ref Callbacks.LqBuffer q) {
 			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 

@@ -44,7 +44,7 @@ namespace Game.Terrain
         private int modelLevel = 1;
         public bool needsRefresh = true;
 
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(stateSignal, isFixedSignal, activeSignal, disabledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)OwnerSignal);
         }
