@@ -10,9 +10,9 @@ namespace Callbacks
       q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)
       {
         return (byte) (int) ((GameModePicker) q).GetViewState();

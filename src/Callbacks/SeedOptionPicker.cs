@@ -20,9 +20,9 @@ namespace Callbacks
       q.PushAll(ticksSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // Peers get the tick value and rebuild their list from it, not the seeds themselves.
       ticksSync = LqFactory.Create<int>(Priority.High, delegate(Scripting.Context q)
       {

@@ -53,7 +53,7 @@ namespace Components
 
         public bool IsActive => true;
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
             useAnimationPredicates = true;
 
@@ -76,7 +76,7 @@ namespace Components
                 },
                 HasParent);
 
-            base.ApplyAnimations();
+            base.Initialize();
         }
 
         public CannonShot(SceneObject payload, PhysicsBody target, bool leadTarget = true, float flightTime = 0.1f, bool tiltWithFlight = false)

@@ -23,8 +23,8 @@ namespace Components {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 
-        public override void LoadVisuals() {
-            base.LoadVisuals();
+        public override void Initialize() {
+            base.Initialize();
             // The getter and setter lambdas let each sender read and replace the toolbar reference
             // on whichever instance ResolveContext resolves, so the field must stay non-readonly.
             LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as EndlessIntroduction)._toolbar, (context, value) => (context as EndlessIntroduction)._toolbar = value, ResolveContext);

@@ -41,9 +41,9 @@ namespace Components
             buffer.PushAll(positionSender, directionSender, baseSender);
         }
 
-        public override void RegisterSync()
+        public override void Initialize()
         {
-            base.RegisterSync();
+            base.Initialize();
             positionSender = LqFactory.Create<Microsoft.Xna.Framework.Vector3>(Priority.Medium, (Context entity) => (entity as ModelSpawner).position, delegate(Context entity, Microsoft.Xna.Framework.Vector3 value)
             {
                 (entity as ModelSpawner).position = value;

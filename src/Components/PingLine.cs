@@ -188,9 +188,9 @@ namespace Components
 			this.segmentMatrices = new List<Matrix>();
 		}
 
-		public override void LoadContent()
+		public override void Initialize()
 		{
-			base.LoadContent();
+			base.Initialize();
 			// Network-synced lists. Each setter replaces the list and calls SyncNodes, so that
 			// segmentMatrices grows to match the new node count.
 			this.PrimaryEffect = NetSerializers.A<SceneObject>(Priority.Medium, (Context owner) => ((PingLine)owner).Nodes, delegate(Context owner, List<SceneObject> nodes)

@@ -34,9 +34,9 @@ namespace Components
             buffer.PushAll(SyncedPosition, SyncedModelName, baseSender);
         }
 
-        public override void RegisterSync()
+        public override void Initialize()
         {
-            base.RegisterSync();
+            base.Initialize();
             SyncedModelName = LqFactory.Create<string>(Priority.Low, (Context entity) => (entity as PropSpawner).ModelName, delegate(Context entity, string value)
             {
                 (entity as PropSpawner).ModelName = value;

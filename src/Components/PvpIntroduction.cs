@@ -21,10 +21,10 @@ namespace Components {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 
-        public override void LoadVisuals() {
+        public override void Initialize() {
             LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as PvpIntroduction)._loadoutSelector, (context, value) => (context as PvpIntroduction)._loadoutSelector = value, ResolveContext);
             RightHint = NetSerializers.CreateSender<CannonWagon>(Priority.High, context => (context as PvpIntroduction)._modeSelect, (context, value) => (context as PvpIntroduction)._modeSelect = value, ResolveContext);
-            base.LoadVisuals();
+            base.Initialize();
         }
 
         /// <summary>

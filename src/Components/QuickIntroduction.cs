@@ -22,12 +22,12 @@ namespace Components {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 
-        public override void LoadVisuals() {
+        public override void Initialize() {
             LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as QuickIntroduction)._loadoutSelector, (context, value) => (context as QuickIntroduction)._loadoutSelector = value, ResolveContext);
             RightHint = NetSerializers.CreateSender<WorldEntity>(Priority.High, context => (context as QuickIntroduction)._modeSelect, (context, value) => (context as QuickIntroduction)._modeSelect = value, ResolveContext);
             // Here base.LoadVisuals runs after the senders are created; the endless step calls it
             // first. Keep this in mind if the base class reads LeftHint or RightHint.
-            base.LoadVisuals();
+            base.Initialize();
         }
 
         public QuickIntroduction(ToolbarPanel loadoutSelector, WorldEntity modeSelect) : base(new Vector3?[0]) {

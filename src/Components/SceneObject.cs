@@ -76,9 +76,9 @@ namespace Components
         [Browsable(false)]
         public    float CurrentScale => RenderState?.d() ?? 0f;
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
 
             updateQueue = LqFactory.Create<byte>(animationClock,
                 q => (byte) ((SceneObject) q).GetLayer(),

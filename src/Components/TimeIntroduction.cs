@@ -21,10 +21,10 @@ namespace Components {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 
-        public override void LoadVisuals() {
+        public override void Initialize() {
             LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as TimeIntroduction)._loadoutSelector, (context, value) => (context as TimeIntroduction)._loadoutSelector = value, ResolveContext);
             RightHint = NetSerializers.CreateSender<WorldEntity>(Priority.High, context => (context as TimeIntroduction)._modeSelect, (context, value) => (context as TimeIntroduction)._modeSelect = value, ResolveContext);
-            base.LoadVisuals();
+            base.Initialize();
         }
 
         public TimeIntroduction(ToolbarPanel loadoutSelector, WorldEntity modeSelect) : base(new Vector3?[0]) {

@@ -43,9 +43,9 @@ namespace Components
 			buffer.PushAll(link2, link, ActiveState);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Controller() must already be set when this runs, since its Sampler is taken here.
 			link2 = Controller().Sampler();
 		}

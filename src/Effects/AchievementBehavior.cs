@@ -30,9 +30,9 @@ namespace Effects
 			return 0;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// The achievement ID travels over the network as a ushort, so ID values must fit in 16
 			// bits.
 			achievementChannel = LqFactory.Create(Priority.Medium, (Context entity) => (ushort)((AchievementBehavior)entity).achievementId, delegate(Context entity, ushort value)

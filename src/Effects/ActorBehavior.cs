@@ -29,9 +29,9 @@ namespace Effects
 			return this.owner;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			link = NetSerializers.CreateReference(Priority.High, (Context entity) => ((ActorBehavior)entity).owner, delegate(Context entity, SceneObject value)
 			{
 				((ActorBehavior)entity).owner = value;

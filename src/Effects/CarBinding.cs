@@ -16,8 +16,8 @@ namespace Effects {
             buffer.PushAll(this.pieceBinding, (global::Profiles.Sender)Terminator);
         }
 
-        public override void Bind() {
-            base.Bind();
+        public override void Initialize() {
+            base.Initialize();
             // The receiving side resolves the wagon by id through FindById, so the wagon must
             // already exist there.
             this.pieceBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Effects.CarBinding)context).piece, (context, value) => ((global::Effects.CarBinding)context).piece = value, new global::System.Func<int, global::Scripting.Context>(this.FindById));

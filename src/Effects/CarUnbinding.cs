@@ -13,8 +13,8 @@ namespace Effects {
             buffer.PushAll(this.pieceBinding, (global::Profiles.Sender)Terminator);
         }
 
-        public override void Bind() {
-            base.Bind();
+        public override void Initialize() {
+            base.Initialize();
             this.pieceBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Effects.CarUnbinding)context).piece, (context, value) => ((global::Effects.CarUnbinding)context).piece = value, new global::System.Func<int, global::Scripting.Context>(this.FindById));
         }
 

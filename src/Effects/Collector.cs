@@ -29,9 +29,9 @@ namespace Effects
       q.PushAll(pickupSender, ownerSender, (Sender)activeSender);
     }
 
-    public override void LoadContent()
+    public override void Initialize()
     {
-      base.LoadContent();
+      base.Initialize();
       pickupSender = NetSerializers.CreateReference<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Collector)q).pickup), (ItemHandler<Creature>)((Context q, Creature r) => ((Collector)q).pickup = r), base.Resolve);
       ownerSender = NetSerializers.CreateReference<SceneObject>(Priority.Medium, (ValueFactory<SceneObject>)((Context q) => ((Collector)q).owner), (ItemHandler<SceneObject>)((Context q, SceneObject r) => ((Collector)q).owner = r), base.Resolve);
     }

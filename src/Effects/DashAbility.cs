@@ -60,8 +60,8 @@ namespace Effects
 		public Scripting.Layer Layer () {
 			return Scripting.Layer.Front;
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			// The target is synced by entity reference, so remote copies resolve the same worker.
 			targetSync = Statistics.NetSerializers.A<Gameplay.Worker>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {
 				return ((object)entity as DashAbility).target;

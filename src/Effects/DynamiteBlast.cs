@@ -53,9 +53,9 @@ namespace Effects
 			buffer.Push(centerSync, radiusSync, BEE);
 		}
 
-		public override void InitializeSync()
+		public override void Initialize()
 		{
-			base.InitializeSync();
+			base.Initialize();
 			centerSync = LqFactory.Create(Priority.Medium, delegate(Context context)
 			{
 				Vector3 center = (context as DynamiteBlast).center;

@@ -43,9 +43,9 @@ namespace Effects
 			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, BEE);
 		}
 
-		public override void InitializeSync()
+		public override void Initialize()
 		{
-			base.InitializeSync();
+			base.Initialize();
 			OriginSync = LqFactory.Create(Priority.Medium, delegate(Context context)
 			{
 				Vector3 origin = (context as ModelExplosion).Origin;

@@ -17,8 +17,8 @@ namespace Effects {
             buffer.PushAll(this.FirstBinding, this.SecondBinding, (global::Profiles.Sender)Terminator);
         }
 
-        public override void Bind() {
-            base.Bind();
+        public override void Initialize() {
+            base.Initialize();
             this.FirstBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Effects.PieceConnection)context).first, (context, value) => ((global::Effects.PieceConnection)context).first = value, new global::System.Func<int, global::Scripting.Context>(this.FindById));
             this.SecondBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Effects.PieceConnection)context).second, (context, value) => ((global::Effects.PieceConnection)context).second = value, new global::System.Func<int, global::Scripting.Context>(this.FindById));
         }

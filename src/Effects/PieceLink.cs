@@ -17,8 +17,8 @@ namespace Effects {
             buffer.PushAll(this.PieceBinding, this.SocketBinding, (global::Profiles.Sender)Terminator);
         }
 
-        public override void Bind() {
-            base.Bind();
+        public override void Initialize() {
+            base.Initialize();
             // Both the wagon and the worker are sent as ids and resolved through FindById on the
             // receiving side.
             this.PieceBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Effects.PieceLink)context).piece, (context, value) => ((global::Effects.PieceLink)context).piece = value, new global::System.Func<int, global::Scripting.Context>(this.FindById));

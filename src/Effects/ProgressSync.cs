@@ -10,9 +10,9 @@ namespace Effects
 {
 	public sealed class ProgressSync : Context, IScalable, IUpdatable
 	{
-		public override void F()
+		public override void Initialize()
 		{
-			base.F();
+			base.Initialize();
 			// Both senders read and write this object's fields, so statistic and value reach the
 			// other peers before Resize applies them.
 			this.kindSender = LqFactory.Create<byte>
@@ -78,7 +78,7 @@ namespace Effects
 			);
 		}
 	
-		public override void F()
+		public override void Initialize()
 		{
 			this.kindSender = 
 				LqFactory.Create<byte>
@@ -86,8 +86,8 @@ namespace Effects
 					Priority.High, 
 					((Context x) => (byte)(x as AchievementSync).achievement), 
 					((Context x, byte kind) => {(x as AchievementSync).achievement = (Kind)kind;}));
-			// Unlike ProgressSync, the sender is created before base.F() runs.
-			base.F();
+			// Unlike ProgressSync, the sender is created before base.Initialize() runs.
+			base.Initialize();
 		}
 	
 		public AchievementSync(Kind achievement):base(Switch.On)

@@ -25,9 +25,9 @@ namespace Effects
       q.PushAll(targetSender, rangeSender, (Sender)activeSender);
     }
 
-    public override void LoadContent()
+    public override void Initialize()
     {
-      base.LoadContent();
+      base.Initialize();
       targetSender = NetSerializers.CreateReference<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Pursuit)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Pursuit)q).target = r), base.Resolve);
       rangeSender = LqFactory.Create<float>(Priority.High, (ValueFactory<float>)((Context q) => ((Pursuit)q).range), (ItemHandler<float>)((Context q, float r) => ((Pursuit)q).range = r));
     }

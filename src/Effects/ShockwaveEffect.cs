@@ -31,8 +31,8 @@ namespace Effects
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
 			buffer.PushAll(centerSync, (Profiles.Sender)BEE);
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			centerSync = Callbacks.LqFactory.Create<Microsoft.Xna.Framework.Vector3>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {
 				return ((object)entity as ShockwaveEffect).center;
 			}, delegate(Scripting.Context entity, Microsoft.Xna.Framework.Vector3 value) {

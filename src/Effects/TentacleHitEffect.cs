@@ -30,9 +30,9 @@ namespace Effects
 			q.PushAll(targetSync, positionSync, BEE);
 		}
 
-		public override void Setup()
+		public override void Initialize()
 		{
-			base.Setup();
+			base.Initialize();
 			targetSync = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, d);
 			positionSync = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as TentacleHitEffect).position, (Context q, Vector3 r) => (q as TentacleHitEffect).position = r);
 		}

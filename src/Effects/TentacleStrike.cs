@@ -31,9 +31,9 @@ namespace Effects
 			q.PushAll(positionSync, radiusSync, BEE);
 		}
 
-		public override void Setup()
+		public override void Initialize()
 		{
-			base.Setup();
+			base.Initialize();
 			positionSync = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as TentacleStrike).position, (Context q, Vector3 r) => (q as TentacleStrike).position = r);
 			radiusSync = LqFactory.Create<float>(Priority.Medium, (Context q) => (q as TentacleStrike).radius, (Context q, float r) => (q as TentacleStrike).radius = r);
 		}

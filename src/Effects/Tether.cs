@@ -24,11 +24,11 @@ namespace Effects
 
     private Worker target;
 
-    public override void LoadContent()
+    public override void Initialize()
     {
       hostSender = NetSerializers.CreateReference<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Tether)q).host), (ItemHandler<Creature>)((Context q, Creature r) => ((Tether)q).host = r), base.Resolve);
       targetSender = NetSerializers.CreateReference<Worker>(Priority.Medium, (ValueFactory<Worker>)((Context q) => ((Tether)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Tether)q).target = r), base.Resolve);
-      base.LoadContent();
+      base.Initialize();
     }
 
     public Tether(Worker q, Creature r)

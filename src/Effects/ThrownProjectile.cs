@@ -37,11 +37,11 @@ namespace Effects
 
 		public Scripting.Layer Layer() { return Scripting.Layer.Front; }
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
 			useAnimationPredicates = true;
 			Motion = NetSerializers.A(Priority.High, (Context c) => (c as ThrownProjectile).position.Z, (Context c, float v) => { (c as ThrownProjectile).position.Z = v; (c as ThrownProjectile).InvalidateMatrix(); }, HasParent);
-			base.ApplyAnimations();
+			base.Initialize();
 		}
 
 		/// <summary>

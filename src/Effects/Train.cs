@@ -598,9 +598,9 @@ namespace Effects
             this.pathId = q;
         }
 
-        public override void InitializeSync()
+        public override void Initialize()
         {
-            base.InitializeSync();
+            base.Initialize();
             this.reversedSync = LqFactory.Create<bool>(Priority.High, (Context q) => ((Train)q).IsReversed(), delegate (Context q, bool r)
             {
                 ((Train)q).SetReversed(r);

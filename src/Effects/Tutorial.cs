@@ -66,8 +66,8 @@ namespace Effects {
     public TutorialStep(params Vector3?[] positions) : this(Switch.On, positions) {
     }
       
-    public override void LoadVisuals() {
-      base.LoadVisuals();
+    public override void Initialize() {
+      base.Initialize();
       stepVisual = LqFactory.Create<List<Vector3>>(Priority.Medium, owner => ((TutorialStep)owner).stepPositions, (owner, value) => ((TutorialStep)owner).stepPositions = value);
     }
 

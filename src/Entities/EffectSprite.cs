@@ -23,8 +23,8 @@ namespace Entities {
             buffer.PushAll(positionNotifier, tintedNotifier, (Sender)baseNotifier);
         }
 
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             // Both fields are synced at medium priority so a remote copy clears the same cell with
             // the same tint choice.
             positionNotifier=LqFactory.Create<GridPoint2>(Priority.Medium, context => (context as EffectSprite).gridPosition, (context, value) => (context as EffectSprite).gridPosition=value);

@@ -249,7 +249,7 @@ namespace Entities
                 {
                     if (!entity.IsInitialized)
                     {
-                        entity.ApplyAnimations();
+                        entity.Initialize();
                     }
 
                     entity.Ownership.Claim(GetClient().GetTimeoutSeconds(), entity);

@@ -26,7 +26,7 @@ namespace Entities
             train = targetTrain;
         }
 
-        public override void RegisterSync()
+        public override void Initialize()
         {
             locomotiveSync = Statistics.NetSerializers.A<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
             {
@@ -36,7 +36,7 @@ namespace Entities
             {
                 ((ShopPlacement)context).train = value;
             }, d);
-            base.RegisterSync();
+            base.Initialize();
         }
 
         [System.Runtime.CompilerServices.SpecialName]

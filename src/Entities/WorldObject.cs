@@ -76,8 +76,8 @@ namespace Entities {
         public abstract float Elevation();
         public abstract Color TintColor();
 
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             offsetXNotifier=LqFactory.Create<int>(Priority.High, context => (context as WorldObject).GetOffsetX(), (context, value) => (context as WorldObject).SetOffsetX(value));
             // Offset Y is sent as a short, so values outside the short range do not round-trip.
             offsetYNotifier=LqFactory.Create<short>(Priority.High, context => (short)(context as WorldObject).GetOffsetY(), (context, value) => (context as WorldObject).SetOffsetY(value));

@@ -15,9 +15,9 @@ namespace Gameplay
       q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, delegate(Scripting.Context q)
       {
         return (byte) (int) ((BackActionButton) q).GetTextBox().GetKind();

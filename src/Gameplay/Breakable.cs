@@ -118,9 +118,9 @@ namespace Gameplay
 			filled = value;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			filledSignal = LqFactory.Create<bool>(Priority.Medium, (Context entity) => (entity as Breakable).IsFilled(), delegate(Context entity, bool value)
 			{
 				(entity as Breakable).ApplyState(value);

@@ -592,9 +592,9 @@ namespace Gameplay
       /// Rebuilds every synced channel: old senders are released first so no two senders drive the
       /// same field.
       /// </summary>
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
-         base.ApplyAnimations();
+         base.Initialize();
          this.worldNotifier.TryRelease();
          this.xNotifier.TryRelease();
          this.yNotifier.TryRelease();
@@ -1175,9 +1175,9 @@ namespace Wagons2
          this.DriftVector = new Vector3(-1f, 0f, 0f);
       }
       
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
-         base.ApplyAnimations();
+         base.Initialize();
          this.isBigChannel = LqFactory.Create<bool>(Priority.Medium, q => (q as Squirrel).isBig, (q, r) => (q as Squirrel).ApplyState(r));
       }
       

@@ -68,9 +68,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			fuseSync = LqFactory.Create(Priority.Medium, delegate(Context context)
 			{
 				return (byte)(context as Dynamite).GetFuseCount();

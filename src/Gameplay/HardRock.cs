@@ -68,8 +68,8 @@ namespace Gameplay
 			this.RefreshModel();
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// Remote flags rebuild puffs only when they differ, without sending again.
 			this.neighborSender = LqFactory.Create<FlagSet>(Priority.High, (Context q) => (q as HardRock).neighborFlags, delegate(Context q, FlagSet r) {
 				HardRock hardRock = q as HardRock;

@@ -73,9 +73,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			wagonSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as Hub).GetWagon(), delegate(Context entity, WagonBase value)
 			{
 				(entity as Hub).SetWagon(value);

@@ -28,9 +28,9 @@ namespace Gameplay
             this.IsCellMode = true;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
 
             // State is only animated after this runs. Describe pushes stateSender, so
             // ApplyAnimations must be called before Describe.

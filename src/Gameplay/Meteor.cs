@@ -120,9 +120,9 @@ namespace Gameplay
 			SetVelocity(new Vector3(GetPrimaryService().F(), GetPrimaryService().F(), GetPrimaryService().F()));
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Height is exposed as a bound float so its changes can be pushed; the setter
 			// invalidates the matrix so the rendered model follows the new Z.
 			heightBinding = LqFactory.Create<float>(Priority.High, q => (q as Meteor).position.Z, (q, value) =>
@@ -455,9 +455,9 @@ namespace Gameplay
 				return 0;
 			}
 
-			public override void InitializeBindings()
+			public override void Initialize()
 			{
-				base.InitializeBindings();
+				base.Initialize();
 				tintBinding = LqFactory.Create<Color>(Priority.Medium, q => (q as ColorBurst).tint, (q, value) =>
 				{
 					(q as ColorBurst).tint = value;
@@ -515,9 +515,9 @@ namespace Gameplay
 				return 0;
 			}
 
-			public override void InitializeBindings()
+			public override void Initialize()
 			{
-				base.InitializeBindings();
+				base.Initialize();
 				blockIdBinding = LqFactory.Create<int>(Priority.Medium, q =>
 				{
 					int order = (q as BlockDrop).mesh.GetRenderOrder();

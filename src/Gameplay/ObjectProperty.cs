@@ -111,8 +111,8 @@ namespace Gameplay
 			this.UpdateTransform();
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// The delegates are cached in static fields and built on first use, so all rocks share
 			// one instance.
 			this.mineLevelSender = LqFactory.Create<byte>(Priority.Medium, ObjectProperty.MineCache.getMineLevel ?? (ObjectProperty.MineCache.getMineLevel = new ValueFactory<byte>(ObjectProperty.MineCache.instance.GetMineLevel)), ObjectProperty.MineCache.setMineLevel ?? (ObjectProperty.MineCache.setMineLevel = new ItemHandler<byte>(ObjectProperty.MineCache.instance.SetMineLevel)));

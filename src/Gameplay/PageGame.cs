@@ -196,9 +196,9 @@ namespace Gameplay
             buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The replicated kind is set on the inner text box and not on the entity itself.
             SlotIndex = LqFactory.Create<byte>(Priority.Medium, entity => (byte)(entity as TextEntity).GetTextBox().GetKind(), (entity, value) => (entity as TextEntity).GetTextBox().SetKind((Kind)value, false));
         }

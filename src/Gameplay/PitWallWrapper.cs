@@ -60,9 +60,9 @@ namespace Gameplay
 			return 0;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Owner reference is synced so peers forward to the same station.
 			ownerSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as PitWallWrapper).owner, delegate(Context entity, Character value)
 			{

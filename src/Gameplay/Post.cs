@@ -137,9 +137,9 @@ namespace Gameplay
             return Scripting.Layer.Back;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // Page reads and writes through Layout go through SetCurrentPage, so they mark the
             // post dirty like a local change.
             Layout = Callbacks.LqFactory.Create<int>(Callbacks.Priority.High, context => (context as Post).GetCurrentPage(), (context, page) => (context as Post).SetCurrentPage(page));

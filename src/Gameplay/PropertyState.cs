@@ -133,9 +133,9 @@ namespace Gameplay
 			return this.Children[0] as SceneObject;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// The getters narrow to byte, so chop counts and enum values must stay within 0 to 255
 			// to survive sync.
 			this.ChopChannel = LqFactory.Create<byte>(Priority.Medium, (Context q) => (byte)(q as PropertyState).chopCount, (Context q, byte r) => (q as PropertyState).ChopTo((int)r));

@@ -101,9 +101,9 @@ namespace Gameplay
             return false;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             OwnerSync = Statistics.NetSerializers.A<Entities.WorldObject>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).owner, delegate (Scripting.Context context, Entities.WorldObject value)
             {
                 ((ShopItem)context).owner = value;

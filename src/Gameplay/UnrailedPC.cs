@@ -61,9 +61,9 @@ namespace Gameplay
 		protected virtual void Attach(int a)
 		{
 		}
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Position notifiers only write and rebuild the matrix when the value really changed.
 			// SetEnabled(false) also moves the side panel, which keeps it following the text.
 			this.xNotifier = Callbacks.LqFactory.Create<float>(Callbacks.Priority.Medium, q => ((SelectorControl<TValue>)q).position.X, (q, z) =>

@@ -281,9 +281,9 @@ namespace Gameplay
 			this.SetPosition(new Vector3(textBox.H().X, textBox.H().Y, 1f));
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Values arriving through this binding go through SetOn, so the styling always matches
 			// the state.
 			toggleBinding = LqFactory.Create<bool>(Priority.Medium, (Context x) => (x as ToggleButton).IsOn(), delegate(Context x, bool value)

@@ -41,9 +41,9 @@ public class ToolbarPanel : Context, IEventListener
 		q.PushAll(ItemsBinding, (Sender)BEE);
 	}
 
-	public override void InitializeBindings()
+	public override void Initialize()
 	{
-		base.InitializeBindings();
+		base.Initialize();
 		// Binds the item list for network sync; AddItem marks it through this sender after each
 		// change.
 		ItemsBinding = NetSerializers.A<List<TextWidget>>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.d);

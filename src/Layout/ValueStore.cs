@@ -77,9 +77,9 @@ namespace Layout
 				this.payload = payload;
 			}
 
-			public override void ApplyAnimations()
+			public override void Initialize()
 			{
-				base.ApplyAnimations();
+				base.Initialize();
 				this.keySender = LqFactory.Create<int>(Priority.Low, PendingWriteAccessors.intGetter ?? (PendingWriteAccessors.intGetter = new ValueFactory<int>(PendingWriteAccessors.accessors.GetEntityId)), PendingWriteAccessors.intSetter ?? (PendingWriteAccessors.intSetter = new ItemHandler<int>(PendingWriteAccessors.accessors.SetEntityId)));
 				this.payloadSender = LqFactory.Create<byte[]>(Priority.Low, PendingWriteAccessors.payloadGetter ?? (PendingWriteAccessors.payloadGetter = new ValueFactory<byte[]>(PendingWriteAccessors.accessors.GetPayload)), PendingWriteAccessors.payloadSetter ?? (PendingWriteAccessors.payloadSetter = new ItemHandler<byte[]>(PendingWriteAccessors.accessors.SetPayload)));
 			}
@@ -296,9 +296,9 @@ namespace Layout
 			return fallback;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			this.valuesSender = LqFactory.Create<Dictionary<int, Pair<byte, byte[]>>>(Priority.High, ValueStoreAccessors.getterCache ?? (ValueStoreAccessors.getterCache = new ValueFactory<Dictionary<int, Pair<byte, byte[]>>>(ValueStoreAccessors.accessors.GetValues)), ValueStoreAccessors.setterCache ?? (ValueStoreAccessors.setterCache = new ItemHandler<Dictionary<int, Pair<byte, byte[]>>>(ValueStoreAccessors.accessors.SetValues)));
 		}
 

@@ -8,8 +8,8 @@ public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatab
 		buffer.PushAll(achievementSignal, centerSignal, radiusSignal, (Profiles.Sender)BaseSignal);
 	}
 	
-	public override void ApplyAnimations(){
-		base.ApplyAnimations();
+	public override void Initialize(){
+		base.Initialize();
 		centerSignal = Callbacks.LqFactory.Create<Microsoft.Xna.Framework.Vector3>(Callbacks.Priority.Medium, delegate(Scripting.Context entity){
 				return (entity as BlastMine).center;
 			}, delegate(Scripting.Context entity, Microsoft.Xna.Framework.Vector3 value){

@@ -42,8 +42,8 @@ namespace Presentation {
 			buffer.PushAll(positionSender, (Sender)entitySender);
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// beginPos is replicated at medium priority through the sender that SyncState pushes.
 			positionSender = LqFactory.Create<Vector3>(Priority.Medium, entity => (entity as Conveyor).beginPos, (entity, value) => (entity as Conveyor).beginPos = value);
 		}

@@ -62,9 +62,9 @@ namespace Presentation
 
         private static bool recursing;
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             if (!hasAnimationClock)
             {
                 return;

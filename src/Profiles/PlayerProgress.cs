@@ -84,9 +84,9 @@ namespace Profiles
             (entity as PlayerProgress).progressLevel = level;
         }
 
-        public override void Setup()
+        public override void Initialize()
         {
-            base.Setup();
+            base.Initialize();
             changeNotifier = Callbacks.LqFactory.Create<int>(Callbacks.Priority.High, this.ReadState, this.WriteState);
         }
 

@@ -83,9 +83,9 @@ namespace Screens
 			return style;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Incoming codes only create a table when none exists, so a table already held is
 			// never replaced here.
 			teamNames = LqFactory.Create<SaveCode>(Priority.High, (Context x) => (x as EndScene).lastFrame.GameMode(), delegate(Context x, SaveCode code)

@@ -96,9 +96,9 @@ namespace Screens
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 		}
 
 		public FadingNode(bool appearing, Tile tile, MeshBuilder mesh, MeshBuilder baseBuilder, MeshBuilder overlayBuilder, MeshBuilder detailBuilder, bool upward = false, float delay = 1f)

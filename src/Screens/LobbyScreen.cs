@@ -669,7 +669,7 @@ namespace Screens
                                                 foreach (Worker worker in context.Input.GetWorkers()) {
                                                     if (worker.GetToolIndex() == info.PlayerId && !worker.Owner.IsAssigned(worker)) {
                                                         if (!worker.IsSetUp) {
-                                                            worker.ApplyAnimations();
+                                                            worker.Initialize();
                                                         }
                                                         worker.Owner.SetPeerId(ownPeerId, worker);
                                                         if (found) {
@@ -695,7 +695,7 @@ namespace Screens
                                                     created.Position2 = info.Position;
                                                     created.SetToolIndex(info.PlayerId);
                                                     if (!created.IsSetUp) {
-                                                        created.ApplyAnimations();
+                                                        created.Initialize();
                                                     }
                                                     created.Owner.SetPeerId(info.PersistentId, created);
                                                     this.AddEntity(created);

@@ -44,9 +44,9 @@ namespace Screens
 			return cellKey;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			xNotifier = Callbacks.LqFactory.Create<float>(Callbacks.Priority.Medium, delegate (Scripting.Context context)
 			{
 				return (context as ScaledWidget).position.X;

@@ -19,9 +19,9 @@ namespace Screens
       q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // Only the first hint's kind is sent; on receipt both hints take it, so the two stands
       // always share one kind.
       StandSync = Callbacks.LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)

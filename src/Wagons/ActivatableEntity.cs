@@ -41,9 +41,9 @@ namespace Wagons
             return this.Drag() ? base.FindSelectableRoot() : (Components.SceneObject)null;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The sender reads the flag through Drag and writes it back through ApplyState, so a
             // received value also updates Pinned.
             this.StateRef = Callbacks.LqFactory.Create<bool>(Callbacks.Priority.High, (Callbacks.ValueFactory<bool>)(q => (q as Wagons.ActivatableEntity).Drag()), (Callbacks.ItemHandler<bool>)((q, r) => (q as Wagons.ActivatableEntity).ApplyState(r)));

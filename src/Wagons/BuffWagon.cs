@@ -196,9 +196,9 @@ namespace Wagons
 			return list;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			this.TargetFinder = NetSerializers.A<Breakable>(Priority.Medium, delegate(Context q)
 			{
 				return ((BuffWagon)q).bucket;

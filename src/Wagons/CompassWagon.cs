@@ -72,9 +72,9 @@ namespace Wagons
 			}
 		}
 
-		public override void InitializeBindings()
+		public override void Initialize()
 		{
-			base.InitializeBindings();
+			base.Initialize();
 			this.stateBinding = LqFactory.Create<byte>(Priority.High, q => (byte)(q as CompassWagon).needleState, (q, r) =>
 			{
 				(q as CompassWagon).needleState = (NeedleState)r;

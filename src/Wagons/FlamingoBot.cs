@@ -26,9 +26,9 @@ namespace Wagons
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			activeSender = LqFactory.Create<bool>(Priority.Medium, entity => ((FlamingoBot) entity).Active, delegate(Context entity, bool value)
 			{
 				((FlamingoBot) entity).Active = value;

@@ -235,9 +235,9 @@ namespace Wagons
       isLinked = linked;
       ((SceneObject)this).Pinned = !linked;
     }
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // LinkState exists only once animations are applied; ApplyState relies on it being set.
       LinkState = LqFactory.Create(Priority.High, new ValueFactory<bool>(context => (context as LinkedLocomotive).Drag()), new ItemHandler<bool>((context, value) => (context as LinkedLocomotive).ApplyState(value)));
     }

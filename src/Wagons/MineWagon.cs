@@ -198,9 +198,9 @@ namespace Wagons
 			return list;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			this.PowerNotifier = this.fuelTimer.Sampler();
 			this.linkedOreNotifier = NetSerializers.A<MaterialBlock>(Priority.High, delegate(Context q)
 			{

@@ -71,9 +71,9 @@ namespace Wagons
       return ItemKind.apQ;
     }
 
-    public override void Load()
+    public override void Initialize()
     {
-      base.Load();
+      base.Initialize();
       leverSignal = leverTimer.Sampler();
       topSpinSignal = topSpin.Sampler();
       bottomSpinSignal = bottomSpin.Sampler();
@@ -393,7 +393,7 @@ namespace Wagons
         q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
       }
 
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
         positionSync = NetSerializers.A<Vector3>(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
         rotationSync = NetSerializers.A<float>(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
@@ -401,7 +401,7 @@ namespace Wagons
           ((FallingItem) q).position.Z = r;
           ((FallingItem) q).InvalidateMatrix();
         }), new Func<bool>(HasParent));
-        base.ApplyAnimations();
+        base.Initialize();
       }
 
       public FallingItem() : base(true, Priority.Medium, Switch.On)

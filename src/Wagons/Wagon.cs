@@ -445,9 +445,9 @@ namespace Wagons
 		public void Mass (float value)
 		{
 		}
-		public override void ApplyAnimations ()
+		public override void Initialize ()
 		{
-			base.ApplyAnimations ();
+			base.Initialize ();
 			// The old synced values are released before new ones are made, so a repeated call
 			// leaves no duplicates bound to this owner.
 			this.VelocityXMotion.TryRelease ();

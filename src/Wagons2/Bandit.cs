@@ -101,9 +101,9 @@ namespace Wagons2
         {
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // HomePosition travels as a grid tile, so a receiver gets it snapped to the tile's
             // world position rather than the exact point.
             homeCellChannel = Callbacks.LqFactory.Create<Discord.GridPoint2>(Callbacks.Priority.High,

@@ -109,8 +109,8 @@ namespace Wagons2
 			((Components.SceneObject)this).Selectable = true;
 			InvalidateMatrix();
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			// The sync channel is created here and not in the constructor, since SetAggressive
 			// uses it and it has to exist before the flag changes over the network.
 			aggressiveSync = Callbacks.LqFactory.Create<bool>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {

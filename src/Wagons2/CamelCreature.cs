@@ -91,8 +91,8 @@ namespace Wagons2
 			stateTimer = new Protocols.Countdown(3f, global::Callbacks.Priority.High, (System.Action)null, false);
 			((Components.SceneObject)this).Selectable = true;
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			animationSet = global::Callbacks.LqFactory.Create<byte>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
 				return (byte)(int)((object)entity as CamelCreature).currentState;
 			}, delegate(Scripting.Context entity, byte value) {

@@ -104,9 +104,9 @@ namespace Wagons2
       base.Selectable = true;
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       Behavior = NetSerializers.CreateList<PhysicsBody>(Priority.High, (ValueFactory<List<PhysicsBody>>)((Context q) => ((Cow)q).herd), (ItemHandler<List<PhysicsBody>>)((Context q, List<PhysicsBody> r) => ((Cow)q).herd = r), base.Resolve);
     }
 

@@ -235,9 +235,9 @@ namespace Wagons2
             }
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             this.craftedItemSync = Statistics.NetSerializers.A<Components.SceneObject>(Callbacks.Priority.Low,
                 entity => (entity as CraftingWagon).GetCraftedItem(),
                 (entity, item) => (entity as CraftingWagon).SetCraftedItem(item),

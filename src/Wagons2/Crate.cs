@@ -96,9 +96,9 @@ namespace Wagons2
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			positionSender = LqFactory.Create<Microsoft.Xna.Framework.Vector3>(Priority.High, (Context entity) => (entity as Crate).Position(), delegate(Context entity, Microsoft.Xna.Framework.Vector3 value)
 			{
 				(entity as Crate).SetPosition(value);

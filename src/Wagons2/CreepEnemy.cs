@@ -28,9 +28,9 @@ namespace Wagons2
 			buffer.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// The state sender also sets pendingState, so a received state is re-entered through
 			// SetState on the next update and its timers and path are rebuilt locally.
 			stateSender = LqFactory.Create<byte>(Priority.High, entity => (byte) ((CreepEnemy) entity).state, delegate(Context entity, byte value)

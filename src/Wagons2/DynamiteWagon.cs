@@ -144,8 +144,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 
-	public override void CacheEffect() {
-		base.CacheEffect();
+	public override void Initialize() {
+		base.Initialize();
 		fuseSender = Fuse.Sampler();
 	}
 

@@ -56,9 +56,9 @@ namespace Wagons2
       q.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)activeSender);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // Receiving a state also sets pendingState, so the next update runs SetState again and
       // restarts the timer and movement locally.
       stateSender = LqFactory.Create<byte>(Priority.High, (ValueFactory<byte>)((Context q) => (byte)((Ghost)q).state), (ItemHandler<byte>)((Context q, byte r) =>

@@ -34,9 +34,9 @@ namespace Wagons2
 			renderState.A(AnimationData.Type.Idle);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// As with the creep, a state received over the network is replayed through
 			// pendingState so the local timers and path are rebuilt.
 			stateSender = LqFactory.Create<byte>(Priority.High, entity => (byte) ((GhostEnemy) entity).state, delegate(Context entity, byte value)

@@ -72,9 +72,9 @@ namespace Wagons2
 			buffer.PushAll(valueSignal, labelSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			valueSignal = LqFactory.Create<long>(animationClock, (Context entity) => (entity as LabeledCharacter).syncedValue, delegate(Context entity, long value)
 			{
 				(entity as LabeledCharacter).syncedValue = value;

@@ -29,9 +29,9 @@ namespace Wagons2
       q.PushAll(this.offsetSync, this.heightBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.BEE);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // The sync is created after the base animations so that it is bound to the finished state
       // and included by WriteBindings.
       this.offsetSync = LqFactory.Create<Vector3>(Priority.Medium, (ValueFactory<Vector3>) (q => ((OffsetWagon) q).Direction), (ItemHandler<Vector3>) ((q, u) => ((OffsetWagon) q).Direction = u));

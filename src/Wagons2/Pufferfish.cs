@@ -26,8 +26,8 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		Selectable=true;
 	}
 	
-	public override void ApplyAnimations(){
-		base.ApplyAnimations();
+	public override void Initialize(){
+		base.Initialize();
 		targetsSignal = Statistics.NetSerializers.Create<Game.Terrain.PhysicsBody>(Callbacks.Priority.High, delegate(Scripting.Context entity){
 				return (entity as Pufferfish).flockTargets;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> targets){

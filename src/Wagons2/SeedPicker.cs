@@ -34,9 +34,9 @@ namespace Wagons2
       RefreshSeedText();
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       seedSync = Callbacks.LqFactory.Create<uint>(Callbacks.Priority.Medium, delegate(Scripting.Context q)
       {
         return ((SeedPicker) q).GetSeed();

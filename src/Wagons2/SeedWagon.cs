@@ -30,10 +30,10 @@ namespace Wagons2
 			return ItemKind.Seed;
 		}
 
-		public override void InitializeNotifier()
+		public override void Initialize()
 		{
 			this.timerNotifier = this.seedTimer.Sampler();
-			base.InitializeNotifier();
+			base.Initialize();
 		}
 
 		/// <summary>

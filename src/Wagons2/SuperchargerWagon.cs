@@ -104,9 +104,9 @@ namespace Wagons2
 			};
 		}
 
-		public override void CreateNotifiers()
+		public override void Initialize()
 		{
-			base.CreateNotifiers();
+			base.Initialize();
 			this.timerNotifier = this.superchargeTimer.Sampler();
 			this.heldCargoNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
 			{

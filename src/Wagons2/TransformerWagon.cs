@@ -114,9 +114,9 @@ namespace Wagons2
 			};
 		}
 
-		public override void CreateNotifiers()
+		public override void Initialize()
 		{
-			base.CreateNotifiers();
+			base.Initialize();
 			this.attachmentNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
 			{
 				(entity as TransformerWagon).convertedCargo = value;

@@ -49,8 +49,8 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	private Support.Flavor flavor;
 	public Support.Flavor GetState(){ return flavor; }
 	
-	public override void ApplyAnimations(){
-		base.ApplyAnimations();
+	public override void Initialize(){
+		base.Initialize();
 		UpdateSignal = Statistics.NetSerializers.Create(Callbacks.Priority.High, delegate(Scripting.Context entity){
 				return (entity as Balloon).altitude;
 			}, delegate(Scripting.Context entity, float value){

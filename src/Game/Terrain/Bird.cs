@@ -47,14 +47,14 @@ namespace Game.Terrain
             }
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
             useAnimationPredicates = true;
             // Altitude is sent over the network and set on receipt through SetAltitude.
             Sprite = Statistics.NetSerializers.A(Callbacks.Priority.High, entity => (entity as Bird).position.Z,
                 new Callbacks.ItemHandler<float>(SetAltitude), () => false);
 
-            base.ApplyAnimations();
+            base.Initialize();
         }
 
         public Bird()

@@ -21,9 +21,9 @@ namespace Game.Terrain
             q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             this.effect = NetSerializers.A<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
             {
                 ((CartLink)x).cart = y;

@@ -66,9 +66,9 @@ namespace Game.Terrain
             buffer.A(TrackedState, updateQueue, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, BEE);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The entry key is synchronised state, so a received key rebuilds the entry through
             // SetEntryKey.
             TrackedState = Callbacks.LqFactory.Create<Discord.GridPoint2>(animationClock, context => (context as CreditEntryTrigger).GetEntryKey(), (context, value) => (context as CreditEntryTrigger).SetEntryKey(value));

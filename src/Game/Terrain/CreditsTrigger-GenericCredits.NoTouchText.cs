@@ -46,9 +46,9 @@ namespace Game.Terrain
             buffer.A(indexState, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, BEE);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The section index is a synchronised int read and written through the getter and
             // setter, so remote updates go through SetSectionIndex.
             indexState = Callbacks.LqFactory.Create<int>(animationClock, context => (context as CreditsTrigger).GetSectionIndex(), (context, value) => (context as CreditsTrigger).SetSectionIndex(value));

@@ -12,9 +12,9 @@ namespace Game.Terrain
     {
         protected Profiles.Sender fuseState;
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The fuse timer state is synced so every peer counts down together.
             this.fuseState = this.fuseTimer.Sampler();
         }

@@ -93,9 +93,9 @@ namespace Game.Terrain
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			DrawBinding = Cooldown.Sampler();
 		}
 

@@ -46,9 +46,9 @@ namespace Game.Terrain {
     /// Registers the synced properties listed in Describe; the handlers cast the context back to
     /// HardRock, so they only apply to this type.
     /// </summary>
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-        base.ApplyAnimations();
+        base.Initialize();
         this.HeightProperty = Callbacks.LqFactory.Create<float>(Callbacks.Priority.High, new Callbacks.ValueFactory<float>((Scripting.Context q) => ((HardRock) q).EnsureOccupant()), new Callbacks.ItemHandler<float>((Scripting.Context q, float r) => {
                 // A NaN height from the sync channel is dropped so the stored base height stays
                 // usable.

@@ -111,9 +111,9 @@ namespace Game.Terrain
 		{
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Both values travel as one byte each; the setter goes through SetWoodType so remote
 			// copies also rebuild their model.
 			WoodTypeSync = LqFactory.Create(Priority.Medium, delegate(Context context)

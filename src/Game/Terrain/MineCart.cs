@@ -57,9 +57,9 @@ namespace Game.Terrain
             return Scripting.Layer.Front;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // Start, end, progress and state are synchronised. Any new field that needs syncing
             // must be added here and in Render.
             startSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).start, delegate (Context x, TrackSegment y)

@@ -119,9 +119,9 @@ namespace Game.Terrain {
 		private void SetFrozen(bool value) { frozen = value; }
 		private bool frozen;
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 
 			// The base notifiers are released before being replaced below.
 			xNotifier.TryRelease();

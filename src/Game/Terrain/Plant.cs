@@ -30,8 +30,8 @@ namespace Game.Terrain {
             : this(Contracts.Kind.Option1, Effects.PairFactory.A<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
         }
         
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             // The origin is synced as a byte, so its values must fit in 0 to 255.
             this.GrowthProperty = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, new Callbacks.ValueFactory<byte>((Scripting.Context q) => (byte)((Plant)q).Attach()), new Callbacks.ItemHandler<byte>((Scripting.Context q, byte r) => ((Plant)q).SetKind((Gameplay.PropertyState.TreeOrigin)r)));
             this.TintProperty = Callbacks.LqFactory.Create<Microsoft.Xna.Framework.Color>(Callbacks.Priority.High, new Callbacks.ValueFactory<Color>((Scripting.Context q) => ((Plant)q).tint), new Callbacks.ItemHandler<Color>((Scripting.Context q, Color r) => ((Plant)q).tint = r));

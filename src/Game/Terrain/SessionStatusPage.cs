@@ -15,9 +15,9 @@ namespace Game.Terrain
       q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = Callbacks.LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)
       {
         return (byte) (int) ((Components.TextEntity) q).GetTextBox().GetKind();

@@ -68,9 +68,9 @@ namespace Game.Terrain
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			PositionBinding = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as Snowball).origin, delegate(Context q, Vector3 r)
 			{
 				(q as Snowball).origin = r;

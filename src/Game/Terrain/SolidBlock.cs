@@ -28,8 +28,8 @@ namespace Game.Terrain
 
 		private Contracts.ParticleEmitter emitter;
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// The sender reads and writes storedItem through the instance passed in, so one sender
 			// can serve any SolidBlock.
 			this.storedItemSender = Callbacks.LqFactory.Create<Profiles.Loader>(Callbacks.Priority.High, (Context q) => (q as SolidBlock).storedItem, delegate(Context q, Profiles.Loader r) {

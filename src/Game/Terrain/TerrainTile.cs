@@ -30,8 +30,8 @@ namespace Game.Terrain {
         /// </summary>
         public TerrainTile() : this(Contracts.Kind.Option1, (GridPoint2)PairFactory.Create<int, int>(0, 0), false) {}
 
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             // Created here, not in the constructor; SetVariant calls Remove on this notifier, so
             // this must run before any SetVariant call.
             stateNotifier=LqFactory.Create<bool>(Priority.High, context => (context as TerrainTile).Attach(), (context, value) => (context as TerrainTile).SetVariant(value));

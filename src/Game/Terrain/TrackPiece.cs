@@ -304,9 +304,9 @@ namespace Game.Terrain
         /// Rebuilds the replicated signals. The z and world notifiers are released first so the old
         /// instances are not left alive next to the new ones.
         /// </summary>
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             zNotifier.TryRelease();
             worldNotifier.TryRelease();
             isFixedSignal = LqFactory.Create<bool>(Priority.Medium, new ValueFactory<bool>(q => ((TrackPiece)q).IsFixed), new ItemHandler<bool>((q, value) => ((TrackPiece)q).IsFixed = value));

@@ -53,8 +53,8 @@ namespace Game.Terrain {
         /// The attach binding goes through the getter and setter so that remote updates also keep
         /// AttachedParts lists in step.
         /// </summary>
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             this.AttachBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Game.Terrain.WagonVehicle)context).GetAttachedPiece(), (context, value) => ((global::Game.Terrain.WagonVehicle)context).SetAttachedPiece(value), new global::System.Func<int, global::Scripting.Context>(this.FindById));
             // On the receiving side a new piece also needs a new display copy, so the setter
             // rebuilds it.
