@@ -49,7 +49,7 @@ namespace Components
 		{
 			// Only the authority calls TryLink with false, which actually attaches the passenger;
 			// other peers just carry the references.
-			if (wagon != null && passenger != null && IsAuthority)
+			if (wagon != null && passenger != null && IsLocalAuthority)
 			{
 				wagon.TryLink(passenger, false);
 			}

@@ -108,7 +108,7 @@ namespace Components
                 return true;
             });
             // Only the authority picks the angle; other peers get it over the rotation channel.
-            if (isAuthority)
+            if (IsLocalAuthority)
             {
                 // One chance in five flips the view a half turn.
                 if (this.random.NextIntBelow(5) == 0)

@@ -98,7 +98,7 @@ namespace Components
             if (alwaysGrow || worldObject.GetStage() > 0)
             {
                 // isFixed marks a particle that already landed, so each grows a tile once.
-                if (!particle.isFixed && !isReplay && isAuthority)
+                if (!particle.isFixed && !IsReplayed && IsLocalAuthority)
                 {
                     worldObject.IncrementStage();
                 }

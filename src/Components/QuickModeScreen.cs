@@ -265,7 +265,7 @@ namespace Components
 
 			if (activePiece.IsReversed())
 			{
-				if (!reverseReported && !IsReplaying)
+				if (!reverseReported && !IsReplayed)
 				{
 					reverseReported = true;
 					GameContext.GetCurrent().GetMenuController().Record(GameEngine.StatisticsType.TrainReversed, 1f);

@@ -77,7 +77,7 @@ namespace Components
             SceneObject node = context.Input.GetNodeOnTile(tile);
             // Only the authority applies world changes, and never during replay, so effects are
             // not applied twice.
-            if (isAuthority && !isReplay)
+            if (IsLocalAuthority && !IsReplayed)
             {
                 if (node is Breakable)
                 {

@@ -57,12 +57,12 @@ namespace Effects
                 blueprint.SetZoom(GameplayScreen.BaseZoom);
                 // Only the authority adds a flash, and it does so every frame until the timer
                 // expires.
-                if (isAuthority)
+                if (IsLocalAuthority)
                     blueprint.AddEffect(new FlashTintEffect(), -1f);
             }
             this.flashTimer.ApplyState(context);
             // Non-authority peers never put this trigger to sleep.
-            if (!this.flashTimer.IsExpired() || !isAuthority)
+            if (!this.flashTimer.IsExpired() || !IsLocalAuthority)
                 return;
             this.SetAwake(false);
         }

@@ -153,7 +153,7 @@ namespace Entities
         {
             base.Initialize ();
             units = CreateFilter <Worker >(true);
-            if (IsAuthority && GameContext.AllowTelemetry) {
+            if (IsLocalAuthority && GameContext.AllowTelemetry) {
                 AddChild (new ValueStore());
             }
             Player = GetChild <ValueStore >();
@@ -1534,7 +1534,7 @@ namespace Entities
         public void Resize (UpdateContext context)
         {
             // Non-authority instances receive paths through sync rather than recomputing them.
-            if (IsAuthority) {
+            if (IsLocalAuthority) {
                 RecomputeOptimalPaths ();
             }
         }

@@ -536,7 +536,7 @@ namespace Profiles {
             LevelBase level = _levels.Items().First();
             TrackMap map = level.Map;
 
-            if (level.IsAuthority) {
+            if (level.IsLocalAuthority) {
                 // The room is open under the Open policy, or between levels when the level can
                 // continue. It also stays open for 5 seconds after a player left, for example left
                 // at 100 s means open until 105 s.
@@ -554,7 +554,7 @@ namespace Profiles {
             // The deferred update waits until the map has units; peers that are not the authority
             // just clear the flag.
             if (_pendingLevelUpdate && map?.GetUnits().Count > 0) {
-                if (level.IsAuthority) {
+                if (level.IsLocalAuthority) {
                     level.OnUpdate();
                 }
                 _pendingLevelUpdate = false;

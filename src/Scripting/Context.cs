@@ -189,6 +189,13 @@ namespace Scripting
         [System.ComponentModel.Browsable(false)]
         public bool IsInitialized = false;
 
+        /// <summary>
+        /// Set by the replay player on every entity it plays back, which then changes no state of
+        /// its own.
+        /// </summary>
+        [System.ComponentModel.Browsable(false)]
+        public bool IsReplayed = false;
+
         public static int IdBlockSize = 50;
 
 

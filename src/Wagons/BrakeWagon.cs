@@ -259,11 +259,11 @@ namespace Wagons
             }
             // Only the authority mutates state, and only when q is false; otherwise the prediction
             // is returned unchanged.
-            if (!IsAuthority || q)
+            if (!IsLocalAuthority || q)
             {
                 return flag;
             }
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 if (!CanBrake() || this.brakeTimer.IsRunning())
                 {
@@ -287,7 +287,7 @@ namespace Wagons
 
         public void ApplyBrake()
         {
-            if (!IsAuthority)
+            if (!IsLocalAuthority)
             {
                 return;
             }

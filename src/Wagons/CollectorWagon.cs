@@ -445,7 +445,7 @@ namespace Wagons
         {
             this.repeller.Stop();
             // Only the authority clears the target, since that value is synced out.
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 SetCollectedBlock(null);
                 this.collectTimer.Stop();
@@ -456,7 +456,7 @@ namespace Wagons
         protected override void OnRemove()
         {
             this.repeller.Stop();
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 SetCollectedBlock(null);
                 this.collectTimer.Stop();

@@ -316,7 +316,7 @@ namespace Wagons
 
 					// Only the authority removes milk; other peers get the new amount through
 					// sync.
-					if (IsAuthority)
+					if (IsLocalAuthority)
 						Pour(drinker);
 				}
 
@@ -440,7 +440,7 @@ namespace Wagons
 				return item is Creature && !passengers.Contains((Creature) item);
 			}
 
-			if (IsAuthority)
+			if (IsLocalAuthority)
 			{
 				if (item is Creature && !passengers.Contains((Creature) item))
 				{

@@ -51,7 +51,7 @@ namespace Game.Terrain
 					text = "Grass_1";
 					// Only the authority spawns the overlay, so clients receive it instead of each
 					// making a copy.
-					if (this.IsAuthority) {
+					if (this.IsLocalAuthority) {
 						GrassTile2 snowGrass = new GrassTile2(Kind.Option3);
 						// Here the parent is set before Spawn; the space case below sets it after.
 						snowGrass.Parent = this.Parent;
@@ -82,7 +82,7 @@ namespace Game.Terrain
 				}
 				case Kind.Option5: {
 					text = "Grass_1";
-					if (this.IsAuthority) {
+					if (this.IsLocalAuthority) {
 						GrassTile2 spaceGrass = new GrassTile2(Kind.Option5);
 						base.Spawn(spaceGrass);
 						spaceGrass.Parent = this.Parent;

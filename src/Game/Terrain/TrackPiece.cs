@@ -257,7 +257,7 @@ namespace Game.Terrain
             }
             if (IsDisabled || (ConnectedRail != null && ConnectedRail.autoReverse))
             {
-                if (IsAuthority && !IsReplaying)
+                if (IsLocalAuthority && !IsReplayed)
                 {
                     if (IsPreview && ConnectedRail != null && !ConnectedRail.autoReverse)
                     {
@@ -289,7 +289,7 @@ namespace Game.Terrain
             {
                 return;
             }
-            if (IsAuthority && !IsReplaying)
+            if (IsLocalAuthority && !IsReplayed)
             {
                 if (!Selectable || (ConnectedRail?.autoReverse ?? false))
                 {
@@ -344,7 +344,7 @@ namespace Game.Terrain
             }
             // Only the authority updates the layer, taking it from a world object or bridge
             // parent. When both lookups match, the bridge wins because it is applied second.
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 WorldObject worldObject;
                 if (ObjectLookup.TryFind<WorldObject, IMovable>(value, out worldObject))
