@@ -10,7 +10,7 @@ namespace Effects
 	public class StatisticsRecord : Profiles.IStatisticsTracker, Statistics.IStatisticsStore
 	{
 		private Dictionary<GameEngine.StatisticsType, float> globalStats = new Dictionary<GameEngine.StatisticsType, float>(Scripting.DelegateEqualityComparer<GameEngine.StatisticsType>.Default());
-		private Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> statsByKey = new Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> (Scripting.EmptySets.GridPointComparer);
+		private Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> statsByKey = new Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> (Scripting.DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
 		/// <summary>
 		/// Gets the sum of the given stat over all keys of the current level.

@@ -557,7 +557,7 @@ namespace Entities
         /// </summary>
         public HashSet <GridPoint2 > GetOccupiedTiles (SceneObject ignored)
         {
-            HashSet <GridPoint2 > result = new HashSet <GridPoint2 >(EmptySets.GridPointComparer);
+            HashSet <GridPoint2 > result = new HashSet <GridPoint2 >(DelegateEqualityComparer<GridPoint2>.Default());
             foreach (PhysicsBody unit in GetUnits ()) {
                 if (unit.Settled && unit != ignored) {
                     result.Add (ToTile (unit.Position2));

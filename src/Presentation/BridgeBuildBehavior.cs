@@ -32,7 +32,7 @@ namespace Presentation
             this.planner = planner;
             if (targetAreas == null)
             {
-                targetAreas = new HashSet<GridPoint2>(EmptySets.EmptyTiles);
+                targetAreas = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
             }
             this.targetAreas = targetAreas;
         }

@@ -74,7 +74,7 @@ namespace Presentation
             }
             // Tiles that must never be used as drop spots; filled only when the held item is a
             // track piece.
-            HashSet<GridPoint2> hashSet = new HashSet<GridPoint2>(EmptySets.EmptyGridPoints);
+            HashSet<GridPoint2> hashSet = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 
             // A held track piece must not be dropped on the laid chain or on the four tiles beside
             // its last piece, so the line can still be extended from there.

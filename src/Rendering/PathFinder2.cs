@@ -79,7 +79,7 @@ namespace Rendering
 
             // A point is closed on first dequeue; because the queue orders by cost, that first
             // visit is its cheapest one.
-            var firstClosed = new HashSet<GridPoint2>(EmptySets.GridPoints);
+            var firstClosed = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
             float highestObstacle = 0;
             GridPoint2 trackEnd = new GridPoint2(1, 1);
 
@@ -188,7 +188,7 @@ namespace Rendering
             foreach (var st in Stations)
                 open.Enqueue(SearchNode.CreateStart(CullMode.Forest, st, MaxSegments, FloorIndex));
 
-            var firstClosed = new HashSet<GridPoint2>(EmptySets.GridPoints);
+            var firstClosed = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
             // Equals 12, so only ends costing at least 13 are taken.
             int highestSnake = 5 * 5 - 13;
             goal = default(GridPoint2);

@@ -126,7 +126,7 @@ namespace Rendering
                     var baseTile = TileCreator.Invoke(currentBaseTile.GetX(), currentBaseTile.GetY());
                     Tile currentGroup = new Tile();
                     currentGroup.IsLocked = true;
-                    currentGroup.Cells = new HashSet<GridPoint2>(EmptySets.GridPoints);
+                    currentGroup.Cells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
                     currentGroup.Style = baseTile.GetKind();
                     // With optimizeTrains, BlockObject regions get no connector and their cells
                     // map to null.

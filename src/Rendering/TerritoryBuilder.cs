@@ -120,7 +120,7 @@ namespace Rendering {
 					WorldObject seedCell = cellAt(seed.A(), seed.a());
 					Tile tile = new();
 					tile.IsLocked = true;
-					tile.Cells = new HashSet<GridPoint2>(EmptySets.BfE);
+					tile.Cells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 					tile.Style = seedCell.GetKind();
 					if (seedCell.GetType() != typeof(BlockObject) || !excludeBlocks) {
 						tile.SetFirstConnector(new TileBehavior(seedCell, tile));

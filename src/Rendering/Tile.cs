@@ -24,7 +24,7 @@ namespace Rendering {
         /// <summary>
         /// Marked, not Cells, answers ContainsCell.
         /// </summary>
-        public HashSet<GridPoint2> Marked = new HashSet<GridPoint2>(EmptySets.GridPointComparer);
+        public HashSet<GridPoint2> Marked = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
         public Kind Style;
         public bool IsLocked;
         public Tile Parent;
@@ -74,7 +74,7 @@ namespace Rendering {
         public Tile() {
             SetFirstConnector(new TileBehavior(this));
             Neighbours = new HashSet<Tile>(IdentityComparer<Tile>.Instance);
-            Cells = new HashSet<GridPoint2>(EmptySets.GridPointComparer);
+            Cells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
         }
         /// <summary>
         /// Always replaces the first connector with a new horizontal one before applying per-kind

@@ -286,14 +286,14 @@ namespace Rendering {
         /// </summary>
         public List<GridPoint2> FindLargestRegion() {
             jsCorridorMap.SetAll(false);
-            HashSet<GridPoint2> fullSet = new HashSet<GridPoint2>(EmptySets.GridPointComparer);
+            HashSet<GridPoint2> fullSet = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
             Stack<GridPoint2> linesToCheck = new Stack<GridPoint2>();
             for(int x = 0; x < width; x++) {
                 for(int y = 0; y < height; y++) {
                     if(IsFilled(x, y) && !IsVisited(x, y)) {   // unvisited filled cell
                         linesToCheck.Push(new GridPoint2(x, y));
                         MarkVisited(x, y);
-                        HashSet<GridPoint2> region = new HashSet<GridPoint2>(EmptySets.GridPointComparer);
+                        HashSet<GridPoint2> region = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
                         while (linesToCheck.Count > 0) {
                             GridPoint2 cell = linesToCheck.Pop();
                             if(HasOpenNeighbour(cell.X, cell.Y, true)) {

@@ -145,7 +145,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 
 	public void LoadCells(List<GridPoint2> cells) {
 		spawnCells = new List<GridPoint2>();
-		visibleCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
+		visibleCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 		if (cells != null) {
 			foreach (GridPoint2 cell in cells) {
 				// Stored cells are in world coordinates, shifted by OffsetX and OffsetY at load
@@ -628,9 +628,9 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	private CountdownSnapshot<MeshBuilder, MeshBuilder, MeshBuilder> BuildMeshes(Func<WorldObject, bool> filter = null) {
-		HashSet<GridPoint2> rockCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
-		HashSet<GridPoint2> groundCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
-		HashSet<GridPoint2> decoratedCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
+		HashSet<GridPoint2> rockCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
+		HashSet<GridPoint2> groundCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
+		HashSet<GridPoint2> decoratedCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 		List<SceneObject> objects = new List<SceneObject>();
 		for (int y = 0; y < GetHeight(); ++y) {
 			for (int x = 0; x < GetWidth(); ++x) {

@@ -73,7 +73,7 @@ namespace Scripting {
 			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc(x => HashCombiner.A(x.Cka.BGo, HashCombiner.A(x.Cka.BGP, (Int32) x.CkB)));
 			// GridPoint2 gets a ready-made comparer instead of delegates; Default returns it
 			// directly without checking equalsFunc or hashFunc.
-			DelegateEqualityComparer<GridPoint2>.DefaultComparer = EmptySets.BfE;
+			DelegateEqualityComparer<GridPoint2>.DefaultComparer = EqualityComparer<GridPoint2>.Default;
 			DelegateEqualityComparer<Microsoft.Xna.Framework.Color>.SetEqualsFunc((x, y) => x == y);
 			DelegateEqualityComparer<Microsoft.Xna.Framework.Color>.SetEqualsFunc(x => (Int32) x.PackedValue);
 			DelegateEqualityComparer<Kind>.SetEqualsFunc((x, y) => x == y);

@@ -75,15 +75,15 @@ namespace Scripting {
 
         private Game.Terrain.SpawnArea pathAgent = new Game.Terrain.SpawnArea();
 
-        private HashSet<Discord.GridPoint2> boltTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> boltTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> rockTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> rockTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> treeTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> treeTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> woodBridgeTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> woodBridgeTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> stoneBridgeTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> stoneBridgeTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
         private List<Discord.GridPoint2> layTiles = new List<Discord.GridPoint2>();
 
@@ -93,7 +93,7 @@ namespace Scripting {
 
         private HashSet<Discord.GridPoint2> routeTileSet = new HashSet<Discord.GridPoint2>();
 
-        private HashSet<Discord.GridPoint2> slowRouteTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> slowRouteTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
         private static Contracts.ModelAsset pingCircleModel;
 

@@ -1182,13 +1182,13 @@ namespace Statistics {
 		}
 
 		/// <summary>
-		/// Uses the GridPointComparer from EmptySets. Duplicate tiles in the stream collapse into
+		/// Uses the default GridPoint2 comparer. Duplicate tiles in the stream collapse into
 		/// one entry.
 		/// </summary>
 		private static HashSet<GridPoint2> ReadTileSet(BinaryReader reader) {
 			// Not checked against the remaining data.
 			int num = reader.ReadInt32();
-			HashSet<GridPoint2> hashSet = new HashSet<GridPoint2>(EmptySets.GridPointComparer);
+			HashSet<GridPoint2> hashSet = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 			for (int i = 0; i < num; i++) {
 				int first = reader.ReadInt32();
 				int second = reader.ReadInt32();

@@ -46,7 +46,7 @@ namespace Wagons
     private Sender topSpinSignal;
     private TrackedValue<int> topOffset;
     private ModelAsset topWheel;
-    private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(EmptySets.BfE);
+    private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
     // Store the last sequence.
     private Pair<AccessMode, AccessMode> lastOutcome = PairFactory.A<AccessMode, AccessMode>(AccessMode.Off, AccessMode.Off);
     /// <summary>

@@ -191,7 +191,7 @@ namespace Game.Terrain
 				{
 					return;
 				}
-				Kind soundKind = HQ.A(movable, GetLayer());
+				Kind soundKind = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)
 				{
 				case MaterialKind.Wood:
@@ -208,7 +208,7 @@ namespace Game.Terrain
 				{
 					return;
 				}
-				Kind soundKind2 = HQ.A(movable, GetLayer());
+				Kind soundKind2 = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)
 				{
 				case MaterialKind.Wood:
@@ -228,7 +228,7 @@ namespace Game.Terrain
 			{
 				return;
 			}
-			Kind soundKind = HQ.A(Parent, GetLayer());
+			Kind soundKind = SceneQueries.ResolveKind(Parent, GetLayer());
 			switch (kind)
 			{
 			case MaterialKind.Wood:
@@ -251,7 +251,7 @@ namespace Game.Terrain
 			renderState.A(ThrowAnimation);
 			if (GameContext.GetCurrent().GetViewManager().aOl == 0f)
 			{
-				Kind soundKind = HQ.A(movable, GetLayer());
+				Kind soundKind = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)
 				{
 				case MaterialKind.Wood:
@@ -274,7 +274,7 @@ namespace Game.Terrain
 			{
 				return 1;
 			}
-			return HQ.a<MaterialBlock>(Parent).Where(IsSameKind).Count();
+			return ((Presentation.SceneNode)Parent).GetChildren<MaterialBlock>().Where(IsSameKind).Count();
 		}
 
 		/// <summary>

@@ -67,12 +67,12 @@ namespace Game.Terrain
 			base.OnParentChanged(q);
 			// The geyser hides on any parent whose kind is Option6; a missing kind counts as
 			// Option0.
-			this.Hidden = (KindResolver.GetKind(q, Kind.Option0) == Kind.Option6);
+			this.Hidden = (SceneQueries.ResolveKind(q, Kind.Option0) == Kind.Option6);
 		}
 
 		public void Attach(UpdateContext q) {
 			// Only a parent of kind Option6 enables refilling; on other parents this does nothing.
-			if (this.Parent != null && KindResolver.GetKind(this.Parent, Kind.Option0) == Kind.Option6) {
+			if (this.Parent != null && SceneQueries.ResolveKind(this.Parent, Kind.Option0) == Kind.Option6) {
 				// Unit square centred on the geyser, covering half a tile on each side.
 				AreaQuery boundingBox = new AreaQuery(new Vector2(this.WorldPosition.X - 0.5f, this.WorldPosition.Y - 0.5f), new Vector2(this.WorldPosition.X + 0.5f, this.WorldPosition.Y + 0.5f));
 				this.ForEachInArea((IEntity q2) => {

@@ -228,8 +228,8 @@ namespace Game.Terrain
 							part.UpdateTiles();
 							Map.AddMapPart(part);
 							ActionQueue.A(part);
-							Cur.Clear();
-							Cur.Push(part.FindTile<Hub>());
+							endTiles.Clear();
+							endTiles.Push(part.FindTile<Hub>());
 							// The cast truncates; e.g. a target at X 75 and a unit at X 60 move
 							// the active level by 15.
 							int shift = (int)(planner.Target.DCV.X - unitSlot.Unit.DCV.X);
@@ -577,7 +577,7 @@ namespace Game.Terrain
 			if (CurrentBiome == Kind.Option6)
 			{
 				ControlBase chunk = this.BuildStartChunk(Kind.Option6, false);
-				Cur.Push(chunk.ContentAt(1, 2) as TrackPiece);
+				endTiles.Push(chunk.ContentAt(1, 2) as TrackPiece);
 				return chunk;
 			}
 			return base.BuildEndSegment();

@@ -665,7 +665,7 @@ namespace Game.Terrain
             {
                 if (Parent != null)
                 {
-                    return Enumerable.Count<TrackPiece>(SceneQueries.ChildrenOfType<TrackPiece>(Parent));
+                    return Enumerable.Count<TrackPiece>(((SceneNode)Parent).GetChildren<TrackPiece>());
                 }
                 return 1;
             }
