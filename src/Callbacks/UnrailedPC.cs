@@ -384,7 +384,7 @@ namespace Scripting
 
 namespace Layout
 {
-    public interface IBuffer<T> : Scripting.IScriptable
+    public interface IBuffer<T> : Scripting.jg
     {
         [System.Runtime.CompilerServices.SpecialName]
         Scripting.jL<T> Items();
@@ -393,12 +393,12 @@ namespace Layout
         void SetItems(Scripting.jL<T> items);
     }
 
-    public interface IRenderable : Scripting.IScriptable
+    public interface IRenderable : Scripting.jg
     {
         void Draw(m.mO target, float delta);
     }
 
-    public interface IMovement : Scripting.IScriptable
+    public interface IMovement : Scripting.jg
     {
         void Apply(Statistics.Io input);
 
@@ -406,7 +406,7 @@ namespace Layout
         Scripting.Layer Layer();
     }
 
-    public interface IScalable : Scripting.IScriptable
+    public interface IScalable : Scripting.jg
     {
         void Resize(Statistics.Io input);
 
@@ -430,7 +430,7 @@ namespace Layout
 
 namespace Components
 {
-    public interface IComposite : Layout.lz, Scripting.IScriptable, Rendering.IRenderVisitor
+    public interface IComposite : Layout.lz, Scripting.jg, Rendering.IRenderVisitor
     {
         void Add(Interop2.ky item);
 

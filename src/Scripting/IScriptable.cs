@@ -1,8 +1,8 @@
 namespace Scripting
 {
 	/// <summary>
-	/// Common base of the entity capability interfaces (IMovement, IScalable, IRenderable,
-	/// IBuffer, IComposite, IEntityMover, IEntityBehavior, ...). It has no members of its own.
+	/// Common base of the entity capability interfaces (IEntityMover, IEntityBehavior,
+	/// IEntityPlacer, IEntityRotator, IEntityResizer). It has no members of its own.
 	/// </summary>
 	public interface IScriptable
 	{
