@@ -387,10 +387,10 @@ namespace Layout
     public interface IBuffer<T> : Scripting.jg
     {
         [System.Runtime.CompilerServices.SpecialName]
-        Scripting.jL<T> Items();
+        Scripting.RingBuffer<T> Items();
 
         [System.Runtime.CompilerServices.SpecialName]
-        void SetItems(Scripting.jL<T> items);
+        void SetItems(Scripting.RingBuffer<T> items);
     }
 
     public interface IRenderable : Scripting.jg

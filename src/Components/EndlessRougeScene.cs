@@ -861,7 +861,7 @@ namespace Components
             }
         }
 
-        private void PlacePiece(UpdateContext context, PickupItem piece, ref bool pending)
+        private void PlacePiece(UpdateContext context, Tool piece, ref bool pending)
         {
             // A piece is re-placed only when it sits at the origin, has no parent, sits on a world
             // tile, or its parent was removed.
@@ -1184,7 +1184,7 @@ namespace Components
             int cars = ActiveBolt.GetCarCount();
             if (cars >= 5)
             {
-                StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
+                Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
             }
         }
 
@@ -1255,7 +1255,7 @@ namespace Components
                             train.HaltWagons();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
+                        Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
                     }
                     else
                     {
@@ -1265,7 +1265,7 @@ namespace Components
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
+                            Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1487,7 +1487,7 @@ namespace Components
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
             cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
-            Add(new ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+            Add(new Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
             Map.GetNodeAtCell(cell.X + 1, cell.Y - 1).Destroy(false);
             Map.GetNodeAtCell(cell.X - 1, cell.Y - 1)?.Destroy(false);
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
-                StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
+                Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
+                Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())
@@ -1933,7 +1933,7 @@ namespace Components
             {
                 GameApp.Profiler.Submit(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
-            StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
+            Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
             GameApp.Profiler.Submit(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetGlobal(StatisticsType.StationsSkipped);
