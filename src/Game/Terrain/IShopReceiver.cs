@@ -2,8 +2,8 @@ namespace Game.Terrain
 {
 	/// <summary>
 	/// An object drawn in render layers: the replay view groups these by descending
-	/// GetRenderLayer and draws each group twice, first the PlayCloseAnimation pass, then the
-	/// PlayOpenAnimation pass.
+	/// GetRenderLayer and draws each group twice, first the PlayCloseAnimation pass (stencil),
+	/// then the PlayOpenAnimation pass (opaque).
 	/// </summary>
 	public interface IShopReceiver : Rendering.IRenderVisitor
 	{

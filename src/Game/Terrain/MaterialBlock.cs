@@ -310,7 +310,7 @@ namespace Game.Terrain
 			return 10;
 		}
 
-		public void PlayCloseAnimation(FrameContext frame)
+		public void PlayOpenAnimation(FrameContext frame)
 		{
 			// Nothing is drawn while a Bandit holds the block.
 			if (Parent is Bandit)
@@ -321,7 +321,7 @@ namespace Game.Terrain
 			renderState.Draw(Matrix.CreateTranslation(0f, 0f, 0.08f) * TransformMatrix, frame.Input2, Permissions.Combo139);
 		}
 
-		public void PlayOpenAnimation(FrameContext frame)
+		public void PlayCloseAnimation(FrameContext frame)
 		{
 			if (Parent is Bandit)
 			{

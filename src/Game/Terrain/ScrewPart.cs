@@ -5,7 +5,7 @@ namespace Game.Terrain
     /// <summary>
     /// Spinning screw that floats at a fixed height and carries its own particle body.
     /// </summary>
-    public class ScrewPart : Components.SceneObject, Statistics.IDrawable, IPlacementHost, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
+    public class ScrewPart : Components.SceneObject, Statistics.IDrawable, IShopReceiver, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
     {
         private const float RotationSpeed = 1f;
 

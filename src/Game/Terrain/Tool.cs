@@ -46,12 +46,12 @@ namespace Game.Terrain
             base.OnParentChanged(parent);
         }
 
-        public void PlayCloseAnimation(FrameContext frame)
+        public void PlayOpenAnimation(FrameContext frame)
         {
             renderState.A(TransformMatrix, frame.Input2, Permissions.Combo139);
         }
 
-        public void PlayOpenAnimation(FrameContext frame)
+        public void PlayCloseAnimation(FrameContext frame)
         {
             renderState.A(TransformMatrix, frame.Input2, Permissions.Combo72);
         }

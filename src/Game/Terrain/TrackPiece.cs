@@ -970,7 +970,7 @@ namespace Game.Terrain
             return 10;
         }
 
-        public void PlayCloseAnimation(FrameContext frame)
+        public void PlayOpenAnimation(FrameContext frame)
         {
             if (!(this.Parent is UnitProperty))
             {
@@ -980,7 +980,7 @@ namespace Game.Terrain
             }
         }
 
-        public void PlayOpenAnimation(FrameContext frame)
+        public void PlayCloseAnimation(FrameContext frame)
         {
             this.renderState.Draw(this.TransformMatrix * Matrix.CreateTranslation(0f, -0.1f, 0.1f), frame.Input2, Permissions.Combo72);
         }
