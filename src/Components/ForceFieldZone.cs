@@ -22,7 +22,7 @@ namespace Components
         private ParticleEmitter emitter;
         private Loader random;
         private bool alwaysGrow;
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(stateChannel, (Sender)baseChannel);
         }
@@ -98,7 +98,7 @@ namespace Components
             if (alwaysGrow || worldObject.GetStage() > 0)
             {
                 // isFixed marks a particle that already landed, so each grows a tile once.
-                if (!particle.isFixed && !isReplay && isAuthority)
+                if (!particle.isFixed && !IsReplayed && IsLocalAuthority)
                 {
                     worldObject.IncrementStage();
                 }

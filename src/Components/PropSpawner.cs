@@ -29,14 +29,14 @@ namespace Components
             return 0;
         }
 
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(SyncedPosition, SyncedModelName, baseSender);
         }
 
-        public override void RegisterSync()
+        public override void Initialize()
         {
-            base.RegisterSync();
+            base.Initialize();
             SyncedModelName = LqFactory.Create<string>(Priority.Low, (Context entity) => (entity as PropSpawner).ModelName, delegate(Context entity, string value)
             {
                 (entity as PropSpawner).ModelName = value;

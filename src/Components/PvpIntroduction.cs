@@ -17,14 +17,14 @@ namespace Components {
         private CannonWagon _modeSelect;
         private ToolbarPanel _loadoutSelector;
 
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 
-        public override void LoadVisuals() {
+        public override void Initialize() {
             LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as PvpIntroduction)._loadoutSelector, (context, value) => (context as PvpIntroduction)._loadoutSelector = value, ResolveContext);
             RightHint = NetSerializers.CreateSender<CannonWagon>(Priority.High, context => (context as PvpIntroduction)._modeSelect, (context, value) => (context as PvpIntroduction)._modeSelect = value, ResolveContext);
-            base.LoadVisuals();
+            base.Initialize();
         }
 
         /// <summary>

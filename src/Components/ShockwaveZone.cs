@@ -21,7 +21,7 @@ namespace Components
     {
         private int maxParticles = 100;
         private ParticleEmitter emitter;
-        public override void Draw(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender)baseChannel);
         }
@@ -77,7 +77,7 @@ namespace Components
             SceneObject node = context.Input.GetNodeOnTile(tile);
             // Only the authority applies world changes, and never during replay, so effects are
             // not applied twice.
-            if (isAuthority && !isReplay)
+            if (IsLocalAuthority && !IsReplayed)
             {
                 if (node is Breakable)
                 {

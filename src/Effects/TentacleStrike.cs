@@ -26,14 +26,14 @@ namespace Effects
 
 		private float radius;
 
-		public override void SaveState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(positionSync, radiusSync, BEE);
 		}
 
-		public override void Setup()
+		public override void Initialize()
 		{
-			base.Setup();
+			base.Initialize();
 			positionSync = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as TentacleStrike).position, (Context q, Vector3 r) => (q as TentacleStrike).position = r);
 			radiusSync = LqFactory.Create<float>(Priority.Medium, (Context q) => (q as TentacleStrike).radius, (Context q, float r) => (q as TentacleStrike).radius = r);
 		}

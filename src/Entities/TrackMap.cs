@@ -121,7 +121,7 @@ namespace Entities
             SetMapPartsBuffer (new RingBuffer <TileMap>(4));
             Pathfinder = new Rendering.PathFinder (this);
         }
-        public override void WriteState (ref LqBuffer buffer)
+        public override void Serialize (ref LqBuffer buffer)
         {
             buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)BaseSync);
         }
@@ -153,7 +153,7 @@ namespace Entities
         {
             base.Initialize ();
             units = CreateFilter <Worker >(true);
-            if (IsAuthority && GameContext.AllowTelemetry) {
+            if (IsLocalAuthority && GameContext.AllowTelemetry) {
                 AddChild (new ValueStore());
             }
             Player = GetChild <ValueStore >();
@@ -557,7 +557,7 @@ namespace Entities
         /// </summary>
         public HashSet <GridPoint2 > GetOccupiedTiles (SceneObject ignored)
         {
-            HashSet <GridPoint2 > result = new HashSet <GridPoint2 >(EmptySets.GridPointComparer);
+            HashSet <GridPoint2 > result = new HashSet <GridPoint2 >(DelegateEqualityComparer<GridPoint2>.Default());
             foreach (PhysicsBody unit in GetUnits ()) {
                 if (unit.Settled && unit != ignored) {
                     result.Add (ToTile (unit.Position2));
@@ -1534,7 +1534,7 @@ namespace Entities
         public void Resize (UpdateContext context)
         {
             // Non-authority instances receive paths through sync rather than recomputing them.
-            if (IsAuthority) {
+            if (IsLocalAuthority) {
                 RecomputeOptimalPaths ();
             }
         }

@@ -38,7 +38,7 @@ namespace Gameplay
 
 		protected AnimationData.Type Animation;
 
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push(DrawBinding, fuseSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
@@ -68,9 +68,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			fuseSync = LqFactory.Create(Priority.Medium, delegate(Context context)
 			{
 				return (byte)(context as Dynamite).GetFuseCount();

@@ -19,7 +19,7 @@ namespace Gameplay
 	/// </summary>
 	public class HardRock : PhysicsBody, IStatisticsSink, INeighborAware
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 
@@ -68,8 +68,8 @@ namespace Gameplay
 			this.RefreshModel();
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// Remote flags rebuild puffs only when they differ, without sending again.
 			this.neighborSender = LqFactory.Create<FlagSet>(Priority.High, (Context q) => (q as HardRock).neighborFlags, delegate(Context q, FlagSet r) {
 				HardRock hardRock = q as HardRock;

@@ -30,7 +30,7 @@ namespace Gameplay
 	/// </summary>
 	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IUpdatable, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 
@@ -111,8 +111,8 @@ namespace Gameplay
 			this.UpdateTransform();
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// The delegates are cached in static fields and built on first use, so all rocks share
 			// one instance.
 			this.mineLevelSender = LqFactory.Create<byte>(Priority.Medium, ObjectProperty.MineCache.getMineLevel ?? (ObjectProperty.MineCache.getMineLevel = new ValueFactory<byte>(ObjectProperty.MineCache.instance.GetMineLevel)), ObjectProperty.MineCache.setMineLevel ?? (ObjectProperty.MineCache.setMineLevel = new ItemHandler<byte>(ObjectProperty.MineCache.instance.SetMineLevel)));

@@ -28,7 +28,7 @@ namespace Wagons
 	/// </summary>
 	public class BuffWagon : WagonBase, IStatisticsRecorder, IUpdateListener, IRenderContext
 	{
-		public override void CollectReferences(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(
 				TargetFinder,
@@ -193,9 +193,9 @@ namespace Wagons
 			return list;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			this.TargetFinder = NetSerializers.A<Breakable>(Priority.Medium, delegate(Context q)
 			{
 				return ((BuffWagon)q).bucket;

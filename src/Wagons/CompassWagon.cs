@@ -53,7 +53,7 @@ namespace Wagons
 			return ItemKind.Compass;
 		}
 
-		public override void WriteBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(stateBinding, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
@@ -72,9 +72,9 @@ namespace Wagons
 			}
 		}
 
-		public override void InitializeBindings()
+		public override void Initialize()
 		{
-			base.InitializeBindings();
+			base.Initialize();
 			this.stateBinding = LqFactory.Create<byte>(Priority.High, q => (byte)(q as CompassWagon).needleState, (q, r) =>
 			{
 				(q as CompassWagon).needleState = (NeedleState)r;

@@ -46,7 +46,7 @@ namespace Wagons
     private Sender topSpinSignal;
     private TrackedValue<int> topOffset;
     private ModelAsset topWheel;
-    private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(EmptySets.BfE);
+    private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
     // Store the last sequence.
     private Pair<AccessMode, AccessMode> lastOutcome = PairFactory.Create<AccessMode, AccessMode>(AccessMode.Off, AccessMode.Off);
     /// <summary>
@@ -61,7 +61,7 @@ namespace Wagons
     private TrackedValue<int> bottomOffset;
     public FadeTransition DashObject;
 
-    public override void SyncState(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
     }
@@ -71,9 +71,9 @@ namespace Wagons
       return ItemKind.SlotMachine;
     }
 
-    public override void Load()
+    public override void Initialize()
     {
-      base.Load();
+      base.Initialize();
       leverSignal = leverTimer.Sampler();
       topSpinSignal = topSpin.Sampler();
       bottomSpinSignal = bottomSpin.Sampler();
@@ -388,12 +388,12 @@ namespace Wagons
       protected Sender rotationSync;
       public float Restitution = 0.9f;
 
-      public override void A(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
         q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
       }
 
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
         positionSync = NetSerializers.A<Vector3>(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
         rotationSync = NetSerializers.A<float>(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
@@ -401,7 +401,7 @@ namespace Wagons
           ((FallingItem) q).position.Z = r;
           ((FallingItem) q).InvalidateMatrix();
         }), new Func<bool>(HasParent));
-        base.ApplyAnimations();
+        base.Initialize();
       }
 
       public FallingItem() : base(true, Priority.Medium, Switch.On)

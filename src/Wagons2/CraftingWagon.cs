@@ -16,7 +16,7 @@ namespace Wagons2
             this.cod = true;
         }
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(this.craftedItemSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion
               , this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
@@ -235,9 +235,9 @@ namespace Wagons2
             }
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             this.craftedItemSync = Statistics.NetSerializers.A<Components.SceneObject>(Callbacks.Priority.Low,
                 entity => (entity as CraftingWagon).GetCraftedItem(),
                 (entity, item) => (entity as CraftingWagon).SetCraftedItem(item),

@@ -16,14 +16,14 @@ namespace Game.Terrain
 
         protected MineCart cart;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             this.effect = NetSerializers.A<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
             {
                 ((CartLink)x).cart = y;
@@ -76,8 +76,8 @@ namespace Game.Terrain
 
         public override bool CanInteractWith(Worker q, SceneObject r)
         {
-            // A worker can interact while empty-handed or carrying a block, oR or dynamite.
-            return this.IsNearCart() && (r is MaterialBlock || r is oR || r == null || r is Dynamite);
+            // A worker can interact while empty-handed or carrying a block, a tool or dynamite.
+            return this.IsNearCart() && (r is MaterialBlock || r is Tool || r == null || r is Dynamite);
         }
 
         public override SceneObject FindSelectable()

@@ -12,14 +12,14 @@ namespace Game.Terrain
     {
         protected Profiles.Sender fuseState;
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The fuse timer state is synced so every peer counts down together.
             this.fuseState = this.fuseTimer.Sampler();
         }
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(fuseState, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
         }

@@ -46,7 +46,7 @@ namespace Game.Terrain
 
         private float progress;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(startSender, endSender, stateSender, progressSender, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }
@@ -57,9 +57,9 @@ namespace Game.Terrain
             return Scripting.Layer.Front;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // Start, end, progress and state are synchronised. Any new field that needs syncing
             // must be added here and in Render.
             startSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).start, delegate (Context x, TrackSegment y)
