@@ -25,15 +25,15 @@ namespace Callbacks
 
         void Flush();
 
-        System.Collections.Generic.IEnumerable<io> GetItems();
+        System.Collections.Generic.IEnumerable<RegionCode> GetItems();
 
         bool Exists(string name);
 
         System.Threading.Tasks.Task<bool> ValidateAsync(string name, bool force);
 
-        System.Collections.Generic.IReadOnlyCollection<Profiles.Ls> GetEntries();
+        System.Collections.Generic.IReadOnlyCollection<Profiles.PlayerInfo> GetEntries();
 
-        iN CreateView();
+        ServerEntry CreateView();
 
         PacketKind GetPacketKind();
 
@@ -105,21 +105,21 @@ namespace Callbacks
 
         void Start();
 
-        @in Find(int index);
+        ClientIdentity Find(int index);
 
         int GetPriority();
 
         int GetCapacity();
 
-        System.Collections.Generic.IReadOnlyCollection<@in> GetMatches();
+        System.Collections.Generic.IReadOnlyCollection<ClientIdentity> GetMatches();
 
         void Commit();
 
-        void Load(System.Collections.Generic.IReadOnlyCollection<Profiles.Ls> entries);
+        void Load(System.Collections.Generic.IReadOnlyCollection<Profiles.PlayerInfo> entries);
 
         void Finish();
 
-        bool Accept(iN view);
+        bool Accept(ServerEntry view);
 
         void Pause();
 
@@ -141,54 +141,54 @@ namespace Callbacks
 
     public interface ISerializer
     {
-        void Read(iE item, BinaryReader reader, double time, bool apply);
+        void Read(IndexId item, BinaryReader reader, double time, bool apply);
 
-        void Update(iE item, Scripting.Context context, double time);
+        void Update(IndexId item, Scripting.Context context, double time);
 
-        void Write(iE item, Scripting.Context context, BinaryWriter writer);
+        void Write(IndexId item, Scripting.Context context, BinaryWriter writer);
 
-        void WriteScaled(iE item, Scripting.Context context, BinaryWriter writer, double scale);
+        void WriteScaled(IndexId item, Scripting.Context context, BinaryWriter writer, double scale);
 
-        void Append(iE item, int indent, StringBuilder builder);
+        void Append(IndexId item, int indent, StringBuilder builder);
 
-        double ReadDouble(iE item);
+        double ReadDouble(IndexId item);
 
-        bool TryUpdate(iE item, Scripting.Context context, double time);
+        bool TryUpdate(IndexId item, Scripting.Context context, double time);
 
-        void Initialize(iE item);
+        void Initialize(IndexId item);
 
-        void Shutdown(iE item);
+        void Shutdown(IndexId item);
 
-        byte ReadByte(iE item);
+        byte ReadByte(IndexId item);
 
-        void Bind(iE item, Statistics.IX target);
+        void Bind(IndexId item, Statistics.SyncRecord target);
 
-        void Unbind(iE item, Statistics.IX target);
+        void Unbind(IndexId item, Statistics.SyncRecord target);
 
-        Priority GetPriorityOf(iE item);
+        Priority GetPriorityOf(IndexId item);
 
-        Statistics.IX Resolve(iE item, bool create);
+        Statistics.SyncRecord Resolve(IndexId item, bool create);
 
-        void Reset(iE item);
+        void Reset(IndexId item);
 
-        bool IsDirty(iE item);
+        bool IsDirty(IndexId item);
 
         /// <summary>
         /// The out parameter reports whether the result differs. Callers should check it rather
         /// than compare the returned object.
         /// </summary>
-        object Evaluate(iE item, double time, out bool changed);
+        object Evaluate(IndexId item, double time, out bool changed);
 
-        void SetFlags(iE item, byte flags);
+        void SetFlags(IndexId item, byte flags);
 
-        void Flush(iE item);
+        void Flush(IndexId item);
 
         void Release();
     }
 
     public interface IPositioned
     {
-        void Attach(Entities.Nj owner);
+        void Attach(Entities.GameModeBase owner);
 
         [System.Runtime.CompilerServices.SpecialName]
         Vector3 Position();
@@ -249,7 +249,7 @@ namespace Callbacks
         Failed = 4
     }
 
-    public delegate bool PairComparer<T>(Handler<T> first, Handler<T> second, double time);
+    public delegate bool PairComparer<T>(TimedValue<T> first, TimedValue<T> second, double time);
 
     public delegate void DataReceived(byte channel, int sender, byte[] data, bool reliable);
 
@@ -264,7 +264,7 @@ namespace Scripting
 {
     public interface ISession : System.IDisposable
     {
-        void Attach(jh item);
+        void Attach(GameSession item);
 
         System.Collections.IEnumerable Enumerate();
     }
@@ -297,22 +297,22 @@ namespace Scripting
         /// <summary>
         /// result is passed by ref so the caller's value is updated in place.
         /// </summary>
-        void Filter(System.Func<Layout.IEntity, bool> predicate, ref A.M result);
+        void Filter(System.Func<Layout.IEntity, bool> predicate, ref App.Contracts.AreaQuery result);
 
         /// <summary>
         /// best is passed by ref and carries the running best across calls.
         /// </summary>
-        void Score(System.Func<A.K, Layout.IEntity, float> scorer, ref A.K best);
+        void Score(System.Func<App.Contracts.GlyphLayout, Layout.IEntity, float> scorer, ref App.Contracts.GlyphLayout best);
     }
 
     public interface IEventSink
     {
-        void Handle(Interop2.ky item);
+        void Handle(Interop2.FrameContext item);
     }
 
     public interface IEventListener
     {
-        void Notify(Interop2.ky item);
+        void Notify(Interop2.FrameContext item);
     }
 
     /// <summary>
@@ -384,7 +384,7 @@ namespace Scripting
 
 namespace Layout
 {
-    public interface IBuffer<T> : Scripting.jg
+    public interface IBuffer<T> : Scripting.IUpdatable
     {
         [System.Runtime.CompilerServices.SpecialName]
         Scripting.jL<T> Items();
@@ -393,22 +393,22 @@ namespace Layout
         void SetItems(Scripting.jL<T> items);
     }
 
-    public interface IRenderable : Scripting.jg
+    public interface IRenderable : Scripting.IUpdatable
     {
-        void Draw(m.mO target, float delta);
+        void Draw(Effects.Blueprint target, float delta);
     }
 
-    public interface IMovement : Scripting.jg
+    public interface IMovement : Scripting.IUpdatable
     {
-        void Apply(Statistics.Io input);
+        void Apply(Statistics.UpdateContext input);
 
         [System.Runtime.CompilerServices.SpecialName]
         Scripting.Layer Layer();
     }
 
-    public interface IScalable : Scripting.jg
+    public interface IScalable : Scripting.IUpdatable
     {
-        void Resize(Statistics.Io input);
+        void Resize(Statistics.UpdateContext input);
 
         [System.Runtime.CompilerServices.SpecialName]
         int Scale();
@@ -421,20 +421,20 @@ namespace Layout
         void Move(Microsoft.Xna.Framework.Vector3 offset);
 
         [System.Runtime.CompilerServices.SpecialName]
-        void SetShape(Components.nb shape);
+        void SetShape(Components.ColliderManager shape);
 
         [System.Runtime.CompilerServices.SpecialName]
-        Components.nb Shape();
+        Components.ColliderManager Shape();
     }
 }
 
 namespace Components
 {
-    public interface IComposite : Layout.lz, Scripting.jg, Rendering.IRenderVisitor
+    public interface IComposite : Layout.IAnimatable, Scripting.IUpdatable, Rendering.IRenderVisitor
     {
-        void Add(Interop2.ky item);
+        void Add(Interop2.FrameContext item);
 
-        void Remove(Interop2.ky item);
+        void Remove(Interop2.FrameContext item);
     }
 }
 
@@ -448,7 +448,7 @@ namespace Interop2
     {
         public long Offset;
 
-        public Discord.Kr Kind;
+        public Discord.DiscordEntitlementKind Kind;
 
         public long Size;
     }
@@ -506,7 +506,7 @@ namespace Interop2
 
     public struct Descriptor
     {
-        public Discord.Ks Source;
+        public Discord.DiscordInputMode Source;
 
         /// <summary>
         /// Path has the same 256-character inline limit as NamedEntry.Name.

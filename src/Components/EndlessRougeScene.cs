@@ -357,7 +357,7 @@ namespace Components
             // Hand-built start chunk: station on row 4, track end and nine tracks on row 3, six
             // wood and six stone blocks on row 2.
             ControlBase chunk = new ControlBase(12, 5, true, Kind.Option0);
-            chunk.Overlay.Z = (Scalar)0;
+            chunk.Overlay.X = (Scalar)0;
             chunk.IsDirty = true;
             chunk.ScrollX = 3;
             int row = 4;
@@ -1662,7 +1662,7 @@ namespace Components
             chunk.TileAt(1, 3).Hidden = false;
             chunk.TileAt(2, 3).Hidden = false;
             chunk.IsDirty = true;
-            chunk.Overlay.Z = (Scalar)(SegmentLength - chunk.Width);
+            chunk.Overlay.X = (Scalar)(SegmentLength - chunk.Width);
             // Each end segment pushes its hub onto endTiles. CompleteTurn pops it, so builds and
             // turns must stay paired.
             endTiles.Push(chunk.ContentAt(1, 2) as TrackPiece);

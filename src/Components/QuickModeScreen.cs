@@ -381,7 +381,7 @@ namespace Components
 		private void BuildStationChunk()
 		{
 			stationChunk = new ControlBase(12, 5, true, Kind.Option0);
-			stationChunk.Overlay.SortKey = (Scalar)10;
+			stationChunk.Overlay.X = (Scalar)10;
 
 			int rowIndex = 4;
 			stationChunk.ScrollX(3);
@@ -453,7 +453,7 @@ namespace Components
 			BuildStartChunk();
 
 			stationChunk.IsDirty(true);
-			stationChunk.Overlay.Depth = (Scalar)2;
+			stationChunk.Overlay.X = (Scalar)2;
 			// The returned width is the sum of the widths of every chunk added, in the same order
 			// as the chunks list.
 			width += stationChunk.Width();
@@ -575,7 +575,7 @@ namespace Components
 			}
 
 			endChunk = consistBuilder.BuildConsist(true);
-			endChunk.Overlay.Depth = (Scalar)32;
+			endChunk.Overlay.X = (Scalar)32;
 			endChunk.ScrollY(1);
 			endChunk.IsDirty(true);
 			// The goal is the content at cell (1, 1) of the consist chunk and is made unselectable

@@ -366,7 +366,7 @@ namespace Components
 		{
 			Biome = startBiome;
 			ControlBase section = new ControlBase(12, 5, true, Kind.Option0);
-			section.Overlay.Z = (Scalar)0;
+			section.Overlay.X = (Scalar)0;
 			section.IsDirty(true);
 			section.ScrollX(3);
 			int row = 4;
@@ -1115,7 +1115,7 @@ namespace Components
 			section.TileAt(2, 3).Hidden = false;
 			section.IsDirty(true);
 			// Offsets the section so it sits at the far end of a RoundLength-wide part.
-			section.Overlay.Z = (Scalar)(RoundLength - section.Width());
+			section.Overlay.X = (Scalar)(RoundLength - section.Width());
 			hubTracks.Push(section.ContentAt(1, 2) as TrackPiece);
 			return section;
 		}

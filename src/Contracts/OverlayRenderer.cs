@@ -140,7 +140,7 @@ public class OverlayRenderer
 		// The target is sized to the fullscreen resolution and uses 4x multisampling with a depth
 		// buffer. Call this again when that resolution changes, because the old target is disposed
 		// first.
-		OverlayTarget = new RenderTarget2D(Device, GameApp.FullscreenResolution.BGo, GameApp.FullscreenResolution.BGP, false, Device.DisplayMode.Format, DepthFormat.Depth24, 4, RenderTargetUsage.PlatformContents);
+		OverlayTarget = new RenderTarget2D(Device, GameApp.FullscreenResolution.X, GameApp.FullscreenResolution.Y, false, Device.DisplayMode.Format, DepthFormat.Depth24, 4, RenderTargetUsage.PlatformContents);
 		OverlayTarget.Name = "RendeGUIOverlay.RenderTarget";
 		// The binding array is reused so ClearOverlay allocates nothing each frame.
 		overlayBindings[0] = new RenderTargetBinding(OverlayTarget);

@@ -70,15 +70,15 @@ namespace Contracts
 			}
 			// A() at 0 clears the third edge. a() at 0 clears the second edge, and a() at q-1
 			// clears the first.
-			if (position.A() == 0)
+			if (position.X == 0)
 			{
 				lA.ThirdFlag = false;
 			}
-			if (position.a() == 0)
+			if (position.Y == 0)
 			{
 				lA.SecondFlag = false;
 			}
-			if (position.a() == q - 1)
+			if (position.Y == q - 1)
 			{
 				lA.FirstFlag = false;
 			}
@@ -109,15 +109,15 @@ namespace Contracts
 			{
 				lA.FourthFlag = false;
 			}
-			if (position.A() == 0)
+			if (position.X == 0)
 			{
 				lA.ThirdFlag = false;
 			}
-			if (position.a() == 0)
+			if (position.Y == 0)
 			{
 				lA.SecondFlag = false;
 			}
-			if (position.a() == q - 1)
+			if (position.Y == q - 1)
 			{
 				lA.FirstFlag = false;
 			}

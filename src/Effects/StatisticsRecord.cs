@@ -21,7 +21,7 @@ namespace Effects
       int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
       float sum = 0.0f;
 			foreach(System.Collections.Generic.KeyValuePair<Discord.GridPoint2, System.Collections.Generic.Dictionary<GameEngine.StatisticsType, float>> entry in statsByKey) {
-        if(entry.Key.GetX() == level) {
+        if(entry.Key.X == level) {
           sum += this.GetAtKey(entry.Key, stat);
         }
       }
@@ -187,7 +187,7 @@ namespace Effects
 			int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
 			float max = float.MinValue;
 			foreach(Discord.GridPoint2 key in statsByKey.Keys)
-        if(!currentLevelOnly || level == key.GetX()) {
+        if(!currentLevelOnly || level == key.X) {
           if(statsByKey[key].ContainsKey(stat)) {
             max = System.Math.Max(max, statsByKey[key][stat]);
           }
@@ -204,7 +204,7 @@ namespace Effects
 			System.Collections.Generic.List<float> values = new System.Collections.Generic.List<float>();
       int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
 			foreach(Discord.GridPoint2 key in statsByKey.Keys)
-				if(level == key.GetX() && statsByKey[key].ContainsKey(stat))
+				if(level == key.X && statsByKey[key].ContainsKey(stat))
 					values.Add (statsByKey[key][stat]);
 			return values;
 		}

@@ -102,7 +102,7 @@ namespace Effects
 			// A train type of -1 bypasses the filter.
 			if (debugData.ValueFilter != null && (trainType == -1 || debugData.ValueFilter.Length == 0 || debugData.ValueFilter.Contains(trainType)))
 			{
-				if (debugData.Target.X() == -1 && debugData.Target.Y() == -1)
+				if (debugData.Target.X == -1 && debugData.Target.Y == -1)
 				{
 					switch (debugData.Operation)
 					{

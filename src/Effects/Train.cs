@@ -819,7 +819,7 @@ namespace Effects
             {
                 // The first piece only sets the starting tile; a column of -1 marks that no piece
                 // has been seen yet.
-                if (cell.BGo == -1)
+                if (cell.X == -1)
                 {
                     cell = TrackMap.ToTile(track.EndPoint());
                 }
@@ -1732,7 +1732,7 @@ namespace Effects
                     num3++;
                     num6 = num5;
                 }
-                if (other.BGo == cell.BGo && other.BGP == cell.BGP)
+                if (other.X == cell.X && other.Y == cell.Y)
                 {
                     if (index == this.carCount - 1)
                     {
@@ -1768,7 +1768,7 @@ namespace Effects
                 Vector3 r = track.WorldPosition;
                 if (this.IsCellOccupied(q, r))
                 {
-                    this.reachableCells.Add(TrackMap.ToTile(r).b());
+                    this.reachableCells.Add(TrackMap.ToTile(r).GetHashCode());
                 }
             }
         }
@@ -1791,7 +1791,7 @@ namespace Effects
             {
                 this.CollectReachableCells(q);
             }
-            int item = r.b();
+            int item = r.GetHashCode();
             for (int i = 0; i < this.reachableCells.Count; i++)
             {
                 if (this.reachableCells[i] == item)

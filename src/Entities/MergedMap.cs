@@ -37,7 +37,7 @@ namespace Entities
                 // Previous tiles go back at their own stored positions, and each one is
                 // highlighted.
                 foreach (WorldObject tile in previousTiles) {
-                    GetTiles()[tile.Position3.BGo, tile.Position3.BGP] = tile;
+                    GetTiles()[tile.Position3.X, tile.Position3.Y] = tile;
                     tile.Highlight();
                 }
             }

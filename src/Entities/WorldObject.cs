@@ -445,7 +445,7 @@ namespace Entities {
             get {
                 // The centre of the cell: an offset of half a unit on each axis, e.g. cell (2,3)
                 // with no offset gives (2.5, 3.5).
-                return new Vector3(Position3.GetX()+0.5f+GetOffsetX(), Position3.GetY()+0.5f+GetOffsetY(), Elevation());
+                return new Vector3(Position3.X+0.5f+GetOffsetX(), Position3.Y+0.5f+GetOffsetY(), Elevation());
             }
             set {
                 // Rounding goes back to the nearest cell; Math.Round rounds halves to even, so 2.5

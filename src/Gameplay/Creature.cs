@@ -313,7 +313,7 @@ namespace Gameplay
       {
          if (!this.IsDead && this.CanPursue() && !q.Input.CanStandOnTile(TrackMap.ToTile(this.WorldPosition), this))
          {
-            if (q.Input.GetPartAtColumn(TrackMap.ToTile(this.WorldPosition).Column) == null)
+            if (q.Input.GetPartAtColumn(TrackMap.ToTile(this.WorldPosition).X) == null)
             {
                this.Destroy(false);
             }

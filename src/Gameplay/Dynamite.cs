@@ -322,8 +322,8 @@ namespace Gameplay
 					int dy = j - BlastSize;
 					if (dx * dx + dy * dy < BlastSize * BlastSize)
 					{
-						int cellX = tile.BGo + dx;
-						int cellY = tile.BGP + dy;
+						int cellX = tile.X + dx;
+						int cellY = tile.Y + dy;
 						// Only cells whose DCY is above zero get a sprite.
 						if (map.GetTileAtCell(cellX, cellY).DCY > 0f)
 						{

@@ -297,7 +297,7 @@ namespace Gameplay
 			{
 				for (int y = -rangeY; y <= rangeY; y++)
 				{
-					WorldObject tile = map.GetTileAtCell(x + center.BGo, y + center.BGP);
+					WorldObject tile = map.GetTileAtCell(x + center.X, y + center.Y);
 					if (!(tile is BlockObject) && !(Vector2.Distance(new Vector2(origin.X, origin.Y), new Vector2(tile.WorldPosition.X, tile.WorldPosition.Y)) > searchRadius))
 					{
 						action(tile);
@@ -378,7 +378,7 @@ namespace Gameplay
 					{
 						rock.SetBaseHeight(ae + Direction.Z / 2f);
 						// The column's tile map must be rebuilt for the new rock height to show.
-						context.Input.GetPartAtColumn(q.WorldPosition2.BGo).MarkRebuild();
+						context.Input.GetPartAtColumn(q.WorldPosition2.X).MarkRebuild();
 					}
 				}
 			}
@@ -407,8 +407,8 @@ namespace Gameplay
 				}
 				// The crater keeps the original tile's kind and cell position.
 				CraterTile crater = new CraterTile(q.GetKind(), q.Position3);
-				TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.BGo);
-				map.SetTile(q.Position3.BGo, q.Position3.BGP, crater);
+				TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.X);
+				map.SetTile(q.Position3.X, q.Position3.Y, crater);
 				// The children are snapshotted before being hit with force, because hitting can
 				// reparent them.
 				IMovable[] array = q.Children.ToArray();

@@ -79,7 +79,7 @@ namespace Interop2 {
             GameContext.GetCurrent().GetRenderer().aXP = 0;
             // The 720p banner is picked only when the fullscreen width is exactly 1280; every
             // other resolution uses the 1080p art.
-            if (GameApp.FullscreenResolution.BGo == 1280)
+            if (GameApp.FullscreenResolution.X == 1280)
                 this.banner = GameContext.GetCurrent().GetScreenManager().LoadSettings("Demo/DemoBanner_720p");
             else
                 this.banner = GameContext.GetCurrent().GetScreenManager().LoadSettings("Demo/DemoBanner_1080p");

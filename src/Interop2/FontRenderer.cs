@@ -361,7 +361,7 @@ namespace Interop2
                     GridPoint2 bounds2;
                     // This result is overwritten at line 541 before anything reads it.
                     RenderString(allBasicLetterSet, out bounds2, fontIndex);
-                    minOffsets[fontIndex] = (uint)(PixelSize - bounds2.BGo);
+                    minOffsets[fontIndex] = (uint)(PixelSize - bounds2.X);
 
                     // Only the first length / PixelSize bytes are checked, with the row taken as i
                     // % PixelSize. That covers just the first width columns and not the whole
@@ -403,7 +403,7 @@ namespace Interop2
             {
                 // Width is the total advance, length / PixelSize, and height starts at PixelSize.
                 bounds = new GridPoint2(BenuLength / (Int32)PixelSize, (Int32)PixelSize);
-                Int32 FontBoundsCalc = (bounds.BGo * bounds.BGP);
+                Int32 FontBoundsCalc = (bounds.X * bounds.Y);
                 byte* bPixels = (byte*)Marshal.AllocHGlobal(FontBoundsCalc * 4);
 
                 int newFontHeight = (int)maxOffsets[fontIndex];
@@ -412,10 +412,10 @@ namespace Interop2
                 {
                     int ix = i / (int)PixelSize;
                     int iy = i % (int)PixelSize;
-                    bPixels[4 * (ix + iy * bounds.BGo) + 3] = Buffer[i];
-                    bPixels[4 * (ix + iy * bounds.BGo)] = Buffer[i];
-                    bPixels[4 * (ix + iy * bounds.BGo) + 1] = Buffer[i];
-                    bPixels[4 * (ix + iy * bounds.BGo) + 2] = Buffer[i];
+                    bPixels[4 * (ix + iy * bounds.X) + 3] = Buffer[i];
+                    bPixels[4 * (ix + iy * bounds.X)] = Buffer[i];
+                    bPixels[4 * (ix + iy * bounds.X) + 1] = Buffer[i];
+                    bPixels[4 * (ix + iy * bounds.X) + 2] = Buffer[i];
 
                     // Track the topmost and bottommost rows that hold any pixel
                     if (Buffer[i] > 0)
@@ -428,12 +428,12 @@ namespace Interop2
                 }
 
                 //now go and clip out useless parts
-                bounds.BGP = newFontHeight - newFontHeightInit;
+                bounds.Y = newFontHeight - newFontHeightInit;
 
-                byte[] result = new byte[(bounds.BGP) * (bounds.BGo) * 4];
+                byte[] result = new byte[(bounds.Y) * (bounds.X) * 4];
 
                 //Copy and clear our buffers
-                Marshal.Copy(new IntPtr(bPixels + (newFontHeightInit * bounds.BGo * 4)), result, 0, result.Length);
+                Marshal.Copy(new IntPtr(bPixels + (newFontHeightInit * bounds.X * 4)), result, 0, result.Length);
                 Marshal.FreeHGlobal(new IntPtr(bPixels));
                 return result;
             }

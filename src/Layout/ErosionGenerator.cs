@@ -40,7 +40,7 @@ namespace Layout
                         startGrid.Tiles.Add(regions[(GridPoint2)PairFactory.A(startGrid.GetColumns() - 1, y)]);
 
                     foreach (Tile tile in startGrid.Tiles.Where(t => t != null)) {
-                        tile.Anchor.Z = (Scalar)0.5f;
+                        tile.Anchor.X = (Scalar)0.5f;
                         tile.SetLocation(tile.Anchor);
                         tile.Style = inputState_.GetTerrainType();
                     }

@@ -60,7 +60,7 @@ namespace Layout
             }
             
             foreach (Tile s in mapSpots) {
-                s.Anchor.Z = Scalar.e();
+                s.Anchor.X = Scalar.e();
                 s.SetLocation(s.Anchor);
             }
             #endregion
@@ -72,7 +72,7 @@ namespace Layout
             conectorRoad.SetFirstConnector(new TileBehavior(innerArray[innerArray.GetLength(0) - 1, rowOffset], conectorRoad));
             // The connector sits at the spawn row plus half a cell, so cells on that row measure
             // their distance to its centre.
-            conectorRoad.Anchor = new GridBounds(SequenceExtensions.Combine(mapSpots.Select(v => v.Anchor.Z)), (Scalar)rowOffset + (Scalar)0.5f);
+            conectorRoad.Anchor = new GridBounds(SequenceExtensions.Combine(mapSpots.Select(v => v.Anchor.X)), (Scalar)rowOffset + (Scalar)0.5f);
             mapSpots.Add(conectorRoad);
             
             #endregion
@@ -176,7 +176,7 @@ namespace Layout
             Tile desiredPath = null;
 
             foreach (Tile path in mapSpots) {
-                Scalar distance = GridBounds.B(path.Anchor, currentPoint);
+                Scalar distance = GridBounds.DistanceSquared(path.Anchor, currentPoint);
 
                 if (distance < nearestHeight) {
                     nearestHeight = distance;

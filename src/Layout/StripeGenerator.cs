@@ -26,7 +26,7 @@ namespace Layout
                 SetTiles(new WorldObject[15, 20]);
                 Level lowerPart = new Level();
                 Level upperPart = new Level();
-                upperPart.Overlay.z = (Scalar)11;
+                upperPart.Overlay.Y = (Scalar)11;
                 PlaceChunk(lowerPart, false);
                 PlaceChunk(upperPart, false);
 

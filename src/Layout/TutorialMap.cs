@@ -74,7 +74,7 @@ namespace Layout
 			if (gPos.X >= Width) {
 				var newPos = new GridPoint2(gPos.X - Width,gPos.Y);
 				g.Position3 =newPos;
-				secondLayout[newPos.GetX (),newPos.GetY ()] = g;
+				secondLayout[newPos.X,newPos.Y] = g;
 			} else 
 			{
 				firstLayout[gPos.X,gPos.Y] = g;

@@ -109,25 +109,25 @@ namespace Presentation
             {
                 return new Pair<SceneObject, float>(null, 0f);
             }
-            GridPoint2 kF = new GridPoint2(s.GetX(), s.GetY() + 1);
+            GridPoint2 kF = new GridPoint2(s.X, s.Y + 1);
             SceneObject nn = q.GetNodeOnTile(kF);
             num = ScoreTarget(r, nn, kF);
             Pair<SceneObject, float> mv = new Pair<SceneObject, float>(nn, num);
-            kF = new GridPoint2(s.GetX(), s.GetY() - 1);
+            kF = new GridPoint2(s.X, s.Y - 1);
             nn = q.GetNodeOnTile(kF);
             num = ScoreTarget(r, nn, kF);
             if (num > mv.Second)
             {
                 mv = new Pair<SceneObject, float>(nn, num);
             }
-            kF = new GridPoint2(s.GetX() - 1, s.GetY());
+            kF = new GridPoint2(s.X - 1, s.Y);
             nn = q.GetNodeOnTile(kF);
             num = ScoreTarget(r, nn, kF);
             if (num > mv.Second)
             {
                 mv = new Pair<SceneObject, float>(nn, num);
             }
-            kF = new GridPoint2(s.GetX() + 1, s.GetY());
+            kF = new GridPoint2(s.X + 1, s.Y);
             nn = q.GetNodeOnTile(kF);
             num = ScoreTarget(r, nn, kF);
             if (num > mv.Second)

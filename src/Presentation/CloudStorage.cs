@@ -506,7 +506,7 @@ namespace Presentation
 			}
 			Discord.GridPoint2 s;
 			byte[] t=fontRenderer.RenderString(q,out s,r?1:0);
-			Microsoft.Xna.Framework.Graphics.Texture2D z=new Microsoft.Xna.Framework.Graphics.Texture2D(Protocols.GameContext.GetCurrent().GetGraphicsDevice(),s.BGo,s.BGP,false,Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color);
+			Microsoft.Xna.Framework.Graphics.Texture2D z=new Microsoft.Xna.Framework.Graphics.Texture2D(Protocols.GameContext.GetCurrent().GetGraphicsDevice(),s.X,s.Y,false,Microsoft.Xna.Framework.Graphics.SurfaceFormat.Color);
 			z.SetData(t);
 			return z;
 		}

@@ -49,7 +49,7 @@ namespace Presentation
         /// </summary>
         public MoveToTask()
         {
-            targetTile.SetX(-1);
+            targetTile.X = -1;
         }
 
         /// <summary>
@@ -96,7 +96,7 @@ namespace Presentation
             // Repath when there is no path or the chosen tile can no longer take the item.
             if (!HasPath() || !q.Input.CanPlaceNode(chosenTile, carriedObject, true, false, true))
             {
-                if (targetTile.GetX() == -1)
+                if (targetTile.X == -1)
                 {
                     // The goal predicate stops at the first allowed placeable tile and records it
                     // in chosenTile as a side effect.

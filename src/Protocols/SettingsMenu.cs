@@ -369,8 +369,8 @@ namespace Protocols {
 					// the list gives index -1.
 					var resolutionIndex = this.resolutions.IndexOf(GameApp.FullscreenResolution);
 					((LayoutElement) this.resolutionSelector).SetLabel(resolutionIndex.ToString());
-					GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.BGo);
-					GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.BGP);
+					GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
+					GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
 				};
 				return selector;
 			});
@@ -387,7 +387,7 @@ namespace Protocols {
 			// -1.
 			var currentIndex = this.resolutions.IndexOf(GameApp.FullscreenResolution);
 			var resolutionNames = this.resolutions.Select(resolution => {
-				return new String[] {$"{resolution.A()}x{resolution.a()}"};
+				return new String[] {$"{resolution.X}x{resolution.Y}"};
 			}).ToList();
 			this.parser.SetJsonArray("Resolutions", resolutionNames);
 			this.parser.RegisterElementFactory("ResolutionSelector", args => {
@@ -397,9 +397,9 @@ namespace Protocols {
 				selector.Trigger += sender => {
 					this.panel.ResetFrame();
 					var resolution = this.resolutions[selector.GetHorizontalSpace()];
-					GameApp.ApplyResolution(resolution.BGo, resolution.BGP);
-					GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.BGo);
-					GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.BGP);
+					GameApp.ApplyResolution(resolution.X, resolution.Y);
+					GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
+					GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
 				};
 				return selector;
 			});

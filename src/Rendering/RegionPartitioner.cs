@@ -33,8 +33,8 @@ namespace Rendering
 
         private bool IsSeparated(GridPoint2 a, GridPoint2 b)
         {
-            var meh1 = TileCreator.Invoke(a.GetX(), a.GetY());
-            var meh2 = TileCreator.Invoke(b.GetX(), b.GetY());
+            var meh1 = TileCreator.Invoke(a.X, a.Y);
+            var meh2 = TileCreator.Invoke(b.X, b.Y);
             if (meh1.GetType() != meh2.GetType())
                 return true;
             if (meh1.GetKind() != meh2.GetKind())
@@ -123,7 +123,7 @@ namespace Rendering
                 if (!result.ContainsKey(currentBaseTile))
                 {
                     normal.Enqueue(currentBaseTile);
-                    var baseTile = TileCreator.Invoke(currentBaseTile.GetX(), currentBaseTile.GetY());
+                    var baseTile = TileCreator.Invoke(currentBaseTile.X, currentBaseTile.Y);
                     Tile currentGroup = new Tile();
                     currentGroup.IsLocked = true;
                     currentGroup.Cells = new HashSet<GridPoint2>(EmptySets.GridPoints);
@@ -149,13 +149,13 @@ namespace Rendering
                                 result[c] = null;
                             // Anchor is summed here and divided by total afterwards to give the
                             // region's centroid.
-                            currentGroup.Anchor += new GridBounds((Scalar)c.GetX(), (Scalar)c.GetY());
+                            currentGroup.Anchor += new GridBounds((Scalar)c.X, (Scalar)c.Y);
                             total++;
-                            currentGroup.Cells.Add(new GridPoint2(c.GetX(), c.GetY()));
+                            currentGroup.Cells.Add(new GridPoint2(c.X, c.Y));
                             for (int ii = 0; ii < 4; ii++)
                             {
-                                int x = c.GetX() - (ii == 0 ? 1 : 0) + (ii == 1 ? 1 : 0);
-                                int y = c.GetY() - (ii == 2 ? 1 : 0) + (ii == 3 ? 1 : 0);
+                                int x = c.X - (ii == 0 ? 1 : 0) + (ii == 1 ? 1 : 0);
+                                int y = c.Y - (ii == 2 ? 1 : 0) + (ii == 3 ? 1 : 0);
                                 if (x < 0 || y < 0 || x >= MazeWidth || y >= MazeHeight)
                                     continue;
                                 var current = new GridPoint2(x, y);
@@ -171,7 +171,7 @@ namespace Rendering
                     if (!(baseTile.GetType() == typeof(BlockObject) && optimizeTrains))
                     {
                         if (baseTile.GetType() == typeof(HardRock))
-                            currentGroup.Anchor = new GridBounds((Scalar)currentBaseTile.GetX(), (Scalar)currentBaseTile.GetY());
+                            currentGroup.Anchor = new GridBounds((Scalar)currentBaseTile.X, (Scalar)currentBaseTile.Y);
                         else
                             currentGroup.Anchor /= (Scalar)total;
                         currentGroup.SetLocation(currentGroup.Anchor);
@@ -204,7 +204,7 @@ namespace Rendering
 
                 foreach (var tile in group.Cells)
                 {
-                    var current = (new GridBounds((Scalar)tile.GetX(), (Scalar)tile.GetY()) - group.Anchor).LengthSquared();
+                    var current = (new GridBounds((Scalar)tile.X, (Scalar)tile.Y) - group.Anchor).LengthSquared();
                     if (distance < current)
                     {
                         initial = tile;
@@ -223,10 +223,10 @@ namespace Rendering
                     group.Anchor *= (Scalar)group.Cells.Count;
 
                     newGroup.IsLocked = true;
-                    var other = new GridBounds((Scalar)initial.GetX(), (Scalar)initial.GetY()) - center;
+                    var other = new GridBounds((Scalar)initial.X, (Scalar)initial.Y) - center;
                     foreach (var current in new List<GridPoint2>(group.Cells))
                     {
-                        var cc = new GridBounds((Scalar)current.GetX(), (Scalar)current.GetY()) - center;
+                        var cc = new GridBounds((Scalar)current.X, (Scalar)current.Y) - center;
                         // Cells on the far cell's side of the line through the centre move to the
                         // new region; the far cell itself always has a positive dot product, so
                         // the new region is never empty.
@@ -234,8 +234,8 @@ namespace Rendering
                         {
                             group.Cells.Remove(current);
                             newGroup.Cells.Add(current);
-                            newGroup.Anchor += new GridBounds((Scalar)current.GetX(), (Scalar)current.GetY());
-                            group.Anchor -= new GridBounds((Scalar)current.GetX(), (Scalar)current.GetY());
+                            newGroup.Anchor += new GridBounds((Scalar)current.X, (Scalar)current.Y);
+                            group.Anchor -= new GridBounds((Scalar)current.X, (Scalar)current.Y);
 
                             horizontalLevels[current] = newGroup;
                         }

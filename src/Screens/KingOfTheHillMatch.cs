@@ -83,7 +83,7 @@ namespace Screens {
 		public override Worker SpawnUnit(int index, int team, Controller controller) {
 			Worker worker = new(index, team, controller, -1);
 			GridPoint2 cell = GetSpawnCell(index);
-			PlaceUnit(worker, cell.BGo, cell.BGP);
+			PlaceUnit(worker, cell.X, cell.Y);
 			return worker;
 		}
 
@@ -123,9 +123,9 @@ namespace Screens {
 		}
 
 		protected void PlaceBarricades(GridPoint2 cell) {
-			PlaceEntity(new Rock(), cell.BGo, cell.BGP - 1);
-			PlaceEntity(new Breakable(), cell.BGo + 1, cell.BGP - 1);
-			PlaceEntity(new Barrel(), cell.BGo + 2, cell.BGP - 1);
+			PlaceEntity(new Rock(), cell.X, cell.Y - 1);
+			PlaceEntity(new Breakable(), cell.X + 1, cell.Y - 1);
+			PlaceEntity(new Barrel(), cell.X + 2, cell.Y - 1);
 		}
 
 		protected Train CreateTeamBase() {

@@ -111,7 +111,7 @@ namespace Screens
 		{
 			Gameplay.Worker pk = new Gameplay.Worker(x, y, controller, -1);
 			Discord.GridPoint2 OH = this.GetStartCell(x);
-			this.PlaceUnit(pk, OH.BGo, OH.BGP);
+			this.PlaceUnit(pk, OH.X, OH.Y);
 			return pk;
 		}
 
@@ -331,7 +331,7 @@ namespace Screens
 			// A 15x2 start chunk; the two unhidden tiles in row 1 open the way onto the lanes.
 			this.c_start_chunk = new Rendering.ControlBase(15, 2, true, Contracts.Kind.Option0);
 			this.c_start_chunk.IsDirty(true);
-			this.c_start_chunk.Overlay.Z = (Protocols.Scalar)3;
+			this.c_start_chunk.Overlay.X = (Protocols.Scalar)3;
 			this.c_start_chunk.ScrollY(0);
 			this.c_start_chunk.ScrollX(0);
 			this.c_start_chunk.TileAt(1, 1).Hidden = false;
@@ -353,7 +353,7 @@ namespace Screens
 			// A 3x2 finish chunk for the finish cells and blockers.
 			this.c_finish_chunk = new Rendering.ControlBase(3, 2, true, Contracts.Kind.Option0);
 			this.c_finish_chunk.IsDirty(true);
-			this.c_finish_chunk.Overlay.Z = (Protocols.Scalar)15;
+			this.c_finish_chunk.Overlay.X = (Protocols.Scalar)15;
 			this.c_finish_chunk.ScrollY(0);
 			this.c_finish_chunk.ScrollX(0);
 			this.c_finish_chunk.TileAt(0, 1).Hidden = false;

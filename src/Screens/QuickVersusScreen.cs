@@ -180,9 +180,9 @@ public class QuickVersusScreen : Effects.LevelBase
 		case 3:
 			return origin + new GridPoint2(11, 1);
 		case 0:
-			return origin + new GridPoint2(10 + teamOffset.BGo, teamOffset.BGP + 1);
+			return origin + new GridPoint2(10 + teamOffset.X, teamOffset.Y + 1);
 		case 1:
-			return origin + new GridPoint2(11 + teamOffset.BGo, teamOffset.BGP + 1);
+			return origin + new GridPoint2(11 + teamOffset.X, teamOffset.Y + 1);
 		default:
 			return origin;
 		}
@@ -201,7 +201,7 @@ public class QuickVersusScreen : Effects.LevelBase
 			q = 1;
 		}
 		Worker worker = new Worker(q, r, s, -1);
-		PlaceUnit(worker, cell.BGo, cell.BGP);
+		PlaceUnit(worker, cell.X, cell.Y);
 		// After collapsing, team 1 (slots 2–3) maps to firstTrain, matching the spawn cells next
 		// to the non-offset track.
 		if (q == 1)
@@ -307,7 +307,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		// characters placed in StartGame.
 		finishChunk = new ControlBase(3, 2, true, Kind.Option0);
 		finishChunk.IsDirty(true);
-		finishChunk.Overlay.Z = (Scalar)15;
+		finishChunk.Overlay.X = (Scalar)15;
 		finishChunk.ScrollY(0);
 		finishChunk.ScrollX(0);
 		finishChunk.TileAt(0, 1).Hidden = false;
@@ -328,7 +328,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		// StartGame.
 		startChunk = new ControlBase(15, 2, true, Kind.Option0);
 		startChunk.IsDirty(true);
-		startChunk.Overlay.Z = (Scalar)3;
+		startChunk.Overlay.X = (Scalar)3;
 		startChunk.ScrollX(0);
 		startChunk.ScrollY(0);
 		startChunk.TileAt(1, 1).Hidden = false;
@@ -899,44 +899,44 @@ public class QuickVersusScreen : Effects.LevelBase
 			for (int i = num2; i < startChunk.Width() + num2; i++)
 			{
 				Map.PlaceNode(new TrackPiece(), i, num3, false);
-				Map.PlaceNode(new TrackPiece(), i + teamOffset.BGo, teamOffset.BGP + num3, false);
+				Map.PlaceNode(new TrackPiece(), i + teamOffset.X, teamOffset.Y + num3, false);
 			}
 			Character pP = new Character(Biome);
 			Character pP2 = new Character(Biome);
 			Map.PlaceNode(pP, 2 + num2, 1 + num3, false);
 			Map.PlaceNode(new PitWallWrapper(pP), 1 + num2, 1 + num3, false);
-			Map.PlaceNode(pP2, 2 + num2 + teamOffset.BGo, 1 + teamOffset.BGP + num3, false);
-			Map.PlaceNode(new PitWallWrapper(pP2), 1 + num2 + teamOffset.BGo, 1 + teamOffset.BGP + num3, false);
+			Map.PlaceNode(pP2, 2 + num2 + teamOffset.X, 1 + teamOffset.Y + num3, false);
+			Map.PlaceNode(new PitWallWrapper(pP2), 1 + num2 + teamOffset.X, 1 + teamOffset.Y + num3, false);
 			for (int j = num2; j < num4 + num2; j++)
 			{
 				firstTrain.TryAppendCar(Map.GetNodeAtCell(j, num3) as TrackPiece, true, false);
-				secondTrain.TryAppendCar(Map.GetNodeAtCell(j + teamOffset.BGo, num3 + teamOffset.BGP) as TrackPiece, true, false);
+				secondTrain.TryAppendCar(Map.GetNodeAtCell(j + teamOffset.X, num3 + teamOffset.Y) as TrackPiece, true, false);
 			}
 			firstTrain.ScheduleRefresh(0f);
 			secondTrain.ScheduleRefresh(0f);
 			AddBarrierRow(num3, num2);
-			AddBarrierRow(teamOffset.BGP + num3, num2 + teamOffset.BGo);
+			AddBarrierRow(teamOffset.Y + num3, num2 + teamOffset.X);
 			Vector3 finishPosition = finishChunk.TileAt(0, 0).WorldPosition;
 			int num5 = (int)finishPosition.X;
 			int num6 = (int)finishPosition.Y;
 			// Both trains are pointed at the tile that holds their goal piece, one column right of
 			// the finish chunk origin.
 			firstTrain.SetNextCell(new GridPoint2(num5 + 1, num6));
-			secondTrain.SetNextCell(new GridPoint2(num5 + 1 + teamOffset.BGo, teamOffset.BGP + num6));
+			secondTrain.SetNextCell(new GridPoint2(num5 + 1 + teamOffset.X, teamOffset.Y + num6));
 			firstGoal = new TrackPiece(true, false);
 			secondGoal = new TrackPiece(true, false);
 			firstGoalSender.Remove(this);
 			secondGoalSender.Remove(this);
 			Map.PlaceNode(new TrackPiece(true, false), num5, num6, false);
 			Map.PlaceNode(firstGoal, num5 + 1, num6, false);
-			Map.PlaceNode(new TrackPiece(true, false), num5 + teamOffset.BGo, teamOffset.BGP + num6, false);
-			Map.PlaceNode(secondGoal, num5 + 1 + teamOffset.BGo, teamOffset.BGP + num6, false);
+			Map.PlaceNode(new TrackPiece(true, false), num5 + teamOffset.X, teamOffset.Y + num6, false);
+			Map.PlaceNode(secondGoal, num5 + 1 + teamOffset.X, teamOffset.Y + num6, false);
 			Character pP3 = new Character(Biome);
 			Character pP4 = new Character(Biome);
 			Map.PlaceNode(pP3, 1 + num5, 1 + num6, false);
 			Map.PlaceNode(new PitWallWrapper(pP3), num5, 1 + num6, false);
-			Map.PlaceNode(pP4, 1 + num5 + teamOffset.BGo, 1 + teamOffset.BGP + num6, false);
-			Map.PlaceNode(new PitWallWrapper(pP4), num5 + teamOffset.BGo, 1 + teamOffset.BGP + num6, false);
+			Map.PlaceNode(pP4, 1 + num5 + teamOffset.X, 1 + teamOffset.Y + num6, false);
+			Map.PlaceNode(new PitWallWrapper(pP4), num5 + teamOffset.X, 1 + teamOffset.Y + num6, false);
 			Map.RecomputeOptimalPaths();
 			VoronoiGenerator voronoi = new VoronoiGenerator(LevelLength, false, true);
 			voronoi.Rng = GameMode.CreateSink();

@@ -278,8 +278,8 @@ namespace Screens
 				SetPhase(PhaseKind.Preparing);
 				UniformGenerator generator = new UniformGenerator(Kind.Option1, 20);
 				trackLevel = new TrackLevel();
-				trackLevel.Overlay.OffsetX = (Scalar)3;
-				trackLevel.Overlay.OffsetY = (Scalar)0;
+				trackLevel.Overlay.X = (Scalar)3;
+				trackLevel.Overlay.Y = (Scalar)0;
 				generator.Size = StartSize;
 				// The active level spans the generator size plus 8, here 14 + 8 = 22.
 				Map.SetActiveLevel(generator.Size + 8);
@@ -355,8 +355,8 @@ namespace Screens
 		{
 			startChunk = BuildStartChunk();
 			ControlBase grid = evaluator.BuildGrid(Board2, Biome);
-			grid.Overlay.OffsetX = Scalar.Max(grid.Overlay.OffsetX, (Scalar)startChunk.Width() + startChunk.Overlay.OffsetX);
-			int size = grid.Width() + (int)grid.Overlay.OffsetX;
+			grid.Overlay.X = Scalar.Max(grid.Overlay.X, (Scalar)startChunk.Width() + startChunk.Overlay.X);
+			int size = grid.Width() + (int)grid.Overlay.X;
 			QueueAction(new SplitLayerGenerator(size, startChunk, grid));
 		}
 
@@ -417,8 +417,8 @@ namespace Screens
 		private ControlBase BuildStartChunk()
 		{
 			ControlBase chunk = new ControlBase(11, 5, true, Kind.Option0);
-			chunk.Overlay.OffsetX = (Scalar)0;
-			chunk.Overlay.OffsetY = (Scalar)8;
+			chunk.Overlay.X = (Scalar)0;
+			chunk.Overlay.Y = (Scalar)8;
 			chunk.IsDirty(true);
 			chunk.ScrollX(3);
 			int row = 4;
@@ -519,7 +519,7 @@ namespace Screens
 			chunk.TileAt(2, 3).Hidden = false;
 			chunk.IsDirty(true);
 			// Right-aligns the 3-wide chunk in the 35-wide map: 35 - 3 = 32.
-			chunk.Overlay.OffsetX = (Scalar)(TotalCapacity - chunk.Width());
+			chunk.Overlay.X = (Scalar)(TotalCapacity - chunk.Width());
 			pendingTracks.Push(chunk.ContentAt(1, 2) as TrackPiece);
 			return new ControlBase[1] { chunk };
 		}

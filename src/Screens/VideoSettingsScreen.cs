@@ -121,13 +121,13 @@ namespace Screens
 				{
 					// Declared inside the loop, so each item's lambda captures its own resolution.
 					var resolution = supportedResolutions[i];
-					list.Add(MenuFactory2.CreateActionItem(resolution.BGo.ToString() + "x" + resolution.BGP.ToString(), () =>
+					list.Add(MenuFactory2.CreateActionItem(resolution.X.ToString() + "x" + resolution.Y.ToString(), () =>
 					{
 						resolutionPopup.g();
 						// The resolution is applied first and saved afterwards.
-						GameApp.ApplyResolution(resolution.BGo, resolution.BGP);
-						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.BGo);
-						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.BGP);
+						GameApp.ApplyResolution(resolution.X, resolution.Y);
+						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
+						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
 						RefreshResolutionLabel();
 					}));
 				}
@@ -151,7 +151,7 @@ namespace Screens
 		private void RefreshResolutionLabel()
 		{
 			resolutionButton.D(true);
-			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.BGo.ToString() + "x" + GameApp.FullscreenResolution.BGP.ToString(), Axis.Option0, null);
+			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
 		}
 
 		/// <summary>
@@ -162,8 +162,8 @@ namespace Screens
 		{
 			GameApp.SetWindowMode(mode);
 			GameContext.GetCurrent().GetSettings().a("windowmode", (int)mode);
-			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.BGo);
-			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.BGP);
+			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
+			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
 			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();

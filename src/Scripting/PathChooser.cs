@@ -33,7 +33,7 @@ namespace Scripting
 				if (!this.A())
 				{
 					Akm.Destination = default(Discord.GridPoint2);
-					Akm.Destination.A(-1);
+					Akm.Destination.X = -1;
 
 					// The search stops at the first tile whose centre lies outside the view,
 					// recording it as Destination; the cost only counts rises, e.g. 2 to 5 costs

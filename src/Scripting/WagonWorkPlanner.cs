@@ -815,7 +815,7 @@ namespace Scripting {
                             // reason.
                             if (step.context.trackChain.Count <= 2 && step.context.trackChain.Count > 0) {
                                 Discord.GridPoint2 slot = this.FindBestTrackSlot(step.context.routeMap, step.context.trackChain.Last(), step.context.targetObject as Game.Terrain.TrackPiece);
-                                if (slot.A() >= 0) {
+                                if (slot.X >= 0) {
                                     behavior = new Presentation.LayTrackTask(Entities.TrackMap.ToTile(step.context.trackChain.Last().WorldPosition), slot);
                                 }
                             }
@@ -933,7 +933,7 @@ namespace Scripting {
                     this.pingLine.AddNode(trackChain.Last(), new Vector2(lastPosition.X, lastPosition.Y));
                     foreach (Discord.GridPoint2 tile in plan.layout.routeMap.OptimalPaths[currentTrain]) {
                         // The 0.5 offsets put each node at the tile centre, not at its corner.
-                        this.pingLine.AddNode(null, new Vector2(tile.BGo + 0.5f, tile.BGP + 0.5f));
+                        this.pingLine.AddNode(null, new Vector2(tile.X + 0.5f, tile.Y + 0.5f));
                     }
                     replan = true;
                 } else if (this.IsAutoMode && (controlled == null || this.pingLine == controlled.GetInteractionMenu().ar()) && this.pingRouteTiles.Count > 0) {
@@ -1045,7 +1045,7 @@ namespace Scripting {
                         // trackStartTile counts as unset while its BGo is -1. It was reset to
                         // InvalidTile just above, so this branch runs only until the first
                         // unconnected tile after track.
-                        if (this.trackStartTile.BGo == -1) {
+                        if (this.trackStartTile.X == -1) {
                             if (track != null && track.ConnectedRail != null) {
                                 if (!plan.layout.useRangeSearch) {
                                     expand(true, tile);
@@ -1065,7 +1065,7 @@ namespace Scripting {
                                 previousTrack = null;
                             }
                         }
-                        if (lastTile.BGo == -1 || !lastTile.Equals(tile)) {
+                        if (lastTile.X == -1 || !lastTile.Equals(tile)) {
                             lastTile = tile;
                             // The non-short-circuit & makes expand run on every route tile, even
                             // after laying has stopped. Later tiles still fill treeTiles,
@@ -1101,14 +1101,14 @@ namespace Scripting {
         /// across it costs 5.
         /// </summary>
         public float EstimateStepCost(Discord.GridPoint2 from, Discord.GridPoint2 to) {
-            Vector2 fromCenter = new Vector2(from.A() + 0.5f, from.a() + 0.5f);
-            Vector2 toCenter = new Vector2(to.A() + 0.5f, to.a() + 0.5f);
+            Vector2 fromCenter = new Vector2(from.X + 0.5f, from.Y + 0.5f);
+            Vector2 toCenter = new Vector2(to.X + 0.5f, to.Y + 0.5f);
             float cost = 50f;
             // With a single node there are no segments. The cost is then 5 times the change in
             // distance to that node, so moving 1 tile toward it or away from it costs 5.
             if (this.pingLine.NodeCount() == 1) {
-                float fromDistance = from.A(this.pingLine.GetPlanarPosition(0));
-                float toDistance = to.A(this.pingLine.GetPlanarPosition(0));
+                float fromDistance = from.DistanceTo(this.pingLine.GetPlanarPosition(0));
+                float toDistance = to.DistanceTo(this.pingLine.GetPlanarPosition(0));
                 return 5f * Math.Abs(toDistance - fromDistance);
             }
             Vector2 segmentStart = this.pingLine.GetPlanarPosition(0);
@@ -1120,7 +1120,7 @@ namespace Scripting {
                 }
                 if (nearSegment) {
                     Vector2 segmentDirection = segmentEnd - segmentStart;
-                    Vector2 stepDirection = new Vector2(to.A() - from.A(), to.a() - from.a());
+                    Vector2 stepDirection = new Vector2(to.X - from.X, to.Y - from.Y);
                     segmentDirection.Normalize();
                     stepDirection.Normalize();
                     float alignment = Vector2.Dot(stepDirection, segmentDirection);
@@ -1152,22 +1152,22 @@ namespace Scripting {
             // The eight-way membership test is a cheap pre-check. The linear scan over routeTiles
             // runs only when from or to touches the route.
             if (
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() + 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() - 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() + 1, from.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() - 1, from.a()))
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X + 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X - 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X + 1, from.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X - 1, from.Y))
             ) {
                 for (int i = 0; i < routeTiles.Count; i++) {
-                    if (routeTiles[i].B(from) <= 2) {
-                        if (routeTiles[i].B(to) <= 2) {
+                    if (routeTiles[i].DistanceTo(from) <= 2) {
+                        if (routeTiles[i].DistanceTo(to) <= 2) {
                             alongRoute = true;
                             break;
                         } else if (i + 1 < routeTiles.Count) {
-                            if (routeTiles[i + 1].B(to) <= 2) {
+                            if (routeTiles[i + 1].DistanceTo(to) <= 2) {
                                 alongRoute = true;
                                 break;
                             }
@@ -1202,22 +1202,22 @@ namespace Scripting {
             }
             bool alongRoute = false;
             if (
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() + 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() - 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() + 1, from.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() - 1, from.a()))
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X + 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X - 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X + 1, from.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X - 1, from.Y))
             ) {
                 for (int i = 0; i < routeTiles.Count; i++) {
-                    if (routeTiles[i].B(from) <= 2) {
-                        if (routeTiles[i].B(to) <= 2) {
+                    if (routeTiles[i].DistanceTo(from) <= 2) {
+                        if (routeTiles[i].DistanceTo(to) <= 2) {
                             alongRoute = true;
                             break;
                         } else if (i + 1 < routeTiles.Count) {
-                            if (routeTiles[i + 1].B(to) <= 2) {
+                            if (routeTiles[i + 1].DistanceTo(to) <= 2) {
                                 alongRoute = true;
                                 break;
                             }
@@ -1246,8 +1246,8 @@ namespace Scripting {
             if (this.pingLine == null) {
                 return 1f;
             }
-            Vector2 fromCenter = new Vector2(from.A() + 0.5f, from.a() + 0.5f);
-            Vector2 toCenter = new Vector2(to.A() + 0.5f, to.a() + 0.5f);
+            Vector2 fromCenter = new Vector2(from.X + 0.5f, from.Y + 0.5f);
+            Vector2 toCenter = new Vector2(to.X + 0.5f, to.Y + 0.5f);
             float cost = 50f;
             Vector2 segmentStart = this.pingLine.GetPlanarPosition(0);
             for (int i = 1; i < this.pingLine.NodeCount(); i++) {
@@ -1278,7 +1278,7 @@ namespace Scripting {
             if (this.pingLine == null) {
                 return 10000f;
             }
-            Vector2 center = new Vector2(tile.A() + 0.5f, tile.a() + 0.5f);
+            Vector2 center = new Vector2(tile.X + 0.5f, tile.Y + 0.5f);
             float distance = 10000f;
             Vector2 segmentStart = this.pingLine.GetPlanarPosition(0);
             for (int i = 1; i < this.pingLine.NodeCount(); i++) {
@@ -1485,19 +1485,19 @@ namespace Scripting {
         /// Only the four edge-adjacent tiles are checked. Diagonal tiles are not.
         /// </summary>
         private bool IsNextToBridgeSite(Discord.GridPoint2 tile) {
-            Discord.GridPoint2 neighbour = new Discord.GridPoint2(tile.A(), tile.a() + 1);
+            Discord.GridPoint2 neighbour = new Discord.GridPoint2(tile.X, tile.Y + 1);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
-            neighbour = new Discord.GridPoint2(tile.A(), tile.a() - 1);
+            neighbour = new Discord.GridPoint2(tile.X, tile.Y - 1);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
-            neighbour = new Discord.GridPoint2(tile.A() - 1, tile.a());
+            neighbour = new Discord.GridPoint2(tile.X - 1, tile.Y);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
-            neighbour = new Discord.GridPoint2(tile.A() + 1, tile.a());
+            neighbour = new Discord.GridPoint2(tile.X + 1, tile.Y);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
@@ -1942,14 +1942,14 @@ namespace Scripting {
             internal bool ExpandLayoutTile(bool canLay, Discord.GridPoint2 tile) {
                 bool result = this.passFilter(canLay, tile, false);
                 if (this.expandNeighbors) {
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A(), tile.a() + 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() + 1, tile.a() + 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() + 1, tile.a()), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() + 1, tile.a() - 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A(), tile.a() - 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() - 1, tile.a() - 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() - 1, tile.a()), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() - 1, tile.a() + 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X, tile.Y + 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X + 1, tile.Y + 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X + 1, tile.Y), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X + 1, tile.Y - 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X, tile.Y - 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X - 1, tile.Y - 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X - 1, tile.Y), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X - 1, tile.Y + 1), true);
                 }
                 return result;
             }

@@ -6,5 +6,5 @@ namespace Statistics
     /// <summary>
     /// Merges two samples with a weight; merged reports whether a merge took place.
     /// </summary>
-    public delegate T StatisticsMerge<T>(Callbacks.Sample<T> first, Callbacks.Sample<T> second, Double weight, out Boolean merged);
+    public delegate T StatisticsMerge<T>(Callbacks.TimedValue<T> first, Callbacks.TimedValue<T> second, Double weight, out Boolean merged);
 }

@@ -410,8 +410,8 @@ namespace Wagons
 					int num3 = j - num;
 					if (num2 * num2 + num3 * num3 < num * num)
 					{
-						int num4 = center.BGo + num2;
-						int num5 = center.BGP + num3;
+						int num4 = center.X + num2;
+						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
 							A(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));

@@ -164,22 +164,22 @@ namespace Wagons
 					// unit offsets, and it sets the arrow. A zero step, when the path is fully
 					// built, leaves the state unchanged.
 					GridPoint2 ad = enumerator.Current - ac;
-					if (ad.BGo == 1)
+					if (ad.X == 1)
 					{
 						SetNeedleState(NeedleState.Right);
 						return;
 					}
-					if (ad.BGo == -1)
+					if (ad.X == -1)
 					{
 						SetNeedleState(NeedleState.Left);
 						return;
 					}
-					if (ad.BGP == -1)
+					if (ad.Y == -1)
 					{
 						SetNeedleState(NeedleState.Down);
 						return;
 					}
-					if (ad.BGP == 1)
+					if (ad.Y == 1)
 					{
 						SetNeedleState(NeedleState.Up);
 					}
@@ -190,11 +190,11 @@ namespace Wagons
 		{
 			// Cells are numbered column-major over a 7-wide, 5-high grid; for example (2,3) gives
 			// 13. Cells outside the grid give -1.
-			if (q.BGo < 0 || q.BGP < 0 || q.BGo >= 7 || q.BGP >= 5)
+			if (q.X < 0 || q.Y < 0 || q.X >= 7 || q.Y >= 5)
 			{
 				return -1;
 			}
-			return q.BGo * 5 + q.BGP;
+			return q.X * 5 + q.Y;
 		}
 
 		protected override void RefreshSprite()

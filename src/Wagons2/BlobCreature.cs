@@ -386,7 +386,7 @@ namespace Wagons2
 				path = context.Input.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					// The roam goal is any tile whose BGo value is at or below the view minimum,
 					// with no search limit.
-					return tile.BGo <= context.Input.GetViewMin();
+					return tile.X <= context.Input.GetViewMin();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 					return 1f;
 				}, -1, -1, true);

@@ -36,10 +36,10 @@ namespace Game.Terrain
             {
                 entryKey = key;
                 TrackedState.Remove(this);
-                var entry = global::Statistics.CreditsCatalog.GetEntry(entryKey.A(), entryKey.a());
+                var entry = global::Statistics.CreditsCatalog.GetEntry(entryKey.X, entryKey.Y);
                 if (entry != null)
                 {
-                    var section = global::Statistics.CreditsCatalog.GetSection(entryKey.A());
+                    var section = global::Statistics.CreditsCatalog.GetSection(entryKey.X);
                     if (section != null)
                     {
                         sectionScrolls = section.IsScrolling;
@@ -90,7 +90,7 @@ namespace Game.Terrain
             // In a scrolling section the window moves back by the entry index, for example entry 3
             // at X=100 in a 5-entry section covers 97 to 102.
             if (sectionScrolls)
-                return playerX >= origin.X - GetEntryKey().a() && playerX <= origin.X - GetEntryKey().a() + triggerWidth;
+                return playerX >= origin.X - GetEntryKey().Y && playerX <= origin.X - GetEntryKey().Y + triggerWidth;
             return playerX >= origin.X && playerX <= origin.X + triggerWidth;
 
         }

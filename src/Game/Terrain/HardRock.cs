@@ -148,8 +148,8 @@ namespace Game.Terrain {
     /// shifted by the tile offsets; r, s and t choose which of these are drawn.
     /// </summary>
     public void DrawFaces(Discord.MeshBuilder q, bool r, bool s, bool t) {
-        int x = Position3.BGo;
-        int y = Position3.BGP;
+        int x = Position3.X;
+        int y = Position3.Y;
         int num = 0;
 
         Vector3 vector31 = new Vector3(GetOffsetX() + x * 1f, this.GetOffsetY() + y * 1f, num);
@@ -321,8 +321,8 @@ namespace Game.Terrain {
         public static float BuildCells(Discord.GridPoint2 position, Discord.MeshBuilder q, List<Tuple<Contracts.MeshNode, Matrix>> r, Matrix s, Protocols.ColorChannels t, string blockNr, CellMask chunkSide = default(CellMask)) {
             // The running height starts at 0.1 and grows by 1 for each layer counted as filled.
             float ab = 0.1f;
-            int x = (int)position.BGo;
-            int y = (int)position.BGP;
+            int x = (int)position.X;
+            int y = (int)position.Y;
             int ac = (int)30u;
             // Index 0 is this tile, 1 to 4 are its neighbours. A neighbour channel equal to 5 gets
             // no generator, and its column is never filled. Seeds are 30 * x + y, e.g. (2, 3)

@@ -437,7 +437,7 @@ namespace Game.Terrain
 				List<ControlBase> boards = new List<ControlBase>();
 				ControlBase start = new ControlBase(4, 3, true, Kind.Option0);
 				start.IsDirty = true;
-				start.Overlay.Z = 0;
+				start.Overlay.X = 0;
 				start.ScrollX = 1;
 				start.ScrollY = 0;
 				Character character = new Character(biome);
@@ -540,16 +540,16 @@ namespace Game.Terrain
 			for (;;)
 			{
 				TrackPiece next;
-				next = Map.GetTrackAt(new GridPoint2(cell.BGo + 1, cell.BGP));
+				next = Map.GetTrackAt(new GridPoint2(cell.X + 1, cell.Y));
 				if (!visited.Add(next))
 				{
-					next = Map.GetTrackAt(new GridPoint2(cell.BGo - 1, cell.BGP));
+					next = Map.GetTrackAt(new GridPoint2(cell.X - 1, cell.Y));
 					if (!visited.Add(next))
 					{
-						next = Map.GetTrackAt(new GridPoint2(cell.BGo, cell.BGP + 1));
+						next = Map.GetTrackAt(new GridPoint2(cell.X, cell.Y + 1));
 						if (!visited.Add(next))
 						{
-							next = Map.GetTrackAt(new GridPoint2(cell.BGo, cell.BGP - 1));
+							next = Map.GetTrackAt(new GridPoint2(cell.X, cell.Y - 1));
 							if (!visited.Add(next))
 							{
 								break;
@@ -612,7 +612,7 @@ namespace Game.Terrain
 			chunk.TileAt(1, 3).Dca = false;
 			chunk.IsDirty = true;
 			// For example, width 3 gives overlay Z 32.
-			chunk.Overlay.Z = 35 - chunk.Width;
+			chunk.Overlay.X = 35 - chunk.Width;
 			return chunk;
 		}
 		public class UnitSlot : Context
