@@ -18,7 +18,7 @@ namespace Components
     /// </summary>
     public class ColliderManager : SingleCollectionComponent<IEntity>, ISelector, IPresentationPass, ISession, IDisposable
     {
-        private SpatialIndex<IEntity> index;
+        private App.Contracts.SpatialIndex<IEntity> index;
 
         private Dictionary<IEntity, int> handles;
 
@@ -38,7 +38,7 @@ namespace Components
         {
             base.Attach(session);
             handles = new Dictionary<IEntity, int>(IdentityComparer<IEntity>.Instance);
-            index = new SpatialIndex<IEntity>();
+            index = new App.Contracts.SpatialIndex<IEntity>();
         }
 
         protected override void Attach(IEntity entity)

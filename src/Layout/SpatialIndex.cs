@@ -125,7 +125,7 @@ namespace Layout
 
 		public void QueryMatching(System.Func<T0, bool> predicate, ref App.Contracts.AreaQuery area)
 		{
-			this.index.A(predicate, ref area);
+			this.index.Filter(predicate, ref area);
 		}
 
 		public bool IsMatchingType(Context entity)
@@ -167,7 +167,7 @@ namespace Layout
 		{
 			// The index slot must be released before the id mapping is dropped, because the id is
 			// read from itemIds.
-			this.index.A(this.itemIds[item]);
+			this.index.Remove(this.itemIds[item]);
 			this.itemIds.Remove(item);
 			item.a(this);
 			// Dropping the dirty entry keeps the next flush from updating an id that no longer
@@ -178,7 +178,7 @@ namespace Layout
 		private void AddItem(T0 item)
 		{
 			App.Contracts.AreaQuery area = this.ToArea(item.g());
-			int id = this.index.A(ref area, item);
+			int id = this.index.Insert(ref area, item);
 			this.itemIds.Add(item, id);
 			item.A(this);
 		}
@@ -204,7 +204,7 @@ namespace Layout
 				motion.X = step.X;
 				motion.Y = step.Y;
 			}
-			this.index.A(this.itemIds[item], ref area, motion);
+			this.index.Update(this.itemIds[item], ref area, motion);
 			this.isUpdating = false;
 		}
 

@@ -69,8 +69,8 @@ namespace Scripting {
 			DelegateEqualityComparer<SortOrder>.SetEqualsFunc(x => (Int32) x);
 			DelegateEqualityComparer<CullMode>.SetEqualsFunc((x, y) => x == y);
 			DelegateEqualityComparer<CullMode>.SetEqualsFunc(x => (Int32) x);
-			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc((x, y) => x.Cka.BGo == y.Cka.BGo && x.Cka.BGP == y.Cka.BGP && x.CkB == y.CkB);
-			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc(x => HashCombiner.A(x.Cka.BGo, HashCombiner.A(x.Cka.BGP, (Int32) x.CkB)));
+			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc((x, y) => x.Cka.X == y.Cka.X && x.Cka.Y == y.Cka.Y && x.CkB == y.CkB);
+			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc(x => HashCombiner.Combine(x.Cka.X, HashCombiner.Combine(x.Cka.Y, (Int32) x.CkB)));
 			// GridPoint2 gets a ready-made comparer instead of delegates; Default returns it
 			// directly without checking equalsFunc or hashFunc.
 			DelegateEqualityComparer<GridPoint2>.DefaultComparer = EmptySets.BfE;

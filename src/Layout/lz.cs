@@ -1,9 +1,0 @@
-namespace Layout
-{
-	/// <summary>
-	/// Base of Components.IComposite. No caller reaches a member through it; it only names the kind.
-	/// </summary>
-	public interface lz
-	{
-	}
-}
