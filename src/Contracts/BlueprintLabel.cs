@@ -55,10 +55,10 @@ namespace Contracts
 			{
 				if (textTexture != null)
 				{
-					textTexture.e();
+					textTexture.Dispose();
 				}
 				textTexture = Protocols.GameContext.GetCurrent().GetViewManager().A(Protocols.GameContext.GetCurrent().GetScreenManager().b(), q, new Microsoft.Xna.Framework.Color(this.GetTextColor()), 0.288f, null);
-				((RenderTarget2D)textTexture.A()).Name = "BlueprintText.textTexture";
+				((RenderTarget2D)textTexture.GetTexture()).Name = "BlueprintText.textTexture";
 				dirty = true;
 			}
 		}
@@ -67,7 +67,7 @@ namespace Contracts
 		{
 			if (textTexture != null)
 			{
-				textTexture.e();
+				textTexture.Dispose();
 				textTexture = null;
 			}
 		}
@@ -80,8 +80,8 @@ namespace Contracts
 			{
 				// Scales the box to the texture size, using 45 texture units per world unit. A
 				// 90×45 texture gives a scale of (2, 1).
-				float scaleX = (float)textTexture.B() / 45f;
-				float scaleY = (float)textTexture.b() / 45f;
+				float scaleX = (float)textTexture.GetWidth() / 45f;
+				float scaleY = (float)textTexture.GetHeight() / 45f;
 				textTransform = Matrix.CreateScale(scaleX, scaleY, 1f) * Matrix.CreateTranslation(position);
 				dirty = false;
 			}

@@ -466,9 +466,9 @@ public class OverlayRenderer
 		}
 		// Size is given in output units. Dividing by the sprite's dimensions turns it into a
 		// per-axis scale factor.
-		size.Y /= triangle.B();
-		size.X /= triangle.b();
-		triangle.A(batch, position + offset, new Rectangle(0, 0, triangle.B(), triangle.b()), color, 0f, Vector2.Zero, size, spriteEffects, 0f);
+		size.Y /= triangle.GetWidth();
+		size.X /= triangle.GetHeight();
+		triangle.Draw(batch, position + offset, new Rectangle(0, 0, triangle.GetWidth(), triangle.GetHeight()), color, 0f, Vector2.Zero, size, spriteEffects, 0f);
 	}
 
 	public void DrawPointMarker(Vector3 position, Vector2 size, float scale, Color color)
@@ -516,14 +516,14 @@ public class OverlayRenderer
 		position = TransformPoint(position);
 		// Centred by default. Each anchor flag moves one axis of the origin to an edge. If both
 		// flags for an axis are set, the later check wins.
-		Vector2 origin = new Vector2(sprite.B() / 2, sprite.b() / 2);
+		Vector2 origin = new Vector2(sprite.GetWidth() / 2, sprite.GetHeight() / 2);
 		if (anchor.HasFlag(Flags2.Option8))
 		{
 			origin.X = 0f;
 		}
 		if (anchor.HasFlag(Flags2.Option16))
 		{
-			origin.X = sprite.B();
+			origin.X = sprite.GetWidth();
 		}
 		if (anchor.HasFlag(Flags2.Option2))
 		{
@@ -531,21 +531,21 @@ public class OverlayRenderer
 		}
 		if (anchor.HasFlag(Flags2.Option4))
 		{
-			origin.Y = sprite.b();
+			origin.Y = sprite.GetHeight();
 		}
-		sprite.A(batch, new Vector2(position.X, position.Y), new Rectangle(0, 0, sprite.B(), sprite.b()), Color.White * opacity, 0f, origin, scale, SpriteEffects.None, position.Z);
+		sprite.Draw(batch, new Vector2(position.X, position.Y), new Rectangle(0, 0, sprite.GetWidth(), sprite.GetHeight()), Color.White * opacity, 0f, origin, scale, SpriteEffects.None, position.Z);
 	}
 
 	public void DrawSprite(Entry sprite, Vector2 position, float scale, Color color, float opacity = 1f, Flags2 anchor = Flags2.Option1)
 	{
-		Vector2 origin = new Vector2(sprite.B() / 2, sprite.b() / 2);
+		Vector2 origin = new Vector2(sprite.GetWidth() / 2, sprite.GetHeight() / 2);
 		if (anchor.HasFlag(Flags2.Option8))
 		{
 			origin.X = 0f;
 		}
 		if (anchor.HasFlag(Flags2.Option16))
 		{
-			origin.X = sprite.B();
+			origin.X = sprite.GetWidth();
 		}
 		if (anchor.HasFlag(Flags2.Option2))
 		{
@@ -553,9 +553,9 @@ public class OverlayRenderer
 		}
 		if (anchor.HasFlag(Flags2.Option4))
 		{
-			origin.Y = sprite.b();
+			origin.Y = sprite.GetHeight();
 		}
-		sprite.A(batch, position, new Rectangle(0, 0, sprite.B(), sprite.b()), color * opacity, 0f, origin, scale, SpriteEffects.None, 0f);
+		sprite.Draw(batch, position, new Rectangle(0, 0, sprite.GetWidth(), sprite.GetHeight()), color * opacity, 0f, origin, scale, SpriteEffects.None, 0f);
 	}
 
 	public void DrawSpriteAtWorld(Entry sprite, Vector3 position, float opacity = 1f)

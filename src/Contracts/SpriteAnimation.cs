@@ -23,7 +23,7 @@ namespace Contracts
             this.timeUnit = time_unit;
             this.frameSize = sheetNumber;
             folder = string.Concat("sprites/", folder);
-            this.SetFrames(Enumerable.ToList<Entry>(Enumerable.Where<Entry>(game.Layers(), (Entry entry) => entry.a().StartsWith(folder))));
+            this.SetFrames(Enumerable.ToList<Entry>(Enumerable.Where<Entry>(game.Layers(), (Entry entry) => entry.GetName().StartsWith(folder))));
             // An empty folder is logged, and the debug image is added so frame lookups still have
             // one entry.
             if (Enumerable.Count<Entry>(this.GetFrames()) == 0)

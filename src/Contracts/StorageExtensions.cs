@@ -50,7 +50,7 @@ namespace Contracts
       {
         // The request runs on a pool thread; weeksAgo goes into the query string unchanged.
         WebRequest request = new WebRequest(GameContext.ServerUrl() + "/weeklySeed?weeksAgo=" + weeksAgo);
-        return request.B();
+        return request.ReadBody();
       });
     }
   }

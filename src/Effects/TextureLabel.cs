@@ -59,7 +59,7 @@ namespace Effects
 		{
 			if (icon != null)
 			{
-				q.DrawSprite(icon, s, ArrangedSize.Y / (float)icon.B(), Microsoft.Xna.Framework.Color.White * t);
+				q.DrawSprite(icon, s, ArrangedSize.Y / (float)icon.GetWidth(), Microsoft.Xna.Framework.Color.White * t);
 				// The text starts after the icon slot, using the same 1.2 times height gap that
 				// Measure reserved.
 				s.X += 1.2f * ArrangedSize.Y;

@@ -68,7 +68,7 @@ namespace Interop2 {
             renderer.Batcher().DrawOverlayTarget(null, null);
             // Scaling by one over the banner's own measure stretches it to the unit height used by
             // the other draw calls.
-            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.b(), Color.White, 1f, (Flags2)10);
+            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.GetHeight(), Color.White, 1f, (Flags2)10);
             renderer.Batcher().DrawStringAligned(Strings.GetText(Strings.Instance.ThankYouForPlayingTheDemo), new Vector2(0.34f, 0.11f + this.verticalOffset), Vector2.Zero, this.font, this.titleScale, Axis.Option0);
             Strings.Instance message = Strings.Instance.DemoMessage;
             renderer.Batcher().DrawWrappedText(Strings.GetText(message), new Vector2(0.34f, 0.2f + this.verticalOffset), Vector2.Zero, new Vector2(0.75f, 0.5f), this.font, this.messageScale, Color.White, Axis.Option0);

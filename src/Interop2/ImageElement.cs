@@ -74,7 +74,7 @@ namespace Interop2
 			{
 				// The size is scaled so its height equals Height: a 64x32 texture with Height 2
 				// measures 4x2.
-				return new Vector2(texture.B(), texture.b()) / (texture.b() / Height);
+				return new Vector2(texture.GetWidth(), texture.GetHeight()) / (texture.GetHeight() / Height);
 			}
 			// With no texture the element measures zero and draws nothing.
 			return Vector2.Zero;
@@ -89,7 +89,7 @@ namespace Interop2
 		{
 			if (texture != null)
 			{
-				q.DrawSprite(texture, s, ArrangedSize.Y / (float)texture.b(), Microsoft.Xna.Framework.Color.White * t);
+				q.DrawSprite(texture, s, ArrangedSize.Y / (float)texture.GetHeight(), Microsoft.Xna.Framework.Color.White * t);
 			}
 		}
 	}

@@ -162,7 +162,7 @@ namespace Interop2
 				point += new Microsoft.Xna.Framework.Vector2(left, top);
 				point -= new Microsoft.Xna.Framework.Vector2(size / 2f, size / 2f);
 				renderer.Batcher().DrawScaledTexture(point, new Microsoft.Xna.Framework.Vector2(size, size), Microsoft.Xna.Framework.Vector2.Zero, backColor);
-				renderer.Batcher().DrawSprite(icon, point, size / (float)icon.B(), iconColor, 1f, (Flags2)10);
+				renderer.Batcher().DrawSprite(icon, point, size / (float)icon.GetWidth(), iconColor, 1f, (Flags2)10);
 			}
 		}
 
@@ -353,7 +353,7 @@ namespace Interop2
 			float top = panel.Margin.Y + panel.Spacing.Y + panel.Padding.Y;
 			// Only 35 of the 36 texture columns are sampled, starting at the sub-column offset,
 			// and stretched to the panel's arranged size.
-			overlay.GetSpriteBatch().A(texture, new Microsoft.Xna.Framework.Vector2(offset, 0f), new Microsoft.Xna.Framework.Vector2(35f, texture.Height), new Microsoft.Xna.Framework.Vector2(left, top), panel.ArrangedSize, Microsoft.Xna.Framework.Color.White, 0f);
+			overlay.GetSpriteBatch().DrawStretched(texture, new Microsoft.Xna.Framework.Vector2(offset, 0f), new Microsoft.Xna.Framework.Vector2(35f, texture.Height), new Microsoft.Xna.Framework.Vector2(left, top), panel.ArrangedSize, Microsoft.Xna.Framework.Color.White, 0f);
 			if (tenderOffScreen)
 			{
 				foreach (Resource resource in resources.Items())

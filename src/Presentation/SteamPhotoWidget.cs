@@ -104,7 +104,7 @@ namespace Presentation
         public override void Draw(OverlayRenderer renderer, GameTime gameTime, Vector2 size, float alpha)
         {
             if (image != null)
-                renderer.DrawSprite(image, size, ArrangedSize.X / image.b(), Color.White * alpha, 1f, (Flags2)10);
+                renderer.DrawSprite(image, size, ArrangedSize.X / image.GetHeight(), Color.White * alpha, 1f, (Flags2)10);
         }
     }
 }

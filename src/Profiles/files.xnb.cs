@@ -1538,11 +1538,11 @@ namespace Profiles
 			vector.Y -= textSize.Y / 2f;
 			foreach (Entry current in list)
 			{
-				RenderTarget2D renderTarget2D = new RenderTarget2D(graphicsDevice, current.b(), current.B(), false, SurfaceFormat.Color, DepthFormat.None);
+				RenderTarget2D renderTarget2D = new RenderTarget2D(graphicsDevice, current.GetHeight(), current.GetWidth(), false, SurfaceFormat.Color, DepthFormat.None);
 				graphicsDevice.SetRenderTarget(renderTarget2D);
 				graphicsDevice.Clear(Color.Transparent);
 				spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null);
-				current.A(spriteBatch, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+				current.Draw(spriteBatch, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 				spriteBatch.End();
 				spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null);
 				spriteBatch.DrawString(spriteFont, text, vector, Color.White, 0f, Vector2.Zero, 0.35f * Vector2.One, SpriteEffects.None, 1f);

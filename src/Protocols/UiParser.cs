@@ -1111,10 +1111,10 @@ namespace Protocols
             Func<Stream> createLambda = () =>
             {
                 var fgfg = new Discord.WebRequest(GameContext.ServerUrl() + "/" + args[0]);
-                var a = fgfg.B();
+                var a = fgfg.ReadBody();
                 fgfg.Dispose();
                 var bbg = new Discord.WebRequest(a);
-                var ff = new MemoryStream(bbg.b());
+                var ff = new MemoryStream(bbg.ReadBytes());
                 bbg.Dispose();
                 return ff;
             };
