@@ -5,12 +5,13 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
     internal class StripeGenerator : Generator
     {
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return new StripeMap(inputState_.GetHeight());
         }
@@ -26,7 +27,7 @@ namespace Layout
                 SetTiles(new WorldObject[15, 20]);
                 Level lowerPart = new Level();
                 Level upperPart = new Level();
-                upperPart.Overlay.z = (Scalar)11;
+                upperPart.Overlay.Y = (Scalar)11;
                 PlaceChunk(lowerPart, false);
                 PlaceChunk(upperPart, false);
 
@@ -36,7 +37,7 @@ namespace Layout
                 }
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => 5;
         }

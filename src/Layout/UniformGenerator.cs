@@ -5,6 +5,7 @@ using Entities;
 using Game.Terrain;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -25,7 +26,7 @@ namespace Layout
             Kind = kind_;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return new UniformMap(Size, heightOfMap, Kind, Level);
         }
@@ -53,7 +54,7 @@ namespace Layout
                 }
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => rowOffset;
         }

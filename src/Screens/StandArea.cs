@@ -14,14 +14,14 @@ namespace Screens
     private Contracts.Hint secondHint;
     private readonly Discord.MeshBuilder area;
     private bool wasHolding;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // Only the first hint's kind is sent; on receipt both hints take it, so the two stands
       // always share one kind.
       StandSync = Callbacks.LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)

@@ -53,7 +53,7 @@ namespace Screens
 			this.UpdateLabels();
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(this.levelSync, this.piecesSync, this.stoppedSync, this.vehicleSignal, (Sender)this.BaseSync);
 		}
@@ -445,7 +445,7 @@ namespace Screens
 				this.UpdateLabels();
 				if (this.RenderPasses != null)
 				{
-					ObjectLookup.ForEach<IRenderPass, StandScreen>(this.RenderPasses, (IRenderPass pass, StandScreen screen) => pass.Apply(screen), this);
+					ObjectLookup.ForEach<IRenderPass, StandScreen>(this.RenderPasses, (IRenderPass pass, StandScreen screen) => pass.TrackDirty(screen), this);
 				}
 			}
 			// The stopped flag is raised once per stand visit, so the tutorial is added at most

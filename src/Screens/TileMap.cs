@@ -51,7 +51,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	private bool buildAll;
 	public bool Suppressed;
 	private HashSet<GridPoint2> visibleCells;
-	private LevelBase mapData;
+	private Rendering.LevelBase mapData;
 	private Kind terrainType;
 	private Dictionary<Vector2, bool> cellFlags;
 	private MeshBuilder dynamicTiles;
@@ -60,7 +60,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	public TileMap() : base(Switch.On) {
 	}
 
-	public TileMap(int offsetX, LevelBase mapData, TileMap northMap = null, int layer = 10) : this() {
+	public TileMap(int offsetX, Rendering.LevelBase mapData, TileMap northMap = null, int layer = 10) : this() {
 		this.mapData = mapData;
 		this.SetTerrainType(mapData.GetTheme());
 		this.OffsetX = offsetX;
@@ -75,7 +75,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		this.needsRebuild = true;
 	}
 
-	public override void SaveState(ref LqBuffer buffer) {
+	public override void Serialize(ref LqBuffer buffer) {
 		buffer.PushAll(layerSender, offsetXSender, offsetYSender, tilesSender, terrainSender, (Sender)SyncState);
 	}
 
@@ -145,7 +145,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 
 	public void LoadCells(List<GridPoint2> cells) {
 		spawnCells = new List<GridPoint2>();
-		visibleCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
+		visibleCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 		if (cells != null) {
 			foreach (GridPoint2 cell in cells) {
 				// Stored cells are in world coordinates, shifted by OffsetX and OffsetY at load
@@ -187,7 +187,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 			(context, value) => ((TileMap)context).SetTerrainType((Kind)value));
 	}
 
-	public LevelBase GetMapData() {
+	public Rendering.LevelBase GetMapData() {
 		return mapData;
 	}
 
@@ -497,7 +497,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 				bounds = GetStaticTiles().GetBounds();
 				List<IRenderPass> passes = RenderPasses;
 				if (passes != null)
-					ObjectLookup.ForEach<IRenderPass, TileMap>(passes, (pass, map) => pass.Apply(map), this);
+					ObjectLookup.ForEach<IRenderPass, TileMap>(passes, (pass, map) => pass.TrackDirty(map), this);
 			}
 			needsRebuild = false;
 		}
@@ -628,9 +628,9 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	private CountdownSnapshot<MeshBuilder, MeshBuilder, MeshBuilder> BuildMeshes(Func<WorldObject, bool> filter = null) {
-		HashSet<GridPoint2> rockCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
-		HashSet<GridPoint2> groundCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
-		HashSet<GridPoint2> decoratedCells = new HashSet<GridPoint2>(EmptySets.PointComparer);
+		HashSet<GridPoint2> rockCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
+		HashSet<GridPoint2> groundCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
+		HashSet<GridPoint2> decoratedCells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 		List<SceneObject> objects = new List<SceneObject>();
 		for (int y = 0; y < GetHeight(); ++y) {
 			for (int x = 0; x < GetWidth(); ++x) {

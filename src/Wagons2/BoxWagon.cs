@@ -18,15 +18,15 @@ namespace Wagons2
 {
 	public class BoxWagon : WagonBase, IStatisticsRecorder
 	{
-		public override void WriteTo(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(WagonBase.cOz, WagonBase.coA, WagonBase.coa, WagonBase.coB, WagonBase.cob, WagonBase.PositionXMotion, WagonBase.PositionYMotion, WagonBase.VelocityXMotion, WagonBase.VelocityYMotion, WagonBase.StateMotion, WagonBase.updateQueue, WagonBase.xNotifier, WagonBase.yNotifier, WagonBase.zNotifier, WagonBase.worldNotifier, WagonBase.parentNotifier, WagonBase.BEE);
+			buffer.PushAll(upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		[SpecialName]
-		public override ItemKind GetCategory()
+		public override ItemKind GetKind()
 		{
-			return ItemKind.apL;
+			return ItemKind.Box;
 		}
 
 		public bool MatchesEntry(SceneObject item)
@@ -103,12 +103,12 @@ namespace Wagons2
 			return WagonBase.Be() * 2 + 3;
 		}
 
-		public override string FormatLabel(string format)
+		public override string FormatDescription(string format)
 		{
 			return string.Format(format, 2);
 		}
 
-		public override List<Pair<string, string>> BuildInfoRows()
+		public override List<Pair<string, string>> GetStats()
 		{
 			// Shows the bonus as twice the level, for example "+4" at level 2.
 			return new List<Pair<string, string>> {
@@ -122,18 +122,18 @@ namespace Wagons2
 			this.coH = new Vector3(0f, 0f, 0.725f);
 		}
 
-		protected override void Setup()
+		protected override void AttachSprite()
 		{
-			base.Setup();
+			base.AttachSprite();
 			this.Body = LabelFactory.CreateEmojiPair("Wood", "Iron");
 			// The label floats 1.6 units above the wagon.
 			this.Body.BaseOffset = new Vector3(0f, 0f, 1.6f);
 			this.Attach(this.Body);
 		}
 
-		protected override void SelectVariant()
+		protected override void RefreshLevelVisuals()
 		{
-			base.SelectVariant();
+			base.RefreshLevelVisuals();
 			// The variant is the level plus one, clamped to 1..3, so any level of 2 or more uses
 			// "BoxWagon_3" and a negative level still uses "BoxWagon_1".
 			int num = WagonBase.BE() + 1;
@@ -161,7 +161,7 @@ namespace Wagons2
 		public override bool CanAddOfKind(MaterialBlock.MaterialKind kind)
 		{
 			// No kind may be added while either of these conditions holds, even below capacity.
-			if (this.B() || this.b())
+			if (this.IsBurning() || this.IsBroken())
 			{
 				return false;
 			}
@@ -220,7 +220,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return false;
 			}
@@ -254,7 +254,7 @@ namespace Wagons2
 
 		public override SceneObject FindNearest(Vector3 position)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -283,7 +283,7 @@ namespace Wagons2
 
 		public override SceneObject TryGetSlot(SceneObject item, bool simulate)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -312,7 +312,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return false;
 			}
@@ -336,7 +336,7 @@ namespace Wagons2
 		{
 			if (!GameContext.GetCurrent().GetDebugMode())
 			{
-				this.b();
+				this.IsBroken();
 			}
 		}
 
@@ -376,9 +376,9 @@ namespace Wagons2
 			}
 			// Crafting wagons reached through this link are asked to refresh after every layout,
 			// since they may depend on this wagon's contents.
-			if (this.Bg() != null)
+			if (this.GetTrain() != null)
 			{
-				using (IEnumerator<CraftingWagon> enumerator = this.Bg().aU<CraftingWagon>().GetEnumerator())
+				using (IEnumerator<CraftingWagon> enumerator = this.GetTrain().aU<CraftingWagon>().GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{
@@ -395,9 +395,9 @@ namespace Wagons2
 			}
 		}
 
-		protected override void ReleaseResources()
+		protected override void ReleaseCargo()
 		{
-			base.ReleaseResources();
+			base.ReleaseCargo();
 			// The label is released and cleared here so a later layout pass cannot close it a
 			// second time.
 			if (this.Body != null)

@@ -37,9 +37,9 @@ namespace Wagons2
 
 		private Sender modelNameSender;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(modelNameSender, positionSender, spawnPositionSender, stateSender, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
+			buffer.PushAll(modelNameSender, positionSender, spawnPositionSender, stateSender, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool KeepOnNonBlueprint()
@@ -96,9 +96,9 @@ namespace Wagons2
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			positionSender = LqFactory.Create<Microsoft.Xna.Framework.Vector3>(Priority.High, (Context entity) => (entity as Crate).Position(), delegate(Context entity, Microsoft.Xna.Framework.Vector3 value)
 			{
 				(entity as Crate).SetPosition(value);

@@ -21,16 +21,16 @@ namespace Wagons2
 	/// </summary>
 	public class CreepEnemy : Creature
 	{
-		public override void Sync(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			// The push order here must match on every peer, because the state and target senders
 			// come first and the shared base channels follow.
-			buffer.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// The state sender also sets pendingState, so a received state is re-entered through
 			// SetState on the next update and its timers and path are rebuilt locally.
 			stateSender = LqFactory.Create<byte>(Priority.High, entity => (byte) ((CreepEnemy) entity).state, delegate(Context entity, byte value)

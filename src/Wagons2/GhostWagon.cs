@@ -25,10 +25,10 @@ namespace Wagons2
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override ItemKind Kind()
+		public override ItemKind GetKind()
 		{
 			return ItemKind.Ghost;
 		}
@@ -38,17 +38,17 @@ namespace Wagons2
 			return string.Format(format, 1);
 		}
 
-		public override List<Pair<string, string>> GetStatPairs()
+		public override List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.Create<string, string>("1", "+" + this.BE().ToString())
+				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString())
 			};
 		}
 
 		public bool HasMinimumLevel(int level)
 		{
-			return this.Be() >= level;
+			return this.GetBoostedLevel() >= level;
 		}
 	}
 }

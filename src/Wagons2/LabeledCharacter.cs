@@ -67,14 +67,14 @@ namespace Wagons2
 			}
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(valueSignal, labelSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(valueSignal, labelSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			valueSignal = LqFactory.Create<long>(animationClock, (Context entity) => (entity as LabeledCharacter).syncedValue, delegate(Context entity, long value)
 			{
 				(entity as LabeledCharacter).syncedValue = value;

@@ -34,14 +34,14 @@ namespace Wagons2
 
         private const float CraftSeconds = 3f;
 
-        public override void SyncState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The order of senders pushed here is the order the buffer carries them, so it has to
             // match on every peer.
-            q.PushAll(craftSlotChanged, railSlotChanged, outputChanged, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(craftSlotChanged, railSlotChanged, outputChanged, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
-        public override ItemKind Category()
+        public override ItemKind GetKind()
         {
             return ItemKind.CraftingWagon;
         }
@@ -142,7 +142,7 @@ namespace Wagons2
 
         public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -193,7 +193,7 @@ namespace Wagons2
             railSlotChanged.Remove(this);
             // The sound is keyed by this wagon, so CancelRailCraft can find and stop the same
             // sound instance.
-            GetTertiaryService().A("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + Bg().ah());
+            GetTertiaryService().PlaySoundByName("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + GetTrain().ah());
         }
 
         /// <summary>
@@ -204,13 +204,13 @@ namespace Wagons2
         {
             if (!HasBothSlots())
             {
-                GetTertiaryService().a("TrainCrafting" + Bg().ah()).A(false);
+                GetTertiaryService().GetSoundHandle("TrainCrafting" + GetTrain().ah()).Stop(false);
             }
         }
 
-        protected override void UpdateStoredPieces()
+        protected override void ApplyTerrain()
         {
-            base.UpdateStoredPieces();
+            base.ApplyTerrain();
             // Where DCq holds, stored track pieces follow the wagon's layer after every update.
             if (DCq)
             {
@@ -225,7 +225,7 @@ namespace Wagons2
         {
             // Selectable is cleared even when nothing is returned.
             Selectable = false;
-            if (B())
+            if (IsBurning())
             {
                 return null;
             }
@@ -243,7 +243,7 @@ namespace Wagons2
 
         public override bool TryAcceptPiece(SceneObject v, bool dryRun)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -303,7 +303,7 @@ namespace Wagons2
 
         public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
         {
-            if (B())
+            if (IsBurning())
             {
                 return null;
             }
@@ -345,7 +345,7 @@ namespace Wagons2
 
         public override bool CanAcceptPiece(SceneObject v)
         {
-            if (B())
+            if (IsBurning())
             {
                 return false;
             }
@@ -379,7 +379,7 @@ namespace Wagons2
 
         public override void TickCraft(UpdateContext q)
         {
-            if (!B())
+            if (!IsBurning())
             {
                 craftingHolder.ApplyState(q);
                 if (craftingHolder.IsExpired())

@@ -10,14 +10,14 @@ namespace Game.Terrain
     protected Profiles.Sender ByteSync;
     private char sessionSuffix;
     private bool hideSessionId;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = Callbacks.LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)
       {
         return (byte) (int) ((Components.TextEntity) q).GetTextBox().GetKind();
