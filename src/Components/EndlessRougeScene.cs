@@ -1892,22 +1892,22 @@ namespace Components
 
         public override bool EndTurn()
         {
-            IItemSource source = GameApp.Profiler.GetSource(-1);
+            IItemSource source = GameApp.Profiler.GetUserInfo(-1);
             // The distance board is always submitted. The board per difficulty depends on whether
             // the run was live, and variants other than 0 to 2 submit nothing per difficulty.
-            GameApp.Profiler.Submit(LeaderboardID.EndlessDistance, new SpawnEntry(source, GetActionCount()));
+            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessDistance, new SpawnEntry(source, GetActionCount()));
             if (GetIsLive())
             {
                 switch (GetModeSetting().GetVariant())
                 {
                     case Mode.Option0:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option1:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option2:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1916,13 +1916,13 @@ namespace Components
                 switch (GetModeSetting().GetVariant())
                 {
                     case Mode.Option0:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option1:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option2:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1931,20 +1931,20 @@ namespace Components
             // when positive.
             if (cars >= 10)
             {
-                GameApp.Profiler.Submit(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
+                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
             Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
-            GameApp.Profiler.Submit(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
+            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetGlobal(StatisticsType.StationsSkipped);
             if (skipped > 0)
             {
-                GameApp.Profiler.Submit(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
+                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
             }
             int bestScore = (int)record.GetMaximum(StatisticsType.BestScore, true);
             if (bestScore > 0)
             {
-                GameApp.Profiler.Submit(LeaderboardID.EndlessBestScore, new SpawnEntry(source, bestScore));
+                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessBestScore, new SpawnEntry(source, bestScore));
             }
             return true;
         }

@@ -896,24 +896,24 @@ namespace Components
 			// wagons.
 			if (!activePiece.GetWagonList()[0].IsDestroyed())
 			{
-				IItemSource source = GameApp.Profiler.GetScoreSource(-1);
-				GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
+				IItemSource source = GameApp.Profiler.GetUserInfo(-1);
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
 				switch (GetModeSetting().GetVariant())
 				{
 					case Mode.Option0:
-						GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Mode.Option1:
-						GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Mode.Option2:
-						GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
 						break;
 				}
 				int wagons = activePiece.GetCarCount();
 				if (wagons >= 10)
 				{
-					GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickWagons, new SpawnEntry(source, wagons));
+					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickWagons, new SpawnEntry(source, wagons));
 				}
 			}
 			return !activePiece.GetWagonList()[0].IsDestroyed();

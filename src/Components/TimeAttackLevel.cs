@@ -1265,10 +1265,10 @@ namespace Components
 			// Only runs with at least 10 cars are submitted to the wagon leaderboard.
 			if (carCount >= 10)
 			{
-				GameApp.Profiler.Submit(GameEngine.LeaderboardID.TimeAttackWagons, new SpawnEntry(GameApp.Profiler.GetUserId(-1), carCount));
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackWagons, new SpawnEntry(GameApp.Profiler.GetUserId(-1), carCount));
 			}
 			int best = (int)GameContext.GetCurrent().GetGameEvents().GetSummary(SortOrder.Descending).GetValue(GameEngine.StatisticsType.TimeAttackBestScore, true);
-			GameApp.Profiler.Submit(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
+			GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
 			return true;
 		}
 

@@ -1146,7 +1146,7 @@ namespace Effects
             if (!this.IsRemote)
             {
                 // Profiling reports only from the local, non-remote instance.
-                GameApp.Profiler?.Report(this.AnalyticsId, context.Input.GetUnits().Count, this.GetModeSetting(), this.GetAnalyticsCount(), string.Empty);
+                GameApp.Profiler?.UpdatePresence(this.AnalyticsId, context.Input.GetUnits().Count, this.GetModeSetting(), this.GetAnalyticsCount(), string.Empty);
             }
             // Rescales the day timer's elapsed fraction so it reads 0 where the countdown
             // animation starts and 1 when the timer ends. For example, with a 15 s delay and a

@@ -18,11 +18,11 @@ namespace Effects
 		private const float IconSpacing = 1.2f;
 
 		public TextureLabel(string q, string r, float s, bool t)
-			: base(GameApp.Profiler.A(q, r, false), s)
+			: base(GameApp.Profiler.ResolveText(q, r, false), s)
 		{
 			textKey = q;
 			fallbackText = r;
-			icon = GameApp.Profiler.a(q);
+			icon = GameApp.Profiler.FindLobby(q);
 		}
 
 		/// <summary>
@@ -33,7 +33,7 @@ namespace Effects
 		{
 			if (TexturePath == null)
 			{
-				TexturePath = GameApp.Profiler.A(textKey, fallbackText, true);
+				TexturePath = GameApp.Profiler.ResolveText(textKey, fallbackText, true);
 				if (TexturePath == null)
 				{
 					TexturePath = fallbackText;

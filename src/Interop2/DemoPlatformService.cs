@@ -8,7 +8,7 @@ namespace Interop2 {
 
     public sealed class DemoPlatformService : IGameClient {
         private StatusCallback session;
-        public StatusCallback Session {
+        public StatusCallback MessageCallback {
             get {
                 return session;
             }
@@ -22,18 +22,18 @@ namespace Interop2 {
         }
 
         /// <summary>
-        /// Reports no connection while IsSignedIn and IsAvailable report true.
+        /// Reports no party while HasPendingUpdate and IsEnabled report true.
         /// </summary>
-        public bool IsConnected() {
+        public bool HasActiveParty() {
             return false;
         }
 
-        public string GetSaveSlotLabel(int slot) {
+        public string GetUserId(int slot) {
 
             return string.Empty;
         }
 
-        public string GetSlotDescription(int slot) {
+        public string GetPrefixedPartyId(int slot) {
 
             return string.Empty;
         }
@@ -42,12 +42,12 @@ namespace Interop2 {
 			return "DemoUser";
         }
 
-        public int GetCounterValue(string name) {
+        public int GetPlayerCount(string name) {
 
             return 0;
         }
 
-        public IItemSource CreateUserInfo(int slot) {
+        public IItemSource GetUserInfo(int slot) {
 
             return new DemoUserInfo();
         }
@@ -56,41 +56,41 @@ namespace Interop2 {
 
         }
 
-        public void Post(string message, IntPtr data, uint size) {
+        public void HandleJoinSecret(string message, IntPtr data, uint size) {
 
         }
 
-        public void RecordEvent(WagonKind kind, int value, SaveCode code, int index, string text) {
+        public void UpdatePresence(WagonKind kind, int value, SaveCode code, int index, string text) {
 
         }
 
         /// <summary>
         /// Reports success so callers proceed as if the unlock was recorded.
         /// </summary>
-        public bool UnlockAchievement(AchievementID achievement) {
+        public bool TryUnlockAchievement(AchievementID achievement) {
 
             return true;
         }
 
-        public void Sync() {
+        public void RunCallbacks() {
 
         }
 
-        public void Disconnect() {
+        public void Shutdown() {
 
         }
 
-        public bool IncrementStatistic(StatisticsType statistic, int amount) {
+        public bool TrySetStatistic(StatisticsType statistic, int amount) {
 
             return true;
         }
 
-        public bool IsSignedIn() {
+        public bool HasPendingUpdate() {
 
             return true;
         }
 
-        public bool TryShowOverlay(AchievementRequirement requirement) {
+        public bool IsRequestAllowed(AchievementRequirement requirement) {
 
             return false;
         }
@@ -99,24 +99,24 @@ namespace Interop2 {
 
         }
 
-        public bool IsAvailable {
+        public bool IsEnabled {
             get {
                 return true;
             }
         }
 
-        public void Close() {
+        public void Pause() {
 
         }
 
-        public string FormatFlag(bool flag) {
+        public string GetAuthTicket(bool flag) {
             return "";
         }
 
         /// <summary>
         /// Authentication always fails and the callback is never invoked.
         /// </summary>
-        public bool RequestAuthentication(string user, string token, bool interactive, int timeout, Action<bool, string> callback) {
+        public bool TryRequestLobby(string user, string token, bool interactive, int timeout, Action<bool, string> callback) {
             return false;
         }
 
@@ -134,29 +134,29 @@ namespace Interop2 {
 
         }
 
-        public void Trace(string message) {
+        public void SetStatusText(string message) {
 
         }
 
-        public void ShowMessage(string message) {
+        public void SetSecret(string message) {
 
         }
 
-        public void SetRichPresence(string status) {
+        public void SetPartyId(string status) {
 
         }
 
         /// <summary>
         /// Runs the action at once on the calling thread, whatever the slot.
         /// </summary>
-        public void RunForSlot(int slot, Action action) {
+        public void ScheduleCallback(int slot, Action action) {
             action.Invoke();
         }
 
         /// <summary>
         /// The condition is not checked; the action always runs.
         /// </summary>
-        public void RunIf(bool condition, Action action) {
+        public void RunOnCondition(bool condition, Action action) {
             action.Invoke();
         }
 
@@ -170,36 +170,36 @@ namespace Interop2 {
         /// <summary>
         /// Returns null, so callers must handle the case of no save data.
         /// </summary>
-        public Entry LoadSaveData(string name) {
+        public Entry FindLobby(string name) {
 
             return null;
         }
 
-        public bool TryGetFlag(string name, bool value) {
+        public bool CanJoin(string name, bool value) {
             return false;
         }
 
-        public void SetFlag(string name, bool value) {
+        public void NotifyLobbyChange(string name, bool value) {
 
         }
 
-        public string GetOptionalText(bool flag) {
+        public string GetStatusText(bool flag) {
             return null;
         }
 
-        public void Commit() {
+        public void MarkUpdatePending() {
 
         }
 
-        public void ResetProgress() {
+        public void ResetState() {
 
         }
 
-        public void ApplyOptions(bool first, bool second, string value) {
+        public void NotifyStatus(bool first, bool second, string value) {
 
         }
 
-        public void ClearCache() {
+        public void StartSession() {
 
         }
 
@@ -207,7 +207,7 @@ namespace Interop2 {
             action.Invoke();
         }
 
-        public void HandleEvent(ServerEntry entry) {
+        public void SetFriendList(ServerEntry entry) {
 
         }
 
@@ -227,7 +227,7 @@ namespace Interop2 {
             }
         }
 
-        public void Refresh() {
+        public void Connect() {
 
         }
 

@@ -63,7 +63,7 @@ namespace Interop2
 		{
 			for (int i = unreported.Count - 1; i >= 0; i--)
 			{
-				if (GameApp.Profiler.UnlockAchievement(unreported[i]))
+				if (GameApp.Profiler.TryUnlockAchievement(unreported[i]))
 				{
 					unreported.RemoveAt(i);
 				}
@@ -78,7 +78,7 @@ namespace Interop2
 			unlocked.Clear();
 			unreported.Clear();
 			Save();
-			GameApp.Profiler.ResetAchievements();
+			GameApp.Profiler.ResetState();
 		}
 
 		private void Save()

@@ -160,7 +160,7 @@ namespace Interop2
             this.client.MessageReceived += this.HandleIncomingMessage;
             this.client.RegionListReceived += this.SetRegionList;
             this.qualityLevel = QualityLevel.Low;
-            this.nickName = GameApp.Profiler.GetNickName(-1);
+            this.nickName = GameApp.Profiler.GetUserName(-1);
             this.userId = GameApp.Profiler.GetUserId(-1);
             this.qualityLevel = QualityLevel.High;
         }
@@ -219,7 +219,7 @@ namespace Interop2
                 }
 
                 bool innerConnect = false;
-                this.nickName = GameApp.Profiler.GetNickName(-1);
+                this.nickName = GameApp.Profiler.GetUserName(-1);
                 this.userId = GameApp.Profiler.GetUserId(-1);
                 if (string.IsNullOrEmpty(this.nickName) || string.IsNullOrEmpty(this.userId))
                 {
@@ -413,7 +413,7 @@ namespace Interop2
         public bool Accept(ServerEntry roomConfig)
         {
             this.CheckState();
-            GameApp.Profiler.RememberRoom(roomConfig);
+            GameApp.Profiler.SetFriendList(roomConfig);
             return this.client.CreateRoom(roomConfig.ServerName, roomConfig.IsPrivate, roomConfig.IsVisible, this.GetEntries().Count, (int) (byte) roomConfig.Mode, (int) roomConfig.Connection, (int) roomConfig.Status, roomConfig.Port);
         }
 

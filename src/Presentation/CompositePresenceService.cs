@@ -54,9 +54,9 @@ namespace Presentation
 			handler.MessageCallback += RaiseMessage;
 		}
 
-		public string GetAvatarUrl(bool large)
+		public string GetAuthTicket(bool large)
 		{
-			return primary.GetAvatarUrl(large);
+			return primary.GetAuthTicket(large);
 		}
 
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060:Nicht verwendete Parameter entfernen")]

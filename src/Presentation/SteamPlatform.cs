@@ -56,7 +56,7 @@ namespace Presentation
         private int lastStatusId = -1;
         private int lastValue2 = -1;
         /// <summary>
-        /// Filled from the stats callback and drained by SyncAchievements; null means nothing is
+        /// Filled from the stats callback and drained by Poll; null means nothing is
         /// waiting to be merged.
         /// </summary>
         private ConcurrentBag<AchievementID> steamAchievements = null;
@@ -68,7 +68,7 @@ namespace Presentation
         /// </summary>
         private Dictionary<ulong, string> nameCache = new Dictionary<ulong, string>();
         /// <summary>
-        /// Item1 is the handle that CancelAuthTicket passes back; Item2 holds only the bytes
+        /// Item1 is the handle that Shutdown passes back; Item2 holds only the bytes
         /// actually written.
         /// </summary>
         private Tuple<ResourceView, byte[]> authTicket = null;
@@ -82,18 +82,15 @@ namespace Presentation
         {
             SteamPhotoWidget.GetHorizontalSpace();
         }
-        public bool IsEnabled()
+        public bool IsEnabled
         {
-            return isEnabled;
+            get { return isEnabled; }
         }
         StatusCallback partyJoinHandler;
-        public void SetPartyJoinHandler(StatusCallback value)
+        public StatusCallback MessageCallback
         {
-            partyJoinHandler = value;
-        }
-        public StatusCallback GetPartyJoinHandler()
-        {
-            return partyJoinHandler;
+            get { return partyJoinHandler; }
+            set { partyJoinHandler = value; }
         }
         public bool IsAvailable()
         {
@@ -140,7 +137,7 @@ namespace Presentation
         private void OnJoinRequested(JoinRequest p)
         {
             Log.Write("request join to " + p.PJ, Log.LogLevel.Info);
-            GetPartyJoinHandler()?.Invoke(p.PJ);
+            MessageCallback?.Invoke(p.PJ);
         }
         private void OnPartyJoined(PartyInfo p)
         {
@@ -149,13 +146,13 @@ namespace Presentation
             Gf partyFlags;
             Df.A(p, out partyId, out partyFlags, out partyName, 0);
             Log.Write("joined party " + p.ToString(), Log.LogLevel.Info);
-            GetPartyJoinHandler()?.Invoke(partyId.ToString());
+            MessageCallback?.Invoke(partyId.ToString());
         }
         /// <summary>
         /// Returns true while the platform is disabled, so that case is treated as Simplified
         /// Chinese.
         /// </summary>
-        public bool IsSimplifiedChineseUi()
+        public bool HasActiveParty()
         {
             if (!isEnabled)
             {
@@ -167,7 +164,7 @@ namespace Presentation
         /// Tries the app language first, then the second language source, and falls back to English
         /// if both throw.
         /// </summary>
-        public Strings.LanguageID GetUiLanguage()
+        public Strings.LanguageID GetLanguage()
         {
             try
             {
@@ -230,7 +227,7 @@ namespace Presentation
         /// The ticket is created on the first call and reused afterwards. Each byte becomes two
         /// lowercase hex digits, e.g. bytes 0x0A 0xFF give "0aff". The argument is not read.
         /// </summary>
-        public string GetAuthTicketHex(bool shouldSpoof)
+        public string GetAuthTicket(bool shouldSpoof)
         {
             if (authTicket == null)
             {
@@ -248,7 +245,7 @@ namespace Presentation
             }
             return sb.ToString();
         }
-        public void CancelAuthTicket()
+        public void Shutdown()
         {
             if (authTicket != null)
             {
@@ -259,7 +256,7 @@ namespace Presentation
         /// Nothing is sent to the platform when the status, id, seed, second value and connect
         /// string all match the last call.
         /// </summary>
-        public void UpdateRichPresence(WagonKind status, int statusID, SaveCode optionalValue1, int optionalValue2, string optionalString1)
+        public void UpdatePresence(WagonKind status, int statusID, SaveCode optionalValue1, int optionalValue2, string optionalString1)
         {
             if (!isEnabled)
             {
@@ -318,7 +315,7 @@ namespace Presentation
                 SteamFriends.A("connect", string.Empty);
             }
         }
-        public string GetLocalSteamId(int language)
+        public string GetUserId(int language)
         {
             if (!isEnabled)
             {
@@ -326,7 +323,7 @@ namespace Presentation
             }
             return DisplayInfo.B().ToString();
         }
-        public string GetPrefixedSteamId(int language)
+        public string GetPrefixedPartyId(int language)
         {
             if (!isEnabled)
             {
@@ -334,7 +331,7 @@ namespace Presentation
             }
             return SteamIdPrefix + DisplayInfo.B().ToString();
         }
-        public string GetLocalPlayerName(int language)
+        public string GetUserName(int language)
         {
             if (!isEnabled)
             {
@@ -342,11 +339,11 @@ namespace Presentation
             }
             return SteamFriends.A();
         }
-        public int GetStubCount(string token)
+        public int GetPlayerCount(string token)
         {
             return 0;
         }
-        public IItemSource GetSteamClient(int id)
+        public IItemSource GetUserInfo(int id)
         {
             return itemSource;
         }
@@ -354,7 +351,7 @@ namespace Presentation
         /// Does nothing when the friend state reads 0; the nickname is applied only to a friend
         /// whose name resolves.
         /// </summary>
-        public void SetFriendNickname(string nickname)
+        public void SetStatusText(string nickname)
         {
             if ((int)SteamFriends.a() == 0)
             {
@@ -373,7 +370,7 @@ namespace Presentation
         /// Gifting needs the friend state to be non-zero; otherwise an error dialog explains that
         /// gifting is not possible.
         /// </summary>
-        public void InviteFriendsToGame()
+        public void MarkUpdatePending()
         {
             if ((int)SteamFriends.a() == 0)
             {
@@ -392,14 +389,14 @@ namespace Presentation
             }
             MenuFactory2.CreateMenuPopup(Strings.GetText(Strings.Instance.ChooseFriendToInviteToGame), menu, true);
         }
-        public void OnNetworkMessage(string component, System.IntPtr userCallback, uint callbackSize)
+        public void HandleJoinSecret(string component, System.IntPtr userCallback, uint callbackSize)
         {
         }
         /// <summary>
         /// Merging happens once per stats reply. Platform achievements are added to the local save
         /// set, and the snapshot is then dropped.
         /// </summary>
-        public void SyncAchievements()
+        public void Poll()
         {
             if (!isEnabled || !achievementsEnabled)
                 return;
@@ -427,16 +424,16 @@ namespace Presentation
                 }
             }
         }
-        public void EnableAchievements()
+        public void StartSession()
         {
             achievementsEnabled = true;
         }
-        public bool UnlockAchievement(AchievementID id)
+        public bool TryUnlockAchievement(AchievementID id)
         {
             Log.Write("Unlocking achievement " + id.ToString() + " on Steam", Log.LogLevel.Info);
             return SteamUserStats.A(id.ToString());
         }
-        public void ResetStats()
+        public void ResetState()
         {
             SteamUserStats.A();
         }
@@ -467,23 +464,23 @@ namespace Presentation
                 achievementsPending = true;
             }
         }
-        public void RequestStats()
+        public void Reset()
         {
             SteamUserStats.A(true);
         }
-        public bool SetStatistic(StatisticsType id, int value)
+        public bool TrySetStatistic(StatisticsType id, int value)
         {
             return SteamUserStats.A(id.ToString(), value);
         }
-        public bool AreStatsReady()
+        public bool HasPendingUpdate()
         {
             return SteamUserStats.a();
         }
         /// <summary>
         /// Progress is reported only while it is below the maximum; when the goal is reached the
-        /// method returns false, which leaves the unlock itself to UnlockAchievement.
+        /// method returns false, which leaves the unlock itself to TryUnlockAchievement.
         /// </summary>
-        public bool TryGetProgress(AchievementRequirement details)
+        public bool IsRequestAllowed(AchievementRequirement details)
         {
             int cur = (int)details.StatValue();
             int max = (int)details.Progress();
@@ -500,7 +497,7 @@ namespace Presentation
         /// The score is uploaded only when the lookup result has a non-zero Level. The callback
         /// removes itself from the list after it runs.
         /// </summary>
-        public void UploadLeaderboardScore(LeaderboardID leaderboard, SpawnEntry scoreCollector)
+        public void SubmitScore(LeaderboardID leaderboard, SpawnEntry scoreCollector)
         {
             gN steamLeaderboard = SteamUserStats.b(leaderboard.ToString());
             GK<StateRecord> cb = null;
@@ -519,7 +516,7 @@ namespace Presentation
         /// The completion callback is stored only if the keyboard actually opened. The
         /// OnTextInputDismissed handler invokes it with the submit flag and the text.
         /// </summary>
-        public bool RequestServerTicket(string errorMessage, string actionName, bool usePasswordKeyboard, int maxChars, Action<bool, string> onDone)
+        public bool TryRequestLobby(string errorMessage, string actionName, bool usePasswordKeyboard, int maxChars, Action<bool, string> onDone)
         {
             bool result = FrameCapture.A((int)Codes.Difficulty.Option0, (int)(Language)(usePasswordKeyboard ? 1 : 0), errorMessage, (uint)maxChars, actionName);
             if (result)
@@ -540,7 +537,7 @@ namespace Presentation
         /// <summary>
         /// Only accepts "STEAM_" plus a number; any other input is ignored without a message.
         /// </summary>
-        public void AddFriendFromText(string steamId)
+        public void SetSecret(string steamId)
         {
             if (steamId.StartsWith(SteamIdPrefix))
             {
@@ -555,7 +552,7 @@ namespace Presentation
         /// <summary>
         /// The prefix is optional here, but a non-numeric rest makes Convert.ToUInt64 throw.
         /// </summary>
-        public void SendChatToSteamId(string steamId)
+        public void SetPartyId(string steamId)
         {
             if (steamId.StartsWith(SteamIdPrefix))
             {
@@ -563,11 +560,11 @@ namespace Presentation
             }
             SteamFriends.A("chat", new ViewHandle(Convert.ToUInt64(steamId)));
         }
-        public void InvokeWhenReady(int rewardedAdState, System.Action onCallback)
+        public void ScheduleCallback(int rewardedAdState, System.Action onCallback)
         {
             onCallback();
         }
-        public void InvokeWhenFlagged(bool enable, System.Action onCallback)
+        public void RunOnCondition(bool enable, System.Action onCallback)
         {
             onCallback();
         }
@@ -576,7 +573,7 @@ namespace Presentation
         /// returns null if the data is still pending and block is false. With block set it waits at
         /// most about 0.5 s, in 100 ms steps, and this blocks the calling thread.
         /// </summary>
-        public string ResolvePlayerName(string steamIDString, string fallback, bool block)
+        public string ResolveText(string steamIDString, string fallback, bool block)
         {
             if (string.IsNullOrEmpty(steamIDString))
             {
@@ -621,24 +618,24 @@ namespace Presentation
             }
             return fallback;
         }
-        public Entry GetAvatarTexture(string id)
+        public Entry FindLobby(string id)
         {
             return null;
         }
-        public void OnChatMessage(bool foldPauseScreen, bool allowNetworkPause, string pauseScreenText)
+        public void NotifyStatus(bool foldPauseScreen, bool allowNetworkPause, string pauseScreenText)
         {
         }
-        public void OnFrameStart()
+        public void RunCallbacks()
         {
         }
-        public void OnSettingsChanged(ServerEntry client)
+        public void SetFriendList(ServerEntry client)
         {
         }
         public FailureCode GetDefaultOverlayMode()
         {
             return FailureCode.Option0;
         }
-        public void SaveBlockList()
+        public void Flush()
         {
             blockListBuilder.Clear();
             foreach (string id in blockList)
@@ -651,7 +648,7 @@ namespace Presentation
         /// The file is read only if it exists; a read error leaves the current list unchanged.
         /// Empty lines are dropped and duplicates merge in the set.
         /// </summary>
-        public void LoadBlockList()
+        public void Connect()
         {
             string text = null;
             if (!GameApp.FileStorage.Exists("blocklist.txt").Result)
@@ -672,7 +669,7 @@ namespace Presentation
                 blockList.Add(id);
             }
         }
-        public bool IsBlocked(string id, bool silent)
+        public bool CanJoin(string id, bool silent)
         {
             if (blockList.Contains(id))
             {
@@ -683,7 +680,7 @@ namespace Presentation
         /// <summary>
         /// Removing first makes the call idempotent; mute re-adds the id.
         /// </summary>
-        public void SetBlocked(string id, bool mute)
+        public void NotifyLobbyChange(string id, bool mute)
         {
             blockList.Remove(id);
             if (mute)
@@ -691,11 +688,11 @@ namespace Presentation
                 blockList.Add(id);
             }
         }
-        public string GetProfileUrl(bool allowAutomatedEdits)
+        public string GetStatusText(bool allowAutomatedEdits)
         {
             return null;
         }
-        public void OpenWishlistPage()
+        public void Pause()
         {
             SteamFriends.A("https://store.example/wishlist.html", FN.aAy);
         }
@@ -713,7 +710,7 @@ namespace Presentation
             {
                 // An empty ticket means no auth ticket was obtained, so the server request is
                 // skipped.
-                string ticket = WebUtility.UrlEncode(GetAuthTicketHex(false));
+                string ticket = WebUtility.UrlEncode(GetAuthTicket(false));
                 if (ticket == "")
                 {
                     MenuFactory2.CreateInfoDialog(Strings.GetText(Strings.Instance.Error), "Could not connect to Steam!", () => { }, false);

@@ -833,7 +833,7 @@ namespace Profiles
 			bool flag = this.TryLoadSavedLanguage();
 			if (!flag)
 			{
-				Strings.LanguageID languageID = GameApp.Profiler.g();
+				Strings.LanguageID languageID = GameApp.Profiler.GetLanguage();
 				Console.WriteLine("   Using default language '{0}'.", languageID);
 				Strings.ApplyLanguage(languageID, true);
 			}

@@ -214,7 +214,7 @@ namespace Protocols
                                             // manager, and the explosion is placed at the target
                                             // node's position and velocity. A missing node throws,
                                             // and the loop's catch handles it.
-                                            session.AddEntity(new Effects.ModelExplosion(GetCurrent().GetScreenManager().FindSlot(modelIndex), node.WorldPosition, node.Velocity(), node.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+                                            session.Add(new Effects.ModelExplosion(GetCurrent().GetScreenManager().FindSlot(modelIndex), node.WorldPosition, node.Velocity(), node.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
                                             break;
                                         }
                                     case "players":
@@ -226,7 +226,7 @@ namespace Protocols
                                             }
                                             GameContext.WriteLine("Player List:");
                                             GameContext.WriteLine("Name\tId\tPosX\tPosY\tModel\tModelId");
-                                            foreach (Gameplay.Worker worker in session.GetEntities<Gameplay.Worker>())
+                                            foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>())
                                             {
                                                 GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetLabel(), worker.Id, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.ModelName, worker.GetWorkerId()));
                                             }
@@ -480,7 +480,7 @@ namespace Protocols
                 // The label is the fixed text "T List:". It is not the name of the type that was
                 // asked for.
                 Log.Write("T List:", Log.LogLevel.Info);
-                foreach (T entity in session.GetEntities<T>())
+                foreach (T entity in session.EnumerateOfType<T>())
                 {
                     GameContext.DumpEntity(entity);
                 }

@@ -15,74 +15,80 @@ namespace Protocols
         /// <summary>
         /// Callback that receives status messages from the client.
         /// </summary>
-        StatusCallback OnStatus { get; set; }
+        StatusCallback MessageCallback { get; set; }
         /// <summary>
-        /// Sends size bytes read from unmanaged memory at data on the named channel.
+        /// False until StartSession has run.
         /// </summary>
-        void SendData(ms.String channel, ms.IntPtr data, UInt32 size);
-        void Initialize();
-        ms.String GetPlayerName(Int32 index);
-        ms.String GetPlayerId(Int32 index);
-        ms.String GetFriendName(Int32 index);
+        Boolean IsEnabled { get; }
         /// <summary>
-        /// Maps a player id back to its index.
+        /// The current user's authentication ticket; the flag asks for a stand-in when there is none.
         /// </summary>
-        Int32 GetPlayerIndex(ms.String id);
-        IItemSource GetItemSource(Int32 index);
-        Discord.Entry FindEntry(ms.String key);
-        Boolean IsConnected();
-        void ReportWagon(WagonKind kind, Int32 level, Layout.SaveCode position, Int32 count, ms.String name);
+        ms.String GetAuthTicket(Boolean useFallback);
+        void SetStatusText(ms.String text);
+        ms.String GetUserId(Int32 index);
+        ms.String GetPrefixedPartyId(Int32 index);
+        ms.String GetUserName(Int32 index);
+        Int32 GetPlayerCount(ms.String lobbyId);
+        IItemSource GetUserInfo(Int32 index);
+        void MarkUpdatePending();
+        /// <summary>
+        /// Sets presence from what the player does, how many play, the game's code, a distance
+        /// and a join secret.
+        /// </summary>
+        void UpdatePresence(WagonKind kind, Int32 playerCount, Layout.SaveCode saveCode, Int32 distance, ms.String secret);
+        void RunCallbacks();
         void Shutdown();
-        void Update();
+        /// <summary>
+        /// Sends size bytes read from unmanaged memory at handle on the named channel.
+        /// </summary>
+        void HandleJoinSecret(ms.String secret, ms.IntPtr handle, UInt32 flags);
+        Boolean TryUnlockAchievement(AchievementID achievement);
+        void Reset();
+        Boolean TrySetStatistic(StatisticsType statistic, Int32 value);
+        Boolean HasPendingUpdate();
+        Boolean IsRequestAllowed(AchievementRequirement requirement);
         void Flush();
+        void SubmitScore(LeaderboardID leaderboard, SpawnEntry entry);
+        void StartSession();
         /// <summary>
-        /// onComplete receives a success flag and a string.
+        /// Asks the player for a text (title, current text, read-only, maximum length); the
+        /// callback receives a success flag and the text.
         /// </summary>
-        Boolean CreateLobby(ms.String name, ms.String password, Boolean isPublic, Int32 maxPlayers, ms.Action<Boolean, ms.String> onComplete);
+        Boolean TryRequestLobby(ms.String lobbyId, ms.String password, Boolean isPrivate, Int32 maxPlayers, ms.Action<Boolean, ms.String> callback);
+        Strings.LanguageID GetLanguage();
+        Boolean HasActiveParty();
+        void SetSecret(ms.String secret);
+        void SetPartyId(ms.String partyId);
         /// <summary>
-        /// shortForm chooses between two forms of the current user's name.
+        /// Runs the callback for the given id once the platform is ready for it.
         /// </summary>
-        ms.String GetUserName(Boolean shortForm);
-        ms.String GetUserId(Boolean shortForm);
-        void JoinLobby(ms.String id);
-        void LeaveLobby(ms.String id);
-        void InviteFriend(ms.String id);
-        void RequestStatistics(Int32 id, ms.Action onDone);
+        void ScheduleCallback(Int32 delay, ms.Action callback);
+        void RunOnCondition(Boolean condition, ms.Action action);
         /// <summary>
-        /// force is passed through to the store; onDone runs when the call completes.
+        /// Looks up a player's display name by id; fallback is given back when there is none.
         /// </summary>
-        void StoreStatistics(Boolean force, ms.Action onDone);
+        ms.String ResolveText(ms.String key, ms.String fallback, Boolean useFallback);
         /// <summary>
-        /// Looks up text by key; fallback is passed with the key, and upperCase asks for upper-case
-        /// text.
+        /// A player's picture by id.
         /// </summary>
-        ms.String FormatText(ms.String key, ms.String fallback, Boolean upperCase);
-        Boolean UnlockAchievement(AchievementID achievement);
-        void ResetAchievements();
-        Boolean SetStatistic(StatisticsType type, Int32 value);
-        Boolean HasStatistics();
-        Boolean OwnsFeature(Feature feature);
-        void ShowOverlay();
+        Discord.Entry FindLobby(ms.String lobbyId);
+        void NotifyStatus(Boolean success, Boolean visible, ms.String message);
+        void ResetState();
+        void SetFriendList(Callbacks.ServerEntry entry);
         /// <summary>
-        /// Reads a boolean setting; fallback is passed for a missing key.
+        /// Whether the player with this id is blocked.
         /// </summary>
-        Boolean GetSetting(ms.String key, Boolean fallback);
-        void SetSetting(ms.String key, Boolean value);
-        void OpenStore();
+        Boolean CanJoin(ms.String lobbyId, Boolean isPrivate);
         /// <summary>
-        /// Input suspend and resume come as a pair.
+        /// Blocks or unblocks the player with this id.
         /// </summary>
-        void SuspendInput();
-        Boolean IsOverlayActive { get; }
-        void ResumeInput();
-        Localization.LanguageID GetLanguage();
-        void SubmitLeaderboard(LeaderboardID leaderboard, LeaderboardRequest request);
+        void NotifyLobbyChange(ms.String lobbyId, Boolean joined);
         /// <summary>
-        /// Sets presence from in-game and in-lobby flags and a details string; ClearPresence
-        /// removes it.
+        /// Called once a frame.
         /// </summary>
-        void SetPresence(Boolean inGame, Boolean inLobby, ms.String details);
-        void ClearPresence();
-        void RegisterOverlayCallback(Callbacks.OverlayCallback callback);
+        void Poll();
+        void Pause();
+        ms.String GetStatusText(Boolean detailed);
+        void Connect();
     }
 }

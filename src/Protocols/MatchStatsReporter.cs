@@ -4,15 +4,13 @@ namespace Protocols {
 	using Gameplay;
 	using Scripting;
 	using Statistics;
-	using GameSession = Scripting.GameSession;
-
 	public static class MatchStatsReporter {
 
 		/// <summary>
 		/// Does nothing without a network client or session, or when the track map, level or unit
 		/// list is missing.
 		/// </summary>
-		public static void ReportMatchResult(GameSession session, long millis, bool won, ToolKind tool) {
+		public static void ReportMatchResult(Scripting.GameSession session, long millis, bool won, ToolKind tool) {
 			if (GameApp.Network == null || session == null)
 				return;
 

@@ -21,8 +21,6 @@ using Statistics;
 using Support;
 
 namespace Protocols {
-	using GameSession = Scripting.GameSession;
-
 	/// <summary>
 	/// Builds the settings panel for one controller and applies choices as they are made. Most
 	/// choices are saved at once; language and themed-menu changes are acted on only when the panel
@@ -84,7 +82,7 @@ namespace Protocols {
 			if (this.languageChanged) {
 				// The language reload acts on the last session only, and switches it to a fresh
 				// main menu.
-				GameSession session = GameContext.GetCurrent().GetEntities().Last<GameSession>();
+				Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
 				GameModeBase mode = session.c<GameModeBase>();
 				UpdateContext context = new UpdateContext();
 				context.Input = session.c<TrackMap>();
@@ -92,7 +90,7 @@ namespace Protocols {
 				mode.F(false);
 			}
 			if (this.themeChanged) {
-				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<GameSession>().c<GameModeBase>();
+				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().c<GameModeBase>();
 				Type modeType = mode.GetType();
 				mode = null;
 				// The current mode type is recreated through its parameterless constructor. If

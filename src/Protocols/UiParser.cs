@@ -98,9 +98,9 @@ namespace Protocols
             typeParser.Add("UiProgress", (List<string> attributes) => { return new AxisBlendControl(float.Parse(attributes[0])); });
             typeParser.Add("UiToggleBlock", (List<string> attributes) => { return new Checkbox(attributes[0], bool.Parse(attributes[1]), "✓", "×"); });
             typeParser.Add("UiUGCPlayerBlockToggleBlock", (List<string> attributes) => {
-                bool active = GameApp.Profiler.A(attributes[0], false);
+                bool active = GameApp.Profiler.CanJoin(attributes[0], false);
                 var tbb = new Checkbox("", active, "(" + Strings.GetText(Strings.Instance.Blocked) + ")", "-");
-                tbb.Toggled += (bool s) => { GameApp.Profiler.a(attributes[0], s); };
+                tbb.Toggled += (bool s) => { GameApp.Profiler.NotifyLobbyChange(attributes[0], s); };
                 return tbb;
             });
 
@@ -1132,7 +1132,7 @@ namespace Protocols
                         for (int i = 3; i < tokens.Count; i += 4)
                         {
                             var name = rs.Substring(tokens[i].Start, tokens[i].End - tokens[i].Start);
-                            if (GameApp.Profiler.A(name, true))
+                            if (GameApp.Profiler.CanJoin(name, true))
                             {
                                 blocked = true;
                                 break;

@@ -206,7 +206,7 @@ namespace Screens
                     page_highscore = new BackActionButton(Strings.Instance.Highscore, null, (c, p) =>
                     {
                         // Opening the high score menu runs through the profiler.
-                        GameApp.Profiler.Run(true, () => MenuFactory.OpenHighscoreMenu(null, p.GetAssignedController()));
+                        GameApp.Profiler.RunOnCondition(true, () => MenuFactory.OpenHighscoreMenu(null, p.GetAssignedController()));
                     }, Hint.Alignment.Top, Axis.Option0, Switch.Off, null, false, false);
 
                     container2.Add(page_highscore);

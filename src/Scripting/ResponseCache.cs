@@ -67,14 +67,14 @@ namespace Scripting
 			}
 			else
 			{
-				string text2 = GameApp.Profiler.GetGlobalUserId(-1);
+				string text2 = GameApp.Profiler.GetPrefixedPartyId(-1);
 				if (string.IsNullOrEmpty(text2))
 				{
 					Console.Error.WriteLine("Skipping request, GetGlobalUserId returned null/empty string.");
 				}
 				else
 				{
-					string text3 = ((path.Contains("?") ? "&" : "?") + "userid=" + Uri.EscapeDataString(text2) + "&ticket=" + Uri.EscapeDataString(GameApp.Profiler.GetTicket(true)) + "&buildNumber=" + GameVersion.CurrentVersion());
+					string text3 = ((path.Contains("?") ? "&" : "?") + "userid=" + Uri.EscapeDataString(text2) + "&ticket=" + Uri.EscapeDataString(GameApp.Profiler.GetAuthTicket(true)) + "&buildNumber=" + GameVersion.CurrentVersion());
 					string requestUri = GameContext.ServerUrl() + "/" + path + text3;
 					if (GameContext.GetCurrent().ForceRefresh)
 					{
