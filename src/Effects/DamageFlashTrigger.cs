@@ -51,7 +51,7 @@ namespace Effects
 
         public void Attach(UpdateContext context)
         {
-            Blueprint blueprint = GameContext.GetCurrent().GetViewManager().ObjectRenderer();
+            Blueprint blueprint = GameContext.GetCurrent().GetViewManager().ObjectRenderer;
             if (blueprint != null)
             {
                 blueprint.SetZoom(GameplayScreen.BaseZoom);
@@ -62,7 +62,7 @@ namespace Effects
             }
             this.flashTimer.ApplyState(context);
             // Non-authority peers never put this trigger to sleep.
-            if (!this.flashTimer.IsExpired() || !IsLocalAuthority)
+            if (!this.flashTimer.IsExpired || !IsLocalAuthority)
                 return;
             this.SetAwake(false);
         }

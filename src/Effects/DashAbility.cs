@@ -75,7 +75,7 @@ namespace Effects
 		public void Attach ( Statistics.UpdateContext context ) {
 			durationTimer.ApplyState(context);
 			// The effect switches itself off once the 0.6 s duration has expired.
-			if (durationTimer.IsExpired()) {
+			if (durationTimer.IsExpired) {
 				this.F(false);
 			}
 		}

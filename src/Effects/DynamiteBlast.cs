@@ -106,7 +106,7 @@ namespace Effects
 			}
 			// Radius 2.5 or less uses the normal explosion, larger radii the large one.
 			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Explosion : Contracts.ParticleEmitter.EmitterMode.LargeExplosion);
-			emitter.Position(center);
+			emitter.Position = center;
 			emitter.Restart();
 			A(new Emitter(emitter, true));
 			F(false);

@@ -1029,7 +1029,7 @@ namespace Effects
             }
             TileMap mapPart = new TileMap(offsetX, part, previous, part.GetSpawnRadius());
             mapPart.UpdateTiles();
-            this.ActionQueue.LastFrame(mapPart);
+            this.ActionQueue.LastFrame = mapPart;
             this.Map.AddMapPart(mapPart);
             if (mapPart.GetTerrainType() == Kind.Option5)
             {
@@ -1053,7 +1053,7 @@ namespace Effects
                 // the first Breakable effect, and the result is null when there is none.
                 Func<EnergyShield> shieldSource = () =>
                 {
-                    TerrainEntity effect = this.Effects.Items().FirstOrDefault(candidate => candidate is Breakable);
+                    TerrainEntity effect = this.Effects.Items.FirstOrDefault(candidate => candidate is Breakable);
                     if (effect != null)
                     {
                         return effect.FindChild<EnergyShield>();

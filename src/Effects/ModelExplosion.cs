@@ -113,9 +113,9 @@ namespace Effects
 				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(Model, Shape);
 				// Size goes to Velocity and Velocity to Scale; callers pass their values in this
 				// order.
-				emitter.Position(Origin);
-				emitter.Velocity(Size);
-				emitter.Scale(Velocity);
+				emitter.Position = Origin;
+				emitter.Velocity = Size;
+				emitter.Scale = Velocity;
 				emitter.Restart();
 				A(new Emitter(emitter, false));
 			}

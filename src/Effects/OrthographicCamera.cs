@@ -126,7 +126,7 @@ namespace Effects
 			// While the renderer is zoomed in and the map has more than two parts, OnViewChanged
 			// runs every frame and pulls zoom towards 1.
 			this.easingToDefault = (renderer.ZoomLevel > 0f && map.GetMapParts().GetCount() > 2);
-			if (this.transitionTimer.IsRunning())
+			if (this.transitionTimer.IsRunning)
 			{
 				this.transitionTimer.Update(gameTime);
 				this.OnViewChanged();

@@ -51,7 +51,7 @@ namespace Effects
 		}
 		public void Resize ( Statistics.UpdateContext context ) {
 			Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			emitter.Position(center);
+			emitter.Position = center;
 			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BqG);
 			emitter.Restart();
 			// The burst is handed to a child Emitter before this effect switches off, so the

@@ -65,7 +65,7 @@ namespace Effects
 				position.Z = 0.01f;
 			}
 			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqa);
-			particleEmitter.Position(position);
+			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			A(new Emitter(particleEmitter, true));
 			F(false);

@@ -76,7 +76,7 @@ namespace Effects
 			}
 			// A blast radius of 2.5 or less uses the smaller particle mode.
 			particleEmitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Bqd : Contracts.ParticleEmitter.EmitterMode.Bqe);
-			particleEmitter.Position(position);
+			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			A(new Emitter(particleEmitter, true));
 			F(false);

@@ -33,7 +33,7 @@ namespace Effects
             powerupTimer.ApplyState(game);
             // The timer is stopped before OnTimeUp, so the handler runs once rather than each
             // later frame.
-            if (powerupTimer.IsExpired())
+            if (powerupTimer.IsExpired)
             {
                 powerupTimer.Stop();
                 OnTimeUp(game);

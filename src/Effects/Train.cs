@@ -1353,7 +1353,7 @@ namespace Effects
             }
             if (this.GetWagons().Any((WagonBase w) => w.B()))
             {
-                if (!this.burnTimer.IsRunning())
+                if (!this.burnTimer.IsRunning)
                 {
                     this.burnTimer.Begin();
                 }
@@ -1361,11 +1361,11 @@ namespace Effects
                 // The burn statistic is counted once per full second of burning; the leftover past
                 // 1 s is kept rather than dropped, so uneven frame times still add up to whole
                 // seconds.
-                if (this.burnTimer.Elapsed() >= 1f)
+                if (this.burnTimer.Elapsed >= 1f)
                 {
                     StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.awD, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
-                    timer.Elapsed(timer.Elapsed() - 1f);
+                    timer.Elapsed(timer.Elapsed - 1f);
                     // Returning here skips nothing else, because the burn block is the last step
                     // of the update.
                     return;

@@ -313,7 +313,7 @@ namespace Effects
             switch (CurrentStep)
             {
                 case TutorialController.TutorialStep.Start:
-                    if (!startTimer.IsRunning())
+                    if (!startTimer.IsRunning)
                     {
                         startTimer.Start();
                     }
@@ -321,7 +321,7 @@ namespace Effects
                     // Start waits 2.5 s. The timer is restarted for 3 s only once the commit
                     // succeeds, on the second call. That 3 s then acts as the minimum time spent
                     // on Move.
-                    if (startTimer.IsExpired() && TryAdvance(TutorialController.TutorialStep.Move))
+                    if (startTimer.IsExpired && TryAdvance(TutorialController.TutorialStep.Move))
                     {
                         startTimer.Restart(3.0f);
                     }
@@ -341,7 +341,7 @@ namespace Effects
                         }
                     }
                     startTimer.ApplyState(q);
-                    if (stepDone.All((bool done) => done) && startTimer.IsExpired())
+                    if (stepDone.All((bool done) => done) && startTimer.IsExpired)
                     {
                         // The Dash timers are created here, just before leaving Move. Dash and
                         // EmojiMessage both rely on them existing.
@@ -358,10 +358,10 @@ namespace Effects
                     {
                         // A running carry timer is taken as proof of a dash. Each player then gets
                         // a 1 s timer so the step does not end on the same frame.
-                        if (trackMap.GetUnits()[r].GetCarryTimer().IsRunning())
+                        if (trackMap.GetUnits()[r].GetCarryTimer().IsRunning)
                         {
                             stepDone[r] = true;
-                            if (!stepTimers[r].IsRunning())
+                            if (!stepTimers[r].IsRunning)
                             {
                                 stepTimers[r].Start();
                             }
@@ -379,7 +379,7 @@ namespace Effects
                     }
                     // Advancing needs every player to have dashed and every player's 1 s timer to
                     // have run out.
-                    if (stepDone.All((bool done) => done) && stepTimers.All((Protocols.Countdown timer) => timer.IsExpired()))
+                    if (stepDone.All((bool done) => done) && stepTimers.All((Protocols.Countdown timer) => timer.IsExpired))
                     {
                         TryAdvance(TutorialController.TutorialStep.MineWood);
                     }
@@ -681,7 +681,7 @@ namespace Effects
                         if (trackMap.GetUnits()[r].HasBehaviors())
                         {
                             stepDone[r] = true;
-                            if (!stepTimers[r].IsRunning())
+                            if (!stepTimers[r].IsRunning)
                             {
                                 stepTimers[r].Start();
                             }
@@ -698,7 +698,7 @@ namespace Effects
                         }
                         stepTimers[r].Update(gameTime);
                     }
-                    if (stepDone.All((bool done) => done) && stepTimers.All((Protocols.Countdown timer) => timer.IsExpired()))
+                    if (stepDone.All((bool done) => done) && stepTimers.All((Protocols.Countdown timer) => timer.IsExpired))
                     {
                         TryAdvance(TutorialController.TutorialStep.FinalMessage);
                     }
@@ -735,11 +735,11 @@ namespace Effects
         {
             for (int r = 0; r < playerCount; r++)
             {
-                if (stepDone[r] && !bubbleTimers[r].IsRunning() && startTimer.IsExpired())
+                if (stepDone[r] && !bubbleTimers[r].IsRunning && startTimer.IsExpired)
                 {
                     bubbleTimers[r].Start();
                 }
-                if (bubbleTimers[r].IsExpired())
+                if (bubbleTimers[r].IsExpired)
                 {
                     waitBubbles[r].BeginFadeIn();
                 }

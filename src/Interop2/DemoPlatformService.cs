@@ -216,12 +216,12 @@ namespace Interop2 {
         /// </summary>
         private class DemoUserInfo : IItemSource {
 
-            public string GetDisplayName() {
+            public string GetName() {
 
                 return "DemoUser";
             }
 
-            public ulong GetUserId() {
+            public ulong GetId() {
 
                 return 0ul;
             }

@@ -65,15 +65,15 @@ namespace Interop2 {
         /// the right edge on a 16:9 target).
         /// </summary>
         public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime) {
-            renderer.Batcher().DrawOverlayTarget(null, null);
+            renderer.Batcher.DrawOverlayTarget(null, null);
             // Scaling by one over the banner's own measure stretches it to the unit height used by
             // the other draw calls.
-            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.GetHeight(), Color.White, 1f, (Flags2)10);
-            renderer.Batcher().DrawStringAligned(Strings.GetText(Strings.Instance.ThankYouForPlayingTheDemo), new Vector2(0.34f, 0.11f + this.verticalOffset), Vector2.Zero, this.font, this.titleScale, Axis.Option0);
+            renderer.Batcher.DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.GetHeight(), Color.White, 1f, (Flags2)10);
+            renderer.Batcher.DrawStringAligned(Strings.GetText(Strings.Instance.ThankYouForPlayingTheDemo), new Vector2(0.34f, 0.11f + this.verticalOffset), Vector2.Zero, this.font, this.titleScale, Axis.Option0);
             Strings.Instance message = Strings.Instance.DemoMessage;
-            renderer.Batcher().DrawWrappedText(Strings.GetText(message), new Vector2(0.34f, 0.2f + this.verticalOffset), Vector2.Zero, new Vector2(0.75f, 0.5f), this.font, this.messageScale, Color.White, Axis.Option0);
-            renderer.Batcher().DrawRichText2D(this.prompt.Name(), this.prompt.GetShapesAt(gameTime), new Vector2(1.09f, 0.54f), Vector2.Zero, this.font, 0.00033333333f, Color.White, Axis.Option2);
-            renderer.Batcher().EndBatch();
+            renderer.Batcher.DrawWrappedText(Strings.GetText(message), new Vector2(0.34f, 0.2f + this.verticalOffset), Vector2.Zero, new Vector2(0.75f, 0.5f), this.font, this.messageScale, Color.White, Axis.Option0);
+            renderer.Batcher.DrawRichText2D(this.prompt.Name(), this.prompt.GetShapesAt(gameTime), new Vector2(1.09f, 0.54f), Vector2.Zero, this.font, 0.00033333333f, Color.White, Axis.Option2);
+            renderer.Batcher.EndBatch();
         }
         public override void Initialize() {
             GameContext.GetCurrent().GetRenderer().PendingFrames = 0;

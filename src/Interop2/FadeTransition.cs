@@ -79,10 +79,10 @@ namespace Interop2 {
                 // When the direction reverses mid-fade, the remaining fraction carries over, so
                 // the panel turns around without a jump.
                 var remaining = 0.0f;
-                if (this.timer.IsRunning())
+                if (this.timer.IsRunning)
                     remaining = this.timer.GetRemainingFraction();
                 var elapsed = remaining * this.fadeInDuration;
-                this.timer.Duration(this.fadeInDuration);
+                this.timer.Duration = this.fadeInDuration;
                 this.timer.Start();
                 this.timer.Decrement(elapsed);
                 this.SetState(FadeState.FadingIn);
@@ -104,10 +104,10 @@ namespace Interop2 {
                 this.SetState(FadeState.Hidden);
             else {
                 var remaining = 0.0f;
-                if (this.timer.IsRunning())
+                if (this.timer.IsRunning)
                     remaining = this.timer.GetRemainingFraction();
                 var elapsed = remaining * this.fadeOutDuration;
-                this.timer.Duration(this.fadeOutDuration);
+                this.timer.Duration = this.fadeOutDuration;
                 this.timer.Start();
                 this.timer.Decrement(elapsed);
                 SetState(FadeState.FadingOut);
@@ -115,7 +115,7 @@ namespace Interop2 {
         }
 
         private void ApplyProgress() {
-            if (!this.timer.IsRunning())
+            if (!this.timer.IsRunning)
                 return;
             var fadingOut = GetState() == FadeState.FadingOut;
             var fraction = this.timer.GetFraction(fadingOut);
@@ -129,7 +129,7 @@ namespace Interop2 {
             this.timer.Update(gameTime);
             switch (GetState()) {
                 case FadeState.FadingIn:
-                    if (this.timer.IsExpired()) {
+                    if (this.timer.IsExpired) {
                         this.timer.Stop();
                         this.currentAlpha = 1f;
                         this.SetState(FadeState.Shown);
@@ -137,7 +137,7 @@ namespace Interop2 {
 
                     break;
                 case FadeState.FadingOut:
-                    if (this.timer.IsExpired()) {
+                    if (this.timer.IsExpired) {
                         this.timer.Stop();
                         this.currentAlpha = 0.0f;
                         this.SetState(FadeState.Hidden);

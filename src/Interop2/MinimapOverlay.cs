@@ -130,8 +130,8 @@ namespace Interop2
 
 		private void ArrangeLayout()
 		{
-			float aspect = (float)GameContext.GetCurrent().GetViewManager().ViewportWidth() / (float)GameContext.GetCurrent().GetViewManager().ViewportHeight();
-			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(aspect, 1f) / GameContext.GetCurrent().GetViewManager().Batcher().Scale);
+			float aspect = (float)GameContext.GetCurrent().GetViewManager().ViewportWidth / (float)GameContext.GetCurrent().GetViewManager().ViewportHeight;
+			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(aspect, 1f) / GameContext.GetCurrent().GetViewManager().Batcher.Scale);
 			// Measure and arrange repeat until the layout reports itself arranged.
 			while (!layout.IsArranged)
 			{
@@ -161,8 +161,8 @@ namespace Interop2
 				point *= scale;
 				point += new Microsoft.Xna.Framework.Vector2(left, top);
 				point -= new Microsoft.Xna.Framework.Vector2(size / 2f, size / 2f);
-				renderer.Batcher().DrawScaledTexture(point, new Microsoft.Xna.Framework.Vector2(size, size), Microsoft.Xna.Framework.Vector2.Zero, backColor);
-				renderer.Batcher().DrawSprite(icon, point, size / (float)icon.GetWidth(), iconColor, 1f, (Flags2)10);
+				renderer.Batcher.DrawScaledTexture(point, new Microsoft.Xna.Framework.Vector2(size, size), Microsoft.Xna.Framework.Vector2.Zero, backColor);
+				renderer.Batcher.DrawSprite(icon, point, size / (float)icon.GetWidth(), iconColor, 1f, (Flags2)10);
 			}
 		}
 
@@ -188,7 +188,7 @@ namespace Interop2
 				size *= panel.ArrangedSize.Y / (float)texture.Height;
 				point += new Microsoft.Xna.Framework.Vector2(left, top);
 				point -= new Microsoft.Xna.Framework.Vector2(size / 2f, size / 2f);
-				renderer.Batcher().DrawScaledTexture(point, new Microsoft.Xna.Framework.Vector2(size, size), Microsoft.Xna.Framework.Vector2.Zero, color);
+				renderer.Batcher.DrawScaledTexture(point, new Microsoft.Xna.Framework.Vector2(size, size), Microsoft.Xna.Framework.Vector2.Zero, color);
 			}
 		}
 
@@ -200,12 +200,12 @@ namespace Interop2
 				return;
 			}
 			bool noCompass = false;
-			if (compassWagons.Items().Count == 0)
+			if (compassWagons.Items.Count == 0)
 			{
 				noCompass = true;
 			}
 			int compassLevel = -1;
-			foreach (CompassWagon wagon in compassWagons.Items())
+			foreach (CompassWagon wagon in compassWagons.Items)
 			{
 				if (!wagon.B())
 				{
@@ -217,7 +217,7 @@ namespace Interop2
 				noCompass = true;
 				compassLevel = 0;
 			}
-			viewStart = frame.Input2.Camera().S();
+			viewStart = frame.Input2.Camera.S();
 			// Rounds the camera position up to the next multiple of 0.125. Example: 12.3 becomes
 			// 12.375; an exact multiple such as 12.25 still moves up a full step to 12.375.
 			viewStart += 0.125f - viewStart % 0.125f;
@@ -242,12 +242,12 @@ namespace Interop2
 			// The terrain pixels are rebuilt only while the tender is off screen, and then only
 			// when the timer has run out or been stopped, or the view has moved into a new whole
 			// column.
-			if ((refreshTimer.IsExpired() || !refreshTimer.IsRunning() || (float)column != lastColumn) && tenderOffScreen)
+			if ((refreshTimer.IsExpired || !refreshTimer.IsRunning || (float)column != lastColumn) && tenderOffScreen)
 			{
 				// Stop then Start restarts the 0.5 second countdown from zero.
 				refreshTimer.Stop();
 				refreshTimer.Start();
-				bool grayscale = !GameContext.GetCurrent().GetViewManager().ObjectRenderer().aG();
+				bool grayscale = !GameContext.GetCurrent().GetViewManager().ObjectRenderer.aG();
 				Microsoft.Xna.Framework.Color* buffer = pixels;
 				scrollOffset = 0f;
 				// X of -1 marks "not found this pass"; DrawIcon and DrawDot skip any position with
@@ -342,7 +342,7 @@ namespace Interop2
 				offset = scrollOffset;
 			}
 			scrollOffset = offset;
-			OverlayRenderer overlay = frame.Input2.Batcher();
+			OverlayRenderer overlay = frame.Input2.Batcher;
 			// The shared sprite batch is ended here and begun again at the end with deferred alpha
 			// blending, so the overlay can draw with point sampling in between.
 			overlay.GetSpriteBatch().End();
@@ -356,7 +356,7 @@ namespace Interop2
 			overlay.GetSpriteBatch().DrawStretched(texture, new Microsoft.Xna.Framework.Vector2(offset, 0f), new Microsoft.Xna.Framework.Vector2(35f, texture.Height), new Microsoft.Xna.Framework.Vector2(left, top), panel.ArrangedSize, Microsoft.Xna.Framework.Color.White, 0f);
 			if (tenderOffScreen)
 			{
-				foreach (Resource resource in resources.Items())
+				foreach (Resource resource in resources.Items)
 				{
 					// Resources held by a worker are skipped; the worker's own dot stands for
 					// them.

@@ -110,7 +110,7 @@ namespace Interop2
                 long stateHash = GameApp.GetActiveHost().GetLocalGroupId();
                 // Including the batch scale makes a change in UI scale rebuild the list, since the
                 // offsets and sizes below depend on it.
-                stateHash ^= Scalar.ToBits( renderer.Batcher().Scale );
+                stateHash ^= Scalar.ToBits( renderer.Batcher.Scale );
 
                 // Player states
                 context.Input.GetWorkers().ForEach( worker =>
@@ -158,10 +158,10 @@ namespace Interop2
                 isListValid = true;
             }
 
-            aspect = ( float )GameContext.GetCurrent().GetViewManager().ViewportWidth() / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight();
+            aspect = ( float )GameContext.GetCurrent().GetViewManager().ViewportWidth / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight;
             // Available size is the aspect by one, divided by the scale; for example a 1920 by
             // 1080 viewport at scale 1 gives about 1.78 by 1.
-            layout = new LayoutElement.LayoutContext( new Vector2( aspect, 1f ) / GameContext.GetCurrent().GetViewManager().Batcher().Scale );
+            layout = new LayoutElement.LayoutContext( new Vector2( aspect, 1f ) / GameContext.GetCurrent().GetViewManager().Batcher.Scale );
             // Measure and arrange repeat until the panel reports itself arranged, because a single
             // pass can leave it unsettled after the content is swapped.
             while ( !rootPanel.IsArranged )
@@ -199,7 +199,7 @@ namespace Interop2
             }
 
             // Restart the batch for the overlay
-            OverlayRenderer overlay = renderer.Batcher();
+            OverlayRenderer overlay = renderer.Batcher;
             // The shared sprite batch must be ended before the overlay target starts its own
             // batch, and it is restarted below with deferred alpha blending so later drawing keeps
             // working.
@@ -395,8 +395,8 @@ namespace Interop2
             int offsetY = GameContext.GetCurrent().GetSettings().GetCustomInteger( "PlayerOffsetY", 0 );
             // Both offsets are divided by the viewport height, so a pixel offset keeps one unit in
             // both axes; for example 108 pixels at a height of 1080 adds 0.1.
-            padding.Z += ( float )offsetX / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight();
-            padding.W += ( float )offsetY / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight();
+            padding.Z += ( float )offsetX / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight;
+            padding.W += ( float )offsetY / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight;
 
             return ( StackPanel )NodeBuilder.CreateStyled(
                 new Vector4( 0.01f, 0.01f, 0.01f, 0.005f ),  // Margin

@@ -94,22 +94,22 @@ namespace Interop2 {
                 return;
             // The video is stretched to the full overlay target, ignoring its aspect ratio; the
             // prompt position and scale are relative to that height.
-            int height = ((Texture2D) renderer.Batcher().OverlayTarget).Height;
-            int width = ((Texture2D) renderer.Batcher().OverlayTarget).Width;
+            int height = ((Texture2D) renderer.Batcher.OverlayTarget).Height;
+            int width = ((Texture2D) renderer.Batcher.OverlayTarget).Width;
             // An opaque blend is used because the video covers the whole target, so nothing
             // underneath has to show through.
-            renderer.Batcher().GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.Opaque);
-            renderer.Batcher().GetSpriteBatch().Draw(frame, new Rectangle(0, 0, width, height), Color.White);
+            renderer.Batcher.GetSpriteBatch().Begin(SpriteSortMode.Immediate, BlendState.Opaque);
+            renderer.Batcher.GetSpriteBatch().Draw(frame, new Rectangle(0, 0, width, height), Color.White);
             if (IsActive() && !GameContext.GetCurrent().GetDebugModeFlag())
-                renderer.Batcher().DrawRichText2D(this.backPrompt.Name(), this.backPrompt.GetShapesAt(gameTime), new Vector2(width * 0.99f, height * 0.95f), Vector2.Zero, this.font, 0.00033333333f * height, Color.White, Axis.Option2);
-            renderer.Batcher().GetSpriteBatch().End();
+                renderer.Batcher.DrawRichText2D(this.backPrompt.Name(), this.backPrompt.GetShapesAt(gameTime), new Vector2(width * 0.99f, height * 0.95f), Vector2.Zero, this.font, 0.00033333333f * height, Color.White, Axis.Option2);
+            renderer.Batcher.GetSpriteBatch().End();
             if (GameContext.GetCurrent().GetDebugModeFlag()) {
                 // The debug text is drawn in world space and moves with a sine wave of period
                 // about 4.4 seconds (2π × 700 ms).
-                renderer.Batcher().BeginWorldSpace(this.MenuOffset, this.FadeAlpha * (float) Math.Sin(gameTime.TotalGameTime.TotalMilliseconds / 700.0));
-                renderer.Batcher().DrawStringAligned("press any button to continue", new Vector2(1600f, 625f), Vector2.Zero, this.aXG.b(), 0.8f,
+                renderer.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha * (float) Math.Sin(gameTime.TotalGameTime.TotalMilliseconds / 700.0));
+                renderer.Batcher.DrawStringAligned("press any button to continue", new Vector2(1600f, 625f), Vector2.Zero, this.aXG.b(), 0.8f,
                     Axis.Option2);
-                renderer.Batcher().EndWorldSpace();
+                renderer.Batcher.EndWorldSpace();
             }
         }
     }

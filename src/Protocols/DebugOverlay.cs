@@ -290,8 +290,8 @@ namespace Protocols
 			GameContext.GetCurrent().GetUseVsync();
 			this.frameGraph.RecordFrame((float)r.ElapsedGameTime.TotalSeconds);
 			MemoryGraph.Record(r);
-			MemoryGraph.Draw(q.Batcher(), new Vector2(0.01f, 0.1f));
-			q.Batcher().DrawText(this.text.ToString(), 0.112f, 0f);
+			MemoryGraph.Draw(q.Batcher, new Vector2(0.01f, 0.1f));
+			q.Batcher.DrawText(this.text.ToString(), 0.112f, 0f);
 		}
 
 		private FrameTimeGraph frameGraph = new FrameTimeGraph();

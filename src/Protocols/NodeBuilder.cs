@@ -143,10 +143,10 @@ namespace Protocols {
         public NodeBuilder WithStyle(TextLabel label, Vector4? padding = default, Vector4? margin = default, Color? color = default, Color? enabledColor = default, bool? isDirty = default(bool?), bool? enableNavigation = default, Align? alignment = default, AxisMatch? orientation = default, bool? autoWidth = default, float? fontScale = default, bool measure = false) {
             this.WithStyle((LayoutElement)label, padding, margin, color, enabledColor, isDirty, enableNavigation, alignment, orientation);
             if (autoWidth.HasValue) {
-                label.AutoWidth(autoWidth.Value);
+                label.AutoWidth = autoWidth.Value;
             }
             if (fontScale.HasValue) {
-                label.FontScale(fontScale.Value);
+                label.FontScale = fontScale.Value;
             }
             // With measure set, the label's horizontal space is computed now and the result
             // dropped.

@@ -74,13 +74,13 @@ namespace Protocols
 		{
 			bobTimer.Update(q);
 			// Stop then Start restarts the countdown so both timers loop forever.
-			if (bobTimer.IsExpired())
+			if (bobTimer.IsExpired)
 			{
 				bobTimer.Stop();
 				bobTimer.Start();
 			}
 			frameTimer.Update(q);
-			if (frameTimer.IsExpired())
+			if (frameTimer.IsExpired)
 			{
 				frameTimer.Stop();
 				frameTimer.Start();

@@ -367,21 +367,21 @@ namespace Statistics
             if (atmosphereFadeBusTo == Bus)
                 return;
 
-            if (atmosphereFade.IsRunning())
+            if (atmosphereFade.IsRunning)
             {
                 // A fade already in progress is cut short: the source state is silenced, the timer
                 // is reloaded with the elapsed and remaining times swapped, and the old target
                 // becomes the new source, so the new fade starts from where the old one stood.
                 GameContext.GetCurrent().GetScreenManager().Screen().SetParameter(MusicTrackNames.ToMusicName(atmosphereFadeBusFrom), 0f, false);
-                var Percent = atmosphereFade.Duration() - atmosphereFade.Remaining(); // "complete" remaining animation 
-                atmosphereFade.Restore(PairFactory.Create<float, float, bool>(atmosphereFade.Duration(), Percent, true));
+                var Percent = atmosphereFade.Duration - atmosphereFade.Remaining; // "complete" remaining animation 
+                atmosphereFade.Restore(PairFactory.Create<float, float, bool>(atmosphereFade.Duration, Percent, true));
                 atmosphereFadeBusFrom = atmosphereFadeBusTo;
             }
             else
             {
                 // The duration is only applied when no fade is running; a redirected fade keeps
                 // its earlier duration.
-                atmosphereFade.Duration(TimeSpan);
+                atmosphereFade.Duration = TimeSpan;
                 atmosphereFade.Stop();
                 atmosphereFade.Start();
             }
@@ -415,9 +415,9 @@ namespace Statistics
                 // The fade timer only advances while a music instance exists, so a crossfade
                 // stalls while no music is playing.
                 atmosphereFade.Update(ts);
-                if (atmosphereFade.IsRunning())
+                if (atmosphereFade.IsRunning)
                 {
-                    if (atmosphereFade.IsExpired())
+                    if (atmosphereFade.IsExpired)
                     {
                         // On expiry the weights are written as exactly 1 and 0, so no partial
                         // blend is left behind.

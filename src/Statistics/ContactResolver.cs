@@ -72,7 +72,7 @@ namespace Statistics
             }
             // Only settled, movable, unparented bodies look for contacts; static bodies take part
             // only as the other side.
-            foreach (PhysicsBody block in tracker.Items())
+            foreach (PhysicsBody block in tracker.Items)
             {
                 if (block.Settled && !block.IsStatic && block.Parent == null)
                 {
@@ -82,7 +82,7 @@ namespace Statistics
                     filter.current = block;
                     selector.Filter(filter.predicate, ref rect);
                     // The tile checks run only when a map exists with a non-zero part count.
-                    if (this.maps.Items().Count > 0 && this.maps.Items().First<TrackMap>().GetMapParts().a() != 0)
+                    if (this.maps.Items.Count > 0 && this.maps.Items.First<TrackMap>().GetMapParts().a() != 0)
                     {
                         // Rounding X and Y gives the cell corner nearest the body, and the four
                         // cells around it are tested. Example: X 3.6 gives cells 4 and 3.
@@ -101,7 +101,7 @@ namespace Statistics
 
         private void CheckCell(PhysicsBody block, int i, int j)
         {
-            TrackMap nV = Enumerable.First<TrackMap>(maps.Items());
+            TrackMap nV = Enumerable.First<TrackMap>(maps.Items);
             // Cells the body can stand on make no contact.
             if (nV.CanStandOn(i, j, block))
             {

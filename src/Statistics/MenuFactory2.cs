@@ -234,7 +234,7 @@ namespace Statistics {
 			// There is one label per line, and empty text still yields one empty label.
 			foreach (string line in text.Split('\n')) {
 				TextLabel label = new TextLabel(line, false);
-				label.FontScale(scale);
+				label.FontScale = scale;
 				label.Padding.Y = 0.001f;
 				label.Padding.W = 0.001f;
 				((ContainerBase)panel).AddChild(label);
@@ -262,7 +262,7 @@ namespace Statistics {
 		/// </summary>
 		public static OptInPanel CreateConfirmDialog(string title, string message, Action onAccept, Action onReject, bool negative = false, Strings.Instance acceptButton = Strings.Instance.BtnAccept, Strings.Instance rejectButton = Strings.Instance.BtnReject) {
 			TextLabel label = new TextLabel(message, new Vector4(BorderWidth), new Vector4(0f), OverlayColor);
-			label.AutoWidth(true);
+			label.AutoWidth = true;
 			return CreateConfirmItemDialog(title, (LayoutElement)label, onAccept, onReject, negative, acceptButton, rejectButton);
 		}
 
@@ -572,7 +572,7 @@ namespace Statistics {
 				if (!worker.GetAssignedController().IsHeld(ControllerState.Button.EmojiTrigger)) {
 					if (menu.F() >= 0) {
 						worker.ShowEmote(names[menu.F()]);
-					} else if (!timer.IsExpired() && lastIndex >= 0) {
+					} else if (!timer.IsExpired && lastIndex >= 0) {
 						worker.ShowEmote(names[lastIndex]);
 					}
 					((LayoutElement)menu).MarkRootDirty();
@@ -585,7 +585,7 @@ namespace Statistics {
 				if (menu.F() >= 0) {
 					lastIndex = menu.F();
 					timer.Stop();
-				} else if (!timer.IsRunning()) {
+				} else if (!timer.IsRunning) {
 					timer.Start();
 				}
 			};

@@ -32,7 +32,7 @@ namespace Statistics
 		private bool Tick(GameTime q)
 		{
 			this.countdown.Update(q);
-			if (this.countdown.IsExpired())
+			if (this.countdown.IsExpired)
 			{
 				this.callback();
 				return true;
@@ -47,7 +47,7 @@ namespace Statistics
 
 		public bool IsExpired()
 		{
-			return this.countdown.IsRunning();
+			return this.countdown.IsRunning;
 		}
 
 		public static ScheduledCallback Schedule(float q, Action r)

@@ -2065,7 +2065,7 @@ namespace Support
             int num = 0;
             int i = 1;
             Dictionary<Color, string> dictionary = new Dictionary<Color, string>(DelegateEqualityComparer<Color>.Default());
-            foreach (Context current in entityManager.Entities())
+            foreach (Context current in entityManager.Entities)
             {
                 if (current is IEntityBehavior)
                 {
@@ -2088,7 +2088,7 @@ namespace Support
             frameContext.Input2 = this;
             frameContext.Time = new GameTime();
             frameContext.Input = entityManager.GetFirst<TrackMap>();
-            foreach (Context current in entityManager.Entities())
+            foreach (Context current in entityManager.Entities)
             {
                 if (current is IEntityResizer)
                 {

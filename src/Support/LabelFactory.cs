@@ -202,12 +202,12 @@ namespace Support
                 pFontScale -= 0.33f;
             }
             var o = new TextLabel(pFontLine1, false);
-            o.FontScale(pFontScale);
+            o.FontScale = pFontScale;
             o.Padding = lightRed ? _SummaryFontLine1Padding : new Vector4(0.025f, 0.035f, 0.025f, 0);
             if(lightRed)
             o.GetHorizontalSpace();
             var o2 = new TextLabel(pFontLine2, false);
-            o2.FontScale(pFontScale2);
+            o2.FontScale = pFontScale2;
             o2.Padding = lightRed ? _SummaryFontLine2Padding : new Vector4(0.025f, 0.035f, 0.025f, 0.025f);
             if (lightRed)
                 o2.GetHorizontalSpace();
@@ -227,7 +227,7 @@ namespace Support
         {
 
             TextLabel box = new TextLabel(pFontLine1, false);
-            box.FontScale(pFontScale);
+            box.FontScale = pFontScale;
             box.Padding = new Vector4(0.025f, 0.035f, 0.025f, 0.025f);
             return Wrap(box, true, Align.Right | Align.CenterV);
 
