@@ -240,7 +240,7 @@ private  bool IsKeyboardAvailable()
             foreach (Gameplay.Worker worker in session.D<Gameplay.Worker>()) {
                 // Workers whose controller is still enabled are left alone, as are those whose
                 // controller is neither a gamepad nor a half of one.
-                if (worker.GetAssignedController().IsEnabled() || (!Support.ObjectLookup.A<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out Profiles.GamePadController gamePad) && !Support.ObjectLookup.A<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out gamePad))) {
+                if (worker.GetAssignedController().IsEnabled() || (!Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out Profiles.GamePadController gamePad) && !Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out gamePad))) {
                     continue;
                 }
                 // A split gamepad is merged back only when the other half is no longer registered;
@@ -282,11 +282,11 @@ private  bool IsKeyboardAvailable()
             foreach (Gameplay.Worker worker in session.D<Gameplay.Worker>()) {
                 if (worker.GetAssignedController() != null) {
                     Profiles.GamePadController pad;
-                    if (Support.ObjectLookup.A<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out pad)) {
+                    if (Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out pad)) {
                         int slot = pad.GetId();
                         split.controllerNames[slot] = Profiles.AssetLibrary.GetCharacterName(worker.GetWorkerId());
                         split.controllerIds[slot] = Profiles.AssetLibrary.GetCharacterColor(worker.GetWorkerId()).PackedValue;
-                    } else if (worker.GetAssignedController().GetParent() != null && Support.ObjectLookup.A<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out pad)) {
+                    } else if (worker.GetAssignedController().GetParent() != null && Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out pad)) {
                         int slot = pad.GetId();
                         // For split pads both halves share one slot: the left half's name goes
                         // before "|", the right half's after. With names A on the left and B on

@@ -132,7 +132,7 @@ namespace Components
             {
                 Dynamite dynamite;
 
-                if (ObjectLookup.TryFind<Dynamite, SceneObject>(payload, out dynamite))
+                if (ObjectLookup.TryCast<Dynamite, SceneObject>(payload, out dynamite))
                 {
                     if (!dynamite.IsReady())
                         dynamite.Trigger();

@@ -85,7 +85,7 @@ namespace Components
 			foreach (WorldObject tile in Map.GetMapParts().GetAt(1).tiles)
 			{
 				WorldEntity found;
-				if (ObjectLookup.TryGet<WorldEntity, IMovable>(tile.Child, out found))
+				if (ObjectLookup.TryCast<WorldEntity, IMovable>(tile.Child, out found))
 				{
 					entrance = found;
 					break;
@@ -339,7 +339,7 @@ namespace Components
 							firstTrack = false;
 							WorldObject tile = Map.GetTileAt(cell);
 							CraterTile crater;
-							if (ObjectLookup.TryGet<CraterTile, WorldObject>(tile, out crater))
+							if (ObjectLookup.TryCast<CraterTile, WorldObject>(tile, out crater))
 							{
 								if (crater.FindChild<BridgeSupport>() == null)
 								{
@@ -354,7 +354,7 @@ namespace Components
 							else
 							{
 								Game.Terrain.Rock rock;
-								if (ObjectLookup.TryGet<Game.Terrain.Rock, WorldObject>(tile, out rock))
+								if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out rock))
 								{
 									rock.FindChild<ObjectProperty>()?.ApplyState(true);
 									rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.SetAwake(true);
@@ -363,7 +363,7 @@ namespace Components
 								else
 								{
 									Plant plant;
-									if (ObjectLookup.TryGet<Plant, WorldObject>(tile, out plant))
+									if (ObjectLookup.TryCast<Plant, WorldObject>(tile, out plant))
 									{
 										plant.FindChild<PropertyState>()?.FellTree();
 										plant.FindChild<MaterialBlock>()?.SetAwake(true);

@@ -418,7 +418,7 @@ namespace Profiles
 						ko.IsDirty = true;
 						break;
 					}
-					if (ObjectLookup.A(ko, out StackPanel a))
+					if (ObjectLookup.TryCast(ko, out StackPanel a))
 					{
 						foreach (var sp in a.GetHorizontalSpace())
 						{
@@ -901,7 +901,7 @@ namespace Profiles
 			// it, not on the panel.
 			UiParser.RegisterProperty("FontScale", delegate (LayoutElement f, object obj)
 			{
-				if (ObjectLookup.A(f, out StackPanel panel))
+				if (ObjectLookup.TryCast(f, out StackPanel panel))
 				{
 					foreach (var abm in panel.GetHorizontalSpace())
 					{

@@ -419,7 +419,7 @@ namespace Components
 
         protected void ShowTooltip(string q, string r = null)
         {
-            if (ObjectLookup.A<Creature, SceneObject>(this, out Creature s))
+            if (ObjectLookup.TryCast<Creature, SceneObject>(this, out Creature s))
             {
                 GameContext.GetCurrent().GetUserSession().PlaySoundByName(q, WorldPosition, s.CurrentTile, r);
             }

@@ -347,7 +347,7 @@ namespace Components
 			foreach (WorldObject tile in tiles)
 			{
 				WorldEntity found;
-				if (ObjectLookup.TryGet<WorldEntity, IMovable>(tile.Child, out found))
+				if (ObjectLookup.TryCast<WorldEntity, IMovable>(tile.Child, out found))
 				{
 					startEntity = found;
 					break;
@@ -1322,7 +1322,7 @@ namespace Components
 							first = false;
 							WorldObject worldTile = Map.GetTileAt(tile);
 							CraterTile crater;
-							if (ObjectLookup.TryGet<CraterTile, WorldObject>(worldTile, out crater))
+							if (ObjectLookup.TryCast<CraterTile, WorldObject>(worldTile, out crater))
 							{
 								if (crater.FindChild<BridgeSupport>() == null)
 								{
@@ -1337,7 +1337,7 @@ namespace Components
 							else
 							{
 								Game.Terrain.Rock rock;
-								if (ObjectLookup.TryGet<Game.Terrain.Rock, WorldObject>(worldTile, out rock))
+								if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(worldTile, out rock))
 								{
 									rock.FindChild<ObjectProperty>()?.ApplyState(true);
 									rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.Destroy(true);
@@ -1346,7 +1346,7 @@ namespace Components
 								else
 								{
 									Plant plant;
-									if (ObjectLookup.TryGet<Plant, WorldObject>(worldTile, out plant))
+									if (ObjectLookup.TryCast<Plant, WorldObject>(worldTile, out plant))
 									{
 										plant.FindChild<PropertyState>()?.FellTree();
 										plant.FindChild<MaterialBlock>()?.Destroy(true);

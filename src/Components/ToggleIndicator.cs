@@ -28,7 +28,7 @@ namespace Components
 			FocusGained += q =>
 			{
 				ToggleIndicator indicator;
-				if (ObjectLookup.A<ToggleIndicator, StackPanel>(q, out indicator))
+				if (ObjectLookup.TryCast<ToggleIndicator, StackPanel>(q, out indicator))
 				{
 					indicator.isToggled = !indicator.isToggled;
 				}

@@ -56,13 +56,13 @@ namespace Effects
         // is counted once.
         pickup.TakeDamage();
         Worker worker;
-        if (IsLocal && pickup.IsDead && ObjectLookup.TryFind<Worker, SceneObject>(owner, out worker) && pickup is IInteractive)
+        if (IsLocal && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IInteractive)
         {
           StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalsKilled, StatisticsCategory.General, 1f, worker, null);
         }
         // A snowman kill also counts as an animal kill when the pickup is IInteractive, as Duck
         // and Flamingo are.
-        if (IsLocal && pickup.IsDead && ObjectLookup.TryFind<Worker, SceneObject>(owner, out worker) && pickup is IHasEnabledState && ((IHasEnabledState)pickup).GetSnowman())
+        if (IsLocal && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IHasEnabledState && ((IHasEnabledState)pickup).GetSnowman())
         {
           StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.SnowmenKilled, StatisticsCategory.General, 1f, worker, null);
         }

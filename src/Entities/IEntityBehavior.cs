@@ -8,7 +8,7 @@ namespace Entities
     /// </summary>
     public interface IEntityBehavior : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
     {
-        void Activate(Interop2.EntityEvent entityEvent);
-        void Deactivate(Interop2.EntityEvent entityEvent);
+        void Activate(Interop2.FrameContext entityEvent);
+        void Deactivate(Interop2.FrameContext entityEvent);
     }
 }

@@ -10,7 +10,7 @@ namespace Entities
     public interface IEntityMover : Layout.IEntity, Scripting.IScriptable
     {
         Int32 GetSpeed();
-        void BeginMove(Interop2.EntityEvent entityEvent);
-        void EndMove(Interop2.EntityEvent entityEvent);
+        void BeginMove(Interop2.FrameContext entityEvent);
+        void EndMove(Interop2.FrameContext entityEvent);
     }
 }

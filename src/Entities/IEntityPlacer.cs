@@ -8,6 +8,6 @@ namespace Entities
     /// </summary>
     public interface IEntityPlacer : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
     {
-        void Place(Interop2.EntityEvent entityEvent);
+        void Place(Interop2.FrameContext entityEvent);
     }
 }

@@ -8,7 +8,7 @@ namespace Entities
     /// </summary>
     public interface IEntityResizer : Layout.IEntity, Scripting.IScriptable
     {
-        void BeginResize(Interop2.EntityEvent entityEvent);
-        void EndResize(Interop2.EntityEvent entityEvent);
+        void BeginResize(Interop2.FrameContext entityEvent);
+        void EndResize(Interop2.FrameContext entityEvent);
     }
 }

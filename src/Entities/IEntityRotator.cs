@@ -8,13 +8,13 @@ namespace Entities
     /// </summary>
     public interface IEntityRotator : Layout.IEntity, Scripting.IScriptable
     {
-        void RotateLeft(Interop2.EntityEvent entityEvent);
-        void RotateRight(Interop2.EntityEvent entityEvent);
+        void RotateLeft(Interop2.FrameContext entityEvent);
+        void RotateRight(Interop2.FrameContext entityEvent);
         /// <summary>
         /// Returns the entity to its default rotation.
         /// </summary>
-        void ResetRotation(Interop2.EntityEvent entityEvent);
-        void BeginRotate(Interop2.EntityEvent entityEvent);
-        void EndRotate(Interop2.EntityEvent entityEvent);
+        void ResetRotation(Interop2.FrameContext entityEvent);
+        void BeginRotate(Interop2.FrameContext entityEvent);
+        void EndRotate(Interop2.FrameContext entityEvent);
     }
 }

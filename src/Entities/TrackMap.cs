@@ -1164,7 +1164,7 @@ namespace Entities
                 return tile.Hidden && tile.CanEnter (node);
             }
             SpawnArea area;
-            if (ObjectLookup.TryGet <SpawnArea, SceneObject>(node, out area)) {
+            if (ObjectLookup.TryCast <SpawnArea, SceneObject>(node, out area)) {
                 return area.CanSpawnAt (GetTrackAt ((GridPoint2)PairFactory.Create <int, int>(x, y)), occupant, tile);
             }
             // A track cannot stand on a track that is already bound to a train.
@@ -1413,7 +1413,7 @@ namespace Entities
                 ground.Children.ForEach (child =>
                 {
                     SceneObject node;
-                    if (ObjectLookup.TryGet <SceneObject, IMovable>(child, out node) && node.Hidden) {
+                    if (ObjectLookup.TryCast <SceneObject, IMovable>(child, out node) && node.Hidden) {
                         node.Destroy (false);
                     }
                 });

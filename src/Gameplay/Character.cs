@@ -78,7 +78,7 @@ namespace Gameplay
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
 			// finds that parent and DCq holds.
-			if (GetLayer() == Kind.Option6 && ObjectLookup.A(Parent, out worldObject) && DCq)
+			if (GetLayer() == Kind.Option6 && ObjectLookup.TryCast(Parent, out worldObject) && DCq)
 			{
 				worldObject.Hidden = true;
 				Settled = false;

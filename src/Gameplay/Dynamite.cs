@@ -173,7 +173,7 @@ namespace Gameplay
 				if (GetFuseCount() >= 1 && GetFuseCount() <= 2 && (position - WorldPosition).LengthSquared() >= innerRadiusSquared)
 				{
 					PropertyState tree;
-					if (ObjectLookup.A(target, out tree))
+					if (ObjectLookup.TryCast(target, out tree))
 					{
 						tree.ChopOnce();
 						if (GetFuseCount() == 1)
@@ -183,7 +183,7 @@ namespace Gameplay
 						continue;
 					}
 					ObjectProperty rock;
-					if (ObjectLookup.A(target, out rock))
+					if (ObjectLookup.TryCast(target, out rock))
 					{
 						rock.Mine();
 						if (GetFuseCount() == 1)

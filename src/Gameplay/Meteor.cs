@@ -149,7 +149,7 @@ namespace Gameplay
 		private void HitObject(UpdateContext q, SceneObject target, bool force)
 		{
 			Worker worker;
-			if (ObjectLookup.A<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).DCP)
+			if (ObjectLookup.TryCast<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).DCP)
 			{
 				worker.TryTakeItem(q.Input, false);
 				// The affected set keeps each object to one debris burst, even though it may be
@@ -175,7 +175,7 @@ namespace Gameplay
 				else if (!(target is Hub) && !(target is TrackEnd))
 				{
 					TrackPiece track;
-					if (ObjectLookup.A<TrackPiece, SceneObject>(target, out track))
+					if (ObjectLookup.TryCast<TrackPiece, SceneObject>(target, out track))
 					{
 						// Disabled or fixed track pieces stay in place; only free pieces are
 						// knocked loose.
@@ -194,7 +194,7 @@ namespace Gameplay
 					{
 						ObjectProperty property;
 						WagonBase wagon;
-						if (ObjectLookup.A<ObjectProperty, SceneObject>(target, out property))
+						if (ObjectLookup.TryCast<ObjectProperty, SceneObject>(target, out property))
 						{
 							if (force)
 							{
@@ -217,7 +217,7 @@ namespace Gameplay
 								drop = true;
 							}
 						}
-						else if (ObjectLookup.A<WagonBase, SceneObject>(target, out wagon))
+						else if (ObjectLookup.TryCast<WagonBase, SceneObject>(target, out wagon))
 						{
 							// Wagons are neither hidden nor scattered.
 							hide = false;
@@ -363,7 +363,7 @@ namespace Gameplay
 		private void ApplyImpulse(UpdateContext context, WorldObject q)
 		{
 			global::Game.Terrain.HardRock rock;
-			if (ObjectLookup.A<global::Game.Terrain.HardRock, WorldObject>(q, out rock))
+			if (ObjectLookup.TryCast<global::Game.Terrain.HardRock, WorldObject>(q, out rock))
 			{
 				// Solves a quadratic in the meteor's height against the tile's distance beyond
 				// searchRadius. Rock is lowered only when the smaller root is no higher than its

@@ -60,7 +60,7 @@ namespace Layout
             foreach (IMovable e in n.GetComponents(typeof(IMovable)))
             {
                 MaterialBlock block;
-                if (ObjectLookup.TryGet<TrackPiece, IMovable>(e, out TrackPiece track))
+                if (ObjectLookup.TryCast<TrackPiece, IMovable>(e, out TrackPiece track))
                 {
                     // Track pieces whose ends match none of the listed pairs are written as
                     // horizontal.
@@ -93,7 +93,7 @@ namespace Layout
                 {
                     connections.Add(BlendMode.Breakable);
                 }
-                else if (ObjectLookup.TryGet<MaterialBlock, IMovable>(e, out block))
+                else if (ObjectLookup.TryCast<MaterialBlock, IMovable>(e, out block))
                 {
                     if (block.GetKind() == MaterialBlock.MaterialKind.Wood)
                     {

@@ -33,21 +33,21 @@ namespace Presentation {
             UiParser.RegisterProperty("Rows",
                 (Action<LayoutElement, object>)new Action<LayoutElement, object>(delegate(LayoutElement element, object value) {
                     GridContainer grid;
-                    if (ObjectLookup.A<GridContainer, LayoutElement>(element, out grid))
+                    if (ObjectLookup.TryCast<GridContainer, LayoutElement>(element, out grid))
                         grid.Rows = (int) value;
                 }), UiParser.PropertyType.Int);
 
             UiParser.RegisterProperty("Columns",
                 (Action<LayoutElement, object>)new Action<LayoutElement, object>(delegate(LayoutElement element, object value) {
                     GridContainer grid;
-                    if (ObjectLookup.A<GridContainer, LayoutElement>(element, out grid))
+                    if (ObjectLookup.TryCast<GridContainer, LayoutElement>(element, out grid))
                         grid.Columns = (int) value;
                 }), UiParser.PropertyType.Int);
 
             UiParser.RegisterProperty("GridOrder",
                 (Action<LayoutElement, object>)new Action<LayoutElement, object>(delegate(LayoutElement element, object value) {
                     GridContainer grid;
-                    if (ObjectLookup.A<GridContainer, LayoutElement>(element, out grid))
+                    if (ObjectLookup.TryCast<GridContainer, LayoutElement>(element, out grid))
                         Enum.TryParse((string) value, out grid.GridOrder);
                 }), UiParser.PropertyType.Enum);
         }

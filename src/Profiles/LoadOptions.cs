@@ -41,7 +41,7 @@ namespace Profiles {
 			var map = level.Map;
 			Progress = level.GetModeSetting();
 			EndlessRougeScene scene;
-			if (ObjectLookup.TryFind<EndlessRougeScene, LevelBase>(level, out scene)) {
+			if (ObjectLookup.TryCast<EndlessRougeScene, LevelBase>(level, out scene)) {
 				Bolts = scene.GetScoreboard().GetBolts();
 			}
 			Score = level.GetActionCount();
@@ -66,7 +66,7 @@ namespace Profiles {
 		public Entry LoadScreenshot(GraphicsDevice graphicsDevice) {
 			var width = Screenshot[0] + (Screenshot[1] << 8);
 			var ms = new MemoryStream();
-			using (var zip = new CipherStream(new MemoryStream(Screenshot, 2, Screenshot.Length - 2), Visibility.Read)) {
+			using (var zip = new CipherStream(new MemoryStream(Screenshot, 2, Screenshot.Length - 2), System.IO.Compression.CompressionMode.Decompress)) {
 				zip.CopyTo(ms);
 				byte[] data10 = ms.ToArray();
 				var screenShot = new Texture2D(graphicsDevice, width, data10.Length / (width << 2));

@@ -70,7 +70,7 @@ namespace Protocols
             typeParser.Add("minWidth", (List<string> attributes) => { return new Spacer(new Vector2(ParseFloat(attributes[0]), 0f)); });
             typeParser.Add("minHeight", (List<string> attributes) => { return new Spacer(new Vector2(0f, ParseFloat(attributes[0]))); });
             typeParser.Add("image", (List<string> attributes) => { return LoadSizedImage(attributes[2], attributes[0], attributes[1]); });
-            typeParser.Add("avatar", (List<string> attributes) => { return new AvatarNode(Base64Codec.A(attributes[0])); });
+            typeParser.Add("avatar", (List<string> attributes) => { return new AvatarNode(Base64Codec.Decode(attributes[0])); });
             typeParser.Add("lr", (List<string> attributes) => { return new ToggleChildrenNode(); });
             typeParser.Add("radial", (List<string> attributes) => { return new RadialLayoutNode(); });
             typeParser.Add("radialElement", (List<string> attributes) => { return new TextLabelNode(attributes[0], attributes[1], null); });
@@ -160,7 +160,7 @@ namespace Protocols
         {
             var width = int.Parse(arg1);
             var height = int.Parse(arg2);
-            return new ScaledBytesNode(Base64Codec.A(path), width, height);
+            return new ScaledBytesNode(Base64Codec.Decode(path), width, height);
         }
 
         public static Vector4 ParseVector4(string s)
@@ -650,7 +650,7 @@ namespace Protocols
 
                 StackPanel panel;
                 ControllerState.Button button;
-                if (ObjectLookup.A<StackPanel, LayoutElement>(e, out panel) && Enum.TryParse(options[0], out button))
+                if (ObjectLookup.TryCast<StackPanel, LayoutElement>(e, out panel) && Enum.TryParse(options[0], out button))
                 {
                     var func = this.eventHandlers[options[1]]?.Invoke(((options).Skip(2)).ToArray());
 

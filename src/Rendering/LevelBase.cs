@@ -132,7 +132,7 @@ namespace Rendering
 
         void ApplyThemeTo(IMovable id){
             SceneObject action;
-            if (ObjectLookup.TryGet<SceneObject, IMovable> (id, out action)) {
+            if (ObjectLookup.TryCast<SceneObject, IMovable> (id, out action)) {
                 action.SetLayer (GetTheme());
             }
         }

@@ -652,7 +652,7 @@ public class QuickVersusScreen : Effects.LevelBase
 				if (!Map.TryConnectTrack(track, Map.GetTileCenter(cell), Map.GetUnits()[0], previous, false))
 				{
 					WorldObject tile = Map.GetTileAt(cell);
-					if (ObjectLookup.A<CraterTile, WorldObject>(tile, out CraterTile crater))
+					if (ObjectLookup.TryCast<CraterTile, WorldObject>(tile, out CraterTile crater))
 					{
 						if (crater.FindChild<BridgeSupport>() == null)
 						{
@@ -660,12 +660,12 @@ public class QuickVersusScreen : Effects.LevelBase
 							Map.CanPlaceOnPart(new MaterialBlock(BiomeExtensions.IsWalkable(crater.GetKind()) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Iron, MaterialBlock.WoodType.Dark), crater.WorldPosition, false, false, null);
 						}
 					}
-					else if (ObjectLookup.A<Game.Terrain.Rock, WorldObject>(tile, out Game.Terrain.Rock rock))
+					else if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out Game.Terrain.Rock rock))
 					{
 						rock.FindChild<ObjectProperty>()?.ApplyState(true);
 						rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.F(true);
 					}
-					else if (ObjectLookup.A<Plant, WorldObject>(tile, out Plant plant))
+					else if (ObjectLookup.TryCast<Plant, WorldObject>(tile, out Plant plant))
 					{
 						plant.FindChild<PropertyState>()?.FellTree();
 						plant.FindChild<MaterialBlock>()?.F(true);

@@ -1874,7 +1874,7 @@ namespace Scripting {
                     cost += 10f;
                 }
                 Game.Terrain.TrackPiece track;
-                if (Support.ObjectLookup.A<Game.Terrain.TrackPiece, IMovable>(child, out track) && track.IsDisabled) {
+                if (Support.ObjectLookup.TryCast<Game.Terrain.TrackPiece, IMovable>(child, out track) && track.IsDisabled) {
                     return float.PositiveInfinity;
                 }
                 return cost + this.planner.EstimateStepCost(from, to);

@@ -383,7 +383,7 @@ namespace Statistics
                                 elementList.Add(element);
                         }
 
-                        if (ObjectLookup.A<ContainerBase, LayoutElement>(element, out ContainerBase container))
+                        if (ObjectLookup.TryCast<ContainerBase, LayoutElement>(element, out ContainerBase container))
                             stack.Push(container);
                     }
                 }

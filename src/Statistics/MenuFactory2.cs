@@ -515,7 +515,7 @@ namespace Statistics {
 			foreach (string name in names) {
 				string key = null;
 				KeyboardController keyboard;
-				if (ObjectLookup.A<KeyboardController, Controller>(worker.GetAssignedController(), out keyboard)) {
+				if (ObjectLookup.TryCast<KeyboardController, Controller>(worker.GetAssignedController(), out keyboard)) {
 					if (keyboard.IsSplit()) {
 						if (keyboard.GetParent() != null && ReferenceEquals(keyboard.GetParent().GetLeft(), keyboard)) {
 							if (page == 0) {

@@ -1407,7 +1407,7 @@ namespace Support
             this.screenshotWidth = oRectangle.Width;
             this.screenshotHeight = oRectangle.Height;
             this.screenshotPixels = oColor;
-            CipherStream encodedStream = new CipherStream(new System.IO.MemoryStream(array), Visibility.Compress);
+            CipherStream encodedStream = new CipherStream(new System.IO.MemoryStream(array), System.IO.Compression.CompressionMode.Compress);
             byte[] array2 = new byte[array.Length + 2];
             // A 2-byte little-endian width precedes the compressed pixels, so widths above 65535
             // do not fit. The height is not written.

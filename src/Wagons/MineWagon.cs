@@ -255,7 +255,7 @@ namespace Wagons
 		{
 			MaterialBlock block;
 			// Only Stone is accepted, up to 3 + level blocks, counting the one being burned.
-			return ObjectLookup.A<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
 		
 		public override bool AcceptsOreType(MaterialBlock.MaterialKind q)
@@ -349,7 +349,7 @@ namespace Wagons
 				{
 					PropertyState tree;
 					ObjectProperty rock;
-					if (ObjectLookup.A<PropertyState, IEntity>(entity, out tree))
+					if (ObjectLookup.TryCast<PropertyState, IEntity>(entity, out tree))
 					{
 						tree.ChopOnce();
 						if (tree.IsFullyChopped)
@@ -357,7 +357,7 @@ namespace Wagons
 							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.awD, 1f, null, null);
 						}
 					}
-					else if (ObjectLookup.A<ObjectProperty, IEntity>(entity, out rock))
+					else if (ObjectLookup.TryCast<ObjectProperty, IEntity>(entity, out rock))
 					{
 						rock.Mine();
 						if (rock.IsDepleted)

@@ -602,7 +602,7 @@ namespace Wagons
 					return;
 				}
 				IEntityBehavior behavior;
-				if (ObjectLookup.TryGet<IEntityBehavior, WagonBase> (this.wagonModel, out behavior)) {
+				if (ObjectLookup.TryCast<IEntityBehavior, WagonBase> (this.wagonModel, out behavior)) {
 					behavior.HandleInput (frame);
 				}
 			}
@@ -629,7 +629,7 @@ namespace Wagons
 			// attachment pose.
 			if (this.wagonModel != null && !this.useLocalMatrix) {
 				Worker worker;
-				if (ObjectLookup.TryGet<Worker, IMovable> (this.Parent, out worker)) {
+				if (ObjectLookup.TryCast<Worker, IMovable> (this.Parent, out worker)) {
 					Quad<CountdownSnapshot<float, float, float>[], float[], float[], float[]> pose;
 					if (GameContext.GetCurrent ().GetScreenManager ().GetPoseLibrary ().TryGetAttachment (worker.GetWorkerId (), worker.RenderState.GetAnimationName (), "Wagon", out pose)) {
 						int frameIndex = worker.RenderState.GetFrameIndex ();

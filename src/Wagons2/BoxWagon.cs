@@ -34,7 +34,7 @@ namespace Wagons2
 			MaterialBlock block;
 			// False whenever no entry is set or the item is not a block; otherwise only the kinds
 			// are compared.
-			return this.entry != null && ObjectLookup.A<MaterialBlock, SceneObject>(item, out block) && this.entry.GetKind() == block.GetKind();
+			return this.entry != null && ObjectLookup.TryCast<MaterialBlock, SceneObject>(item, out block) && this.entry.GetKind() == block.GetKind();
 		}
 
 		public void SetEntry(SceneObject item)

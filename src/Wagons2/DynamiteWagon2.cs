@@ -230,7 +230,7 @@ namespace Wagons2
             MaterialBlock block;
             // Takes a stone block only while the wagon holds neither iron nor dynamite, so it has
             // at most one of either.
-            return GetIron() == null && ObjectLookup.A<MaterialBlock, SceneObject>(v, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
+            return GetIron() == null && ObjectLookup.TryCast<MaterialBlock, SceneObject>(v, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
         }
 
         public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)

@@ -203,13 +203,13 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 			var itemPosition=item.WorldPosition;
 			if((itemPosition-WorldPosition).LengthSquared()>=innerRadiusSquared){
 				Gameplay.PropertyState tree;
-				if(Support.ObjectLookup.TryGet<Gameplay.PropertyState,Components.SceneObject>(item,out tree)){
+				if(Support.ObjectLookup.TryCast<Gameplay.PropertyState,Components.SceneObject>(item,out tree)){
 					tree.ChopOnce();
 					tree.ChopOnce();
 					continue;
 				}
 				Gameplay.ObjectProperty rock;
-				if(Support.ObjectLookup.TryGet<Gameplay.ObjectProperty,Components.SceneObject>(item,out rock)){
+				if(Support.ObjectLookup.TryCast<Gameplay.ObjectProperty,Components.SceneObject>(item,out rock)){
 					rock.Mine();
 					rock.Mine();
 					continue;

@@ -77,7 +77,7 @@ namespace Wagons2
 		public override bool CanAcceptTarget(SceneObject target)
 		{
 			MaterialBlock block;
-			return ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && this.Children.Count < this.maxCargo;
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && this.Children.Count < this.maxCargo;
 		}
 
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)

@@ -50,7 +50,7 @@ namespace Wagons2
 				return false;
 			}
 			MaterialBlock block;
-			if (ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && block.GetKind() != this.linkedCargo.GetKind())
+			if (ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && block.GetKind() != this.linkedCargo.GetKind())
 			{
 				return false;
 			}
@@ -200,7 +200,7 @@ namespace Wagons2
 			MaterialBlock block;
 			// Pending blocks must all share one kind, taken from the first pending block; the
 			// count check keeps the stack under GetCapacity (3 + level).
-			return ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && (this.CountPendingCargo() == 0 || this.GetFirstPendingCargo().GetKind() == block.GetKind()) && this.CountPendingCargo() < this.GetCapacity();
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && (this.CountPendingCargo() == 0 || this.GetFirstPendingCargo().GetKind() == block.GetKind()) && this.CountPendingCargo() < this.GetCapacity();
 		}
 
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
@@ -231,7 +231,7 @@ namespace Wagons2
 				return false;
 			}
 			MaterialBlock block;
-			if (ObjectLookup.A<MaterialBlock, SceneObject>(target, out block))
+			if (ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block))
 			{
 				if (!simulate)
 				{

@@ -432,7 +432,7 @@ namespace Game.Terrain
         public override bool CanEnter(Components.SceneObject q)
         {
             // TryGet fills t; a worker carrying a flagged item may enter any kind.
-            if (Support.ObjectLookup.TryGet(q, out Gameplay.Worker t) && t.IsCarryingFlagged())
+            if (Support.ObjectLookup.TryCast(q, out Gameplay.Worker t) && t.IsCarryingFlagged())
             {
                 return true;
             }

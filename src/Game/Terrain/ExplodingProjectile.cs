@@ -153,14 +153,14 @@ namespace Game.Terrain
 				if ((dCV - WorldPosition).LengthSquared() >= num)
 				{
 					PropertyState pS;
-                    if (ObjectLookup.A<PropertyState, SceneObject>(item, out pS))
+                    if (ObjectLookup.TryCast<PropertyState, SceneObject>(item, out pS))
 					{
                         pS.ChopOnce();
                         pS.ChopOnce();
 						continue;
 					}
 					ObjectProperty objectProperty;
-					if (ObjectLookup.A<ObjectProperty, SceneObject>(item, out objectProperty))
+					if (ObjectLookup.TryCast<ObjectProperty, SceneObject>(item, out objectProperty))
 					{
                         objectProperty.Mine();
                         objectProperty.Mine();

@@ -110,7 +110,7 @@ namespace Game.Terrain
 				for (int row = 0; row < level.GetRows(); row++)
 				{
 					UnitProperty unit;
-					if (ObjectLookup.A<UnitProperty, SceneObject>(level.GetTiles()[column, row].DcD, out unit))
+					if (ObjectLookup.TryCast<UnitProperty, SceneObject>(level.GetTiles()[column, row].DcD, out unit))
 					{
 						// Each unit in a processed level reports to this scene.
 						unit.watcher = this;

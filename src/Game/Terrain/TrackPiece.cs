@@ -347,12 +347,12 @@ namespace Game.Terrain
             if (IsLocalAuthority)
             {
                 WorldObject worldObject;
-                if (ObjectLookup.TryFind<WorldObject, IMovable>(value, out worldObject))
+                if (ObjectLookup.TryCast<WorldObject, IMovable>(value, out worldObject))
                 {
                     base.SetLayer(worldObject.GetKind());
                 }
                 BridgeSupport bridge;
-                if (ObjectLookup.TryFind<BridgeSupport, IMovable>(value, out bridge))
+                if (ObjectLookup.TryCast<BridgeSupport, IMovable>(value, out bridge))
                 {
                     base.SetLayer(bridge.GetLayer());
                 }

@@ -164,7 +164,7 @@ namespace Game.Terrain {
             // matrix.
             if (this.displayPiece != null && !this.useLocalMatrix) {
                 global::Gameplay.Worker worker;
-                if (global::Support.ObjectLookup.TryGet<global::Gameplay.Worker, global::Scripting.IMovable>(this.Parent, out worker)) {
+                if (global::Support.ObjectLookup.TryCast<global::Gameplay.Worker, global::Scripting.IMovable>(this.Parent, out worker)) {
                     global::Effects.Quad<global::Effects.CountdownSnapshot<float, float, float>[], float[], float[], float[]> offsets;
                     // The offsets are looked up per worker, animation and the "Wagon" slot. If
                     // none are found, the last position stays.

@@ -1,0 +1,29 @@
+using System;
+using System.Collections.Generic;
+
+namespace Support
+{
+	/// <summary>
+	/// Small helpers over objects of a wider type: a checked cast and a loop that hands each
+	/// item an extra argument (so the loop needs no closure).
+	/// </summary>
+	public static class ObjectLookup
+	{
+		/// <summary>
+		/// True when source is a T0, which is then given out; otherwise false and null.
+		/// </summary>
+		public static bool TryCast<T0, T1>(T1 source, out T0 target) where T0 : class
+		{
+			target = source as T0;
+			return target != null;
+		}
+
+		public static void ForEach<T0, T1>(IEnumerable<T0> items, Action<T0, T1> action, T1 argument)
+		{
+			foreach (T0 item in items)
+			{
+				action(item, argument);
+			}
+		}
+	}
+}
