@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using Protocols;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class P1CoreTests
+	{
+		[Fact]
+		public void ScalarArithmeticRatiosAndOrdering()
+		{
+			Scalar fifteenPercent = Scalar.Ratio(3, 20);
+			Assert.Equal(Scalar.FromInt(3), fifteenPercent * Scalar.FromInt(20));
+			Assert.Equal(Scalar.Half, Scalar.One() - Scalar.Half);
+			Assert.True(-Scalar.One() < Scalar.Zero());
+			Assert.True((Scalar.Zero() - Scalar.Ratio(1, 4)).IsNegative());
+			Assert.Equal((Scalar)2.5f, Scalar.Abs((Scalar)(-2.5f)));
+			Assert.Equal((Scalar)(-1f), Scalar.Min((Scalar)3f, (Scalar)(-1f), (Scalar)2f));
+			Assert.Equal((Scalar)3f, Scalar.Max((Scalar)3f, (Scalar)(-1f), (Scalar)2f));
+			Assert.True((Scalar.Zero() / Scalar.Zero()).IsNaN());
+		}
+
+		[Fact]
+		public void ScalarBuiltFromBitsKeepsTheExponentWhateverTheMantissa()
+		{
+			Assert.Equal(Scalar.One(), Scalar.A(false, 127u, 0u));
+			Assert.Equal(Scalar.A(false, 127u, 8388607u), Scalar.A(false, 127u, uint.MaxValue));
+			Assert.True(Scalar.A(false, 127u, uint.MaxValue) < (Scalar)2f);
+			Assert.Equal((Scalar)(-1f), Scalar.A(true, 127u, 0u));
+		}
+
+		[Fact]
+		public void ScalarSineAndCosineStayCloseOverSeveralTurns()
+		{
+			for (int i = -200; i <= 200; i++)
+			{
+				float angle = i * 0.1f;
+				Assert.InRange((float)Scalar.Sin((Scalar)angle) - MathF.Sin(angle), -2e-6f, 2e-6f);
+				Assert.InRange((float)Scalar.Cos((Scalar)angle) - MathF.Cos(angle), -2e-6f, 2e-6f);
+			}
+		}
+
+		[Fact]
+		public void CombineGivesTheLargestAndIdentityForNone()
+		{
+			List<Scalar> values = new List<Scalar> { (Scalar)1f, (Scalar)7f, (Scalar)(-3f) };
+			Assert.Equal((Scalar)7f, values.Combine());
+			Assert.Equal(Scalar.Identity(), new List<Scalar>().Combine());
+			Assert.Equal((Scalar)5f, values.Total());
+		}
+	}
+}
