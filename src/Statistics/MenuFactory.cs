@@ -1,0 +1,92 @@
+using System;
+using System.Collections.Generic;
+using Callbacks;
+using Entities;
+using GameEngine;
+using Profiles;
+using Protocols;
+using Support;
+
+namespace Statistics
+{
+	/// <summary>
+	/// Opens the game's menus on the overlay screen stack: the pause menus, the replay menus,
+	/// the achievement list and the news and privacy dialogs.
+	/// </summary>
+	public static class MenuFactory
+	{
+		/// <summary>
+		/// The tutorial's pause menu.
+		/// </summary>
+		public static void OpenPauseMenu(Controller controller)
+		{
+			GameContext.GetCurrent().GetRenderer().AddScreen(new PauseMenu());
+		}
+
+		/// <summary>
+		/// The menu of the walkable menu world: demo replay, replays and quitting.
+		/// </summary>
+		public static void OpenDemoMenu(Controller controller)
+		{
+			GameContext.GetCurrent().GetRenderer().AddScreen(new DebugMenuScreen());
+		}
+
+		/// <summary>
+		/// The menu over a replay that was paused or has ended.
+		/// </summary>
+		public static void OpenReplayEndMenu(ReplayScreen replay, Controller controller, bool showQuitToLobby, bool isPause)
+		{
+			GameContext.GetCurrent().GetRenderer().AddScreen(new ReplayMenuScreen(replay, null, replay.GetWorld(), isPause, showQuitToLobby, null));
+		}
+
+		/// <summary>
+		/// Lists the saved replays; choosing one plays it in place of the current screens.
+		/// </summary>
+		public static void OpenReplayMenu(OptInPanel parent, Controller controller, Action onClosed = null)
+		{
+			List<LayoutElement> items = new List<LayoutElement>();
+			foreach (string file in GameApp.FileStorage.Split(GameVersion.ReplaysFolder(), "*"))
+			{
+				string path = file;
+				items.Add(MenuFactory2.CreateActionItem(System.IO.Path.GetFileNameWithoutExtension(path), delegate
+				{
+					IRenderer renderer = GameContext.GetCurrent().GetRenderer();
+					renderer.ClearScreens();
+					renderer.AddScreen(new ReplayScreen(path, 1f, null, null));
+				}));
+			}
+			OptInPanel dialog = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Replay), items, parent, true, controller);
+			if (onClosed != null)
+			{
+				dialog.OnClosed += onClosed;
+			}
+		}
+
+		/// <summary>
+		/// Lists every achievement, the unlocked ones marked.
+		/// </summary>
+		public static void OpenAchievementsMenu(OptInPanel parent, Controller controller)
+		{
+			HashSet<AchievementID> unlocked = GameContext.GetCurrent().GetSaveManager().N();
+			List<LayoutElement> items = new List<LayoutElement>();
+			foreach (AchievementID id in Enum.GetValues(typeof(AchievementID)))
+			{
+				items.Add(MenuFactory2.CreateStaticLabel(id.ToString(), unlocked.Contains(id) ? "+" : "-", !unlocked.Contains(id)));
+			}
+			MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Achievements), items, parent, true, controller);
+		}
+
+		/// <summary>
+		/// Asks whether replays may be uploaded.
+		/// </summary>
+		public static void OpenPrivacyMenu(bool firstTime)
+		{
+			OptInPanel.ShowAutoUploadOptIn();
+		}
+
+		public static void OpenNewsDialog(Strings.Instance title, Strings.Instance text, Action onClosed, bool negative)
+		{
+			MenuFactory2.CreateInfoDialog(Strings.GetText(title), Strings.GetText(text), onClosed, negative);
+		}
+	}
+}
