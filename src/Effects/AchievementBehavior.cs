@@ -41,7 +41,7 @@ namespace Effects
 			});
 			// The trigger is sent as an entity reference and resolved back through FindEntity on
 			// the receiving side.
-			triggerChannel = NetSerializers.CreateReference(Priority.Medium, (Context entity) => ((AchievementBehavior)entity).trigger, delegate(Context entity, Worker value)
+			triggerChannel = NetSerializers.CreateSender(Priority.Medium, (Context entity) => ((AchievementBehavior)entity).trigger, delegate(Context entity, Worker value)
 			{
 				((AchievementBehavior)entity).trigger = value;
 			}, (int id) => FindEntity(id));

@@ -32,7 +32,7 @@ namespace Effects
 		public override void Initialize()
 		{
 			base.Initialize();
-			link = NetSerializers.CreateReference(Priority.High, (Context entity) => ((ActorBehavior)entity).owner, delegate(Context entity, SceneObject value)
+			link = NetSerializers.CreateSender(Priority.High, (Context entity) => ((ActorBehavior)entity).owner, delegate(Context entity, SceneObject value)
 			{
 				((ActorBehavior)entity).owner = value;
 			}, (int id) => FindEntity(id));

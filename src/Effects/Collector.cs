@@ -32,8 +32,8 @@ namespace Effects
     public override void Initialize()
     {
       base.Initialize();
-      pickupSender = NetSerializers.CreateReference<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Collector)q).pickup), (ItemHandler<Creature>)((Context q, Creature r) => ((Collector)q).pickup = r), base.Resolve);
-      ownerSender = NetSerializers.CreateReference<SceneObject>(Priority.Medium, (ValueFactory<SceneObject>)((Context q) => ((Collector)q).owner), (ItemHandler<SceneObject>)((Context q, SceneObject r) => ((Collector)q).owner = r), base.Resolve);
+      pickupSender = NetSerializers.CreateSender<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Collector)q).pickup), (ItemHandler<Creature>)((Context q, Creature r) => ((Collector)q).pickup = r), base.Resolve);
+      ownerSender = NetSerializers.CreateSender<SceneObject>(Priority.Medium, (ValueFactory<SceneObject>)((Context q) => ((Collector)q).owner), (ItemHandler<SceneObject>)((Context q, SceneObject r) => ((Collector)q).owner = r), base.Resolve);
     }
 
     public Collector(Creature q, SceneObject r)

@@ -63,7 +63,7 @@ namespace Effects
 		public override void Initialize () {
 			base.Initialize();
 			// The target is synced by entity reference, so remote copies resolve the same worker.
-			targetSync = Statistics.NetSerializers.A<Gameplay.Worker>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {
+			targetSync = Statistics.NetSerializers.CreateSender<Gameplay.Worker>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {
 				return ((object)entity as DashAbility).target;
 			}, delegate(Scripting.Context entity, Gameplay.Worker value) {
 				((object)entity as DashAbility).target = value;

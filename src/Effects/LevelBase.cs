@@ -289,7 +289,7 @@ namespace Effects
             base.Initialize();
             // The map setter also rebinds TrackLocator, so a map that replaces the current one
             // still creates trains through this level's CreateEntity.
-            this.MapStore = NetSerializers.Create<TrackMap>(Priority.High, level => (level as LevelBase).Map, (level, map) =>
+            this.MapStore = NetSerializers.CreateSender<TrackMap>(Priority.High, level => (level as LevelBase).Map, (level, map) =>
             {
                 (level as LevelBase).Map = map;
                 map.TrackLocator = new Func<Vector3, SceneObject, Train>((level as LevelBase).CreateEntity);
@@ -300,8 +300,8 @@ namespace Effects
             this.TimerStore = this.DayTimer.Sampler();
             this.TerrainStore = LqFactory.Create<byte>(Priority.High, level => (byte)(level as LevelBase).Biome, (level, value) => (level as LevelBase).SetBiome((Kind)value));
             this.StepStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetActionCounter(), (level, value) => (level as LevelBase).SetActionCounter(value));
-            this.BoardStore = NetSerializers.Create<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.GetEntityById));
-            this.PlayerStore = NetSerializers.Create<ToolbarPanel>(Priority.High, level => (level as LevelBase).ActiveLayer, (level, value) => (level as LevelBase).ActiveLayer = value, new Func<int, Context>(this.GetEntityById));
+            this.BoardStore = NetSerializers.CreateSender<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.GetEntityById));
+            this.PlayerStore = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, level => (level as LevelBase).ActiveLayer, (level, value) => (level as LevelBase).ActiveLayer = value, new Func<int, Context>(this.GetEntityById));
             this.TimeStore = LqFactory.Create<long>(Priority.High, level => (level as LevelBase).GetStartTicks(), (level, value) => (level as LevelBase).SetStartTicks(value));
             this.PausedStore = LqFactory.Create<bool>(Priority.High, level => (level as LevelBase).GetIsLive(), (level, value) => (level as LevelBase).SetIsLive(value));
             this.TickStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetTick(), (level, value) => (level as LevelBase).SetTick(value));

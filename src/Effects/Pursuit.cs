@@ -28,7 +28,7 @@ namespace Effects
     public override void Initialize()
     {
       base.Initialize();
-      targetSender = NetSerializers.CreateReference<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Pursuit)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Pursuit)q).target = r), base.Resolve);
+      targetSender = NetSerializers.CreateSender<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Pursuit)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Pursuit)q).target = r), base.Resolve);
       rangeSender = LqFactory.Create<float>(Priority.High, (ValueFactory<float>)((Context q) => ((Pursuit)q).range), (ItemHandler<float>)((Context q, float r) => ((Pursuit)q).range = r));
     }
 

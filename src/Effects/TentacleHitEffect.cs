@@ -33,7 +33,7 @@ namespace Effects
 		public override void Initialize()
 		{
 			base.Initialize();
-			targetSync = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, d);
+			targetSync = NetSerializers.CreateSender<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, d);
 			positionSync = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as TentacleHitEffect).position, (Context q, Vector3 r) => (q as TentacleHitEffect).position = r);
 		}
 

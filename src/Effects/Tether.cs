@@ -26,8 +26,8 @@ namespace Effects
 
     public override void Initialize()
     {
-      hostSender = NetSerializers.CreateReference<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Tether)q).host), (ItemHandler<Creature>)((Context q, Creature r) => ((Tether)q).host = r), base.Resolve);
-      targetSender = NetSerializers.CreateReference<Worker>(Priority.Medium, (ValueFactory<Worker>)((Context q) => ((Tether)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Tether)q).target = r), base.Resolve);
+      hostSender = NetSerializers.CreateSender<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Tether)q).host), (ItemHandler<Creature>)((Context q, Creature r) => ((Tether)q).host = r), base.Resolve);
+      targetSender = NetSerializers.CreateSender<Worker>(Priority.Medium, (ValueFactory<Worker>)((Context q) => ((Tether)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Tether)q).target = r), base.Resolve);
       base.Initialize();
     }
 

@@ -40,7 +40,7 @@ namespace Effects
 		public override void Initialize()
 		{
 			useAnimationPredicates = true;
-			Motion = NetSerializers.A(Priority.High, (Context c) => (c as ThrownProjectile).position.Z, (Context c, float v) => { (c as ThrownProjectile).position.Z = v; (c as ThrownProjectile).InvalidateMatrix(); }, HasParent);
+			Motion = NetSerializers.CreateSender(Priority.High, (Context c) => (c as ThrownProjectile).position.Z, (Context c, float v) => { (c as ThrownProjectile).position.Z = v; (c as ThrownProjectile).InvalidateMatrix(); }, HasParent);
 			base.Initialize();
 		}
 

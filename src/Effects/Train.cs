@@ -611,7 +611,7 @@ namespace Effects
             });
             // Receiving a wagon list must relink the neighbours, otherwise each wagon keeps stale
             // front and back references.
-            this.wagonsSync = NetSerializers.A<WagonBase>(Priority.High, (Context q) => ((Train)q).GetWagonList(), delegate (Context q, List<WagonBase> r)
+            this.wagonsSync = NetSerializers.CreateSender<WagonBase>(Priority.High, (Context q) => ((Train)q).GetWagonList(), delegate (Context q, List<WagonBase> r)
             {
                 Train train = (Train)q;
                 train.SetWagons(r);
@@ -620,7 +620,7 @@ namespace Effects
             {
                 return this.d(x);
             });
-            this.tracksSync = NetSerializers.A<TrackPiece>(Priority.High, (Context q) => ((Train)q).tracks.ToList(), new ItemHandler<List<TrackPiece>>(this.SetTracks), delegate (int x)
+            this.tracksSync = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context q) => ((Train)q).tracks.ToList(), new ItemHandler<List<TrackPiece>>(this.SetTracks), delegate (int x)
             {
                 return this.d(x);
             });
@@ -628,7 +628,7 @@ namespace Effects
             {
                 ((Train)q).carCount = r;
             });
-            this.progressSync = NetSerializers.A(Priority.High, new ValueFactory<float>((Context q) => ((Train)q).progress), new ItemHandler<float>(delegate (Context q, float r)
+            this.progressSync = NetSerializers.CreateSender(Priority.High, new ValueFactory<float>((Context q) => ((Train)q).progress), new ItemHandler<float>(delegate (Context q, float r)
             {
                 Train train = (Train)q;
                 train.progress = r;

@@ -24,8 +24,8 @@ namespace Entities
         {
             base.Initialize();
             // References are resolved by id through FindById on the receiving side.
-            this.passengerSync = Statistics.NetSerializers.CreateReference<Scripting.Context>(Callbacks.Priority.Medium, (Callbacks.ValueFactory<Scripting.Context>)(q => (Scripting.Context)(q as Entities.ActionController).passenger), (Callbacks.ItemHandler<Scripting.Context>)((q, r) => (q as Entities.ActionController).passenger = (Statistics.Passenger)r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
-            this.wagonSync = Statistics.NetSerializers.CreateReference<Gameplay.WagonBase>(Callbacks.Priority.Medium, (Callbacks.ValueFactory<Gameplay.WagonBase>)(q => (q as Entities.ActionController).wagon), (Callbacks.ItemHandler<Gameplay.WagonBase>)((q, r) => (q as Entities.ActionController).wagon = r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
+            this.passengerSync = Statistics.NetSerializers.CreateSender<Scripting.Context>(Callbacks.Priority.Medium, (Callbacks.ValueFactory<Scripting.Context>)(q => (Scripting.Context)(q as Entities.ActionController).passenger), (Callbacks.ItemHandler<Scripting.Context>)((q, r) => (q as Entities.ActionController).passenger = (Statistics.Passenger)r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
+            this.wagonSync = Statistics.NetSerializers.CreateSender<Gameplay.WagonBase>(Callbacks.Priority.Medium, (Callbacks.ValueFactory<Gameplay.WagonBase>)(q => (q as Entities.ActionController).wagon), (Callbacks.ItemHandler<Gameplay.WagonBase>)((q, r) => (q as Entities.ActionController).wagon = r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
         }
 
         public ActionController(Statistics.Passenger q, Gameplay.WagonBase r)

@@ -42,7 +42,7 @@ namespace Entities
 			});
 			// The owner travels as an id and is resolved back through FindById on the receiving
 			// side.
-			ownerSender = NetSerializers.CreateReference<ChatBox>(Priority.Medium, (Context context) => (context as ChatMessage).owner, delegate(Context context, ChatBox value)
+			ownerSender = NetSerializers.CreateSender<ChatBox>(Priority.Medium, (Context context) => (context as ChatMessage).owner, delegate(Context context, ChatBox value)
 			{
 				(context as ChatMessage).owner = value;
 			}, (int id) => FindById(id));

@@ -32,8 +32,8 @@ namespace Entities
         {
             base.Initialize();
             this.positionSync = Callbacks.LqFactory.Create<Discord.GridPoint2>(Callbacks.Priority.High, (Callbacks.ValueFactory<Discord.GridPoint2>)(q => (q as Entities.ComboEffect).position), (Callbacks.ItemHandler<Discord.GridPoint2>)((q, r) => (q as Entities.ComboEffect).position = r));
-            this.standSync = Statistics.NetSerializers.CreateReference<Screens.StandScreen>(Callbacks.Priority.High, (Callbacks.ValueFactory<Screens.StandScreen>)(q => (q as Entities.ComboEffect).stand), (Callbacks.ItemHandler<Screens.StandScreen>)((q, r) => (q as Entities.ComboEffect).stand = r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
-            this.characterSync = Statistics.NetSerializers.CreateReference<Gameplay.Character>(Callbacks.Priority.High, (Callbacks.ValueFactory<Gameplay.Character>)(q => (q as Entities.ComboEffect).character), (Callbacks.ItemHandler<Gameplay.Character>)((q, r) => (q as Entities.ComboEffect).character = r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
+            this.standSync = Statistics.NetSerializers.CreateSender<Screens.StandScreen>(Callbacks.Priority.High, (Callbacks.ValueFactory<Screens.StandScreen>)(q => (q as Entities.ComboEffect).stand), (Callbacks.ItemHandler<Screens.StandScreen>)((q, r) => (q as Entities.ComboEffect).stand = r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
+            this.characterSync = Statistics.NetSerializers.CreateSender<Gameplay.Character>(Callbacks.Priority.High, (Callbacks.ValueFactory<Gameplay.Character>)(q => (q as Entities.ComboEffect).character), (Callbacks.ItemHandler<Gameplay.Character>)((q, r) => (q as Entities.ComboEffect).character = r), (Func<int, Scripting.Context>)(r => this.FindById(r)));
         }
 
         public ComboEffect(Discord.GridPoint2 q, Screens.StandScreen r, Gameplay.Character s)

@@ -22,7 +22,7 @@ namespace Entities
 
         public override void Initialize()
         {
-            this.liftSync = Statistics.NetSerializers.CreateReference<global::Game.Terrain.Floppy>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as EasedLift).target, delegate (Scripting.Context owner, global::Game.Terrain.Floppy value)
+            this.liftSync = Statistics.NetSerializers.CreateSender<global::Game.Terrain.Floppy>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as EasedLift).target, delegate (Scripting.Context owner, global::Game.Terrain.Floppy value)
             {
                 EasedLift lift = owner as EasedLift;
                 lift.target = value;

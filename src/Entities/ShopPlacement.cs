@@ -28,11 +28,11 @@ namespace Entities
 
         public override void Initialize()
         {
-            locomotiveSync = Statistics.NetSerializers.A<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
+            locomotiveSync = Statistics.NetSerializers.CreateSender<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
             {
                 ((ShopPlacement)context).locomotive = value;
             }, d);
-            trainSync = Statistics.NetSerializers.A<Effects.Train>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).train, delegate (Scripting.Context context, Effects.Train value)
+            trainSync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).train, delegate (Scripting.Context context, Effects.Train value)
             {
                 ((ShopPlacement)context).train = value;
             }, d);

@@ -42,11 +42,11 @@ namespace Entities
             });
             // The station and character are synced by reference and resolved by id through
             // FindById.
-            stationSync = Statistics.NetSerializers.CreateReference<Screens.Station>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as StationBuilder).station, delegate (Scripting.Context owner, Screens.Station value)
+            stationSync = Statistics.NetSerializers.CreateSender<Screens.Station>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as StationBuilder).station, delegate (Scripting.Context owner, Screens.Station value)
             {
                 (owner as StationBuilder).station = value;
             }, new Func<int, Scripting.Context>(this.FindById));
-            characterSync = Statistics.NetSerializers.CreateReference<Gameplay.Character>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as StationBuilder).character, delegate (Scripting.Context owner, Gameplay.Character value)
+            characterSync = Statistics.NetSerializers.CreateSender<Gameplay.Character>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as StationBuilder).character, delegate (Scripting.Context owner, Gameplay.Character value)
             {
                 (owner as StationBuilder).character = value;
             }, new Func<int, Scripting.Context>(this.FindById));

@@ -46,7 +46,7 @@ namespace Entities
 			// The senders are created after base.Initialize. RegisterBindings then passes them as
 			// flag first, then slider.
 			sliderSender =
-				NetSerializers.A(Priority.Medium, q => ((ToggleBinding)q).slider, delegate (Context q, Post r)
+				NetSerializers.CreateSender(Priority.Medium, q => ((ToggleBinding)q).slider, delegate (Context q, Post r)
 				{
 					((ToggleBinding)q).slider = r;
 				}, d);

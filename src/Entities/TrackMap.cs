@@ -163,9 +163,9 @@ namespace Entities
         /// </summary>
         public override void Start () {
             base.Start ();
-            TracksSync = NetSerializers.CreateEntitySync <Train>(Priority.High, map => (map as TrackMap).Tracks, (map, value) => (map as TrackMap).Tracks = value, FindById);
-            PartsSync = NetSerializers.CreateEntitySync <TileMap>(Priority.High, map => (map as TrackMap).MapPartsInternal ().ToList (), (map, value) => (map as TrackMap).SetMapParts (value), FindById);
-            BuildingSync = NetSerializers.CreateEntitySync <Breakable>(Priority.High, map => (map as TrackMap).GetActiveBuilding (), (map, value) => (map as TrackMap).SetActiveBuilding (value), FindById);
+            TracksSync = NetSerializers.CreateSender <Train>(Priority.High, map => (map as TrackMap).Tracks, (map, value) => (map as TrackMap).Tracks = value, FindById);
+            PartsSync = NetSerializers.CreateSender <TileMap>(Priority.High, map => (map as TrackMap).MapPartsInternal ().ToList (), (map, value) => (map as TrackMap).SetMapParts (value), FindById);
+            BuildingSync = NetSerializers.CreateSender <Breakable>(Priority.High, map => (map as TrackMap).GetActiveBuilding (), (map, value) => (map as TrackMap).SetActiveBuilding (value), FindById);
             ClockSync = LqFactory.Create <int>(Priority.High, map => (map as TrackMap).GetActiveLevel (), (map, value) => (map as TrackMap).SetActiveLevel (value));
             BlockedNames = LqFactory.Create <List <Pair <string , string >>>(Priority.High, new List <Pair <string , string >>());
         }

@@ -28,7 +28,7 @@ namespace Entities
     {
       base.Initialize();
       // The wagon is synced as a reference, resolved on the receiving side through LookupContext.
-      wagonSync = NetSerializers.CreateReference(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
+      wagonSync = NetSerializers.CreateSender(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
     }
     public WagonCoupler(Wagon wagon) : base(Switch.On)
     {

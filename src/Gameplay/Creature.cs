@@ -610,8 +610,8 @@ namespace Gameplay
          this.healthChannel = LqFactory.Create<byte>(Priority.High, q => (byte)(q as Creature).health, (q, r) => (q as Creature).SetHealth(r));
          this.stateChannel = LqFactory.Create<bool>(Priority.High, q => (q as Creature).IsSelected(), (q, r) => (q as Creature).ApplyState(r));
          // Parents are sent as ids and looked up again with FindById on the receiving side.
-         this.worldNotifier = NetSerializers.Create<Context>(Priority.Medium, q => (q as Creature).Parent as Context, (q, r) => (q as Creature).Parent = (IMovable)r, new Func<int, Context>(((Context)this).FindById));
-         this.xNotifier = NetSerializers.Create<float>(Priority.Medium, q => (q as Creature).position.X, (q, r) =>
+         this.worldNotifier = NetSerializers.CreateSender<Context>(Priority.Medium, q => (q as Creature).Parent as Context, (q, r) => (q as Creature).Parent = (IMovable)r, new Func<int, Context>(((Context)this).FindById));
+         this.xNotifier = NetSerializers.CreateSender<float>(Priority.Medium, q => (q as Creature).position.X, (q, r) =>
          {
             Creature creature = q as Creature;
             // While carried, a received coordinate is thrown away and the local offset is held at
@@ -624,7 +624,7 @@ namespace Gameplay
             }
             creature.position.X = 0f;
          }, new Func<bool>(this.IsXFixed));
-         this.yNotifier = NetSerializers.Create<float>(Priority.Medium, q => (q as Creature).position.Y, (q, r) =>
+         this.yNotifier = NetSerializers.CreateSender<float>(Priority.Medium, q => (q as Creature).position.Y, (q, r) =>
          {
             Creature creature = q as Creature;
             if (creature.Parent == null)

@@ -76,7 +76,7 @@ namespace Gameplay
 		public override void Initialize()
 		{
 			base.Initialize();
-			wagonSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as Hub).GetWagon(), delegate(Context entity, WagonBase value)
+			wagonSignal = NetSerializers.CreateSender(Priority.High, (Context entity) => (entity as Hub).GetWagon(), delegate(Context entity, WagonBase value)
 			{
 				(entity as Hub).SetWagon(value);
 			}, d);

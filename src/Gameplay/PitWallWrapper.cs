@@ -64,7 +64,7 @@ namespace Gameplay
 		{
 			base.Initialize();
 			// Owner reference is synced so peers forward to the same station.
-			ownerSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as PitWallWrapper).owner, delegate(Context entity, Character value)
+			ownerSignal = NetSerializers.CreateSender(Priority.High, (Context entity) => (entity as PitWallWrapper).owner, delegate(Context entity, Character value)
 			{
 				(entity as PitWallWrapper).owner = value;
 			}, d);

@@ -104,11 +104,11 @@ namespace Gameplay
         public override void Initialize()
         {
             base.Initialize();
-            OwnerSync = Statistics.NetSerializers.A<Entities.WorldObject>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).owner, delegate (Scripting.Context context, Entities.WorldObject value)
+            OwnerSync = Statistics.NetSerializers.CreateSender<Entities.WorldObject>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).owner, delegate (Scripting.Context context, Entities.WorldObject value)
             {
                 ((ShopItem)context).owner = value;
             }, base.d);
-            SlotSync = Statistics.NetSerializers.A<Screens.StandScreen>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).Slot, delegate (Scripting.Context context, Screens.StandScreen value)
+            SlotSync = Statistics.NetSerializers.CreateSender<Screens.StandScreen>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).Slot, delegate (Scripting.Context context, Screens.StandScreen value)
             {
                 ((ShopItem)context).Slot = value;
             }, base.d);

@@ -46,7 +46,7 @@ public class ToolbarPanel : Context, IEventListener
 		base.Initialize();
 		// Binds the item list for network sync; AddItem marks it through this sender after each
 		// change.
-		ItemsBinding = NetSerializers.A<List<TextWidget>>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.d);
+		ItemsBinding = NetSerializers.CreateSender<List<TextWidget>>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.d);
 	}
 
 	public void AddItem(TextWidget q)

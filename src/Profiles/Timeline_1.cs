@@ -15,12 +15,12 @@ namespace Profiles
     {
         // extrapolation functions
         //    extrap    (A,B,t)  = f(t) for extrapolating after A and B
-        public static StatisticsMerge<T> DefaultInterpolator = NetSerializers.Interpolate<T>;
+        public static StatisticsMerge<T> DefaultInterpolator = NetSerializers.PickLatest<T>;
         //    boundsExtrap    (A,B,t)  = f(t) for extrapolating only at
         //                               the beginning of timeline
-        public static AreaCallback<T> DefaultExtrapolator = NetSerializers.Extrapolate<T>;
+        public static AreaCallback<T> DefaultExtrapolator = NetSerializers.KeepCurrent<T>;
         //    update    (A,B,t)  = boolean indicating state has changed
-        public static PairComparer<T> DefaultUpdater = NetSerializers.HasChanged<T>;
+        public static PairComparer<T> DefaultUpdater = NetSerializers.HasFreshValue<T>;
 
         // value serialization
         //    reader

@@ -30,11 +30,11 @@ namespace Protocols
                     // sender.
                     if (interpolate)
                     {
-                        sender = NetSerializers.a(priority, this, onExpired);
+                        sender = NetSerializers.SyncCountdownStopping(priority, this, onExpired);
                     }
                     else
                     {
-                        sender = NetSerializers.A(priority, this, onExpired);
+                        sender = NetSerializers.CreateSender(priority, this, onExpired);
                     }
                 }
                 return sender;

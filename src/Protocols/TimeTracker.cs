@@ -28,7 +28,7 @@ namespace Protocols
                 if (!sender.IsAlive)
                 {
                     // The sender is rebuilt lazily whenever the held one is no longer alive.
-                    sender = NetSerializers.A(priority, this);
+                    sender = NetSerializers.CreateSender(priority, this);
                 }
                 return sender;
             }

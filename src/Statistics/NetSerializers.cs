@@ -201,7 +201,7 @@ namespace Statistics {
 		/// Syncs a tracker as (elapsed, running). Between samples, elapsed keeps growing while
 		/// running is set, and the change test sends updates only while the tracker runs.
 		/// </summary>
-		public static Sender SyncTimeTracker(Priority priority, TimeTracker tracker) {
+		public static Sender CreateSender(Priority priority, TimeTracker tracker) {
 			ValueFactory<Pair<float, bool>> getter = context => tracker.Snapshot();
 			ItemHandler<Pair<float, bool>> setter = (context, state) => tracker.Restore(state);
 			AreaCallback<Pair<float, bool>> extrapolator = AdvanceRunningTime;
@@ -214,7 +214,7 @@ namespace Statistics {
 		/// Remaining time is clamped at zero when extrapolated. An update counts as pending while
 		/// the extrapolated remaining time is still at or above zero.
 		/// </summary>
-		public static Sender SyncCountdown(Priority priority, Countdown countdown, Action onChanged = null) {
+		public static Sender CreateSender(Priority priority, Countdown countdown, Action onChanged = null) {
 			ValueFactory<CountdownSnapshot<float, float, bool>> getter = context => countdown.Snapshot();
 			ItemHandler<CountdownSnapshot<float, float, bool>> setter = (context, state) => {
 				countdown.Restore(state);
@@ -229,7 +229,7 @@ namespace Statistics {
 		}
 
 		/// <summary>
-		/// Like SyncCountdown, except that extrapolation clears the running flag once time runs out
+		/// Like CreateSender, except that extrapolation clears the running flag once time runs out
 		/// and does not clamp, so remaining can go below zero. Changes are sent for as long as any
 		/// sample exists.
 		/// </summary>
@@ -250,7 +250,7 @@ namespace Statistics {
 		/// smoothed. The local smoothing uses the shared floatInterpolator and floatExtrapolator,
 		/// which never snap.
 		/// </summary>
-		public static Sender SyncFloat(Priority priority, ValueFactory<float> getter, ItemHandler<float> setter, Func<bool> forceChange) {
+		public static Sender CreateSender(Priority priority, ValueFactory<float> getter, ItemHandler<float> setter, Func<bool> forceChange) {
 			Func<float, float, bool> snap = (a, b) => Math.Abs(a - b) > 7f || forceChange();
 			StatisticsMerge<float> interpolator = CreateInterpolator<float>((a, b) => a + b, (a, b) => a * b, snap);
 			AreaCallback<float> extrapolator = CreateExtrapolator<float>((a, b) => a + b, (a, b) => a * b, snap, MaxExtrapolation);
@@ -262,7 +262,7 @@ namespace Statistics {
 		/// receives the sample time. Local smoothing builds its own non-snapping interpolator and
 		/// extrapolator.
 		/// </summary>
-		public static Sender SyncFloat(Priority priority, ValueFactory<float> getter, ItemHandler<float> setter, Func<double, bool> forceChange) {
+		public static Sender CreateSender(Priority priority, ValueFactory<float> getter, ItemHandler<float> setter, Func<double, bool> forceChange) {
 			Func<double, float, float, bool> snap = (time, a, b) => Math.Abs(a - b) > 5f || forceChange(time);
 			StatisticsMerge<float> interpolator = CreateInterpolator<float>((a, b) => a + b, (a, b) => a * b, snap);
 			AreaCallback<float> extrapolator = CreateExtrapolator<float>((a, b) => a + b, (a, b) => a * b, snap, MaxExtrapolation);
@@ -271,7 +271,7 @@ namespace Statistics {
 			return LqFactory.Create<float>(priority, getter, setter, interpolator, extrapolator, floatChanged, localInterpolator, localExtrapolator);
 		}
 
-		public static Sender SyncVector(Priority priority, ValueFactory<Vector2> getter, ItemHandler<Vector2> setter, Func<bool> forceChange) {
+		public static Sender CreateSender(Priority priority, ValueFactory<Vector2> getter, ItemHandler<Vector2> setter, Func<bool> forceChange) {
 			// 10 is compared against the squared distance, so the snap happens at a distance above
 			// about 3.16 units.
 			Func<Vector2, Vector2, bool> snap = (a, b) => (a - b).LengthSquared() > 10f || forceChange();
@@ -285,7 +285,7 @@ namespace Statistics {
 			return LqFactory.Create<Vector2>(priority, getter, setter, interpolator, extrapolator, changed, localInterpolator, localExtrapolator);
 		}
 
-		public static Sender SyncVector(Priority priority, ValueFactory<Vector3> getter, ItemHandler<Vector3> setter, Func<bool> forceChange) {
+		public static Sender CreateSender(Priority priority, ValueFactory<Vector3> getter, ItemHandler<Vector3> setter, Func<bool> forceChange) {
 			// Same thresholds as the Vector2 overload: snap above a squared distance of 10, change
 			// at a squared distance of 1e-6.
 			Func<Vector3, Vector3, bool> snap = (a, b) => (a - b).LengthSquared() > 10f || forceChange();
@@ -301,7 +301,7 @@ namespace Statistics {
 		/// Remote extrapolation advances the value by the rate that source yields, and can blend
 		/// the result halfway toward target(). Jumps larger than 6 units snap.
 		/// </summary>
-		public static Sender SyncFloatBlended(Priority priority, ValueFactory<float> getter, ItemHandler<float> setter, Sender source, Func<bool> forceChange, Func<bool> blend, Func<float> target) {
+		public static Sender CreateSender(Priority priority, ValueFactory<float> getter, ItemHandler<float> setter, Sender source, Func<bool> forceChange, Func<bool> blend, Func<float> target) {
 			Func<float, float, bool> snap = (a, b) => Math.Abs(a - b) > 6f || forceChange();
 			StatisticsMerge<float> interpolator = CreateInterpolator<float>((a, b) => a + b, (a, b) => a * b, snap);
 			AreaCallback<float> extrapolator = CreateBlendedExtrapolator<float>((a, b) => a + b, (a, b) => a * b, source, target, blend, snap, MaxExtrapolation);
@@ -315,7 +315,7 @@ namespace Statistics {
 		/// receipt, an id that finds no object or finds one of the wrong type leaves the current
 		/// value untouched.
 		/// </summary>
-		public static Sender SyncReference<T>(Priority priority, ValueFactory<T> getter, ItemHandler<T> setter, Func<int, Context> find) where T : Context {
+		public static Sender CreateSender<T>(Priority priority, ValueFactory<T> getter, ItemHandler<T> setter, Func<int, Context> find) where T : Context {
 			ValueFactory<int> idGetter = context => {
 				T value = getter(context);
 				if ((Context) value == null) {
@@ -363,7 +363,7 @@ namespace Statistics {
 		/// Ids travel in list order, with -1 marking a null entry. When applied, an entry is kept
 		/// as is if its id matches the entry at the same index, and otherwise looked up again.
 		/// </summary>
-		public static Sender SyncReferenceList<T>(Priority priority, ValueFactory<List<T>> getter, ItemHandler<List<T>> setter, Func<int, Context> find) where T : Context {
+		public static Sender CreateSender<T>(Priority priority, ValueFactory<List<T>> getter, ItemHandler<List<T>> setter, Func<int, Context> find) where T : Context {
 			ValueFactory<List<int>> idGetter = context => {
 				// getter must not return null here, since Count is read without a check.
 				List<T> items = getter(context);
@@ -405,7 +405,7 @@ namespace Statistics {
 		/// A null grid travels as null. Cells store ids with -1 for null, and a cell whose id no
 		/// longer resolves to a T becomes null.
 		/// </summary>
-		public static Sender SyncReferenceGrid<T>(Priority priority, ValueFactory<T[,]> getter, ItemHandler<T[,]> setter, Func<int, Context> find) where T : Context {
+		public static Sender CreateSender<T>(Priority priority, ValueFactory<T[,]> getter, ItemHandler<T[,]> setter, Func<int, Context> find) where T : Context {
 			ValueFactory<int[,]> idGetter = context => {
 				T[,] items = getter(context);
 				if (items == null) {
@@ -1053,7 +1053,7 @@ namespace Statistics {
 
 		/// <summary>
 		/// Despite the name, the layout is float, float, bool after the flag. It carries the
-		/// countdown snapshot used by SyncCountdown.
+		/// countdown snapshot used by CreateSender.
 		/// </summary>
 		private static CountdownSnapshot<float, float, bool> ReadBoolFloatPair(BinaryReader reader) {
 			if (NeedsToReadNullCheck(reader)) {

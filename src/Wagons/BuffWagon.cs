@@ -196,7 +196,7 @@ namespace Wagons
 		public override void Initialize()
 		{
 			base.Initialize();
-			this.TargetFinder = NetSerializers.A<Breakable>(Priority.Medium, delegate(Context q)
+			this.TargetFinder = NetSerializers.CreateSender<Breakable>(Priority.Medium, delegate(Context q)
 			{
 				return ((BuffWagon)q).bucket;
 			}, delegate(Context q, Breakable r)

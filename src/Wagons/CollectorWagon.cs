@@ -153,8 +153,8 @@ namespace Wagons
         {
             base.Initialize();
             this.designSync = this.loadTimer.Sampler();
-            this.loadedSync = NetSerializers.Create<MaterialBlock>(Priority.High, (Context q) => (q as CollectorWagon).GetLoadedBlock(), (Context q, MaterialBlock r) => (q as CollectorWagon).SetLoadedBlock(r), new System.Func<int, Context>(this.FindById));
-            this.collectedSync = NetSerializers.Create<MaterialBlock>(Priority.High, (Context q) => (q as CollectorWagon).GetCollectedBlock(), (Context q, MaterialBlock r) => (q as CollectorWagon).SetCollectedBlock(r), new System.Func<int, Context>(this.FindById));
+            this.loadedSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context q) => (q as CollectorWagon).GetLoadedBlock(), (Context q, MaterialBlock r) => (q as CollectorWagon).SetLoadedBlock(r), new System.Func<int, Context>(this.FindById));
+            this.collectedSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context q) => (q as CollectorWagon).GetCollectedBlock(), (Context q, MaterialBlock r) => (q as CollectorWagon).SetCollectedBlock(r), new System.Func<int, Context>(this.FindById));
         }
 
         private Vector3 cargoOffset = new Vector3(-0.3375f, 0f, 0.7f);

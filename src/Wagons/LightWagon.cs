@@ -120,7 +120,7 @@ namespace Wagons
 		{
 			base.Initialize();
 			LampSprite = burnTimer.Sampler();
-			fuelSync = NetSerializers.Create<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
+			fuelSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
 				(wagon, value) => (wagon as LightWagon).Fuel = value, ResolveContext);
 		}
 

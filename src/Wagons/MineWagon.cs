@@ -199,7 +199,7 @@ namespace Wagons
 		{
 			base.Initialize();
 			this.PowerNotifier = this.fuelTimer.Sampler();
-			this.linkedOreNotifier = NetSerializers.A<MaterialBlock>(Priority.High, delegate(Context q)
+			this.linkedOreNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, delegate(Context q)
 			{
 				return ((MineWagon)q).LinkedOre;
 			}, delegate(Context q, MaterialBlock r)

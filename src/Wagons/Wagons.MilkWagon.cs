@@ -247,7 +247,7 @@ namespace Wagons
 				(wagon, value) => (wagon as MilkWagon).Milk = value);
 			// Replacing the passenger list from the network goes through SetPassengers, so the
 			// detach and attach steps still run.
-			PassengerBinding = NetSerializers.Create<Creature>(Priority.High, wagon => (wagon as MilkWagon).passengers,
+			PassengerBinding = NetSerializers.CreateSender<Creature>(Priority.High, wagon => (wagon as MilkWagon).passengers,
 				SetPassengers, ResolveContext);
 			// The base update queue is released and replaced with one that syncs the commodity
 			// flags as a byte.

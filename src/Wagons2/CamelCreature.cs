@@ -99,7 +99,7 @@ namespace Wagons2
 				((object)entity as CamelCreature).currentState = (CamelCreature.CamelState)value;
 			});
 			bodyAnimation = stateTimer.Sampler();
-			pathSearch = global::Statistics.NetSerializers.A<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
+			pathSearch = global::Statistics.NetSerializers.CreateSender<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
 				return ((object)entity as CamelCreature).followers;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> value) {
 				((object)entity as CamelCreature).followers = value;

@@ -133,7 +133,7 @@ namespace Wagons2
             base.Initialize();
             // The pending piece is synced at low priority, while the crafting flag below goes at
             // high priority.
-            onPendingCraftChanged = NetSerializers.A<SceneObject>(Priority.Low, (Context q) => (q as CraftWagon).pendingCraft, delegate (Context q, SceneObject value)
+            onPendingCraftChanged = NetSerializers.CreateSender<SceneObject>(Priority.Low, (Context q) => (q as CraftWagon).pendingCraft, delegate (Context q, SceneObject value)
             {
                 pendingCraft = value;
             }, d);

@@ -238,7 +238,7 @@ namespace Wagons2
         public override void Initialize()
         {
             base.Initialize();
-            this.craftedItemSync = Statistics.NetSerializers.A<Components.SceneObject>(Callbacks.Priority.Low,
+            this.craftedItemSync = Statistics.NetSerializers.CreateSender<Components.SceneObject>(Callbacks.Priority.Low,
                 entity => (entity as CraftingWagon).GetCraftedItem(),
                 (entity, item) => (entity as CraftingWagon).SetCraftedItem(item),
                 this.d);

@@ -38,7 +38,7 @@ namespace Wagons2
 				((CreepEnemy) entity).state = (CreepState) value;
 				((CreepEnemy) entity).pendingState = new CreepState?((CreepState) value);
 			});
-			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((CreepEnemy) entity).target, delegate(Context entity, Worker value)
+			targetSender = NetSerializers.CreateSender<Worker>(Priority.High, entity => ((CreepEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((CreepEnemy) entity).target = value;
 			}, new Func<int, Context>(((Context) this).d));

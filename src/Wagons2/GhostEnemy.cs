@@ -44,7 +44,7 @@ namespace Wagons2
 				((GhostEnemy) entity).state = (GhostState) value;
 				((GhostEnemy) entity).pendingState = new GhostState?((GhostState) value);
 			});
-			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
+			targetSender = NetSerializers.CreateSender<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((GhostEnemy) entity).target = value;
 			}, new Func<int, Context>(((Context) this).d));

@@ -28,7 +28,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	
 	public override void Initialize(){
 		base.Initialize();
-		targetsSignal = Statistics.NetSerializers.Create<Game.Terrain.PhysicsBody>(Callbacks.Priority.High, delegate(Scripting.Context entity){
+		targetsSignal = Statistics.NetSerializers.CreateSender<Game.Terrain.PhysicsBody>(Callbacks.Priority.High, delegate(Scripting.Context entity){
 				return (entity as Pufferfish).flockTargets;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> targets){
 				(entity as Pufferfish).flockTargets = targets;

@@ -65,7 +65,7 @@ namespace Wagons2
         {
             // On a remote update the received block is also set to the idle-craft animation,
             // matching what the local path sets.
-            craftSlotChanged = NetSerializers.A<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot1, delegate (Context q, MaterialBlock value)
+            craftSlotChanged = NetSerializers.CreateSender<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot1, delegate (Context q, MaterialBlock value)
             {
                 (q as RailCraftWagon).craftSlot1 = value;
                 if (value != null)
@@ -73,7 +73,7 @@ namespace Wagons2
                     value.RenderState.A(AnimationData.Type.IdleCraft);
                 }
             }, d);
-            railSlotChanged = NetSerializers.A<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot2, delegate (Context q, MaterialBlock value)
+            railSlotChanged = NetSerializers.CreateSender<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot2, delegate (Context q, MaterialBlock value)
             {
                 (q as RailCraftWagon).craftSlot2 = value;
                 if (value != null)
@@ -81,7 +81,7 @@ namespace Wagons2
                     value.RenderState.A(AnimationData.Type.IdleCraft);
                 }
             }, d);
-            outputChanged = NetSerializers.A<SceneObject>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftOutput, delegate (Context q, SceneObject value)
+            outputChanged = NetSerializers.CreateSender<SceneObject>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftOutput, delegate (Context q, SceneObject value)
             {
                 (q as RailCraftWagon).craftOutput = value;
             }, d);

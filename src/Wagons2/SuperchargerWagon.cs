@@ -108,7 +108,7 @@ namespace Wagons2
 		{
 			base.Initialize();
 			this.timerNotifier = this.superchargeTimer.Sampler();
-			this.heldCargoNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
+			this.heldCargoNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
 			{
 				(entity as SuperchargerWagon).SetHeldCargo(value);
 			}, new Func<int, Context>(this.d));

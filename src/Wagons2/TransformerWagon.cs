@@ -117,11 +117,11 @@ namespace Wagons2
 		public override void Initialize()
 		{
 			base.Initialize();
-			this.attachmentNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
+			this.attachmentNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
 			{
 				(entity as TransformerWagon).convertedCargo = value;
 			}, new Func<int, Context>(this.d));
-			this.slotNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertingCargo, delegate(Context entity, MaterialBlock value)
+			this.slotNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertingCargo, delegate(Context entity, MaterialBlock value)
 			{
 				(entity as TransformerWagon).convertingCargo = value;
 			}, new Func<int, Context>(this.d));

@@ -24,7 +24,7 @@ namespace Game.Terrain
         public override void Initialize()
         {
             base.Initialize();
-            this.effect = NetSerializers.A<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
+            this.effect = NetSerializers.CreateSender<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
             {
                 ((CartLink)x).cart = y;
             }, new Func<int, Context>(((Context)this).d));
