@@ -25,10 +25,10 @@ namespace Screens
 				soundManager.ApplyMusicVolume(a / 100.0f);
 				GameContext.GetCurrent().GetSettings().a("musicvolume", a);
             });
-            menu.A(sfxSlider);
-            menu.A(musicSlider);
+            menu.Add(sfxSlider);
+            menu.Add(musicSlider);
 
-            menu.A(this);
+            menu.Attach(this);
             SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());

@@ -17,16 +17,16 @@ namespace Screens
 		public override void BuildItems()
 		{
 			var menu = new MenuBuilder();
-			menu.A(new Vector3(-3.5f, CNq, 0f));
+			menu.Origin(new Vector3(-3.5f, CNq, 0f));
 			var grid = new CharacterGrid();
-			menu.A(grid);
+			menu.Add(grid);
 			// The unlock bar appears only while some available ids are still missing from the
 			// filtered list.
 			if (AssetLibrary.GetFilteredIds().Count < AssetLibrary.GetAvailableIds().Count)
 			{
-				menu.A(new UnlockProgressBar());
+				menu.Add(new UnlockProgressBar());
 			}
-			menu.A(this);
+			menu.Attach(this);
 			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new ProgressMenuScreen());

@@ -20,9 +20,9 @@ namespace Screens
                 GameContext.GetCurrent().GetSettings().a("rumble", enabled);
             }, Switch.On, true);
 
-            menu.A(toggle);
+            menu.Add(toggle);
 
-            menu.A(this);
+            menu.Attach(this);
             SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());

@@ -12,7 +12,7 @@ namespace Screens
         {
             SetModName("Controls");
             var menu = new MenuBuilder();
-            menu.A(this);
+            menu.Attach(this);
             SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());

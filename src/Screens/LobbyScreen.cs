@@ -421,7 +421,7 @@ namespace Screens
 
         protected virtual void SetupLobbyObjects()
         {
-            GameplayScreen gameplay = GameContext.GetCurrent().GetRenderer().GetTop() as GameplayScreen;
+            GameplayScreen gameplay = GameContext.GetCurrent().GetRenderer().GetScreen() as GameplayScreen;
             // Snowballs and hit effects are cleared when the lobby is rebuilt over the gameplay
             // world.
             if (gameplay != null && !GameContext.AllowTelemetry && !CanAcceptPlayers()) {
@@ -756,8 +756,8 @@ namespace Screens
                                             GameApp.GetActiveScreen().LeaveRoom();
                                             return;
                                         }
-                                        GameContext.GetCurrent().GetRenderer().Clear();
-                                        GameContext.GetCurrent().GetRenderer().Push(new RoomJoinScreen(null, null, null, false));
+                                        GameContext.GetCurrent().GetRenderer().ClearScreens();
+                                        GameContext.GetCurrent().GetRenderer().AddScreen(new RoomJoinScreen(null, null, null, false));
                                         return;
                                     }
                                 case RunState.Running:
@@ -773,10 +773,10 @@ namespace Screens
                                         if (this.FindChild<CheckpointsOption>() != null) {
                                             checkpointsOff = !this.FindChild<CheckpointsOption>().IsOn();
                                         }
-                                        GameContext.GetCurrent().GetRenderer().Clear();
+                                        GameContext.GetCurrent().GetRenderer().ClearScreens();
                                         // A resumed game passes no save code and relies on the
                                         // savegame instead.
-                                        GameContext.GetCurrent().GetRenderer().Push(new RoomJoinScreen(null, this.resumeGame ? null : code, this.savegame, checkpointsOff));
+                                        GameContext.GetCurrent().GetRenderer().AddScreen(new RoomJoinScreen(null, this.resumeGame ? null : code, this.savegame, checkpointsOff));
                                         return;
                                     }
                                 default:
@@ -923,8 +923,8 @@ namespace Screens
                     return;
                 }
                 if (this.resumeGame) {
-                    GameContext.GetCurrent().GetRenderer().Clear();
-                    GameContext.GetCurrent().GetRenderer().Push(new WorldGenerationScreen(false, false, this.savegame));
+                    GameContext.GetCurrent().GetRenderer().ClearScreens();
+                    GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(false, false, this.savegame));
                     return;
                 }
                 List<Quad<int, int, int, Controller>> list = new List<Quad<int, int, int, Controller>>();
@@ -958,8 +958,8 @@ namespace Screens
                 bool withTutorial = tutorial?.IsOn() ?? false;
                 bool checkpointsOff = !this.FindChild<CheckpointsOption>().IsOn();
                 SaveCode code = new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty());
-                GameContext.GetCurrent().GetRenderer().Clear();
-                GameContext.GetCurrent().GetRenderer().Push(new WorldGenerationScreen(withTutorial, code, list, this.savegame, checkpointsOff));
+                GameContext.GetCurrent().GetRenderer().ClearScreens();
+                GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(withTutorial, code, list, this.savegame, checkpointsOff));
                 // The save stream is closed after the generation screen has been pushed with it.
                 this.savegame?.Item2?.Close();
             }

@@ -157,7 +157,7 @@ namespace Screens
                 {
                     GameContext.GetCurrent().GetRenderer().ClearScreens();
                     InfoScreen screen = new InfoScreen();
-                    GameContext.GetCurrent().GetRenderer().PushScreen(screen);
+                    GameContext.GetCurrent().GetRenderer().AddScreen(screen);
                 }, Hint.Alignment.BottomLeft, Axis.Option0, Switch.Off, null, true, false);
                 page_markAchievement.Parent = this;
                 AddPage(page_markAchievement);
@@ -165,7 +165,7 @@ namespace Screens
                 page_markAchievement.Position2 = new Vector3(-6f, -4.45f, 0);
             }
 
-            container.AddOverlay(this);
+            container.Attach(this);
 
             // The companion is placed relative to the world position of the corner button, so that
             // button must already be added and laid out.
@@ -239,7 +239,7 @@ namespace Screens
             {
                 BackActionButton fullVersion = new BackActionButton(Strings.Instance.None, "", (c, p) =>
                 {
-                    GameContext.GetCurrent().GetRenderer().PushScreen(new VideoScreen());
+                    GameContext.GetCurrent().GetRenderer().AddScreen(new VideoScreen());
                 }, Hint.Alignment.Top, Axis.Option0, Switch.Off, null, true, false);
                 fullVersion.GetTextBox().SetColor(AssetLibrary.PaletteColorOf(93).ToVector4());
                 fullVersion.GetTextBox().SetText(Strings.GetText(Strings.Instance.MoreInfoWithoutButton), null);
@@ -283,7 +283,7 @@ namespace Screens
                 discordButton.GetTextBox().SetOffset(discordLeft, 0.5f);
             }
 
-            container2.AddOverlay(this);
+            container2.Attach(this);
         }
 
         /// <summary>

@@ -66,10 +66,10 @@ namespace Screens
 		{
 			SetModName("Network");
 			var menu = new MenuBuilder();
-			menu.A(new BackActionButton(Strings.Instance.Local, null, StartLocal, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			menu.Add(new BackActionButton(Strings.Instance.Local, null, StartLocal, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 
 			onlineButton = new BackActionButton(Strings.Instance.Online, null, OpenOnlineLobby, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, false, false);
-			menu.A(onlineButton);
+			menu.Add(onlineButton);
 
 			var tutorialButton = new TutorialStartButton(Strings.Instance.PlayTutorialStandHere, null, (context) =>
 			{
@@ -82,12 +82,12 @@ namespace Screens
 					list.Add(PairFactory.A(session.B(), -1, session.a(), session.aPw));
 				}
 				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Mode.Option0);
-				GameContext.GetCurrent().GetRenderer().f();
-				GameContext.GetCurrent().GetRenderer().A(new WorldGenerationScreen(true, saveCode, list, null, false));
+				GameContext.GetCurrent().GetRenderer().ClearScreens();
+				GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(true, saveCode, list, null, false));
 			}, Axis.Option0, Switch.Off);
-			menu.A(tutorialButton);
+			menu.Add(tutorialButton);
 
-			menu.A(this);
+			menu.Attach(this);
 			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new MainMenuScreen());

@@ -25,7 +25,7 @@ namespace Screens
 		public override void BuildItems()
 		{
 			MenuBuilder menu = new MenuBuilder();
-			menu.A(new Vector3(0f, 0f, 0f));
+			menu.Origin(new Vector3(0f, 0f, 0f));
 
 			var progress = GameContext.GetCurrent().GetMenuController();
 			string text = Strings.GetText(Strings.Instance.Characters);
@@ -49,18 +49,18 @@ namespace Screens
 			characterCarousel = new Post(!GameplayScreen.IsSettingEnabled(), characterSelector,
 				countNumberOfUnlockedCharacters(), 6, 2,
 								  text);
-			menu.A(characterCarousel);
+			menu.Add(characterCarousel);
 			wagonCarousel = new Post(!GameplayScreen.IsSettingEnabled(), wagonSelector, countUnlockedWagons(),
 										4, 3, Strings.GetText(Strings.Instance.WagonsUnlocked));
 			wagonCarousel.cki = 1;
 			wagonCarousel.ckJ = 0.5f;
-			menu.A(wagonCarousel);
+			menu.Add(wagonCarousel);
 			var pf = new BackActionButton(Strings.Instance.Statistics, null, delegate (UpdateContext context, Worker worker)
 			{
 				MenuFactory.OpenStatisticsMenu(null, worker.GetAssignedController());
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			menu.A(pf);
-			menu.A(this);
+			menu.Add(pf);
+			menu.Attach(this);
 
 			// Shifts X by the difference between 13 and Position().X, and lowers Y by 0.5.
 			pf.Position2 =

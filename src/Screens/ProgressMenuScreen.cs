@@ -21,11 +21,11 @@ namespace Screens
 		public override void BuildItems()
 		{
 			var menu = new MenuBuilder();
-			menu.A(new OverallProgressBar());
-			menu.A(new BackActionButton(Strings.Instance.CharacterProgress, null, OpenCharacterProgress, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
-			menu.A(new BackActionButton(Strings.Instance.WagonProgress, null, OpenWagonProgress, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			menu.Add(new OverallProgressBar());
+			menu.Add(new BackActionButton(Strings.Instance.CharacterProgress, null, OpenCharacterProgress, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			menu.Add(new BackActionButton(Strings.Instance.WagonProgress, null, OpenWagonProgress, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 
-			menu.A(this);
+			menu.Attach(this);
 			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new MainMenuScreen());
@@ -45,7 +45,7 @@ namespace Screens
 
 		private void OpenWagonProgress(UpdateContext context, Worker worker)
 		{
-			NavigateTo(context, new Oq());
+			NavigateTo(context, new OpeningScreen());
 		}
 	}
 }

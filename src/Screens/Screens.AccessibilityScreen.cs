@@ -21,10 +21,10 @@ namespace Screens {
 			// Each toggle starts from its stored value, defaulting to off. A change is saved
 			// straight to settings.
 			motionSicknessToggle = new ToggleButton(Strings.Instance.MotionSicknessMode, GameContext.GetCurrent().GetSettings().A("EnableMotionSicknessMode", false), AccessibilityCallbacks.motionSicknessChanged ?? (AccessibilityCallbacks.motionSicknessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveMotionSickness)), Switch.On, true);
-			lJ.A(motionSicknessToggle);
+			lJ.Add(motionSicknessToggle);
 			colorBlindnessToggle = new ToggleButton(Strings.Instance.ColorBlindnessMode, GameContext.GetCurrent().GetSettings().A("EnableColorBlindnessMode", false), AccessibilityCallbacks.colorBlindnessChanged ?? (AccessibilityCallbacks.colorBlindnessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveColorBlindness)), Switch.On, true);
-			lJ.A(colorBlindnessToggle);
-			lJ.A(this);
+			lJ.Add(colorBlindnessToggle);
+			lJ.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}

@@ -13,8 +13,8 @@ namespace Screens {
 		public override void BuildItems() {
 			SetModName("Language");
 			MenuBuilder lJ = new MenuBuilder();
-			lJ.A(new LanguagePicker());
-			lJ.A(this);
+			lJ.Add(new LanguagePicker());
+			lJ.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}

@@ -48,11 +48,11 @@ namespace Screens {
 			SetModName("Network");
 			MenuBuilder lJ = new MenuBuilder();
 			randomMatchButton = new BackActionButton(Strings.Instance.RandomMatching, null, new Action<UpdateContext, Worker>(OnRandomMatch), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false);
-			lJ.A((IPositioned)randomMatchButton);
-			lJ.A(new BackActionButton(Strings.Instance.CreatePrivate, null, new Action<UpdateContext, Worker>(OnCreatePrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
-			lJ.A(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add((IPositioned)randomMatchButton);
+			lJ.Add(new BackActionButton(Strings.Instance.CreatePrivate, null, new Action<UpdateContext, Worker>(OnCreatePrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
-			lJ2.A(new Vector3(9.5f, 0f, 0f));
+			lJ2.Origin(new Vector3(9.5f, 0f, 0f));
 			// When Analytics.BannedFromLobbies is set, the ban dialog appears on the first build only. The
 			// buttons are still created below.
 			if (Analytics.BannedFromLobbies && !banNoticeShown) {
@@ -84,12 +84,12 @@ namespace Screens {
 			regionButton = new BackActionButton(Strings.Instance.Region, "\n" + Strings.GetText(io.Region), null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			((SceneNode)regionButton).SetPosition(new Vector3(7f, 2.5f, 1f));
 			regionButton.A(new Action<UpdateContext, Worker>(OnRegion));
-			lJ2.A((IPositioned)regionButton);
+			lJ2.Add((IPositioned)regionButton);
 			if (GameContext.GetCurrent().GetShowBadges()) {
 				BackActionButton pf = new BackActionButton(Strings.Instance.BrowseSessions, null, null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 				((SceneNode)pf).SetPosition(new Vector3(7f, 2.5f, 1f));
 				pf.A(new Action<UpdateContext, Worker>(OnBrowseSessions));
-				lJ2.A(pf);
+				lJ2.Add(pf);
 			}
 			// The time attack button exists only under these two flags. Attach checks
 			// timeAttackButton for null because of this.
@@ -110,11 +110,11 @@ namespace Screens {
 				timeAttackButton.SetText(Strings.Instance.None, text, Axis.Option0, null);
 				((SceneNode)timeAttackButton).SetPosition(new Vector3(7f, 2.5f, 1f));
 				((SceneNode)timeAttackButton).Position2 = new Vector3(0f, 5f, 0f);
-				lJ2.A(timeAttackButton);
+				lJ2.Add(timeAttackButton);
 			}
 			// Both columns attach to this screen only after all their buttons are added.
-			lJ.A(this);
-			lJ2.A(this);
+			lJ.Attach(this);
+			lJ2.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}
@@ -189,7 +189,7 @@ namespace Screens {
 			StackPanel ms = MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Connecting), Strings.GetText(Strings.Instance.PleaseWait), false);
 			connectingPopup = new OptInPanel(ms);
 			connectingPopup.aXi = true;
-			GameContext.GetCurrent().GetRenderer().A(connectingPopup);
+			GameContext.GetCurrent().GetRenderer().AddScreen(connectingPopup);
 			GameApp.GetActiveScreen().A(new Action<bool>(state.OnConnectingClosed));
 		}
 		/// <summary>

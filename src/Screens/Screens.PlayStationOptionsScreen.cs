@@ -15,8 +15,8 @@ namespace Screens {
 			MenuBuilder lJ = new MenuBuilder();
 			// Starts from the stored "PlayStationOnly" value, which defaults to false. Every
 			// toggle is saved right away.
-			lJ.A(new ToggleButton(Strings.Instance.PlayStationNetworkOnly, GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false), PlayStationCallbacks.SaveAction ?? (PlayStationCallbacks.SaveAction = new Action<bool, UpdateContext, Worker>(PlayStationCallbacks.Instance.SavePlayStationOnly)), Switch.On, true));
-			lJ.A(this);
+			lJ.Add(new ToggleButton(Strings.Instance.PlayStationNetworkOnly, GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false), PlayStationCallbacks.SaveAction ?? (PlayStationCallbacks.SaveAction = new Action<bool, UpdateContext, Worker>(PlayStationCallbacks.Instance.SavePlayStationOnly)), Switch.On, true));
+			lJ.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}

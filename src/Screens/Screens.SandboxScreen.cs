@@ -1043,8 +1043,8 @@ namespace Screens
 					{
 						if (allAtLobby)
 						{
-							GameContext.GetCurrent().GetRenderer().Clear();
-							GameContext.GetCurrent().GetRenderer().Push(new GameplayScreen(new LobbyScreen(), false));
+							GameContext.GetCurrent().GetRenderer().ClearScreens();
+							GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(new LobbyScreen(), false));
 							return;
 						}
 						evaluator.ResetStation();
@@ -1083,7 +1083,7 @@ namespace Screens
 							loadingPanel.AutoClose = false;
 							loadingPanel.IsOverlay = true;
 							((IScreen)loadingPanel).Update(context.Time);
-							GameContext.GetCurrent().GetRenderer().Push(loadingPanel);
+							GameContext.GetCurrent().GetRenderer().AddScreen(loadingPanel);
 						}
 					}
 				}

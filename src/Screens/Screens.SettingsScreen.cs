@@ -20,28 +20,28 @@ namespace Screens {
 			SetModName("Settings");
 			MenuBuilder lJ = new MenuBuilder();
 			lJ.BZy = 0.5f;
-			lJ.A(new BackActionButton(Strings.Instance.Language, null, new Action<UpdateContext, Worker>(OpenLanguageMenu), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
-			lJ.A(new BackActionButton(Strings.Instance.Graphics, null, new Action<UpdateContext, Worker>(OpenGraphics), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add(new BackActionButton(Strings.Instance.Language, null, new Action<UpdateContext, Worker>(OpenLanguageMenu), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add(new BackActionButton(Strings.Instance.Graphics, null, new Action<UpdateContext, Worker>(OpenGraphics), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 			// The controls button needs a vibration string in the current language and replays to
 			// be disabled.
 			if (Strings.HasTranslation(Strings.Instance.EnableVibration) && !GameContext.EnableReplays) {
 				// In Turkish the controls button uses alignment BrM instead of BrN. Both handlers
 				// open the same screen.
 				if (Strings.GetCurrentLanguage() == Strings.LanguageID.Turkish) {
-					lJ.A(new BackActionButton(Strings.Instance.GamepadControls, null, new Action<UpdateContext, Worker>(OpenControllersWrapped), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+					lJ.Add(new BackActionButton(Strings.Instance.GamepadControls, null, new Action<UpdateContext, Worker>(OpenControllersWrapped), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 				} else {
-					lJ.A(new BackActionButton(Strings.Instance.GamepadControls, null, new Action<UpdateContext, Worker>(OpenControllers), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
+					lJ.Add(new BackActionButton(Strings.Instance.GamepadControls, null, new Action<UpdateContext, Worker>(OpenControllers), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 				}
 			}
-			lJ.A(new BackActionButton(Strings.Instance.Audio, null, new Action<UpdateContext, Worker>(OpenAudio), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add(new BackActionButton(Strings.Instance.Audio, null, new Action<UpdateContext, Worker>(OpenAudio), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 			if (SettingsCallbacks.OpenCreditsAction == null) {
 				SettingsCallbacks.OpenCreditsAction = new Action<UpdateContext, Worker>(SettingsCallbacks.Instance.OpenCredits);
 			}
-			lJ.A(new BackActionButton(Strings.Instance.Credits, null, SettingsCallbacks.OpenCreditsAction, Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add(new BackActionButton(Strings.Instance.Credits, null, SettingsCallbacks.OpenCreditsAction, Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
 			lJ2.BZy = 0.5f;
 			// The second column is offset 8 units to the right of the first.
-			lJ2.A(lJ2.c() + new Vector3(8f, 0f, 0f));
+			lJ2.Add(lJ2.c() + new Vector3(8f, 0f, 0f));
 			string text = Strings.GetText(Strings.Instance.SupporterPack);
 			Hint.Alignment dir = Hint.Alignment.BrN;
 			// A two-line supporter pack label switches to the BrM alignment.
@@ -51,24 +51,24 @@ namespace Screens {
 			// With the debug camera on, the in-game supporter screen opens. Otherwise the store
 			// page opens.
 			if (GameContext.GetUseDebugCamera()) {
-				lJ2.A(new BackActionButton(Strings.Instance.SupporterPack, null, new Action<UpdateContext, Worker>(OpenSupporterPack), dir, Axis.Option0, Switch.Off, null, true, false));
+				lJ2.Add(new BackActionButton(Strings.Instance.SupporterPack, null, new Action<UpdateContext, Worker>(OpenSupporterPack), dir, Axis.Option0, Switch.Off, null, true, false));
 			} else {
 				if (SettingsCallbacks.OpenStoreAction == null) {
 					SettingsCallbacks.OpenStoreAction = new Action<UpdateContext, Worker>(SettingsCallbacks.Instance.OpenStorePage);
 				}
-				lJ2.A(new BackActionButton(Strings.Instance.SupporterPack, null, SettingsCallbacks.OpenStoreAction, dir, Axis.Option0, Switch.Off, null, true, false));
+				lJ2.Add(new BackActionButton(Strings.Instance.SupporterPack, null, SettingsCallbacks.OpenStoreAction, dir, Axis.Option0, Switch.Off, null, true, false));
 			}
 			if (!GameContext.EnableReplays) {
 				// In Russian the accessibility button uses alignment BrM. Both handlers open the
 				// same screen.
 				if (Strings.GetCurrentLanguage() == Strings.LanguageID.Russian) {
-					lJ2.A(new BackActionButton(Strings.Instance.Accessibility, null, new Action<UpdateContext, Worker>(OpenAccessibilityWrapped), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+					lJ2.Add(new BackActionButton(Strings.Instance.Accessibility, null, new Action<UpdateContext, Worker>(OpenAccessibilityWrapped), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 				} else {
-					lJ2.A(new BackActionButton(Strings.Instance.Accessibility, null, new Action<UpdateContext, Worker>(OpenAccessibility), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
+					lJ2.Add(new BackActionButton(Strings.Instance.Accessibility, null, new Action<UpdateContext, Worker>(OpenAccessibility), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 				}
 			}
-			lJ.A(this);
-			lJ2.A(this);
+			lJ.Attach(this);
+			lJ2.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}
@@ -80,8 +80,8 @@ namespace Screens {
 			LanguageMenuState menu = new LanguageMenuState();
 			menu.owner = this;
 			menu.state = context;
-			// Nothing opens when the renderer's F() check is true.
-			if (GameContext.GetCurrent().GetRenderer().F()) {
+			// Nothing opens while a popup is up.
+			if (GameContext.GetCurrent().GetRenderer().IsOverlayActive()) {
 				return;
 			}
 			menu.languageMenu = new StackPanel();
@@ -147,8 +147,8 @@ namespace Screens {
 			/// presses cannot stack them.
 			/// </summary>
 			internal void OpenCredits(UpdateContext context, Worker worker) {
-				if (!(GameContext.GetCurrent().GetRenderer().a() is CreditsScreen)) {
-					GameContext.GetCurrent().GetRenderer().A(new CreditsScreen());
+				if (!(GameContext.GetCurrent().GetRenderer().GetScreen() is CreditsScreen)) {
+					GameContext.GetCurrent().GetRenderer().AddScreen(new CreditsScreen());
 				}
 			}
 			internal void OpenStorePage(UpdateContext context, Worker worker) {

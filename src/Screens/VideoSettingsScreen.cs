@@ -73,7 +73,7 @@ namespace Screens
 				qualityPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			qualityButton.b(2.5f);
-			menu.A(qualityButton);
+			menu.Add(qualityButton);
 			BackActionButton windowButton = null;
 			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.A(GameApp.GetWindowMode()), (q, r) =>
 			{
@@ -97,7 +97,7 @@ namespace Screens
 				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			windowButton.b(2.5f);
-			menu.A(windowButton);
+			menu.Add(windowButton);
 
 			// The resolution list is rebuilt from the adapter's supported modes each time the
 			// popup opens, which replaces the initial list.
@@ -135,9 +135,9 @@ namespace Screens
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			resolutionButton.b(2.5f);
 			RefreshResolutionLabel();
-			menu.A(resolutionButton);
+			menu.Add(resolutionButton);
 
-			menu.A(this);
+			menu.Attach(this);
 			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new SettingsScreen());
