@@ -8,7 +8,7 @@ namespace Screens
 	{
 		private Effects.Train c_lastraillayer;
 
-		public override void RegisterEntities(ref Callbacks.LqBuffer q)
+		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
 			q.A(MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Profiles.Sender)BEE);
 		}

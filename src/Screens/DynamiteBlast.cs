@@ -11,7 +11,7 @@ namespace Screens
     {
         private Profiles.Sender positionSync;
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             // Velocity and position are both synced so remote copies follow the same decaying
             // flight path.

@@ -15,7 +15,7 @@ namespace Screens
 
         private ParticleEmitter emitter;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.Append((Sender)BEE);
         }

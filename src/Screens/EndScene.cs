@@ -52,7 +52,7 @@ namespace Screens
 		readonly MeshBuilder style;
 		private HighScoreTable lastFrame;
 
-		public override void Visit(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Add(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}

@@ -8,7 +8,7 @@ namespace Screens
     /// </summary>
     public class ItemSlot : Effects.ModelExplosion
     {
-        public override void SyncState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(OriginSync, SizeSync, VelocitySync, ModelSync, BEE);
         }

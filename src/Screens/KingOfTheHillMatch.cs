@@ -36,7 +36,7 @@ namespace Screens {
 		private WeightedTable<Kind> kindWeights = new();
 		private int boardSize = 20;
 
-		public override void WriteState(ref LqBuffer state) {
+		public override void Serialize(ref LqBuffer state) {
 			state.PushAll(leftBaseSender, rightBaseSender, zoneIndexSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BEE);
 		}
 

@@ -140,7 +140,7 @@ namespace Screens
             return (!this.isOnline || this.IsOfflineMode() || GameContext.AllowTelemetry) && GameContext.GetCurrent().GetShowNotifications();
         }
 
-        public override void Sync(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(this.guideNotifier, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.switchNotifier);
         }

@@ -15,7 +15,7 @@ namespace Screens
 {
 	public class ProjectedSpeedGauge : SpeedGauge
 	{
-		public override void RegisterBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)BEE);
 		}

@@ -157,7 +157,7 @@ namespace Screens {
 			if (!string.IsNullOrEmpty(pendingJoinTarget)) {
 				// The target is cleared after the join call, so each queued target is used exactly
 				// once.
-				LobbyJoiner.A(this, pendingJoinTarget, context);
+				LobbyJoiner.Join(this, pendingJoinTarget, context);
 				pendingJoinTarget = null;
 			}
 			if (timeAttackButton != null) {

@@ -112,7 +112,7 @@ namespace Screens
 
 		protected Sender NavigatorNotifier;
 
-		public override void SerializeState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(DoorNotifier, GateNotifier, TrapNotifier, EvaluatorNotifier, PhaseNotifier, CursorNotifier, ChargeTimerNotifier, CooldownNotifier, SkinNotifier, ActiveNotifier, BoardNotifier, ToolNotifier, FlagNotifier, NavigatorNotifier, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)StateSync);
 		}

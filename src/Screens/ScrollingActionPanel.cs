@@ -23,7 +23,7 @@ namespace Screens
 
 		private Quad<int, float, float, string> labelState;
 
-		public override void RegisterBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(StateBinding, LabelBinding, ResultBinding, (Sender)BEE);
 		}

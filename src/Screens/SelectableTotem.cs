@@ -8,7 +8,7 @@ namespace Screens
     /// </summary>
     public class SelectableTotem : Effects.ModelExplosion
     {
-        public override void SyncState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, StateSync);
         }

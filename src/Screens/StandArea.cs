@@ -14,7 +14,7 @@ namespace Screens
     private Contracts.Hint secondHint;
     private readonly Discord.MeshBuilder area;
     private bool wasHolding;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }

@@ -53,7 +53,7 @@ namespace Screens
 			this.UpdateLabels();
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(this.levelSync, this.piecesSync, this.stoppedSync, this.vehicleSignal, (Sender)this.BaseSync);
 		}

@@ -46,7 +46,7 @@ namespace Screens
 
         private int lastX;
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(activeSync, promptSync, BaseSync);
         }

@@ -32,7 +32,7 @@ namespace Screens
 		readonly MeshBuilder style;
 		private HighScoreTable lastFrame;
 
-		public override void Visit(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Add(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}

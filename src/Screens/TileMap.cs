@@ -75,7 +75,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		this.needsRebuild = true;
 	}
 
-	public override void SaveState(ref LqBuffer buffer) {
+	public override void Serialize(ref LqBuffer buffer) {
 		buffer.PushAll(layerSender, offsetXSender, offsetYSender, tilesSender, terrainSender, (Sender)SyncState);
 	}
 
