@@ -9,14 +9,14 @@ namespace Callbacks
     /// <summary>
     /// Besides position, this sends the view state byte and the selection binding.
     /// </summary>
-    public override void Sync(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)
       {
         return (byte) (int) ((DifficultyPicker) q).GetViewState();

@@ -38,14 +38,14 @@ namespace Effects
 		/// <summary>
 		/// Wire order must match the receiving side.
 		/// </summary>
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, BEE);
 		}
 
-		public override void InitializeSync()
+		public override void Initialize()
 		{
-			base.InitializeSync();
+			base.Initialize();
 			OriginSync = LqFactory.Create(Priority.Medium, delegate(Context context)
 			{
 				Vector3 origin = (context as ModelExplosion).Origin;

@@ -37,7 +37,7 @@ namespace Entities
                 // Previous tiles go back at their own stored positions, and each one is
                 // highlighted.
                 foreach (WorldObject tile in previousTiles) {
-                    GetTiles()[tile.Position3.BGo, tile.Position3.BGP] = tile;
+                    GetTiles()[tile.Position3.X, tile.Position3.Y] = tile;
                     tile.Highlight();
                 }
             }
@@ -50,12 +50,12 @@ namespace Entities
             for (int x = offset; x < GetColumns(); x++)
                 for (int y = 0; y < GetRows(); y++)
                     if (GetTiles()[x, y] == null)
-                        GetTiles()[x, y] = new BlockObject(GetTheme(), (GridPoint2)PairFactory.A(x, y));
+                        GetTiles()[x, y] = new BlockObject(GetTheme(), (GridPoint2)PairFactory.Create(x, y));
 
             for (int x = offset; x < offset + firstMap.GetColumns(); x++)
                 for (int y = 0; y < GetRows() - 11; y++) {
                     GetTiles()[x, y] = firstMap.GetTiles()[x - offset, y];
-                    GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.A(x, y);
+                    GetTiles()[x, y].Position3 = (GridPoint2)PairFactory.Create(x, y);
                     GetTiles()[x + ErosionGenerator.Scale, y + 11] = secondMap.GetTiles()[x - offset, y].Clone(new GridPoint2(x + ErosionGenerator.Scale, y + 11));
                 }
         }

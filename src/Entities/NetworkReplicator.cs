@@ -13,6 +13,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Scripting.GameSession;
 
 namespace Entities
 {
@@ -249,7 +250,7 @@ namespace Entities
                 {
                     if (!entity.IsInitialized)
                     {
-                        entity.ApplyAnimations();
+                        entity.Initialize();
                     }
 
                     entity.Ownership.Claim(GetClient().GetTimeoutSeconds(), entity);

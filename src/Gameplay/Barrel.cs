@@ -11,7 +11,7 @@ namespace Gameplay
     /// </summary>
     public class Barrel : Tool
     {
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }
@@ -22,6 +22,11 @@ namespace Gameplay
             this.restAnimation = AnimationData.Type.Floor;
             this.RenderState.A(this.restAnimation);
         }
+
+        /// <summary>
+        /// Set once this axe has felled a tree.
+        /// </summary>
+        public bool hasFelled;
 
         public override void ReleaseChildren()
         {

@@ -30,7 +30,7 @@ namespace Gameplay
 	/// </summary>
 	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IUpdatable, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
-		public override void Draw(ref LqBuffer q) {
+		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
 		}
 
@@ -111,8 +111,8 @@ namespace Gameplay
 			this.UpdateTransform();
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// The delegates are cached in static fields and built on first use, so all rocks share
 			// one instance.
 			this.mineLevelSender = LqFactory.Create<byte>(Priority.Medium, ObjectProperty.MineCache.getMineLevel ?? (ObjectProperty.MineCache.getMineLevel = new ValueFactory<byte>(ObjectProperty.MineCache.instance.GetMineLevel)), ObjectProperty.MineCache.setMineLevel ?? (ObjectProperty.MineCache.setMineLevel = new ItemHandler<byte>(ObjectProperty.MineCache.instance.SetMineLevel)));
@@ -334,7 +334,7 @@ namespace Gameplay
 				this.SetVelocity(Vector3.Zero);
 				this.SetAwake(false);
 				if (Ability.ContainsAbility<GoldenPickaxe>()) {
-					base.Spawn(BonusDrop.Create(this.Position2));
+					base.Spawn(new CoinDropper(this.Position2));
 				}
 			}
 		}
@@ -368,8 +368,8 @@ namespace Gameplay
 			}
 			// Stats and the tool's flag count only the hit that depletes the rock.
 			if (this.IsDepleted) {
-				ToolItem tool;
-				if (ObjectLookup.TryCast<ToolItem, SceneObject>(s, out tool)) {
+				Rock tool;
+				if (ObjectLookup.TryCast<Rock, SceneObject>(s, out tool)) {
 					tool.hasMined = true;
 				}
 				StatisticsUpdate.Schedule(this, StatisticsType.RocksMined, StatisticsCategory.Mining, 1f, r, null);

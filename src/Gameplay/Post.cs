@@ -127,7 +127,7 @@ namespace Gameplay
             }
         }
 
-        public override void SaveState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
         }
@@ -137,9 +137,9 @@ namespace Gameplay
             return Scripting.Layer.Back;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // Page reads and writes through Layout go through SetCurrentPage, so they mark the
             // post dirty like a local change.
             Layout = Callbacks.LqFactory.Create<int>(Callbacks.Priority.High, context => (context as Post).GetCurrentPage(), (context, page) => (context as Post).SetCurrentPage(page));
@@ -326,7 +326,7 @@ namespace Gameplay
             int y = (int)WorldPosition.Y - 2;
             for (int j = 0; j < ColumnCount; j++)
             {
-                context.Input.A((Components.SceneObject)null, Effects.PairFactory.A(x, y), false);
+                context.Input.A((Components.SceneObject)null, Effects.PairFactory.Create(x, y), false);
                 x += SlotSpacing;
             }
         }
@@ -380,19 +380,19 @@ namespace Gameplay
             {
                 if (redrawButtons)
                 {
-                    Components.SceneObject existing = context.Input.B(Effects.PairFactory.A(x, y));
+                    Components.SceneObject existing = context.Input.B(Effects.PairFactory.Create(x, y));
                     if (existing != null)
                     {
                         // The removed object leaves SpawnedItems so the compact parent check no
                         // longer touches it.
                         SpawnedItems.Remove(existing);
                     }
-                    context.Input.A((Components.SceneObject)null, Effects.PairFactory.A(x, y), false);
+                    context.Input.A((Components.SceneObject)null, Effects.PairFactory.Create(x, y), false);
                 }
-                else if (firstIndex + j < itemCount && context.Input.B(Effects.PairFactory.A(x, y)) == null)
+                else if (firstIndex + j < itemCount && context.Input.B(Effects.PairFactory.Create(x, y)) == null)
                 {
                     Components.SceneObject newItem = ItemProvider(firstIndex + j);
-                    context.Input.A(newItem, Effects.PairFactory.A(x, y), false);
+                    context.Input.A(newItem, Effects.PairFactory.Create(x, y), false);
                     ((Presentation.SceneNode)newItem).Position2 = new Vector3(ItemOffsetX, 0f, 0f);
                     if (newItem is ShopItem)
                     {

@@ -14,15 +14,15 @@ using Statistics;
 
 namespace Gameplay
 {
-    public class UnitProperty : PhysicsBody, IStatisticsSource, IAffected, ja
+    public class UnitProperty : PhysicsBody, IStatisticsSource, IAffected, Entities.IKinematic
     {
         private bool waterShown = false;
 
-        public oF watcher;
+        public PlayScene watcher;
 
         private bool heightSet = false;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }
@@ -49,7 +49,7 @@ namespace Gameplay
                 ((SceneNode)porte).Position2 = new Vector3(0f, 0f, 0.25f);
                 // The entrance runs Left to Down. SpawnWaterChain copies these ends onto every
                 // track it spawns.
-                porte.SetEnds(PairFactory.A(TrackPiece.Direction.Left, TrackPiece.Direction.Down));
+                porte.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Down));
             }
 
             ((SceneNode)this).PositionZ = 0;
@@ -161,7 +161,7 @@ namespace Gameplay
         protected override void NotifyWatcher()
         {
             base.NotifyWatcher();
-            watcher?.A(this);
+            watcher?.AssignUnit(this);
         }
 
         public override void ReleaseChildren()

@@ -57,7 +57,7 @@ namespace Layout
                     n = nd;
             }
 
-            foreach (IMovable e in n.GetChildObjects())
+            foreach (IMovable e in n.GetComponents(typeof(IMovable)))
             {
                 MaterialBlock block;
                 if (ObjectLookup.TryGet<TrackPiece, IMovable>(e, out TrackPiece track))
@@ -113,7 +113,7 @@ namespace Layout
                 category = RenderLayer.Tree;
             else if (Tile is Game.Terrain.Rock && (Tile.FindChild<ObjectProperty>() != null) && !Tile.FindChild<ObjectProperty>().IsDepleted)
                 category = RenderLayer.Rock;
-            else if (Tile is HardRock)
+            else if (Tile is Game.Terrain.HardRock)
                 category = RenderLayer.Mountain;
             else if (Tile is BlockObject)
                 category = RenderLayer.Block;

@@ -211,9 +211,9 @@ namespace Profiles
 			this.TransitionOnTime = 0f;
 			this.TransitionOffTime = 0f;
 		}
-		public override void OnActivated()
+		public override void Initialize()
 		{
-			base.OnActivated();
+			base.Initialize();
 			// The popup never takes input, so the screen underneath keeps getting control while
 			// the notice is visible.
 			base.SetAcceptsInput(false);
@@ -247,7 +247,7 @@ namespace Profiles
 		public override void Update(GameTime q)
 		{
 			base.Update(q);
-			float scale = GameContext.GetCurrent().GetViewManager().Batcher().Scale;
+			float scale = GameContext.GetCurrent().GetViewManager().Batcher.Scale;
 			// A change in UI scale makes the cached layout wrong, so it is reset and rebuilt below
 			// with the new scale.
 			bool scaleChanged = scale != this.lastScale;
@@ -299,8 +299,8 @@ namespace Profiles
 			BlueprintRenderer renderer = GameContext.GetCurrent().GetViewManager();
 			// The available layout size is aspect ratio by 1 in scaled units. For example,
 			// 1920x1080 at scale 1 gives about 1.78 by 1.
-			float num = (float)renderer.ViewportWidth() / (float)renderer.ViewportHeight();
-			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Vector2(num, 1f) / renderer.Batcher().Scale);
+			float num = (float)renderer.ViewportWidth / (float)renderer.ViewportHeight;
+			LayoutElement.LayoutContext context = new LayoutElement.LayoutContext(new Vector2(num, 1f) / renderer.Batcher.Scale);
 			// Measuring repeats until the content reports itself arranged. Arrangement follows
 			// only after that, so the draw check in Draw stays false until the layout is complete.
 			while (!this.content.IsArranged)
@@ -331,12 +331,12 @@ namespace Profiles
 			bool flag = !this.content.IsArranged;
 			if (!flag)
 			{
-				OverlayRenderer batcher = r.Batcher();
-				r.Batcher().ClearOverlay();
+				OverlayRenderer batcher = r.Batcher;
+				r.Batcher.ClearOverlay();
 				batcher.DrawOverlayTarget(null, null);
 				this.content.Draw(batcher, s, this.offset, 1f);
 				batcher.EndBatch();
-				r.Batcher().PresentOverlay(q);
+				r.Batcher.PresentOverlay(q);
 			}
 		}
 		private static NotificationQueue queue = new NotificationQueue();

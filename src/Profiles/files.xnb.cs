@@ -279,50 +279,50 @@ namespace Profiles
 		/// </summary>
 		public static Dictionary<int, Pair<Strings.Instance, int>> characterInfos = new Dictionary<int, Pair<Strings.Instance, int>>(DelegateEqualityComparer<int>.Default())
 		{
-			{ 1, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char1, 16) },
-			{ 2, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char2, 23) },
-			{ 3, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char3, 42) },
-			{ 4, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char4, 30) },
-			{ 5, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char5, 9) },
-			{ 6, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char6, 14) },
-			{ 7, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char7, 15) },
-			{ 8, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char8, 4) },
-			{ 9, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char9, 14) },
-			{ 10, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char10, 4) },
-			{ 11, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char11, 35) },
-			{ 12, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char12, 49) },
-			{ 13, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char13, 14) },
-			{ 14, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char14, 49) },
-			{ 15, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char15, 25) },
-			{ 16, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char16, 16) },
-			{ 17, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char17, 45) },
-			{ 18, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char18, 26) },
-			{ 19, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char19, 40) },
-			{ 20, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char20, 23) },
-			{ 21, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char21, 10) },
-			{ 22, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char22, 42) },
-			{ 23, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char23, 74) },
-			{ 24, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char24, 30) },
-			{ 25, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char25, 37) },
-			{ 26, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char26, 46) },
-			{ 27, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char27, 9) },
-			{ 28, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char28, 4) },
-			{ 29, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char29, 3) },
-			{ 30, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char30, 60) },
-			{ 31, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char31, 78) },
-			{ 32, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char32, 79) },
-			{ 33, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char33, 81) },
-			{ 34, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char34, 81) },
-			{ 35, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char35, 81) },
-			{ 36, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char36, 92) },
-			{ 37, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char37, 35) },
-			{ 38, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char38, 4) },
-			{ 39, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char39, 36) },
-			{ 40, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char40, 35) },
-			{ 41, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char41, 20) },
-			{ 42, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char42, 20) },
-			{ 43, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char43, 20) },
-			{ 44, PairFactory.A<Strings.Instance, int>(Strings.Instance.Char44, 51) }
+			{ 1, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char1, 16) },
+			{ 2, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char2, 23) },
+			{ 3, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char3, 42) },
+			{ 4, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char4, 30) },
+			{ 5, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char5, 9) },
+			{ 6, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char6, 14) },
+			{ 7, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char7, 15) },
+			{ 8, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char8, 4) },
+			{ 9, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char9, 14) },
+			{ 10, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char10, 4) },
+			{ 11, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char11, 35) },
+			{ 12, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char12, 49) },
+			{ 13, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char13, 14) },
+			{ 14, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char14, 49) },
+			{ 15, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char15, 25) },
+			{ 16, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char16, 16) },
+			{ 17, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char17, 45) },
+			{ 18, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char18, 26) },
+			{ 19, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char19, 40) },
+			{ 20, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char20, 23) },
+			{ 21, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char21, 10) },
+			{ 22, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char22, 42) },
+			{ 23, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char23, 74) },
+			{ 24, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char24, 30) },
+			{ 25, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char25, 37) },
+			{ 26, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char26, 46) },
+			{ 27, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char27, 9) },
+			{ 28, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char28, 4) },
+			{ 29, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char29, 3) },
+			{ 30, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char30, 60) },
+			{ 31, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char31, 78) },
+			{ 32, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char32, 79) },
+			{ 33, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char33, 81) },
+			{ 34, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char34, 81) },
+			{ 35, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char35, 81) },
+			{ 36, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char36, 92) },
+			{ 37, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char37, 35) },
+			{ 38, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char38, 4) },
+			{ 39, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char39, 36) },
+			{ 40, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char40, 35) },
+			{ 41, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char41, 20) },
+			{ 42, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char42, 20) },
+			{ 43, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char43, 20) },
+			{ 44, PairFactory.Create<Strings.Instance, int>(Strings.Instance.Char44, 51) }
 		};
 
 		public static float quarterTurn = 1.5707964f;
@@ -803,7 +803,7 @@ namespace Profiles
 				Console.WriteLine("   Warning: no platform file access");
 				return false;
 			}
-			if (!GameApp.FileStorage.A("language.txt").Result)
+			if (!GameApp.FileStorage.Exists("language.txt").Result)
 			{
 				Console.WriteLine("   Warning: no language.txt");
 				return false;
@@ -811,7 +811,7 @@ namespace Profiles
 			Strings.LanguageID languageID;
 			// The saved text must match a LanguageID member name exactly as Enum.TryParse reads
 			// it, with no ignore-case flag. Anything else falls back to the default language.
-			if (!Enum.TryParse<Strings.LanguageID>(GameApp.FileStorage.b("language.txt").Result, out languageID))
+			if (!Enum.TryParse<Strings.LanguageID>(GameApp.FileStorage.ReadText("language.txt").Result, out languageID))
 			{
 				Console.WriteLine("   Warning: failed reading or parsing language.txt");
 				return false;
@@ -1010,12 +1010,12 @@ namespace Profiles
 
 		public static string GetCharacterName(int id)
 		{
-			return Strings.GetText(characterInfos[id].Cka);
+			return Strings.GetText(characterInfos[id].First);
 		}
 
 		public static Color GetCharacterColor(int id)
 		{
-			return colorPalette[characterInfos[id].CkB];
+			return colorPalette[characterInfos[id].Second];
 		}
 
 		/// <summary>
@@ -1316,127 +1316,127 @@ namespace Profiles
 			this.buttonIcons = new Dictionary<string, SpriteAnimation>(DelegateEqualityComparer<string>.Default());
 			foreach (Pair<string, int> button in new Pair<string, int>[]
 			{
-				PairFactory.A<string, int>("XBox/A", 1),
-				PairFactory.A<string, int>("XBox/B", 1),
-				PairFactory.A<string, int>("XBox/L", 1),
-				PairFactory.A<string, int>("XBox/LBump", 2),
-				PairFactory.A<string, int>("XBox/LTrig", 1),
-				PairFactory.A<string, int>("XBox/R", 1),
-				PairFactory.A<string, int>("XBox/RBump", 2),
-				PairFactory.A<string, int>("XBox/RTrig", 1),
-				PairFactory.A<string, int>("XBox/X", 1),
-				PairFactory.A<string, int>("XBox/Y", 1),
-				PairFactory.A<string, int>("XBox/DPAD", 1),
-				PairFactory.A<string, int>("XBox/DPAD_D", 1),
-				PairFactory.A<string, int>("XBox/DPAD_L", 1),
-				PairFactory.A<string, int>("XBox/DPAD_R", 1),
-				PairFactory.A<string, int>("XBox/DPAD_U", 1),
-				PairFactory.A<string, int>("XBox/Menu", 1),
-				PairFactory.A<string, int>("XBox/Select", 1),
-				PairFactory.A<string, int>("XBox/L_PRESS", 1),
-				PairFactory.A<string, int>("XBox/R_PRESS", 1),
-				PairFactory.A<string, int>("PS/A", 1),
-				PairFactory.A<string, int>("PS/B", 1),
-				PairFactory.A<string, int>("PS/L", 1),
-				PairFactory.A<string, int>("PS/LBump", 2),
-				PairFactory.A<string, int>("PS/LTrig", 1),
-				PairFactory.A<string, int>("PS/R", 1),
-				PairFactory.A<string, int>("PS/RBump", 2),
-				PairFactory.A<string, int>("PS/RTrig", 1),
-				PairFactory.A<string, int>("PS/X", 1),
-				PairFactory.A<string, int>("PS/Y", 1),
-				PairFactory.A<string, int>("PS/DPAD", 1),
-				PairFactory.A<string, int>("PS/DPAD_D", 1),
-				PairFactory.A<string, int>("PS/DPAD_L", 1),
-				PairFactory.A<string, int>("PS/DPAD_R", 1),
-				PairFactory.A<string, int>("PS/DPAD_U", 1),
-				PairFactory.A<string, int>("PS/Menu", 1),
-				PairFactory.A<string, int>("PS/L_PRESS", 1),
-				PairFactory.A<string, int>("PS/R_PRESS", 1),
-				PairFactory.A<string, int>("PC/W", 1),
-				PairFactory.A<string, int>("PC/Empty", 1),
-				PairFactory.A<string, int>("PC/W_AZERTY", 1),
-				PairFactory.A<string, int>("PC/W_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/A", 1),
-				PairFactory.A<string, int>("PC/A_AZERTY", 1),
-				PairFactory.A<string, int>("PC/A_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/S", 1),
-				PairFactory.A<string, int>("PC/S_AZERTY", 1),
-				PairFactory.A<string, int>("PC/S_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/D", 1),
-				PairFactory.A<string, int>("PC/D_AZERTY", 1),
-				PairFactory.A<string, int>("PC/D_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/Z_AZERTY", 1),
-				PairFactory.A<string, int>("PC/Q", 1),
-				PairFactory.A<string, int>("PC/Q_AZERTY", 1),
-				PairFactory.A<string, int>("PC/Q_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/G", 1),
-				PairFactory.A<string, int>("PC/G_AZERTY", 1),
-				PairFactory.A<string, int>("PC/G_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/H", 1),
-				PairFactory.A<string, int>("PC/H_AZERTY", 1),
-				PairFactory.A<string, int>("PC/H_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/K", 1),
-				PairFactory.A<string, int>("PC/K_AZERTY", 1),
-				PairFactory.A<string, int>("PC/K_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/L", 1),
-				PairFactory.A<string, int>("PC/L_AZERTY", 1),
-				PairFactory.A<string, int>("PC/L_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/M", 1),
-				PairFactory.A<string, int>("PC/M_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/N_AZERTY", 1),
-				PairFactory.A<string, int>("PC/BACKSPACE_Symbol", 4),
-				PairFactory.A<string, int>("PC/CTRL", 4),
-				PairFactory.A<string, int>("PC/ENTER", 4),
-				PairFactory.A<string, int>("PC/ENTER_Symbol", 4),
-				PairFactory.A<string, int>("PC/ESC", 3),
-				PairFactory.A<string, int>("PC/SHIFT", 4),
-				PairFactory.A<string, int>("PC/SHIFT_Symbol", 4),
-				PairFactory.A<string, int>("PC/SPACE", 4),
-				PairFactory.A<string, int>("PC/SPACE_Symbol", 4),
-				PairFactory.A<string, int>("PC/WASD", 1),
-				PairFactory.A<string, int>("PC/WASD_AZERTY", 1),
-				PairFactory.A<string, int>("PC/WASD_JCUKEN", 1),
-				PairFactory.A<string, int>("PC/ArrowKeys", 1),
-				PairFactory.A<string, int>("PC/Arrow_Left", 1),
-				PairFactory.A<string, int>("PC/Arrow_Right", 1),
-				PairFactory.A<string, int>("PC/Arrow_Up", 1),
-				PairFactory.A<string, int>("PC/Arrow_Down", 1),
-				PairFactory.A<string, int>("PC/DEL", 3),
-				PairFactory.A<string, int>("PC/END", 3),
-				PairFactory.A<string, int>("PC/MouseLeft", 1),
-				PairFactory.A<string, int>("PC/MouseRight", 1),
-				PairFactory.A<string, int>("Discord", 4),
-				PairFactory.A<string, int>("Switch/A", 1),
-				PairFactory.A<string, int>("Switch/B", 1),
-				PairFactory.A<string, int>("Switch/X", 1),
-				PairFactory.A<string, int>("Switch/Y", 1),
-				PairFactory.A<string, int>("Switch/L", 1),
-				PairFactory.A<string, int>("Switch/R", 1),
-				PairFactory.A<string, int>("Switch/Stick", 1),
-				PairFactory.A<string, int>("Switch/Stick_PRESS", 1),
-				PairFactory.A<string, int>("Switch/LBump", 2),
-				PairFactory.A<string, int>("Switch/RBump", 2),
-				PairFactory.A<string, int>("Switch/RTrig", 1),
-				PairFactory.A<string, int>("Switch/LTrig", 1),
-				PairFactory.A<string, int>("Switch/R_PRESS", 1),
-				PairFactory.A<string, int>("Switch/LB_RB", 4),
-				PairFactory.A<string, int>("Switch/R_PRESS", 1),
-				PairFactory.A<string, int>("Switch/L_PRESS", 1),
-				PairFactory.A<string, int>("Switch/DPAD", 1),
-				PairFactory.A<string, int>("Switch/DPAD_D", 1),
-				PairFactory.A<string, int>("Switch/DPAD_L", 1),
-				PairFactory.A<string, int>("Switch/DPAD_R", 1),
-				PairFactory.A<string, int>("Switch/DPAD_U", 1),
-				PairFactory.A<string, int>("Switch/Menu", 1),
-				PairFactory.A<string, int>("Switch/Select", 1),
-				PairFactory.A<string, int>("Switch/SL", 1),
-				PairFactory.A<string, int>("Switch/SR", 1)
+				PairFactory.Create<string, int>("XBox/A", 1),
+				PairFactory.Create<string, int>("XBox/B", 1),
+				PairFactory.Create<string, int>("XBox/L", 1),
+				PairFactory.Create<string, int>("XBox/LBump", 2),
+				PairFactory.Create<string, int>("XBox/LTrig", 1),
+				PairFactory.Create<string, int>("XBox/R", 1),
+				PairFactory.Create<string, int>("XBox/RBump", 2),
+				PairFactory.Create<string, int>("XBox/RTrig", 1),
+				PairFactory.Create<string, int>("XBox/X", 1),
+				PairFactory.Create<string, int>("XBox/Y", 1),
+				PairFactory.Create<string, int>("XBox/DPAD", 1),
+				PairFactory.Create<string, int>("XBox/DPAD_D", 1),
+				PairFactory.Create<string, int>("XBox/DPAD_L", 1),
+				PairFactory.Create<string, int>("XBox/DPAD_R", 1),
+				PairFactory.Create<string, int>("XBox/DPAD_U", 1),
+				PairFactory.Create<string, int>("XBox/Menu", 1),
+				PairFactory.Create<string, int>("XBox/Select", 1),
+				PairFactory.Create<string, int>("XBox/L_PRESS", 1),
+				PairFactory.Create<string, int>("XBox/R_PRESS", 1),
+				PairFactory.Create<string, int>("PS/A", 1),
+				PairFactory.Create<string, int>("PS/B", 1),
+				PairFactory.Create<string, int>("PS/L", 1),
+				PairFactory.Create<string, int>("PS/LBump", 2),
+				PairFactory.Create<string, int>("PS/LTrig", 1),
+				PairFactory.Create<string, int>("PS/R", 1),
+				PairFactory.Create<string, int>("PS/RBump", 2),
+				PairFactory.Create<string, int>("PS/RTrig", 1),
+				PairFactory.Create<string, int>("PS/X", 1),
+				PairFactory.Create<string, int>("PS/Y", 1),
+				PairFactory.Create<string, int>("PS/DPAD", 1),
+				PairFactory.Create<string, int>("PS/DPAD_D", 1),
+				PairFactory.Create<string, int>("PS/DPAD_L", 1),
+				PairFactory.Create<string, int>("PS/DPAD_R", 1),
+				PairFactory.Create<string, int>("PS/DPAD_U", 1),
+				PairFactory.Create<string, int>("PS/Menu", 1),
+				PairFactory.Create<string, int>("PS/L_PRESS", 1),
+				PairFactory.Create<string, int>("PS/R_PRESS", 1),
+				PairFactory.Create<string, int>("PC/W", 1),
+				PairFactory.Create<string, int>("PC/Empty", 1),
+				PairFactory.Create<string, int>("PC/W_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/W_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/A", 1),
+				PairFactory.Create<string, int>("PC/A_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/A_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/S", 1),
+				PairFactory.Create<string, int>("PC/S_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/S_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/D", 1),
+				PairFactory.Create<string, int>("PC/D_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/D_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/Z_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/Q", 1),
+				PairFactory.Create<string, int>("PC/Q_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/Q_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/G", 1),
+				PairFactory.Create<string, int>("PC/G_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/G_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/H", 1),
+				PairFactory.Create<string, int>("PC/H_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/H_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/K", 1),
+				PairFactory.Create<string, int>("PC/K_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/K_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/L", 1),
+				PairFactory.Create<string, int>("PC/L_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/L_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/M", 1),
+				PairFactory.Create<string, int>("PC/M_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/N_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/BACKSPACE_Symbol", 4),
+				PairFactory.Create<string, int>("PC/CTRL", 4),
+				PairFactory.Create<string, int>("PC/ENTER", 4),
+				PairFactory.Create<string, int>("PC/ENTER_Symbol", 4),
+				PairFactory.Create<string, int>("PC/ESC", 3),
+				PairFactory.Create<string, int>("PC/SHIFT", 4),
+				PairFactory.Create<string, int>("PC/SHIFT_Symbol", 4),
+				PairFactory.Create<string, int>("PC/SPACE", 4),
+				PairFactory.Create<string, int>("PC/SPACE_Symbol", 4),
+				PairFactory.Create<string, int>("PC/WASD", 1),
+				PairFactory.Create<string, int>("PC/WASD_AZERTY", 1),
+				PairFactory.Create<string, int>("PC/WASD_JCUKEN", 1),
+				PairFactory.Create<string, int>("PC/ArrowKeys", 1),
+				PairFactory.Create<string, int>("PC/Arrow_Left", 1),
+				PairFactory.Create<string, int>("PC/Arrow_Right", 1),
+				PairFactory.Create<string, int>("PC/Arrow_Up", 1),
+				PairFactory.Create<string, int>("PC/Arrow_Down", 1),
+				PairFactory.Create<string, int>("PC/DEL", 3),
+				PairFactory.Create<string, int>("PC/END", 3),
+				PairFactory.Create<string, int>("PC/MouseLeft", 1),
+				PairFactory.Create<string, int>("PC/MouseRight", 1),
+				PairFactory.Create<string, int>("Discord", 4),
+				PairFactory.Create<string, int>("Switch/A", 1),
+				PairFactory.Create<string, int>("Switch/B", 1),
+				PairFactory.Create<string, int>("Switch/X", 1),
+				PairFactory.Create<string, int>("Switch/Y", 1),
+				PairFactory.Create<string, int>("Switch/L", 1),
+				PairFactory.Create<string, int>("Switch/R", 1),
+				PairFactory.Create<string, int>("Switch/Stick", 1),
+				PairFactory.Create<string, int>("Switch/Stick_PRESS", 1),
+				PairFactory.Create<string, int>("Switch/LBump", 2),
+				PairFactory.Create<string, int>("Switch/RBump", 2),
+				PairFactory.Create<string, int>("Switch/RTrig", 1),
+				PairFactory.Create<string, int>("Switch/LTrig", 1),
+				PairFactory.Create<string, int>("Switch/R_PRESS", 1),
+				PairFactory.Create<string, int>("Switch/LB_RB", 4),
+				PairFactory.Create<string, int>("Switch/R_PRESS", 1),
+				PairFactory.Create<string, int>("Switch/L_PRESS", 1),
+				PairFactory.Create<string, int>("Switch/DPAD", 1),
+				PairFactory.Create<string, int>("Switch/DPAD_D", 1),
+				PairFactory.Create<string, int>("Switch/DPAD_L", 1),
+				PairFactory.Create<string, int>("Switch/DPAD_R", 1),
+				PairFactory.Create<string, int>("Switch/DPAD_U", 1),
+				PairFactory.Create<string, int>("Switch/Menu", 1),
+				PairFactory.Create<string, int>("Switch/Select", 1),
+				PairFactory.Create<string, int>("Switch/SL", 1),
+				PairFactory.Create<string, int>("Switch/SR", 1)
 			})
 			{
 				// The number paired with each name is passed as the frame count. Entries that
 				// repeat a name keep the last value.
-				this.buttonIcons[button.Cka] = new SpriteAnimation("Buttons/" + button.Cka + "/", button.CkB, this, true, 0.25f);
+				this.buttonIcons[button.First] = new SpriteAnimation("Buttons/" + button.First + "/", button.Second, this, true, 0.25f);
 			}
 			// "None" and "DEBUG" both show the DEBUG sprite, so an unset binding still draws
 			// something.
@@ -1444,12 +1444,12 @@ namespace Profiles
 			this.buttonIcons["DEBUG"] = new SpriteAnimation("Buttons/DEBUG", 1, this, false, 0.25f);
 			foreach (CountdownSnapshot<string, int, float> pointer in new CountdownSnapshot<string, int, float>[]
 			{
-				PairFactory.A<string, int, float>("PointerLeft", 4, 0.125f),
-				PairFactory.A<string, int, float>("PointerRight", 4, 0.125f),
-				PairFactory.A<string, int, float>("PointerEmpty", 4, 0.125f)
+				PairFactory.Create<string, int, float>("PointerLeft", 4, 0.125f),
+				PairFactory.Create<string, int, float>("PointerRight", 4, 0.125f),
+				PairFactory.Create<string, int, float>("PointerEmpty", 4, 0.125f)
 			})
 			{
-				this.buttonIcons[pointer.Ckb] = new SpriteAnimation("Buttons/" + pointer.Ckb + "/", pointer.CkC, this, true, pointer.Ckc);
+				this.buttonIcons[pointer.First] = new SpriteAnimation("Buttons/" + pointer.First + "/", pointer.Second, this, true, pointer.Third);
 			}
 			foreach (string emoji in MenuFactory2.BoltEmojiNamesA)
 			{
@@ -1538,11 +1538,11 @@ namespace Profiles
 			vector.Y -= textSize.Y / 2f;
 			foreach (Entry current in list)
 			{
-				RenderTarget2D renderTarget2D = new RenderTarget2D(graphicsDevice, current.b(), current.B(), false, SurfaceFormat.Color, DepthFormat.None);
+				RenderTarget2D renderTarget2D = new RenderTarget2D(graphicsDevice, current.GetHeight(), current.GetWidth(), false, SurfaceFormat.Color, DepthFormat.None);
 				graphicsDevice.SetRenderTarget(renderTarget2D);
 				graphicsDevice.Clear(Color.Transparent);
 				spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null);
-				current.A(spriteBatch, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
+				current.Draw(spriteBatch, Vector2.Zero, null, Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f);
 				spriteBatch.End();
 				spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.LinearClamp, null, null);
 				spriteBatch.DrawString(spriteFont, text, vector, Color.White, 0f, Vector2.Zero, 0.35f * Vector2.One, SpriteEffects.None, 1f);
@@ -1983,13 +1983,13 @@ namespace Profiles
 			cache.Filter(new object[] { AnimationType.Slash, "Sombrero_1", 17, 18, 19, 20 })
 				.SetRotations(new CountdownSnapshot<float, float, float>[]
 				{
-					PairFactory.A<float, float, float>(0f, 0f, 0f),
-					PairFactory.A<float, float, float>(0f, 0f, 0f),
-					PairFactory.A<float, float, float>(0f, quarterTurn, 0f),
-					PairFactory.A<float, float, float>(0f, quarterTurn, 0f),
-					PairFactory.A<float, float, float>(0f, 0f, 0f),
-					PairFactory.A<float, float, float>(0f, -quarterTurn, 0f),
-					PairFactory.A<float, float, float>(0f, 0f, 0f)
+					PairFactory.Create<float, float, float>(0f, 0f, 0f),
+					PairFactory.Create<float, float, float>(0f, 0f, 0f),
+					PairFactory.Create<float, float, float>(0f, quarterTurn, 0f),
+					PairFactory.Create<float, float, float>(0f, quarterTurn, 0f),
+					PairFactory.Create<float, float, float>(0f, 0f, 0f),
+					PairFactory.Create<float, float, float>(0f, -quarterTurn, 0f),
+					PairFactory.Create<float, float, float>(0f, 0f, 0f)
 				}).SetOffsetsX(new float[] { 0.025f, -0.175f, -0.4f, -0.4f, 0.175f, 0.75f, 0.175f }).SetOffsetsY(new float[1]).SetOffsetsZ(new float[] { 1.6f, 1.7f, 1.4f, 1.4f, 1.6f, 1.25f, 1.6f });
 			cache.Filter(new object[] { AnimationType.Idle, "Axe_1", "Pickaxe_1", "Axe_Supercharged_1", "Pickaxe_Supercharged_1", 21, 22, 23, 24, 25, 26, 27, 28, 36, 41 })
 				.WithRotation(-quarterTurn, 0f, quarterTurn).SetOffsetsX(new float[] { 0.3f }).SetOffsetsY(new float[] { -0.2125f }).SetOffsetsZ(new float[] { 0.375f });

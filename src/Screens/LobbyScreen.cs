@@ -23,6 +23,7 @@ using Scripting;
 using Statistics;
 using Support;
 using Wagons2;
+using GameSession = Protocols.GameSession;
 
 namespace Screens
 {
@@ -669,7 +670,7 @@ namespace Screens
                                                 foreach (Worker worker in context.Input.GetWorkers()) {
                                                     if (worker.GetToolIndex() == info.PlayerId && !worker.Owner.IsAssigned(worker)) {
                                                         if (!worker.IsSetUp) {
-                                                            worker.ApplyAnimations();
+                                                            worker.Initialize();
                                                         }
                                                         worker.Owner.SetPeerId(ownPeerId, worker);
                                                         if (found) {
@@ -695,7 +696,7 @@ namespace Screens
                                                     created.Position2 = info.Position;
                                                     created.SetToolIndex(info.PlayerId);
                                                     if (!created.IsSetUp) {
-                                                        created.ApplyAnimations();
+                                                        created.Initialize();
                                                     }
                                                     created.Owner.SetPeerId(info.PersistentId, created);
                                                     this.AddEntity(created);

@@ -80,8 +80,8 @@ namespace Screens {
 			LanguageMenuState menu = new LanguageMenuState();
 			menu.owner = this;
 			menu.state = context;
-			// Nothing opens while a popup is up.
-			if (GameContext.GetCurrent().GetRenderer().IsOverlayActive()) {
+			// Nothing opens when the renderer's F() check is true.
+			if (GameContext.GetCurrent().GetRenderer().IsTransitioning()) {
 				return;
 			}
 			menu.languageMenu = new StackPanel();
@@ -152,7 +152,7 @@ namespace Screens {
 				}
 			}
 			internal void OpenStorePage(UpdateContext context, Worker worker) {
-				GameApp.FileStorage.c("https://store.steampowered.com/app/1150940/");
+				GameApp.FileStorage.OpenUrl("https://store.steampowered.com/app/1150940/");
 			}
 		}
 		sealed class LanguageMenuState {

@@ -87,15 +87,15 @@ namespace Wagons
         /// The push order must match on every peer, so keep senders in this sequence when adding
         /// fields.
         /// </summary>
-        public override void SyncState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(trainSender, reloadTimerSender, shotTimerSender, aimSender, stateSender, workersSender, shotSender,
                 indexSender, linkSender, loadSender, speedSender, cargoSender,
                 PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
-                updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
+                updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
-        public override ItemKind Category => ItemKind.CannonWagon;
+        public override ItemKind GetKind() => ItemKind.Cannon;
 
         public override void Initialize()
         {

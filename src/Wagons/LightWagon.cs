@@ -33,7 +33,7 @@ namespace Wagons
 		bool hasLampTarget;
 		public FadeTransition GlowEffect;
 
-		public override void SyncState(ref LqBuffer state)
+		public override void Serialize(ref LqBuffer state)
 		{
 			state.PushAll(LampSprite, fuelSync, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
@@ -41,9 +41,9 @@ namespace Wagons
 				(Sender) baseSync);
 		}
 
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get { return ItemKind.Light; }
+			return ItemKind.Light;
 		}
 
 		MaterialBlock Fuel
@@ -100,7 +100,7 @@ namespace Wagons
 			get { return FindChild<MaterialBlock>(); }
 		}
 
-		public override string FormatLabel(string format)
+		public override string FormatDescription(string format)
 		{
 			// The label shows the radius gained by the last level, always 6.
 			float gain = RadiusForLevel(GetBoostedLevel()) - RadiusForLevel(GetBoostedLevel() - 1);
@@ -152,9 +152,9 @@ namespace Wagons
 			Attach(GlowEffect);
 		}
 
-		protected override void RefreshModel()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshModel();
+			base.RefreshLevelVisuals();
 			int newLevel = GetUpgradeLevel() + 1;
 			if (newLevel >= 2)
 				newLevel = 2;

@@ -51,7 +51,7 @@ namespace Wagons
 		List<Rope> ropes;
 		List<Creature> passengers;
 
-		public override void SyncState(ref LqBuffer state)
+		public override void Serialize(ref LqBuffer state)
 		{
 			state.PushAll(ProgressSprite, PassengerBinding, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
@@ -59,9 +59,9 @@ namespace Wagons
 				(Sender) baseSync);
 		}
 
-		public override ItemKind Kind
+		public override ItemKind GetKind()
 		{
-			get { return ItemKind.Milk; }
+			return ItemKind.Milk;
 		}
 
 		public override bool CanAcceptLamp(SceneObject item)
@@ -116,7 +116,7 @@ namespace Wagons
 			return milk;
 		}
 
-		public override string FormatLabel(string format)
+		public override string FormatDescription(string format)
 		{
 			return string.Format(format, 2);
 		}
@@ -218,7 +218,7 @@ namespace Wagons
 						target.Z = 0f;
 						ropes.Add(new Rope(anchor + ropeAnchorOffset, target + passenger.GetLookOffset(), 4, 0.1f));
 						passenger.PlaySound(true, null);
-						GetTertiaryService().PlaySound("sfx_wagon_milk_connect", anchor, GetLayer(), null);
+						GetTertiaryService().PlaySoundByName("sfx_wagon_milk_connect", anchor, GetLayer(), null);
 					}
 					else
 						ropesPending = true;
@@ -264,7 +264,7 @@ namespace Wagons
 			milkOffset = new Vector3(0f, 0f, 0.625f);
 			ropes = new List<Rope>();
 			passengers = new List<Creature>();
-			RefreshModel();
+			RefreshLevelVisuals();
 
 			plungerModel = GetPrimaryService().LoadMesh("Plunger_1", AnimationData.Type.Idle);
 			herdLeaders = new List<PhysicsBody>();
@@ -305,7 +305,7 @@ namespace Wagons
 			{
 				if (!mustManuallyBeAccepted)
 				{
-					GameContext.GetCurrent().GetUserSession().PlaySound("sfx_wagon_milk_drink",
+					GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_wagon_milk_drink",
 						WorldPosition, GetLayer(), null);
 
 					if (hint != null && dashShown)
@@ -316,7 +316,7 @@ namespace Wagons
 
 					// Only the authority removes milk; other peers get the new amount through
 					// sync.
-					if (IsAuthority)
+					if (IsLocalAuthority)
 						Pour(drinker);
 				}
 
@@ -350,9 +350,9 @@ namespace Wagons
 			AttachPassengers();
 		}
 
-		protected override void RefreshModel()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshModel();
+			base.RefreshLevelVisuals();
 			int level = GetUpgradeLevel() + 1;
 			if (level >= 3)
 				level = 3;
@@ -440,7 +440,7 @@ namespace Wagons
 				return item is Creature && !passengers.Contains((Creature) item);
 			}
 
-			if (IsAuthority)
+			if (IsLocalAuthority)
 			{
 				if (item is Creature && !passengers.Contains((Creature) item))
 				{
@@ -514,7 +514,7 @@ namespace Wagons
 					if (stage >= 1 && stage <= 6)
 					{
 						if (milkStages == null)
-							RefreshModel();
+							RefreshLevelVisuals();
 						milkStages[stage - 1].Draw(grounded, state.Input2, permissions);
 					}
 				}

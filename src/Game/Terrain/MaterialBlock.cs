@@ -49,7 +49,7 @@ namespace Game.Terrain
 
 		protected AnimationData.Type ThrowAnimation;
 
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			// Order is the wire order of synced fields; the reading side must push and pull them
 			// in this same sequence.
@@ -111,9 +111,9 @@ namespace Game.Terrain
 		{
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Both values travel as one byte each; the setter goes through SetWoodType so remote
 			// copies also rebuild their model.
 			WoodTypeSync = LqFactory.Create(Priority.Medium, delegate(Context context)
@@ -191,7 +191,7 @@ namespace Game.Terrain
 				{
 					return;
 				}
-				Kind soundKind = HQ.A(movable, GetLayer());
+				Kind soundKind = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)
 				{
 				case MaterialKind.Wood:
@@ -208,7 +208,7 @@ namespace Game.Terrain
 				{
 					return;
 				}
-				Kind soundKind2 = HQ.A(movable, GetLayer());
+				Kind soundKind2 = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)
 				{
 				case MaterialKind.Wood:
@@ -228,7 +228,7 @@ namespace Game.Terrain
 			{
 				return;
 			}
-			Kind soundKind = HQ.A(Parent, GetLayer());
+			Kind soundKind = SceneQueries.ResolveKind(Parent, GetLayer());
 			switch (kind)
 			{
 			case MaterialKind.Wood:
@@ -251,7 +251,7 @@ namespace Game.Terrain
 			renderState.A(ThrowAnimation);
 			if (GameContext.GetCurrent().GetViewManager().aOl == 0f)
 			{
-				Kind soundKind = HQ.A(movable, GetLayer());
+				Kind soundKind = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)
 				{
 				case MaterialKind.Wood:
@@ -274,7 +274,7 @@ namespace Game.Terrain
 			{
 				return 1;
 			}
-			return HQ.a<MaterialBlock>(Parent).Where(IsSameKind).Count();
+			return ((Presentation.SceneNode)Parent).GetChildren<MaterialBlock>().Where(IsSameKind).Count();
 		}
 
 		/// <summary>
@@ -299,9 +299,9 @@ namespace Game.Terrain
 		}
 
 		/// <summary>
-		/// A worker may hold 10 blocks; any other parent holds 8.
+		/// A block held by a worker draws in layer 10; any other in layer 8.
 		/// </summary>
-		public int GetMaxStack()
+		public int GetRenderLayer()
 		{
 			if (!(Parent is Worker))
 			{
@@ -310,7 +310,7 @@ namespace Game.Terrain
 			return 10;
 		}
 
-		public void DrawNormal(FrameContext frame)
+		public void PlayOpenAnimation(FrameContext frame)
 		{
 			// Nothing is drawn while a Bandit holds the block.
 			if (Parent is Bandit)
@@ -321,7 +321,7 @@ namespace Game.Terrain
 			renderState.Draw(Matrix.CreateTranslation(0f, 0f, 0.08f) * TransformMatrix, frame.Input2, Permissions.Combo139);
 		}
 
-		public void DrawHighlighted(FrameContext frame)
+		public void PlayCloseAnimation(FrameContext frame)
 		{
 			if (Parent is Bandit)
 			{

@@ -7,7 +7,7 @@ namespace Game.Terrain {
         private Gameplay.PropertyState.TreeOrigin treeOrigin;
         protected Profiles.Sender GrowthProperty;
         protected Profiles.Sender TintProperty;
-        public override void Describe(ref Callbacks.LqBuffer q) {
+        public override void Serialize(ref Callbacks.LqBuffer q) {
             q.A(GrowthProperty, TintProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, BEE);
         }
         public Gameplay.PropertyState.TreeOrigin Attach() {
@@ -27,11 +27,11 @@ namespace Game.Terrain {
         /// Initializes a new instance of <see cref="Plant"/>
         /// </summary>
         public Plant()
-            : this(Contracts.Kind.Option1, Effects.PairFactory.A<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
+            : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
         }
         
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             // The origin is synced as a byte, so its values must fit in 0 to 255.
             this.GrowthProperty = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, new Callbacks.ValueFactory<byte>((Scripting.Context q) => (byte)((Plant)q).Attach()), new Callbacks.ItemHandler<byte>((Scripting.Context q, byte r) => ((Plant)q).SetKind((Gameplay.PropertyState.TreeOrigin)r)));
             this.TintProperty = Callbacks.LqFactory.Create<Microsoft.Xna.Framework.Color>(Callbacks.Priority.High, new Callbacks.ValueFactory<Color>((Scripting.Context q) => ((Plant)q).tint), new Callbacks.ItemHandler<Color>((Scripting.Context q, Color r) => ((Plant)q).tint = r));
@@ -81,7 +81,7 @@ namespace Game.Terrain {
             }
             // The cache is static and keyed by biome and origin, so each combination builds a
             // PropertyState only once in the process; the dictionary is not locked.
-            var key = Effects.PairFactory.A(GetKind(), Attach());
+            var key = Effects.PairFactory.Create(GetKind(), Attach());
             if (tintCache.ContainsKey(key)) {
                 tint = tintCache[key];
                 return;
