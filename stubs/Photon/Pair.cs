@@ -1,17 +1,21 @@
-// Stands in for the rooms client library's pair of two values (the region pings of
-// PhotonPeerTransport are handed out as Pair<string, int>). The game uses the same Pair<,> all
-// through src/, so it is declared once here, below both.
+// The pair the rooms client library hands out its region pings in (Pair<string, int>). The game
+// uses the same Pair<,> all through src/, so it is declared once here, where both see it: the
+// client library stand-in cannot see src/.
 namespace Effects
 {
-	public struct Pair<T1, T2>
+	/// <summary>
+	/// Two values held together; made with PairFactory.Create.
+	/// </summary>
+	public struct Pair<T0, T1>
 	{
-		public T1 First;
-		public T2 Second;
+		public T0 First;
 
-		public Pair(T1 first, T2 second)
+		public T1 Second;
+
+		public Pair(T0 first, T1 second)
 		{
-			this.First = first;
-			this.Second = second;
+			First = first;
+			Second = second;
 		}
 	}
 }
