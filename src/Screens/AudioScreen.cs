@@ -18,12 +18,12 @@ namespace Screens
             var sfxSlider = new VolumeSlider(Strings.Instance.SoundVolume, (int)Math.Round(soundManager.GetEffectiveEffectsVolume() * 100.0f), (a) =>
             {
                 soundManager.ApplyEffectsVolume(a / 100.0f);
-                GameContext.GetCurrent().GetSettings().a("soundvolume", a);
+                GameContext.GetCurrent().GetSettings().SetInt("soundvolume", a);
             });
             var musicSlider = new VolumeSlider(Strings.Instance.MusicVolume, (int)Math.Round(soundManager.GetEffectiveMusicVolume() * 100.0f), (a) =>
             {
 				soundManager.ApplyMusicVolume(a / 100.0f);
-				GameContext.GetCurrent().GetSettings().a("musicvolume", a);
+				GameContext.GetCurrent().GetSettings().SetInt("musicvolume", a);
             });
             menu.Add(sfxSlider);
             menu.Add(musicSlider);

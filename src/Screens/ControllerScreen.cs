@@ -17,7 +17,7 @@ namespace Screens
             var toggle = new ToggleButton(Strings.Instance.EnableVibration, GamePadController.IsEnabled(), (enabled, q, r) =>
             {
                 GamePadController.SetEnabled(enabled);
-                GameContext.GetCurrent().GetSettings().a("rumble", enabled);
+                GameContext.GetCurrent().GetSettings().SetBool("rumble", enabled);
             }, Switch.On, true);
 
             menu.Add(toggle);

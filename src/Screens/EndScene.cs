@@ -187,7 +187,7 @@ namespace Screens
 				// order. Otherwise they follow the controller's entry order.
 				if (controller == null || controller.GetPriority() == -1)
 				{
-					foreach (Worker worker in context.Input.aG())
+					foreach (Worker worker in context.Input.GetUnits())
 					{
 						if (worker.FindCurrentWorkSite() != null && worker.DCP)
 						{
@@ -217,7 +217,7 @@ namespace Screens
 					foreach (PlayerInfo player in players)
 					{
 						Worker foundWorker = null;
-						foreach (Worker candidate in context.Input.aG())
+						foreach (Worker candidate in context.Input.GetUnits())
 						{
 							if (object.ReferenceEquals(candidate.A(players), player))
 							{

@@ -21,9 +21,9 @@ namespace Screens
 		private static StackPanel BuildContent()
 		{
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
-				.A(new TextLabel(Strings.GetText(Strings.Instance.Info), false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, false)
-				.A(MenuFactory2.CreateTextBlock(Strings.GetText(Strings.Instance.MoreInfo), 0.8f, 1f), null, null, MenuFactory2.OverlayColor, null, true, true, null, null, null, 0.4f, null, null);
-			return (StackPanel)body.A(MenuFactory2.BuildBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Info), false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(MenuFactory2.CreateTextBlock(Strings.GetText(Strings.Instance.MoreInfo), 0.8f, 1f), null, null, MenuFactory2.OverlayColor, null, true, true, null, null, null, 0.4f, null, null);
+			return (StackPanel)body.WithStyle(MenuFactory2.BuildBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 		}
 
 		private void ReturnToMainMenu()

@@ -36,7 +36,7 @@ namespace Screens
 			{
 				return;
 			}
-			if (a.Input.aG().Count > 0)
+			if (a.Input.GetUnits().Count > 0)
 			{
 				if (GameContext.GetCurrent().GetDebugMode())
 				{

@@ -486,7 +486,7 @@ namespace Screens
         private int CountLocalWorkers(UpdateContext context)
         {
             int count = 0;
-            foreach (Worker worker in context.Input.GetWorkers()) {
+            foreach (Worker worker in context.Input.GetUnits()) {
                 if (worker.IsLocal) {
                     count++;
                 }
@@ -579,7 +579,7 @@ namespace Screens
                                 this.EndLobby(context, Strings.Instance.WrongSessionID);
                             }
                         }
-                        foreach (Worker worker in context.Input.GetWorkers()) {
+                        foreach (Worker worker in context.Input.GetUnits()) {
                             worker.SnapToWorkSite();
                         }
                         break;
@@ -667,7 +667,7 @@ namespace Screens
                                             foreach (PlayerInfo info in this.roomPlayers) {
                                                 bool found = false;
                                                 Worker duplicate = null;
-                                                foreach (Worker worker in context.Input.GetWorkers()) {
+                                                foreach (Worker worker in context.Input.GetUnits()) {
                                                     if (worker.GetToolIndex() == info.PlayerId && !worker.Owner.IsAssigned(worker)) {
                                                         if (!worker.IsSetUp) {
                                                             worker.Initialize();
@@ -709,12 +709,12 @@ namespace Screens
                                         // session. Removal happens after both loops, so GetWorkers
                                         // is not changed during iteration.
                                         HashSet<Worker> toRemove = new HashSet<Worker>();
-                                        foreach (Worker worker in context.Input.GetWorkers()) {
+                                        foreach (Worker worker in context.Input.GetUnits()) {
                                             if (worker.GetWorkerIds(this.roomPlayers) == null) {
                                                 toRemove.Add(worker);
                                             }
                                         }
-                                        foreach (Worker worker in context.Input.GetWorkers()) {
+                                        foreach (Worker worker in context.Input.GetUnits()) {
                                             bool matched = false;
                                             foreach (GameSession session in GameSession.GetAll()) {
                                                 if (worker.Owner.GetPeerId(-1, worker) == ownPeerId && !worker.IsBot && worker.GetToolIndex() == session.GetLocalId()) {
@@ -861,7 +861,7 @@ namespace Screens
         {
             // Each session stores its worker's position, so players reappear where they stood in
             // the next screen.
-            foreach (Worker worker in context.Input.GetWorkers()) {
+            foreach (Worker worker in context.Input.GetUnits()) {
                 GameSession.GetAll().FirstOrDefault((GameSession session) => ReferenceEquals(session.Controller, worker.GetAssignedController()))?.SetPosition(worker.Position2);
             }
             this.ReleaseChildren();
@@ -940,7 +940,7 @@ namespace Screens
                 }
                 // Workers that were not selected follow the selected ones, so the selected workers
                 // take the first slots.
-                foreach (Worker worker in context.Input.GetWorkers()) {
+                foreach (Worker worker in context.Input.GetUnits()) {
                     if (!selected.Contains(worker)) {
                         list.Add(PairFactory.Create<int, int, int, Controller>(worker.GetWorkerId(), worker.Owner.GetPeerId(-1, worker), worker.GetToolIndex(), worker.GetAssignedController()));
                     }
@@ -1009,8 +1009,8 @@ namespace Screens
                     }
                     this.standTimer.ApplyState(context);
                     bool following = false;
-                    for (int i = 0; i < context.Input.GetWorkers().Count; i++) {
-                        Worker worker = context.Input.GetWorkers()[i];
+                    for (int i = 0; i < context.Input.GetUnits().Count; i++) {
+                        Worker worker = context.Input.GetUnits()[i];
                         if (stands.IsStandAt(worker.WorldPosition)) {
                             this.Bot.Follow(worker);
                             following = true;
@@ -1046,7 +1046,7 @@ namespace Screens
                 }
                 return;
             }
-            if (this.GameMode() == GameEngine.GameMode.QuickVS && context.Input.GetWorkers().FindAll((Worker worker) => !worker.IsBot).Count < minPlayers && stands != null && stands.HasPlayersOnStands(context)) {
+            if (this.GameMode() == GameEngine.GameMode.QuickVS && context.Input.GetUnits().FindAll((Worker worker) => !worker.IsBot).Count < minPlayers && stands != null && stands.HasPlayersOnStands(context)) {
                 if (this.canShowHint) {
                     this.Bot.Say(string.Format(Strings.GetText(Strings.Instance.YouNeedAtLeastXPlayersToStart), minPlayers));
                     this.Bot.Voice.Play();
@@ -1064,7 +1064,7 @@ namespace Screens
             }
             // With fewer than 2 human players on the stands, no hint is given and canShowHint
             // keeps its current value.
-            if (context.Input.GetWorkers().FindAll((Worker worker) => !worker.IsBot).Count < 2 && stands != null && stands.HasPlayersOnStands(context)) {
+            if (context.Input.GetUnits().FindAll((Worker worker) => !worker.IsBot).Count < 2 && stands != null && stands.HasPlayersOnStands(context)) {
                 return;
             }
             if (GameContext.EnableReplays && seedPicker != null && seedPicker.HasStandPlayers(context)) {
@@ -1147,9 +1147,9 @@ namespace Screens
             if (this.isOnline && GameApp.GetActiveHost().GetServerInfo() != null) {
                 // Online presence includes a "join" string made of the room address plus the
                 // region code, in the same form as the private session key.
-                GameApp.Profiler.UpdatePresence(this.isPublicRoom ? WagonKind.PublicLobby : WagonKind.PrivateLobby, context.Input.GetWorkers().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, "join " + GameApp.GetActiveHost().GetServerInfo().Address + GameApp.GetActiveScreen().GetRegionCode().ToString());
+                GameApp.Profiler.UpdatePresence(this.isPublicRoom ? WagonKind.PublicLobby : WagonKind.PrivateLobby, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, "join " + GameApp.GetActiveHost().GetServerInfo().Address + GameApp.GetActiveScreen().GetRegionCode().ToString());
             } else {
-                GameApp.Profiler.UpdatePresence(WagonKind.Lobby, context.Input.GetWorkers().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, string.Empty);
+                GameApp.Profiler.UpdatePresence(WagonKind.Lobby, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, string.Empty);
             }
         }
 

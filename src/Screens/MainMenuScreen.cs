@@ -56,7 +56,7 @@ namespace Screens
             base.Attach(context);
             // Only warns when replays are enabled. The achievements warning also needs a
             // translation of its text, because otherwise there is nothing to show.
-            if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetWorkers()) && GameContext.EnableReplays)
+            if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetUnits()) && GameContext.EnableReplays)
             {
                 if (!stupidControllerUserWarned)
                 {
@@ -65,7 +65,7 @@ namespace Screens
                     stupidControllerUserWarned = true;
                 }
             }
-            else if (page_highscore_achievement != null && !page_highscore_achievement.GetTextBox().IsUnselected(context.Input.GetWorkers()) && GameContext.EnableReplays && Strings.HasTranslation(Strings.Instance.AchievementsOnlyInFullVersion))
+            else if (page_highscore_achievement != null && !page_highscore_achievement.GetTextBox().IsUnselected(context.Input.GetUnits()) && GameContext.EnableReplays && Strings.HasTranslation(Strings.Instance.AchievementsOnlyInFullVersion))
             {
                 if (!stupidControllerUserWarned)
                 {
@@ -85,18 +85,18 @@ namespace Screens
         {
             // The privacy question is not asked on the first run. After it is shown once, the flag
             // keeps it from being asked again.
-            if (!GameContext.EnableReplays && !GameApp.IsFirstRun && !GameContext.GetCurrent().GetSettings().GetValue("OptinUploadQuestionV3", false))
+            if (!GameContext.EnableReplays && !GameApp.IsFirstRun && !GameContext.GetCurrent().GetSettings().GetBool("OptinUploadQuestionV3", false))
             {
                 MenuFactory.OpenPrivacyMenu(true);
                 // The flag is set right after the dialog opens, not after it is answered, so
                 // closing it still counts as asked.
-                GameContext.GetCurrent().GetSettings().SetValue("OptinUploadQuestionV3", true);
+                GameContext.GetCurrent().GetSettings().SetBool("OptinUploadQuestionV3", true);
             }
 
-            if (GameContext.AllowTelemetry && !GameContext.GetCurrent().GetSettings().GetValue("underwaterNews"))
+            if (GameContext.AllowTelemetry && !GameContext.GetCurrent().GetSettings().GetBool("underwaterNews", false))
             {
                 MenuFactory.OpenNewsDialog(Strings.Instance.UnderwaterUpdateTitle2, Strings.Instance.UnderwaterUpdateText, null, true);
-                GameContext.GetCurrent().GetSettings().SetValue("underwaterNews", true);
+                GameContext.GetCurrent().GetSettings().SetBool("underwaterNews", true);
             }
 
             // The health notice appears only on the first run.
@@ -124,7 +124,7 @@ namespace Screens
             {
                 container.Add(new BackActionButton(Strings.Instance.StartGame, null, SelectContinue, Hint.Alignment.Center, Axis.Option0, Switch.Off, null, true, false));
             }
-            else if (GameContext.GetCurrent().GetSettings().GetValue("tutorialPlayed", false) == false)
+            else if (GameContext.GetCurrent().GetSettings().GetBool("tutorialPlayed", false) == false)
             {
                 container.Add(new BackActionButton(Strings.Instance.StartGame, null, SelectPlay, Hint.Alignment.Center, Axis.Option0, Switch.Off, null, true, false));
             }
@@ -295,7 +295,7 @@ namespace Screens
         {
             if (GameContext.GetCurrent().GetDebugMode())
             {
-                context.Input.GetWorkers().ForEach(worker =>
+                context.Input.GetUnits().ForEach(worker =>
                 {
                     GameSession.AssignWorker(worker);
                     ((Context)worker).SetLocked(false);

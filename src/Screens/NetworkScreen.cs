@@ -36,7 +36,7 @@ namespace Screens
 		/// </summary>
 		public override void Attach(UpdateContext context)
 		{
-			if (GameContext.EnableReplays && onlineButton != null && !onlineButton.aR().a(context.Input.aG()))
+			if (GameContext.EnableReplays && onlineButton != null && !onlineButton.aR().a(context.Input.GetUnits()))
 			{
 				if (!onlineBlocked)
 				{

@@ -43,7 +43,7 @@ namespace Screens
 			GetTarget().aJ();
 			float r = GetTarget().GetForwardForce();
 			float s = 0f;
-			if (q.Input.aG().Any(ProjectedGaugeCache.ControlPredicate ?? (ProjectedGaugeCache.ControlPredicate = new Func<Worker, bool>(ProjectedGaugeCache.PredicateInstance.IsProjectionSource))))
+			if (q.Input.GetUnits().Any(ProjectedGaugeCache.ControlPredicate ?? (ProjectedGaugeCache.ControlPredicate = new Func<Worker, bool>(ProjectedGaugeCache.PredicateInstance.IsProjectionSource))))
 			{
 				s = GetTarget().GetNextStepForce() - r;
 			}

@@ -20,9 +20,9 @@ namespace Screens {
 			MenuBuilder lJ = new MenuBuilder();
 			// Each toggle starts from its stored value, defaulting to off. A change is saved
 			// straight to settings.
-			motionSicknessToggle = new ToggleButton(Strings.Instance.MotionSicknessMode, GameContext.GetCurrent().GetSettings().A("EnableMotionSicknessMode", false), AccessibilityCallbacks.motionSicknessChanged ?? (AccessibilityCallbacks.motionSicknessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveMotionSickness)), Switch.On, true);
+			motionSicknessToggle = new ToggleButton(Strings.Instance.MotionSicknessMode, GameContext.GetCurrent().GetSettings().GetBool("EnableMotionSicknessMode", false), AccessibilityCallbacks.motionSicknessChanged ?? (AccessibilityCallbacks.motionSicknessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveMotionSickness)), Switch.On, true);
 			lJ.Add(motionSicknessToggle);
-			colorBlindnessToggle = new ToggleButton(Strings.Instance.ColorBlindnessMode, GameContext.GetCurrent().GetSettings().A("EnableColorBlindnessMode", false), AccessibilityCallbacks.colorBlindnessChanged ?? (AccessibilityCallbacks.colorBlindnessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveColorBlindness)), Switch.On, true);
+			colorBlindnessToggle = new ToggleButton(Strings.Instance.ColorBlindnessMode, GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false), AccessibilityCallbacks.colorBlindnessChanged ?? (AccessibilityCallbacks.colorBlindnessChanged = new Action<bool, UpdateContext, Worker>(AccessibilityCallbacks.Instance.SaveColorBlindness)), Switch.On, true);
 			lJ.Add(colorBlindnessToggle);
 			lJ.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
@@ -78,10 +78,10 @@ namespace Screens {
 			public AccessibilityCallbacks() {
 			}
 			internal void SaveMotionSickness(bool enabled, UpdateContext context, Worker worker) {
-				GameContext.GetCurrent().GetSettings().a("EnableMotionSicknessMode", enabled);
+				GameContext.GetCurrent().GetSettings().SetBool("EnableMotionSicknessMode", enabled);
 			}
 			internal void SaveColorBlindness(bool enabled, UpdateContext context, Worker worker) {
-				GameContext.GetCurrent().GetSettings().a("EnableColorBlindnessMode", enabled);
+				GameContext.GetCurrent().GetSettings().SetBool("EnableColorBlindnessMode", enabled);
 			}
 			internal bool MatchesColorBlindnessHover(Worker worker) {
 				return true;

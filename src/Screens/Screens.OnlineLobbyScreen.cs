@@ -66,7 +66,7 @@ namespace Screens {
 			}
 			// The stored region is checked before use. A value that does not parse becomes empty,
 			// so the label and the active screen never get an unknown region.
-			currentRegion = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty);
+			currentRegion = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
 			if (!RegionCode.TryParseRegion(currentRegion)) {
 				currentRegion = string.Empty;
 			}
@@ -136,7 +136,7 @@ namespace Screens {
 		/// </summary>
 		public void Attach(UpdateContext context) {
 			base.Attach(context);
-			string @string = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty);
+			string @string = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
 			if (@string != currentRegion) {
@@ -163,14 +163,14 @@ namespace Screens {
 			if (timeAttackButton != null) {
 				// When the time attack button is hovered, its description goes to hintLabel. Otherwise
 				// the default hint is restored from input.
-				if (timeAttackButton.GetTextBox().A(context.Input.aG(), null) != null) {
+				if (timeAttackButton.GetTextBox().A(context.Input.GetUnits(), null) != null) {
 					hintLabel?.SetText(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
 					hintLabel?.Panel.Show();
 				} else {
 					ResetHint(context.Input);
 				}
 			}
-			randomMatchButton.GetTextBox().A(context.Input.aG(), null);
+			randomMatchButton.GetTextBox().A(context.Input.GetUnits(), null);
 		}
 		/// <summary>
 		/// Shows a "connecting" popup first. The region menu opens only when the active screen
@@ -267,7 +267,7 @@ namespace Screens {
 		/// </summary>
 		void SaveRegion(RegionCode region) {
 			this.ApplyRegion(region.RegionName);
-			GameContext.GetCurrent().GetSettings().a("PreferredOnlineRegion", region.RegionName);
+			GameContext.GetCurrent().GetSettings().SetSetting("PreferredOnlineRegion", region.RegionName);
 		}
 		/// <summary>
 		/// Session browsing needs a region. Without a stored one, the region picker opens first
@@ -284,7 +284,7 @@ namespace Screens {
 				MenuFactory2.CreateInfoDialog(Strings.GetText(Strings.Instance.BannedFromLobby), Strings.GetText(Strings.Instance.BannedFromLobbyDesc), LobbyCallbacks.NoOpRestartNotice, false);
 				return;
 			}
-			if (string.IsNullOrEmpty(GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty))) {
+			if (string.IsNullOrEmpty(GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty))) {
 				this.ShowRegionChoice(new Action<RegionCode>(state.SaveAndContinue), false, state.selection.GetAssignedController());
 				return;
 			}
@@ -362,7 +362,7 @@ namespace Screens {
 			}
 			internal void SaveAndContinue(RegionCode region) {
 				this.owner.ApplyRegion(region.RegionName);
-				GameContext.GetCurrent().GetSettings().a("PreferredOnlineRegion", region.RegionName);
+				GameContext.GetCurrent().GetSettings().SetSetting("PreferredOnlineRegion", region.RegionName);
 				MenuFactory.OpenReplayMenu(null, selection.GetAssignedController());
 			}
 		}

@@ -15,7 +15,7 @@ namespace Screens {
 			MenuBuilder lJ = new MenuBuilder();
 			// Starts from the stored "PlayStationOnly" value, which defaults to false. Every
 			// toggle is saved right away.
-			lJ.Add(new ToggleButton(Strings.Instance.PlayStationNetworkOnly, GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false), PlayStationCallbacks.SaveAction ?? (PlayStationCallbacks.SaveAction = new Action<bool, UpdateContext, Worker>(PlayStationCallbacks.Instance.SavePlayStationOnly)), Switch.On, true));
+			lJ.Add(new ToggleButton(Strings.Instance.PlayStationNetworkOnly, GameContext.GetCurrent().GetSettings().GetBool("PlayStationOnly", false), PlayStationCallbacks.SaveAction ?? (PlayStationCallbacks.SaveAction = new Action<bool, UpdateContext, Worker>(PlayStationCallbacks.Instance.SavePlayStationOnly)), Switch.On, true));
 			lJ.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
@@ -33,7 +33,7 @@ namespace Screens {
 			public PlayStationCallbacks() {
 			}
 			internal void SavePlayStationOnly(bool enabled, UpdateContext context, Worker worker) {
-				GameContext.GetCurrent().GetSettings().a("PlayStationOnly", enabled);
+				GameContext.GetCurrent().GetSettings().SetBool("PlayStationOnly", enabled);
 			}
 		}
 	}

@@ -86,7 +86,7 @@ namespace Screens
     private void BeginGame(Statistics.UpdateContext q)
     {
       if (Parent is LobbyScreen)
-        (Parent as LobbyScreen).StartGame(q, firstHint.GetWorkersInside(q.Input.GetWorkers()), false);
+        (Parent as LobbyScreen).StartGame(q, firstHint.GetWorkersInside(q.Input.GetUnits()), false);
     }
 
     public Scripting.Layer Layer()
@@ -110,8 +110,8 @@ namespace Screens
     public bool HasPlayersOnStands(Statistics.UpdateContext q)
     {
       if (IsVersusMode())
-        return firstHint.GetWorkersInside(q.Input.GetWorkers()).Count > 0 || secondHint.GetWorkersInside(q.Input.GetWorkers()).Count > 0;
-      return firstHint.GetWorkersInside(q.Input.GetWorkers()).Count > 0;
+        return firstHint.GetWorkersInside(q.Input.GetUnits()).Count > 0 || secondHint.GetWorkersInside(q.Input.GetUnits()).Count > 0;
+      return firstHint.GetWorkersInside(q.Input.GetUnits()).Count > 0;
     }
 
     public bool IsStandAt(Microsoft.Xna.Framework.Vector3 q)
@@ -130,15 +130,15 @@ namespace Screens
     public bool HasAnyPlayerOnStands(Statistics.UpdateContext q)
     {
       if (IsVersusMode())
-        return firstHint.GetWorkersInside(q.Input.GetWorkers(), IsLocalWorker).Count > 0 || secondHint.GetWorkersInside(q.Input.GetWorkers(), IsLocalWorker).Count > 0;
-      return firstHint.GetWorkersInside(q.Input.GetWorkers(), IsLocalWorker).Count > 0;
+        return firstHint.GetWorkersInside(q.Input.GetUnits(), IsLocalWorker).Count > 0 || secondHint.GetWorkersInside(q.Input.GetUnits(), IsLocalWorker).Count > 0;
+      return firstHint.GetWorkersInside(q.Input.GetUnits(), IsLocalWorker).Count > 0;
     }
 
     public virtual void Attach(Statistics.UpdateContext q)
     {
       // With more than four workers both stands are hidden and the countdown is left untouched, so
       // no game can start from here.
-      if (q.Input.GetWorkers().Count > 4)
+      if (q.Input.GetUnits().Count > 4)
       {
         firstHint.SetVisible(false);
         secondHint.SetVisible(false);
@@ -158,17 +158,17 @@ namespace Screens
         if (IsVersusMode())
         {
           int minPerStand = 1;
-          firstHint.SetVisible(firstHint.GetWorkersInside(q.Input.GetWorkers()).Count >= minPerStand);
-          secondHint.SetVisible(secondHint.GetWorkersInside(q.Input.GetWorkers()).Count >= minPerStand);
-          int firstCount = firstHint.GetWorkersInside(q.Input.GetWorkers()).Count;
-          int secondCount = secondHint.GetWorkersInside(q.Input.GetWorkers()).Count;
+          firstHint.SetVisible(firstHint.GetWorkersInside(q.Input.GetUnits()).Count >= minPerStand);
+          secondHint.SetVisible(secondHint.GetWorkersInside(q.Input.GetUnits()).Count >= minPerStand);
+          int firstCount = firstHint.GetWorkersInside(q.Input.GetUnits()).Count;
+          int secondCount = secondHint.GetWorkersInside(q.Input.GetUnits()).Count;
           // Versus starts only with one or two workers on each stand and every worker on a stand;
           // for example 2+1 of 3 starts, 2+1 of 4 does not.
-          if (firstCount >= minPerStand && firstCount <= 2 && secondCount >= minPerStand && secondCount <= 2 && firstCount + secondCount == q.Input.GetWorkers().Count)
+          if (firstCount >= minPerStand && firstCount <= 2 && secondCount >= minPerStand && secondCount <= 2 && firstCount + secondCount == q.Input.GetUnits().Count)
             r = true;
           // Each worker's current work site takes the team of the stand it is on: first stand team
           // 0, second team 1.
-          foreach (Gameplay.Worker worker in q.Input.GetWorkers())
+          foreach (Gameplay.Worker worker in q.Input.GetUnits())
           {
             if (worker.FindCurrentWorkSite() != null)
             {
@@ -181,14 +181,14 @@ namespace Screens
         }
         else
         {
-          int count = q.Input.GetWorkers().Count;
+          int count = q.Input.GetUnits().Count;
           // A single worker counts only if chat is shown and this area is not in Owner, or the
           // leaderboard is shown; two or more always count.
           if ((count > 0 && ((global::Protocols.GameContext.GetCurrent().GetShowChat() && !Owner.Contains(this)) || global::Protocols.GameContext.GetCurrent().GetShowLeaderboard())) || count > 1)
           {
-            firstHint.SetVisible(firstHint.FindWorkerInside(q.Input.GetWorkers()) != null);
+            firstHint.SetVisible(firstHint.FindWorkerInside(q.Input.GetUnits()) != null);
             // The countdown runs only when every worker is on the first stand.
-            if (firstHint.GetWorkersInside(q.Input.GetWorkers()).Count == count)
+            if (firstHint.GetWorkersInside(q.Input.GetUnits()).Count == count)
               r = true;
           }
         }

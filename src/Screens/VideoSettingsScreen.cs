@@ -126,8 +126,8 @@ namespace Screens
 						resolutionPopup.g();
 						// The resolution is applied first and saved afterwards.
 						GameApp.ApplyResolution(resolution.X, resolution.Y);
-						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
-						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
+						GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", resolution.X);
+						GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", resolution.Y);
 						RefreshResolutionLabel();
 					}));
 				}
@@ -161,9 +161,9 @@ namespace Screens
 		private void ApplyWindowMode(StatisticsScope mode, BackActionButton windowButton)
 		{
 			GameApp.SetWindowMode(mode);
-			GameContext.GetCurrent().GetSettings().a("windowmode", (int)mode);
-			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
-			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
+			GameContext.GetCurrent().GetSettings().SetInt("windowmode", (int)mode);
+			GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.FullscreenResolution.X);
+			GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.FullscreenResolution.Y);
 			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();
@@ -175,7 +175,7 @@ namespace Screens
 		private void ApplyQuality(RenderQuality quality, BackActionButton qualityButton)
 		{
 			GameContext.GetCurrent().GetViewManager().SetMode(quality, false);
-			GameContext.GetCurrent().GetSettings().a("quality", (int)quality);
+			GameContext.GetCurrent().GetSettings().SetInt("quality", (int)quality);
 			qualityButton.A(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
 		}
 

@@ -10,7 +10,7 @@ using Scripting;
 
 namespace Screens
 {
-	public class Countdown : SceneNode, IComposite, IAnimatable, IUpdatable, IRenderVisitor
+	public class CountdownDisplay : SceneNode, IComposite, IAnimatable, IUpdatable, IRenderVisitor
 	{
 		private bool visible;
 
@@ -22,7 +22,7 @@ namespace Screens
 
 		private Matrix transform;
 
-		public Countdown() : base(false, Priority.Medium, Switch.Off)
+		public CountdownDisplay() : base(false, Priority.Medium, Switch.Off)
 		{
 			this.model = global::Protocols.GameContext.GetCurrent().GetScreenManager().A("Numbers_1");
 			this.model.A(AnimationData.Type.Countdown);
