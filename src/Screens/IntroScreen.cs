@@ -67,7 +67,7 @@ namespace Screens
 
 					s.Parent = this;
 					s.Position2 = new Vector3(0f, -8.5f, 0f);
-					A(s);
+					AddChild(s);
 					logoTimer.Restart(LogoInterval);
 				}
 			}

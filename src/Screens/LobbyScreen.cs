@@ -392,7 +392,7 @@ namespace Screens
                     Worker worker = new Worker(0, session.GetPlayerIndex(), session.Controller, -1);
                     worker.Position2 = session.GetPosition();
                     worker.SetToolIndex(session.GetLocalId());
-                    this.AddEntity(worker);
+                    this.AddChild(worker);
                 }
             }
             if (isOnline) {
@@ -400,8 +400,8 @@ namespace Screens
                 connectingText.SetText(Strings.Instance.Connecting, null, Axis.Option0, null);
                 connectingText.Parent = this;
                 connectingText.GetTextBox().SetColor(AssetLibrary.colorPalette[GameplayScreen.GetSettingCode()].ToVector4());
-                this.AddEntity(connectingText);
-                this.AddNode(new BackScreen());
+                this.AddChild(connectingText);
+                this.AddChild(new BackScreen());
                 return;
             }
             this.SetupLobbyObjects();
@@ -436,11 +436,11 @@ namespace Screens
             if (this.IsOfflineMode()) {
                 TimeAttackScreen timeAttack = new TimeAttackScreen();
                 timeAttack.Position2 = new Vector3(-1000f, 0f, 0f);
-                this.AddEntity(timeAttack);
+                this.AddChild(timeAttack);
             }
             menu.Add(new GameModePicker(this.ShowsLobbyControls(), this.IsOfflineMode()));
             if (this.isOnline && this.IsOfflineMode()) {
-                this.AddEntity(new ValueStore());
+                this.AddChild(new ValueStore());
             }
             menu.Add(new DifficultyPicker());
             menu.Add(seedPicker = new SeedPicker());
@@ -471,7 +471,7 @@ namespace Screens
             StandArea stands;
             standMenu.Add(stands = new StandArea());
             standMenu.Build(this);
-            this.AddNode(new BackScreen());
+            this.AddChild(new BackScreen());
             // Only offline lobbies restore the last snapshot. Online settings come from the host's
             // room.
             if (!this.isOnline && LobbyScreen.lastSnapshot != null) {
@@ -668,18 +668,18 @@ namespace Screens
                                                 bool found = false;
                                                 Worker duplicate = null;
                                                 foreach (Worker worker in context.Input.GetUnits()) {
-                                                    if (worker.GetToolIndex() == info.PlayerId && !worker.Owner.IsAssigned(worker)) {
+                                                    if (worker.GetToolIndex() == info.PlayerId && !worker.Slots.IsSet(worker)) {
                                                         if (!worker.IsSetUp) {
                                                             worker.Initialize();
                                                         }
-                                                        worker.Owner.SetPeerId(ownPeerId, worker);
+                                                        worker.Slots.Set(ownPeerId, worker);
                                                         if (found) {
                                                             duplicate = worker;
                                                         }
                                                         found = true;
                                                         continue;
                                                     }
-                                                    if (worker.GetToolIndex() == info.PlayerId && (int)worker.Owner == info.PersistentId) {
+                                                    if (worker.GetToolIndex() == info.PlayerId && (int)worker.Slots == info.PersistentId) {
                                                         if (found) {
                                                             duplicate = worker;
                                                         }
@@ -698,8 +698,8 @@ namespace Screens
                                                     if (!created.IsSetUp) {
                                                         created.Initialize();
                                                     }
-                                                    created.Owner.SetPeerId(info.PersistentId, created);
-                                                    this.AddEntity(created);
+                                                    created.Slots.Set(info.PersistentId, created);
+                                                    this.AddChild(created);
                                                     this.OnPlayerAdded(context, created);
                                                 }
                                             }
@@ -717,8 +717,8 @@ namespace Screens
                                         foreach (Worker worker in context.Input.GetUnits()) {
                                             bool matched = false;
                                             foreach (GameSession session in GameSession.GetAll()) {
-                                                if (worker.Owner.GetPeerId(-1, worker) == ownPeerId && !worker.IsBot && worker.GetToolIndex() == session.GetLocalId()) {
-                                                    if (worker.Owner.GetPeerId(-1, worker) == ownPeerId) {
+                                                if (worker.Slots.GetOrDefault2(-1, worker) == ownPeerId && !worker.IsBot && worker.GetToolIndex() == session.GetLocalId()) {
+                                                    if (worker.Slots.GetOrDefault2(-1, worker) == ownPeerId) {
                                                         worker.SetAssignedController(session.Controller);
                                                         matched = true;
                                                         break;
@@ -726,7 +726,7 @@ namespace Screens
                                                 }
                                             }
                                             if (!matched && worker.IsLocal) {
-                                                Log.Write("Player with localid=" + worker.GetToolIndex() + " and peerId=" + worker.Owner.GetPeerId(-1, worker) + " on map detected which has our peer but is not in localcharainfo -> destroy it at=" + context.Time.TotalGameTime.TotalMilliseconds, Log.LogLevel.Info);
+                                                Log.Write("Player with localid=" + worker.GetToolIndex() + " and peerId=" + worker.Slots.GetOrDefault2(-1, worker) + " on map detected which has our peer but is not in localcharainfo -> destroy it at=" + context.Time.TotalGameTime.TotalMilliseconds, Log.LogLevel.Info);
                                                 toRemove.Add(worker);
                                             }
                                         }
@@ -931,28 +931,28 @@ namespace Screens
                 List<Quad<int, int, int, Controller>> list = new List<Quad<int, int, int, Controller>>();
                 new Loader();
                 foreach (Worker worker in selected) {
-                    list.Add(PairFactory.Create<int, int, int, Controller>(worker.GetWorkerId(), worker.Owner.GetPeerId(-1, worker), worker.GetToolIndex(), worker.GetAssignedController()));
+                    list.Add(PairFactory.Create<int, int, int, Controller>(worker.GetWorkerId(), worker.Slots.GetOrDefault2(-1, worker), worker.GetToolIndex(), worker.GetAssignedController()));
                 }
                 // With chat shown and fewer than 2 workers selected, a bot entry (LevelCount as
                 // its id, default local id, no controller) is added.
                 if (GameContext.GetCurrent().GetShowChat() && selected.Count < 2) {
-                    list.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, this.Owner.GetPeerId(-1, this), GameSession.DefaultLocalId, null));
+                    list.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, this.Slots.GetOrDefault2(-1, this), GameSession.DefaultLocalId, null));
                 }
                 // Workers that were not selected follow the selected ones, so the selected workers
                 // take the first slots.
                 foreach (Worker worker in context.Input.GetUnits()) {
                     if (!selected.Contains(worker)) {
-                        list.Add(PairFactory.Create<int, int, int, Controller>(worker.GetWorkerId(), worker.Owner.GetPeerId(-1, worker), worker.GetToolIndex(), worker.GetAssignedController()));
+                        list.Add(PairFactory.Create<int, int, int, Controller>(worker.GetWorkerId(), worker.Slots.GetOrDefault2(-1, worker), worker.GetToolIndex(), worker.GetAssignedController()));
                     }
                 }
                 if (GameContext.GetCurrent().GetShowChat()) {
                     // QuickVS is topped up to 4 entries, and EndlessRouge, Quick and Sandbox to 2,
                     // each by adding a single bot entry.
                     if (list.Count < 4 && this.GameMode() == GameEngine.GameMode.QuickVS) {
-                        list.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, this.Owner.GetPeerId(-1, this), GameSession.DefaultLocalId, null));
+                        list.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, this.Slots.GetOrDefault2(-1, this), GameSession.DefaultLocalId, null));
                     }
                     if (list.Count < 2 && (this.GameMode() == GameEngine.GameMode.EndlessRouge || this.GameMode() == GameEngine.GameMode.Quick || this.GameMode() == GameEngine.GameMode.Sandbox)) {
-                        list.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, this.Owner.GetPeerId(-1, this), GameSession.DefaultLocalId, null));
+                        list.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, this.Slots.GetOrDefault2(-1, this), GameSession.DefaultLocalId, null));
                     }
                 }
                 TutorialOption tutorial = this.FindChild<TutorialOption>();
@@ -1035,7 +1035,7 @@ namespace Screens
                     Vector3 position = radio.WorldPosition;
                     radio.Destroy(true);
                     position.Z = 0f;
-                    this.AddEntity(new PropSpawner("ExplodingRadio", position));
+                    this.AddChild(new PropSpawner("ExplodingRadio", position));
                 }
             }
             if (GameContext.EnableReplays && this.GameMode() != GameEngine.GameMode.EndlessRouge) {
@@ -1155,7 +1155,7 @@ namespace Screens
 
         public void Resize(UpdateContext context)
         {
-            this.AddEntity(new NameplateHud());
+            this.AddChild(new NameplateHud());
         }
 
         public void PostUpdate(FrameContext context)

@@ -161,7 +161,7 @@ namespace Screens
                     GameContext.GetCurrent().GetRenderer().AddScreen(screen);
                 }, Hint.Alignment.BottomLeft, Axis.Option0, Switch.Off, null, true, false);
                 page_markAchievement.Parent = this;
-                AddPage(page_markAchievement);
+                AddChild(page_markAchievement);
                 // Placed at the bottom-left corner, outside the centered column.
                 page_markAchievement.Position2 = new Vector3(-6f, -4.45f, 0);
             }
@@ -179,7 +179,7 @@ namespace Screens
                     page_markAchievement2?.ReleaseChildren();
                 }
                 page_markAchievement2 = new WorkerNpc(page_markAchievement);
-                AddPage(page_markAchievement2);
+                AddChild(page_markAchievement2);
                 page_markAchievement2.Position2 = page_markAchievement.WorldPosition + new Vector3(1.25f, 0.5f, 0);
                 // Starts with its goal equal to its position, so it does not move when first
                 // shown.

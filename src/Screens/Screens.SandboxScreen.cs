@@ -171,17 +171,17 @@ namespace Screens
 		public override void Initialize()
 		{
 			base.Initialize();
-			DoorNotifier = NetSerializers.CreateReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, GetEntityById);
-			TrapNotifier = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, GetEntityById);
-			GateNotifier = NetSerializers.CreateReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, GetEntityById);
+			DoorNotifier = NetSerializers.SyncReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
+			TrapNotifier = NetSerializers.SyncReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
+			GateNotifier = NetSerializers.SyncReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
 			ChargeTimerNotifier = chargeTimer.Sampler();
-			CursorNotifier = NetSerializers.CreateReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, GetEntityById);
+			CursorNotifier = NetSerializers.SyncReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
 			PhaseNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).phase, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).phase = (PhaseKind)value;
 			});
 			CooldownNotifier = cooldownTimer.Sampler();
-			EvaluatorNotifier = NetSerializers.CreateReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, GetEntityById);
+			EvaluatorNotifier = NetSerializers.SyncReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
 			SkinNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).skin, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).skin = (Kind)value;
@@ -198,12 +198,12 @@ namespace Screens
 			{
 				(entity as SandboxScreen).themeChanged = value;
 			});
-			NavigatorNotifier = NetSerializers.CreateReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, GetEntityById);
-			BoardNotifier = NetSerializers.CreateReference<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
+			NavigatorNotifier = NetSerializers.SyncReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, FindById);
+			BoardNotifier = NetSerializers.SyncReference<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
 			{
 				(entity as SandboxScreen).Board2 = value;
 				(entity as SandboxScreen).ConfigureBoard();
-			}, GetEntityById);
+			}, FindById);
 		}
 
 		public SandboxScreen(TrackMap map, SaveCode saveCode)
@@ -244,7 +244,7 @@ namespace Screens
 			if (started)
 			{
 				navigator = new SpeedGauge(GetModeSetting().GetVariant());
-				AddEntity(navigator);
+				AddChild(navigator);
 				ActiveLayer.Add(navigator);
 			}
 		}
@@ -297,7 +297,7 @@ namespace Screens
 				Map.GetMapParts().Last().Suppressed = true;
 				evaluator = new Station();
 				EvaluatorNotifier.Remove(this);
-				AddEntity(evaluator);
+				AddChild(evaluator);
 				CreateBoard();
 				QueueStartLayer();
 				WaitForMapParts();
@@ -600,7 +600,7 @@ namespace Screens
 			Board2 = new Train(Map.Tracks.Count);
 			BoardNotifier.Remove(this);
 			Map.Tracks.Add(Board2);
-			AddEntity(Board2);
+			AddChild(Board2);
 			Board2.RestoreWagons();
 			ConfigureBoard();
 			navigator.SetTarget(Board2);
@@ -730,7 +730,7 @@ namespace Screens
 				ScrewPart screw = Map.GetNodeOnTile(TrackMap.ToTile(worker.WorldPosition)) as ScrewPart;
 				if (screw != null)
 				{
-					AddEntity(new ItemSlot(screw));
+					AddChild(new ItemSlot(screw));
 					screw.Destroy(false);
 					worker.MoveTowardTarget(0.5f, 0.1f);
 				}
@@ -765,7 +765,7 @@ namespace Screens
 			GridPoint2 tile = TrackMap.ToTile(GetCursor().WorldPosition);
 			tile = PairFactory.Create(tile.X, tile.Y + 1);
 			Character character = Map.GetNodeOnTile(tile) as Character;
-			AddEntity(new ModelExplosion(character.RenderState.GetModel(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+			AddChild(new ModelExplosion(character.RenderState.GetModel(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			character.Destroy(false);
 			Map.GetNodeAtCell(tile.X + 1, tile.Y - 1).Destroy(false);
 			Map.GetNodeAtCell(tile.X - 1, tile.Y - 1)?.Destroy(false);
@@ -1243,19 +1243,19 @@ namespace Screens
 			{
 				Door = new Breakable();
 				Door.SetLayer(Board2.GetBiome());
-				AddEntity(Door);
+				AddChild(Door);
 				DoorNotifier.Remove(this);
 			}
 			if (Gate == null || Gate.IsDestroyed)
 			{
 				Gate = new Barrel();
-				AddEntity(Gate);
+				AddChild(Gate);
 				GateNotifier.Remove(this);
 			}
 			if (Trap == null || Trap.IsDestroyed)
 			{
 				Trap = new Gameplay.Rock();
-				AddEntity(Trap);
+				AddChild(Trap);
 				TrapNotifier.Remove(this);
 			}
 			if (!(Door.Parent is BuffWagon))

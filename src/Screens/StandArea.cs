@@ -182,9 +182,9 @@ namespace Screens
         else
         {
           int count = q.Input.GetUnits().Count;
-          // A single worker counts only if chat is shown and this area is not in Owner, or the
+          // A single worker counts only if chat is shown and this area has no owning peer, or the
           // leaderboard is shown; two or more always count.
-          if ((count > 0 && ((global::Protocols.GameContext.GetCurrent().GetShowChat() && !Owner.Contains(this)) || global::Protocols.GameContext.GetCurrent().GetShowLeaderboard())) || count > 1)
+          if ((count > 0 && ((global::Protocols.GameContext.GetCurrent().GetShowChat() && !Slots.IsSet(this)) || global::Protocols.GameContext.GetCurrent().GetShowLeaderboard())) || count > 1)
           {
             firstHint.SetVisible(firstHint.FindWorkerInside(q.Input.GetUnits()) != null);
             // The countdown runs only when every worker is on the first stand.
