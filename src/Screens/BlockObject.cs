@@ -9,7 +9,7 @@ namespace Screens
 {
     public class BlockObject : Entities.WorldObject {
         public override void Serialize(ref Callbacks.LqBuffer buffer) {
-            buffer.Add(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, (Profiles.Sender)Slot);
+            buffer.PushAll(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, (Profiles.Sender)Slot);
         }
         public BlockObject()
             : this(

@@ -54,7 +54,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public Scripting.Layer Layer()

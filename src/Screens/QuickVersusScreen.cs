@@ -95,7 +95,7 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Serialize(ref LqBuffer q)
 	{
-		q.PushAll(firstGoalSender, secondGoalSender, spareSender, firstTrainSender, secondTrainSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BEE);
+		q.PushAll(firstGoalSender, secondGoalSender, spareSender, firstTrainSender, secondTrainSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 	}
 
 	public QuickVersusScreen(TrackMap q, SaveCode r)

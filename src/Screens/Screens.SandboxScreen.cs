@@ -114,7 +114,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(DoorNotifier, GateNotifier, TrapNotifier, EvaluatorNotifier, PhaseNotifier, CursorNotifier, ChargeTimerNotifier, CooldownNotifier, SkinNotifier, ActiveNotifier, BoardNotifier, ToolNotifier, FlagNotifier, NavigatorNotifier, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)StateSync);
+			buffer.PushAll(DoorNotifier, GateNotifier, TrapNotifier, EvaluatorNotifier, PhaseNotifier, CursorNotifier, ChargeTimerNotifier, CooldownNotifier, SkinNotifier, ActiveNotifier, BoardNotifier, ToolNotifier, FlagNotifier, NavigatorNotifier, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 		}
 
 		private bool GetIsActive()

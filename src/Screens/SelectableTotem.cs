@@ -10,7 +10,7 @@ namespace Screens
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, StateSync);
+            buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, Slot);
         }
 
         public SelectableTotem() : base(null, Vector3.Zero, Vector3.Zero, Vector3.One, Profiles.ParticleEmitter.EmitterPreset.Default)

@@ -16,7 +16,7 @@ namespace Screens
     private bool wasHolding;
     public override void Serialize(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
     }
 
     public override void Initialize()

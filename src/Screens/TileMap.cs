@@ -76,7 +76,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	public override void Serialize(ref LqBuffer buffer) {
-		buffer.PushAll(layerSender, offsetXSender, offsetYSender, tilesSender, terrainSender, (Sender)SyncState);
+		buffer.PushAll(layerSender, offsetXSender, offsetYSender, tilesSender, terrainSender, (Sender)Slot);
 	}
 
 	public Layer GetLayerKind() {
