@@ -46,6 +46,19 @@ namespace Screens
             private Action<int> valueChanged;
 
             /// <summary>
+            /// Whole percents from 0 to 100, starting at value. valueChanged gets each later pick.
+            /// </summary>
+            public VolumeSlider(Strings.Instance label, int value, Action<int> valueChanged) : base(label, Switch.Off)
+            {
+                for (int percent = 0; percent <= 100; percent++)
+                {
+                    items.Add(new Callbacks.ItemSlot<int>(percent, percent.ToString()));
+                }
+                SelectIndex(value);
+                this.valueChanged = valueChanged;
+            }
+
+            /// <summary>
             /// The callback runs after the base has updated the selection, so SelectedValue is the
             /// new value. A null callback is skipped.
             /// </summary>

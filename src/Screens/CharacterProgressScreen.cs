@@ -36,10 +36,10 @@ namespace Screens
 
 		public override void NavigateTo(UpdateContext context, GameModeBase next)
 		{
-			// Before leaving, m() is called on entry 0 of aF and aF is cleared with b(). Entry 0
+			// Before leaving, entry 0 of the map parts is disposed and removed. Entry 0
 			// must exist at this point.
-			context.Input.aF().A(0).m();
-			context.Input.aF().b();
+			context.Input.GetMapParts()[0].Dispose();
+			context.Input.GetMapParts().RemoveFirst();
 			base.NavigateTo(context, next);
 		}
 	}

@@ -42,10 +42,10 @@ namespace Screens
         public void Update(FrameContext q)
         {
             this.emitter.Update(q, true);
-            // The F(false) call happens once the emitter reports that it is enabled.
+            // The Destroy(false) call happens once the emitter reports that it is enabled.
             if (this.emitter.IsEnabled())
             {
-                this.F(false);
+                this.Destroy(false);
             }
         }
 

@@ -234,7 +234,7 @@ namespace Screens
 		public void Disable()
 		{
 			DetachChildren();
-			F(false);
+			Destroy(false);
 		}
 
 		public override void ReleaseChildren()

@@ -27,10 +27,10 @@ namespace Screens
 
 		public override void NavigateTo(Statistics.UpdateContext context, Entities.GameModeBase next)
 		{
-			// The first aF() entry is disposed and b() is called before the base switch to the
+			// The first map part is disposed and removed before the base switch to the
 			// next mode.
-			context.Input.aF().A(0).Dispose();
-			context.Input.aF().b();
+			context.Input.GetMapParts()[0].Dispose();
+			context.Input.GetMapParts().RemoveFirst();
 			base.NavigateTo(context, next);
 		}
 

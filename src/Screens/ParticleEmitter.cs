@@ -149,7 +149,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		// An owner that is no longer present ends the emitter immediately.
 		if ((owner != null) && !owner.DCS)
 		{
-			this.F(false);
+			this.Destroy(false);
 			return;
 		}
 		GameTime time = frame.Time;
@@ -211,7 +211,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			{
 				if (overTimeCountdown.IsExpired())
 				{
-					F(false);
+					Destroy(false);
 					return;
 				}
 				// During over-time only the last spawned particle keeps moving; it is the one that
@@ -241,7 +241,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			}
 			else
 			{
-				this.F(false);
+				this.Destroy(false);
 			}
 		}
 	}

@@ -202,20 +202,20 @@ namespace Screens
 
 		public override void NavigateTo(UpdateContext a, GameModeBase b)
 		{
-			// When aF has entries, F(false) is called on the worker actors and shop items of the
-			// last entity before navigating.
-			if (a.Input.aF().a() > 0)
+			// When the map has parts, the worker actors and shop items of the last entity are destroyed
+			// before navigating.
+			if (a.Input.GetMapParts().GetCount() > 0)
 			{
 				var previous = GameContext.GetCurrent().GetEntities()?.Last();
 				if (previous != null)
 				{
 					foreach (var passenger in previous.D<WorkerActor>())
 					{
-						passenger.F(false);
+						passenger.Destroy(false);
 					}
 					foreach (var worker in previous.D<ShopItem>())
 					{
-						worker.F(false);
+						worker.Destroy(false);
 					}
 				}
 

@@ -60,7 +60,7 @@ namespace Screens {
 		}
 		public void ReopenAccessibility(UpdateContext context) {
 			this.NavigateTo(context, new LanguageScreen());
-			F(false);
+			Destroy(false);
 		}
 		public AccessibilityScreen()
 			: base(Switch.Off) {

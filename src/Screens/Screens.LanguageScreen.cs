@@ -23,7 +23,7 @@ namespace Screens {
 		/// </summary>
 		public void ReopenLanguage(UpdateContext context) {
 			this.NavigateTo(context, new LanguageScreen());
-			F(false);
+			Destroy(false);
 		}
 		public LanguageScreen()
 			: base(Switch.Off) {

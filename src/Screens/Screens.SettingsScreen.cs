@@ -106,7 +106,7 @@ namespace Screens {
 		/// </summary>
 		void ReopenSettings(UpdateContext context) {
 			this.NavigateTo(context, new SettingsScreen());
-			F(false);
+			Destroy(false);
 		}
 		public SettingsScreen()
 			: base(Switch.Off) {
