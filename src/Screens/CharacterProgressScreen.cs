@@ -17,16 +17,16 @@ namespace Screens
 		public override void BuildItems()
 		{
 			var menu = new MenuBuilder();
-			menu.A(new Vector3(-3.5f, CNq, 0f));
+			menu.Origin(new Vector3(-3.5f, CNq, 0f));
 			var grid = new CharacterGrid();
-			menu.A(grid);
+			menu.Add(grid);
 			// The unlock bar appears only while some available ids are still missing from the
 			// filtered list.
 			if (AssetLibrary.GetFilteredIds().Count < AssetLibrary.GetAvailableIds().Count)
 			{
-				menu.A(new UnlockProgressBar());
+				menu.Add(new UnlockProgressBar());
 			}
-			menu.A(this);
+			menu.Attach(this);
 			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new ProgressMenuScreen());
@@ -36,10 +36,10 @@ namespace Screens
 
 		public override void NavigateTo(UpdateContext context, GameModeBase next)
 		{
-			// Before leaving, m() is called on entry 0 of aF and aF is cleared with b(). Entry 0
+			// Before leaving, entry 0 of the map parts is disposed and removed. Entry 0
 			// must exist at this point.
-			context.Input.aF().A(0).m();
-			context.Input.aF().b();
+			context.Input.GetMapParts()[0].Dispose();
+			context.Input.GetMapParts().RemoveFirst();
 			base.NavigateTo(context, next);
 		}
 	}
