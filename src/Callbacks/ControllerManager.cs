@@ -347,9 +347,9 @@ private  bool IsKeyboardAvailable()
                                 }
                             }
                             Entities.SaveManager.ResetLastSaveSize();
-                            Protocols.GameContext.GetCurrent().GetRenderer().f();
+                            Protocols.GameContext.GetCurrent().GetRenderer().ClearScreens();
                             Statistics.GameApp.GetActiveScreen().a();
-                            Protocols.GameContext.GetCurrent().GetRenderer().A(new Profiles.GameplayScreen(new Screens.MainMenuScreen(), true));
+                            Protocols.GameContext.GetCurrent().GetRenderer().AddScreen(new Profiles.GameplayScreen(new Screens.MainMenuScreen(), true));
                             return;
                     case ControllerState.Idle:
                             Statistics.GameApp.FileStorage.Batch(split.controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, split.controllerNames, split.controllerIds);
@@ -362,8 +362,8 @@ private  bool IsKeyboardAvailable()
             // Having enough controllers again while in Retry closes an open OptInPanel, so the
             // retry prompt does not outlive the shortage.
             if(state == ControllerState.Retry){
-            if (Protocols.GameContext.GetCurrent().GetRenderer().a() as Profiles.OptInPanel != null) {
-                (Protocols.GameContext.GetCurrent().GetRenderer().a() as Profiles.OptInPanel).g();
+            if (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel != null) {
+                (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel).g();
             }
             }
             state = ControllerState.Idle;
@@ -457,10 +457,10 @@ private  bool IsKeyboardAvailable()
         }
         public static    Protocols.GameSession FindTouch(Controller controller)
         {
-            foreach (Protocols.GameSession iSlot in Protocols.GameSession.D()) {
+            foreach (Protocols.GameSession iSlot in Protocols.GameSession.GetAll()) {
                 // A session is bound either to the controller itself or to one of its split
                 // halves.
-                if (iSlot.aPw != null && ((iSlot.aPw == controller) || (iSlot.aPw.GetParent() == controller))) {
+                if (iSlot.Controller != null && ((iSlot.Controller == controller) || (iSlot.Controller.GetParent() == controller))) {
                     return iSlot;
                 }
             }
@@ -472,8 +472,8 @@ private  bool IsKeyboardAvailable()
         public   static    int CountTouches(Controller controller)
         {
             int num = 0;
-            foreach (Protocols.GameSession iSlot in Protocols.GameSession.D()) {
-                if (iSlot.aPw != null && ((iSlot.aPw == controller) || (iSlot.aPw.GetParent() == controller))) {
+            foreach (Protocols.GameSession iSlot in Protocols.GameSession.GetAll()) {
+                if (iSlot.Controller != null && ((iSlot.Controller == controller) || (iSlot.Controller.GetParent() == controller))) {
                     num++;
                 }
             }

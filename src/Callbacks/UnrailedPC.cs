@@ -264,7 +264,7 @@ namespace Scripting
 {
     public interface ISession : System.IDisposable
     {
-        void Attach(jh item);
+        void Attach(GameSession item);
 
         System.Collections.IEnumerable Enumerate();
     }

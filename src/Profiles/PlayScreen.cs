@@ -17,15 +17,15 @@ namespace Profiles
     {
         public PlayScreen(Scripting.GameSession session)
         {
-            TransitionOnTime = 0f;
             TransitionOffTime = 0f;
+            TransitionOnTime = 0f;
             this.session = session;
             trackMap = session.c<TrackMap>();
             tutorialLevel = (TutorialLevel)session.c<LevelBase>();
             sceneRenderer = session.C<SceneRenderer>();
         }
 
-        public override void OnEnter()
+        public override void Initialize()
         {
             GameContext.GetCurrent().GetUserSession().B();
             blueprintRenderer.ResetObjects();
@@ -60,7 +60,7 @@ namespace Profiles
             session.A((Scripting.Context)this.helpWidget);
         }
 
-        public override void OnExit()
+        public override void Unload()
         {
             if (ownsTrackMap)
             {
@@ -92,26 +92,26 @@ namespace Profiles
 
         private void HandleInput()
         {
-            if (this.Input.IsPressed(ControllerState.Button.Help, true, false, null))
+            if (this.Input.A(ControllerState.Button.Help, true, false, null))
             {
                 this.tutorial.ShowStepMessage();
             }
-            if (this.Input.IsPressed(ControllerState.Button.Menu, true, false, null))
+            if (this.Input.A(ControllerState.Button.Menu, true, false, null))
             {
-                MenuFactory.OpenPauseMenu(this.Input.FindPressed(ControllerState.Button.Menu, true));
+                MenuFactory.OpenPauseMenu(this.Input.A(ControllerState.Button.Menu, true));
             }
         }
 
-        public override void UpdateIdleTimer(GameTime gameTime)
+        public override void LateUpdate(GameTime gameTime)
         {
-            base.UpdateIdleTimer(gameTime);
+            base.LateUpdate(gameTime);
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
                 if (!idleCountdown.IsRunning)
                 {
                     idleCountdown.Start();
                 }
-                if (!this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Help, false, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameUp, false, null))
+                if (!this.Input.A(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.A(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.A(ControllerState.Button.Dash, false, false, null) && !this.Input.A(ControllerState.Button.Help, false, false, null) && !this.Input.A(ControllerState.Button.ReplayFaster, false, null) && !this.Input.A(ControllerState.Button.ReplaySlower, false, null) && !this.Input.A(ControllerState.Button.GameDown, false, null) && !this.Input.A(ControllerState.Button.GameRight, false, null) && !this.Input.A(ControllerState.Button.GameLeft, false, null) && !this.Input.A(ControllerState.Button.GameUp, false, null))
                 {
                     idleCountdown.Update(gameTime);
                 }

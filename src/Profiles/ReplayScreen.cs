@@ -255,9 +255,9 @@ namespace Profiles
 			Protocols.GameContext.GetCurrent().Game.TargetElapsedTime = System.TimeSpan.FromSeconds(0.016666666666666666);
 		}
 
-		public override void LoadSteps(Microsoft.Xna.Framework.GameTime q)
+		public override void LateUpdate(Microsoft.Xna.Framework.GameTime q)
 		{
-			base.LoadSteps(q);
+			base.LateUpdate(q);
 			if (!overlaysAdded)
 			{
 				session.A((Scripting.Context)new Interop2.NameplateHud());
@@ -272,7 +272,7 @@ namespace Profiles
 			}
 			// With no input the countdown advances here and again below, so idle time counts twice
 			// per frame; any listed input restarts the 20 second countdown.
-			if (!Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameDown, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameRight, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameLeft, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameUp, false, (Callbacks.Controller)null))
+			if (!Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameDown, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameRight, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameLeft, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameUp, false, (Callbacks.Controller)null))
 			{
 				idleTimer.Update(q);
 			}
@@ -378,7 +378,7 @@ namespace Profiles
 				return;
 			}
 			Protocols.GameContext.GetCurrent().GetLobby().A(q, true);
-			if (Input.IsPressed(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
+			if (Input.A(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
 			{
 				if (returnScreen == null)
 				{
@@ -389,7 +389,7 @@ namespace Profiles
 					ScreenManager.AddScreen(returnScreen);
 				}
 			}
-			else if (Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
+			else if (Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
 			{
 				Entities.ReplayPlayer slowerPlayer = player;
 				// Each press changes speed by 0.25, clamped to 0 (halted) and 100; for example
@@ -399,7 +399,7 @@ namespace Profiles
 				double currentSpeed = player.PlaybackSpeed;
 				player.PlaybackSpeed = System.Math.Max(minSpeed, currentSpeed);
 			}
-			else if (Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null))
+			else if (Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null))
 			{
 				Entities.ReplayPlayer fasterPlayer = player;
 				fasterPlayer.PlaybackSpeed = fasterPlayer.PlaybackSpeed + 0.25;
@@ -407,11 +407,11 @@ namespace Profiles
 				double newSpeed = player.PlaybackSpeed;
 				player.PlaybackSpeed = System.Math.Min(maxSpeed, newSpeed);
 			}
-			else if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null))
+			else if (Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null))
 			{
 				player.PlaybackSpeed = 1.0;
 			}
-			else if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null))
+			else if (Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null))
 			{
 				player.PlaybackSpeed = 0.0;
 			}
@@ -529,7 +529,7 @@ namespace Profiles
 			}
 			// Playback-control input restores the HUD countdown and, during the exit prompt, any
 			// such press leaves to the main menu.
-			if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) || Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) || Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
+			if (Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
 			{
 				hudTimer.Start();
 				if (IsExiting())
@@ -610,23 +610,23 @@ namespace Profiles
 			{
 				// Scene rendering is off while halted, after the end, or when the base check
 				// fails.
-				sceneRenderer.Enabled = (player == null || player.PlaybackSpeed != 0.0) && !player.IsFinished() && base.d();
+				sceneRenderer.Enabled = (player == null || player.PlaybackSpeed != 0.0) && !player.IsFinished() && IsActive();
 				session.A(q, r, player.CurrentTime == null ? s : player.CurrentTime);
 				if (paused)
 				{
 					hudTimer.Update(s);
 					hudHidden = hudTimer.IsExpired;
 				}
-				if (!base.d())
+				if (!IsActive())
 				{
 					return;
 				}
 				if (IsExiting())
 				{
 					// The exit prompt alpha follows a sine with a period of about 4.4 seconds.
-					r.Batcher.a(aXJ, aXj * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
-					r.Batcher.A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, aXG.b(), 0.8f, Contracts.Axis.Option2);
-					r.Batcher.c();
+					r.Batcher().a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
+					r.Batcher().A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, aXG.b(), 0.8f, Contracts.Axis.Option2);
+					r.Batcher().c();
 				}
 				else
 				{

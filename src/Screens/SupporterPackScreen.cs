@@ -4,6 +4,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Scripting.GameSession;
 
 namespace Screens
 {
@@ -13,7 +14,7 @@ namespace Screens
 	/// </summary>
 	public class SupporterPackScreen : GameModeBase
 	{
-		public override void ConfigureItems()
+		public override void BuildItems()
 		{
 			this.SetModName("SupporterPack");
 			MenuBuilder menuList = new MenuBuilder();
