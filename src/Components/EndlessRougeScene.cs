@@ -111,7 +111,7 @@ namespace Components
             shifterEnabled = new StringShifter().IsEnabled();
         }
 
-        public override void RegisterBindings(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(DistanceChanged, BoltChanged, SkullChanged, PrimaryChanged, ScoreboardChanged, ModeChanged, RootChanged, SpeedChanged, ThrottleChanged, SwapChanged, PauseChanged, MapChanged, DifficultyChanged, TileCountChanged, ProgressChanged, FinishChanged, InputHandlerChanged, TrackerChanged, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncSender);
         }
@@ -357,7 +357,7 @@ namespace Components
             // Hand-built start chunk: station on row 4, track end and nine tracks on row 3, six
             // wood and six stone blocks on row 2.
             ControlBase chunk = new ControlBase(12, 5, true, Kind.Option0);
-            chunk.Overlay.Z = (Scalar)0;
+            chunk.Overlay.X = (Scalar)0;
             chunk.IsDirty = true;
             chunk.ScrollX = 3;
             int row = 4;
@@ -373,7 +373,7 @@ namespace Components
             }
             chunk.TileAt(3, row).Locked = false;
             TrackEnd end = new TrackEnd();
-            end.SetRotation(new Vector3(0f, 0f, 3.1415927f));
+            end.SetVelocity(new Vector3(0f, 0f, 3.1415927f));
             chunk.PlaceContentAt(0, row - 1, end);
             for (int column = 1; column <= 9; column++)
             {
@@ -861,7 +861,7 @@ namespace Components
             }
         }
 
-        private void PlacePiece(UpdateContext context, PickupItem piece, ref bool pending)
+        private void PlacePiece(UpdateContext context, Tool piece, ref bool pending)
         {
             // A piece is re-placed only when it sits at the origin, has no parent, sits on a world
             // tile, or its parent was removed.
@@ -1184,7 +1184,7 @@ namespace Components
             int cars = ActiveBolt.GetCarCount();
             if (cars >= 5)
             {
-                StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
+                Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
             }
         }
 
@@ -1255,7 +1255,7 @@ namespace Components
                             train.HaltWagons();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
+                        Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
                     }
                     else
                     {
@@ -1265,7 +1265,7 @@ namespace Components
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
+                            Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1487,7 +1487,7 @@ namespace Components
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
             cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
-            Add(new ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+            Add(new Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
             Map.GetNodeAtCell(cell.X + 1, cell.Y - 1).Destroy(false);
             Map.GetNodeAtCell(cell.X - 1, cell.Y - 1)?.Destroy(false);
@@ -1662,7 +1662,7 @@ namespace Components
             chunk.TileAt(1, 3).Hidden = false;
             chunk.TileAt(2, 3).Hidden = false;
             chunk.IsDirty = true;
-            chunk.Overlay.Z = (Scalar)(SegmentLength - chunk.Width);
+            chunk.Overlay.X = (Scalar)(SegmentLength - chunk.Width);
             // Each end segment pushes its hub onto endTiles. CompleteTurn pops it, so builds and
             // turns must stay paired.
             endTiles.Push(chunk.ContentAt(1, 2) as TrackPiece);
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
-                StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
+                Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
+                Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())
@@ -1933,7 +1933,7 @@ namespace Components
             {
                 GameApp.Profiler.Submit(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
-            StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
+            Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
             GameApp.Profiler.Submit(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetGlobal(StatisticsType.StationsSkipped);

@@ -48,14 +48,14 @@ namespace Effects
 
 		private float radius;
 
-		public override void SyncState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.Push(centerSync, radiusSync, BEE);
 		}
 
-		public override void InitializeSync()
+		public override void Initialize()
 		{
-			base.InitializeSync();
+			base.Initialize();
 			centerSync = LqFactory.Create(Priority.Medium, delegate(Context context)
 			{
 				Vector3 center = (context as DynamiteBlast).center;

@@ -30,18 +30,18 @@ namespace Effects
 
 		private bool hasPlayedSound;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.BEE);
 		}
 
 		public Scripting.Layer Layer() { return Scripting.Layer.Front; }
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
 			useAnimationPredicates = true;
 			Motion = NetSerializers.A(Priority.High, (Context c) => (c as ThrownProjectile).position.Z, (Context c, float v) => { (c as ThrownProjectile).position.Z = v; (c as ThrownProjectile).InvalidateMatrix(); }, HasParent);
-			base.ApplyAnimations();
+			base.Initialize();
 		}
 
 		/// <summary>

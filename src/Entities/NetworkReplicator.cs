@@ -250,7 +250,7 @@ namespace Entities
                 {
                     if (!entity.IsInitialized)
                     {
-                        entity.ApplyAnimations();
+                        entity.Initialize();
                     }
 
                     entity.Ownership.Claim(GetClient().GetTimeoutSeconds(), entity);

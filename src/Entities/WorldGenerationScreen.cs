@@ -16,7 +16,6 @@ using Screens;
 using Scripting;
 using Statistics;
 using Support;
-using GameSession = Scripting.GameSession;
 
 namespace Entities
 {
@@ -65,8 +64,8 @@ namespace Entities
         {
             this.skipIntroCheck = skipIntroLevelObjectCheck;
             this.savedGame = WorldGenerationScreen.ReadSaveData(savedGameData);
-            TransitionOnTime = 0.0f;
-            TransitionOffTime = 0.0f;
+            timeoutBeforeFadeout = 0.0f;
+            AlphaValue = 0.0f;
             WorldGenerationScreen.lastSaveCode = savedGameSeed;
             WorldGenerationScreen.lastSkipIntroCheck = skipIntroLevelObjectCheck;
             WorldGenerationScreen.lastItems = items;
@@ -121,7 +120,7 @@ namespace Entities
         {
             base.Update(gameTime);
 
-            if (GetState() != IScreen.ActionState.Active && saveCode.GetGameMode() == GameMode.None)
+            if (GetGameLoadingState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
             {
                 GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
                 GameContext.GetCurrent().GetSettings().Flush();
@@ -133,7 +132,7 @@ namespace Entities
                 return;
             }
 
-            if (GetState() == IScreen.ActionState.Running)
+            if (GetGameLoadingState() == IScreen.ActionState.Running)
             {
                 if (delayFrames <= 0)
                 {
@@ -145,7 +144,7 @@ namespace Entities
                     }
                     else
                     {
-                        ExitScreen();
+                        Fade();
 
                         ScreenManager.AddScreen(nextScreen);
                     }
@@ -197,7 +196,7 @@ namespace Entities
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenManager.PendingFrames = 2;
+                ScreenManager.Layer = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 

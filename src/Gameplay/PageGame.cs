@@ -26,7 +26,7 @@ namespace Gameplay
         /// The push order must match the order the receiving side reads in, so reordering these
         /// senders breaks every replicated button.
         /// </summary>
-        public override void SerializeState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(SlotIndex, SlotChanged, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
         }
@@ -191,14 +191,14 @@ namespace Gameplay
     {
         protected Sender SlotIndex;
 
-        public override void SerializeState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The replicated kind is set on the inner text box and not on the entity itself.
             SlotIndex = LqFactory.Create<byte>(Priority.Medium, entity => (byte)(entity as TextEntity).GetTextBox().GetKind(), (entity, value) => (entity as TextEntity).GetTextBox().SetKind((Kind)value, false));
         }

@@ -141,7 +141,7 @@ namespace Screens
             return (!this.isOnline || this.IsOfflineMode() || GameContext.AllowTelemetry) && GameContext.GetCurrent().GetShowNotifications();
         }
 
-        public override void Sync(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(this.guideNotifier, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.switchNotifier);
         }
@@ -670,7 +670,7 @@ namespace Screens
                                                 foreach (Worker worker in context.Input.GetWorkers()) {
                                                     if (worker.GetToolIndex() == info.PlayerId && !worker.Owner.IsAssigned(worker)) {
                                                         if (!worker.IsSetUp) {
-                                                            worker.ApplyAnimations();
+                                                            worker.Initialize();
                                                         }
                                                         worker.Owner.SetPeerId(ownPeerId, worker);
                                                         if (found) {
@@ -696,7 +696,7 @@ namespace Screens
                                                     created.Position2 = info.Position;
                                                     created.SetToolIndex(info.PlayerId);
                                                     if (!created.IsSetUp) {
-                                                        created.ApplyAnimations();
+                                                        created.Initialize();
                                                     }
                                                     created.Owner.SetPeerId(info.PersistentId, created);
                                                     this.AddEntity(created);

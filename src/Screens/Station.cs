@@ -46,7 +46,7 @@ namespace Screens
 
         private int lastX;
 
-        public override void WriteState(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.PushAll(activeSync, promptSync, BaseSync);
         }
@@ -233,7 +233,7 @@ namespace Screens
                 }
                 else
                 {
-                    Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.Visit(visited), this);
+                    Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.TrackDirty(visited), this);
                 }
             }
             if (!this.GetStationActive() && this.HasAuthority)

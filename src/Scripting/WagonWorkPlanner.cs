@@ -19,7 +19,7 @@ namespace Scripting {
             // of finishing the old task.
             set {
                 this.mode = value;
-                base.b((IBehavior<Gameplay.Worker>)null);
+                base.SetBehavior((Presentation.BehaviorResult<Gameplay.Worker>)null);
             }
         }
 
@@ -75,15 +75,15 @@ namespace Scripting {
 
         private Game.Terrain.SpawnArea pathAgent = new Game.Terrain.SpawnArea();
 
-        private HashSet<Discord.GridPoint2> boltTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> boltTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> rockTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> rockTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> treeTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> treeTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> woodBridgeTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> woodBridgeTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
-        private HashSet<Discord.GridPoint2> stoneBridgeTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> stoneBridgeTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
         private List<Discord.GridPoint2> layTiles = new List<Discord.GridPoint2>();
 
@@ -93,7 +93,7 @@ namespace Scripting {
 
         private HashSet<Discord.GridPoint2> routeTileSet = new HashSet<Discord.GridPoint2>();
 
-        private HashSet<Discord.GridPoint2> slowRouteTiles = new HashSet<Discord.GridPoint2>(TileSets.BfE);
+        private HashSet<Discord.GridPoint2> slowRouteTiles = new HashSet<Discord.GridPoint2>(DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
         private static Contracts.ModelAsset pingCircleModel;
 
@@ -148,7 +148,7 @@ namespace Scripting {
             woodBridgeModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("Bridge_wood");
             gridGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("GridGround");
             gridTexture = Protocols.GameContext.GetCurrent().GetScreenManager().B("Textures/Grid_1");
-            base.A(false);
+            base.SetActive(false);
         }
 
         /// <summary>
@@ -191,7 +191,7 @@ namespace Scripting {
             return first.First.CompareTo(second.First);
         }
 
-        protected override void PlanBehavior(IBehavior<Gameplay.Worker> previous, Gameplay.Worker worker, Entities.TrackMap map) {
+        protected override void PlanBehavior(Presentation.BehaviorResult<Gameplay.Worker> previous, Gameplay.Worker worker, Entities.TrackMap map) {
             PlanContext context = new PlanContext();
             context.routeMap = map;
             context.planner = this;
@@ -373,7 +373,7 @@ namespace Scripting {
                 context.wantsDynamite = true;
             }
             context.targetObject = context.worker.GetLayer();
-            IBehavior<Gameplay.Worker> behavior = null;
+            Presentation.BehaviorResult<Gameplay.Worker> behavior = null;
             Gameplay.Worker controlledWorker = this.FindControlledWorker(context.routeMap);
             // While aOl is above zero, the worker only emotes at the score-screen buttons. The
             // behavior is dropped when the continue or lobby button is not near the view centre
@@ -420,33 +420,33 @@ namespace Scripting {
                         emoteName = "Sad";
                     } else {
                         if (step.context.worker.GetFirstUpdate()) {
-                            this.b(new Presentation.AngryChaseBehavior(controlledWorker));
+                            this.SetBehavior(new Presentation.AngryChaseBehavior(controlledWorker));
                             return;
                         }
-                        this.b(new TimedWaitBehavior(2f));
+                        this.SetBehavior(new TimedWaitBehavior(2f));
                         return;
                     }
                     step.context.worker.ShowEmote(emoteName);
-                    this.b(new TimedWaitBehavior(10f));
+                    this.SetBehavior(new TimedWaitBehavior(10f));
                     return;
                 }
                 if (this.IsMode(WorkMode.PickaxeFocus)) {
                     this.LastErrorReason = ErrorReason.None;
-                    this.b(new Presentation.ThinkBehavior());
+                    this.SetBehavior(new Presentation.ThinkBehavior());
                     return;
                 } else if (this.IsMode(WorkMode.ShovelFocus)) {
                     this.LastErrorReason = ErrorReason.None;
-                    this.b(new Presentation.HeartEyesBehavior());
+                    this.SetBehavior(new Presentation.HeartEyesBehavior());
                     return;
                 } else if (!Contracts.BiomeExtensions.IsNatural(this.train.aJ()) && step.context.worker.GetJetpackFuel() < 9f) {
-                    this.b(new Presentation.ShieldGuardBehavior());
+                    this.SetBehavior(new Presentation.ShieldGuardBehavior());
                     return;
                 } else if (this.train.aJ() == Contracts.Kind.Option8) {
                     if (step.context.targetObject != null) {
-                        this.b(new Presentation.MoveToTask());
+                        this.SetBehavior(new Presentation.MoveToTask());
                         return;
                     }
-                    this.b(new Presentation.FollowFirstUnitBehavior());
+                    this.SetBehavior(new Presentation.FollowFirstUnitBehavior());
                     return;
                 } else {
                     this.UpdateTrackPlan(step.context.routeMap, this.train, step.context.worker, step.context.trackChain, step.context.wantsTrack);
@@ -465,9 +465,9 @@ namespace Scripting {
                     // is already near the view centre (0.95).
                     if (!this.idleTurn || this.IsAutoMode && this.IsMode(WorkMode.Neutral)) {
                         if (!Entities.TrackMap.IsNearCenter(position, 0.95f)) {
-                            this.b(new Presentation.MoveToEngineTask());
+                            this.SetBehavior(new Presentation.MoveToEngineTask());
                         } else {
-                            this.b(new TimedWaitBehavior());
+                            this.SetBehavior(new TimedWaitBehavior());
                         }
                         this.idleTurn = true;
                         return;
@@ -552,19 +552,19 @@ namespace Scripting {
                                 if (search.step.context.carriedWagon != null && search.step.context.routeMap.GetActiveBuilding() != null && search.step.context.routeMap.GetActiveBuilding().Parent is Wagons.BuffWagon) {
                                     if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.aJ()) || search.step.context.carriedWagon.IsFull()) {
                                         behavior = new Presentation.PickupFromWagonTask(search.step.context.carriedWagon, 2);
-                                        this.b(behavior);
+                                        this.SetBehavior(behavior);
                                         return;
                                     } else {
                                         this.LastErrorReason = ErrorReason.WaitingForWagonNeedingWater;
                                         behavior = new TimedWaitBehavior();
-                                        this.b(behavior);
+                                        this.SetBehavior(behavior);
                                         return;
                                     }
                                 } else if (this.IsAutoMode && search.step.context.carriedWagon == null && !search.step.needsSlowRoute && this.needyWagons.Count <= 0) {
                                     if (!(search.step.context.routeMap.GetActiveBuilding() != null) || search.step.context.routeMap.GetActiveBuilding().Bg()) {
                                         this.LastErrorReason = ErrorReason.WaitingForWagonNeedingWater;
                                         behavior = new TimedWaitBehavior();
-                                        this.b(behavior);
+                                        this.SetBehavior(behavior);
                                         return;
                                     }
                                 }
@@ -815,7 +815,7 @@ namespace Scripting {
                             // reason.
                             if (step.context.trackChain.Count <= 2 && step.context.trackChain.Count > 0) {
                                 Discord.GridPoint2 slot = this.FindBestTrackSlot(step.context.routeMap, step.context.trackChain.Last(), step.context.targetObject as Game.Terrain.TrackPiece);
-                                if (slot.A() >= 0) {
+                                if (slot.X >= 0) {
                                     behavior = new Presentation.LayTrackTask(Entities.TrackMap.ToTile(step.context.trackChain.Last().WorldPosition), slot);
                                 }
                             }
@@ -857,8 +857,8 @@ namespace Scripting {
             }
             // The behavior reports its failures through ReportError. That stores the reason for
             // the next round and returns no replacement.
-            behavior.BFd = new Func<ErrorReason, IBehavior<Gameplay.Worker>>(context.ReportError);
-            this.b(behavior);
+            behavior.FallbackFactory = new Func<ErrorReason, Presentation.BehaviorResult<Gameplay.Worker>>(context.ReportError);
+            this.SetBehavior(behavior);
             // The unreachable flags last one round. They are cleared after the behavior is set.
             this.treeUnreachable = false;
             this.ironUnreachable = false;
@@ -933,7 +933,7 @@ namespace Scripting {
                     this.pingLine.AddNode(trackChain.Last(), new Vector2(lastPosition.X, lastPosition.Y));
                     foreach (Discord.GridPoint2 tile in plan.layout.routeMap.OptimalPaths[currentTrain]) {
                         // The 0.5 offsets put each node at the tile centre, not at its corner.
-                        this.pingLine.AddNode(null, new Vector2(tile.BGo + 0.5f, tile.BGP + 0.5f));
+                        this.pingLine.AddNode(null, new Vector2(tile.X + 0.5f, tile.Y + 0.5f));
                     }
                     replan = true;
                 } else if (this.IsAutoMode && (controlled == null || this.pingLine == controlled.GetInteractionMenu().ar()) && this.pingRouteTiles.Count > 0) {
@@ -1045,7 +1045,7 @@ namespace Scripting {
                         // trackStartTile counts as unset while its BGo is -1. It was reset to
                         // InvalidTile just above, so this branch runs only until the first
                         // unconnected tile after track.
-                        if (this.trackStartTile.BGo == -1) {
+                        if (this.trackStartTile.X == -1) {
                             if (track != null && track.ConnectedRail != null) {
                                 if (!plan.layout.useRangeSearch) {
                                     expand(true, tile);
@@ -1065,7 +1065,7 @@ namespace Scripting {
                                 previousTrack = null;
                             }
                         }
-                        if (lastTile.BGo == -1 || !lastTile.Equals(tile)) {
+                        if (lastTile.X == -1 || !lastTile.Equals(tile)) {
                             lastTile = tile;
                             // The non-short-circuit & makes expand run on every route tile, even
                             // after laying has stopped. Later tiles still fill treeTiles,
@@ -1101,14 +1101,14 @@ namespace Scripting {
         /// across it costs 5.
         /// </summary>
         public float EstimateStepCost(Discord.GridPoint2 from, Discord.GridPoint2 to) {
-            Vector2 fromCenter = new Vector2(from.A() + 0.5f, from.a() + 0.5f);
-            Vector2 toCenter = new Vector2(to.A() + 0.5f, to.a() + 0.5f);
+            Vector2 fromCenter = new Vector2(from.X + 0.5f, from.Y + 0.5f);
+            Vector2 toCenter = new Vector2(to.X + 0.5f, to.Y + 0.5f);
             float cost = 50f;
             // With a single node there are no segments. The cost is then 5 times the change in
             // distance to that node, so moving 1 tile toward it or away from it costs 5.
             if (this.pingLine.NodeCount() == 1) {
-                float fromDistance = from.A(this.pingLine.GetPlanarPosition(0));
-                float toDistance = to.A(this.pingLine.GetPlanarPosition(0));
+                float fromDistance = from.DistanceTo(this.pingLine.GetPlanarPosition(0));
+                float toDistance = to.DistanceTo(this.pingLine.GetPlanarPosition(0));
                 return 5f * Math.Abs(toDistance - fromDistance);
             }
             Vector2 segmentStart = this.pingLine.GetPlanarPosition(0);
@@ -1120,7 +1120,7 @@ namespace Scripting {
                 }
                 if (nearSegment) {
                     Vector2 segmentDirection = segmentEnd - segmentStart;
-                    Vector2 stepDirection = new Vector2(to.A() - from.A(), to.a() - from.a());
+                    Vector2 stepDirection = new Vector2(to.X - from.X, to.Y - from.Y);
                     segmentDirection.Normalize();
                     stepDirection.Normalize();
                     float alignment = Vector2.Dot(stepDirection, segmentDirection);
@@ -1152,22 +1152,22 @@ namespace Scripting {
             // The eight-way membership test is a cheap pre-check. The linear scan over routeTiles
             // runs only when from or to touches the route.
             if (
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() + 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() - 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() + 1, from.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() - 1, from.a()))
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X + 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X - 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X + 1, from.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X - 1, from.Y))
             ) {
                 for (int i = 0; i < routeTiles.Count; i++) {
-                    if (routeTiles[i].B(from) <= 2) {
-                        if (routeTiles[i].B(to) <= 2) {
+                    if (routeTiles[i].DistanceTo(from) <= 2) {
+                        if (routeTiles[i].DistanceTo(to) <= 2) {
                             alongRoute = true;
                             break;
                         } else if (i + 1 < routeTiles.Count) {
-                            if (routeTiles[i + 1].B(to) <= 2) {
+                            if (routeTiles[i + 1].DistanceTo(to) <= 2) {
                                 alongRoute = true;
                                 break;
                             }
@@ -1202,22 +1202,22 @@ namespace Scripting {
             }
             bool alongRoute = false;
             if (
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() + 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A() - 1, to.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(to.A(), to.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() + 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A(), from.a() - 1)) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() + 1, from.a())) ||
-                this.routeTileSet.Contains(new Discord.GridPoint2(from.A() - 1, from.a()))
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X + 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X - 1, to.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(to.X, to.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y + 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X, from.Y - 1)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X + 1, from.Y)) ||
+                this.routeTileSet.Contains(new Discord.GridPoint2(from.X - 1, from.Y))
             ) {
                 for (int i = 0; i < routeTiles.Count; i++) {
-                    if (routeTiles[i].B(from) <= 2) {
-                        if (routeTiles[i].B(to) <= 2) {
+                    if (routeTiles[i].DistanceTo(from) <= 2) {
+                        if (routeTiles[i].DistanceTo(to) <= 2) {
                             alongRoute = true;
                             break;
                         } else if (i + 1 < routeTiles.Count) {
-                            if (routeTiles[i + 1].B(to) <= 2) {
+                            if (routeTiles[i + 1].DistanceTo(to) <= 2) {
                                 alongRoute = true;
                                 break;
                             }
@@ -1246,8 +1246,8 @@ namespace Scripting {
             if (this.pingLine == null) {
                 return 1f;
             }
-            Vector2 fromCenter = new Vector2(from.A() + 0.5f, from.a() + 0.5f);
-            Vector2 toCenter = new Vector2(to.A() + 0.5f, to.a() + 0.5f);
+            Vector2 fromCenter = new Vector2(from.X + 0.5f, from.Y + 0.5f);
+            Vector2 toCenter = new Vector2(to.X + 0.5f, to.Y + 0.5f);
             float cost = 50f;
             Vector2 segmentStart = this.pingLine.GetPlanarPosition(0);
             for (int i = 1; i < this.pingLine.NodeCount(); i++) {
@@ -1278,7 +1278,7 @@ namespace Scripting {
             if (this.pingLine == null) {
                 return 10000f;
             }
-            Vector2 center = new Vector2(tile.A() + 0.5f, tile.a() + 0.5f);
+            Vector2 center = new Vector2(tile.X + 0.5f, tile.Y + 0.5f);
             float distance = 10000f;
             Vector2 segmentStart = this.pingLine.GetPlanarPosition(0);
             for (int i = 1; i < this.pingLine.NodeCount(); i++) {
@@ -1295,7 +1295,7 @@ namespace Scripting {
         }
 
         public void RequestIdle() {
-            this.b(new AngryIdleBehavior());
+            this.SetBehavior(new AngryIdleBehavior());
         }
 
         /// <summary>
@@ -1399,9 +1399,9 @@ namespace Scripting {
         private Gameplay.Worker FindControlledWorker(Entities.TrackMap routeMap) {
             for (int i = 0; i < routeMap.GetUnits().Count; i++) {
                 Gameplay.Worker unit = routeMap.GetUnits()[i];
-                // The controlled worker is the first unit whose state machine reports A() as false
+                // The controlled worker is the first unit whose state machine reports IsActive() as false
                 // and that stands on this planner's train.
-                if (!((TaskBehavior<Gameplay.Worker>)unit.stateMachine).A() && this.train == routeMap.TrackLocator(unit.WorldPosition, unit)) {
+                if (!((TaskBehavior<Gameplay.Worker>)unit.stateMachine).IsActive() && this.train == routeMap.TrackLocator(unit.WorldPosition, unit)) {
                     return unit;
                 }
             }
@@ -1409,7 +1409,7 @@ namespace Scripting {
         }
 
         public bool MatchesTarget(Entities.TrackMap routeMap, Gameplay.Worker worker) {
-            return base.A() && (!((TaskBehavior<Gameplay.Worker>)worker.stateMachine).A() && this.train == routeMap.TrackLocator(worker.WorldPosition, worker));
+            return base.IsActive() && (!((TaskBehavior<Gameplay.Worker>)worker.stateMachine).IsActive() && this.train == routeMap.TrackLocator(worker.WorldPosition, worker));
         }
 
         /// <summary>
@@ -1478,26 +1478,26 @@ namespace Scripting {
         /// Dropping the current behavior forces a fresh plan on the next update.
         /// </summary>
         internal void ResetPlan() {
-            base.b((IBehavior<Gameplay.Worker>)null);
+            base.SetBehavior((Presentation.BehaviorResult<Gameplay.Worker>)null);
         }
 
         /// <summary>
         /// Only the four edge-adjacent tiles are checked. Diagonal tiles are not.
         /// </summary>
         private bool IsNextToBridgeSite(Discord.GridPoint2 tile) {
-            Discord.GridPoint2 neighbour = new Discord.GridPoint2(tile.A(), tile.a() + 1);
+            Discord.GridPoint2 neighbour = new Discord.GridPoint2(tile.X, tile.Y + 1);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
-            neighbour = new Discord.GridPoint2(tile.A(), tile.a() - 1);
+            neighbour = new Discord.GridPoint2(tile.X, tile.Y - 1);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
-            neighbour = new Discord.GridPoint2(tile.A() - 1, tile.a());
+            neighbour = new Discord.GridPoint2(tile.X - 1, tile.Y);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
-            neighbour = new Discord.GridPoint2(tile.A() + 1, tile.a());
+            neighbour = new Discord.GridPoint2(tile.X + 1, tile.Y);
             if (this.woodBridgeTiles.Contains(neighbour) || this.stoneBridgeTiles.Contains(neighbour)) {
                 return true;
             }
@@ -1520,8 +1520,8 @@ namespace Scripting {
             public AngryIdleBehavior() : base(0.6f, 1.2f) {
             }
 
-            public override void ApplyIdleEffect(Gameplay.Worker worker, Entities.TrackMap routeMap) {
-                base.ApplyIdleEffect(worker, routeMap);
+            public override void OnStart(Gameplay.Worker worker, Entities.TrackMap routeMap) {
+                base.OnStart(worker, routeMap);
                 worker.ShowEmote("Angry");
             }
 
@@ -1529,10 +1529,10 @@ namespace Scripting {
             /// The worker drifts with its velocity and turns toward its aim while the angry pause
             /// runs.
             /// </summary>
-            public override IBehavior<Gameplay.Worker> AdvanceIdle(Statistics.UpdateContext context, Gameplay.Worker worker) {
+            public override Presentation.BehaviorResult<Gameplay.Worker> Execute(Statistics.UpdateContext context, Gameplay.Worker worker) {
                 ((Game.Terrain.PhysicsBody)worker).Drift(worker.Velocity2());
                 worker.UpdateRotationFromAim();
-                return base.AdvanceIdle(context, worker);
+                return base.Execute(context, worker);
             }
         }
 
@@ -1615,7 +1615,7 @@ namespace Scripting {
             /// Storing the reason feeds the manual-mode unreachable flags on the next planning
             /// round.
             /// </summary>
-            internal IBehavior<Gameplay.Worker> ReportError(ErrorReason reason) {
+            internal Presentation.BehaviorResult<Gameplay.Worker> ReportError(ErrorReason reason) {
                 this.planner.LastErrorReason = reason;
                 return null;
             }
@@ -1942,14 +1942,14 @@ namespace Scripting {
             internal bool ExpandLayoutTile(bool canLay, Discord.GridPoint2 tile) {
                 bool result = this.passFilter(canLay, tile, false);
                 if (this.expandNeighbors) {
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A(), tile.a() + 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() + 1, tile.a() + 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() + 1, tile.a()), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() + 1, tile.a() - 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A(), tile.a() - 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() - 1, tile.a() - 1), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() - 1, tile.a()), true);
-                    this.passFilter(canLay, new Discord.GridPoint2(tile.A() - 1, tile.a() + 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X, tile.Y + 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X + 1, tile.Y + 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X + 1, tile.Y), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X + 1, tile.Y - 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X, tile.Y - 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X - 1, tile.Y - 1), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X - 1, tile.Y), true);
+                    this.passFilter(canLay, new Discord.GridPoint2(tile.X - 1, tile.Y + 1), true);
                 }
                 return result;
             }

@@ -51,7 +51,7 @@ namespace Wagons2
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
 			// The order of channels pushed here fixes the sync layout, so it has to stay matched
 			// with every peer that reads this state.
-			buffer.PushAll(aggressiveSync, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+			buffer.PushAll(aggressiveSync, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 		}
 		[System.Runtime.CompilerServices.SpecialName]
 		public override Microsoft.Xna.Framework.Vector3 GetLookOffset () {
@@ -109,8 +109,8 @@ namespace Wagons2
 			((Components.SceneObject)this).Selectable = true;
 			InvalidateMatrix();
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			// The sync channel is created here and not in the constructor, since SetAggressive
 			// uses it and it has to exist before the flag changes over the network.
 			aggressiveSync = Callbacks.LqFactory.Create<bool>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {
@@ -379,14 +379,14 @@ namespace Wagons2
 			}
 		}
 		protected override void OnSpawn () {
-			((Components.SceneObject)this).GetTertiaryService().A("sfx_animal_pickup_blob", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
+			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_blob", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
 		private void Roam ( Statistics.UpdateContext context ) {
 			if (null == path) {
 				path = context.Input.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					// The roam goal is any tile whose BGo value is at or below the view minimum,
 					// with no search limit.
-					return tile.BGo <= context.Input.GetViewMin();
+					return tile.X <= context.Input.GetViewMin();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 					return 1f;
 				}, -1, -1, true);

@@ -78,11 +78,11 @@ namespace Wagons2
 
     private bool hasLeader;
 
-    public override void WriteTo(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       // The order of the senders here makes up the sync layout, so keep it the same on every
       // player.
-      q.PushAll(Behavior, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)activeSender);
+      q.PushAll(Behavior, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
     }
 
     public override Vector3 GetLookOffset()
@@ -104,9 +104,9 @@ namespace Wagons2
       base.Selectable = true;
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       Behavior = NetSerializers.CreateList<PhysicsBody>(Priority.High, (ValueFactory<List<PhysicsBody>>)((Context q) => ((Cow)q).herd), (ItemHandler<List<PhysicsBody>>)((Context q, List<PhysicsBody> r) => ((Cow)q).herd = r), base.Resolve);
     }
 
@@ -297,7 +297,7 @@ namespace Wagons2
 
     protected override void OnSpawn()
     {
-      base.GetTertiaryService().PlayAt("sfx_animal_pickup_cow", new Vector3?(WorldPosition), CurrentTile, (string)null);
+      base.GetTertiaryService().PlaySoundByName("sfx_animal_pickup_cow", new Vector3?(WorldPosition), CurrentTile, (string)null);
     }
 
     public int GetScore()

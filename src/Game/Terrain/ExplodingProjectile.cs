@@ -44,7 +44,7 @@ namespace Game.Terrain
 
 		private Kind marker;
 
-		public override void SyncState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(DrawBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
@@ -93,9 +93,9 @@ namespace Game.Terrain
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			DrawBinding = Cooldown.Sampler();
 		}
 
