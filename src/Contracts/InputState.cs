@@ -283,6 +283,14 @@ namespace Contracts
 			return currentKeyboard.IsKeyUp(q);
 		}
 
+		/// <summary>
+		/// True in the frame a key goes down: down now, up in the previous snapshot.
+		/// </summary>
+		public bool WasKeyPressed(Keys q)
+		{
+			return Enabled && currentKeyboard.IsKeyDown(q) && previousKeyboard.IsKeyUp(q);
+		}
+
 		public HashSet<Keys> JustPressedKeys()
 		{
 			if (!Enabled)

@@ -92,13 +92,13 @@ namespace Profiles
 
         private void HandleInput()
         {
-            if (this.Input.A(ControllerState.Button.Help, true, false, null))
+            if (this.Input.IsPressed(ControllerState.Button.Help, true, false, null))
             {
                 this.tutorial.ShowStepMessage();
             }
-            if (this.Input.A(ControllerState.Button.Menu, true, false, null))
+            if (this.Input.IsPressed(ControllerState.Button.Menu, true, false, null))
             {
-                MenuFactory.OpenPauseMenu(this.Input.A(ControllerState.Button.Menu, true));
+                MenuFactory.OpenPauseMenu(this.Input.FindPressed(ControllerState.Button.Menu, true));
             }
         }
 
@@ -111,7 +111,7 @@ namespace Profiles
                 {
                     idleCountdown.Start();
                 }
-                if (!this.Input.A(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.A(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.A(ControllerState.Button.Dash, false, false, null) && !this.Input.A(ControllerState.Button.Help, false, false, null) && !this.Input.A(ControllerState.Button.ReplayFaster, false, null) && !this.Input.A(ControllerState.Button.ReplaySlower, false, null) && !this.Input.A(ControllerState.Button.GameDown, false, null) && !this.Input.A(ControllerState.Button.GameRight, false, null) && !this.Input.A(ControllerState.Button.GameLeft, false, null) && !this.Input.A(ControllerState.Button.GameUp, false, null))
+                if (!this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Help, false, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameUp, false, null))
                 {
                     idleCountdown.Update(gameTime);
                 }

@@ -272,7 +272,7 @@ namespace Profiles
 			}
 			// With no input the countdown advances here and again below, so idle time counts twice
 			// per frame; any listed input restarts the 20 second countdown.
-			if (!Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameDown, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameRight, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameLeft, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameUp, false, (Callbacks.Controller)null))
+			if (!Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameDown, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameRight, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameLeft, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameUp, false, (Callbacks.Controller)null))
 			{
 				idleTimer.Update(q);
 			}
@@ -378,7 +378,7 @@ namespace Profiles
 				return;
 			}
 			Protocols.GameContext.GetCurrent().GetLobby().A(q, true);
-			if (Input.A(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
+			if (Input.IsPressed(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
 			{
 				if (returnScreen == null)
 				{
@@ -389,7 +389,7 @@ namespace Profiles
 					ScreenManager.AddScreen(returnScreen);
 				}
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
+			else if (Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
 			{
 				Entities.ReplayPlayer slowerPlayer = player;
 				// Each press changes speed by 0.25, clamped to 0 (halted) and 100; for example
@@ -399,7 +399,7 @@ namespace Profiles
 				double currentSpeed = player.PlaybackSpeed;
 				player.PlaybackSpeed = System.Math.Max(minSpeed, currentSpeed);
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null))
+			else if (Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null))
 			{
 				Entities.ReplayPlayer fasterPlayer = player;
 				fasterPlayer.PlaybackSpeed = fasterPlayer.PlaybackSpeed + 0.25;
@@ -407,11 +407,11 @@ namespace Profiles
 				double newSpeed = player.PlaybackSpeed;
 				player.PlaybackSpeed = System.Math.Min(maxSpeed, newSpeed);
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null))
+			else if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null))
 			{
 				player.PlaybackSpeed = 1.0;
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null))
+			else if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null))
 			{
 				player.PlaybackSpeed = 0.0;
 			}
@@ -423,59 +423,59 @@ namespace Profiles
 				float step = 0.01f * (float)q.ElapsedGameTime.TotalMilliseconds;
 				// Only the first matching key in this chain acts each frame, so camera keys do not
 				// combine.
-				if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D0))
+				if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D0))
 				{
 					cameraMode = CameraMode.Overview;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D1))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D1))
 				{
 					cameraMode = CameraMode.FreeCamera;
 					cameraPosition = camera.GetPosition();
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D2))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D2))
 				{
 					cameraMode = CameraMode.TrackPoint;
 					cameraPosition = camera.GetPosition();
 					trackIndex = 0;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D3))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D3))
 				{
 					cameraMode = CameraMode.TrackPoint;
 					cameraPosition = camera.GetPosition();
 					trackIndex = 1;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D4))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D4))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 0;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D5))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D5))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 1;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D6))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D6))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 2;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D7))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D7))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 3;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.PageDown))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.PageDown))
 				{
 					// Zoom moves by 0.01 per frame while held, staying roughly within 0.05 to 2.
 					if (zoom > 0.05f)
@@ -483,53 +483,53 @@ namespace Profiles
 						zoom -= 0.01f;
 					}
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.PageUp))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.PageUp))
 				{
 					if (zoom < 2f)
 					{
 						zoom += 0.01f;
 					}
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F1))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F1))
 				{
 					zoom = 1f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F2))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F2))
 				{
 					zoom = 0.5f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F3))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F3))
 				{
 					zoom = 0.4f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F4))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F4))
 				{
 					zoom = 0.3f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F5))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F5))
 				{
 					zoom = 0.2f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.I))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.I))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(0f, step * zoom, 0f);
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.J))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.J))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(0f - step * zoom, 0f, 0f);
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.K))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.K))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(0f, 0f - step * zoom, 0f);
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.L))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.L))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(step * zoom, 0f, 0f);
 				}
 			}
 			// Playback-control input restores the HUD countdown and, during the exit prompt, any
 			// such press leaves to the main menu.
-			if (Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
+			if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) || Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) || Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
 			{
 				hudTimer.Start();
 				if (IsExiting())
