@@ -38,7 +38,7 @@ namespace Profiles
         public const float CameraDistance = 12f;
         public static bool IsSwitchReady;
         private bool spawnPlayersOnEnter;
-        private Countdown demoCountdown;
+        private Protocols.Countdown demoCountdown;
         /// <summary>
         /// Set only through ApplySetting; while false, CurrentSetting stays at Kind.Option0 and the
         /// plain main-menu music and terrain are used.
@@ -171,11 +171,11 @@ namespace Profiles
             if (q == null)
             {
                 int num = GameApp.GetActiveScreen().e();
-                // A LevelScreen is opened from Locale only when its length equals the value
+                // A LobbyJoiner is opened from Locale only when its length equals the value
                 // returned by the active screen; otherwise the intro is used.
                 if (GameApp.Locale.Length == num)
                 {
-                    q = new LevelScreen(GameApp.Locale);
+                    q = new LobbyJoiner(GameApp.Locale);
                 }
                 else if (GameContext.GetCurrent().GetDebugMode())
                 {
@@ -192,7 +192,7 @@ namespace Profiles
             this.TransitionOnTime = 0f;
             // The countdown starts only in the debug-mode-flag build. Update restarts it on any
             // input and opens the demo video once it expires.
-            this.demoCountdown = new Countdown(GameContext.GetCurrent().GetScrollSpeed(), Priority.Low, (Action)null, false);
+            this.demoCountdown = new Protocols.Countdown(GameContext.GetCurrent().GetScrollSpeed(), Priority.Low, (Action)null, false);
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
                 this.demoCountdown.Start();
@@ -564,7 +564,7 @@ namespace Profiles
                 {
                     this.demoCountdown.Start();
                 }
-                if (this.demoCountdown.IsExpired())
+                if (this.demoCountdown.IsExpired)
                 {
                     // When the idle timer expires, the current screen is replaced by a fresh menu
                     // screen with the video pushed on top, so closing the video returns to a new
@@ -642,20 +642,20 @@ namespace Profiles
             {
                 SaveManager.FlushLastSave();
             }
-            // A join code replaces the active mode with a LevelScreen placed at the same start
+            // A join code replaces the active mode with a LobbyJoiner placed at the same start
             // point as AddCharacter uses.
             if (this.joinCode != string.Empty && currentMode != null && !(currentMode is LobbyScreen))
             {
                 GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
                 currentMode.F(false);
-                currentMode = new LevelScreen(this.joinCode);
+                currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
                 this.session.A(currentMode);
                 currentMode.ac();
                 this.joinCode = string.Empty;
             }
-            if (currentMode is LevelScreen || currentMode is OnlineLobbyScreen)
+            if (currentMode is LobbyJoiner || currentMode is OnlineLobbyScreen)
             {
                 this.session.C<NetworkReplicator>().ResetTimer();
             }
@@ -865,7 +865,7 @@ namespace Profiles
                 case Kind.Option2:
                 {
                     GridLayout gridLayout = new GridLayout();
-                    TileMap part = new TileMap(0, new PlayLevel(gridLayout, Kind.Option1), (TileMap)null, 10);
+                    Screens.TileMap part = new Screens.TileMap(0, new PlayLevel(gridLayout, Kind.Option1), (Screens.TileMap)null, 10);
                     part.OffsetY = -5;
                     part.Suppressed = r;
                     q.AddMapPart(part);
@@ -886,7 +886,7 @@ namespace Profiles
                 case Kind.Option6:
                 {
                     GridPanel gridPanel = new GridPanel();
-                    TileMap part2 = new TileMap(0, new PlayLevel(gridPanel, Kind.Option1), (TileMap)null, 10);
+                    Screens.TileMap part2 = new Screens.TileMap(0, new PlayLevel(gridPanel, Kind.Option1), (Screens.TileMap)null, 10);
                     part2.OffsetY = -5;
                     part2.Suppressed = r;
                     q.AddMapPart(part2);
@@ -901,7 +901,7 @@ namespace Profiles
                 case Kind.Option4:
                 {
                     GridPanel2 gridPanel2 = new GridPanel2();
-                    TileMap part3 = new TileMap(0, new PlayLevel(gridPanel2, Kind.Option1), (TileMap)null, 10);
+                    Screens.TileMap part3 = new Screens.TileMap(0, new PlayLevel(gridPanel2, Kind.Option1), (Screens.TileMap)null, 10);
                     part3.OffsetY = -5;
                     part3.Suppressed = r;
                     q.AddMapPart(part3);
@@ -920,7 +920,7 @@ namespace Profiles
                             gridBoard.B(i, j).aV();
                         }
                     }
-                    TileMap part4 = new TileMap(0, new PlayLevel(gridBoard, Kind.Option1), (TileMap)null, 10);
+                    Screens.TileMap part4 = new Screens.TileMap(0, new PlayLevel(gridBoard, Kind.Option1), (Screens.TileMap)null, 10);
                     part4.OffsetY = -5;
                     q.AddMapPart(part4);
                     part4.Suppressed = r;

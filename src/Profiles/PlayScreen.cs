@@ -72,13 +72,13 @@ namespace Profiles
         public override void Update(GameTime gameTime)
         {
             this.exitCountdown.Update(gameTime);
-            if (this.exitCountdown.IsExpired())
+            if (this.exitCountdown.IsExpired)
             {
                 this.ScreenManager.ClearScreens();
                 this.ScreenManager.AddScreen((IScreen)new WorldGenerationScreen(false, false, null));
                 GameContext.GetCurrent().GetUserSession().D(1f);
             }
-            else if (!exitCountdown.IsRunning())
+            else if (!exitCountdown.IsRunning)
             {
                 if (!started)
                 {
@@ -107,7 +107,7 @@ namespace Profiles
             base.LateUpdate(gameTime);
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
-                if (!idleCountdown.IsRunning())
+                if (!idleCountdown.IsRunning)
                 {
                     idleCountdown.Start();
                 }
@@ -120,7 +120,7 @@ namespace Profiles
                     idleCountdown.Stop();
                     idleCountdown.Start();
                 }
-                if (this.idleCountdown.IsExpired())
+                if (this.idleCountdown.IsExpired)
                 {
                     Protocols.GameSession.e();
                     this.ScreenManager.ClearScreens();
@@ -142,11 +142,11 @@ namespace Profiles
 
         public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
-            this.sceneRenderer.set_Enabled(this.aXm && !this.exitCountdown.IsRunning());
+            this.sceneRenderer.set_Enabled(this.aXm && !this.exitCountdown.IsRunning);
             this.session.A(target, renderer, gameTime);
-            if (this.exitCountdown.IsRunning() && !this.exitCountdown.IsExpired())
+            if (this.exitCountdown.IsRunning && !this.exitCountdown.IsExpired)
             {
-                renderer.Batcher().FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
+                renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
             }
             renderer.Batcher();
         }

@@ -155,7 +155,7 @@ namespace Profiles
 		/// constructor runs.
 		/// </summary>
 		public ReplayScreen(string path, float speed = 1f, Statistics.IScreen returnTo = null, Callbacks.IController inputController = null)
-			: this(Statistics.GameApp.FileStorage.B(path).Result, speed, returnTo, inputController)
+			: this(Statistics.GameApp.FileStorage.OpenStream(path).Result, speed, returnTo, inputController)
 		{
 			replayPath = path;
 		}
@@ -282,7 +282,7 @@ namespace Profiles
 				idleTimer.Start();
 			}
 			idleTimer.Update(q);
-			if (idleTimer.IsExpired())
+			if (idleTimer.IsExpired)
 			{
 				Protocols.GameSession.e();
 				ScreenManager.ClearScreens();
@@ -601,7 +601,7 @@ namespace Profiles
 
 		public System.Threading.Tasks.Task<bool> SaveReplayAsync()
 		{
-			return Statistics.GameApp.FileStorage.A(replayPath, player.Profile, true);
+			return Statistics.GameApp.FileStorage.WriteResults(replayPath, player.Profile, true);
 		}
 
 		public override void Draw(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
@@ -615,7 +615,7 @@ namespace Profiles
 				if (paused)
 				{
 					hudTimer.Update(s);
-					hudHidden = hudTimer.IsExpired();
+					hudHidden = hudTimer.IsExpired;
 				}
 				if (!IsActive())
 				{
@@ -624,9 +624,9 @@ namespace Profiles
 				if (IsExiting())
 				{
 					// The exit prompt alpha follows a sine with a period of about 4.4 seconds.
-					r.Batcher().a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
-					r.Batcher().A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, aXG.b(), 0.8f, Contracts.Axis.Option2);
-					r.Batcher().c();
+					r.Batcher.a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
+					r.Batcher.A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, aXG.b(), 0.8f, Contracts.Axis.Option2);
+					r.Batcher.c();
 				}
 				else
 				{
@@ -634,21 +634,21 @@ namespace Profiles
 					{
 						return;
 					}
-					float width = r.ViewportWidth();
-					float height = r.ViewportHeight();
+					float width = r.ViewportWidth;
+					float height = r.ViewportHeight;
 					// The prompt text scale follows viewport height; at 1080 pixels high and
 					// batcher scale 1 it is about 0.22.
 					float scaleFactor = 0.0002037037f;
-					float batcherScale = r.Batcher().auk;
+					float batcherScale = r.Batcher.auk;
 					float z = scaleFactor * height * batcherScale;
 					string text = promptTimeline.Name() + " " + player.PlaybackSpeed;
 					Microsoft.Xna.Framework.Vector2 position = default(Microsoft.Xna.Framework.Vector2);
 					position.X = width * 0.1f;
 					position.Y = height * 0.9f;
 					Microsoft.Xna.Framework.Vector2 zero = Microsoft.Xna.Framework.Vector2.Zero;
-					r.Batcher().A().Begin();
-					r.Batcher().A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().b(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
-					r.Batcher().A().End();
+					r.Batcher.A().Begin();
+					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().b(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
+					r.Batcher.A().End();
 				}
 			}
 		}
