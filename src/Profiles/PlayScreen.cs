@@ -148,7 +148,7 @@ namespace Profiles
             {
                 renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
             }
-            renderer.Batcher();
+            _ = renderer.Batcher;
         }
 
         private bool ownsTrackMap = true;
