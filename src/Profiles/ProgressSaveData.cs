@@ -119,17 +119,17 @@ namespace Profiles
 
     private int GetPrimaryScore()
     {
-      return (int)this.GetStatisticValue(GameEngine.StatisticsType.aEf);
+      return (int)this.GetStatisticValue(GameEngine.StatisticsType.StationReachedQuick);
     }
 
     private int GetSecondaryScore()
     {
-      return (int)this.GetStatisticValue(GameEngine.StatisticsType.aEz);
+      return (int)this.GetStatisticValue(GameEngine.StatisticsType.StationReachedVersus);
     }
 
     private int GetTertiaryScore()
     {
-      return (int)this.GetStatisticValue(GameEngine.StatisticsType.aEA);
+      return (int)this.GetStatisticValue(GameEngine.StatisticsType.StationReachedEndless);
     }
 
     public ProgressSaveData()
@@ -145,9 +145,9 @@ namespace Profiles
       this.seenIds = new HashSet<int>();
       // Sets the same starting state as ResetProgress; keep both in step.
       this.unlockedAchievements.Add(Kind.Option1);
-      this.intStatistics.A((int)ItemKind.Bsk, 0);
-      this.intStatistics.A((int)ItemKind.Bsj, 0);
-      this.intStatistics.A((int)ItemKind.Bso, 0);
+      this.intStatistics[(int)ItemKind.Bsk] = 0;
+      this.intStatistics[(int)ItemKind.Bsj] = 0;
+      this.intStatistics[(int)ItemKind.Bso] = 0;
       this.isDirty = true;
       this.autoSaveTimer.Start();
     }
@@ -240,13 +240,13 @@ namespace Profiles
     {
       float current = 0f;
       this.floatStatistics.TryGetValue((int)type, out current);
-      this.floatStatistics.A((int)type, amount + current);
+      this.floatStatistics[(int)type] = amount + current;
       this.isDirty = true;
     }
 
     public void SetStatistic(GameEngine.StatisticsType type, float value)
     {
-      this.floatStatistics.A((int)type, value);
+      this.floatStatistics[(int)type] = value;
       this.isDirty = true;
     }
 
@@ -259,7 +259,7 @@ namespace Profiles
       this.floatStatistics.TryGetValue((int)type, out current);
       if (value > current)
       {
-        this.floatStatistics.A((int)type, value);
+        this.floatStatistics[(int)type] = value;
       }
       this.isDirty = true;
     }
@@ -318,9 +318,9 @@ namespace Profiles
       this.intStatistics.Clear();
       this.floatStatistics.Clear();
       this.unlockedAchievements.Add(Kind.Option1);
-      this.intStatistics.A((int)ItemKind.Bsk, 0);
-      this.intStatistics.A((int)ItemKind.Bsj, 0);
-      this.intStatistics.A((int)ItemKind.Bso, 0);
+      this.intStatistics[(int)ItemKind.Bsk] = 0;
+      this.intStatistics[(int)ItemKind.Bsj] = 0;
+      this.intStatistics[(int)ItemKind.Bso] = 0;
       this.isDirty = false;
       this.SaveProgress();
       this.autoSaveTimer.Start();
@@ -339,7 +339,7 @@ namespace Profiles
         foreach (ItemKind kind in ProgressSaveData.GetTrackedStatistics())
         {
           // Each tracked statistic is set to 2.
-          this.intStatistics.A((int)kind, 2);
+          this.intStatistics[(int)kind] = 2;
         }
         this.isDirty = false;
         return true;
@@ -456,7 +456,7 @@ namespace Profiles
         {
           KeyValuePair<int, float> statistic = floatEnumerator.Current;
           writer.Write(statistic.Key);
-          NetSerializers.WriteFloatBits(writer, this.floatStatistics.A(statistic.Key));
+          NetSerializers.WriteFloatBits(writer, this.floatStatistics[statistic.Key]);
         }
       }
       count = this.flags.Count;
@@ -493,7 +493,7 @@ namespace Profiles
       {
         ItemKind key = (ItemKind)reader.ReadByte();
         int value = reader.ReadInt32();
-        this.intStatistics.A((int)key, value);
+        this.intStatistics[(int)key] = value;
       }
       // Versions up to 2 stored three plain ints; they become float statistics 107, 108 and 109.
       // Version 2 reads both this block and the achievement list.
@@ -502,9 +502,9 @@ namespace Profiles
         int legacyFirst = reader.ReadInt32();
         int legacySecond = reader.ReadInt32();
         int legacyThird = reader.ReadInt32();
-        this.floatStatistics.A(109, (float)legacySecond);
-        this.floatStatistics.A(108, (float)legacyThird);
-        this.floatStatistics.A(107, (float)legacyFirst);
+        this.floatStatistics[109] = (float)legacySecond;
+        this.floatStatistics[108] = (float)legacyThird;
+        this.floatStatistics[107] = (float)legacyFirst;
       }
       if (version >= 2)
       {
@@ -522,7 +522,7 @@ namespace Profiles
         {
           GameEngine.StatisticsType statisticType = (GameEngine.StatisticsType)reader.ReadInt32();
           float statisticValue = reader.ReadSingle();
-          this.floatStatistics.A((int)statisticType, statisticValue);
+          this.floatStatistics[(int)statisticType] = statisticValue;
         }
       }
       if (version >= 4)
@@ -558,14 +558,14 @@ namespace Profiles
     {
       if (this.intStatistics.ContainsKey((int)kind))
       {
-        if (this.intStatistics.A((int)kind) < value)
+        if (this.intStatistics[(int)kind] < value)
         {
-          this.intStatistics.A((int)kind, value);
+          this.intStatistics[(int)kind] = value;
         }
       }
       else
       {
-        this.intStatistics.A((int)kind, value);
+        this.intStatistics[(int)kind] = value;
       }
       this.isDirty = true;
     }
@@ -672,7 +672,7 @@ namespace Profiles
         int maxLevel = WagonBase.A(kind);
         if (this.intStatistics.ContainsKey((int)kind))
         {
-          int level = this.intStatistics.A((int)kind);
+          int level = this.intStatistics[(int)kind];
           if (level >= maxLevel)
           {
             // Each statistic counts its level + 1, capped at maxLevel + 1; statistics that were
