@@ -96,10 +96,10 @@ namespace Presentation
 			}
 		}
 
-		public DiscordPresenceService()
+		public void StartSession()
 		{
-			// A new instance always starts with this flag false, so the guard only matters if
-			// initialization logic is ever reused.
+			// Starting while the client runs does nothing; after a failed start or a Shutdown the
+			// client is made anew.
 			if (isInitialized)
 			{
 				return;
