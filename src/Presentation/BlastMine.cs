@@ -59,7 +59,7 @@ public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatab
 		if(center.Z<0.01f){ center.Z=0.01f; }
 		// A radius up to 2.5 uses the small blast effect, and anything larger uses the large one.
 		emitter.SetMode(radius<=2.5f ? Contracts.ParticleEmitter.EmitterMode.SmallBlast : Contracts.ParticleEmitter.EmitterMode.LargeBlast);
-		emitter.Position(center);
+		emitter.Position = center;
 		emitter.Restart();
 		AddChild(new Screens.Emitter(emitter,true));
 		// Sleeps after a single run, so the blast happens once.

@@ -182,9 +182,9 @@ namespace Presentation
                 // Only an axis whose value actually changed gets its pending sync removed.
                 // Touching Y alone leaves X sync in place. These senders exist only after
                 // ApplyAnimations has run with an animation clock.
-                if (value.X != position.X && xNotifier.IsAlive())
+                if (value.X != position.X && xNotifier.IsAlive)
                     xNotifier.Remove(this);
-                if (value.Y != position.Y && yNotifier.IsAlive())
+                if (value.Y != position.Y && yNotifier.IsAlive)
                     yNotifier.Remove(this);
                 position = value;
                 InvalidateMatrix();
@@ -377,7 +377,7 @@ namespace Presentation
                 }
                 // World-change sync is held back while the static suspended flag is set, and is
                 // only used once a sender exists.
-                if (!IsSuspended() && worldNotifier.IsAlive())
+                if (!IsSuspended() && worldNotifier.IsAlive)
                 {
                     worldNotifier.Remove(this);
                 }

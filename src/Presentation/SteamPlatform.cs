@@ -508,7 +508,7 @@ namespace Presentation
             {
                 if (ep.Level != 0)
                 {
-                    SteamUserStats.A(ep.State, (int)Visibility.Option1, scoreCollector.Quantity(), null, 0);
+                    SteamUserStats.A(ep.State, (int)Visibility.Option1, scoreCollector.Quantity, null, 0);
                 }
                 callbacks.Remove(cb);
             });

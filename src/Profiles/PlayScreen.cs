@@ -29,12 +29,12 @@ namespace Profiles
         {
             GameContext.GetCurrent().GetUserSession().B();
             blueprintRenderer.ResetObjects();
-            blueprintRenderer.DistortionEnabled(false);
-            blueprintRenderer.BlurScale(0f);
-            blueprintRenderer.DistortionAmount(2f);
+            blueprintRenderer.DistortionEnabled = false;
+            blueprintRenderer.BlurScale = 0f;
+            blueprintRenderer.DistortionAmount = 2f;
             tutorial = new TutorialController(trackMap, this.tutorialLevel, this.ScreenManager, trackMap.GetUnits().Count);
             session.A((Scripting.Context)tutorial);
-            blueprintRenderer.ObjectRenderer().A(trackMap, new GameTime(), false);
+            blueprintRenderer.ObjectRenderer.A(trackMap, new GameTime(), false);
             int playerCount = trackMap.GetUnits().Count;
             switch (playerCount)
             {
@@ -142,11 +142,11 @@ namespace Profiles
 
         public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
-            this.sceneRenderer.set_Enabled(this.aXm && !this.exitCountdown.IsRunning);
+            this.sceneRenderer.Enabled = this.IsActive() && !this.exitCountdown.IsRunning;
             this.session.A(target, renderer, gameTime);
             if (this.exitCountdown.IsRunning && !this.exitCountdown.IsExpired)
             {
-                renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
+                renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), GameContext.GetCurrent().GetScreenManager().ColorAt(4));
             }
             _ = renderer.Batcher;
         }
@@ -157,7 +157,7 @@ namespace Profiles
 
         private TutorialController tutorial;
 
-        private Countdown exitCountdown = new Countdown(2f, Priority.Low, null, false);
+        private Protocols.Countdown exitCountdown = new Protocols.Countdown(2f, Priority.Low, null, false);
 
         private TutorialLevel tutorialLevel;
 
@@ -171,6 +171,6 @@ namespace Profiles
 
         private SpriteWidget helpWidget;
 
-        private Countdown idleCountdown = new Countdown(45f, Priority.Low, null, false);
+        private Protocols.Countdown idleCountdown = new Protocols.Countdown(45f, Priority.Low, null, false);
     }
 }

@@ -209,9 +209,9 @@ namespace Profiles
 		public override void Initialize()
 		{
 			renderer.ResetObjects();
-			renderer.DistortionEnabled(false);
-			renderer.BlurScale(0f);
-			renderer.DistortionAmount(2f);
+			renderer.DistortionEnabled = false;
+			renderer.BlurScale = 0f;
+			renderer.DistortionAmount = 2f;
 			// A new session is built on every call, so ResetReplay must dispose the old one first.
 			session = new Scripting.BatchBuilder().Add(player).Add(new Entities.ConnectionResolver()).Add(new Entities.OrderedUpdateSystem(true)).Add(sceneRenderer = new Entities.SceneRenderer()).Add(new Entities.EmptyGameSystem()).ToBatch();
 			// The session runs one step before and one after Play so the player starts from an
@@ -297,7 +297,7 @@ namespace Profiles
 			{
 				return;
 			}
-			CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera();
+			CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera;
 			// The map is looked up again when missing or when its DCS flag is set, since a reset
 			// replaces the session.
 			if (trackMap == null || !trackMap.DCS)
@@ -417,7 +417,7 @@ namespace Profiles
 			}
 			if (cameraControlEnabled)
 			{
-				CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera();
+				CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera;
 				// Free-camera pan speed scales with frame time and zoom; at 33 ms and zoom 1 one
 				// frame moves about 0.33 units.
 				float step = 0.01f * (float)q.ElapsedGameTime.TotalMilliseconds;
@@ -625,7 +625,7 @@ namespace Profiles
 				{
 					// The exit prompt alpha follows a sine with a period of about 4.4 seconds.
 					r.Batcher.a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
-					r.Batcher.A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, aXG.b(), 0.8f, Contracts.Axis.Option2);
+					r.Batcher.A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), 0.8f, Contracts.Axis.Option2);
 					r.Batcher.c();
 				}
 				else

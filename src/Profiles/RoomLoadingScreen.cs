@@ -116,8 +116,8 @@ namespace Profiles {
         /// Gives each local character without controller the controller of its local player.
         /// </summary>
         private void AssignControllers() {
-            if (_levels.Items().Count > 0) {
-                TrackMap map = _levels.Items().First().Map;
+            if (_levels.Items.Count > 0) {
+                TrackMap map = _levels.Items.First().Map;
                 if (map != null && !map.IsRemoved) {
                     foreach (Worker worker in map.GetUnits()) {
                         if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
@@ -178,10 +178,10 @@ namespace Profiles {
             // Only the host that started the room reconciles characters, and only while
             // handshaking; every other peer leaves the character list to replication.
             if (GameApp.GetActiveHost().GetIsConnected() && _startedAsMaster && host.GetIsHandshaking()) {
-                if (_levels.Items().Count == 0) {
+                if (_levels.Items.Count == 0) {
                     return;
                 }
-                LevelBase level = _levels.Items().First();
+                LevelBase level = _levels.Items.First();
                 TrackMap map = level.Map;
                 if (map == null) {
                     return;
@@ -461,10 +461,10 @@ namespace Profiles {
                         }
                         SyncPlayers(gameTime);
                         _session.Update(gameTime);
-                        if (_levels.Items().Count == 0) {
+                        if (_levels.Items.Count == 0) {
                             return;
                         }
-                        LevelBase level = _levels.Items().First();
+                        LevelBase level = _levels.Items.First();
                         if (GameApp.GetActiveHost().GetIsConnected()) {
                             // The host sends the level's action count to the lobby every frame
                             // while the match runs.
@@ -529,11 +529,11 @@ namespace Profiles {
             base.LateUpdate(gameTime);
             HandleInput();
 
-            if (_levels.Items().Count == 0) {
+            if (_levels.Items.Count == 0) {
                 return;
             }
 
-            LevelBase level = _levels.Items().First();
+            LevelBase level = _levels.Items.First();
             TrackMap map = level.Map;
 
             if (level.IsLocalAuthority) {
@@ -593,11 +593,11 @@ namespace Profiles {
             _matchStopwatch.Stop();
             _replayRecorder.Stop();
 
-            if (_levels.Items().Count == 0) {
+            if (_levels.Items.Count == 0) {
                 return Task.FromResult(String.Empty);
             }
 
-            LevelBase level = _levels.Items().First();
+            LevelBase level = _levels.Items.First();
             Boolean finished = level.EndTurn();
             String modeName = GameModeExtensions.GetModeDisplayName(level.GetGameMode());
             // The replay is only stored permanently when results are saved, we started as host,
@@ -649,8 +649,8 @@ namespace Profiles {
             if (Input.IsPressed(ControllerState.Button.Respawn, false, false, null)) {
                 Controller controller = Input.FindPressed(ControllerState.Button.Respawn, true);
                 Worker worker = null;
-                if (_levels.Items().Count > 0) {
-                    foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
+                if (_levels.Items.Count > 0) {
+                    foreach (Worker candidate in _levels.Items.First().Map.GetUnits()) {
                         if (candidate.GetAssignedController() == controller) {
                             worker = candidate;
                             break;
@@ -665,8 +665,8 @@ namespace Profiles {
                 }
             } else if (Input.IsPressed(ControllerState.Button.RespawnBot, false, false, null)) {
                 Controller controller = Input.FindPressed(ControllerState.Button.RespawnBot, true);
-                if (_levels.Items().Count > 0) {
-                    LevelBase level = _levels.Items().First();
+                if (_levels.Items.Count > 0) {
+                    LevelBase level = _levels.Items.First();
                     foreach (Worker worker in level.Map.GetUnits()) {
                         // RespawnBot refreshes the bot that follows the pressing player's own
                         // character, but only when that bot is alive and enabled.
@@ -687,8 +687,8 @@ namespace Profiles {
             } else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null)) {
                 Controller controller = Input.FindPressed(ControllerState.Button.Menu, true);
                 Worker worker = null;
-                if (_levels.Items().Count > 0) {
-                    foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
+                if (_levels.Items.Count > 0) {
+                    foreach (Worker candidate in _levels.Items.First().Map.GetUnits()) {
                         if (candidate.GetAssignedController() == controller) {
                             worker = candidate;
                             break;

@@ -444,7 +444,7 @@ namespace Statistics
                 }
                 // Each sender stores its own index, and Notify uses it as the dirty bit position,
                 // so the order of records must match on both ends.
-                sender.Flags((byte)index);
+                sender.Flags = (byte)index;
             }
         }
 
@@ -474,7 +474,7 @@ namespace Statistics
         {
             // Unbound records and Medium senders are always allowed. The screen checks below apply
             // only to bound records.
-            if (!this.bound || sender.Kind() == Callbacks.Priority.Medium)
+            if (!this.bound || sender.Kind == Callbacks.Priority.Medium)
             {
                 return true;
             }
@@ -482,13 +482,13 @@ namespace Statistics
             {
                 if (this.context.Bo() || this.context.DCO.a(this.context))
                 {
-                    if (sender.Kind() == Callbacks.Priority.Low)
+                    if (sender.Kind == Callbacks.Priority.Low)
                     {
                         // A Low sender is allowed only when the active screen's priority equals
                         // the value the context reports for -1.
                         return GameApp.GetActiveScreen().GetPriority() == this.context.DCO.a(-1, this.context);
                     }
-                    return sender.Kind() == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
+                    return sender.Kind == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
                 }
             }
             return true;
@@ -510,7 +510,7 @@ namespace Statistics
             }
             else if ((!this.ticking || force) && this.IsAllowed(sender))
             {
-                SetBit(ref this.dirtyMask, (int)sender.Flags(), true);
+                SetBit(ref this.dirtyMask, (int)sender.Flags, true);
                 if (this.Changed != null)
                 {
                     this.Changed(this, changed);
