@@ -4,17 +4,18 @@ using ms = global::System;
 namespace Protocols
 {
     /// <summary>
-    /// Wagon categories; None is zero and is what a default value holds.
+    /// What the player is doing, as shown in the platform presence; None is zero and is what a
+    /// default value holds.
     /// </summary>
     public enum WagonKind : Int32
     {
         None,
-        Engine,
-        Storage,
-        Crafter,
-        WaterTank,
-        Dynamite,
-        Caboose,
-        Special,
+        MainMenu,
+        Lobby,
+        LobbyPrivate,
+        Endless2,
+        Quick2,
+        Versus,
+        TimeAttack2,
     }
 }
