@@ -122,7 +122,7 @@ namespace Profiles {
                     foreach (Worker worker in map.GetUnits()) {
                         if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {
-                                if (player.GetLocalIndex() == worker.GetToolIndex() && worker.IsAlive) {
+                                if (player.GetLocalId() == worker.GetToolIndex() && worker.IsAlive) {
                                     worker.SetAssignedController(player.Controller);
                                 }
                             }
@@ -132,7 +132,7 @@ namespace Profiles {
             }
         }
 
-        public override void OnEnter() {
+        public override void Initialize() {
             if (_startedAsMaster) {
                 _viewManager.ResetObjects();
             } else {
@@ -143,8 +143,8 @@ namespace Profiles {
             _session.Add(new MinimapOverlay());
         }
 
-        public override void OnExit() {
-            base.OnExit();
+        public override void Unload() {
+            base.Unload();
             if (_disposeOnExit) {
                 _session.Dispose();
                 _disposeOnExit = false;
@@ -281,7 +281,7 @@ namespace Profiles {
                 if (level.HasOpenSlots(map) && GameContext.GetCurrent().GetShowChat()) {
                     Log.Write("Create BOT character", Log.LogLevel.Info);
                     Worker newBot = new Worker(0, AssetLibrary.LevelCount, null, -1);
-                    newBot.SetToolIndex(Protocols.GameSession.BotId);
+                    newBot.SetToolIndex(Protocols.GameSession.DefaultLocalId);
                     newBot.stateMachine.SetEnabled(true);
                     level.OnUnitPlaced(newBot);
                     _session.Add(newBot);
@@ -525,8 +525,8 @@ namespace Profiles {
         /// Handles input, the open state of the room and leaving the room.
         /// </summary>
         /// <param name="gameTime">Time since last Update() call.</param>
-        public override void UpdateOverlay(GameTime gameTime) {
-            base.UpdateOverlay(gameTime);
+        public override void LateUpdate(GameTime gameTime) {
+            base.LateUpdate(gameTime);
             HandleInput();
 
             if (_levels.Items().Count == 0) {

@@ -44,8 +44,8 @@ namespace Screens {
 		public Layer Layer() {
 			return Scripting.Layer.Back;
 		}
-		public override void BuildMenu() {
-			A("Network");
+		public override void BuildItems() {
+			SetModName("Network");
 			MenuBuilder lJ = new MenuBuilder();
 			randomMatchButton = new BackActionButton(Strings.Instance.RandomMatching, null, new Action<UpdateContext, Worker>(OnRandomMatch), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false);
 			lJ.A((IPositioned)randomMatchButton);
@@ -53,9 +53,9 @@ namespace Screens {
 			lJ.A(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
 			lJ2.A(new Vector3(9.5f, 0f, 0f));
-			// When Analytics.BGu is set, the ban dialog appears on the first build only. The
+			// When Analytics.BannedFromLobbies is set, the ban dialog appears on the first build only. The
 			// buttons are still created below.
-			if (Analytics.BGu && !banNoticeShown) {
+			if (Analytics.BannedFromLobbies && !banNoticeShown) {
 				// The close callback is created once and cached in a static, so rebuilds reuse the
 				// same delegate.
 				if (LobbyCallbacks.NoOpNotice == null) {
@@ -115,8 +115,8 @@ namespace Screens {
 			// Both columns attach to this screen only after all their buttons are added.
 			lJ.A(this);
 			lJ2.A(this);
-			A(new Action<UpdateContext, Worker>(OnBack), false);
-			b(false);
+			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
+			SetNetworked(false);
 		}
 		/// <summary>
 		/// "cn" is the only region that switches the active screen to its true variant. Any other
@@ -135,7 +135,7 @@ namespace Screens {
 		/// from the connecting popup, performs a queued join, and updates the hover hints.
 		/// </summary>
 		public void Attach(UpdateContext context) {
-			base.A(context);
+			base.Attach(context);
 			string @string = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty);
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
@@ -161,13 +161,13 @@ namespace Screens {
 				pendingJoinTarget = null;
 			}
 			if (timeAttackButton != null) {
-				// When the time attack button is hovered, its description goes to CNR. Otherwise
+				// When the time attack button is hovered, its description goes to hintLabel. Otherwise
 				// the default hint is restored from input.
 				if (timeAttackButton.GetTextBox().A(context.Input.aG(), null) != null) {
-					CNR?.a(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
-					CNR?.cOs.p();
+					hintLabel?.SetText(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
+					hintLabel?.Panel.Show();
 				} else {
-					a(context.Input);
+					ResetHint(context.Input);
 				}
 			}
 			randomMatchButton.GetTextBox().A(context.Input.aG(), null);
@@ -189,7 +189,7 @@ namespace Screens {
 			StackPanel ms = MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Connecting), Strings.GetText(Strings.Instance.PleaseWait), false);
 			connectingPopup = new OptInPanel(ms);
 			connectingPopup.aXi = true;
-			GameContext.GetCurrent().GetRenderer().A(connectingPopup);
+			GameContext.GetCurrent().GetRenderer().AddScreen(connectingPopup);
 			GameApp.GetActiveScreen().A(new Action<bool>(state.OnConnectingClosed));
 		}
 		/// <summary>
@@ -218,14 +218,14 @@ namespace Screens {
 		}
 		/// <summary>
 		/// Private lobbies skip the ban check. Public and time attack lobbies show the ban dialog
-		/// and stop when Analytics.BGu is set.
+		/// and stop when Analytics.BannedFromLobbies is set.
 		/// </summary>
 		void StartLobby(UpdateContext context, bool privateLobby, bool timeAttack = false) {
 			LobbyScreen oH = null;
 			if (privateLobby) {
 				oH = new LobbyScreen(GameApp.GetActiveScreen().d(), true);
 			} else {
-				if (Analytics.BGu) {
+				if (Analytics.BannedFromLobbies) {
 					if (LobbyCallbacks.NoOpBanNotice == null) {
 						LobbyCallbacks.NoOpBanNotice = new Action(LobbyCallbacks.Instance.OnBanNoticeClosed);
 					}
@@ -241,10 +241,10 @@ namespace Screens {
 			if (oH.IsConnecting()) {
 				return;
 			}
-			OpenScreen(context, oH);
+			NavigateTo(context, oH);
 		}
-		public override void OpenScreen(UpdateContext context, GameModeBase next) {
-			base.OpenScreen(context, next);
+		public override void NavigateTo(UpdateContext context, GameModeBase next) {
+			base.NavigateTo(context, next);
 		}
 		public OnlineLobbyScreen()
 			: base(Switch.Off) {
@@ -256,7 +256,7 @@ namespace Screens {
 			this.StartLobby(context, true, false);
 		}
 		void OnJoinPrivate(UpdateContext context, Worker worker) {
-			this.OpenScreen(context, new LobbyJoiner(""));
+			this.NavigateTo(context, new LobbyJoiner(""));
 		}
 		void OnRegion(UpdateContext context, Worker worker) {
 			this.ShowRegionChoice(new Action<RegionCode>(SaveRegion), true, worker.GetAssignedController());
@@ -277,7 +277,7 @@ namespace Screens {
 			RegionSaveState state = new RegionSaveState();
 			state.owner = this;
 			state.selection = worker;
-			if (Analytics.BGu) {
+			if (Analytics.BannedFromLobbies) {
 				if (LobbyCallbacks.NoOpRestartNotice == null) {
 					LobbyCallbacks.NoOpRestartNotice = new Action(LobbyCallbacks.Instance.OnRestartNoticeClosed);
 				}
@@ -294,7 +294,7 @@ namespace Screens {
 			this.StartLobby(context, false, true);
 		}
 		void OnBack(UpdateContext context, Worker worker) {
-			this.OpenScreen(context, new NetworkScreen());
+			this.NavigateTo(context, new NetworkScreen());
 		}
 		void OnRegionMenuClosed() {
 			regionMenuOpen = false;
