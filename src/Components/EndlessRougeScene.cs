@@ -107,7 +107,7 @@ namespace Components
             boltIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().GetAnimation("Bolt") };
             skullIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().GetAnimation("Skull") };
             AnalyticsId = WagonKind.Endless2;
-            TrackUsageTask = new TimedBranchNode(Strings.Instance.TaskUseLessThanNTracks, 99f, false, new Func<IStatisticsTracker, float>(GetTrackUsage), new Func<float, float, RenderMode>((value, limit) => value <= limit ? RenderMode.Passed : RenderMode.Failed), null);
+            TrackUsageTask = new TimedBranchNode(Strings.Instance.TaskUseLessThanNTracks, 99f, false, new Func<IStatisticsTracker, float>(GetTrackUsage), new Func<float, float, RenderMode>((value, limit) => value <= limit ? RenderMode.Kept : RenderMode.Broken), null);
             shifterEnabled = new StringShifter().IsEnabled();
         }
 

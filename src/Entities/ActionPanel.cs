@@ -169,17 +169,17 @@ namespace Entities
 			// Two modes finish the action with a result; the other two only record the result and
 			// leave the action running.
 			RenderMode mode = CurrentAction.Resolve(ActionContext);
-			if (mode == RenderMode.BBL)
+			if (mode == RenderMode.Broken)
 			{
 				succeeded = false;
 				FinishAction();
 			}
-			else if (mode == RenderMode.BBl)
+			else if (mode == RenderMode.Reached)
 			{
 				succeeded = true;
 				FinishAction();
 			}
-			else if (mode == RenderMode.BBk)
+			else if (mode == RenderMode.Pending)
 			{
 				succeeded = false;
 			}

@@ -116,19 +116,19 @@ namespace Layout
         {
             if (dir == 0)
             {
-                whereToMove = new GridPoint2(Position.A(), Position.a() + 1);
+                whereToMove = new GridPoint2(Position.X, Position.Y + 1);
             }
             else if (dir == 1)
             {
-                whereToMove = new GridPoint2(Position.A(), Position.a() - 1);
+                whereToMove = new GridPoint2(Position.X, Position.Y - 1);
             }
             else if (dir == 2)
             {
-                whereToMove = new GridPoint2(Position.A() - 1, Position.a());
+                whereToMove = new GridPoint2(Position.X - 1, Position.Y);
             }
             else if (dir == 3)
             {
-                whereToMove = new GridPoint2(Position.A() + 1, Position.a());
+                whereToMove = new GridPoint2(Position.X + 1, Position.Y);
             }
             else
             {
@@ -149,19 +149,19 @@ namespace Layout
         {
             if (dir == 0)
             {
-                whereToMove = new GridPoint2(Position.A(), Position.a() + 1);
+                whereToMove = new GridPoint2(Position.X, Position.Y + 1);
             }
             else if (dir == 1)
             {
-                whereToMove = new GridPoint2(Position.A(), Position.a() - 1);
+                whereToMove = new GridPoint2(Position.X, Position.Y - 1);
             }
             else if (dir == 2)
             {
-                whereToMove = new GridPoint2(Position.A() - 1, Position.a());
+                whereToMove = new GridPoint2(Position.X - 1, Position.Y);
             }
             else if (dir == 3)
             {
-                whereToMove = new GridPoint2(Position.A() + 1, Position.a());
+                whereToMove = new GridPoint2(Position.X + 1, Position.Y);
             }
             else
             {
@@ -180,23 +180,23 @@ namespace Layout
         /// </summary>
         public int ManhattanDistance(GridPoint2 coords)
         {
-            int xDecart = Math.Abs(coords.A() - this.Position.A());
-            int yDecart = Math.Abs(coords.a() - this.Position.a());
+            int xDecart = Math.Abs(coords.X - this.Position.X);
+            int yDecart = Math.Abs(coords.Y - this.Position.Y);
             return xDecart + yDecart;
         }
 
         public float SquaredDistance(GridPoint2 coords)
         {
-            float x = coords.A() - this.Position.A();
-            float y = coords.a() - this.Position.a();
+            float x = coords.X - this.Position.X;
+            float y = coords.Y - this.Position.Y;
             return x * x + y * y;
         }
 
         public float SquaredDistance(Vector3 pos)
         {
             // The offset of 0.5 measures from the cell centre, not its corner.
-            float x = pos.X - (Position.A() + 0.5f);
-            float y = pos.Y - (Position.a() + 0.5f);
+            float x = pos.X - (Position.X + 0.5f);
+            float y = pos.Y - (Position.Y + 0.5f);
             return x * x + y * y;
         }
 

@@ -30,12 +30,12 @@ namespace Layout
             int height = map.GetPartWidth(0);
             for (int i = 0; i < map.GetMapParts().GetCount(); i++)
             {
-                width += map.GetMapParts().GetItem(i).GetWidth();
+                width += map.GetMapParts()[i].GetWidth();
             }
             SetTiles(new TileInfo[width, height]);
             for (int i = 0; i < map.GetMapParts().GetCount(); i++)
             {
-                Screens.TileMap part = map.GetMapParts().GetItem(i);
+                Screens.TileMap part = map.GetMapParts()[i];
                 for (int x = 0; x < part.GetWidth(); x++)
                 {
                     for (int y = 0; y < height; y++)

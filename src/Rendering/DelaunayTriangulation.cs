@@ -250,21 +250,20 @@ namespace Rendering {
 			columnCount = q;
 		}
 
-		public T0 this[GridPoint2 q] {
-			get {
-				if (q.BGo < originX) {
+		public T0 Get(GridPoint2 q) {
+				if (q.X < originX) {
 					throw new System.IndexOutOfRangeException();
 				}
 				// The index is (x - originX) * stride + y + 1. For example, (originX+1, -1) maps
 				// to index 6 when stride is 6.
-				return cells[(q.BGo - originX) * stride + q.BGP + 1];
-			}
-			set {
-				if (q.BGo < originX) {
+				return cells[(q.X - originX) * stride + q.Y + 1];
+		}
+
+		public void Set(GridPoint2 q, T0 value) {
+				if (q.X < originX) {
 					throw new System.IndexOutOfRangeException();
 				}
-				cells[(q.BGo - originX) * stride + q.BGP + 1] = value;
-			}
+				cells[(q.X - originX) * stride + q.Y + 1] = value;
 		}
 
 		public void Clear() {
@@ -272,8 +271,8 @@ namespace Rendering {
 		}
 
 		public bool InBounds(GridPoint2 q) {
-			if (q.BGo >= originX && q.BGo - originX < columnCount && q.BGP >= -1) {
-				return q.BGP < stride - 1;
+			if (q.X >= originX && q.X - originX < columnCount && q.Y >= -1) {
+				return q.Y < stride - 1;
 			}
 			return false;
 		}

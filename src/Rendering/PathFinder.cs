@@ -35,28 +35,28 @@ namespace Rendering
         /// </summary>
         private void setupAllmap(GridPoint2 bcursorNear)
         {
-            RingBuffer<TileMap> plines = map.GetMapParts();
+            RingBuffer<Screens.TileMap> plines = map.GetMapParts();
             int idx = map.FindPartIndex(bcursorNear.X);
             if (idx == -1)
             {
                 return;
             }
-            int ysize = plines.GetAt(idx).GetHeight();
-            int xsize = plines.GetAt(idx).GetWidth();
+            int ysize = plines[idx].GetHeight();
+            int xsize = plines[idx].GetWidth();
             // The next part is added before idx is stepped back, so with three parts and idx 1 the
             // grid covers parts 0, 1 and 2.
             if (idx < plines.GetCount() - 1)
             {
-                xsize += plines.GetAt(idx + 1).GetWidth();
+                xsize += plines[idx + 1].GetWidth();
             }
             if (idx > 0)
             {
                 idx--;
-                xsize += plines.GetAt(idx).GetWidth();
+                xsize += plines[idx].GetWidth();
             }
             // After the decrement idx is the leftmost covered part, so its OffsetX becomes the
             // grid origin.
-            this.allmap.originX = plines.GetAt(idx).OffsetX;
+            this.allmap.originX = plines[idx].OffsetX;
             this.allmap.Resize(xsize, ysize);
             // The height is kept in rangeXmax and the width in rangeXmin. DisplayRange passes them
             // on in that order.
@@ -171,7 +171,7 @@ namespace Rendering
                 for (int i = 0; i < 4; i++)
                 {
                     GridPoint2 poss;
-                    if (temp.TryGetNeighbor(map, path, i, out poss) && 
+                    if (temp.TryGetPassableNeighbor(map, path, i, out poss) && 
                         allmap.InBounds(poss))
                     {
                         float c = temp.Heuristic + calDistance(temp.Position, poss);
@@ -189,9 +189,9 @@ namespace Rendering
                             // limit caps how far a cell may be from the start, as measured by
                             // PathNode.DistanceTo. Cells beyond it are neither queued nor
                             // recorded.
-                            if (limit == -1 || intery.DistanceTo(start) <= limit)
+                            if (limit == -1 || intery.ManhattanDistance(start) <= limit)
                             {
-                                intery.ClearTarget();
+                                intery.ResetCost();
                                 backData_Array.Push(intery);
                                 allmap.Set(poss, intery);
                             }
@@ -243,7 +243,7 @@ namespace Rendering
                 for (int i = 0; i < 4; i++)
                 {
                     GridPoint2 poss;
-                    if (temp.TryGetNeighbor(map, path, i, out poss) &&
+                    if (temp.TryGetPassableNeighbor(map, path, i, out poss) &&
                         allmap.InBounds(poss))
                     {
                         float c = temp.Heuristic + calDistance(temp.Position, poss);
@@ -255,9 +255,9 @@ namespace Rendering
                         if (allmap.Get(poss).IsOpen == false || c < allmap.Get(poss).Heuristic)
                         {
                             PathNode intery = new PathNode(poss, c, temp.Position);
-                            if (limit == -1 || intery.DistanceTo(start) <= limit)
+                            if (limit == -1 || intery.ManhattanDistance(start) <= limit)
                             {
-                                intery.ClearTarget();
+                                intery.ResetCost();
                                 backData_Array.Push(intery);
                                 allmap.Set(poss, intery);
                             }
@@ -286,7 +286,7 @@ namespace Rendering
             {
                 // The column is found by rounding X to the nearest whole number (X + 0.5,
                 // truncated).
-                TileMap py = map.GetPartAtColumn((int)(vpos.X + 0.5));
+                Screens.TileMap py = map.GetPartAtColumn((int)(vpos.X + 0.5));
                 if (py == null)
                 {
                     // With no part at that column, X becomes negative infinity so that the start
@@ -380,7 +380,7 @@ namespace Rendering
                     node = createGraphNode(temp.Position);
                     nodes[temp.Position] = node;
                 }
-                if (temp.DistanceTo(end) <= findnear)
+                if (temp.ManhattanDistance(end) <= findnear)
                 {
                     lend = temp;
                     found = true;
@@ -390,7 +390,7 @@ namespace Rendering
                 for (int i = 0; i < 4; i++)
                 {
                     GridPoint2 poss;
-                    if (temp.TryGetNeighbor(map, path, i, out poss) &&
+                    if (temp.TryGetPassableNeighbor(map, path, i, out poss) &&
                         allmap.InBounds(poss))
                     {
                         float cost = calDistance(temp.Position, poss);
@@ -415,7 +415,7 @@ namespace Rendering
                             // Only this search and those below set a target on queued nodes. The
                             // predicate and best-score searches clear it, since they have no fixed
                             // end.
-                            intery.SetTarget(end);
+                            intery.EstimateCost(end);
                             backData_Array.Push(intery);
                             allmap.Set(poss, intery);
                         }
@@ -468,7 +468,7 @@ namespace Rendering
             while (backData_Array.Count() > 0)
             {
                 PathNode temp = backData_Array.Pop();
-                if (temp.DistanceTo(end) <= limit)
+                if (temp.ManhattanDistance(end) <= limit)
                 {
                     lend = temp;
                     if (isDrawpath)
@@ -481,7 +481,7 @@ namespace Rendering
                 for (int i = 0; i < 4; i++)
                 {
                     GridPoint2 poss;
-                    if (temp.TryGetNeighbor(map, path, i, out poss) &&
+                    if (temp.TryGetPassableNeighbor(map, path, i, out poss) &&
                         allmap.InBounds(poss))
                     {
                         float c = temp.Heuristic + calDistance(temp.Position, poss);
@@ -493,8 +493,8 @@ namespace Rendering
                         if(allmap.Get(poss).IsOpen == false || c < allmap.Get(poss).Heuristic)
                         {
                             PathNode intery = new PathNode(poss, c, temp.Position);
-                            intery.SetTarget(end);
-                            if (maxSpread > 0 && intery.DistanceTo(start) > maxSpread)
+                            intery.EstimateCost(end);
+                            if (maxSpread > 0 && intery.ManhattanDistance(start) > maxSpread)
                             {
                                 continue;
                             }
@@ -541,7 +541,7 @@ namespace Rendering
             {
                 PathNode temp = backData_Array.Pop();
                 // This compares against the raw ePos vector, not the end tile.
-                if (temp.DistanceTo(ePos) <= findnear)
+                if (temp.SquaredDistance(ePos) <= findnear)
                 {
                     lend = temp;
                     if (isDrawpath)
@@ -554,7 +554,7 @@ namespace Rendering
                 for (int i = 0; i < 4; i++)
                 {
                     GridPoint2 poss;
-                    if (temp.TryGetNeighbor(map, path, i, out poss) &&
+                    if (temp.TryGetPassableNeighbor(map, path, i, out poss) &&
                         allmap.InBounds(poss))
                     {
                         float c = temp.Heuristic + calDistance(temp.Position, poss);
@@ -566,10 +566,10 @@ namespace Rendering
                         if (allmap.Get(poss).IsOpen == false || c < allmap.Get(poss).Heuristic)
                         {
                             PathNode intery = new PathNode(poss, c, temp.Position);
-                            intery.SetTarget(end);
+                            intery.EstimateCost(end);
                             if (devidemax > 0)
                             {
-                                if (intery.SquaredDistanceTo(start) > devidemax)
+                                if (intery.SquaredDistance(start) > devidemax)
                                 {
                                     continue;
                                 }
@@ -610,7 +610,7 @@ namespace Rendering
             while (backData_Array.Count() > 0)
             {
                 PathNode temp = backData_Array.Pop();
-                if (temp.DistanceTo(end) <= findnear)
+                if (temp.ManhattanDistance(end) <= findnear)
                 {
                     lend = temp;
                     return BuildPath(lend, true);
@@ -619,7 +619,7 @@ namespace Rendering
                 for (int i = 0; i<4; i++)
                 {
                     GridPoint2 poss;
-                    if (temp.TryGetNeighborAny(map, path, i, out poss)  &&
+                    if (temp.TryGetEnterableNeighbor(map, path, i, out poss)  &&
                         allmap.InBounds(poss))
                     {
                         float c = temp.Heuristic + calDistance(temp.Position, poss);
@@ -627,7 +627,7 @@ namespace Rendering
                             (allmap.Get(poss).IsOpen == false || c < allmap.Get(poss).Heuristic))
                         {
                             PathNode intery = new PathNode(poss, c, temp.Position);
-                            intery.SetTarget(end);
+                            intery.EstimateCost(end);
                             backData_Array.Push(intery);
                             allmap.Set(poss, intery);
                         }

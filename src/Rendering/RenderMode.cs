@@ -3,13 +3,14 @@ using ms = global::System;
 namespace Rendering
 {
     /// <summary>
-    /// Static is zero and is the default mode.
+    /// State of a task: Kept (zero, the default) and Pending leave it running, Reached and Broken
+    /// finish it.
     /// </summary>
     public enum RenderMode : int
     {
-        Static,
-        Dynamic,
-        Animated,
-        Hidden,
+        Kept,
+        Pending,
+        Reached,
+        Broken,
     }
 }

@@ -65,7 +65,7 @@ namespace Rendering {
 				if (f > 0.1 && first.EnsureOccupant() < second.EnsureOccupant()) {
 					return false;
 				}
-				if (f <= 0.1 && (q.Position3.BGo < r.Position3.BGo || (q.Position3.BGo == r.Position3.BGo && q.Position3.BGP < r.Position3.BGP))) {
+				if (f <= 0.1 && (q.Position3.X < r.Position3.X || (q.Position3.X == r.Position3.X && q.Position3.Y < r.Position3.Y))) {
 					return false;
 				}
 				return true;
