@@ -77,6 +77,14 @@ namespace Layout
 			}
 		}
 
+		/// <summary>
+		/// A grid over a region map: a cell is open when its region's first connector is
+		/// vertical, the flag every passable region carries (Road regions clear it).
+		/// </summary>
+		public GridBase (Tile[,] tiles) : this ( (x, y) => tiles [x, y].GetFirstConnector ( ).isVertical, tiles.GetLength ( 0 ), tiles.GetLength ( 1 ) )
+		{
+		}
+
 		#endregion
 
 		#region Other Methods
@@ -517,6 +525,52 @@ namespace Layout
 		{
 			return IsPassable(Cells[IndexOf(x, y)]);
 		}
+		/// <summary>
+		/// The cheapest route from from to to as found by FindCostTo, cell by cell from from to to
+		/// (a cell appears once even when the route steps in place in it). Empty when to cannot be
+		/// reached.
+		/// </summary>
+		public List<GridPoint2> FindPath ( GridPoint2 from, GridPoint2 to )
+		{
+			List<GridPoint2> path = new List<GridPoint2> ( );
+			if ( FindCostTo ( from, to ) < 0 ) {
+				return path;
+			}
+			int x = to.X, y = to.Y;
+			bool parity = false;
+			path.Add ( to );
+			// Each slot's move is the step that reached it; undoing moves walks back to from.
+			for ( int steps = 0; ( x != from.X || y != from.Y || parity ) && steps < Moves.Length; steps++ ) {
+				switch ( Moves [IndexOf ( x, y, parity )] ) {
+				case 0x10:
+					y++;
+					break;
+				case 0x08:
+					y--;
+					break;
+				case 0x04:
+					x++;
+					break;
+				case 0x02:
+					x--;
+					break;
+				case 0x01:
+					break;
+				default:
+					// A slot without a recorded move ends the walk.
+					steps = Moves.Length;
+					continue;
+				}
+				parity = !parity;
+				GridPoint2 cell = new GridPoint2 ( x, y );
+				if ( path [path.Count - 1] != cell ) {
+					path.Add ( cell );
+				}
+			}
+			path.Reverse ( );
+			return path;
+		}
+
 		public void BuildGrid ()
 		{
 			GraphvizExporter.ToDotGrid (CreateDebugNode, Width, Height, true);
