@@ -10,7 +10,7 @@ namespace Effects
 	public class StatisticsRecord : Profiles.IStatisticsTracker, Statistics.IStatisticsStore
 	{
 		private Dictionary<GameEngine.StatisticsType, float> globalStats = new Dictionary<GameEngine.StatisticsType, float>(Scripting.DelegateEqualityComparer<GameEngine.StatisticsType>.Default());
-		private Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> statsByKey = new Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> (Scripting.EmptySets.GridPointComparer);
+		private Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> statsByKey = new Dictionary<Discord.GridPoint2, Dictionary<GameEngine.StatisticsType, float>> (Scripting.DelegateEqualityComparer<Discord.GridPoint2>.Default());
 
 		/// <summary>
 		/// Gets the sum of the given stat over all keys of the current level.
@@ -21,7 +21,7 @@ namespace Effects
       int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
       float sum = 0.0f;
 			foreach(System.Collections.Generic.KeyValuePair<Discord.GridPoint2, System.Collections.Generic.Dictionary<GameEngine.StatisticsType, float>> entry in statsByKey) {
-        if(entry.Key.GetX() == level) {
+        if(entry.Key.X == level) {
           sum += this.GetAtKey(entry.Key, stat);
         }
       }
@@ -187,7 +187,7 @@ namespace Effects
 			int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
 			float max = float.MinValue;
 			foreach(Discord.GridPoint2 key in statsByKey.Keys)
-        if(!currentLevelOnly || level == key.GetX()) {
+        if(!currentLevelOnly || level == key.X) {
           if(statsByKey[key].ContainsKey(stat)) {
             max = System.Math.Max(max, statsByKey[key][stat]);
           }
@@ -204,7 +204,7 @@ namespace Effects
 			System.Collections.Generic.List<float> values = new System.Collections.Generic.List<float>();
       int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
 			foreach(Discord.GridPoint2 key in statsByKey.Keys)
-				if(level == key.GetX() && statsByKey[key].ContainsKey(stat))
+				if(level == key.X && statsByKey[key].ContainsKey(stat))
 					values.Add (statsByKey[key][stat]);
 			return values;
 		}

@@ -14,7 +14,7 @@ namespace Entities
 
         private Effects.Train train;
 
-        public override void Write(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(locomotiveSync, trainSync, BEE);
         }
@@ -26,7 +26,7 @@ namespace Entities
             train = targetTrain;
         }
 
-        public override void RegisterSync()
+        public override void Initialize()
         {
             locomotiveSync = Statistics.NetSerializers.A<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
             {
@@ -36,7 +36,7 @@ namespace Entities
             {
                 ((ShopPlacement)context).train = value;
             }, d);
-            base.RegisterSync();
+            base.Initialize();
         }
 
         [System.Runtime.CompilerServices.SpecialName]

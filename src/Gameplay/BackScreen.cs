@@ -10,14 +10,14 @@ namespace Gameplay
   public class BackScreen : BackActionButton
   {
     protected Profiles.Sender ByteSync;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, delegate(Scripting.Context q)
       {
         return (byte) (int) ((BackActionButton) q).GetTextBox().GetKind();

@@ -21,7 +21,7 @@ namespace Gameplay
 
 		protected Sender ownerSignal;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(ownerSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
@@ -60,9 +60,9 @@ namespace Gameplay
 			return 0;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Owner reference is synced so peers forward to the same station.
 			ownerSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as PitWallWrapper).owner, delegate(Context entity, Character value)
 			{

@@ -68,7 +68,7 @@ namespace Interop2 {
             renderer.Batcher().DrawOverlayTarget(null, null);
             // Scaling by one over the banner's own measure stretches it to the unit height used by
             // the other draw calls.
-            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.b(), Color.White, 1f, (Flags2)10);
+            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.GetHeight(), Color.White, 1f, (Flags2)10);
             renderer.Batcher().DrawStringAligned(Strings.GetText(Strings.Instance.ThankYouForPlayingTheDemo), new Vector2(0.34f, 0.11f + this.verticalOffset), Vector2.Zero, this.font, this.titleScale, Axis.Option0);
             Strings.Instance message = Strings.Instance.DemoMessage;
             renderer.Batcher().DrawWrappedText(Strings.GetText(message), new Vector2(0.34f, 0.2f + this.verticalOffset), Vector2.Zero, new Vector2(0.75f, 0.5f), this.font, this.messageScale, Color.White, Axis.Option0);
@@ -79,7 +79,7 @@ namespace Interop2 {
             GameContext.GetCurrent().GetRenderer().PendingFrames = 0;
             // The 720p banner is picked only when the fullscreen width is exactly 1280; every
             // other resolution uses the 1080p art.
-            if (GameApp.FullscreenResolution.BGo == 1280)
+            if (GameApp.FullscreenResolution.X == 1280)
                 this.banner = GameContext.GetCurrent().GetScreenManager().LoadSettings("Demo/DemoBanner_720p");
             else
                 this.banner = GameContext.GetCurrent().GetScreenManager().LoadSettings("Demo/DemoBanner_1080p");
@@ -109,7 +109,7 @@ namespace Interop2 {
                 // With the flag clear, accept only closes this screen and leaves the previous one
                 // active.
                 if (GameApp.AllowPause)
-                    GameApp.FileStorage.c("steam://purchase/STEAM_APP_ID");
+                    GameApp.FileStorage.OpenUrl("steam://purchase/STEAM_APP_ID");
                 else
                     ExitScreen();
             }

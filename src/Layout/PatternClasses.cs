@@ -61,7 +61,7 @@ namespace Layout
             }
             
             foreach (Tile s in mapSpots) {
-                s.Anchor.Z = Scalar.e();
+                s.Anchor.X = Scalar.e();
                 s.SetLocation(s.Anchor);
             }
             #endregion
@@ -73,7 +73,7 @@ namespace Layout
             conectorRoad.SetFirstConnector(new TileBehavior(innerArray[innerArray.GetLength(0) - 1, rowOffset], conectorRoad));
             // The connector sits at the spawn row plus half a cell, so cells on that row measure
             // their distance to its centre.
-            conectorRoad.Anchor = new GridBounds(SequenceExtensions.Combine(mapSpots.Select(v => v.Anchor.Z)), (Scalar)rowOffset + (Scalar)0.5f);
+            conectorRoad.Anchor = new GridBounds(SequenceExtensions.Combine(mapSpots.Select(v => v.Anchor.X)), (Scalar)rowOffset + (Scalar)0.5f);
             mapSpots.Add(conectorRoad);
             
             #endregion
@@ -148,7 +148,7 @@ namespace Layout
                     }
                     else
                     {
-                        result[iter, iter2] = nearestMapSpot.Second.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
+                        result[iter, iter2] = nearestMapSpot.CkB.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
                         result[iter, iter2].Highlight();
                     }
                 }
@@ -171,13 +171,13 @@ namespace Layout
         /// <returns>Pair of distance and mapSpot nearest to the point.</returns>
         private static Pair<Scalar, Tile> FindNearest(HashSet<Tile> mapSpots, GridBounds currentPoint)
         {
-            // Starts from Scalar.MaxValue() so that any closer seed replaces it; with an empty set the
+            // Starts from Scalar.c() so that any closer seed replaces it; with an empty set the
             // returned tile is null.
-            Scalar nearestHeight = Scalar.MaxValue();
+            Scalar nearestHeight = Scalar.c();
             Tile desiredPath = null;
 
             foreach (Tile path in mapSpots) {
-                Scalar distance = GridBounds.B(path.Anchor, currentPoint);
+                Scalar distance = GridBounds.DistanceSquared(path.Anchor, currentPoint);
 
                 if (distance < nearestHeight) {
                     nearestHeight = distance;
@@ -362,7 +362,7 @@ namespace Layout
                 }
 
             v1.IsDirty(true);
-            v1.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
+            v1.Overlay = new GridBounds(Scalar.C(), Scalar.C());
 
             ControlBase[] v2 = new ControlBase[] { v1 };
             

@@ -38,12 +38,12 @@ namespace Presentation {
 
 		private Vector3 beginPos;
 
-		public override void SyncState(ref LqBuffer buffer) {
+		public override void Serialize(ref LqBuffer buffer) {
 			buffer.PushAll(positionSender, (Sender)entitySender);
 		}
 
-		public override void ApplyAnimations() {
-			base.ApplyAnimations();
+		public override void Initialize() {
+			base.Initialize();
 			// beginPos is replicated at medium priority through the sender that SyncState pushes.
 			positionSender = LqFactory.Create<Vector3>(Priority.Medium, entity => (entity as Conveyor).beginPos, (entity, value) => (entity as Conveyor).beginPos = value);
 		}

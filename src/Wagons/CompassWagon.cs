@@ -48,14 +48,14 @@ namespace Wagons
 		private static readonly Matrix NeedleTransform = Matrix.CreateScale(NeedleWidth.X, NeedleHeight.Y, 0.1f) * Matrix.CreateTranslation(0f, 0f, -0.1f);
 		private const int GridHeight = 5;
 		private const int GridWidth = 7;
-		public override ItemKind GetLayer()
+		public override ItemKind GetKind()
 		{
-			return ItemKind.apj;
+			return ItemKind.Compass;
 		}
 
-		public override void WriteBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(stateBinding, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			q.PushAll(stateBinding, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 		private NeedleState GetNeedleState()
 		{
@@ -72,9 +72,9 @@ namespace Wagons
 			}
 		}
 
-		public override void InitializeBindings()
+		public override void Initialize()
 		{
-			base.InitializeBindings();
+			base.Initialize();
 			this.stateBinding = LqFactory.Create<byte>(Priority.High, q => (byte)(q as CompassWagon).needleState, (q, r) =>
 			{
 				(q as CompassWagon).needleState = (NeedleState)r;
@@ -97,25 +97,25 @@ namespace Wagons
 				return;
 			}
 			base.UpdateState(q);
-			if (Bg() == null)
+			if (GetTrain() == null)
 			{
 				return;
 			}
-			if (BE() == 1)
+			if (GetLevel() == 1)
 			{
 				TrackPiece lastTrack = null;
-				if (!q.Input.OptimalPaths.ContainsKey(Bg()))
+				if (!q.Input.OptimalPaths.ContainsKey(GetTrain()))
 				{
 					SetNeedleState(NeedleState.Lost);
 					return;
 				}
-				GridPoint2[] s = q.Input.OptimalPaths[Bg()];
+				GridPoint2[] s = q.Input.OptimalPaths[GetTrain()];
 				if (s == null)
 				{
 					SetNeedleState(NeedleState.Lost);
 					return;
 				}
-				TrackPiece headTrack = Bg().aq();
+				TrackPiece headTrack = GetTrain().aq();
 				GridPoint2 ab = TrackMap.ToTile(headTrack.WorldPosition);
 				int num = Array.IndexOf<GridPoint2>(s, ab);
 				// A single recompute is tried when the head leaves the path. If it still cannot be
@@ -164,22 +164,22 @@ namespace Wagons
 					// unit offsets, and it sets the arrow. A zero step, when the path is fully
 					// built, leaves the state unchanged.
 					GridPoint2 ad = enumerator.Current - ac;
-					if (ad.BGo == 1)
+					if (ad.X == 1)
 					{
 						SetNeedleState(NeedleState.Right);
 						return;
 					}
-					if (ad.BGo == -1)
+					if (ad.X == -1)
 					{
 						SetNeedleState(NeedleState.Left);
 						return;
 					}
-					if (ad.BGP == -1)
+					if (ad.Y == -1)
 					{
 						SetNeedleState(NeedleState.Down);
 						return;
 					}
-					if (ad.BGP == 1)
+					if (ad.Y == 1)
 					{
 						SetNeedleState(NeedleState.Up);
 					}
@@ -190,18 +190,18 @@ namespace Wagons
 		{
 			// Cells are numbered column-major over a 7-wide, 5-high grid; for example (2,3) gives
 			// 13. Cells outside the grid give -1.
-			if (q.BGo < 0 || q.BGP < 0 || q.BGo >= 7 || q.BGP >= 5)
+			if (q.X < 0 || q.Y < 0 || q.X >= 7 || q.Y >= 5)
 			{
 				return -1;
 			}
-			return q.BGo * 5 + q.BGP;
+			return q.X * 5 + q.Y;
 		}
 
-		protected override void RefreshSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.RefreshSprite();
-			// Sprite index is BE()+1, clamped to 1..2.
-			int num = BE() + 1;
+			base.RefreshLevelVisuals();
+			// Sprite index is GetLevel()+1, clamped to 1..2.
+			int num = GetLevel() + 1;
 			if (num >= 2)
 			{
 				num = 2;
@@ -216,7 +216,7 @@ namespace Wagons
 		public override void DrawNeedle(FrameContext q)
 		{
 			base.DrawNeedle(q);
-			if (B() || Bg() == null)
+			if (IsBurning() || GetTrain() == null)
 			{
 				return;
 			}
@@ -224,19 +224,19 @@ namespace Wagons
 			{
 				return;
 			}
-			int num = BE();
+			int num = GetLevel();
 			switch (num)
 			{
 			case 0:
 			{
 				// A target at (-1,-1) stands for no target, so no needle is drawn.
-				if (Bg().X().BGo == -1 && Bg().X().BGP == -1)
+				if (GetTrain().X().BGo == -1 && GetTrain().X().BGP == -1)
 				{
 					break;
 				}
-				if (!b())
+				if (!IsBroken())
 				{
-					Vector3 vector = q.Input.GetTileCenter(Bg().X()) - WorldPosition;
+					Vector3 vector = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;
 					needleModel.A(matrix, q.Input2, Permissions.Combo12);
 				}
@@ -247,7 +247,7 @@ namespace Wagons
 			{
 				if (GameContext.AllowTelemetry)
 				{
-					Vector3 vector2 = q.Input.GetTileCenter(Bg().X()) - WorldPosition;
+					Vector3 vector2 = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					float num2 = (float)System.Math.Atan2(vector2.Y, vector2.X);
 					symbolsModel.A(4);
 					Matrix matrix2 = Matrix.CreateScale(scale) * Matrix.CreateRotationZ(num2) * Matrix.CreateTranslation(WorldPosition);
@@ -265,11 +265,11 @@ namespace Wagons
 					// the advice cue.
 					if (GetNeedleState() != NeedleState.Fault && GetNeedleState() != NeedleState.Fault)
 					{
-						((SceneObject)this).GetTertiaryService().A("sfx_wagon_compass_2_advice", WorldPosition, ((SceneObject)this).GetLayer());
+						((SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_wagon_compass_2_advice", WorldPosition, ((SceneObject)this).GetLayer());
 					}
 					else if (GetNeedleState() == NeedleState.Fault)
 					{
-						((SceneObject)this).GetTertiaryService().A("sfx_wagon_compass_2_fault", WorldPosition, ((SceneObject)this).GetLayer());
+						((SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_wagon_compass_2_fault", WorldPosition, ((SceneObject)this).GetLayer());
 					}
 				}
 				// Saved after drawing, so a sound plays only on the frame where the state changes.

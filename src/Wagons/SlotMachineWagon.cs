@@ -46,7 +46,7 @@ namespace Wagons
     private Sender topSpinSignal;
     private TrackedValue<int> topOffset;
     private ModelAsset topWheel;
-    private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(EmptySets.BfE);
+    private WeightedTable<GridPoint2> outcomeTable = new WeightedTable<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
     // Store the last sequence.
     private Pair<AccessMode, AccessMode> lastOutcome = PairFactory.Create<AccessMode, AccessMode>(AccessMode.Off, AccessMode.Off);
     /// <summary>
@@ -61,19 +61,19 @@ namespace Wagons
     private TrackedValue<int> bottomOffset;
     public FadeTransition DashObject;
 
-    public override void SyncState(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
-      q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+      q.PushAll(leverSignal, topSpinSignal, bottomSpinSignal, topOffset, bottomOffset, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
     }
 
-    public override ItemKind WagonKind()
+    public override ItemKind GetKind()
     {
-      return ItemKind.apQ;
+      return ItemKind.SlotMachine;
     }
 
-    public override void Load()
+    public override void Initialize()
     {
-      base.Load();
+      base.Initialize();
       leverSignal = leverTimer.Sampler();
       topSpinSignal = topSpin.Sampler();
       bottomSpinSignal = bottomSpin.Sampler();
@@ -133,9 +133,9 @@ namespace Wagons
       bottomWheel.A(false);
     }
 
-    protected override void CreateDash()
+    protected override void AttachSprite()
     {
-      base.CreateDash();
+      base.AttachSprite();
       DashObject = LabelFactory.CreateEmojiLabel("Dash");
       DashObject.BaseOffset = new Vector3(0.0f, 0.0f, 1.6f);
       Attach(DashObject);
@@ -193,9 +193,9 @@ namespace Wagons
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
-      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.B()))
+      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
       {
-        GetTertiaryService().A("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
+        GetTertiaryService().PlaySoundByName("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
         {
           DashObject.RequestClose();
@@ -204,7 +204,7 @@ namespace Wagons
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
       // DCq holds actually starts the timer.
-      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.B()))
+      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
       {
         if (!q && DCq)
         {
@@ -216,9 +216,9 @@ namespace Wagons
       return false;
     }
 
-    protected override void OnRemoved()
+    protected override void ReleaseCargo()
     {
-      base.OnRemoved();
+      base.ReleaseCargo();
       if (DashObject != null)
       {
         DashObject.F(false);
@@ -232,8 +232,8 @@ namespace Wagons
       float num = 0.95f;
       // The wheel height follows the upgrade level, matching the larger models chosen in
       // SetupVisuals.
-      if (this.BE() == 1) num = 1.05f;
-      if (this.BE() == 2) num = 1.1f;
+      if (this.GetLevel() == 1) num = 1.05f;
+      if (this.GetLevel() == 2) num = 1.1f;
       s.Input2.A(topWheel.c(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
       s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
@@ -295,26 +295,26 @@ namespace Wagons
           if (rng.NextBool())
           {
             // The block count grows with level. Level 0 gives 2 blocks and level 2 gives 6.
-            for (int index = 0; index < (this.Be() + 1)*2; ++index)
+            for (int index = 0; index < (this.GetBoostedLevel() + 1)*2; ++index)
               new MaterialBlock(MaterialBlock.MaterialKind.Wood, MaterialBlock.WoodType.Dark).Parent = r;
             break;
           }
-          for (int index = 0; index < (this.Be() + 1)*2; ++index)
+          for (int index = 0; index < (this.GetBoostedLevel() + 1)*2; ++index)
             new MaterialBlock(MaterialBlock.MaterialKind.Stone, MaterialBlock.WoodType.Dark).Parent = r;
           break;
         case AccessMode.Off:
           // The Off symbol detonates a dynamite on the wagon itself instead of launching it as a
           // prize.
-          Dynamite dynamite = new Dynamite(this.Be());
+          Dynamite dynamite = new Dynamite(this.GetBoostedLevel());
           this.A(dynamite);
           dynamite.Parent = this;
           dynamite.Trigger();
           break;
         case AccessMode.Read:
-          new Dynamite(this.Be()).Parent = r;
+          new Dynamite(this.GetBoostedLevel()).Parent = r;
           break;
         case AccessMode.Write:
-          for (int index = 0; index < this.Be() + 1; ++index)
+          for (int index = 0; index < this.GetBoostedLevel() + 1; ++index)
             new TrackPiece().Parent = r;
           break;
       }
@@ -351,12 +351,12 @@ namespace Wagons
     }
 
     // Different sized slot machines. By Level.
-    protected override void SetupVisuals()
+    protected override void RefreshLevelVisuals()
     {
-      base.SetupVisuals();
+      base.RefreshLevelVisuals();
       // The model index is the level plus one, clamped to the range 1 to 3, because only three
       // model sizes are used.
-      int num = this.BE() + 1;
+      int num = this.GetLevel() + 1;
       if (num >= 3) num = 3;
       if (num <= 1) num = 1;
       this.renderState = this.GetPrimaryService().A("SlotMachineWagon_" + num);
@@ -388,12 +388,12 @@ namespace Wagons
       protected Sender rotationSync;
       public float Restitution = 0.9f;
 
-      public override void A(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
-        q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+        q.PushAll(this.positionSync, this.rotationSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
       }
 
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
         positionSync = NetSerializers.A<Vector3>(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
         rotationSync = NetSerializers.A<float>(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
@@ -401,7 +401,7 @@ namespace Wagons
           ((FallingItem) q).position.Z = r;
           ((FallingItem) q).InvalidateMatrix();
         }), new Func<bool>(HasParent));
-        base.ApplyAnimations();
+        base.Initialize();
       }
 
       public FallingItem() : base(true, Priority.Medium, Switch.On)

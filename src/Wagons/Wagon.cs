@@ -33,7 +33,7 @@ namespace Wagons
 		private int upgradeLevel;
 
 		public MeshBuilder Slot2 () { return this.meshBuilder; }
-		public override void SerializeState (ref LqBuffer buffer)
+		public override void Serialize (ref LqBuffer buffer)
 		{
 			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BaseEntitySync);
 		}
@@ -134,7 +134,7 @@ namespace Wagons
 				nameId = Strings.Instance.TransformerWagonName;
 				descriptionExtended = Strings.Instance.TransformerWagonDescriptionExtended;
 				break;
-			case ItemKind.Slot:
+			case ItemKind.SlotMachine:
 				base.SetIndex (1);
 				descriptionId = Strings.Instance.SlotWagonDescription;
 				upgradeId = Strings.Instance.SlotWagonUpgrade;
@@ -176,7 +176,7 @@ namespace Wagons
 				nameId = Strings.Instance.DynamiteWagonName;
 				descriptionExtended = Strings.Instance.DynamiteWagonDescriptionExtended;
 				break;
-			case ItemKind.BucketBuff:
+			case ItemKind.Buff:
 				base.SetIndex (2);
 				descriptionId = Strings.Instance.BucketBuffWagonDescription;
 				// Only level 1 gets the first upgrade text; every other level, including 0, gets
@@ -209,7 +209,7 @@ namespace Wagons
 				nameId = Strings.Instance.CollectorWagonName;
 				descriptionExtended = Strings.Instance.CollectorWagonDescriptionExtended;
 				break;
-			case ItemKind.Miner:
+			case ItemKind.Mine:
 				base.SetIndex (2);
 				descriptionId = Strings.Instance.MinerWagonDescription;
 				upgradeId = Strings.Instance.MinerWagonUpgrade;
@@ -445,9 +445,9 @@ namespace Wagons
 		public void Mass (float value)
 		{
 		}
-		public override void ApplyAnimations ()
+		public override void Initialize ()
 		{
-			base.ApplyAnimations ();
+			base.Initialize ();
 			// The old synced values are released before new ones are made, so a repeated call
 			// leaves no duplicates bound to this owner.
 			this.VelocityXMotion.TryRelease ();

@@ -97,9 +97,9 @@ namespace Wagons2
         /// Pushes the synced channels in a fixed order; any reader on the other side must take them
         /// in this same order.
         /// </summary>
-        public override void SerializeState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
-            q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
+            q.PushAll(this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }
 
         /// <summary>
@@ -122,7 +122,7 @@ namespace Wagons2
             this.ApplyTerrain();
         }
 
-        public override ItemKind GetItemKind() {
+        public override ItemKind GetKind() {
             return ItemKind.Locomotive;
         }
 
@@ -356,7 +356,7 @@ namespace Wagons2
         public void UpdateCountdown(float q) {
             this.countdownVisible = q > 0f && q < 1f;
             if (this.countdownVisible) {
-                SoundCue? r = this.GetTertiaryService().PlaySound("sfx_train_counter", new Vector3?(this.WorldPosition), this.GetConvoy().GetLocomotive().GetLayer(), "TrainCountdownSound");
+                SoundCue? r = this.GetTertiaryService().PlaySoundByName("sfx_train_counter", new Vector3?(this.WorldPosition), this.GetTrain().GetTender().GetLayer(), "TrainCountdownSound");
                 if (r.HasValue) {
                     this.countdownSound = r.Value;
                 }
@@ -448,13 +448,13 @@ namespace Wagons2
                 this.SetLabelVisible(true);
                 // The text is rebuilt only when the wagon count changes or the label is marked
                 // dirty.
-                if (this.GetConvoy() != null && (this.labelDirty || this.lastWagonCount != this.GetConvoy().GetWagons().Count)) {
-                    this.lastWagonCount = this.GetConvoy().GetWagons().Count;
+                if (this.GetTrain() != null && (this.labelDirty || this.lastWagonCount != this.GetTrain().GetWagons().Count)) {
+                    this.lastWagonCount = this.GetTrain().GetWagons().Count;
                     this.labelDirty = false;
                     // Both counts exclude the locomotive itself. For example, 4 wagons with a
                     // maximum of 6 shows "3 of 5".
-                    int r = this.GetConvoy().GetWagons().Count - 1;
-                    int s = this.GetConvoy().GetMaxWagons() - 1;
+                    int r = this.GetTrain().GetWagons().Count - 1;
+                    int s = this.GetTrain().GetMaxWagons() - 1;
                     String u = string.Format(Strings.GetText(Strings.Instance.XOfYWagons), r, s);
                     this.wagonLabel.AppendText(u);
                 }
@@ -478,7 +478,7 @@ namespace Wagons2
                 return;
             }
 
-            if (this.lastSpeed < 2f && this.GetConvoy().GetSpeed() >= 2f) {
+            if (this.lastSpeed < 2f && this.GetTrain().GetSpeed() >= 2f) {
                 SoundCue? r = this.quickLoopSound;
                 if (!r.HasValue) {
                 } else {
@@ -491,8 +491,8 @@ namespace Wagons2
                     s.GetValueOrDefault().SetMuted(true);
                 }
 
-                this.lastSpeed = this.GetConvoy().GetSpeed();
-            } else if (this.lastSpeed >= 2f && this.GetConvoy().GetSpeed() < 2f) {
+                this.lastSpeed = this.GetTrain().GetSpeed();
+            } else if (this.lastSpeed >= 2f && this.GetTrain().GetSpeed() < 2f) {
                 SoundCue? u = this.quickLoopSound;
                 if (!u.HasValue) {
                 } else {
@@ -505,7 +505,7 @@ namespace Wagons2
                     ab.GetValueOrDefault().SetMuted(false);
                 }
 
-                this.lastSpeed = this.GetConvoy().GetSpeed();
+                this.lastSpeed = this.GetTrain().GetSpeed();
             }
 
             // Reapplies the layer's ambient setting to both loops when the layer changes.
@@ -541,7 +541,7 @@ namespace Wagons2
         /// </summary>
         public override void StartEngine() {
             base.StartEngine();
-            this.GetTertiaryService().PlaySound("sfx_train_station", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+            this.GetTertiaryService().PlaySoundByName("sfx_train_station", new Vector3?(this.WorldPosition), this.GetLayer(), null);
             this.ApplyTypeEffects();
             if (this.loopSound.HasValue) {
                 this.GetTertiaryService().StopSound(this.loopSound);
@@ -553,9 +553,9 @@ namespace Wagons2
 
             // The loops come from the user session and may be null. UpdateLoopSounds then does
             // nothing until both are present.
-            this.loopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySound("sfx_train_loop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
-            this.quickLoopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySound("sfx_train_loop_quicker", new Vector3?(this.WorldPosition), this.GetLayer(), null);
-            if (this.GetConvoy().GetSpeed() < 2f) {
+            this.loopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySoundByName("sfx_train_loop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+            this.quickLoopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySoundByName("sfx_train_loop_quicker", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+            if (this.GetTrain().GetSpeed() < 2f) {
                 SoundCue? ah = this.loopSound;
                 if (!ah.HasValue) {
                 } else {
@@ -589,7 +589,7 @@ namespace Wagons2
             base.StopEngine();
             this.StopEffects();
             if (this.stopSoundPending) {
-                this.GetTertiaryService().PlaySound("sfx_train_stop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+                this.GetTertiaryService().PlaySoundByName("sfx_train_stop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
                 this.stopSoundPending = false;
             }
 

@@ -35,10 +35,10 @@ namespace Wagons2
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.attachmentNotifier, this.slotNotifier, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(this.attachmentNotifier, this.slotNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override ItemKind Kind()
+		public override ItemKind GetKind()
 		{
 			return ItemKind.Transformer;
 		}
@@ -66,7 +66,7 @@ namespace Wagons2
 
 		private Vector3 GetInputOffset()
 		{
-			if (this.BE() == 0)
+			if (this.GetLevel() == 0)
 			{
 				return this.baseInputOffset;
 			}
@@ -75,12 +75,12 @@ namespace Wagons2
 
 		private int GetCapacity()
 		{
-			return 3 + this.Be();
+			return 3 + this.GetBoostedLevel();
 		}
 
 		private int GetMaxConverted()
 		{
-			return 3 + this.Be();
+			return 3 + this.GetBoostedLevel();
 		}
 
 		private float GetConversionTime(int level)
@@ -92,31 +92,31 @@ namespace Wagons2
 
 		private float GetConversionDuration()
 		{
-			return this.GetConversionTime(this.Be());
+			return this.GetConversionTime(this.GetBoostedLevel());
 		}
 
 		public override string FormatDescription(string format)
 		{
 			// Percentage gain over the previous level, e.g. level 1: 100 * (5 / 2.75 - 1) = 82%.
 			// At level 0 the previous level is -1, which gives 7.25 s.
-			float speedup = 100f * (this.GetConversionTime(this.Be() - 1) / this.GetConversionTime(this.Be()) - 1f);
+			float speedup = 100f * (this.GetConversionTime(this.GetBoostedLevel() - 1) / this.GetConversionTime(this.GetBoostedLevel()) - 1f);
 			int capacityBonus = 1;
 			return string.Format(format, speedup.ToString("0"), capacityBonus.ToString("0"));
 		}
 
-		public override List<Pair<string, string>> GetStatPairs()
+		public override List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.Create<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.BE()) - this.GetConversionTime(0))),
-				PairFactory.Create<string, string>("3", "+" + this.BE().ToString()),
-				PairFactory.Create<string, string>("Emoji/Wood", "Emoji/Iron")
+				PairFactory.A<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.GetLevel()) - this.GetConversionTime(0))),
+				PairFactory.A<string, string>("3", "+" + this.GetLevel().ToString()),
+				PairFactory.A<string, string>("Emoji/Wood", "Emoji/Iron")
 			};
 		}
 
-		public override void CreateNotifiers()
+		public override void Initialize()
 		{
-			base.CreateNotifiers();
+			base.Initialize();
 			this.attachmentNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
 			{
 				(entity as TransformerWagon).convertedCargo = value;
@@ -127,19 +127,19 @@ namespace Wagons2
 			}, new Func<int, Context>(this.d));
 		}
 
-		protected override void SetupRecipe()
+		protected override void AttachSprite()
 		{
-			base.SetupRecipe();
+			base.AttachSprite();
 			this.recipeLabel = LabelFactory.CreateEmojiPair("Wood", "Iron");
 			this.recipeLabel.BaseOffset = new Vector3(0f, 0f, 1.6f);
 			this.Attach(this.recipeLabel);
 		}
 
-		protected override void UpdateSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.UpdateSprite();
+			base.RefreshLevelVisuals();
 			// Clamps the sprite index to 1..3, so levels beyond 2 reuse the top sprite.
-			int level = this.BE() + 1;
+			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{
 				level = 3;
@@ -226,7 +226,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.B() || !this.CanAcceptTarget(target))
+			if (this.IsBurning() || !this.CanAcceptTarget(target))
 			{
 				return false;
 			}
@@ -242,9 +242,9 @@ namespace Wagons2
 			return false;
 		}
 
-		protected override void ResetState()
+		protected override void ReleaseCargo()
 		{
-			base.ResetState();
+			base.ReleaseCargo();
 			if (this.recipeLabel != null)
 			{
 				this.recipeLabel.F(false);
@@ -257,12 +257,12 @@ namespace Wagons2
 			}
 			this.convertedCargo.Clear();
 			this.attachmentNotifier.Remove(this);
-			base.ResetState();
+			base.ReleaseCargo();
 		}
 
 		public override SceneObject FindNearestCargo(Vector3 position)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -287,7 +287,7 @@ namespace Wagons2
 
 		public SceneObject FindCargoOfKind(MaterialBlock.MaterialKind kind)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -306,15 +306,15 @@ namespace Wagons2
 			base.UpdateState(frame);
 			this.particles.Position(this.WorldPosition + this.GetInputOffset());
 			this.particles.Update(frame, true);
-			if (this.B() && this.particles.IsActive())
+			if (this.IsBurning() && this.particles.IsActive())
 			{
 				this.particles.Stop();
 			}
-			if (!this.B() && !this.particles.IsActive())
+			if (!this.IsBurning() && !this.particles.IsActive())
 			{
 				this.particles.Restart();
 			}
-			if (!this.B())
+			if (!this.IsBurning())
 			{
 				this.feedTimer.ApplyState(frame);
 			}
@@ -327,7 +327,7 @@ namespace Wagons2
 			if (this.feedTimer.IsExpired())
 			{
 				this.feedTimer.Stop();
-				this.GetTertiaryService().A("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
+				this.GetTertiaryService().PlaySoundByName("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
 			}
 			// Passing !DCq lets only the Z coordinate be set when DCq is true, leaving X and Y to
 			// be driven elsewhere.
@@ -405,7 +405,7 @@ namespace Wagons2
 		public override void HandleInteraction(UpdateContext context)
 		{
 			base.HandleInteraction(context);
-			if (!this.B())
+			if (!this.IsBurning())
 			{
 				this.conversionTimer.ApplyState(context);
 				int pending = this.CountPendingCargo();

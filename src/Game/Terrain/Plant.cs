@@ -7,7 +7,7 @@ namespace Game.Terrain {
         private Gameplay.PropertyState.TreeOrigin treeOrigin;
         protected Profiles.Sender GrowthProperty;
         protected Profiles.Sender TintProperty;
-        public override void Describe(ref Callbacks.LqBuffer q) {
+        public override void Serialize(ref Callbacks.LqBuffer q) {
             q.A(GrowthProperty, TintProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, BEE);
         }
         public Gameplay.PropertyState.TreeOrigin Attach() {
@@ -30,8 +30,8 @@ namespace Game.Terrain {
             : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
         }
         
-        public override void ApplyAnimations() {
-            base.ApplyAnimations();
+        public override void Initialize() {
+            base.Initialize();
             // The origin is synced as a byte, so its values must fit in 0 to 255.
             this.GrowthProperty = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, new Callbacks.ValueFactory<byte>((Scripting.Context q) => (byte)((Plant)q).Attach()), new Callbacks.ItemHandler<byte>((Scripting.Context q, byte r) => ((Plant)q).SetKind((Gameplay.PropertyState.TreeOrigin)r)));
             this.TintProperty = Callbacks.LqFactory.Create<Microsoft.Xna.Framework.Color>(Callbacks.Priority.High, new Callbacks.ValueFactory<Color>((Scripting.Context q) => ((Plant)q).tint), new Callbacks.ItemHandler<Color>((Scripting.Context q, Color r) => ((Plant)q).tint = r));
