@@ -130,14 +130,14 @@ namespace Layout
                 Limit = source.GetSpawnRadius();
                 SetEntities(source.GetEntities());
                 Tiles = source.Tiles;
-                AddTile(source.GetSpawnPoints());
+                SetEntities(source.GetSpawnPoints());
                 // Rewrites each shared tile's position to its index in this grid. Because the
                 // tiles are shared, this also moves them in the source.
                 for (int i = 0; i < GetColumns(); i++)
                 {
                     for (int j = 0; j < GetRows(); j++)
                     {
-                        GetTiles()[i, j].Position3 = PairFactory.Create(i, j);
+                        GetTiles()[i, j].Position3 = (GridPoint2)PairFactory.Create(i, j);
                     }
                 }
             }

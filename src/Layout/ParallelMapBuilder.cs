@@ -108,7 +108,7 @@ namespace Layout
 
             if (grid == null && map != null) {
                 var seeded = new WeightedGrid (map.GetTerrainType (), map.GetWidth (), map.GetHeight (), map.GetLayer ());
-                Dictionary<GridPoint2, Tile> lookup = map.ToGrid ().Neighbors.BuildRegions (false, true, 5, false);
+                Dictionary<GridPoint2, Rendering.Tile> lookup = map.ToGrid ().Neighbors.BuildRegions (false, true, 5, false);
 
                 // This loop runs up to the map height, and each pass reads the tile at the grid's
                 // last column with x as the row; the lookup throws if that point is missing.

@@ -61,7 +61,7 @@ namespace Layout
             }
             
             foreach (Tile s in mapSpots) {
-                s.Anchor.X = Scalar.e();
+                s.Anchor.X = Scalar.Zero();
                 s.SetLocation(s.Anchor);
             }
             #endregion
@@ -148,7 +148,7 @@ namespace Layout
                     }
                     else
                     {
-                        result[iter, iter2] = nearestMapSpot.CkB.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
+                        result[iter, iter2] = nearestMapSpot.Second.GetFirstConnector().CreateTile((GridPoint2)PairFactory.Create(iter, iter2), n, inputWithBlocks);
                         result[iter, iter2].Highlight();
                     }
                 }
@@ -171,9 +171,9 @@ namespace Layout
         /// <returns>Pair of distance and mapSpot nearest to the point.</returns>
         private static Pair<Scalar, Tile> FindNearest(HashSet<Tile> mapSpots, GridBounds currentPoint)
         {
-            // Starts from Scalar.c() so that any closer seed replaces it; with an empty set the
+            // Starts from Scalar.MaxValue() so that any closer seed replaces it; with an empty set the
             // returned tile is null.
-            Scalar nearestHeight = Scalar.c();
+            Scalar nearestHeight = Scalar.MaxValue();
             Tile desiredPath = null;
 
             foreach (Tile path in mapSpots) {
@@ -362,7 +362,7 @@ namespace Layout
                 }
 
             v1.IsDirty(true);
-            v1.Overlay = new GridBounds(Scalar.C(), Scalar.C());
+            v1.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
 
             ControlBase[] v2 = new ControlBase[] { v1 };
             

@@ -42,7 +42,7 @@ namespace Rendering
                         return;
                 }
                 else
-                    seedDic[index] = PairFactory.Create(seed, floorIndex, msgIndex, message, levelType);
+                    seedDic[index] = System.Tuple.Create(seed, floorIndex, msgIndex, message, levelType);
             }
         }
     }

@@ -643,7 +643,7 @@ namespace Rendering
                     // time because it is a shared field.
                     int num4 = 0;
                     foreach (Pair<GridPoint2, Direction> item in edgeTable.Keys()) {
-                        rankBuffer.Add(PairFactory.Create(item.First.DistanceTo(frontPoints.First), num4));
+                        rankBuffer.Add(PairFactory.Create((int)item.First.DistanceTo(frontPoints.First), num4));
                         num4++;
                     }
                     rankBuffer.Sort((Pair<int, int> lhs, Pair<int, int> rhs) =>
@@ -750,6 +750,52 @@ namespace Rendering
             }
         }
 
+
+        /// <summary>
+        /// Lays out the regions for a turn. Patch regions take their own cells at the patch
+        /// offsets, with their anchors moved to the centre of those cells on the map. Every other
+        /// region gets an anchor drawn from the turn's stream by FindSpawnPoint; the anchors are
+        /// relaxed GetAttackSpeed() times, each free cell goes to the nearest anchor, the regions
+        /// get their kinds, and the rivers are carved. False when a relaxation or the rivers fail.
+        /// </summary>
+        private bool PlaceAnchors(ulong turn)
+        {
+            Loader random = new Loader(seed, turn);
+            cells = new Tile[settings.Range, settings.Rank];
+            edgeTiles.Clear();
+            waterPaths.Clear();
+            for (int p = 0; p < patches.Length; p++) {
+                int offsetX = (int)patchOffsets[p].X;
+                int offsetY = (int)patchOffsets[p].Y;
+                foreach (IGrouping<Tile, GridPoint2> region in patchRegions[p].GroupBy(entry => entry.Value, entry => entry.Key)) {
+                    if (region.Key == null) {
+                        continue;
+                    }
+                    GridBounds centre = new GridBounds(Scalar.Zero(), Scalar.Zero());
+                    foreach (GridPoint2 cell in region) {
+                        centre.X += (Scalar)(cell.X + offsetX);
+                        centre.Y += (Scalar)(cell.Y + offsetY);
+                        if (cell.X + offsetX >= 0 && cell.Y + offsetY >= 0 && cell.X + offsetX < settings.Range && cell.Y + offsetY < settings.Rank) {
+                            cells[cell.X + offsetX, cell.Y + offsetY] = region.Key;
+                        }
+                    }
+                    region.Key.Anchor = centre / (Scalar)region.Count();
+                }
+            }
+            foreach (Tile region in regions) {
+                region.Reset();
+                region.Anchor = FindSpawnPoint(random);
+                region.SetLocation(region.Anchor);
+            }
+            for (int i = 0; i < settings.GetAttackSpeed(); i++) {
+                if (!RelaxAnchors()) {
+                    return false;
+                }
+            }
+            AssignCells(false);
+            UpdateAnchors(Tick());
+            return GeneratePaths();
+        }
 
         /// <summary>
         /// Moves to the next turn and rebuilds the anchors. It then checks that start and end are

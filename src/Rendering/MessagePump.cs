@@ -159,7 +159,7 @@ namespace Rendering
 			Thread.BeginThreadAffinity();
 			Thread.CurrentThread.IsBackground = true;
 			Thread.CurrentThread.Priority = ThreadPriority.Normal;
-			context.c();
+			context.MakeCurrent();
 			// Stop only sets the flag; a worker inside Generate finishes that level, or stays
 			// blocked waiting for a free slot or while Paused, before it sees the flag.
 			while (!stopRequested)

@@ -52,7 +52,7 @@ namespace Rendering
                 isHorizontal = a.Locked;
                 isVertical = a.Hidden;
             }
-            else if (t == typeof(HardRock) || t == typeof(CellView))
+            else if (t == typeof(Game.Terrain.HardRock) || t == typeof(CellView))
             {
                 this.kind = CullMode.Road;
                 this.radius = (Scalar)a.Elevation();
@@ -119,7 +119,7 @@ namespace Rendering
                     {
                         percentage = (Scalar)0.5f;
                     }
-                    return new HardRock(style, id, (float)percentage);
+                    return new Game.Terrain.HardRock(style, id, (float)percentage);
                 case CullMode.Blocked:
                     return new BlockObject(style, id);
                 default:

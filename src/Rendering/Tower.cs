@@ -42,7 +42,7 @@ namespace Rendering
         int attackSpeed = 2;
         public Scalar ElementKind = (Scalar)1;
         Scalar secondaryElement = (Scalar)4;
-        Scalar strength = Scalar.aQl;
+        Scalar strength = Scalar.Half;
         Scalar multiplier = (Scalar)1;
         bool isEnabledByDefault = true;
         int cooldown = 10;
@@ -540,7 +540,7 @@ namespace Rendering
             {
                 // The part count is read from the first entity's track map; when there are no
                 // entities or fewer than 3 parts, the larger factor of 3 applies.
-                RingBuffer<TileMap> parts = GameContext.GetCurrent().GetEntities()?[0].c<TrackMap>()?.GetMapParts();
+                RingBuffer<TileMap> parts = GameContext.GetCurrent().GetEntities()?[0].FindEntity<TrackMap>()?.GetMapParts();
                 if (parts == null || parts.GetCount() < 3)
                 {
                     bonusFactor *= (Scalar)3;
