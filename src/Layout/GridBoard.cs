@@ -1,7 +1,7 @@
 using Contracts;
 using Microsoft.Xna.Framework;
-using P;
-using o;
+using Gameplay;
+using Game.Terrain;
 using Rendering;
 
 namespace Layout
@@ -12,9 +12,9 @@ namespace Layout
         /// No marker or cell field is assigned in this file. Each is null until set elsewhere, so
         /// check it before use.
         /// </summary>
-        public on Marker1;
+        public TargetBlock Marker1;
 
-        public on Marker2;
+        public TargetBlock Marker2;
 
         public PropertyState Cell01;
 
@@ -22,7 +22,7 @@ namespace Layout
 
         public PropertyState Cell03;
 
-        public on Marker3;
+        public TargetBlock Marker3;
 
         public PropertyState Cell04;
 
@@ -30,11 +30,11 @@ namespace Layout
 
         public PropertyState Cell06;
 
-        public on Marker4;
+        public TargetBlock Marker4;
 
         public PropertyState Cell07;
 
-        public on Marker5;
+        public TargetBlock Marker5;
 
         /// <summary>
         /// Declaration order does not follow the numbers in the names, so do not rely on field
@@ -46,7 +46,7 @@ namespace Layout
 
         public PropertyState Cell10;
 
-        public on Marker6;
+        public TargetBlock Marker6;
 
         public PropertyState Cell11;
 
@@ -54,7 +54,7 @@ namespace Layout
 
         public PropertyState Cell13;
 
-        public on Marker7;
+        public TargetBlock Marker7;
 
         public PropertyState Cell14;
 
@@ -119,14 +119,23 @@ namespace Layout
         public PropertyState Cell43;
 
         /// <summary>
+        /// Builds the patch: every map object field gets a new object, laid out by
+        /// PlaceDeclaredObjects.
+        /// </summary>
+        public void CellWidth()
+        {
+        	PlaceDeclaredObjects();
+        }
+
+        /// <summary>
         /// The base constructor gets the fixed 20 by 20 board size, so the base type is fully set
         /// up before anything in this body runs.
         /// </summary>
         public GridBoard() : base(20, 20, true, Kind.Option0)
         {
-            // A runs only after the base constructor finishes. Any marker or cell field it does
+            // CellWidth runs only after the base constructor finishes. Any marker or cell field it does
             // not set is still null when it returns.
-            A();
+            CellWidth();
         }
     }
 }

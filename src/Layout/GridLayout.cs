@@ -129,6 +129,15 @@ namespace Layout
         public ParamSetting ObjectHandle21;
 
         /// <summary>
+        /// Builds the patch: every map object field gets a new object, laid out by
+        /// PlaceDeclaredObjects.
+        /// </summary>
+        public void CellWidth()
+        {
+        	PlaceDeclaredObjects();
+        }
+
+        /// <summary>
         /// The base constructor runs before this body, so the grid size and the blocked default are
         /// already in place when CellWidth is called. The two 20s fix the layout at 20 by 20, and
         /// Kind.Option0, the default biome, is the layer of the flat ground.

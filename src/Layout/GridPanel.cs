@@ -1,7 +1,7 @@
 using Rendering;
 using Contracts;
-using o;
-using P;
+using Game.Terrain;
+using Gameplay;
 
 namespace Layout
 {
@@ -197,15 +197,24 @@ namespace Layout
 
 		#region открытый конструктор
 		/// <summary>
+		/// Builds the patch: every map object field gets a new object, laid out by
+		/// PlaceDeclaredObjects.
+		/// </summary>
+		public void CellWidth()
+		{
+			PlaceDeclaredObjects();
+		}
+
+		/// <summary>
 		/// Passes 20 and 20 with true and Kind.Option0 to ControlBase, so the base setup runs
-		/// before A() and A() can rely on it.
+		/// before CellWidth() and CellWidth() can rely on it.
 		/// </summary>
 		public GridPanel() : base(20, 20, true, Kind.Option0)
 		{
 			{
-				// A() runs on every construction as the last step, after the base constructor. Any
-				// slot that A() reads is still null at that point unless A() assigns it first.
-				A();
+				// CellWidth() runs on every construction as the last step, after the base constructor. Any
+				// slot that CellWidth() reads is still null at that point unless CellWidth() assigns it first.
+				CellWidth();
 			}
 		}
 		#endregion

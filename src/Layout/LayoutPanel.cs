@@ -775,6 +775,15 @@ namespace Layout
 		protected void Position(int x) { Width(x + columnOffset); }
 
 		/// <summary>
+		/// Builds the patch: every map object field gets a new object, laid out by
+		/// PlaceDeclaredObjects.
+		/// </summary>
+		public void CellHeight()
+		{
+			PlaceDeclaredObjects();
+		}
+
+		/// <summary>
 		/// The offset is stored once here, and nothing in this class changes it afterwards. Every
 		/// placement made through this panel therefore uses the same shift for its whole life. The
 		/// default of 0 leaves columns exactly as given, so Position, PlaceContentAt and SetTile

@@ -324,6 +324,45 @@ namespace Rendering
         /// <param name="xIdx">The horizontal position of the object to change.</param>
         /// <param name="yIdx">The vertical position of the object to change.</param>
         /// <param name="entity">The object to place in to the cell's location.</param>
+        /// <summary>
+        /// Builds a patch from the map objects its class declares as public fields. Each field is
+        /// given a new object of its type, placed in declaration order on the next cell, row by row
+        /// from (0, 0); when the rows run out the patch grows upward, and every cell left without
+        /// ground gets a plain terrain tile of the patch's style.
+        /// </summary>
+        protected void PlaceDeclaredObjects()
+        {
+            List<System.Reflection.FieldInfo> fields = new List<System.Reflection.FieldInfo>();
+            foreach (System.Reflection.FieldInfo field in this.GetType().GetFields(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.DeclaredOnly))
+            {
+                if (typeof(SceneObject).IsAssignableFrom(field.FieldType))
+                {
+                    fields.Add(field);
+                }
+            }
+            int rows = (fields.Count + this.Width() - 1) / this.Width();
+            if (rows > this.Height())
+            {
+                this.Height(rows);
+            }
+            for (int x = 0; x < this.Width(); x++)
+            {
+                for (int y = 0; y < this.Height(); y++)
+                {
+                    if (this.Tiles[x, y] == null)
+                    {
+                        this.Tiles[x, y] = new TerrainTile(this.Style, new GridPoint2(x, y), false);
+                    }
+                }
+            }
+            for (int i = 0; i < fields.Count; i++)
+            {
+                SceneObject item = (SceneObject)Activator.CreateInstance(fields[i].FieldType);
+                fields[i].SetValue(this, item);
+                this.PlaceContentAt(i % this.Width(), i / this.Width(), item);
+            }
+        }
+
         public virtual void PlaceContentAt(int xIdx, int yIdx, SceneObject entity)
         {
             this.PlaceContent((GridPoint2)PairFactory.Create(xIdx, yIdx), entity);
