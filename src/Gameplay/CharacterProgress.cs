@@ -88,25 +88,25 @@ namespace Gameplay
 	/// Shows points earned toward the next unlock. For example, a total of 10 with 3 remaining
 	/// shows 7 of 10.
 	/// </summary>
-	public class UnlockProgressBar : OR
+	public class UnlockProgressBar : ProgressBar
 	{
 		public UnlockProgressBar() : base(!GameplayScreen.IsSettingEnabled(), 18f, 1.5f, "", Switch.Off)
 		{
 			var progress = GameContext.GetCurrent().GetMenuController();
 			int total = progress.GetPointsForLevel();
 			int remaining = progress.GetRemainingPoints();
-			A(total - remaining, total);
+			SetProgress(total - remaining, total);
 		}
 	}
 
-	public class CharacterGrid : OR, IMovement, IUpdatable
+	public class CharacterGrid : ProgressBar, IMovement, IUpdatable
 	{
 		/// <summary>
 		/// Width is two units per group. The value shown is filtered ids out of available ids.
 		/// </summary>
 		public CharacterGrid() : base(!GameplayScreen.IsSettingEnabled(), 2 * AssetLibrary.GetGroupedIds().Count, 8.5f, Strings.GetText(Strings.Instance.CharactersUnlocked), Switch.Off)
 		{
-			A(AssetLibrary.GetFilteredIds().Count, AssetLibrary.GetAvailableIds().Count);
+			SetProgress(AssetLibrary.GetFilteredIds().Count, AssetLibrary.GetAvailableIds().Count);
 		}
 
 		public Layer Layer()

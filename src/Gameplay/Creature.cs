@@ -276,7 +276,7 @@ namespace Gameplay
       /// alignment, and any member whose squared distance is below u pushes away. u is compared to
       /// a squared length, so a radius of 2 needs u = 4.
       /// </summary>
-      protected Vector3 ComputeFlockForce(List<PhysicsBody> q, float r, float s, float u)
+      protected internal Vector3 ComputeFlockForce(List<PhysicsBody> q, float r, float s, float u)
       {
          Vector3 zero = Vector3.Zero;
          Vector3 zero2 = Vector3.Zero;

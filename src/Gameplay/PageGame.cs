@@ -20,7 +20,7 @@ namespace Gameplay
     /// Menu button that shows the chosen save as a local date and time and loads that save into the
     /// parent lobby.
     /// </summary>
-    public class SaveGameButton : PageButtonChoose, IMovement, IUpdatable
+    public class SaveGameButton : ScoreRow, IMovement, IUpdatable
     {
         /// <summary>
         /// The push order must match the order the receiving side reads in, so reordering these
@@ -53,11 +53,11 @@ namespace Gameplay
                     // every peer holds the same value.
                     var dt = DateTime.FromFileTimeUtc(_saveSlot).ToLocalTime();
                     var text = DateTimeExtensions.ToLocalizedDate(dt) + " " + DateTimeExtensions.ToShortTime(dt);
-                    this.SetText(text, Axis.Option1);
+                    this.SetValueText(text, Axis.Option1);
                 }
                 else
                 {
-                    this.SetText(Strings.GetText(Strings.Instance.BtnChooseSaveGame), Axis.Option1);
+                    this.SetValueText(Strings.GetText(Strings.Instance.BtnChooseSaveGame), Axis.Option1);
                 }
                 // Runs on every set, including when the value arrives from replication, so the
                 // label follows the slot either way.
@@ -73,7 +73,7 @@ namespace Gameplay
             // Created here and not in the constructor because SaveSlot's setter touches
             // SlotChanged, so the slot must not be set before Initialize runs.
             SlotChanged = LqFactory.Create<long>(Priority.Medium, entity => (entity as SaveGameButton).SaveSlot, (entity, value) => (entity as SaveGameButton).SaveSlot = value);
-            SlotIndex = LqFactory.Create<byte>(Priority.Medium, entity => (byte)(entity as PageButtonChoose).GetKind(), (entity, value) => (entity as PageButtonChoose).SetKind((Kind)value));
+            SlotIndex = LqFactory.Create<byte>(Priority.Medium, entity => (byte)(entity as ScoreRow).GetValue(), (entity, value) => (entity as ScoreRow).SetValue((Kind)value));
         }
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace Gameplay
             IsEnabled = SaveFileSystem.IsSupported() && !GameContext.EnableReplays;
 
             this.SetLabelText(Strings.GetText(Strings.Instance.SaveGameLabel), Axis.Option0);
-            this.SetText(Strings.GetText(Strings.Instance.BtnChooseSaveGame), Axis.Option1);
+            this.SetValueText(Strings.GetText(Strings.Instance.BtnChooseSaveGame), Axis.Option1);
         }
 
         public Layer Layer
@@ -115,7 +115,7 @@ namespace Gameplay
         {
             if (IsEnabled == false)
             {
-                ButtonHighlight.SetActive(false);
+                valueBox.SetActive(false);
                 return;
             }
 
@@ -133,19 +133,19 @@ namespace Gameplay
                 return;
             }
 
-            ButtonHighlight.SetActive(ButtonHighlight.FindHovering(context.Input.GetWorkers(), Continue) != null);
+            valueBox.SetActive(valueBox.FindHovering(context.Input.GetWorkers(), Continue) != null);
 
             // A press opens the save list, and a release in the same frame still plays the click.
-            var p = ButtonHighlight.FindPressed(context.Input.GetWorkers(), Continue);
+            var p = valueBox.FindPressed(context.Input.GetWorkers(), Continue);
             if (p != null)
             {
                 SelectItem(context, p);
             }
 
-            p = ButtonHighlight.FindReleased(context.Input.GetWorkers(), Continue);
+            p = valueBox.FindReleased(context.Input.GetWorkers(), Continue);
             if (p != null)
             {
-                ButtonHighlight.Click();
+                valueBox.Click();
             }
         }
 
