@@ -627,13 +627,13 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// Asks for the worker to be sent again in full on the next sync.
+		/// Respawns the worker: it is put back where it first stood, stopped.
 		/// </summary>
 		public void RequestRefresh()
 		{
-			xNotifier.Remove(this);
-			yNotifier.Remove(this);
-			zNotifier.Remove(this);
+			Position2 = spawnPosition;
+			Velocity(Vector3.Zero);
+			Thrust(Vector3.Zero);
 		}
 
 		/// <summary>
@@ -642,6 +642,10 @@ namespace Gameplay
 		/// </summary>
 		public void Attach(UpdateContext context)
 		{
+			if (!firstUpdate)
+			{
+				spawnPosition = Position2;
+			}
 			firstUpdate = true;
 			emoteTimer.ApplyState(context);
 			dashTimer.ApplyState(context);
@@ -735,6 +739,8 @@ namespace Gameplay
 		private bool firstUpdate;
 
 		private float breathFuel = 1f;
+
+		private Vector3 spawnPosition;
 
 		private CommodityFlags statusFlags;
 

@@ -1,0 +1,230 @@
+using System;
+using System.Diagnostics;
+using System.Linq;
+using System.Threading.Tasks;
+using Callbacks;
+using Components;
+using App.Contracts;
+using Contracts;
+using Effects;
+using Gameplay;
+using Interop2;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Profiles;
+using Scripting;
+using Protocols;
+using Screens;
+using Statistics;
+using Support;
+
+namespace Entities
+{
+	/// <summary>
+	/// The screen a local game is played on: it runs the session's systems, lets players respawn
+	/// and open the in-game menu, and when the level has finished stores the replay and the high
+	/// score and shows the result screen. It is the offline counterpart of RoomLoadingScreen.
+	/// </summary>
+	public class GameplayScreen2 : IScreen
+	{
+		/// <summary>
+		/// Whether the result of this game may be stored (replay and high score); a save game
+		/// that was not found among the known saves may not.
+		/// </summary>
+		public bool uploadEnabled = true;
+
+		/// <param name="session">The session built by world generation.</param>
+		/// <param name="newGame">False when the session was loaded from a save game.</param>
+		public GameplayScreen2(Scripting.GameSession session, bool newGame)
+		{
+			this.session = session;
+			this.newGame = newGame;
+			SetHandlesInput(true);
+			TransitionOnTime = 0f;
+			TransitionOffTime = 0f;
+			sceneRenderer = session.GetSystem<SceneRenderer>();
+			replayRecorder = session.GetSystem<ReplayRecorder>();
+			levels = new EntityFilter<LevelBase>(session.GetEntities(), false, false);
+			levels.Refresh();
+			GameContext.GetCurrent().GetGameEvents().SetSortOrder(SortOrder.InGame);
+		}
+
+		/// <summary>
+		/// A new game starts from a clean view; a loaded one keeps the objects the save put in
+		/// place and only resets the view settings.
+		/// </summary>
+		public override void OnEnter()
+		{
+			if (newGame)
+			{
+				viewManager.ResetObjects();
+			}
+			else
+			{
+				viewManager.ResetSettings();
+			}
+			matchStopwatch.Start();
+			session.Add(new MinimapOverlay());
+		}
+
+		public override void OnExit()
+		{
+			base.OnExit();
+			if (disposeOnExit)
+			{
+				session.Dispose();
+				disposeOnExit = false;
+			}
+		}
+
+		/// <summary>
+		/// Runs the session while the game is not paused; once the level has finished the match is
+		/// closed and the result screen takes over the session.
+		/// </summary>
+		public override void Update(GameTime gameTime)
+		{
+			base.Update(gameTime);
+			if (IsPaused || finished)
+			{
+				return;
+			}
+			session.Update(gameTime);
+			if (levels.Items().Count == 0 || !levels.Items().First().HasFinished())
+			{
+				return;
+			}
+			finished = true;
+			Task<string> saveTask = FinishMatch(uploadEnabled);
+			// The session is handed to the result screen, so it is not disposed on exit.
+			disposeOnExit = false;
+			session.SetSystemPaused<EntityUpdater>(true);
+			GameplayScreen gameplay = new GameplayScreen(new SaveTaskScene(saveTask), false);
+			ScreenManager.ClearScreens();
+			ScreenManager.AddScreen(new ResultScreen(session, null, gameplay, null));
+		}
+
+		public override void UpdateOverlay(GameTime gameTime)
+		{
+			base.UpdateOverlay(gameTime);
+			HandleInput();
+		}
+
+		/// <summary>
+		/// Stops the match, stores the replay and (when saveResults) the high score, and reports
+		/// the result.
+		/// </summary>
+		private Task<string> FinishMatch(bool saveResults)
+		{
+			matchStopwatch.Stop();
+			replayRecorder.Stop();
+			LevelBase level = levels.Items().First();
+			bool levelFinished = level.EndTurn();
+			string modeName = GameModeExtensions.GetModeDisplayName(level.GetGameMode());
+			Task<string> replayTask = replayRecorder.SaveReplayAsync(modeName + " " + level.GetModeSetting().ToString(), saveResults);
+			if (saveResults)
+			{
+				GameApp.FileStorage.Sync();
+				bool hasSpecialTrack = false;
+				if (level.Map != null && level.Map.Tracks != null)
+				{
+					for (int i = 0; i < level.Map.Tracks.Count; i++)
+					{
+						if (level.Map.Tracks[i].GetKind() == Kind.Option8)
+						{
+							hasSpecialTrack = true;
+						}
+					}
+				}
+				string date = DateTimeExtensions.Format(DateTime.Now, "dd MMM HH:mm");
+				HighScoreTable table = new HighScoreTable(level.GetModeSetting());
+				// Solo runs use -1 as the player count, so they are ranked apart from team scores.
+				table.SetPlayerCount(level.GetPlayerCount() > 1 ? level.GetTeamCount() : -1);
+				table.SetHasSpecialTrack(hasSpecialTrack);
+				if (levelFinished)
+				{
+					table.Load();
+					table.AddScore(date, level.GetActionCount());
+					table.Save();
+				}
+			}
+			ToolKind resultKind = ToolKind.Standard;
+			if (level is QuickModeScreen && levelFinished)
+			{
+				resultKind = ToolKind.Quick;
+			}
+			ReportMatch(resultKind);
+			return replayTask;
+		}
+
+		/// <summary>
+		/// Respawn puts the pressing player's worker back where it started; the menu button opens
+		/// the in-game menu for that player's worker.
+		/// </summary>
+		private void HandleInput()
+		{
+			if (Input.IsPressed(ControllerState.Button.Respawn, false, false, null))
+			{
+				Worker worker = FindWorker(Input.GetPressingController(ControllerState.Button.Respawn, true));
+				if (worker != null && !worker.IsDead() && !worker.isDisabled)
+				{
+					worker.RequestRefresh();
+				}
+			}
+			else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null))
+			{
+				MenuFactory.OpenInGameMenu(false, FindWorker(Input.GetPressingController(ControllerState.Button.Menu, true)), ReportMatch);
+			}
+		}
+
+		private Worker FindWorker(Controller controller)
+		{
+			if (levels.Items().Count == 0)
+			{
+				return null;
+			}
+			foreach (Worker candidate in levels.Items().First().Map.GetUnits())
+			{
+				if (candidate.GetAssignedController() == controller)
+				{
+					return candidate;
+				}
+			}
+			return null;
+		}
+
+		private void ReportMatch(ToolKind kind)
+		{
+			MatchStatsReporter.ReportMatchResult(session, matchStopwatch.ElapsedMilliseconds, false, kind);
+		}
+
+		public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
+		{
+			sceneRenderer.Enabled = true;
+			session.Draw(target, renderer, gameTime);
+		}
+
+		public override void DrawUi(GameTime gameTime)
+		{
+			sceneRenderer.Enabled = true;
+			sceneRenderer.UpdateObjects(gameTime, gameTime);
+		}
+
+		private readonly Scripting.GameSession session;
+
+		private readonly bool newGame;
+
+		private readonly SceneRenderer sceneRenderer;
+
+		private readonly ReplayRecorder replayRecorder;
+
+		private readonly EntityFilter<LevelBase> levels;
+
+		private readonly BlueprintRenderer viewManager = GameContext.GetCurrent().GetViewManager();
+
+		private readonly Stopwatch matchStopwatch = new Stopwatch();
+
+		private bool disposeOnExit = true;
+
+		private bool finished;
+	}
+}
