@@ -5,14 +5,14 @@ namespace Callbacks
   public class GameModePicker : Gameplay.SelectorControl<GameEngine.GameMode>
   {
     protected Profiles.Sender ByteSync;
-    public override void Sync(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       ByteSync = LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)
       {
         return (byte) (int) ((GameModePicker) q).GetViewState();

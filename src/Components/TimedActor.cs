@@ -38,14 +38,14 @@ namespace Components
 		{
 		}
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(link2, link, ActiveState);
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Controller() must already be set when this runs, since its Sampler is taken here.
 			link2 = Controller().Sampler();
 		}

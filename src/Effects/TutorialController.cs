@@ -61,7 +61,7 @@ namespace Effects
         private Discord.GridPoint2[] playerOffsets;
         private System.Collections.Generic.List<string> bridgeMessages = new List<string>() { Protocols.Strings.GetText(Protocols.Strings.Instance.TutorialBubbleBuildABridge) };
         private Statistics.IRenderer renderer;
-        public override void WriteTo(ref Callbacks.LqBuffer q) { q.Append((Profiles.Sender)BEE); }
+        public override void Serialize(ref Callbacks.LqBuffer q) { q.Append((Profiles.Sender)BEE); }
 
         public Scripting.Layer Layer() { return Scripting.Layer.Front; }
 
@@ -473,7 +473,7 @@ namespace Effects
                             cursors[r].A(Callbacks.ControllerState.Button.MainAction);
                             cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
                         }
-                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.A(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
+                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.Create(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
                         if (placed is global::Game.Terrain.TrackPiece)
                         {
                             stepDone[r] = true;
@@ -836,12 +836,12 @@ namespace Effects
         /// On a bridge support the object is attached to the support rather than replacing the
         /// node, so existing bridges stay intact.
         /// </summary>
-        private void PlaceObject(global::Game.Terrain.oR q, Discord.GridPoint2 r)
+        private void PlaceObject(global::Game.Terrain.Tool q, Discord.GridPoint2 r)
         {
             var s = trackMap.GetNodeOnTile(r);
             if (s is global::Game.Terrain.BridgeSupport)
             {
-                ((global::Game.Terrain.BridgeSupport)s).A(q, false);
+                ((global::Game.Terrain.BridgeSupport)s).TryLink(q, false);
                 return;
             }
             trackMap.PlaceNodeAt(q, r, false);
@@ -903,7 +903,7 @@ namespace Effects
             }
             if (q.Name() != string.Empty)
             {
-                renderer.A(new Entities.ReadyCheckScreen(trackMap.GetUnits(), q, null));
+                renderer.AddScreen(new Entities.ReadyCheckScreen(trackMap.GetUnits(), q, null));
             }
         }
 

@@ -40,7 +40,7 @@ namespace Entities
             {
                 menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.ExportFiles), Strings.GetText(Strings.Instance.ExportFilesQuersion), delegate ()
                 {
-                    GameApp.FileStorage.Export();
+                    GameApp.FileStorage.Flush();
                 }));
             }
 
@@ -140,7 +140,7 @@ namespace Entities
 
         private void CallOnClick()
         {
-            Fade();
+            ExitScreen();
         }
 
         private void PlayReplay()

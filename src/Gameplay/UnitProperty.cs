@@ -22,7 +22,7 @@ namespace Gameplay
 
         private bool heightSet = false;
 
-        public override void Render(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
         }
@@ -49,7 +49,7 @@ namespace Gameplay
                 ((SceneNode)porte).Position2 = new Vector3(0f, 0f, 0.25f);
                 // The entrance runs Left to Down. SpawnWaterChain copies these ends onto every
                 // track it spawns.
-                porte.SetEnds(PairFactory.A(TrackPiece.Direction.Left, TrackPiece.Direction.Down));
+                porte.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Down));
             }
 
             ((SceneNode)this).PositionZ = 0;

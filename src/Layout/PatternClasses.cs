@@ -11,6 +11,7 @@ using Profiles;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -38,7 +39,7 @@ namespace Layout
         /// <summary>
         /// Interpretate a pattern.
         /// </summary>
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             WorldObject[,] innerArray = inputState_.tiles;
             Kind tileKind = inputState_.GetTerrainType();
@@ -60,7 +61,7 @@ namespace Layout
             }
             
             foreach (Tile s in mapSpots) {
-                s.Anchor.Z = Scalar.e();
+                s.Anchor.X = Scalar.e();
                 s.SetLocation(s.Anchor);
             }
             #endregion
@@ -72,7 +73,7 @@ namespace Layout
             conectorRoad.SetFirstConnector(new TileBehavior(innerArray[innerArray.GetLength(0) - 1, rowOffset], conectorRoad));
             // The connector sits at the spawn row plus half a cell, so cells on that row measure
             // their distance to its centre.
-            conectorRoad.Anchor = new GridBounds(SequenceExtensions.Combine(mapSpots.Select(v => v.Anchor.Z)), (Scalar)rowOffset + (Scalar)0.5f);
+            conectorRoad.Anchor = new GridBounds(SequenceExtensions.Combine(mapSpots.Select(v => v.Anchor.X)), (Scalar)rowOffset + (Scalar)0.5f);
             mapSpots.Add(conectorRoad);
             
             #endregion
@@ -97,7 +98,7 @@ namespace Layout
 
                 Tile newPath = new Tile();
                 newPath.Style = tileKind;
-                newPath.SetFirstConnector(new TileBehavior((WorldObject)BlockObject.ar(), newPath));
+                newPath.SetFirstConnector(new TileBehavior((WorldObject)BlockObject.Attach(), newPath));
                 newPath.Anchor = new GridBounds(randomX, randomY);
                 mapSpots.Add(newPath);
             }
@@ -133,14 +134,14 @@ namespace Layout
                     // seed is a block; column 0 is always road, so the track entrance stays open.
                     if (iter2 == rowOffset || iter2 == rowOffset - 1)
                     {
-                        if (nearestMapSpot.CkB.GetFirstConnector().kind != CullMode.Bbx || iter < 1 )
+                        if (nearestMapSpot.CkB.GetFirstConnector().kind != CullMode.Blocked || iter < 1 )
                         {
                             result[iter, iter2] = conectorRoad.GetFirstConnector().CreateTile((GridPoint2)PairFactory.A(iter, iter2), n, inputWithBlocks);
                             result[iter, iter2].Highlight();
                             continue;
                         }
                     }
-                    if (nearestMapSpot.CkB.GetFirstConnector().kind == CullMode.Bbx)
+                    if (nearestMapSpot.CkB.GetFirstConnector().kind == CullMode.Blocked)
                     {
                         result[iter, iter2] = new BlockObject(tileKind, (GridPoint2)PairFactory.A(iter, iter2));
 
@@ -176,7 +177,7 @@ namespace Layout
             Tile desiredPath = null;
 
             foreach (Tile path in mapSpots) {
-                Scalar distance = GridBounds.B(path.Anchor, currentPoint);
+                Scalar distance = GridBounds.DistanceSquared(path.Anchor, currentPoint);
 
                 if (distance < nearestHeight) {
                     nearestHeight = distance;
@@ -196,7 +197,7 @@ namespace Layout
                 rowOffset = rowOffset_;
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => rowOffset;
 
@@ -218,7 +219,7 @@ namespace Layout
             generator = generator_;
         }
         
-        public override LevelBase Generate(LevelBase previousPart_, TileMap inputHelper)
+        public override LevelBase Generate(LevelBase previousPart_, Screens.TileMap inputHelper)
         {
             var squareToAppend = new FixedMap(generator);
             return squareToAppend;
@@ -246,7 +247,7 @@ namespace Layout
                 PlaceChunk(CreateFrame(), false);
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
             
             public override int GetSpawnRadius() => 10;
             
@@ -314,7 +315,7 @@ namespace Layout
             return path;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputHelper)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputHelper)
         {
             int heightOfMap = 0;
 
@@ -425,7 +426,7 @@ namespace Layout
             /// <value>Tiles, which are shared between cycles.</value>
             public List<WorldObject> ExtraTiles;
 
-            public override bool IsTerminal => true;
+            public override bool IsTerminal() => true;
 
             /// <summary>
             /// Columns come from the primary grid and rows from the secondary, so both grids are

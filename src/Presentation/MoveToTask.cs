@@ -49,7 +49,7 @@ namespace Presentation
         /// </summary>
         public MoveToTask()
         {
-            targetTile.SetX(-1);
+            targetTile.X = -1;
         }
 
         /// <summary>
@@ -74,7 +74,7 @@ namespace Presentation
             }
             // Tiles that must never be used as drop spots; filled only when the held item is a
             // track piece.
-            HashSet<GridPoint2> hashSet = new HashSet<GridPoint2>(EmptySets.EmptyGridPoints);
+            HashSet<GridPoint2> hashSet = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
 
             // A held track piece must not be dropped on the laid chain or on the four tiles beside
             // its last piece, so the line can still be extended from there.
@@ -96,7 +96,7 @@ namespace Presentation
             // Repath when there is no path or the chosen tile can no longer take the item.
             if (!HasPath() || !q.Input.CanPlaceNode(chosenTile, carriedObject, true, false, true))
             {
-                if (targetTile.GetX() == -1)
+                if (targetTile.X == -1)
                 {
                     // The goal predicate stops at the first allowed placeable tile and records it
                     // in chosenTile as a side effect.

@@ -52,9 +52,9 @@ namespace Screens
 		readonly MeshBuilder style;
 		private HighScoreTable lastFrame;
 
-		public override void Visit(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Add(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}
 
 		public Scripting.Layer Layer()
@@ -83,9 +83,9 @@ namespace Screens
 			return style;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Incoming codes only create a table when none exists, so a table already held is
 			// never replaced here.
 			teamNames = LqFactory.Create<SaveCode>(Priority.High, (Context x) => (x as EndScene).lastFrame.GameMode(), delegate(Context x, SaveCode code)

@@ -30,7 +30,7 @@ namespace Screens
 
 		public override void BuildItems()
 		{
-			A("Graphics");
+			SetModName("Graphics");
 			var menu = new MenuBuilder();
 			BackActionButton qualityButton = null;
 			// Each item closes the popup before it applies its choice. The lambdas capture
@@ -108,7 +108,7 @@ namespace Screens
 				supportedResolutions = new List<GridPoint2>();
 				foreach (var displayMode in Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
 				{
-					var resolution = PairFactory.A(displayMode.Width, displayMode.Height);
+					var resolution = PairFactory.Create(displayMode.Width, displayMode.Height);
 					// The adapter can report the same width and height more than once, so only the
 					// first of each size is kept.
 					if (!supportedResolutions.Contains(resolution))
@@ -121,13 +121,13 @@ namespace Screens
 				{
 					// Declared inside the loop, so each item's lambda captures its own resolution.
 					var resolution = supportedResolutions[i];
-					list.Add(MenuFactory2.CreateActionItem(resolution.BGo.ToString() + "x" + resolution.BGP.ToString(), () =>
+					list.Add(MenuFactory2.CreateActionItem(resolution.X.ToString() + "x" + resolution.Y.ToString(), () =>
 					{
 						resolutionPopup.g();
 						// The resolution is applied first and saved afterwards.
-						GameApp.ApplyResolution(resolution.BGo, resolution.BGP);
-						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.BGo);
-						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.BGP);
+						GameApp.ApplyResolution(resolution.X, resolution.Y);
+						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
+						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
 						RefreshResolutionLabel();
 					}));
 				}
@@ -138,11 +138,11 @@ namespace Screens
 			menu.A(resolutionButton);
 
 			menu.A(this);
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new SettingsScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 		}
 
 		/// <summary>
@@ -151,7 +151,7 @@ namespace Screens
 		private void RefreshResolutionLabel()
 		{
 			resolutionButton.D(true);
-			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.BGo.ToString() + "x" + GameApp.FullscreenResolution.BGP.ToString(), Axis.Option0, null);
+			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
 		}
 
 		/// <summary>
@@ -162,8 +162,8 @@ namespace Screens
 		{
 			GameApp.SetWindowMode(mode);
 			GameContext.GetCurrent().GetSettings().a("windowmode", (int)mode);
-			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.BGo);
-			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.BGP);
+			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
+			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
 			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();
@@ -184,15 +184,15 @@ namespace Screens
 		/// </summary>
 		private List<GridPoint2> supportedResolutions = new List<GridPoint2>
 		{
-			PairFactory.A(3840, 2160),
-			PairFactory.A(2048, 1080),
-			PairFactory.A(1920, 1080),
-			PairFactory.A(1920, 1200),
-			PairFactory.A(1600, 1200),
-			PairFactory.A(1024, 768),
-			PairFactory.A(1440, 960),
-			PairFactory.A(1440, 900),
-			PairFactory.A(1280, 720)
+			PairFactory.Create(3840, 2160),
+			PairFactory.Create(2048, 1080),
+			PairFactory.Create(1920, 1080),
+			PairFactory.Create(1920, 1200),
+			PairFactory.Create(1600, 1200),
+			PairFactory.Create(1024, 768),
+			PairFactory.Create(1440, 960),
+			PairFactory.Create(1440, 900),
+			PairFactory.Create(1280, 720)
 		};
 
 		private BackActionButton resolutionButton;

@@ -26,6 +26,7 @@ using Protocols;
 using Rendering;
 using Screens;
 using Scripting;
+using GameSession = Scripting.GameSession;
 
 namespace Statistics
 {
@@ -553,8 +554,8 @@ namespace Statistics
 			StringBuilder stringBuilder = new StringBuilder();
 			StringBuilder stringBuilder2 = new StringBuilder();
 			GameContext.GetCurrent().GetViewManager().ExportMesh(q.Enumerate(), "./meshShot.mat", stringBuilder, stringBuilder2);
-			GameApp.FileStorage.MoveAsync("meshShot.obj", stringBuilder.ToString());
-			GameApp.FileStorage.MoveAsync("meshShot.mat", stringBuilder2.ToString());
+			GameApp.FileStorage.WriteText("meshShot.obj", stringBuilder.ToString());
+			GameApp.FileStorage.WriteText("meshShot.mat", stringBuilder2.ToString());
 		}
 
 		protected override void LoadContent()
@@ -571,7 +572,7 @@ namespace Statistics
 			// Any change of user ends the process.
 			this.context.UserChanged += (object q, EventArgs r) => Process.GetCurrentProcess().Kill();
 			GameContext.GetCurrent().GetScreenManager().Load();
-			GameContext.GetCurrent().GetRenderer().PushOverlay(new LoadingScreen2());
+			GameContext.GetCurrent().GetRenderer().AddScreen(new LoadingScreen2());
 		}
 
 		protected override void UnloadContent()

@@ -51,7 +51,7 @@ namespace Wagons2
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
 			// The order of channels pushed here fixes the sync layout, so it has to stay matched
 			// with every peer that reads this state.
-			buffer.PushAll(bodyAnimation, animationSet, pathSearch, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+			buffer.PushAll(bodyAnimation, animationSet, pathSearch, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 		}
 		[System.Runtime.CompilerServices.SpecialName]
 		public override Microsoft.Xna.Framework.Vector3 GetLookOffset () {
@@ -91,8 +91,8 @@ namespace Wagons2
 			stateTimer = new Protocols.Countdown(3f, global::Callbacks.Priority.High, (System.Action)null, false);
 			((Components.SceneObject)this).Selectable = true;
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			animationSet = global::Callbacks.LqFactory.Create<byte>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
 				return (byte)(int)((object)entity as CamelCreature).currentState;
 			}, delegate(Scripting.Context entity, byte value) {
@@ -380,7 +380,7 @@ namespace Wagons2
 				renderState.A(false);
 				renderState.A(stateTimer, false);
 				if (stateTimer.IsExpired()) {
-					((Components.SceneObject)this).GetTertiaryService().A("sfx_bucket_ripped", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
+					((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_bucket_ripped", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 				}
 			}
 			else {
@@ -400,7 +400,7 @@ namespace Wagons2
 			previousState = currentState;
 		}
 		protected override void OnSpawn () {
-			((Components.SceneObject)this).GetTertiaryService().A("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
+			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
 		public int GetPriority () {
 			return 10;

@@ -18,7 +18,7 @@ namespace Game.Terrain
         private bool airborne;
         private bool descending;
 
-        public override void Draw(ref Callbacks.LqBuffer buffer)
+        public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
             buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
         }
@@ -47,14 +47,14 @@ namespace Game.Terrain
             }
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
             useAnimationPredicates = true;
             // Altitude is sent over the network and set on receipt through SetAltitude.
             Sprite = Statistics.NetSerializers.A(Callbacks.Priority.High, entity => (entity as Bird).position.Z,
                 new Callbacks.ItemHandler<float>(SetAltitude), () => false);
 
-            base.ApplyAnimations();
+            base.Initialize();
         }
 
         public Bird()

@@ -36,10 +36,10 @@ namespace Game.Terrain
             {
                 entryKey = key;
                 TrackedState.Remove(this);
-                var entry = global::Statistics.CreditsCatalog.GetEntry(entryKey.A(), entryKey.a());
+                var entry = global::Statistics.CreditsCatalog.GetEntry(entryKey.X, entryKey.Y);
                 if (entry != null)
                 {
-                    var section = global::Statistics.CreditsCatalog.GetSection(entryKey.A());
+                    var section = global::Statistics.CreditsCatalog.GetSection(entryKey.X);
                     if (section != null)
                     {
                         sectionScrolls = section.IsScrolling;
@@ -66,9 +66,9 @@ namespace Game.Terrain
             buffer.A(TrackedState, updateQueue, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, BEE);
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             // The entry key is synchronised state, so a received key rebuilds the entry through
             // SetEntryKey.
             TrackedState = Callbacks.LqFactory.Create<Discord.GridPoint2>(animationClock, context => (context as CreditEntryTrigger).GetEntryKey(), (context, value) => (context as CreditEntryTrigger).SetEntryKey(value));
@@ -90,7 +90,7 @@ namespace Game.Terrain
             // In a scrolling section the window moves back by the entry index, for example entry 3
             // at X=100 in a 5-entry section covers 97 to 102.
             if (sectionScrolls)
-                return playerX >= origin.X - GetEntryKey().a() && playerX <= origin.X - GetEntryKey().a() + triggerWidth;
+                return playerX >= origin.X - GetEntryKey().Y && playerX <= origin.X - GetEntryKey().Y + triggerWidth;
             return playerX >= origin.X && playerX <= origin.X + triggerWidth;
 
         }
