@@ -11,6 +11,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using Support;
 
 namespace Gameplay
 {
@@ -74,6 +75,7 @@ namespace Gameplay
 			this.indexSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).running, (Context q, bool r) => (q as WagonBase).running = r);
 			this.burnSync = LqFactory.Create<bool>(Priority.High, (Context q) => (q as WagonBase).broken, (Context q, bool r) => (q as WagonBase).broken = r);
 			this.damageSync = LqFactory.Create<float>(Priority.High, (Context q) => (q as WagonBase).heat, (Context q, float r) => (q as WagonBase).heat = r);
+			AttachSprite();
 		}
 
 		public int GetLevel()
@@ -116,6 +118,10 @@ namespace Gameplay
 
 		public void SetTrain(Effects.Train value)
 		{
+			if (train != null && value == null)
+			{
+				OnDetach();
+			}
 			train = value;
 		}
 
@@ -244,19 +250,52 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The label text: wagons fill in their current numbers.
-		/// </summary>
-		public virtual string FormatLabel(string format)
-		{
-			return format;
-		}
-
-		/// <summary>
 		/// The rows of the info panel: the level, then what each wagon adds.
 		/// </summary>
 		public virtual List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>> { PairFactory.Create<string, string>("1", (GetLevel() + 1).ToString()) };
+		}
+
+		/// <summary>
+		/// Puts the wagon's hint labels above it: here the water bucket shown while it burns;
+		/// wagons add the labels of what they take.
+		/// </summary>
+		protected virtual void AttachSprite()
+		{
+			waterHint = LabelFactory.CreateEmojiLabel("BucketWater");
+			waterHint.BaseOffset = labelAnchor;
+			Attach(waterHint);
+			waterHint.BeginFadeOut();
+		}
+
+		/// <summary>
+		/// Releases what the wagon holds when it is released: its labels, and its cargo, which is
+		/// left where it is.
+		/// </summary>
+		protected virtual void ReleaseCargo()
+		{
+			if (waterHint != null)
+			{
+				waterHint.Destroy();
+				waterHint = null;
+			}
+			DropCargo();
+		}
+
+		public override void ReleaseChildren()
+		{
+			ReleaseCargo();
+			base.ReleaseChildren();
+		}
+
+		/// <summary>
+		/// The wagon has left its train: it stops running.
+		/// </summary>
+		protected virtual void OnDetach()
+		{
+			running = false;
+			indexSync.Remove(this);
 		}
 
 		/// <summary>
@@ -279,6 +318,17 @@ namespace Gameplay
 			if (running && IsLocalAuthority && !broken && heat >= maxHeat)
 			{
 				SetBroken(true);
+			}
+			if (waterHint != null && IsBroken() != cargoDropped)
+			{
+				if (IsBroken())
+				{
+					waterHint.BeginFadeIn();
+				}
+				else
+				{
+					waterHint.BeginFadeOut();
+				}
 			}
 			if (IsBroken() && !cargoDropped)
 			{
@@ -328,6 +378,8 @@ namespace Gameplay
 		protected float maxHeat = 100f;
 
 		private bool cargoDropped;
+
+		private FadeTransition waterHint;
 
 		private Effects.Train train;
 
