@@ -101,7 +101,7 @@ namespace Entities
 			next.Position2 = Position2;
 			next.SetTrackMap(context.Input ?? trackMap);
 			next.BuildItems();
-			session.A(next);
+			session.Add(next);
 			Destroy();
 		}
 

@@ -39,22 +39,21 @@ namespace Entities
 		{
 			this.session = session;
 			this.newGame = newGame;
-			SetHandlesInput(true);
 			TransitionOnTime = 0f;
 			TransitionOffTime = 0f;
 			sceneRenderer = session.GetSystem<SceneRenderer>();
 			replayRecorder = session.GetSystem<ReplayRecorder>();
-			levels = new EntityFilter<LevelBase>(session.GetEntities(), false, false);
+			levels = new EntityFilter<LevelBase>(session.GetEntityManager(), false, false);
 			levels.Refresh();
-			GameContext.GetCurrent().GetGameEvents().SetSortOrder(SortOrder.InGame);
 		}
 
 		/// <summary>
 		/// A new game starts from a clean view; a loaded one keeps the objects the save put in
 		/// place and only resets the view settings.
 		/// </summary>
-		public override void OnEnter()
+		public override void Initialize()
 		{
+			base.Initialize();
 			if (newGame)
 			{
 				viewManager.ResetObjects();
@@ -67,9 +66,9 @@ namespace Entities
 			session.Add(new MinimapOverlay());
 		}
 
-		public override void OnExit()
+		public override void Unload()
 		{
-			base.OnExit();
+			base.Unload();
 			if (disposeOnExit)
 			{
 				session.Dispose();
@@ -78,18 +77,18 @@ namespace Entities
 		}
 
 		/// <summary>
-		/// Runs the session while the game is not paused; once the level has finished the match is
-		/// closed and the result screen takes over the session.
+		/// Runs the session while no other screen (the in-game menu) covers this one; once the
+		/// level has finished the match is closed and the result screen takes over the session.
 		/// </summary>
 		public override void Update(GameTime gameTime)
 		{
 			base.Update(gameTime);
-			if (IsPaused || finished)
+			if (isCovered || finished)
 			{
 				return;
 			}
 			session.Update(gameTime);
-			if (levels.Items().Count == 0 || !levels.Items().First().HasFinished())
+			if (levels.Items.Count == 0 || !levels.Items.First().HasFinished())
 			{
 				return;
 			}
@@ -103,9 +102,9 @@ namespace Entities
 			ScreenManager.AddScreen(new ResultScreen(session, null, gameplay, null));
 		}
 
-		public override void UpdateOverlay(GameTime gameTime)
+		public override void LateUpdate(GameTime gameTime)
 		{
-			base.UpdateOverlay(gameTime);
+			base.LateUpdate(gameTime);
 			HandleInput();
 		}
 
@@ -117,42 +116,19 @@ namespace Entities
 		{
 			matchStopwatch.Stop();
 			replayRecorder.Stop();
-			LevelBase level = levels.Items().First();
+			LevelBase level = levels.Items.First();
 			bool levelFinished = level.EndTurn();
 			string modeName = GameModeExtensions.GetModeDisplayName(level.GetGameMode());
 			Task<string> replayTask = replayRecorder.SaveReplayAsync(modeName + " " + level.GetModeSetting().ToString(), saveResults);
-			if (saveResults)
+			// A score is added only when EndTurn reports the level as finished.
+			if (saveResults && levelFinished)
 			{
-				GameApp.FileStorage.Sync();
-				bool hasSpecialTrack = false;
-				if (level.Map != null && level.Map.Tracks != null)
-				{
-					for (int i = 0; i < level.Map.Tracks.Count; i++)
-					{
-						if (level.Map.Tracks[i].GetKind() == Kind.Option8)
-						{
-							hasSpecialTrack = true;
-						}
-					}
-				}
-				string date = DateTimeExtensions.Format(DateTime.Now, "dd MMM HH:mm");
 				HighScoreTable table = new HighScoreTable(level.GetModeSetting());
-				// Solo runs use -1 as the player count, so they are ranked apart from team scores.
-				table.SetPlayerCount(level.GetPlayerCount() > 1 ? level.GetTeamCount() : -1);
-				table.SetHasSpecialTrack(hasSpecialTrack);
-				if (levelFinished)
-				{
-					table.Load();
-					table.AddScore(date, level.GetActionCount());
-					table.Save();
-				}
+				table.Load();
+				table.AddScore(DateTimeExtensions.Format(DateTime.Now, "dd MMM HH:mm"), level.GetActionCount());
+				table.Save();
 			}
-			ToolKind resultKind = ToolKind.Standard;
-			if (level is QuickModeScreen && levelFinished)
-			{
-				resultKind = ToolKind.Quick;
-			}
-			ReportMatch(resultKind);
+			MatchStatsReporter.ReportMatchResult(session, matchStopwatch.ElapsedMilliseconds, levelFinished, ToolKind.None);
 			return replayTask;
 		}
 
@@ -164,7 +140,7 @@ namespace Entities
 		{
 			if (Input.IsPressed(ControllerState.Button.Respawn, false, false, null))
 			{
-				Worker worker = FindWorker(Input.GetPressingController(ControllerState.Button.Respawn, true));
+				Worker worker = FindWorker(Input.FindPressed(ControllerState.Button.Respawn, true));
 				if (worker != null && !worker.IsDead() && !worker.isDisabled)
 				{
 					worker.RequestRefresh();
@@ -172,17 +148,17 @@ namespace Entities
 			}
 			else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null))
 			{
-				MenuFactory.OpenInGameMenu(false, FindWorker(Input.GetPressingController(ControllerState.Button.Menu, true)), ReportMatch);
+				MenuFactory.OpenInGameMenu(false, FindWorker(Input.FindPressed(ControllerState.Button.Menu, true)), ReportMatch);
 			}
 		}
 
 		private Worker FindWorker(Controller controller)
 		{
-			if (levels.Items().Count == 0)
+			if (levels.Items.Count == 0)
 			{
 				return null;
 			}
-			foreach (Worker candidate in levels.Items().First().Map.GetUnits())
+			foreach (Worker candidate in levels.Items.First().Map.GetUnits())
 			{
 				if (candidate.GetAssignedController() == controller)
 				{
@@ -201,12 +177,6 @@ namespace Entities
 		{
 			sceneRenderer.Enabled = true;
 			session.Draw(target, renderer, gameTime);
-		}
-
-		public override void DrawUi(GameTime gameTime)
-		{
-			sceneRenderer.Enabled = true;
-			sceneRenderer.UpdateObjects(gameTime, gameTime);
 		}
 
 		private readonly Scripting.GameSession session;
