@@ -62,8 +62,8 @@ namespace Entities
                     Protocols.GameContext.GetCurrent().GetMenuController().Refresh();
                 }
                 Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetSize(), Profiles.ParticleEmitter.EmitterPreset.Default);
-                t.Position(this.wagon.WorldPosition);
-                t.Velocity(this.wagon.Velocity());
+                t.Position = this.wagon.WorldPosition;
+                t.Velocity = this.wagon.Velocity();
                 t.Restart();
                 this.Spawn((Scripting.Context)new Screens.Emitter(t, false));
                 // The piece is consumed only while this action is awake and the piece has no

@@ -240,7 +240,7 @@ namespace Entities
 		/// </summary>
 		public virtual void Attach(UpdateContext q)
 		{
-			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired())
+			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired)
 			{
 				Timer.Stop();
 				SetState(ActionPanel.ActionState.Idle);
@@ -258,7 +258,7 @@ namespace Entities
 			}
 			else
 			{
-				if (GetState() == ActionPanel.ActionState.Entering && Timer.IsExpired())
+				if (GetState() == ActionPanel.ActionState.Entering && Timer.IsExpired)
 				{
 					SetState(ActionPanel.ActionState.Active);
 					Timer.Stop();
@@ -306,7 +306,7 @@ namespace Entities
 			}
 			// Entering fades in and Exiting fades out; once the timer expires, opacity stays at
 			// its last value except in Active.
-			if (Timer.IsRunning() && !Timer.IsExpired())
+			if (Timer.IsRunning && !Timer.IsExpired)
 			{
 				float f = Timer.GetElapsedFraction();
 				opacity = Ease((GetState() == ActionPanel.ActionState.Entering) ? f : (1f - f));

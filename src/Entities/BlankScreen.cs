@@ -23,7 +23,7 @@ namespace Entities
 
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
 		{
-			r.Batcher();
+			_ = r.Batcher;
 		}
 	}
 }

@@ -18,7 +18,7 @@ namespace Entities
 	/// Corner chat overlay: toggles typing on key presses and draws the input box with the message
 	/// history stacked above it.
 	/// </summary>
-	public sealed class ChatBox : Context, IEventListener, IMovement, IUpdatable
+	public sealed class ChatBox : Context, Scripting.IEventListener, IMovement, IUpdatable
 	{
 		private List<ChatMessage> messages = new List<ChatMessage>();
 

@@ -37,12 +37,12 @@ namespace Entities
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
-            if (maps.Items().Count == 0)
+            if (maps.Items.Count == 0)
             {
                 return;
             }
 
-            var map = maps.Items().First();
+            var map = maps.Items.First();
 
             ResolveConnections(map);
         }
@@ -102,7 +102,7 @@ namespace Entities
 
             // Enabled pieces no train reached this frame are released from any train and cleared
             // of recursing.
-            foreach (var item in Items())
+            foreach (var item in Items)
             {
                 if (!item.IsDisabled && !hashSet.Contains(item))
                 {

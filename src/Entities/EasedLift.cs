@@ -67,7 +67,7 @@ namespace Entities
                 this.target.PositionZ = this.startHeight - (4f * this.EaseProfile(this.liftTimer.GetElapsedFraction()));
             }
             this.liftTimer.ApplyState(context);
-            if (this.liftTimer.IsExpired())
+            if (this.liftTimer.IsExpired)
             {
                 this.SetActive(false);
             }

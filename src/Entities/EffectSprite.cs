@@ -50,18 +50,18 @@ namespace Entities {
 
             if(target.Model!=null) {
                 Profiles.ParticleEmitter emitter=new Profiles.ParticleEmitter(target.Model, Profiles.ParticleEmitter.EmitterPreset.Burst);
-                emitter.Position(context.Input.GetTileCenter(gridPosition));
+                emitter.Position = context.Input.GetTileCenter(gridPosition);
                 // Z scale is twice the layer height, matching the factor in
                 // WorldObject.UpdateStageTransform, so the burst covers the drawn layer.
-                emitter.Scale(new Vector3(1, 1, target.Height*2));
+                emitter.Scale = new Vector3(1, 1, target.Height*2);
                 emitter.Restart();
                 if(tinted) {
                     // The colour is read once, outside the lambda, so every particle uses the same
                     // captured vector.
                     Vector4 tint = AssetLibrary.colorPalette[6].ToVector4();
 
-                    emitter.fadeAction=(UpdateContext updateContext, Loader random, Particle particle) => {
-                        particle.Tint(tint);
+                    emitter.fadeAction=(UpdateContext updateContext, Loader random, Contracts.Particle particle) => {
+                        particle.Tint = tint;
                     }
                     ;
                     // Height is a float (stage*0.14), so the loop runs once per started layer,

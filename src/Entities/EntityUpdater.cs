@@ -29,22 +29,22 @@ namespace Entities
         {
             context.PreviousTime = elapsedTime;
             context.Time = gameTime;
-            if (stores.Items().Count == 0)
+            if (stores.Items.Count == 0)
             {
                 context.Screen = DefaultEnvironment;
             }
             else
             {
-                context.Screen = stores.Items().First();
+                context.Screen = stores.Items.First();
             }
 
             // Without a TrackMap, Input keeps its value from the last frame.
-            if (maps.Items().Count > 0)
+            if (maps.Items.Count > 0)
             {
-                context.Input = maps.Items().First();
+                context.Input = maps.Items.First();
             }
 
-            foreach (var item in Items())
+            foreach (var item in Items)
             {
                 // Every IMovement item is cast to Context and used without a null check, so items
                 // here are expected to be Context entities.

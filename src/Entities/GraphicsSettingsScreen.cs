@@ -44,7 +44,7 @@ namespace Entities
 
         public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime time)
         {
-            OverlayRenderer batcher = renderer.Batcher();
+            OverlayRenderer batcher = renderer.Batcher;
             batcher.BeginWorldSpace(MenuOffset, FadeAlpha);
             menu.Draw(batcher, time, FadeAlpha);
             batcher.EndWorldSpace();

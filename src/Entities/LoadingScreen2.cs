@@ -113,7 +113,7 @@ namespace Entities
                     assetsLoaded = true;
             }
 
-            if (assetsLoaded && minimumTimer.IsExpired())
+            if (assetsLoaded && minimumTimer.IsExpired)
             {
                 Log.Write("Assets loaded in " + totalLoadMs + "ms", Log.LogLevel.Info);
 
@@ -127,7 +127,7 @@ namespace Entities
         public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime time)
         {
             hasRendered = true;
-            OverlayRenderer batcher = renderer.Batcher();
+            OverlayRenderer batcher = renderer.Batcher;
             renderer.Device.Clear(Color.Black);
             batcher.GetSpriteBatch().Begin();
             Entry background;
@@ -135,20 +135,20 @@ namespace Entities
                 background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
             else
                 background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
-            float x = renderer.ViewportWidth();
-            float y = renderer.ViewportHeight();
+            float x = renderer.ViewportWidth;
+            float y = renderer.ViewportHeight;
             float num1 = (float)background.GetWidth() / (float)background.GetHeight();
             float x1 = 0.0f;
             float y1 = 0.0f;
             if (x / y > num1)
             {
                 x = y * num1;
-                x1 = (renderer.ViewportWidth() - x) / 2f;
+                x1 = (renderer.ViewportWidth - x) / 2f;
             }
             else
             {
                 y = x / num1;
-                y1 = (renderer.ViewportHeight() - y) / 2f;
+                y1 = (renderer.ViewportHeight - y) / 2f;
             }
             background.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(), ApplyFade(Color.White), 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
 
@@ -165,7 +165,7 @@ namespace Entities
                 if (loadAsync)
                 {
                     iconTimer.Update(time);
-                    if (iconTimer.IsExpired())
+                    if (iconTimer.IsExpired)
                     {
                         ++iconIndex;
                         iconTimer.Start();

@@ -114,12 +114,12 @@ namespace Entities
 
         public bool HasReplicatedState()
         {
-            return isReplicating && GetClockSync().Synced();
+            return isReplicating && GetClockSync().Synced;
         }
 
         public double GetGameTimeMs()
         {
-            return GetClockSync().LocalTime();
+            return GetClockSync().LocalTime;
         }
 
         public bool IsEnabled()
@@ -155,7 +155,7 @@ namespace Entities
             stateTimeline = new TimelineManager(entityCreator, true);
             // A new replicator starts unsynced and not replicating until the clock sync reports
             // Synced() and a full state arrives, or this node is master.
-            GetClockSync().Synced(false);
+            GetClockSync().Synced = false;
             isReplicating = false;
             reader = new BinaryReader(receiveStream);
             writer = new BinaryWriter(sendStream);
@@ -415,7 +415,7 @@ namespace Entities
 
             // A non-master asks for a full state once the clock is synced. The master starts
             // replicating without asking.
-            if (GetClockSync().Synced() && !isReplicating && fullUpdateCooldown <= 0)
+            if (GetClockSync().Synced && !isReplicating && fullUpdateCooldown <= 0)
             {
                 if (!isMaster)
                 {
@@ -640,7 +640,7 @@ namespace Entities
 
         public void RequestFullUpdate()
         {
-            Log.Write("NetRepl: Request full update at=" + GetClockSync().LocalTime(), Log.LogLevel.Info);
+            Log.Write("NetRepl: Request full update at=" + GetClockSync().LocalTime, Log.LogLevel.Info);
             // An empty payload is enough; the request is recognized by its channel kind alone.
             GameApp.GetActiveScreen().SendBuffer((byte) requestChannel, new byte[0], true);
         }

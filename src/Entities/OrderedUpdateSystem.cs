@@ -44,7 +44,7 @@ namespace Entities
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             // Without a TrackMap the queue is kept, so items wait until a map exists.
-            if (maps.Items().Count == 0)
+            if (maps.Items.Count == 0)
             {
                 return;
             }
@@ -52,10 +52,10 @@ namespace Entities
             context.Handled = handled;
             context.PreviousTime = elapsedTime;
             context.Time = gameTime;
-            context.Input = maps.Items().First();
-            if (stores.Items().Count > 0)
+            context.Input = maps.Items.First();
+            if (stores.Items.Count > 0)
             {
-                context.Screen = stores.Items().First();
+                context.Screen = stores.Items.First();
             }
             else
             {

@@ -66,10 +66,10 @@ namespace Entities
 
         public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
-            renderer.Batcher();
-            renderer.Batcher().BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
-            this.menu.A(renderer.Batcher(), gameTime, this.FadeAlpha);
-            renderer.Batcher().EndWorldSpace();
+            _ = renderer.Batcher;
+            renderer.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
+            this.menu.A(renderer.Batcher, gameTime, this.FadeAlpha);
+            renderer.Batcher.EndWorldSpace();
         }
 
 

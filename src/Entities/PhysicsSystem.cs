@@ -29,7 +29,7 @@ namespace Entities
 
         private TrackMap GetMap()
         {
-            return maps.Items().First();
+            return maps.Items.First();
         }
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
@@ -39,7 +39,7 @@ namespace Entities
             contacts.Reset();
             ResolveContacts();
 
-            foreach (PhysicsBody label in TrackedItems())
+            foreach (PhysicsBody label in TrackedItems)
             {
                 if (!label.Settled || label.IsStatic || !label.IsSpawned || label.Parent != null)
                 {

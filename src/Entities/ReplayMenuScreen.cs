@@ -45,10 +45,10 @@ namespace Entities
 
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
 		{
-			r.Batcher();
-			r.Batcher().a(MenuOffset, FadeAlpha);
-			menu.A(r.Batcher(), s, FadeAlpha);
-			r.Batcher().c();
+			_ = r.Batcher;
+			r.Batcher.a(MenuOffset, FadeAlpha);
+			menu.A(r.Batcher, s, FadeAlpha);
+			r.Batcher.c();
 		}
 
 		private void BuildMenu()

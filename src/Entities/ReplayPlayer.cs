@@ -473,9 +473,9 @@ namespace Entities
         /// </summary>
         public float GetCameraZoom()
         {
-            if (trackMaps.Items().Count != 0)
+            if (trackMaps.Items.Count != 0)
             {
-                return trackMaps.Items().First().GetPartWidth(0);
+                return trackMaps.Items.First().GetPartWidth(0);
             }
             return 20;
         }
@@ -521,24 +521,24 @@ namespace Entities
         {
             frameContext.PreviousTime = previousTime;
             frameContext.Time = gameTime;
-            if (trackMaps.Items().Count > 0)
+            if (trackMaps.Items.Count > 0)
             {
-                frameContext.Input = trackMaps.Items().First();
+                frameContext.Input = trackMaps.Items.First();
             }
             else
             {
                 return;
             }
-            if (valueStores.Items().Count > 0)
+            if (valueStores.Items.Count > 0)
             {
-                frameContext.Screen = valueStores.Items().First();
+                frameContext.Screen = valueStores.Items.First();
             }
             else
             {
                 frameContext.Screen = EntityUpdater.DefaultEnvironment;
             }
             shopReceivers.FlushDirtyEntities();
-            foreach (Rendering.IRenderContext context in renderContexts.Items())
+            foreach (Rendering.IRenderContext context in renderContexts.Items)
             {
                 context.Prepare(frameContext);
             }
@@ -548,13 +548,13 @@ namespace Entities
         {
             get
             {
-                return trackMaps.Items().Count == 0;
+                return trackMaps.Items.Count == 0;
             }
         }
 
         public virtual void UpdateObjects(GameTime gameTime, GameTime previousTime)
         {
-            foreach (IEntityResizer resizer in resizers.Items())
+            foreach (IEntityResizer resizer in resizers.Items)
             {
                 if (Enabled)
                 {
@@ -595,9 +595,9 @@ namespace Entities
         {
             frameContext.PreviousTime = previousTime;
             frameContext.Time = gameTime;
-            if (trackMaps.Items().Count > 0)
+            if (trackMaps.Items.Count > 0)
             {
-                frameContext.Input = trackMaps.Items().First();
+                frameContext.Input = trackMaps.Items.First();
             }
             else
             {
@@ -644,7 +644,7 @@ namespace Entities
         public void ProcessDeferred(Support.BlueprintRenderer renderer, GameTime gameTime)
         {
             processedCount = 0;
-            foreach (IEntityResizer resizer in resizers.Items())
+            foreach (IEntityResizer resizer in resizers.Items)
             {
                 if (Enabled)
                 {
@@ -694,7 +694,7 @@ namespace Entities
 
         public void ApplyFinalizers(Support.BlueprintRenderer renderer, GameTime gameTime)
         {
-            foreach (IEntityPlacer placer in placers.Items())
+            foreach (IEntityPlacer placer in placers.Items)
             {
                 placer.Complete(frameContext);
             }
@@ -715,7 +715,7 @@ namespace Entities
 
         public void UpdateHud(Effects.Blueprint blueprint, float alpha)
         {
-            foreach (Layout.IRenderable renderable in renderables.Items())
+            foreach (Layout.IRenderable renderable in renderables.Items)
             {
                 renderable.Draw(blueprint, alpha);
             }
@@ -724,7 +724,7 @@ namespace Entities
         public void RenderPostPass(Contracts.OverlayRenderer overlay, GameTime gameTime)
         {
             overlay.BeginOverlay(true, false);
-            foreach (Scripting.IEventSink sink in eventSinks.Items())
+            foreach (Scripting.IEventSink sink in eventSinks.Items)
             {
                 sink.Handle(frameContext);
             }
@@ -734,19 +734,19 @@ namespace Entities
         public void RenderSprites(Contracts.OverlayRenderer overlay, GameTime gameTime)
         {
             overlay.BeginOverlay(true, true);
-            foreach (Rendering.IUpdateListener listener in updateListeners.Items())
+            foreach (Rendering.IUpdateListener listener in updateListeners.Items)
             {
                 listener.Update(frameContext);
             }
             overlay.EndOverlay();
             overlay.BeginOverlay(false, true);
-            foreach (Rendering.IEventHandler handler in eventHandlers.Items())
+            foreach (Rendering.IEventHandler handler in eventHandlers.Items)
             {
                 handler.HandleEvent(frameContext);
             }
             overlay.EndOverlay();
             overlay.GetSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-            foreach (Rendering.IEventListener listener in eventListeners.Items())
+            foreach (Rendering.IEventListener listener in eventListeners.Items)
             {
                 listener.OnEvent(frameContext);
             }
@@ -819,7 +819,7 @@ namespace Entities
             renderer.ClearDirtyObjects();
             // Rotators go through base, mask and stencil passes, each drawn under its own state.
             // The overlay is drawn last with non-premultiplied blending.
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawBase(frameContext);
             }
@@ -827,7 +827,7 @@ namespace Entities
             renderer.Device.DepthStencilState = renderer.StencilRadiusState;
             renderer.DrawObjects(frameContext.Time);
             renderer.ClearDirtyObjects();
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawMask(frameContext);
             }
@@ -835,7 +835,7 @@ namespace Entities
             renderer.Device.DepthStencilState = renderer.StencilBlueprintState;
             renderer.DrawObjects(frameContext.Time);
             renderer.ClearDirtyObjects();
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawStencil(frameContext);
             }
@@ -846,7 +846,7 @@ namespace Entities
             renderer.DrawObjects(frameContext.Time);
             renderer.Device.BlendState = BlendState.NonPremultiplied;
             renderer.Device.DepthStencilState = renderer.DepthOnlyState;
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawOverlay(frameContext);
             }

@@ -82,8 +82,8 @@ namespace Entities {
 
 		public void Update(GameTime gameTime, GameTime updateTime) {
 			lastGameTime = gameTime.TotalGameTime.TotalMilliseconds;
-			if (sceneFilter.Items().Count > 0) {
-				EndlessRougeScene state = sceneFilter.Items().First();
+			if (sceneFilter.Items.Count > 0) {
+				EndlessRougeScene state = sceneFilter.Items.First();
 				int j = state.Map.GetUnits().Count;
 				if (j > maxPlayers) {
 					maxPlayers = j;

@@ -35,7 +35,7 @@ namespace Entities
                 return;
             }
 
-            if (GetGameLoadingState() == IScreen.ActionState.Running && !timer.IsRunning())
+            if (GetGameLoadingState() == IScreen.ActionState.Running && !timer.IsRunning)
             {
                 timer.Start();
             }
@@ -43,7 +43,7 @@ namespace Entities
             timer.Update(gameTime);
 
             MouseState mouseState = Mouse.GetState();
-            if (timer.IsExpired() || controllerContext.GetButtonState(ControllerState.Button.MenuAccept, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuBack, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuDown, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuUp, false, null) || mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed || mouseState.MiddleButton == ButtonState.Pressed)
+            if (timer.IsExpired || controllerContext.GetButtonState(ControllerState.Button.MenuAccept, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuBack, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuDown, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuUp, false, null) || mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed || mouseState.MiddleButton == ButtonState.Pressed)
             {
                 CheckAutoStart();
             }
@@ -51,7 +51,7 @@ namespace Entities
 
         public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime time)
         {
-            OverlayRenderer batcher = renderer.Batcher();
+            OverlayRenderer batcher = renderer.Batcher;
 
             renderer.Device.Clear(Color.White);
 
@@ -59,20 +59,20 @@ namespace Entities
 
             Entry sourceTexture = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
 
-            float x = renderer.ViewportWidth();
-            float y = renderer.ViewportHeight();
+            float x = renderer.ViewportWidth;
+            float y = renderer.ViewportHeight;
             float num1 = (float)sourceTexture.GetWidth() / (float)sourceTexture.GetHeight();
             float x1 = 0.0f;
             float y1 = 0.0f;
             if (x / y > num1)
             {
                 x = y * num1;
-                x1 = (renderer.ViewportWidth() - x) / 2f;
+                x1 = (renderer.ViewportWidth - x) / 2f;
             }
             else
             {
                 y = x / num1;
-                y1 = (renderer.ViewportHeight() - y) / 2f;
+                y1 = (renderer.ViewportHeight - y) / 2f;
             }
             sourceTexture.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(new Rectangle(0, 0, sourceTexture.GetWidth(), sourceTexture.GetHeight())), ApplyFade(Color.White), 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
             batcher.GetSpriteBatch().End();

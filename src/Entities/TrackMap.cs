@@ -23,9 +23,12 @@ using Statistics;
 using Support;
 using Wagons;
 using Wagons2;
+using Countdown = Protocols.Countdown;
+using TileMap = Screens.TileMap;
+using Train = Effects.Train;
 namespace Entities
 {
-    public class TrackMap : Context, IMovement, IUpdatable, IUpdateListener, IRenderContext, IScalable
+    public class TrackMap : Context, IMovement, Scripting.IUpdatable, IUpdateListener, IRenderContext, IScalable
     {
         public struct NodeFilter : INodeFilter
         {
@@ -345,7 +348,7 @@ namespace Entities
         /// </summary>
         public void Attach (UpdateContext context)
         {
-            if (GetIsActive () && pathRefreshTimer.IsExpired ()) {
+            if (GetIsActive () && pathRefreshTimer.IsExpired) {
                 pathRefreshTimer.Start ();
                 RecomputeOptimalPaths ();
             }
@@ -514,7 +517,7 @@ namespace Entities
             SceneObject bestNode = null;
             float bestDistance = float.MaxValue;
             areaQuery.Set (new Vector2 (position.X, position.Y), 2 * radius, 2 * radius);
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
                     float distance = (position - entity.GetCenter ()).LengthSquared ();
@@ -536,7 +539,7 @@ namespace Entities
             SceneObject bestNode = null;
             float bestDistance = float.MaxValue;
             areaQuery.Set (new Vector2 (position.X, position.Y), 2 * radius, 2 * radius);
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
                     float distance = (position - entity.GetCenter ()).LengthSquared ();
@@ -685,7 +688,7 @@ namespace Entities
             filter = filter ??(Func <SceneObject , bool >)(node => true);
             int count = 0;
             AreaQuery area = new AreaQuery (new Vector2 (fromX, 0), new Vector2 (toX, GetColumnOfX (toX)));
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject)
                 {
@@ -774,7 +777,7 @@ namespace Entities
             SearchState.BestNode = null;
             SearchState.Target = position;
             AreaQuery area = new AreaQuery (new Vector2 (position.X, position.Y), radius, radius);
-            ForEachInArea (CheckCandidate, ref area);
+            Query (CheckCandidate, ref area);
             return SearchState.BestNode;
         }
         /// <summary>
@@ -1027,7 +1030,7 @@ namespace Entities
                                 if (child is Duck || child is Snowman || child is Flamingo) {
                                     animals++;
                                 }
-                                if (child is IHasEnabledState && (child as IHasEnabledState).IsEnabled ()) {
+                                if (child is IHasEnabledState && (child as IHasEnabledState).IsEnabled) {
                                     enabled++;
                                 }
                             }

@@ -33,8 +33,8 @@ namespace Entities
         private static Entry[] loadingIcons;
         private static Entry loadingBackground;
         private static int iconIndex = 2;
-        private static Countdown iconTimer = new Countdown(1f, Priority.Low, null, false);
-        private GameSession session;
+        private static Protocols.Countdown iconTimer = new Protocols.Countdown(1f, Priority.Low, null, false);
+        private Scripting.GameSession session;
         private int stage;
 
         public static Tuple<string, byte[], int> ReadSaveData(Tuple<string, Stream> t)
@@ -270,11 +270,11 @@ namespace Entities
         {
             if (WorldGenerationScreen.loadingBackground == null)
                 return;
-            OverlayRenderer batcher = renderer.Batcher();
+            OverlayRenderer batcher = renderer.Batcher;
             batcher.ClearScreen(GameContext.GetCurrent().GetScreenManager().Tint());
             batcher.GetSpriteBatch().Begin();
-            float x = renderer.ViewportWidth();
-            float y = renderer.ViewportHeight();
+            float x = renderer.ViewportWidth;
+            float y = renderer.ViewportHeight;
             float num2 = x / y;
             float num3 = (float)loadingBackground.GetWidth();
             float num4 = (float)loadingBackground.GetHeight();
@@ -295,7 +295,7 @@ namespace Entities
             WorldGenerationScreen.loadingIcons[WorldGenerationScreen.iconIndex].Draw(batcher.GetSpriteBatch(), new Rectangle((int)(x1 + vector2.X + 10f), (int)y1, (int)(x * 0.033333335f), (int)(x * 0.04375)), new Rectangle?(new Rectangle(0, 0, icon.GetWidth(), icon.GetHeight())), Color.White, 0.0f, new Vector2(0.0f, icon.GetHeight() / 2f), Vector2.One, SpriteEffects.None, 0.0f);
             batcher.GetSpriteBatch().End();
             WorldGenerationScreen.iconTimer.Update(time);
-            if (!WorldGenerationScreen.iconTimer.IsExpired())
+            if (!WorldGenerationScreen.iconTimer.IsExpired)
                 return;
             ++WorldGenerationScreen.iconIndex;
             if (WorldGenerationScreen.iconIndex >= WorldGenerationScreen.loadingIcons.Length)

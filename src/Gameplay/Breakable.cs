@@ -30,7 +30,7 @@ namespace Gameplay
 
 		private ModelAsset filledModel;
 
-		private Tile fillSound;
+		private Statistics.Tile fillSound;
 
 		private SoundCue? fillCue;
 
@@ -265,7 +265,7 @@ namespace Gameplay
 			{
 				// When DCq holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
-				Train train = this.Bp<LevelBase>()?.CreateEntity(parent.J(), this);
+				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.J(), this);
 				if (train != null)
 				{
 					SetLayer(train.aJ());
@@ -297,11 +297,11 @@ namespace Gameplay
 			// otherwise it stops.
 			if (Parent is Worker && IsFilled())
 			{
-				if (!splash.IsActive())
+				if (!splash.IsActive)
 				{
 					splash.Restart();
 				}
-				splash.Position(((Worker)Parent).GetCarryPoint() + new Vector3(0f, 0f, 0.9f));
+				splash.Position = ((Worker)Parent).GetCarryPoint() + new Vector3(0f, 0f, 0.9f);
 				return;
 			}
 			splash.Stop();

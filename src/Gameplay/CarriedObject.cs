@@ -61,14 +61,14 @@ namespace Gameplay
 			// priming stops, OnRelease runs and the held entity becomes selectable.
 			if (IsPrimed())
 			{
-				if (!Timer.IsRunning())
+				if (!Timer.IsRunning)
 				{
 					Timer.Start();
 					IsReady = false;
 					OnDeploy();
 				}
 			}
-			else if (Timer.IsExpired())
+			else if (Timer.IsExpired)
 			{
 				OnRelease();
 				Timer.Stop();

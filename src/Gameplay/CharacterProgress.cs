@@ -99,7 +99,7 @@ namespace Gameplay
 		}
 	}
 
-	public class CharacterGrid : ProgressBar, IMovement, IUpdatable
+	public class CharacterGrid : ProgressBar, IMovement, Scripting.IUpdatable
 	{
 		/// <summary>
 		/// Width is two units per group. The value shown is filtered ids out of available ids.
@@ -121,7 +121,7 @@ namespace Gameplay
 		/// </summary>
 		public void BuildGrid(UpdateContext a)
 		{
-			var floor = new TileMap();
+			var floor = new Screens.TileMap();
 			int columns = 50;
 			floor.tiles = new WorldObject[columns, 20];
 			for (int i = 0; i < columns; i++)

@@ -47,16 +47,16 @@ namespace Gameplay
             position.Z = startPosition.Z + 1.5f * EaseInOut(timer.GetElapsedFraction());
             // Keeps the particle body 0.25 units above the coin, matching the offset used in
             // ScrewPart.
-            ScrewBody.Position(position + new Vector3(0f, 0f, 0.25f));
+            ScrewBody.Position = position + new Vector3(0f, 0f, 0.25f);
             InvalidateMatrix();
             timer.ApplyState(frame);
-            if (timer.IsExpired())
+            if (timer.IsExpired)
             {
                 Vector3 worldPosition = WorldPosition;
                 Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(renderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
-                emitter.Position(worldPosition);
-                emitter.Velocity(rotation);
-                emitter.Scale(scale);
+                emitter.Position = worldPosition;
+                emitter.Velocity = rotation;
+                emitter.Scale = scale;
                 emitter.Restart();
                 A(new Screens.Emitter(emitter, false));
                 Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_coins_select", worldPosition, frame.Input.c(worldPosition));

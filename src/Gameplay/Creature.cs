@@ -22,7 +22,7 @@ namespace Gameplay
    using global::Support;
    using global::Wagons2;
    using Microsoft.Xna.Framework;
-   public class Creature : PhysicsBody, IChildHost, IMovement, IUpdatable, IRenderContext
+   public class Creature : PhysicsBody, IChildHost, IMovement, Scripting.IUpdatable, IRenderContext
    {
       protected Sender healthChannel;
       protected Loader seededRandom;
@@ -355,7 +355,7 @@ namespace Gameplay
          if (q < this.health)
          {
             Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetAtlas(), Profiles.ParticleEmitter.EmitterPreset.Default);
-            lD.Position(this.WorldPosition);
+            lD.Position = this.WorldPosition;
             if (q > 0)
             {
                lD.capacity = this.health - q;
@@ -910,7 +910,7 @@ namespace Wagons2
             this.noteEmitter = new Contracts.ParticleEmitter(null, 0.2f);
             this.noteEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Music);
             this.noteEmitter.ParentNode = this;
-            this.noteEmitter.Position(new Vector3(1f, 0f, 2f));
+            this.noteEmitter.Position = new Vector3(1f, 0f, 2f);
          }
       }
       
@@ -1005,13 +1005,13 @@ namespace Wagons2
                if (this.noteEmitter != null)
                {
                   bool flag = base.GetTertiaryService().IsPlaying("atm_main_menu") || base.GetTertiaryService().IsPlaying("music_lava_atm") || base.GetTertiaryService().IsPlaying("music_desert_atm") || base.GetTertiaryService().IsPlaying("music_underwater_atm") || base.GetTertiaryService().IsPlaying("music_winter_atm");
-                  if (base.GetTertiaryService().IsMusicOn() && !flag && !this.noteEmitter.IsActive())
+                  if (base.GetTertiaryService().IsMusicOn() && !flag && !this.noteEmitter.IsActive)
                   {
                      this.noteEmitter.Restart();
                   }
                   else
                   {
-                     if (flag && this.noteEmitter.IsActive())
+                     if (flag && this.noteEmitter.IsActive)
                      {
                         this.noteEmitter.Stop();
                      }
@@ -1022,7 +1022,7 @@ namespace Wagons2
             {
                // noteEmitter is only made when rendering was enabled at construction, so this
                // branch expects it to exist.
-               if (this.noteEmitter.IsActive() || !base.GetTertiaryService().IsMusicOn())
+               if (this.noteEmitter.IsActive || !base.GetTertiaryService().IsMusicOn())
                {
                   this.noteEmitter.Stop();
                   GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
@@ -1033,7 +1033,7 @@ namespace Wagons2
          this.position.Z = 0f;
          // carrying is set here but never cleared again, so once it is on the bot keeps the carry
          // animations.
-         if (this.GetHeldObject() != null && !(this.GetHeldObject() is Rock) && !(this.GetHeldObject() is Barrel))
+         if (this.GetHeldObject() != null && !(this.GetHeldObject() is Gameplay.Rock) && !(this.GetHeldObject() is Barrel))
          {
             this.carrying = true;
          }

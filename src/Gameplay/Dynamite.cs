@@ -82,7 +82,7 @@ namespace Gameplay
 
 		public Dynamite(int count = 0)
 		{
-			Emitter.Scale(Vector3.One * 0.1f);
+			Emitter.Scale = Vector3.One * 0.1f;
 			Emitter.sizeFunc = ((Loader loader) => Vector3.One * 0.08f);
 			this.SetFuseCount(count);
 			Selectable = true;
@@ -97,7 +97,7 @@ namespace Gameplay
 			if (!linked)
 			{
 				renderState.A(Animation);
-				if (!Cooldown.IsRunning())
+				if (!Cooldown.IsRunning)
 				{
 					Arm();
 				}
@@ -138,7 +138,7 @@ namespace Gameplay
 			}
 			// The exploded statistic is sent once per dynamite, and only when a throwing worker is
 			// known.
-			if (Cooldown.IsExpired() && !statisticsReported && thrower != null)
+			if (Cooldown.IsExpired && !statisticsReported && thrower != null)
 			{
 				statisticsReported = true;
 				StatisticsUpdate.Schedule(this, StatisticsType.DynamiteExploded, StatisticsCategory.Sum, 1f, thrower);

@@ -63,9 +63,9 @@ namespace Gameplay
 					if (DCS)
 					{
 						GameContext.GetCurrent().GetUserSession().A("sfx_shop_item_place", position, GetLayer(), null);
-						ParticleEmitter emitter = new ParticleEmitter(wagon.RenderState.c(), ParticleEmitter.EmitterPreset.Default);
-						emitter.Position(wagon.WorldPosition);
-						emitter.Velocity(wagon.Velocity());
+						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
+						emitter.Position = wagon.WorldPosition;
+						emitter.Velocity(wagon.Velocity);
 						emitter.Restart();
 						A((Context)new Emitter(emitter, false));
 					}

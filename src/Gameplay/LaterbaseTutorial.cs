@@ -17,7 +17,7 @@ namespace Gameplay
     /// <summary>
     /// A rock tile that rebuilds its cell meshes on each draw, using State as the cell mask.
     /// </summary>
-    public class CellView : HardRock, IComposite, IAnimatable, IUpdatable, IRenderVisitor
+    public class CellView : HardRock, IComposite, IAnimatable, Scripting.IUpdatable, IRenderVisitor
     {
         public HardRock.CellMask State;
         private Sender stateSender;

@@ -44,7 +44,7 @@ namespace Gameplay
 		private ModelAsset innerModel;
 		private bool unusedFlag;
 		private readonly List<ParticleSlot> trackedParts = new List<ParticleSlot>();
-		private Countdown cooldown = new Countdown(0.5f, Priority.Low, null, false);
+		private Protocols.Countdown cooldown = new Protocols.Countdown(0.5f, Priority.Low, null, false);
 		private HashSet<SceneObject> affected = new HashSet<SceneObject>();
 
 		public override void Serialize(ref LqBuffer q)
@@ -267,7 +267,7 @@ namespace Gameplay
 			// Candidates are taken from a square of side twice the radius; TryHitCandidate then
 			// keeps only those within 0.5 of the meteor's surface.
 			AreaQuery area = new AreaQuery(new Vector2(WorldPosition.X, WorldPosition.Y), radius, radius);
-			Filter(candidate => TryHitCandidate(q, candidate), ref area);
+			Query(candidate => TryHitCandidate(q, candidate), ref area);
 			if (((Context)this).DCq)
 			{
 				ForEachTileInRange(tile => ApplyImpulse(q, tile), q.Input, true);
@@ -407,7 +407,7 @@ namespace Gameplay
 				}
 				// The crater keeps the original tile's kind and cell position.
 				CraterTile crater = new CraterTile(q.GetKind(), q.Position3);
-				TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.X);
+				Screens.TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.X);
 				map.SetTile(q.Position3.X, q.Position3.Y, crater);
 				// The children are snapshotted before being hit with force, because hitting can
 				// reparent them.
@@ -443,7 +443,7 @@ namespace Gameplay
 			private Vector3 origin;
 			private Vector3 direction;
 			private Color tint;
-			private Countdown lifetime = new Countdown(3f, Priority.Low, null, false);
+			private Protocols.Countdown lifetime = new Protocols.Countdown(3f, Priority.Low, null, false);
 
 			public override void Serialize(ref LqBuffer q)
 			{
@@ -482,11 +482,11 @@ namespace Gameplay
 			public void Resize(UpdateContext q)
 			{
 				Contracts.ParticleEmitter burst = new Contracts.ParticleEmitter(null, 0.2f);
-				burst.Position(origin);
+				burst.Position = origin;
 				burst.tint = tint.ToVector4();
 				// Only the Z component carries the heading angle from atan2(x, -y); the emitter
 				// takes it as a rotation, not as a speed.
-				burst.Velocity(new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y)));
+				burst.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqi);
 				burst.Restart();
 				A(new Emitter(burst, false));
@@ -553,8 +553,8 @@ namespace Gameplay
 			public void Resize(UpdateContext q)
 			{
 				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(mesh, Profiles.ParticleEmitter.EmitterPreset.Spray);
-				debris.Position(origin);
-				debris.Velocity(new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y)));
+				debris.Position = origin;
+				debris.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				debris.Restart();
 				A(new Emitter(debris, false));
 				F(false);

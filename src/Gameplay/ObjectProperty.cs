@@ -50,7 +50,7 @@ namespace Gameplay
 		public void AddMineLevel(int q) {
 			if (q > this.mineLevel) {
 				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetModel(), Profiles.ParticleEmitter.EmitterPreset.Default);
-				debris.Position(this.WorldPosition);
+				debris.Position = this.WorldPosition;
 				// Debris count equals the number of levels gained; for example, going from 1 to 4
 				// emits 3.
 				debris.capacity = q - this.mineLevel;
@@ -475,7 +475,7 @@ namespace Gameplay
 			}
 		}
 
-		public override void CaptureVertices(MeshBuilder q, TileMap r) {
+		public override void CaptureVertices(MeshBuilder q, Screens.TileMap r) {
 			if (!GameContext.EnableExperiments) {
 				return;
 			}

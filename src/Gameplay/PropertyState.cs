@@ -100,7 +100,7 @@ namespace Gameplay
 			if (q > this.chopCount)
 			{
 				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetTexture(), Profiles.ParticleEmitter.EmitterPreset.Default);
-				emitter.Position(this.WorldPosition);
+				emitter.Position = this.WorldPosition;
 				emitter.capacity = q - this.chopCount;
 				emitter.surfaceType = this.GetLayer();
 				this.Spawn(new Emitter(emitter, false));

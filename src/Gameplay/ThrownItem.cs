@@ -89,7 +89,7 @@ namespace Gameplay
 
             // Reaching height 0 ends the item just as timeout does; Move still runs this frame
             // afterwards.
-            if (LifeTimer.IsExpired() || WorldPosition .Z <= 0 )
+            if (LifeTimer.IsExpired || WorldPosition .Z <= 0 )
             {
                 F(false);
             }
@@ -184,13 +184,13 @@ namespace Gameplay
             base.Add(frame);
             Trail.Update(frame, true);
 
-            if (!Trail.IsActive())
+            if (!Trail.IsActive)
             {
                 Trail.Restart();
             }
 
-            Trail.Position(WorldPosition );
-            Trail.Offset(Velocity2() * 0.2f);
+            Trail.Position = WorldPosition ;
+            Trail.Offset = Velocity2() * 0.2f;
         }
 
         public override void Remove(Interop2.FrameContext frame)

@@ -528,10 +528,10 @@ namespace Entities
 		}
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D a, Support.BlueprintRenderer b, Microsoft.Xna.Framework.GameTime c)
 		{
-			b.Batcher();
-			b.Batcher().a(this.MenuOffset, this.FadeAlpha);
-			this.menu.A(b.Batcher(), c, this.FadeAlpha);
-			b.Batcher().c();
+			_ = b.Batcher;
+			b.Batcher.a(this.MenuOffset, this.FadeAlpha);
+			this.menu.A(b.Batcher, c, this.FadeAlpha);
+			b.Batcher.c();
 		}
 		private void QuitToLobbyOnline()
 		{

@@ -65,18 +65,18 @@ namespace Gameplay
 		{
 			base.OnDraw(frame);
 			// Press progress from 0 to 1 drives the text box fill. It is 0 while idle.
-			var edgeActivation = this.guiEvent.IsRunning() ? this.guiEvent.GetElapsedFraction() : 0;
+			var edgeActivation = this.guiEvent.IsRunning ? this.guiEvent.GetElapsedFraction() : 0;
 			textBox.a(edgeActivation);
-			if (firstPress == false && this.guiEvent.IsRunning())
+			if (firstPress == false && this.guiEvent.IsRunning)
 			{
 				// The sound key carries DCT, so stopping it ends only this button's loop.
 				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + DCT);
 			}
-			else if (!this.guiEvent.IsRunning())
+			else if (!this.guiEvent.IsRunning)
 			{
 				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + DCT);
 			}
-			firstPress = this.guiEvent.IsRunning();
+			firstPress = this.guiEvent.IsRunning;
 		}
 
 		/** A worker stands on the button. */
@@ -85,14 +85,14 @@ namespace Gameplay
 			textBox.A(textBox.A(context.Input.aG(), null) != null);
 			if (textBox.A(context.Input.aG()))
 			{
-				if (!guiEvent.IsRunning())
+				if (!guiEvent.IsRunning)
 				{
 					guiEvent.Start();
 				}
 				guiEvent.ApplyState(context);
 				// Fires on every update in which the countdown reports expired while a worker is
 				// still on the button.
-				if (guiEvent.IsExpired())
+				if (guiEvent.IsExpired)
 				{
 					OnConfirm()?.Invoke(context);
 				}
