@@ -74,7 +74,7 @@ namespace Entities
             // Lays out the stand again if it is set, then visits each worker's menu.
             if ((Scripting.Context)this.stand != (Scripting.Context)null)
               this.stand.Layout(this.position, this.character);
-            foreach (Gameplay.Worker pk in q.Input.GetWorkers())
+            foreach (Gameplay.Worker pk in q.Input.GetUnits())
             {
                 // Only local players with an open interaction menu are visited.
                 if (((Scripting.Context)pk).IsLocalPlayer && (Scripting.Context)pk.GetInteractionMenu() != (Scripting.Context)null)

@@ -31,8 +31,8 @@ namespace Entities
             base.Attach(gameSession);
             countdown.Start();
 
-            maps = new EntityFilter<TrackMap>(gameSession.GetEntities());
-            entities = gameSession.GetEntities();
+            maps = new EntityFilter<TrackMap>(gameSession.GetEntityManager());
+            entities = gameSession.GetEntityManager();
         }
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)

@@ -21,8 +21,8 @@ namespace Entities
         {
             base.Attach(gameSession);
             context = new UpdateContext();
-            maps = new EntityFilter<TrackMap>(gameSession.GetEntities());
-            stores = new EntityFilter<ValueStore>(gameSession.GetEntities());
+            maps = new EntityFilter<TrackMap>(gameSession.GetEntityManager());
+            stores = new EntityFilter<ValueStore>(gameSession.GetEntityManager());
         }
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)

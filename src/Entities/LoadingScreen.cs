@@ -49,7 +49,7 @@ namespace Entities
         public static void OpenAtLevel(OptInPanel parent, ReplayScreen replay, int levels)
         {
             int minLevel = 0;
-            LevelBase level = replay.GetWorld().c<LevelBase>();
+            LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
                 minLevel = level.GetActionCount();
@@ -83,7 +83,7 @@ namespace Entities
                 replay.ResetReplay();
                 return;
             }
-            LevelBase level = replay.GetWorld().c<LevelBase>();
+            LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
                 Kind current = level.Map.CPA[0].aJ();
@@ -149,7 +149,7 @@ namespace Entities
         public static void OpenDefault(OptInPanel parent, ReplayScreen replay)
         {
             Kind state = Kind.Option1;
-            LevelBase level = replay.GetWorld().c<LevelBase>();
+            LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
                 state = level.Map.CPA[0].aJ();
@@ -218,7 +218,7 @@ namespace Entities
                 // the replay can replace it.
                 if (this.level == null || this.level.DCs)
                 {
-                    this.level = session.c<LevelBase>();
+                    this.level = session.FindEntity<LevelBase>();
                 }
                 this.replay.GetReplay().A(30, gameTime);
                 if (--steps == 0)
@@ -233,7 +233,7 @@ namespace Entities
             }
             if (this.level == null || this.level.DCs)
             {
-                this.level = session.c<LevelBase>();
+                this.level = session.FindEntity<LevelBase>();
             }
             // Any steps left over mean the condition was met or back was pressed, so loading
             // stops.

@@ -174,8 +174,8 @@ namespace Entities
         {
             stateTimeline.ResetTimelines();
             Log.Write("NetworkReplication: Disposed stateTimeline", Log.LogLevel.Info);
-            session.GetEntities().UnsubscribeAdded(OnEntityAdded);
-            session.GetEntities().UnsubscribeRemoved(OnEntityRemoved);
+            session.GetEntityManager().UnsubscribeAdded(OnEntityAdded);
+            session.GetEntityManager().UnsubscribeRemoved(OnEntityRemoved);
             var targetScreen = GameApp.GetActiveScreen();
             // Delegate removal matches by target and method, so a new ChunkWriter over the same
             // method removes the one added earlier.
@@ -190,9 +190,9 @@ namespace Entities
         public void Attach(GameSession gameSession)
         {
             session = gameSession;
-            gameSession.GetEntities().SubscribeAdded(OnEntityAdded);
-            gameSession.GetEntities().SubscribeRemoved(OnEntityRemoved);
-            entities = gameSession.GetEntities();
+            gameSession.GetEntityManager().SubscribeAdded(OnEntityAdded);
+            gameSession.GetEntityManager().SubscribeRemoved(OnEntityRemoved);
+            entities = gameSession.GetEntityManager();
             var targetScreen = GameApp.GetActiveScreen();
             targetScreen.SetTarget(targetScreen.Target() + new ChunkWriter(OnMessageReceived));
             var indexScreen = GameApp.GetActiveScreen();
@@ -657,7 +657,7 @@ namespace Entities
             stateTimeline.RefreshTimelines();
             entities.RemoveAll();
             fullUpdateReceived = true;
-            session.GetEntities().Update(null, null);
+            session.GetEntityManager().Update(null, null);
 
             var recorder = session.GetSystem<ReplayRecorder>();
             if (recorder != null)

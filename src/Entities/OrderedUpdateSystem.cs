@@ -25,8 +25,8 @@ namespace Entities
         {
             base.Attach(gameSession);
             context = new UpdateContext();
-            maps = new EntityFilter<TrackMap>(gameSession.GetEntities());
-            stores = new EntityFilter<ValueStore>(gameSession.GetEntities());
+            maps = new EntityFilter<TrackMap>(gameSession.GetEntityManager());
+            stores = new EntityFilter<ValueStore>(gameSession.GetEntityManager());
         }
 
         /// <summary>

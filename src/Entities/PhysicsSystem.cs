@@ -23,7 +23,7 @@ namespace Entities
         public override void Attach(GameSession gameSession)
         {
             base.Attach(gameSession);
-            maps = new EntityFilter<TrackMap>(gameSession.GetEntities());
+            maps = new EntityFilter<TrackMap>(gameSession.GetEntityManager());
             contacts = new ContactResolver(gameSession);
         }
 

@@ -21,7 +21,7 @@ namespace Entities
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(voterId, targetId, BEE);
+            q.PushAll(voterId, targetId, Slot);
         }
 
         [SpecialName]
@@ -61,27 +61,27 @@ namespace Entities
                     return;
                 }
                 matcher.targetName = identity.RawId;
-                bool isOwnerVote = GameApp.GetActiveHost().B() == BEE.GetOrDefault2(-1, this);
+                bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
                 int playerCount = GameApp.GetActiveScreen().K().aZQ;
                 int votes = Enumerable.Count<Pair<string, string>>(q.Input.CoX.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
                 {
                     if ((playerCount == 4 && votes >= 2) || votes >= playerCount - 1 || isOwnerVote)
                     {
-                        Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.aG());
+                        Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
                         GameApp.GetActiveHost().C(blocked);
                         handled = true;
                     }
                 }
             }
-            if (added && q.Input.aG() != null && !handled)
+            if (added && q.Input.GetUnits() != null && !handled)
             {
                 Worker voter = null;
                 Worker target = null;
-                for (int i = 0; i < q.Input.aG().Count; i++)
+                for (int i = 0; i < q.Input.GetUnits().Count; i++)
                 {
-                    Worker worker = q.Input.aG()[i];
+                    Worker worker = q.Input.GetUnits()[i];
                     ClientIdentity identity = GameApp.GetActiveScreen().b(worker.DCO.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {

@@ -75,7 +75,7 @@ namespace Entities
 			{
 				menu.A(new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj", OnMeshShot));
 				// The seed entry has an empty action; it only displays the mode setting as text.
-				menu.A((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.c<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+				menu.A((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 				{
 				}));
 			}

@@ -125,7 +125,7 @@ namespace Entities
         public void Attach(Scripting.GameSession gameSession)
         {
             session = gameSession;
-            gameSession.GetWorld().SubscribeAdded(OnEntityAdded);
+            gameSession.GetEntityManager().SubscribeAdded(OnEntityAdded);
         }
 
         public virtual System.Collections.IEnumerable Enumerate()
@@ -222,9 +222,9 @@ namespace Entities
             Protocols.GameContext.GetCurrent().IsHeadless = !Support.GameVersion.IsCompatibleVersion(recordingLabel);
             // World updates run on both sides of the timeline reset so entities from the previous
             // part are flushed before new state is read.
-            session.GetWorld().Update(null, null);
+            session.GetEntityManager().Update(null, null);
             timelines.ResetTimelines();
-            session.GetWorld().Update(null, null);
+            session.GetEntityManager().Update(null, null);
             // Two frames are read up front so there is an interval to interpolate within. Playback
             // starts at the first frame's time, and the second becomes the next target.
             double firstTime = ReadFrame();
@@ -262,7 +262,7 @@ namespace Entities
             }
             elapsed = nextFrameTime;
             timelines.ClearPendingInserts();
-            timelines.ApplyPendingChanges(session.GetWorld(), elapsed);
+            timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
             // The elapsed time of this step is the recording time covered by the skip, not real
             // time.
             replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(nextFrameTime - startTime));
@@ -306,7 +306,7 @@ namespace Entities
                 needsNextPart = true;
             }
             timelines.ClearPendingInserts();
-            timelines.ApplyPendingChanges(session.GetWorld(), elapsed);
+            timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
             replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(delta));
             session.Update(replayTime);
         }
@@ -334,8 +334,8 @@ namespace Entities
         /// </summary>
         public bool WaitForState(Contracts.Kind? target)
         {
-            Effects.Train train = session.Find<Effects.Train>();
-            Effects.LevelBase level = session.Find<Effects.LevelBase>();
+            Effects.Train train = session.FindEntity<Effects.Train>();
+            Effects.LevelBase level = session.FindEntity<Effects.LevelBase>();
             bool untilEnd = false;
             if (!target.HasValue)
             {
@@ -365,7 +365,7 @@ namespace Entities
                     {
                         // The train may not exist at the start of the recording, so it is looked
                         // up again on every step until it appears.
-                        train = session.Find<Effects.Train>();
+                        train = session.FindEntity<Effects.Train>();
                     }
                     if (train != null && train.GetCurrentBiome() == target)
                     {
@@ -482,22 +482,22 @@ namespace Entities
 
         public void Attach(Scripting.GameSession session)
         {
-            composites = new Layout.SpatialIndex<Components.IComposite>(session.GetWorld());
-            behaviors = new Layout.SpatialIndex<IEntityBehavior>(session.GetWorld());
+            composites = new Layout.SpatialIndex<Components.IComposite>(session.GetEntityManager());
+            behaviors = new Layout.SpatialIndex<IEntityBehavior>(session.GetEntityManager());
             frameContext = new Interop2.FrameContext();
             frameContext.Input2 = Protocols.GameContext.GetCurrent().GetViewManager();
-            renderables = new Scripting.EntityFilter<Layout.IRenderable>(session.GetWorld(), false, false);
-            trackMaps = new Scripting.EntityFilter<TrackMap>(session.GetWorld(), false, false);
-            eventSinks = new Scripting.EntityFilter<Scripting.IEventSink>(session.GetWorld(), false, false);
-            eventListeners = new Scripting.EntityFilter<Rendering.IEventListener>(session.GetWorld(), false, false);
-            updateListeners = new Scripting.EntityFilter<Rendering.IUpdateListener>(session.GetWorld(), false, false);
-            eventHandlers = new Scripting.EntityFilter<Rendering.IEventHandler>(session.GetWorld(), false, false);
-            renderContexts = new Scripting.EntityFilter<Rendering.IRenderContext>(session.GetWorld(), false, false);
-            shopReceivers = new Layout.SpatialIndex<Game.Terrain.IShopReceiver>(session.GetWorld());
-            rotators = new Scripting.EntityFilter<IEntityRotator>(session.GetWorld(), false, false);
-            placers = new Scripting.EntityFilter<IEntityPlacer>(session.GetWorld(), false, false);
-            resizers = new Scripting.EntityFilter<IEntityResizer>(session.GetWorld(), false, false);
-            valueStores = new Scripting.EntityFilter<Layout.ValueStore>(session.GetWorld(), false, false);
+            renderables = new Scripting.EntityFilter<Layout.IRenderable>(session.GetEntityManager(), false, false);
+            trackMaps = new Scripting.EntityFilter<TrackMap>(session.GetEntityManager(), false, false);
+            eventSinks = new Scripting.EntityFilter<Scripting.IEventSink>(session.GetEntityManager(), false, false);
+            eventListeners = new Scripting.EntityFilter<Rendering.IEventListener>(session.GetEntityManager(), false, false);
+            updateListeners = new Scripting.EntityFilter<Rendering.IUpdateListener>(session.GetEntityManager(), false, false);
+            eventHandlers = new Scripting.EntityFilter<Rendering.IEventHandler>(session.GetEntityManager(), false, false);
+            renderContexts = new Scripting.EntityFilter<Rendering.IRenderContext>(session.GetEntityManager(), false, false);
+            shopReceivers = new Layout.SpatialIndex<Game.Terrain.IShopReceiver>(session.GetEntityManager());
+            rotators = new Scripting.EntityFilter<IEntityRotator>(session.GetEntityManager(), false, false);
+            placers = new Scripting.EntityFilter<IEntityPlacer>(session.GetEntityManager(), false, false);
+            resizers = new Scripting.EntityFilter<IEntityResizer>(session.GetEntityManager(), false, false);
+            valueStores = new Scripting.EntityFilter<Layout.ValueStore>(session.GetEntityManager(), false, false);
             viewMatrix = Protocols.GameContext.GetCurrent().GetViewManager().Camera.GetViewMatrix();
         }
 

@@ -113,8 +113,8 @@ namespace Entities
 
         public void Attach(GameSession gameSession)
         {
-            gameSession.GetEntities().SubscribeUpdated(OnEntityAdded);
-            gameSession.GetEntities().SubscribeRemoved(OnEntityRemoved);
+            gameSession.GetEntityManager().SubscribeUpdated(OnEntityAdded);
+            gameSession.GetEntityManager().SubscribeRemoved(OnEntityRemoved);
             startTime = DateTime.Now;
             session = gameSession;
             GameApp.Profiler.Subscribe(false, OnProfilerEvent);
@@ -138,7 +138,7 @@ namespace Entities
 
         public void WriteState(BinaryWriter output, double time)
         {
-            timelines.WriteAll(session.GetEntities(), output, time);
+            timelines.WriteAll(session.GetEntityManager(), output, time);
         }
 
         public void SetMaxPeers(int count)
@@ -264,7 +264,7 @@ namespace Entities
                 writer.Write(FormatVersion);
                 writer.Write(GameVersion.CurrentVersion());
                 writer.Write(recordTime);
-                timelines.WriteAllReplay(session.GetEntities(), writer, recordTime);
+                timelines.WriteAllReplay(session.GetEntityManager(), writer, recordTime);
                 return;
             }
 
@@ -279,7 +279,7 @@ namespace Entities
                 if (framesSinceFullUpdate == fullUpdateInterval)
                 {
                     framesSinceFullUpdate = 0;
-                    timelines.WriteReplayPadded(session.GetEntities(), writer, recordTime);
+                    timelines.WriteReplayPadded(session.GetEntityManager(), writer, recordTime);
                 }
                 else
                 {

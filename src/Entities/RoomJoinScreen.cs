@@ -232,7 +232,7 @@ namespace Entities {
                         _session.SetSystemPaused<SceneRenderer>(true);
                     }
                 } else {
-                    _session.AddSystem(new ReplayRecorder(new EntityCreator()));
+                    _session.Add(new ReplayRecorder(new EntityCreator()));
                 }
 
                 if (_lobby.HasPending()) {

@@ -46,7 +46,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)BEE);
+			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)Slot);
 		}
 
 		static SpeedGauge()
@@ -128,7 +128,7 @@ namespace Entities
 			{
 				r = GetTarget().GetBrakingForce();
 			}
-			if (q.Input.aG().Any(SpeedGaugeCache.HasControlPredicate ?? (SpeedGaugeCache.HasControlPredicate = new Func<Worker, bool>(SpeedGaugeCache.Instance.IsControlSource))))
+			if (q.Input.GetUnits().Any(SpeedGaugeCache.HasControlPredicate ?? (SpeedGaugeCache.HasControlPredicate = new Func<Worker, bool>(SpeedGaugeCache.Instance.IsControlSource))))
 			{
 				r = GetTarget().GetMaxPowerForce();
 				s = 0f;
@@ -181,7 +181,7 @@ namespace Entities
 		/// </summary>
 		private void GetSpeedRange(UpdateContext q, Mode r, out float s, out float u)
 		{
-			int v = q.Input.aG().Count;
+			int v = q.Input.GetUnits().Count;
 			float w = EndlessRougeScene.GetDelayFor(v, Kind.Option1);
 			float x = EndlessRougeScene.GetDelayFor(v, q.Input.CPA[0].aJ());
 			s = 0.1f;
@@ -258,9 +258,9 @@ namespace Entities
 			// at the first such worker.
 			if (IsWarning && q.Input != null)
 			{
-				for (int num = 0; num < q.Input.aG().Count; num++)
+				for (int num = 0; num < q.Input.GetUnits().Count; num++)
 				{
-					if (q.Input.aG()[num].GetLayer() is Locomotive && ((SceneObject)(q.Input.aG()[num].GetLayer() as Locomotive)).GetLayer() == Kind.Option8)
+					if (q.Input.GetUnits()[num].GetLayer() is Locomotive && ((SceneObject)(q.Input.GetUnits()[num].GetLayer() as Locomotive)).GetLayer() == Kind.Option8)
 					{
 						IsWarning = false;
 						return;

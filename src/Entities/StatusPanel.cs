@@ -75,8 +75,8 @@ namespace Entities {
         // Workers are searched only when there is exactly one train; otherwise the panel stays
         // hidden.
         if (update.Input.Trains.Count == 1) {
-          for (var i = 0; i < update.Input.GetWorkers().Count; i++) {
-            var worker = update.Input.GetWorkers()[i];
+          for (var i = 0; i < update.Input.GetUnits().Count; i++) {
+            var worker = update.Input.GetUnits()[i];
             if (((ComponentSlot<Worker>) worker.stateMachine).IsActive()) {
               trackedWorker = worker;
               break;

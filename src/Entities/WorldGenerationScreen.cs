@@ -155,7 +155,7 @@ namespace Entities
 
         private void LoadFromSavedGame()
         {
-            SaveManager saveManager = session.Get<SaveManager>();
+            SaveManager saveManager = session.GetSystem<SaveManager>();
 
             try
             {
@@ -234,10 +234,10 @@ namespace Entities
                 GameTime gameTime = new GameTime();
                 for (int i = 0; i < 3; i++)
                 {
-                    session.Get<EntityManager>().Update(gameTime, gameTime);
-                    session.Get<SceneRenderer>().Update(gameTime, gameTime);
-                    session.Get<EntityUpdater>().Update(gameTime, gameTime);
-                    session.Get<SaveManager>().Update(gameTime, gameTime);
+                    session.GetEntityManager().Update(gameTime, gameTime);
+                    session.GetSystem<SceneRenderer>().Update(gameTime, gameTime);
+                    session.GetSystem<EntityUpdater>().Update(gameTime, gameTime);
+                    session.GetSystem<SaveManager>().Update(gameTime, gameTime);
                 }
 
                 return true;

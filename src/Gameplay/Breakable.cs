@@ -48,7 +48,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		private EnergyShield GetShield()

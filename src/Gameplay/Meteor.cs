@@ -49,7 +49,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public ColliderManager Shape()
@@ -447,7 +447,7 @@ namespace Gameplay
 
 			public override void Serialize(ref LqBuffer q)
 			{
-				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)BEE);
+				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)Slot);
 			}
 
 			public int Scale()
@@ -507,7 +507,7 @@ namespace Gameplay
 
 			public override void Serialize(ref LqBuffer q)
 			{
-				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)BEE);
+				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)Slot);
 			}
 
 			public int Scale()

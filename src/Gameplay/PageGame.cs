@@ -133,16 +133,16 @@ namespace Gameplay
                 return;
             }
 
-            valueBox.SetActive(valueBox.FindHovering(context.Input.GetWorkers(), Continue) != null);
+            valueBox.SetActive(valueBox.FindHovering(context.Input.GetUnits(), Continue) != null);
 
             // A press opens the save list, and a release in the same frame still plays the click.
-            var p = valueBox.FindPressed(context.Input.GetWorkers(), Continue);
+            var p = valueBox.FindPressed(context.Input.GetUnits(), Continue);
             if (p != null)
             {
                 SelectItem(context, p);
             }
 
-            p = valueBox.FindReleased(context.Input.GetWorkers(), Continue);
+            p = valueBox.FindReleased(context.Input.GetUnits(), Continue);
             if (p != null)
             {
                 valueBox.Click();
@@ -249,15 +249,15 @@ namespace Gameplay
                 return;
             }
 
-            textBox.SetActive(textBox.FindHovering(context.Input.GetWorkers(), Continue) != null);
+            textBox.SetActive(textBox.FindHovering(context.Input.GetUnits(), Continue) != null);
 
-            var p = textBox.FindPressed(context.Input.GetWorkers(), Continue);
+            var p = textBox.FindPressed(context.Input.GetUnits(), Continue);
             if (p != null)
             {
                 StartChallenge(context, p);
             }
 
-            p = textBox.FindReleased(context.Input.GetWorkers(), Continue);
+            p = textBox.FindReleased(context.Input.GetUnits(), Continue);
             if (p != null)
             {
                 textBox.Click();

@@ -129,7 +129,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public Scripting.Layer Layer()
@@ -234,7 +234,7 @@ namespace Gameplay
             // currently in a zone.
             TitleLabel.a(false);
             TitleLabel.B(false);
-            foreach (Worker item in context.Input.aG())
+            foreach (Worker item in context.Input.GetUnits())
             {
                 if (!((Scripting.Context)item).DCP)
                 {

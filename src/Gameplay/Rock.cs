@@ -13,7 +13,7 @@ namespace Gameplay
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Rock()

@@ -150,7 +150,7 @@ namespace Gameplay
 			}
 			InputLabel.A(TypedText, (List<Discord.Entry>)null);
 			SetEditing(false);
-			foreach (Worker worker in context.Input.aG())
+			foreach (Worker worker in context.Input.GetUnits())
 			{
 				if (worker.DCP && lockedControllers.ContainsKey(worker.DCT))
 				{
@@ -179,7 +179,7 @@ namespace Gameplay
 			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
-			if (InputLabel.A(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
+			if (InputLabel.A(context.Input.GetUnits(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
 			{
 				if (!IsEditing())
 				{
@@ -196,7 +196,7 @@ namespace Gameplay
 				textBox.A(false);
 				InputLabel.A(false);
 			}
-			Worker selectedWorker = InputLabel.B(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
+			Worker selectedWorker = InputLabel.B(context.Input.GetUnits(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
 			if (selectedWorker != null)
 			{
 				TryEnterEdit(context, selectedWorker);
@@ -210,7 +210,7 @@ namespace Gameplay
 					controller.StartDelay(0);
 					Protocols.GameContext.GetCurrent().GetWorldState().A(context.Time);
 				}
-				foreach (Worker worker in context.Input.aG())
+				foreach (Worker worker in context.Input.GetUnits())
 				{
 					if (lockedControllers.ContainsKey(worker.DCT))
 					{

@@ -268,7 +268,7 @@ namespace Entities
 			this.TransitionOnTime = 1f;
 			this.TransitionOffTime = 1f;
 			this.BuildMenu();
-			this.train = a.c<Effects.Train>();
+			this.train = a.FindEntity<Effects.Train>();
 			// Only offline sessions call the pause here; Resume's offline branch calls the
 			// matching counterpart.
 			if (!b)
@@ -461,7 +461,7 @@ namespace Entities
 			}));
 			this.menu.A(lc, new Effects.MenuEntry("Kill players", "Really?", new System.Action(this.KillPlayers)));
 			// The seed entry only shows the value; its action is empty.
-			this.menu.A(null, new Effects.MenuEntry("Seed", this.session.c<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+			this.menu.A(null, new Effects.MenuEntry("Seed", this.session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 			{
 			}));
 			this.menu.A(null, new Effects.MenuEntry("EndGame", new System.Action(this.EndGame)));
@@ -521,7 +521,7 @@ namespace Entities
 		/// </summary>
 		private void AddWagonToTrains(Func<Gameplay.WagonBase> func)
 		{
-			foreach (Effects.Train current in this.session.c<TrackMap>().Tracks)
+			foreach (Effects.Train current in this.session.FindEntity<TrackMap>().Tracks)
 			{
 				current.AppendWagon(func.Invoke());
 			}
@@ -560,7 +560,7 @@ namespace Entities
 		}
 		private void KillPlayers()
 		{
-			TrackMap trackMap = this.session.c<TrackMap>();
+			TrackMap trackMap = this.session.FindEntity<TrackMap>();
 			foreach (Gameplay.Worker current in trackMap.GetUnits())
 			{
 				current.TryTakeItem(trackMap, false);
@@ -568,11 +568,11 @@ namespace Entities
 		}
 		private void EndGame()
 		{
-			this.session.c<Effects.LevelBase>().SetIsFinished(true);
+			this.session.FindEntity<Effects.LevelBase>().SetIsFinished(true);
 		}
 		private void RunSpecialAction()
 		{
-			this.session.c<Effects.LevelBase>().ShowHelp();
+			this.session.FindEntity<Effects.LevelBase>().ShowHelp();
 		}
 		/// <summary>
 		/// This turns on the four cheat flags that the toggles above also control, then stops the
@@ -587,7 +587,7 @@ namespace Entities
 			global::Protocols.GameContext.GetCurrent().SetEnableChat(true);
 			this.train.SetSpeedLimit(0f);
 			this.train.FindFirstWagon<Wagons.OverheatingWagon>().SetWarningVisible(false);
-			Screens.StandScreen stand = this.session.c<Screens.StandScreen>();
+			Screens.StandScreen stand = this.session.FindEntity<Screens.StandScreen>();
 			if (stand == null)
 			{
 				return;
@@ -604,7 +604,7 @@ namespace Entities
 		/// </summary>
 		private void UpgradeAllWagons()
 		{
-			foreach (Effects.Train currentTrain in this.session.c<TrackMap>().Tracks)
+			foreach (Effects.Train currentTrain in this.session.FindEntity<TrackMap>().Tracks)
 			{
 				using (IEnumerator<Gameplay.WagonBase> enumerator = currentTrain.GetWagonList().GetEnumerator())
 				{
@@ -659,7 +659,7 @@ namespace Entities
 		}
 		private void DowngradeAllWagons()
 		{
-			foreach (Effects.Train currentTrain in this.session.c<TrackMap>().Tracks)
+			foreach (Effects.Train currentTrain in this.session.FindEntity<TrackMap>().Tracks)
 			{
 				using (IEnumerator<Gameplay.WagonBase> enumerator = currentTrain.GetWagonList().GetEnumerator())
 				{
@@ -677,7 +677,7 @@ namespace Entities
 		/// </summary>
 		private void AddMoney()
 		{
-			Screens.StandScreen stand = this.session.c<Screens.StandScreen>();
+			Screens.StandScreen stand = this.session.FindEntity<Screens.StandScreen>();
 			if (stand == null)
 			{
 				return;

@@ -82,8 +82,8 @@ namespace Gameplay
 		/** A worker stands on the button. */
 		public virtual void Apply(UpdateContext context)
 		{
-			textBox.A(textBox.A(context.Input.aG(), null) != null);
-			if (textBox.A(context.Input.aG()))
+			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
+			if (textBox.A(context.Input.GetUnits()))
 			{
 				if (!guiEvent.IsRunning)
 				{
@@ -204,8 +204,8 @@ namespace Gameplay
 				textBox.A(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.aG(), TargetFilter()) != null);
-			Worker worker = textBox.B(context.Input.aG(), TargetFilter());
+			textBox.A(textBox.A(context.Input.GetUnits(), TargetFilter()) != null);
+			Worker worker = textBox.B(context.Input.GetUnits(), TargetFilter());
 			if (worker != null)
 			{
 				var optInPanel = GameContext.GetCurrent().GetRenderer().GetScreen() as OptInPanel;
@@ -218,7 +218,7 @@ namespace Gameplay
 
 				currentFrame = 30;
 			}
-			worker = textBox.b(context.Input.aG(), TargetFilter());
+			worker = textBox.b(context.Input.GetUnits(), TargetFilter());
 			if(worker != null)
 			{
 				textBox.D();
@@ -240,7 +240,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public bool IsOn()
@@ -331,7 +331,7 @@ namespace Gameplay
 		
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return this.textBox.A(context.Input.aG(), filter) != null;
+			return this.textBox.A(context.Input.GetUnits(), filter) != null;
 		}
 
 		/// <summary>
@@ -346,8 +346,8 @@ namespace Gameplay
 				textBox.A(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.aG(), null) != null);
-			Worker worker = textBox.B(context.Input.aG(), null);
+			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
+			Worker worker = textBox.B(context.Input.GetUnits(), null);
 			if (worker != null)
 			{
 				// While an OptInPanel is up, the press is ignored and the state is left unchanged.
@@ -364,7 +364,7 @@ namespace Gameplay
 				}
 				this.OnActivated(context);
 			}
-			if (textBox.b(context.Input.aG(), null) != null)
+			if (textBox.b(context.Input.GetUnits(), null) != null)
 			{
 				textBox.D();
 			}
