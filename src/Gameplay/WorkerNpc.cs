@@ -24,11 +24,11 @@ namespace Gameplay
 	/// Friendly worker that walks to goalPosition, waves on arrival, and shows the trailer or
 	/// announcement banner according to the owner's state.
 	/// </summary>
-	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, IUpdatable
+	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsVisibleToPlayer
@@ -311,7 +311,7 @@ namespace Gameplay
 
 		private const int MaxCountdown = 30;
 
-		private ParticleEmitter emitter;
+		private Contracts.ParticleEmitter emitter;
 
 		private string message = "";
 
