@@ -263,10 +263,10 @@ namespace Scripting {
                         }
                         if (wagon is Wagons2.BoxWagon) {
                             Wagons2.BoxWagon box = wagon as Wagons2.BoxWagon;
-                            if (box.CanAddOfKind(MaterialKind.Stone)) {
+                            if (box.CanAcceptKind(MaterialKind.Stone)) {
                                 this.stoneBoxWagons.Add(box);
                             }
-                            if (box.CanAddOfKind(MaterialKind.Wood)) {
+                            if (box.CanAcceptKind(MaterialKind.Wood)) {
                                 this.woodBoxWagons.Add(box);
                             }
                             context.woodCount += box.CountSecondary();
@@ -292,13 +292,13 @@ namespace Scripting {
                             context.hasStoneCargoNeed |= transformer.CanAcceptKind(MaterialKind.Stone);
                         } else {
                             if (wagon is Wagons2.DynamiteWagon2) {
-                                if ((wagon as Wagons2.DynamiteWagon2).GetPendingCraft() != null) {
+                                if ((wagon as Wagons2.DynamiteWagon2).FindSelectable() != null) {
                                     this.pickupWagons.Add(wagon);
-                                } else if ((wagon as Wagons2.DynamiteWagon2).CanHoldKind(MaterialKind.Stone)) {
+                                } else if ((wagon as Wagons2.DynamiteWagon2).CanAcceptKind(MaterialKind.Stone)) {
                                     this.dynamiteWagons.Add(wagon as Wagons2.DynamiteWagon2);
                                 }
                             } else if (wagon is Wagons2.DynamiteWagon) {
-                                if ((wagon as Wagons2.DynamiteWagon).GetPickupTarget() != null) {
+                                if ((wagon as Wagons2.DynamiteWagon).FindSelectable() != null) {
                                     this.pickupWagons.Add(wagon);
                                 }
                             } else if (wagon is Wagons.SlotMachineWagon) {

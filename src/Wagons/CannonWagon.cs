@@ -140,10 +140,10 @@ namespace Wagons
             tier = 0;
         }
 
-        public override bool CanTarget(Worker worker, SceneObject item)
+        public override bool CanInteractWith(Worker worker, SceneObject item)
         {
             // Material blocks are only targetable while no reload is pending.
-            return base.CanTarget(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
+            return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
         }
 
         public override void Update(UpdateContext context)
@@ -320,7 +320,7 @@ namespace Wagons
             holderModel.Draw(rotationMatrix, frame.Input2, flags);
         }
 
-        public override bool TryTargetOrAttach(SceneObject item, bool dryRun)
+        public override bool TryLink(SceneObject item, bool dryRun)
         {
             // Only one block can be loaded at a time.
             if (FindChild<MaterialBlock>() != null)

@@ -201,24 +201,24 @@ namespace Wagons
             this.renderState = this.GetPrimaryService().LoadModel("CollectorWagon_" + num);
         }
 
-        public override bool AcceptsCargo(SceneObject q)
+        public override bool CanTake(SceneObject q)
         {
             MaterialBlock block = q as MaterialBlock;
             return block != null && block.GetKind() == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity();
         }
 
-        public override bool AcceptsItemType(MaterialBlock.MaterialKind q)
+        public override bool CanAcceptKind(MaterialBlock.MaterialKind q)
         {
             return q == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity();
         }
 
-        public override bool TryAttach(SceneObject q, bool r)
+        public override bool TryLink(SceneObject q, bool r)
         {
-            if (base.TryAttach(q, r))
+            if (base.TryLink(q, r))
             {
                 return true;
             }
-            if (this.AcceptsCargo(q) && !this.IsDisabled())
+            if (this.CanTake(q) && !this.IsDisabled())
             {
                 // With r set, this is only a check: the block is reported as accepted but not
                 // moved.
@@ -232,7 +232,7 @@ namespace Wagons
             return false;
         }
 
-        public override SceneObject FindTransferTarget(Vector3 q)
+        public override SceneObject PickAt(Vector3 q)
         {
             if (this.IsDisabled())
             {
@@ -304,11 +304,11 @@ namespace Wagons
                 if (pl is BoxWagon)
                 {
                     BoxWagon qq = (pl as BoxWagon);
-                    if ((pl as BoxWagon).CanAddOfKind(MaterialBlock.MaterialKind.Stone))
+                    if ((pl as BoxWagon).CanAcceptKind(MaterialBlock.MaterialKind.Stone))
                     {
                         acceptsCollect = true;
                     }
-                    if (qq.CanAddOfKind(MaterialBlock.MaterialKind.Wood))
+                    if (qq.CanAcceptKind(MaterialBlock.MaterialKind.Wood))
                     {
                         acceptsLoad = true;
                     }
@@ -392,7 +392,7 @@ namespace Wagons
                                 if (x is BoxWagon)
                                 {
                                     BoxWagon wagon = x as BoxWagon;
-                                    if (wagon != null && wagon.CanAcceptEntry(GetCollectedBlock()))
+                                    if (wagon != null && wagon.CanTake(GetCollectedBlock()))
                                     {
                                         GetCollectedBlock().Parent = wagon;
                                         break;

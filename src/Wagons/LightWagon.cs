@@ -163,14 +163,14 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("LightWagon_" + newLevel.ToString());
 		}
 
-		public override bool CanAcceptLamp(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
 			MaterialBlock block;
 			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(item, out block)
 				&& block.GetKind() == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity;
 		}
 
-		public override bool CanAcceptStat(MaterialBlock.MaterialKind kind)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			return kind == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity;
 		}
@@ -180,7 +180,7 @@ namespace Wagons
 			if (base.TryLink(item, mustManuallyBeAccepted))
 				return true;
 
-			if (CanAcceptLamp(item) && !IsBroken())
+			if (CanTake(item) && !IsBroken())
 			{
 				if (!mustManuallyBeAccepted)
 				{

@@ -258,7 +258,7 @@ namespace Wagons
 			return ObjectLookup.A<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
 		
-		public override bool AcceptsOreType(MaterialBlock.MaterialKind q)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind q)
 		{
 			return q == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}

@@ -64,7 +64,7 @@ namespace Wagons
 			return ItemKind.Milk;
 		}
 
-		public override bool CanAcceptLamp(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
 			return item is Creature;
 		}

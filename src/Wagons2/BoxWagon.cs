@@ -148,17 +148,17 @@ namespace Wagons2
 			this.renderState = this.GetPrimaryService().A("BoxWagon_" + num);
 		}
 
-		public override bool TryAttach(Worker worker, SceneObject item)
+		public override bool CanInteractWith(Worker worker, SceneObject item)
 		{
-			return base.TryAttach(worker, item);
+			return base.CanInteractWith(worker, item);
 		}
 
-		public override bool CanAcceptEntry(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
-			return item is MaterialBlock && this.CanAddOfKind((item as MaterialBlock).GetKind());
+			return item is MaterialBlock && this.CanAcceptKind((item as MaterialBlock).GetKind());
 		}
 
-		public override bool CanAddOfKind(MaterialBlock.MaterialKind kind)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			// No kind may be added while either of these conditions holds, even below capacity.
 			if (this.IsBurning() || this.IsBroken())
@@ -214,9 +214,9 @@ namespace Wagons2
 		/// The base class gets the first chance to take the item. With simulate set, the capacity
 		/// checks still run but nothing is reparented.
 		/// </summary>
-		public override bool TryAddItem(SceneObject item, bool simulate)
+		public override bool TryLink(SceneObject item, bool simulate)
 		{
-			if (base.TryAddItem(item, simulate))
+			if (base.TryLink(item, simulate))
 			{
 				return true;
 			}
@@ -252,7 +252,7 @@ namespace Wagons2
 			return false;
 		}
 
-		public override SceneObject FindNearest(Vector3 position)
+		public override SceneObject PickAt(Vector3 position)
 		{
 			if (this.IsBurning())
 			{
@@ -281,7 +281,7 @@ namespace Wagons2
 			return result;
 		}
 
-		public override SceneObject TryGetSlot(SceneObject item, bool simulate)
+		public override SceneObject ResolveLink(SceneObject item, bool simulate)
 		{
 			if (this.IsBurning())
 			{
@@ -299,16 +299,16 @@ namespace Wagons2
 			{
 				return slot;
 			}
-			if (this.TryAddItem(item, simulate))
+			if (this.TryLink(item, simulate))
 			{
 				return slot;
 			}
 			return null;
 		}
 
-		public override bool CanAcceptItem(SceneObject item)
+		public override bool CanLinkTo(SceneObject item)
 		{
-			if (base.CanAcceptItem(item))
+			if (base.CanLinkTo(item))
 			{
 				return true;
 			}

@@ -23,7 +23,7 @@ namespace Wagons2 {
 			: base("Wagon_1", 1.6f, 0.75f, Switch.On) {
 		}
 
-		public override SceneObject GetCoupled() {
+		public override SceneObject FindSelectable() {
 			return coupled;
 		}
 
@@ -31,7 +31,7 @@ namespace Wagons2 {
 		/// Returns the selectable root of the coupled piece, but clears the slot only when that
 		/// root is the piece itself.
 		/// </summary>
-		public override SceneObject Uncouple() {
+		public override SceneObject FindSelectableRoot() {
 			if (coupled != null) {
 				SceneObject result = coupled.FindSelectableRoot ();
 				if (result == coupled) {
@@ -45,7 +45,7 @@ namespace Wagons2 {
 		/// <summary>
 		/// With dryRun true, nothing is attached; it only reports whether coupling would succeed.
 		/// </summary>
-		public override bool TryCouple(SceneObject piece, bool dryRun) {
+		public override bool TryLink(SceneObject piece, bool dryRun) {
 			if (coupled == null) {
 				if (!dryRun) {
 					coupled = piece;
@@ -58,9 +58,9 @@ namespace Wagons2 {
 		}
 
 		/// <summary>
-		/// Unlike TryCouple, this attaches without recording the piece as coupled.
+		/// Unlike TryLink, this attaches without recording the piece as coupled.
 		/// </summary>
-		public override bool TryAttach(SceneObject piece) {
+		public override bool CanLinkTo(SceneObject piece) {
 			if (coupled == null) {
 				this.AttachToThis (piece);
 				return true;

@@ -174,7 +174,7 @@ namespace Wagons2
         /// <summary>
         /// A placement is refused outright while IsBurning() or IsBroken() holds, even when the piece would fit.
         /// </summary>
-        public override bool CanAcceptPlacement(Worker pk, SceneObject v)
+        public override bool CanInteractWith(Worker pk, SceneObject v)
         {
             if (IsBurning() || IsBroken())
             {
@@ -186,21 +186,21 @@ namespace Wagons2
                 return true;
             }
 
-            return base.CanAcceptPlacement(pk, v);
+            return base.CanInteractWith(pk, v);
         }
 
         /// <summary>
         /// Gives nothing while the wagon is flagged as crafting, otherwise the first finished
         /// piece.
         /// </summary>
-        public override SceneObject GetPendingCraft()
+        public override SceneObject FindSelectable()
         {
             if (IsActive())
             {
                 return null;
             }
 
-            return TakeCraftOutput();
+            return FindSelectableRoot();
         }
 
         public bool CanHoldPiece(SceneObject v)
@@ -323,7 +323,7 @@ namespace Wagons2
             }
         }
 
-        public override SceneObject TakeCraftOutput()
+        public override SceneObject FindSelectableRoot()
         {
             if (IsBurning())
             {
@@ -343,7 +343,7 @@ namespace Wagons2
             return null;
         }
 
-        public override bool TryAcceptPiece(SceneObject v, bool dryRun)
+        public override bool TryLink(SceneObject v, bool dryRun)
         {
             if (IsBurning())
             {
@@ -380,14 +380,14 @@ namespace Wagons2
                 return true;
             }
 
-            return base.TryAcceptPiece(v, dryRun);
+            return base.TryLink(v, dryRun);
         }
 
         /// <summary>
         /// Hands back a finished piece only when the given piece can also be taken in; the piece
         /// returned is not removed here.
         /// </summary>
-        public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
+        public override SceneObject ResolveLink(SceneObject v, bool dryRun)
         {
             if (IsBurning())
             {
@@ -395,7 +395,7 @@ namespace Wagons2
             }
 
             SceneObject nn = null;
-            nn = TakeCraftOutput();
+            nn = FindSelectableRoot();
             if (nn == null)
             {
                 return null;
@@ -408,7 +408,7 @@ namespace Wagons2
                 return nn;
             }
 
-            if (TryAcceptPiece(v, dryRun))
+            if (TryLink(v, dryRun))
             {
                 return nn;
             }
@@ -416,7 +416,7 @@ namespace Wagons2
             return null;
         }
 
-        public override bool CanAcceptPiece(SceneObject v)
+        public override bool CanLinkTo(SceneObject v)
         {
             if (IsBurning())
             {

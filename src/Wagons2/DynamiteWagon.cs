@@ -63,11 +63,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return this.FindChild<Dynamite>();
 	}
 
-	public override bool CanHold(SceneObject A_1) {
+	public override bool CanTake(SceneObject A_1) {
 		return false;
 	}
 
-	public override bool CanCollide(MaterialBlock.MaterialKind A_1) {
+	public override bool CanAcceptKind(MaterialBlock.MaterialKind A_1) {
 		return false;
 	}
 
@@ -76,11 +76,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 
-	public override bool TryAttach(SceneObject E, bool dontAttach) {
-		if (base.TryAttach(E, dontAttach)) {
+	public override bool TryLink(SceneObject E, bool dontAttach) {
+		if (base.TryLink(E, dontAttach)) {
 			return true;
 		}
-		if (CanHold(E) && !IsBlocked()) {
+		if (CanTake(E) && !IsBlocked()) {
 			if (!dontAttach) {
 				E.SetVelocity(Microsoft.Xna.Framework.Vector3.Zero);
 				E.Parent = this;
@@ -182,14 +182,14 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	/// <summary>
 	/// Nothing can be picked up while the fuse is still counting down.
 	/// </summary>
-	public override SceneObject GetPickupTarget() {
+	public override SceneObject FindSelectable() {
 		if (!Fuse.IsExpired()) {
 			return null;
 		}
 		return GetDynamite();
 	}
 
-    public override SceneObject GetUseTarget() {
+    public override SceneObject FindSelectableRoot() {
         if (!Fuse.IsExpired()) {
 			return null;
 		}

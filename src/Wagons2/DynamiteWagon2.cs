@@ -225,7 +225,7 @@ namespace Wagons2
             return fuseTimer.IsExpired();
         }
 
-        public override bool CanAcceptDynamite(SceneObject v)
+        public override bool CanTake(SceneObject v)
         {
             MaterialBlock block;
             // Takes a stone block only while the wagon holds neither iron nor dynamite, so it has
@@ -233,19 +233,19 @@ namespace Wagons2
             return GetIron() == null && ObjectLookup.A<MaterialBlock, SceneObject>(v, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
         }
 
-        public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)
+        public override bool CanAcceptKind(MaterialBlock.MaterialKind supplyType)
         {
             return GetIron() == null && supplyType == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
         }
 
-        public override bool TryAcceptPiece(SceneObject v, bool dryRun)
+        public override bool TryLink(SceneObject v, bool dryRun)
         {
-            if (base.TryAcceptPiece(v, dryRun))
+            if (base.TryLink(v, dryRun))
             {
                 return true;
             }
 
-            if (CanAcceptDynamite(v) && !IsBurning())
+            if (CanTake(v) && !IsBurning())
             {
                 if (!dryRun)
                 {
@@ -259,7 +259,7 @@ namespace Wagons2
             return false;
         }
 
-        public override SceneObject GetPendingCraft()
+        public override SceneObject FindSelectable()
         {
             // The dynamite is offered only once the iron block has been used up.
             if (GetIron() == null)
@@ -273,7 +273,7 @@ namespace Wagons2
         /// <summary>
         /// The dynamite can be taken only after the fuse has run out.
         /// </summary>
-        public override SceneObject TakeCraftOutput()
+        public override SceneObject FindSelectableRoot()
         {
             if (GetIron() == null && GetDynamite() != null && fuseTimer.IsExpired())
             {

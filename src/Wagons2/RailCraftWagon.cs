@@ -103,20 +103,20 @@ namespace Wagons2
             craftingHolder = new Countdown(3f, Priority.Low, null, false);
         }
 
-        public override bool CanAcceptPlacement(Worker pk, SceneObject v)
+        public override bool CanInteractWith(Worker pk, SceneObject v)
         {
-            if (CanAcceptDynamite(v))
+            if (CanTake(v))
             {
                 return true;
             }
 
-            return base.CanAcceptPlacement(pk, v);
+            return base.CanInteractWith(pk, v);
         }
 
         /// <summary>
         /// While the crafting timer runs the output counts as not ready and nothing is offered.
         /// </summary>
-        public override SceneObject GetPendingCraft()
+        public override SceneObject FindSelectable()
         {
             if (craftingHolder.IsRunning())
             {
@@ -130,17 +130,17 @@ namespace Wagons2
         /// Accepts a block only when its kind has a free slot; anything that is not a MaterialBlock
         /// is refused.
         /// </summary>
-        public override bool CanAcceptDynamite(SceneObject v)
+        public override bool CanTake(SceneObject v)
         {
             if (v is MaterialBlock)
             {
-                return CanHoldKind((v as MaterialBlock).GetKind());
+                return CanAcceptKind((v as MaterialBlock).GetKind());
             }
 
             return false;
         }
 
-        public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)
+        public override bool CanAcceptKind(MaterialBlock.MaterialKind supplyType)
         {
             if (IsBurning())
             {
@@ -221,7 +221,7 @@ namespace Wagons2
             }
         }
 
-        public override SceneObject TakeOutput()
+        public override SceneObject FindSelectableRoot()
         {
             // Selectable is cleared even when nothing is returned.
             Selectable = false;
@@ -241,7 +241,7 @@ namespace Wagons2
             return null;
         }
 
-        public override bool TryAcceptPiece(SceneObject v, bool dryRun)
+        public override bool TryLink(SceneObject v, bool dryRun)
         {
             if (IsBurning())
             {
@@ -295,13 +295,13 @@ namespace Wagons2
                     return true;
                 }
 
-                return base.TryAcceptPiece(v, dryRun);
+                return base.TryLink(v, dryRun);
             }
 
             return false;
         }
 
-        public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
+        public override SceneObject ResolveLink(SceneObject v, bool dryRun)
         {
             if (IsBurning())
             {
@@ -311,11 +311,11 @@ namespace Wagons2
             SceneObject nn = null;
             if (!dryRun)
             {
-                nn = TakeOutput();
+                nn = FindSelectableRoot();
             }
             else
             {
-                nn = GetPendingCraft();
+                nn = FindSelectable();
             }
 
             if (nn == null)
@@ -328,7 +328,7 @@ namespace Wagons2
                 return nn;
             }
 
-            if (TryAcceptPiece(v, dryRun))
+            if (TryLink(v, dryRun))
             {
                 return nn;
             }
@@ -343,7 +343,7 @@ namespace Wagons2
             return null;
         }
 
-        public override bool CanAcceptPiece(SceneObject v)
+        public override bool CanLinkTo(SceneObject v)
         {
             if (IsBurning())
             {

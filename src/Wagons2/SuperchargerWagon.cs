@@ -74,7 +74,7 @@ namespace Wagons2
 			this.hasLinkedTarget = (target != null);
 		}
 
-		public override bool CanAcceptTarget(SceneObject target)
+		public override bool CanTake(SceneObject target)
 		{
 			MaterialBlock block;
 			return ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && this.Children.Count < this.maxCargo;
@@ -158,13 +158,13 @@ namespace Wagons2
 			}
 		}
 
-		public override bool TryAttach(SceneObject target, bool simulate)
+		public override bool TryLink(SceneObject target, bool simulate)
 		{
-			if (base.TryAttach(target, simulate))
+			if (base.TryLink(target, simulate))
 			{
 				return true;
 			}
-			if (this.CanAcceptTarget(target) && !this.IsBurning())
+			if (this.CanTake(target) && !this.IsBurning())
 			{
 				if (!simulate)
 				{
@@ -176,7 +176,7 @@ namespace Wagons2
 			return false;
 		}
 
-		public override SceneObject FindOtherTarget(Vector3 position)
+		public override SceneObject PickAt(Vector3 position)
 		{
 			if (this.IsBurning())
 			{

@@ -195,7 +195,7 @@ namespace Wagons2
 			}
 		}
 
-		public override bool CanAcceptTarget(SceneObject target)
+		public override bool CanTake(SceneObject target)
 		{
 			MaterialBlock block;
 			// Pending blocks must all share one kind, taken from the first pending block; the
@@ -220,13 +220,13 @@ namespace Wagons2
 			return false;
 		}
 
-		public override bool TryAttach(SceneObject target, bool simulate)
+		public override bool TryLink(SceneObject target, bool simulate)
 		{
-			if (base.TryAttach(target, simulate))
+			if (base.TryLink(target, simulate))
 			{
 				return true;
 			}
-			if (this.IsBurning() || !this.CanAcceptTarget(target))
+			if (this.IsBurning() || !this.CanTake(target))
 			{
 				return false;
 			}
@@ -260,7 +260,7 @@ namespace Wagons2
 			base.ReleaseCargo();
 		}
 
-		public override SceneObject FindNearestCargo(Vector3 position)
+		public override SceneObject PickAt(Vector3 position)
 		{
 			if (this.IsBurning())
 			{
