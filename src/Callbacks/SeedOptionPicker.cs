@@ -15,14 +15,14 @@ namespace Callbacks
     private Contracts.Mode difficulty;
     private Profiles.Sender ticksSync;
     private int seedTicks;
-    public override void Sync(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       q.PushAll(ticksSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // Peers get the tick value and rebuild their list from it, not the seeds themselves.
       ticksSync = LqFactory.Create<int>(Priority.High, delegate(Scripting.Context q)
       {

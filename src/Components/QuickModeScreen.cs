@@ -55,7 +55,7 @@ namespace Components
 			seedSource = new TimeTracker(Priority.High);
 		}
 
-		public override void WriteState(ref LqBuffer s)
+		public override void Serialize(ref LqBuffer s)
 		{
 			s.PushAll(scoreTracker, pieceBindings, rowCounter, columnCounter, tileBindings, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncObject);
 		}
@@ -265,7 +265,7 @@ namespace Components
 
 			if (activePiece.IsReversed())
 			{
-				if (!reverseReported && !IsReplaying)
+				if (!reverseReported && !IsReplayed)
 				{
 					reverseReported = true;
 					GameContext.GetCurrent().GetMenuController().Record(GameEngine.StatisticsType.TrainReversed, 1f);
@@ -381,7 +381,7 @@ namespace Components
 		private void BuildStationChunk()
 		{
 			stationChunk = new ControlBase(12, 5, true, Kind.Option0);
-			stationChunk.Overlay.SortKey = (Scalar)10;
+			stationChunk.Overlay.X = (Scalar)10;
 
 			int rowIndex = 4;
 			stationChunk.ScrollX(3);
@@ -426,7 +426,7 @@ namespace Components
 			// The end piece is rotated by pi so it faces left and caps the start of the line at
 			// column 0; the station chunk omits it.
 			TrackEnd trackEnd = new TrackEnd();
-			trackEnd.SetRotation(new Vector3(0f, 0f, MathHelper.Pi));
+			trackEnd.SetVelocity(new Vector3(0f, 0f, MathHelper.Pi));
 			stationChunk.PlaceContentAt(0, rowIndex - 1, trackEnd);
 
 			for (int column = 1; column <= 11; column++)
@@ -453,7 +453,7 @@ namespace Components
 			BuildStartChunk();
 
 			stationChunk.IsDirty(true);
-			stationChunk.Overlay.Depth = (Scalar)2;
+			stationChunk.Overlay.X = (Scalar)2;
 			// The returned width is the sum of the widths of every chunk added, in the same order
 			// as the chunks list.
 			width += stationChunk.Width();
@@ -575,7 +575,7 @@ namespace Components
 			}
 
 			endChunk = consistBuilder.BuildConsist(true);
-			endChunk.Overlay.Depth = (Scalar)32;
+			endChunk.Overlay.X = (Scalar)32;
 			endChunk.ScrollY(1);
 			endChunk.IsDirty(true);
 			// The goal is the content at cell (1, 1) of the consist chunk and is made unselectable

@@ -46,7 +46,7 @@ namespace Gameplay
 
 		private FadeTransition filledWarningLabel;
 
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
@@ -118,9 +118,9 @@ namespace Gameplay
 			filled = value;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			filledSignal = LqFactory.Create<bool>(Priority.Medium, (Context entity) => (entity as Breakable).IsFilled(), delegate(Context entity, bool value)
 			{
 				(entity as Breakable).ApplyState(value);

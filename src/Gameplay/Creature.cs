@@ -313,7 +313,7 @@ namespace Gameplay
       {
          if (!this.IsDead && this.CanPursue() && !q.Input.CanStandOnTile(TrackMap.ToTile(this.WorldPosition), this))
          {
-            if (q.Input.GetPartAtColumn(TrackMap.ToTile(this.WorldPosition).Column) == null)
+            if (q.Input.GetPartAtColumn(TrackMap.ToTile(this.WorldPosition).X) == null)
             {
                this.Destroy(false);
             }
@@ -592,9 +592,9 @@ namespace Gameplay
       /// Rebuilds every synced channel: old senders are released first so no two senders drive the
       /// same field.
       /// </summary>
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
-         base.ApplyAnimations();
+         base.Initialize();
          this.worldNotifier.TryRelease();
          this.xNotifier.TryRelease();
          this.yNotifier.TryRelease();
@@ -689,7 +689,7 @@ namespace Wagons2
          this.InvalidateMatrix();
       }
       
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -780,7 +780,7 @@ namespace Wagons2
    {
       private Flock<Sheep> flock;
 
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -855,7 +855,7 @@ namespace Wagons2
       public float lastRefreshTime;
       public bool hasFlag;
       
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -1154,7 +1154,7 @@ namespace Wagons2
       /// isBigChannel comes first so the right model is loaded before the other state arrives,
       /// assuming Push keeps the order given.
       /// </summary>
-      public override void WriteState(ref LqBuffer q)
+      public override void Serialize(ref LqBuffer q)
       {
          q.Push(this.isBigChannel, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
       }
@@ -1175,9 +1175,9 @@ namespace Wagons2
          this.DriftVector = new Vector3(-1f, 0f, 0f);
       }
       
-      public override void ApplyAnimations()
+      public override void Initialize()
       {
-         base.ApplyAnimations();
+         base.Initialize();
          this.isBigChannel = LqFactory.Create<bool>(Priority.Medium, q => (q as Squirrel).isBig, (q, r) => (q as Squirrel).ApplyState(r));
       }
       

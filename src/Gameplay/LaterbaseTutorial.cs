@@ -28,9 +28,9 @@ namespace Gameplay
             this.IsCellMode = true;
         }
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
 
             // State is only animated after this runs. Describe pushes stateSender, so
             // ApplyAnimations must be called before Describe.
@@ -41,7 +41,7 @@ namespace Gameplay
             ); 
         }
 
-        public override void Describe(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(this.stateSender, this.HeightProperty, this.VisibleProperty, this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.BEE);
         }
@@ -91,7 +91,7 @@ namespace Screens
     /// </summary>
     internal class EmptyTile : WorldObject
     {
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.BEE);
         }
@@ -136,7 +136,7 @@ namespace Screens
             return Color.Transparent;
         }
 
-        public EmptyTile(GridPoint2 loc) : base(Contracts.Kind.DefaultPalette, loc)
+        public EmptyTile(GridPoint2 loc) : base(Contracts.Kind.Option0, loc)
         {
             // Always hidden, and the tint is transparent, so it takes space without drawing.
             this.Hidden = true;

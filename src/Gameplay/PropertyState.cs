@@ -50,7 +50,7 @@ namespace Gameplay
 
 		private MaterialBlock.WoodType woodType;
 
-		public override void WriteState(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			// The three tree channels come first, ahead of the shared physics channels; the reader
 			// must consume them in the same order.
@@ -133,9 +133,9 @@ namespace Gameplay
 			return this.Children[0] as SceneObject;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// The getters narrow to byte, so chop counts and enum values must stay within 0 to 255
 			// to survive sync.
 			this.ChopChannel = LqFactory.Create<byte>(Priority.Medium, (Context q) => (byte)(q as PropertyState).chopCount, (Context q, byte r) => (q as PropertyState).ChopTo((int)r));
@@ -396,7 +396,7 @@ namespace Gameplay
 			}
 			if (this.IsFullyChopped)
 			{
-				ChoppingTool tool = s as ChoppingTool;
+				Barrel tool = s as Barrel;
 				if (tool != null)
 				{
 					tool.hasFelled = true;

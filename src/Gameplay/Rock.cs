@@ -11,7 +11,7 @@ namespace Gameplay
 	/// </summary>
 	public class Rock : Tool
 	{
-		public override void WriteState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
 		}
@@ -23,6 +23,11 @@ namespace Gameplay
 			restAnimation = AnimationData.Type.Floor;
 			RenderState.A(restAnimation);
 		}
+
+		/// <summary>
+		/// Set once this pickaxe has mined a rock down.
+		/// </summary>
+		public bool hasMined;
 
 		public override void ReleaseChildren()
 		{

@@ -10,6 +10,7 @@ namespace Layout
     using Profiles;
     using Protocols;
     using Screens;
+    using LevelBase = Rendering.LevelBase;
 
     /// <summary>
     /// Grows terrain regions from 13 fixed seed points: each cell takes the region of the nearest
@@ -27,7 +28,7 @@ namespace Layout
 
         private int height;
 
-        private Kind _color = Contracts.Kind.DefaultPalette;
+        private Kind _color = Contracts.Kind.Option0;
 
         public Kind IsOpenEnded () {
             return _color;
@@ -102,7 +103,7 @@ namespace Layout
             return minB;
         }
 
-        public override LevelBase Generate (LevelBase last, TileMap map) {
+        public override LevelBase Generate (LevelBase last, Screens.TileMap map) {
 
             Loader bo = new Loader ();
 
@@ -131,7 +132,7 @@ namespace Layout
                 }
             }
 
-            var logic = new WeightedGrid (Contracts.Kind.DefaultPalette, Size, height, 8);
+            var logic = new WeightedGrid (Contracts.Kind.Option0, Size, height, 8);
             var bricks = logic.GetTiles ();
 
             for (var y = 0; y < height; y++) {
@@ -150,7 +151,7 @@ namespace Layout
             }
 
             foreach (var b in logic.Tiles) {
-                b.Anchor.X = Scalar.Half ();
+                b.Anchor.X = Scalar.Half;
                 b.SetLocation (b.Anchor);
             }
 

@@ -94,7 +94,7 @@ namespace Layout
             ulong x = 0;
             if (owner is Blueprint)
                 x = 1;
-            else if (owner is LevelBase)
+            else if (owner is Effects.LevelBase)
                 x = 2;
             else if (owner is StandScreen)
                 x = 3;
@@ -120,12 +120,12 @@ namespace Layout
         /// </summary>
         public void WriteState(BinaryWriter writer)
         {
-            counter.Save(writer);
+            counter.Write(writer);
             WriteHeader(writer);
         }
         public void ReadState(BinaryReader reader)
         {
-            counter.Load(reader);
+            counter.Read(reader);
             ReadHeader(reader);
         }
         public void WriteHeader(BinaryWriter writer)

@@ -5,6 +5,7 @@ using Entities;
 using Game.Terrain;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -25,7 +26,7 @@ namespace Layout
             Kind = kind_;
         }
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return new UniformMap(Size, heightOfMap, Kind, Level);
         }
@@ -46,14 +47,14 @@ namespace Layout
                     for (int y = 0; y < height_; y++) {
                         // Option5 is filled with crater tiles and every other kind with blocks.
                         if (kind_ == Kind.Option5)
-                            GetTiles()[x, y] = new CraterTile(kind_, (GridPoint2)PairFactory.A(x, y), false, 0);
+                            GetTiles()[x, y] = new CraterTile(kind_, (GridPoint2)PairFactory.Create(x, y), false, 0);
                         else
-                            GetTiles()[x, y] = new BlockObject(kind_, (GridPoint2)PairFactory.A(x, y));
+                            GetTiles()[x, y] = new BlockObject(kind_, (GridPoint2)PairFactory.Create(x, y));
                     }
                 }
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => rowOffset;
         }

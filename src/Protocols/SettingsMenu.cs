@@ -21,6 +21,8 @@ using Statistics;
 using Support;
 
 namespace Protocols {
+	using GameSession = Scripting.GameSession;
+
 	/// <summary>
 	/// Builds the settings panel for one controller and applies choices as they are made. Most
 	/// choices are saved at once; language and themed-menu changes are acted on only when the panel
@@ -46,7 +48,7 @@ namespace Protocols {
 		/// </summary>
 		private void Build() {
 			if (this.panel != null) {
-				this.panel.G();
+				this.panel.ScreenManager?.HideScreen(this.panel);
 			}
 			// Every Setup call must run before LoadUi, because the layout file reads the arrays
 			// and element factories they register. Any exception leaves the old or null panel in
@@ -101,9 +103,9 @@ namespace Protocols {
 				catch (Exception) {
 					mode = new MainMenuScreen();
 				}
-				GameContext.GetCurrent().GetRenderer().f();
+				GameContext.GetCurrent().GetRenderer().ClearScreens();
 				GameplayScreen.ResolveSetting();
-				GameContext.GetCurrent().GetRenderer().A(new GameplayScreen(mode, true));
+				GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(mode, true));
 			}
 		}
 
@@ -204,7 +206,7 @@ namespace Protocols {
 				return new StackPanel.ContainerCallback(sender => {
 					this.controller.Poll();
 					((LayoutElement) sender.OwnerNode).ResetTree();
-					GameContext.GetCurrent().GetRenderer().aXn = 2;
+					GameContext.GetCurrent().GetRenderer().PendingFrames = 2;
 				});
 			});
 			this.parser.RegisterElementFactory("UiButtonLegend", args => {
@@ -369,8 +371,8 @@ namespace Protocols {
 					// the list gives index -1.
 					var resolutionIndex = this.resolutions.IndexOf(GameApp.FullscreenResolution);
 					((LayoutElement) this.resolutionSelector).SetLabel(resolutionIndex.ToString());
-					GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.BGo);
-					GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.BGP);
+					GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
+					GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
 				};
 				return selector;
 			});
@@ -378,7 +380,7 @@ namespace Protocols {
 			// The adapter reports the same size once per format and refresh rate. Only the first
 			// of each width and height is kept, in adapter order.
 			foreach (var displayMode in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes) {
-				var size = PairFactory.A<Int32, Int32>(displayMode.Width, displayMode.Height);
+				var size = PairFactory.Create<Int32, Int32>(displayMode.Width, displayMode.Height);
 				if (!this.resolutions.Contains((GridPoint2) size)) {
 					this.resolutions.Add((GridPoint2) size);
 				}
@@ -387,7 +389,7 @@ namespace Protocols {
 			// -1.
 			var currentIndex = this.resolutions.IndexOf(GameApp.FullscreenResolution);
 			var resolutionNames = this.resolutions.Select(resolution => {
-				return new String[] {$"{resolution.A()}x{resolution.a()}"};
+				return new String[] {$"{resolution.X}x{resolution.Y}"};
 			}).ToList();
 			this.parser.SetJsonArray("Resolutions", resolutionNames);
 			this.parser.RegisterElementFactory("ResolutionSelector", args => {
@@ -397,9 +399,9 @@ namespace Protocols {
 				selector.Trigger += sender => {
 					this.panel.ResetFrame();
 					var resolution = this.resolutions[selector.GetHorizontalSpace()];
-					GameApp.ApplyResolution(resolution.BGo, resolution.BGP);
-					GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.BGo);
-					GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.BGP);
+					GameApp.ApplyResolution(resolution.X, resolution.Y);
+					GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
+					GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
 				};
 				return selector;
 			});
@@ -579,7 +581,7 @@ namespace Protocols {
 			(this.parser.GetNamedElement("switch") as SwitchGroup).SelectIndex(menuIndex);
 			this.RefreshScreen();
 			this.panel.UpdateFrame();
-			GameContext.GetCurrent().GetRenderer().aXn = 0;
+			GameContext.GetCurrent().GetRenderer().PendingFrames = 0;
 		}
 
 		private void SetupPlayStation() {
@@ -676,7 +678,7 @@ namespace Protocols {
 		public void RefreshScreen() {
 			// Nothing is shown if the panel was never built.
 			if (this.panel != null) {
-				GameContext.GetCurrent().GetRenderer().A(this.panel);
+				GameContext.GetCurrent().GetRenderer().AddScreen(this.panel);
 			}
 		}
 	}

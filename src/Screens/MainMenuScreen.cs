@@ -12,6 +12,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using GameSession = Protocols.GameSession;
 
 namespace Screens
 {
@@ -41,18 +42,18 @@ namespace Screens
         {
         }
 
-        public override void OnTransition(UpdateContext context, GameModeBase next)
+        public override void NavigateTo(UpdateContext context, GameModeBase next)
         {
             // Locks the companion entity before the base transition runs, so it stops reacting
             // while the screen leaves.
             page_markAchievement2?.SetLocked(true);
 
-            base.OnTransition(context, next);
+            base.NavigateTo(context, next);
         }
 
-        public override void OnUpdate(UpdateContext context)
+        public override void Attach(UpdateContext context)
         {
-            base.OnUpdate(context);
+            base.Attach(context);
             // Only warns when replays are enabled. The achievements warning also needs a
             // translation of its text, because otherwise there is nothing to show.
             if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetWorkers()) && GameContext.EnableReplays)
@@ -157,7 +158,7 @@ namespace Screens
                 {
                     GameContext.GetCurrent().GetRenderer().ClearScreens();
                     InfoScreen screen = new InfoScreen();
-                    GameContext.GetCurrent().GetRenderer().PushScreen(screen);
+                    GameContext.GetCurrent().GetRenderer().AddScreen(screen);
                 }, Hint.Alignment.BottomLeft, Axis.Option0, Switch.Off, null, true, false);
                 page_markAchievement.Parent = this;
                 AddPage(page_markAchievement);
@@ -239,7 +240,7 @@ namespace Screens
             {
                 BackActionButton fullVersion = new BackActionButton(Strings.Instance.None, "", (c, p) =>
                 {
-                    GameContext.GetCurrent().GetRenderer().PushScreen(new VideoScreen());
+                    GameContext.GetCurrent().GetRenderer().AddScreen(new VideoScreen());
                 }, Hint.Alignment.Top, Axis.Option0, Switch.Off, null, true, false);
                 fullVersion.GetTextBox().SetColor(AssetLibrary.PaletteColorOf(93).ToVector4());
                 fullVersion.GetTextBox().SetText(Strings.GetText(Strings.Instance.MoreInfoWithoutButton), null);
@@ -296,11 +297,11 @@ namespace Screens
             {
                 context.Input.GetWorkers().ForEach(worker =>
                 {
-                    GameSession.Join(worker);
+                    GameSession.AssignWorker(worker);
                     ((Context)worker).SetLocked(false);
                     ResetHint(context.Input);
                 });
-                OnTransition(context, new IntroScreen());
+                NavigateTo(context, new IntroScreen());
                 return;
             }
             GameContext.GetCurrent().ShowPlayUnavailable();
@@ -308,27 +309,27 @@ namespace Screens
 
         private void SelectContinue(UpdateContext context, Worker p)
         {
-            OnTransition(context, new LobbyScreen(false, false, false, true));
+            NavigateTo(context, new LobbyScreen(false, false, false, true));
         }
 
         private void SelectPlay(UpdateContext context, Worker p)
         {
-            OnTransition(context, new TutorialLobbyScreen());
+            NavigateTo(context, new TutorialLobbyScreen());
         }
 
         private void SelectLoad(UpdateContext context, Worker p)
         {
-            OnTransition(context, new NetworkScreen());
+            NavigateTo(context, new NetworkScreen());
         }
 
         private void SelectProgress(UpdateContext context, Worker p)
         {
-            OnTransition(context, new ProgressHubScreen());
+            NavigateTo(context, new ProgressHubScreen());
         }
 
         private void SelectSettings(UpdateContext context, Worker p)
         {
-            OnTransition(context, new SettingsScreen());
+            NavigateTo(context, new SettingsScreen());
         }
 
         private void SelectPlayRequest(UpdateContext context, Worker p)

@@ -22,7 +22,7 @@ namespace Wagons
     /// </summary>
     public class BrakeWagon : WagonBase, IEventHandler
     {
-        public override void WriteState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The order of senders here is the wire order; the reading side must consume them in
             // the same order, so insert or remove entries in both places together.
@@ -259,11 +259,11 @@ namespace Wagons
             }
             // Only the authority mutates state, and only when q is false; otherwise the prediction
             // is returned unchanged.
-            if (!IsAuthority || q)
+            if (!IsLocalAuthority || q)
             {
                 return flag;
             }
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 if (!CanBrake() || this.brakeTimer.IsRunning())
                 {
@@ -287,7 +287,7 @@ namespace Wagons
 
         public void ApplyBrake()
         {
-            if (!IsAuthority)
+            if (!IsLocalAuthority)
             {
                 return;
             }

@@ -28,7 +28,7 @@ namespace Wagons
 	/// </summary>
 	public class BuffWagon : WagonBase, IStatisticsRecorder, IUpdateListener, IRenderContext
 	{
-		public override void CollectReferences(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(
 				TargetFinder,
@@ -193,9 +193,9 @@ namespace Wagons
 			return list;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			this.TargetFinder = NetSerializers.A<Breakable>(Priority.Medium, delegate(Context q)
 			{
 				return ((BuffWagon)q).bucket;
@@ -407,8 +407,8 @@ namespace Wagons
 					int num3 = j - num;
 					if (num2 * num2 + num3 * num3 < num * num)
 					{
-						int num4 = center.BGo + num2;
-						int num5 = center.BGP + num3;
+						int num4 = center.X + num2;
+						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
 							A(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));

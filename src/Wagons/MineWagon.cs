@@ -26,7 +26,7 @@ namespace Wagons
 	/// </summary>
 	public class MineWagon : WagonBase, IStatisticsRecorder
 	{
-		public override void CollectReferences(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(
 				PowerNotifier,
@@ -195,9 +195,9 @@ namespace Wagons
 			return list;
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			this.PowerNotifier = this.fuelTimer.Sampler();
 			this.linkedOreNotifier = NetSerializers.A<MaterialBlock>(Priority.High, delegate(Context q)
 			{

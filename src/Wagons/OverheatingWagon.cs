@@ -40,7 +40,7 @@ namespace Wagons
         /// Pushes fewer channels than Train, with no position or xyz notifiers; any reader must
         /// match this order.
         /// </summary>
-        public override void SerializeState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             q.PushAll(this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }

@@ -109,8 +109,8 @@ namespace Wagons2
 			((Components.SceneObject)this).Selectable = true;
 			InvalidateMatrix();
 		}
-		public override void ApplyAnimations () {
-			base.ApplyAnimations();
+		public override void Initialize () {
+			base.Initialize();
 			// The sync channel is created here and not in the constructor, since SetAggressive
 			// uses it and it has to exist before the flag changes over the network.
 			aggressiveSync = Callbacks.LqFactory.Create<bool>(Callbacks.Priority.Medium, delegate(Scripting.Context entity) {
@@ -386,7 +386,7 @@ namespace Wagons2
 				path = context.Input.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					// The roam goal is any tile whose BGo value is at or below the view minimum,
 					// with no search limit.
-					return tile.BGo <= context.Input.GetViewMin();
+					return tile.X <= context.Input.GetViewMin();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 					return 1f;
 				}, -1, -1, true);

@@ -18,7 +18,7 @@ namespace Wagons2
 {
 	public class BoxWagon : WagonBase, IStatisticsRecorder
 	{
-		public override void WriteTo(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
 			buffer.PushAll(upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
@@ -112,7 +112,7 @@ namespace Wagons2
 		{
 			// Shows the bonus as twice the level, for example "+4" at level 2.
 			return new List<Pair<string, string>> {
-				PairFactory.A<string, string>("3", "+" + (2 * WagonBase.BE()))
+				PairFactory.Create<string, string>("3", "+" + (2 * WagonBase.BE()))
 			};
 		}
 

@@ -78,7 +78,7 @@ namespace Wagons2
 
     private bool hasLeader;
 
-    public override void WriteTo(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
       // The order of the senders here makes up the sync layout, so keep it the same on every
       // player.
@@ -104,9 +104,9 @@ namespace Wagons2
       base.Selectable = true;
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       Behavior = NetSerializers.CreateList<PhysicsBody>(Priority.High, (ValueFactory<List<PhysicsBody>>)((Context q) => ((Cow)q).herd), (ItemHandler<List<PhysicsBody>>)((Context q, List<PhysicsBody> r) => ((Cow)q).herd = r), base.Resolve);
     }
 

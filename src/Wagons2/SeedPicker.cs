@@ -14,7 +14,7 @@ namespace Wagons2
     private Profiles.Sender seedSync;
     private uint seed;
     private uint previousSeed;
-    public override void Sync(ref Callbacks.LqBuffer q)
+    public override void Serialize(ref Callbacks.LqBuffer q)
     {
       q.PushAll(PartSync, seedSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
     }
@@ -34,9 +34,9 @@ namespace Wagons2
       RefreshSeedText();
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       seedSync = Callbacks.LqFactory.Create<uint>(Callbacks.Priority.Medium, delegate(Scripting.Context q)
       {
         return ((SeedPicker) q).GetSeed();
@@ -172,7 +172,7 @@ namespace Wagons2
     protected override void CopySeed()
     {
       string q = new Layout.SaveCode(GetSeed(), currentGameMode, currentDifficulty).ToString();
-      bool flag = global::Statistics.GameApp.Telemetry.SetClipboardText(q, global::Protocols.SkinKind.Clipboard);
+      bool flag = global::Statistics.GameApp.Telemetry.SetClipboardText(q, global::Protocols.SkinKind.Default);
       global::Protocols.Log.Write("Copy: " + q, global::Protocols.Log.LogLevel.Info);
       if (flag)
         return;
@@ -181,7 +181,7 @@ namespace Wagons2
 
     protected override void PasteSeed()
     {
-      string str = global::Statistics.GameApp.Telemetry.GetClipboardText(global::Protocols.SkinKind.Clipboard);
+      string str = global::Statistics.GameApp.Telemetry.GetClipboardText(global::Protocols.SkinKind.Default);
       // Invalid clipboard text is ignored, but the text is still refreshed.
       if (IsValidSeedText(str))
       {

@@ -44,7 +44,7 @@ namespace Game.Terrain
         private int modelLevel = 1;
         public bool needsRefresh = true;
 
-        public override void WriteState(ref LqBuffer buffer)
+        public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(stateSignal, isFixedSignal, activeSignal, disabledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)OwnerSignal);
         }
@@ -257,7 +257,7 @@ namespace Game.Terrain
             }
             if (IsDisabled || (ConnectedRail != null && ConnectedRail.autoReverse))
             {
-                if (IsAuthority && !IsReplaying)
+                if (IsLocalAuthority && !IsReplayed)
                 {
                     if (IsPreview && ConnectedRail != null && !ConnectedRail.autoReverse)
                     {
@@ -289,7 +289,7 @@ namespace Game.Terrain
             {
                 return;
             }
-            if (IsAuthority && !IsReplaying)
+            if (IsLocalAuthority && !IsReplayed)
             {
                 if (!Selectable || (ConnectedRail?.autoReverse ?? false))
                 {
@@ -304,9 +304,9 @@ namespace Game.Terrain
         /// Rebuilds the replicated signals. The z and world notifiers are released first so the old
         /// instances are not left alive next to the new ones.
         /// </summary>
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
             zNotifier.TryRelease();
             worldNotifier.TryRelease();
             isFixedSignal = LqFactory.Create<bool>(Priority.Medium, new ValueFactory<bool>(q => ((TrackPiece)q).IsFixed), new ItemHandler<bool>((q, value) => ((TrackPiece)q).IsFixed = value));
@@ -344,7 +344,7 @@ namespace Game.Terrain
             }
             // Only the authority updates the layer, taking it from a world object or bridge
             // parent. When both lookups match, the bridge wins because it is applied second.
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 WorldObject worldObject;
                 if (ObjectLookup.TryFind<WorldObject, IMovable>(value, out worldObject))
@@ -665,7 +665,7 @@ namespace Game.Terrain
             {
                 if (Parent != null)
                 {
-                    return Enumerable.Count<TrackPiece>(SceneQueries.ChildrenOfType<TrackPiece>(Parent));
+                    return Enumerable.Count<TrackPiece>(((SceneNode)Parent).GetChildren<TrackPiece>());
                 }
                 return 1;
             }
@@ -961,7 +961,7 @@ namespace Game.Terrain
         /// <summary>
         /// Worker-held pieces get priority 10; all others get 5.
         /// </summary>
-        public int GetPriority()
+        public int GetRenderLayer()
         {
             if (!(Parent is Worker))
             {
@@ -970,7 +970,7 @@ namespace Game.Terrain
             return 10;
         }
 
-        public void DrawFront(FrameContext frame)
+        public void PlayOpenAnimation(FrameContext frame)
         {
             if (!(this.Parent is UnitProperty))
             {
@@ -980,7 +980,7 @@ namespace Game.Terrain
             }
         }
 
-        public void DrawBack(FrameContext frame)
+        public void PlayCloseAnimation(FrameContext frame)
         {
             this.renderState.Draw(this.TransformMatrix * Matrix.CreateTranslation(0f, -0.1f, 0.1f), frame.Input2, Permissions.Combo72);
         }
