@@ -234,7 +234,7 @@ namespace Wagons
 				{
 					break;
 				}
-				if (!IsBroken())
+				if (!b())
 				{
 					Vector3 vector = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;

@@ -161,7 +161,7 @@ namespace Wagons2
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			// No kind may be added while either of these conditions holds, even below capacity.
-			if (this.IsBurning() || this.IsBroken())
+			if (this.IsBurning() || this.b())
 			{
 				return false;
 			}
@@ -336,7 +336,7 @@ namespace Wagons2
 		{
 			if (!GameContext.GetCurrent().GetDebugMode())
 			{
-				this.IsBroken();
+				this.b();
 			}
 		}
 

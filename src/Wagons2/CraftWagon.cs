@@ -172,11 +172,11 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A placement is refused outright while IsBurning() or IsBroken() holds, even when the piece would fit.
+        /// A placement is refused outright while IsBurning() or b() holds, even when the piece would fit.
         /// </summary>
         public override bool CanInteractWith(Worker pk, SceneObject v)
         {
-            if (IsBurning() || IsBroken())
+            if (IsBurning() || b())
             {
                 return false;
             }
@@ -205,7 +205,7 @@ namespace Wagons2
 
         public bool CanHoldPiece(SceneObject v)
         {
-            if (IsBurning() || IsBroken())
+            if (IsBurning() || b())
             {
                 return false;
             }

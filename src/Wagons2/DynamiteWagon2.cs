@@ -336,7 +336,7 @@ namespace Wagons2
                     GetIron().F(false);
                 }
 
-                if (GetDynamite() == null && GetIron() != null && !IsBroken())
+                if (GetDynamite() == null && GetIron() != null && !b())
                 {
                     RespawnDynamite();
                 }
@@ -408,7 +408,7 @@ namespace Wagons2
 
         public void DrawFuseCountdown(FrameContext q)
         {
-            if (!IsBroken() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
+            if (!b() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.
