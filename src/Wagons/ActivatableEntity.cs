@@ -15,7 +15,7 @@ namespace Wagons
         {
             // StateRef is pushed first, ahead of the inherited senders, so the active flag travels
             // with the rest of the wagon state.
-            q.PushAll(StateRef, this.Observers, this.AttachedTracks, this.ExtraFlags, this.IntegerValues, this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)this.ContextSync);
+            q.PushAll(StateRef, this.Observers, this.AttachedTracks, this.ExtraFlags, this.IntegerValues, this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)Slots);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

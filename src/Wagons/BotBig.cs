@@ -20,20 +20,14 @@ namespace Wagons
 			buffer.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override bool IsIdle
+		public override bool IsIdle()
 		{
-			get
-			{
-				return false;
-			}
+			return false;
 		}
 
-		public override bool IsChasing
+		public override bool IsChasing()
 		{
-			get
-			{
-				return true;
-			}
+			return true;
 		}
 
 		public BotBig() : base(false)

@@ -41,23 +41,17 @@ namespace Wagons
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slots);
 		}
 
-		public override bool IsDraggable
+		public override bool IsDraggable()
 		{
-			get
-			{
-				return true;
-			}
+			return true;
 		}
 
-		public override bool IsFixed
+		public override bool IsFixed()
 		{
-			get
-			{
-				return true;
-			}
+			return true;
 		}
 
 		private bool Active
@@ -75,28 +69,23 @@ namespace Wagons
 			}
 		}
 
-		public override Vector3 GetVelocity()
+		public override Vector3 Position2
 		{
-			// Velocity here maps to position, so setting velocity moves the flamingo directly,
-			// with Z forced to 0.
-			return position;
-		}
-
-		public override void SetVelocity2(Vector3 value)
-		{
-			position = value;
-			position.Z = 0f;
-			InvalidateMatrix();
-		}
-
-		public override bool IsSelectable
-		{
-			get
+			// The setter forces Z to 0, so the flamingo stays on the ground.
+			get { return position; }
+			set
 			{
-				// The flamingo can be selected, and is drawn, only while it is inactive or
-				// stopped.
-				return !Active || stopped;
+				position = value;
+				position.Z = 0f;
+				InvalidateMatrix();
 			}
+		}
+
+		public override bool IsSelectable()
+		{
+			// The flamingo can be selected, and is drawn, only while it is inactive or
+			// stopped.
+			return !Active || stopped;
 		}
 
 		private void SetUp()

@@ -8,7 +8,7 @@ namespace Wagons
         public override void SerializeState(
           ref Callbacks.LqBuffer q)
         {
-            q.PushAll(this.Observers, this.AttachedTracks, this.ExtraFlags, this.IntegerValues, this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)this.ContextSync);
+            q.PushAll(this.Observers, this.AttachedTracks, this.ExtraFlags, this.IntegerValues, this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)Slots);
         }
 
         public TierUnit(Protocols.ItemKind q, int r, int s, Screens.StandScreen t)

@@ -35,7 +35,7 @@ namespace Wagons
 		public MeshBuilder Slot2 () { return this.meshBuilder; }
 		public override void Serialize (ref LqBuffer buffer)
 		{
-			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BaseEntitySync);
+			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slots);
 		}
 		public override Vector3 Velocity2 ()
 		{

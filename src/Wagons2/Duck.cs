@@ -16,9 +16,9 @@ namespace Wagons2
   {
     private bool isSnowman;
 
-    public bool GetSnowman()
+    public bool IsEnabled
     {
-      return isSnowman;
+      get { return isSnowman; }
     }
 
     public void ApplyState(bool q)
@@ -65,19 +65,18 @@ namespace Wagons2
     }
 
     /// <summary>
-    /// Returns position, and SetVelocity3 writes position with Z forced to 0, so the duck stays
+    /// Returns position, and the setter writes position with Z forced to 0, so the duck stays
     /// flat on the ground.
     /// </summary>
-    public override Vector3 GetVelocity()
+    public override Vector3 Position2
     {
-      return position;
-    }
-
-    public override void SetVelocity3(Vector3 q)
-    {
-      position = q;
-      position.Z = 0f;
-      InvalidateMatrix();
+      get { return position; }
+      set
+      {
+        position = value;
+        position.Z = 0f;
+        InvalidateMatrix();
+      }
     }
 
     protected override void OnParentChanged(IMovable q)

@@ -17,9 +17,9 @@ namespace Wagons2
   {
     private bool isSnowman;
 
-    public bool GetSnowman()
+    public bool IsEnabled
     {
-      return isSnowman;
+      get { return isSnowman; }
     }
 
     public void ApplyState(bool q)
@@ -40,16 +40,15 @@ namespace Wagons2
       q.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
     }
 
-    public override Vector3 GetVelocity()
+    public override Vector3 Position2
     {
-      return position;
-    }
-
-    public override void SetVelocity3(Vector3 q)
-    {
-      position = q;
-      position.Z = 0f;
-      InvalidateMatrix();
+      get { return position; }
+      set
+      {
+        position = value;
+        position.Z = 0f;
+        InvalidateMatrix();
+      }
     }
 
     private void Setup()

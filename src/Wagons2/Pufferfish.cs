@@ -6,7 +6,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	private const float DetectionRangeSquared = 9f;
 
 	public override void Serialize(ref Callbacks.LqBuffer buffer){
-		buffer.PushAll(stateSignal, targetsSignal, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BaseSignal);
+		buffer.PushAll(stateSignal, targetsSignal, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 	}
 	
 	public override Microsoft.Xna.Framework.Vector3 GetLookOffset(){
