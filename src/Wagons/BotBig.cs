@@ -32,7 +32,7 @@ namespace Wagons
 
 		public BotBig() : base(false)
 		{
-			renderState = ((SceneObject) this).GetPrimaryService().A("Bot_Big");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Bot_Big");
 		}
 
 		public void Draw(Blueprint blueprint, float scale)

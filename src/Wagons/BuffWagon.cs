@@ -226,7 +226,7 @@ namespace Wagons
 			this.coH = new Vector3(0f, 0f, 1.025f);
 			this.coD = 2;
 			this.spreadTimer.Start();
-			this.shieldModel = GetPrimaryService().A("EnergyShield_5");
+			this.shieldModel = GetPrimaryService().LoadModel("EnergyShield_5");
 		}
 		
 		protected Vector3 bucketOffset;
@@ -252,7 +252,7 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = GetPrimaryService().A("BuffWagon_" + num.ToString());
+			renderState = GetPrimaryService().LoadModel("BuffWagon_" + num.ToString());
 		}
 		
 		public override bool TryLink(SceneObject q, bool r)

@@ -135,8 +135,8 @@ namespace Wagons
         {
             this.train = train;
 
-            cannonModel = GetPrimaryService().Load("CannonWagon_Canon");
-            holderModel = GetPrimaryService().Load("CannonWagon_CanonHolder");
+            cannonModel = GetPrimaryService().LoadModel("CannonWagon_Canon");
+            holderModel = GetPrimaryService().LoadModel("CannonWagon_CanonHolder");
             tier = 0;
         }
 

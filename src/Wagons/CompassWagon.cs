@@ -83,8 +83,8 @@ namespace Wagons
 
 		public CompassWagon() : base("CompassWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			needleModel = ((SceneObject)this).GetPrimaryService().A("CompassWagon_Needle");
-			symbolsModel = ((SceneObject)this).GetPrimaryService().A("CompassWagonSymbols");
+			needleModel = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagon_Needle");
+			symbolsModel = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagonSymbols");
 			coD = 1;
 		}
 
@@ -210,7 +210,7 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = ((SceneObject)this).GetPrimaryService().A("CompassWagon_" + num.ToString());
+			renderState = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagon_" + num.ToString());
 		}
 
 		public override void DrawNeedle(FrameContext q)

@@ -28,7 +28,7 @@ namespace Wagons
         {
             // The sprite is loaded through the primary service, so that service must exist during
             // construction.
-            this.renderState = ((Components.SceneObject)this).GetPrimaryService().Load("Crate_1");
+            this.renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Crate_1");
         }
     }
 }

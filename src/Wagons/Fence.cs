@@ -20,14 +20,14 @@ namespace Wagons
                 case AttachableItem.RotationStep.Angle180First:
                 case AttachableItem.RotationStep.Angle0First:
                 case AttachableItem.RotationStep.Angle90First:
-                    renderState = ((SceneObject)this).GetPrimaryService().A(FirstModel);
+                    renderState = ((SceneObject)this).GetPrimaryService().LoadModel(FirstModel);
                     return;
 
                 case AttachableItem.RotationStep.Angle270Second:
                 case AttachableItem.RotationStep.Angle180Second:
                 case AttachableItem.RotationStep.Angle0Second:
                 case AttachableItem.RotationStep.Angle90Second:
-                    renderState = ((SceneObject)this).GetPrimaryService().A(SecondModel);
+                    renderState = ((SceneObject)this).GetPrimaryService().LoadModel(SecondModel);
                     return;
             }
         }

@@ -91,7 +91,7 @@ namespace Wagons
 		private void SetUp()
 		{
 			random = new Loader();
-			renderState = ((SceneObject) this).GetPrimaryService().A("Flamingo_1");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Flamingo_1");
 			Hidden = true;
 			rotation.Z = ((SceneObject) this).GetPrimaryService().F();
 			InvalidateMatrix();

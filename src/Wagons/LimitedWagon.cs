@@ -15,7 +15,7 @@ namespace Wagons
     {
         public LimitedWagon() { }
 
-        protected override void Reset() {
+        public override void Reset() {
             base.Reset();
             this.capacity = 10;
         }

@@ -248,7 +248,7 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = GetPrimaryService().A("MineWagon_" + num.ToString());
+			renderState = GetPrimaryService().LoadModel("MineWagon_" + num.ToString());
 		}
 		
 		public override bool CanTake(SceneObject q)

@@ -113,7 +113,7 @@ namespace Wagons
         2f
       };
       coH = new Vector3(-0.0625f, 0.0f, 1.2f);
-      topWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
+      topWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       topWheel.A(AnimationData.Type.Spin);
       topWheel.A(false);
 
@@ -128,7 +128,7 @@ namespace Wagons
           ++num;
         }
       }
-      bottomWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
+      bottomWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       bottomWheel.A(AnimationData.Type.Spin);
       bottomWheel.A(false);
     }
@@ -359,11 +359,11 @@ namespace Wagons
       int num = this.GetLevel() + 1;
       if (num >= 3) num = 3;
       if (num <= 1) num = 1;
-      this.renderState = this.GetPrimaryService().A("SlotMachineWagon_" + num);
-      this.topWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
+      this.renderState = this.GetPrimaryService().LoadModel("SlotMachineWagon_" + num);
+      this.topWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.topWheel.A(AnimationData.Type.Spin);
       this.topWheel.A(false);
-      this.bottomWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
+      this.bottomWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.bottomWheel.A(AnimationData.Type.Spin);
       this.bottomWheel.A(false);
       if (num == 1) this.coH = new Vector3(-0.0625f, 0.0f, 1.2f);

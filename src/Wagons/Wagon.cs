@@ -507,7 +507,7 @@ namespace Wagons
 			// accepts it.
 			return train.GetStand () != null && (train.GetStand ().IsOpen () || train.GetStand ().CanAccept (train, this.GetSlot () != null));
 		}
-		protected override void Reset ()
+		public override void Reset ()
 		{
 			base.Reset ();
 		}

@@ -26,7 +26,7 @@ namespace Wagons
         }
 
         public Walrus() {
-            this.renderState = this.GetPrimaryService().GetModel("Walrus_1");
+            this.renderState = this.GetPrimaryService().LoadModel("Walrus_1");
             this.soundName = "sfx_walrus";
             this.Selectable = true;
         }

@@ -71,14 +71,14 @@ namespace Wagons2
                 case Contracts.Kind.Option1:
                 default:
                 {
-                    renderState = ((Components.SceneObject)this).GetPrimaryService().A("Bandit_1");
+                    renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Bandit_1");
                     canStealTrack = false;
 
                     break;
                 }
                 case Contracts.Kind.Option2:
                 {
-                    renderState = ((Components.SceneObject)this).GetPrimaryService().A("Bandit_3");
+                    renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Bandit_3");
                     canStealTrack = true;
 
                     break;

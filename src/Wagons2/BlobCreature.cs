@@ -69,8 +69,8 @@ namespace Wagons2
 			aggressiveSync.Remove((Scripting.Context)this);
 		}
 		private void Setup () {
-			aggressiveModel = ((Components.SceneObject)this).GetPrimaryService().A("Blob_1");
-			calmModel = ((Components.SceneObject)this).GetPrimaryService().A("Blob_2");
+			aggressiveModel = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Blob_1");
+			calmModel = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Blob_2");
 			renderState = aggressiveModel;
 			turnRate = 0f;
 			speed = 1.2f;

@@ -145,7 +145,7 @@ namespace Wagons2
 			{
 				num = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("BoxWagon_" + num);
+			this.renderState = this.GetPrimaryService().LoadModel("BoxWagon_" + num);
 		}
 
 		public override bool CanInteractWith(Worker worker, SceneObject item)

@@ -82,7 +82,7 @@ namespace Wagons2
 			// Wander is queued and applied on the first update, once a context is available.
 			pendingState = new System.Nullable<CamelCreature.CamelState>(CamelCreature.CamelState.Wander);
 			rotation.Z = ((Components.SceneObject)this).GetPrimaryService().F();
-			renderState = ((Components.SceneObject)this).GetPrimaryService().A("Camel_1");
+			renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Camel_1");
 			turnRate = 0.017f;
 			speed = 0.35f;
 			lifeTimer = new Protocols.TimeTracker(global::Callbacks.Priority.High);

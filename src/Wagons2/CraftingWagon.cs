@@ -269,7 +269,7 @@ namespace Wagons2
             {
                 level = 1;
             }
-            this.renderState = this.GetPrimaryService().A("Wagon_" + level);
+            this.renderState = this.GetPrimaryService().LoadModel("Wagon_" + level);
         }
 
         private IEnumerable<BoxWagon> NeighbourBoxWagons()

@@ -76,7 +76,7 @@ namespace Wagons2
 				Drag(definition.Friction);
 				Friction(definition.Restitution);
 				Mass(definition.Mass);
-				renderState = GetPrimaryService().GetModel(definition.Model);
+				renderState = GetPrimaryService().LoadModel(definition.Model);
 				if (definition.Ball)
 				{
 					// Ball items use BoundingBox.X as the circle size; boxes use X and Z.
@@ -92,7 +92,7 @@ namespace Wagons2
 			{
 				// Unknown names still get a model so the crate can be drawn until its first update
 				// destroys it.
-				renderState = GetPrimaryService().GetModel("Cow_1");
+				renderState = GetPrimaryService().LoadModel("Cow_1");
 			}
 		}
 

@@ -46,7 +46,7 @@ namespace Wagons2
 
 		private void SetUp()
 		{
-			renderState = ((SceneObject) this).GetPrimaryService().A("Creep");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Creep");
 			ResetMovement();
 			stateTimer = new Countdown(3f, Priority.Low, null, false);
 			renderState.A(AnimationData.Type.Idle);

@@ -112,7 +112,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		if (num <= 1) {
 			num = 1;
 		}
-		renderState = GetPrimaryService().LoadTemplate("DynamiteWagonFast_" + num);
+		renderState = GetPrimaryService().LoadModel("DynamiteWagonFast_" + num);
 		// The offsets move only when the skin is at level 2 or 3, and nothing sets them back when
 		// it drops to 1.
 		if (num >= 2) {

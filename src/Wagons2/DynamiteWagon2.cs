@@ -113,7 +113,7 @@ namespace Wagons2
                 num = 1;
             }
 
-            renderState = GetPrimaryService().A("DynamiteWagon_" + num);
+            renderState = GetPrimaryService().LoadModel("DynamiteWagon_" + num);
             // Skins 2 and up are taller, so the dynamite sits at 1.2 and the iron slot moves to
             // the left side at the same height.
             if (num >= 2)

@@ -31,7 +31,7 @@ namespace Wagons2
                     break;
             }
 
-            renderState = ((SceneObject)this).GetPrimaryService().A(text);
+            renderState = ((SceneObject)this).GetPrimaryService().LoadModel(text);
         }
     }
 }

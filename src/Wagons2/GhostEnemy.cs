@@ -28,7 +28,7 @@ namespace Wagons2
 
 		private void SetUp()
 		{
-			renderState = ((SceneObject) this).GetPrimaryService().A("Ghost_1");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Ghost_1");
 			ResetMovement();
 			stateTimer = new Countdown(2f, Priority.Low, null, false);
 			renderState.A(AnimationData.Type.Idle);

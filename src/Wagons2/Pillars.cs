@@ -49,7 +49,7 @@ namespace Wagons2
                     break;
             }
 
-            renderState = ((SceneObject)this).GetPrimaryService().A(text);
+            renderState = ((SceneObject)this).GetPrimaryService().LoadModel(text);
         }
     }
 }

@@ -14,7 +14,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	}
 	
 	private void Setup(){
-		renderState=GetPrimaryService().GetModel("Fish_2");
+		renderState=GetPrimaryService().LoadModel("Fish_2");
 		soundName=null;
 		turnRate=0.03f;
 		speed=0.2f;

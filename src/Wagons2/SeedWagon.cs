@@ -94,7 +94,7 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("SeedWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("SeedWagon_" + level.ToString());
 		}
 
 		public override void UpdateState(FrameContext frame)

@@ -134,7 +134,7 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("SuperchargerWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("SuperchargerWagon_" + level.ToString());
 		}
 
 		public bool HasSupportLevel(int level)

@@ -72,7 +72,7 @@ namespace Wagons2
         public TankWagon()
             : base("TankWagon_1", 1.6f, 0.75f, Switch.On)
         {
-            this.tankModel = this.GetPrimaryService().GetModel("TankWagon_1_Tank");
+            this.tankModel = this.GetPrimaryService().LoadModel("TankWagon_1_Tank");
             this.smokeEmitter.Position(new Vector3(0f, 0f, 0.9f));
             this.topOffset = new Vector3(0f, 0f, 1.05f);
         }
@@ -109,8 +109,8 @@ namespace Wagons2
                 q = 1;
             }
 
-            this.renderState = this.GetPrimaryService().GetModel("TankWagon_" + q.ToString());
-            this.tankModel = this.GetPrimaryService().GetModel("TankWagon_" + q.ToString() + "_Tank");
+            this.renderState = this.GetPrimaryService().LoadModel("TankWagon_" + q.ToString());
+            this.tankModel = this.GetPrimaryService().LoadModel("TankWagon_" + q.ToString() + "_Tank");
         }
 
         protected override void OnUpgraded() {

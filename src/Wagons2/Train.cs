@@ -130,7 +130,7 @@ namespace Wagons2
         /// The locomotive itself holds no passengers, so its capacity is set to zero after every
         /// reset.
         /// </summary>
-        protected override void Reset() {
+        public override void Reset() {
             base.Reset();
             this.ApplyTerrain();
             this.capacity = 0;
@@ -239,7 +239,7 @@ namespace Wagons2
         /// </summary>
         protected override void ApplyTerrain() {
             base.ApplyTerrain();
-            this.renderState = this.GetPrimaryService().GetModel(Train.GetTrainName(this.GetLayer()));
+            this.renderState = this.GetPrimaryService().LoadModel(Train.GetTrainName(this.GetLayer()));
             this.labelDirty = true;
             this.smokeEmitter.surfaceType = this.GetLayer();
             // ApplyTerrain runs from the base constructor before SteamEmitter is assigned, so it
@@ -679,7 +679,7 @@ namespace Wagons2
         /// </summary>
         public void SetTrainType(Kind q) {
             this.Pinned = true;
-            this.renderState = this.GetPrimaryService().GetModel(Train.GetTrainName(q));
+            this.renderState = this.GetPrimaryService().LoadModel(Train.GetTrainName(q));
             this.wagonLabel.BeginFadeOut();
         }
 
@@ -688,7 +688,7 @@ namespace Wagons2
         /// </summary>
         public void ResetTrainType() {
             this.Pinned = false;
-            this.renderState = this.GetPrimaryService().GetModel(Train.GetTrainName(this.GetLayer()));
+            this.renderState = this.GetPrimaryService().LoadModel(Train.GetTrainName(this.GetLayer()));
             this.ResetState();
             this.wagonLabel.BeginFadeIn();
         }

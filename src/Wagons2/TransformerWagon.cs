@@ -148,7 +148,7 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("TransformerWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("TransformerWagon_" + level.ToString());
 		}
 
 		private int CountPendingCargo()
