@@ -263,7 +263,7 @@ namespace Wagons
 			}
 			// Any Breakable links here. When r is true this only answers whether it could link,
 			// and nothing is moved.
-			if (q is Breakable && !IsBurning())
+			if (q is Breakable && !IsBlocked())
 			{
 				if (!r)
 				{
@@ -324,7 +324,7 @@ namespace Wagons
 				}
 				// Charge only rises while the bucket sits on this wagon. If it is carried away,
 				// charge drains at drainRate per second until it floors at 0.
-				if (this.bucket.Parent == this && !this.IsBurning())
+				if (this.bucket.Parent == this && !this.IsBlocked())
 				{
 					Charge = Charge + (float)(q.Time.ElapsedGameTime.TotalSeconds) * chargeRate;
 				}

@@ -216,7 +216,7 @@ namespace Wagons
 		public override void DrawNeedle(FrameContext q)
 		{
 			base.DrawNeedle(q);
-			if (IsBurning() || GetTrain() == null)
+			if (IsBlocked() || GetTrain() == null)
 			{
 				return;
 			}
@@ -234,7 +234,7 @@ namespace Wagons
 				{
 					break;
 				}
-				if (!b())
+				if (!IsInactive())
 				{
 					Vector3 vector = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;

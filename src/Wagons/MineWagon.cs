@@ -269,7 +269,7 @@ namespace Wagons
 			{
 				return true;
 			}
-			if (CanTake(q) && !IsBurning())
+			if (CanTake(q) && !IsBlocked())
 			{
 				if (!r)
 				{
@@ -286,7 +286,7 @@ namespace Wagons
 		/// </summary>
 		public override SceneObject PickAt(Vector3 q)
 		{
-			if (IsBurning())
+			if (IsBlocked())
 			{
 				return null;
 			}
@@ -378,7 +378,7 @@ namespace Wagons
 				return;
 			}
 			base.Attach(q);
-			if (!IsBurning() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				this.fuelTimer.ApplyState(q);
 				// When fuel runs out, the ore being burned is destroyed and the next stone is

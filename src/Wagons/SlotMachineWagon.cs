@@ -193,7 +193,7 @@ namespace Wagons
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
-      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
+      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         GetTertiaryService().PlaySoundByName("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
@@ -204,7 +204,7 @@ namespace Wagons
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
       // DCq holds actually starts the timer.
-      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
+      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         if (!q && DCq)
         {

@@ -161,7 +161,7 @@ namespace Wagons2
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			// No kind may be added while either of these conditions holds, even below capacity.
-			if (this.IsBurning() || this.b())
+			if (this.IsBlocked() || this.IsInactive())
 			{
 				return false;
 			}
@@ -220,7 +220,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return false;
 			}
@@ -254,7 +254,7 @@ namespace Wagons2
 
 		public override SceneObject PickAt(Vector3 position)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -283,7 +283,7 @@ namespace Wagons2
 
 		public override SceneObject ResolveLink(SceneObject item, bool simulate)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -312,7 +312,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return false;
 			}
@@ -336,7 +336,7 @@ namespace Wagons2
 		{
 			if (!GameContext.GetCurrent().GetDebugMode())
 			{
-				this.b();
+				this.IsInactive();
 			}
 		}
 

@@ -172,11 +172,11 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A placement is refused outright while IsBurning() or b() holds, even when the piece would fit.
+        /// A placement is refused outright while IsBlocked() or IsInactive() holds, even when the piece would fit.
         /// </summary>
         public override bool CanInteractWith(Worker pk, SceneObject v)
         {
-            if (IsBurning() || b())
+            if (IsBlocked() || IsInactive())
             {
                 return false;
             }
@@ -205,7 +205,7 @@ namespace Wagons2
 
         public bool CanHoldPiece(SceneObject v)
         {
-            if (IsBurning() || b())
+            if (IsBlocked() || IsInactive())
             {
                 return false;
             }
@@ -325,7 +325,7 @@ namespace Wagons2
 
         public override SceneObject FindSelectableRoot()
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -345,7 +345,7 @@ namespace Wagons2
 
         public override bool TryLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -389,7 +389,7 @@ namespace Wagons2
         /// </summary>
         public override SceneObject ResolveLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -418,7 +418,7 @@ namespace Wagons2
 
         public override bool CanLinkTo(SceneObject v)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -444,7 +444,7 @@ namespace Wagons2
 
         public override void TickCraft(UpdateContext q)
         {
-            if (!IsBurning())
+            if (!IsBlocked())
             {
                 // Arrangement only sets a flag, so StartCraftIfReady runs once on the next tick
                 // and not in the middle of rearranging.

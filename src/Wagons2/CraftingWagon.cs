@@ -38,7 +38,7 @@ namespace Wagons2
         private bool refreshRequested = false;
         private Components.SceneObject craftedItem;
 
-        public override Protocols.ItemKind Kind() { return Protocols.ItemKind.apg; }
+        public override Protocols.ItemKind GetKind() { return Protocols.ItemKind.apg; }
 
         public float FillRatio()
         {
@@ -318,7 +318,7 @@ namespace Wagons2
 
         public override Components.SceneObject FindSelectable()
         {
-            if (this.IsBurning() || IsVisibleToCamera)
+            if (this.IsBlocked() || IsVisibleToCamera)
             {
                 return null;
             }
@@ -427,7 +427,7 @@ namespace Wagons2
 
         private void UpdateActivityStatistics(Statistics.UpdateContext context)
         {
-            if (this.IsBurning())
+            if (this.IsBlocked())
             {
                 activityTracker.Clear2();
             }
@@ -485,7 +485,7 @@ namespace Wagons2
 
         public override Components.SceneObject PickAt(Vector3 position)
         {
-            if (this.IsBurning())
+            if (this.IsBlocked())
             {
                 return null;
             }
@@ -497,7 +497,7 @@ namespace Wagons2
 
         public override bool TryLink(Components.SceneObject target, bool apply)
         {
-            if (this.IsBurning())
+            if (this.IsBlocked())
             {
                 return false;
             }
@@ -509,19 +509,19 @@ namespace Wagons2
 
         public override Components.SceneObject ResolveLink(Components.SceneObject target, bool apply)
         {
-            this.IsBurning();
+            this.IsBlocked();
             return null;
         }
 
         public override bool CanLinkTo(Components.SceneObject target)
         {
-            this.IsBurning();
+            this.IsBlocked();
             return false;
         }
 
         public override void Tick(Statistics.UpdateContext context)
         {
-            if (!this.IsBurning())
+            if (!this.IsBlocked())
             {
                 this.craftTimer.ApplyState(context);
                 if (this.craftTimer.IsExpired())

@@ -245,7 +245,7 @@ namespace Wagons2
                 return true;
             }
 
-            if (CanTake(v) && !IsBurning())
+            if (CanTake(v) && !IsBlocked())
             {
                 if (!dryRun)
                 {
@@ -314,9 +314,9 @@ namespace Wagons2
         public override void TickWagon(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
-            // The fuse runs only while IsBurning() is false and the wagon is not visible to the camera;
+            // The fuse runs only while IsBlocked() is false and the wagon is not visible to the camera;
             // otherwise it pauses.
-            if (!IsBurning() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsVisibleToCamera)
             {
                 if (GetDynamite() != null)
                 {
@@ -336,7 +336,7 @@ namespace Wagons2
                     GetIron().F(false);
                 }
 
-                if (GetDynamite() == null && GetIron() != null && !b())
+                if (GetDynamite() == null && GetIron() != null && !IsInactive())
                 {
                     RespawnDynamite();
                 }
@@ -408,7 +408,7 @@ namespace Wagons2
 
         public void DrawFuseCountdown(FrameContext q)
         {
-            if (!b() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
+            if (!IsInactive() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.

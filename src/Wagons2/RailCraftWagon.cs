@@ -142,7 +142,7 @@ namespace Wagons2
 
         public override bool CanAcceptKind(MaterialBlock.MaterialKind supplyType)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -225,7 +225,7 @@ namespace Wagons2
         {
             // Selectable is cleared even when nothing is returned.
             Selectable = false;
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -243,7 +243,7 @@ namespace Wagons2
 
         public override bool TryLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -303,7 +303,7 @@ namespace Wagons2
 
         public override SceneObject ResolveLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -345,7 +345,7 @@ namespace Wagons2
 
         public override bool CanLinkTo(SceneObject v)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -379,7 +379,7 @@ namespace Wagons2
 
         public override void TickCraft(UpdateContext q)
         {
-            if (!IsBurning())
+            if (!IsBlocked())
             {
                 craftingHolder.ApplyState(q);
                 if (craftingHolder.IsExpired())

@@ -46,7 +46,7 @@ namespace Wagons2
 				return;
 			}
 			base.HandleInteraction(context);
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return;
 			}

@@ -164,7 +164,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.CanTake(target) && !this.IsBurning())
+			if (this.CanTake(target) && !this.IsBlocked())
 			{
 				if (!simulate)
 				{
@@ -178,7 +178,7 @@ namespace Wagons2
 
 		public override SceneObject PickAt(Vector3 position)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -213,8 +213,8 @@ namespace Wagons2
 		public override void HandleInteraction(UpdateContext context)
 		{
 			base.HandleInteraction(context);
-			// Consumption pauses while IsBurning() is true or IsVisibleToCamera is set.
-			if (this.IsBurning() || this.IsVisibleToCamera)
+			// Consumption pauses while IsBlocked() is true or IsVisibleToCamera is set.
+			if (this.IsBlocked() || this.IsVisibleToCamera)
 			{
 				return;
 			}

@@ -226,7 +226,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.IsBurning() || !this.CanTake(target))
+			if (this.IsBlocked() || !this.CanTake(target))
 			{
 				return false;
 			}
@@ -262,7 +262,7 @@ namespace Wagons2
 
 		public override SceneObject PickAt(Vector3 position)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -287,7 +287,7 @@ namespace Wagons2
 
 		public SceneObject FindCargoOfKind(MaterialBlock.MaterialKind kind)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -306,15 +306,15 @@ namespace Wagons2
 			base.UpdateState(frame);
 			this.particles.Position(this.WorldPosition + this.GetInputOffset());
 			this.particles.Update(frame, true);
-			if (this.IsBurning() && this.particles.IsActive())
+			if (this.IsBlocked() && this.particles.IsActive())
 			{
 				this.particles.Stop();
 			}
-			if (!this.IsBurning() && !this.particles.IsActive())
+			if (!this.IsBlocked() && !this.particles.IsActive())
 			{
 				this.particles.Restart();
 			}
-			if (!this.IsBurning())
+			if (!this.IsBlocked())
 			{
 				this.feedTimer.ApplyState(frame);
 			}
@@ -405,7 +405,7 @@ namespace Wagons2
 		public override void HandleInteraction(UpdateContext context)
 		{
 			base.HandleInteraction(context);
-			if (!this.IsBurning())
+			if (!this.IsBlocked())
 			{
 				this.conversionTimer.ApplyState(context);
 				int pending = this.CountPendingCargo();
