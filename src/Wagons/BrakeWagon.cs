@@ -240,7 +240,7 @@ namespace Wagons
             return (float)this.charges / (float)this.MaxCharges() * 0.9f + 0.1f;
         }
 
-        protected override bool UpdateBrake(bool q, bool r, Worker s)
+        protected override bool TryRelease(bool q, bool r, Worker s)
         {
             // Predicts whether this request will succeed: either another charge can be added, or
             // the wagon is full and the door has finished opening. Non-authority callers only
@@ -304,13 +304,13 @@ namespace Wagons
             }
         }
 
-        public override void UpdateState(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.UpdateState(q);
+            base.Attach(q);
             // While visible to the camera the wagon is held in its reset state: charges, speed
             // offset and use count are all zeroed every tick.
             if (IsVisibleToCamera)
@@ -430,9 +430,9 @@ namespace Wagons
             }
         }
 
-        public override void PlayBrakeEffects(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.PlayBrakeEffects(q);
+            base.UpdateVisuals(q);
             if (GetTrain() != null && GetTrain().GetSpeedOffset() > 0f)
             {
                 GetTertiaryService().PlaySoundByName("sfx_wagon_brake_loop", WorldPosition, GetLayer(), "wagonBrake");

@@ -146,9 +146,9 @@ namespace Wagons
             return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
         }
 
-        public override void Update(UpdateContext context)
+        public override void Attach(UpdateContext context)
         {
-            base.Update(context);
+            base.Attach(context);
 
             // Timers take their synced state before any state test below reads them.
             shotTimer.ApplyState(context);
@@ -299,9 +299,9 @@ namespace Wagons
             }
         }
 
-        public override void UpdateAnimation(FrameContext frame)
+        public override void DrawNormal(FrameContext frame)
         {
-            base.UpdateAnimation(frame);
+            base.DrawNormal(frame);
 
             if (IsHidden())
                 return;

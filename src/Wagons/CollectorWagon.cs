@@ -253,9 +253,9 @@ namespace Wagons
             return null;
         }
 
-        public override void UpdateEffects(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.UpdateEffects(q);
+            base.UpdateVisuals(q);
             bool flag = IsVisibleToCamera;
             // Particles only run while burning, off camera, with a block targeted.
             if (GetCollectedBlock() != null && this.loadTimer.IsRunning() && !flag)
@@ -327,22 +327,22 @@ namespace Wagons
             SetCollectedBlock(found as MaterialBlock);
         }
 
-        public override void DrawCargo(FrameContext q)
+        public override void DrawNormal(FrameContext q)
         {
-            base.DrawCargo(q);
+            base.DrawNormal(q);
             if (!IsDisabled())
             {
                 repeller.Draw(q.Input2);
             }
         }
 
-        public override void UpdateSimulation(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.UpdateSimulation(q);
+            base.Attach(q);
             // Drops the target once it no longer belongs to an IAffected parent.
             if (GetCollectedBlock() != null && !(GetCollectedBlock().Parent is IAffected))
             {

@@ -88,7 +88,7 @@ namespace Wagons
 			coD = 1;
 		}
 
-		public override void UpdateState(UpdateContext q)
+		public override void Attach(UpdateContext q)
 		{
 			// During replays the needle state comes from the stateBinding instead of being
 			// recomputed.
@@ -96,7 +96,7 @@ namespace Wagons
 			{
 				return;
 			}
-			base.UpdateState(q);
+			base.Attach(q);
 			if (GetTrain() == null)
 			{
 				return;
@@ -213,9 +213,9 @@ namespace Wagons
 			renderState = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagon_" + num.ToString());
 		}
 
-		public override void DrawNeedle(FrameContext q)
+		public override void DrawNormal(FrameContext q)
 		{
-			base.DrawNeedle(q);
+			base.DrawNormal(q);
 			if (IsBlocked() || GetTrain() == null)
 			{
 				return;

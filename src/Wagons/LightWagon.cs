@@ -60,7 +60,7 @@ namespace Wagons
 			}
 		}
 
-		public override float GetLampStat(MaterialBlock.MaterialKind kind)
+		public override float GetFillRatio(MaterialBlock.MaterialKind kind)
 		{
 			if (kind == MaterialBlock.MaterialKind.Wood)
 				return (float) Children.Count / Capacity;
@@ -211,12 +211,12 @@ namespace Wagons
 			return null;
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Update(state);
+			base.Attach(state);
 
 			if (!IsBroken() && !IsVisibleToCamera)
 			{

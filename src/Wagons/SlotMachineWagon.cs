@@ -141,11 +141,11 @@ namespace Wagons
       Attach(DashObject);
     }
 
-    public override void Tick(UpdateContext q)
+    public override void Attach(UpdateContext q)
     {
       if (GameContext.EnableReplays) return;
 
-      base.Tick(q);
+      base.Attach(q);
       if (leverTimer.IsExpired())
       {
         leverTimer.Stop();
@@ -238,9 +238,9 @@ namespace Wagons
       s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
 
-    public override void Present(FrameContext q)
+    public override void UpdateVisuals(FrameContext q)
     {
-      base.Present(q);
+      base.UpdateVisuals(q);
       if (leverTimer.IsRunning() && !leverTimer.IsExpired())
       {
         renderState.A(AnimationData.Type.ActivateLever);

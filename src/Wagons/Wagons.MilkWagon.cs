@@ -298,7 +298,7 @@ namespace Wagons
 			}
 		}
 
-		protected override bool TryDrink(bool mustManuallyBeAccepted, bool mustBeVisible, Worker drinker)
+		protected override bool TryRelease(bool mustManuallyBeAccepted, bool mustBeVisible, Worker drinker)
 		{
 			// A player who already has a speed boost cannot drink.
 			if (Milk >= 1f && !drinker.HasSpeedBoost())
@@ -365,12 +365,12 @@ namespace Wagons
 					AnimationData.Type.Idle);
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Update(state);
+			base.Attach(state);
 
 			List<Creature> gone = new List<Creature>();
 			foreach (Creature passenger in passengers)
@@ -492,9 +492,9 @@ namespace Wagons
 			return false;
 		}
 
-		public override void DrawMilk(Matrix grounded, Matrix basic, FrameContext state, Permissions permissions)
+		public override void Draw(Matrix grounded, Matrix basic, FrameContext state, Permissions permissions)
 		{
-			base.DrawMilk(grounded, basic, state, permissions);
+			base.Draw(grounded, basic, state, permissions);
 
 			if (Milk > 0f)
 			{

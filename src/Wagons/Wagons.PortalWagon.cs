@@ -20,9 +20,9 @@ namespace Wagons
 		{
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
-			base.Update(state);
+			base.Attach(state);
 		}
 	}
 }

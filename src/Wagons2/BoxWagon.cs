@@ -340,11 +340,11 @@ namespace Wagons2
 			}
 		}
 
-		public override void LayoutItems()
+		public override void ArrangeCargo()
 		{
 			// Each kind stacks upward from its own origin; every block raises the next one's base
 			// by its rendered height, so child order decides stacking order.
-			base.LayoutItems();
+			base.ArrangeCargo();
 			Vector3 vector = this.secondaryStackOrigin;
 			Vector3 vector2 = this.primaryStackOrigin;
 			_ = Vector3.Zero;

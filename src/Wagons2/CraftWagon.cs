@@ -442,7 +442,7 @@ namespace Wagons2
             return false;
         }
 
-        public override void TickCraft(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (!IsBlocked())
             {
@@ -464,12 +464,12 @@ namespace Wagons2
                 }
             }
 
-            base.TickCraft(q);
+            base.Attach(q);
         }
 
-        public override void RenderCraft(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.RenderCraft(q);
+            base.UpdateVisuals(q);
             // Where DCR does not hold, the timer is driven from the synced pendingCraft: it runs
             // while a piece is pending and stops once it is cleared.
             if (!DCR)
@@ -500,9 +500,9 @@ namespace Wagons2
             }
         }
 
-        public override void BeginArrangement()
+        public override void ArrangeCargo()
         {
-            base.BeginArrangement();
+            base.ArrangeCargo();
             arrangementPending = true;
             Vector3 vector3 = standardSlotOffset;
             Vector3 vector2 = railSlotOffset;

@@ -71,7 +71,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return false;
 	}
 
-	public override float GetScale(MaterialBlock.MaterialKind E) {
+	public override float GetFillRatio(MaterialBlock.MaterialKind E) {
 		return 1f;
 	}
 
@@ -211,7 +211,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Attach(dynamite);
 	}
 
-	public override void Tick(UpdateContext updateArgs) {
+	public override void Attach(UpdateContext updateArgs) {
 		Fuse.ApplyState(updateArgs);
 
         // The fuse advances only while the wagon is unblocked and not visible to the camera;
@@ -248,11 +248,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
         {
             wasOnRails = false;
         }
-		base.Tick(updateArgs);
+		base.Attach(updateArgs);
 	}
 
-	public override void UpdateAnimation(FrameContext state) {
-		base.UpdateAnimation(state);
+	public override void UpdateVisuals(FrameContext state) {
+		base.UpdateVisuals(state);
 		if (IsVisibleToCamera) {
 			renderState.PlayAnimation(AnimationData.Type.Idle);
 			return;
@@ -290,8 +290,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	public override void ArrangeCarts() {
-		base.ArrangeCarts();
+	public override void ArrangeCargo() {
+		base.ArrangeCargo();
 		// Children are stacked along Z from the drop offset, each one placed after the previous
 		// child's render depth.
 		Microsoft.Xna.Framework.Vector3 beginPosition = dynamiteDropItemOffset;

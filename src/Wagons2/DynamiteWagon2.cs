@@ -51,7 +51,7 @@ namespace Wagons2
         /// Stone weighs 0 while no iron block is loaded and 1 once one is; every other kind weighs
         /// 1.
         /// </summary>
-        public override float GetSlotWeight(MaterialBlock.MaterialKind supplyType)
+        public override float GetFillRatio(MaterialBlock.MaterialKind supplyType)
         {
             if (supplyType == MaterialBlock.MaterialKind.Stone)
             {
@@ -311,7 +311,7 @@ namespace Wagons2
             A(pn);
         }
 
-        public override void TickWagon(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
             // The fuse runs only while IsBlocked() is false and the wagon is not visible to the camera;
@@ -361,12 +361,12 @@ namespace Wagons2
                 isBurning = false;
             }
 
-            base.TickWagon(q);
+            base.Attach(q);
         }
 
-        public override void RenderWagon(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.RenderWagon(q);
+            base.UpdateVisuals(q);
             if (IsVisibleToCamera)
             {
                 renderState.A(AnimationData.Type.Idle);
@@ -416,9 +416,9 @@ namespace Wagons2
             }
         }
 
-        public override void BeginArrangement()
+        public override void ArrangeCargo()
         {
-            base.BeginArrangement();
+            base.ArrangeCargo();
             Vector3 vector = ironSlotOffset;
             foreach (MaterialBlock item in GetChildren<MaterialBlock>())
             {

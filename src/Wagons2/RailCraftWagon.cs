@@ -377,7 +377,7 @@ namespace Wagons2
             return false;
         }
 
-        public override void TickCraft(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (!IsBlocked())
             {
@@ -390,12 +390,12 @@ namespace Wagons2
                 }
             }
 
-            base.TickCraft(q);
+            base.Attach(q);
         }
 
-        public override void RenderCraft(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.RenderCraft(q);
+            base.UpdateVisuals(q);
             if (craftingHolder.IsRunning() && craftOutput != null)
             {
                 craftOutput.RenderState.A(false);

@@ -39,13 +39,13 @@ namespace Wagons2
 		/// <summary>
 		/// Nothing runs while GetTrain() is null, because the tile kind to plant comes from it.
 		/// </summary>
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
 			if (this.GetTrain() == null)
 			{
 				return;
 			}
-			base.HandleInteraction(context);
+			base.Attach(context);
 			if (this.IsBlocked())
 			{
 				return;
@@ -97,7 +97,7 @@ namespace Wagons2
 			this.renderState = this.GetPrimaryService().LoadModel("SeedWagon_" + level.ToString());
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
 			// The craft animation plays over the last part of the 15 s cycle: fractions
 			// 0.8667..1.0 map onto animation progress 0..1 by dividing by 0.1333.

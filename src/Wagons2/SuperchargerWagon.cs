@@ -33,7 +33,7 @@ namespace Wagons2
 			buffer.PushAll(this.timerNotifier, this.heldCargoNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override float GetProgress(MaterialBlock.MaterialKind kind)
+		public override float GetFillRatio(MaterialBlock.MaterialKind kind)
 		{
 			if (kind == MaterialBlock.MaterialKind.Stone)
 			{
@@ -197,9 +197,9 @@ namespace Wagons2
 			return null;
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
-			base.UpdateState(frame);
+			base.UpdateVisuals(frame);
 			if (this.GetFirstCargo() != null && !this.IsVisibleToCamera)
 			{
 				this.renderState.A(AnimationData.Type.IdleSuperchargerWagon);
@@ -210,9 +210,9 @@ namespace Wagons2
 			this.GetTertiaryService().StopSoundByName("superchargeSound");
 		}
 
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
-			base.HandleInteraction(context);
+			base.Attach(context);
 			// Consumption pauses while IsBlocked() is true or IsVisibleToCamera is set.
 			if (this.IsBlocked() || this.IsVisibleToCamera)
 			{

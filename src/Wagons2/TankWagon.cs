@@ -178,8 +178,8 @@ namespace Wagons2
             this.SetHeat(this.GetTrain().Drag());
         }
 
-        public override void DrawParts(Matrix q, Matrix r, FrameContext s, Permissions u) {
-            base.DrawParts(q, r, s, u);
+        public override void Draw(Matrix q, Matrix r, FrameContext s, Permissions u) {
+            base.Draw(q, r, s, u);
             this.tankModel.DrawTinted(r, this.GetTankColor(), s.Input2, u);
         }
 

@@ -301,9 +301,9 @@ namespace Wagons2
 			return null;
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
-			base.UpdateState(frame);
+			base.UpdateVisuals(frame);
 			this.particles.Position(this.WorldPosition + this.GetInputOffset());
 			this.particles.Update(frame, true);
 			if (this.IsBlocked() && this.particles.IsActive())
@@ -402,9 +402,9 @@ namespace Wagons2
 		{
 		}
 
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
-			base.HandleInteraction(context);
+			base.Attach(context);
 			if (!this.IsBlocked())
 			{
 				this.conversionTimer.ApplyState(context);
