@@ -90,7 +90,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return false;
 	}
 
-	public override void Ignite() {
+	public override void SpawnDynamite() {
 		Dynamite dynamite = new Dynamite(0);
 		dynamite.Parent = this;
 		Attach(dynamite);

@@ -176,9 +176,9 @@ namespace Wagons2
             Attach(ironStack);
         }
 
-        public override void Refresh()
+        public override void OnReset()
         {
-            base.Refresh();
+            base.OnReset();
         }
 
         protected override void TickDynamite()

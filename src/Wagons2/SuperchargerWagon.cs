@@ -240,9 +240,9 @@ namespace Wagons2
 			}
 		}
 
-		public override void OnRemoved()
+		public override void ArrangeCargo()
 		{
-			base.OnRemoved();
+			base.ArrangeCargo();
 			Vector3 offset = this.cargoOffset;
 			// Level 0 uses a different sprite, so the cargo stack is shifted by baseLevelOffset.
 			if (this.GetLevel() == 0)

@@ -448,9 +448,9 @@ namespace Wagons2
 			}
 		}
 
-		public override void OnRemoved()
+		public override void ArrangeCargo()
 		{
-			base.OnRemoved();
+			base.ArrangeCargo();
 			IEnumerable<MaterialBlock> children = this.GetChildren<MaterialBlock>();
 			foreach (MaterialBlock block in children)
 			{
