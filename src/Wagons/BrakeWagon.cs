@@ -61,7 +61,7 @@ namespace Wagons
 
         private float CooldownDuration()
         {
-            return this.CooldownForLevel(GetUpgrades());
+            return this.CooldownForLevel(GetBoostedLevel());
         }
 
         /// <summary>

@@ -223,7 +223,7 @@ namespace Wagons
 			this.drainRate = 1f;
 			this.bucketSlot = new Vector3(-0.25625f, 0f, 0.725f);
 			this.bucketOffset = new Vector3(0f, 0f, 1.6f);
-			this.coH = new Vector3(0f, 0f, 1.025f);
+			this.labelAnchor = new Vector3(0f, 0f, 1.025f);
 			this.coD = 2;
 			this.spreadTimer.Start();
 			this.shieldModel = GetPrimaryService().LoadModel("EnergyShield_5");

@@ -79,7 +79,7 @@ namespace Wagons
 
         private float CurrentInterval()
         {
-            return this.CollectInterval(GetLevel(), GetUpgrades());
+            return this.CollectInterval(GetLevel(), GetBoostedLevel());
         }
 
         private MaterialBlock GetCollectedBlock()
@@ -101,7 +101,7 @@ namespace Wagons
         /// </summary>
         private int Capacity()
         {
-            return 3 + GetUpgrades();
+            return 3 + GetBoostedLevel();
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Wagons
 
         private int Range()
         {
-            return this.RangeForLevel(GetUpgrades());
+            return this.RangeForLevel(GetBoostedLevel());
         }
 
         public override float GetFillRatio(MaterialBlock.MaterialKind q)
@@ -129,8 +129,8 @@ namespace Wagons
             // Percentage speed-up from the last upgrade, e.g. intervals 2.0 to 1.5 give (2.0/1.5 -
             // 1)*100 = 33%.
             float num = 1,
-                num2 = this.RangeForLevel(GetUpgrades()) - this.RangeForLevel(GetUpgrades() - 1),
-                num3 = (this.CollectInterval(GetLevel() - 1, GetUpgrades() - 1) / this.CollectInterval(GetLevel() - 1, GetUpgrades()) - 1) * 100;
+                num2 = this.RangeForLevel(GetBoostedLevel()) - this.RangeForLevel(GetBoostedLevel() - 1),
+                num3 = (this.CollectInterval(GetLevel() - 1, GetBoostedLevel() - 1) / this.CollectInterval(GetLevel() - 1, GetBoostedLevel()) - 1) * 100;
             return string.Format(q, num2.ToString("0"), num3.ToString("0"), num.ToString("0"));
         }
 
@@ -141,7 +141,7 @@ namespace Wagons
             int rangeBonus = this.RangeForLevel(GetLevel()) - baseRange;
             list.Add(PairFactory.Create<string, string>(baseRange.ToString(), "+" + rangeBonus));
             float baseInterval = this.CollectInterval(0, 0);
-            float intervalBonus = baseInterval - this.CollectInterval(GetLevel(), GetUpgrades());
+            float intervalBonus = baseInterval - this.CollectInterval(GetLevel(), GetBoostedLevel());
             list.Add(PairFactory.Create<string, string>(baseInterval.ToString(), "-" + intervalBonus));
             int num3 = 2 * GetLevel();
             list.Add(PairFactory.Create<string, string>("3", "+" + num3));

@@ -111,7 +111,7 @@ namespace Wagons
 		{
 			List<Pair<string, string>> stats = new List<Pair<string, string>>();
 			stats.Add(PairFactory.Create<string, string>(RadiusForLevel(0).ToString(),
-				"+" + (RadiusForLevel(GetUpgradeLevel()) - RadiusForLevel(0)).ToString()));
+				"+" + (RadiusForLevel(GetLevel()) - RadiusForLevel(0)).ToString()));
 			stats.Add(PairFactory.Create<string, string>("Emoji/Wood", null));
 			return stats;
 		}
@@ -155,7 +155,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int newLevel = GetUpgradeLevel() + 1;
+			int newLevel = GetLevel() + 1;
 			if (newLevel >= 2)
 				newLevel = 2;
 			if (newLevel <= 1)

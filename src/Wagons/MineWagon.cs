@@ -211,7 +211,7 @@ namespace Wagons
 		
 		public MineWagon() : base("MineWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.coH = new Vector3(0f, 0f, this.coQ);
+			this.labelAnchor = new Vector3(0f, 0f, this.coQ);
 			this.fuelTimer = new Countdown(this.fuelDuration, Priority.High, null, false);
 			this.coD = 2;
 			this.cycleTimer = new Countdown(MineInterval, Priority.Low, null, false);

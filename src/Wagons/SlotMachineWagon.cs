@@ -112,7 +112,7 @@ namespace Wagons
         1f,
         2f
       };
-      coH = new Vector3(-0.0625f, 0.0f, 1.2f);
+      labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
       topWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       topWheel.A(AnimationData.Type.Spin);
       topWheel.A(false);
@@ -366,9 +366,9 @@ namespace Wagons
       this.bottomWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.bottomWheel.A(AnimationData.Type.Spin);
       this.bottomWheel.A(false);
-      if (num == 1) this.coH = new Vector3(-0.0625f, 0.0f, 1.2f);
-      if (num == 2) this.coH = new Vector3(-0.0625f, 0.0f, 1.3f);
-      if (num == 3) this.coH = new Vector3(-0.0625f, 0.0f, 1.35f);
+      if (num == 1) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
+      if (num == 2) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.3f);
+      if (num == 3) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.35f);
     }
 
     private void AdoptChild(IMovable q)

@@ -104,7 +104,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int newLevel = GetUpgradeLevel() + 1;
+			int newLevel = GetLevel() + 1;
 			// Only models 1 to 3 exist, so the upgrade level is clamped into that range.
 			if (newLevel >= 3)
 				newLevel = 3;

@@ -90,7 +90,7 @@ namespace Wagons
 			{
 				// Rises only when the boosted level is above the upgrade level: 0.05 per second
 				// per passenger, 0.10 with one extra boosted level.
-				return 0.05f * (1 + Math.Max(0, GetBoostedLevel() - GetUpgradeLevel()));
+				return 0.05f * (1 + Math.Max(0, GetBoostedLevel() - GetLevel()));
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace Wagons
 		{
 			// Level 0 holds 2 units, level 1 holds 4, level 2 holds 6, which matches the six stage
 			// models.
-			get { return 2 + GetUpgradeLevel() * 2; }
+			get { return 2 + GetLevel() * 2; }
 		}
 
 		public int PassengerCount
@@ -125,7 +125,7 @@ namespace Wagons
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.Create<string, string>("2", "+" + (GetUpgradeLevel() * 2).ToString()),
+				PairFactory.Create<string, string>("2", "+" + (GetLevel() * 2).ToString()),
 				PairFactory.Create<string, string>("Emoji/Cow", null)
 			};
 		}
@@ -353,7 +353,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int level = GetUpgradeLevel() + 1;
+			int level = GetLevel() + 1;
 			if (level >= 3)
 				level = 3;
 			if (level <= 1)
@@ -498,7 +498,7 @@ namespace Wagons
 
 			if (Milk > 0f)
 			{
-				if (GetUpgradeLevel() <= 1)
+				if (GetLevel() <= 1)
 				{
 					// Lower levels scale one milk mesh vertically by the fill ratio, for example 1
 					// of 2 units gives half height.
@@ -507,7 +507,7 @@ namespace Wagons
 
 					milkModel.Draw(grounded * milkTransform, state.Input2, permissions);
 				}
-				else if (GetUpgradeLevel() == 2)
+				else if (GetLevel() == 2)
 				{
 					// At level 2 whole units pick a stage model; less than one unit shows nothing.
 					int stage = (int) Milk;

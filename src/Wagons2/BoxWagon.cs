@@ -119,7 +119,7 @@ namespace Wagons2
 		public BoxWagon () : base ("BoxWagon_1", 1.6f, 0.9f, Switch.On)
 		{
 			// Raised offset along Z for this wagon.
-			this.coH = new Vector3(0f, 0f, 0.725f);
+			this.labelAnchor = new Vector3(0f, 0f, 0.725f);
 		}
 
 		protected override void AttachSprite()

@@ -12,7 +12,7 @@ namespace Wagons2
         public CraftingWagon() : base("Wagon_1", 1.6f, 0.75f, Scripting.Switch.On)
         {
             craftTimer = new Protocols.Countdown(this.ComputeRate(), Callbacks.Priority.High, (Action) null, false);
-            this.coH = new Vector3(0, 0, 0.625f);
+            this.labelAnchor = new Vector3(0, 0, 0.625f);
             this.cod = true;
         }
 
@@ -192,14 +192,14 @@ namespace Wagons2
                         if (this.soundLevel != level)
                         {
                             this.soundLevel = level;
-                            this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah())?.Stop(false);
+                            this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().GetPathId())?.Stop(false);
                         }
 
-                        Statistics.SoundHandle sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah());
+                        Statistics.SoundHandle sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().GetPathId());
                         if (sound == null)
                         {
-                            this.GetTertiaryService().PlaySoundByName("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().ah());
-                            sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah());
+                            this.GetTertiaryService().PlaySoundByName("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().GetPathId());
+                            sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().GetPathId());
                         }
                         else
                         {
@@ -229,7 +229,7 @@ namespace Wagons2
                 {
                     if ((this.GetTrain() != null))
                     {
-                        this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().ah());
+                        this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().GetPathId());
                     }
                 }
             }
@@ -615,7 +615,7 @@ namespace Wagons2
 
             if (this.craftTimer.IsExpired() && this.GetTrain() != null)
             {
-                this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().ah());
+                this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().GetPathId());
             }
         }
 

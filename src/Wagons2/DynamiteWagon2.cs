@@ -118,7 +118,7 @@ namespace Wagons2
             // the left side at the same height.
             if (num >= 2)
             {
-                coH = new Vector3(0f, 0f, 1.2f);
+                labelAnchor = new Vector3(0f, 0f, 1.2f);
                 ironSlotOffset = new Vector3(-0.3375f, 0f, 1.2f);
             }
         }
@@ -164,7 +164,7 @@ namespace Wagons2
         public DynamiteWagon2()
             : base("DynamiteWagon_1", 1.6f, 0.75f, Switch.On)
         {
-            coH = new Vector3(0f, 0f, 1.125f);
+            labelAnchor = new Vector3(0f, 0f, 1.125f);
             fuseTimer = new Countdown(FuseSeconds, Priority.High, null, false);
         }
 

@@ -20,7 +20,7 @@ namespace Wagons2
 			this.Settled = false;
 			this.renderState.A(AnimationData.Type.IdleGhostWagon);
 			this.Pinned = true;
-			this.coH = new Vector3(0f, 0f, 1.125f);
+			this.labelAnchor = new Vector3(0f, 0f, 1.125f);
 		}
 
 		public override void Serialize(ref LqBuffer buffer)

@@ -193,7 +193,7 @@ namespace Wagons2
             railSlotChanged.Remove(this);
             // The sound is keyed by this wagon, so CancelRailCraft can find and stop the same
             // sound instance.
-            GetTertiaryService().PlaySoundByName("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + GetTrain().ah());
+            GetTertiaryService().PlaySoundByName("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + GetTrain().GetPathId());
         }
 
         /// <summary>
@@ -204,7 +204,7 @@ namespace Wagons2
         {
             if (!HasBothSlots())
             {
-                GetTertiaryService().GetSoundHandle("TrainCrafting" + GetTrain().ah()).Stop(false);
+                GetTertiaryService().GetSoundHandle("TrainCrafting" + GetTrain().GetPathId()).Stop(false);
             }
         }
 
