@@ -91,7 +91,7 @@ namespace Wagons
         /// </summary>
         public override bool CanInteractWith(Worker q, SceneObject r) {
             if (r is Breakable && (r as Breakable).IsFilled()) {
-                if (base.Drag() >= refillThreshold || this.IsSelectable2()) {
+                if (base.GetHeat() >= refillThreshold || this.IsSelectable2()) {
                     return canRefill;
                 }
             }
@@ -135,7 +135,7 @@ namespace Wagons
                     float r = (float)q.Time.ElapsedGameTime.TotalSeconds;
                     // Heat rises by 1 per second of game time, so it goes from 0 to the maximum of
                     // 60 in 60 seconds.
-                    base.SetHeat(base.Drag() + r);
+                    base.SetHeat(base.GetHeat() + r);
                     // The warning sound plays from 75% heat (45 of 60) and stops at full heat.
                     if ((double)this.GetHeatFraction() >= 0.75) {
                         if (this.GetHeatFraction() < 1f) {
@@ -145,7 +145,7 @@ namespace Wagons
                             this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
                         }
 
-                        if (this.overheatTimer.IsExpired() && base.Drag() < this.GetHeatLimit()) {
+                        if (this.overheatTimer.IsExpired() && base.GetHeat() < this.GetMaxHeat()) {
                             this.overheatTimer.Restart(overheatDuration);
                         }
                     } else {
@@ -186,7 +186,7 @@ namespace Wagons
         }
 
         private float GetHeatFraction() {
-            return base.Drag() / this.maxHeat;
+            return base.GetHeat() / this.maxHeat;
         }
 
         /// <summary>

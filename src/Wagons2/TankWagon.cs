@@ -74,7 +74,7 @@ namespace Wagons2
         {
             this.tankModel = this.GetPrimaryService().LoadModel("TankWagon_1_Tank");
             this.smokeEmitter.Position(new Vector3(0f, 0f, 0.9f));
-            this.topOffset = new Vector3(0f, 0f, 1.05f);
+            this.labelAnchor = new Vector3(0f, 0f, 1.05f);
         }
 
         protected override List<Pair<MeshNode, Vector4?>> GetMeshParts() {
@@ -125,7 +125,7 @@ namespace Wagons2
                 return false;
             }
 
-            return (r is Passenger && this.GetLevel() < this.capacity) || (r is Breakable && (r as Breakable).IsFilled() && base.Drag() >= this.refillThreshold && this.canRefill);
+            return (r is Passenger && this.GetLevel() < this.capacity) || (r is Breakable && (r as Breakable).IsFilled() && base.GetHeat() >= this.refillThreshold && this.canRefill);
         }
 
         /// <summary>
@@ -150,7 +150,7 @@ namespace Wagons2
         }
 
         private float GetFillFraction() {
-            return base.Drag() / this.maxHeat;
+            return base.GetHeat() / this.maxHeat;
         }
 
         protected override void ApplyTerrain() {
@@ -174,8 +174,8 @@ namespace Wagons2
                 return;
             }
 
-            this.Mass(this.GetTrain().GetHeatLimit());
-            this.SetHeat(this.GetTrain().Drag());
+            this.maxHeat = this.GetTrain().GetMaxHeat();
+            this.SetHeat(this.GetTrain().GetHeat());
         }
 
         public override void Draw(Matrix q, Matrix r, FrameContext s, Permissions u) {
