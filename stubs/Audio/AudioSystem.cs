@@ -18,12 +18,17 @@ namespace AudioInterop
     }
 
     /// <summary>Initialises the system with its channel count and flags.</summary>
-    public void A(int maxChannels, AudioFlags flags, CursorFlags coreFlags, IntPtr extraDriverData)
+    public bool A(int maxChannels, AudioFlags flags, CursorFlags coreFlags, IntPtr extraDriverData)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.MaxChannels = maxChannels;
       state.Flags = flags;
       state.CoreFlags = coreFlags;
       state.Initialized = true;
+      return true;
     }
 
     /// <summary>
@@ -54,15 +59,25 @@ namespace AudioInterop
     }
 
     /// <summary>Sets a global parameter by name.</summary>
-    public void A(string name, float value, bool ignoreSeekSpeed)
+    public bool A(string name, float value, bool ignoreSeekSpeed)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Parameters[name] = value;
+      return true;
     }
 
     /// <summary>Updates the system: instances advance by the time passed since the last update.</summary>
-    public void a()
+    public bool a()
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Update();
+      return true;
     }
   }
 

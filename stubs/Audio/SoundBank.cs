@@ -13,9 +13,14 @@ namespace AudioInterop
     }
 
     /// <summary>Loads the bank's sample data.</summary>
-    public void a()
+    public bool a()
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.SampleDataLoaded = true;
+      return true;
     }
 
     /// <summary>Lists the events the bank declares, in bank order; an invalid bank gives null.</summary>

@@ -16,78 +16,128 @@ namespace c
     }
 
     /// <summary>Starts the instance from the beginning (again, when it was already playing).</summary>
-    public void Start()
+    public bool Start()
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.State = PlaybackState.Playing;
       state.PositionMs = 0;
       state.Finished = false;
+      return true;
     }
 
     /// <summary>Stops at once, or fades out and stops on the next system update.</summary>
-    public void Stop(VolumeLevel mode)
+    public bool Stop(VolumeLevel mode)
     {
+      if (state == null)
+      {
+        return false;
+      }
       if (state.State == PlaybackState.Stopped)
       {
-        return;
+        return true;
       }
       state.State = mode == VolumeLevel.Immediate ? PlaybackState.Stopped : PlaybackState.Stopping;
+      return true;
     }
 
     /// <summary>Marks the instance to be destroyed once it has stopped.</summary>
-    public void Release()
+    public bool Release()
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Released = true;
+      return true;
     }
 
-    public void GetPlaybackState(out PlaybackState playbackState)
+    /// <summary>An invalid handle reports Stopped and false.</summary>
+    public bool GetPlaybackState(out PlaybackState playbackState)
     {
       playbackState = state == null ? PlaybackState.Stopped : state.State;
+      return state != null;
     }
 
     /// <summary>True once the instance has played to its end by itself.</summary>
-    public void GetFinished(out bool finished)
+    public bool GetFinished(out bool finished)
     {
-      finished = state.Finished;
+      finished = state != null && state.Finished;
+      return state != null;
     }
 
     /// <summary>Pauses (false) or resumes (true) the instance where it stands.</summary>
-    public void SetActive(bool active)
+    public bool SetActive(bool active)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Paused = !active;
+      return true;
     }
 
-    public void SetMuted(bool muted)
+    public bool SetMuted(bool muted)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Muted = muted;
+      return true;
     }
 
     /// <summary>Playback speed factor (pitch); 1 is normal.</summary>
-    public void SetSpeed(float speed)
+    public bool SetSpeed(float speed)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Pitch = speed;
+      return true;
     }
 
     /// <summary>Moves the timeline position, in milliseconds, within the event's length.</summary>
-    public void SetPosition(int positionInMilliseconds)
+    public bool SetPosition(int positionInMilliseconds)
     {
+      if (state == null)
+      {
+        return false;
+      }
       int length = state.Description.LengthMs;
       state.PositionMs = length > 0 && positionInMilliseconds > length ? length : (positionInMilliseconds < 0 ? 0 : positionInMilliseconds);
+      return true;
     }
 
-    public void GetDescription(out CueInfo description)
+    /// <summary>An invalid handle gives an invalid description and false.</summary>
+    public bool GetDescription(out CueInfo description)
     {
-      description = new CueInfo(state.Description);
+      description = state == null ? default(CueInfo) : new CueInfo(state.Description);
+      return state != null;
     }
 
-    public void SetParameter(string name, float value, bool ignoreSeekSpeed)
+    public bool SetParameter(string name, float value, bool ignoreSeekSpeed)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Parameters[name] = value;
+      return true;
     }
 
     /// <summary>Sets the instance's 3D attributes (position and orientation).</summary>
-    public void SetTransform(Transform3 attributes)
+    public bool SetTransform(Transform3 attributes)
     {
+      if (state == null)
+      {
+        return false;
+      }
       state.Attributes = attributes;
+      return true;
     }
   }
 
