@@ -188,8 +188,8 @@ namespace Wagons
 			float num = ChargeCapacityFor(0);
 			// Base capacity followed by the bonus at the level GetLevel() reports, e.g. "6" and "+6" at
 			// level 2.
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (ChargeCapacityFor(GetLevel()) - ChargeCapacityFor(0)).ToString()));
-			list.Add(PairFactory.A<string, string>("Emoji/Bucket", null));
+			list.Add(PairFactory.Create<string, string>(num.ToString(), "+" + (ChargeCapacityFor(GetLevel()) - ChargeCapacityFor(0)).ToString()));
+			list.Add(PairFactory.Create<string, string>("Emoji/Bucket", null));
 			return list;
 		}
 
@@ -411,7 +411,7 @@ namespace Wagons
 						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
-							A(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));
+							A(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
 						}
 					}
 				}

@@ -187,11 +187,11 @@ namespace Wagons
 		{
 			List<Pair<string, string>> list = new List<Pair<string, string>>();
 			int num = BeamLengthFor(0);
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
+			list.Add(PairFactory.Create<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
 			float num2 = IntervalFor(0);
-			list.Add(PairFactory.A<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
-			list.Add(PairFactory.A<string, string>("3", "+" + (2 * GetLevel()).ToString()));
-			list.Add(PairFactory.A<string, string>("Emoji/Iron", null));
+			list.Add(PairFactory.Create<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
+			list.Add(PairFactory.Create<string, string>("3", "+" + (2 * GetLevel()).ToString()));
+			list.Add(PairFactory.Create<string, string>("Emoji/Iron", null));
 			return list;
 		}
 

@@ -79,10 +79,10 @@ namespace Wagons2
         public override List<Effects.Pair<string, string>> BuildStats()
         {
             List<Effects.Pair<string, string>> rows = new
-                List<Effects.Pair<string, string>>() {Effects.PairFactory.A(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.GetLevel(), this.GetLevel()) - this.ComputeWeight(0, 0)))};
+                List<Effects.Pair<string, string>>() {Effects.PairFactory.Create(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.GetLevel(), this.GetLevel()) - this.ComputeWeight(0, 0)))};
             int baseCapacity = this.CapacityForLevel(0);
-            rows.Add(Effects.PairFactory.A((baseCapacity.ToString() ?? ""), "+" + (this.CapacityForLevel(this.GetLevel()) - this.CapacityForLevel(0))));
-            rows.Add(Effects.PairFactory.A("Emoji/Wood", "Emoji/Iron"));
+            rows.Add(Effects.PairFactory.Create((baseCapacity.ToString() ?? ""), "+" + (this.CapacityForLevel(this.GetLevel()) - this.CapacityForLevel(0))));
+            rows.Add(Effects.PairFactory.Create("Emoji/Wood", "Emoji/Iron"));
             return rows;
         }
 
@@ -668,10 +668,10 @@ namespace Wagons2
             Game.Terrain.TrackPiece track = child as Game.Terrain.TrackPiece;
             if (track != null && track != this.GetCraftedItem())
             {
-                return Effects.PairFactory.A(true, track);
+                return Effects.PairFactory.Create(true, track);
             }
 
-            return Effects.PairFactory.A(false, (Game.Terrain.TrackPiece) null);
+            return Effects.PairFactory.Create(false, (Game.Terrain.TrackPiece) null);
         }
 
         private bool CanSupplyActive(BoxWagon wagon)

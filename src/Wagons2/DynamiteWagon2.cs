@@ -142,8 +142,8 @@ namespace Wagons2
         {
             return new List<Pair<string, string>>
             {
-                PairFactory.A<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
-                PairFactory.A<string, string>("3", "+" + GetLevel()), PairFactory.A<string, string>("Emoji/Iron", (string)null)
+                PairFactory.Create<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
+                PairFactory.Create<string, string>("3", "+" + GetLevel()), PairFactory.Create<string, string>("Emoji/Iron", (string)null)
             };
         }
 

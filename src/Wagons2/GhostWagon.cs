@@ -42,7 +42,7 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString())
+				PairFactory.Create<string, string>("1", "+" + this.GetLevel().ToString())
 			};
 		}
 

@@ -99,8 +99,8 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString()),
-				PairFactory.A<string, string>("Emoji/Iron", null)
+				PairFactory.Create<string, string>("1", "+" + this.GetLevel().ToString()),
+				PairFactory.Create<string, string>("Emoji/Iron", null)
 			};
 		}
 

@@ -108,9 +108,9 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.GetLevel()) - this.GetConversionTime(0))),
-				PairFactory.A<string, string>("3", "+" + this.GetLevel().ToString()),
-				PairFactory.A<string, string>("Emoji/Wood", "Emoji/Iron")
+				PairFactory.Create<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.GetLevel()) - this.GetConversionTime(0))),
+				PairFactory.Create<string, string>("3", "+" + this.GetLevel().ToString()),
+				PairFactory.Create<string, string>("Emoji/Wood", "Emoji/Iron")
 			};
 		}
 
