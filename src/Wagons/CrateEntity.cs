@@ -20,7 +20,7 @@ namespace Wagons
         public override void Visit(
           ref Callbacks.LqBuffer q)
         {
-            q.PushAll(this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)this.ContextSync);
+            q.PushAll(this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)Slots);
         }
 
         public CrateEntity(Screens.StandScreen q)
@@ -28,7 +28,7 @@ namespace Wagons
         {
             // The sprite is loaded through the primary service, so that service must exist during
             // construction.
-            this.renderState = ((Components.SceneObject)this).GetPrimaryService().Load("Crate_1");
+            this.renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Crate_1");
         }
     }
 }

@@ -60,7 +60,7 @@ namespace Wagons
 			}
 		}
 
-		public override float GetLampStat(MaterialBlock.MaterialKind kind)
+		public override float GetFillRatio(MaterialBlock.MaterialKind kind)
 		{
 			if (kind == MaterialBlock.MaterialKind.Wood)
 				return (float) Children.Count / Capacity;
@@ -111,7 +111,7 @@ namespace Wagons
 		{
 			List<Pair<string, string>> stats = new List<Pair<string, string>>();
 			stats.Add(PairFactory.Create<string, string>(RadiusForLevel(0).ToString(),
-				"+" + (RadiusForLevel(GetUpgradeLevel()) - RadiusForLevel(0)).ToString()));
+				"+" + (RadiusForLevel(GetLevel()) - RadiusForLevel(0)).ToString()));
 			stats.Add(PairFactory.Create<string, string>("Emoji/Wood", null));
 			return stats;
 		}
@@ -155,7 +155,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int newLevel = GetUpgradeLevel() + 1;
+			int newLevel = GetLevel() + 1;
 			if (newLevel >= 2)
 				newLevel = 2;
 			if (newLevel <= 1)
@@ -163,14 +163,14 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("LightWagon_" + newLevel.ToString());
 		}
 
-		public override bool CanAcceptLamp(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
 			MaterialBlock block;
 			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(item, out block)
 				&& block.GetKind() == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity;
 		}
 
-		public override bool CanAcceptStat(MaterialBlock.MaterialKind kind)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			return kind == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity;
 		}
@@ -180,7 +180,7 @@ namespace Wagons
 			if (base.TryLink(item, mustManuallyBeAccepted))
 				return true;
 
-			if (CanAcceptLamp(item) && !IsBroken())
+			if (CanTake(item) && !IsBroken())
 			{
 				if (!mustManuallyBeAccepted)
 				{
@@ -211,12 +211,12 @@ namespace Wagons
 			return null;
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Update(state);
+			base.Attach(state);
 
 			if (!IsBroken() && !IsVisibleToCamera)
 			{

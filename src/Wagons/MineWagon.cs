@@ -187,11 +187,11 @@ namespace Wagons
 		{
 			List<Pair<string, string>> list = new List<Pair<string, string>>();
 			int num = BeamLengthFor(0);
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
+			list.Add(PairFactory.Create<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
 			float num2 = IntervalFor(0);
-			list.Add(PairFactory.A<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
-			list.Add(PairFactory.A<string, string>("3", "+" + (2 * GetLevel()).ToString()));
-			list.Add(PairFactory.A<string, string>("Emoji/Iron", null));
+			list.Add(PairFactory.Create<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
+			list.Add(PairFactory.Create<string, string>("3", "+" + (2 * GetLevel()).ToString()));
+			list.Add(PairFactory.Create<string, string>("Emoji/Iron", null));
 			return list;
 		}
 
@@ -211,7 +211,7 @@ namespace Wagons
 		
 		public MineWagon() : base("MineWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.coH = new Vector3(0f, 0f, this.coQ);
+			this.labelAnchor = new Vector3(0f, 0f, this.coQ);
 			this.fuelTimer = new Countdown(this.fuelDuration, Priority.High, null, false);
 			this.coD = 2;
 			this.cycleTimer = new Countdown(MineInterval, Priority.Low, null, false);
@@ -248,7 +248,7 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = GetPrimaryService().A("MineWagon_" + num.ToString());
+			renderState = GetPrimaryService().LoadModel("MineWagon_" + num.ToString());
 		}
 		
 		public override bool CanTake(SceneObject q)
@@ -258,7 +258,7 @@ namespace Wagons
 			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
 		
-		public override bool AcceptsOreType(MaterialBlock.MaterialKind q)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind q)
 		{
 			return q == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
@@ -269,7 +269,7 @@ namespace Wagons
 			{
 				return true;
 			}
-			if (CanTake(q) && !IsBurning())
+			if (CanTake(q) && !IsBlocked())
 			{
 				if (!r)
 				{
@@ -286,7 +286,7 @@ namespace Wagons
 		/// </summary>
 		public override SceneObject PickAt(Vector3 q)
 		{
-			if (IsBurning())
+			if (IsBlocked())
 			{
 				return null;
 			}
@@ -378,7 +378,7 @@ namespace Wagons
 				return;
 			}
 			base.Attach(q);
-			if (!IsBurning() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				this.fuelTimer.ApplyState(q);
 				// When fuel runs out, the ore being burned is destroyed and the next stone is

@@ -119,7 +119,7 @@ namespace Wagons2
 		public BoxWagon () : base ("BoxWagon_1", 1.6f, 0.9f, Switch.On)
 		{
 			// Raised offset along Z for this wagon.
-			this.coH = new Vector3(0f, 0f, 0.725f);
+			this.labelAnchor = new Vector3(0f, 0f, 0.725f);
 		}
 
 		protected override void AttachSprite()
@@ -145,23 +145,23 @@ namespace Wagons2
 			{
 				num = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("BoxWagon_" + num);
+			this.renderState = this.GetPrimaryService().LoadModel("BoxWagon_" + num);
 		}
 
-		public override bool TryAttach(Worker worker, SceneObject item)
+		public override bool CanInteractWith(Worker worker, SceneObject item)
 		{
-			return base.TryAttach(worker, item);
+			return base.CanInteractWith(worker, item);
 		}
 
-		public override bool CanAcceptEntry(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
-			return item is MaterialBlock && this.CanAddOfKind((item as MaterialBlock).GetKind());
+			return item is MaterialBlock && this.CanAcceptKind((item as MaterialBlock).GetKind());
 		}
 
-		public override bool CanAddOfKind(MaterialBlock.MaterialKind kind)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			// No kind may be added while either of these conditions holds, even below capacity.
-			if (this.IsBurning() || this.IsBroken())
+			if (this.IsBlocked() || this.IsInactive())
 			{
 				return false;
 			}
@@ -214,13 +214,13 @@ namespace Wagons2
 		/// The base class gets the first chance to take the item. With simulate set, the capacity
 		/// checks still run but nothing is reparented.
 		/// </summary>
-		public override bool TryAddItem(SceneObject item, bool simulate)
+		public override bool TryLink(SceneObject item, bool simulate)
 		{
-			if (base.TryAddItem(item, simulate))
+			if (base.TryLink(item, simulate))
 			{
 				return true;
 			}
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return false;
 			}
@@ -252,9 +252,9 @@ namespace Wagons2
 			return false;
 		}
 
-		public override SceneObject FindNearest(Vector3 position)
+		public override SceneObject PickAt(Vector3 position)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -281,9 +281,9 @@ namespace Wagons2
 			return result;
 		}
 
-		public override SceneObject TryGetSlot(SceneObject item, bool simulate)
+		public override SceneObject ResolveLink(SceneObject item, bool simulate)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -299,20 +299,20 @@ namespace Wagons2
 			{
 				return slot;
 			}
-			if (this.TryAddItem(item, simulate))
+			if (this.TryLink(item, simulate))
 			{
 				return slot;
 			}
 			return null;
 		}
 
-		public override bool CanAcceptItem(SceneObject item)
+		public override bool CanLinkTo(SceneObject item)
 		{
-			if (base.CanAcceptItem(item))
+			if (base.CanLinkTo(item))
 			{
 				return true;
 			}
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return false;
 			}
@@ -336,15 +336,15 @@ namespace Wagons2
 		{
 			if (!GameContext.GetCurrent().GetDebugMode())
 			{
-				this.IsBroken();
+				this.IsInactive();
 			}
 		}
 
-		public override void LayoutItems()
+		public override void ArrangeCargo()
 		{
 			// Each kind stacks upward from its own origin; every block raises the next one's base
 			// by its rendered height, so child order decides stacking order.
-			base.LayoutItems();
+			base.ArrangeCargo();
 			Vector3 vector = this.secondaryStackOrigin;
 			Vector3 vector2 = this.primaryStackOrigin;
 			_ = Vector3.Zero;
