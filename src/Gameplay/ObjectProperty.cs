@@ -28,7 +28,7 @@ namespace Gameplay
 	/// Mineable rock whose mineLevel steps through the Mine animation frames; past the last frame
 	/// it is depleted and can hold items.
 	/// </summary>
-	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IUpdatable, IEntityMover, IAnimatable, Scripting.IUpdatable
+	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);

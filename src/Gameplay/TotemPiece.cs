@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Gameplay
 {
-    public class TotemPiece : Game.Terrain.ScrewPart, Statistics.IDrawable, Game.Terrain.IUpdatable, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
+    public class TotemPiece : Game.Terrain.ScrewPart, Statistics.IDrawable, Game.Terrain.IShopReceiver, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {

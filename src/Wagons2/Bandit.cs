@@ -10,7 +10,7 @@ namespace Wagons2
     /// Raider creature: patrols with its flock, chases workers within DetectRange, paths to stacked
     /// blocks or track, lifts them and carries or throws them toward its target tile.
     /// </summary>
-    public class Bandit : Gameplay.Creature, Statistics.IDrawable, Game.Terrain.IUpdatable, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
+    public class Bandit : Gameplay.Creature, Statistics.IDrawable, Game.Terrain.IShopReceiver, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
     {
         private enum BanditState
         {
