@@ -9,6 +9,7 @@ using Scripting;
 using Interop2;
 using Layout;
 using Presentation;
+using GameSession = Scripting.GameSession;
 
 namespace Components
 {
@@ -18,7 +19,7 @@ namespace Components
     /// </summary>
     public class ColliderManager : SingleCollectionComponent<IEntity>, ISelector, IPresentationPass, ISession, IDisposable
     {
-        private SpatialIndex<IEntity> index;
+        private App.Contracts.SpatialIndex<IEntity> index;
 
         private Dictionary<IEntity, int> handles;
 
@@ -38,7 +39,7 @@ namespace Components
         {
             base.Attach(session);
             handles = new Dictionary<IEntity, int>(IdentityComparer<IEntity>.Instance);
-            index = new SpatialIndex<IEntity>();
+            index = new App.Contracts.SpatialIndex<IEntity>();
         }
 
         protected override void Attach(IEntity entity)

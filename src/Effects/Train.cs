@@ -39,7 +39,7 @@ namespace Effects
 
         private TimeTracker burnTimer = new TimeTracker(Priority.High);
 
-        private GridPoint2 currentCell = (GridPoint2)PairFactory.A<int, int>(0, 0);
+        private GridPoint2 currentCell = (GridPoint2)PairFactory.Create<int, int>(0, 0);
 
         private GridPoint2 nextCell = new GridPoint2(-1, -1);
 
@@ -819,7 +819,7 @@ namespace Effects
             {
                 // The first piece only sets the starting tile; a column of -1 marks that no piece
                 // has been seen yet.
-                if (cell.BGo == -1)
+                if (cell.X == -1)
                 {
                     cell = TrackMap.ToTile(track.EndPoint());
                 }
@@ -1076,7 +1076,7 @@ namespace Effects
                 WagonBase wagon = this.GetWagons()[i];
                 if (!(wagon is Wagons2.Train))
                 {
-                    savedConsist.Add(PairFactory.A<ItemKind, int>(wagon.ax(), wagon.BE()));
+                    savedConsist.Add(PairFactory.Create<ItemKind, int>(wagon.ax(), wagon.BE()));
                 }
             }
         }
@@ -1097,12 +1097,12 @@ namespace Effects
             {
                 foreach (Pair<ItemKind, int> entry in list)
                 {
-                    if (entry.Cka != ItemKind.apo)
+                    if (entry.First != ItemKind.apo)
                     {
-                        WagonBase wagon = WagonBase.B(entry.Cka);
-                        int level = entry.CkB;
+                        WagonBase wagon = WagonBase.B(entry.First);
+                        int level = entry.Second;
                         int num = 0;
-                        if (!GameContext.GetCurrent().GetMenuController().BsZ.A((int)((byte)entry.Cka), out num))
+                        if (!GameContext.GetCurrent().GetMenuController().BsZ.A((int)((byte)entry.First), out num))
                         {
                             num = 0;
                         }
@@ -1732,7 +1732,7 @@ namespace Effects
                     num3++;
                     num6 = num5;
                 }
-                if (other.BGo == cell.BGo && other.BGP == cell.BGP)
+                if (other.X == cell.X && other.Y == cell.Y)
                 {
                     if (index == this.carCount - 1)
                     {
@@ -1768,7 +1768,7 @@ namespace Effects
                 Vector3 r = track.WorldPosition;
                 if (this.IsCellOccupied(q, r))
                 {
-                    this.reachableCells.Add(TrackMap.ToTile(r).b());
+                    this.reachableCells.Add(TrackMap.ToTile(r).GetHashCode());
                 }
             }
         }
@@ -1791,7 +1791,7 @@ namespace Effects
             {
                 this.CollectReachableCells(q);
             }
-            int item = r.b();
+            int item = r.GetHashCode();
             for (int i = 0; i < this.reachableCells.Count; i++)
             {
                 if (this.reachableCells[i] == item)

@@ -41,7 +41,7 @@ namespace Entities
 
         public LoadingScreen2()
         {
-            loadingSequence = Assets.GetLoadingSequence();
+            loadingSequence = GameContext.GetCurrent().GetScreenManager().GetLoadingSequence();
             timeoutBeforeFadeout = 0.0f;
             AlphaValue = 1.5f;
         }
@@ -75,16 +75,16 @@ namespace Entities
 
         private void AdvanceToMainMenu()
         {
-            ScreenStack.Clear();
+            ScreenManager.ClearScreens();
             if (GameContext.GetCurrent().AllowReconnect)
             {
                 Tower.ResetLimit(1000);
                 SaveCode saveCode = new SaveCode(1234u, GameMode.Demo, Mode.Option2);
-                ScreenStack.Push(new WorldGenerationScreen(false, saveCode, new List<Quad<int, int, int, Controller>>(), null, true));
+                ScreenManager.AddScreen(new WorldGenerationScreen(false, saveCode, new List<Quad<int, int, int, Controller>>(), null, true));
                 return;
             }
 
-            ScreenStack.Push(new GameplayScreen(null, false));
+            ScreenManager.AddScreen(new GameplayScreen(null, false));
         }
 
         public override void Update(GameTime time)
@@ -132,9 +132,9 @@ namespace Entities
             batcher.GetSpriteBatch().Begin();
             Entry background;
             if (GameApp.FullscreenResolution.Height <= 1080)
-                background = Assets.Load("");
+                background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
             else
-                background = Assets.Load("");
+                background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
             float x = renderer.ViewportWidth();
             float y = renderer.ViewportHeight();
             float num1 = (float)background.GetWidth() / (float)background.GetHeight();

@@ -172,7 +172,7 @@ namespace Gameplay
 					hide = true;
 					drop = true;
 				}
-				else if (!(target is Hub) && !(target is om))
+				else if (!(target is Hub) && !(target is TrackEnd))
 				{
 					TrackPiece track;
 					if (ObjectLookup.A<TrackPiece, SceneObject>(target, out track))
@@ -297,7 +297,7 @@ namespace Gameplay
 			{
 				for (int y = -rangeY; y <= rangeY; y++)
 				{
-					WorldObject tile = map.GetTileAtCell(x + center.BGo, y + center.BGP);
+					WorldObject tile = map.GetTileAtCell(x + center.X, y + center.Y);
 					if (!(tile is BlockObject) && !(Vector2.Distance(new Vector2(origin.X, origin.Y), new Vector2(tile.WorldPosition.X, tile.WorldPosition.Y)) > searchRadius))
 					{
 						action(tile);
@@ -378,7 +378,7 @@ namespace Gameplay
 					{
 						rock.SetBaseHeight(ae + Direction.Z / 2f);
 						// The column's tile map must be rebuilt for the new rock height to show.
-						context.Input.GetPartAtColumn(q.WorldPosition2.BGo).MarkRebuild();
+						context.Input.GetPartAtColumn(q.WorldPosition2.X).MarkRebuild();
 					}
 				}
 			}
@@ -391,7 +391,7 @@ namespace Gameplay
 				q.GetTint();
 				BridgeSupport support = q.FindChild<BridgeSupport>();
 				TrackPiece track = support?.FindChild<TrackPiece>();
-				// Tiles that hold fixed or disabled track on a bridge support, a Hub or an om are
+				// Tiles that hold fixed or disabled track on a bridge support, a Hub or a track end are
 				// left without a crater.
 				if (support != null && track != null && (track.IsDisabled || track.IsFixed))
 				{
@@ -401,14 +401,14 @@ namespace Gameplay
 				{
 					return;
 				}
-				if (q.FindChild<om>() != null)
+				if (q.FindChild<TrackEnd>() != null)
 				{
 					return;
 				}
 				// The crater keeps the original tile's kind and cell position.
 				CraterTile crater = new CraterTile(q.GetKind(), q.Position3);
-				TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.BGo);
-				map.SetTile(q.Position3.BGo, q.Position3.BGP, crater);
+				TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.X);
+				map.SetTile(q.Position3.X, q.Position3.Y, crater);
 				// The children are snapshotted before being hit with force, because hitting can
 				// reparent them.
 				IMovable[] array = q.Children.ToArray();

@@ -24,7 +24,7 @@ namespace Interop2 {
         /// Screen to return to; on back, both this screen and the previous one are exited together.
         /// </summary>
         public DemoScreen(IScreen previous) {
-            a(true);
+            IsPopup = true;
             this.previousScreen = previous;
             // Languages not listed keep the default title and message scales.
             switch (Strings.GetCurrentLanguage()) {
@@ -68,18 +68,18 @@ namespace Interop2 {
             renderer.Batcher().DrawOverlayTarget(null, null);
             // Scaling by one over the banner's own measure stretches it to the unit height used by
             // the other draw calls.
-            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.b(), Color.White, 1f, (Flags2)10);
+            renderer.Batcher().DrawSprite(this.banner, Vector2.Zero, 1f / this.banner.GetHeight(), Color.White, 1f, (Flags2)10);
             renderer.Batcher().DrawStringAligned(Strings.GetText(Strings.Instance.ThankYouForPlayingTheDemo), new Vector2(0.34f, 0.11f + this.verticalOffset), Vector2.Zero, this.font, this.titleScale, Axis.Option0);
             Strings.Instance message = Strings.Instance.DemoMessage;
             renderer.Batcher().DrawWrappedText(Strings.GetText(message), new Vector2(0.34f, 0.2f + this.verticalOffset), Vector2.Zero, new Vector2(0.75f, 0.5f), this.font, this.messageScale, Color.White, Axis.Option0);
             renderer.Batcher().DrawRichText2D(this.prompt.Name(), this.prompt.GetShapesAt(gameTime), new Vector2(1.09f, 0.54f), Vector2.Zero, this.font, 0.00033333333f, Color.White, Axis.Option2);
             renderer.Batcher().EndBatch();
         }
-        public override void LoadContent() {
-            GameContext.GetCurrent().GetRenderer().aXP = 0;
+        public override void Initialize() {
+            GameContext.GetCurrent().GetRenderer().PendingFrames = 0;
             // The 720p banner is picked only when the fullscreen width is exactly 1280; every
             // other resolution uses the 1080p art.
-            if (GameApp.FullscreenResolution.BGo == 1280)
+            if (GameApp.FullscreenResolution.X == 1280)
                 this.banner = GameContext.GetCurrent().GetScreenManager().LoadSettings("Demo/DemoBanner_720p");
             else
                 this.banner = GameContext.GetCurrent().GetScreenManager().LoadSettings("Demo/DemoBanner_1080p");
@@ -92,7 +92,7 @@ namespace Interop2 {
             else
                 this.prompt = Strings.BuildPromptForCurrentGroups(Strings.GetText(Strings.Instance.BtnSeeMore) + " " + Strings.GetText(Strings.Instance.BtnBack), new ControllerState.Button[]
                     {ControllerState.Button.MenuAccept, ControllerState.Button.MenuBack});
-            base.LoadContent();
+            base.Initialize();
         }
 
         public override void Update(GameTime gameTime) {
@@ -100,8 +100,8 @@ namespace Interop2 {
             // Back is checked before accept, so pressing both in one frame leaves the screen
             // instead of opening the store.
             if (GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, false)) {
-                g();
-                this.previousScreen.g();
+                ExitScreen();
+                this.previousScreen.ExitScreen();
             }
             else {
                 if (!GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuAccept, false, false))
@@ -109,17 +109,17 @@ namespace Interop2 {
                 // With the flag clear, accept only closes this screen and leaves the previous one
                 // active.
                 if (GameApp.AllowPause)
-                    GameApp.FileStorage.c("steam://purchase/STEAM_APP_ID");
+                    GameApp.FileStorage.OpenUrl("steam://purchase/STEAM_APP_ID");
                 else
-                    g();
+                    ExitScreen();
             }
         }
 
         /// <summary>
         /// Undoes the renderer and view state that this screen changed on load.
         /// </summary>
-        public override void UnloadContent() {
-            base.UnloadContent();
+        public override void Unload() {
+            base.Unload();
             GameContext.GetCurrent().GetRenderer().A();
             GameContext.GetCurrent().GetViewManager().K();
         }

@@ -46,7 +46,7 @@ namespace Interop2
 			if (!string.IsNullOrEmpty(q))
 			{
 				// The cache is bypassed only when DisableCache is set.
-				texture2D = GameApp.FileStorage.A(q, !DisableCache);
+				texture2D = GameApp.FileStorage.LoadTexture(q, !DisableCache);
 			}
 			// A failed load keeps any texture already loaded, so LoadTexture never clears the
 			// image.
@@ -63,7 +63,7 @@ namespace Interop2
 				Microsoft.Xna.Framework.Graphics.Texture2D texture2D = null;
 				if (!string.IsNullOrEmpty(TexturePath))
 				{
-					texture2D = GameApp.FileStorage.A(TexturePath, !DisableCache);
+					texture2D = GameApp.FileStorage.LoadTexture(TexturePath, !DisableCache);
 				}
 				if (texture2D != null)
 				{
@@ -74,7 +74,7 @@ namespace Interop2
 			{
 				// The size is scaled so its height equals Height: a 64x32 texture with Height 2
 				// measures 4x2.
-				return new Vector2(texture.B(), texture.b()) / (texture.b() / Height);
+				return new Vector2(texture.GetWidth(), texture.GetHeight()) / (texture.GetHeight() / Height);
 			}
 			// With no texture the element measures zero and draws nothing.
 			return Vector2.Zero;
@@ -89,7 +89,7 @@ namespace Interop2
 		{
 			if (texture != null)
 			{
-				q.DrawSprite(texture, s, ArrangedSize.Y / (float)texture.b(), Microsoft.Xna.Framework.Color.White * t);
+				q.DrawSprite(texture, s, ArrangedSize.Y / (float)texture.GetHeight(), Microsoft.Xna.Framework.Color.White * t);
 			}
 		}
 	}

@@ -205,9 +205,9 @@ namespace Interop2
             connectingScreen = new OptInPanel(content);
             connectingScreen.IsBlocking = true;
             IRenderer renderer = GameContext.GetCurrent().GetRenderer();
-            if (renderer.GetScreen() != null && !renderer.GetScreen().IsClosing() && renderer.GetScreen().GetActionState() == IScreen.ActionState.Idle && !(renderer.GetScreen() is OptInPanel))
+            if (renderer.GetScreen() != null && !renderer.GetScreen().IsExiting() && renderer.GetScreen().GetState() == IScreen.ActionState.Active && !(renderer.GetScreen() is OptInPanel))
             {
-                renderer.Show(connectingScreen);
+                renderer.AddScreen(connectingScreen);
             }
 
             this.connectTask = Task.Run(() =>
@@ -1107,7 +1107,7 @@ namespace Interop2
                         for (int j = 0; j < playerCount; j++)
                         {
                             PlayerInfo player = new PlayerInfo();
-                            player.ReadFrom(reader);
+                            player.Read(reader);
                             player.IsLocal = kvp.Value.IsLocal();
                             player.PersistentId = kvp.Value.ActorNumber;
                             player.IsMaster = kvp.Value.IsMaster();
@@ -1144,7 +1144,7 @@ namespace Interop2
             binaryWriter.Write(players.Count);
             foreach (PlayerInfo player in players)
             {
-                player.WriteTo(binaryWriter);
+                player.Write(binaryWriter);
             }
 
             binaryWriter.Flush();

@@ -9,6 +9,8 @@ using Contracts;
 using Effects;
 using Components;
 using Game.Terrain;
+using Rock = Game.Terrain.Rock;
+using Tower = Wagons.Tower;
 
 namespace Layout
 {
@@ -97,19 +99,19 @@ namespace Layout
                 // Position3 always repeats the same (x, y) that is then passed to SetTile. This
                 // holds in every block of this method, so a tile moved to a new cell must have
                 // both values changed together.
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(0, 0, tile);
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(0, 1, tile);
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(0, 2, tile);
             }
@@ -119,7 +121,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 3, tile);
                 }
@@ -128,7 +130,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 4, tile);
                 }
@@ -139,7 +141,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 5, tile);
                 }
@@ -148,7 +150,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 6, tile);
                 }
@@ -157,7 +159,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(0, 7, tile);
                 }
@@ -166,7 +168,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(0, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(0, 8);
                     // (0,8) is one of the few terrain cells given Kind.Option0 instead of
                     // Kind.Option1. The others are (8,3), (10,7), (11,0), (11,3), (12,0), (12,2),
                     // (12,4), (13,0), (13,3), (13,4), (14,0) to (14,5) and (14,8). No tree, rock
@@ -179,13 +181,13 @@ namespace Layout
                 // Crater tiles fill (0,0) to (0,2), (1,0), (1,1), (2,0) and (3,0). They are the
                 // only tiles in this map that receive no placed content.
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(1, 0, tile);
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(1, 1, tile);
             }
@@ -194,7 +196,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 2, tile);
                 }
@@ -203,7 +205,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 3, tile);
                 }
@@ -212,7 +214,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 4, tile);
                 }
@@ -221,7 +223,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 5, tile);
                 }
@@ -230,7 +232,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 6, tile);
                 }
@@ -239,7 +241,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 7, tile);
                 }
@@ -248,14 +250,14 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(1, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(1, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(1, 8, tile);
                 }
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(2, 0, tile);
             }
@@ -264,7 +266,7 @@ namespace Layout
                 // (2,1) is Planted and pairs with Tree5.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 1, tile);
                 }
@@ -273,7 +275,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 2, tile);
                 }
@@ -283,7 +285,7 @@ namespace Layout
                 // (2,3) is Planted and pairs with Tree7.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 3, tile);
                 }
@@ -292,7 +294,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 4, tile);
                 }
@@ -301,7 +303,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 5, tile);
                 }
@@ -310,7 +312,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 6, tile);
                 }
@@ -319,7 +321,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 7, tile);
                 }
@@ -328,14 +330,14 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(2, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(2, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(2, 8, tile);
                 }
             }
             {
                 CraterTile tile = new CraterTile();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(3, 0, tile);
             }
@@ -344,7 +346,7 @@ namespace Layout
                 // (3,1) is Planted and pairs with Tree8.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 1, tile);
                 }
@@ -353,7 +355,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 2, tile);
                 }
@@ -362,7 +364,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 3, tile);
                 }
@@ -371,7 +373,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 4, tile);
                 }
@@ -380,7 +382,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 5, tile);
                 }
@@ -389,7 +391,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 6, tile);
                 }
@@ -398,7 +400,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 7, tile);
                 }
@@ -407,7 +409,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(3, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(3, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(3, 8, tile);
                 }
@@ -416,7 +418,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 0);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 0, tile);
                 }
@@ -426,7 +428,7 @@ namespace Layout
                 // (4,1) is Planted and pairs with Tree12.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 1, tile);
                 }
@@ -435,7 +437,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 2, tile);
                 }
@@ -445,7 +447,7 @@ namespace Layout
                 // (4,3) is Planted and pairs with Tree14.
                 tile.SetKind(PropertyState.TreeOrigin.Planted);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 3, tile);
                 }
@@ -454,7 +456,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 4, tile);
                 }
@@ -463,7 +465,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 5, tile);
                 }
@@ -472,7 +474,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 6, tile);
                 }
@@ -481,7 +483,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 7, tile);
                 }
@@ -490,7 +492,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(4, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(4, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(4, 8, tile);
                 }
@@ -499,13 +501,13 @@ namespace Layout
                 // Rock tiles start in column 5 and take only rows 0 and 1 there. Row 2 of column 5
                 // is a Plant holding Tree15.
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(5, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(5, 1, tile);
             }
@@ -513,7 +515,7 @@ namespace Layout
                 Plant tile = new Plant();
                 tile.SetKind(PropertyState.TreeOrigin.Unset);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 2, tile);
                 }
@@ -522,7 +524,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 3, tile);
                 }
@@ -531,7 +533,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 4, tile);
                 }
@@ -540,7 +542,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 5, tile);
                 }
@@ -549,7 +551,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 6, tile);
                 }
@@ -558,7 +560,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 7, tile);
                 }
@@ -567,7 +569,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(5, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(5, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(5, 8, tile);
                 }
@@ -576,19 +578,19 @@ namespace Layout
                 // Columns 6 to 10 each hold Rock tiles in rows 0 to 2, seventeen Rock tiles in all
                 // with column 5.
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(6, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(6, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(6, 2, tile);
             }
@@ -596,7 +598,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 3, tile);
                 }
@@ -605,7 +607,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 4, tile);
                 }
@@ -614,7 +616,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 5, tile);
                 }
@@ -623,7 +625,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 6, tile);
                 }
@@ -632,7 +634,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 7, tile);
                 }
@@ -641,26 +643,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(6, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(6, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(6, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(7, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(7, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(7, 2, tile);
             }
@@ -668,7 +670,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 3, tile);
                 }
@@ -677,7 +679,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 4, tile);
                 }
@@ -686,7 +688,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 5, tile);
                 }
@@ -695,7 +697,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 6, tile);
                 }
@@ -704,7 +706,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 7, tile);
                 }
@@ -713,26 +715,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(7, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(7, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(7, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(8, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(8, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(8, 2, tile);
             }
@@ -740,7 +742,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 3);
                     // (8,3) is a terrain cell with Kind.Option0 in the middle of otherwise Option1
                     // terrain.
                     tile.SetKind(Kind.Option0);
@@ -751,7 +753,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 4, tile);
                 }
@@ -760,7 +762,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 5, tile);
                 }
@@ -769,7 +771,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 6, tile);
                 }
@@ -778,7 +780,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 7, tile);
                 }
@@ -787,26 +789,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(8, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(8, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(8, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(9, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(9, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(9, 2, tile);
             }
@@ -814,7 +816,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 3, tile);
                 }
@@ -823,7 +825,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 4, tile);
                 }
@@ -832,7 +834,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 5, tile);
                 }
@@ -841,7 +843,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 6, tile);
                 }
@@ -850,7 +852,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 7, tile);
                 }
@@ -859,26 +861,26 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(9, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(9, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(9, 8, tile);
                 }
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 0);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 0);
                 tile.SetKind(Kind.Option1);
                 SetTile(10, 0, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 1);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 1);
                 tile.SetKind(Kind.Option1);
                 SetTile(10, 1, tile);
             }
             {
                 Rock tile = new Rock();
-                tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 2);
+                tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 2);
                 tile.SetKind(Kind.Option1);
                 SetTile(10, 2, tile);
             }
@@ -886,7 +888,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 3, tile);
                 }
@@ -895,7 +897,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 4, tile);
                 }
@@ -904,7 +906,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 5, tile);
                 }
@@ -913,7 +915,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 6, tile);
                 }
@@ -922,7 +924,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 7);
                     tile.SetKind(Kind.Option0);
                     SetTile(10, 7, tile);
                 }
@@ -931,7 +933,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(10, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(10, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(10, 8, tile);
                 }
@@ -942,7 +944,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(11, 0, tile);
                 }
@@ -951,7 +953,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 1, tile);
                 }
@@ -960,7 +962,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 2, tile);
                 }
@@ -969,7 +971,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 3);
                     tile.SetKind(Kind.Option0);
                     SetTile(11, 3, tile);
                 }
@@ -978,7 +980,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 4);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 4, tile);
                 }
@@ -987,7 +989,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 5, tile);
                 }
@@ -996,7 +998,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 6, tile);
                 }
@@ -1005,7 +1007,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 7, tile);
                 }
@@ -1014,7 +1016,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(11, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(11, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(11, 8, tile);
                 }
@@ -1023,7 +1025,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(12, 0, tile);
                 }
@@ -1032,7 +1034,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 1, tile);
                 }
@@ -1041,7 +1043,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 2);
                     tile.SetKind(Kind.Option0);
                     SetTile(12, 2, tile);
                 }
@@ -1050,7 +1052,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 3);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 3, tile);
                 }
@@ -1059,7 +1061,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 4);
                     tile.SetKind(Kind.Option0);
                     SetTile(12, 4, tile);
                 }
@@ -1068,7 +1070,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 5, tile);
                 }
@@ -1077,7 +1079,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 6, tile);
                 }
@@ -1086,7 +1088,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 7, tile);
                 }
@@ -1095,7 +1097,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(12, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(12, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(12, 8, tile);
                 }
@@ -1104,7 +1106,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(13, 0, tile);
                 }
@@ -1113,7 +1115,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 1);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 1, tile);
                 }
@@ -1122,7 +1124,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 2);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 2, tile);
                 }
@@ -1131,7 +1133,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 3);
                     tile.SetKind(Kind.Option0);
                     SetTile(13, 3, tile);
                 }
@@ -1140,7 +1142,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 4);
                     tile.SetKind(Kind.Option0);
                     SetTile(13, 4, tile);
                 }
@@ -1149,7 +1151,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 5);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 5, tile);
                 }
@@ -1158,7 +1160,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 6, tile);
                 }
@@ -1167,7 +1169,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 7, tile);
                 }
@@ -1176,7 +1178,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(13, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(13, 8);
                     tile.SetKind(Kind.Option1);
                     SetTile(13, 8, tile);
                 }
@@ -1187,7 +1189,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 0);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 0);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 0, tile);
                 }
@@ -1196,7 +1198,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 1);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 1);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 1, tile);
                 }
@@ -1205,7 +1207,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 2);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 2);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 2, tile);
                 }
@@ -1214,7 +1216,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 3);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 3);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 3, tile);
                 }
@@ -1223,7 +1225,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 4);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 4);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 4, tile);
                 }
@@ -1232,7 +1234,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 5);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 5);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 5, tile);
                 }
@@ -1241,7 +1243,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 6);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 6);
                     tile.SetKind(Kind.Option1);
                     SetTile(14, 6, tile);
                 }
@@ -1250,7 +1252,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(true);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 7);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 7);
                     tile.SetKind(Kind.Option1);
                     SetTile(14, 7, tile);
                 }
@@ -1259,7 +1261,7 @@ namespace Layout
                 TerrainTile tile = new TerrainTile();
                 tile.SetVariant(false);
                 {
-                    tile.Position3 = (GridPoint2)PairFactory.A<int, int>(14, 8);
+                    tile.Position3 = (GridPoint2)PairFactory.Create<int, int>(14, 8);
                     tile.SetKind(Kind.Option0);
                     SetTile(14, 8, tile);
                 }

@@ -7,6 +7,7 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -20,7 +21,7 @@ namespace Layout
             sideRoomSquarePartShape = sideRoomSquarePartShape_;
         }
         
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_) {
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_) {
             // Row offset is fixed at 11 here, and Complete is cleared so the result reports itself
             // as not terminal.
             return new SparseFillGenerator.FilledMap(sideRoomHorizontalPath, sideRoomSquarePartShape, Size, inputState_.GetHeight(), 11) {
@@ -37,7 +38,7 @@ namespace Layout
             Kind = pathOfSideRoom_.Style;
         }
         
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             int heightOfMap = 0;
             WorldObject[,] squaredMap;
@@ -72,11 +73,11 @@ namespace Layout
                     if (cell.IsHighlighted)
                         squarePartCopy.SetTile(x, y, cell);
                     else
-                        squarePartCopy.SetTile(x, y, new EmptyTile((GridPoint2)PairFactory.A(x, y)));
+                        squarePartCopy.SetTile(x, y, new EmptyTile((GridPoint2)PairFactory.Create(x, y)));
                 }
 
             squarePartCopy.IsDirty(true);
-            squarePartCopy.Overlay = new GridBounds(Scalar.C(), Scalar.C());
+            squarePartCopy.Overlay = new GridBounds(Scalar.Zero(), Scalar.Zero());
 
             return new FilledMap(squarePartCopy, pathOfSideRoom, Size, inputState_.GetHeight(), rowOffset);
         }
@@ -99,12 +100,12 @@ namespace Layout
                 for (int x = 0; x < lengthOfMap_; x++)
                     for (int y = 0; y < width_; y++)
                         if (GetTiles()[x, y] == null)
-                            GetTiles()[x, y] = new EmptyTile((GridPoint2)PairFactory.A(x, y));
+                            GetTiles()[x, y] = new EmptyTile((GridPoint2)PairFactory.Create(x, y));
                 
                 RowOffset = rowOffset;
             }
 
-            public override bool IsTerminal => Complete;
+            public override bool IsTerminal() => Complete;
 
             public override int GetSpawnRadius() {
                 return RowOffset;

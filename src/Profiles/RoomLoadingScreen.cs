@@ -122,7 +122,7 @@ namespace Profiles {
                     foreach (Worker worker in map.GetUnits()) {
                         if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {
-                                if (player.GetLocalIndex() == worker.GetToolIndex() && worker.IsAlive) {
+                                if (player.GetLocalId() == worker.GetToolIndex() && worker.IsAlive) {
                                     worker.SetAssignedController(player.Controller);
                                 }
                             }
@@ -132,7 +132,7 @@ namespace Profiles {
             }
         }
 
-        public override void OnEnter() {
+        public override void Initialize() {
             if (_startedAsMaster) {
                 _viewManager.ResetObjects();
             } else {
@@ -143,8 +143,8 @@ namespace Profiles {
             _session.Add(new MinimapOverlay());
         }
 
-        public override void OnExit() {
-            base.OnExit();
+        public override void Unload() {
+            base.Unload();
             if (_disposeOnExit) {
                 _session.Dispose();
                 _disposeOnExit = false;
@@ -281,7 +281,7 @@ namespace Profiles {
                 if (level.HasOpenSlots(map) && GameContext.GetCurrent().GetShowChat()) {
                     Log.Write("Create BOT character", Log.LogLevel.Info);
                     Worker newBot = new Worker(0, AssetLibrary.LevelCount, null, -1);
-                    newBot.SetToolIndex(Protocols.GameSession.BotId);
+                    newBot.SetToolIndex(Protocols.GameSession.DefaultLocalId);
                     newBot.stateMachine.SetEnabled(true);
                     level.OnUnitPlaced(newBot);
                     _session.Add(newBot);
@@ -525,8 +525,8 @@ namespace Profiles {
         /// Handles input, the open state of the room and leaving the room.
         /// </summary>
         /// <param name="gameTime">Time since last Update() call.</param>
-        public override void UpdateOverlay(GameTime gameTime) {
-            base.UpdateOverlay(gameTime);
+        public override void LateUpdate(GameTime gameTime) {
+            base.LateUpdate(gameTime);
             HandleInput();
 
             if (_levels.Items().Count == 0) {
@@ -605,7 +605,7 @@ namespace Profiles {
             Task<String> replayTask = _replayRecorder.SaveReplayAsync(modeName + " " + level.GetModeSetting().ToString(), saveResults && _startedAsMaster && allowOpen);
 
             if (allowOpen & saveResults) {
-                GameApp.FileStorage.Sync();
+                GameApp.FileStorage.Refresh();
             }
 
             Boolean hasSpecialTrack = false;
@@ -647,7 +647,7 @@ namespace Profiles {
         /// </summary>
         private void HandleInput() {
             if (Input.IsPressed(ControllerState.Button.Respawn, false, false, null)) {
-                Controller controller = Input.GetPressingController(ControllerState.Button.Respawn, true);
+                Controller controller = Input.FindPressed(ControllerState.Button.Respawn, true);
                 Worker worker = null;
                 if (_levels.Items().Count > 0) {
                     foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
@@ -664,7 +664,7 @@ namespace Profiles {
                     return;
                 }
             } else if (Input.IsPressed(ControllerState.Button.RespawnBot, false, false, null)) {
-                Controller controller = Input.GetPressingController(ControllerState.Button.RespawnBot, true);
+                Controller controller = Input.FindPressed(ControllerState.Button.RespawnBot, true);
                 if (_levels.Items().Count > 0) {
                     LevelBase level = _levels.Items().First();
                     foreach (Worker worker in level.Map.GetUnits()) {
@@ -685,7 +685,7 @@ namespace Profiles {
                     }
                 }
             } else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null)) {
-                Controller controller = Input.GetPressingController(ControllerState.Button.Menu, true);
+                Controller controller = Input.FindPressed(ControllerState.Button.Menu, true);
                 Worker worker = null;
                 if (_levels.Items().Count > 0) {
                     foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {

@@ -278,8 +278,8 @@ namespace Screens
 				SetPhase(PhaseKind.Preparing);
 				UniformGenerator generator = new UniformGenerator(Kind.Option1, 20);
 				trackLevel = new TrackLevel();
-				trackLevel.Overlay.OffsetX = (Scalar)3;
-				trackLevel.Overlay.OffsetY = (Scalar)0;
+				trackLevel.Overlay.X = (Scalar)3;
+				trackLevel.Overlay.Y = (Scalar)0;
 				generator.Size = StartSize;
 				// The active level spans the generator size plus 8, here 14 + 8 = 22.
 				Map.SetActiveLevel(generator.Size + 8);
@@ -355,8 +355,8 @@ namespace Screens
 		{
 			startChunk = BuildStartChunk();
 			ControlBase grid = evaluator.BuildGrid(Board2, Biome);
-			grid.Overlay.OffsetX = Scalar.Max(grid.Overlay.OffsetX, (Scalar)startChunk.Width() + startChunk.Overlay.OffsetX);
-			int size = grid.Width() + (int)grid.Overlay.OffsetX;
+			grid.Overlay.X = Scalar.Max(grid.Overlay.X, (Scalar)startChunk.Width() + startChunk.Overlay.X);
+			int size = grid.Width() + (int)grid.Overlay.X;
 			QueueAction(new SplitLayerGenerator(size, startChunk, grid));
 		}
 
@@ -417,8 +417,8 @@ namespace Screens
 		private ControlBase BuildStartChunk()
 		{
 			ControlBase chunk = new ControlBase(11, 5, true, Kind.Option0);
-			chunk.Overlay.OffsetX = (Scalar)0;
-			chunk.Overlay.OffsetY = (Scalar)8;
+			chunk.Overlay.X = (Scalar)0;
+			chunk.Overlay.Y = (Scalar)8;
 			chunk.IsDirty(true);
 			chunk.ScrollX(3);
 			int row = 4;
@@ -429,7 +429,7 @@ namespace Screens
 			PitWallWrapper wrapper = new PitWallWrapper(character);
 			chunk.PlaceContentAt(column, row, wrapper);
 			chunk.PlaceContentAt(column + 1, row, character);
-			Bumper bumper = new Bumper();
+			TrackEnd bumper = new TrackEnd();
 			chunk.PlaceContentAt(8, row - 1, bumper);
 			// The loop uses <= 7, so it adds 8 pieces.
 			for (int i = 0; i <= 7; i++)
@@ -509,7 +509,7 @@ namespace Screens
 			chunk.ScrollY(2);
 			chunk.PlaceContentAt(0, 2, new TrackPiece(true, false));
 			chunk.PlaceContentAt(1, 2, new Hub(null));
-			chunk.PlaceContentAt(2, 2, new Bumper());
+			chunk.PlaceContentAt(2, 2, new TrackEnd());
 			Character character = new Character(skin);
 			PitWallWrapper wrapper = new PitWallWrapper(character);
 			chunk.PlaceContentAt(0, 3, wrapper);
@@ -519,7 +519,7 @@ namespace Screens
 			chunk.TileAt(2, 3).Hidden = false;
 			chunk.IsDirty(true);
 			// Right-aligns the 3-wide chunk in the 35-wide map: 35 - 3 = 32.
-			chunk.Overlay.OffsetX = (Scalar)(TotalCapacity - chunk.Width());
+			chunk.Overlay.X = (Scalar)(TotalCapacity - chunk.Width());
 			pendingTracks.Push(chunk.ContentAt(1, 2) as TrackPiece);
 			return new ControlBase[1] { chunk };
 		}
@@ -1043,8 +1043,8 @@ namespace Screens
 					{
 						if (allAtLobby)
 						{
-							GameContext.GetCurrent().GetRenderer().Clear();
-							GameContext.GetCurrent().GetRenderer().Push(new GameplayScreen(new LobbyScreen(), false));
+							GameContext.GetCurrent().GetRenderer().ClearScreens();
+							GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(new LobbyScreen(), false));
 							return;
 						}
 						evaluator.ResetStation();
@@ -1083,7 +1083,7 @@ namespace Screens
 							loadingPanel.AutoClose = false;
 							loadingPanel.IsOverlay = true;
 							((IScreen)loadingPanel).Update(context.Time);
-							GameContext.GetCurrent().GetRenderer().Push(loadingPanel);
+							GameContext.GetCurrent().GetRenderer().AddScreen(loadingPanel);
 						}
 					}
 				}
@@ -1271,7 +1271,7 @@ namespace Screens
 		/// Skips a resource held by a live parent that is not a tile. The search radius is 15
 		/// cells.
 		/// </summary>
-		private void PlaceNearHead(UpdateContext context, ResourceObject resource)
+		private void PlaceNearHead(UpdateContext context, Tool resource)
 		{
 			Vector3 head = Board2.GetHeadCar().WorldPosition;
 			Vector3 below = Board2.GetHeadCar().WorldPosition + new Vector3(0f, -1f, 0f);
@@ -1289,7 +1289,7 @@ namespace Screens
 			}
 		}
 
-		private void PlaceAtHead(UpdateContext context, ResourceObject resource)
+		private void PlaceAtHead(UpdateContext context, Tool resource)
 		{
 			Vector3 head = Board2.GetHeadCar().WorldPosition;
 			if (context.Input.TryFindRoute(head, resource, out var headTile, 15))

@@ -172,7 +172,7 @@ namespace Screens
             }
             layout.Style = style;
             // The overlay is offset by the same 5-column stationOffset used to place the shelves.
-            layout.Overlay = new App.Contracts.GridBounds((Protocols.Scalar)stationOffset, Protocols.Scalar.Default());
+            layout.Overlay = new App.Contracts.GridBounds((Protocols.Scalar)stationOffset, Protocols.Scalar.Zero());
             grid = layout;
             return layout;
         }
@@ -233,7 +233,7 @@ namespace Screens
                 }
                 else
                 {
-                    Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.Visit(visited), this);
+                    Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.TrackDirty(visited), this);
                 }
             }
             if (!this.GetStationActive() && this.HasAuthority)

@@ -42,13 +42,13 @@ namespace Wagons
         /// </summary>
         public override void Serialize(ref LqBuffer q)
         {
-            q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
+            q.PushAll(this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }
         private static float cooldownRate = 15f;
 
         private static float warmupLimit = 30f;
 
-        public override ItemKind GetItemKind() {
+        public override ItemKind GetKind() {
             return ItemKind.Locomotive;
         }
 
@@ -139,21 +139,21 @@ namespace Wagons
                     // The warning sound plays from 75% heat (45 of 60) and stops at full heat.
                     if ((double)this.GetHeatFraction() >= 0.75) {
                         if (this.GetHeatFraction() < 1f) {
-                            this.GetTertiaryService().PlaySound("sfx_train_overheating", new Vector3?(this.WorldPosition), this.GetLayer(), "TrainOverheatSound");
+                            this.GetTertiaryService().PlaySoundByName("sfx_train_overheating", new Vector3?(this.WorldPosition), this.GetLayer(), "TrainOverheatSound");
                         } else
                         if (this.GetHeatFraction() >= 1f) {
-                            this.GetTertiaryService().StopSoundByKey("TrainOverheatSound");
+                            this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
                         }
 
                         if (this.overheatTimer.IsExpired() && base.Drag() < this.GetHeatLimit()) {
                             this.overheatTimer.Restart(overheatDuration);
                         }
                     } else {
-                        this.GetTertiaryService().StopSoundByKey("TrainOverheatSound");
+                        this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
                     }
                 }
             } else {
-                this.GetTertiaryService().StopSoundByKey("TrainOverheatSound");
+                this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
             }
 
             base.Attach(q);
@@ -161,7 +161,7 @@ namespace Wagons
 
         protected override void ApplyTerrain() {
             base.ApplyTerrain();
-            if (this.GetOverheatActive() || this.GetConvoy() != null && this.GetConvoy().IsRunning()) {
+            if (this.GetOverheatActive() || this.GetTrain() != null && this.GetTrain().IsRunning()) {
                 this.SetWarningVisible(BiomeExtensions.IsNatural(this.GetLayer()));
             }
         }

@@ -33,7 +33,7 @@ namespace Wagons2
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(homeCellChannel, behaviorChannel, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.PushAll(homeCellChannel, behaviorChannel, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         private Components.SceneObject GetCarriedItem()
@@ -602,7 +602,7 @@ namespace Wagons2
 
                 if (stolen)
                 {
-                    Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_bandit_steals", WorldPosition, CurrentTile);
+                    Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_steals", WorldPosition, CurrentTile);
 
                     Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aOS, Statistics.StatisticsCategory.awD, 1f);
                 }

@@ -30,7 +30,7 @@ namespace Wagons2
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.timerNotifier, this.heldCargoNotifier, cOz, coA, coa, coB, cob, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(this.timerNotifier, this.heldCargoNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override float GetProgress(MaterialBlock.MaterialKind kind)
@@ -44,7 +44,7 @@ namespace Wagons2
 			return 1f;
 		}
 
-		public override ItemKind Kind()
+		public override ItemKind GetKind()
 		{
 			return ItemKind.Supercharger;
 		}
@@ -95,11 +95,11 @@ namespace Wagons2
 			return string.Format(format, 1);
 		}
 
-		public override List<Pair<string, string>> GetStatPairs()
+		public override List<Pair<string, string>> GetStats()
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.BE().ToString()),
+				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString()),
 				PairFactory.A<string, string>("Emoji/Iron", null)
 			};
 		}
@@ -114,18 +114,18 @@ namespace Wagons2
 			}, new Func<int, Context>(this.d));
 		}
 
-		protected override void SetupRecipe()
+		protected override void AttachSprite()
 		{
-			base.SetupRecipe();
+			base.AttachSprite();
 			this.ironRecipe = LabelFactory.CreateEmojiLabel("Iron");
 			this.ironRecipe.BaseOffset = this.recipeOffset;
 			this.Attach(this.ironRecipe);
 		}
 
-		protected override void UpdateSprite()
+		protected override void RefreshLevelVisuals()
 		{
-			base.UpdateSprite();
-			int level = this.BE() + 1;
+			base.RefreshLevelVisuals();
+			int level = this.GetLevel() + 1;
 			if (level >= 3)
 			{
 				level = 3;
@@ -139,14 +139,14 @@ namespace Wagons2
 
 		public bool HasSupportLevel(int level)
 		{
-			// Needs at least one carried block and a wagon level (BE() + 1) of at least the
+			// Needs at least one carried block and a wagon level (GetLevel() + 1) of at least the
 			// requested level.
-			return !(this.GetFirstCargo() == null) && this.BE() + 1 >= level;
+			return !(this.GetFirstCargo() == null) && this.GetLevel() + 1 >= level;
 		}
 
-		protected override void ResetState()
+		protected override void ReleaseCargo()
 		{
-			base.ResetState();
+			base.ReleaseCargo();
 			if (this.ironRecipe != null)
 			{
 				this.ironRecipe.F(false);
@@ -164,7 +164,7 @@ namespace Wagons2
 			{
 				return true;
 			}
-			if (this.CanAcceptTarget(target) && !this.B())
+			if (this.CanAcceptTarget(target) && !this.IsBurning())
 			{
 				if (!simulate)
 				{
@@ -178,7 +178,7 @@ namespace Wagons2
 
 		public override SceneObject FindOtherTarget(Vector3 position)
 		{
-			if (this.B())
+			if (this.IsBurning())
 			{
 				return null;
 			}
@@ -203,18 +203,18 @@ namespace Wagons2
 			if (this.GetFirstCargo() != null && !this.IsVisibleToCamera)
 			{
 				this.renderState.A(AnimationData.Type.IdleSuperchargerWagon);
-				this.GetTertiaryService().A("sfx_wagon_supercharger", new Vector3?(this.WorldPosition), this.GetLayer(), "superchargeSound");
+				this.GetTertiaryService().PlaySoundByName("sfx_wagon_supercharger", new Vector3?(this.WorldPosition), this.GetLayer(), "superchargeSound");
 				return;
 			}
 			this.renderState.A(AnimationData.Type.Idle);
-			this.GetTertiaryService().B("superchargeSound");
+			this.GetTertiaryService().StopSoundByName("superchargeSound");
 		}
 
 		public override void HandleInteraction(UpdateContext context)
 		{
 			base.HandleInteraction(context);
-			// Consumption pauses while B() is true or IsVisibleToCamera is set.
-			if (this.B() || this.IsVisibleToCamera)
+			// Consumption pauses while IsBurning() is true or IsVisibleToCamera is set.
+			if (this.IsBurning() || this.IsVisibleToCamera)
 			{
 				return;
 			}
@@ -245,7 +245,7 @@ namespace Wagons2
 			base.OnRemoved();
 			Vector3 offset = this.cargoOffset;
 			// Level 0 uses a different sprite, so the cargo stack is shifted by baseLevelOffset.
-			if (this.BE() == 0)
+			if (this.GetLevel() == 0)
 			{
 				offset += this.baseLevelOffset;
 			}

@@ -25,11 +25,11 @@ namespace Wagons2
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.Push(this.typeChannel, this.levelChannel, this.countChannel, this.heatChannel, this.fillChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.eventSender);
+            q.PushAll(this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }
 
-        public override ItemKind GetItemKind() {
-            return ItemKind.TankWagon;
+        public override ItemKind GetKind() {
+            return ItemKind.Tank;
         }
 
         public float GetMaxSpeed() {
@@ -55,14 +55,14 @@ namespace Wagons2
             return string.Format(q, r.ToString());
         }
 
-        public override List<Pair<string, string>> GetStatLines() {
+        public override List<Pair<string, string>> GetStats() {
             return new List<Pair<string, string>>() {
                 PairFactory.Create(Strings.FormatSeconds(this.GetSpeedForLevel(0)), "+" + Strings.FormatSeconds(this.GetSpeedForLevel(this.GetLevel()) - this.GetSpeedForLevel(0)))
             };
         }
 
         private Train GetTrain() {
-            return this.GetConvoy()?.GetLocomotive();
+            return base.GetTrain()?.GetTender();
         }
 
         private EnergyShield GetShield() {
@@ -97,8 +97,8 @@ namespace Wagons2
             }
         }
 
-        protected override void RefreshModels() {
-            base.RefreshModels();
+        protected override void RefreshLevelVisuals() {
+            base.RefreshLevelVisuals();
             // The model index is level + 1, limited to the range 1 to 3.
             int q = this.GetLevel() + 1;
             if (q >= 3) {
