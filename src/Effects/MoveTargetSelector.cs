@@ -160,7 +160,7 @@ namespace Effects {
                         } else if (other is TerrainTile) {
                             // Terrain is excluded when something stands on it or when it has no
                             // Hub component.
-                            if ((other as TerrainTile).GetComponent<Character>() != null || (other as TerrainTile).GetComponent<Obstacle>() != null || (other as TerrainTile).GetComponent<Hub>() == null) {
+                            if ((other as TerrainTile).GetComponent<Character>() != null || (other as TerrainTile).GetComponent<Tool>() != null || (other as TerrainTile).GetComponent<Hub>() == null) {
                                 value = 0f;
                             }
                         } else if (other is Plant) {

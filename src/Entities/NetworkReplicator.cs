@@ -56,9 +56,9 @@ namespace Entities
         /// </summary>
         private int lastAttempts = -1;
         private BufferedCompressionStream receiveStream
-            = new BufferedCompressionStream(Visibility.ReceiveBufferSize);
+            = new BufferedCompressionStream(Visibility.Read);
         private BufferedCompressionStream sendStream
-            = new BufferedCompressionStream(Visibility.SendBufferSize);
+            = new BufferedCompressionStream(Visibility.Write);
         private GameSession session;
         private TimelineManager stateTimeline;
         private double sendTimer;

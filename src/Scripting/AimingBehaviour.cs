@@ -48,7 +48,7 @@ namespace Scripting
 
             // Step cost is 1 plus 1 for a free tile or 10 for an occupied one, plus 100 when the
             // tile's center is not near a track center, so paths keep to central free tiles.
-            return context.Input.Pathfinder.FindPath(worker, worker.WorldPosition, target,
+            return context.Input.Pathfinder.FindPathWithinLimit(worker, worker.WorldPosition, target,
                 (from, to) => 1 + (occupied.Contains(to) ? 10 : 1) + (TrackMap.IsNearCenter(context.Input.GetTileCenter(to), 0.9f) ? 0 : 100),
                 scale, MaxPathLength, true);
         }
@@ -57,7 +57,7 @@ namespace Scripting
         {
             HashSet<GridPoint2> occupied = map.GetOccupiedTiles(worker);
 
-            return map.Pathfinder.FindPath(worker, worker.WorldPosition, target,
+            return map.Pathfinder.FindPathWithinRadius(worker, worker.WorldPosition, target,
                 (from, to) => 1 + (occupied.Contains(to) ? 10 : 1) + (TrackMap.IsNearCenter(map.GetTileCenter(to), 0.9f) ? 0 : 100),
                 scale, 35f, true);
         }

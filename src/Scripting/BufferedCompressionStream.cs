@@ -51,10 +51,10 @@ namespace Scripting
             this.codec.InputAvailable = size;
             this.codec.InputOffset = 0;
 
-            this.codec.Process(TextureFormat.Partial);
+            this.codec.Process(App.Contracts.TextureFormat.Partial);
 
-            // Length becomes the codec's running TotalOut, so with several chunks it can exceed
-            // what this chunk produced.
+            // Length becomes the codec's TotalOut, counted afresh from BeginChunk, so it is what
+            // this chunk produced.
             this.totalWritten = (int)this.codec.TotalOut;
             this.position = 0;
         }
@@ -70,14 +70,14 @@ namespace Scripting
         /// </summary>
         public void FlushOutput(out int begin, out int available)
         {
-            this.codec.BeginFlush();
+            this.codec.BeginChunk();
             this.codec.OutputBuffer = this.Buffer;
             this.codec.OutputAvailable = BufferSize - this.position;
             this.codec.InputBuffer = this.Buffer;
             this.codec.InputOffset = 0;
             this.codec.OutputOffset = this.position;
             this.codec.InputAvailable = this.position;
-            this.codec.Finish(TextureFormat.Full);
+            this.codec.Finish(App.Contracts.TextureFormat.Full);
 
             begin = this.position;
             available = (int)this.codec.TotalOut;

@@ -16,7 +16,7 @@ namespace Scripting
     public abstract class Context : IEquatable<Context>
     {
         [Browsable(false)]
-        protected TrackedValue<int> Slot               = null;
+        protected TrackedValue<int> Slot;
         [Browsable(false)]
         public bool SkipIfOwned                 = false;
         [Browsable(false)]
@@ -38,9 +38,9 @@ namespace Scripting
             get
             {
                 // An entity with no slot and no dirty flag counts as owned on every client. Slots
-                // is null until Initialize runs.
+                // is unassigned until Initialize runs.
                 if (Slots.IsSet(this) || GetDirty())
-                    return GameApp.GetActiveHost().C() == Slots.GetOrDefault2(-1, this);
+                    return GameApp.GetActiveHost().GetTimeoutSeconds() == Slots.GetOrDefault2(-1, this);
                 else return true;
             }
         }
@@ -65,9 +65,9 @@ namespace Scripting
         { 
             get
             {
-                if (GameApp.GetActiveHost().A() == false)
+                if (GameApp.GetActiveHost().GetIsConnected() == false)
                 {
-                    if (!Slots.IsSet(this) && GameApp.GetActiveHost().C() == -1)
+                    if (!Slots.IsSet(this) && GameApp.GetActiveHost().GetTimeoutSeconds() == -1)
                         return true;
 
                     return false;
@@ -108,12 +108,12 @@ namespace Scripting
                 {
                     if (layer == Layer.Middle)
                     {
-                        if (Slots.GetOrDefault2(-1, this) == GameApp.GetActiveHost().C())
+                        if (Slots.GetOrDefault2(-1, this) == GameApp.GetActiveHost().GetTimeoutSeconds())
                             return true;
 
                         if (Slots.IsSet(this))
                         {
-                            GameApp.GetActiveScreen().b((int)Slots);
+                            GameApp.GetActiveScreen().Find((int)Slots);
                             return false;
                         }
                         
@@ -122,7 +122,7 @@ namespace Scripting
 
                     if (layer == Layer.Front)
                     {
-                        if (GameApp.GetActiveHost().A())
+                        if (GameApp.GetActiveHost().GetIsConnected())
                             return true;
                         
                         return false;
@@ -237,11 +237,11 @@ namespace Scripting
                     if (GameApp.GetActiveScreen() != null)
                     {
                         // Each networked entity takes a fresh block of IdBlockSize ids and uses
-                        // J() mod 50 as its offset. With nextId 10 and J() 123, the offset is 23
-                        // and nextId rounds to 50, giving 73. The next entity gets 100 + offset. A
-                        // negative J() gives a negative offset, since C# % keeps the dividend's
-                        // sign.
-                        int id = GameApp.GetActiveScreen().J();
+                        // GetPriority() mod 50 as its offset. With nextId 10 and GetPriority()
+                        // 123, the offset is 23 and nextId rounds to 50, giving 73. The next
+                        // entity gets 100 + offset. A negative GetPriority() gives a negative
+                        // offset, since C# % keeps the dividend's sign.
+                        int id = GameApp.GetActiveScreen().GetPriority();
                         id = id % Context.IdBlockSize;
                         nextId = nextId + IdBlockSize;
                         nextId = nextId / IdBlockSize * IdBlockSize;

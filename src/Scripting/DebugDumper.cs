@@ -55,12 +55,12 @@ namespace Scripting
 					DebugDumper.AppendContents(tile, builder);
 					return;
 				}
-				if (tile is HardRock)
+				if (tile is Game.Terrain.HardRock)
 				{
 					builder.AppendLine(DebugDumper.DumpCategory.Panel.ToString());
 					// The outer Format leaves the text unchanged because it has no placeholders
 					// left after the inner Format.
-					builder.AppendLine(string.Format(string.Format("height:{0}", (tile as HardRock).EnsureOccupant()), new object[0]));
+					builder.AppendLine(string.Format(string.Format("height:{0}", (tile as Game.Terrain.HardRock).EnsureOccupant()), new object[0]));
 					return;
 				}
 			}
@@ -112,7 +112,7 @@ namespace Scripting
 				builder.AppendLine(string.Format("count:{0}", count));
 				return;
 			}
-			if (first is Obstacle)
+			if (first is Tool)
 			{
 				if (first is Breakable)
 				{

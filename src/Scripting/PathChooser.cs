@@ -38,7 +38,7 @@ namespace Scripting
 					// The search stops at the first tile whose centre lies outside the view,
 					// recording it as Destination; the cost only counts rises, e.g. 2 to 5 costs
 					// 3, descents cost 0.
-					var dbl = Akm.Context.Input.Pathfinder.A(r, r.Position2, (Discord.GridPoint2 Abj) =>
+					var dbl = Akm.Context.Input.Pathfinder.FindPathToPredicate(r, r.Position2, (Discord.GridPoint2 Abj) =>
 					{
 						if (!Entities.TrackMap.IsInsideView(Akm.Context.Input.GetTileCenter(Abj)))
 						{

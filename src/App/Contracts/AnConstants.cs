@@ -91,19 +91,25 @@ namespace App.Contracts
         public Vector2 offset;
     }
 
+    /// <summary>
+    /// How far a compression step flushes its output (ZStream).
+    /// </summary>
     public enum TextureFormat
     {
-        Color = 0,
-        Alpha8 = 1,
-        Rgb565 = 2,
-        Dxt1 = 3,
-        Dxt5 = 4,
+        None = 0,
+        Partial = 1,
+        Sync = 2,
+        Full = 3,
+        Finish = 4,
     }
 
+    /// <summary>
+    /// Which way a compression stream works: Write compresses, Read decompresses.
+    /// </summary>
     public enum Visibility
     {
-        Visible = 0,
-        Hidden = 1,
+        Write = 0,
+        Read = 1,
     }
 
     internal enum ImageKind
