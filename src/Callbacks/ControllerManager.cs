@@ -554,7 +554,7 @@ public     Controller FindById(object id)
 		}
 		/// <summary>
 		/// The IsX methods map onto differently named Controller checks: IsTriggered uses IsHeld,
-		/// IsReleased uses WasTapped, IsHeld uses WasPressed and IsUp uses ConsumePress. A given
+		/// Removed uses WasTapped, IsHeld uses WasPressed and IsUp uses ConsumePress. A given
 		/// controller is checked directly and touchedOnly is ignored.
 		/// </summary>
 		public bool IsTriggered(Callbacks.ControllerState.Button button, bool touchedOnly = false, Controller controller = null)

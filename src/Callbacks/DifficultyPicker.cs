@@ -11,7 +11,7 @@ namespace Callbacks
     /// </summary>
     public override void Serialize(ref LqBuffer q)
     {
-      q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(ByteSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public override void Initialize()

@@ -17,7 +17,7 @@ namespace Callbacks
     private int seedTicks;
     public override void Serialize(ref LqBuffer q)
     {
-      q.PushAll(ticksSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(ticksSync, selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public override void Initialize()

@@ -152,10 +152,10 @@ namespace Callbacks
             {
                 return;
             }
-            if (!timelines.ContainsKey(q.Id))
+            if (!timelines.ContainsKey(q.EntityId))
             {
                 SyncRecord timeline = SyncFactory.Create(q, isPassive);
-                timelines[q.Id] = timeline;
+                timelines[q.EntityId] = timeline;
                 // From here on, local changes of the record reach QueueInsert and are sent as
                 // inserts.
                 timeline.Changed += this.QueueInsert;
@@ -175,19 +175,19 @@ namespace Callbacks
             }
             // Recorded even for ignored removals, so ReadInserts treats later inserts for this id
             // as expected rather than as an error.
-            this.locallyRemovedIds.Add(q.Id);
+            this.locallyRemovedIds.Add(q.EntityId);
             // A removal this manager caused itself is consumed here and not sent; the remaining
             // branch only logs.
-            if (this.ignoredRemovals.Contains(q.Id))
+            if (this.ignoredRemovals.Contains(q.EntityId))
             {
-                this.ignoredRemovals.Remove(q.Id);
+                this.ignoredRemovals.Remove(q.EntityId);
                 if (this.verbose)
                 {
-                    Log.Write("Entity Removed: (ignoring) " + q.GetType().ToString() + " id=" + q.Id.ToString() + " at " + this.FormatTime(r), Log.LogLevel.Info);
+                    Log.Write("Entity Removed: (ignoring) " + q.GetType().ToString() + " id=" + q.EntityId.ToString() + " at " + this.FormatTime(r), Log.LogLevel.Info);
                 }
-                if (this.verbose && this.timelines.ContainsKey(q.Id))
+                if (this.verbose && this.timelines.ContainsKey(q.EntityId))
                 {
-                    if (this.timelines[q.Id].Owner() == q)
+                    if (this.timelines[q.EntityId].Owner() == q)
                     {
                         Log.Write("..its timeline however still exists", Log.LogLevel.Info);
                         return;
@@ -206,7 +206,7 @@ namespace Callbacks
                 }
                 if (this.verbose)
                 {
-                    Log.Write("Entity Removed: " + q.GetType().ToString() + " id=" + q.Id.ToString() + " at=" + this.FormatTime(r), Log.LogLevel.Info);
+                    Log.Write("Entity Removed: " + q.GetType().ToString() + " id=" + q.EntityId.ToString() + " at=" + this.FormatTime(r), Log.LogLevel.Info);
                 }
             }
         }
@@ -250,21 +250,21 @@ namespace Callbacks
                     GameApp.TickScreen();
                 }
                 Pair<Scripting.Context, double> item = this.pendingCreates[i];
-                if (item.Second <= q && !r.IsMarkedForRemoval(item.First.Id))
+                if (item.Second <= q && !r.IsMarkedForRemoval(item.First.EntityId))
                 {
-                    if (!r.Contains(item.First.Id))
+                    if (!r.Contains(item.First.EntityId))
                     {
                         r.Add(item.First, false);
-                        SyncRecord timeline = this.timelines[item.First.Id];
+                        SyncRecord timeline = this.timelines[item.First.EntityId];
                         this.activeTimelines.Add(timeline);
                     }
                     else if (this.verbose)
                     {
-                        if (r.IsMarkedForRemoval(item.First.Id))
+                        if (r.IsMarkedForRemoval(item.First.EntityId))
                         {
                             Log.Write("updateCreate: last item with same id not fully deleted yet", Log.LogLevel.Info);
                         }
-                        else if (r.GetEntity(item.First.Id) == item.First)
+                        else if (r.GetEntity(item.First.EntityId) == item.First)
                         {
                             Log.Write("updateCreate: same already existring", Log.LogLevel.Info);
                         }
@@ -276,7 +276,7 @@ namespace Callbacks
                 }
                 else
                 {
-                    this.activeTimelines.Remove(this.timelines[item.First.Id]);
+                    this.activeTimelines.Remove(this.timelines[item.First.EntityId]);
                     if (item.First is Gameplay.Worker)
                     {
                         Log.Write("Remove char from update since not created yet", Log.LogLevel.Info);
@@ -336,7 +336,7 @@ namespace Callbacks
                 List<Pair<Scripting.Context, double>> list = new List<Pair<Scripting.Context, double>>();
                 foreach (Pair<Scripting.Context, double> current2 in this.pendingCreates)
                 {
-                    if (current2.First.Id == id)
+                    if (current2.First.EntityId == id)
                     {
                         list.Add(current2);
                     }
@@ -451,7 +451,7 @@ namespace Callbacks
                         if (create)
                         {
                             Scripting.Context entity = this.entityCreator.Create(type);
-                            entity.Id = id;
+                            entity.EntityId = id;
                             entity.SetRemote(true);
                             entity.IsSimulated = !this.isPassive;
                             Scripting.Context.EnsureNextId(id + 1);
@@ -553,7 +553,7 @@ namespace Callbacks
                     {
                         Scripting.Context entity = this.entityCreator.Create(type);
                         entity.SetRemote(true);
-                        entity.Id = id;
+                        entity.EntityId = id;
                         entity.IsSimulated = !this.isPassive;
                         Scripting.Context.EnsureNextId(id + 1);
                         if (this.verbose)
@@ -688,12 +688,12 @@ namespace Callbacks
         {
             foreach (Scripting.Context current in this.createdOrder)
             {
-                int id = current.Id;
+                int id = current.EntityId;
                 this.timelines[id].Reset();
             }
             foreach (Scripting.Context current2 in this.removedOrder)
             {
-                this.RemoveTimelineById(current2.Id);
+                this.RemoveTimelineById(current2.EntityId);
             }
             this.createdEntities.Clear();
             this.createdOrder.Clear();
@@ -729,7 +729,7 @@ namespace Callbacks
                 {
                     KeyValuePair<Scripting.Context, double> current = enumerator.Current;
                     Scripting.Context key = current.Key;
-                    if (this.timelines.ContainsKey(key.Id))
+                    if (this.timelines.ContainsKey(key.EntityId))
                     {
                         count--;
                     }
@@ -747,11 +747,11 @@ namespace Callbacks
                 Scripting.Context entity = current2.Value.Owner();
                 if (this.verbose)
                 {
-                    Log.Write("WriteAllReplay: Entity Create " + entity.GetType().ToString() + " id=" + entity.Id.ToString() + " at " + this.FormatTime(s), Log.LogLevel.Info);
+                    Log.Write("WriteAllReplay: Entity Create " + entity.GetType().ToString() + " id=" + entity.EntityId.ToString() + " at " + this.FormatTime(s), Log.LogLevel.Info);
                 }
                 if (!this.removedEntities.ContainsKey(entity))
                 {
-                    int id = entity.Id;
+                    int id = entity.EntityId;
                     r.Write(id);
                     r.Write(s);
                     r.Write(this.entityCreator.GetId(entity.GetType()));
@@ -783,11 +783,11 @@ namespace Callbacks
                 Scripting.Context entity = current.Value.Owner();
                 if (this.verbose)
                 {
-                    Log.Write("WriteAllReplayBloat: Entity Create " + entity.GetType().ToString() + " id=" + entity.Id.ToString() + " at " + this.FormatTime(s), Log.LogLevel.Info);
+                    Log.Write("WriteAllReplayBloat: Entity Create " + entity.GetType().ToString() + " id=" + entity.EntityId.ToString() + " at " + this.FormatTime(s), Log.LogLevel.Info);
                 }
                 if (!this.removedEntities.ContainsKey(entity))
                 {
-                    int id = entity.Id;
+                    int id = entity.EntityId;
                     SyncRecord timeline = this.timelines[id];
                     r.Write(timeline.Id());
                     timeline.Write(r, s, false);
@@ -823,7 +823,7 @@ namespace Callbacks
                 Scripting.Context entity = current.Value.Owner();
                 if (this.verbose)
                 {
-                    Log.Write("writeAll: Entity Create " + entity.GetType().ToString() + " id=" + entity.Id.ToString() + " at " + this.FormatTime(s), Log.LogLevel.Info);
+                    Log.Write("writeAll: Entity Create " + entity.GetType().ToString() + " id=" + entity.EntityId.ToString() + " at " + this.FormatTime(s), Log.LogLevel.Info);
                 }
                 if (!this.removedEntities.ContainsKey(entity))
                 {
@@ -852,7 +852,7 @@ namespace Callbacks
             q.Write(this.createdEntities.Count);
             foreach (Scripting.Context item in this.createdOrder)
             {
-                int id = item.Id;
+                int id = item.EntityId;
                 if (this.verbose)
                 {
                     Log.Write("writeCreateInc: Entity Create " + item.GetType().ToString() + " id=" + id.ToString() + " at=" + this.FormatTime(this.createdEntities[item]) + " written at " + r.ToString(), Log.LogLevel.Info);
@@ -883,11 +883,11 @@ namespace Callbacks
             q.Write(this.removedEntities.Count);
             foreach (Scripting.Context current in this.removedOrder)
             {
-                q.Write(current.Id);
-                this.RemoveTimelineById(current.Id);
+                q.Write(current.EntityId);
+                this.RemoveTimelineById(current.EntityId);
                 if (this.verbose)
                 {
-                    Log.Write("WriteDestroyInc: " + current.GetType().ToString() + " id=" + current.Id.ToString() + " at=" + this.FormatTime(r), Log.LogLevel.Info);
+                    Log.Write("WriteDestroyInc: " + current.GetType().ToString() + " id=" + current.EntityId.ToString() + " at=" + this.FormatTime(r), Log.LogLevel.Info);
                 }
             }
             this.removedEntities.Clear();
@@ -904,7 +904,7 @@ namespace Callbacks
             {
                 if (this.verbose)
                 {
-                    Log.Write("WriteInsertIncremental: " + current.Owner().GetType().ToString() + " id=" + current.Owner().Id.ToString() + " at=" + this.FormatTime(r), Log.LogLevel.Info);
+                    Log.Write("WriteInsertIncremental: " + current.Owner().GetType().ToString() + " id=" + current.Owner().EntityId.ToString() + " at=" + this.FormatTime(r), Log.LogLevel.Info);
                 }
                 q.Write(this.entityCreator.GetId(current.Owner().GetType()));
                 q.Write(current.Id());
@@ -925,7 +925,7 @@ namespace Callbacks
                 this.activeTimelines.Add(q);
                 return;
             }
-            if (!q.Owner().IsDestroyed)
+            if (!q.Owner().Removed)
             {
                 this.pendingInserts.Add(q);
             }
@@ -937,8 +937,8 @@ namespace Callbacks
         /// </summary>
         private void MarkRemoved(Scripting.Context q)
         {
-            this.ignoredRemovals.Add(q.Id);
-            if (q.IsDestroyed)
+            this.ignoredRemovals.Add(q.EntityId);
+            if (q.Removed)
             {
                 return;
             }
@@ -964,7 +964,7 @@ namespace Callbacks
             this.pendingInserts.Remove(q);
             this.activeTimelines.Remove(q);
             q.Changed -= this.QueueInsert;
-            this.timelines.Remove(q.Owner().Id);
+            this.timelines.Remove(q.Owner().EntityId);
             this.createdEntities.Remove(q.Owner());
             this.createdOrder.Remove(q.Owner());
         }

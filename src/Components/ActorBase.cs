@@ -1,4 +1,3 @@
-using Callbacks;
 using Microsoft.Xna.Framework;
 using Profiles;
 using Scripting;
@@ -17,8 +16,6 @@ namespace Contracts
 	public abstract class ActorBase : Context
 	{
 		private const float NightIntensity = 0.5f;
-
-		protected Sender baseChannel;
 
 		protected float defaultDuration = 120f;
 
@@ -44,16 +41,6 @@ namespace Contracts
 		}
 
 		public abstract Choice GetLayer();
-
-		public override void Initialize()
-		{
-			base.Initialize();
-			// Peers follow the authority's clock of the weather.
-			baseChannel = LqFactory.Create<float>(Priority.High, (Context entity) => ((ActorBase)entity).elapsed, delegate(Context entity, float value)
-			{
-				((ActorBase)entity).elapsed = value;
-			});
-		}
 
 		public float GetDuration()
 		{

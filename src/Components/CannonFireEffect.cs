@@ -20,7 +20,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(locationSender, baseSender);
+            buffer.PushAll(locationSender, Slot);
         }
 
         public override void Initialize()

@@ -19,7 +19,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(locationSender, effectSender, baseSender);
+            buffer.PushAll(locationSender, effectSender, Slot);
         }
 
         public override void Initialize()

@@ -46,7 +46,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(positionSensor, speedSensor, targetSender, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
+            buffer.PushAll(positionSensor, speedSensor, targetSender, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Layer Layer => Layer.Front;
@@ -121,7 +121,7 @@ namespace Components
 
             SceneObject payload = FindChild<SceneObject>();
 
-            if (payload == null || payload.IsRemoved)
+            if (payload == null || payload.Removed)
             {
                 SetAwake(false);
                 return;

@@ -21,7 +21,7 @@ namespace Components
 
 		public override void Serialize(ref LqBuffer state)
 		{
-			state.PushAll(wagonSync, passengerSync, (Sender) baseSync);
+			state.PushAll(wagonSync, passengerSync, (Sender) Slot);
 		}
 
 		public int Scale
@@ -33,9 +33,9 @@ namespace Components
 		{
 			base.Initialize();
 			wagonSync = NetSerializers.Create<MilkWagon>(Priority.High, link => (link as WagonLink).wagon,
-				(link, value) => (link as WagonLink).wagon = value, ResolveContext);
+				(link, value) => (link as WagonLink).wagon = value, FindById);
 			passengerSync = NetSerializers.Create<Creature>(Priority.High, link => (link as WagonLink).passenger,
-				(link, value) => (link as WagonLink).passenger = value, ResolveContext);
+				(link, value) => (link as WagonLink).passenger = value, FindById);
 		}
 
 		public WagonLink(MilkWagon wagon, Creature passenger)

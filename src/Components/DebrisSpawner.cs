@@ -26,7 +26,7 @@ namespace Components
         private Countdown spawnTimer;
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.Append((Sender)baseChannel);
+            buffer.Append((Sender)Slot);
         }
         public Layer Layer()
         {

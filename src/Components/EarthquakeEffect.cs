@@ -39,7 +39,7 @@ namespace Components
         {
             // The target angle travels on its own channel so every peer rotates the camera toward
             // the same value.
-            buffer.PushAll(this.rotationChannel, (Sender)((object)baseChannel));
+            buffer.PushAll(this.rotationChannel, (Sender)((object)Slot));
         }
         public override Choice GetLayer()
         {

@@ -26,9 +26,9 @@ namespace Components {
         public override void Initialize() {
             base.Initialize();
             // The getter and setter lambdas let each sender read and replace the toolbar reference
-            // on whichever instance ResolveContext resolves, so the field must stay non-readonly.
-            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as EndlessIntroduction)._toolbar, (context, value) => (context as EndlessIntroduction)._toolbar = value, ResolveContext);
-            RightHint = NetSerializers.CreateSender<Character>(Priority.High, context => (context as EndlessIntroduction)._character, (context, value) => (context as EndlessIntroduction)._character = value, ResolveContext);
+            // on whichever instance FindById resolves, so the field must stay non-readonly.
+            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as EndlessIntroduction)._toolbar, (context, value) => (context as EndlessIntroduction)._toolbar = value, FindById);
+            RightHint = NetSerializers.CreateSender<Character>(Priority.High, context => (context as EndlessIntroduction)._character, (context, value) => (context as EndlessIntroduction)._character = value, FindById);
         }
 
         /// <summary>

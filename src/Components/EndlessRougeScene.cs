@@ -271,23 +271,23 @@ namespace Components
             {
                 (scene as EndlessRougeScene).ActiveBolt = value;
                 (scene as EndlessRougeScene).ConfigureBolt();
-            }, new Func<int, Context>(GetById));
-            BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(GetById));
-            PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(GetById));
-            SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(GetById));
+            }, new Func<int, Context>(FindById));
+            BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
+            PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
+            SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
             SpeedChanged = speedTimer.Sampler();
-            RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(GetById));
+            RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
             ModeChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).state, (scene, value) => (scene as EndlessRougeScene).state = (RunState)value);
             ThrottleChanged = throttleTimer.Sampler();
-            ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(GetById));
+            ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
             SwapChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).CurrentBiome, (scene, value) => (scene as EndlessRougeScene).CurrentBiome = (Kind)value);
             PauseChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).paused, (scene, value) => (scene as EndlessRougeScene).paused = value);
             DifficultyChanged = LqFactory.Create<SaveCode.SeedSink>(Priority.High, scene => (scene as EndlessRougeScene).seedSink, (scene, value) => (scene as EndlessRougeScene).seedSink = value);
-            TileCountChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).pathTile, (scene, value) => (scene as EndlessRougeScene).pathTile = value, new Func<int, Context>(GetById));
+            TileCountChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).pathTile, (scene, value) => (scene as EndlessRougeScene).pathTile = value, new Func<int, Context>(FindById));
             ProgressChanged = LqFactory.Create<int>(Priority.High, scene => (scene as EndlessRougeScene).TryAdvanceMapPart(), (scene, value) => (scene as EndlessRougeScene).SetLevel(value));
             FinishChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).isWinning, (scene, value) => (scene as EndlessRougeScene).isWinning = value);
-            TrackerChanged = NetSerializers.CreateReference<SpeedGauge>(Priority.High, scene => (scene as EndlessRougeScene).tracker, (scene, value) => (scene as EndlessRougeScene).tracker = value, new Func<int, Context>(GetById));
-            InputHandlerChanged = NetSerializers.CreateReference<ActionPanel>(Priority.High, scene => (scene as EndlessRougeScene).GetInputHandler(), (scene, value) => (scene as EndlessRougeScene).SetInputHandler(value), new Func<int, Context>(GetById));
+            TrackerChanged = NetSerializers.CreateReference<SpeedGauge>(Priority.High, scene => (scene as EndlessRougeScene).tracker, (scene, value) => (scene as EndlessRougeScene).tracker = value, new Func<int, Context>(FindById));
+            InputHandlerChanged = NetSerializers.CreateReference<ActionPanel>(Priority.High, scene => (scene as EndlessRougeScene).GetInputHandler(), (scene, value) => (scene as EndlessRougeScene).SetInputHandler(value), new Func<int, Context>(FindById));
         }
 
         protected override void CreateEffects()
@@ -807,7 +807,7 @@ namespace Components
             foreach (Breakable bolt in bolts.Items())
             {
                 // Bolts mounted on a live buff wagon are kept.
-                if (!(bolt.Parent is BuffWagon) || (bolt.Parent as BuffWagon).IsRemoved)
+                if (!(bolt.Parent is BuffWagon) || (bolt.Parent as BuffWagon).Removed)
                 {
                     bolt.Destroy(true);
                 }
@@ -825,9 +825,9 @@ namespace Components
 
         private void RespawnPieces(UpdateContext context)
         {
-            if (refreshBolt || BoltPiece == null || BoltPiece.IsRemoved)
+            if (refreshBolt || BoltPiece == null || BoltPiece.Removed)
             {
-                if (BoltPiece == null || BoltPiece.IsRemoved)
+                if (BoltPiece == null || BoltPiece.Removed)
                 {
                     BoltPiece = new Breakable();
                     ((SceneObject)BoltPiece).SetLayer(ActiveBolt.GetTrainClass());
@@ -839,9 +839,9 @@ namespace Components
                     PlacePiece(context, BoltPiece, ref refreshBolt);
                 }
             }
-            if (refreshHead || HeadPiece == null || HeadPiece.IsRemoved)
+            if (refreshHead || HeadPiece == null || HeadPiece.Removed)
             {
-                if (HeadPiece == null || HeadPiece.IsRemoved)
+                if (HeadPiece == null || HeadPiece.Removed)
                 {
                     HeadPiece = new Barrel();
                     Add(HeadPiece);
@@ -849,9 +849,9 @@ namespace Components
                 }
                 PlacePiece(context, HeadPiece, ref refreshHead);
             }
-            if (refreshCorner || CornerPiece == null || CornerPiece.IsRemoved)
+            if (refreshCorner || CornerPiece == null || CornerPiece.Removed)
             {
-                if (CornerPiece == null || CornerPiece.IsRemoved)
+                if (CornerPiece == null || CornerPiece.Removed)
                 {
                     CornerPiece = new Gameplay.Rock();
                     Add(CornerPiece);
@@ -865,7 +865,7 @@ namespace Components
         {
             // A piece is re-placed only when it sits at the origin, has no parent, sits on a world
             // tile, or its parent was removed.
-            if (piece.WorldPosition == Vector3.Zero || piece.Parent == null || piece.Parent is WorldObject || (piece.Parent as Context).IsRemoved)
+            if (piece.WorldPosition == Vector3.Zero || piece.Parent == null || piece.Parent is WorldObject || (piece.Parent as Context).Removed)
             {
                 GridPoint2 cell;
                 Vector3 tail = Map.GetTrackChain(ActiveBolt, null).Last().WorldPosition;

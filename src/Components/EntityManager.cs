@@ -106,12 +106,12 @@ namespace Components
         {
             // Removed or released entities are skipped without a message, and the same happens for
             // an id that is already stored.
-            if (entity.IsRemoved || entity.IsReleased)
+            if (entity.Removed || entity.Removed)
             {
                 return;
             }
 
-            int id = entity.Id;
+            int id = entity.EntityId;
 
             if (_entities.ContainsKey(id))
             {
@@ -125,14 +125,14 @@ namespace Components
 
             if (entity is Worker)
             {
-                Console.WriteLine("added char " + entity.Id);
+                Console.WriteLine("added char " + entity.EntityId);
             }
 
-            // Listeners are told before entity.OnAdded runs, so a handler sees the entity before
+            // Listeners are told before entity.Attach runs, so a handler sees the entity before
             // its own setup has run.
             EntityAdded?.Invoke(entity);
             
-            entity.OnAdded(this, _selector, activate);
+            entity.Attach(this, _selector, activate);
         }
 
         /// <summary>
@@ -151,7 +151,7 @@ namespace Components
             {
                 while (entries.MoveNext())
                 {
-                    foreach (object item in entries.Current.Value.GetPrimaryService())
+                    foreach (object item in entries.Current.Value.Enumerate())
                     {
                         yield return item;
                     }
@@ -193,13 +193,13 @@ namespace Components
             // the entity is stored and releaseNow is true.
             if (_entities.ContainsKey(id) & releaseNow)
             {
-                _entities.Get(id).ReleaseChildren();
+                _entities[id].Destroy();
             }
         }
 
         public void Remove(Context entity, bool releaseNow)
         {
-            MarkForRemoval(entity.Id, releaseNow);
+            MarkForRemoval(entity.EntityId, releaseNow);
         }
 
         public bool Contains(int id)
@@ -214,7 +214,7 @@ namespace Components
 
         public Context GetEntity(int id)
         {
-            return _entities.Get(id);
+            return _entities[id];
         }
 
         public Context TryGetEntity(int id)
@@ -306,18 +306,18 @@ namespace Components
                     break;
                 }
 
-                Context entity = _entities.Get(removedId);
+                Context entity = _entities[removedId];
 
                 // Children are released here unless an earlier release has already happened, for
                 // example a MarkForRemoval call with releaseNow set to true.
-                if (!entity.IsReleased)
+                if (!entity.Removed)
                 {
-                    entity.ReleaseChildren();
+                    entity.Destroy();
                 }
 
-                if (_entities.ContainsKey(entity.Id))
+                if (_entities.ContainsKey(entity.EntityId))
                 {
-                    _entities.Remove(entity.Id);
+                    _entities.Remove(entity.EntityId);
                     int remaining = ActiveCount;
                     ActiveCount = remaining - 1;
                 }
@@ -342,7 +342,7 @@ namespace Components
             // This only queues each entity, so nothing leaves the map until the next Update.
             foreach (var entity in _entities.GetValues())
             {
-                if (entity != null && !entity.IsReleased)
+                if (entity != null && !entity.Removed)
                 {
                     Remove(entity, false);
                 }
@@ -353,7 +353,7 @@ namespace Components
         {
             foreach (var entity in _entities.GetValues())
             {
-                if (entity != null && entity is T && !entity.IsReleased)
+                if (entity != null && entity is T && !entity.Removed)
                 {
                     Remove(entity, false);
                 }
@@ -364,9 +364,9 @@ namespace Components
         {
             foreach (var entity in _entities.GetValues())
             {
-                if (entity != null && !entity.IsReleased)
+                if (entity != null && !entity.Removed)
                 {
-                    entity.ReleaseChildren();
+                    entity.Destroy();
                 }
             }
 
@@ -382,7 +382,7 @@ namespace Components
                     continue;
                 }
 
-                _entities.Get(id);
+                _entities.TryGetValue(id, out _);
             }
             
             ActiveCount = 0;

@@ -24,7 +24,7 @@ namespace Components
         private bool alwaysGrow;
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(stateChannel, (Sender)baseChannel);
+            buffer.PushAll(stateChannel, (Sender)Slot);
         }
         public Layer GetKind()
         {

@@ -38,7 +38,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(positionSender, directionSender, baseSender);
+            buffer.PushAll(positionSender, directionSender, Slot);
         }
 
         public override void Initialize()

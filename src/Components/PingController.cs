@@ -62,7 +62,7 @@ namespace Components
 
 		public bool HasDraft()
 		{
-			return this.draft != null && !this.draft.DCs;
+			return this.draft != null && !this.draft.Removed;
 		}
 
 		public PingLine FinishedLine()
@@ -148,7 +148,7 @@ namespace Components
 		{
 			Vector3 direction = moveDirection;
 			SceneObject excluded = null;
-			if (this.finishedLine != null && this.finishedLine.DCs)
+			if (this.finishedLine != null && this.finishedLine.Removed)
 			{
 				this.finishedLine = null;
 			}
@@ -173,7 +173,7 @@ namespace Components
 			{
 				direction = Vector3.Zero;
 			}
-			if (this.draft != null && this.draft.DCs)
+			if (this.draft != null && this.draft.Removed)
 			{
 				this.draft = null;
 				if (this.prompt != null)

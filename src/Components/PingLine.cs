@@ -354,12 +354,12 @@ namespace Components
 		}
 
 		/// <summary>
-		/// A node counts as special when it is flagged DCs, is a block inside a BoxWagon, is a
+		/// A node counts as special when it is flagged Removed, is a block inside a BoxWagon, is a
 		/// wagon with b() set, is a depleted ObjectProperty, or is a Breakable whose state changed.
 		/// </summary>
 		protected bool IsSpecialNode(SceneObject node)
 		{
-			return node.DCs || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
+			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
 		}
 
 		public void DrawOverlay(FrameContext frame)
@@ -368,7 +368,7 @@ namespace Components
 
 		public void DrawNodes(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -408,7 +408,7 @@ namespace Components
 
 		public void DrawLineMask(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -425,7 +425,7 @@ namespace Components
 
 		public void DrawPointsAndPings(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -445,7 +445,7 @@ namespace Components
 
 		public void DrawPointer(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}

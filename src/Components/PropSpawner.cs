@@ -31,7 +31,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(SyncedPosition, SyncedModelName, baseSender);
+            buffer.PushAll(SyncedPosition, SyncedModelName, Slot);
         }
 
         public override void Initialize()

@@ -91,7 +91,7 @@ namespace Components
 
         protected override void OnParentChanged(IMovable q)
         {
-            if (!DCs)
+            if (!Removed)
                 UpdateParentLink(q);
         }
 
@@ -125,7 +125,7 @@ namespace Components
                 return;
             }
 
-            if (!DCs)
+            if (!Removed)
             {
                 // Flags are combined bitwise, so a solid, pinned object sends Option8 | Option2.
                 Permissions r = Permissions.None;
@@ -412,9 +412,9 @@ namespace Components
             }
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         protected void ShowTooltip(string q, string r = null)

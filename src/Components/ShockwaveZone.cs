@@ -23,7 +23,7 @@ namespace Components
         private ParticleEmitter emitter;
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.Append((Sender)baseChannel);
+            buffer.Append((Sender)Slot);
         }
         public override Choice GetLayer()
         {

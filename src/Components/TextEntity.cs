@@ -125,15 +125,15 @@ namespace Components
 
 		public virtual void Attach(FrameContext q)
 		{
-			if (!DCs)
+			if (!Removed)
 			{
 				textBox.A(q);
 			}
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (textBox != null)
 			{
 				textBox.k();

@@ -223,7 +223,7 @@ namespace Components
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(DifficultySync, StreakSync, TimerSync, ClockSync, ScoreSync, TrackSync, CounterSync, GateSync, ModeSync, BlockSync, PauseSync, PieceSync, BonusSync, LevelSync, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BaseSync);
+			buffer.PushAll(DifficultySync, StreakSync, TimerSync, ClockSync, ScoreSync, TrackSync, CounterSync, GateSync, ModeSync, BlockSync, PauseSync, PieceSync, BonusSync, LevelSync, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 		}
 
 		public override void Initialize()
@@ -236,19 +236,19 @@ namespace Components
 				TimeAttackLevel level = context as TimeAttackLevel;
 				level.Board3 = value;
 				level.ConfigureBoard();
-			}, ResolveContext);
-			TrackSync = NetSerializers.CreateReference<Breakable>(Priority.High, context => (context as TimeAttackLevel).CenterGate, (context, value) => (context as TimeAttackLevel).CenterGate = value, ResolveContext);
-			GateSync = NetSerializers.CreateReference<Rock>(Priority.High, context => (context as TimeAttackLevel).LeftGate, (context, value) => (context as TimeAttackLevel).LeftGate = value, ResolveContext);
-			CounterSync = NetSerializers.CreateReference<Barrel>(Priority.High, context => (context as TimeAttackLevel).RightGate, (context, value) => (context as TimeAttackLevel).RightGate = value, ResolveContext);
+			}, FindById);
+			TrackSync = NetSerializers.CreateReference<Breakable>(Priority.High, context => (context as TimeAttackLevel).CenterGate, (context, value) => (context as TimeAttackLevel).CenterGate = value, FindById);
+			GateSync = NetSerializers.CreateReference<Rock>(Priority.High, context => (context as TimeAttackLevel).LeftGate, (context, value) => (context as TimeAttackLevel).LeftGate = value, FindById);
+			CounterSync = NetSerializers.CreateReference<Barrel>(Priority.High, context => (context as TimeAttackLevel).RightGate, (context, value) => (context as TimeAttackLevel).RightGate = value, FindById);
 			// Reference senders resolve objects by context on receipt. Their setters write the
 			// backing fields directly, so a received value is not sent back again.
-			BlockSync = NetSerializers.CreateReference<TrackPiece>(Priority.High, context => (context as TimeAttackLevel).pendingBlock, (context, value) => (context as TimeAttackLevel).pendingBlock = value, ResolveContext);
+			BlockSync = NetSerializers.CreateReference<TrackPiece>(Priority.High, context => (context as TimeAttackLevel).pendingBlock, (context, value) => (context as TimeAttackLevel).pendingBlock = value, FindById);
 			ModeSync = LqFactory.Create<byte>(Priority.High, context => (byte)(context as TimeAttackLevel).state, (context, value) => (context as TimeAttackLevel).state = (PlayState)value);
 			PauseSync = LqFactory.Create<bool>(Priority.High, context => (context as TimeAttackLevel).paused, (context, value) => (context as TimeAttackLevel).paused = value);
-			BonusSync = NetSerializers.CreateReference<ScrollingActionPanel>(Priority.High, context => (context as TimeAttackLevel).ActiveTool, (context, value) => (context as TimeAttackLevel).ActiveTool = value, ResolveContext);
-			LevelSync = NetSerializers.CreateReference<ProjectedSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).projectedGauge, (context, value) => (context as TimeAttackLevel).projectedGauge = value, ResolveContext);
-			TimerSync = NetSerializers.CreateReference<TimeGauge>(Priority.High, context => (context as TimeAttackLevel).timeGauge, (context, value) => (context as TimeAttackLevel).timeGauge = value, ResolveContext);
-			StreakSync = NetSerializers.CreateReference<MiningSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).miningGauge, (context, value) => (context as TimeAttackLevel).miningGauge = value, ResolveContext);
+			BonusSync = NetSerializers.CreateReference<ScrollingActionPanel>(Priority.High, context => (context as TimeAttackLevel).ActiveTool, (context, value) => (context as TimeAttackLevel).ActiveTool = value, FindById);
+			LevelSync = NetSerializers.CreateReference<ProjectedSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).projectedGauge, (context, value) => (context as TimeAttackLevel).projectedGauge = value, FindById);
+			TimerSync = NetSerializers.CreateReference<TimeGauge>(Priority.High, context => (context as TimeAttackLevel).timeGauge, (context, value) => (context as TimeAttackLevel).timeGauge = value, FindById);
+			StreakSync = NetSerializers.CreateReference<MiningSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).miningGauge, (context, value) => (context as TimeAttackLevel).miningGauge = value, FindById);
 			DifficultySync = LqFactory.Create<float>(Priority.High, context => (context as TimeAttackLevel).SpeedMultiplier, SetSpeedMultiplier);
 		}
 
@@ -273,7 +273,7 @@ namespace Components
 			for (int i = 0; i < hubs.Count; i++)
 			{
 				Hub hub = hubs[i];
-				if (!hub.IsDestroyed && hub.IsPlaced && !hub.IsDisabled && hub.GetOccupant() == null && head.X < hub.WorldPosition.X)
+				if (!hub.Removed && hub.IsPlaced && !hub.IsDisabled && hub.GetOccupant() == null && head.X < hub.WorldPosition.X)
 				{
 					return i;
 				}
@@ -287,7 +287,7 @@ namespace Components
 			for (int i = 0; i < hubs.Count; i++)
 			{
 				Hub hub = hubs[i];
-				if (!hub.IsDestroyed && hub.IsPlaced && head.X < hub.WorldPosition.X)
+				if (!hub.Removed && hub.IsPlaced && head.X < hub.WorldPosition.X)
 				{
 					return i;
 				}
@@ -882,7 +882,7 @@ namespace Components
 			{
 				int hubIndex = freeHubIndices[i];
 				Hub hub = hubs[hubIndex];
-				if (!hub.IsDestroyed && hub.IsPlaced && !hub.IsDisabled && hub.ConnectedRail != null)
+				if (!hub.Removed && hub.IsPlaced && !hub.IsDisabled && hub.ConnectedRail != null)
 				{
 					reachedIndex = i;
 					GridPoint2 tile = TrackMap.ToTile(hub.WorldPosition);

@@ -578,7 +578,7 @@ namespace Contracts
             // shift entries not yet visited.
             for (int index = SharedParticles.Count - 1; index >= 0; index--)
             {
-                if (((Context)SharedParticles[index]).DCs)
+                if (((Context)SharedParticles[index]).Removed)
                 {
                     SharedParticles.RemoveAt(index);
                 }

@@ -43,9 +43,9 @@ namespace Effects
 			}
 			Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
 			string emitterName = context.Screen.a(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), (string)null);
-			// A worker using the hearth dash emitter that has DCP set is moved over to the plain
+			// A worker using the hearth dash emitter that has IsOwner set is moved over to the plain
 			// dash emitter key.
-			if ((emitterName == "EmitterDashHearth") && ((Scripting.Context)target).DCP) {
+			if ((emitterName == "EmitterDashHearth") && ((Scripting.Context)target).IsOwner) {
 				context.Screen.A(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), "EmitterDash");
 			}
 			// EmitterDash is the fallback name when no emitter is registered for the worker.
@@ -54,7 +54,7 @@ namespace Effects
 			durationTimer.Start();
 		}
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
-			buffer.PushAll(targetSync, (Profiles.Sender)BEE);
+			buffer.PushAll(targetSync, (Profiles.Sender)Slot);
 		}
 		[System.Runtime.CompilerServices.SpecialName]
 		public Scripting.Layer Layer () {

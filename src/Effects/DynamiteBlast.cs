@@ -32,7 +32,7 @@ namespace Effects
 				Vector3 position = entity.J();
 				float distanceSquared = (position - Owner.center).LengthSquared();
 				// Distance is compared squared against RadiusSquared to avoid a square root.
-				if (entity is Worker && (entity as Context).DCP && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
+				if (entity is Worker && (entity as Context).IsOwner && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
 				{
 					Owner.A(new ModelExplosion((entity as Worker).RenderState.c(), position, entity.Velocity(), entity.Position()));
 				}
@@ -50,7 +50,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(centerSync, radiusSync, BEE);
+			buffer.Push(centerSync, radiusSync, Slot);
 		}
 
 		public override void Initialize()

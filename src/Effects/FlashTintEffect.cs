@@ -18,7 +18,7 @@ namespace Effects
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.Append((Sender)baseChannel);
+            buffer.Append((Sender)Slot);
         }
 
         public override Choice GetLayer()

@@ -293,15 +293,15 @@ namespace Effects
             {
                 (level as LevelBase).Map = map;
                 map.TrackLocator = new Func<Vector3, SceneObject, Train>((level as LevelBase).CreateEntity);
-            }, new Func<int, Context>(this.GetEntityById));
+            }, new Func<int, Context>(this.FindById));
             this.ValueStore = LqFactory.Create<float>(Priority.High, level => (level as LevelBase).progress, (level, value) => (level as LevelBase).progress = value);
             this.ModeStore = LqFactory.Create<SaveCode>(Priority.High, level => (level as LevelBase).GameMode, new ItemHandler<SaveCode>(this.ApplySaveCode));
             // DayTimer must already exist here; it is built in the constructor.
             this.TimerStore = this.DayTimer.Sampler();
             this.TerrainStore = LqFactory.Create<byte>(Priority.High, level => (byte)(level as LevelBase).Biome, (level, value) => (level as LevelBase).SetBiome((Kind)value));
             this.StepStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetActionCounter(), (level, value) => (level as LevelBase).SetActionCounter(value));
-            this.BoardStore = NetSerializers.Create<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.GetEntityById));
-            this.PlayerStore = NetSerializers.Create<ToolbarPanel>(Priority.High, level => (level as LevelBase).ActiveLayer, (level, value) => (level as LevelBase).ActiveLayer = value, new Func<int, Context>(this.GetEntityById));
+            this.BoardStore = NetSerializers.Create<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.FindById));
+            this.PlayerStore = NetSerializers.Create<ToolbarPanel>(Priority.High, level => (level as LevelBase).ActiveLayer, (level, value) => (level as LevelBase).ActiveLayer = value, new Func<int, Context>(this.FindById));
             this.TimeStore = LqFactory.Create<long>(Priority.High, level => (level as LevelBase).GetStartTicks(), (level, value) => (level as LevelBase).SetStartTicks(value));
             this.PausedStore = LqFactory.Create<bool>(Priority.High, level => (level as LevelBase).GetIsLive(), (level, value) => (level as LevelBase).SetIsLive(value));
             this.TickStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetTick(), (level, value) => (level as LevelBase).SetTick(value));

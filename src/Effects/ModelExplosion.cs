@@ -40,7 +40,7 @@ namespace Effects
 		/// </summary>
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, BEE);
+			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, Slot);
 		}
 
 		public override void Initialize()

@@ -233,7 +233,7 @@ namespace Effects {
                 return;
             }
 
-            if (map.IsRemoved) {
+            if (map.Removed) {
                 SetActive(false);
                 return;
             }

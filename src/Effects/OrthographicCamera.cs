@@ -91,7 +91,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(this.Updater, BaseSender);
+			buffer.PushAll(this.Updater, Slot);
 		}
 
 		public override float GetZoom()

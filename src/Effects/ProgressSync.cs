@@ -52,8 +52,8 @@ namespace Effects
 		/// </summary>
 		public void Resize(UpdateContext context)
 		{
-			// While BEF is set, nothing is applied yet and the call retries next update.
-			if (this.BEF)
+			// While IsReplayed is set, nothing is applied yet and the call retries next update.
+			if (this.IsReplayed)
 			{
 				return;
 			}
@@ -74,7 +74,7 @@ namespace Effects
 			buffer.PushAll
 			(
 				this.kindSender, 
-				((Sender)this.BEE)
+				((Sender)this.Slot)
 			);
 		}
 	
@@ -107,7 +107,7 @@ namespace Effects
 	
 		public void Resize(UpdateContext context)
 		{
-			if (this.BEF)
+			if (this.IsReplayed)
 			{
 				return;
 			}

@@ -10,7 +10,7 @@ namespace Effects
     {
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.Append((Sender)this.baseChannel);
+            buffer.Append((Sender)this.Slot);
         }
         public override Choice GetLayer()
         {

@@ -29,7 +29,7 @@ namespace Effects
 		private Microsoft.Xna.Framework.Vector3 center;
 		private Profiles.Sender centerSync;
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
-			buffer.PushAll(centerSync, (Profiles.Sender)BEE);
+			buffer.PushAll(centerSync, (Profiles.Sender)Slot);
 		}
 		public override void Initialize () {
 			base.Initialize();

@@ -20,7 +20,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(sender, baseSender);
+			buffer.PushAll(sender, Slot);
 		}
 
 		public int Scale()

@@ -27,7 +27,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(targetSync, positionSync, BEE);
+			q.PushAll(targetSync, positionSync, Slot);
 		}
 
 		public override void Initialize()
@@ -54,7 +54,7 @@ namespace Effects
 			GameContext.GetCurrent().GetUserSession().A("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
             // Target may be null for ground or object hits, in which case only the sound and
             // particles play.
-            if ((Context)target != null && ((Context)target).DCP && target.CanAcceptItem(q.Input))
+            if ((Context)target != null && ((Context)target).IsOwner && target.CanAcceptItem(q.Input))
 			{
 				A(new ModelExplosion(target.RenderState.c(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}

@@ -28,7 +28,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(positionSync, radiusSync, BEE);
+			q.PushAll(positionSync, radiusSync, Slot);
 		}
 
 		public override void Initialize()
@@ -61,7 +61,7 @@ namespace Effects
 			{
 				Vector3 vector = entity.J();
 				float num2 = (vector - position).LengthSquared();
-				if (entity is Worker && ((Context)entity).DCP && num2 < num && ((Worker)entity).CanAcceptItem(q.Input))
+				if (entity is Worker && ((Context)entity).IsOwner && num2 < num && ((Worker)entity).CanAcceptItem(q.Input))
 				{
 					A(new ModelExplosion(((Worker)entity).RenderState.c(), vector, entity.Velocity(), entity.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 				}

@@ -32,7 +32,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.BEE);
+			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.Slot);
 		}
 
 		public Scripting.Layer Layer() { return Scripting.Layer.Front; }

@@ -64,13 +64,13 @@ namespace Effects
                 this.frictionSync,
                 this.doorSync,
                 this.speedHistorySync,
-                this.BEE);
+                this.Slot);
         }
 
         public override double SpeedFloor()
         {
             // The floor is 0 in one mode and -70 otherwise.
-            if (this.DCP)
+            if (this.IsOwner)
             {
                 return 0.0;
             }
@@ -305,7 +305,7 @@ namespace Effects
             this.GetWagonList()[num2] = q;
             this.GetWagonList()[num] = r;
             // The swap is only sent when this flag is set, but relinking always happens locally.
-            if (this.DCq)
+            if (this.IsMaster)
             {
                 this.wagonsSync.Remove(this);
             }
@@ -1177,7 +1177,7 @@ namespace Effects
             this.GetWagonList().Remove(q);
             this.LinkWagons();
             this.wagonsSync.Remove(this);
-            if (!q.DCs)
+            if (!q.Removed)
             {
                 q.F(false);
             }
@@ -1393,7 +1393,7 @@ namespace Effects
             this.statsCountdown--;
             // Statistics are sent every 200 calls; the front wagon is not counted, and the
             // extra-wagon count is wagons beyond the first four.
-            if (!this.BEF && this.statsCountdown <= 0)
+            if (!this.IsReplayed && this.statsCountdown <= 0)
             {
                 this.statsCountdown = 200;
                 int num = 0;

@@ -61,7 +61,7 @@ namespace Effects
         private Discord.GridPoint2[] playerOffsets;
         private System.Collections.Generic.List<string> bridgeMessages = new List<string>() { Protocols.Strings.GetText(Protocols.Strings.Instance.TutorialBubbleBuildABridge) };
         private Statistics.IRenderer renderer;
-        public override void Serialize(ref Callbacks.LqBuffer q) { q.Append((Profiles.Sender)BEE); }
+        public override void Serialize(ref Callbacks.LqBuffer q) { q.Append((Profiles.Sender)Slot); }
 
         public Scripting.Layer Layer() { return Scripting.Layer.Front; }
 

@@ -38,7 +38,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Append((Sender)BaseSender);
+			buffer.Append((Sender)Slot);
 		}
 
 		public Layer Layer

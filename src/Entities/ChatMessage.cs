@@ -22,7 +22,7 @@ namespace Entities
 		public override void Serialize(ref LqBuffer buffer)
 		{
 			// Both senders must be created in Initialize before Bind pushes them.
-			buffer.PushAll(textSender, ownerSender, (Sender)BaseSender);
+			buffer.PushAll(textSender, ownerSender, (Sender)Slot);
 		}
 
 		public int Scale

@@ -12,7 +12,7 @@ namespace Entities
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(liftSync, base.BaseSync);
+            buffer.PushAll(liftSync, base.Slot);
         }
 
         public int Scale()

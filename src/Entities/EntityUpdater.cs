@@ -49,7 +49,7 @@ namespace Entities
                 // Every IMovement item is cast to Context and used without a null check, so items
                 // here are expected to be Context entities.
                 var entity = item as Context;
-                if (entity.IsActive && !entity.IsSleeping)
+                if (entity.IsActive && !entity.IsAsleep)
                 {
                     item.Apply(context);
                 }

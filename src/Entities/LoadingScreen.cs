@@ -216,7 +216,7 @@ namespace Entities
             {
                 // The level is re-fetched when missing or when the current one is flagged, since
                 // the replay can replace it.
-                if (this.level == null || this.level.DCs)
+                if (this.level == null || this.level.Removed)
                 {
                     this.level = session.c<LevelBase>();
                 }
@@ -231,7 +231,7 @@ namespace Entities
                     break;
                 }
             }
-            if (this.level == null || this.level.DCs)
+            if (this.level == null || this.level.Removed)
             {
                 this.level = session.c<LevelBase>();
             }

@@ -8,7 +8,7 @@ namespace Entities
 		/// <inheritdoc />
 		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
-			q.Append((Profiles.Sender)BEE);
+			q.Append((Profiles.Sender)Slot);
 		}
 
 		/// <inheritdoc />

@@ -21,7 +21,7 @@ namespace Entities
 
 		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
-			q.Append(BEE);
+			q.Append(Slot);
 		}
 
 		static MiningSpeedGauge()

@@ -21,7 +21,7 @@ namespace Entities
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(voterId, targetId, BEE);
+            q.PushAll(voterId, targetId, Slot);
         }
 
         [SpecialName]
@@ -42,14 +42,14 @@ namespace Entities
 
         public void Resize(UpdateContext q)
         {
-            if (BEF)
+            if (IsReplayed)
             {
                 return;
             }
             Pair<string, string> pair = PairFactory.Create<string, string>((string)voterId, (string)targetId);
             bool handled = false;
             bool added = false;
-            if (q.Input.CoX.IsAssigned && !q.Input.DCs && !q.Input.CoX.Get(q.Input).Contains(pair))
+            if (q.Input.CoX.IsAssigned && !q.Input.Removed && !q.Input.CoX.Get(q.Input).Contains(pair))
             {
                 NameMatcher matcher = new NameMatcher();
                 added = true;
@@ -61,7 +61,7 @@ namespace Entities
                     return;
                 }
                 matcher.targetName = identity.RawId;
-                bool isOwnerVote = GameApp.GetActiveHost().B() == BEE.GetOrDefault2(-1, this);
+                bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
                 int playerCount = GameApp.GetActiveScreen().K().aZQ;
                 int votes = Enumerable.Count<Pair<string, string>>(q.Input.CoX.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
@@ -82,7 +82,7 @@ namespace Entities
                 for (int i = 0; i < q.Input.aG().Count; i++)
                 {
                     Worker worker = q.Input.aG()[i];
-                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.DCO.GetOrDefault2(-1, worker));
+                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.Slots.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {
                         if (identity.RawId == (string)voterId)

@@ -16,7 +16,7 @@ namespace Entities
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(locomotiveSync, trainSync, BEE);
+            buffer.A(locomotiveSync, trainSync, Slot);
         }
 
         public ShopPlacement(Wagons.Locomotive placedLocomotive, Effects.Train targetTrain)
@@ -52,8 +52,8 @@ namespace Entities
                 // The speed is reset to the train's current X value before any other change.
                 train.SetCurrentSpeed(train.aI().X);
                 // Progress, notifications and the network message are skipped for linked
-                // locomotives and when BEF is set.
-                if (!BEF && !(locomotive is Wagons.LinkedLocomotive))
+                // locomotives and when IsReplayed is set.
+                if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                 {
                     Profiles.ProgressSaveData progress = Protocols.GameContext.GetCurrent().GetMenuController();
                     if (((Components.SceneObject)locomotive).GetLayer() == Contracts.Kind.Option8)
@@ -110,12 +110,12 @@ namespace Entities
 
                 // The locomotive is only applied once: it is marked placed and detached before the
                 // train class changes.
-                if (DCq && !locomotive.GetLayer())
+                if (IsMaster && !locomotive.GetLayer())
                 {
                     locomotive.ApplyState(true);
                     locomotive.Parent = null;
                     train.SetTrainClass(((Components.SceneObject)locomotive).GetLayer());
-                    if (!BEF && !(locomotive is Wagons.LinkedLocomotive))
+                    if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                     {
                         Statistics.GameApp.Network?.A(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
                     }

@@ -46,7 +46,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)BEE);
+			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)Slot);
 		}
 
 		static SpeedGauge()
@@ -93,7 +93,7 @@ namespace Entities
 			SpeedDeltaBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedDeltaGetter ?? (SpeedGaugeCache.SpeedDeltaGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedDelta)), SpeedGaugeCache.SpeedDeltaSetter ?? (SpeedGaugeCache.SpeedDeltaSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedDelta)));
 			TargetBinding = NetSerializers.A<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(d));
 			ModeSource = LqFactory.Create<byte>(Priority.High);
-			if (DCq)
+			if (IsMaster)
 			{
 				ModeSource.Set((byte)mode, this);
 			}
@@ -225,7 +225,7 @@ namespace Entities
 
 		public void UpdateColor(UpdateContext q)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

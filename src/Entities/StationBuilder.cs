@@ -25,7 +25,7 @@ namespace Entities
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(tileSync, stationSync, characterSync, base.BaseSync);
+            buffer.PushAll(tileSync, stationSync, characterSync, base.Slot);
         }
 
         public int Scale()

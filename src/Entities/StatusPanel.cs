@@ -69,7 +69,7 @@ namespace Entities {
     private void FindTrackedWorker(UpdateContext update) {
       // Looks again only once the tracked worker is gone or inactive, so the choice stays stable
       // across frames.
-      if (trackedWorker == null || trackedWorker.IsRemoved ||
+      if (trackedWorker == null || trackedWorker.Removed ||
           !((ComponentSlot<Worker>) trackedWorker.stateMachine).IsActive()) {
         trackedWorker = null;
         // Workers are searched only when there is exactly one train; otherwise the panel stays

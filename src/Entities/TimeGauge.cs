@@ -22,7 +22,7 @@ namespace Entities
 
 		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
-			q.Append(BEE);
+			q.Append(Slot);
 		}
 
 		static TimeGauge()
@@ -71,7 +71,7 @@ namespace Entities
 
 		public void UpdateColor(UpdateContext q)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

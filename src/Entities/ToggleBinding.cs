@@ -15,7 +15,7 @@ namespace Entities
 	{
 		public override void Serialize(ref LqBuffer r)
 		{
-			r.A(flagSender, sliderSender, BEE);
+			r.A(flagSender, sliderSender, Slot);
 		}
 
 		public ToggleBinding(Post slider, bool flag)
@@ -32,9 +32,9 @@ namespace Entities
 
 		public void Resize(UpdateContext a)
 		{
-			if (DCq && slider != null)
+			if (IsMaster && slider != null)
 			{
-				// Runs only when DCq is set and a slider is present.
+				// Runs only when IsMaster is set and a slider is present.
 				slider.D(flag);
 			}
 			F(false);

@@ -123,7 +123,7 @@ namespace Entities
         }
         public override void Serialize (ref LqBuffer buffer)
         {
-            buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)BaseSync);
+            buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)Slot);
         }
         public Layer Layer ()
         {
@@ -1478,7 +1478,7 @@ namespace Entities
         {
             for (int i = blockers.Count - 1; i >= 0; i--) {
                 ExplodingProjectile blocker = blockers [i];
-                if (!((Context)blocker).IsDisposed && !blocker.IsReady () && blocker.ShouldUseAltStatus ()) {
+                if (!((Context)blocker).Removed && !blocker.IsReady () && blocker.ShouldUseAltStatus ()) {
                     float reach = blocker.BlastSize + radius;
                     if ((blocker.WorldPosition - position).LengthSquared () <= reach * reach) {
                         return blocker;
@@ -1499,12 +1499,12 @@ namespace Entities
         /// </summary>
         public void UpdateSteamBlocked (UpdateContext context)
         {
-            if (IsDisposed) {
+            if (Removed) {
                 return;
             }
             for (int i = blockers.Count - 1; i >= 0; i--) {
                 ExplodingProjectile blocker = blockers [i];
-                if (((Context)blocker).IsDisposed || blocker.Parent == null) {
+                if (((Context)blocker).Removed || blocker.Parent == null) {
                     blockers.RemoveAt (i);
                 }
             }

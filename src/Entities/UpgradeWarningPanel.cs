@@ -31,7 +31,7 @@ namespace Entities {
       warningSender = NetSerializers.CreateSender<SpeedGauge>(Priority.High,
           (Context owner) => (owner as UpgradeWarningPanel).engine,
           delegate(Context owner, SpeedGauge value) { (owner as UpgradeWarningPanel).engine = value; },
-          ResolveContext);
+          FindById);
     }
 
     public UpgradeWarningPanel(SpeedGauge gauge) {

@@ -22,7 +22,7 @@ namespace Entities
     
     public override void Serialize(ref LqBuffer buffer)
     {
-      buffer.PushAll(wagonSync, (Sender)BaseSync);
+      buffer.PushAll(wagonSync, (Sender)Slot);
     }
     public override void Initialize()
     {

@@ -261,8 +261,8 @@ namespace Entities {
                 builder.AddQuad(start, startBase, endBase, end, shade);
         }
 
-        public override void ReleaseChildren() {
-            base.ReleaseChildren();
+        public override void Destroy() {
+            base.Destroy();
             // Iterates over a copy because Destroy may remove children from the live list.
             foreach(IMovable child in Children.ToArray()) {
                 (child as Context).Destroy(false);

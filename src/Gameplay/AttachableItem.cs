@@ -315,9 +315,9 @@ namespace Gameplay
             }
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
             if (child != null)
             {
                 if (child.DCS)

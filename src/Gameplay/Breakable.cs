@@ -48,7 +48,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		private EnergyShield GetShield()
@@ -252,7 +252,7 @@ namespace Gameplay
 
 		protected override void OnParentRemoved(IMovable parent)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}
@@ -261,9 +261,9 @@ namespace Gameplay
 			// On the ground the bar sits lower and to the side, at alpha 200 instead of 255.
 			barOffset = new Vector3(-0.45f, 0f, 0.35f);
 			barAlpha = 200;
-			if (DCq && parent != null)
+			if (IsMaster && parent != null)
 			{
-				// When DCq holds, dropping may make a train entity from the parent, and the bucket
+				// When IsMaster holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
 				Train train = this.Bp<LevelBase>()?.CreateEntity(parent.J(), this);
 				if (train != null)

@@ -30,7 +30,7 @@ namespace Gameplay
 		/// </summary>
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsAlwaysVisible()
@@ -44,7 +44,7 @@ namespace Gameplay
 			// ApplyTerrain reads IsActivated.
 			activated = value;
 			ApplyTerrain();
-			if (DCq)
+			if (IsMaster)
 			{
 				// OR-assignment: activating can set Settled, deactivating never clears it.
 				Settled |= value;
@@ -77,8 +77,8 @@ namespace Gameplay
 			base.B(value);
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
-			// finds that parent and DCq holds.
-			if (GetLayer() == Kind.Option6 && ObjectLookup.A(Parent, out worldObject) && DCq)
+			// finds that parent and IsMaster holds.
+			if (GetLayer() == Kind.Option6 && ObjectLookup.A(Parent, out worldObject) && IsMaster)
 			{
 				worldObject.Hidden = true;
 				Settled = false;

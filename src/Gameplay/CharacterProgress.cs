@@ -72,8 +72,8 @@ namespace Gameplay
 
 		public override void Remove(FrameContext a)
 		{
-			// Base removal is skipped while DCs is set.
-			if (!DCs)
+			// Base removal is skipped while Removed is set.
+			if (!Removed)
 			{
 				base.Remove(a);
 			}

@@ -43,7 +43,7 @@ namespace Gameplay
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(this.stateSender, this.HeightProperty, this.VisibleProperty, this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.BEE);
+            buffer.PushAll(this.stateSender, this.HeightProperty, this.VisibleProperty, this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.Slot);
         }
 
         public override void DrawFaces(MeshBuilder mesh, bool swapViewport, bool drawDebugOverlays, bool performUpdate, FlagSet flags, int renderIdx)
@@ -93,7 +93,7 @@ namespace Screens
     {
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.BEE);
+            buffer.PushAll(this.offsetXNotifier, this.offsetYNotifier, this.positionNotifier, this.kindNotifier, this.lockNotifier, this.hiddenNotifier, this.visibleNotifier, this.stageNotifier, (Sender)this.Slot);
         }
 
         public override WorldObject Clone(GridPoint2? loc = null)

@@ -49,7 +49,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public ColliderManager Shape()
@@ -149,7 +149,7 @@ namespace Gameplay
 		private void HitObject(UpdateContext q, SceneObject target, bool force)
 		{
 			Worker worker;
-			if (ObjectLookup.A<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).DCP)
+			if (ObjectLookup.A<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).IsOwner)
 			{
 				worker.TryTakeItem(q.Input, false);
 				// The affected set keeps each object to one debris burst, even though it may be
@@ -161,9 +161,9 @@ namespace Gameplay
 					affected.Add(target);
 				}
 			}
-			// Everything below runs only when the DCq flag is set on this meteor; the worker item
+			// Everything below runs only when the IsMaster flag is set on this meteor; the worker item
 			// grab above does not depend on it.
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				bool hide = target.Hidden;
 				bool drop = false;
@@ -257,7 +257,7 @@ namespace Gameplay
 
 		public void Attach(UpdateContext q)
 		{
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				((SceneNode)this).Position2 = Position2 + Speed * Direction * (float)q.Time.ElapsedGameTime.TotalSeconds;
 				// The height change is pushed once per frame after the position step.
@@ -268,7 +268,7 @@ namespace Gameplay
 			// keeps only those within 0.5 of the meteor's surface.
 			AreaQuery area = new AreaQuery(new Vector2(WorldPosition.X, WorldPosition.Y), radius, radius);
 			Filter(candidate => TryHitCandidate(q, candidate), ref area);
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				ForEachTileInRange(tile => ApplyImpulse(q, tile), q.Input, true);
 				// hasImpacted is never set in this class, so this guard relies on F(false)
@@ -351,7 +351,7 @@ namespace Gameplay
 			if (DistanceTo(q.J()) < 0.5f)
 			{
 				SceneObject u = q as SceneObject;
-				if (!((Context)u).DCs)
+				if (!((Context)u).Removed)
 				{
 					HitObject(context, u, false);
 				}
@@ -447,7 +447,7 @@ namespace Gameplay
 
 			public override void Serialize(ref LqBuffer q)
 			{
-				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)BEE);
+				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)Slot);
 			}
 
 			public int Scale()
@@ -507,7 +507,7 @@ namespace Gameplay
 
 			public override void Serialize(ref LqBuffer q)
 			{
-				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)BEE);
+				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)Slot);
 			}
 
 			public int Scale()

@@ -409,7 +409,7 @@ namespace Gameplay
 				// A partly mined rock draws its animated model; an untouched one draws emitter
 				// puffs.
 				if (this.mineLevel >= 1) {
-					if ((!this.UsesVertexBuffer || !GameContext.EnableExperiments || this.bufferDirty) && !this.IsDestroyed) {
+					if ((!this.UsesVertexBuffer || !GameContext.EnableExperiments || this.bufferDirty) && !this.Removed) {
 						Permissions flags = Permissions.None;
 						if (this.IsSolid) {
 							flags |= Permissions.Option8;

@@ -62,7 +62,7 @@ namespace Gameplay
         /// </summary>
         public void SetMatrixValid(bool forward)
         {
-            if (DCq)
+            if (IsMaster)
             {
                 if (forward)
                 {
@@ -102,7 +102,7 @@ namespace Gameplay
         {
             needsRedraw = true;
             keepFilling = false;
-            if (DCq)
+            if (IsMaster)
             {
                 SetCurrentPage(0);
             }
@@ -129,7 +129,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public Scripting.Layer Layer()
@@ -173,7 +173,7 @@ namespace Gameplay
             {
                 return false;
             }
-            if (!((Scripting.Context)worker).DCP)
+            if (!((Scripting.Context)worker).IsOwner)
             {
                 return false;
             }
@@ -236,7 +236,7 @@ namespace Gameplay
             TitleLabel.B(false);
             foreach (Worker item in context.Input.aG())
             {
-                if (!((Scripting.Context)item).DCP)
+                if (!((Scripting.Context)item).IsOwner)
                 {
                     continue;
                 }
@@ -367,7 +367,7 @@ namespace Gameplay
         /// </summary>
         protected virtual void PopulatePage(Statistics.UpdateContext context, bool redrawButtons)
         {
-            if (!DCq)
+            if (!IsMaster)
             {
                 return;
             }

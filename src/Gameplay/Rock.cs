@@ -13,7 +13,7 @@ namespace Gameplay
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Rock()
@@ -29,9 +29,9 @@ namespace Gameplay
 		/// </summary>
 		public bool hasMined;
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		protected override void OnParentAssigned(IMovable parent)

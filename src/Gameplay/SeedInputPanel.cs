@@ -130,7 +130,7 @@ namespace Gameplay
 				{
 					return;
 				}
-				lockedControllers[worker.DCT] = worker.GetAssignedController();
+				lockedControllers[worker.EntityId] = worker.GetAssignedController();
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace Gameplay
 			SetEditing(false);
 			foreach (Worker worker in context.Input.aG())
 			{
-				if (worker.DCP && lockedControllers.ContainsKey(worker.DCT))
+				if (worker.IsOwner && lockedControllers.ContainsKey(worker.EntityId))
 				{
 					(worker as Game.Terrain.PhysicsBody).Thrust(Vector3.Zero);
 				}
@@ -179,7 +179,7 @@ namespace Gameplay
 			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
-			if (InputLabel.A(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
+			if (InputLabel.A(context.Input.aG(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
 			{
 				if (!IsEditing())
 				{
@@ -196,7 +196,7 @@ namespace Gameplay
 				textBox.A(false);
 				InputLabel.A(false);
 			}
-			Worker selectedWorker = InputLabel.B(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
+			Worker selectedWorker = InputLabel.B(context.Input.aG(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
 			if (selectedWorker != null)
 			{
 				TryEnterEdit(context, selectedWorker);
@@ -212,7 +212,7 @@ namespace Gameplay
 				}
 				foreach (Worker worker in context.Input.aG())
 				{
-					if (lockedControllers.ContainsKey(worker.DCT))
+					if (lockedControllers.ContainsKey(worker.EntityId))
 					{
 						(worker as Game.Terrain.PhysicsBody).Thrust(Vector3.Zero);
 						// Holding the text back button ends the edit.

@@ -10,7 +10,7 @@ namespace Gameplay
     protected Contracts.Hint TimeAttackGrid;
     public override void Serialize(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public TimeAttackScreen() : base(Scripting.Switch.On)

@@ -9,7 +9,7 @@ namespace Gameplay
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
+            buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.Slot);
         }
 
         public override bool IsStatic2()

@@ -24,7 +24,7 @@ namespace Gameplay
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         /// <summary>
@@ -164,9 +164,9 @@ namespace Gameplay
             watcher?.AssignUnit(this);
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         /// <summary>

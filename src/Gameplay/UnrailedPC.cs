@@ -142,11 +142,11 @@ namespace Gameplay
 		}
 		public bool IsPointerOverControl(Statistics.UpdateContext a)
 		{
-			// Only units whose DCP flag is set count as pointers; the hit test matches the two
+			// Only units whose IsOwner flag is set count as pointers; the hit test matches the two
 			// halves that Attach(UpdateContext) reacts to.
 			for (int i = 0; i < a.Input.GetUnits().Count; i++)
 			{
-				if (a.Input.GetUnits()[i].DCP)
+				if (a.Input.GetUnits()[i].IsOwner)
 				{
 					Microsoft.Xna.Framework.Vector3 worldPosition = a.Input.GetUnits()[i].WorldPosition;
 					if (this.IsOverNext(worldPosition) || this.IsOverPrevious(worldPosition))
@@ -203,7 +203,7 @@ namespace Gameplay
 			textBox.B(false);
 			foreach (Worker current in a.Input.GetUnits())
 			{
-				if (current.DCP && !((Scripting.ComponentSlot<Worker>)current.stateMachine).A())
+				if (current.IsOwner && !((Scripting.ComponentSlot<Worker>)current.stateMachine).A())
 				{
 					if (this.IsOverPrevious(current.WorldPosition))
 					{

@@ -69,12 +69,12 @@ namespace Gameplay
 			textBox.a(edgeActivation);
 			if (firstPress == false && this.guiEvent.IsRunning())
 			{
-				// The sound key carries DCT, so stopping it ends only this button's loop.
-				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + DCT);
+				// The sound key carries EntityId, so stopping it ends only this button's loop.
+				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
 			}
 			else if (!this.guiEvent.IsRunning())
 			{
-				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + DCT);
+				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + EntityId);
 			}
 			firstPress = this.guiEvent.IsRunning();
 		}
@@ -240,7 +240,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public bool IsOn()

@@ -28,7 +28,7 @@ namespace Gameplay
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsVisibleToPlayer
@@ -159,9 +159,9 @@ namespace Gameplay
 			InvalidateMatrix();
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		private static FadeTransition CreateBanner(string text, bool centered)
@@ -262,8 +262,8 @@ namespace Gameplay
 
 		public override void Remove(FrameContext frame)
 		{
-			// Once the owner is DCs, the worker removes itself instead of drawing.
-			if (this.owner.DCs)
+			// Once the owner is Removed, the worker removes itself instead of drawing.
+			if (this.owner.Removed)
 			{
 				this.F(true);
 				return;
@@ -281,7 +281,7 @@ namespace Gameplay
 
 		public void Attach(UpdateContext context)
 		{
-			if (this.owner.DCs)
+			if (this.owner.Removed)
 			{
 				this.F(true);
 				return;

@@ -71,9 +71,9 @@ namespace Wagons2
 
 		protected Vector3 SpawnOffset = new Vector3(-10f, 30f, 0f);
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		public override void Serialize(ref LqBuffer buffer)

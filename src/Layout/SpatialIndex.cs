@@ -104,7 +104,7 @@ namespace Layout
 		}
 
 		/// <summary>
-		/// Entities whose DCs flag is set are skipped, yet the whole set is still cleared, so they
+		/// Entities whose Removed flag is set are skipped, yet the whole set is still cleared, so they
 		/// are not retried on the next flush.
 		/// </summary>
 		public void FlushDirtyEntities()
@@ -114,7 +114,7 @@ namespace Layout
 				while (enumerator.MoveNext())
 				{
 					T0 item = enumerator.Current;
-					if (!(item as Context).DCs)
+					if (!(item as Context).Removed)
 					{
 						this.UpdateItem(item);
 					}

@@ -38,7 +38,7 @@ public class ToolbarPanel : Context, IEventListener
 
 	public override void Serialize(ref LqBuffer q)
 	{
-		q.PushAll(ItemsBinding, (Sender)BEE);
+		q.PushAll(ItemsBinding, (Sender)Slot);
 	}
 
 	public override void Initialize()

@@ -18,7 +18,7 @@ namespace Layout
 	{
 		/// <summary>
 		/// Queues a write from a store without authority; it is synced as its own entity and
-		/// applied to the screen once DCq holds.
+		/// applied to the screen once IsMaster holds.
 		/// </summary>
 		public class PendingWrite : Context, IScalable, IUpdatable
 		{
@@ -86,14 +86,14 @@ namespace Layout
 
 			public override void Serialize(ref LqBuffer buffer)
 			{
-				buffer.Push((Sender)BEE);
+				buffer.Push((Sender)Slot);
 				buffer.Push(this.keySender);
 				buffer.Push(this.payloadSender);
 			}
 
 			public void Resize(UpdateContext context)
 			{
-				if (DCq)
+				if (IsMaster)
 				{
 					context.Screen.A(this.key, this.payload);
 				}
@@ -138,7 +138,7 @@ namespace Layout
 		{
 			// Only an authoritative store, or the default environment, writes directly; others
 			// send a PendingWrite instead.
-			if (this.DCq || this == EntityUpdater.DefaultEnvironment)
+			if (this.IsMaster || this == EntityUpdater.DefaultEnvironment)
 			{
 				Pair<byte, byte[]> entry;
 				this.rawValues.TryGetValue((int)key, out entry);
@@ -159,7 +159,7 @@ namespace Layout
 
 		public void SetEntity(RenderFlags key, Context entity)
 		{
-			this.SetValue<int>(key, entity.DCT);
+			this.SetValue<int>(key, entity.EntityId);
 		}
 
 		public unsafe void SetValue<T>(RenderFlags key, T value) where T : unmanaged
@@ -304,7 +304,7 @@ namespace Layout
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push((Sender)this.DCO);
+			buffer.Push((Sender)this.Slots);
 			buffer.Push(this.valuesSender);
 		}
 	}

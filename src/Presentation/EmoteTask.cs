@@ -123,7 +123,7 @@ namespace Presentation
                 return null;
             }
 
-            if (this.watchedWorker == null || this.watchedWorker.IsRemoved)
+            if (this.watchedWorker == null || this.watchedWorker.Removed)
             {
                 // Watches the first worker whose state machine is not assigned.
                 watchedWorker = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());

@@ -28,7 +28,7 @@ namespace Presentation
             }
             // target is null until the first search; a null there would throw, since the path
             // check comes first only on the first tick.
-            if (!HasPath() || target.IsRemoved)
+            if (!HasPath() || target.Removed)
             {
                 target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());
                 Vector3 dCV = target.WorldPosition;

@@ -82,8 +82,8 @@ namespace Presentation
                 yNotifier = LqFactory.Create<float>(animationClock, new ValueFactory<float>(GetPositionYIfChanged), new ItemHandler<float>(SetPositionYIfChanged));
             }
             zNotifier = LqFactory.Create<float>(animationClock, new ValueFactory<float>(GetRotationZ), new ItemHandler<float>(SetRotationZ));
-            worldNotifier = NetSerializers.CreateSender<Context>(animationClock, new ValueFactory<Context>(GetParent), new ItemHandler<Context>(SetParent), new Func<int, Context>(ResolveContext));
-            parentNotifier = NetSerializers.CreateSender<Context>(animationClock, new ValueFactory<Context>(GetPreviousParent), new ItemHandler<Context>(SetPreviousParent), new Func<int, Context>(ResolveContext));
+            worldNotifier = NetSerializers.CreateSender<Context>(animationClock, new ValueFactory<Context>(GetParent), new ItemHandler<Context>(SetParent), new Func<int, Context>(FindById));
+            parentNotifier = NetSerializers.CreateSender<Context>(animationClock, new ValueFactory<Context>(GetPreviousParent), new ItemHandler<Context>(SetPreviousParent), new Func<int, Context>(FindById));
         }
 
         /// <summary>
@@ -112,10 +112,10 @@ namespace Presentation
             this.animationClock = animationClock;
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
             Parent = null;
-            base.ReleaseChildren();
+            base.Destroy();
             // Iterates over an array copy, since deactivating a child may remove it from Children.
             foreach (IMovable child in Children.ToArray())
             {

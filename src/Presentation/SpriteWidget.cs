@@ -90,7 +90,7 @@ namespace Presentation {
 
         public void Update(GameTime gameTime) {
             // A removed anchor deactivates the widget; a null anchor does not.
-            if (this.Anchor?.IsRemoved ?? false) {
+            if (this.Anchor?.Removed ?? false) {
                 this.SetActive(false);
             }
             this.EnsureArranged();

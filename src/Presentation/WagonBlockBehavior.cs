@@ -296,7 +296,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (this.target.IsRemoved || !worker.GetFirstUpdate())
+            if (this.target.Removed || !worker.GetFirstUpdate())
                 return null;
 
             // Replans once the target has moved more than about 2.24 units, the square root of 5.

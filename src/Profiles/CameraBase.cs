@@ -93,7 +93,7 @@ namespace Profiles
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(this.Updater, BaseSender);
+			buffer.PushAll(this.Updater, Slot);
 		}
 
 		public override bool IsActive()

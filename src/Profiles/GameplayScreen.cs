@@ -798,7 +798,7 @@ namespace Profiles
             {
                 foreach (Worker current2 in currentMap.GetUnits())
                 {
-                    if (((Context)current2).DCP)
+                    if (((Context)current2).IsOwner)
                     {
                         float height = GameContext.GetCurrent().GetGameEvents().b(SortOrder.Main).A(current2, StatisticsType.MaxDistance);
                         // Both sides are squared distances, and a new value is recorded only when

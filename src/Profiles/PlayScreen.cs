@@ -64,7 +64,7 @@ namespace Profiles
         {
             if (ownsTrackMap)
             {
-                trackMap.ReleaseChildren();
+                trackMap.Destroy();
             }
             trackMap = null;
         }

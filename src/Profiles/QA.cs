@@ -35,25 +35,25 @@ namespace Profiles
 
         public void Set(T0 value, Context context)
         {
-            // Writes are skipped for unassigned handles or when context.DCs is set.
-            if (!IsAssigned || context.DCs) return;
+            // Writes are skipped for unassigned handles or when context.Removed is set.
+            if (!IsAssigned || context.Removed) return;
             store.Bind(id, value);
         }
 
         public A GetOrDefault<A>(A fallback, Context context) where A : class
         {
-            if (!IsAssigned || context.DCs) return fallback;
+            if (!IsAssigned || context.Removed) return fallback;
             return store.Unbind<A>(id, fallback);
         }
 
         public T0 GetOrDefault2(T0 fallback, Context context)
         {
-            if (!IsAssigned || context.DCs) return fallback;
+            if (!IsAssigned || context.Removed) return fallback;
             return store.Unbind(id, fallback);
         }
 
         /// <summary>
-        /// Unlike GetOrDefault, this ignores IsAssigned and context.DCs.
+        /// Unlike GetOrDefault, this ignores IsAssigned and context.Removed.
         /// </summary>
         public T0 Get(Context context)
         {
@@ -62,7 +62,7 @@ namespace Profiles
 
         public bool IsSet(Context context)
         {
-            return !context.DCs && IsAssigned && store.IsSet(id);
+            return !context.Removed && IsAssigned && store.IsSet(id);
         }
 
         public void Read(System.IO.BinaryReader reader, double time, bool skip)
@@ -129,7 +129,7 @@ namespace Profiles
 
         public void Revert(Context context)
         {
-            if (IsAssigned && !context.DCs)
+            if (IsAssigned && !context.Removed)
                 store.Revert(id);
         }
     }

@@ -568,9 +568,9 @@ namespace Profiles
 			Effects.LevelBase level = null;
 			RunUntil(delegate
 			{
-				// The level is looked up again when missing or when its DCs flag is set, because
+				// The level is looked up again when missing or when its Removed flag is set, because
 				// ResetReplay replaces the session.
-				if (level == null || level.DCs)
+				if (level == null || level.Removed)
 				{
 					level = session.c<Effects.LevelBase>();
 				}

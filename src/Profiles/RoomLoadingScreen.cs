@@ -118,7 +118,7 @@ namespace Profiles {
         private void AssignControllers() {
             if (_levels.Items().Count > 0) {
                 TrackMap map = _levels.Items().First().Map;
-                if (map != null && !map.IsRemoved) {
+                if (map != null && !map.Removed) {
                     foreach (Worker worker in map.GetUnits()) {
                         if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {

@@ -34,7 +34,7 @@ namespace Profiles
         public static Producer<T> DefaultValueFactory = () => default(T);
 
         /// <summary>
-        /// Counts distinct owners of Stopped listeners whose DCs is set. Identity comparison keeps
+        /// Counts distinct owners of Stopped listeners whose Removed is set. Identity comparison keeps
         /// owners that are separate objects but compare equal from being merged.
         /// </summary>
         private static void LogUnfreedTimelines()
@@ -45,7 +45,7 @@ namespace Profiles
                 if (tc.Stopped != null)
                 {
                     var tl = tc.Stopped.Owner;
-                    if (tl.DCs)
+                    if (tl.Removed)
                     {
                         unfreed.Add(tl);
                     }

@@ -399,7 +399,7 @@ namespace Statistics
 
         public int Id()
         {
-            return this.context.DCT;
+            return this.context.EntityId;
         }
 
         /// <summary>
@@ -480,13 +480,13 @@ namespace Statistics
             }
             if (GameApp.GetActiveScreen() != null)
             {
-                if (this.context.Bo() || this.context.DCO.a(this.context))
+                if (this.context.Bo() || this.context.Slots.a(this.context))
                 {
                     if (sender.Kind() == Callbacks.Priority.Low)
                     {
                         // A Low sender is allowed only when the active screen's priority equals
                         // the value the context reports for -1.
-                        return GameApp.GetActiveScreen().GetPriority() == this.context.DCO.a(-1, this.context);
+                        return GameApp.GetActiveScreen().GetPriority() == this.context.Slots.a(-1, this.context);
                     }
                     return sender.Kind() == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
                 }
@@ -704,7 +704,7 @@ namespace Statistics
         {
             builder.Append(this.context.ToString());
             builder.Append(" id=");
-            builder.Append(this.context.DCT);
+            builder.Append(this.context.EntityId);
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {
@@ -717,7 +717,7 @@ namespace Statistics
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             builder.Append(this.context.ToString());
             builder.Append(" id=");
-            builder.Append(this.context.DCT);
+            builder.Append(this.context.EntityId);
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {

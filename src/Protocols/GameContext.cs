@@ -228,7 +228,7 @@ namespace Protocols
                                             GameContext.WriteLine("Name\tId\tPosX\tPosY\tModel\tModelId");
                                             foreach (Gameplay.Worker worker in session.GetEntities<Gameplay.Worker>())
                                             {
-                                                GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetLabel(), worker.Id, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.ModelName, worker.GetWorkerId()));
+                                                GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetLabel(), worker.EntityId, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.ModelName, worker.GetWorkerId()));
                                             }
                                             break;
                                         }
@@ -451,14 +451,14 @@ namespace Protocols
         private static void DumpEntity(Scripting.Context entity)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(string.Format("eid:{0}", entity.Id));
+            stringBuilder.Append(string.Format("eid:{0}", entity.EntityId));
             if (entity is Presentation.SceneNode node)
             {
                 stringBuilder.Append(string.Format("\tgPos:\t{0:0.00}\t{1:0.00}", node.WorldPosition.X, node.WorldPosition.Y));
                 stringBuilder.Append(string.Format("\tlPos:\t{0:0.00}\t{1:0.00}", node.Position2.X, node.Position2.Y));
                 if (node.Parent is Scripting.Context parent)
                 {
-                    stringBuilder.Append(string.Format("\tpEid:\t{0}\t{1}", parent.Id, parent.GetType().Name));
+                    stringBuilder.Append(string.Format("\tpEid:\t{0}\t{1}", parent.EntityId, parent.GetType().Name));
                 }
                 else
                 {

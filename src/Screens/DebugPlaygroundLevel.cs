@@ -10,7 +10,7 @@ namespace Screens
 
 		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
-			q.A(MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Profiles.Sender)BEE);
+			q.A(MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Profiles.Sender)Slot);
 		}
 
 		/// <inheritdoc />

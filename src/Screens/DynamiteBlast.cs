@@ -15,7 +15,7 @@ namespace Screens
         {
             // Velocity and position are both synced so remote copies follow the same decaying
             // flight path.
-            buffer.PushAll(velocitySync, positionSync, base.BaseSync);
+            buffer.PushAll(velocitySync, positionSync, base.Slot);
         }
 
         private Profiles.Sender velocitySync;

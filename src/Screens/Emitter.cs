@@ -17,7 +17,7 @@ namespace Screens
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.Append((Sender)BEE);
+            q.Append((Sender)Slot);
         }
 
         /// <summary>

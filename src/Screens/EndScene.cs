@@ -54,7 +54,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -189,7 +189,7 @@ namespace Screens
 				{
 					foreach (Worker worker in context.Input.aG())
 					{
-						if (worker.FindCurrentWorkSite() != null && worker.DCP)
+						if (worker.FindCurrentWorkSite() != null && worker.IsOwner)
 						{
 							worker.Thrust(Vector3.Zero);
 							worker.Velocity(Vector3.Zero);
@@ -229,7 +229,7 @@ namespace Screens
 						{
 							// A worker that fails this test is not moved but still takes its slot,
 							// so later players keep the same places in the line.
-							if (foundWorker.DCP == true || DCq == true)
+							if (foundWorker.IsOwner == true || IsMaster == true)
 							{
 								foundWorker.Thrust(Vector3.Zero);
 								foundWorker.Velocity(Vector3.Zero);

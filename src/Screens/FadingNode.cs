@@ -237,9 +237,9 @@ namespace Screens
 			F(false);
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (baseMesh != null)
 			{
 				baseMesh.Dispose3();

@@ -109,7 +109,7 @@ namespace Screens
 
 		public void ApplyStyle(Interop2.FrameContext frame)
 		{
-			if (!DCs)
+			if (!Removed)
 			{
 				Sprite.c().A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
 			}

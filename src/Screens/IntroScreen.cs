@@ -32,7 +32,7 @@ namespace Screens
 
 		public override void Attach(UpdateContext a)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

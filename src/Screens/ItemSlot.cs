@@ -10,7 +10,7 @@ namespace Screens
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(OriginSync, SizeSync, VelocitySync, ModelSync, BEE);
+            buffer.A(OriginSync, SizeSync, VelocitySync, ModelSync, Slot);
         }
 
         public ItemSlot()

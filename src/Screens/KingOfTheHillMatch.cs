@@ -37,7 +37,7 @@ namespace Screens {
 		private int boardSize = 20;
 
 		public override void Serialize(ref LqBuffer state) {
-			state.PushAll(leftBaseSender, rightBaseSender, zoneIndexSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BEE);
+			state.PushAll(leftBaseSender, rightBaseSender, zoneIndexSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 		}
 
 		public override GameEngine.GameMode GetGameMode() {

@@ -864,7 +864,7 @@ namespace Screens
             foreach (Worker worker in context.Input.GetWorkers()) {
                 GameSession.GetAll().FirstOrDefault((GameSession session) => ReferenceEquals(session.Controller, worker.GetAssignedController()))?.SetPosition(worker.Position2);
             }
-            this.ReleaseChildren();
+            this.Destroy();
             GameplayScreen gameplay = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>();
             GameContext.GetCurrent().GetRenderer().PendingFrames = 1;
             gameplay.BuildWorld();

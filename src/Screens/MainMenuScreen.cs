@@ -176,7 +176,7 @@ namespace Screens
                 {
                     // The previous companion's children are released before it is replaced, so
                     // re-entering the menu does not stack old children.
-                    page_markAchievement2?.ReleaseChildren();
+                    page_markAchievement2?.Destroy();
                 }
                 page_markAchievement2 = new WorkerNpc(page_markAchievement);
                 AddPage(page_markAchievement2);

@@ -17,7 +17,7 @@ namespace Screens
 	{
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)BEE);
+			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)Slot);
 		}
 
 		public override bool IsEnabled()

@@ -95,7 +95,7 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Serialize(ref LqBuffer q)
 	{
-		q.PushAll(firstGoalSender, secondGoalSender, spareSender, firstTrainSender, secondTrainSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BEE);
+		q.PushAll(firstGoalSender, secondGoalSender, spareSender, firstTrainSender, secondTrainSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 	}
 
 	public QuickVersusScreen(TrackMap q, SaveCode r)
@@ -412,7 +412,7 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	/// <summary>
 	/// A worker may be placed only if no other waiting worker shares its team, an active worker on
-	/// its team matches its DCO value, and that team has exactly one active worker.
+	/// its team matches its Slots value, and that team has exactly one active worker.
 	/// </summary>
 	public override bool CanPlaceUnit(Worker q, TrackMap r)
 	{
@@ -441,7 +441,7 @@ public class QuickVersusScreen : Effects.LevelBase
 					result2 = mFVar;
 					num2++;
 				}
-				if (team == mFVar && q.DCO.a(-1, q) == unit.DCO.a(-1, unit))
+				if (team == mFVar && q.Slots.a(-1, q) == unit.Slots.a(-1, unit))
 				{
 					result3 = true;
 				}
@@ -790,13 +790,13 @@ public class QuickVersusScreen : Effects.LevelBase
 	{
 		// Guarded flags make each team's win count once; both branches record the same statistic
 		// key.
-		if (firstTrain.IsReversed() && !firstWinRecorded && !BEF)
+		if (firstTrain.IsReversed() && !firstWinRecorded && !IsReplayed)
 		{
 			firstWinRecorded = true;
 			for (int i = 0; i < q.Input.GetUnits().Count; i++)
 			{
 				Worker pK = q.Input.GetUnits()[i];
-				if (pK.DCP)
+				if (pK.IsOwner)
 				{
 					Train mFVar = CreateEntity(pK.WorldPosition, pK);
 					if (firstTrain == mFVar)
@@ -807,13 +807,13 @@ public class QuickVersusScreen : Effects.LevelBase
 				}
 			}
 		}
-		if (secondTrain.IsReversed() && !secondWinRecorded && !BEF)
+		if (secondTrain.IsReversed() && !secondWinRecorded && !IsReplayed)
 		{
 			secondWinRecorded = true;
 			for (int j = 0; j < q.Input.GetUnits().Count; j++)
 			{
 				Worker pK2 = q.Input.GetUnits()[j];
-				if (!pK2.DCP)
+				if (!pK2.IsOwner)
 				{
 					continue;
 				}

@@ -121,14 +121,14 @@ namespace Screens
 
 		public void DrawContents(FrameContext frame)
 		{
-			if (DCs)
+			if (Removed)
 				return;
 			valueBox.A(frame);
 			labelBox.A(frame);
 		}
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			// The boxes are released only if they were created.
 			if (valueBox != null)
 				valueBox.k();

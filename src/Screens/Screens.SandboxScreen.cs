@@ -171,17 +171,17 @@ namespace Screens
 		public override void Initialize()
 		{
 			base.Initialize();
-			DoorNotifier = NetSerializers.CreateReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, GetEntityById);
-			TrapNotifier = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, GetEntityById);
-			GateNotifier = NetSerializers.CreateReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, GetEntityById);
+			DoorNotifier = NetSerializers.CreateReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
+			TrapNotifier = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
+			GateNotifier = NetSerializers.CreateReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
 			ChargeTimerNotifier = chargeTimer.Sampler();
-			CursorNotifier = NetSerializers.CreateReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, GetEntityById);
+			CursorNotifier = NetSerializers.CreateReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
 			PhaseNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).phase, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).phase = (PhaseKind)value;
 			});
 			CooldownNotifier = cooldownTimer.Sampler();
-			EvaluatorNotifier = NetSerializers.CreateReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, GetEntityById);
+			EvaluatorNotifier = NetSerializers.CreateReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
 			SkinNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).skin, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).skin = (Kind)value;
@@ -198,12 +198,12 @@ namespace Screens
 			{
 				(entity as SandboxScreen).themeChanged = value;
 			});
-			NavigatorNotifier = NetSerializers.CreateReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, GetEntityById);
+			NavigatorNotifier = NetSerializers.CreateReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, FindById);
 			BoardNotifier = NetSerializers.CreateReference<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
 			{
 				(entity as SandboxScreen).Board2 = value;
 				(entity as SandboxScreen).ConfigureBoard();
-			}, GetEntityById);
+			}, FindById);
 		}
 
 		public SandboxScreen(TrackMap map, SaveCode saveCode)
@@ -708,7 +708,7 @@ namespace Screens
 			{
 				return Vector3.Distance(GetCursor().WorldPosition, head) < 1f;
 			}
-			if (GetCursor().IsDestroyed)
+			if (GetCursor().Removed)
 			{
 				return Map.GetTileAt(TrackMap.ToTile(Board2.GetHeadPosition())).Position3.X <= 3;
 			}
@@ -936,7 +936,7 @@ namespace Screens
 				objectsPlaced = false;
 				Board2.autoReverse = true;
 				bool closeToCursor = Vector3.Distance(GetCursor().WorldPosition, Board2.GetHeadPosition()) < 4f;
-				if (!approachTimer.IsRunning() && GetCursor().IsDestroyed)
+				if (!approachTimer.IsRunning() && GetCursor().Removed)
 				{
 					approachTimer.Start();
 					approachTimer.Reset(true);
@@ -1211,7 +1211,7 @@ namespace Screens
 				foreach (Breakable breakable in breakables.Items())
 				{
 					BuffWagon wagon = breakable.Parent as BuffWagon;
-					if (wagon == null || wagon.IsDestroyed)
+					if (wagon == null || wagon.Removed)
 					{
 						breakable.Destroy(true);
 					}
@@ -1239,20 +1239,20 @@ namespace Screens
 			{
 				return;
 			}
-			if (Door == null || Door.IsDestroyed)
+			if (Door == null || Door.Removed)
 			{
 				Door = new Breakable();
 				Door.SetLayer(Board2.GetBiome());
 				AddEntity(Door);
 				DoorNotifier.Remove(this);
 			}
-			if (Gate == null || Gate.IsDestroyed)
+			if (Gate == null || Gate.Removed)
 			{
 				Gate = new Barrel();
 				AddEntity(Gate);
 				GateNotifier.Remove(this);
 			}
-			if (Trap == null || Trap.IsDestroyed)
+			if (Trap == null || Trap.Removed)
 			{
 				Trap = new Gameplay.Rock();
 				AddEntity(Trap);
@@ -1275,7 +1275,7 @@ namespace Screens
 		{
 			Vector3 head = Board2.GetHeadCar().WorldPosition;
 			Vector3 below = Board2.GetHeadCar().WorldPosition + new Vector3(0f, -1f, 0f);
-			if (resource.Parent != null && !(resource.Parent is WorldObject) && !(resource.Parent as Context).IsDestroyed)
+			if (resource.Parent != null && !(resource.Parent is WorldObject) && !(resource.Parent as Context).Removed)
 			{
 				return;
 			}

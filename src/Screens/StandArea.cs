@@ -16,7 +16,7 @@ namespace Screens
     private bool wasHolding;
     public override void Serialize(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(StandSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public override void Initialize()
@@ -237,9 +237,9 @@ namespace Screens
       secondHint.Draw(q);
     }
 
-    public override void ReleaseChildren()
+    public override void Destroy()
     {
-      base.ReleaseChildren();
+      base.Destroy();
       if (firstHint != null)
         firstHint.Release();
       if (secondHint == null)

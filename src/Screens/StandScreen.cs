@@ -55,7 +55,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(this.levelSync, this.piecesSync, this.stoppedSync, this.vehicleSignal, (Sender)this.BaseSync);
+			buffer.PushAll(this.levelSync, this.piecesSync, this.stoppedSync, this.vehicleSignal, (Sender)this.Slot);
 		}
 
 		public Layer Layer()

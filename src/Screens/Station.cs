@@ -48,7 +48,7 @@ namespace Screens
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(activeSync, promptSync, BaseSync);
+            buffer.PushAll(activeSync, promptSync, Slot);
         }
 
         public Scripting.Layer Layer()

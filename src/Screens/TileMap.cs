@@ -340,7 +340,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		if (x < 0 || y < 0 || x >= GetWidth() || y >= GetHeight())
 			return null;
 		Context occupant = tiles[x, y].Child as Context;
-		if (occupant != null && occupant.IsRemoved)
+		if (occupant != null && occupant.Removed)
 			return null;
 		return occupant as IMovable;
 	}
@@ -517,7 +517,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	private void UpdateFading(UpdateContext context) {
-		if (IsRemoved)
+		if (Removed)
 			return;
 		// Waits for pending mesh work so regions are built from up-to-date tiles.
 		if (needsRebuild)

@@ -196,6 +196,29 @@ namespace Scripting
         [System.ComponentModel.Browsable(false)]
         public bool IsReplayed = false;
 
+        [System.ComponentModel.Browsable(false)]
+        private bool awake = true;
+
+        /// <summary>
+        /// An entity is awake until put to sleep; the update passes skip sleeping entities.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsAwake { get { return awake; } }
+
+        [Browsable(false)]
+        public bool IsAsleep { get { return !awake; } }
+
+        public void SetAwake(bool value)
+        {
+            awake = value;
+        }
+
+        /// <summary>
+        /// In a manager and not removed.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsActive { get { return Managed && !Removed; } }
+
         public static int IdBlockSize = 50;
 
 
@@ -346,7 +369,11 @@ namespace Scripting
                 manager.Add(child, true);
         }
         
-        public void Register(bool immediate = false)
+        /// <summary>
+        /// Takes the entity out of its manager, at the manager's next update or, with immediate,
+        /// releasing it at once; an entity that was never managed is destroyed here.
+        /// </summary>
+        public void Destroy(bool immediate = false)
         {
             if (this.Managed == false)
             {

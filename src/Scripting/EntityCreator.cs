@@ -396,7 +396,7 @@ namespace Scripting
 				Context entity = current.Value();
 				// An entity whose Id is already in the registry is skipped, so running this more
 				// than once does not add duplicates.
-				if (!session.GetEntityRegistry().Contains(entity.Id))
+				if (!session.GetEntityRegistry().Contains(entity.EntityId))
 				{
 					session.GetEntityRegistry().Add(entity, false);
 				}

@@ -14,7 +14,7 @@ namespace Statistics
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
+            buffer.PushAll(selectionBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.Slot);
         }
 
         private int playerCount;

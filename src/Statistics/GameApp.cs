@@ -540,7 +540,7 @@ namespace Statistics
 					{
 						worker.Ownership.Assign(current.First, worker);
 					}
-					if (worker != null && !worker.IsRemoved)
+					if (worker != null && !worker.Removed)
 					{
 						q.Add(worker);
 					}

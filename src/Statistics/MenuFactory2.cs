@@ -643,8 +643,8 @@ namespace Statistics {
 		/// </summary>
 		public static StackPanel CreateGroupedList(List<Worker> workers, Func<IEnumerable<Worker>, LayoutElement> buildRow) {
 			IEnumerable<IGrouping<int, Worker>> groups = workers
-				.Where(worker => ((Context)worker).DCO.a((Context)worker) && !((Context)worker).DCP)
-				.GroupBy(worker => ((Context)worker).DCO.A((Context)worker));
+				.Where(worker => ((Context)worker).Slots.a((Context)worker) && !((Context)worker).IsOwner)
+				.GroupBy(worker => ((Context)worker).Slots.A((Context)worker));
 			float iconSize = 0.03f;
 			Vector4 groupPadding = new Vector4(0.005f, 0f, 0.005f, 0f);
 			Vector4 iconPadding = new Vector4(0.005f, 0f, 0f, 0f);

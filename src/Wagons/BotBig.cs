@@ -49,7 +49,7 @@ namespace Wagons
 
 		public override void Remove(FrameContext frame)
 		{
-			if (!this.DCs)
+			if (!this.Removed)
 			{
 				// Each physics property adds its own permission bit, so the combinations
 				// accumulate.

@@ -304,13 +304,13 @@ namespace Wagons
 			for (int num = this.boostedDynamite.Count - 1; num >= 0; num--)
 			{
 				Dynamite dynamite = this.boostedDynamite[num];
-				if (dynamite.DCs || dynamite.Parent == null)
+				if (dynamite.Removed || dynamite.Parent == null)
 				{
 					this.boostedDynamite.RemoveAt(num);
 				}
 			}
-			// Drop a bucket that reports DCs so the later steps never touch it.
-			if (this.bucket != null && this.bucket.DCs)
+			// Drop a bucket that reports Removed so the later steps never touch it.
+			if (this.bucket != null && this.bucket.Removed)
 			{
 				this.bucket = null;
 				this.TargetFinder.Remove(this);
@@ -358,7 +358,7 @@ namespace Wagons
 		
 		public void ApplyPulse(UpdateContext q)
 		{
-			if (BEF)
+			if (IsReplayed)
 			{
 				return;
 			}
@@ -374,7 +374,7 @@ namespace Wagons
 				{
 					float distanceSquared = (entity.J() - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;
-					if (worker != null && worker.DCP && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
+					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
 					{
 						CommodityFlags flags = CommodityFlags.apc;
 						// From level 1 the shielded worker also receives the apb flag.
@@ -480,9 +480,9 @@ namespace Wagons
 		
 		private float previousCharge;
 		
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (this.bucket != null)
 			{
 				this.bucket.b(3f);

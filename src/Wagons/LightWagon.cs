@@ -38,7 +38,7 @@ namespace Wagons
 			state.PushAll(LampSprite, fuelSync, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()
@@ -121,7 +121,7 @@ namespace Wagons
 			base.Initialize();
 			LampSprite = burnTimer.Sampler();
 			fuelSync = NetSerializers.Create<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
-				(wagon, value) => (wagon as LightWagon).Fuel = value, ResolveContext);
+				(wagon, value) => (wagon as LightWagon).Fuel = value, FindById);
 		}
 
 		float burnTime = 20f;

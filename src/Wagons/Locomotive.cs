@@ -45,7 +45,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)BaseSync);
+        (Sender)Slot);
     }
     /// <summary>
     /// A halted engine counts as fixed in place.
@@ -219,7 +219,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)BaseSync);
+        (Sender)Slot);
     }
     protected bool Drag()
     {

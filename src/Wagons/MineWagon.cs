@@ -524,7 +524,7 @@ namespace Wagons
 		{
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();
@@ -542,7 +542,7 @@ namespace Wagons
 			}
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();

@@ -79,10 +79,10 @@ namespace Wagons
       bottomSpinSignal = bottomSpin.Sampler();
       topOffset = LqFactory.Create<int>(Priority.High, 0);
       bottomOffset = LqFactory.Create<int>(Priority.High, 0);
-      if (DCq)
+      if (IsMaster)
       {
         // A wheel has 12 frames and 4 symbols, so each symbol is 3 frames apart. Only the side
-        // where DCq holds picks the random starting symbol, and the value then syncs to the
+        // where IsMaster holds picks the random starting symbol, and the value then syncs to the
         // others.
         topOffset.Set(rng.NextIntInRange(0, 4) * 3, this);
         bottomOffset.Set(rng.NextIntInRange(0, 4) * 3, this);
@@ -203,10 +203,10 @@ namespace Wagons
         }
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
-      // DCq holds actually starts the timer.
+      // IsMaster holds actually starts the timer.
       if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
       {
-        if (!q && DCq)
+        if (!q && IsMaster)
         {
           leverTimer.Stop();
           leverTimer.Start();

@@ -223,7 +223,7 @@ namespace Wagons
 			// The old model is released before a new one is made, so its children don't stay
 			// attached to this wagon.
 			if (this.wagonModel != null) {
-				this.wagonModel.ReleaseChildren ();
+				this.wagonModel.Destroy();
 				this.wagonModel = null;
 			}
 			// CreateForType may return null. In that case the popup, description and render state
@@ -417,12 +417,12 @@ namespace Wagons
 			// This runs after every real change of train, whether attaching or detaching.
 			this.AttachedTracks.Remove (this);
 		}
-		public override void ReleaseChildren ()
+		public override void Destroy()
 		{
 			// Detaching first removes this wagon from the train's Pieces before the children are
 			// released.
 			this.SetTrain (null);
-			base.ReleaseChildren ();
+			base.Destroy();
 		}
 		public bool IsSelectable2 ()
 		{
@@ -543,7 +543,7 @@ namespace Wagons
 				MenuFactory2.CreateConfirmDialog (Strings.GetText (Strings.Instance.SureToReplace), Strings.GetText (Strings.Instance.ReplacingAWagonCanNotBeUndone), delegate {
 					// Anything may change while the dialog is open. If the wagon was destroyed,
 					// hidden or re-parented in the meantime, the confirmation does nothing.
-					if (this.IsDestroyed || !this.IsVisibleToCamera || ((ShopItem)this).GetLayer () || this.Parent != previousParent) {
+					if (this.Removed || !this.IsVisibleToCamera || ((ShopItem)this).GetLayer () || this.Parent != previousParent) {
 						return;
 					}
 					WagonBase train = this.GetLayer ();

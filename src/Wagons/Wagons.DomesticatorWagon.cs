@@ -31,7 +31,7 @@ namespace Wagons
 			state.PushAll(levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()

@@ -56,7 +56,7 @@ namespace Wagons
 			state.PushAll(ProgressSprite, PassengerBinding, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()
@@ -248,7 +248,7 @@ namespace Wagons
 			// Replacing the passenger list from the network goes through SetPassengers, so the
 			// detach and attach steps still run.
 			PassengerBinding = NetSerializers.Create<Creature>(Priority.High, wagon => (wagon as MilkWagon).passengers,
-				SetPassengers, ResolveContext);
+				SetPassengers, FindById);
 			// The base update queue is released and replaced with one that syncs the commodity
 			// flags as a byte.
 			updateQueue.TryRelease();
@@ -377,7 +377,7 @@ namespace Wagons
 			{
 				// A passenger is dropped when removed, when it gets another parent, or when it
 				// strays 4 units away.
-				if (passenger.IsRemoved || passenger.Parent != null
+				if (passenger.Removed || passenger.Parent != null
 					|| (passenger.WorldPosition - WorldPosition).LengthSquared() >= MaxLeashDistanceSquared)
 				{
 					gone.Add(passenger);

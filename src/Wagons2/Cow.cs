@@ -264,9 +264,9 @@ namespace Wagons2
       base.Attach(q);
     }
 
-    public override void ReleaseChildren()
+    public override void Destroy()
     {
-      base.ReleaseChildren();
+      base.Destroy();
     }
 
     public override void Add(FrameContext q)

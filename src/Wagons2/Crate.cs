@@ -210,9 +210,9 @@ namespace Wagons2
 			return false;
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		public override void Add(FrameContext frame)

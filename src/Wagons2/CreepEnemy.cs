@@ -193,7 +193,7 @@ namespace Wagons2
 
 		public override void Add(FrameContext frame)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

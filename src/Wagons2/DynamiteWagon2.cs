@@ -87,7 +87,7 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where DCq
+        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where IsMaster
         /// holds.
         /// </summary>
         public override void SpawnDynamite()
@@ -126,7 +126,7 @@ namespace Wagons2
         protected override void SyncDynamite()
         {
             base.SyncDynamite();
-            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
+            if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
             {
                 GetDynamite().SetFuseCount(GetBoostedLevel());
             }
@@ -289,12 +289,12 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// Only runs where DCq holds and needs loaded iron; restarting the fuse and spawning happen
+        /// Only runs where IsMaster holds and needs loaded iron; restarting the fuse and spawning happen
         /// together so the countdown matches the new dynamite.
         /// </summary>
         private void RespawnDynamite()
         {
-            if (!DCq)
+            if (!IsMaster)
             {
                 return;
             }

@@ -97,9 +97,9 @@ namespace Wagons2
 					this.SetState(context, GhostState.Chase);
 					return;
 				}
-				// A target flagged DCs is dropped and broadcast as null, and the next update then
+				// A target flagged Removed is dropped and broadcast as null, and the next update then
 				// picks a fresh target.
-				if (target.DCs)
+				if (target.Removed)
 				{
 					target = null;
 					targetSender.Remove(this);

@@ -228,8 +228,8 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		TryInteract(context.Input);
 	}
 	
-	public override void ReleaseChildren(){
-		base.ReleaseChildren();
+	public override void Destroy(){
+		base.Destroy();
 	}
 	
 	public override void Remove(Interop2.FrameContext frame){

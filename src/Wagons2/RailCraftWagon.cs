@@ -211,8 +211,8 @@ namespace Wagons2
         protected override void ApplyTerrain()
         {
             base.ApplyTerrain();
-            // Where DCq holds, stored track pieces follow the wagon's layer after every update.
-            if (DCq)
+            // Where IsMaster holds, stored track pieces follow the wagon's layer after every update.
+            if (IsMaster)
             {
                 foreach (TrackPiece item in GetChildren<TrackPiece>())
                 {

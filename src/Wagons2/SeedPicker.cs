@@ -16,7 +16,7 @@ namespace Wagons2
     private uint previousSeed;
     public override void Serialize(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(PartSync, seedSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(PartSync, seedSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public uint GetSeed()

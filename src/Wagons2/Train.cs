@@ -222,8 +222,8 @@ namespace Wagons2
         /// The loop sounds are stopped when the children are released so that they do not keep
         /// playing after the locomotive is gone.
         /// </summary>
-        public override void ReleaseChildren() {
-            base.ReleaseChildren();
+        public override void Destroy() {
+            base.Destroy();
             if (this.loopSound.HasValue) {
                 this.GetTertiaryService().StopSound(this.loopSound);
             }

@@ -329,10 +329,10 @@ namespace Wagons2
 				this.feedTimer.Stop();
 				this.GetTertiaryService().PlaySoundByName("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
 			}
-			// Passing !DCq lets only the Z coordinate be set when DCq is true, leaving X and Y to
+			// Passing !IsMaster lets only the Z coordinate be set when IsMaster is true, leaving X and Y to
 			// be driven elsewhere.
-			this.LayoutCargo(!this.DCq);
-			if (this.DCq && !this.BEF)
+			this.LayoutCargo(!this.IsMaster);
+			if (this.IsMaster && !this.IsReplayed)
 			{
 				this.dropTimer.ApplyState(frame);
 				if (this.droppingCargo != null && !this.dropTimer.IsRunning())
@@ -457,7 +457,7 @@ namespace Wagons2
 				block.RenderState.A(AnimationData.Type.Idle);
 			}
 			this.LayoutCargo(false);
-			if (this.DCq)
+			if (this.IsMaster)
 			{
 				// Drops converted entries no longer attached as children so the list matches what
 				// the wagon still carries.

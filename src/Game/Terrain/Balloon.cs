@@ -65,8 +65,8 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 			});
 	}
 	
-	public override void ReleaseChildren(){
-		base.ReleaseChildren();
+	public override void Destroy(){
+		base.Destroy();
 	}
 	/// <summary>
 	/// Starts 20 units up. Apply lowers it by 1 per second, so it lands after about 19.75 s at the

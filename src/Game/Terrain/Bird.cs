@@ -20,7 +20,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Scripting.Layer Layer()

@@ -18,7 +18,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public override void Initialize()

@@ -63,7 +63,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(TrackedState, updateQueue, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, BEE);
+            buffer.A(TrackedState, updateQueue, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, Slot);
         }
 
         public override void Initialize()

@@ -21,7 +21,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(fuseState, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
+            buffer.PushAll(fuseState, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.Slot);
         }
 
         public Scripting.Layer Layer()

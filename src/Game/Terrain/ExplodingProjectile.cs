@@ -46,7 +46,7 @@ namespace Game.Terrain
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(DrawBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			q.PushAll(DrawBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Scripting.Layer Layer()

@@ -9,7 +9,7 @@ namespace Game.Terrain
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.Slot);
         }
 
         public override bool IsStatic()

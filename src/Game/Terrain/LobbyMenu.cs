@@ -10,7 +10,7 @@ namespace Game.Terrain
   {
     public override void Serialize(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public LobbyMenu() : base("MenuTitles_1/Lobby", Scripting.Switch.On, true, true, 1.5f)

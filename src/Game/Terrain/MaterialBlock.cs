@@ -53,7 +53,7 @@ namespace Game.Terrain
 		{
 			// Order is the wire order of synced fields; the reading side must push and pull them
 			// in this same sequence.
-			buffer.Push(KindSync, WoodTypeSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.Push(KindSync, WoodTypeSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		[Browsable(false)]
@@ -184,7 +184,7 @@ namespace Game.Terrain
 		protected override void OnParentChanged(IMovable movable)
 		{
 			base.OnParentChanged(movable);
-			if (movable is Worker && !DCs && Parent is WagonBase)
+			if (movable is Worker && !Removed && Parent is WagonBase)
 			{
 				// While aOl is above zero no sound plays and the method returns.
 				if (GameContext.GetCurrent().GetViewManager().aOl > 0f)
@@ -202,7 +202,7 @@ namespace Game.Terrain
 					break;
 				}
 			}
-			if (movable is WagonBase && !DCs && Parent is Worker)
+			if (movable is WagonBase && !Removed && Parent is Worker)
 			{
 				if (GameContext.GetCurrent().GetViewManager().aOl > 0f)
 				{
@@ -223,8 +223,8 @@ namespace Game.Terrain
 
 		protected override void OnParentAssigned(IMovable movable)
 		{
-			// Skipped when this block or its new parent has DCs set, or while aOl is above zero.
-			if (DCs || (Parent is Context && (Parent as Context).DCs) || GameContext.GetCurrent().GetViewManager().aOl > 0f)
+			// Skipped when this block or its new parent has Removed set, or while aOl is above zero.
+			if (Removed || (Parent is Context && (Parent as Context).Removed) || GameContext.GetCurrent().GetViewManager().aOl > 0f)
 			{
 				return;
 			}
@@ -243,7 +243,7 @@ namespace Game.Terrain
 		protected override void OnParentRemoved(IMovable movable)
 		{
 			// A null previous parent means nothing was thrown, so no animation or sound.
-			if (movable == null || DCs || (Parent is Context && (Parent as Context).DCs))
+			if (movable == null || Removed || (Parent is Context && (Parent as Context).Removed))
 			{
 				return;
 			}

@@ -48,7 +48,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(startSender, endSender, stateSender, progressSender, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(startSender, endSender, stateSender, progressSender, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -171,8 +171,8 @@ namespace Game.Terrain {
 			position += offset;
 			InvalidateMatrix();
 
-			// Only when DCP is set are the position notifiers marked after a direct move.
-			if(((Context)this).DCP)
+			// Only when IsOwner is set are the position notifiers marked after a direct move.
+			if(((Context)this).IsOwner)
 			{
 				xNotifier.Remove(this);
 				yNotifier.Remove(this);

@@ -32,7 +32,7 @@ namespace Game.Terrain
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.BEE);
+			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -106,7 +106,7 @@ namespace Game.Terrain
 				for (int i = 0; i < this.Nodes.Count; i++)
 				{
 					SceneObject node = this.Nodes[i];
-					if (node != null && node.DCs)
+					if (node != null && node.Removed)
 					{
 						// Nulling keeps the index aligned with Positions, so the point falls back
 						// to its stored planar position.
@@ -115,8 +115,8 @@ namespace Game.Terrain
 				}
 				return;
 			}
-			// Pruning runs only when the active host's b() is false or this line's DCq is set.
-			if (!GameApp.GetActiveHost().b() || this.DCq)
+			// Pruning runs only when the active host's b() is false or this line's IsMaster is set.
+			if (!GameApp.GetActiveHost().b() || this.IsMaster)
 			{
 				if (this.Animator.IsExpired())
 				{

@@ -72,7 +72,7 @@ namespace Game.Terrain
 			// A managed previous unit is unregistered before it is replaced.
 			if (previous != null && previous.Managed)
 			{
-				previous.Register(false);
+				previous.Destroy(false);
 			}
 			unitSlot.Unit = unit;
 		}
@@ -152,7 +152,7 @@ namespace Game.Terrain
 					{
 						UnitProperty unit = unitSlot.Unit;
 						AddChild(new ModelExplosion(unit.RenderState.c(), unit.DCV, unit.D(), unit.G(), ParticleEmitter.EmitterPreset.Default));
-						unit.Register(false);
+						unit.Destroy(false);
 						unitSlot.Unit = null;
 					}
 					break;

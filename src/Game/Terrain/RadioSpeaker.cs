@@ -16,7 +16,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -13,7 +13,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public ScrewPart()

@@ -12,7 +12,7 @@ namespace Game.Terrain
     private bool hideSessionId;
     public override void Serialize(ref Callbacks.LqBuffer q)
     {
-      q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) BaseSync);
+      q.PushAll(ByteSync, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender) Slot);
     }
 
     public override void Initialize()

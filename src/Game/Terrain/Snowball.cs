@@ -47,7 +47,7 @@ namespace Game.Terrain
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(TargetBinding, ElapsedBinding, VelocityBinding, PositionBinding, updateQueue, worldNotifier, parentNotifier, BEE);
+			q.PushAll(TargetBinding, ElapsedBinding, VelocityBinding, PositionBinding, updateQueue, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -105,7 +105,7 @@ namespace Game.Terrain
 			// The elapsed time is pushed to the network every update, because the position is
 			// derived from it.
 			ElapsedBinding.Remove(this);
-			if (!DCs)
+			if (!Removed)
 			{
 				if (CheckHits(q.Input))
 				{

@@ -152,8 +152,8 @@ namespace Game.Terrain
 
         protected override void OnParentRemoved(IMovable parent)
         {
-            // When DCs holds, dropping plays no sound and keeps the current animation.
-            if (DCs)
+            // When Removed holds, dropping plays no sound and keeps the current animation.
+            if (Removed)
             {
                 return;
             }

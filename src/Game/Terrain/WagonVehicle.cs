@@ -185,11 +185,11 @@ namespace Game.Terrain {
             }
         }
 
-        public override void ReleaseChildren() {
+        public override void Destroy() {
             // Detaches first so that no wagon keeps this vehicle in its AttachedParts after
             // release.
             this.SetAttachedPiece(null);
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
     }
