@@ -17,7 +17,7 @@ namespace Components
     /// A flying carrier for one payload; it moves on its own after launch and triggers or delivers
     /// the payload on arrival.
     /// </summary>
-    public class CannonShot : SceneNode, IMovement, IUpdatable, IAffected
+    public class CannonShot : SceneNode, IMovement, Scripting.IUpdatable, IAffected
     {
         /// <summary>
         /// Gravity-like term added to Acceleration each update; Acceleration is the actual travel

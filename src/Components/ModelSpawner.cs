@@ -15,7 +15,7 @@ namespace Components
     /// One-shot spawner: on its first resize it emits a particle burst from the item's model, then
     /// removes itself.
     /// </summary>
-    public sealed class ModelSpawner : Context, IScalable, IUpdatable
+    public sealed class ModelSpawner : Context, IScalable, Scripting.IUpdatable
     {
         private Sender positionSender;
 

@@ -14,7 +14,7 @@ namespace Components
     /// <summary>
     /// One-shot spawner that places a crate of the named item at its position, then removes itself.
     /// </summary>
-    public sealed class PropSpawner : Context, IScalable, IUpdatable
+    public sealed class PropSpawner : Context, IScalable, Scripting.IUpdatable
     {
         public Sender SyncedModelName;
 

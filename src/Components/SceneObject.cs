@@ -23,7 +23,7 @@ using Support;
 
 namespace Components
 {
-    public abstract class SceneObject : SceneNode, IComposite, IAnimatable, IUpdatable, IRenderVisitor
+    public abstract class SceneObject : SceneNode, IComposite, IAnimatable, Scripting.IUpdatable, IRenderVisitor
     {
         public         string            GetLabel()                                                         => label;
         public         void              SetLabel(string q)                                                 => label          = q;
@@ -42,14 +42,14 @@ namespace Components
         protected virtual bool UsesVertexBuffer => false;
 
         [Browsable(false)]
-        public int ChildCount => Parent?.I().Count ?? 0;
+        public int ChildCount => (Parent as SceneNode)?.Children.Count ?? 0;
 
-        protected Countdown movement = new Countdown(1f, Priority.Low, null, false);
+        protected Protocols.Countdown movement = new Protocols.Countdown(1f, Priority.Low, null, false);
 
         [Browsable(false)]
         public bool IsVisibleToCamera => GameContext.GetCurrent().GetViewManager().A(WorldPosition);
 
-        [Browsable(false)]                                             protected TileMap         bufferHolder;
+        [Browsable(false)]                                             protected Screens.TileMap  bufferHolder;
         [Browsable(false)]                                             protected int             uploadOffset;
         [Browsable(false)]                                             protected ColoredVertex[] vertexData;
         [Browsable(false)]                                             protected MeshNode        lastSource;
@@ -65,7 +65,7 @@ namespace Components
         [Browsable(false)] 
         public virtual bool HasPendingOverride
         {
-            get => pendingOverride || ((Parent as IStatisticsRecorder)?.A(this) ?? false);
+            get => pendingOverride || ((Parent as IStatisticsRecorder)?.CanRecord(this) ?? false);
             set => pendingOverride = value;
         }
         private bool pendingOverride;
@@ -145,16 +145,12 @@ namespace Components
             }
         }
 
-        [Browsable(false)]
-        public virtual BoundingBox WorldBounds
+        public virtual BoundingBox GetBounds()
         {
-            get
-            {
                 // Only the first part's bounds are used, transformed corner by corner into world
                 // space.
                 var q = RenderState.C()[0].GetBounds();
                 return new BoundingBox(Vector3.Transform(q.Min, TransformMatrix), Vector3.Transform(q.Max, TransformMatrix));
-            }
         }
 
         [Browsable(false)] public virtual bool        Pinned { get; set; }
@@ -339,7 +335,7 @@ namespace Components
         {
             // Linking needs this object to be an IStatisticsFilter that accepts the target within
             // the link limit; with r true it only checks and leaves the target's parent unchanged.
-            if (q != null && this is IStatisticsFilter filter && filter.A(q, linkLimit))
+            if (q != null && this is IStatisticsFilter filter && filter.Accepts(q, linkLimit))
             {
                 if(!r) 
                    q.Parent = Parent;
@@ -365,7 +361,7 @@ namespace Components
 
         protected virtual void OnParentRemoved(IMovable q) { }
 
-        public virtual void CaptureVertices(MeshBuilder q, TileMap r)
+        public virtual void CaptureVertices(MeshBuilder q, Screens.TileMap r)
         {
             if (UsesVertexBuffer && GameContext.EnableExperiments)
             {

@@ -14,7 +14,7 @@ namespace Effects
   /// A one-shot effect that damages the pickup once, and counts kills and snowman kills for the
   /// owning worker.
   /// </summary>
-  public sealed class Collector : Context, IScalable, IUpdatable
+  public sealed class Collector : Context, IScalable, Scripting.IUpdatable
   {
     private Sender pickupSender;
 

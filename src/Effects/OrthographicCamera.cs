@@ -287,18 +287,18 @@ namespace Effects
 				// around the origin. This is the 16:9 view.
 				return new AreaQuery(new Vector2(-17.777775f, -10f), 17.777775f, 10f);
 			}
-			AreaQuery area = this.ProjectBounds(map.GetUnits()[0].WorldBounds);
+			AreaQuery area = this.ProjectBounds(map.GetUnits()[0].GetBounds());
 			if (map.Tracks.Count > 0)
 			{
 				// Only the first and last segments of the first track are included, not every
 				// segment between them.
-				area = this.ProjectBounds(map.Tracks[0].GetSegments()[0].WorldBounds);
-				AreaQuery lastSegment = this.ProjectBounds(map.Tracks[0].GetSegments()[map.Tracks[0].GetSegments().Count - 1].WorldBounds);
+				area = this.ProjectBounds(map.Tracks[0].GetSegments()[0].GetBounds());
+				AreaQuery lastSegment = this.ProjectBounds(map.Tracks[0].GetSegments()[map.Tracks[0].GetSegments().Count - 1].GetBounds());
 				area.Include(ref lastSegment);
 			}
 			foreach (Worker current in map.GetUnits())
 			{
-				AreaQuery unitArea = this.ProjectBounds(current.WorldBounds);
+				AreaQuery unitArea = this.ProjectBounds(current.GetBounds());
 				area.Include(ref unitArea);
 			}
 			area.Expand(10f, 4f);

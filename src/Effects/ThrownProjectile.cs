@@ -20,7 +20,7 @@ using Protocols;
 
 namespace Effects
 {
-	public class ThrownProjectile : SceneNode, IMovement, IUpdatable
+	public class ThrownProjectile : SceneNode, IMovement, Scripting.IUpdatable
 	{
 		protected Sender Motion;
 

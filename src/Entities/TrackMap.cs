@@ -25,7 +25,7 @@ using Wagons;
 using Wagons2;
 namespace Entities
 {
-    public class TrackMap : Context, IMovement, IUpdatable, IUpdateListener, IRenderContext, IScalable
+    public class TrackMap : Context, IMovement, Scripting.IUpdatable, IUpdateListener, IRenderContext, IScalable
     {
         public struct NodeFilter : INodeFilter
         {

@@ -99,7 +99,7 @@ namespace Gameplay
 		}
 	}
 
-	public class CharacterGrid : OR, IMovement, IUpdatable
+	public class CharacterGrid : OR, IMovement, Scripting.IUpdatable
 	{
 		/// <summary>
 		/// Width is two units per group. The value shown is filtered ids out of available ids.

@@ -22,7 +22,7 @@ namespace Gameplay
    using global::Support;
    using global::Wagons2;
    using Microsoft.Xna.Framework;
-   public class Creature : PhysicsBody, IChildHost, IMovement, IUpdatable, IRenderContext
+   public class Creature : PhysicsBody, IChildHost, IMovement, Scripting.IUpdatable, IRenderContext
    {
       protected Sender healthChannel;
       protected Loader seededRandom;

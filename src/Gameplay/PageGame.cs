@@ -20,7 +20,7 @@ namespace Gameplay
     /// Menu button that shows the chosen save as a local date and time and loads that save into the
     /// parent lobby.
     /// </summary>
-    public class SaveGameButton : PageButtonChoose, IMovement, IUpdatable
+    public class SaveGameButton : PageButtonChoose, IMovement, Scripting.IUpdatable
     {
         /// <summary>
         /// The push order must match the order the receiving side reads in, so reordering these
@@ -187,7 +187,7 @@ namespace Gameplay
     /// <summary>
     /// Button that builds this week's challenge code and applies its settings to a local lobby.
     /// </summary>
-    public class DailyChallengeButton : TextEntity, IMovement, IUpdatable
+    public class DailyChallengeButton : TextEntity, IMovement, Scripting.IUpdatable
     {
         protected Sender SlotIndex;
 

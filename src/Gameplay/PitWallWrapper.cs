@@ -26,17 +26,13 @@ namespace Gameplay
 			buffer.PushAll(ownerSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		[Browsable(false)]
-		public override BoundingBox WorldBounds
+		public override BoundingBox GetBounds()
 		{
-			get
-			{
 				if (owner != null)
 				{
-					return owner.WorldBounds;
+					return owner.GetBounds();
 				}
 				return default(BoundingBox);
-			}
 		}
 
 		[Browsable(false)]

@@ -24,7 +24,7 @@ namespace Gameplay
 	/// Friendly worker that walks to goalPosition, waves on arrival, and shows the trailer or
 	/// announcement banner according to the owner's state.
 	/// </summary>
-	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, IUpdatable
+	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{

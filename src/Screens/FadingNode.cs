@@ -18,7 +18,7 @@ using Support;
 
 namespace Screens
 {
-	internal class FadingNode : SceneNode, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor, IRenderContext
+	internal class FadingNode : SceneNode, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext
 	{
 		private Countdown startDelay;
 

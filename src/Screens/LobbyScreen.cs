@@ -33,7 +33,7 @@ namespace Screens
     /// are the source of truth for these settings, so the getters fall back to defaults whenever a
     /// child is absent.
     /// </summary>
-    public class LobbyScreen : GameModeBase, IMovement, IUpdatable, IEntityBehavior, IAnimatable, IRenderVisitor, IScalable
+    public class LobbyScreen : GameModeBase, IMovement, Scripting.IUpdatable, IEntityBehavior, IAnimatable, IRenderVisitor, IScalable
     {
         /// <summary>
         /// Returned by GameMode() whenever no GameModePicker child exists, for example before

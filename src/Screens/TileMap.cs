@@ -23,7 +23,7 @@ using Components;
 using Interop2;
 using Game.Terrain;
 
-public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor, IRenderContext {
+public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext {
 	public const int CheckColumn = 20;
 
 	private Sender layerSender;

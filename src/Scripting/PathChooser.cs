@@ -46,7 +46,7 @@ namespace Scripting
 							return true;
 						}
 						return false;
-					}, (Discord.GridPoint2 Abk, Discord.GridPoint2 Abl) => System.Math.Max(0, Abl.A() - Abk.A()), 30, -1, true);
+					}, (Discord.GridPoint2 Abk, Discord.GridPoint2 Abl) => System.Math.Max(0, Abl.X - Abk.X), 30, -1, true);
 					// No route within range ends this behavior by returning null.
 					if (dbl != null)
 					{

@@ -1772,7 +1772,7 @@ namespace Scripting {
                 this.bridgeObject = this.step.context.routeMap.GetNodeAt(this.step.context.routeMap.GetTileCenter(tile), false) as Game.Terrain.MaterialBlock;
                 // The goal is a block the held block can stack onto, limited by the worker's carry
                 // capacity.
-                if (this.bridgeObject != null && (this.step.context.targetObject as Game.Terrain.MaterialBlock).CanStack(this.bridgeObject, this.step.context.worker.GetCarryCapacity())) {
+                if (this.bridgeObject != null && (this.step.context.targetObject as Game.Terrain.MaterialBlock).Accepts(this.bridgeObject, this.step.context.worker.GetCarryCapacity())) {
                     return true;
                 }
                 return false;

@@ -380,7 +380,7 @@ namespace Wagons
     /// A projectile node that carries prize children along a ballistic arc and places them when it
     /// drops below ground.
     /// </summary>
-    public class FallingItem : SceneNode, IMovement, IUpdatable, IAffected
+    public class FallingItem : SceneNode, IMovement, Scripting.IUpdatable, IAffected
     {
       public Vector3 Gravity = new Vector3(0.0f, 0.0f, -12f);
       public Vector3 Velocity3 = Vector3.Zero;

@@ -25,7 +25,7 @@ using Presentation;
 
 namespace Wagons
 {
-	public class Wagon : ShopItem, ITrackPiece, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor
+	public class Wagon : ShopItem, ITrackPiece, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor
 	{
 		protected Sender Observers; public Sender AttachedTracks; public Sender ExtraFlags;
 		protected Sender IntegerValues;

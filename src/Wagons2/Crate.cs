@@ -17,7 +17,7 @@ namespace Wagons2
 	/// Physics prop built from an ItemDefinition: it expires after a set time, may explode or burst
 	/// into particles, is removed by view mode, and can bounce inside the screen.
 	/// </summary>
-	public sealed class Crate : PhysicsBody, IMovement, IUpdatable
+	public sealed class Crate : PhysicsBody, IMovement, Scripting.IUpdatable
 	{
 		private Countdown lifetime;
 

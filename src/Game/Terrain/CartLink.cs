@@ -110,7 +110,7 @@ namespace Game.Terrain
             SceneObject top = this.cart.FindChild<SceneObject>();
             if (top != null)
             {
-                if (top is IStatisticsFilter && (top as IStatisticsFilter).A(q, this.stackLimit))
+                if (top is IStatisticsFilter && (top as IStatisticsFilter).Accepts(q, this.stackLimit))
                 {
                     // When r is true this only checks; nothing is attached and the cart does not
                     // move.

@@ -280,7 +280,7 @@ namespace Game.Terrain
 		/// <summary>
 		/// Refuses once the stack has reached limit, and never mixes wood with stone.
 		/// </summary>
-		public bool CanStack(SceneObject other, int limit)
+		public bool Accepts(SceneObject other, int limit)
 		{
 			if (GetStackCount() >= limit)
 			{
@@ -293,9 +293,9 @@ namespace Game.Terrain
 			return (other as MaterialBlock).GetKind() == GetKind();
 		}
 
-		public bool IsStackable(SceneObject other, int limit)
+		public bool Rejects(SceneObject other, int limit)
 		{
-			return CanStack(other, limit);
+			return Accepts(other, limit);
 		}
 
 		/// <summary>

@@ -22,7 +22,7 @@ using Wagons;
 
 namespace Game.Terrain
 {
-    public class TrackPiece : SceneObject, IStatisticsFilter, IShopReceiver, IEntityMover, IAnimatable, IUpdatable, IRenderVisitor, IResettable
+    public class TrackPiece : SceneObject, IStatisticsFilter, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IResettable
     {
         public enum Direction : byte {Left, Right, Up, Down};
         private Sender stateSignal;
@@ -714,7 +714,7 @@ namespace Game.Terrain
         /// Stacking stops at the given level. Pieces on a rail or fixed never join, and a
         /// worker-held piece may connect to non-track objects.
         /// </summary>
-        public bool CanConnect(SceneObject other, int level)
+        public bool Accepts(SceneObject other, int level)
         {
             if (StackCount >= level && other is TrackPiece)
             {
@@ -727,10 +727,10 @@ namespace Game.Terrain
             return this.Parent is Worker || other is TrackPiece;
         }
 
-        public bool CanConnectEmpty(SceneObject other, int level)
+        public bool Rejects(SceneObject other, int level)
         {
             TrackPiece anotherCell = other as TrackPiece;
-            return anotherCell != null && CanConnect(other, level) && anotherCell.ConnectedRail == null;
+            return anotherCell != null && Accepts(other, level) && anotherCell.ConnectedRail == null;
         }
 
         protected override void OnParentAssigned(IMovable value)
