@@ -43,8 +43,8 @@ namespace Components
         {
             GameContext.GetCurrent().GetUserSession().PlaySound("sfx_wagon_cannon_shoot", location, context.Input.GetSelectionInfo(location), null);
 
-            ParticleEmitter emitter = new ParticleEmitter(null, 0.2f);
-            emitter.SetMode(ParticleEmitter.EmitterMode.Burst);
+            Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
+            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Burst);
             emitter.Position(location);
             emitter.Restart();
 

@@ -54,7 +54,7 @@ namespace Components
                 throw new Exception("you should build 4 spawnpoints on the mappatch!");
 
             var v = new PlayLevel(u, Kind.Option1);
-            var w = new TileMap(0, v, null, 10);
+            var w = new Screens.TileMap(0, v, null, 10);
 
             if (q != null)
                 q.AddMapPart(w);

@@ -20,7 +20,7 @@ namespace Components
     public class EarthquakeEffect : ActorBase, IEntityResizer, IAnimatable, IUpdatable
     {
         private Sender rotationChannel;
-        private ParticleEmitter emitter;
+        private Contracts.ParticleEmitter emitter;
         private float targetAngle;
         private float currentAngle;
         private float startAngle;
@@ -31,10 +31,10 @@ namespace Components
         /// <summary>
         /// Countdowns advance only through ApplyState in Tick, so they freeze while zoomed in.
         /// </summary>
-        private Countdown cycleTimer = new Countdown(16f, Priority.Low, (Action)null, false);
-        private Countdown rotateTimer = new Countdown(1f, Priority.Low, (Action)null, false);
-        private Countdown shakeTimer = new Countdown(2.5f, Priority.Low, (Action)null, false);
-        private Countdown settleTimer = new Countdown(1f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown cycleTimer = new Protocols.Countdown(16f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown rotateTimer = new Protocols.Countdown(1f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown shakeTimer = new Protocols.Countdown(2.5f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown settleTimer = new Protocols.Countdown(1f, Priority.Low, (Action)null, false);
         public override void Serialize(ref LqBuffer buffer)
         {
             // The target angle travels on its own channel so every peer rotates the camera toward
@@ -81,12 +81,12 @@ namespace Components
             // view can rotate it back.
             if (GameContext.GetCurrent().GetViewManager() != null)
                 this.startAngle = GameContext.GetCurrent().GetViewManager().Camera().GetAngle();
-            this.emitter = new ParticleEmitter((UpdateContext)null, 0.2f);
+            this.emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             this.emitter.Scale(new Vector3(40f, 0.0f, 1f));
-            this.emitter.SetMode(ParticleEmitter.EmitterMode.Quake);
+            this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Quake);
             // Particles that fall below the tile surface while moving down bounce with 5% of their
             // speed, reversed, and are snapped onto the surface.
-            this.emitter.fadeAction = (Action<UpdateContext, Loader, Particle>)((context, rng, particle) =>
+            this.emitter.fadeAction = (Action<UpdateContext, Loader, Contracts.Particle>)((context, rng, particle) =>
             {
                 GridPoint2 tile = TrackMap.ToTile(particle.position);
                 float height = context.Input.GetTileAt(tile).GetTotalHeight();
@@ -97,7 +97,7 @@ namespace Components
             });
             // Particles are not spawned over block tiles; the rest take the tile's tint and start
             // at its surface height.
-            this.emitter.acceptFunc = (Func<UpdateContext, Loader, Particle, bool>)((context, rng, particle) =>
+            this.emitter.acceptFunc = (Func<UpdateContext, Loader, Contracts.Particle, bool>)((context, rng, particle) =>
             {
                 GridPoint2 tile = TrackMap.ToTile(particle.position);
                 WorldObject worldObject = context.Input.GetTileAt(tile);

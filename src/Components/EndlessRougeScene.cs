@@ -92,13 +92,13 @@ namespace Components
         private bool crashLogged;
         private bool crashShown;
 
-        private Countdown botTimer = new Countdown(1f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown botTimer = new Protocols.Countdown(1f, Priority.Low, (Action)null, false);
         protected Stack<TrackPiece> endTiles = new Stack<TrackPiece>();
         private List<TrackPiece> startTracks = new List<TrackPiece>();
         protected Kind CurrentBiome = Kind.Option1;
-        private Countdown speedTimer = new Countdown(SpeedDuration, Priority.Low, (Action)null, false);
-        private Countdown throttleTimer = new Countdown(ThrottleDuration, Priority.Low, (Action)null, false);
-        protected Countdown StopTimer = new Countdown(5.5f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown speedTimer = new Protocols.Countdown(SpeedDuration, Priority.Low, (Action)null, false);
+        private Protocols.Countdown throttleTimer = new Protocols.Countdown(ThrottleDuration, Priority.Low, (Action)null, false);
+        protected Protocols.Countdown StopTimer = new Protocols.Countdown(5.5f, Priority.Low, (Action)null, false);
         private int replayCountdown = 100;
 
         public EndlessRougeScene(TrackMap map, SaveCode saveCode) : base(map, saveCode)
@@ -1079,7 +1079,7 @@ namespace Components
                         RaiseEvent(RunEvent.ResetStreak);
                         PrepareTileBelow();
                         DayTimer.Start();
-                        TileMap lastPart = Map.GetMapParts().Last();
+                        Screens.TileMap lastPart = Map.GetMapParts().Last();
                         SetRootTile(new Hub(null));
                         // The end column is the last part's offset plus its width. The hub goes
                         // two cells back from that, which leaves a cell for the TrackEnd at end -

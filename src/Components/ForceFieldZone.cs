@@ -19,7 +19,7 @@ namespace Components
     {
         protected Sender stateChannel;
         private int maxParticles = 100;
-        private ParticleEmitter emitter;
+        private Contracts.ParticleEmitter emitter;
         private Loader random;
         private bool alwaysGrow;
         public override void Serialize(ref LqBuffer buffer)
@@ -50,9 +50,9 @@ namespace Components
             random = new Loader();
             // With reduced effects only tiles already past stage 0 grow.
             alwaysGrow = !GameContext.GetCurrent().GetRenderer().IsReducedEffects();
-            emitter = new ParticleEmitter((UpdateContext)null, 0.2f);
+            emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             emitter.Scale(new Vector3(40f, 0, 1));
-            emitter.SetMode(ParticleEmitter.EmitterMode.ForceField);
+            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.ForceField);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
             emitter.Restart();
@@ -85,7 +85,7 @@ namespace Components
         {
             emitter.Draw(frame.Input2);
         }
-        private void HandleParticle(UpdateContext context, Loader rng, Particle particle)
+        private void HandleParticle(UpdateContext context, Loader rng, Contracts.Particle particle)
         {
             GridPoint2 tile = TrackMap.ToTile(particle.position);
             WorldObject worldObject = context.Input.GetTileAt(tile);

@@ -96,7 +96,7 @@ namespace Components
             // but the spawner is still destroyed.
             if (model != null && model.GetParts() != null && model.GetParts().Count > 0)
             {
-                ParticleEmitter emitter = new ParticleEmitter(model.GetParts()[0], ParticleEmitter.EmitterPreset.Rain);
+                Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(model.GetParts()[0], Profiles.ParticleEmitter.EmitterPreset.Rain);
                 emitter.Position(position);
                 emitter.Velocity(direction);
                 emitter.Scale(definition.Scale);

@@ -54,7 +54,7 @@ namespace Components
 
 		private Vector3 smoothedCursor = Vector3.Zero;
 
-		private Countdown hoverTimer = new Countdown(0.1f, Priority.Low, (Action)null, false);
+		private Protocols.Countdown hoverTimer = new Protocols.Countdown(0.1f, Priority.Low, (Action)null, false);
 
 		private Vector3 promptOffset = new Vector3(0f, 0f, 1f);
 
@@ -217,7 +217,7 @@ namespace Components
 					float upperLimit = context.Input.GetColumnOfX(this.cursor.X) - 0.5f;
 					if (upperLimit > 0f)
 					{
-						TileMap tileMap = context.Input.GetMapParts().A(0);
+						Screens.TileMap tileMap = context.Input.GetMapParts().A(0);
 						float offsetY = (tileMap != null) ? tileMap.OffsetY : 0f;
 						upperLimit += offsetY;
 						if (this.cursor.Y > upperLimit)

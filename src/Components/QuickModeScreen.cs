@@ -36,7 +36,7 @@ namespace Components
 		protected TimeTracker seedSource;
 		protected int startX;
 		protected int endX;
-		protected Train activePiece;
+		protected Effects.Train activePiece;
 
 		private const int START_LENGTH = 20;
 		public const int TargetScore = 35;
@@ -70,7 +70,7 @@ namespace Components
 		{
 			base.Initialize();
 
-			pieceBindings = NetSerializers.CreateReference<Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
+			pieceBindings = NetSerializers.CreateReference<Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
 			scoreTracker = seedSource.Sampler();
 			rowCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).startX, (q, value) => (q as QuickModeScreen).startX = value);
 			columnCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).endX, (q, value) => (q as QuickModeScreen).endX = value);
@@ -178,7 +178,7 @@ namespace Components
 						WaitForMapParts();
 					}
 					CreateActivePiece(GetDelayFor(state), items);
-					TileMap lastPart = Map.GetMapParts().Last();
+					Screens.TileMap lastPart = Map.GetMapParts().Last();
 					// The goal here is a fresh piece placed two cells short of the right edge of
 					// the last map part; endX is that part's offset plus width. For example,
 					// offset 40 and width 12 give endX 52 and a goal at column 50.
@@ -294,9 +294,9 @@ namespace Components
 			return base.GetDelayFor(q) + 0.01f;
 		}
 
-		protected Train CreateActivePiece(float delay, List<ItemKind> items)
+		protected Effects.Train CreateActivePiece(float delay, List<ItemKind> items)
 		{
-			activePiece = new Train(0);
+			activePiece = new Effects.Train(0);
 			Map.Tracks.Add(activePiece);
 			pieceBindings.Remove(this);
 			AddChild(activePiece);
@@ -850,7 +850,7 @@ namespace Components
 			return worker;
 		}
 
-		public override Train CreateEntity(Vector3 q, SceneObject r)
+		public override Effects.Train CreateEntity(Vector3 q, SceneObject r)
 		{
 			return activePiece;
 		}

@@ -20,7 +20,7 @@ namespace Components
     public class ShockwaveZone : ActorBase, IEntityResizer, IAnimatable, IUpdatable
     {
         private int maxParticles = 100;
-        private ParticleEmitter emitter;
+        private Contracts.ParticleEmitter emitter;
         public override void Serialize(ref LqBuffer buffer)
         {
             buffer.Append((Sender)Slot);
@@ -31,9 +31,9 @@ namespace Components
         }
         public ShockwaveZone()
         {
-            emitter = new ParticleEmitter((UpdateContext)null, 0.2f);
+            emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             emitter.Scale(new Vector3(40f, 0, 1));
-            emitter.SetMode(ParticleEmitter.EmitterMode.Shockwave);
+            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Shockwave);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
             emitter.Restart();
@@ -70,7 +70,7 @@ namespace Components
         {
             emitter.Draw(frame.Input2);
         }
-        private void HandleParticle(UpdateContext context, Loader rng, Particle particle)
+        private void HandleParticle(UpdateContext context, Loader rng, Contracts.Particle particle)
         {
             GridPoint2 tile = TrackMap.ToTile(particle.position);
             float height = context.Input.GetTileAt(tile).GetTotalHeight();

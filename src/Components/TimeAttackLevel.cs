@@ -147,7 +147,7 @@ namespace Components
 
 		private PlayState state = PlayState.Running;
 
-		protected Countdown RoundClock = new Countdown(1200f, Priority.Low, (Action)null, true);
+		protected Protocols.Countdown RoundClock = new Protocols.Countdown(1200f, Priority.Low, (Action)null, true);
 
 		private int lastRemainingSeconds = -1;
 

@@ -141,7 +141,7 @@ namespace Scripting
 			Register(36, typeof(QuickVersusScreen), () => new QuickVersusScreen(null, null));
 			Register(37, typeof(KingOfTheHillMatch), () => new KingOfTheHillMatch(null, null));
 			Register(39, typeof(TrackMap), () => new TrackMap());
-			Register(40, typeof(TileMap), () => new TileMap());
+			Register(40, typeof(Screens.TileMap), () => new Screens.TileMap());
 			Register(41, typeof(BlockObject), () => new BlockObject());
 			Register(42, typeof(TerrainTile), () => new TerrainTile());
 			Register(43, typeof(Game.Terrain.HardRock), () => new Game.Terrain.HardRock());
@@ -184,7 +184,7 @@ namespace Scripting
 			Register(57, typeof(TerrainDecal), () => new TerrainDecal());
 			Register(59, typeof(BridgeSupport), () => new BridgeSupport());
 			Register(60, typeof(Pillars), () => new Pillars());
-			Register(61, typeof(Tower), () => new Tower());
+			Register(61, typeof(Wagons.Tower), () => new Wagons.Tower());
 			Register(62, typeof(Wall), () => new Wall());
 			Register(63, typeof(MaterialBlock), () => new MaterialBlock());
 			// The parameters used here give a valid default object; the real values are applied
@@ -209,7 +209,7 @@ namespace Scripting
 			Register(82, typeof(TrackPiece), () => new TrackPiece());
 			Register(83, typeof(CraftStation), () => new CraftStation());
 			Register(84, typeof(PropertyState), () => new PropertyState());
-			Register(85, typeof(GrassTile), () => new GrassTile());
+			Register(85, typeof(Game.Terrain.GrassTile), () => new Game.Terrain.GrassTile());
 			Register(87, typeof(BoundaryBehavior), () => new BoundaryBehavior());
 			Register(89, typeof(QuickModeScreen), () => new QuickModeScreen(null, null));
 			Register(90, typeof(Squirrel), () => new Squirrel());
@@ -361,7 +361,7 @@ namespace Scripting
 			Register(383, typeof(MiningSpeedGauge), () => new MiningSpeedGauge());
 			Register(384, typeof(ThemedDecoration), () => new ThemedDecoration(Kind.Option1));
 			Register(385, typeof(ScrollingActionPanel), () => new ScrollingActionPanel());
-			Register(386, typeof(Crate), () => new Crate(null));
+			Register(386, typeof(Wagons2.Crate), () => new Wagons2.Crate(null));
 			Register(387, typeof(ModelSpawner), () => new ModelSpawner(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero, null));
 			Register(388, typeof(PropSpawner), () => new PropSpawner(null, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(389, typeof(ValueStore), () => new ValueStore());

@@ -151,7 +151,7 @@ namespace Game.Terrain
 					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.aI().X > unitSlot.Unit.DCV.X)
 					{
 						UnitProperty unit = unitSlot.Unit;
-						AddChild(new ModelExplosion(unit.RenderState.c(), unit.DCV, unit.D(), unit.G(), ParticleEmitter.EmitterPreset.Default));
+						AddChild(new ModelExplosion(unit.RenderState.c(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
 						unit.Destroy(false);
 						unitSlot.Unit = null;
 					}
@@ -168,7 +168,7 @@ namespace Game.Terrain
 						}
 						waterChainEnd = unitSlot.Unit.SpawnWaterChain(4, ActiveBolt);
 						SetState(EndlessRougeScene.RunState.Recovering);
-						TileMap lastPart = Map.GetMapParts().Last();
+						Screens.TileMap lastPart = Map.GetMapParts().Last();
 						// The new part starts where the last one ends, e.g. offset 40 plus width
 						// 20 gives 60.
 						int offset = lastPart.OffsetX + lastPart.GetWidth();
@@ -176,7 +176,7 @@ namespace Game.Terrain
 						// rebuilds Layout through PrepareLayout, so Layout is only read after the
 						// join.
 						planner.Wait();
-						TileMap part = new TileMap(offset, planner.Layout, (TileMap)null, planner.Layout.GetSpawnRadius());
+						Screens.TileMap part = new Screens.TileMap(offset, planner.Layout, (Screens.TileMap)null, planner.Layout.GetSpawnRadius());
 						part.Suppressed = true;
 						part.UpdateTiles();
 						Map.AddMapPart(part);
@@ -222,8 +222,8 @@ namespace Game.Terrain
 						}
 						else
 						{
-							TileMap lastPart = Map.GetMapParts().Last();
-							TileMap part = new TileMap(lastPart.OffsetX + lastPart.GetWidth(), planner.Result, (TileMap)null, planner.Result.GetSpawnRadius());
+							Screens.TileMap lastPart = Map.GetMapParts().Last();
+							Screens.TileMap part = new Screens.TileMap(lastPart.OffsetX + lastPart.GetWidth(), planner.Result, (Screens.TileMap)null, planner.Result.GetSpawnRadius());
 							part.Suppressed = true;
 							part.UpdateTiles();
 							Map.AddMapPart(part);
@@ -399,7 +399,7 @@ namespace Game.Terrain
 			}
 			private MapGenerator CreateGenerator()
 			{
-				Tower tower = new Tower(Layout.GetRows());
+				Rendering.Tower tower = new Rendering.Tower(Layout.GetRows());
 				tower.SetTargetingHandler(CellRules.SetDefaults);
 				tower.Level = saveCode.GetVariant();
 				tower.Range = 35;
@@ -422,13 +422,13 @@ namespace Game.Terrain
 				{
 				}
 				Layout = new WeightedGrid(biome, sourceChunk.Width, sourceChunk.Height, entryRow);
-				Dictionary<GridPoint2, Tile> neighbors = sourceChunk.Neighbors.A(false, true, 5, false);
+				Dictionary<GridPoint2, Rendering.Tile> neighbors = sourceChunk.Neighbors.A(false, true, 5, false);
 				for (int row = 0; row < sourceChunk.Height; row++)
 				{
 					// The dictionary indexer throws if a rightmost cell is missing.
 					Layout.Tiles.Add(neighbors[new GridPoint2(sourceChunk.Width - 1, row)]);
 				}
-				foreach (Tile tile in (Layout.Tiles))
+				foreach (Rendering.Tile tile in (Layout.Tiles))
 				{
 					tile.Anchor.Z = 0.5f;
 					tile.SetLocation(tile.Anchor);
@@ -497,7 +497,7 @@ namespace Game.Terrain
 			base.ApplyFrame(context);
 			if (TryAdvance() == EndlessRougeScene.RunState.Cancelled)
 			{
-				TileMap lastPart = context.Input.GetMapParts().Last();
+				Screens.TileMap lastPart = context.Input.GetMapParts().Last();
 				// Suppresses and clears the last part only once.
 				if (!lastPart.Suppressed)
 				{
