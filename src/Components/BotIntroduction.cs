@@ -55,7 +55,7 @@ namespace Components {
                 case 0: {
                         // Side effect: showing the first hint also puts the bot into neutral work
                         // mode.
-                        _bot.stateMachine.Mode(WagonWorkPlanner.WorkMode.Neutral);
+                        _bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.Neutral;
                         Vector3 func() => _bot.WorldPosition + new Vector3(0f, 0f, 0.7f);
                         Vector2 offset = new Vector2(0.03f, -0.003f);
                         return new TutorialHint(func, offset, Strings.BuildPromptForCurrentGroups(Strings.GetText(Strings.Instance.TutorialBot0), new ControllerState.Button[] { ControllerState.Button.EmojiTrigger, ControllerState.Button.Move }), new Vector2(0.08f, 0.08f), ControllerState.Button.EmojiTrigger);

@@ -344,9 +344,9 @@ namespace Components
             {
                 Checkpoint = new EndlessIntroduction(ActiveLayer, screw, farthest);
                 Add(Checkpoint);
-                if (Map.GetUnits().Any(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsAutomated()))
+                if (Map.GetUnits().Any(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsActive()))
                 {
-                    Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsAutomated()), Map.GetUnits().Find(worker => !((ComponentSlot<Worker>)worker.stateMachine).IsAutomated()));
+                    Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsActive()), Map.GetUnits().Find(worker => !((ComponentSlot<Worker>)worker.stateMachine).IsActive()));
                     Add(Goal);
                 }
             }

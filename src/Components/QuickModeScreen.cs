@@ -99,9 +99,9 @@ namespace Components
 
 			// The bot introduction needs both a unit with a set worker slot and one without; Find
 			// returns null for whichever is absent.
-			if (Map.GetUnits().Any(w => ((ComponentSlot<Worker>)w.stateMachine).IsSet()))
+			if (Map.GetUnits().Any(w => ((ComponentSlot<Worker>)w.stateMachine).IsActive()))
 			{
-				Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(w => ((ComponentSlot<Worker>)w.stateMachine).IsSet()), Map.GetUnits().Find(w => !((ComponentSlot<Worker>)w.stateMachine).IsSet()));
+				Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(w => ((ComponentSlot<Worker>)w.stateMachine).IsActive()), Map.GetUnits().Find(w => !((ComponentSlot<Worker>)w.stateMachine).IsActive()));
 				AddChild(Goal);
 			}
 		}

@@ -24,7 +24,7 @@ namespace Entities
             TransitionOnTime = 0.5f;
             this.players = workers.Where(delegate (Worker worker)
             {
-                return !((ComponentSlot<Worker>)worker.stateMachine).A();
+                return !((ComponentSlot<Worker>)worker.stateMachine).IsActive();
             }).ToList<Worker>();
             Vector4 vector = new Vector4(2f * MenuFactory2.BorderWidth, 2f * MenuFactory2.BorderWidth, 2f * MenuFactory2.BorderWidth, 0.15f);
             Vector4 vector2 = new Vector4(MenuFactory2.BorderWidth, 0f, MenuFactory2.BorderWidth, MenuFactory2.BorderWidth);

@@ -169,7 +169,7 @@ namespace Gameplay
         /// </summary>
         private bool IsEligible(Worker worker)
         {
-            if (worker.stateMachine.A())
+            if (worker.stateMachine.IsActive())
             {
                 return false;
             }

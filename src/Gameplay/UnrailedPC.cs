@@ -203,7 +203,7 @@ namespace Gameplay
 			textBox.B(false);
 			foreach (Worker current in a.Input.GetUnits())
 			{
-				if (current.IsOwner && !((Scripting.ComponentSlot<Worker>)current.stateMachine).A())
+				if (current.IsOwner && !((Scripting.ComponentSlot<Worker>)current.stateMachine).IsActive())
 				{
 					if (this.IsOverPrevious(current.WorldPosition))
 					{

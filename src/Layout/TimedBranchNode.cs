@@ -77,7 +77,7 @@ namespace Layout
 			int count = 0;
 			for (int i = 0; i < q.World.Input.GetUnits().Count; i++)
 			{
-				if (!q.World.Input.GetUnits()[i].stateMachine.A())
+				if (!q.World.Input.GetUnits()[i].stateMachine.IsActive())
 				{
 					count++;
 				}

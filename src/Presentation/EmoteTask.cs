@@ -126,7 +126,7 @@ namespace Presentation
             if (this.watchedWorker == null || this.watchedWorker.Removed)
             {
                 // Watches the first worker whose state machine is not assigned.
-                watchedWorker = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());
+                watchedWorker = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
             }
             if (this.watchedWorker != null)
             {

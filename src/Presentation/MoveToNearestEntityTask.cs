@@ -29,7 +29,7 @@ namespace Presentation
             // target is null on the first tick; the check relies on HasPath being false then.
             if (!HasPath() || target.Removed)
             {
-                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());
+                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
                 LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, target.WorldPosition, null, 2.5f);
                 if (linkedList != null)
                 {

@@ -30,7 +30,7 @@ namespace Presentation
             // check comes first only on the first tick.
             if (!HasPath() || target.Removed)
             {
-                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());
+                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
                 Vector3 dCV = target.WorldPosition;
                 int num = q.Input.GetColumnOfX(dCV.X);
                 // Clamps target Y to between -1 and the column value from its X.

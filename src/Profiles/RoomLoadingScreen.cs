@@ -120,7 +120,7 @@ namespace Profiles {
                 TrackMap map = _levels.Items().First().Map;
                 if (map != null && !map.Removed) {
                     foreach (Worker worker in map.GetUnits()) {
-                        if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
+                        if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsActive()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {
                                 if (player.GetLocalId() == worker.GetToolIndex() && worker.IsAlive) {
                                     worker.SetAssignedController(player.Controller);
@@ -197,7 +197,7 @@ namespace Profiles {
                         // A character belongs to a player when its tool index matches the player
                         // id, its peer id matches the persistent id, and its state machine is off,
                         // which keeps bots out of the match.
-                        if (worker.GetToolIndex() == player.PlayerId && (Int32) worker.PeerId == player.PersistentId && !worker.stateMachine.IsEnabled()) {
+                        if (worker.GetToolIndex() == player.PlayerId && (Int32) worker.PeerId == player.PersistentId && !worker.stateMachine.IsActive()) {
                             // A second match for the same player is marked as a duplicate; with
                             // three or more matches only the last one is removed in this pass.
                             if (found) {
@@ -251,7 +251,7 @@ namespace Profiles {
                 // Each bot takes over the peer id of the first unit found on the same train, which
                 // makes the owner of that train the owner of the bot.
                 foreach (Worker bot in level.Map.GetUnits()) {
-                    if (bot.stateMachine.IsEnabled()) {
+                    if (bot.stateMachine.IsActive()) {
                         Train train = map.TrackLocator(bot.WorldPosition, bot);
                         peerId = bot.PeerId;
                         Int32 botPeerId = peerId.GetOrDefault2(-1, bot);
@@ -282,7 +282,7 @@ namespace Profiles {
                     Log.Write("Create BOT character", Log.LogLevel.Info);
                     Worker newBot = new Worker(0, AssetLibrary.LevelCount, null, -1);
                     newBot.SetToolIndex(Protocols.GameSession.DefaultLocalId);
-                    newBot.stateMachine.SetEnabled(true);
+                    newBot.stateMachine.SetActive(true);
                     level.OnUnitPlaced(newBot);
                     _session.Add(newBot);
                     peerId = newBot.PeerId;
@@ -670,9 +670,9 @@ namespace Profiles {
                     foreach (Worker worker in level.Map.GetUnits()) {
                         // RespawnBot refreshes the bot that follows the pressing player's own
                         // character, but only when that bot is alive and enabled.
-                        if (worker.GetAssignedController() == controller && !worker.stateMachine.IsEnabled()) {
+                        if (worker.GetAssignedController() == controller && !worker.stateMachine.IsActive()) {
                             foreach (Worker bot in level.Map.GetUnits()) {
-                                if (bot.stateMachine.IsFollowing(level.Map, worker)) {
+                                if (bot.stateMachine.MatchesTarget(level.Map, worker)) {
                                     if (bot.IsDead() || bot.isDisabled) {
                                         break;
                                     }

@@ -377,7 +377,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		int num4 = 0;
 		foreach (Worker pK in Map.GetUnits())
 		{
-			bool waiting = pK.stateMachine.A();
+			bool waiting = pK.stateMachine.IsActive();
 			Train train = CreateEntity(pK.WorldPosition, pK);
 			if (train.GetPathId() == 0)
 			{
@@ -428,7 +428,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		bool result3 = false;
 		foreach (Worker unit in Map.GetUnits())
 		{
-			if (!unit.stateMachine.A())
+			if (!unit.stateMachine.IsActive())
 			{
 				Train mFVar = CreateEntity(unit.WorldPosition, unit);
 				if (mFVar.GetPathId() == 0)

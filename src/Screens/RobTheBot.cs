@@ -36,7 +36,7 @@ namespace Screens
             // A new worker is made on start and placed on a free tile near the train, searching
             // out to 10.
             human = new Worker(3, mE.Type.P3, null, -1);
-            human.stateMachine.A(false);
+            human.stateMachine.SetActive(false);
             GridPoint2 match;
             game.Input.TryFindFreeTile(train.aI(), human, out match, 10, null);
         }
@@ -68,7 +68,7 @@ namespace Screens
             // instead of finishing the power-up.
             if (bot == null)
             {
-                ((ComponentSlot<Worker>)human.stateMachine).A(false);
+                ((ComponentSlot<Worker>)human.stateMachine).SetActive(false);
                 bot = new PathChooser();
                 bot.A(true);
             }

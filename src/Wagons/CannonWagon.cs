@@ -195,7 +195,7 @@ namespace Wagons
                 {
                     // Stone is turned into dynamite aimed at a worker; idle workers are preferred,
                     // any living worker is the fallback.
-                    Worker[] candidates = workers.Where(x => !x.IsDead() && !x.stateMachine.IsOccupied()).ToArray();
+                    Worker[] candidates = workers.Where(x => !x.IsDead() && !x.stateMachine.IsActive()).ToArray();
 
                     if (candidates.Count() == 0)
                     {

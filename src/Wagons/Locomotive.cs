@@ -133,7 +133,7 @@ namespace Wagons
     }
     public override bool CanInteractWith(Worker worker, SceneObject target)
     {
-      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsBusy());
+      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsActive());
     }
     /// <summary>
     /// Nothing is selectable while replays are enabled or once the engine is halted.

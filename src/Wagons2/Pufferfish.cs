@@ -310,7 +310,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	/// Only workers that are not busy and not dead can be hunted.
 	/// </summary>
 	private static bool IsValidTarget(Components.SceneObject candidate){
-		return candidate is Gameplay.Worker && !((Scripting.ComponentSlot<Gameplay.Worker>)(candidate as Gameplay.Worker).stateMachine).IsBusy() && !(candidate as Gameplay.Worker).IsDead();
+		return candidate is Gameplay.Worker && !((Scripting.ComponentSlot<Gameplay.Worker>)(candidate as Gameplay.Worker).stateMachine).IsActive() && !(candidate as Gameplay.Worker).IsDead();
 	}
 
 	private enum PufferfishState{

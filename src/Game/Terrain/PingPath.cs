@@ -55,7 +55,7 @@ namespace Game.Terrain
 		}
 
 		/// <summary>
-		/// Returns the first unit, skipping those whose stateMachine.A() is true, that TrackLocator
+		/// Returns the first unit, skipping those whose stateMachine.IsActive() is true, that TrackLocator
 		/// resolves to the same train as the line's first point. Returns null when the line has no
 		/// points.
 		/// </summary>
@@ -70,7 +70,7 @@ namespace Game.Terrain
 			for (int i = 0; i < map.GetUnits().Count; i++)
 			{
 				Worker worker = map.GetUnits()[i];
-				if (!worker.stateMachine.A() && train == map.TrackLocator(worker.WorldPosition, worker))
+				if (!worker.stateMachine.IsActive() && train == map.TrackLocator(worker.WorldPosition, worker))
 				{
 					return worker;
 				}
@@ -93,7 +93,7 @@ namespace Game.Terrain
 			this.Animator.ApplyState(context);
 			// While any unit matches this check, the line is only hidden or shown again and its
 			// dead nodes are cleared to null. No points are merged or removed in this branch.
-			if (context.Input.GetUnits().Any(worker => worker.stateMachine.A()))
+			if (context.Input.GetUnits().Any(worker => worker.stateMachine.IsActive()))
 			{
 				if (this.Animator.IsExpired())
 				{
