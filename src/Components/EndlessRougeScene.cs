@@ -131,7 +131,7 @@ namespace Components
                 else
                 {
                     progress = new PlayerProgress();
-                    Add(progress);
+                    AddChild(progress);
                 }
             }
             return progress;
@@ -303,13 +303,13 @@ namespace Components
             if (created)
             {
                 tracker = new SpeedGauge(GetModeSetting().GetVariant());
-                Add(tracker);
+                AddChild(tracker);
                 ActiveLayer.Add(tracker);
                 UpgradeWarningPanel warning = new UpgradeWarningPanel(tracker);
-                Add(warning);
+                AddChild(warning);
                 ActiveLayer.Add(warning);
                 SetInputHandler(new ActionPanel());
-                Add(GetInputHandler());
+                AddChild(GetInputHandler());
                 ActiveLayer.Add(GetInputHandler());
             }
         }
@@ -343,11 +343,11 @@ namespace Components
             if (!HasOfType<EndlessIntroduction>())
             {
                 Checkpoint = new EndlessIntroduction(ActiveLayer, screw, farthest);
-                Add(Checkpoint);
+                AddChild(Checkpoint);
                 if (Map.GetUnits().Any(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsActive()))
                 {
                     Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsActive()), Map.GetUnits().Find(worker => !((ComponentSlot<Worker>)worker.stateMachine).IsActive()));
-                    Add(Goal);
+                    AddChild(Goal);
                 }
             }
         }
@@ -391,7 +391,7 @@ namespace Components
             SetRootTile(chunk.ContentAt(2, 3) as TrackPiece);
             scoreboard = new StandScreen(GetModeSetting());
             ScoreboardChanged.Remove(this);
-            Add(scoreboard);
+            AddChild(scoreboard);
             return chunk;
         }
 
@@ -647,7 +647,7 @@ namespace Components
             ActiveBolt = new Train(Map.Tracks.Count());
             MapChanged.Remove(this);
             Map.Tracks.Add(ActiveBolt);
-            Add(ActiveBolt);
+            AddChild(ActiveBolt);
             ActiveBolt.AddDefaultWagons();
             ConfigureBolt();
             tracker.SetTarget(ActiveBolt);
@@ -734,11 +734,11 @@ namespace Components
                     scoreboard.AddLevel(1);
                     if (part is TotemPiece)
                     {
-                        Add(new SelectableTotem(part));
+                        AddChild(new SelectableTotem(part));
                     }
                     else
                     {
-                        Add(new ItemSlot(part));
+                        AddChild(new ItemSlot(part));
                     }
                     part.Destroy(false);
                     // Each pickup nudges the worker toward its target.
@@ -831,7 +831,7 @@ namespace Components
                 {
                     BoltPiece = new Breakable();
                     ((SceneObject)BoltPiece).SetLayer(ActiveBolt.GetTrainClass());
-                    Add(BoltPiece);
+                    AddChild(BoltPiece);
                     BoltChanged.Remove(this);
                 }
                 if (!(BoltPiece.Parent is BuffWagon))
@@ -844,7 +844,7 @@ namespace Components
                 if (HeadPiece == null || HeadPiece.Removed)
                 {
                     HeadPiece = new Barrel();
-                    Add(HeadPiece);
+                    AddChild(HeadPiece);
                     SkullChanged.Remove(this);
                 }
                 PlacePiece(context, HeadPiece, ref refreshHead);
@@ -854,7 +854,7 @@ namespace Components
                 if (CornerPiece == null || CornerPiece.Removed)
                 {
                     CornerPiece = new Gameplay.Rock();
-                    Add(CornerPiece);
+                    AddChild(CornerPiece);
                     PrimaryChanged.Remove(this);
                 }
                 PlacePiece(context, CornerPiece, ref refreshCorner);
@@ -978,7 +978,7 @@ namespace Components
                             Locomotive locomotive = scoreboard.GetPieces().FirstOrDefault(piece => piece is Locomotive) as Locomotive;
                             if (locomotive != null)
                             {
-                                Add(new ShopPlacement(locomotive, ActiveBolt));
+                                AddChild(new ShopPlacement(locomotive, ActiveBolt));
                             }
                         }
                         botTurnHandled = false;
@@ -1487,7 +1487,7 @@ namespace Components
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
             cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
-            Add(new Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+            AddChild(new Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
             Map.GetNodeAtCell(cell.X + 1, cell.Y - 1).Destroy(false);
             Map.GetNodeAtCell(cell.X - 1, cell.Y - 1)?.Destroy(false);

@@ -1,0 +1,26 @@
+using Entities;
+using Layout;
+using Profiles;
+
+namespace Components
+{
+	/// <summary>
+	/// The first endless mode, kept for save codes that still name it: the endless run, reported
+	/// as GameMode.Endless. A progress entity handed in is the one the run goes on from.
+	/// </summary>
+	public class Mode : EndlessRougeScene
+	{
+		public Mode(TrackMap map, SaveCode saveCode, PlayerProgress progress) : base(map, saveCode)
+		{
+			if (progress != null)
+			{
+				AddChild(progress);
+			}
+		}
+
+		public override GameEngine.GameMode GetGameMode()
+		{
+			return GameEngine.GameMode.Endless;
+		}
+	}
+}
