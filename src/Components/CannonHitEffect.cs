@@ -36,7 +36,7 @@ namespace Components
             this.location = location;
         }
 
-        public int Scale => 0;
+        public int Scale() => 0;
 
         public void Resize(UpdateContext context)
         {

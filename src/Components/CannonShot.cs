@@ -103,7 +103,7 @@ namespace Components
         /// Steps the flight by Euler integration: velocity then position, both over elapsed game
         /// time.
         /// </summary>
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             Acceleration += Velocity5 * (float) context.Time.ElapsedGameTime.TotalSeconds;
             Position2 = Position2 + Acceleration * (float) context.Time.ElapsedGameTime.TotalSeconds;

@@ -24,9 +24,9 @@ namespace Components
 			state.PushAll(wagonSync, passengerSync, (Sender) Slot);
 		}
 
-		public int Scale
+		public int Scale()
 		{
-			get { return 0; }
+			return 0;
 		}
 
 		public override void Initialize()

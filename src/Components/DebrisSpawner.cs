@@ -42,13 +42,13 @@ namespace Components
             spawnTimer = new Countdown(1f, Priority.Low, (Action)null, false);
             spawnTimer.Start();
         }
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             spawnTimer.ApplyState(context);
             // Debris is advanced before the spawn, so a new piece does not move until the next
             // frame.
             foreach (FloatingDebris item in debris)
-                item.Attach(context);
+                item.Apply(context);
             if (spawnTimer.IsExpired())
             {
                 this.SpawnDebris(context.Input);

@@ -126,9 +126,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void Attach(UpdateContext context)
+		public override void Apply(UpdateContext context)
 		{
-			base.Attach(context);
+			base.Apply(context);
 			// Registers as a blocker once after being moved by an IAffected; the flag stops repeat
 			// registration.
 			if (pendingRegistration)

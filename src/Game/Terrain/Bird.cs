@@ -129,7 +129,7 @@ namespace Game.Terrain
             return false;
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             if (!IsAirborne())
             {

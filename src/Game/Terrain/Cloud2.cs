@@ -47,7 +47,7 @@ namespace Game.Terrain
             }
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             position += drift*(float)context.Time.ElapsedGameTime.TotalSeconds;
 

@@ -87,7 +87,7 @@ namespace Game.Terrain
             Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_dynamite_timer", WorldPosition, GetTeam(), null);
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             fuseTimer.ApplyState(context);
             if (fuseTimer.IsExpired())

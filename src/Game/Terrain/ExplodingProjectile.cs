@@ -121,7 +121,7 @@ namespace Game.Terrain
 			Cooldown.Stop();
 		}
 
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			Cooldown.ApplyState(q);
 			// A visible projectile under a CannonShot is removed without exploding.

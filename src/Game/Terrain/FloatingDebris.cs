@@ -53,7 +53,7 @@ namespace Game.Terrain
       return Scripting.Layer.Front;
     }
 
-    public void Attach(UpdateContext context)
+    public void Apply(UpdateContext context)
     {
       if (!this.landed)
       {

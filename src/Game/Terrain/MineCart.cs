@@ -148,7 +148,7 @@ namespace Game.Terrain
             this.InvalidateMatrix();
         }
 
-        public void Attach(UpdateContext q)
+        public void Apply(UpdateContext q)
         {
             // Carts that are held by a parent don't move on their own.
             if (this.Parent != null)

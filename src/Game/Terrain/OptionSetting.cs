@@ -70,7 +70,7 @@ namespace Game.Terrain
 			this.Hidden = (SceneQueries.ResolveKind(q, Kind.Option0) == Kind.Option6);
 		}
 
-		public void Attach(UpdateContext q) {
+		public void Apply(UpdateContext q) {
 			// Only a parent of kind Option6 enables refilling; on other parents this does nothing.
 			if (this.Parent != null && SceneQueries.ResolveKind(this.Parent, Kind.Option0) == Kind.Option6) {
 				// Unit square centred on the geyser, covering half a tile on each side.

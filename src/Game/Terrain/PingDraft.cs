@@ -33,7 +33,7 @@ namespace Game.Terrain
 		{
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			// Special nodes are dropped every update, and a draft left with one point or none is
 			// removed.

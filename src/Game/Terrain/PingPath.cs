@@ -88,7 +88,7 @@ namespace Game.Terrain
 			return worker != null && worker.emoteEffect != null || (worker != null && worker.GetInteractionMenu().aR() != null && worker.GetInteractionMenu().aR().Value);
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			this.Animator.ApplyState(context);
 			// While any unit matches this check, the line is only hidden or shown again and its

@@ -99,7 +99,7 @@ namespace Game.Terrain
 			thrower = q;
 		}
 
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			elapsed += (float)q.Time.ElapsedGameTime.TotalSeconds;
 			// The elapsed time is pushed to the network every update, because the position is
