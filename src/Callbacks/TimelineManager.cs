@@ -454,7 +454,7 @@ namespace Callbacks
                             entity.EntityId = id;
                             entity.SetRemote(true);
                             entity.IsSimulated = !this.isPassive;
-                            Scripting.Context.EnsureNextId(id + 1);
+                            Scripting.Context.SetMinimumId(id + 1);
                             if (this.verbose)
                             {
                                 Log.Write("readAll: Create entity of type " + entity.GetType().ToString() + " id=" + id.ToString() + " at=" + this.FormatTime(time), Log.LogLevel.Info);
@@ -555,7 +555,7 @@ namespace Callbacks
                         entity.SetRemote(true);
                         entity.EntityId = id;
                         entity.IsSimulated = !this.isPassive;
-                        Scripting.Context.EnsureNextId(id + 1);
+                        Scripting.Context.SetMinimumId(id + 1);
                         if (this.verbose)
                         {
                             Log.Write("readCreate: Create entity of type " + entity.GetType().ToString() + " id=" + id.ToString() + " at=" + this.FormatTime(createdAt), Log.LogLevel.Info);

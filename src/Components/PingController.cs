@@ -312,7 +312,7 @@ namespace Components
 						this.prompt.F(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
-					base.A(this.prompt);
+					base.AddChild(this.prompt);
 					this.acceptPromptShown = true;
 					return;
 				}
@@ -323,7 +323,7 @@ namespace Components
 						this.prompt.F(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
-					base.A(this.prompt);
+					base.AddChild(this.prompt);
 					this.acceptPromptShown = false;
 				}
 			}
@@ -370,14 +370,14 @@ namespace Components
 				{
 					this.draft.ApplyMode(context.Input.Tracks[0].aJ());
 				}
-				base.A(this.draft);
+				base.AddChild(this.draft);
 				if (this.prompt != null)
 				{
 					this.prompt.F(false);
 					this.prompt = null;
 				}
 				this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
-				base.A(this.prompt);
+				base.AddChild(this.prompt);
 				this.hoverTimer.Start();
 				this.hoverTarget = start;
 				this.draft.AddNode(this.hoverTarget, new Vector2(this.cursor.X, this.cursor.Y));
@@ -399,7 +399,7 @@ namespace Components
 					}
 					this.acceptPromptShown = true;
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
-					base.A(this.prompt);
+					base.AddChild(this.prompt);
 				}
 			}
 		}
@@ -433,7 +433,7 @@ namespace Components
 			{
 				this.draft.NodeCount();
 				PingPath path = new PingPath(this.draft);
-				base.A(path);
+				base.AddChild(path);
 				this.finishedLine = path;
 				this.draft.F(false);
 				this.draft = null;

@@ -197,7 +197,7 @@ namespace Components
 			{
 				((PingLine)owner).Nodes = nodes;
 				((PingLine)owner).SyncNodes();
-			}, new Func<int, Context>(base.d));
+			}, new Func<int, Context>(base.FindById));
 			this.SecondaryEffect = LqFactory.Create<List<Vector2>>(Priority.Medium, (Context owner) => ((PingLine)owner).Positions, delegate(Context owner, List<Vector2> positions)
 			{
 				((PingLine)owner).Positions = positions;

@@ -84,7 +84,7 @@ namespace Components
 
 		public void Attach(GameModeBase q)
 		{
-			((Context)q).A((Context)this);
+			((Context)q).AddChild((Context)this);
 			Parent = (IMovable)q;
 		}
 

@@ -67,7 +67,7 @@ namespace Effects
 				return ((object)entity as DashAbility).target;
 			}, delegate(Scripting.Context entity, Gameplay.Worker value) {
 				((object)entity as DashAbility).target = value;
-			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).d));
+			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).FindById));
 		}
 		public DashAbility ( Gameplay.Worker worker ) : base(Scripting.Switch.On) {
 			target = worker;

@@ -47,7 +47,7 @@ namespace Effects
 		/// <param name="worker">Worker.</param>
 		/// <param name="stat">Name.</param>
 		public float GetAtPosition(Gameplay.Worker worker, GameEngine.StatisticsType stat) {
-      int level = ((Scripting.Context)worker).Scene.GetLevelIndex(-1, (Scripting.Context)worker);
+      int level = ((Scripting.Context)worker).Slots.GetOrDefault2(-1, (Scripting.Context)worker);
       return GetAtKey((Discord.GridPoint2)PairFactory.Create<int, int>(level, worker.GetToolIndex()), stat);
 		}
 
@@ -72,7 +72,7 @@ namespace Effects
 		/// <param name="stat">Name.</param>
 		/// <param name="value">Value.</param>
 		public void MaxAtPosition(Gameplay.Worker worker, GameEngine.StatisticsType stat, float value) {
-      Pair<int, int> key = PairFactory.Create<int, int>(((Scripting.Context)worker).Scene.GetLevelIndex(-1, (Scripting.Context)worker), worker.GetToolIndex());
+      Pair<int, int> key = PairFactory.Create<int, int>(((Scripting.Context)worker).Slots.GetOrDefault2(-1, (Scripting.Context)worker), worker.GetToolIndex());
       MaxAtKey((Discord.GridPoint2)key, stat, value);
 		}
 
@@ -91,7 +91,7 @@ namespace Effects
 		}
 
     public void AddAtPosition(Gameplay.Worker worker, GameEngine.StatisticsType stat, float value) {
-      Pair<int, int> key = PairFactory.Create<int, int>(((Scripting.Context)worker).Scene.GetLevelIndex(-1, (Scripting.Context)worker), worker.GetToolIndex());
+      Pair<int, int> key = PairFactory.Create<int, int>(((Scripting.Context)worker).Slots.GetOrDefault2(-1, (Scripting.Context)worker), worker.GetToolIndex());
       AddAtKey((Discord.GridPoint2)key, stat, value);
 		}
 
@@ -105,7 +105,7 @@ namespace Effects
 		}
 
     public void SetAtPosition(Gameplay.Worker worker, GameEngine.StatisticsType stat, float value) {
-      Pair<int, int> key = PairFactory.Create<int, int>(((Scripting.Context)worker).Scene.GetLevelIndex(-1, (Scripting.Context)worker), worker.GetToolIndex());
+      Pair<int, int> key = PairFactory.Create<int, int>(((Scripting.Context)worker).Slots.GetOrDefault2(-1, (Scripting.Context)worker), worker.GetToolIndex());
       SetAtKey((Discord.GridPoint2)key, stat, value);
 		}
 

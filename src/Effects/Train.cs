@@ -1200,7 +1200,7 @@ namespace Effects
             this.wagonsSync.Remove(this);
             if (!r.DCS)
             {
-                base.A(r);
+                base.AddChild(r);
             }
             this.SaveConsist();
         }
@@ -1312,7 +1312,7 @@ namespace Effects
                     this.CheckHeadTrack(q.Input);
                     if (q.Input.GetTileAt(spot).aJ() > 0)
                     {
-                        base.A(new EffectSprite(spot, true));
+                        base.AddChild(new EffectSprite(spot, true));
                     }
                 }
             }

@@ -267,11 +267,11 @@ namespace Gameplay
                 {
                     if (IsInLeftZone(item))
                     {
-                        ((Scripting.Context)this).A(new Entities.ToggleBinding(this, false));
+                        ((Scripting.Context)this).AddChild(new Entities.ToggleBinding(this, false));
                     }
                     else if (IsInRightZone(item))
                     {
-                        ((Scripting.Context)this).A(new Entities.ToggleBinding(this, true));
+                        ((Scripting.Context)this).AddChild(new Entities.ToggleBinding(this, true));
                     }
                 }
                 if (item.GetAssignedController() != null && item.GetAssignedController().IsHeld(Callbacks.ControllerState.Button.MainAction) && (IsInLeftZone(item) || IsInRightZone(item)))

@@ -39,7 +39,7 @@ namespace Gameplay
             if (isFirst)
             {
                 var porte = new TrackPiece();
-                ((Context)this).A((Context)porte);
+                ((Context)this).AddChild((Context)porte);
                 ((SceneNode)porte).Parent = this;
                 // The entrance is fixed and not selectable, so it only moves with this piece and
                 // can't be picked on its own.
@@ -222,7 +222,7 @@ namespace Gameplay
                 result.IsFixed = true;
                 ((SceneObject)result).Selectable = false;
                 result.SetEnds(porte.GetEnds());
-                ((Context)this).A((Context)result);
+                ((Context)this).AddChild((Context)result);
                 // Each track is added to this context before it is appended to the train.
                 train.TryAppendCar(result, true, true);
             }

@@ -102,7 +102,7 @@ namespace Interop2
 			texture.SetDataPointerEXT(0, null, (IntPtr)pixels, texture.Width * texture.Height * sizeof(Microsoft.Xna.Framework.Color));
 			ApplySettings();
 			puzzleBoard = new PuzzleBoard();
-			base.A(puzzleBoard);
+			base.AddChild(puzzleBoard);
 		}
 
 		public void ApplySettings()

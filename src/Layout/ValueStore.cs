@@ -277,7 +277,7 @@ namespace Layout
 			TValue cached = this.TryGetCached<TValue>(key, out bytes, out version);
 			if (bytes != null)
 			{
-				(cached as Context)?.F(false);
+				(cached as Context)?.Destroy(false);
 				BinaryReader binaryReader = new BinaryReader(new MemoryStream(bytes));
 				TValue created = Activator.CreateInstance<TValue>();
 				created.A(binaryReader);

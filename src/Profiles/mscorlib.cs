@@ -343,15 +343,15 @@ namespace Statistics
     public class SyncFactory
     {
         /// <summary>
-        /// F() runs first unless BEI is already set, so the buffer read by A below is ready before
+        /// Initialize runs first unless the context is initialized, so the buffer Serialize fills is ready before
         /// the record is built.
         /// </summary>
         public static SyncRecord Create(Scripting.Context context, bool bound)
         {
-            if (!context.BEI)
-                context.F();
+            if (!context.IsInitialized)
+                context.Initialize();
             Callbacks.LqBuffer records = default(Callbacks.LqBuffer);
-            context.A(ref records);
+            context.Serialize(ref records);
             return new SyncRecord(context, ref records, bound);
         }
     }

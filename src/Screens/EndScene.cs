@@ -302,7 +302,7 @@ namespace Screens
 
 		public void Attach(GameModeBase mode)
 		{
-			(mode as Context).A(this);
+			(mode as Context).AddChild(this);
 			base.Parent = (IMovable)mode;
 			return;
 		}

@@ -53,7 +53,7 @@ namespace Screens
                 if (!TrackMap.IsInsideView(((SceneNode)human).Position2))
                 {
                     SetState(AbilityState.Finished);
-                    ((Context)human).F(false);
+                    ((Context)human).Destroy(false);
                 }
                 else
                 {

@@ -108,7 +108,7 @@ namespace Screens
 
 		public void Attach(Entities.GameModeBase gameMode)
 		{
-			((Scripting.Context)gameMode).A(this);
+			((Scripting.Context)gameMode).AddChild(this);
 			Parent = (Scripting.IMovable)gameMode;
 			OnBehaviorDetached(this);
 		}

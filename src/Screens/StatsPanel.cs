@@ -189,7 +189,7 @@ namespace Screens
 		public void DrawForeground(FrameContext frame) { }
 		public void Attach(GameModeBase mode)
 		{
-			(mode as Context).A(this);
+			(mode as Context).AddChild(this);
 			base.Parent = (IMovable)mode;
 			return;
 		}

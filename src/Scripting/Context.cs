@@ -54,11 +54,29 @@ namespace Scripting
         }
         public virtual bool IsRemote()
         {
-            return false;
+            return remote;
+        }
+
+        /// <summary>
+        /// Set on entities a timeline creates from data that came from another peer.
+        /// </summary>
+        public void SetRemote(bool value)
+        {
+            remote = value;
         }
 
         [Browsable(false)]
-        public bool IsDefaultMode                { get { if (Mode == Switch.On) return true; else return false; } }
+        private bool remote;
+
+        /// <summary>
+        /// Set on entities a timeline creates when it plays them forward itself rather than only
+        /// receiving their state.
+        /// </summary>
+        [Browsable(false)]
+        public bool IsSimulated;
+
+        [Browsable(false)]
+        public bool IsNetworked                { get { if (Mode == Switch.On) return true; else return false; } }
 
         [Browsable(false)]
         public bool IsLocalAuthority                

@@ -103,7 +103,7 @@ namespace Wagons2
 				return ((object)entity as CamelCreature).followers;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> value) {
 				((object)entity as CamelCreature).followers = value;
-			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).d));
+			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).FindById));
 		}
 		private Microsoft.Xna.Framework.Vector3 GetLookAheadPoint () {
 			return Position2 + DriftVector * LookAheadDistance;

@@ -41,7 +41,7 @@ namespace Wagons2
 			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((CreepEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((CreepEnemy) entity).target = value;
-			}, new Func<int, Context>(((Context) this).d));
+			}, new Func<int, Context>(((Context) this).FindById));
 		}
 
 		private void SetUp()

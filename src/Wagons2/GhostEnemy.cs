@@ -47,7 +47,7 @@ namespace Wagons2
 			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((GhostEnemy) entity).target = value;
-			}, new Func<int, Context>(((Context) this).d));
+			}, new Func<int, Context>(((Context) this).FindById));
 		}
 
 		public GhostEnemy() : base(0.6f, 1f, 0.9f, new Shape(0.4f))

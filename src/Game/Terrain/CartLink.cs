@@ -27,7 +27,7 @@ namespace Game.Terrain
             this.effect = NetSerializers.A<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
             {
                 ((CartLink)x).cart = y;
-            }, new Func<int, Context>(((Context)this).d));
+            }, new Func<int, Context>(((Context)this).FindById));
         }
 
         private int stackLimit;

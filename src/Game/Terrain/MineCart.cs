@@ -65,11 +65,11 @@ namespace Game.Terrain
             startSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).start, delegate (Context x, TrackSegment y)
             {
                 ((MineCart)x).SetStart(y);
-            }, new Func<int, Context>(((Context)this).d));
+            }, new Func<int, Context>(((Context)this).FindById));
             endSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).end, delegate (Context x, TrackSegment y)
             {
                 ((MineCart)x).SetEnd(y);
-            }, new Func<int, Context>(((Context)this).d));
+            }, new Func<int, Context>(((Context)this).FindById));
             progressSender = NetSerializers.A(Priority.High, (Context x) => ((MineCart)x).progress, delegate (Context x, float y)
             {
                 ((MineCart)x).progress = y;
