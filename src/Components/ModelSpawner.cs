@@ -101,7 +101,7 @@ namespace Components
                 emitter.Velocity(direction);
                 emitter.Scale(definition.Scale);
                 emitter.Restart();
-                Spawn(new Emitter(emitter, false));
+                AddChild(new Emitter(emitter, false));
             }
             Destroy(false);
         }

@@ -62,7 +62,7 @@ namespace Components
             {
                 Crate crate = new Crate(ModelName);
                 (crate as SceneNode).Position2 = Position;
-                Spawn(crate);
+                AddChild(crate);
             }
             // Runs on every peer whether or not a crate was spawned.
             Destroy(false);

@@ -185,7 +185,7 @@ namespace Components
             var u = new AreaQuery(new Vector2(s.X, s.Y), 2 * r, 2 * r);
 
             var v = r * r;
-            A((Func<IEntity, bool>) (w =>
+            Query((Func<IEntity, bool>) (w =>
             {
                 var x = (w.J() - s).LengthSquared();
                 if (w is SceneObject && x < v)

@@ -108,7 +108,7 @@ namespace Effects
 			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Explosion : Contracts.ParticleEmitter.EmitterMode.LargeExplosion);
 			emitter.Position(center);
 			emitter.Restart();
-			A(new Emitter(emitter, true));
+			AddChild(new Emitter(emitter, true));
 			F(false);
 		}
 	}

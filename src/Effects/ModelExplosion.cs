@@ -117,7 +117,7 @@ namespace Effects
 				emitter.Velocity(Size);
 				emitter.Scale(Velocity);
 				emitter.Restart();
-				A(new Emitter(emitter, false));
+				AddChild(new Emitter(emitter, false));
 			}
 			else
 			{

@@ -33,7 +33,7 @@ namespace Effects
 		public override void Initialize()
 		{
 			base.Initialize();
-			targetSync = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, d);
+			targetSync = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, FindById);
 			positionSync = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as TentacleHitEffect).position, (Context q, Vector3 r) => (q as TentacleHitEffect).position = r);
 		}
 
@@ -56,7 +56,7 @@ namespace Effects
             // particles play.
             if ((Context)target != null && ((Context)target).IsOwner && target.CanAcceptItem(q.Input))
 			{
-				A(new ModelExplosion(target.RenderState.c(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(target.RenderState.c(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			Contracts.ParticleEmitter particleEmitter = new Contracts.ParticleEmitter(null, 0.2f);
 			// Particles are kept at least 0.01 above the ground.
@@ -67,7 +67,7 @@ namespace Effects
 			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqa);
 			particleEmitter.Position(position);
 			particleEmitter.Restart();
-			A(new Emitter(particleEmitter, true));
+			AddChild(new Emitter(particleEmitter, true));
 			F(false);
 		}
 	}

@@ -78,7 +78,7 @@ namespace Effects
 			particleEmitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Bqd : Contracts.ParticleEmitter.EmitterMode.Bqe);
 			particleEmitter.Position(position);
 			particleEmitter.Restart();
-			A(new Emitter(particleEmitter, true));
+			AddChild(new Emitter(particleEmitter, true));
 			F(false);
 		}
 	}

@@ -31,11 +31,11 @@ namespace Entities
             locomotiveSync = Statistics.NetSerializers.A<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
             {
                 ((ShopPlacement)context).locomotive = value;
-            }, d);
+            }, FindById);
             trainSync = Statistics.NetSerializers.A<Effects.Train>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).train, delegate (Scripting.Context context, Effects.Train value)
             {
                 ((ShopPlacement)context).train = value;
-            }, d);
+            }, FindById);
             base.Initialize();
         }
 

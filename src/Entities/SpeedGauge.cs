@@ -91,7 +91,7 @@ namespace Entities
 			base.Initialize();
 			SpeedValueBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedValueGetter ?? (SpeedGaugeCache.SpeedValueGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedValue)), SpeedGaugeCache.SpeedValueSetter ?? (SpeedGaugeCache.SpeedValueSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedValue)));
 			SpeedDeltaBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedDeltaGetter ?? (SpeedGaugeCache.SpeedDeltaGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedDelta)), SpeedGaugeCache.SpeedDeltaSetter ?? (SpeedGaugeCache.SpeedDeltaSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedDelta)));
-			TargetBinding = NetSerializers.A<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(d));
+			TargetBinding = NetSerializers.A<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(FindById));
 			ModeSource = LqFactory.Create<byte>(Priority.High);
 			if (IsMaster)
 			{

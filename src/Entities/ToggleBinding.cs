@@ -49,7 +49,7 @@ namespace Entities
 				NetSerializers.A(Priority.Medium, q => ((ToggleBinding)q).slider, delegate (Context q, Post r)
 				{
 					((ToggleBinding)q).slider = r;
-				}, d);
+				}, FindById);
 
 			flagSender =
 				LqFactory.Create(Priority.Medium, q => ((ToggleBinding)q).flag, delegate (Context q, bool r)

@@ -170,7 +170,7 @@ namespace Gameplay
 				EnergyShield shield = new EnergyShield("EnergyShield_5");
 				shield.SetLayer(GetLayer());
 				shield.Parent = this;
-				A((Context)shield);
+				AddChild((Context)shield);
 			}
 		}
 

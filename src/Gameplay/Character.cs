@@ -175,14 +175,14 @@ namespace Gameplay
 		{
 			// Spawns at the top of the model, offset half a unit left and one unit down from
 			// there.
-			A((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
+			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
 		public void AttachFloppy()
 		{
 			Floppy floppy = new Floppy();
 			floppy.Parent = this;
-			A((Context)floppy);
+			AddChild((Context)floppy);
 		}
 	}
 }

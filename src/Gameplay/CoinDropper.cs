@@ -58,7 +58,7 @@ namespace Gameplay
                 emitter.Velocity(rotation);
                 emitter.Scale(scale);
                 emitter.Restart();
-                A(new Screens.Emitter(emitter, false));
+                AddChild(new Screens.Emitter(emitter, false));
                 Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_coins_select", worldPosition, frame.Input.c(worldPosition));
                 // Turning off after the burst ensures it happens only once.
                 F(false);

@@ -302,12 +302,12 @@ namespace Gameplay
 			{
 				StatisticsUpdate.Schedule(this, StatisticsType.SnowmenBlownUp, StatisticsCategory.Sum, snowmanCount, thrower);
 			}
-			A(new DynamiteBlast(WorldPosition, BlastSize));
+			AddChild(new DynamiteBlast(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> hit in hits)
 			{
 				SceneObject source = hit.First;
 				Vector3 origin = hit.Second;
-				A(new ModelExplosion(source.RenderState.c(), origin, source.Velocity(), source.Position()));
+				AddChild(new ModelExplosion(source.RenderState.c(), origin, source.Velocity(), source.Position()));
 			}
 			// Scans a 2B by 2B grid of offsets from -B to B-1 and keeps cells strictly inside
 			// radius B; B=2 covers 12 cells.
@@ -327,7 +327,7 @@ namespace Gameplay
 						// Only cells whose DCY is above zero get a sprite.
 						if (map.GetTileAtCell(cellX, cellY).DCY > 0f)
 						{
-							A(new EffectSprite(PairFactory.Create(cellX, cellY), false));
+							AddChild(new EffectSprite(PairFactory.Create(cellX, cellY), false));
 						}
 					}
 				}

@@ -67,7 +67,7 @@ namespace Gameplay
 						emitter.Position(wagon.WorldPosition);
 						emitter.Velocity(wagon.Velocity());
 						emitter.Restart();
-						A((Context)new Emitter(emitter, false));
+						AddChild((Context)new Emitter(emitter, false));
 					}
 				}
 			}
@@ -79,7 +79,7 @@ namespace Gameplay
 			wagonSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as Hub).GetWagon(), delegate(Context entity, WagonBase value)
 			{
 				(entity as Hub).SetWagon(value);
-			}, d);
+			}, FindById);
 		}
 
 		public Hub(WagonBase wagon)
@@ -103,7 +103,7 @@ namespace Gameplay
 				{
 					// Adds the wagon as a child only when DCS is false on it, so it is not added
 					// twice.
-					A((Context)GetWagon());
+					AddChild((Context)GetWagon());
 				}
 				wagonSignal.Remove(this);
 			}

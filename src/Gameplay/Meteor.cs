@@ -489,7 +489,7 @@ namespace Gameplay
 				burst.Velocity(new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y)));
 				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqi);
 				burst.Restart();
-				A(new Emitter(burst, false));
+				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables
 				// itself.
 				F(false);
@@ -556,7 +556,7 @@ namespace Gameplay
 				debris.Position(origin);
 				debris.Velocity(new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y)));
 				debris.Restart();
-				A(new Emitter(debris, false));
+				AddChild(new Emitter(debris, false));
 				F(false);
 			}
 		}

@@ -63,7 +63,7 @@ namespace Gameplay
 			ownerSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as PitWallWrapper).owner, delegate(Context entity, Character value)
 			{
 				(entity as PitWallWrapper).owner = value;
-			}, d);
+			}, FindById);
 		}
 
 		public PitWallWrapper(Character wrapped)

@@ -244,7 +244,7 @@ namespace Screens
 			if (started)
 			{
 				navigator = new SpeedGauge(GetModeSetting().GetVariant());
-				AddEntity(navigator);
+				AddChild(navigator);
 				ActiveLayer.Add(navigator);
 			}
 		}
@@ -297,7 +297,7 @@ namespace Screens
 				Map.GetMapParts().Last().Suppressed = true;
 				evaluator = new Station();
 				EvaluatorNotifier.Remove(this);
-				AddEntity(evaluator);
+				AddChild(evaluator);
 				CreateBoard();
 				QueueStartLayer();
 				WaitForMapParts();
@@ -600,7 +600,7 @@ namespace Screens
 			Board2 = new Train(Map.Tracks.Count);
 			BoardNotifier.Remove(this);
 			Map.Tracks.Add(Board2);
-			AddEntity(Board2);
+			AddChild(Board2);
 			Board2.RestoreWagons();
 			ConfigureBoard();
 			navigator.SetTarget(Board2);
@@ -730,7 +730,7 @@ namespace Screens
 				ScrewPart screw = Map.GetNodeOnTile(TrackMap.ToTile(worker.WorldPosition)) as ScrewPart;
 				if (screw != null)
 				{
-					AddEntity(new ItemSlot(screw));
+					AddChild(new ItemSlot(screw));
 					screw.Destroy(false);
 					worker.MoveTowardTarget(0.5f, 0.1f);
 				}
@@ -765,7 +765,7 @@ namespace Screens
 			GridPoint2 tile = TrackMap.ToTile(GetCursor().WorldPosition);
 			tile = PairFactory.Create(tile.X, tile.Y + 1);
 			Character character = Map.GetNodeOnTile(tile) as Character;
-			AddEntity(new ModelExplosion(character.RenderState.GetModel(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+			AddChild(new ModelExplosion(character.RenderState.GetModel(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			character.Destroy(false);
 			Map.GetNodeAtCell(tile.X + 1, tile.Y - 1).Destroy(false);
 			Map.GetNodeAtCell(tile.X - 1, tile.Y - 1)?.Destroy(false);
@@ -1243,19 +1243,19 @@ namespace Screens
 			{
 				Door = new Breakable();
 				Door.SetLayer(Board2.GetBiome());
-				AddEntity(Door);
+				AddChild(Door);
 				DoorNotifier.Remove(this);
 			}
 			if (Gate == null || Gate.Removed)
 			{
 				Gate = new Barrel();
-				AddEntity(Gate);
+				AddChild(Gate);
 				GateNotifier.Remove(this);
 			}
 			if (Trap == null || Trap.Removed)
 			{
 				Trap = new Gameplay.Rock();
-				AddEntity(Trap);
+				AddChild(Trap);
 				TrapNotifier.Remove(this);
 			}
 			if (!(Door.Parent is BuffWagon))

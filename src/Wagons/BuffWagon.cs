@@ -202,7 +202,7 @@ namespace Wagons
 			}, delegate(Context q, Breakable r)
 			{
 				((BuffWagon)q).bucket = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.ChargeNotifier = LqFactory.Create<float>(Priority.High, delegate(Context q)
 			{
 				return ((BuffWagon)q).Charge;
@@ -411,7 +411,7 @@ namespace Wagons
 						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
-							A(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));
+							AddChild(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));
 						}
 					}
 				}

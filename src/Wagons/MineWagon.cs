@@ -205,7 +205,7 @@ namespace Wagons
 			}, delegate(Context q, MaterialBlock r)
 			{
 				((MineWagon)q).LinkedOre = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.RateNotifier = this.beamTimer.Sampler();
 		}
 		

@@ -136,7 +136,7 @@ namespace Wagons2
             onPendingCraftChanged = NetSerializers.A<SceneObject>(Priority.Low, (Context q) => (q as CraftWagon).pendingCraft, delegate (Context q, SceneObject value)
             {
                 pendingCraft = value;
-            }, d);
+            }, FindById);
             onCraftingChanged = LqFactory.Create<bool>(Priority.High, (Context q) => IsActive(), delegate (Context q, bool value)
             {
                 (q as CraftWagon).SetActive(value);

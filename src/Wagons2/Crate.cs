@@ -152,11 +152,11 @@ namespace Wagons2
 				// disappears.
 				if (definition.ExplosionRadiusOnTimeover > 0)
 				{
-					Spawn(new DynamiteBlast(WorldPosition, definition.ExplosionRadiusOnTimeover));
+					AddChild(new DynamiteBlast(WorldPosition, definition.ExplosionRadiusOnTimeover));
 				}
 				else if (definition.DeleteWithParticleExplosion)
 				{
-					Spawn(new ModelSpawner(WorldPosition, Velocity(), definition.Id));
+					AddChild(new ModelSpawner(WorldPosition, Velocity(), definition.Id));
 				}
 				Destroy(false);
 				return;

@@ -205,7 +205,7 @@ namespace Wagons2
           {
             // After the handover the ghost goes to sleep, and Remove skips the base call while the
             // state is Pursue.
-            Spawn(new Pursuit(target, ChaseRange));
+            AddChild(new Pursuit(target, ChaseRange));
             SetAwake(false);
             return;
           }

@@ -72,7 +72,7 @@ namespace Wagons2
                 {
                     value.RenderState.A(AnimationData.Type.IdleCraft);
                 }
-            }, d);
+            }, FindById);
             railSlotChanged = NetSerializers.A<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot2, delegate (Context q, MaterialBlock value)
             {
                 (q as RailCraftWagon).craftSlot2 = value;
@@ -80,11 +80,11 @@ namespace Wagons2
                 {
                     value.RenderState.A(AnimationData.Type.IdleCraft);
                 }
-            }, d);
+            }, FindById);
             outputChanged = NetSerializers.A<SceneObject>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftOutput, delegate (Context q, SceneObject value)
             {
                 (q as RailCraftWagon).craftOutput = value;
-            }, d);
+            }, FindById);
             // Senders are created before base.Initialize, the reverse of CraftWagon.
             base.Initialize();
         }

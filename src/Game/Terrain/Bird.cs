@@ -111,7 +111,7 @@ namespace Game.Terrain
 
             if (active)
             {
-                A(new Components.TimedActor(45f, this, true));
+                AddChild(new Components.TimedActor(45f, this, true));
             }
         }
 

@@ -43,7 +43,7 @@ namespace Game.Terrain
             {
                 // The cloud is handed to a timed actor with 70, which is meant to end it after its
                 // crossing.
-                A(new Components.TimedActor(70f, this, true));
+                AddChild(new Components.TimedActor(70f, this, true));
             }
         }
 

@@ -175,12 +175,12 @@ namespace Game.Terrain
 				}
 			}
 			// The strike uses BlastSize as its radius and applies its own damage to Workers.
-			A(new TentacleStrike(WorldPosition, BlastSize));
+			AddChild(new TentacleStrike(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> item2 in list2)
 			{
 				SceneObject cka = item2.First;
 				Vector3 ckB = item2.Second;
-				A(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			OnSplash?.Invoke(list2.Select((Pair<SceneObject, Vector3> q) => q.First).ToList());
 		}

@@ -87,7 +87,7 @@ namespace Game.Terrain
 			TargetBinding = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as Snowball).thrower, delegate(Context q, Worker r)
 			{
 				(q as Snowball).thrower = r;
-			}, d);
+			}, FindById);
 		}
 
 		public Snowball(Worker q, Vector3 r, Vector3 s)
@@ -114,7 +114,7 @@ namespace Game.Terrain
 				// Landing below 0.1 height ends in a splash with no target.
 				if (position.Z < 0.1f)
 				{
-					A(new TentacleHitEffect(null, WorldPosition));
+					AddChild(new TentacleHitEffect(null, WorldPosition));
 					F(false);
 				}
 			}
@@ -140,11 +140,11 @@ namespace Game.Terrain
 				// a splash with no target.
 				if (item is Worker && !(item as Worker).IsDead())
 				{
-					A(new TentacleHitEffect(item as Worker, WorldPosition));
+					AddChild(new TentacleHitEffect(item as Worker, WorldPosition));
 				}
 				else
 				{
-					A(new TentacleHitEffect(null, WorldPosition));
+					AddChild(new TentacleHitEffect(null, WorldPosition));
 				}
 			}
 			if (u > 0)
