@@ -216,7 +216,7 @@ namespace Scripting
 			Register(91, typeof(TrackSegment), () => new TrackSegment());
 			Register(92, typeof(MineCart), () => new MineCart(null, null));
 			Register(93, typeof(CartLink), () => new CartLink(null));
-			Register(94, typeof(TerrainMarker), () => new TerrainMarker());
+			Register(94, typeof(TrackEnd), () => new TrackEnd());
 			Register(95, typeof(BoxWagon), () => new BoxWagon());
 			Register(96, typeof(CraftingWagon), () => new CraftingWagon());
 			Register(97, typeof(SuperchargerWagon), () => new SuperchargerWagon());
@@ -225,8 +225,8 @@ namespace Scripting
 			Register(100, typeof(CannonFireEffect), () => new CannonFireEffect(Microsoft.Xna.Framework.Vector3.Zero));
 			Register(101, typeof(QuickVersusLevel), () => new QuickVersusLevel(null, null));
 			Register(102, typeof(EndlessRougeScene), () => new EndlessRougeScene(null, null));
-			Register(902, typeof(TerrainPatch), () => new TerrainPatch(null, null));
-			Register(903, typeof(TerrainPatch.Segment), () => new TerrainPatch.Segment());
+			Register(902, typeof(PlayScene), () => new PlayScene(null, null));
+			Register(903, typeof(PlayScene.UnitSlot), () => new PlayScene.UnitSlot());
 			Register(103, typeof(CrateEntity), () => new CrateEntity(null));
 			Register(104, typeof(Wagon), () => new Wagon(null, 0, ItemKind.Default, 0));
 			Register(105, typeof(StandScreen), () => new StandScreen(null));
@@ -287,7 +287,7 @@ namespace Scripting
 			Register(208, typeof(SettingsButton), () => new SettingsButton());
 			Register(209, typeof(GameModeButton), () => new GameModeButton(GameEngine.GameMode.None, null));
 			Register(210, typeof(LobbyMenu), () => new LobbyMenu());
-			Register(211, typeof(LobbyOption), () => new LobbyOption());
+			Register(211, typeof(TutorialOption), () => new TutorialOption());
 			Register(212, typeof(ToggleOption), () => new ToggleOption(false));
 			Register(213, typeof(SettingsScreen), () => new SettingsScreen(null));
 			Register(214, typeof(Meteor), () => new Meteor(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero));

@@ -454,7 +454,7 @@ namespace Game.Terrain
 				{
 					start.PlaceContentAt(column, 1, new TrackPiece());
 				}
-				start.PlaceContentAt(start.Width - 1, 1, new EmptyTile2());
+				start.PlaceContentAt(start.Width - 1, 1, new TrackEnd());
 				boards.Add(start);
 				// Segment stream seeded by 1000002 + biome, separate from the target draw.
 				boards.AddRange(EndlessRougeScene.BuildSegments(biome, new Loader((ulong)saveCode.GetSeed(), 1000002ul + ((uint)biome)), saveCode.GetVariant()));
@@ -592,7 +592,7 @@ namespace Game.Terrain
 			chunk.ScrollY = 2;
 			chunk.PlaceContentAt(0, 2, new TrackPiece(true, false));
 			chunk.PlaceContentAt(1, 2, new Hub(null));
-			chunk.PlaceContentAt(2, 2, new EmptyTile2());
+			chunk.PlaceContentAt(2, 2, new TrackEnd());
 			Character character = new Character(kind);
 			if (kind != Kind.Option6)
 			{
