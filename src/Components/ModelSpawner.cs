@@ -15,7 +15,7 @@ namespace Components
     /// One-shot spawner: on its first resize it emits a particle burst from the item's model, then
     /// removes itself.
     /// </summary>
-    public sealed class ModelSpawner : Context, IScalable, IUpdatable
+    public sealed class ModelSpawner : Context, IScalable, Scripting.IUpdatable
     {
         private Sender positionSender;
 
@@ -38,7 +38,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(positionSender, directionSender, baseSender);
+            buffer.PushAll(positionSender, directionSender, Slot);
         }
 
         public override void Initialize()
@@ -96,12 +96,12 @@ namespace Components
             // but the spawner is still destroyed.
             if (model != null && model.GetParts() != null && model.GetParts().Count > 0)
             {
-                ParticleEmitter emitter = new ParticleEmitter(model.GetParts()[0], ParticleEmitter.EmitterPreset.Rain);
+                Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(model.GetParts()[0], Profiles.ParticleEmitter.EmitterPreset.Rain);
                 emitter.Position(position);
                 emitter.Velocity(direction);
                 emitter.Scale(definition.Scale);
                 emitter.Restart();
-                Spawn(new Emitter(emitter, false));
+                AddChild(new Emitter(emitter, false));
             }
             Destroy(false);
         }

@@ -42,14 +42,14 @@ namespace Entities
 
         public void Resize(UpdateContext q)
         {
-            if (BEF)
+            if (IsReplayed)
             {
                 return;
             }
             Pair<string, string> pair = PairFactory.Create<string, string>((string)voterId, (string)targetId);
             bool handled = false;
             bool added = false;
-            if (q.Input.CoX.IsAssigned && !q.Input.DCs && !q.Input.CoX.Get(q.Input).Contains(pair))
+            if (q.Input.CoX.IsAssigned && !q.Input.Removed && !q.Input.CoX.Get(q.Input).Contains(pair))
             {
                 NameMatcher matcher = new NameMatcher();
                 added = true;

@@ -31,11 +31,11 @@ namespace Entities
             locomotiveSync = Statistics.NetSerializers.A<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
             {
                 ((ShopPlacement)context).locomotive = value;
-            }, d);
+            }, FindById);
             trainSync = Statistics.NetSerializers.A<Effects.Train>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).train, delegate (Scripting.Context context, Effects.Train value)
             {
                 ((ShopPlacement)context).train = value;
-            }, d);
+            }, FindById);
             base.Initialize();
         }
 
@@ -52,8 +52,8 @@ namespace Entities
                 // The speed is reset to the train's current X value before any other change.
                 train.SetCurrentSpeed(train.aI().X);
                 // Progress, notifications and the network message are skipped for linked
-                // locomotives and when BEF is set.
-                if (!BEF && !(locomotive is Wagons.LinkedLocomotive))
+                // locomotives and when IsReplayed is set.
+                if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                 {
                     Profiles.ProgressSaveData progress = Protocols.GameContext.GetCurrent().GetMenuController();
                     if (((Components.SceneObject)locomotive).GetLayer() == Contracts.Kind.Option8)
@@ -110,12 +110,12 @@ namespace Entities
 
                 // The locomotive is only applied once: it is marked placed and detached before the
                 // train class changes.
-                if (DCq && !locomotive.GetLayer())
+                if (IsMaster && !locomotive.GetLayer())
                 {
                     locomotive.ApplyState(true);
                     locomotive.Parent = null;
                     train.SetTrainClass(((Components.SceneObject)locomotive).GetLayer());
-                    if (!BEF && !(locomotive is Wagons.LinkedLocomotive))
+                    if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                     {
                         Statistics.GameApp.Network?.A(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
                     }

@@ -71,7 +71,7 @@ namespace Entities
 
 		public void UpdateColor(UpdateContext q)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

@@ -28,9 +28,9 @@ namespace Gameplay
         /// </summary>
         public bool hasFelled;
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         protected override void OnParentAssigned(IMovable parent)

@@ -170,7 +170,7 @@ namespace Gameplay
 				EnergyShield shield = new EnergyShield("EnergyShield_5");
 				shield.SetLayer(GetLayer());
 				shield.Parent = this;
-				A((Context)shield);
+				AddChild((Context)shield);
 			}
 		}
 
@@ -252,7 +252,7 @@ namespace Gameplay
 
 		protected override void OnParentRemoved(IMovable parent)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}
@@ -261,9 +261,9 @@ namespace Gameplay
 			// On the ground the bar sits lower and to the side, at alpha 200 instead of 255.
 			barOffset = new Vector3(-0.45f, 0f, 0.35f);
 			barAlpha = 200;
-			if (DCq && parent != null)
+			if (IsMaster && parent != null)
 			{
-				// When DCq holds, dropping may make a train entity from the parent, and the bucket
+				// When IsMaster holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
 				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.J(), this);
 				if (train != null)

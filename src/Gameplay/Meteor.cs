@@ -137,7 +137,7 @@ namespace Gameplay
 			base.OnEnabledChanged(q);
 			if (q)
 			{
-				((Context)this).A(new TimedActor(45f, this, true));
+				((Context)this).AddChild(new TimedActor(45f, this, true));
 			}
 		}
 
@@ -157,13 +157,13 @@ namespace Gameplay
 				if (!affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 			}
-			// Everything below runs only when the DCq flag is set on this meteor; the worker item
+			// Everything below runs only when the IsMaster flag is set on this meteor; the worker item
 			// grab above does not depend on it.
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				bool hide = target.Hidden;
 				bool drop = false;
@@ -239,7 +239,7 @@ namespace Gameplay
 				if (drop && !affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 				if (hide)
@@ -257,7 +257,7 @@ namespace Gameplay
 
 		public void Attach(UpdateContext q)
 		{
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				((SceneNode)this).Position2 = Position2 + Speed * Direction * (float)q.Time.ElapsedGameTime.TotalSeconds;
 				// The height change is pushed once per frame after the position step.
@@ -276,7 +276,7 @@ namespace Gameplay
 				if (Position2.Z < 0f && !hasImpacted)
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
-					((Context)this).A(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
+					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
 					F(false);
 				}
 			}
@@ -351,7 +351,7 @@ namespace Gameplay
 			if (DistanceTo(q.J()) < 0.5f)
 			{
 				SceneObject u = q as SceneObject;
-				if (!((Context)u).DCs)
+				if (!((Context)u).Removed)
 				{
 					HitObject(context, u, false);
 				}
@@ -422,7 +422,7 @@ namespace Gameplay
 				if (q.Child != null)
 				{
 					BridgeSupport newSupport = new BridgeSupport();
-					((Context)this).A(newSupport);
+					((Context)this).AddChild(newSupport);
 					newSupport.Parent = crater;
 					while (q.Child != null)
 					{
@@ -489,7 +489,7 @@ namespace Gameplay
 				burst.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqi);
 				burst.Restart();
-				A(new Emitter(burst, false));
+				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables
 				// itself.
 				F(false);
@@ -556,7 +556,7 @@ namespace Gameplay
 				debris.Position = origin;
 				debris.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				debris.Restart();
-				A(new Emitter(debris, false));
+				AddChild(new Emitter(debris, false));
 				F(false);
 			}
 		}

@@ -29,9 +29,9 @@ namespace Gameplay
 		/// </summary>
 		public bool hasMined;
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		protected override void OnParentAssigned(IMovable parent)

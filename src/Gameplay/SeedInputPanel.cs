@@ -130,7 +130,7 @@ namespace Gameplay
 				{
 					return;
 				}
-				lockedControllers[worker.DCT] = worker.GetAssignedController();
+				lockedControllers[worker.EntityId] = worker.GetAssignedController();
 			}
 		}
 
@@ -152,7 +152,7 @@ namespace Gameplay
 			SetEditing(false);
 			foreach (Worker worker in context.Input.GetUnits())
 			{
-				if (worker.DCP && lockedControllers.ContainsKey(worker.DCT))
+				if (worker.IsOwner && lockedControllers.ContainsKey(worker.EntityId))
 				{
 					(worker as Game.Terrain.PhysicsBody).Thrust(Vector3.Zero);
 				}
@@ -212,7 +212,7 @@ namespace Gameplay
 				}
 				foreach (Worker worker in context.Input.GetUnits())
 				{
-					if (lockedControllers.ContainsKey(worker.DCT))
+					if (lockedControllers.ContainsKey(worker.EntityId))
 					{
 						(worker as Game.Terrain.PhysicsBody).Thrust(Vector3.Zero);
 						// Holding the text back button ends the edit.

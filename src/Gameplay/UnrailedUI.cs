@@ -69,12 +69,12 @@ namespace Gameplay
 			textBox.a(edgeActivation);
 			if (firstPress == false && this.guiEvent.IsRunning)
 			{
-				// The sound key carries DCT, so stopping it ends only this button's loop.
-				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + DCT);
+				// The sound key carries EntityId, so stopping it ends only this button's loop.
+				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
 			}
 			else if (!this.guiEvent.IsRunning)
 			{
-				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + DCT);
+				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + EntityId);
 			}
 			firstPress = this.guiEvent.IsRunning;
 		}

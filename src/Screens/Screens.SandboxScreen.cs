@@ -708,7 +708,7 @@ namespace Screens
 			{
 				return Vector3.Distance(GetCursor().WorldPosition, head) < 1f;
 			}
-			if (GetCursor().IsDestroyed)
+			if (GetCursor().Removed)
 			{
 				return Map.GetTileAt(TrackMap.ToTile(Board2.GetHeadPosition())).Position3.X <= 3;
 			}
@@ -936,7 +936,7 @@ namespace Screens
 				objectsPlaced = false;
 				Board2.autoReverse = true;
 				bool closeToCursor = Vector3.Distance(GetCursor().WorldPosition, Board2.GetHeadPosition()) < 4f;
-				if (!approachTimer.IsRunning() && GetCursor().IsDestroyed)
+				if (!approachTimer.IsRunning() && GetCursor().Removed)
 				{
 					approachTimer.Start();
 					approachTimer.Reset(true);
@@ -1211,7 +1211,7 @@ namespace Screens
 				foreach (Breakable breakable in breakables.Items())
 				{
 					BuffWagon wagon = breakable.Parent as BuffWagon;
-					if (wagon == null || wagon.IsDestroyed)
+					if (wagon == null || wagon.Removed)
 					{
 						breakable.Destroy(true);
 					}
@@ -1239,20 +1239,20 @@ namespace Screens
 			{
 				return;
 			}
-			if (Door == null || Door.IsDestroyed)
+			if (Door == null || Door.Removed)
 			{
 				Door = new Breakable();
 				Door.SetLayer(Board2.GetBiome());
 				AddChild(Door);
 				DoorNotifier.Remove(this);
 			}
-			if (Gate == null || Gate.IsDestroyed)
+			if (Gate == null || Gate.Removed)
 			{
 				Gate = new Barrel();
 				AddChild(Gate);
 				GateNotifier.Remove(this);
 			}
-			if (Trap == null || Trap.IsDestroyed)
+			if (Trap == null || Trap.Removed)
 			{
 				Trap = new Gameplay.Rock();
 				AddChild(Trap);
@@ -1275,7 +1275,7 @@ namespace Screens
 		{
 			Vector3 head = Board2.GetHeadCar().WorldPosition;
 			Vector3 below = Board2.GetHeadCar().WorldPosition + new Vector3(0f, -1f, 0f);
-			if (resource.Parent != null && !(resource.Parent is WorldObject) && !(resource.Parent as Context).IsDestroyed)
+			if (resource.Parent != null && !(resource.Parent is WorldObject) && !(resource.Parent as Context).Removed)
 			{
 				return;
 			}

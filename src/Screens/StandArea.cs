@@ -237,9 +237,9 @@ namespace Screens
       secondHint.Draw(q);
     }
 
-    public override void ReleaseChildren()
+    public override void Destroy()
     {
-      base.ReleaseChildren();
+      base.Destroy();
       if (firstHint != null)
         firstHint.Release();
       if (secondHint == null)

@@ -23,7 +23,7 @@ using Components;
 using Interop2;
 using Game.Terrain;
 
-public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor, IRenderContext {
+public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext {
 	public const int CheckColumn = 20;
 
 	private Sender layerSender;
@@ -340,7 +340,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		if (x < 0 || y < 0 || x >= GetWidth() || y >= GetHeight())
 			return null;
 		Context occupant = tiles[x, y].Child as Context;
-		if (occupant != null && occupant.IsRemoved)
+		if (occupant != null && occupant.Removed)
 			return null;
 		return occupant as IMovable;
 	}
@@ -517,7 +517,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	private void UpdateFading(UpdateContext context) {
-		if (IsRemoved)
+		if (Removed)
 			return;
 		// Waits for pending mesh work so regions are built from up-to-date tiles.
 		if (needsRebuild)

@@ -205,7 +205,7 @@ namespace Wagons
 			}, delegate(Context q, MaterialBlock r)
 			{
 				((MineWagon)q).LinkedOre = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.RateNotifier = this.beamTimer.Sampler();
 		}
 		
@@ -524,7 +524,7 @@ namespace Wagons
 		{
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();
@@ -542,7 +542,7 @@ namespace Wagons
 			}
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();

@@ -79,10 +79,10 @@ namespace Wagons
       bottomSpinSignal = bottomSpin.Sampler();
       topOffset = LqFactory.Create<int>(Priority.High, 0);
       bottomOffset = LqFactory.Create<int>(Priority.High, 0);
-      if (DCq)
+      if (IsMaster)
       {
         // A wheel has 12 frames and 4 symbols, so each symbol is 3 frames apart. Only the side
-        // where DCq holds picks the random starting symbol, and the value then syncs to the
+        // where IsMaster holds picks the random starting symbol, and the value then syncs to the
         // others.
         topOffset.Set(rng.NextIntInRange(0, 4) * 3, this);
         bottomOffset.Set(rng.NextIntInRange(0, 4) * 3, this);
@@ -206,7 +206,7 @@ namespace Wagons
       // DCq holds actually starts the timer.
       if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
-        if (!q && DCq)
+        if (!q && IsMaster)
         {
           leverTimer.Stop();
           leverTimer.Start();
@@ -380,7 +380,7 @@ namespace Wagons
     /// A projectile node that carries prize children along a ballistic arc and places them when it
     /// drops below ground.
     /// </summary>
-    public class FallingItem : SceneNode, IMovement, IUpdatable, IAffected
+    public class FallingItem : SceneNode, IMovement, Scripting.IUpdatable, IAffected
     {
       public Vector3 Gravity = new Vector3(0.0f, 0.0f, -12f);
       public Vector3 Velocity3 = Vector3.Zero;

@@ -72,9 +72,9 @@ namespace Wagons2
             return null;
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         /// <summary>
