@@ -94,9 +94,9 @@ namespace Components
             Contracts.ModelAsset model = GameContext.GetCurrent().GetScreenManager().GetModel(definition.Model);
             // Only the first model part feeds the emitter; a model with no parts spawns nothing,
             // but the spawner is still destroyed.
-            if (model != null && model.GetParts() != null && model.GetParts().Count > 0)
+            if (model != null && model.GetFrames() != null && model.GetFrames().Count > 0)
             {
-                ParticleEmitter emitter = new ParticleEmitter(model.GetParts()[0], ParticleEmitter.EmitterPreset.Rain);
+                ParticleEmitter emitter = new ParticleEmitter(model.GetFrames()[0], ParticleEmitter.EmitterPreset.Rain);
                 emitter.Position(position);
                 emitter.Velocity(direction);
                 emitter.Scale(definition.Scale);

@@ -388,12 +388,12 @@ namespace Components
 				// It is never shown for II nodes.
 				if (!(node is II) && (i < this.Nodes.Count - 1 || node != null || this.emptyTailFrames > 3))
 				{
-					this.circleModel.A(Matrix.CreateTranslation(position), frame.Input2, Permissions.Combo143);
+					this.circleModel.Draw(Matrix.CreateTranslation(position), frame.Input2, Permissions.Combo143);
 				}
 				if (i > 0)
 				{
 					// Relies on UpdateLineMatrices having filled the segment matrices this frame.
-					this.lineModel.A(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo143);
+					this.lineModel.Draw(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo143);
 				}
 				if (node is IEntityMover)
 				{
@@ -418,7 +418,7 @@ namespace Components
 				SceneObject node = this.Nodes[i];
 				if (i > 0)
 				{
-					PingLine.lineMaskModel.A(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo76);
+					PingLine.lineMaskModel.Draw(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo76);
 				}
 			}
 		}
@@ -455,7 +455,7 @@ namespace Components
 				// Snaps to tile centres. For example, x = 2.3 becomes round(2.8) - 0.5 = 2.5.
 				position.X = (float)Math.Round((double)(position.X + 0.5f)) - 0.5f;
 				position.Y = (float)Math.Round((double)(position.Y + 0.5f)) - 0.5f;
-				this.selectorModel.c().A(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
+				this.selectorModel.GetMesh().A(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
 			}
 		}
 	}

@@ -74,7 +74,7 @@ namespace Components
         protected virtual void ApplyState(bool q)               { }
 
         [Browsable(false)]
-        public    float CurrentScale => RenderState?.d() ?? 0f;
+        public    float CurrentScale => RenderState?.GetHeight() ?? 0f;
 
         public override void ApplyAnimations()
         {
@@ -103,7 +103,7 @@ namespace Components
             {
                 // A pending override or a changed source mesh blanks the slice so the captured
                 // vertices are not drawn stale; otherwise the captured vertices are written back.
-                if (HasPendingOverride || renderState.c() != lastSource)
+                if (HasPendingOverride || renderState.GetMesh() != lastSource)
                 {
                     ClearVertexData();
                 }
@@ -113,7 +113,7 @@ namespace Components
                 }
             }
 
-            renderState.A(q.axw);
+            renderState.Update(q.axw);
         }
 
         public virtual void Remove(FrameContext q)
@@ -141,7 +141,7 @@ namespace Components
                 if (HasPendingOverride)
                     r |= Permissions.Option1;
 
-                renderState.A(TransformMatrix, q.Bpm, r);
+                renderState.Draw(TransformMatrix, q.Bpm, r);
             }
         }
 
@@ -152,7 +152,7 @@ namespace Components
             {
                 // Only the first part's bounds are used, transformed corner by corner into world
                 // space.
-                var q = RenderState.C()[0].GetBounds();
+                var q = RenderState.GetFrames()[0].GetBounds();
                 return new BoundingBox(Vector3.Transform(q.Min, TransformMatrix), Vector3.Transform(q.Max, TransformMatrix));
             }
         }
@@ -373,10 +373,10 @@ namespace Components
                 // vertices, then turned into bytes for SetData; 10 prior vertices of 32 bytes give
                 // an offset of 320.
                 uploadOffset = q.GetVertices().Count();
-                q.AddMesh(renderState.c(), TransformMatrix, false);
+                q.AddMesh(renderState.GetMesh(), TransformMatrix, false);
                 vertexData = q.GetVertices().Skip(uploadOffset).ToArray();
                 uploadOffset *= Marshal.SizeOf(typeof(ColoredVertex));
-                lastSource = renderState.c();
+                lastSource = renderState.GetMesh();
                 bufferHolder = r;
             }
         }
@@ -385,7 +385,7 @@ namespace Components
         {
             if (UsesVertexBuffer && GameContext.EnableExperiments)
             {
-                q.AddMesh(renderState.c(), TransformMatrix, false);
+                q.AddMesh(renderState.GetMesh(), TransformMatrix, false);
             }
         }
 

@@ -141,13 +141,13 @@ namespace Contracts
 			/// </summary>
 			public List<MeshNode> Build(ModelAsset q)
 			{
-				if (cache.ContainsKey(q.aUm))
+				if (cache.ContainsKey(q.Name))
 				{
-					return cache[q.aUm];
+					return cache[q.Name];
 				}
 				int frameCount = AnimationData.FrameCounts[animationType];
 				List<MeshNode> frames = new List<MeshNode>(frameCount);
-				MeshNode baseNode = q.f();
+				MeshNode baseNode = q.GetBaseMesh();
 				for (int i = 0; i < frameCount; i++)
 				{
 					Matrix transform = baseNode.BaseTransform;
@@ -164,7 +164,7 @@ namespace Contracts
 					frame.SetParent(baseNode.GetParent());
 					frames.Add(frame);
 				}
-				cache[q.aUm] = frames;
+				cache[q.Name] = frames;
 				return frames;
 			}
 
@@ -267,7 +267,7 @@ namespace Contracts
 		/// </summary>
 		public List<MeshNode> GetFrames(int q, AnimationData.Type r, ModelAsset s)
 		{
-			CacheKey key = new CacheKey(q, r, s.e());
+			CacheKey key = new CacheKey(q, r, s.Name);
 			CacheEntry entry = null;
 			if (entries.TryGetValue(key, out entry))
 			{

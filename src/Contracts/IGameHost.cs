@@ -20,21 +20,21 @@ namespace Contracts
     bool IsReady();
 
     [System.Runtime.CompilerServices.SpecialName]
-    Screen Screen();
+    AudioManager Screen();
 
-    Asset FindAsset(string name);
+    ModelAsset FindAsset(string name);
 
-    Slot FindSlot(int index);
+    MeshNode FindSlot(int index);
 
     int ReadyCount();
 
     /// <summary>
-    /// The default hj.Type.Idle is compiled into each caller, so changing it affects only
+    /// The default AnimationData.Type.Idle is compiled into each caller, so changing it affects only
     /// recompiled callers.
     /// </summary>
-    Slot CreateAsset(string name, hj.Type type = hj.Type.Idle);
+    MeshNode CreateAsset(string name, AnimationData.Type type = AnimationData.Type.Idle);
 
-    Model LoadModel(string name);
+    ModelAsset LoadModel(string name);
 
     Discord.Entry LoadSettings(string name);
 
@@ -58,8 +58,7 @@ namespace Contracts
     [System.Runtime.CompilerServices.SpecialName]
     float Scale();
 
-    [System.Runtime.CompilerServices.SpecialName]
-    Camera Camera();
+    AnimationCache GetAnimationCache();
 
     Statistics.Tile LoadEntries(string name);
 
@@ -113,9 +112,9 @@ namespace Contracts
     [System.Runtime.CompilerServices.SpecialName]
     List<Discord.Entry> Layers();
 
-    Protocols.HU.Instance[] Meshes();
+    Protocols.Strings.Instance[] Meshes();
 
-    Node FindNode(string name);
+    SpriteAnimation FindNode(string name);
 
     string GetPath(string name);
 

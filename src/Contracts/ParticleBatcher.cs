@@ -60,7 +60,7 @@ namespace Contracts
 			if(emitter.sourceNote != null)
 			{
 				foreach (Particle fragment in emitter.Particles())
-					emitter.sourceNote.A(renderer, fragment.data);
+					emitter.sourceNote.DrawInstance(renderer, fragment.data);
 			}
 			else
 			{

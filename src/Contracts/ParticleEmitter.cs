@@ -752,7 +752,7 @@ namespace Contracts
             {
                 foreach (Particle particle in Particles)
                 {
-                    sourceNote.A(renderer, particle.data);
+                    sourceNote.DrawInstance(renderer, particle.data);
                 }
             }
             else

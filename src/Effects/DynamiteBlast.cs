@@ -34,7 +34,7 @@ namespace Effects
 				// Distance is compared squared against RadiusSquared to avoid a square root.
 				if (entity is Worker && (entity as Context).DCP && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
 				{
-					Owner.A(new ModelExplosion((entity as Worker).RenderState.c(), position, entity.Velocity(), entity.Position()));
+					Owner.A(new ModelExplosion((entity as Worker).RenderState.GetMesh(), position, entity.Velocity(), entity.Position()));
 				}
 				return true;
 			}

@@ -94,7 +94,7 @@ namespace Gameplay
         {
             get
             {
-                return renderState.d();
+                return renderState.GetHeight();
             }
         }
 

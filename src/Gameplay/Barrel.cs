@@ -20,7 +20,7 @@ namespace Gameplay
         {
             this.renderState = GetPrimaryService().A("Axe_1");
             this.restAnimation = AnimationData.Type.Floor;
-            this.RenderState.A(this.restAnimation);
+            this.RenderState.Play(this.restAnimation);
         }
 
         public override void ReleaseChildren()

@@ -89,7 +89,7 @@ namespace Gameplay
 					// Filled state points the Tool labels at the water variants so the warning
 					// logic shows the right icon.
 					renderState = filledModel;
-					renderState.a(emptyModel);
+					renderState.Match(emptyModel);
 					// Filled restarts the movement countdown drawn as the bar; emptying stops it.
 					movement.Reset(true);
 					iconLabel = filledIconLabel;
@@ -102,7 +102,7 @@ namespace Gameplay
 				else
 				{
 					renderState = emptyModel;
-					renderState.a(filledModel);
+					renderState.Match(filledModel);
 					movement.Stop();
 					iconLabel = emptyIconLabel;
 					warningLabel = emptyWarningLabel;
@@ -257,7 +257,7 @@ namespace Gameplay
 				return;
 			}
 			GetTertiaryService().A("sfx_bucket_place", new Vector3?(WorldPosition), GetKind(), null);
-			renderState.A(restAnimation);
+			renderState.Play(restAnimation);
 			// On the ground the bar sits lower and to the side, at alpha 200 instead of 255.
 			barOffset = new Vector3(-0.45f, 0f, 0.35f);
 			barAlpha = 200;

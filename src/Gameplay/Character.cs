@@ -157,9 +157,9 @@ namespace Gameplay
 				}
 				break;
 			}
-			if (renderState.c() != null)
+			if (renderState.GetMesh() != null)
 			{
-				renderState.c().aUf = true;
+				renderState.GetMesh().aUf = true;
 			}
 			maskModel = GetPrimaryService().A("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just
@@ -175,7 +175,7 @@ namespace Gameplay
 		{
 			// Spawns at the top of the model, offset half a unit left and one unit down from
 			// there.
-			A((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
+			A((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.GetHeight()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
 		public void AttachFloppy()

@@ -49,15 +49,15 @@ namespace Gameplay
 				this.renderState = this.GetPrimaryService().LoadModel("RockHard");
 			}
 			// The hard-rock flag is set only when the model loads.
-			if (this.renderState.GetModel() != null) {
-				this.renderState.GetModel().IsHardRock = true;
+			if (this.renderState.GetMesh() != null) {
+				this.renderState.GetMesh().IsHardRock = true;
 			}
 			// The emitter is built once and later re-anchored to the new model.
 			if (this.emitter == null) {
-				this.emitter = new ParticleEmitter2(this.renderState.GetModel());
+				this.emitter = new ParticleEmitter2(this.renderState.GetMesh());
 			}
 			else {
-				this.emitter.Anchor(this.renderState.GetModel());
+				this.emitter.Anchor(this.renderState.GetMesh());
 			}
 			this.emitter.Transform(this.TransformMatrix);
 			this.emitter.SpawnForInput(this.neighborFlags);

@@ -63,7 +63,7 @@ namespace Gameplay
 					if (DCS)
 					{
 						GameContext.GetCurrent().GetUserSession().A("sfx_shop_item_place", position, GetLayer(), null);
-						ParticleEmitter emitter = new ParticleEmitter(wagon.RenderState.c(), ParticleEmitter.EmitterPreset.Default);
+						ParticleEmitter emitter = new ParticleEmitter(wagon.RenderState.GetMesh(), ParticleEmitter.EmitterPreset.Default);
 						emitter.Position(wagon.WorldPosition);
 						emitter.Velocity(wagon.Velocity());
 						emitter.Restart();

@@ -157,7 +157,7 @@ namespace Gameplay
 				if (!affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).A(new BlockDrop(target.RenderState.GetMesh(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 			}
@@ -239,7 +239,7 @@ namespace Gameplay
 				if (drop && !affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).A(new BlockDrop(target.RenderState.GetMesh(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 				if (hide)
@@ -276,7 +276,7 @@ namespace Gameplay
 				if (Position2.Z < 0f && !hasImpacted)
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
-					((Context)this).A(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
+					((Context)this).A(new ModelExplosion(renderState.GetMesh(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
 					F(false);
 				}
 			}
@@ -340,8 +340,8 @@ namespace Gameplay
 			// Pulses the inner glow between 0.75 and 1.25 of the base colour; the sine of a cosine
 			// gives a smooth wave with a period of about 1.57 seconds.
 			Vector4 glow = new Vector4((GetPrimaryService().a(42) * (float)(Math.Sin(Math.PI / 2 * Math.Cos(q.Time.TotalGameTime.TotalSeconds * 4d)) * 0.25 + 1d)).ToVector3(), 1f);
-			innerModel.A(TransformMatrix, q.Input2, glow, flags);
-			renderState.a(TransformMatrix, q.Input2, flags);
+			innerModel.DrawTinted(TransformMatrix, glow, q.Input2, flags);
+			renderState.Draw(TransformMatrix, q.Input2, flags);
 		}
 
 		private bool TryHitCandidate(UpdateContext context, IEntity q)

@@ -49,7 +49,7 @@ namespace Gameplay
 		/// </summary>
 		public void AddMineLevel(int q) {
 			if (q > this.mineLevel) {
-				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetModel(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 				debris.Position(this.WorldPosition);
 				// Debris count equals the number of levels gained; for example, going from 1 to 4
 				// emits 3.
@@ -225,10 +225,10 @@ namespace Gameplay
 			// The emitter is created once and re-anchored on later model changes so existing puffs
 			// are kept.
 			if (this.emitter == null) {
-				this.emitter = new ParticleEmitter2(this.renderState.GetModel());
+				this.emitter = new ParticleEmitter2(this.renderState.GetMesh());
 			}
 			else {
-				this.emitter.Anchor(this.renderState.GetModel());
+				this.emitter.Anchor(this.renderState.GetMesh());
 			}
 			this.emitter.Transform(this.TransformMatrix);
 			this.emitter.SpawnForInput(this.neighborFlags);
@@ -395,7 +395,7 @@ namespace Gameplay
 			// Stages 1 to the frame count map to frames 0 to count-1; 0 or depleted keep the
 			// default pose.
 			if (this.mineLevel >= 1 && this.mineLevel <= AnimationData.FrameCounts[AnimationData.Type.Mine]) {
-				this.renderState.SetAnimation(AnimationData.Type.Mine);
+				this.renderState.Play(AnimationData.Type.Mine);
 				this.renderState.SetFrame(this.mineLevel - 1);
 			}
 		}
@@ -463,7 +463,7 @@ namespace Gameplay
 			}
 			if (this.RenderState != null) {
 				foreach (Particle2 current in this.emitter.Puffs()) {
-					q.AddMesh(this.RenderState.GetModel(), current.Instance.World, false);
+					q.AddMesh(this.RenderState.GetMesh(), current.Instance.World, false);
 				}
 			}
 			else {
@@ -484,7 +484,7 @@ namespace Gameplay
 			this.uploadOffset = q.GetVertices().Count;
 			if (this.RenderState != null) {
 				foreach (Particle2 current in this.emitter.Puffs()) {
-					q.AddMesh(this.RenderState.GetModel(), current.Instance.World, false);
+					q.AddMesh(this.RenderState.GetMesh(), current.Instance.World, false);
 				}
 			}
 			else {
@@ -497,7 +497,7 @@ namespace Gameplay
 			this.vertexData = q.GetVertices().Skip(this.uploadOffset).ToArray<ColoredVertex>();
 			// The offset becomes bytes, for example 100 vertices times the vertex size.
 			this.uploadOffset *= Marshal.SizeOf(typeof(ColoredVertex));
-			this.lastSource = this.renderState.GetModel();
+			this.lastSource = this.renderState.GetMesh();
 			this.bufferHolder = r;
 		}
 

@@ -99,7 +99,7 @@ namespace Gameplay
 		{
 			if (q > this.chopCount)
 			{
-				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetTexture(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 				emitter.Position(this.WorldPosition);
 				emitter.capacity = q - this.chopCount;
 				emitter.surfaceType = this.GetLayer();
@@ -267,7 +267,7 @@ namespace Gameplay
 			int q = (this.GetTreeOrigin() == TreeOrigin.Planted) ? 1 : 3;
 			q += ((this.GetGrowthStage() == GrowthStage.Grown) ? 1 : 0);
 			this.renderState = this.GetPrimaryService().FindAsset(empty + q);
-			this.renderState.SetEnabled(false);
+			this.renderState.SetPlaying(false);
 		}
 
 		/// <summary>
@@ -426,7 +426,7 @@ namespace Gameplay
 			// or felled tree keeps its normal model.
 			if (this.chopCount >= 1 && this.chopCount <= AnimationData.FrameCounts[AnimationData.Type.Mine])
 			{
-				this.renderState.SetAnimation(AnimationData.Type.Mine);
+				this.renderState.Play(AnimationData.Type.Mine);
 				this.renderState.SetFrame(this.chopCount - 1);
 			}
 		}

@@ -21,7 +21,7 @@ namespace Gameplay
 		{
 			renderState = GetPrimaryService().A("Pickaxe_1");
 			restAnimation = AnimationData.Type.Floor;
-			RenderState.A(restAnimation);
+			RenderState.Play(restAnimation);
 		}
 
 		public override void ReleaseChildren()

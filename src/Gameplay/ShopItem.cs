@@ -167,7 +167,7 @@ namespace Gameplay
             base.OnParentRemoved(parent);
             if (renderState != null)
             {
-                renderState.A(Contracts.AnimationData.Type.Idle);
+                renderState.Play(Contracts.AnimationData.Type.Idle);
             }
 
             GetTertiaryService().A("sfx_shop_item_throw", WorldPosition, Contracts.Kind.Option0);
@@ -213,7 +213,7 @@ namespace Gameplay
         {
             if (!GetLayer())
             {
-                renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo143);
+                renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo143);
             }
         }
 
@@ -221,7 +221,7 @@ namespace Gameplay
         {
             if (!GetLayer())
             {
-                renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo76);
+                renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo76);
             }
         }
     }

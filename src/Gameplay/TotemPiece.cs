@@ -62,7 +62,7 @@ namespace Gameplay
             rotation.Z += 1f * (float)context.Time.ElapsedGameTime.TotalSeconds;
             InvalidateMatrix();
             ScrewBody.Update(context, true);
-            renderState.Advance(context.Time);
+            renderState.Update(context.Time);
         }
 
         public override void Remove(Interop2.FrameContext context)

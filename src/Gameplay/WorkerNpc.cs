@@ -184,7 +184,7 @@ namespace Gameplay
 		public override void Add(FrameContext frame)
 		{
 			base.Add(frame);
-			this.renderState.A(0.06f);
+			this.renderState.SetSpeed(0.06f);
 			// This acts only on a change, toggling showingTrailer so that each transition fades
 			// out the old banner and builds a new one exactly once.
 			if (this.owner.aR().b() != this.showingTrailer)
@@ -226,25 +226,25 @@ namespace Gameplay
 			{
 				if (this.carrying)
 				{
-					this.renderState.A(AnimationData.Type.Carry);
+					this.renderState.Play(AnimationData.Type.Carry);
 				}
 				else
 				{
-					this.renderState.A(AnimationData.Type.Walk);
+					this.renderState.Play(AnimationData.Type.Walk);
 				}
-				this.renderState.A(0.15f / Velocity2().Length());
+				this.renderState.SetSpeed(0.15f / Velocity2().Length());
 			}
 			else if (this.carrying)
 			{
-				this.renderState.A(AnimationData.Type.IdleCarry);
+				this.renderState.Play(AnimationData.Type.IdleCarry);
 			}
 			else if (Vector3.Distance(this.WorldPosition, this.goalPosition) <= 0.1f)
 			{
-				this.renderState.A(AnimationData.Type.Wave);
+				this.renderState.Play(AnimationData.Type.Wave);
 			}
 			else
 			{
-				this.renderState.A(AnimationData.Type.Idle);
+				this.renderState.Play(AnimationData.Type.Idle);
 			}
 			if (HeldPiece != null)
 			{
@@ -252,9 +252,9 @@ namespace Gameplay
 				{
 					// Children whose render state fails this check are synced to the worker's
 					// render state so that held pieces follow its animation.
-					if (!child.RenderState.A(29, RenderState.b(), RenderState))
+					if (!child.RenderState.IsSynced(29, RenderState.GetAnimationType(), RenderState))
 					{
-						child.RenderState.a(this.renderState);
+						child.RenderState.Match(this.renderState);
 					}
 				}
 			}

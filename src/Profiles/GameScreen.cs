@@ -179,12 +179,12 @@ namespace Profiles
         /// <summary>
         /// Returns null for every request, so callers must check before drawing.
         /// </summary>
-        public Model LoadModel(string name, AnimationData.Type type = AnimationData.Type.Idle, int variant = 0)
+        public ModelAsset LoadModel(string name, AnimationData.Type type = AnimationData.Type.Idle, int variant = 0)
         {
             return null;
         }
 
-        public Model LoadModel(string name)
+        public ModelAsset LoadModel(string name)
         {
             return null;
         }
@@ -232,7 +232,7 @@ namespace Profiles
             
         }
 
-        public AnimationCache Camera()
+        public AnimationCache GetAnimationCache()
         {
             return new AnimationCache();
         }

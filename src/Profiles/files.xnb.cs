@@ -633,12 +633,12 @@ namespace Profiles
 		/// </summary>
 		public MeshNode CreateAsset(string name, AnimationType type = AnimationType.Idle)
 		{
-			return this.FindAsset(name).a(type)[0];
+			return this.FindAsset(name).GetFrames(type)[0];
 		}
 
-		public Model LoadModel(string name)
+		public ModelAsset LoadModel(string name)
 		{
-			return this.models[name];
+			return this.FindAsset(name);
 		}
 
 		public Entry LoadSettings(string name)
@@ -1600,7 +1600,7 @@ namespace Profiles
 			{
 				if (!this.IsThemedVariant(current.Key) && !this.deferredModels.Contains(current.Key))
 				{
-					foreach (List<MeshNode> nodes in current.Value.F())
+					foreach (List<MeshNode> nodes in current.Value.GetMeshLists())
 					{
 						foreach (MeshNode node in nodes)
 						{
@@ -1632,7 +1632,7 @@ namespace Profiles
 				// key.
 				if (this.IsThemedVariant(current.Key) || this.deferredModels.Remove(current.Key))
 				{
-					foreach (List<MeshNode> nodes in current.Value.F())
+					foreach (List<MeshNode> nodes in current.Value.GetMeshLists())
 					{
 						foreach (MeshNode node in nodes)
 						{
@@ -1744,7 +1744,7 @@ namespace Profiles
 			{
 				// Add throws on a duplicate name, so every group name in models.xnb must be
 				// unique.
-				this.modelGroups.Add(asset.aUm, asset);
+				this.modelGroups.Add(asset.Name, asset);
 			}
 		}
 
@@ -2366,7 +2366,7 @@ namespace Profiles
 			return cache;
 		}
 
-		public AnimationCache Camera()
+		public AnimationCache GetAnimationCache()
 		{
 			return this.animationCache;
 		}

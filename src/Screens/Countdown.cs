@@ -25,8 +25,8 @@ namespace Screens
 		public Countdown() : base(false, Priority.Medium, Switch.Off)
 		{
 			this.model = global::Protocols.GameContext.GetCurrent().GetScreenManager().A("Numbers_1");
-			this.model.A(AnimationData.Type.Countdown);
-			this.model.A(false);
+			this.model.Play(AnimationData.Type.Countdown);
+			this.model.SetLooping(false);
 			((SceneNode)this).SetPosition(new Vector3(2f, 2f, 2f));
 		}
 
@@ -47,7 +47,7 @@ namespace Screens
 				this.offset.Z = 1.5f + 0.5f * num2;
 				((SceneNode)this).SetPosition(new Vector3(1.3f + 0.3f * num2));
 				// Plays the animation backwards as progress rises.
-				this.model.A(1f - q, true);
+				this.model.SetProgress(1f - q, true);
 				// The transform is built from Parent, so SetProgress needs a parent while the
 				// countdown is visible.
 				this.transform = (Matrix.CreateScale(scale) * Matrix.CreateTranslation(this.Parent.J() + position + this.offset));
@@ -62,7 +62,7 @@ namespace Screens
 			get
 			{
 				// The bounds come from the first mesh of the model under the current transform.
-				BoundingBox boundingBox = this.model.C()[0].G();
+				BoundingBox boundingBox = this.model.GetFrames()[0].G();
 				return new BoundingBox(Vector3.Transform(boundingBox.Min, this.transform), Vector3.Transform(boundingBox.Max, this.transform));
 			}
 		}
@@ -77,7 +77,7 @@ namespace Screens
 		{
 			if (this.visible)
 			{
-				this.model.A(this.transform, q.Input2, Permissions.Combo12);
+				this.model.Draw(this.transform, q.Input2, Permissions.Combo12);
 			}
 		}
 

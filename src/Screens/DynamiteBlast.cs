@@ -89,7 +89,7 @@ namespace Screens
             Matrix mat = Matrix.CreateTranslation(this.position);
             // Bounds come from the model's first mesh, moved to the current position with no
             // rotation or scale.
-            Microsoft.Xna.Framework.BoundingBox bb = this.model.Meshes()[0].GetBounds();
+            Microsoft.Xna.Framework.BoundingBox bb = this.model.GetFrames()[0].GetBounds();
             return new Microsoft.Xna.Framework.BoundingBox(Vector3.Transform(bb.Min, mat), Vector3.Transform(bb.Max, mat));
         }
 

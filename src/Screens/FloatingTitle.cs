@@ -33,7 +33,7 @@ namespace Screens
 
 		public float GetSpriteHeight()
 		{
-			return Sprite.E();
+			return Sprite.GetHeight();
 		}
 
 		public FloatingTitle(string key, Scripting.Switch state = Scripting.Switch.Off, bool localized = true, bool animated = true, float duration = 1.5f) : base(false, Callbacks.Priority.Medium, state)
@@ -111,7 +111,7 @@ namespace Screens
 		{
 			if (!DCs)
 			{
-				Sprite.c().A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
+				Sprite.GetMesh().A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
 			}
 		}
 	}

@@ -22,7 +22,7 @@ namespace Screens
         /// Carries over the screw's model, world position, velocity and position into the burst.
         /// </summary>
         public ItemSlot(Game.Terrain.ScrewPart screw)
-            : base(screw.RenderState.c(), screw.WorldPosition, screw.Velocity(), screw.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
+            : base(screw.RenderState.GetMesh(), screw.WorldPosition, screw.Velocity(), screw.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
         {
         }
 

@@ -315,7 +315,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			// Spawns on a random vertex of the model, falling back to the owner's model, then
 			// clears it so the particle is drawn as a sprite.
 			model = model ?? owner.RenderState;
-			ColoredVertex vertex = model.c().F().A(random);
+			ColoredVertex vertex = model.GetMesh().F().A(random);
 			if (!settings.RandomPosition)
 			{
 				vector = settings.Radius * vertex.Position;
@@ -424,7 +424,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			frame.Input2.A(particles[index].Sprite);
 			return;
 		}
-		List<MeshNode> list = model.C();
+		List<MeshNode> list = model.GetFrames();
 		// Model particles step through mesh frames by age, clamped to the last frame at end of
 		// life.
 		int frameIndex = (int)((1f - particles[index].NormalizedAge()) * (float)list.Count());

@@ -20,7 +20,7 @@ namespace Screens
         /// <summary>
         /// Takes its model, position, velocity and scale from the piece it replaces.
         /// </summary>
-        public SelectableTotem(Game.Terrain.ScrewPart part) : base(part.RenderState.GetModel(), part.WorldPosition, part.Velocity(), part.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
+        public SelectableTotem(Game.Terrain.ScrewPart part) : base(part.RenderState.GetMesh(), part.WorldPosition, part.Velocity(), part.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
         {
         }
 

@@ -633,7 +633,7 @@ namespace Statistics {
 			widget.InputState = worker.GetAssignedController();
 			// The anchor is raised by half of the value returned by d() on the worker's render
 			// state, so the picker sits above the worker rather than at its base.
-			widget.AnchorOffset = new Vector3(0f, 0f, worker.RenderState.d() / 2f);
+			widget.AnchorOffset = new Vector3(0f, 0f, worker.RenderState.GetHeight() / 2f);
 
 			return widget;
 		}

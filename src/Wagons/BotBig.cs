@@ -70,7 +70,7 @@ namespace Wagons
 				{
 					permissions |= Permissions.Option1;
 				}
-				renderState.A(TransformMatrix, frame.Input2, permissions);
+				renderState.Draw(TransformMatrix, frame.Input2, permissions);
 			}
 		}
 	}

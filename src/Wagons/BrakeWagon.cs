@@ -423,7 +423,7 @@ namespace Wagons
             {
                 return;
             }
-            if (!IsHidden() && (int)this.renderState.GetPass() == 0)
+            if (!IsHidden() && (int)this.renderState.GetAnimationType() == 0)
             {
                 // Shows brake uses left, e.g. 2 - 1 = 1.
                 q.Input2.GetTextRenderer().DrawText(string.Format("{0:0}", MaxBrakes() - this.brakeCount), this.WorldPosition + this.LabelOffset(), GetPrimaryService().GetFont(), 0.0026f, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option1);
@@ -456,11 +456,11 @@ namespace Wagons
                     }
                 }
                 this.closeTimer.ApplyState(q);
-                this.renderState.SetAnimation(AnimationData.Type.Deactivate);
+                this.renderState.Play(AnimationData.Type.Deactivate);
                 this.renderState.SyncTo(this.closeTimer, true);
                 if (this.closeTimer.IsExpired())
                 {
-                    this.renderState.SetAnimation(AnimationData.Type.Idle);
+                    this.renderState.Play(AnimationData.Type.Idle);
                     this.doorTimer.Stop();
                     return;
                 }
@@ -475,18 +475,18 @@ namespace Wagons
                     this.doorTimer.Restart(1f);
                 }
                 this.doorTimer.ApplyState(q);
-                this.renderState.SetAnimation(AnimationData.Type.Activate);
+                this.renderState.Play(AnimationData.Type.Activate);
                 this.renderState.SyncTo(this.doorTimer, true);
                 if (this.doorTimer.IsExpired())
                 {
-                    this.renderState.SetAnimation(AnimationData.Type.ActiveBrakeWagon);
+                    this.renderState.Play(AnimationData.Type.ActiveBrakeWagon);
                     this.closeTimer.Stop();
                     return;
                 }
             }
             else
             {
-                this.renderState.SetAnimation(AnimationData.Type.Idle);
+                this.renderState.Play(AnimationData.Type.Idle);
             }
         }
     }

@@ -458,7 +458,7 @@ namespace Wagons
 			if (this.bucket != null && Children.Contains(this.bucket))
 			{
 				this.bucket.Position2 = vector;
-				this.bucket.RenderState.A(AnimationData.Type.Idle);
+				this.bucket.RenderState.Play(AnimationData.Type.Idle);
 			}
 			if (this.BucketModel != null)
 			{
@@ -536,7 +536,7 @@ namespace Wagons
 				shieldPosition.Z = 0f;
 				// The shield sits on the ground plane, scaled slightly past the pulse radius.
 				shieldTransform = Matrix.CreateScale(ComputePulseRadius() + 0.1f) * Matrix.CreateTranslation(shieldPosition);
-				shieldModel.A(shieldTransform, new Vector4(1f, (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), 0f, 0f), q.Input2, permissions);
+				shieldModel.DrawTinted(shieldTransform, new Vector4(1f, (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), 0f, 0f), q.Input2, permissions);
 			}
 		}
 	}

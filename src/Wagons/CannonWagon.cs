@@ -289,7 +289,7 @@ namespace Wagons
                 cannonModel.SetPlaying(true);
                 cannonModel.SetSpeed(2f);
                 // Binds the shoot animation to the shot timer so both stay in step.
-                cannonModel.Bind(shotTimer, true);
+                cannonModel.SyncTo(shotTimer, true);
                 return;
             }
 

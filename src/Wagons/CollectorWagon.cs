@@ -275,13 +275,13 @@ namespace Wagons
             repeller.Update(q, true);
             if (!flag && this.loadTimer.IsRunning())
             {
-                RenderState.SetAnimation(AnimationData.Type.Collect);
+                RenderState.Play(AnimationData.Type.Collect);
                 // The sound key includes the train's path id, so each train has its own collector
                 // loop that can be stopped separately.
                 GetTertiaryService().PlaySoundByName("sfx_wagon_collector", WorldPosition, GetLayer(), "WColl" + GetTrain()?.GetPathId().ToString());
                 return;
             }
-            RenderState.SetAnimation(AnimationData.Type.Idle);
+            RenderState.Play(AnimationData.Type.Idle);
             GetTertiaryService().GetSoundHandle("WColl" + GetTrain()?.GetPathId().ToString())?.SetPlaying(false);
         }
 
@@ -426,7 +426,7 @@ namespace Wagons
             }
             foreach (var o in this.GetChildren<MaterialBlock>())
             {
-                o.RenderState.SetAnimation(AnimationData.Type.Idle);
+                o.RenderState.Play(AnimationData.Type.Idle);
                 if (o != GetLoadedBlock())
                 {
                     o.Position2 = vector;

@@ -238,7 +238,7 @@ namespace Wagons
 				{
 					Vector3 vector = q.Input.GetTileCenter(Bg().X()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;
-					needleModel.A(matrix, q.Input2, Permissions.Combo12);
+					needleModel.Draw(matrix, q.Input2, Permissions.Combo12);
 				}
 
 					break;
@@ -249,16 +249,16 @@ namespace Wagons
 				{
 					Vector3 vector2 = q.Input.GetTileCenter(Bg().X()) - WorldPosition;
 					float num2 = (float)System.Math.Atan2(vector2.Y, vector2.X);
-					symbolsModel.A(4);
+					symbolsModel.SetFrame(4);
 					Matrix matrix2 = Matrix.CreateScale(scale) * Matrix.CreateRotationZ(num2) * Matrix.CreateTranslation(WorldPosition);
-					symbolsModel.A(matrix2, q.Input2, Permissions.Combo12);
+					symbolsModel.Draw(matrix2, q.Input2, Permissions.Combo12);
 					break;
 				}
-				symbolsModel.A((int)GetNeedleState());
+				symbolsModel.SetFrame((int)GetNeedleState());
 				// Rotation is taken modulo pi/8, so symbols only wobble slightly instead of
 				// turning with the wagon.
 				Matrix matrix3 = Matrix.CreateScale(scale) * Matrix.CreateRotationZ((float)(rotation.Z % 0.39269908169872414)) * Matrix.CreateTranslation(WorldPosition);
-				symbolsModel.A(matrix3, q.Input2, Permissions.Combo12);
+				symbolsModel.Draw(matrix3, q.Input2, Permissions.Combo12);
 				if (GetNeedleState() != lastNeedleState)
 				{
 					// Both tests check Fault, so every change to a state other than Fault plays

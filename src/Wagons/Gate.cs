@@ -45,20 +45,20 @@ namespace Wagons
                 switch (this.state)
                 {
                     case Gate.GateState.Opened:
-                        renderState.A(AnimationData.Type.Opened);
+                        renderState.Play(AnimationData.Type.Opened);
                         return;
                     case Gate.GateState.Opening:
                         this.timer.Duration(Gate.OpeningDuration);
                         this.timer.Start();
-                        renderState.A(AnimationData.Type.Open);
+                        renderState.Play(AnimationData.Type.Open);
                         return;
                     case Gate.GateState.Holding:
                         this.timer.Duration(Gate.HoldingDuration);
                         this.timer.Start();
-                        renderState.A(AnimationData.Type.Open);
+                        renderState.Play(AnimationData.Type.Open);
                         return;
                     case Gate.GateState.Idle:
-                        renderState.A(AnimationData.Type.Idle);
+                        renderState.Play(AnimationData.Type.Idle);
                         return;
                 }
             }
@@ -79,7 +79,7 @@ namespace Wagons
         {
             this.timer.ApplyState(q);
             // The timer only drives the animation while the gate is Opening.
-            renderState.A(this.timer, this.GetWorldPosition() == Gate.GateState.Opening);
+            renderState.SyncTo(this.timer, this.GetWorldPosition() == Gate.GateState.Opening);
             if (this.timer.IsExpired())
             {
                 if (this.GetWorldPosition() == Gate.GateState.Holding)

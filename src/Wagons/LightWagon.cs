@@ -325,7 +325,7 @@ namespace Wagons
 
 			foreach (MaterialBlock block in GetChildren<MaterialBlock>())
 			{
-				block.RenderState.PlayAnimation(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if (block != Fuel)
 				{
 					block.Position2 = offset;

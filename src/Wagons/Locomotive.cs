@@ -174,7 +174,7 @@ namespace Wagons
       if (ObjectLookup.TryCast<Worker, IMovable>(Parent, out worker))
       {
         Quad<CountdownSnapshot<float, float, float>[], float[], float[], float[]> track;
-        if (GameContext.GetCurrent().GetScreenManager().GetAnimationCache().TryGetTrack(worker.GetWorkerId(), worker.RenderState.GetAnimationName(), "Wagon", out track))
+        if (GameContext.GetCurrent().GetScreenManager().GetAnimationCache().TryGetEntry(worker.GetWorkerId(), worker.RenderState.GetAnimationType(), "Wagon", out track))
         {
           // The same frame index reads the position arrays and the velocity snapshot, so all of
           // them must have an entry for every animation frame.

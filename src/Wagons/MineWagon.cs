@@ -450,15 +450,15 @@ namespace Wagons
 				LinkedOre.Position2 = vector;
 				// Remaining blocks stack above the burning ore, each offset by the height of the
 				// one below.
-				vector += new Vector3(0f, 0f, LinkedOre.RenderState.d());
+				vector += new Vector3(0f, 0f, LinkedOre.RenderState.GetHeight());
 			}
 			foreach (MaterialBlock block in GetChildren<MaterialBlock>())
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if ((Context)block != (Context)LinkedOre)
 				{
 					block.Position2 = vector;
-					vector += new Vector3(0f, 0f, block.RenderState.d());
+					vector += new Vector3(0f, 0f, block.RenderState.GetHeight());
 				}
 			}
 			Frozen();
@@ -504,12 +504,12 @@ namespace Wagons
 			}
 			if (this.fuelTimer.IsRunning() && !IsVisibleToCamera)
 			{
-				RenderState.A(AnimationData.Type.Crunch);
+				RenderState.Play(AnimationData.Type.Crunch);
 				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + Bg()?.GetPathId());
 			}
 			else
 			{
-				RenderState.A(AnimationData.Type.Idle);
+				RenderState.Play(AnimationData.Type.Idle);
 				GetTertiaryService().GetSoundHandle("WMine" + Bg()?.GetPathId())?.A(false);
 			}
 			this.leftBeam.Update(q, true);

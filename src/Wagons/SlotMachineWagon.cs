@@ -114,8 +114,8 @@ namespace Wagons
       };
       coH = new Vector3(-0.0625f, 0.0f, 1.2f);
       topWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
-      topWheel.A(AnimationData.Type.Spin);
-      topWheel.A(false);
+      topWheel.Play(AnimationData.Type.Spin);
+      topWheel.SetLooping(false);
 
       int num = 0;
       foreach (AccessMode mode1 in Enum.GetValues(typeof (AccessMode)))
@@ -129,8 +129,8 @@ namespace Wagons
         }
       }
       bottomWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
-      bottomWheel.A(AnimationData.Type.Spin);
-      bottomWheel.A(false);
+      bottomWheel.Play(AnimationData.Type.Spin);
+      bottomWheel.SetLooping(false);
     }
 
     protected override void CreateDash()
@@ -234,8 +234,8 @@ namespace Wagons
       // SetupVisuals.
       if (this.BE() == 1) num = 1.05f;
       if (this.BE() == 2) num = 1.1f;
-      s.Input2.A(topWheel.c(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
-      s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
+      s.Input2.A(topWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
+      s.Input2.A(bottomWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
 
     public override void Present(FrameContext q)
@@ -243,19 +243,19 @@ namespace Wagons
       base.Present(q);
       if (leverTimer.IsRunning() && !leverTimer.IsExpired())
       {
-        renderState.A(AnimationData.Type.ActivateLever);
-        renderState.A(leverTimer, true);
+        renderState.Play(AnimationData.Type.ActivateLever);
+        renderState.SyncTo(leverTimer, true);
       }
       else
-        renderState.A(AnimationData.Type.Idle);
+        renderState.Play(AnimationData.Type.Idle);
       if (topSpin.IsRunning())
         this.SetWheelFrame(topWheel, topSpin, (int) topOffset);
       else
-        topWheel.A((int) topOffset);
+        topWheel.SetFrame((int) topOffset);
       if (bottomSpin.IsRunning())
         this.SetWheelFrame(bottomWheel, bottomSpin, (int) bottomOffset);
       else
-        bottomWheel.A((int) bottomOffset);
+        bottomWheel.SetFrame((int) bottomOffset);
     }
 
     private Pair<AccessMode, AccessMode> PickOutcome()
@@ -284,7 +284,7 @@ namespace Wagons
       val *= r.Duration() / turnsPerSpin;
       int int32 = (int) Math.Round((double) (12 * val));
       int val2 = (s + int32)%12;
-      q.A(val2);
+      q.SetFrame(val2);
     }
 
     private void FillPrize(AccessMode q, SlotMachineWagon.FallingItem r)
@@ -361,11 +361,11 @@ namespace Wagons
       if (num <= 1) num = 1;
       this.renderState = this.GetPrimaryService().A("SlotMachineWagon_" + num);
       this.topWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
-      this.topWheel.A(AnimationData.Type.Spin);
-      this.topWheel.A(false);
+      this.topWheel.Play(AnimationData.Type.Spin);
+      this.topWheel.SetLooping(false);
       this.bottomWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
-      this.bottomWheel.A(AnimationData.Type.Spin);
-      this.bottomWheel.A(false);
+      this.bottomWheel.Play(AnimationData.Type.Spin);
+      this.bottomWheel.SetLooping(false);
       if (num == 1) this.coH = new Vector3(-0.0625f, 0.0f, 1.2f);
       if (num == 2) this.coH = new Vector3(-0.0625f, 0.0f, 1.3f);
       if (num == 3) this.coH = new Vector3(-0.0625f, 0.0f, 1.35f);

@@ -329,7 +329,7 @@ namespace Wagons
 							item.Margin = new Vector4 (0f, 0.015f, 0f, 0f);
 							items.Add (item);
 						}
-						string modelName = this.wagonModel.RenderState.ModelName;
+						string modelName = this.wagonModel.RenderState.Name;
 						NodeBuilder dialogBuilder = NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null);
 						NodeBuilder content = NodeBuilder.Create ()
 							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
@@ -631,8 +631,8 @@ namespace Wagons
 				Worker worker;
 				if (ObjectLookup.TryGet<Worker, IMovable> (this.Parent, out worker)) {
 					Quad<CountdownSnapshot<float, float, float>[], float[], float[], float[]> pose;
-					if (GameContext.GetCurrent ().GetScreenManager ().GetPoseLibrary ().TryGetAttachment (worker.GetWorkerId (), worker.RenderState.GetAnimationName (), "Wagon", out pose)) {
-						int frameIndex = worker.RenderState.GetFrameIndex ();
+					if (GameContext.GetCurrent ().GetScreenManager ().GetAnimationCache ().TryGetEntry (worker.GetWorkerId (), worker.RenderState.GetAnimationType (), "Wagon", out pose)) {
+						int frameIndex = worker.RenderState.GetFrame ();
 						this.Position2 = new Vector3 (pose.Second [frameIndex], pose.Third [frameIndex], pose.Fourth [frameIndex]);
 						// Only the Z rotation is taken from the pose, with its sign flipped.
 						this.SetVelocity (new Vector3 (0f, 0f, -pose.First [frameIndex].Third));

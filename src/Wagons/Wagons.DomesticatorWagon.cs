@@ -98,7 +98,7 @@ namespace Wagons
 			cooldown = new Countdown(10f, Priority.High, null, false);
 			RefreshModel();
 			hand = GetPrimaryService().LoadModel("Hand_1");
-			hand.PlayAnimation(AnimationData.Type.Pet);
+			hand.Play(AnimationData.Type.Pet);
 		}
 
 		protected override void RefreshModel()

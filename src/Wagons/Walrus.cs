@@ -38,7 +38,7 @@ namespace Wagons
         protected override void UpdateAnimation(FrameContext q) {
             // The animation slows as the walrus moves faster. At zero velocity this divides by
             // zero.
-            this.renderState.SetAnimationSpeed(0.1f / this.Velocity2().Length());
+            this.renderState.SetSpeed(0.1f / this.Velocity2().Length());
             // The walk animation plays only above a speed of 0.1; below that the walrus idles.
             if (this.Velocity2().LengthSquared() > 0.01f) {
                 this.RenderState.Play(AnimationData.Type.WalkWalrus);

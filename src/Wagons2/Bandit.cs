@@ -640,7 +640,7 @@ namespace Wagons2
 
             bool carrying = false;
 
-            renderState.A(0.06f);
+            renderState.SetSpeed(0.06f);
 
             // Rocks and barrels get the plain walk or idle animations even while carried.
             if (GetCarriedItem() != null && !(GetCarriedItem() is Gameplay.Rock) && !(GetCarriedItem() is Gameplay.Barrel))
@@ -652,33 +652,33 @@ namespace Wagons2
             {
                 if (carrying)
                 {
-                    renderState.A(Contracts.AnimationData.Type.Carry);
+                    renderState.Play(Contracts.AnimationData.Type.Carry);
                 }
                 else
                 {
-                    renderState.A(Contracts.AnimationData.Type.Walk);
+                    renderState.Play(Contracts.AnimationData.Type.Walk);
                 }
 
                 // Animation speed scales inversely with movement speed, for example 0.15 at speed
                 // 1 and 0.075 at speed 2.
-                renderState.A(0.15f/Velocity2().Length());
+                renderState.SetSpeed(0.15f/Velocity2().Length());
             }
             else if (carrying)
             {
-                renderState.A(Contracts.AnimationData.Type.IdleCarry);
+                renderState.Play(Contracts.AnimationData.Type.IdleCarry);
             }
             else
             {
-                renderState.A(Contracts.AnimationData.Type.Idle);
+                renderState.Play(Contracts.AnimationData.Type.Idle);
             }
 
             if (GetCarriedItem() != null)
             {
                 foreach (var child in GetChildren<Components.SceneObject>())
                 {
-                    if (!child.RenderState.A(-1, RenderState.b(), RenderState))
+                    if (!child.RenderState.IsSynced(-1, RenderState.GetAnimationType(), RenderState))
                     {
-                        child.RenderState.a(renderState);
+                        child.RenderState.Match(renderState);
                     }
                 }
             }
@@ -695,9 +695,9 @@ namespace Wagons2
             foreach (Components.SceneObject child in Children)
             {
                 child.SetVelocity(Microsoft.Xna.Framework.Vector3.Zero);
-                child.RenderState.A(Contracts.AnimationData.Type.Carry);
+                child.RenderState.Play(Contracts.AnimationData.Type.Carry);
                 child.Position2 = new Microsoft.Xna.Framework.Vector3(0, 0, height);
-                height += child.RenderState.d();
+                height += child.RenderState.GetHeight();
             }
         }
 
@@ -708,12 +708,12 @@ namespace Wagons2
 
         public void PlayEnterAnim(Interop2.FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
+            renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
         }
 
         public void PlayExitAnim(Interop2.FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
+            renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
         }
     }
 }

@@ -352,13 +352,13 @@ namespace Wagons2
 			// The model is swapped only when aggressiveness changes, and the new model takes over
 			// the animation state of the old one.
 			if ((object)model != (object)renderState) {
-				model.a(renderState);
+				model.Match(renderState);
 				renderState = model;
 			}
-			renderState.A(0.1f);
-			int frameIndex = RenderState.G();
+			renderState.SetSpeed(0.1f);
+			int frameIndex = RenderState.GetFrame();
 			if ((this.Velocity2()).LengthSquared() > 0.02f) {
-				RenderState.A(Contracts.AnimationData.Type.Walk);
+				RenderState.Play(Contracts.AnimationData.Type.Walk);
 				if (IsAggressive()) {
 					// While an aggressive blob walks, particles restart on frame 7 and reset on
 					// frame 0, giving one burst per walk cycle.
@@ -374,7 +374,7 @@ namespace Wagons2
 				// Idle is applied only on frame 0, so the walk cycle finishes before the animation
 				// switches.
 				if (frameIndex == 0) {
-					RenderState.A(Contracts.AnimationData.Type.Idle);
+					RenderState.Play(Contracts.AnimationData.Type.Idle);
 				}
 			}
 		}
@@ -416,12 +416,12 @@ namespace Wagons2
 		}
 		public void RenderFront ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
-				renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
+				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
 			}
 		}
 		public void RenderBack ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
-				renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
+				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
 			}
 		}
 		private enum BlobState

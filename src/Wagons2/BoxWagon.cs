@@ -361,15 +361,15 @@ namespace Wagons2
 						{
 							flag = true;
 							block.Position2 = vector2;
-							block.RenderState.A(AnimationData.Type.Idle);
-							vector2 += new Vector3(0f, 0f, block.RenderState.d());
+							block.RenderState.Play(AnimationData.Type.Idle);
+							vector2 += new Vector3(0f, 0f, block.RenderState.GetHeight());
 						}
 						else if (block.GetKind() == MaterialBlock.MaterialKind.Wood)
 						{
 							flag2 = true;
 							block.Position2 = vector;
-							block.RenderState.A(AnimationData.Type.Idle);
-							vector += new Vector3(0f, 0f, block.RenderState.d());
+							block.RenderState.Play(AnimationData.Type.Idle);
+							vector += new Vector3(0f, 0f, block.RenderState.GetHeight());
 						}
 					}
 				}

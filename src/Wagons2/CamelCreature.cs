@@ -374,22 +374,22 @@ namespace Wagons2
 				return;
 			}
 			// Animation speed grows as velocity drops; at zero velocity this divides by zero.
-			renderState.A(0.1f / (this.Velocity2()).Length());
+			renderState.SetSpeed(0.1f / (this.Velocity2()).Length());
 			if (currentState == CamelCreature.CamelState.Grab) {
-				renderState.A(Contracts.AnimationData.Type.Drink);
-				renderState.A(false);
-				renderState.A(stateTimer, false);
+				renderState.Play(Contracts.AnimationData.Type.Drink);
+				renderState.SetLooping(false);
+				renderState.SyncTo(stateTimer, false);
 				if (stateTimer.IsExpired()) {
 					((Components.SceneObject)this).GetTertiaryService().A("sfx_bucket_ripped", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 				}
 			}
 			else {
-				renderState.A(true);
+				renderState.SetLooping(true);
 				if ((this.Velocity2()).LengthSquared() > 0.02f) {
-					RenderState.A(Contracts.AnimationData.Type.Walk);
+					RenderState.Play(Contracts.AnimationData.Type.Walk);
 				}
 				else {
-					RenderState.A(Contracts.AnimationData.Type.Idle);
+					RenderState.Play(Contracts.AnimationData.Type.Idle);
 				}
 			}
 			// The drink sound plays once, on the first frame in Grab, by comparing with the
@@ -407,12 +407,12 @@ namespace Wagons2
 		}
 		public void RenderFront ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
-				renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
+				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
 			}
 		}
 		public void RenderBack ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
-				renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
+				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
 			}
 		}
 		private enum CamelState

@@ -284,7 +284,7 @@ namespace Wagons2
       float num = Velocity2().Length();
       // Divides by the speed. At speed zero this gives infinity, but the cow is then on Idle
       // anyway.
-      renderState.SetAnimationSpeed(0.12f / num);
+      renderState.SetSpeed(0.12f / num);
       if (num > 0.002f)
       {
         RenderState.Play(AnimationData.Type.Walk);
@@ -307,12 +307,12 @@ namespace Wagons2
 
     public void FaceLeft(FrameContext q)
     {
-      renderState.EmitStep(TransformMatrix, q.Input2, Permissions.Combo139);
+      renderState.Draw(TransformMatrix, q.Input2, Permissions.Combo139);
     }
 
     public void FaceRight(FrameContext q)
     {
-      renderState.EmitStep(TransformMatrix, q.Input2, Permissions.Combo72);
+      renderState.Draw(TransformMatrix, q.Input2, Permissions.Combo72);
     }
 
     private enum CowState

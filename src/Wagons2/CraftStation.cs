@@ -126,22 +126,22 @@ return false;
 }
 public override void Add(FrameContext q) {
 if(leftItem!=null) {
-leftItem.RenderState.SetAnimation(AnimationData.Type.Idle);
+leftItem.RenderState.Play(AnimationData.Type.Idle);
 }
 if(rightItem!=null) {
-rightItem.RenderState.SetAnimation(AnimationData.Type.Idle);
+rightItem.RenderState.Play(AnimationData.Type.Idle);
 }
 // While the timer runs, the craft animation plays once, in step with the timer. Once ready, it
 // switches to a looping idle-craft animation.
 if(!IsReady&&Timer.IsActive()&&HeldEntity!=null) {
-HeldEntity.RenderState.SetLoop(false);
-HeldEntity.RenderState.SetAnimation(AnimationData.Type.Craft);
-HeldEntity.RenderState.SyncProgress(Timer,false);
+HeldEntity.RenderState.SetLooping(false);
+HeldEntity.RenderState.Play(AnimationData.Type.Craft);
+HeldEntity.RenderState.SyncTo(Timer,false);
 return;
 }
 if(IsReady&&HeldEntity!=null) {
-HeldEntity.RenderState.SetAnimation(AnimationData.Type.IdleCraft);
-HeldEntity.RenderState.SetLoop(true);
+HeldEntity.RenderState.Play(AnimationData.Type.IdleCraft);
+HeldEntity.RenderState.SetLooping(true);
 }
 }
 /// <summary>

@@ -489,14 +489,14 @@ namespace Wagons2
             // Ties the crafting animation to the timer so its frames follow the 3.2 s progress.
             if (craftTimer.IsRunning() && pendingCraft != null)
             {
-                pendingCraft.RenderState.A(false);
-                pendingCraft.RenderState.A(AnimationData.Type.Craft);
-                pendingCraft.RenderState.A(craftTimer, true);
+                pendingCraft.RenderState.SetLooping(false);
+                pendingCraft.RenderState.Play(AnimationData.Type.Craft);
+                pendingCraft.RenderState.SyncTo(craftTimer, true);
             }
 
             foreach (TrackPiece item in FindIdleOutputs())
             {
-                item.RenderState.A(AnimationData.Type.IdleCraft);
+                item.RenderState.Play(AnimationData.Type.IdleCraft);
             }
         }
 
@@ -518,16 +518,16 @@ namespace Wagons2
                     if (block.GetKind() == MaterialBlock.MaterialKind.Stone)
                     {
                         block.Position2 = vector2;
-                        block.RenderState.A(AnimationData.Type.Idle);
+                        block.RenderState.Play(AnimationData.Type.Idle);
                         // Each block moves the next one up by its own rendered height, so blocks
                         // of different heights stack without overlap.
-                        vector2 += new Vector3(0f, 0f, block.RenderState.d());
+                        vector2 += new Vector3(0f, 0f, block.RenderState.GetHeight());
                     }
                     else if (block.GetKind() == MaterialBlock.MaterialKind.Wood)
                     {
                         block.Position2 = vector3;
-                        block.RenderState.A(AnimationData.Type.Idle);
-                        vector3 += new Vector3(0f, 0f, block.RenderState.d());
+                        block.RenderState.Play(AnimationData.Type.Idle);
+                        vector3 += new Vector3(0f, 0f, block.RenderState.GetHeight());
                     }
                 }
                 else if (item is TrackPiece)

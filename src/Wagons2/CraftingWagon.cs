@@ -552,63 +552,63 @@ namespace Wagons2
 
             if (this.craftTimer.IsRunning() && this.GetCraftedItem() != null)
             {
-                this.RenderState.A(false);
-                this.GetCraftedItem().RenderState.A(false);
+                this.RenderState.SetLooping(false);
+                this.GetCraftedItem().RenderState.SetLooping(false);
                 if (this.BE() == 0)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Craft1);
-                    this.GetCraftedItem().RenderState.A(Contracts.AnimationData.Type.Craft1);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Craft1);
+                    this.GetCraftedItem().RenderState.Play(Contracts.AnimationData.Type.Craft1);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft1);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft1);
                     }
                 }
                 else if (this.BE() == 1)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Craft2);
-                    this.GetCraftedItem().RenderState.A(Contracts.AnimationData.Type.Craft2B);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Craft2);
+                    this.GetCraftedItem().RenderState.Play(Contracts.AnimationData.Type.Craft2B);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.Craft2A);
-                        track.RenderState.A(this.craftTimer, true);
+                        track.RenderState.Play(Contracts.AnimationData.Type.Craft2A);
+                        track.RenderState.SyncTo(this.craftTimer, true);
                     }
                 }
                 else if (this.BE() >= 2)
                 {
-                    this.RenderState.A(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
-                    this.GetCraftedItem().RenderState.A(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
+                    this.RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
+                    this.GetCraftedItem().RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft3);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft3);
                     }
                 }
 
-                this.RenderState.A(this.craftTimer, true);
-                this.GetCraftedItem().RenderState.A(this.craftTimer, true);
+                this.RenderState.SyncTo(this.craftTimer, true);
+                this.GetCraftedItem().RenderState.SyncTo(this.craftTimer, true);
             }
             else
             {
                 if (this.BE() == 0)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Idle);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft1);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft1);
                     }
                 }
                 else if (this.BE() == 1)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Idle);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft2);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft2);
                     }
                 }
                 else if (this.BE() >= 2)
                 {
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft3);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft3);
                     }
                 }
             }
@@ -652,12 +652,12 @@ namespace Wagons2
                     if (block.GetKind() == Game.Terrain.MaterialBlock.MaterialKind.Stone)
                     {
                         ((Presentation.SceneNode)block).Position2 = Vector3.Zero;
-                        block.RenderState.A(Contracts.AnimationData.Type.Idle);
+                        block.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     }
                     else if (block.GetKind() == Game.Terrain.MaterialBlock.MaterialKind.Wood)
                     {
                         ((Presentation.SceneNode)block).Position2 = Vector3.Zero;
-                        block.RenderState.A(Contracts.AnimationData.Type.Idle);
+                        block.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     }
                 }
             }

@@ -49,7 +49,7 @@ namespace Wagons2
 			renderState = ((SceneObject) this).GetPrimaryService().A("Creep");
 			ResetMovement();
 			stateTimer = new Countdown(3f, Priority.Low, null, false);
-			renderState.A(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 		}
 
 		public CreepEnemy() : base(0.6f, 1f, 0.9f, new Shape(0.4f))
@@ -199,16 +199,16 @@ namespace Wagons2
 			}
 			base.Add(frame);
 			this.PlayFootsteps(frame);
-			renderState.A(0.06f);
+			renderState.SetSpeed(0.06f);
 			// The walk animation plays above a squared speed of 0.5 or whenever pursuing, and its
 			// frame time scales inversely with speed, for example 0.25 / 2 = 0.125 at speed 2.
 			if (Velocity2().X * Velocity2().X + Velocity2().Y * Velocity2().Y > 0.5f || state == CreepState.Idle)
 			{
-				renderState.A(AnimationData.Type.Walk);
-				renderState.A(0.25f / Velocity2().Length());
+				renderState.Play(AnimationData.Type.Walk);
+				renderState.SetSpeed(0.25f / Velocity2().Length());
 				return;
 			}
-			renderState.A(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 		}
 
 		private void PlayFootsteps(UpdateContext context)
@@ -216,7 +216,7 @@ namespace Wagons2
 			stepTimer.Update(context.Time);
 			// A footstep sounds once half the walk cycle has elapsed, with the frame duration
 			// multiplied by the frame count and divided by 2.
-			if (Thrust().LengthSquared() > 0f && renderState.b() == AnimationData.Type.Walk && stepTimer.Elapsed() > renderState.B() * renderState.a(AnimationData.Type.Walk).Count / 2f)
+			if (Thrust().LengthSquared() > 0f && renderState.GetAnimationType() == AnimationData.Type.Walk && stepTimer.Elapsed() > renderState.GetSpeed() * renderState.GetFrames(AnimationData.Type.Walk).Count / 2f)
 			{
 				// Tiles of kind Option5 play no step sound.
 				if (context.Input.GetTileAt(TrackMap.ToTile(Position2)).GetKind() != Kind.Option5)

@@ -254,7 +254,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	public override void UpdateAnimation(FrameContext state) {
 		base.UpdateAnimation(state);
 		if (IsVisibleToCamera) {
-			renderState.PlayAnimation(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 			return;
 		}
 		if (Fuse.IsRunning() && !Fuse.IsExpired()) {
@@ -262,7 +262,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 			// In the last 2.5 seconds the craft animation is scrubbed by what remains: 1.25 s left
 			// gives the middle frame, and 0 s gives the last one.
 			if (Fuse.Remaining() < MinIdleTimeForSoundFeedback) {
-				renderState.PlayAnimation(AnimationData.Type.CraftDynamite);
+				renderState.Play(AnimationData.Type.CraftDynamite);
 				renderState.SetLooping(false);
 				num = Fuse.Remaining() / MinIdleTimeForSoundFeedback;
 				renderState.SetFrame((int)Math.Round((1f - num) * (float)(AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1)));
@@ -270,15 +270,15 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 				// once.
 				GetTertiaryService().PlaySound("sfx_wagon_dynamite", WorldPosition, GetLayer(), null);
 			} else {
-				renderState.PlayAnimation(AnimationData.Type.Idle);
+				renderState.Play(AnimationData.Type.Idle);
 			}
 		} else if (Fuse.IsExpired() && GetDynamite() != null) {
-			renderState.PlayAnimation(AnimationData.Type.IdleCraft);
+			renderState.Play(AnimationData.Type.IdleCraft);
 		} else {
-			renderState.PlayAnimation(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 		}
 		if (GetDynamite() != null) {
-			GetDynamite().RenderState.PlayAnimation(AnimationData.Type.IdleCraft);
+			GetDynamite().RenderState.Play(AnimationData.Type.IdleCraft);
 		}
 	}
 
@@ -296,9 +296,9 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		// child's render depth.
 		Microsoft.Xna.Framework.Vector3 beginPosition = dynamiteDropItemOffset;
 		foreach (MaterialBlock wagon in this.GetChildren<MaterialBlock>()) {
-			wagon.RenderState.PlayAnimation(AnimationData.Type.Idle);
+			wagon.RenderState.Play(AnimationData.Type.Idle);
 			wagon.Position2 = beginPosition;
-			beginPosition += new Microsoft.Xna.Framework.Vector3(0f, 0f, wagon.RenderState.GetDepth());
+			beginPosition += new Microsoft.Xna.Framework.Vector3(0f, 0f, wagon.RenderState.GetHeight());
 		}
 		this.Frozen();
 	}

@@ -369,7 +369,7 @@ namespace Wagons2
             base.RenderWagon(q);
             if (IsVisibleToCamera)
             {
-                renderState.A(AnimationData.Type.Idle);
+                renderState.Play(AnimationData.Type.Idle);
                 return;
             }
 
@@ -378,31 +378,31 @@ namespace Wagons2
                 float num = fuseTimer.GetElapsedFraction();
                 if (fuseTimer.Remaining() < CountdownThreshold)
                 {
-                    renderState.A(AnimationData.Type.CraftDynamite);
-                    renderState.A(false);
+                    renderState.Play(AnimationData.Type.CraftDynamite);
+                    renderState.SetLooping(false);
                     // Frames follow the last 2.5 s: 2.5 s left gives frame 0 and 0 s left gives
                     // the last frame, e.g. 1.25 s left with 9 frames gives frame 4.
                     num = fuseTimer.Remaining() / CountdownThreshold;
-                    renderState.A((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
+                    renderState.SetFrame((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
                     GetTertiaryService().A("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
                 }
                 else
                 {
-                    renderState.A(AnimationData.Type.Idle);
+                    renderState.Play(AnimationData.Type.Idle);
                 }
             }
             else if (fuseTimer.IsExpired() && GetDynamite() != null)
             {
-                renderState.A(AnimationData.Type.IdleCraft);
+                renderState.Play(AnimationData.Type.IdleCraft);
             }
             else
             {
-                renderState.A(AnimationData.Type.Idle);
+                renderState.Play(AnimationData.Type.Idle);
             }
 
             if (GetDynamite() != null)
             {
-                GetDynamite().RenderState.A(AnimationData.Type.IdleCraft);
+                GetDynamite().RenderState.Play(AnimationData.Type.IdleCraft);
             }
         }
 
@@ -422,9 +422,9 @@ namespace Wagons2
             Vector3 vector = ironSlotOffset;
             foreach (MaterialBlock item in GetChildren<MaterialBlock>())
             {
-                item.RenderState.A(AnimationData.Type.Idle);
+                item.RenderState.Play(AnimationData.Type.Idle);
                 item.Position2 = vector;
-                vector += new Vector3(0f, 0f, item.RenderState.d());
+                vector += new Vector3(0f, 0f, item.RenderState.GetHeight());
             }
 
             // The iron label is closed once arrangement starts, so it is not shown again until it

@@ -243,7 +243,7 @@ namespace Wagons2
       if (Velocity2().LengthSquared() > 0.05f)
       {
         renderState.Play(AnimationData.Type.GhostWalk);
-        renderState.SetAnimationSpeed(0.15f / Velocity2().Length());
+        renderState.SetSpeed(0.15f / Velocity2().Length());
       }
       else
       {

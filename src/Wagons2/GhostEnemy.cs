@@ -31,7 +31,7 @@ namespace Wagons2
 			renderState = ((SceneObject) this).GetPrimaryService().A("Ghost_1");
 			ResetMovement();
 			stateTimer = new Countdown(2f, Priority.Low, null, false);
-			renderState.A(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 		}
 
 		public override void ApplyAnimations()
@@ -216,7 +216,7 @@ namespace Wagons2
 		public override void Add(FrameContext frame)
 		{
 			base.Add(frame);
-			renderState.A(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 			if (state == GhostState.Attack)
 			{
 				((SceneObject) this).Pinned = true;

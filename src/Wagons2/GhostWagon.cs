@@ -18,7 +18,7 @@ namespace Wagons2
 		public GhostWagon() : base("GhostWagon_1", 1.6f, 0.75f, Switch.On)
 		{
 			this.Settled = false;
-			this.renderState.A(AnimationData.Type.IdleGhostWagon);
+			this.renderState.Play(AnimationData.Type.IdleGhostWagon);
 			this.Pinned = true;
 			this.coH = new Vector3(0f, 0f, 1.125f);
 		}

@@ -241,7 +241,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		// While carried, the position comes from the model root node offset and the swim animation
 		// is skipped.
 		if(Parent is Gameplay.Worker){
-			var offset=renderState.GetRootNode().Transform().Translation;
+			var offset=renderState.GetMesh().Transform().Translation;
 			position=offset-offset*Position();
 			InvalidateMatrix();
 			return;
@@ -258,11 +258,11 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	
 	protected virtual void UpdateAnimation(Interop2.FrameContext frame){
 		float velocity=Velocity2().Length();
-		renderState.SetAnimationSpeed(0.12f/velocity);
+		renderState.SetSpeed(0.12f/velocity);
 		if(velocity>0.002f){
-			RenderState.PlayAnimation(Contracts.AnimationData.Type.Swim);
+			RenderState.Play(Contracts.AnimationData.Type.Swim);
 		}else{
-			RenderState.PlayAnimation(Contracts.AnimationData.Type.Idle);
+			RenderState.Play(Contracts.AnimationData.Type.Idle);
 		}
 	}
 	

@@ -265,7 +265,7 @@ namespace Wagons2
                         craftSlot2 = block;
                         craftSlot2.Parent = this;
                         craftSlot2.Position2 = railSlotOffset;
-                        craftSlot2.RenderState.A(AnimationData.Type.IdleCraft);
+                        craftSlot2.RenderState.Play(AnimationData.Type.IdleCraft);
                         railSlotChanged.Remove(this);
                         // Filling the second slot crafts right away, inside this call.
                         if (craftSlot2 != null && craftSlot1 != null)
@@ -284,7 +284,7 @@ namespace Wagons2
                         craftSlot1 = block;
                         craftSlot1.Parent = this;
                         craftSlot1.Position2 = craftSlotOffset;
-                        craftSlot1.RenderState.A(AnimationData.Type.IdleCraft);
+                        craftSlot1.RenderState.Play(AnimationData.Type.IdleCraft);
                         craftSlotChanged.Remove(this);
                         if (craftSlot2 != null && craftSlot1 != null)
                         {
@@ -359,7 +359,7 @@ namespace Wagons2
                 {
                     block.Position2 = railSlotOffset;
                     block.Parent = this;
-                    block.RenderState.A(AnimationData.Type.IdleCraft);
+                    block.RenderState.Play(AnimationData.Type.IdleCraft);
                     return true;
                 }
 
@@ -367,7 +367,7 @@ namespace Wagons2
                 {
                     block.Position2 = craftSlotOffset;
                     block.Parent = this;
-                    block.RenderState.A(AnimationData.Type.IdleCraft);
+                    block.RenderState.Play(AnimationData.Type.IdleCraft);
                     return true;
                 }
 
@@ -398,14 +398,14 @@ namespace Wagons2
             base.RenderCraft(q);
             if (craftingHolder.IsRunning() && craftOutput != null)
             {
-                craftOutput.RenderState.A(false);
-                craftOutput.RenderState.A(AnimationData.Type.Craft);
-                craftOutput.RenderState.A(craftingHolder, true);
+                craftOutput.RenderState.SetLooping(false);
+                craftOutput.RenderState.Play(AnimationData.Type.Craft);
+                craftOutput.RenderState.SyncTo(craftingHolder, true);
             }
             else if (!craftingHolder.IsRunning() && craftOutput != null)
             {
-                craftOutput.RenderState.A(AnimationData.Type.IdleCraft);
-                craftOutput.RenderState.A(true);
+                craftOutput.RenderState.Play(AnimationData.Type.IdleCraft);
+                craftOutput.RenderState.SetLooping(true);
             }
         }
     }

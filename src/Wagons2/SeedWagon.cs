@@ -17,7 +17,7 @@ namespace Wagons2
 	{
 		public SeedWagon() : base("SeedWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.renderState.A(AnimationData.Type.Idle);
+			this.renderState.Play(AnimationData.Type.Idle);
 		}
 
 		public override void Serialize(ref LqBuffer buffer)
@@ -103,11 +103,11 @@ namespace Wagons2
 			// 0.8667..1.0 map onto animation progress 0..1 by dividing by 0.1333.
 			if (this.seedTimer.GetElapsedFraction() > CraftAnimationStart)
 			{
-				this.RenderState.A(AnimationData.Type.CraftSeed);
-				this.RenderState.A((this.seedTimer.GetElapsedFraction() - CraftAnimationStart) / 0.13333333f, false);
+				this.RenderState.Play(AnimationData.Type.CraftSeed);
+				this.RenderState.SetProgress((this.seedTimer.GetElapsedFraction() - CraftAnimationStart) / 0.13333333f, false);
 				return;
 			}
-			this.RenderState.A(AnimationData.Type.Idle);
+			this.RenderState.Play(AnimationData.Type.Idle);
 		}
 
 		private const float SeedRange = 2f;

@@ -25,7 +25,7 @@ namespace Wagons2
 	{
 		public SuperchargerWagon() : base("SuperchargerWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.renderState.A(AnimationData.Type.Idle);
+			this.renderState.Play(AnimationData.Type.Idle);
 		}
 
 		public override void Serialize(ref LqBuffer buffer)
@@ -202,11 +202,11 @@ namespace Wagons2
 			base.UpdateState(frame);
 			if (this.GetFirstCargo() != null && !this.IsVisibleToCamera)
 			{
-				this.renderState.A(AnimationData.Type.IdleSuperchargerWagon);
+				this.renderState.Play(AnimationData.Type.IdleSuperchargerWagon);
 				this.GetTertiaryService().A("sfx_wagon_supercharger", new Vector3?(this.WorldPosition), this.GetLayer(), "superchargeSound");
 				return;
 			}
-			this.renderState.A(AnimationData.Type.Idle);
+			this.renderState.Play(AnimationData.Type.Idle);
 			this.GetTertiaryService().B("superchargeSound");
 		}
 
@@ -254,15 +254,15 @@ namespace Wagons2
 			if (this.GetHeldCargo() != null && this.Children.Contains(this.GetHeldCargo()))
 			{
 				this.GetHeldCargo().Position2 = offset;
-				offset += new Vector3(0f, 0f, this.GetHeldCargo().RenderState.d());
+				offset += new Vector3(0f, 0f, this.GetHeldCargo().RenderState.GetHeight());
 			}
 			foreach (MaterialBlock block in this.GetChildren<MaterialBlock>())
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if (!(block == this.GetHeldCargo()))
 				{
 					block.Position2 = offset;
-					offset += new Vector3(0f, 0f, block.RenderState.d());
+					offset += new Vector3(0f, 0f, block.RenderState.GetHeight());
 				}
 			}
 			this.Frozen();

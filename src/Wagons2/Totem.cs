@@ -59,7 +59,7 @@ namespace Wagons2
 
         public override void Add(Interop2.FrameContext frame)
         {
-            totemModels[6].Animate(frame.Time);
+            totemModels[6].Update(frame.Time);
         }
 
         public override bool IsSelectable()

@@ -362,7 +362,7 @@ namespace Wagons2
 				float fraction = this.feedTimer.GetRemainingFraction();
 				// Lowers the input stack by the height of the converting block as the feed timer
 				// runs, so it appears to sink into the wagon.
-				offset = fraction * this.GetInputOffset() + (1f - fraction) * (this.GetInputOffset() - new Vector3(0f, 0f, this.convertingCargo.RenderState.d()));
+				offset = fraction * this.GetInputOffset() + (1f - fraction) * (this.GetInputOffset() - new Vector3(0f, 0f, this.convertingCargo.RenderState.GetHeight()));
 			}
 			float height = 0f;
 			foreach (MaterialBlock block in this.GetPendingCargo())
@@ -375,7 +375,7 @@ namespace Wagons2
 				{
 					block.Position2 = offset + new Vector3(0f, 0f, height);
 				}
-				height += block.RenderState.d();
+				height += block.RenderState.GetHeight();
 			}
 			height = 0f;
 			// Walks converted blocks newest first, so the most recently converted block sits at
@@ -393,7 +393,7 @@ namespace Wagons2
 					{
 						converted.Position2 = this.outputOffset + new Vector3(0f, 0f, height);
 					}
-					height += converted.RenderState.d();
+					height += converted.RenderState.GetHeight();
 				}
 			}
 		}
@@ -430,11 +430,11 @@ namespace Wagons2
 					this.convertingCargo.SetKind((this.convertingCargo.GetKind() == MaterialBlock.MaterialKind.Stone) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Stone);
 					// Existing converted blocks are raised by the new block's height, since it
 					// takes the bottom slot of the output stack.
-					float height = this.convertingCargo.RenderState.d();
+					float height = this.convertingCargo.RenderState.GetHeight();
 					foreach (MaterialBlock block in this.convertedCargo)
 					{
 						block.Position2 = this.outputOffset + new Vector3(0f, 0f, height);
-						height += block.RenderState.d();
+						height += block.RenderState.GetHeight();
 					}
 					this.convertedCargo.Add(this.convertingCargo);
 					this.droppingCargo = this.convertingCargo;
@@ -454,7 +454,7 @@ namespace Wagons2
 			IEnumerable<MaterialBlock> children = this.GetChildren<MaterialBlock>();
 			foreach (MaterialBlock block in children)
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 			}
 			this.LayoutCargo(false);
 			if (this.DCq)

@@ -83,7 +83,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	private void LoadModels(){
 		trackModel = GetPrimaryService().GetModel("Track_1_straight" + Contracts.BiomeExtensions.GetSuffix(GetLayer()));
 		balloonModel = GetPrimaryService().GetModel("Balloon_1");
-		balloonModel.PlayAnimation(Contracts.AnimationData.Type.Respawn);
+		balloonModel.Play(Contracts.AnimationData.Type.Respawn);
 		renderState = GetPrimaryService().GetModel("Target_1");
 	}
 	

@@ -61,7 +61,7 @@ namespace Game.Terrain
             : base(true, Callbacks.Priority.High, Scripting.Switch.On)
         {
             renderState = GetPrimaryService().A("Bird_1");
-            renderState.A(Contracts.AnimationData.Type.Fly);
+            renderState.Play(Contracts.AnimationData.Type.Fly);
 
             SetLayer(Contracts.Kind.Option1);
         }
@@ -75,7 +75,7 @@ namespace Game.Terrain
                 case Contracts.Kind.Option4:
                 {
                     renderState = GetPrimaryService().A("SpookyBird_1");
-                    renderState.A(Contracts.AnimationData.Type.Fly);
+                    renderState.Play(Contracts.AnimationData.Type.Fly);
 
                     break;
                 }
@@ -83,7 +83,7 @@ namespace Game.Terrain
                 case Contracts.Kind.Option7:
                 {
                     renderState = GetPrimaryService().A("Ufo_1");
-                    renderState.A(Contracts.AnimationData.Type.Fly);
+                    renderState.Play(Contracts.AnimationData.Type.Fly);
 
                     break;
                 }
@@ -91,14 +91,14 @@ namespace Game.Terrain
                 {
                     renderState = GetPrimaryService().A("Fish_1");
 
-                    renderState.A(Contracts.AnimationData.Type.Swim);
+                    renderState.Play(Contracts.AnimationData.Type.Swim);
 
                     break;
                 }
                 default:
                 {
                     renderState = GetPrimaryService().A("Bird_1");
-                    renderState.A(Contracts.AnimationData.Type.Fly);
+                    renderState.Play(Contracts.AnimationData.Type.Fly);
 
                     break;
                 }

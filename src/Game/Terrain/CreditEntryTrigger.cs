@@ -55,7 +55,7 @@ namespace Game.Terrain
                     isFeatured = entry.IsFeatured;
                     // Crate sprites keep their rotation; every other asset gets a rotation from
                     // the primary service.
-                    if(renderState.aUm != "Crate_1")
+                    if(renderState.Name != "Crate_1")
                         rotation.Z = GetPrimaryService().F();
                 }
             }
@@ -138,7 +138,7 @@ namespace Game.Terrain
 
         public override void Remove(FrameContext frame)
         {
-            if (renderState != null) renderState.A(this.TransformMatrix, frame.Input2, Permissions.Option8);
+            if (renderState != null) renderState.Draw(this.TransformMatrix, frame.Input2, Permissions.Option8);
         }
     }
 }

@@ -73,7 +73,7 @@ namespace Game.Terrain
         {
             if (!linked)
             {
-                renderState.PlayAnimation(trailType);
+                renderState.Play(trailType);
                 if (!fuseTimer.IsRunning())
                 {
                     Ignite();

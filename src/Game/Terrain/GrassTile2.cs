@@ -71,8 +71,8 @@ namespace Game.Terrain
 			this.renderState = this.GetPrimaryService().LoadModel(text);
 			// The ground-cover flag is set only when the model loads, so a failed load is skipped
 			// here rather than throwing.
-			if (this.renderState.GetModel() != null) {
-				this.renderState.GetModel().IsGroundCover = true;
+			if (this.renderState.GetMesh() != null) {
+				this.renderState.GetMesh().IsGroundCover = true;
 			}
 		}
 

@@ -178,10 +178,10 @@ namespace Game.Terrain {
 
     protected internal override Color GetTint() {
         if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
-        if (TileSet.c() != null) {
+        if (TileSet.GetMesh() != null) {
             // Picks the last vertex tint when the depth is above the Opacity threshold, and the
             // first vertex tint otherwise.
-            if ((EnsureOccupant() > Opacity())) { return TileSet.c().GetMeshData().GetVertices().Last().Tint; } else { return TileSet.c().GetMeshData().GetVertices().First().Tint; }
+            if ((EnsureOccupant() > Opacity())) { return TileSet.GetMesh().GetMeshData().GetVertices().Last().Tint; } else { return TileSet.GetMesh().GetMeshData().GetVertices().First().Tint; }
         } return Color.Black;
     }
 
@@ -204,11 +204,11 @@ namespace Game.Terrain {
 
     protected internal override Color ShadeAt(float q) {
         if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
-        if (TileSet.c() != null) {
+        if (TileSet.GetMesh() != null) {
             // The upper tint is only used for enclosed biomes; all other biomes always get the
             // first vertex tint.
-            if ((q > Opacity()) && Contracts.BiomeExtensions.IsEnclosed(GetKind())) { return TileSet.c().GetMeshData().GetVertices().Last().Tint; }
-            return TileSet.c().GetMeshData().GetVertices().First().Tint;
+            if ((q > Opacity()) && Contracts.BiomeExtensions.IsEnclosed(GetKind())) { return TileSet.GetMesh().GetMeshData().GetVertices().Last().Tint; }
+            return TileSet.GetMesh().GetMeshData().GetVertices().First().Tint;
         } return Color.Black;
     }
 
@@ -267,8 +267,8 @@ namespace Game.Terrain {
         } else if (GetKind() == Contracts.Kind.Option7) {
             return new Color(23, 23, 23);
         }
-        if (TileSet.c() != null) {
-            return Profiles.AssetLibrary.ConvertColorToGamma(this.TileSet.c().GetMeshData().GetVertices().First().Tint);
+        if (TileSet.GetMesh() != null) {
+            return Profiles.AssetLibrary.ConvertColorToGamma(this.TileSet.GetMesh().GetMeshData().GetVertices().First().Tint);
         }
         return Color.Black;
         

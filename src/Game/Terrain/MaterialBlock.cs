@@ -248,7 +248,7 @@ namespace Game.Terrain
 				return;
 			}
 			// The throw animation plays even when aOl is nonzero; only the sound is gated.
-			renderState.A(ThrowAnimation);
+			renderState.Play(ThrowAnimation);
 			if (GameContext.GetCurrent().GetViewManager().aOl == 0f)
 			{
 				Kind soundKind = HQ.A(movable, GetLayer());

@@ -243,12 +243,12 @@ namespace Game.Terrain
             float num = 0f;
             foreach (SceneObject current in this.GetChildren<SceneObject>())
             {
-                current.RenderState.A(AnimationData.Type.IdleCart);
+                current.RenderState.Play(AnimationData.Type.IdleCart);
                 current.Position2 = new Vector3(0f, 0f, num);
-                num += current.RenderState.d();
+                num += current.RenderState.GetHeight();
                 if (num > 0.2f)
                 {
-                    num = current.RenderState.d();
+                    num = current.RenderState.GetHeight();
                 }
             }
         }

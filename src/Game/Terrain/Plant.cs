@@ -62,7 +62,7 @@ namespace Game.Terrain {
         protected override Components.SceneObject CreateOccupant() {
             var sb = new Gameplay.PropertyState(Attach(), GetKind());
             // Building the occupant also refreshes the tint from its render state.
-            tint = sb.RenderState.aUM.Value;
+            tint = sb.RenderState.TintOverride.Value;
             return sb;
         }
 
@@ -86,7 +86,7 @@ namespace Game.Terrain {
                 tint = tintCache[key];
                 return;
             }
-            tint = new Gameplay.PropertyState(Attach(), GetKind()).RenderState.aUM.Value;
+            tint = new Gameplay.PropertyState(Attach(), GetKind()).RenderState.TintOverride.Value;
             tintCache[key] = tint;
         }
 

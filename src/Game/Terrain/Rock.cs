@@ -91,7 +91,7 @@ namespace Game.Terrain {
 
     protected internal override Color GetTint() {
         if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
-        return TileSet.aUM.Value;
+        return TileSet.TintOverride.Value;
     }
 
     public override float Elevation() {
@@ -143,7 +143,7 @@ namespace Game.Terrain {
             return Profiles.AssetLibrary.ConvertColorToGamma(TerrainTile.SetKind(GetKind()));
         } if (GetKind() == Contracts.Kind.Option5) {
             return Color.Gray;
-        } return Profiles.AssetLibrary.ConvertColorToGamma(TileSet.aUM.Value);
+        } return Profiles.AssetLibrary.ConvertColorToGamma(TileSet.TintOverride.Value);
     }
 }
 }

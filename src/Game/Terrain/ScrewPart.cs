@@ -52,12 +52,12 @@ namespace Game.Terrain
 
         public void PlayOpenAnimation(Interop2.FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
+            renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
         }
 
         public void PlayCloseAnimation(Interop2.FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
+            renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
         }
     }
 }

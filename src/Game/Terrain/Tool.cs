@@ -48,12 +48,12 @@ namespace Game.Terrain
 
         public void DrawFront(FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Permissions.Combo139);
+            renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo139);
         }
 
         public void DrawBack(FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Permissions.Combo72);
+            renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo72);
         }
 
         public virtual void DrawStatus(FrameContext frame)
@@ -158,7 +158,7 @@ namespace Game.Terrain
                 return;
             }
             GetTertiaryService().A("sfx_tool_place", new Vector3?(WorldPosition), GetKind(), null);
-            renderState.A(restAnimation);
+            renderState.Play(restAnimation);
         }
 
         public Tool(string name, float warningDuration) : base(false, Priority.Medium, Switch.On)

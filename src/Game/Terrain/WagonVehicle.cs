@@ -168,10 +168,10 @@ namespace Game.Terrain {
                     global::Effects.Quad<global::Effects.CountdownSnapshot<float, float, float>[], float[], float[], float[]> offsets;
                     // The offsets are looked up per worker, animation and the "Wagon" slot. If
                     // none are found, the last position stays.
-                    if (global::Protocols.GameContext.GetCurrent().GetScreenManager().GetAttachmentTable().TryGetOffsets(worker.GetWorkerId(), worker.RenderState.CurrentAnimation(), "Wagon", out offsets)) {
+                    if (global::Protocols.GameContext.GetCurrent().GetScreenManager().GetAnimationCache().TryGetEntry(worker.GetWorkerId(), worker.RenderState.GetAnimationType(), "Wagon", out offsets)) {
                         // The current frame indexes all offset arrays, so each array must have an
                         // entry for every frame.
-                        int frame = worker.RenderState.CurrentFrame();
+                        int frame = worker.RenderState.GetFrame();
                         this.Position2 = new global::Microsoft.Xna.Framework.Vector3(offsets.Item2[frame], offsets.Item3[frame], offsets.Item4[frame]);
                         // The velocity z is the negated third value of the frame's countdown
                         // snapshot.
