@@ -76,9 +76,9 @@ namespace Components
         [Browsable(false)]
         public    float CurrentScale => RenderState?.GetHeight() ?? 0f;
 
-        public override void ApplyAnimations()
+        public override void Initialize()
         {
-            base.ApplyAnimations();
+            base.Initialize();
 
             updateQueue = LqFactory.Create<byte>(animationClock,
                 q => (byte) ((SceneObject) q).GetLayer(),
@@ -276,10 +276,10 @@ namespace Components
             
         }
 
-        protected IGameHost GetPrimaryService()                => GameContext.GetCurrent().GetScreenManager();
+        public IGameHost GetPrimaryService()                   => GameContext.GetCurrent().GetScreenManager();
 
         protected ControllerManager GetSecondaryService()      => GameContext.GetCurrent().GetWorldState();
-        protected SoundManager GetTertiaryService()            => GameContext.GetCurrent().GetUserSession();
+        public SoundManager GetTertiaryService()               => GameContext.GetCurrent().GetUserSession();
 
         protected float GetBaseScale()                         => 1f;
 

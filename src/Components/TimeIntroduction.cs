@@ -17,14 +17,14 @@ namespace Components {
         protected Sender LeftHint;
         protected Sender RightHint;
 
-        public override void Draw(ref LqBuffer buffer) {
+        public override void Serialize(ref LqBuffer buffer) {
             buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
         }
 
-        public override void LoadVisuals() {
+        public override void Initialize() {
             LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as TimeIntroduction)._loadoutSelector, (context, value) => (context as TimeIntroduction)._loadoutSelector = value, ResolveContext);
             RightHint = NetSerializers.CreateSender<WorldEntity>(Priority.High, context => (context as TimeIntroduction)._modeSelect, (context, value) => (context as TimeIntroduction)._modeSelect = value, ResolveContext);
-            base.LoadVisuals();
+            base.Initialize();
         }
 
         public TimeIntroduction(ToolbarPanel loadoutSelector, WorldEntity modeSelect) : base(new Vector3?[0]) {

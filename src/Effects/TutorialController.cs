@@ -61,7 +61,7 @@ namespace Effects
         private Discord.GridPoint2[] playerOffsets;
         private System.Collections.Generic.List<string> bridgeMessages = new List<string>() { Protocols.Strings.GetText(Protocols.Strings.Instance.TutorialBubbleBuildABridge) };
         private Statistics.IRenderer renderer;
-        public override void WriteTo(ref Callbacks.LqBuffer q) { q.Append((Profiles.Sender)BEE); }
+        public override void Serialize(ref Callbacks.LqBuffer q) { q.Append((Profiles.Sender)BEE); }
 
         public Scripting.Layer Layer() { return Scripting.Layer.Front; }
 
@@ -329,7 +329,7 @@ namespace Effects
                 case TutorialController.TutorialStep.Move:
                     for (int r = 0; r < playerCount; r++)
                     {
-                        var v = new Discord.GridPoint2(moveTarget.X + playerOffsets[r].X, moveTarget.Y + playerOffsets[r].Y);
+                        var v = new Discord.GridPoint2(moveTarget.BGo + playerOffsets[r].BGo, moveTarget.BGP + playerOffsets[r].BGP);
                         var w = new Microsoft.Xna.Framework.Vector2(((Presentation.SceneNode)trackMap.GetUnits()[r]).Position2.X, ((Presentation.SceneNode)trackMap.GetUnits()[r]).Position2.Y);
                         var x = new Microsoft.Xna.Framework.Vector2(trackMap.GetTileCenter(v).X, trackMap.GetTileCenter(v).Y);
                         // A squared distance over 2 means the unit is more than about 1.41 units
@@ -393,7 +393,7 @@ namespace Effects
                         {
                             cursors[r].A(Callbacks.ControllerState.Button.None);
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(trackMap.GetTileWorldPos(treeCells[r].X + playerOffsets[r].X, treeCells[r].Y + playerOffsets[r].Y));
+                            cursors[r].A(trackMap.GetTileWorldPos(treeCells[r].BGo + playerOffsets[r].BGo, treeCells[r].BGP + playerOffsets[r].BGP));
                         }
                         else
                         {
@@ -423,7 +423,7 @@ namespace Effects
                             // Unlike the wood step, this always uses player 0's iron cell plus
                             // this player's offset. It matches only when every zone's search found
                             // the same relative cell.
-                            cursors[r].A(trackMap.GetTileWorldPos(ironCells[0].X + playerOffsets[r].X, ironCells[0].Y + playerOffsets[r].Y));
+                            cursors[r].A(trackMap.GetTileWorldPos(ironCells[0].BGo + playerOffsets[r].BGo, ironCells[0].BGP + playerOffsets[r].BGP));
                         }
                         else
                         {
@@ -471,9 +471,9 @@ namespace Effects
                         if (trackMap.GetUnits()[r].GetLayer() != null && trackMap.GetUnits()[r].GetLayer() is global::Game.Terrain.TrackPiece)
                         {
                             cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y));
+                            cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
                         }
-                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.A(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y));
+                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.Create(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
                         if (placed is global::Game.Terrain.TrackPiece)
                         {
                             stepDone[r] = true;
@@ -769,8 +769,8 @@ namespace Effects
         /// </summary>
         private Discord.GridPoint2 Offset(Discord.GridPoint2 q, int r)
         {
-            int newGridX = q.X + playerOffsets[r].X;
-            int newGridY = q.Y + playerOffsets[r].Y;
+            int newGridX = q.BGo + playerOffsets[r].BGo;
+            int newGridY = q.BGP + playerOffsets[r].BGP;
             return new Discord.GridPoint2(newGridX, newGridY);
         }
 
@@ -780,8 +780,8 @@ namespace Effects
         /// </summary>
         private Discord.GridPoint2 RemoveOffset(Discord.GridPoint2 q, int r)
         {
-            int newGridX = q.X - playerOffsets[r].X;
-            int newGridY = q.Y - playerOffsets[r].Y;
+            int newGridX = q.BGo - playerOffsets[r].BGo;
+            int newGridY = q.BGP - playerOffsets[r].BGP;
             return new Discord.GridPoint2(newGridX, newGridY);
         }
 
@@ -816,7 +816,7 @@ namespace Effects
                 ironCells[q] = RemoveOffset(s, q);
             }
             Discord.GridPoint2 u = Offset(ironCells[q], q);
-            r.A(trackMap.GetNeighborhood(u.X, u.Y), GetMapHeight());
+            r.A(trackMap.GetNeighborhood(u.BGo, u.BGP), GetMapHeight());
             (trackMap.GetTileAt(u).DcE as Scripting.Context)?.F(true);
             trackMap.PlaceNodeAt(r, u, false);
         }
@@ -836,12 +836,12 @@ namespace Effects
         /// On a bridge support the object is attached to the support rather than replacing the
         /// node, so existing bridges stay intact.
         /// </summary>
-        private void PlaceObject(global::Game.Terrain.oR q, Discord.GridPoint2 r)
+        private void PlaceObject(global::Game.Terrain.Tool q, Discord.GridPoint2 r)
         {
             var s = trackMap.GetNodeOnTile(r);
             if (s is global::Game.Terrain.BridgeSupport)
             {
-                ((global::Game.Terrain.BridgeSupport)s).A(q, false);
+                ((global::Game.Terrain.BridgeSupport)s).TryLink(q, false);
                 return;
             }
             trackMap.PlaceNodeAt(q, r, false);
@@ -903,7 +903,7 @@ namespace Effects
             }
             if (q.Name() != string.Empty)
             {
-                renderer.A(new Entities.ReadyCheckScreen(trackMap.GetUnits(), q, null));
+                renderer.AddScreen(new Entities.ReadyCheckScreen(trackMap.GetUnits(), q, null));
             }
         }
 
@@ -962,7 +962,7 @@ namespace Effects
         /// </summary>
         private bool HasWoodSource(int q)
         {
-            if (treeCells[q].X == -1)
+            if (treeCells[q].BGo == -1)
             {
                 return false;
             }

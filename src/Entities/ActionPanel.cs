@@ -56,7 +56,7 @@ namespace Entities
 
 		protected Countdown Timer = new Countdown(3f, Priority.Low, null, false);
 
-		public override void RegisterBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.A(StateBinding, TextBinding, ResultBinding, (Sender)BEE);
 		}
@@ -117,12 +117,12 @@ namespace Entities
 		{
 			// The text is rebuilt only when one of the three fields changes, so the per-frame
 			// calls from Attach stay cheap.
-			if (q.Ckb != progress.Ckb || q.CkC != progress.CkC || q.Ckc != progress.Ckc)
+			if (q.First != progress.First || q.Second != progress.Second || q.Third != progress.Third)
 			{
 				progress = q;
-				float r = progress.Ckc;
-				float s = progress.CkC;
-				Strings.Instance u = (Strings.Instance)progress.Ckb;
+				float r = progress.Third;
+				float s = progress.Second;
+				Strings.Instance u = (Strings.Instance)progress.First;
 				string text;
 				// With both counts at zero, only the label is shown.
 				if (r == 0f && s == 0f)
@@ -152,7 +152,7 @@ namespace Entities
 		{
 			// The first snapshot has zero counts, so the first real snapshot differs from it and
 			// builds the text.
-			progress = PairFactory.A<int, float, float>(244, 0f, 0f);
+			progress = PairFactory.Create<int, float, float>(244, 0f, 0f);
 			ActionContext = new StepContext();
 			tint = new Color(30, 30, 30, 180);
 		}
@@ -168,7 +168,7 @@ namespace Entities
 			ActionContext.Scene = record;
 			// Two modes finish the action with a result; the other two only record the result and
 			// leave the action running.
-			RenderMode mode = CurrentAction.a(ActionContext);
+			RenderMode mode = CurrentAction.Resolve(ActionContext);
 			if (mode == RenderMode.BBL)
 			{
 				succeeded = false;
@@ -205,7 +205,7 @@ namespace Entities
 				SetState(ActionPanel.ActionState.Entering);
 				CurrentAction = r;
 				ActiveAction = CurrentAction;
-				SetProgress(CurrentAction.A(ActionContext));
+				SetProgress(CurrentAction.CreateSpawnRequest(ActionContext));
 				Timer.Start();
 				return;
 			}
@@ -252,7 +252,7 @@ namespace Entities
 					tint = Color.Black;
 					SetState(ActionPanel.ActionState.Entering);
 					Timer.Start();
-					SetProgress(CurrentAction.A(ActionContext));
+					SetProgress(CurrentAction.CreateSpawnRequest(ActionContext));
 					return;
 				}
 			}
@@ -267,7 +267,7 @@ namespace Entities
 				if (GetState() == ActionPanel.ActionState.Active && CurrentAction != null)
 				{
 					EvaluateAction(q);
-					SetProgress(CurrentAction.A(ActionContext));
+					SetProgress(CurrentAction.CreateSpawnRequest(ActionContext));
 				}
 			}
 		}

@@ -17,6 +17,7 @@ using Protocols;
 using Scripting;
 using Statistics;
 using Support;
+using GameSession = Scripting.GameSession;
 
 namespace Entities {
 	public class SaveManager : ISession, IDisposable, IPresentationPass {
@@ -106,7 +107,7 @@ namespace Entities {
 		}
 
 		public static Stream OpenFile(string fileName) {
-			return DecryptCoreStreamDataCoreFunction(GameApp.FileStorage.OpenFile(fileName).Result, -1);
+			return DecryptCoreStreamDataCoreFunction(GameApp.FileStorage.OpenStream(fileName).Result, -1);
 		}
 
 		public LoadOptions LoadFromBuffer(byte[] data, int length) {
@@ -124,7 +125,7 @@ namespace Entities {
 			var timelines = new TimelineManager(new EntityCreator(), false);
 			int savedCrashCount = 0;
 			var loadOptions = new LoadOptions();
-			using (var unzipStream = new CompressionStream(stream, Visibility.Read, true)) {
+			using (var unzipStream = new DeflateStream(stream, CompressionMode.Decompress, true)) {
 				using (var reader = new BinaryReader(unzipStream)) {
 					savedCrashCount = reader.ReadInt32();
 					crashCount = savedCrashCount;
@@ -228,7 +229,7 @@ namespace Entities {
 			}
 			session.GetEntityManager().Update(null, null);
 			using (var ms = new MemoryStream(LastCheckpoint)) {
-				using (var zipStream = new CompressionStream(ms, InputKey.Fast, true)) {
+				using (var zipStream = new DeflateStream(ms, CompressionLevel.Fastest, true)) {
 					zipStream.SetFlushMode(BlendMode.Sync);
 					using (var writer = new BinaryWriter(zipStream)) {
 						var options = new LoadOptions(level);
@@ -267,12 +268,12 @@ namespace Entities {
 			}
 			long position = 0L;
 			using (var ms = new MemoryStream(buffer)) {
-				using (var stream = new CompressionStream(ms, InputKey.Optimal, true)) {
+				using (var stream = new DeflateStream(ms, CompressionLevel.Optimal, true)) {
 					using (var writer = new BinaryWriter(stream)) {
 						writer.Write(savedCrashCount);
 						if (fromCheckpoint) {
 							using (var lastCheckPointStream = new MemoryStream(LastCheckpoint, 0, CheckpointSize)) {
-								using (var unzipLastCheckpointStream = new CompressionStream(lastCheckPointStream, Visibility.Read, true)) {
+								using (var unzipLastCheckpointStream = new DeflateStream(lastCheckPointStream, CompressionMode.Decompress, true)) {
 									Console.WriteLine("CreateSaveGameData.keepAliveWriteStreamCopyToStream(unzipLastCheckpointStream, stream)");
 									keepAliveWriteStreamCopyToStream(unzipLastCheckpointStream, stream);
 								}
@@ -341,7 +342,7 @@ namespace Entities {
 			try {
 				int encryptSize;
 				byte[] encryptedData = EncyptSaveGameBinaryData(data, length, out encryptSize);
-				GameApp.FileStorage.CreateFile(littleFileName, encryptedData, 0, encryptSize);
+				GameApp.FileStorage.WriteBytes(littleFileName, encryptedData, 0, encryptSize);
 				return true;
 			} catch(Exception e) {
 				Log.Write("Error: cound not write savegame to disc", Log.LogLevel.Error);
@@ -350,9 +351,9 @@ namespace Entities {
 			return false;
 		}
 		public static void SplitSaveFile(string fileName) {
-			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.FileExists(fileName).Result) { return; }
+			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.Exists(fileName).Result) { return; }
 
-				using (var stream = new BinaryReader(GameApp.FileStorage.OpenFile(fileName).Result, System.Text.Encoding.Default))
+				using (var stream = new BinaryReader(GameApp.FileStorage.OpenStream(fileName).Result, System.Text.Encoding.Default))
 				{
 					var saveGameData = new LoadOptions();
 					saveGameData.ReadFields(stream);
@@ -368,11 +369,11 @@ namespace Entities {
 						fileData = msStream.ToArray();
 						if (i == 0)
 						{
-							GameApp.FileStorage.CreateFile(fileName + ".plain", fileData, 0, fileData.Length);
+							GameApp.FileStorage.WriteBytes(fileName + ".plain", fileData, 0, fileData.Length);
 						}
 						else
 						{
-							GameApp.FileStorage.CreateFile(fileName + ".plain." + i.ToString(), fileData, 0, fileData.Length);
+							GameApp.FileStorage.WriteBytes(fileName + ".plain." + i.ToString(), fileData, 0, fileData.Length);
 						}
 					}
 				}
@@ -395,12 +396,12 @@ namespace Entities {
 		}
 
 		public static void DecompressSaveFile(string fileName) {
-			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.FileExists(fileName).Result) { return; }
+			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.Exists(fileName).Result) { return; }
 
 			Stream stream = null;
 			try {
 				GameApp.TickScreen();
-				stream = GameApp.FileStorage.OpenFile(fileName).Result;
+				stream = GameApp.FileStorage.OpenStream(fileName).Result;
 
 				//get all bytes
 				var gameStateDecryptedStream = DecryptCoreStreamDataCoreFunction(stream, -1);
@@ -408,7 +409,7 @@ namespace Entities {
 				gameStateDecryptedStream.CopyTo(ms);
 				var gameStateBytes = ms.ToArray();
 
-				GameApp.FileStorage.CreateFile(fileName + ".plain", gameStateBytes, 0, gameStateBytes.Length);
+				GameApp.FileStorage.WriteBytes(fileName + ".plain", gameStateBytes, 0, gameStateBytes.Length);
 			} catch(Exception e) {
 				Log.Write(e.ToString(), Log.LogLevel.Error);
 			} finally {
@@ -419,12 +420,12 @@ namespace Entities {
 		}
 
 		public static LoadOptions ReadSaveFile(string fileName) {
-			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.FileExists(fileName).Result) { return null; }
+			if (string.IsNullOrEmpty(fileName) || !GameApp.FileStorage.Exists(fileName).Result) { return null; }
 
 			Stream stream = null;
 			try {
 				GameApp.TickScreen();
-				stream = GameApp.FileStorage.OpenFile(fileName).Result;
+				stream = GameApp.FileStorage.OpenStream(fileName).Result;
 				return CreateMetaDataFromFileStream(DecryptCoreStreamDataCoreFunction(stream, -1), false);
 			} catch(Exception e) {
 				Log.Write(e.ToString(), Log.LogLevel.Error);
@@ -467,7 +468,7 @@ namespace Entities {
 		}
 
 		static LoadOptions CreateMetaDataFromFileStream(Stream stream, bool fullSGD) {
-			using (var stream1 = new CompressionStream(stream, Visibility.Read, true))
+			using (var stream1 = new DeflateStream(stream, CompressionMode.Decompress, true))
 			{
 				using (var serializationTempBinaryReader = new BinaryReader(stream1))
 				{

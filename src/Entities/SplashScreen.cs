@@ -24,7 +24,7 @@ namespace Entities
         private void CheckAutoStart()
         {
             Fade();
-            ScreenStack.Push(new GameplayScreen(null, false));
+            ScreenManager.AddScreen(new GameplayScreen(null, false));
         }
 
         public override void Update(GameTime gameTime)
@@ -57,7 +57,7 @@ namespace Entities
 
             batcher.GetSpriteBatch().Begin();
 
-            Entry sourceTexture = Assets.Load("");
+            Entry sourceTexture = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
 
             float x = renderer.ViewportWidth();
             float y = renderer.ViewportHeight();

@@ -47,7 +47,7 @@ namespace Gameplay
 		private Countdown cooldown = new Countdown(0.5f, Priority.Low, null, false);
 		private HashSet<SceneObject> affected = new HashSet<SceneObject>();
 
-		public override void WriteBindings(ref LqBuffer q)
+		public override void Serialize(ref LqBuffer q)
 		{
 			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
 		}
@@ -120,9 +120,9 @@ namespace Gameplay
 			SetVelocity(new Vector3(GetPrimaryService().F(), GetPrimaryService().F(), GetPrimaryService().F()));
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			// Height is exposed as a bound float so its changes can be pushed; the setter
 			// invalidates the matrix so the rendered model follows the new Z.
 			heightBinding = LqFactory.Create<float>(Priority.High, q => (q as Meteor).position.Z, (q, value) =>
@@ -172,7 +172,7 @@ namespace Gameplay
 					hide = true;
 					drop = true;
 				}
-				else if (!(target is Hub) && !(target is om))
+				else if (!(target is Hub) && !(target is TrackEnd))
 				{
 					TrackPiece track;
 					if (ObjectLookup.A<TrackPiece, SceneObject>(target, out track))
@@ -223,7 +223,7 @@ namespace Gameplay
 							hide = false;
 							drop = false;
 						}
-						else if (target is oR)
+						else if (target is Tool)
 						{
 							drop = true;
 						}
@@ -391,7 +391,7 @@ namespace Gameplay
 				q.GetTint();
 				BridgeSupport support = q.FindChild<BridgeSupport>();
 				TrackPiece track = support?.FindChild<TrackPiece>();
-				// Tiles that hold fixed or disabled track on a bridge support, a Hub or an om are
+				// Tiles that hold fixed or disabled track on a bridge support, a Hub or a track end are
 				// left without a crater.
 				if (support != null && track != null && (track.IsDisabled || track.IsFixed))
 				{
@@ -401,7 +401,7 @@ namespace Gameplay
 				{
 					return;
 				}
-				if (q.FindChild<om>() != null)
+				if (q.FindChild<TrackEnd>() != null)
 				{
 					return;
 				}
@@ -445,7 +445,7 @@ namespace Gameplay
 			private Color tint;
 			private Countdown lifetime = new Countdown(3f, Priority.Low, null, false);
 
-			public override void WriteBindings(ref LqBuffer q)
+			public override void Serialize(ref LqBuffer q)
 			{
 				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)BEE);
 			}
@@ -455,9 +455,9 @@ namespace Gameplay
 				return 0;
 			}
 
-			public override void InitializeBindings()
+			public override void Initialize()
 			{
-				base.InitializeBindings();
+				base.Initialize();
 				tintBinding = LqFactory.Create<Color>(Priority.Medium, q => (q as ColorBurst).tint, (q, value) =>
 				{
 					(q as ColorBurst).tint = value;
@@ -505,7 +505,7 @@ namespace Gameplay
 			private Vector3 direction;
 			private MeshNode mesh;
 
-			public override void WriteBindings(ref LqBuffer q)
+			public override void Serialize(ref LqBuffer q)
 			{
 				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)BEE);
 			}
@@ -515,9 +515,9 @@ namespace Gameplay
 				return 0;
 			}
 
-			public override void InitializeBindings()
+			public override void Initialize()
 			{
-				base.InitializeBindings();
+				base.Initialize();
 				blockIdBinding = LqFactory.Create<int>(Priority.Medium, q =>
 				{
 					int order = (q as BlockDrop).mesh.GetRenderOrder();

@@ -8,6 +8,7 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
@@ -27,7 +28,7 @@ namespace Layout
         /// </summary>
         public static readonly int Scale = (int)Math.Round((double)(GameContext.GetCurrent().GetZoomLevel() * 11f));
 
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             // With no WeightedGrid, a start grid is seeded from the regions in the input's last
             // column; if inputState_ is also null, mapState_ stays as given.
@@ -37,7 +38,7 @@ namespace Layout
                     Dictionary<GridPoint2, Tile> regions = inputState_.ToGrid().Neighbors.BuildRegions(false, true, 5, false);
 
                     for (int y = 0; y < inputState_.GetHeight(); y++)
-                        startGrid.Tiles.Add(regions[(GridPoint2)PairFactory.A(startGrid.GetColumns() - 1, y)]);
+                        startGrid.Tiles.Add(regions[(GridPoint2)PairFactory.Create(startGrid.GetColumns() - 1, y)]);
 
                     foreach (Tile tile in startGrid.Tiles.Where(t => t != null)) {
                         tile.Anchor.X = (Scalar)0.5f;
@@ -77,7 +78,7 @@ namespace Layout
                 return new WeightedGrid(Kind.Option1, 10, 20, 10);
 
             // Records the winning turn and tick in the seed sink.
-            Rng.Record(PairFactory.A(solver.Turn, solver.Tick()));
+            Rng.Record(PairFactory.Create(solver.Turn, solver.Tick()));
 
             WeightedGrid firstMap = solver.BuildMap();
             WeightedGrid secondMap = solver.BuildMap();

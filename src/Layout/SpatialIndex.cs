@@ -125,7 +125,7 @@ namespace Layout
 
 		public void QueryMatching(System.Func<T0, bool> predicate, ref App.Contracts.AreaQuery area)
 		{
-			this.index.Filter(predicate, ref area);
+			this.index.A(predicate, ref area);
 		}
 
 		public bool IsMatchingType(Context entity)
@@ -167,9 +167,9 @@ namespace Layout
 		{
 			// The index slot must be released before the id mapping is dropped, because the id is
 			// read from itemIds.
-			this.index.Remove(this.itemIds[item]);
+			this.index.A(this.itemIds[item]);
 			this.itemIds.Remove(item);
-			item.a(this);
+			item.RemoveListener(this);
 			// Dropping the dirty entry keeps the next flush from updating an id that no longer
 			// exists.
 			this.dirtyItems.Remove(item);
@@ -177,10 +177,10 @@ namespace Layout
 
 		private void AddItem(T0 item)
 		{
-			App.Contracts.AreaQuery area = this.ToArea(item.g());
-			int id = this.index.Insert(ref area, item);
+			App.Contracts.AreaQuery area = this.ToArea(item.GetBounds());
+			int id = this.index.A(ref area, item);
 			this.itemIds.Add(item, id);
-			item.A(this);
+			item.AddListener(this);
 		}
 
 		/// <summary>
@@ -194,7 +194,7 @@ namespace Layout
 		private void UpdateItem(T0 item)
 		{
 			this.isUpdating = true;
-			App.Contracts.AreaQuery area = this.ToArea(item.g());
+			App.Contracts.AreaQuery area = this.ToArea(item.GetBounds());
 			Microsoft.Xna.Framework.Vector2 motion = Microsoft.Xna.Framework.Vector2.Zero;
 			// Physics bodies pass their last step as motion, with Z dropped; other items move with
 			// zero motion.
@@ -204,7 +204,7 @@ namespace Layout
 				motion.X = step.X;
 				motion.Y = step.Y;
 			}
-			this.index.Update(this.itemIds[item], ref area, motion);
+			this.index.A(this.itemIds[item], ref area, motion);
 			this.isUpdating = false;
 		}
 

@@ -5,12 +5,13 @@ using Entities;
 using Protocols;
 using Rendering;
 using Screens;
+using LevelBase = Rendering.LevelBase;
 
 namespace Layout
 {
     internal class StripeGenerator : Generator
     {
-        public override LevelBase Generate(LevelBase mapState_, TileMap inputState_)
+        public override LevelBase Generate(LevelBase mapState_, Screens.TileMap inputState_)
         {
             return new StripeMap(inputState_.GetHeight());
         }
@@ -31,12 +32,12 @@ namespace Layout
                 PlaceChunk(upperPart, false);
 
                 for (int x = 0; x < 15; x++) {
-                    GetTiles()[x, 9] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.A(x, 9));
-                    GetTiles()[x, 10] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.A(x, 10));
+                    GetTiles()[x, 9] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.Create(x, 9));
+                    GetTiles()[x, 10] = new BlockObject(Kind.Option1, (GridPoint2)PairFactory.Create(x, 10));
                 }
             }
 
-            public override bool IsTerminal => false;
+            public override bool IsTerminal() => false;
 
             public override int GetSpawnRadius() => 5;
         }

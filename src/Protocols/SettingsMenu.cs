@@ -21,6 +21,8 @@ using Statistics;
 using Support;
 
 namespace Protocols {
+	using GameSession = Scripting.GameSession;
+
 	/// <summary>
 	/// Builds the settings panel for one controller and applies choices as they are made. Most
 	/// choices are saved at once; language and themed-menu changes are acted on only when the panel
@@ -46,7 +48,7 @@ namespace Protocols {
 		/// </summary>
 		private void Build() {
 			if (this.panel != null) {
-				this.panel.G();
+				this.panel.ScreenManager?.HideScreen(this.panel);
 			}
 			// Every Setup call must run before LoadUi, because the layout file reads the arrays
 			// and element factories they register. Any exception leaves the old or null panel in
@@ -101,9 +103,9 @@ namespace Protocols {
 				catch (Exception) {
 					mode = new MainMenuScreen();
 				}
-				GameContext.GetCurrent().GetRenderer().f();
+				GameContext.GetCurrent().GetRenderer().ClearScreens();
 				GameplayScreen.ResolveSetting();
-				GameContext.GetCurrent().GetRenderer().A(new GameplayScreen(mode, true));
+				GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(mode, true));
 			}
 		}
 
@@ -204,7 +206,7 @@ namespace Protocols {
 				return new StackPanel.ContainerCallback(sender => {
 					this.controller.Poll();
 					((LayoutElement) sender.OwnerNode).ResetTree();
-					GameContext.GetCurrent().GetRenderer().aXn = 2;
+					GameContext.GetCurrent().GetRenderer().PendingFrames = 2;
 				});
 			});
 			this.parser.RegisterElementFactory("UiButtonLegend", args => {
@@ -378,7 +380,7 @@ namespace Protocols {
 			// The adapter reports the same size once per format and refresh rate. Only the first
 			// of each width and height is kept, in adapter order.
 			foreach (var displayMode in GraphicsAdapter.DefaultAdapter.SupportedDisplayModes) {
-				var size = PairFactory.A<Int32, Int32>(displayMode.Width, displayMode.Height);
+				var size = PairFactory.Create<Int32, Int32>(displayMode.Width, displayMode.Height);
 				if (!this.resolutions.Contains((GridPoint2) size)) {
 					this.resolutions.Add((GridPoint2) size);
 				}
@@ -579,7 +581,7 @@ namespace Protocols {
 			(this.parser.GetNamedElement("switch") as SwitchGroup).SelectIndex(menuIndex);
 			this.RefreshScreen();
 			this.panel.UpdateFrame();
-			GameContext.GetCurrent().GetRenderer().aXn = 0;
+			GameContext.GetCurrent().GetRenderer().PendingFrames = 0;
 		}
 
 		private void SetupPlayStation() {
@@ -676,7 +678,7 @@ namespace Protocols {
 		public void RefreshScreen() {
 			// Nothing is shown if the panel was never built.
 			if (this.panel != null) {
-				GameContext.GetCurrent().GetRenderer().A(this.panel);
+				GameContext.GetCurrent().GetRenderer().AddScreen(this.panel);
 			}
 		}
 	}

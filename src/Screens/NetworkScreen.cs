@@ -41,13 +41,13 @@ namespace Screens
 				if (!onlineBlocked)
 				{
 					onlineBlocked = true;
-					CNR.a(Strings.GetText(Strings.Instance.OnlineFullVersionOnly));
-					CNR.cOs.p();
+					hintLabel.SetText(Strings.GetText(Strings.Instance.OnlineFullVersionOnly));
+					hintLabel.Panel.Show();
 				}
 			}
 			else if (onlineBlocked)
 			{
-				a(context.Input);
+				ResetHint(context.Input);
 				onlineBlocked = false;
 			}
 			base.Attach(context);
@@ -64,7 +64,7 @@ namespace Screens
 
 		public override void BuildItems()
 		{
-			A("Network");
+			SetModName("Network");
 			var menu = new MenuBuilder();
 			menu.A(new BackActionButton(Strings.Instance.Local, null, StartLocal, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 
@@ -77,22 +77,22 @@ namespace Screens
 				// renderer before pushing world generation with a tutorial SaveCode.
 				var list = new List<Quad<int, int, int, Controller>>();
 				var loader = new Loader();
-				foreach (var session in Protocols.GameSession.D())
+				foreach (var session in Protocols.GameSession.GetAll())
 				{
-					list.Add(PairFactory.A(session.B(), -1, session.a(), session.aPw));
+					list.Add(PairFactory.Create(session.GetPlayerIndex(), -1, session.GetLocalId(), session.Controller));
 				}
 				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Mode.Option0);
-				GameContext.GetCurrent().GetRenderer().f();
-				GameContext.GetCurrent().GetRenderer().A(new WorldGenerationScreen(true, saveCode, list, null, false));
+				GameContext.GetCurrent().GetRenderer().ClearScreens();
+				GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(true, saveCode, list, null, false));
 			}, Axis.Option0, Switch.Off);
 			menu.A(tutorialButton);
 
 			menu.A(this);
-			A((q, r) =>
+			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new MainMenuScreen());
 			}, false);
-			b(false);
+			SetNetworked(false);
 		}
 
 		private void StartLocal(UpdateContext context, Worker worker)

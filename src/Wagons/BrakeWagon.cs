@@ -22,11 +22,11 @@ namespace Wagons
     /// </summary>
     public class BrakeWagon : WagonBase, IEventHandler
     {
-        public override void WriteState(ref LqBuffer q)
+        public override void Serialize(ref LqBuffer q)
         {
             // The order of senders here is the wire order; the reading side must consume them in
             // the same order, so insert or remove entries in both places together.
-            q.PushAll(this.levelSync, this.releaseSync, this.countSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.enabledSync);
+            q.PushAll(this.levelSync, this.releaseSync, this.countSync, this.upgradeSync, this.slotSync, this.indexSync, this.burnSync, this.damageSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
         }
 
         /// <summary>
@@ -116,9 +116,9 @@ namespace Wagons
             return this.labelOffset1;
         }
 
-        public override ItemKind CarKind()
+        public override ItemKind GetKind()
         {
-            return ItemKind.BrakeWagon;
+            return ItemKind.Brake;
         }
 
         public override void Initialize()
@@ -187,9 +187,9 @@ namespace Wagons
 
         public FadeTransition DashMarker;
 
-        protected override void AttachDash()
+        protected override void AttachSprite()
         {
-            base.AttachDash();
+            base.AttachSprite();
             this.DashMarker = LabelFactory.CreateEmojiLabel("Dash");
             this.DashMarker.BaseOffset = new Vector3(0f, 0f, 1.6f);
             (this as SceneNode).Attach(this.DashMarker);
@@ -259,11 +259,11 @@ namespace Wagons
             }
             // Only the authority mutates state, and only when q is false; otherwise the prediction
             // is returned unchanged.
-            if (!IsAuthority || q)
+            if (!IsLocalAuthority || q)
             {
                 return flag;
             }
-            if (IsAuthority)
+            if (IsLocalAuthority)
             {
                 if (!CanBrake() || this.brakeTimer.IsRunning())
                 {
@@ -287,7 +287,7 @@ namespace Wagons
 
         public void ApplyBrake()
         {
-            if (!IsAuthority)
+            if (!IsLocalAuthority)
             {
                 return;
             }
@@ -401,7 +401,7 @@ namespace Wagons
             return string.Format(q, num2 + "s", num4);
         }
 
-        public override List<Pair<string, string>> BuildInfoRows()
+        public override List<Pair<string, string>> GetStats()
         {
             List<Pair<string, string>> list = new List<Pair<string, string>>();
             list.Add(PairFactory.Create<string, string>("Emoji/Dash", null));
@@ -439,7 +439,7 @@ namespace Wagons
             }
             else
             {
-                this.GetTertiaryService().GetSoundHandle("wagonBrake")?.SetPlaying(false);
+                this.GetTertiaryService().GetSoundHandle("wagonBrake")?.Stop(false);
             }
             // Closing takes priority over opening: while the cooldown runs, the door plays its
             // close animation synced to closeTimer.

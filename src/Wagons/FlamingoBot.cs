@@ -26,9 +26,9 @@ namespace Wagons
 			}
 		}
 
-		public override void ApplyAnimations()
+		public override void Initialize()
 		{
-			base.ApplyAnimations();
+			base.Initialize();
 			activeSender = LqFactory.Create<bool>(Priority.Medium, entity => ((FlamingoBot) entity).Active, delegate(Context entity, bool value)
 			{
 				((FlamingoBot) entity).Active = value;
@@ -41,7 +41,7 @@ namespace Wagons
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsDraggable

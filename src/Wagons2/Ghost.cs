@@ -51,14 +51,14 @@ namespace Wagons2
 
     private Worker target;
 
-    public override void WriteTo(ref LqBuffer q)
+    public override void Serialize(ref LqBuffer q)
     {
-      q.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)activeSender);
+      q.PushAll(stateSender, targetSender, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
     }
 
-    public override void ApplyAnimations()
+    public override void Initialize()
     {
-      base.ApplyAnimations();
+      base.Initialize();
       // Receiving a state also sets pendingState, so the next update runs SetState again and
       // restarts the timer and movement locally.
       stateSender = LqFactory.Create<byte>(Priority.High, (ValueFactory<byte>)((Context q) => (byte)((Ghost)q).state), (ItemHandler<byte>)((Context q, byte r) =>

@@ -39,9 +39,9 @@ namespace Game.Terrain
 		public PlayScene(TrackMap map, SaveCode saveCode): base(map, saveCode)
 		{
 		}
-		public override void SaveState(ref LqBuffer buffer)
+		public override void Serialize(ref LqBuffer buffer)
 		{
-			base.SaveState(ref buffer);
+			base.Serialize(ref buffer);
 			buffer.Push(slotSender);
 		}
 		public override void Initialize()
@@ -228,8 +228,8 @@ namespace Game.Terrain
 							part.UpdateTiles();
 							Map.AddMapPart(part);
 							ActionQueue.A(part);
-							Cur.Clear();
-							Cur.Push(part.FindTile<Hub>());
+							endTiles.Clear();
+							endTiles.Push(part.FindTile<Hub>());
 							// The cast truncates; e.g. a target at X 75 and a unit at X 60 move
 							// the active level by 15.
 							int shift = (int)(planner.Target.DCV.X - unitSlot.Unit.DCV.X);
@@ -531,7 +531,7 @@ namespace Game.Terrain
 			// Identity comparison keeps pieces that compare equal as distinct entries.
 			HashSet<TrackPiece> visited = new HashSet<TrackPiece>(IdentityComparer<TrackPiece>.Instance);
 			TrackPiece current = unit.GetWaterEntity();
-			current.SetEnds(PairFactory.A(TrackPiece.Direction.Left, TrackPiece.Direction.Right));
+			current.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Right));
 			GridPoint2 cell = TrackMap.ToTile(current.DCV);
 			ActiveBolt.TryAppendCar(current, true, true);
 			// Once null is in the set, a null lookup counts as visited and ends that branch.
@@ -577,7 +577,7 @@ namespace Game.Terrain
 			if (CurrentBiome == Kind.Option6)
 			{
 				ControlBase chunk = this.BuildStartChunk(Kind.Option6, false);
-				Cur.Push(chunk.ContentAt(1, 2) as TrackPiece);
+				endTiles.Push(chunk.ContentAt(1, 2) as TrackPiece);
 				return chunk;
 			}
 			return base.BuildEndSegment();
