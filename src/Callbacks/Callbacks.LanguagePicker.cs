@@ -36,8 +36,8 @@ namespace Callbacks {
 			// The language is set before the text box and panel refresh, so they pick up the new
 			// strings.
 			Strings.SetLanguage(SelectedValue());
-			textBox.a(textBox.I());
-			selectorPanel.a(selectorPanel.I());
+			textBox.SetPosition(textBox.GetPosition());
+			selectorPanel.SetPosition(selectorPanel.GetPosition());
 			languageChanged = true;
 		}
 		[Serializable]

@@ -1522,12 +1522,12 @@ namespace Components
             {
                 // Replays accept only the continue button. Otherwise either continue or save
                 // counts, and pressing save also sets saveRequested.
-                bool anyDead = scoreboard.GetContinueButton().FindUnit(Map.GetUnits(), worker => worker.IsDead()) != null;
+                bool anyDead = scoreboard.GetContinueButton().FindInside(Map.GetUnits(), worker => worker.IsDead()) != null;
                 bool continuePressed = scoreboard.GetContinueButton().IsPressed(Map.GetUnits());
                 return !anyDead & continuePressed;
             }
-            bool blocked = scoreboard.GetContinueButton().FindUnit(Map.GetUnits(), worker => worker.IsDead()) != null
-                || scoreboard.GetSaveButton().FindUnit(Map.GetUnits(), worker => worker.IsDead()) != null;
+            bool blocked = scoreboard.GetContinueButton().FindInside(Map.GetUnits(), worker => worker.IsDead()) != null
+                || scoreboard.GetSaveButton().FindInside(Map.GetUnits(), worker => worker.IsDead()) != null;
             bool continueReady = scoreboard.GetContinueButton().IsPressed(Map.GetUnits());
             bool saveReady = scoreboard.GetSaveButton().IsPressed(Map.GetUnits());
             saveRequested = saveReady;

@@ -59,7 +59,7 @@ namespace Components
 		{
 			base.SetPosition(q);
 			// Every position change resizes the text box to the current scale's X and Y.
-			textBox.A(new Vector2(scale.X, scale.Y));
+			textBox.SetSize(new Vector2(scale.X, scale.Y));
 		}
 
 		public TextEntity(Switch q = Switch.Off)
@@ -78,8 +78,8 @@ namespace Components
 
 		public void Attach(Hint.Alignment q)
 		{
-			textBox.A(q);
-			SetPosition(new Vector3(textBox.H(), 1f));
+			textBox.SetAlignment(q);
+			SetPosition(new Vector3(textBox.GetSize(), 1f));
 		}
 
 		public void Attach(GameModeBase q)
@@ -91,7 +91,7 @@ namespace Components
 		public override void SetEnabled(bool q)
 		{
 			// Updates the text box with the world position before enabling or disabling it.
-			textBox.a(WorldPosition);
+			textBox.SetPosition(WorldPosition);
 			base.SetEnabled(q);
 		}
 
@@ -102,7 +102,7 @@ namespace Components
 				// A null format falls back to "{0}", which shows the localized string as it is.
 				r = "{0}";
 			}
-			textBox.A(s);
+			textBox.SetAxis(s);
 			format = r;
 			textId = q;
 			entries = t;
@@ -115,7 +115,7 @@ namespace Components
 			{
 				// The format receives exactly one argument, so a format referring to {1} or higher
 				// throws FormatException.
-				textBox.A(string.Format(format, Strings.GetText(textId)), entries);
+				textBox.SetText(string.Format(format, Strings.GetText(textId)), entries);
 			}
 		}
 
@@ -127,7 +127,7 @@ namespace Components
 		{
 			if (!DCs)
 			{
-				textBox.A(q);
+				textBox.Draw(q);
 			}
 		}
 
@@ -136,7 +136,7 @@ namespace Components
 			base.ReleaseChildren();
 			if (textBox != null)
 			{
-				textBox.k();
+				textBox.Release();
 			}
 		}
 	}

@@ -1,4 +1,6 @@
 using System;
+using App.Contracts;
+using Effects;
 using Microsoft.Xna.Framework;
 
 namespace Discord
@@ -6,7 +8,7 @@ namespace Discord
 	/// <summary>
 	/// An int grid coordinate (a map tile, or a size in pixels). InvalidTile (-1, -1) marks "none".
 	/// </summary>
-	public partial struct GridPoint2 : IEquatable<GridPoint2>
+	public struct GridPoint2 : IEquatable<GridPoint2>
 	{
 		public static readonly GridPoint2 InvalidTile = new GridPoint2(-1, -1);
 
@@ -29,6 +31,15 @@ namespace Discord
 		{
 			X = (int)v.X;
 			Y = (int)v.Y;
+		}
+
+		/// <summary>
+		/// The coordinates are cut off toward zero.
+		/// </summary>
+		public GridPoint2(GridBounds point)
+		{
+			X = (int)point.X;
+			Y = (int)point.Y;
 		}
 
 		public int X;
@@ -105,6 +116,11 @@ namespace Discord
 		public static GridPoint2 operator -(GridPoint2 a, GridPoint2 b)
 		{
 			return new GridPoint2(a.X - b.X, a.Y - b.Y);
+		}
+
+		public static explicit operator GridPoint2(Pair<int, int> pair)
+		{
+			return new GridPoint2(pair.First, pair.Second);
 		}
 
 		public static GridPoint2 operator *(GridPoint2 a, int factor)

@@ -329,7 +329,7 @@ namespace Effects
                 case TutorialController.TutorialStep.Move:
                     for (int r = 0; r < playerCount; r++)
                     {
-                        var v = new Discord.GridPoint2(moveTarget.BGo + playerOffsets[r].BGo, moveTarget.BGP + playerOffsets[r].BGP);
+                        var v = new Discord.GridPoint2(moveTarget.X + playerOffsets[r].X, moveTarget.Y + playerOffsets[r].Y);
                         var w = new Microsoft.Xna.Framework.Vector2(((Presentation.SceneNode)trackMap.GetUnits()[r]).Position2.X, ((Presentation.SceneNode)trackMap.GetUnits()[r]).Position2.Y);
                         var x = new Microsoft.Xna.Framework.Vector2(trackMap.GetTileCenter(v).X, trackMap.GetTileCenter(v).Y);
                         // A squared distance over 2 means the unit is more than about 1.41 units
@@ -393,7 +393,7 @@ namespace Effects
                         {
                             cursors[r].A(Callbacks.ControllerState.Button.None);
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(trackMap.GetTileWorldPos(treeCells[r].BGo + playerOffsets[r].BGo, treeCells[r].BGP + playerOffsets[r].BGP));
+                            cursors[r].A(trackMap.GetTileWorldPos(treeCells[r].X + playerOffsets[r].X, treeCells[r].Y + playerOffsets[r].Y));
                         }
                         else
                         {
@@ -423,7 +423,7 @@ namespace Effects
                             // Unlike the wood step, this always uses player 0's iron cell plus
                             // this player's offset. It matches only when every zone's search found
                             // the same relative cell.
-                            cursors[r].A(trackMap.GetTileWorldPos(ironCells[0].BGo + playerOffsets[r].BGo, ironCells[0].BGP + playerOffsets[r].BGP));
+                            cursors[r].A(trackMap.GetTileWorldPos(ironCells[0].X + playerOffsets[r].X, ironCells[0].Y + playerOffsets[r].Y));
                         }
                         else
                         {
@@ -471,9 +471,9 @@ namespace Effects
                         if (trackMap.GetUnits()[r].GetLayer() != null && trackMap.GetUnits()[r].GetLayer() is global::Game.Terrain.TrackPiece)
                         {
                             cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
+                            cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y));
                         }
-                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.Create(trackCells[0].BGo + playerOffsets[r].BGo, trackCells[0].BGP + playerOffsets[r].BGP));
+                        var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.Create(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y));
                         if (placed is global::Game.Terrain.TrackPiece)
                         {
                             stepDone[r] = true;
@@ -769,8 +769,8 @@ namespace Effects
         /// </summary>
         private Discord.GridPoint2 Offset(Discord.GridPoint2 q, int r)
         {
-            int newGridX = q.BGo + playerOffsets[r].BGo;
-            int newGridY = q.BGP + playerOffsets[r].BGP;
+            int newGridX = q.X + playerOffsets[r].X;
+            int newGridY = q.Y + playerOffsets[r].Y;
             return new Discord.GridPoint2(newGridX, newGridY);
         }
 
@@ -780,8 +780,8 @@ namespace Effects
         /// </summary>
         private Discord.GridPoint2 RemoveOffset(Discord.GridPoint2 q, int r)
         {
-            int newGridX = q.BGo - playerOffsets[r].BGo;
-            int newGridY = q.BGP - playerOffsets[r].BGP;
+            int newGridX = q.X - playerOffsets[r].X;
+            int newGridY = q.Y - playerOffsets[r].Y;
             return new Discord.GridPoint2(newGridX, newGridY);
         }
 
@@ -816,7 +816,7 @@ namespace Effects
                 ironCells[q] = RemoveOffset(s, q);
             }
             Discord.GridPoint2 u = Offset(ironCells[q], q);
-            r.A(trackMap.GetNeighborhood(u.BGo, u.BGP), GetMapHeight());
+            r.A(trackMap.GetNeighborhood(u.X, u.Y), GetMapHeight());
             (trackMap.GetTileAt(u).DcE as Scripting.Context)?.F(true);
             trackMap.PlaceNodeAt(r, u, false);
         }
@@ -962,7 +962,7 @@ namespace Effects
         /// </summary>
         private bool HasWoodSource(int q)
         {
-            if (treeCells[q].BGo == -1)
+            if (treeCells[q].X == -1)
             {
                 return false;
             }

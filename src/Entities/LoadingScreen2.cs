@@ -131,7 +131,7 @@ namespace Entities
             renderer.Device.Clear(Color.Black);
             batcher.GetSpriteBatch().Begin();
             Entry background;
-            if (GameApp.FullscreenResolution.Height <= 1080)
+            if (GameApp.FullscreenResolution.Y <= 1080)
                 background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");
             else
                 background = GameContext.GetCurrent().GetScreenManager().LoadSettings("");

@@ -25,19 +25,19 @@ namespace Entities
         private void BuildMenu()
         {
             this.menu = new Menu(Strings.GetText(Strings.Instance.Pause), new Action(this.Resume), null);
-            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialResume), new Action(this.Resume)));
-            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialRestart), Strings.GetText(Strings.Instance.TutorialRestartQuestion), new Action(this.Restart)));
-            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialSkip), Strings.GetText(Strings.Instance.TutorialSkipQuestion), new Action(this.Skip)));
-            this.menu.A(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialQuit), Strings.GetText(Strings.Instance.TutorialQuitQuestion), new Action(this.Quit)));
-            var audioGroup = this.menu.A(null, Strings.GetText(Strings.Instance.Audio));
-            ((SliderEntry)this.menu.A(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.MusicVolume), Strings.GetText(Strings.Instance.MusicVolumeDescription), GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate (float volume)
+            this.menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialResume), new Action(this.Resume)));
+            this.menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialRestart), Strings.GetText(Strings.Instance.TutorialRestartQuestion), new Action(this.Restart)));
+            this.menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialSkip), Strings.GetText(Strings.Instance.TutorialSkipQuestion), new Action(this.Skip)));
+            this.menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialQuit), Strings.GetText(Strings.Instance.TutorialQuitQuestion), new Action(this.Quit)));
+            var audioGroup = this.menu.AddMenuItem(null, Strings.GetText(Strings.Instance.Audio));
+            ((SliderEntry)this.menu.AddMenuItem(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.MusicVolume), Strings.GetText(Strings.Instance.MusicVolumeDescription), GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate (float volume)
             {
                 GameContext.GetCurrent().GetUserSession().A(volume);
             }))).A(delegate (float volume)
             {
                 GameContext.GetCurrent().GetUserSession().A(volume);
             });
-            ((SliderEntry)this.menu.A(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.SoundVolume), Strings.GetText(Strings.Instance.SoundVolumeDescription), GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate (float volume)
+            ((SliderEntry)this.menu.AddMenuItem(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.SoundVolume), Strings.GetText(Strings.Instance.SoundVolumeDescription), GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate (float volume)
             {
                 GameContext.GetCurrent().GetUserSession().C(volume);
             }))).A(delegate (float volume)
@@ -61,14 +61,14 @@ namespace Entities
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            this.menu.A(gameTime);
+            this.menu.Update(gameTime);
         }
 
         public override void DrawContent(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
             renderer.Batcher();
             renderer.Batcher().BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
-            this.menu.A(renderer.Batcher(), gameTime, this.FadeAlpha);
+            this.menu.Draw(renderer.Batcher(), gameTime, this.FadeAlpha);
             renderer.Batcher().EndWorldSpace();
         }
 

@@ -40,14 +40,14 @@ namespace Entities
 		public override void Update(Microsoft.Xna.Framework.GameTime q)
 		{
 			base.Update(q);
-			menu.A(q);
+			menu.Update(q);
 		}
 
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
 		{
 			r.Batcher();
 			r.Batcher().a(MenuOffset, FadeAlpha);
-			menu.A(r.Batcher(), s, FadeAlpha);
+			menu.Draw(r.Batcher(), s, FadeAlpha);
 			r.Batcher().c();
 		}
 
@@ -65,17 +65,17 @@ namespace Entities
 			// main-menu entry.
 			if (canQuitToLobby)
 			{
-				menu.A(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.QuitToLobby), OnQuitToLobby));
+				menu.AddMenuItem(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.QuitToLobby), OnQuitToLobby));
 			}
-			menu.A(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.QuitToMain), OnQuitToMain));
-			menu.A(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.RestartReplay), OnRestartReplay));
+			menu.AddMenuItem(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.QuitToMain), OnQuitToMain));
+			menu.AddMenuItem(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.RestartReplay), OnRestartReplay));
 			// Mesh export and seed display are shown only when the lobby check passes or the cheat
 			// button is held while the menu is built.
 			if (Protocols.GameContext.GetCurrent().GetLobby().C() || Protocols.GameContext.GetCurrent().GetWorldState().A(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
 			{
-				menu.A(new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj", OnMeshShot));
+				menu.AddMenuItem(new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj", OnMeshShot));
 				// The seed entry has an empty action; it only displays the mode setting as text.
-				menu.A((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.c<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+				menu.AddMenuItem((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.c<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 				{
 				}));
 			}

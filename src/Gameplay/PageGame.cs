@@ -249,7 +249,7 @@ namespace Gameplay
                 return;
             }
 
-            textBox.SetActive(textBox.FindHovering(context.Input.GetWorkers(), Continue) != null);
+            textBox.SetActive(textBox.FindInside(context.Input.GetWorkers(), Continue) != null);
 
             var p = textBox.FindPressed(context.Input.GetWorkers(), Continue);
             if (p != null)

@@ -52,7 +52,7 @@ namespace Gameplay
             ColumnCount = columns;
             SlotSpacing = spacing;
             ResetToFirstPage();
-            TitleLabel.A(Contracts.Hint.Alignment.BrU);
+            TitleLabel.SetAlignment(Contracts.Hint.Alignment.BrU);
             needsRedraw = true;
         }
 
@@ -199,12 +199,12 @@ namespace Gameplay
             // right is [p+6, p+12]; compact gives [p, p+2] and [p+10, p+12].
             Vector3 workerPosition = worker.WorldPosition;
             Vector3 postPosition = WorldPosition;
-            float zoneWidth = TitleLabel.H().X / 2f;
+            float zoneWidth = TitleLabel.GetSize().X / 2f;
             if (IsCompact)
             {
-                zoneWidth = TitleLabel.H().X / 6f;
+                zoneWidth = TitleLabel.GetSize().X / 6f;
             }
-            return workerPosition.X >= postPosition.X && workerPosition.X <= postPosition.X + zoneWidth && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.H().Y;
+            return workerPosition.X >= postPosition.X && workerPosition.X <= postPosition.X + zoneWidth && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.GetSize().Y;
         }
 
         private bool IsInRightZone(Worker worker)
@@ -215,12 +215,12 @@ namespace Gameplay
             }
             Vector3 workerPosition = worker.WorldPosition;
             Vector3 postPosition = WorldPosition;
-            float zoneWidth = TitleLabel.H().X / 2f;
+            float zoneWidth = TitleLabel.GetSize().X / 2f;
             if (IsCompact)
             {
-                zoneWidth = TitleLabel.H().X / 6f;
+                zoneWidth = TitleLabel.GetSize().X / 6f;
             }
-            return workerPosition.X >= postPosition.X + TitleLabel.H().X - zoneWidth && workerPosition.X <= postPosition.X + TitleLabel.H().X && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.H().Y;
+            return workerPosition.X >= postPosition.X + TitleLabel.GetSize().X - zoneWidth && workerPosition.X <= postPosition.X + TitleLabel.GetSize().X && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.GetSize().Y;
         }
 
         public void Apply(Statistics.UpdateContext context)
@@ -232,8 +232,8 @@ namespace Gameplay
             }
             // Both side highlights are cleared every update, then set again only for workers
             // currently in a zone.
-            TitleLabel.a(false);
-            TitleLabel.B(false);
+            TitleLabel.SetVisible(false);
+            TitleLabel.SetHighlighted(false);
             foreach (Worker item in context.Input.aG())
             {
                 if (!((Scripting.Context)item).DCP)
@@ -255,11 +255,11 @@ namespace Gameplay
                 }
                 if (IsInLeftZone(item))
                 {
-                    TitleLabel.a(true);
+                    TitleLabel.SetVisible(true);
                 }
                 else if (IsInRightZone(item))
                 {
-                    TitleLabel.B(true);
+                    TitleLabel.SetHighlighted(true);
                 }
                 // The press is consumed here. The left zone passes false and the right zone passes
                 // true, matching the forward flag of SetMatrixValid.
@@ -276,7 +276,7 @@ namespace Gameplay
                 }
                 if (item.GetAssignedController() != null && item.GetAssignedController().IsHeld(Callbacks.ControllerState.Button.MainAction) && (IsInLeftZone(item) || IsInRightZone(item)))
                 {
-                    TitleLabel.D();
+                    TitleLabel.Click();
                 }
             }
             if (IsCompact)

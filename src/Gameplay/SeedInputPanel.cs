@@ -42,12 +42,12 @@ namespace Gameplay
 		{
 			TypedText = string.Empty;
 			InputLabel = new Contracts.Hint(new Vector2(6f, 1.5f), !Profiles.GameplayScreen.IsSettingEnabled());
-			InputLabel.A(Contracts.Axis.Option1);
-			InputLabel.A(Contracts.Hint.Alignment.BrW);
-			InputLabel.C(false);
+			InputLabel.SetAxis(Contracts.Axis.Option1);
+			InputLabel.SetAlignment(Contracts.Hint.Alignment.BrW);
+			InputLabel.SetShowBorder(false);
 			Attach(Contracts.Hint.Alignment.Brt);
-			textBox.a(textBox.A());
-			textBox.A(title, (List<Discord.Entry>)null);
+			textBox.SetVisible(textBox.IsVisible());
+			textBox.SetText(title, (List<Discord.Entry>)null);
 			promptTitle = title;
 		}
 
@@ -73,19 +73,19 @@ namespace Gameplay
 
 		public Contracts.Kind GetCurrentSeed()
 		{
-			return textBox.G();
+			return textBox.GetKind();
 		}
 
 		public void SetCurrentSeed(Contracts.Kind seed)
 		{
-			textBox.A(seed, false);
-			InputLabel.A(seed, false);
+			textBox.SetText(seed, false);
+			InputLabel.SetText(seed, false);
 		}
 
 		public override void SetEnabled(bool enabled)
 		{
 			base.SetEnabled(enabled);
-			InputLabel.a(WorldPosition + new Vector3(labelOffset.X, 0f, 0f));
+			InputLabel.SetPosition(WorldPosition + new Vector3(labelOffset.X, 0f, 0f));
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Gameplay
 			if (TypedText.Length < MaxLength)
 			{
 				TypedText += text;
-				InputLabel.A($"{TypedText}|", (List<Discord.Entry>)null);
+				InputLabel.SetText($"{TypedText}|", (List<Discord.Entry>)null);
 			}
 			if (TypedText.Length >= MaxLength)
 			{
@@ -110,7 +110,7 @@ namespace Gameplay
 			if (TypedText.Length > 0)
 			{
 				TypedText = TypedText.Substring(0, TypedText.Length - 1);
-				InputLabel.A($"{TypedText}|", (List<Discord.Entry>)null);
+				InputLabel.SetText($"{TypedText}|", (List<Discord.Entry>)null);
 			}
 		}
 
@@ -123,9 +123,9 @@ namespace Gameplay
 			if (!IsEditing())
 			{
 				SetEditing(true);
-				textBox.A(true);
-				InputLabel.A(true);
-				InputLabel.A($"{TypedText}|", (List<Discord.Entry>)null);
+				textBox.SetActive(true);
+				InputLabel.SetActive(true);
+				InputLabel.SetText($"{TypedText}|", (List<Discord.Entry>)null);
 				if (worker.GetAssignedController() is Profiles.GamePadController && Statistics.GameApp.Profiler.A(promptTitle, TypedText, IsReadOnly, MaxLength, OnTextEntered))
 				{
 					return;
@@ -148,7 +148,7 @@ namespace Gameplay
 			{
 				return;
 			}
-			InputLabel.A(TypedText, (List<Discord.Entry>)null);
+			InputLabel.SetText(TypedText, (List<Discord.Entry>)null);
 			SetEditing(false);
 			foreach (Worker worker in context.Input.aG())
 			{
@@ -170,7 +170,7 @@ namespace Gameplay
 				editFinished = false;
 				if (pendingText != null)
 				{
-					InputLabel.A(pendingText, (List<Discord.Entry>)null);
+					InputLabel.SetText(pendingText, (List<Discord.Entry>)null);
 					pendingText = null;
 				}
 				SetEditing(false);
@@ -179,12 +179,12 @@ namespace Gameplay
 			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
-			if (InputLabel.A(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
+			if (InputLabel.FindInside(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
 			{
 				if (!IsEditing())
 				{
-					textBox.A(true);
-					InputLabel.A(true);
+					textBox.SetActive(true);
+					InputLabel.SetActive(true);
 					if ((input.IsKeyDown(Keys.LeftControl) || input.IsKeyDown(Keys.RightControl)) && pressedKeys.Contains(Keys.C))
 					{
 						CopyToClipboard();
@@ -193,10 +193,10 @@ namespace Gameplay
 			}
 			else if (!IsEditing())
 			{
-				textBox.A(false);
-				InputLabel.A(false);
+				textBox.SetActive(false);
+				InputLabel.SetActive(false);
 			}
-			Worker selectedWorker = InputLabel.B(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
+			Worker selectedWorker = InputLabel.FindPressed(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
 			if (selectedWorker != null)
 			{
 				TryEnterEdit(context, selectedWorker);
@@ -252,7 +252,7 @@ namespace Gameplay
 					if (key == Keys.Delete)
 					{
 						TypedText = "";
-						InputLabel.A($"{TypedText}|", (List<Discord.Entry>)null);
+						InputLabel.SetText($"{TypedText}|", (List<Discord.Entry>)null);
 						break;
 					}
 					// Letters are uppercase while Shift is held and lowercase otherwise.
@@ -320,7 +320,7 @@ namespace Gameplay
 		{
 			// Trailing "|" characters are stripped so a copy made while editing leaves out the
 			// cursor.
-			string seed = InputLabel.J().TrimEnd("|".ToCharArray());
+			string seed = InputLabel.GetText().TrimEnd("|".ToCharArray());
 			bool copied = Statistics.GameApp.Telemetry.SetClipboardText(seed, Protocols.SkinKind.Default);
 			Protocols.Log.Write(Statistics.GameApp.Telemetry.GetClipboardText(Protocols.SkinKind.Default), Protocols.Log.LogLevel.Info);
 			if (!copied)
@@ -343,7 +343,7 @@ namespace Gameplay
 			string text = Statistics.GameApp.Telemetry.GetClipboardText(Protocols.SkinKind.Default);
 			if (IsValidSeed(text))
 			{
-				InputLabel.A(text, (List<Discord.Entry>)null);
+				InputLabel.SetText(text, (List<Discord.Entry>)null);
 				TypedText = text;
 			}
 			else
@@ -355,7 +355,7 @@ namespace Gameplay
 		public override void Attach(Interop2.FrameContext frame)
 		{
 			base.Attach(frame);
-			InputLabel.A(frame);
+			InputLabel.Draw(frame);
 		}
 
 		/// <summary>

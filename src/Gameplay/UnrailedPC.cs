@@ -18,7 +18,7 @@ namespace Gameplay
 		/// </summary>
 		public SelectorControl(global::Protocols.Strings.Instance a, Scripting.Switch b, bool c = false) : base(b)
 		{
-			textBox.a(textBox.A());
+			textBox.SetVisible(textBox.IsVisible());
 			if (c)
 			{
 				this.selectorPanel = new Contracts.Hint(new Microsoft.Xna.Framework.Vector2(5f, 1.5f), !Profiles.GameplayScreen.IsSettingEnabled());
@@ -31,8 +31,8 @@ namespace Gameplay
 				this.panelSize = new Microsoft.Xna.Framework.Vector2(6f, 1.5f);
 				base.Attach(Contracts.Hint.Alignment.Brr);
 			}
-			this.selectorPanel.A(Contracts.Axis.Option1);
-			this.selectorPanel.A(Contracts.Hint.Alignment.BrW);
+			this.selectorPanel.SetAxis(Contracts.Axis.Option1);
+			this.selectorPanel.SetAlignment(Contracts.Hint.Alignment.BrW);
 			this.SetText(a, null, Contracts.Axis.Option0, null);
 		}
 		
@@ -126,18 +126,18 @@ namespace Gameplay
 		}
 		public void SetVisibility(Contracts.Kind a)
 		{
-			this.textBox.A(a, false);
-			this.selectorPanel.A(a, false);
+			this.textBox.SetKind(a, false);
+			this.selectorPanel.SetKind(a, false);
 		}
 		public Contracts.Kind GetViewState()
 		{
-			return this.textBox.G();
+			return this.textBox.GetKind();
 		}
 		protected void RefreshSelectedItem()
 		{
 			if (this.items.Count > 0)
 			{
-				this.selectorPanel.A(this.items[this.selectedIndex].BAF, null);
+				this.selectorPanel.SetText(this.items[this.selectedIndex].BAF, null);
 			}
 		}
 		public bool IsPointerOverControl(Statistics.UpdateContext a)
@@ -165,9 +165,9 @@ namespace Gameplay
 		/// </summary>
 		private bool IsOverPrevious(Microsoft.Xna.Framework.Vector3 a)
 		{
-			Microsoft.Xna.Framework.Vector3 vector = this.selectorPanel.I();
-			float num = this.selectorPanel.H().X / 2f;
-			return a.X >= vector.X && a.X <= vector.X + num && a.Y <= vector.Y && a.Y >= vector.Y - this.selectorPanel.H().Y;
+			Microsoft.Xna.Framework.Vector3 vector = this.selectorPanel.GetPosition();
+			float num = this.selectorPanel.GetSize().X / 2f;
+			return a.X >= vector.X && a.X <= vector.X + num && a.Y <= vector.Y && a.Y >= vector.Y - this.selectorPanel.GetSize().Y;
 		}
 		/// <summary>
 		/// The right half, from I().X + width/2 to I().X + width, steps forward. The midpoint
@@ -176,21 +176,21 @@ namespace Gameplay
 		/// </summary>
 		private bool IsOverNext(Microsoft.Xna.Framework.Vector3 a)
 		{
-			Microsoft.Xna.Framework.Vector3 vector = this.selectorPanel.I();
-			float num = this.selectorPanel.H().X / 2f;
-			return a.X >= vector.X + num && a.X <= vector.X + this.selectorPanel.H().X && a.Y <= vector.Y && a.Y >= vector.Y - this.selectorPanel.H().Y;
+			Microsoft.Xna.Framework.Vector3 vector = this.selectorPanel.GetPosition();
+			float num = this.selectorPanel.GetSize().X / 2f;
+			return a.X >= vector.X + num && a.X <= vector.X + this.selectorPanel.GetSize().X && a.Y <= vector.Y && a.Y >= vector.Y - this.selectorPanel.GetSize().Y;
 		}
 		public override void Attach(Interop2.FrameContext a)
 		{
 			base.Attach(a);
-			this.selectorPanel.A(a);
+			this.selectorPanel.Draw(a);
 		}
 		public override void SetEnabled(bool a)
 		{
 			base.SetEnabled(a);
 			// The panel sits panelSize.X world units to the right of the label: 6 in the wide
 			// layout and 4 in the compact one. It is re-placed on every enable change.
-			this.selectorPanel.a(this.WorldPosition + new Microsoft.Xna.Framework.Vector3(this.panelSize.X, 0f, 0f));
+			this.selectorPanel.SetPosition(this.WorldPosition + new Microsoft.Xna.Framework.Vector3(this.panelSize.X, 0f, 0f));
 		}
 		/// <summary>
 		/// Per-frame input: both arrow highlights are cleared, then set again only for pointers
@@ -199,19 +199,19 @@ namespace Gameplay
 		/// </summary>
 		public virtual void Attach(Statistics.UpdateContext a)
 		{
-			textBox.a(false);
-			textBox.B(false);
+			textBox.SetVisible(false);
+			textBox.SetHighlighted(false);
 			foreach (Worker current in a.Input.GetUnits())
 			{
 				if (current.DCP && !((Scripting.ComponentSlot<Worker>)current.stateMachine).A())
 				{
 					if (this.IsOverPrevious(current.WorldPosition))
 					{
-						textBox.a(true);
+						textBox.SetVisible(true);
 					}
 					else if (this.IsOverNext(current.WorldPosition))
 					{
-						textBox.B(true);
+						textBox.SetHighlighted(true);
 					}
 					// ConsumePress is given the button so that one press moves the selection one
 					// step, not once per frame. The hover test is repeated after the press because
@@ -235,7 +235,7 @@ namespace Gameplay
 					// is held; this does not change the selection.
 					if (current.GetAssignedController() != null && current.GetAssignedController().IsHeld(Callbacks.ControllerState.Button.MainAction) && (this.IsOverPrevious(current.WorldPosition) || this.IsOverNext(current.WorldPosition)))
 					{
-						textBox.D();
+						textBox.Click();
 					}
 				}
 			}
@@ -289,25 +289,25 @@ namespace Entities
 		private void BuildMenu()
 		{
 			this.menu = new Contracts.Menu(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Pause), new System.Action(this.Resume), null);
-			this.menu.A(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Resume), new System.Action(this.Resume)));
+			this.menu.AddMenuItem(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Resume), new System.Action(this.Resume)));
 			// The returned value is discarded.
 			global::Protocols.GameContext.GetCurrent().GetShowCursor();
 			// Online play has no Restart entry. The two quit entries differ only in the flag
 			// passed to the match report.
 			if (this.isOnline)
 			{
-				this.menu.A(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.QuitToLobby), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.DisconnectGameQuestion), new System.Action(this.QuitToLobbyOnline)));
+				this.menu.AddMenuItem(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.QuitToLobby), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.DisconnectGameQuestion), new System.Action(this.QuitToLobbyOnline)));
 			}
 			else
 			{
-				this.menu.A(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.QuitToLobby), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.DisconnectGameQuestion), new System.Action(this.QuitToLobby)));
-				this.menu.A(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Restart), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.DoYouReallyWantToRestart), new System.Action(this.RestartGame)));
+				this.menu.AddMenuItem(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.QuitToLobby), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.DisconnectGameQuestion), new System.Action(this.QuitToLobby)));
+				this.menu.AddMenuItem(null, new Effects.MenuEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Restart), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.DoYouReallyWantToRestart), new System.Action(this.RestartGame)));
 			}
-			Profiles.MenuGroup audioGroup = this.menu.A(null, global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Audio));
+			Profiles.MenuGroup audioGroup = this.menu.AddMenuItem(null, global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.Audio));
 			// The slider starts at the stored volume, ranges from 0 to 1 in steps of 0.05 and
 			// shows 2 decimals. The same setter is also bound through A(...) below, so both paths
 			// write the same session value.
-			Effects.SliderEntry musicSlider = (Effects.SliderEntry)this.menu.A(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate(float q)
+			Effects.SliderEntry musicSlider = (Effects.SliderEntry)this.menu.AddMenuItem(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate(float q)
 			{
 				global::Protocols.GameContext.GetCurrent().GetUserSession().A(q);
 			}));
@@ -315,7 +315,7 @@ namespace Entities
 			{
 				global::Protocols.GameContext.GetCurrent().GetUserSession().A(q);
 			});
-			Effects.SliderEntry soundSlider = (Effects.SliderEntry)this.menu.A(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate(float q)
+			Effects.SliderEntry soundSlider = (Effects.SliderEntry)this.menu.AddMenuItem(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate(float q)
 			{
 				global::Protocols.GameContext.GetCurrent().GetUserSession().C(q);
 			}));
@@ -327,69 +327,69 @@ namespace Entities
 			// construction time.
 			if (global::Protocols.GameContext.GetCurrent().GetUseVsync())
 			{
-				Profiles.MenuGroup lc = this.menu.A(null, "Biome Setting");
-				this.menu.A(lc, new Effects.MenuEntry("clear force setting", delegate
+				Profiles.MenuGroup lc = this.menu.AddMenuItem(null, "Biome Setting");
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("clear force setting", delegate
 				{
 					// Option0 clears any forced biome; Option1 to Option7 each force one biome for
 					// later world generation.
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option0;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force grass", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force grass", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option1;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force desert", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force desert", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option2;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force winter", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force winter", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option3;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force lave", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force lave", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option4;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force space", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force space", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option5;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force underwater", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force underwater", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option6;
 				}));
-				this.menu.A(lc, new Effects.MenuEntry("force mars", delegate
+				this.menu.AddMenuItem(lc, new Effects.MenuEntry("force mars", delegate
 				{
 					global::Contracts.DifficultyExtensions.ForcedBiome = global::Contracts.Kind.Option7;
 				}));
-				Profiles.MenuGroup lc2 = this.menu.A(null, "Music Debug");
-				this.menu.A(lc2, new Effects.MenuEntry("Next Song", delegate
+				Profiles.MenuGroup lc2 = this.menu.AddMenuItem(null, "Music Debug");
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Next Song", delegate
 				{
 					global::Protocols.GameContext.GetCurrent().GetUserSession().C();
 				}));
-				this.menu.A(lc2, new Effects.MenuEntry("Sound: Rain Layer", delegate
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Rain Layer", delegate
 				{
 					// Each layer entry asks the session for a sound layer with a 5-second
 					// argument; several labels share Option3.
 					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option3, 5f);
 				}));
-				this.menu.A(lc2, new Effects.MenuEntry("Sound: Fog Layer", delegate
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Fog Layer", delegate
 				{
 					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option2, 5f);
 				}));
-				this.menu.A(lc2, new Effects.MenuEntry("Sound: Night Layer", delegate
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Night Layer", delegate
 				{
 					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option4, 5f);
 				}));
-				this.menu.A(lc2, new Effects.MenuEntry("Sound: Snow Layer", delegate
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Snow Layer", delegate
 				{
 					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option3, 5f);
 				}));
-				this.menu.A(lc2, new Effects.MenuEntry("Sound: Earthquake Layer", delegate
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Earthquake Layer", delegate
 				{
 					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option3, 5f);
 				}));
-				this.menu.A(lc2, new Effects.MenuEntry("Sound: Normal Layer", delegate
+				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Normal Layer", delegate
 				{
 					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option1, 5f);
 				}));
@@ -397,28 +397,28 @@ namespace Entities
 		}
 		private void AddDebugEntries()
 		{
-			this.menu.A(null, new Effects.MenuEntry("Force Crash with Dump", "Really?", delegate
+			this.menu.AddMenuItem(null, new Effects.MenuEntry("Force Crash with Dump", "Really?", delegate
 			{
 				throw new Exception("Here we gp!");
 			}));
-			Profiles.MenuGroup lc = this.menu.A(null, "Debug");
-			this.menu.A(lc, new Effects.ToggleItem("Enable Local State Corruption (dont set timelines dirty)", "", global::Presentation.SceneNode.IsSuspended(), delegate(bool q)
+			Profiles.MenuGroup lc = this.menu.AddMenuItem(null, "Debug");
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("Enable Local State Corruption (dont set timelines dirty)", "", global::Presentation.SceneNode.IsSuspended(), delegate(bool q)
 			{
 				global::Presentation.SceneNode.SetSuspended(q);
 			}));
-			this.menu.A(lc, new Effects.ToggleItem("Enable Local State Corruption (write wrong stuff in the timeline)", "", global::Presentation.SceneNode.IsRecursing(), delegate(bool q)
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("Enable Local State Corruption (write wrong stuff in the timeline)", "", global::Presentation.SceneNode.IsRecursing(), delegate(bool q)
 			{
 				global::Presentation.SceneNode.SetRecursing(q);
 			}));
 			// Train base speed is a slider from 0 to 1 in steps of 0.01; it reads and sets the
 			// speed limit of the train captured at construction.
-			this.menu.A(lc, new Effects.SliderEntry("Train base speed", "", this.train.GetSpeedLimit(), 0f, 1f, 0.01f, 2, new System.Action<float>(this.SetTrainSpeed)));
+			this.menu.AddMenuItem(lc, new Effects.SliderEntry("Train base speed", "", this.train.GetSpeedLimit(), 0f, 1f, 0.01f, 2, new System.Action<float>(this.SetTrainSpeed)));
 			// Daytime runs from 0 to 24 in whole-hour steps.
-			this.menu.A(lc, new Effects.SliderEntry("Daytime", "", global::Protocols.GameContext.GetCurrent().GetViewManager().J().af(), 0f, 24f, 1f, 2, delegate(float q)
+			this.menu.AddMenuItem(lc, new Effects.SliderEntry("Daytime", "", global::Protocols.GameContext.GetCurrent().GetViewManager().J().af(), 0f, 24f, 1f, 2, delegate(float q)
 			{
 				global::Protocols.GameContext.GetCurrent().GetViewManager().J().c(q);
 			}));
-			this.menu.A(lc, new Effects.OptionItem("Weather", "Choose the next weather.", new string[]
+			this.menu.AddMenuItem(lc, new Effects.OptionItem("Weather", "Choose the next weather.", new string[]
 			{
 				"Sun",
 				"Rain",
@@ -455,52 +455,52 @@ namespace Entities
 					break;
 				}
 			}));
-			this.menu.A(lc, new Effects.MenuEntry("Toggle SSAO", delegate
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Toggle SSAO", delegate
 			{
 				global::Protocols.GameContext.GetCurrent().GetViewManager().ann = !global::Protocols.GameContext.GetCurrent().GetViewManager().ann;
 			}));
-			this.menu.A(lc, new Effects.MenuEntry("Kill players", "Really?", new System.Action(this.KillPlayers)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Kill players", "Really?", new System.Action(this.KillPlayers)));
 			// The seed entry only shows the value; its action is empty.
-			this.menu.A(null, new Effects.MenuEntry("Seed", this.session.c<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+			this.menu.AddMenuItem(null, new Effects.MenuEntry("Seed", this.session.c<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 			{
 			}));
-			this.menu.A(null, new Effects.MenuEntry("EndGame", new System.Action(this.EndGame)));
-			this.menu.A(lc, new Effects.MenuEntry("Special Action", new System.Action(this.RunSpecialAction)));
-			this.menu.A(lc, new Effects.ToggleItem("Prevent game-over", "deactivate transition to game-over state at train crash", global::Protocols.GameContext.GetCurrent().GetShowMinimap(), delegate(bool q)
+			this.menu.AddMenuItem(null, new Effects.MenuEntry("EndGame", new System.Action(this.EndGame)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Special Action", new System.Action(this.RunSpecialAction)));
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("Prevent game-over", "deactivate transition to game-over state at train crash", global::Protocols.GameContext.GetCurrent().GetShowMinimap(), delegate(bool q)
 			{
 				global::Protocols.GameContext.GetCurrent().SetShowMinimap(q);
 			}));
-			this.menu.A(lc, new Effects.ToggleItem("Disable train speed increase", "disables the addition speed increase, rubberbanding, etc.", global::Protocols.GameContext.GetCurrent().GetEnableSound(), delegate(bool q)
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("Disable train speed increase", "disables the addition speed increase, rubberbanding, etc.", global::Protocols.GameContext.GetCurrent().GetEnableSound(), delegate(bool q)
 			{
 				global::Protocols.GameContext.GetCurrent().SetEnableSound(q);
 			}));
-			this.menu.A(lc, new Effects.ToggleItem("Enable cheats", "enable cheats", global::Protocols.GameContext.GetCurrent().GetEnableChat(), delegate(bool q)
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("Enable cheats", "enable cheats", global::Protocols.GameContext.GetCurrent().GetEnableChat(), delegate(bool q)
 			{
 				global::Protocols.GameContext.GetCurrent().SetEnableChat(q);
 			}));
-			this.menu.A(lc, new Effects.ToggleItem("InstaGib", "Because time is precious and bandits are annoying!", global::Protocols.GameContext.GetCurrent().GetShowTutorial(), delegate(bool q)
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("InstaGib", "Because time is precious and bandits are annoying!", global::Protocols.GameContext.GetCurrent().GetShowTutorial(), delegate(bool q)
 			{
 				global::Protocols.GameContext.GetCurrent().SetShowTutorial(q);
 			}));
-			this.menu.A(lc, new Effects.ToggleItem("GodMode", "I'm too young to die!", global::Protocols.GameContext.GetCurrent().GetAllowPause(), delegate(bool q)
+			this.menu.AddMenuItem(lc, new Effects.ToggleItem("GodMode", "I'm too young to die!", global::Protocols.GameContext.GetCurrent().GetAllowPause(), delegate(bool q)
 			{
 				global::Protocols.GameContext.GetCurrent().SetAllowPause(q);
 			}));
-			this.menu.A(lc, new Effects.MenuEntry("Idkfa", "Stop train + cheats + InstaGib + ...", new System.Action(this.ActivateIdkfa)));
-			this.menu.A(lc, new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj?", new System.Action(this.ExportMeshShot)));
-			this.menu.A(lc, new Effects.MenuEntry("Upgrade all Wagons", new System.Action(this.UpgradeAllWagons)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Milk wagon", new System.Action(this.AddMilkWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Supercharger wagon", new System.Action(this.AddSuperchargerWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Dynamite wagon", new System.Action(this.AddDynamiteWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Seed wagon", new System.Action(this.AddSeedWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Tank wagon", new System.Action(this.AddTankWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Compass wagon", new System.Action(this.AddCompassWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Light wagon", new System.Action(this.AddLightWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Ghost wagon", new System.Action(this.AddGhostWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Seed wagon", new System.Action(this.AddSecondSeedWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Transformer wagon", new System.Action(this.AddTransformerWagon)));
-			this.menu.A(lc, new Effects.MenuEntry("Downgrade all Wagons", new System.Action(this.DowngradeAllWagons)));
-			this.menu.A(lc, new Effects.MenuEntry("Add Money", new System.Action(this.AddMoney)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Idkfa", "Stop train + cheats + InstaGib + ...", new System.Action(this.ActivateIdkfa)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj?", new System.Action(this.ExportMeshShot)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Upgrade all Wagons", new System.Action(this.UpgradeAllWagons)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Milk wagon", new System.Action(this.AddMilkWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Supercharger wagon", new System.Action(this.AddSuperchargerWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Dynamite wagon", new System.Action(this.AddDynamiteWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Seed wagon", new System.Action(this.AddSeedWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Tank wagon", new System.Action(this.AddTankWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Compass wagon", new System.Action(this.AddCompassWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Light wagon", new System.Action(this.AddLightWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Ghost wagon", new System.Action(this.AddGhostWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Seed wagon", new System.Action(this.AddSecondSeedWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Transformer wagon", new System.Action(this.AddTransformerWagon)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Downgrade all Wagons", new System.Action(this.DowngradeAllWagons)));
+			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Add Money", new System.Action(this.AddMoney)));
 		}
 		public void Resume()
 		{
@@ -513,7 +513,7 @@ namespace Entities
 		public override void LateUpdate(Microsoft.Xna.Framework.GameTime a)
 		{
 			base.LateUpdate(a);
-			this.menu.A(a);
+			this.menu.Update(a);
 		}
 		/// <summary>
 		/// The factory is called once per train, so each train gets its own wagon instance instead
@@ -530,7 +530,7 @@ namespace Entities
 		{
 			b.Batcher();
 			b.Batcher().a(this.MenuOffset, this.FadeAlpha);
-			this.menu.A(b.Batcher(), c, this.FadeAlpha);
+			this.menu.Draw(b.Batcher(), c, this.FadeAlpha);
 			b.Batcher().c();
 		}
 		private void QuitToLobbyOnline()

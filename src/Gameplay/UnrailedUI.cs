@@ -66,7 +66,7 @@ namespace Gameplay
 			base.OnDraw(frame);
 			// Press progress from 0 to 1 drives the text box fill. It is 0 while idle.
 			var edgeActivation = this.guiEvent.IsRunning() ? this.guiEvent.GetElapsedFraction() : 0;
-			textBox.a(edgeActivation);
+			textBox.SetProgress(edgeActivation);
 			if (firstPress == false && this.guiEvent.IsRunning())
 			{
 				// The sound key carries DCT, so stopping it ends only this button's loop.
@@ -82,8 +82,8 @@ namespace Gameplay
 		/** A worker stands on the button. */
 		public virtual void Apply(UpdateContext context)
 		{
-			textBox.A(textBox.A(context.Input.aG(), null) != null);
-			if (textBox.A(context.Input.aG()))
+			textBox.SetActive(textBox.FindInside(context.Input.aG(), null) != null);
+			if (textBox.IsPressed(context.Input.aG()))
 			{
 				if (!guiEvent.IsRunning())
 				{
@@ -110,11 +110,11 @@ namespace Gameplay
 	{
 		public Hint.Alignment Anchor()
 		{
-			return textBox.g();
+			return textBox.GetAlignment();
 		}
 		public void Attach(Hint.Alignment alignment)
 		{
-			textBox.A(alignment);
+			textBox.SetAlignment(alignment);
 		}
 
 		private Predicate<Worker> _triggerRobot;
@@ -169,7 +169,7 @@ namespace Gameplay
 			// on.
 			if (GameContext.EnableReplays && !allowDuringReplays)
 				this.IsEnabled(false);
-			textBox.atM = textFlag;
+			textBox.Uppercase = textFlag;
 			if (format == null)
 				format = "{0}";
 			if (onSelected != null)
@@ -180,7 +180,7 @@ namespace Gameplay
 
 		public void SetWidth(float height)
 		{
-			textBox.A(new Vector2(textBox.H().X, height));
+			textBox.SetSize(new Vector2(textBox.GetSize().X, height));
 		}
 
 		public Scripting.Layer Layer()
@@ -201,11 +201,11 @@ namespace Gameplay
 			// is cleared and nothing fires.
 			if (!IsEnabled() || ConfirmFilter() != null && !ConfirmFilter()(context))
 			{
-				textBox.A(false);
+				textBox.SetActive(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.aG(), TargetFilter()) != null);
-			Worker worker = textBox.B(context.Input.aG(), TargetFilter());
+			textBox.SetActive(textBox.FindInside(context.Input.aG(), TargetFilter()) != null);
+			Worker worker = textBox.FindPressed(context.Input.aG(), TargetFilter());
 			if (worker != null)
 			{
 				var optInPanel = GameContext.GetCurrent().GetRenderer().GetScreen() as OptInPanel;
@@ -218,10 +218,10 @@ namespace Gameplay
 
 				currentFrame = 30;
 			}
-			worker = textBox.b(context.Input.aG(), TargetFilter());
+			worker = textBox.FindReleased(context.Input.aG(), TargetFilter());
 			if(worker != null)
 			{
-				textBox.D();
+				textBox.Click();
 			}
 		}
 	}
@@ -257,28 +257,28 @@ namespace Gameplay
 			{
 				if(!isMultiline)
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BrG : Hint.Alignment.BrJ);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BrG : Hint.Alignment.BrJ);
 				}
 				else
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BruI : Hint.Alignment.BruJ);
-					textBox.A(Outcome.Option0);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BruI : Hint.Alignment.BruJ);
+					textBox.SetOutcome(Outcome.Option0);
 				}
 			}
 			else
 			{
 				if(!isMultiline)
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BrY : Hint.Alignment.Bsa);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BrY : Hint.Alignment.Bsa);
 				}
 				else
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BsC : Hint.Alignment.BsD);
-					textBox.A(Outcome.Option0);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BsC : Hint.Alignment.BsD);
+					textBox.SetOutcome(Outcome.Option0);
 				}
 			}
 			// Size follows the text box, because the style switch can change it.
-			this.SetPosition(new Vector3(textBox.H().X, textBox.H().Y, 1f));
+			this.SetPosition(new Vector3(textBox.GetSize().X, textBox.GetSize().Y, 1f));
 		}
 
 		public override void Initialize()
@@ -290,9 +290,9 @@ namespace Gameplay
 			{
 				(x as ToggleButton).SetOn(value);
 			});
-			stateBinding = LqFactory.Create<byte>(animationClock, (Context x) => (byte)(x as ToggleButton).GetTextBox().G(), delegate(Context x, byte y)
+			stateBinding = LqFactory.Create<byte>(animationClock, (Context x) => (byte)(x as ToggleButton).GetTextBox().GetKind(), delegate(Context x, byte y)
 			{
-				(x as ToggleButton).GetTextBox().A((Kind)y, false);
+				(x as ToggleButton).GetTextBox().SetKind((Kind)y, false);
 			});
 		}
 
@@ -308,7 +308,7 @@ namespace Gameplay
 			// style.
 			if (Strings.GetText(textId).Contains("\n"))
 				isMultiline = true;
-			textBox.a(textBox.A());
+			textBox.SetVisible(textBox.IsVisible());
 			Toggled = onToggled;
 			isPair = pair;
 			this.SetOn(on);
@@ -331,7 +331,7 @@ namespace Gameplay
 		
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return this.textBox.A(context.Input.aG(), filter) != null;
+			return this.textBox.FindInside(context.Input.aG(), filter) != null;
 		}
 
 		/// <summary>
@@ -343,11 +343,11 @@ namespace Gameplay
 		{
 			if (!this.CanActivate(context))
 			{
-				textBox.A(false);
+				textBox.SetActive(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.aG(), null) != null);
-			Worker worker = textBox.B(context.Input.aG(), null);
+			textBox.SetActive(textBox.FindInside(context.Input.aG(), null) != null);
+			Worker worker = textBox.FindPressed(context.Input.aG(), null);
 			if (worker != null)
 			{
 				// While an OptInPanel is up, the press is ignored and the state is left unchanged.
@@ -364,9 +364,9 @@ namespace Gameplay
 				}
 				this.OnActivated(context);
 			}
-			if (textBox.b(context.Input.aG(), null) != null)
+			if (textBox.FindReleased(context.Input.aG(), null) != null)
 			{
-				textBox.D();
+				textBox.Click();
 			}
 		}
 	}

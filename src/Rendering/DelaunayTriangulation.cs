@@ -46,7 +46,7 @@ namespace Rendering {
 				vertexA = q;
 				vertexB = r;
 				vertexC = s;
-				circumcenter = GridBounds.A();
+				circumcenter = GridBounds.Zero();
 				radiusSquared = Scalar.Zero();
 				ComputeCircumcircle(t);
 			}
@@ -61,29 +61,29 @@ namespace Rendering {
 				GridBounds first = q[vertexA];
 				GridBounds m = q[vertexB];
 				GridBounds o = q[vertexC];
-				Scalar h = m.Z - first.Z;
-				Scalar i = m.z - first.z;
-				Scalar d2 = o.Z - first.Z;
-				Scalar d3 = o.z - first.z;
-				Scalar d4 = h * (first.Z + m.Z) + i * (first.z + m.z);
-				Scalar d5 = d2 * (first.Z + o.Z) + d3 * (first.z + o.z);
-				Scalar denominator = two * (h * (o.z - m.z) - i * (o.Z - m.Z));
+				Scalar h = m.X - first.X;
+				Scalar i = m.Y - first.Y;
+				Scalar d2 = o.X - first.X;
+				Scalar d3 = o.Y - first.Y;
+				Scalar d4 = h * (first.X + m.X) + i * (first.Y + m.Y);
+				Scalar d5 = d2 * (first.X + o.X) + d3 * (first.Y + o.Y);
+				Scalar denominator = two * (h * (o.Y - m.Y) - i * (o.X - m.X));
 				Scalar hP2;
 				Scalar hP3;
 				if (Scalar.Abs(denominator) < Scalar.Small) {
-					Scalar d6 = Scalar.Min(first.Z, m.Z, o.Z);
-					Scalar d7 = Scalar.Min(first.z, m.z, o.z);
-					Scalar d8 = Scalar.Max(first.Z, m.Z, o.Z);
-					Scalar d9 = Scalar.Max(first.z, m.z, o.z);
+					Scalar d6 = Scalar.Min(first.X, m.X, o.X);
+					Scalar d7 = Scalar.Min(first.Y, m.Y, o.Y);
+					Scalar d8 = Scalar.Max(first.X, m.X, o.X);
+					Scalar d9 = Scalar.Max(first.Y, m.Y, o.Y);
 					circumcenter = new GridBounds(d6 + d8, d7 + d9) / two;
-					hP2 = circumcenter.Z - d6;
-					hP3 = circumcenter.z - d7;
+					hP2 = circumcenter.X - d6;
+					hP3 = circumcenter.Y - d7;
 				} else {
 					Scalar d10 = (d3 * d4 - i * d5) / denominator;
 					Scalar d11 = (h * d5 - d2 * d4) / denominator;
 					circumcenter = new GridBounds(d10, d11);
-					hP2 = circumcenter.Z - first.Z;
-					hP3 = circumcenter.z - first.z;
+					hP2 = circumcenter.X - first.X;
+					hP3 = circumcenter.Y - first.Y;
 				}
 				radiusSquared = hP2 * hP2 + hP3 * hP3;
 			}
@@ -108,7 +108,7 @@ namespace Rendering {
 
 		public void LogPoint(GridBounds q, [System.Runtime.CompilerServices.CallerLineNumber] int line = 0) {
 			if (IsLogging) {
-				Protocols.Log.Write($"{q.Z, 6}|{q.z, 6}:{line, 6}", Protocols.Log.LogLevel.Info);
+				Protocols.Log.Write($"{q.X, 6}|{q.Y, 6}:{line, 6}", Protocols.Log.LogLevel.Info);
 			}
 		}
 
@@ -122,8 +122,8 @@ namespace Rendering {
 			if (points.Count < 3) {
 				return null;
 			}
-			GridBounds m = new GridBounds(min.Z, max.z);
-			GridBounds m2 = new GridBounds(max.Z, min.z);
+			GridBounds m = new GridBounds(min.X, max.Y);
+			GridBounds m2 = new GridBounds(max.X, min.Y);
 			int count = points.Count;
 			points.Add(min);
 			points.Add(m);
@@ -141,8 +141,8 @@ namespace Rendering {
 		private void InsertPoint(int q, List<GridBounds> r) {
 			edgeSet.Clear();
 			GridBounds point = r[q];
-			LogValue(point.Z);
-			LogValue(point.z);
+			LogValue(point.X);
+			LogValue(point.Y);
 			// Iterating backwards keeps RemoveAt from skipping entries.
 			for (int num = triangles.Count - 1; num >= 0; num--) {
 				Triangle value = triangles[num];
@@ -151,7 +151,7 @@ namespace Rendering {
 				Log(value.vertexB);
 				Log(value.vertexC);
 				LogPoint(value.circumcenter);
-				Scalar hP = GridBounds.B(value.circumcenter, point);
+				Scalar hP = GridBounds.DistanceSquared(value.circumcenter, point);
 				LogValue(hP);
 				// The comparison is strict, so a value equal to radiusSquared keeps the triangle.
 				if (hP < value.radiusSquared) {
@@ -173,7 +173,7 @@ namespace Rendering {
 				}
 			}
 			foreach (GridPoint2 item in edgeSet) {
-				triangles.Add(new Triangle(item.A(), item.a(), q, r));
+				triangles.Add(new Triangle(item.X, item.Y, q, r));
 				LogPoint(triangles.Last().circumcenter);
 				LogValue(triangles.Last().radiusSquared);
 			}
@@ -204,7 +204,7 @@ namespace Rendering {
 			}
 			return GraphvizExporter.ToDotString(q.Select((point, index) => new GraphvizExporter.GraphNode(index.ToString()) {
 				Id = index.ToString(),
-				Position = new Vector2((float)point.Z, (float)point.z),
+				Position = new Vector2((float)point.X, (float)point.Y),
 				Edges = neighborSets[index].Select(neighbor => new GraphvizExporter.GraphEdge(neighbor.ToString())).ToList()
 			}), false);
 		}
@@ -223,7 +223,7 @@ namespace Rendering {
 			for (int i = 0; i < 100; i++) {
 				list.Add(new GridBounds(rnd.NextFloat() * hP, rnd.NextFloat() * hP2));
 			}
-			Triangulate(list, GridBounds.A(), new GridBounds(hP, hP2));
+			Triangulate(list, GridBounds.Zero(), new GridBounds(hP, hP2));
 			IsLogging = false;
 		}
 	}
@@ -252,18 +252,18 @@ namespace Rendering {
 
 		public T0 this[GridPoint2 q] {
 			get {
-				if (q.BGo < originX) {
+				if (q.X < originX) {
 					throw new System.IndexOutOfRangeException();
 				}
 				// The index is (x - originX) * stride + y + 1. For example, (originX+1, -1) maps
 				// to index 6 when stride is 6.
-				return cells[(q.BGo - originX) * stride + q.BGP + 1];
+				return cells[(q.X - originX) * stride + q.Y + 1];
 			}
 			set {
-				if (q.BGo < originX) {
+				if (q.X < originX) {
 					throw new System.IndexOutOfRangeException();
 				}
-				cells[(q.BGo - originX) * stride + q.BGP + 1] = value;
+				cells[(q.X - originX) * stride + q.Y + 1] = value;
 			}
 		}
 
@@ -272,8 +272,8 @@ namespace Rendering {
 		}
 
 		public bool InBounds(GridPoint2 q) {
-			if (q.BGo >= originX && q.BGo - originX < columnCount && q.BGP >= -1) {
-				return q.BGP < stride - 1;
+			if (q.X >= originX && q.X - originX < columnCount && q.Y >= -1) {
+				return q.Y < stride - 1;
 			}
 			return false;
 		}

@@ -34,8 +34,8 @@ namespace Rendering {
 		/// state, or when the first does not dominate the second.
 		/// </summary>
 		private bool IsBorder(GridPoint2 q, GridPoint2 r) {
-			WorldObject s = cellAt(q.A(), q.a());
-			WorldObject t = cellAt(r.A(), r.a());
+			WorldObject s = cellAt(q.X, q.Y);
+			WorldObject t = cellAt(r.X, r.Y);
 			if (s.GetType() != t.GetType()) {
 				return true;
 			}
@@ -65,7 +65,7 @@ namespace Rendering {
 				if (f > 0.1 && first.EnsureOccupant() < second.EnsureOccupant()) {
 					return false;
 				}
-				if (f <= 0.1 && (q.Position3.BGo < r.Position3.BGo || (q.Position3.BGo == r.Position3.BGo && q.Position3.BGP < r.Position3.BGP))) {
+				if (f <= 0.1 && (q.Position3.X < r.Position3.X || (q.Position3.X == r.Position3.X && q.Position3.Y < r.Position3.Y))) {
 					return false;
 				}
 				return true;
@@ -117,7 +117,7 @@ namespace Rendering {
 				GridPoint2 seed = queue2.Dequeue();
 				if (!regions.ContainsKey(seed)) {
 					queue.Enqueue(seed);
-					WorldObject seedCell = cellAt(seed.A(), seed.a());
+					WorldObject seedCell = cellAt(seed.X, seed.Y);
 					Tile tile = new();
 					tile.IsLocked = true;
 					tile.Cells = new HashSet<GridPoint2>(DelegateEqualityComparer<GridPoint2>.Default());
@@ -138,12 +138,12 @@ namespace Rendering {
 								// are visited once but belong to no tile.
 								regions[cell] = null;
 							}
-							tile.Offset += new Vector2(cell.A(), cell.a());
+							tile.Offset += new Vector2(cell.X, cell.Y);
 							num3++;
-							tile.Cells.Add((GridPoint2)PairFactory.Create(cell.A(), cell.a()));
+							tile.Cells.Add((GridPoint2)PairFactory.Create(cell.X, cell.Y));
 							for (int j3 = 0; j3 < 4; j3++) {
-								int num4 = cell.A() - ((j3 == 0) ? 1 : 0) + ((j3 == 1) ? 1 : 0);
-								int num5 = cell.a() - ((j3 == 2) ? 1 : 0) + ((j3 == 3) ? 1 : 0);
+								int num4 = cell.X - ((j3 == 0) ? 1 : 0) + ((j3 == 1) ? 1 : 0);
+								int num5 = cell.Y - ((j3 == 2) ? 1 : 0) + ((j3 == 3) ? 1 : 0);
 								if (num4 >= 0 && num5 >= 0 && num4 < width && num5 < height) {
 									GridPoint2 neighbor = (GridPoint2)PairFactory.Create(num4, num5);
 									// A neighbour across a border becomes a seed for a later
@@ -162,7 +162,7 @@ namespace Rendering {
 						// HardRock regions are centred on their seed peak, not on the mean of
 						// their cells.
 						if (seedCell.GetType() == typeof(HardRock)) {
-							tile.Offset = new Vector2(seed.A(), seed.a());
+							tile.Offset = new Vector2(seed.X, seed.Y);
 						} else {
 							tile.Offset /= num3;
 						}
@@ -194,7 +194,7 @@ namespace Rendering {
 				GridPoint2 farthest = new GridPoint2(-1, -1);
 				float num2 = 0f;
 				foreach (GridPoint2 item2 in jq.Cells) {
-					float lengthSquared = (new Vector2(item2.A(), item2.a()) - jq.Offset).LengthSquared();
+					float lengthSquared = (new Vector2(item2.X, item2.Y) - jq.Offset).LengthSquared();
 					if (num2 < lengthSquared) {
 						farthest = item2;
 						num2 = lengthSquared;
@@ -212,15 +212,15 @@ namespace Rendering {
 				// again below.
 				jq.Offset *= jq.Cells.Count;
 				jq2.IsLocked = true;
-				Vector2 vector = new Vector2(farthest.A(), farthest.a()) - center;
+				Vector2 vector = new Vector2(farthest.X, farthest.Y) - center;
 				foreach (GridPoint2 item3 in new List<GridPoint2>(jq.Cells)) {
 					// Cells on the far half-plane, facing the farthest cell, move to the new tile.
 					// Both halves are queued again until every tile fits the radius.
-					if (Vector2.Dot(new Vector2(item3.A(), item3.a()) - center, vector) > 0f) {
+					if (Vector2.Dot(new Vector2(item3.X, item3.Y) - center, vector) > 0f) {
 						jq.Cells.Remove(item3);
 						jq2.Cells.Add(item3);
-						jq2.Offset += new Vector2(item3.A(), item3.a());
-						jq.Offset -= new Vector2(item3.A(), item3.a());
+						jq2.Offset += new Vector2(item3.X, item3.Y);
+						jq.Offset -= new Vector2(item3.X, item3.Y);
 						regions[item3] = jq2;
 					}
 				}

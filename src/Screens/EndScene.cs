@@ -104,10 +104,10 @@ namespace Screens
 			lastFrameEvent.Start();
 			this.SetPosition(new Vector3(LINE_LENGTH, 5.5f, 1));
 			this.resultsText = new Hint();
-			resultsText.b(false);
-			resultsText.A(Outcome.Option0);
-			resultsText.A(Axis.Option0);
-			resultsText.A(new Vector2(LINE_LENGTH, LINE_HEIGHT));
+			resultsText.SetShowBackground(false);
+			resultsText.SetOutcome(Outcome.Option0);
+			resultsText.SetAxis(Axis.Option0);
+			resultsText.SetSize(new Vector2(LINE_LENGTH, LINE_HEIGHT));
 			composeText();
 		}
 
@@ -119,24 +119,24 @@ namespace Screens
 		{
 			if (lastFrame == null || lastFrame.C() == -1)
 			{
-				this.resultsText.A(Strings.GetText(Strings.Instance.GameOver), null);
+				this.resultsText.SetText(Strings.GetText(Strings.Instance.GameOver), null);
 				return;
 			}
 			// An index at or past teamIds.Length leaves the previous text unchanged.
 			if (lastFrame.C() < teamIds.Length)
 			{
-				this.resultsText.A(string.Format(Strings.GetText(Strings.Instance.TeamWins), Strings.GetText(teamIds[lastFrame.C()])), null);
+				this.resultsText.SetText(string.Format(Strings.GetText(Strings.Instance.TeamWins), Strings.GetText(teamIds[lastFrame.C()])), null);
 			}
 		}
 
 		public override void SetEnabled(bool enabled)
 		{
 			base.SetEnabled(enabled);
-			this.resultsText.a(this.WorldPosition);
+			this.resultsText.SetPosition(this.WorldPosition);
 		}
 		public void DrawLabels(FrameContext frame)
 		{
-			this.resultsText.A(frame);
+			this.resultsText.Draw(frame);
 		}
 		public void DrawMarkers(FrameContext frame)
 		{

@@ -212,7 +212,7 @@ namespace Screens
                     container2.Add(page_highscore);
                     state_renderLeft = 5;
                     page_highscore.SetPosition(new Vector3(state_renderLeft, 2.5f, 1));
-                    page_highscore.GetTextBox().SetOffset(state_renderLeft, 0.5f);
+                    page_highscore.GetTextBox().SetTextOffset(state_renderLeft, 0.5f);
                 }
             }
 
@@ -223,7 +223,7 @@ namespace Screens
             container2.Add(page_replay);
             float state_renderLeft2 = 5;
             page_replay.SetPosition(new Vector3(state_renderLeft2, 2.5f, 1));
-            page_replay.GetTextBox().SetOffset(state_renderLeft2, 0.5f);
+            page_replay.GetTextBox().SetTextOffset(state_renderLeft2, 0.5f);
 
             page_highscore_achievement = new BackActionButton(Strings.Instance.Achievements, null, (c, p) =>
             {
@@ -232,7 +232,7 @@ namespace Screens
             container2.Add(page_highscore_achievement);
             float state_renderLeft3 = 5;
             page_highscore_achievement.SetPosition(new Vector3(state_renderLeft3, 2.5f, 1));
-            page_highscore_achievement.GetTextBox().SetOffset(state_renderLeft3, 0.5f);
+            page_highscore_achievement.GetTextBox().SetTextOffset(state_renderLeft3, 0.5f);
 
             // With replays enabled the right column shows a more-info entry in place of the
             // community link.
@@ -247,7 +247,7 @@ namespace Screens
                 container2.Add(fullVersion);
                 float stena = 5;
                 fullVersion.SetPosition(new Vector3(stena, 2.5f, 1));
-                fullVersion.GetTextBox().SetOffset(stena, 0.5f);
+                fullVersion.GetTextBox().SetTextOffset(stena, 0.5f);
             }
             else if (GameContext.GetCurrent().GetDebugModeFlag() == false)
             {
@@ -281,7 +281,7 @@ namespace Screens
                 container2.Add(discordButton);
                 float discordLeft = 5;
                 discordButton.SetPosition(new Vector3(discordLeft, 2.5f, 1));
-                discordButton.GetTextBox().SetOffset(discordLeft, 0.5f);
+                discordButton.GetTextBox().SetTextOffset(discordLeft, 0.5f);
             }
 
             container2.AddOverlay(this);

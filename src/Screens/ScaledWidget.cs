@@ -61,12 +61,12 @@ namespace Screens
 			// Height gets one extra unit for the progress row. Width 12 and height 3 give a scale
 			// of 12 x 4 x 1.
 			scale = new Vector3(width, height + 1f, 1f);
-			TitleLabel.A(Contracts.Hint.Alignment.BrT);
-			TitleLabel.A(new Vector2(width, height));
-			TitleLabel.A(title, (List<Discord.Entry>)null);
-			progressLabel.A(Contracts.Hint.Alignment.BrT);
-			progressLabel.A(new Vector2(width, 1f));
-			progressLabel.A(true);
+			TitleLabel.SetAlignment(Contracts.Hint.Alignment.BrT);
+			TitleLabel.SetSize(new Vector2(width, height));
+			TitleLabel.SetText(title, (List<Discord.Entry>)null);
+			progressLabel.SetAlignment(Contracts.Hint.Alignment.BrT);
+			progressLabel.SetSize(new Vector2(width, 1f));
+			progressLabel.SetActive(true);
 			OnBehaviorDetached(this);
 		}
 
@@ -76,13 +76,13 @@ namespace Screens
 		/// </summary>
 		public void SetProgress(int current, int total)
 		{
-			float barWidth = TitleLabel.H().X * (float)current / (float)total;
+			float barWidth = TitleLabel.GetSize().X * (float)current / (float)total;
 			if (barWidth <= MinBarWidth)
 			{
 				barWidth = MinBarWidth;
 			}
-			progressLabel.A($"{current} / {total}", (List<Discord.Entry>)null);
-			progressLabel.A(new Vector2(barWidth, 1f));
+			progressLabel.SetText($"{current} / {total}", (List<Discord.Entry>)null);
+			progressLabel.SetSize(new Vector2(barWidth, 1f));
 		}
 
 		/// <summary>
@@ -91,15 +91,15 @@ namespace Screens
 		/// </summary>
 		public virtual void OnBehaviorDetached(Scripting.Context context)
 		{
-			TitleLabel.a(WorldPosition);
-			progressLabel.a(TitleLabel.I() - new Vector3(0f, TitleLabel.H().Y, 0f));
+			TitleLabel.SetPosition(WorldPosition);
+			progressLabel.SetPosition(TitleLabel.GetPosition() - new Vector3(0f, TitleLabel.GetSize().Y, 0f));
 			SetEnabled(false);
 		}
 
 		public virtual void ApplyStyle(Interop2.FrameContext frame)
 		{
-			TitleLabel.A(frame);
-			progressLabel.A(frame);
+			TitleLabel.Draw(frame);
+			progressLabel.Draw(frame);
 		}
 
 		public void IgnoreStyle(Interop2.FrameContext frame)

@@ -39,14 +39,14 @@ namespace Screens
 
 		public Kind GetValue()
 		{
-			return valueBox.G();
+			return valueBox.GetKind();
 		}
 
 		public void SetValue(Kind kind)
 		{
 			// Both boxes get the same Kind so label and value stay matched.
-			valueBox.A(kind, false);
-			labelBox.A(kind, false);
+			valueBox.SetKind(kind, false);
+			labelBox.SetKind(kind, false);
 		}
 
 		public override Vector3 Position4() => base.Position2;
@@ -65,9 +65,9 @@ namespace Screens
 			{
 				throw new System.Exception("Can't make whole element smaller than the label");
 			}
-			labelBox.A(new Vector2(HEADING_WIDTH, scale.Y));
+			labelBox.SetSize(new Vector2(HEADING_WIDTH, scale.Y));
 			// The default width of 12 leaves 6 for the value.
-			valueBox.A(new Vector2(scale.X - HEADING_WIDTH, scale.Y));
+			valueBox.SetSize(new Vector2(scale.X - HEADING_WIDTH, scale.Y));
 			this.SetEnabled(false);
 		}
 
@@ -79,27 +79,27 @@ namespace Screens
 
 		private void arrangeBoxes()
 		{
-			labelBox.a(WorldPosition);
-			valueBox.a(WorldPosition + new Vector3(HEADING_WIDTH, 0, 0));
+			labelBox.SetPosition(WorldPosition);
+			valueBox.SetPosition(WorldPosition + new Vector3(HEADING_WIDTH, 0, 0));
 		}
 
 		public void SetValueText(string text, Axis axis = Axis.Option1)
 		{
-			valueBox.A(axis);
-			valueBox.A(text, null);
+			valueBox.SetAxis(axis);
+			valueBox.SetText(text, null);
 		}
 
 		public void SetLabelText(string text, Axis axis = Axis.Option0)
 		{
-			labelBox.A(axis);
-			labelBox.A(text, null);
+			labelBox.SetAxis(axis);
+			labelBox.SetText(text, null);
 		}
 
 		public ScoreRow(Scripting.Switch mode = Scripting.Switch.Off) : base(false, Priority.Medium, mode)
 		{
 			labelBox = new Hint();
 			valueBox = new Hint();
-			labelBox.b(false);
+			labelBox.SetShowBackground(false);
 			// The boxes must exist first, because SetPosition sizes and places them.
 			this.SetPosition(new Vector3(HEADING_WIDTH * 2, HEADING_HEIGHT, 1));
 		}
@@ -116,24 +116,24 @@ namespace Screens
 
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return valueBox.A(context.Input.aG(), filter) != null;
+			return valueBox.FindInside(context.Input.aG(), filter) != null;
 		}
 
 		public void DrawContents(FrameContext frame)
 		{
 			if (DCs)
 				return;
-			valueBox.A(frame);
-			labelBox.A(frame);
+			valueBox.Draw(frame);
+			labelBox.Draw(frame);
 		}
 		public override void ReleaseChildren()
 		{
 			base.ReleaseChildren();
 			// The boxes are released only if they were created.
 			if (valueBox != null)
-				valueBox.k();
+				valueBox.Release();
 			if (labelBox != null)
-				labelBox.k();
+				labelBox.Release();
 		}
 	}
 }

@@ -1168,7 +1168,7 @@ namespace Screens
 		{
 			if (evaluator != null)
 			{
-				bool anyDead = evaluator.GetContinueHint().FindFirst(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null || evaluator.GetLobbyHint().FindFirst(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null;
+				bool anyDead = evaluator.GetContinueHint().FindInside(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null || evaluator.GetLobbyHint().FindInside(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null;
 				bool allInside = evaluator.GetContinueHint().ContainsAll(Map.GetUnits());
 				evaluator.GetLobbyHint().ContainsAll(Map.GetUnits());
 				if (allInside)
@@ -1184,7 +1184,7 @@ namespace Screens
 		{
 			if (evaluator != null)
 			{
-				bool anyDead = evaluator.GetContinueHint().FindFirst(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null || evaluator.GetLobbyHint().FindFirst(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null;
+				bool anyDead = evaluator.GetContinueHint().FindInside(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null || evaluator.GetLobbyHint().FindInside(Map.GetUnits(), (Worker worker) => worker.IsDead()) != null;
 				bool allInside = evaluator.GetLobbyHint().ContainsAll(Map.GetUnits());
 				return !anyDead && allInside;
 			}

@@ -186,7 +186,7 @@ namespace Screens
           // leaderboard is shown; two or more always count.
           if ((count > 0 && ((global::Protocols.GameContext.GetCurrent().GetShowChat() && !Owner.Contains(this)) || global::Protocols.GameContext.GetCurrent().GetShowLeaderboard())) || count > 1)
           {
-            firstHint.SetVisible(firstHint.FindWorkerInside(q.Input.GetWorkers()) != null);
+            firstHint.SetVisible(firstHint.FindInside(q.Input.GetWorkers()) != null);
             // The countdown runs only when every worker is on the first stand.
             if (firstHint.GetWorkersInside(q.Input.GetWorkers()).Count == count)
               r = true;
@@ -223,7 +223,7 @@ namespace Screens
       firstHint.SetPosition(WorldPosition);
       // The second stand sits one unit below the first hint's height, measured down from the same
       // world position.
-      secondHint.SetPosition(WorldPosition - new Microsoft.Xna.Framework.Vector3(0.0f, firstHint.Size().Y + 1f, 0.0f));
+      secondHint.SetPosition(WorldPosition - new Microsoft.Xna.Framework.Vector3(0.0f, firstHint.GetSize().Y + 1f, 0.0f));
     }
 
     public void OnInput(Interop2.FrameContext q)

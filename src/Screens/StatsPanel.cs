@@ -85,37 +85,37 @@ namespace Screens
 			nowColumn = new Hint();
 			totalLabel = new Hint();
 			total = new Hint();
-			heading.b(false);
-			scoreHeading.b(false);
-			rankHeading.b(false);
-			nowColumn.b(false);
-			totalLabel.b(false);
-			total.b(false);
-			nowColumn.A(0f);
-			totalLabel.A(0f);
-			total.A(0f);
-			nowColumn.A(Outcome.Option0);
-			totalLabel.A(Outcome.Option0);
-			total.A(Outcome.Option0);
-			heading.A(new Vector2(LINE_LENGTH, rankFlagSize));
-			scoreHeading.A(new Vector2(LINE_LENGTH, 2));
-			rankHeading.A(new Vector2(LINE_LENGTH, 2));
+			heading.SetShowBackground(false);
+			scoreHeading.SetShowBackground(false);
+			rankHeading.SetShowBackground(false);
+			nowColumn.SetShowBackground(false);
+			totalLabel.SetShowBackground(false);
+			total.SetShowBackground(false);
+			nowColumn.SetBorderWidth(0f);
+			totalLabel.SetBorderWidth(0f);
+			total.SetBorderWidth(0f);
+			nowColumn.SetOutcome(Outcome.Option0);
+			totalLabel.SetOutcome(Outcome.Option0);
+			total.SetOutcome(Outcome.Option0);
+			heading.SetSize(new Vector2(LINE_LENGTH, rankFlagSize));
+			scoreHeading.SetSize(new Vector2(LINE_LENGTH, 2));
+			rankHeading.SetSize(new Vector2(LINE_LENGTH, 2));
 
 			// With the heading heights of 2 set above, this is 2 + 2 - 1 - 0.1 = 2.9.
-			var totalSize = new Vector2(rankFlagSize, scoreHeading.H().Y + rankHeading.H().Y - 1f - BORDER_GAP);
+			var totalSize = new Vector2(rankFlagSize, scoreHeading.GetSize().Y + rankHeading.GetSize().Y - 1f - BORDER_GAP);
 
-			nowColumn.A(totalSize);
-			totalLabel.A(totalSize);
-			total.A(totalSize);
+			nowColumn.SetSize(totalSize);
+			totalLabel.SetSize(totalSize);
+			total.SetSize(totalSize);
 
-			heading.A(Strings.GetText(Strings.Instance.Stats)+ ": " + lastFrame.GameMode(), null);
-			scoreHeading.A(Strings.GetText(Strings.Instance.Score), null);
-			rankHeading.A(Strings.GetText(Strings.Instance.Rank), null);
-			scoreHeading.B(0.8f);
-			rankHeading.B(0.8f);
-			nowColumn.B(0.7f);
-			totalLabel.B(0.7f);
-			total.B(0.7f);
+			heading.SetText(Strings.GetText(Strings.Instance.Stats)+ ": " + lastFrame.GameMode(), null);
+			scoreHeading.SetText(Strings.GetText(Strings.Instance.Score), null);
+			rankHeading.SetText(Strings.GetText(Strings.Instance.Rank), null);
+			scoreHeading.SetTextScale(0.8f);
+			rankHeading.SetTextScale(0.8f);
+			nowColumn.SetTextScale(0.7f);
+			totalLabel.SetTextScale(0.7f);
+			total.SetTextScale(0.7f);
 
 			composeTexts();
 		}
@@ -130,46 +130,46 @@ namespace Screens
 			// entirely.
 			rankedTeamPosition = -1;
 			normalTeamPosition = -1;
-			nowColumn.A(Strings.GetText(Strings.Instance.Now) + "\n" + lastFrame.FormatScore(rankedTeamLength), null);
-			totalLabel.A(Strings.GetText(Strings.Instance.Local) + "\n" + lastFrame.FormatScore(normalTeamLength) + "\n\n" + rankedTeamRank, null);
-			total.A(Strings.GetText(Strings.Instance.World) + "\n" + lastFrame.FormatScore(rankedTeamPosition) + "\n\n" + normalTeamPosition, null);
+			nowColumn.SetText(Strings.GetText(Strings.Instance.Now) + "\n" + lastFrame.FormatScore(rankedTeamLength), null);
+			totalLabel.SetText(Strings.GetText(Strings.Instance.Local) + "\n" + lastFrame.FormatScore(normalTeamLength) + "\n\n" + rankedTeamRank, null);
+			total.SetText(Strings.GetText(Strings.Instance.World) + "\n" + lastFrame.FormatScore(rankedTeamPosition) + "\n\n" + normalTeamPosition, null);
 		}
 
 		public override void SetEnabled(bool enabled)
 		{
 			base.SetEnabled(enabled);
-			heading.a(WorldPosition);
-			scoreHeading.a(WorldPosition + new Vector3(0, -heading.H().Y,0));
-			rankHeading.a(scoreHeading.I() + new Vector3(0, -scoreHeading.H().Y, 0));
-			nowColumn.a(scoreHeading.I() + new Vector3(LINE_HEIGHT, -1.1f, 0));
+			heading.SetPosition(WorldPosition);
+			scoreHeading.SetPosition(WorldPosition + new Vector3(0, -heading.GetSize().Y,0));
+			rankHeading.SetPosition(scoreHeading.GetPosition() + new Vector3(0, -scoreHeading.GetSize().Y, 0));
+			nowColumn.SetPosition(scoreHeading.GetPosition() + new Vector3(LINE_HEIGHT, -1.1f, 0));
 			// Each column steps right by its neighbour's width plus the gap, but never less than
 			// rankFlagSize, so short text still leaves room for a 1.5-wide bar.
-			totalLabel.a(nowColumn.I() + new Vector3(Math.Max (nowColumn.j() + BORDER_GAP, rankFlagSize),0f,0));
-			total.a(totalLabel.I() + new Vector3(Math.Max(totalLabel.j() + BORDER_GAP, rankFlagSize), 0, 0));
+			totalLabel.SetPosition(nowColumn.GetPosition() + new Vector3(Math.Max (nowColumn.GetTextWidth() + BORDER_GAP, rankFlagSize),0f,0));
+			total.SetPosition(totalLabel.GetPosition() + new Vector3(Math.Max(totalLabel.GetTextWidth() + BORDER_GAP, rankFlagSize), 0, 0));
 		}
 		public void DrawLabels(FrameContext frame)
 		{
-			heading.A(frame);
-			scoreHeading.A(frame);
-			rankHeading.A(frame);
+			heading.Draw(frame);
+			scoreHeading.Draw(frame);
+			rankHeading.Draw(frame);
 			// -1 marks a missing value. That column's text is skipped, and DrawBars skips its bar
 			// the same way.
 			if (rankedTeamLength != -1)
-				nowColumn.A(frame);
+				nowColumn.Draw(frame);
 			if (normalTeamLength != -1)
-				totalLabel.A(frame);
+				totalLabel.Draw(frame);
 			if (rankedTeamPosition != -1)
-				total.A(frame);
+				total.Draw(frame);
 		}
 
 		public void DrawBars(FrameContext frame)
 		{
 			if (rankedTeamLength != -1)
-				renderBox(frame, nowColumn.I());
+				renderBox(frame, nowColumn.GetPosition());
 			if (normalTeamLength != -1)
-				renderBox(frame, totalLabel.I());
+				renderBox(frame, totalLabel.GetPosition());
 			if (rankedTeamPosition != -1)
-				renderBox(frame, total.I());
+				renderBox(frame, total.GetPosition());
 		}
 
 		private void renderBox(FrameContext frame, Vector3 screenPosition)

@@ -69,8 +69,8 @@ namespace Scripting {
 			DelegateEqualityComparer<SortOrder>.SetEqualsFunc(x => (Int32) x);
 			DelegateEqualityComparer<CullMode>.SetEqualsFunc((x, y) => x == y);
 			DelegateEqualityComparer<CullMode>.SetEqualsFunc(x => (Int32) x);
-			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc((x, y) => x.First.BGo == y.First.BGo && x.First.BGP == y.First.BGP && x.Second == y.Second);
-			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc(x => HashCombiner.A(x.First.BGo, HashCombiner.A(x.First.BGP, (Int32) x.Second)));
+			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc((x, y) => x.First.X == y.First.X && x.First.Y == y.First.Y && x.Second == y.Second);
+			DelegateEqualityComparer<Pair<GridPoint2, MapGenerator.Direction>>.SetEqualsFunc(x => HashCombiner.A(x.First.X, HashCombiner.A(x.First.Y, (Int32) x.Second)));
 			// GridPoint2 gets a ready-made comparer instead of delegates; Default returns it
 			// directly without checking equalsFunc or hashFunc.
 			DelegateEqualityComparer<GridPoint2>.DefaultComparer = EqualityComparer<GridPoint2>.Default;

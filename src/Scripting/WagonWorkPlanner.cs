@@ -385,7 +385,7 @@ namespace Scripting {
                 Effects.LevelBase level = context.worker.IsOnGround();
                 if (level is Components.EndlessRougeScene) {
                     Screens.StandScreen stand = (level as Components.EndlessRougeScene).GetScoreboard();
-                    if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().I(), 0.9f)) {
+                    if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().GetPosition(), 0.9f)) {
                         behavior = null;
                     }
                     emote.AddBubble(stand.GetContinueButton());
@@ -394,7 +394,7 @@ namespace Scripting {
                     emote.SetItemStore(stand);
                 } else if (level is Screens.SandboxScreen) {
                     Screens.Station station = (level as Screens.SandboxScreen).GetEvaluator();
-                    if (!Entities.TrackMap.IsNearCenter(station.GetLobbyHint().I(), 0.9f)) {
+                    if (!Entities.TrackMap.IsNearCenter(station.GetLobbyHint().GetPosition(), 0.9f)) {
                         behavior = null;
                     }
                     emote.AddBubble(station.GetContinueHint());

@@ -261,7 +261,7 @@ namespace Wagons
     private Pair<AccessMode, AccessMode> PickOutcome()
     {
       GridPoint2 tile = outcomeTable.PickFrom(rng);
-      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.A(), (AccessMode) tile.a());
+      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.X, (AccessMode) tile.Y);
     }
 
     // Place the wheel starting point to match the sequence.

@@ -441,7 +441,7 @@ namespace Game.Terrain {
                 // "1" + "3" gives "Cell_513".
                 string bk = blockNr+ax[0, bf].ToString()+ bh.ToString();
 
-                var bm = Protocols.GameContext.GetCurrent().GetScreenManager().FindAsset(bk).f();
+                var bm = Protocols.GameContext.GetCurrent().GetScreenManager().FindAsset(bk).GetBaseMesh();
                 // Each layer is raised one unit by its index and rotated by quarter turns before
                 // the tile transform is applied.
                 var bn = Matrix.CreateTranslation(0f, 0f, bf) * Matrix.CreateRotationZ((float)Math.PI / 2 * bj) * s;

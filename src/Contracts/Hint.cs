@@ -1,0 +1,481 @@
+using System;
+using System.Collections.Generic;
+using Discord;
+using Gameplay;
+using Interop2;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Protocols;
+
+namespace Contracts
+{
+	/// <summary>
+	/// A text zone on the ground of the menu world: a box of a size at a position (its top left
+	/// corner, the box reaching down in Y), with text, drawn over the scene. Workers standing in
+	/// the box select it; pressing confirm there presses it, letting go releases it.
+	/// </summary>
+	public class Hint
+	{
+		/// <summary>
+		/// Where the text sits in the box: Left and BottomLeft at the left edge, Right at the right,
+		/// Top at the top; otherwise as the axis says (Option0 left, Option1 centre, Option2 right),
+		/// centred in height. The short-named members are the button looks named by their callers.
+		/// </summary>
+		public enum Alignment
+		{
+			Center,
+			Left,
+			Right,
+			Top,
+			BottomLeft,
+			BrG,
+			BrJ,
+			BrM,
+			BrN,
+			BrT,
+			BrU,
+			BrW,
+			BrY,
+			Brl,
+			Brr,
+			Brt,
+			Brv,
+			BruI,
+			BruJ,
+			Bsa,
+			BsC,
+			BsD
+		}
+
+		private Vector3 position;
+
+		private Vector2 size = new Vector2(7f, 2f);
+
+		private string text = "";
+
+		private List<Entry> entries;
+
+		private Alignment alignment;
+
+		private Axis axis;
+
+		private Kind kind;
+
+		private Vector4 color = Vector4.One;
+
+		private float alpha = 1f;
+
+		private float progress;
+
+		private float textScale = 1f;
+
+		private float borderWidth = 1.5f;
+
+		private Vector2 textOffset;
+
+		private bool visible;
+
+		private bool active;
+
+		private bool highlighted;
+
+		private bool showBackground = true;
+
+		private bool showBorder = true;
+
+		private readonly HashSet<Worker> pressing = new HashSet<Worker>();
+
+		/// <summary>
+		/// Draws the text upper-cased.
+		/// </summary>
+		public bool Uppercase;
+
+		public Hint() : this(true)
+		{
+		}
+
+		public Hint(bool visible)
+		{
+			this.visible = visible;
+		}
+
+		public Hint(Vector2 size, bool visible) : this(visible)
+		{
+			this.size = size;
+		}
+
+		public Vector3 GetPosition()
+		{
+			return position;
+		}
+
+		public void SetPosition(Vector3 value)
+		{
+			position = value;
+		}
+
+		public Vector2 GetSize()
+		{
+			return size;
+		}
+
+		public void SetSize(Vector2 value)
+		{
+			size = value;
+		}
+
+		public string GetText()
+		{
+			return text;
+		}
+
+		public void SetText(string value)
+		{
+			SetText(value, (List<Entry>)null);
+		}
+
+		/// <summary>
+		/// Each U+E000 in the text shows the next of icons.
+		/// </summary>
+		public void SetText(string value, List<Entry> icons)
+		{
+			text = value ?? "";
+			entries = icons;
+		}
+
+		/// <summary>
+		/// With fit set, the box widens to hold the text.
+		/// </summary>
+		public void SetText(string value, bool fit)
+		{
+			SetText(value, (List<Entry>)null);
+			if (fit)
+			{
+				size.X = Math.Max(size.X, GetTextWidth());
+			}
+		}
+
+		/// <summary>
+		/// The text's width in world units at the current text scale.
+		/// </summary>
+		public float GetTextWidth()
+		{
+			SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
+			return font.MeasureString(text).X / font.LineSpacing * textScale;
+		}
+
+		public Alignment GetAlignment()
+		{
+			return alignment;
+		}
+
+		public void SetAlignment(Alignment value)
+		{
+			alignment = value;
+		}
+
+		public void SetAxis(Axis value)
+		{
+			axis = value;
+		}
+
+		/// <summary>
+		/// The look state the game syncs between players.
+		/// </summary>
+		public Kind GetKind()
+		{
+			return kind;
+		}
+
+		/// <summary>
+		/// With clearPress set, a press under way is dropped too.
+		/// </summary>
+		public void SetKind(Kind value, bool clearPress)
+		{
+			kind = value;
+			if (clearPress)
+			{
+				pressing.Clear();
+			}
+		}
+
+		/// <summary>
+		/// Option1 highlights the box, Option0 takes the highlight off.
+		/// </summary>
+		public void SetOutcome(Outcome value)
+		{
+			highlighted = value != Outcome.Option0;
+		}
+
+		public Vector4 GetColor()
+		{
+			return color;
+		}
+
+		public void SetColor(Vector4 value)
+		{
+			color = value;
+		}
+
+		public void SetAlpha(float value)
+		{
+			alpha = value;
+		}
+
+		/// <summary>
+		/// Fills that part (0 to 1) of the box from the left.
+		/// </summary>
+		public void SetProgress(float value)
+		{
+			progress = value;
+		}
+
+		/// <summary>
+		/// The border's thickness in pixels; 0 draws none.
+		/// </summary>
+		public void SetBorderWidth(float value)
+		{
+			borderWidth = value;
+		}
+
+		public void SetTextScale(float value)
+		{
+			textScale = value;
+		}
+
+		/// <summary>
+		/// Moves the text by x, y world units within the box.
+		/// </summary>
+		public void SetTextOffset(float x, float y)
+		{
+			textOffset = new Vector2(x, y);
+		}
+
+		/// <summary>
+		/// Grows the box by x on each side and y above and below.
+		/// </summary>
+		public void SetPadding(float x, float y)
+		{
+			position += new Vector3(-x, y, 0f);
+			size += new Vector2(2f * x, 2f * y);
+		}
+
+		public bool IsVisible()
+		{
+			return visible;
+		}
+
+		public void SetVisible(bool value)
+		{
+			visible = value;
+		}
+
+		/// <summary>
+		/// Active is the look of a box a worker stands in.
+		/// </summary>
+		public void SetActive(bool value)
+		{
+			active = value;
+		}
+
+		public void SetHighlighted(bool value)
+		{
+			highlighted = value;
+		}
+
+		public void SetShowBackground(bool value)
+		{
+			showBackground = value;
+		}
+
+		public void SetShowBorder(bool value)
+		{
+			showBorder = value;
+		}
+
+		public bool Contains(Vector3 point)
+		{
+			return point.X >= position.X && point.X <= position.X + size.X && point.Y <= position.Y && point.Y >= position.Y - size.Y;
+		}
+
+		public bool Contains(Worker worker)
+		{
+			return Contains(worker.WorldPosition);
+		}
+
+		/// <summary>
+		/// True when there are workers and every one stands in the box.
+		/// </summary>
+		public bool ContainsAll(IEnumerable<Worker> workers)
+		{
+			bool any = false;
+			foreach (Worker worker in workers)
+			{
+				if (!Contains(worker))
+				{
+					return false;
+				}
+				any = true;
+			}
+			return any;
+		}
+
+		public List<Worker> GetWorkersInside(IEnumerable<Worker> workers, Func<Worker, bool> filter = null)
+		{
+			List<Worker> inside = new List<Worker>();
+			foreach (Worker worker in workers)
+			{
+				if (Contains(worker) && (filter == null || filter(worker)))
+				{
+					inside.Add(worker);
+				}
+			}
+			return inside;
+		}
+
+		/// <summary>
+		/// The first worker in the box that passes filter (any, when filter is null), or null.
+		/// </summary>
+		public Worker FindInside(IEnumerable<Worker> workers, Func<Worker, bool> filter = null)
+		{
+			List<Worker> inside = GetWorkersInside(workers, filter);
+			return inside.Count > 0 ? inside[0] : null;
+		}
+
+		public bool IsUnselected(IEnumerable<Worker> workers)
+		{
+			return FindInside(workers) == null;
+		}
+
+		/// <summary>
+		/// A worker in the box holding confirm, or null. The press is remembered for FindReleased.
+		/// </summary>
+		public Worker FindPressed(IEnumerable<Worker> workers, Func<Worker, bool> filter = null)
+		{
+			Worker found = null;
+			foreach (Worker worker in GetWorkersInside(workers, filter))
+			{
+				if (worker.IsConfirmPressed)
+				{
+					pressing.Add(worker);
+					if (found == null)
+					{
+						found = worker;
+					}
+				}
+			}
+			return found;
+		}
+
+		public bool IsPressed(IEnumerable<Worker> workers)
+		{
+			return FindPressed(workers) != null;
+		}
+
+		/// <summary>
+		/// A worker that pressed in the box and has let go of confirm while still in it, or null.
+		/// A worker that walks out while pressing does not release it.
+		/// </summary>
+		public Worker FindReleased(IEnumerable<Worker> workers, Func<Worker, bool> filter = null)
+		{
+			Worker released = null;
+			List<Worker> inside = GetWorkersInside(workers, filter);
+			foreach (Worker worker in new List<Worker>(pressing))
+			{
+				if (!inside.Contains(worker))
+				{
+					pressing.Remove(worker);
+				}
+				else if (!worker.IsConfirmPressed)
+				{
+					pressing.Remove(worker);
+					if (released == null)
+					{
+						released = worker;
+					}
+				}
+			}
+			return released;
+		}
+
+		/// <summary>
+		/// Takes a finished press: presses still held must be let go and made again to count.
+		/// </summary>
+		public void Click()
+		{
+			pressing.Clear();
+		}
+
+		/// <summary>
+		/// Forgets the workers and icons the box refers to.
+		/// </summary>
+		public void Release()
+		{
+			pressing.Clear();
+			entries = null;
+		}
+
+		public void Draw(FrameContext frame)
+		{
+			if (!visible || alpha <= 0f)
+			{
+				return;
+			}
+			OverlayRenderer overlay = frame.Input2.Batcher;
+			Vector2 topLeft = overlay.ProjectToScreen(position);
+			Vector2 bottomRight = overlay.ProjectToScreen(position + new Vector3(size.X, -size.Y, 0f));
+			Vector2 extent = bottomRight - topLeft;
+			Color tint = new Color(color) * alpha;
+			overlay.GetSpriteBatch().Begin();
+			if (showBackground)
+			{
+				overlay.DrawRectangleAt((int)topLeft.X, (int)topLeft.Y, (int)extent.X, (int)extent.Y, Vector2.Zero, Color.Black * (active ? 0.6f : 0.4f) * alpha);
+			}
+			if (progress > 0f)
+			{
+				overlay.DrawRectangleAt((int)topLeft.X, (int)topLeft.Y, (int)(extent.X * MathHelper.Clamp(progress, 0f, 1f)), (int)extent.Y, Vector2.Zero, tint * 0.5f);
+			}
+			if (showBorder && borderWidth > 0f)
+			{
+				overlay.DrawBox(topLeft, extent, Vector2.Zero, highlighted || active ? 2f * borderWidth : borderWidth, tint);
+			}
+			SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
+			float unit = extent.Y / Math.Max(size.Y, 0.01f);
+			float scale = unit * textScale / font.LineSpacing;
+			string shown = Uppercase ? text.ToUpperInvariant() : text;
+			Vector2 textSize = font.MeasureString(shown) * scale;
+			Vector2 at = topLeft + textOffset * unit;
+			Axis horizontal = axis;
+			if (alignment == Alignment.Left || alignment == Alignment.BottomLeft)
+			{
+				horizontal = Axis.Option0;
+			}
+			else if (alignment == Alignment.Right)
+			{
+				horizontal = Axis.Option2;
+			}
+			if (horizontal == Axis.Option0)
+			{
+				at.X += unit * 0.2f;
+			}
+			else if (horizontal == Axis.Option2)
+			{
+				at.X += extent.X - unit * 0.2f;
+			}
+			else
+			{
+				at.X += extent.X / 2f;
+			}
+			if (alignment == Alignment.BottomLeft)
+			{
+				at.Y += extent.Y - textSize.Y;
+			}
+			else if (alignment != Alignment.Top)
+			{
+				at.Y += (extent.Y - textSize.Y) / 2f;
+			}
+			overlay.DrawRichText2D(shown, entries == null ? null : new List<Entry>(entries), at, Vector2.Zero, font, scale, tint, horizontal);
+			overlay.GetSpriteBatch().End();
+		}
+	}
+}
