@@ -157,9 +157,9 @@ namespace Gameplay
 				}
 				break;
 			}
-			if (renderState.c() != null)
+			if (renderState.GetMesh() != null)
 			{
-				renderState.c().aUf = true;
+				renderState.GetMesh().aUf = true;
 			}
 			maskModel = GetPrimaryService().A("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just

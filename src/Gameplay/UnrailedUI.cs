@@ -110,11 +110,11 @@ namespace Gameplay
 	{
 		public Hint.Alignment Anchor()
 		{
-			return textBox.g();
+			return textBox.GetAlignment();
 		}
 		public void Attach(Hint.Alignment alignment)
 		{
-			textBox.A(alignment);
+			textBox.SetAlignment(alignment);
 		}
 
 		private Predicate<Worker> _triggerRobot;
@@ -169,7 +169,7 @@ namespace Gameplay
 			// on.
 			if (GameContext.EnableReplays && !allowDuringReplays)
 				this.IsEnabled(false);
-			textBox.atM = textFlag;
+			textBox.Uppercase = textFlag;
 			if (format == null)
 				format = "{0}";
 			if (onSelected != null)
@@ -180,7 +180,7 @@ namespace Gameplay
 
 		public void SetWidth(float height)
 		{
-			textBox.A(new Vector2(textBox.H().X, height));
+			textBox.SetSize(new Vector2(textBox.GetSize().X, height));
 		}
 
 		public Scripting.Layer Layer()
@@ -201,7 +201,7 @@ namespace Gameplay
 			// is cleared and nothing fires.
 			if (!IsEnabled() || ConfirmFilter() != null && !ConfirmFilter()(context))
 			{
-				textBox.A(false);
+				textBox.SetActive(false);
 				return;
 			}
 			textBox.A(textBox.A(context.Input.GetUnits(), TargetFilter()) != null);
@@ -221,7 +221,7 @@ namespace Gameplay
 			worker = textBox.b(context.Input.GetUnits(), TargetFilter());
 			if(worker != null)
 			{
-				textBox.D();
+				textBox.Click();
 			}
 		}
 	}
@@ -257,28 +257,28 @@ namespace Gameplay
 			{
 				if(!isMultiline)
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BrG : Hint.Alignment.BrJ);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BrG : Hint.Alignment.BrJ);
 				}
 				else
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BruI : Hint.Alignment.BruJ);
-					textBox.A(Outcome.Option0);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BruI : Hint.Alignment.BruJ);
+					textBox.SetOutcome(Outcome.Option0);
 				}
 			}
 			else
 			{
 				if(!isMultiline)
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BrY : Hint.Alignment.Bsa);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BrY : Hint.Alignment.Bsa);
 				}
 				else
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BsC : Hint.Alignment.BsD);
-					textBox.A(Outcome.Option0);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BsC : Hint.Alignment.BsD);
+					textBox.SetOutcome(Outcome.Option0);
 				}
 			}
 			// Size follows the text box, because the style switch can change it.
-			this.SetPosition(new Vector3(textBox.H().X, textBox.H().Y, 1f));
+			this.SetPosition(new Vector3(textBox.GetSize().X, textBox.GetSize().Y, 1f));
 		}
 
 		public override void Initialize()
@@ -290,9 +290,9 @@ namespace Gameplay
 			{
 				(x as ToggleButton).SetOn(value);
 			});
-			stateBinding = LqFactory.Create<byte>(animationClock, (Context x) => (byte)(x as ToggleButton).GetTextBox().G(), delegate(Context x, byte y)
+			stateBinding = LqFactory.Create<byte>(animationClock, (Context x) => (byte)(x as ToggleButton).GetTextBox().GetKind(), delegate(Context x, byte y)
 			{
-				(x as ToggleButton).GetTextBox().A((Kind)y, false);
+				(x as ToggleButton).GetTextBox().SetKind((Kind)y, false);
 			});
 		}
 
@@ -308,7 +308,7 @@ namespace Gameplay
 			// style.
 			if (Strings.GetText(textId).Contains("\n"))
 				isMultiline = true;
-			textBox.a(textBox.A());
+			textBox.SetVisible(textBox.IsVisible());
 			Toggled = onToggled;
 			isPair = pair;
 			this.SetOn(on);
@@ -343,7 +343,7 @@ namespace Gameplay
 		{
 			if (!this.CanActivate(context))
 			{
-				textBox.A(false);
+				textBox.SetActive(false);
 				return;
 			}
 			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
@@ -366,7 +366,7 @@ namespace Gameplay
 			}
 			if (textBox.b(context.Input.GetUnits(), null) != null)
 			{
-				textBox.D();
+				textBox.Click();
 			}
 		}
 	}
