@@ -54,7 +54,7 @@ namespace Components
 
 		private Vector3 smoothedCursor = Vector3.Zero;
 
-		private Countdown hoverTimer = new Countdown(0.1f, Priority.Low, (Action)null, false);
+		private Protocols.Countdown hoverTimer = new Protocols.Countdown(0.1f, Priority.Low, (Action)null, false);
 
 		private Vector3 promptOffset = new Vector3(0f, 0f, 1f);
 
@@ -62,7 +62,7 @@ namespace Components
 
 		public bool HasDraft()
 		{
-			return this.draft != null && !this.draft.DCs;
+			return this.draft != null && !this.draft.Removed;
 		}
 
 		public PingLine FinishedLine()
@@ -148,7 +148,7 @@ namespace Components
 		{
 			Vector3 direction = moveDirection;
 			SceneObject excluded = null;
-			if (this.finishedLine != null && this.finishedLine.DCs)
+			if (this.finishedLine != null && this.finishedLine.Removed)
 			{
 				this.finishedLine = null;
 			}
@@ -173,7 +173,7 @@ namespace Components
 			{
 				direction = Vector3.Zero;
 			}
-			if (this.draft != null && this.draft.DCs)
+			if (this.draft != null && this.draft.Removed)
 			{
 				this.draft = null;
 				if (this.prompt != null)
@@ -217,7 +217,7 @@ namespace Components
 					float upperLimit = context.Input.GetColumnOfX(this.cursor.X) - 0.5f;
 					if (upperLimit > 0f)
 					{
-						TileMap tileMap = context.Input.GetMapParts().A(0);
+						Screens.TileMap tileMap = context.Input.GetMapParts().A(0);
 						float offsetY = (tileMap != null) ? tileMap.OffsetY : 0f;
 						upperLimit += offsetY;
 						if (this.cursor.Y > upperLimit)
@@ -312,7 +312,7 @@ namespace Components
 						this.prompt.F(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
-					base.A(this.prompt);
+					base.AddChild(this.prompt);
 					this.acceptPromptShown = true;
 					return;
 				}
@@ -323,7 +323,7 @@ namespace Components
 						this.prompt.F(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
-					base.A(this.prompt);
+					base.AddChild(this.prompt);
 					this.acceptPromptShown = false;
 				}
 			}
@@ -370,14 +370,14 @@ namespace Components
 				{
 					this.draft.ApplyMode(context.Input.Tracks[0].aJ());
 				}
-				base.A(this.draft);
+				base.AddChild(this.draft);
 				if (this.prompt != null)
 				{
 					this.prompt.F(false);
 					this.prompt = null;
 				}
 				this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
-				base.A(this.prompt);
+				base.AddChild(this.prompt);
 				this.hoverTimer.Start();
 				this.hoverTarget = start;
 				this.draft.AddNode(this.hoverTarget, new Vector2(this.cursor.X, this.cursor.Y));
@@ -399,7 +399,7 @@ namespace Components
 					}
 					this.acceptPromptShown = true;
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
-					base.A(this.prompt);
+					base.AddChild(this.prompt);
 				}
 			}
 		}
@@ -433,7 +433,7 @@ namespace Components
 			{
 				this.draft.NodeCount();
 				PingPath path = new PingPath(this.draft);
-				base.A(path);
+				base.AddChild(path);
 				this.finishedLine = path;
 				this.draft.F(false);
 				this.draft = null;

@@ -23,9 +23,12 @@ using Statistics;
 using Support;
 using Wagons;
 using Wagons2;
+using Countdown = Protocols.Countdown;
+using TileMap = Screens.TileMap;
+using Train = Effects.Train;
 namespace Entities
 {
-    public class TrackMap : Context, IMovement, IUpdatable, IUpdateListener, IRenderContext, IScalable
+    public class TrackMap : Context, IMovement, Scripting.IUpdatable, IUpdateListener, IRenderContext, IScalable
     {
         public struct NodeFilter : INodeFilter
         {
@@ -123,7 +126,7 @@ namespace Entities
         }
         public override void Serialize (ref LqBuffer buffer)
         {
-            buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)BaseSync);
+            buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)Slot);
         }
         public Layer Layer ()
         {
@@ -345,7 +348,7 @@ namespace Entities
         /// </summary>
         public void Attach (UpdateContext context)
         {
-            if (GetIsActive () && pathRefreshTimer.IsExpired ()) {
+            if (GetIsActive () && pathRefreshTimer.IsExpired) {
                 pathRefreshTimer.Start ();
                 RecomputeOptimalPaths ();
             }
@@ -514,7 +517,7 @@ namespace Entities
             SceneObject bestNode = null;
             float bestDistance = float.MaxValue;
             areaQuery.Set (new Vector2 (position.X, position.Y), 2 * radius, 2 * radius);
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
                     float distance = (position - entity.GetCenter ()).LengthSquared ();
@@ -536,7 +539,7 @@ namespace Entities
             SceneObject bestNode = null;
             float bestDistance = float.MaxValue;
             areaQuery.Set (new Vector2 (position.X, position.Y), 2 * radius, 2 * radius);
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
                     float distance = (position - entity.GetCenter ()).LengthSquared ();
@@ -685,7 +688,7 @@ namespace Entities
             filter = filter ??(Func <SceneObject , bool >)(node => true);
             int count = 0;
             AreaQuery area = new AreaQuery (new Vector2 (fromX, 0), new Vector2 (toX, GetColumnOfX (toX)));
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject)
                 {
@@ -774,7 +777,7 @@ namespace Entities
             SearchState.BestNode = null;
             SearchState.Target = position;
             AreaQuery area = new AreaQuery (new Vector2 (position.X, position.Y), radius, radius);
-            ForEachInArea (CheckCandidate, ref area);
+            Query (CheckCandidate, ref area);
             return SearchState.BestNode;
         }
         /// <summary>
@@ -1027,7 +1030,7 @@ namespace Entities
                                 if (child is Duck || child is Snowman || child is Flamingo) {
                                     animals++;
                                 }
-                                if (child is IHasEnabledState && (child as IHasEnabledState).IsEnabled ()) {
+                                if (child is IHasEnabledState && (child as IHasEnabledState).IsEnabled) {
                                     enabled++;
                                 }
                             }
@@ -1478,7 +1481,7 @@ namespace Entities
         {
             for (int i = blockers.Count - 1; i >= 0; i--) {
                 ExplodingProjectile blocker = blockers [i];
-                if (!((Context)blocker).IsDisposed && !blocker.IsReady () && blocker.ShouldUseAltStatus ()) {
+                if (!((Context)blocker).Removed && !blocker.IsReady () && blocker.ShouldUseAltStatus ()) {
                     float reach = blocker.BlastSize + radius;
                     if ((blocker.WorldPosition - position).LengthSquared () <= reach * reach) {
                         return blocker;
@@ -1499,12 +1502,12 @@ namespace Entities
         /// </summary>
         public void UpdateSteamBlocked (UpdateContext context)
         {
-            if (IsDisposed) {
+            if (Removed) {
                 return;
             }
             for (int i = blockers.Count - 1; i >= 0; i--) {
                 ExplodingProjectile blocker = blockers [i];
-                if (((Context)blocker).IsDisposed || blocker.Parent == null) {
+                if (((Context)blocker).Removed || blocker.Parent == null) {
                     blockers.RemoveAt (i);
                 }
             }

@@ -30,7 +30,7 @@ namespace Gameplay
 
 		private ModelAsset filledModel;
 
-		private Tile fillSound;
+		private Statistics.Tile fillSound;
 
 		private SoundCue? fillCue;
 
@@ -48,7 +48,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(filledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		private EnergyShield GetShield()
@@ -89,7 +89,7 @@ namespace Gameplay
 					// Filled state points the Tool labels at the water variants so the warning
 					// logic shows the right icon.
 					renderState = filledModel;
-					renderState.a(emptyModel);
+					renderState.Match(emptyModel);
 					// Filled restarts the movement countdown drawn as the bar; emptying stops it.
 					movement.Reset(true);
 					iconLabel = filledIconLabel;
@@ -102,7 +102,7 @@ namespace Gameplay
 				else
 				{
 					renderState = emptyModel;
-					renderState.a(filledModel);
+					renderState.Match(filledModel);
 					movement.Stop();
 					iconLabel = emptyIconLabel;
 					warningLabel = emptyWarningLabel;
@@ -170,7 +170,7 @@ namespace Gameplay
 				EnergyShield shield = new EnergyShield("EnergyShield_5");
 				shield.SetLayer(GetLayer());
 				shield.Parent = this;
-				A((Context)shield);
+				AddChild((Context)shield);
 			}
 		}
 
@@ -252,20 +252,20 @@ namespace Gameplay
 
 		protected override void OnParentRemoved(IMovable parent)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}
 			GetTertiaryService().A("sfx_bucket_place", new Vector3?(WorldPosition), GetKind(), null);
-			renderState.A(restAnimation);
+			renderState.Play(restAnimation);
 			// On the ground the bar sits lower and to the side, at alpha 200 instead of 255.
 			barOffset = new Vector3(-0.45f, 0f, 0.35f);
 			barAlpha = 200;
-			if (DCq && parent != null)
+			if (IsMaster && parent != null)
 			{
-				// When DCq holds, dropping may make a train entity from the parent, and the bucket
+				// When IsMaster holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
-				Train train = this.Bp<LevelBase>()?.CreateEntity(parent.J(), this);
+				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.J(), this);
 				if (train != null)
 				{
 					SetLayer(train.aJ());
@@ -297,11 +297,11 @@ namespace Gameplay
 			// otherwise it stops.
 			if (Parent is Worker && IsFilled())
 			{
-				if (!splash.IsActive())
+				if (!splash.IsActive)
 				{
 					splash.Restart();
 				}
-				splash.Position(((Worker)Parent).GetCarryPoint() + new Vector3(0f, 0f, 0.9f));
+				splash.Position = ((Worker)Parent).GetCarryPoint() + new Vector3(0f, 0f, 0.9f);
 				return;
 			}
 			splash.Stop();

@@ -28,7 +28,7 @@ namespace Gameplay
 	/// Mineable rock whose mineLevel steps through the Mine animation frames; past the last frame
 	/// it is depleted and can hold items.
 	/// </summary>
-	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IUpdatable, IEntityMover, IAnimatable, Scripting.IUpdatable
+	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
@@ -50,7 +50,7 @@ namespace Gameplay
 		public void AddMineLevel(int q) {
 			if (q > this.mineLevel) {
 				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetModel(), Profiles.ParticleEmitter.EmitterPreset.Default);
-				debris.Position(this.WorldPosition);
+				debris.Position = this.WorldPosition;
 				// Debris count equals the number of levels gained; for example, going from 1 to 4
 				// emits 3.
 				debris.capacity = q - this.mineLevel;
@@ -225,10 +225,10 @@ namespace Gameplay
 			// The emitter is created once and re-anchored on later model changes so existing puffs
 			// are kept.
 			if (this.emitter == null) {
-				this.emitter = new ParticleEmitter2(this.renderState.GetModel());
+				this.emitter = new ParticleEmitter2(this.renderState.GetMesh());
 			}
 			else {
-				this.emitter.Anchor(this.renderState.GetModel());
+				this.emitter.Anchor(this.renderState.GetMesh());
 			}
 			this.emitter.Transform(this.TransformMatrix);
 			this.emitter.SpawnForInput(this.neighborFlags);
@@ -395,7 +395,7 @@ namespace Gameplay
 			// Stages 1 to the frame count map to frames 0 to count-1; 0 or depleted keep the
 			// default pose.
 			if (this.mineLevel >= 1 && this.mineLevel <= AnimationData.FrameCounts[AnimationData.Type.Mine]) {
-				this.renderState.SetAnimation(AnimationData.Type.Mine);
+				this.renderState.Play(AnimationData.Type.Mine);
 				this.renderState.SetFrame(this.mineLevel - 1);
 			}
 		}
@@ -409,7 +409,7 @@ namespace Gameplay
 				// A partly mined rock draws its animated model; an untouched one draws emitter
 				// puffs.
 				if (this.mineLevel >= 1) {
-					if ((!this.UsesVertexBuffer || !GameContext.EnableExperiments || this.bufferDirty) && !this.IsDestroyed) {
+					if ((!this.UsesVertexBuffer || !GameContext.EnableExperiments || this.bufferDirty) && !this.Removed) {
 						Permissions flags = Permissions.None;
 						if (this.IsSolid) {
 							flags |= Permissions.Option8;
@@ -463,7 +463,7 @@ namespace Gameplay
 			}
 			if (this.RenderState != null) {
 				foreach (Particle2 current in this.emitter.Puffs()) {
-					q.AddMesh(this.RenderState.GetModel(), current.Instance.World, false);
+					q.AddMesh(this.RenderState.GetMesh(), current.Instance.World, false);
 				}
 			}
 			else {
@@ -475,7 +475,7 @@ namespace Gameplay
 			}
 		}
 
-		public override void CaptureVertices(MeshBuilder q, TileMap r) {
+		public override void CaptureVertices(MeshBuilder q, Screens.TileMap r) {
 			if (!GameContext.EnableExperiments) {
 				return;
 			}
@@ -484,7 +484,7 @@ namespace Gameplay
 			this.uploadOffset = q.GetVertices().Count;
 			if (this.RenderState != null) {
 				foreach (Particle2 current in this.emitter.Puffs()) {
-					q.AddMesh(this.RenderState.GetModel(), current.Instance.World, false);
+					q.AddMesh(this.RenderState.GetMesh(), current.Instance.World, false);
 				}
 			}
 			else {
@@ -497,7 +497,7 @@ namespace Gameplay
 			this.vertexData = q.GetVertices().Skip(this.uploadOffset).ToArray<ColoredVertex>();
 			// The offset becomes bytes, for example 100 vertices times the vertex size.
 			this.uploadOffset *= Marshal.SizeOf(typeof(ColoredVertex));
-			this.lastSource = this.renderState.GetModel();
+			this.lastSource = this.renderState.GetMesh();
 			this.bufferHolder = r;
 		}
 

@@ -13,7 +13,7 @@ namespace Gameplay
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Rock()
@@ -21,7 +21,7 @@ namespace Gameplay
 		{
 			renderState = GetPrimaryService().A("Pickaxe_1");
 			restAnimation = AnimationData.Type.Floor;
-			RenderState.A(restAnimation);
+			RenderState.Play(restAnimation);
 		}
 
 		/// <summary>
@@ -29,9 +29,9 @@ namespace Gameplay
 		/// </summary>
 		public bool hasMined;
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		protected override void OnParentAssigned(IMovable parent)

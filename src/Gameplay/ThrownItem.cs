@@ -29,7 +29,7 @@ namespace Gameplay
         public ThrownItem(Vector3 start, float speed, Components.SceneObject owner)
             :base(true, 0f, 0.2f, 0f, null, Callbacks.Priority.High, Scripting.Switch.On) {
             renderState = ((Components.SceneObject)this).GetPrimaryService().A("Crate_1");
-            renderState.A(false);
+            renderState.SetLooping(false);
             SetPosition(new Vector3(0.25f));
 
             Speed = speed;
@@ -89,7 +89,7 @@ namespace Gameplay
 
             // Reaching height 0 ends the item just as timeout does; Move still runs this frame
             // afterwards.
-            if (LifeTimer.IsExpired() || WorldPosition .Z <= 0 )
+            if (LifeTimer.IsExpired || WorldPosition .Z <= 0 )
             {
                 F(false);
             }
@@ -184,13 +184,13 @@ namespace Gameplay
             base.Add(frame);
             Trail.Update(frame, true);
 
-            if (!Trail.IsActive())
+            if (!Trail.IsActive)
             {
                 Trail.Restart();
             }
 
-            Trail.Position(WorldPosition );
-            Trail.Offset(Velocity2() * 0.2f);
+            Trail.Position = WorldPosition ;
+            Trail.Offset = Velocity2() * 0.2f;
         }
 
         public override void Remove(Interop2.FrameContext frame)

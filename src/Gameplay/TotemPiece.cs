@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 namespace Gameplay
 {
-    public class TotemPiece : Game.Terrain.ScrewPart, Statistics.IDrawable, Game.Terrain.IUpdatable, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
+    public class TotemPiece : Game.Terrain.ScrewPart, Statistics.IDrawable, Game.Terrain.IShopReceiver, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
@@ -62,7 +62,7 @@ namespace Gameplay
             rotation.Z += 1f * (float)context.Time.ElapsedGameTime.TotalSeconds;
             InvalidateMatrix();
             ScrewBody.Update(context, true);
-            renderState.Advance(context.Time);
+            renderState.Update(context.Time);
         }
 
         public override void Remove(Interop2.FrameContext context)

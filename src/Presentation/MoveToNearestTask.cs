@@ -28,9 +28,9 @@ namespace Presentation
             }
             // target is null until the first search; a null there would throw, since the path
             // check comes first only on the first tick.
-            if (!HasPath() || target.IsRemoved)
+            if (!HasPath() || target.Removed)
             {
-                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());
+                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
                 Vector3 dCV = target.WorldPosition;
                 int num = q.Input.GetColumnOfX(dCV.X);
                 // Clamps target Y to between -1 and the column value from its X.

@@ -343,15 +343,15 @@ namespace Statistics
     public class SyncFactory
     {
         /// <summary>
-        /// F() runs first unless BEI is already set, so the buffer read by A below is ready before
+        /// Initialize runs first unless the context is initialized, so the buffer Serialize fills is ready before
         /// the record is built.
         /// </summary>
         public static SyncRecord Create(Scripting.Context context, bool bound)
         {
-            if (!context.BEI)
-                context.F();
+            if (!context.IsInitialized)
+                context.Initialize();
             Callbacks.LqBuffer records = default(Callbacks.LqBuffer);
-            context.A(ref records);
+            context.Serialize(ref records);
             return new SyncRecord(context, ref records, bound);
         }
     }
@@ -399,7 +399,7 @@ namespace Statistics
 
         public int Id()
         {
-            return this.context.DCT;
+            return this.context.EntityId;
         }
 
         /// <summary>
@@ -444,7 +444,7 @@ namespace Statistics
                 }
                 // Each sender stores its own index, and Notify uses it as the dirty bit position,
                 // so the order of records must match on both ends.
-                sender.Flags((byte)index);
+                sender.Flags = (byte)index;
             }
         }
 
@@ -474,21 +474,21 @@ namespace Statistics
         {
             // Unbound records and Medium senders are always allowed. The screen checks below apply
             // only to bound records.
-            if (!this.bound || sender.Kind() == Callbacks.Priority.Medium)
+            if (!this.bound || sender.Kind == Callbacks.Priority.Medium)
             {
                 return true;
             }
             if (GameApp.GetActiveScreen() != null)
             {
-                if (this.context.Bo() || this.context.DCO.a(this.context))
+                if (this.context.Bo() || this.context.Slots.a(this.context))
                 {
-                    if (sender.Kind() == Callbacks.Priority.Low)
+                    if (sender.Kind == Callbacks.Priority.Low)
                     {
                         // A Low sender is allowed only when the active screen's priority equals
                         // the value the context reports for -1.
-                        return GameApp.GetActiveScreen().GetPriority() == this.context.DCO.a(-1, this.context);
+                        return GameApp.GetActiveScreen().GetPriority() == this.context.Slots.a(-1, this.context);
                     }
-                    return sender.Kind() == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
+                    return sender.Kind == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
                 }
             }
             return true;
@@ -510,7 +510,7 @@ namespace Statistics
             }
             else if ((!this.ticking || force) && this.IsAllowed(sender))
             {
-                SetBit(ref this.dirtyMask, (int)sender.Flags(), true);
+                SetBit(ref this.dirtyMask, (int)sender.Flags, true);
                 if (this.Changed != null)
                 {
                     this.Changed(this, changed);
@@ -704,7 +704,7 @@ namespace Statistics
         {
             builder.Append(this.context.ToString());
             builder.Append(" id=");
-            builder.Append(this.context.DCT);
+            builder.Append(this.context.EntityId);
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {
@@ -717,7 +717,7 @@ namespace Statistics
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             builder.Append(this.context.ToString());
             builder.Append(" id=");
-            builder.Append(this.context.DCT);
+            builder.Append(this.context.EntityId);
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {

@@ -56,7 +56,7 @@ namespace Screens
             base.Attach(context);
             // Only warns when replays are enabled. The achievements warning also needs a
             // translation of its text, because otherwise there is nothing to show.
-            if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetWorkers()) && GameContext.EnableReplays)
+            if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetUnits()) && GameContext.EnableReplays)
             {
                 if (!stupidControllerUserWarned)
                 {
@@ -65,7 +65,7 @@ namespace Screens
                     stupidControllerUserWarned = true;
                 }
             }
-            else if (page_highscore_achievement != null && !page_highscore_achievement.GetTextBox().IsUnselected(context.Input.GetWorkers()) && GameContext.EnableReplays && Strings.HasTranslation(Strings.Instance.AchievementsOnlyInFullVersion))
+            else if (page_highscore_achievement != null && !page_highscore_achievement.GetTextBox().IsUnselected(context.Input.GetUnits()) && GameContext.EnableReplays && Strings.HasTranslation(Strings.Instance.AchievementsOnlyInFullVersion))
             {
                 if (!stupidControllerUserWarned)
                 {
@@ -85,18 +85,18 @@ namespace Screens
         {
             // The privacy question is not asked on the first run. After it is shown once, the flag
             // keeps it from being asked again.
-            if (!GameContext.EnableReplays && !GameApp.IsFirstRun && !GameContext.GetCurrent().GetSettings().GetValue("OptinUploadQuestionV3", false))
+            if (!GameContext.EnableReplays && !GameApp.IsFirstRun && !GameContext.GetCurrent().GetSettings().GetBool("OptinUploadQuestionV3", false))
             {
                 MenuFactory.OpenPrivacyMenu(true);
                 // The flag is set right after the dialog opens, not after it is answered, so
                 // closing it still counts as asked.
-                GameContext.GetCurrent().GetSettings().SetValue("OptinUploadQuestionV3", true);
+                GameContext.GetCurrent().GetSettings().SetBool("OptinUploadQuestionV3", true);
             }
 
-            if (GameContext.AllowTelemetry && !GameContext.GetCurrent().GetSettings().GetValue("underwaterNews"))
+            if (GameContext.AllowTelemetry && !GameContext.GetCurrent().GetSettings().GetBool("underwaterNews", false))
             {
                 MenuFactory.OpenNewsDialog(Strings.Instance.UnderwaterUpdateTitle2, Strings.Instance.UnderwaterUpdateText, null, true);
-                GameContext.GetCurrent().GetSettings().SetValue("underwaterNews", true);
+                GameContext.GetCurrent().GetSettings().SetBool("underwaterNews", true);
             }
 
             // The health notice appears only on the first run.
@@ -124,7 +124,7 @@ namespace Screens
             {
                 container.Add(new BackActionButton(Strings.Instance.StartGame, null, SelectContinue, Hint.Alignment.Center, Axis.Option0, Switch.Off, null, true, false));
             }
-            else if (GameContext.GetCurrent().GetSettings().GetValue("tutorialPlayed", false) == false)
+            else if (GameContext.GetCurrent().GetSettings().GetBool("tutorialPlayed", false) == false)
             {
                 container.Add(new BackActionButton(Strings.Instance.StartGame, null, SelectPlay, Hint.Alignment.Center, Axis.Option0, Switch.Off, null, true, false));
             }
@@ -161,12 +161,12 @@ namespace Screens
                     GameContext.GetCurrent().GetRenderer().AddScreen(screen);
                 }, Hint.Alignment.BottomLeft, Axis.Option0, Switch.Off, null, true, false);
                 page_markAchievement.Parent = this;
-                AddPage(page_markAchievement);
+                AddChild(page_markAchievement);
                 // Placed at the bottom-left corner, outside the centered column.
                 page_markAchievement.Position2 = new Vector3(-6f, -4.45f, 0);
             }
 
-            container.AddOverlay(this);
+            container.Attach(this);
 
             // The companion is placed relative to the world position of the corner button, so that
             // button must already be added and laid out.
@@ -176,10 +176,10 @@ namespace Screens
                 {
                     // The previous companion's children are released before it is replaced, so
                     // re-entering the menu does not stack old children.
-                    page_markAchievement2?.ReleaseChildren();
+                    page_markAchievement2?.Destroy();
                 }
                 page_markAchievement2 = new WorkerNpc(page_markAchievement);
-                AddPage(page_markAchievement2);
+                AddChild(page_markAchievement2);
                 page_markAchievement2.Position2 = page_markAchievement.WorldPosition + new Vector3(1.25f, 0.5f, 0);
                 // Starts with its goal equal to its position, so it does not move when first
                 // shown.
@@ -212,7 +212,7 @@ namespace Screens
                     container2.Add(page_highscore);
                     state_renderLeft = 5;
                     page_highscore.SetPosition(new Vector3(state_renderLeft, 2.5f, 1));
-                    page_highscore.GetTextBox().SetOffset(state_renderLeft, 0.5f);
+                    page_highscore.GetTextBox().SetTextOffset(state_renderLeft, 0.5f);
                 }
             }
 
@@ -223,7 +223,7 @@ namespace Screens
             container2.Add(page_replay);
             float state_renderLeft2 = 5;
             page_replay.SetPosition(new Vector3(state_renderLeft2, 2.5f, 1));
-            page_replay.GetTextBox().SetOffset(state_renderLeft2, 0.5f);
+            page_replay.GetTextBox().SetTextOffset(state_renderLeft2, 0.5f);
 
             page_highscore_achievement = new BackActionButton(Strings.Instance.Achievements, null, (c, p) =>
             {
@@ -232,7 +232,7 @@ namespace Screens
             container2.Add(page_highscore_achievement);
             float state_renderLeft3 = 5;
             page_highscore_achievement.SetPosition(new Vector3(state_renderLeft3, 2.5f, 1));
-            page_highscore_achievement.GetTextBox().SetOffset(state_renderLeft3, 0.5f);
+            page_highscore_achievement.GetTextBox().SetTextOffset(state_renderLeft3, 0.5f);
 
             // With replays enabled the right column shows a more-info entry in place of the
             // community link.
@@ -247,7 +247,7 @@ namespace Screens
                 container2.Add(fullVersion);
                 float stena = 5;
                 fullVersion.SetPosition(new Vector3(stena, 2.5f, 1));
-                fullVersion.GetTextBox().SetOffset(stena, 0.5f);
+                fullVersion.GetTextBox().SetTextOffset(stena, 0.5f);
             }
             else if (GameContext.GetCurrent().GetDebugModeFlag() == false)
             {
@@ -281,10 +281,10 @@ namespace Screens
                 container2.Add(discordButton);
                 float discordLeft = 5;
                 discordButton.SetPosition(new Vector3(discordLeft, 2.5f, 1));
-                discordButton.GetTextBox().SetOffset(discordLeft, 0.5f);
+                discordButton.GetTextBox().SetTextOffset(discordLeft, 0.5f);
             }
 
-            container2.AddOverlay(this);
+            container2.Attach(this);
         }
 
         /// <summary>
@@ -295,7 +295,7 @@ namespace Screens
         {
             if (GameContext.GetCurrent().GetDebugMode())
             {
-                context.Input.GetWorkers().ForEach(worker =>
+                context.Input.GetUnits().ForEach(worker =>
                 {
                     GameSession.AssignWorker(worker);
                     ((Context)worker).SetLocked(false);

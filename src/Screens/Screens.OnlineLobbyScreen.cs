@@ -48,11 +48,11 @@ namespace Screens {
 			SetModName("Network");
 			MenuBuilder lJ = new MenuBuilder();
 			randomMatchButton = new BackActionButton(Strings.Instance.RandomMatching, null, new Action<UpdateContext, Worker>(OnRandomMatch), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false);
-			lJ.A((IPositioned)randomMatchButton);
-			lJ.A(new BackActionButton(Strings.Instance.CreatePrivate, null, new Action<UpdateContext, Worker>(OnCreatePrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
-			lJ.A(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add((IPositioned)randomMatchButton);
+			lJ.Add(new BackActionButton(Strings.Instance.CreatePrivate, null, new Action<UpdateContext, Worker>(OnCreatePrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
+			lJ.Add(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
-			lJ2.A(new Vector3(9.5f, 0f, 0f));
+			lJ2.Origin(new Vector3(9.5f, 0f, 0f));
 			// When Analytics.BannedFromLobbies is set, the ban dialog appears on the first build only. The
 			// buttons are still created below.
 			if (Analytics.BannedFromLobbies && !banNoticeShown) {
@@ -66,7 +66,7 @@ namespace Screens {
 			}
 			// The stored region is checked before use. A value that does not parse becomes empty,
 			// so the label and the active screen never get an unknown region.
-			currentRegion = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty);
+			currentRegion = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
 			if (!RegionCode.TryParseRegion(currentRegion)) {
 				currentRegion = string.Empty;
 			}
@@ -84,12 +84,12 @@ namespace Screens {
 			regionButton = new BackActionButton(Strings.Instance.Region, "\n" + Strings.GetText(io.Region), null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			((SceneNode)regionButton).SetPosition(new Vector3(7f, 2.5f, 1f));
 			regionButton.A(new Action<UpdateContext, Worker>(OnRegion));
-			lJ2.A((IPositioned)regionButton);
+			lJ2.Add((IPositioned)regionButton);
 			if (GameContext.GetCurrent().GetShowBadges()) {
 				BackActionButton pf = new BackActionButton(Strings.Instance.BrowseSessions, null, null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 				((SceneNode)pf).SetPosition(new Vector3(7f, 2.5f, 1f));
 				pf.A(new Action<UpdateContext, Worker>(OnBrowseSessions));
-				lJ2.A(pf);
+				lJ2.Add(pf);
 			}
 			// The time attack button exists only under these two flags. Attach checks
 			// timeAttackButton for null because of this.
@@ -110,11 +110,11 @@ namespace Screens {
 				timeAttackButton.SetText(Strings.Instance.None, text, Axis.Option0, null);
 				((SceneNode)timeAttackButton).SetPosition(new Vector3(7f, 2.5f, 1f));
 				((SceneNode)timeAttackButton).Position2 = new Vector3(0f, 5f, 0f);
-				lJ2.A(timeAttackButton);
+				lJ2.Add(timeAttackButton);
 			}
 			// Both columns attach to this screen only after all their buttons are added.
-			lJ.A(this);
-			lJ2.A(this);
+			lJ.Attach(this);
+			lJ2.Attach(this);
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}
@@ -136,7 +136,7 @@ namespace Screens {
 		/// </summary>
 		public void Attach(UpdateContext context) {
 			base.Attach(context);
-			string @string = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty);
+			string @string = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
 			if (@string != currentRegion) {
@@ -157,20 +157,20 @@ namespace Screens {
 			if (!string.IsNullOrEmpty(pendingJoinTarget)) {
 				// The target is cleared after the join call, so each queued target is used exactly
 				// once.
-				LobbyJoiner.A(this, pendingJoinTarget, context);
+				LobbyJoiner.Join(this, pendingJoinTarget, context);
 				pendingJoinTarget = null;
 			}
 			if (timeAttackButton != null) {
 				// When the time attack button is hovered, its description goes to hintLabel. Otherwise
 				// the default hint is restored from input.
-				if (timeAttackButton.GetTextBox().A(context.Input.aG(), null) != null) {
+				if (timeAttackButton.GetTextBox().A(context.Input.GetUnits(), null) != null) {
 					hintLabel?.SetText(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
 					hintLabel?.Panel.Show();
 				} else {
 					ResetHint(context.Input);
 				}
 			}
-			randomMatchButton.GetTextBox().A(context.Input.aG(), null);
+			randomMatchButton.GetTextBox().A(context.Input.GetUnits(), null);
 		}
 		/// <summary>
 		/// Shows a "connecting" popup first. The region menu opens only when the active screen
@@ -267,7 +267,7 @@ namespace Screens {
 		/// </summary>
 		void SaveRegion(RegionCode region) {
 			this.ApplyRegion(region.RegionName);
-			GameContext.GetCurrent().GetSettings().a("PreferredOnlineRegion", region.RegionName);
+			GameContext.GetCurrent().GetSettings().SetSetting("PreferredOnlineRegion", region.RegionName);
 		}
 		/// <summary>
 		/// Session browsing needs a region. Without a stored one, the region picker opens first
@@ -284,7 +284,7 @@ namespace Screens {
 				MenuFactory2.CreateInfoDialog(Strings.GetText(Strings.Instance.BannedFromLobby), Strings.GetText(Strings.Instance.BannedFromLobbyDesc), LobbyCallbacks.NoOpRestartNotice, false);
 				return;
 			}
-			if (string.IsNullOrEmpty(GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", string.Empty))) {
+			if (string.IsNullOrEmpty(GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty))) {
 				this.ShowRegionChoice(new Action<RegionCode>(state.SaveAndContinue), false, state.selection.GetAssignedController());
 				return;
 			}
@@ -362,7 +362,7 @@ namespace Screens {
 			}
 			internal void SaveAndContinue(RegionCode region) {
 				this.owner.ApplyRegion(region.RegionName);
-				GameContext.GetCurrent().GetSettings().a("PreferredOnlineRegion", region.RegionName);
+				GameContext.GetCurrent().GetSettings().SetSetting("PreferredOnlineRegion", region.RegionName);
 				MenuFactory.OpenReplayMenu(null, selection.GetAssignedController());
 			}
 		}

@@ -633,7 +633,7 @@ namespace Statistics {
 			widget.InputState = worker.GetAssignedController();
 			// The anchor is raised by half of the value returned by d() on the worker's render
 			// state, so the picker sits above the worker rather than at its base.
-			widget.AnchorOffset = new Vector3(0f, 0f, worker.RenderState.d() / 2f);
+			widget.AnchorOffset = new Vector3(0f, 0f, worker.RenderState.GetHeight() / 2f);
 
 			return widget;
 		}
@@ -643,8 +643,8 @@ namespace Statistics {
 		/// </summary>
 		public static StackPanel CreateGroupedList(List<Worker> workers, Func<IEnumerable<Worker>, LayoutElement> buildRow) {
 			IEnumerable<IGrouping<int, Worker>> groups = workers
-				.Where(worker => ((Context)worker).DCO.a((Context)worker) && !((Context)worker).DCP)
-				.GroupBy(worker => ((Context)worker).DCO.A((Context)worker));
+				.Where(worker => ((Context)worker).Slots.a((Context)worker) && !((Context)worker).IsOwner)
+				.GroupBy(worker => ((Context)worker).Slots.A((Context)worker));
 			float iconSize = 0.03f;
 			Vector4 groupPadding = new Vector4(0.005f, 0f, 0.005f, 0f);
 			Vector4 iconPadding = new Vector4(0.005f, 0f, 0f, 0f);

@@ -61,7 +61,7 @@ namespace Wagons
 
         private float CooldownDuration()
         {
-            return this.CooldownForLevel(GetUpgrades());
+            return this.CooldownForLevel(GetBoostedLevel());
         }
 
         /// <summary>
@@ -240,7 +240,7 @@ namespace Wagons
             return (float)this.charges / (float)this.MaxCharges() * 0.9f + 0.1f;
         }
 
-        protected override bool UpdateBrake(bool q, bool r, Worker s)
+        protected override bool TryRelease(bool q, bool r, Worker s)
         {
             // Predicts whether this request will succeed: either another charge can be added, or
             // the wagon is full and the door has finished opening. Non-authority callers only
@@ -304,13 +304,13 @@ namespace Wagons
             }
         }
 
-        public override void UpdateState(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.UpdateState(q);
+            base.Attach(q);
             // While visible to the camera the wagon is held in its reset state: charges, speed
             // offset and use count are all zeroed every tick.
             if (IsVisibleToCamera)
@@ -423,16 +423,16 @@ namespace Wagons
             {
                 return;
             }
-            if (!IsHidden() && (int)this.renderState.GetPass() == 0)
+            if (!IsHidden() && (int)this.renderState.GetAnimationType() == 0)
             {
                 // Shows brake uses left, e.g. 2 - 1 = 1.
                 q.Input2.GetTextRenderer().DrawText(string.Format("{0:0}", MaxBrakes() - this.brakeCount), this.WorldPosition + this.LabelOffset(), GetPrimaryService().GetFont(), 0.0026f, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option1);
             }
         }
 
-        public override void PlayBrakeEffects(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.PlayBrakeEffects(q);
+            base.UpdateVisuals(q);
             if (GetTrain() != null && GetTrain().GetSpeedOffset() > 0f)
             {
                 GetTertiaryService().PlaySoundByName("sfx_wagon_brake_loop", WorldPosition, GetLayer(), "wagonBrake");
@@ -456,11 +456,11 @@ namespace Wagons
                     }
                 }
                 this.closeTimer.ApplyState(q);
-                this.renderState.SetAnimation(AnimationData.Type.Deactivate);
+                this.renderState.Play(AnimationData.Type.Deactivate);
                 this.renderState.SyncTo(this.closeTimer, true);
                 if (this.closeTimer.IsExpired())
                 {
-                    this.renderState.SetAnimation(AnimationData.Type.Idle);
+                    this.renderState.Play(AnimationData.Type.Idle);
                     this.doorTimer.Stop();
                     return;
                 }
@@ -475,18 +475,18 @@ namespace Wagons
                     this.doorTimer.Restart(1f);
                 }
                 this.doorTimer.ApplyState(q);
-                this.renderState.SetAnimation(AnimationData.Type.Activate);
+                this.renderState.Play(AnimationData.Type.Activate);
                 this.renderState.SyncTo(this.doorTimer, true);
                 if (this.doorTimer.IsExpired())
                 {
-                    this.renderState.SetAnimation(AnimationData.Type.ActiveBrakeWagon);
+                    this.renderState.Play(AnimationData.Type.ActiveBrakeWagon);
                     this.closeTimer.Stop();
                     return;
                 }
             }
             else
             {
-                this.renderState.SetAnimation(AnimationData.Type.Idle);
+                this.renderState.Play(AnimationData.Type.Idle);
             }
         }
     }

@@ -25,7 +25,7 @@ using Presentation;
 
 namespace Wagons
 {
-	public class Wagon : ShopItem, ITrackPiece, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor
+	public class Wagon : ShopItem, ITrackPiece, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor
 	{
 		protected Sender Observers; public Sender AttachedTracks; public Sender ExtraFlags;
 		protected Sender IntegerValues;
@@ -35,7 +35,7 @@ namespace Wagons
 		public MeshBuilder Slot2 () { return this.meshBuilder; }
 		public override void Serialize (ref LqBuffer buffer)
 		{
-			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BaseEntitySync);
+			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slots);
 		}
 		public override Vector3 Velocity2 ()
 		{
@@ -223,7 +223,7 @@ namespace Wagons
 			// The old model is released before a new one is made, so its children don't stay
 			// attached to this wagon.
 			if (this.wagonModel != null) {
-				this.wagonModel.ReleaseChildren ();
+				this.wagonModel.Destroy();
 				this.wagonModel = null;
 			}
 			// CreateForType may return null. In that case the popup, description and render state
@@ -329,7 +329,7 @@ namespace Wagons
 							item.Margin = new Vector4 (0f, 0.015f, 0f, 0f);
 							items.Add (item);
 						}
-						string modelName = this.wagonModel.RenderState.ModelName;
+						string modelName = this.wagonModel.RenderState.Name;
 						NodeBuilder dialogBuilder = NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null);
 						NodeBuilder content = NodeBuilder.Create ()
 							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
@@ -417,12 +417,12 @@ namespace Wagons
 			// This runs after every real change of train, whether attaching or detaching.
 			this.AttachedTracks.Remove (this);
 		}
-		public override void ReleaseChildren ()
+		public override void Destroy()
 		{
 			// Detaching first removes this wagon from the train's Pieces before the children are
 			// released.
 			this.SetTrain (null);
-			base.ReleaseChildren ();
+			base.Destroy();
 		}
 		public bool IsSelectable2 ()
 		{
@@ -507,7 +507,7 @@ namespace Wagons
 			// accepts it.
 			return train.GetStand () != null && (train.GetStand ().IsOpen () || train.GetStand ().CanAccept (train, this.GetSlot () != null));
 		}
-		protected override void Reset ()
+		public override void Reset ()
 		{
 			base.Reset ();
 		}
@@ -543,7 +543,7 @@ namespace Wagons
 				MenuFactory2.CreateConfirmDialog (Strings.GetText (Strings.Instance.SureToReplace), Strings.GetText (Strings.Instance.ReplacingAWagonCanNotBeUndone), delegate {
 					// Anything may change while the dialog is open. If the wagon was destroyed,
 					// hidden or re-parented in the meantime, the confirmation does nothing.
-					if (this.IsDestroyed || !this.IsVisibleToCamera || ((ShopItem)this).GetLayer () || this.Parent != previousParent) {
+					if (this.Removed || !this.IsVisibleToCamera || ((ShopItem)this).GetLayer () || this.Parent != previousParent) {
 						return;
 					}
 					WagonBase train = this.GetLayer ();
@@ -631,8 +631,8 @@ namespace Wagons
 				Worker worker;
 				if (ObjectLookup.TryCast<Worker, IMovable> (this.Parent, out worker)) {
 					Quad<CountdownSnapshot<float, float, float>[], float[], float[], float[]> pose;
-					if (GameContext.GetCurrent ().GetScreenManager ().GetPoseLibrary ().TryGetAttachment (worker.GetWorkerId (), worker.RenderState.GetAnimationName (), "Wagon", out pose)) {
-						int frameIndex = worker.RenderState.GetFrameIndex ();
+					if (GameContext.GetCurrent ().GetScreenManager ().GetAnimationCache ().TryGetEntry (worker.GetWorkerId (), worker.RenderState.GetAnimationType (), "Wagon", out pose)) {
+						int frameIndex = worker.RenderState.GetFrame ();
 						this.Position2 = new Vector3 (pose.Second [frameIndex], pose.Third [frameIndex], pose.Fourth [frameIndex]);
 						// Only the Z rotation is taken from the pose, with its sign flipped.
 						this.SetVelocity (new Vector3 (0f, 0f, -pose.First [frameIndex].Third));

@@ -63,24 +63,24 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return this.FindChild<Dynamite>();
 	}
 
-	public override bool CanHold(SceneObject A_1) {
+	public override bool CanTake(SceneObject A_1) {
 		return false;
 	}
 
-	public override bool CanCollide(MaterialBlock.MaterialKind A_1) {
+	public override bool CanAcceptKind(MaterialBlock.MaterialKind A_1) {
 		return false;
 	}
 
-	public override float GetScale(MaterialBlock.MaterialKind E) {
+	public override float GetFillRatio(MaterialBlock.MaterialKind E) {
 		return 1f;
 	}
 
 
-	public override bool TryAttach(SceneObject E, bool dontAttach) {
-		if (base.TryAttach(E, dontAttach)) {
+	public override bool TryLink(SceneObject E, bool dontAttach) {
+		if (base.TryLink(E, dontAttach)) {
 			return true;
 		}
-		if (CanHold(E) && !IsBlocked()) {
+		if (CanTake(E) && !IsBlocked()) {
 			if (!dontAttach) {
 				E.SetVelocity(Microsoft.Xna.Framework.Vector3.Zero);
 				E.Parent = this;
@@ -90,7 +90,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return false;
 	}
 
-	public override void Ignite() {
+	public override void SpawnDynamite() {
 		Dynamite dynamite = new Dynamite(0);
 		dynamite.Parent = this;
 		Attach(dynamite);
@@ -112,7 +112,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		if (num <= 1) {
 			num = 1;
 		}
-		renderState = GetPrimaryService().LoadTemplate("DynamiteWagonFast_" + num);
+		renderState = GetPrimaryService().LoadModel("DynamiteWagonFast_" + num);
 		// The offsets move only when the skin is at level 2 or 3, and nothing sets them back when
 		// it drops to 1.
 		if (num >= 2) {
@@ -182,14 +182,14 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	/// <summary>
 	/// Nothing can be picked up while the fuse is still counting down.
 	/// </summary>
-	public override SceneObject GetPickupTarget() {
+	public override SceneObject FindSelectable() {
 		if (!Fuse.IsExpired()) {
 			return null;
 		}
 		return GetDynamite();
 	}
 
-    public override SceneObject GetUseTarget() {
+    public override SceneObject FindSelectableRoot() {
         if (!Fuse.IsExpired()) {
 			return null;
 		}
@@ -211,7 +211,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Attach(dynamite);
 	}
 
-	public override void Tick(UpdateContext updateArgs) {
+	public override void Attach(UpdateContext updateArgs) {
 		Fuse.ApplyState(updateArgs);
 
         // The fuse advances only while the wagon is unblocked and not visible to the camera;
@@ -248,13 +248,13 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
         {
             wasOnRails = false;
         }
-		base.Tick(updateArgs);
+		base.Attach(updateArgs);
 	}
 
-	public override void UpdateAnimation(FrameContext state) {
-		base.UpdateAnimation(state);
+	public override void UpdateVisuals(FrameContext state) {
+		base.UpdateVisuals(state);
 		if (IsVisibleToCamera) {
-			renderState.PlayAnimation(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 			return;
 		}
 		if (Fuse.IsRunning() && !Fuse.IsExpired()) {
@@ -262,7 +262,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 			// In the last 2.5 seconds the craft animation is scrubbed by what remains: 1.25 s left
 			// gives the middle frame, and 0 s gives the last one.
 			if (Fuse.Remaining() < MinIdleTimeForSoundFeedback) {
-				renderState.PlayAnimation(AnimationData.Type.CraftDynamite);
+				renderState.Play(AnimationData.Type.CraftDynamite);
 				renderState.SetLooping(false);
 				num = Fuse.Remaining() / MinIdleTimeForSoundFeedback;
 				renderState.SetFrame((int)Math.Round((1f - num) * (float)(AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1)));
@@ -270,15 +270,15 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 				// once.
 				GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", WorldPosition, GetLayer(), null);
 			} else {
-				renderState.PlayAnimation(AnimationData.Type.Idle);
+				renderState.Play(AnimationData.Type.Idle);
 			}
 		} else if (Fuse.IsExpired() && GetDynamite() != null) {
-			renderState.PlayAnimation(AnimationData.Type.IdleCraft);
+			renderState.Play(AnimationData.Type.IdleCraft);
 		} else {
-			renderState.PlayAnimation(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 		}
 		if (GetDynamite() != null) {
-			GetDynamite().RenderState.PlayAnimation(AnimationData.Type.IdleCraft);
+			GetDynamite().RenderState.Play(AnimationData.Type.IdleCraft);
 		}
 	}
 
@@ -290,15 +290,15 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	public override void ArrangeCarts() {
-		base.ArrangeCarts();
+	public override void ArrangeCargo() {
+		base.ArrangeCargo();
 		// Children are stacked along Z from the drop offset, each one placed after the previous
 		// child's render depth.
 		Microsoft.Xna.Framework.Vector3 beginPosition = dynamiteDropItemOffset;
 		foreach (MaterialBlock wagon in this.GetChildren<MaterialBlock>()) {
-			wagon.RenderState.PlayAnimation(AnimationData.Type.Idle);
+			wagon.RenderState.Play(AnimationData.Type.Idle);
 			wagon.Position2 = beginPosition;
-			beginPosition += new Microsoft.Xna.Framework.Vector3(0f, 0f, wagon.RenderState.GetDepth());
+			beginPosition += new Microsoft.Xna.Framework.Vector3(0f, 0f, wagon.RenderState.GetHeight());
 		}
 		this.Frozen();
 	}

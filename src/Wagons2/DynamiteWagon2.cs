@@ -51,7 +51,7 @@ namespace Wagons2
         /// Stone weighs 0 while no iron block is loaded and 1 once one is; every other kind weighs
         /// 1.
         /// </summary>
-        public override float GetSlotWeight(MaterialBlock.MaterialKind supplyType)
+        public override float GetFillRatio(MaterialBlock.MaterialKind supplyType)
         {
             if (supplyType == MaterialBlock.MaterialKind.Stone)
             {
@@ -87,7 +87,7 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where DCq
+        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where IsMaster
         /// holds.
         /// </summary>
         public override void SpawnDynamite()
@@ -113,12 +113,12 @@ namespace Wagons2
                 num = 1;
             }
 
-            renderState = GetPrimaryService().A("DynamiteWagon_" + num);
+            renderState = GetPrimaryService().LoadModel("DynamiteWagon_" + num);
             // Skins 2 and up are taller, so the dynamite sits at 1.2 and the iron slot moves to
             // the left side at the same height.
             if (num >= 2)
             {
-                coH = new Vector3(0f, 0f, 1.2f);
+                labelAnchor = new Vector3(0f, 0f, 1.2f);
                 ironSlotOffset = new Vector3(-0.3375f, 0f, 1.2f);
             }
         }
@@ -126,7 +126,7 @@ namespace Wagons2
         protected override void SyncDynamite()
         {
             base.SyncDynamite();
-            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
+            if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
             {
                 GetDynamite().SetFuseCount(GetBoostedLevel());
             }
@@ -142,8 +142,8 @@ namespace Wagons2
         {
             return new List<Pair<string, string>>
             {
-                PairFactory.A<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
-                PairFactory.A<string, string>("3", "+" + GetLevel()), PairFactory.A<string, string>("Emoji/Iron", (string)null)
+                PairFactory.Create<string, string>(Strings.FormatSeconds(FuseSeconds), (string)null),
+                PairFactory.Create<string, string>("3", "+" + GetLevel()), PairFactory.Create<string, string>("Emoji/Iron", (string)null)
             };
         }
 
@@ -164,7 +164,7 @@ namespace Wagons2
         public DynamiteWagon2()
             : base("DynamiteWagon_1", 1.6f, 0.75f, Switch.On)
         {
-            coH = new Vector3(0f, 0f, 1.125f);
+            labelAnchor = new Vector3(0f, 0f, 1.125f);
             fuseTimer = new Countdown(FuseSeconds, Priority.High, null, false);
         }
 
@@ -176,9 +176,9 @@ namespace Wagons2
             Attach(ironStack);
         }
 
-        public override void Refresh()
+        public override void OnReset()
         {
-            base.Refresh();
+            base.OnReset();
         }
 
         protected override void TickDynamite()
@@ -225,7 +225,7 @@ namespace Wagons2
             return fuseTimer.IsExpired();
         }
 
-        public override bool CanAcceptDynamite(SceneObject v)
+        public override bool CanTake(SceneObject v)
         {
             MaterialBlock block;
             // Takes a stone block only while the wagon holds neither iron nor dynamite, so it has
@@ -233,19 +233,19 @@ namespace Wagons2
             return GetIron() == null && ObjectLookup.TryCast<MaterialBlock, SceneObject>(v, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
         }
 
-        public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)
+        public override bool CanAcceptKind(MaterialBlock.MaterialKind supplyType)
         {
             return GetIron() == null && supplyType == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
         }
 
-        public override bool TryAcceptPiece(SceneObject v, bool dryRun)
+        public override bool TryLink(SceneObject v, bool dryRun)
         {
-            if (base.TryAcceptPiece(v, dryRun))
+            if (base.TryLink(v, dryRun))
             {
                 return true;
             }
 
-            if (CanAcceptDynamite(v) && !IsBurning())
+            if (CanTake(v) && !IsBlocked())
             {
                 if (!dryRun)
                 {
@@ -259,7 +259,7 @@ namespace Wagons2
             return false;
         }
 
-        public override SceneObject GetPendingCraft()
+        public override SceneObject FindSelectable()
         {
             // The dynamite is offered only once the iron block has been used up.
             if (GetIron() == null)
@@ -273,7 +273,7 @@ namespace Wagons2
         /// <summary>
         /// The dynamite can be taken only after the fuse has run out.
         /// </summary>
-        public override SceneObject TakeCraftOutput()
+        public override SceneObject FindSelectableRoot()
         {
             if (GetIron() == null && GetDynamite() != null && fuseTimer.IsExpired())
             {
@@ -289,12 +289,12 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// Only runs where DCq holds and needs loaded iron; restarting the fuse and spawning happen
+        /// Only runs where IsMaster holds and needs loaded iron; restarting the fuse and spawning happen
         /// together so the countdown matches the new dynamite.
         /// </summary>
         private void RespawnDynamite()
         {
-            if (!DCq)
+            if (!IsMaster)
             {
                 return;
             }
@@ -311,12 +311,12 @@ namespace Wagons2
             A(pn);
         }
 
-        public override void TickWagon(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
-            // The fuse runs only while IsBurning() is false and the wagon is not visible to the camera;
+            // The fuse runs only while IsBlocked() is false and the wagon is not visible to the camera;
             // otherwise it pauses.
-            if (!IsBurning() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsVisibleToCamera)
             {
                 if (GetDynamite() != null)
                 {
@@ -336,7 +336,7 @@ namespace Wagons2
                     GetIron().F(false);
                 }
 
-                if (GetDynamite() == null && GetIron() != null && !IsBroken())
+                if (GetDynamite() == null && GetIron() != null && !IsInactive())
                 {
                     RespawnDynamite();
                 }
@@ -361,15 +361,15 @@ namespace Wagons2
                 isBurning = false;
             }
 
-            base.TickWagon(q);
+            base.Attach(q);
         }
 
-        public override void RenderWagon(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.RenderWagon(q);
+            base.UpdateVisuals(q);
             if (IsVisibleToCamera)
             {
-                renderState.A(AnimationData.Type.Idle);
+                renderState.Play(AnimationData.Type.Idle);
                 return;
             }
 
@@ -378,37 +378,37 @@ namespace Wagons2
                 float num = fuseTimer.GetElapsedFraction();
                 if (fuseTimer.Remaining() < CountdownThreshold)
                 {
-                    renderState.A(AnimationData.Type.CraftDynamite);
-                    renderState.A(false);
+                    renderState.Play(AnimationData.Type.CraftDynamite);
+                    renderState.SetLooping(false);
                     // Frames follow the last 2.5 s: 2.5 s left gives frame 0 and 0 s left gives
                     // the last frame, e.g. 1.25 s left with 9 frames gives frame 4.
                     num = fuseTimer.Remaining() / CountdownThreshold;
-                    renderState.A((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
+                    renderState.SetFrame((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
                     GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
                 }
                 else
                 {
-                    renderState.A(AnimationData.Type.Idle);
+                    renderState.Play(AnimationData.Type.Idle);
                 }
             }
             else if (fuseTimer.IsExpired() && GetDynamite() != null)
             {
-                renderState.A(AnimationData.Type.IdleCraft);
+                renderState.Play(AnimationData.Type.IdleCraft);
             }
             else
             {
-                renderState.A(AnimationData.Type.Idle);
+                renderState.Play(AnimationData.Type.Idle);
             }
 
             if (GetDynamite() != null)
             {
-                GetDynamite().RenderState.A(AnimationData.Type.IdleCraft);
+                GetDynamite().RenderState.Play(AnimationData.Type.IdleCraft);
             }
         }
 
         public void DrawFuseCountdown(FrameContext q)
         {
-            if (!IsBroken() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
+            if (!IsInactive() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.
@@ -416,15 +416,15 @@ namespace Wagons2
             }
         }
 
-        public override void BeginArrangement()
+        public override void ArrangeCargo()
         {
-            base.BeginArrangement();
+            base.ArrangeCargo();
             Vector3 vector = ironSlotOffset;
             foreach (MaterialBlock item in GetChildren<MaterialBlock>())
             {
-                item.RenderState.A(AnimationData.Type.Idle);
+                item.RenderState.Play(AnimationData.Type.Idle);
                 item.Position2 = vector;
-                vector += new Vector3(0f, 0f, item.RenderState.d());
+                vector += new Vector3(0f, 0f, item.RenderState.GetHeight());
             }
 
             // The iron label is closed once arrangement starts, so it is not shown again until it

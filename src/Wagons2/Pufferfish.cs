@@ -6,7 +6,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	private const float DetectionRangeSquared = 9f;
 
 	public override void Serialize(ref Callbacks.LqBuffer buffer){
-		buffer.PushAll(stateSignal, targetsSignal, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BaseSignal);
+		buffer.PushAll(stateSignal, targetsSignal, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 	}
 	
 	public override Microsoft.Xna.Framework.Vector3 GetLookOffset(){
@@ -14,7 +14,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	}
 	
 	private void Setup(){
-		renderState=GetPrimaryService().GetModel("Fish_2");
+		renderState=GetPrimaryService().LoadModel("Fish_2");
 		soundName=null;
 		turnRate=0.03f;
 		speed=0.2f;
@@ -228,8 +228,8 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		TryInteract(context.Input);
 	}
 	
-	public override void ReleaseChildren(){
-		base.ReleaseChildren();
+	public override void Destroy(){
+		base.Destroy();
 	}
 	
 	public override void Remove(Interop2.FrameContext frame){
@@ -241,7 +241,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		// While carried, the position comes from the model root node offset and the swim animation
 		// is skipped.
 		if(Parent is Gameplay.Worker){
-			var offset=renderState.GetRootNode().Transform().Translation;
+			var offset=renderState.GetMesh().Transform().Translation;
 			position=offset-offset*Position();
 			InvalidateMatrix();
 			return;
@@ -258,11 +258,11 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	
 	protected virtual void UpdateAnimation(Interop2.FrameContext frame){
 		float velocity=Velocity2().Length();
-		renderState.SetAnimationSpeed(0.12f/velocity);
+		renderState.SetSpeed(0.12f/velocity);
 		if(velocity>0.002f){
-			RenderState.PlayAnimation(Contracts.AnimationData.Type.Swim);
+			RenderState.Play(Contracts.AnimationData.Type.Swim);
 		}else{
-			RenderState.PlayAnimation(Contracts.AnimationData.Type.Idle);
+			RenderState.Play(Contracts.AnimationData.Type.Idle);
 		}
 	}
 	
@@ -310,7 +310,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	/// Only workers that are not busy and not dead can be hunted.
 	/// </summary>
 	private static bool IsValidTarget(Components.SceneObject candidate){
-		return candidate is Gameplay.Worker && !((Scripting.ComponentSlot<Gameplay.Worker>)(candidate as Gameplay.Worker).stateMachine).IsBusy() && !(candidate as Gameplay.Worker).IsDead();
+		return candidate is Gameplay.Worker && !((Scripting.ComponentSlot<Gameplay.Worker>)(candidate as Gameplay.Worker).stateMachine).IsActive() && !(candidate as Gameplay.Worker).IsDead();
 	}
 
 	private enum PufferfishState{

@@ -17,7 +17,7 @@ namespace Game.Terrain
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.BEE);
+			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -33,7 +33,7 @@ namespace Game.Terrain
 		{
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			// Special nodes are dropped every update, and a draft left with one point or none is
 			// removed.
