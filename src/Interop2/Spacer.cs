@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using GameEngine;
 using Contracts;
 using Statistics;
-using UnrailedCrashDumper;
+using Discord;
 
 namespace Interop2
 {

@@ -191,7 +191,7 @@ namespace Protocols {
 					}
 					GameContext.GetCurrent().GetSettings().a(settingKey, chosen);
 				};
-				return (StackPanel) NodeBuilder.CreateToggle().A(new TextLabel(Strings.GetText(Strings.Instance.DefaultCharacter), false), null, null, null, null, null, null, null, null, null, null, false).A((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null);
+				return (StackPanel) NodeBuilder.CreateToggle().WithStyle(new TextLabel(Strings.GetText(Strings.Instance.DefaultCharacter), false), null, null, null, null, null, null, null, null, null, null, false).WithStyle((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null);
 			});
 			this.parser.RegisterElementFactory("DeadZone", args => {
 				// Pressure is a 0–1 fraction shown as a whole percentage: 0.25 shows as 25, and
@@ -213,7 +213,7 @@ namespace Protocols {
 				// The legend is enabled unless a second argument is exactly "false"; a missing
 				// argument means enabled.
 				Boolean enabled = args.Count <= 1 || args[1] != "false";
-				return new ButtonPrompt(button, enabled);
+				return new Interop2.ButtonPrompt(button, enabled);
 			});
 			this.parser.SetJsonArray("ControlButtons", Enumerable.ToList(Enumerable.Select(controlButtons, button => {
 				return new String[] {button.ToString()};
@@ -633,7 +633,7 @@ namespace Protocols {
 					var regionName = regions[selector.GetHorizontalSpace()].RegionName;
 					GameContext.GetCurrent().GetSettings().a("PreferredOnlineRegion", regionName);
 				};
-				return new ConfirmDialog((StackPanel) NodeBuilder.CreateToggle().A(new TextLabel(Strings.GetText(Strings.Instance.Region), false), null, null, null, null, null, null, null, null, null, null, false).A((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null), (Action) null, (String) null, (String) null, false);
+				return new ConfirmDialog((StackPanel) NodeBuilder.CreateToggle().WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Region), false), null, null, null, null, null, null, null, null, null, null, false).WithStyle((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null), (Action) null, (String) null, (String) null, false);
 			});
 		}
 

@@ -67,8 +67,8 @@ namespace Protocols
             typeParser.Add("div", (List<string> attributes) => { return new StackPanel(); });
             typeParser.Add("CrtPlayer", (List<string> attributes) => { return new WorkerPortrait(); });
             typeParser.Add("gridDiv", (List<string> attributes) => { return new GridContainer(); });
-            typeParser.Add("minWidth", (List<string> attributes) => { return new Spacer(new Vector2(ParseFloat(attributes[0]), 0f)); });
-            typeParser.Add("minHeight", (List<string> attributes) => { return new Spacer(new Vector2(0f, ParseFloat(attributes[0]))); });
+            typeParser.Add("minWidth", (List<string> attributes) => { return new Profiles.Spacer(new Vector2(ParseFloat(attributes[0]), 0f)); });
+            typeParser.Add("minHeight", (List<string> attributes) => { return new Profiles.Spacer(new Vector2(0f, ParseFloat(attributes[0]))); });
             typeParser.Add("image", (List<string> attributes) => { return LoadSizedImage(attributes[2], attributes[0], attributes[1]); });
             typeParser.Add("avatar", (List<string> attributes) => { return new AvatarNode(Base64Codec.Decode(attributes[0])); });
             typeParser.Add("lr", (List<string> attributes) => { return new ToggleChildrenNode(); });
@@ -150,7 +150,7 @@ namespace Protocols
             }
             GameContext.GetCurrent().GetScreenManager();
             var buttons = arg.Skip(1).Select((a) => { return (ControllerState.Button)Enum.Parse(typeof(ControllerState.Button), a); }).ToArray();
-            return new ButtonPrompt(id, buttons);
+            return new Profiles.ButtonPrompt(id, buttons);
         }
 
         /// <param name="path">path of the image</param>

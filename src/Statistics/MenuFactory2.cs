@@ -34,10 +34,10 @@ namespace Statistics {
 			NodeBuilder root = NodeBuilder.CreateStyled(new Vector4(BorderWidth), null, OverlayColor, null, null, null, Align.Left | Align.CenterV, AxisMatch.Horizontal, null, null);
 			NodeBuilder row = NodeBuilder.CreateToggle().WithStyle(new WorkerPortrait(), null, null, null, null, null, null, null, null);
 			StackPanel buttons = (StackPanel)NodeBuilder.Create()
-				.WithStyle(new ButtonPrompt(Strings.GetText(accept), new ControllerState.Button[] { ControllerState.Button.MenuAccept }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null)
-				.WithStyle(new ButtonPrompt(Strings.GetText(reject), new ControllerState.Button[] { ControllerState.Button.MenuBack }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null);
-			StackPanel content = (StackPanel)row.A(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
-			return (StackPanel)root.A(content, null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(new Profiles.ButtonPrompt(Strings.GetText(accept), new ControllerState.Button[] { ControllerState.Button.MenuAccept }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null)
+				.WithStyle(new Profiles.ButtonPrompt(Strings.GetText(reject), new ControllerState.Button[] { ControllerState.Button.MenuBack }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null);
+			StackPanel content = (StackPanel)row.WithStyle(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
+			return (StackPanel)root.WithStyle(content, null, null, null, null, null, null, null, null, null, null, null, null);
 		}
 
 		/// <summary>
@@ -47,10 +47,10 @@ namespace Statistics {
 			NodeBuilder root = NodeBuilder.CreateStyled(new Vector4(BorderWidth), null, OverlayColor, null, null, null, Align.Left | Align.CenterV, AxisMatch.Horizontal, null, null);
 			NodeBuilder row = NodeBuilder.CreateToggle().WithStyle(new WorkerPortrait(), null, null, null, null, null, null, null, null);
 			StackPanel buttons = (StackPanel)NodeBuilder.Create()
-				.WithStyle(new ButtonPrompt(Strings.GetText(Strings.Instance.BtnSelect), new ControllerState.Button[] { ControllerState.Button.MenuAccept }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null)
-				.WithStyle(new ButtonPrompt(Strings.GetText(Strings.Instance.BtnBack), new ControllerState.Button[] { ControllerState.Button.MenuBack }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null);
-			StackPanel content = (StackPanel)row.A(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
-			return (StackPanel)root.A(content, null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(new Profiles.ButtonPrompt(Strings.GetText(Strings.Instance.BtnSelect), new ControllerState.Button[] { ControllerState.Button.MenuAccept }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null)
+				.WithStyle(new Profiles.ButtonPrompt(Strings.GetText(Strings.Instance.BtnBack), new ControllerState.Button[] { ControllerState.Button.MenuBack }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null);
+			StackPanel content = (StackPanel)row.WithStyle(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
+			return (StackPanel)root.WithStyle(content, null, null, null, null, null, null, null, null, null, null, null, null);
 		}
 
 		/// <summary>
@@ -60,9 +60,9 @@ namespace Statistics {
 			NodeBuilder root = NodeBuilder.CreateStyled(new Vector4(BorderWidth), null, OverlayColor, null, null, null, Align.Left | Align.CenterV, AxisMatch.Horizontal, null, null);
 			NodeBuilder row = NodeBuilder.CreateToggle().WithStyle(new WorkerPortrait(), null, null, null, null, null, null, null, null);
 			StackPanel buttons = (StackPanel)NodeBuilder.Create()
-				.WithStyle(new ButtonPrompt(Strings.GetText(accept), new ControllerState.Button[] { ControllerState.Button.MenuAccept }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null);
-			StackPanel content = (StackPanel)row.A(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
-			return (StackPanel)root.A(content, null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(new Profiles.ButtonPrompt(Strings.GetText(accept), new ControllerState.Button[] { ControllerState.Button.MenuAccept }), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null);
+			StackPanel content = (StackPanel)row.WithStyle(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
+			return (StackPanel)root.WithStyle(content, null, null, null, null, null, null, null, null, null, null, null, null);
 		}
 
 		/// <summary>
@@ -75,9 +75,9 @@ namespace Statistics {
 			NodeBuilder root = NodeBuilder.CreateStyled(new Vector4(BorderWidth), null, OverlayColor, null, null, null, Align.Left | Align.CenterV, AxisMatch.Horizontal, null, null);
 			NodeBuilder row = NodeBuilder.CreateToggle().WithStyle(new WorkerPortrait(), null, null, null, null, null, null, null, null);
 			StackPanel buttons = (StackPanel)NodeBuilder.Create()
-				.A(new RichText(prompt, false), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null, null, null);
-			StackPanel content = (StackPanel)row.A(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
-			return (StackPanel)root.A(content, null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(new RichText(prompt, false), new Vector4(0f, 0f, BorderWidth, 0f), null, null, null, null, null, null, null, null, null);
+			StackPanel content = (StackPanel)row.WithStyle(buttons, null, null, null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
+			return (StackPanel)root.WithStyle(content, null, null, null, null, null, null, null, null, null, null, null, null);
 		}
 
 		/// <summary>
@@ -85,9 +85,9 @@ namespace Statistics {
 		/// </summary>
 		public static StackPanel CreateNumberPicker(string label, int min, int max, Action<int> onChange) {
 			return (StackPanel)NodeBuilder.CreateStyled(null, null, null, PanelColor, null, null, null, null, null, null)
-				.A(new TextLabel(label, false), new Vector4(BorderWidth), new Vector4(0f, 0f, 0f, BorderWidth), null, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(label, false), new Vector4(BorderWidth), new Vector4(0f, 0f, 0f, BorderWidth), null, null, null, null, null, null, null, null, false)
 				.A(new NumberSlider(min, max), null, null, null, null, null, null, null, null, onChange)
-				.WithStyle(new Spacer(new Vector2(0.3f, 0f)), null, null, null, null, null, null, null, null);
+				.WithStyle(new Profiles.Spacer(new Vector2(0.3f, 0f)), null, null, null, null, null, null, null, null);
 		}
 
 		/// <summary>
@@ -97,7 +97,7 @@ namespace Statistics {
 			// The parent is hidden while the dialog is up.
 			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			// An explicit controller wins; otherwise the dialog listens to the parent's active
@@ -127,7 +127,7 @@ namespace Statistics {
 		public static OptInPanel CreateTitledListDialog(string title, string subtitle, List<LayoutElement> items, OptInPanel parent, bool showButtons = true) {
 			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
@@ -148,7 +148,7 @@ namespace Statistics {
 		public static OptInPanel CreateTitledItemDialog(string title, string subtitle, LayoutElement item, List<LayoutElement> items, OptInPanel parent, bool showButtons = true) {
 			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), OverlayColor, null, null, null, null, null, null, null, false)
 				.WithStyle(item, null, null, null, null, null, null, null, null)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
@@ -250,9 +250,9 @@ namespace Statistics {
 		/// </summary>
 		public static OptInPanel CreateMenuPopup(string title, StackPanel content, bool withBackButton = true) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(content, null, null, OverlayColor, null, true, true, null, null, null, 0.4f, null, null);
-			OptInPanel popup = new OptInPanel((StackPanel)body.A(withBackButton ? BuildSelectBackMenu() : BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null));
+			OptInPanel popup = new OptInPanel((StackPanel)body.WithStyle(withBackButton ? BuildSelectBackMenu() : BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null));
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)popup);
 			return popup;
 		}
@@ -274,7 +274,7 @@ namespace Statistics {
 			// is placed left when negative and right otherwise.
 			NodeBuilder root = NodeBuilder.CreateStyled(null, null, Color.Transparent, null, null, null, null, AxisMatch.Horizontal | AxisMatch.Vertical, null, null);
 			StackPanel body = (StackPanel)NodeBuilder.Create()
-				.A(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(content, null, null, null, null, null, null, null, null)
 				.A(BuildAcceptRejectMenu(acceptButton, rejectButton), null, null, null, null, null, null, null, null, null, null, null, null)
 				.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
@@ -286,7 +286,7 @@ namespace Statistics {
 						prompt.MarkRootDirty();
 						onAccept?.Invoke();
 					});
-			OptInPanel dialog = new OptInPanel((StackPanel)root.A(body, null, null, null, null, null, null, negative ? Align.CenterV | Align.Left : Align.CenterV | Align.Right, AxisMatch.None, null, null, null, null));
+			OptInPanel dialog = new OptInPanel((StackPanel)root.WithStyle(body, null, null, null, null, null, null, negative ? Align.CenterV | Align.Left : Align.CenterV | Align.Right, AxisMatch.None, null, null, null, null));
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
@@ -297,7 +297,7 @@ namespace Statistics {
 		public static OptInPanel CreateCloseDialog(string title, LayoutElement content, Action onClose, bool negative = false, Strings.Instance button = Strings.Instance.BtnReject) {
 			NodeBuilder root = NodeBuilder.CreateStyled(null, null, Color.Transparent, null, null, null, null, AxisMatch.Horizontal | AxisMatch.Vertical, null, null);
 			StackPanel body = (StackPanel)NodeBuilder.Create()
-				.A(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(content, null, null, null, null, null, null, null, null)
 				.A(BuildAcceptMenu(button), null, null, null, null, null, null, null, null, null, null, null, null)
 				.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
@@ -306,7 +306,7 @@ namespace Statistics {
 						onClose?.Invoke();
 					},
 					prompt => { });
-			OptInPanel dialog = new OptInPanel((StackPanel)root.A(body, null, null, null, null, null, null, negative ? Align.CenterV | Align.Left : Align.CenterV | Align.Right, AxisMatch.None, null, null, null, null));
+			OptInPanel dialog = new OptInPanel((StackPanel)root.WithStyle(body, null, null, null, null, null, null, negative ? Align.CenterV | Align.Left : Align.CenterV | Align.Right, AxisMatch.None, null, null, null, null));
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialog);
 			return dialog;
 		}
@@ -316,10 +316,10 @@ namespace Statistics {
 		/// </summary>
 		public static IScreen CreateConfirmedActionDialog(string title, string message, string confirmTitle, string confirmMessage, Action onConfirm) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, false)
 				.A(BuildBackMenu(Strings.Instance.BtnBack), null, null, null, null, null, null, null, null, null, null, null, null);
-			OptInPanel dialog = new OptInPanel((StackPanel)body.A(new MenuPrompt(false), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
+			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(false), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
 					// The action does not close this box. It opens a second confirm dialog on top,
 					// and this box closes only when that one is accepted. onConfirm is invoked
@@ -339,10 +339,10 @@ namespace Statistics {
 		/// </summary>
 		public static OptInPanel CreateInfoDialog(string title, string message, Action onSelected, bool negative = false) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
 				.A(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
 				.A(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
-			OptInPanel dialog = new OptInPanel((StackPanel)body.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
+			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
 					prompt.MarkRootDirty();
 					onSelected?.Invoke();
@@ -370,10 +370,10 @@ namespace Statistics {
 		/// </summary>
 		public static IScreen CreateHoverPopup(string title, LayoutElement content, Action onSelected, bool negative = false) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
 				.WithStyle(content, new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null)
 				.A(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
-			OptInPanel dialog = new OptInPanel((StackPanel)body.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
+			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
 					prompt.MarkRootDirty();
 					onSelected?.Invoke();
@@ -391,7 +391,7 @@ namespace Statistics {
 		/// </summary>
 		public static StackPanel CreateStaticLabel(string title, string message, bool negative = false) {
 			return (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
-				.A(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
+				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
 				.A(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
 				.A((StackPanel)NodeBuilder.Create(), null, null, null, null, true, true, null, null, null, null, null, null);
 		}
@@ -469,7 +469,7 @@ namespace Statistics {
 			StackPanel wrapper = new StackPanel();
 			wrapper.Orientation = AxisMatch.None;
 			SwitchGroup switcher = new SwitchGroup(new LayoutElement[] {
-				new Spacer(new Vector2(0f, 0f)),
+				new Profiles.Spacer(new Vector2(0f, 0f)),
 				container
 			});
 
@@ -651,13 +651,13 @@ namespace Statistics {
 			return (StackPanel)NodeBuilder.CreateStyled(new Vector4(0.01f), null, OverlayColor, null, null, null, null, null, null, null)
 				.WithChildren(groups.Select<IGrouping<int, Worker>, LayoutElement>((group, index) => {
 					NodeBuilder row = NodeBuilder.MaxLayout()
-						.A((StackPanel)NodeBuilder.Create().WithChildren(group.Select(member => new ScalableNode(member.GetBodySprite(), iconSize))), null, iconPadding, null, null, null, null, Align.Left | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
+						.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(group.Select(member => new ScalableNode(member.GetBodySprite(), iconSize))), null, iconPadding, null, null, null, null, Align.Left | Align.CenterV, AxisMatch.None, Stacking.Horizontal, null, null, null);
 					// Every group has at least one member, so First() always finds one. The
 					// caption is taken from that first member, and the texture is looked up by the
 					// group key.
 					TextureLabel caption = new TextureLabel(group.First().leaderboardNameProperty.a((string)null, (Context)group.First()), GameApp.GetActiveScreen().b(group.Key).aZw, iconSize, false);
 					return (StackPanel)row
-						.A((ImageElement)caption, null, groupPadding, null, null, null, null, null, null)
+						.WithStyle((ImageElement)caption, null, groupPadding, null, null, null, null, null, null)
 						.WithStyle(buildRow(group), null, groupPadding, null, null, null, null, null, null);
 				}));
 		}
