@@ -82,7 +82,7 @@ namespace Entities
                         // replicas just apply the level locally.
                         if (!this.IsReplica)
                         {
-                            Statistics.GameApp.Network?.SendWagonUpgrade(((Components.SceneObject)this.wagon).GetLayer(), this.wagon.GetKind(), this.wagon.GetLevel(), q.Input.Players[0].GetPosition().X, false);
+                            Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)this.wagon).GetLayer(), this.wagon.GetKind(), this.wagon.GetLevel(), q.Input.Players[0].GetPosition().X, false);
                             r.GetSlot()?.UpgradePiece(q, r, this.wagon);
                         }
                     }

@@ -60,7 +60,7 @@ namespace Entities
             if (!IsReplica)
             {
               // The last argument is false for an insert and true for a replace.
-              GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
+              GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
             }
           }
           else
@@ -73,7 +73,7 @@ namespace Entities
               placed = true;
               if (!IsReplica)
               {
-                GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
+                GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
               }
             }
           }

@@ -14,8 +14,8 @@ namespace Protocols {
 			if (GameApp.Network == null || session == null)
 				return;
 
-			var trackMap = session.Get<TrackMap>();
-			var level = session.Get<LevelBase>();
+			var trackMap = session.FindEntity<TrackMap>();
+			var level = session.FindEntity<LevelBase>();
 			int num = 0;
 
 			if (trackMap != null && level != null && trackMap.GetUnits() != null) {
@@ -28,7 +28,7 @@ namespace Protocols {
 				}
 				// Milliseconds are divided as integers before the float cast, so 2500 becomes 2
 				// seconds.
-				GameApp.Network.ReportMatch(GameContext.GetCurrent().GetGameEvents().Get(SortOrder.Default), level.GetModeSetting(), num, count, won, (float)(millis / 1000L), level.GetStartTicks(), level.GetActionCount(), tool);
+				GameApp.Network.OnSessionStats(GameContext.GetCurrent().GetGameEvents().Get(SortOrder.Default), level.GetModeSetting(), num, count, won, (float)(millis / 1000L), level.GetStartTicks(), level.GetActionCount(), tool);
 			}
 		}
 	}

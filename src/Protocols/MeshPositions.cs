@@ -68,7 +68,7 @@ namespace Protocols
             int num4 = 12;
             VectorBuffer buffer = new VectorBuffer
             {
-                aRU = new byte[num4]
+                Bytes = new byte[num4]
             };
             int j = 0;
             // The loop steps through whole vertices, so index j matches the vertex number.
@@ -76,10 +76,10 @@ namespace Protocols
             {
                 // Each field is copied into the shared byte array and read back through the
                 // Vector3 view of the same buffer.
-                System.Buffer.BlockCopy(array, num5 + vertex2.Offset, buffer.aRU, 0, num4);
-                Positions[j] = buffer.aRu[0];
-                System.Buffer.BlockCopy(array, num5 + vertex.Offset, buffer.aRU, 0, num4);
-                Normals[j] = buffer.aRu[0];
+                System.Buffer.BlockCopy(array, num5 + vertex2.Offset, buffer.Bytes, 0, num4);
+                Positions[j] = buffer.Vectors[0];
+                System.Buffer.BlockCopy(array, num5 + vertex.Offset, buffer.Bytes, 0, num4);
+                Normals[j] = buffer.Vectors[0];
                 j++;
             }
 

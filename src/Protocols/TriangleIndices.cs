@@ -17,28 +17,28 @@ namespace Protocols
             int less = reader.ReadInt32();
             byte[] array = new byte[less];
             reader.Read(array, 0, less);
-            VectorBuffer buffer = new VectorBuffer { aRU = array };
+            VectorBuffer buffer = new VectorBuffer { Bytes = array };
             // Dividing the byte count by 6 gives one triangle per three 16-bit indices, e.g. 600
             // bytes give 100 triangles.
             Triangles = new PointCoordinates[less / (6)];
 
             for (int i = 0; i != Triangles.Length; i++)
             {
-                Triangles[i].arj = !re
+                Triangles[i].X = !re
                     ?
-                    (Int16)buffer.aRv[i * 3]
+                    (Int16)buffer.Shorts[i * 3]
                     :
-                    buffer.aRV[i * 3];
-                Triangles[i].arK = !re
+                    buffer.Words[i * 3];
+                Triangles[i].Y = !re
                     ?
-                    (Int16)buffer.aRv[i * 3 + 1]
+                    (Int16)buffer.Shorts[i * 3 + 1]
                     :
-                    buffer.aRV[i * 3 + 1];
-                Triangles[i].ark = !re
+                    buffer.Words[i * 3 + 1];
+                Triangles[i].Z = !re
                     ?
-                    (Int16)buffer.aRv[i * 3 + 2]
+                    (Int16)buffer.Shorts[i * 3 + 2]
                     :
-                    buffer.aRV[i * 3 + 2];
+                    buffer.Words[i * 3 + 2];
             }
         }
     }

@@ -123,9 +123,9 @@ namespace Protocols
             PointCoordinates[] array2 = new PointCoordinates[part.PrimitiveCount];
             for (int i = 0; i != array2.Length; i++)
             {
-                array2[i].arj = array[i * 3];
-                array2[i].arK = array[i * 3 + 1];
-                array2[i].ark = array[i * 3 + 2];
+                array2[i].X = array[i * 3];
+                array2[i].Y = array[i * 3 + 1];
+                array2[i].Z = array[i * 3 + 2];
             }
             return array2;
         }
