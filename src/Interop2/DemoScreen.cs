@@ -99,12 +99,12 @@ namespace Interop2 {
             base.Update(gameTime);
             // Back is checked before accept, so pressing both in one frame leaves the screen
             // instead of opening the store.
-            if (GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, false)) {
+            if (GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.MenuBack, false, false)) {
                 ExitScreen();
                 this.previousScreen.ExitScreen();
             }
             else {
-                if (!GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuAccept, false, false))
+                if (!GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.MenuAccept, false, false))
                     return;
                 // With the flag clear, accept only closes this screen and leaves the previous one
                 // active.

@@ -34,7 +34,7 @@ namespace Interop2 {
             // The music is started here once; Draw restarts it each time the video loops, so the
             // two stay roughly in step.
             MediaPlayer.Play(this.music);
-            MediaPlayer.Volume = GameContext.GetCurrent().GetUserSession().SetMusicPlaying();
+            MediaPlayer.Volume = GameContext.GetCurrent().GetUserSession().GetEffectiveMusicVolume();
             this.PlayVideo();
         }
         /// <summary>
@@ -53,10 +53,10 @@ namespace Interop2 {
             if (GameContext.GetCurrent().GetDebugModeFlag()) {
                 // In debug mode, any of several replay and action buttons exits, so the video can
                 // run as an attract loop; otherwise only back exits.
-                if (this.Input.A(ControllerState.Button.ReplayResume, false, false) || this.Input.A(ControllerState.Button.ReplayHalt, false, false) || this.Input.A(ControllerState.Button.Dash, false, false) || this.Input.A(ControllerState.Button.Help, false, false) || this.Input.A(ControllerState.Button.ReplayFaster, false) || this.Input.A(ControllerState.Button.ReplaySlower, false))
+                if (this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false) || this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false) || this.Input.IsPressed(ControllerState.Button.Dash, false, false) || this.Input.IsPressed(ControllerState.Button.Help, false, false) || this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false) || this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false))
                     ExitScreen();
             }
-            else if (this.Input.A(ControllerState.Button.MenuBack, false, false))
+            else if (this.Input.IsPressed(ControllerState.Button.MenuBack, false, false))
                 ExitScreen();
         }
 

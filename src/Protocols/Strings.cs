@@ -1290,7 +1290,7 @@ namespace Protocols
             // A(...) yields one list of bindings per requested button, covering all the given
             // controllers. The capacity below assumes at most one binding per button per
             // controller, but the list still grows past that if needed.
-            var bindingGroups = GameContext.GetCurrent().GetWorldState().A(buttons, false, controllers);
+            var bindingGroups = GameContext.GetCurrent().GetWorldState().QueryButtons(buttons, false, controllers);
             var usedBindings = new List<Contracts.SpriteAnimation>(buttons.Length * controllers.Length);
             var parts = new List<string>(bindingGroups.Count);
             var seen = new HashSet<Contracts.SpriteAnimation>();
@@ -1379,28 +1379,28 @@ namespace Protocols
 
         public static Discord.ShapeTimeline BuildPromptForCurrentGroups(string format, params Callbacks.ControllerState.Button[] buttons)
         {
-            var controllers = GameContext.GetCurrent().GetWorldState().C();
+            var controllers = GameContext.GetCurrent().GetWorldState().GetTouchedControllers();
 
             return BuildPromptForGroups(format, controllers, buttons);
         }
         internal static Discord.ShapeTimeline BuildPromptForActiveGroups(string format, params Callbacks.ControllerState.Button[] buttons)
         {
-            var controllers = GameContext.GetCurrent().GetWorldState().c();
+            var controllers = GameContext.GetCurrent().GetWorldState().GetAll();
 
             return BuildPromptForGroups(format, controllers, buttons);
         }
         /// <summary>
-        /// Uses the controllers from D() when that sequence has any items; otherwise it prompts for
-        /// the single controller from E(). D() is evaluated twice.
+        /// Uses the touched controllers when there are any; otherwise it prompts for
+        /// the last controller used. The touched list is read twice.
         /// </summary>
         public static Discord.ShapeTimeline BuildPromptWithFallback(string format, params Callbacks.ControllerState.Button[] buttons)
         {
-            if (GameContext.GetCurrent().GetWorldState().D().Count() == 0)
+            if (GameContext.GetCurrent().GetWorldState().GetTouchedControllers().Count() == 0)
             {
-                var controllers = new[] { GameContext.GetCurrent().GetWorldState().E() };
+                var controllers = new[] { GameContext.GetCurrent().GetWorldState().LastController() };
                 return BuildPromptForGroups(format, controllers, buttons);
             }
-            return BuildPromptForGroups(format, GameContext.GetCurrent().GetWorldState().D(), buttons);
+            return BuildPromptForGroups(format, GameContext.GetCurrent().GetWorldState().GetTouchedControllers(), buttons);
         }
     }
 }

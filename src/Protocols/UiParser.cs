@@ -141,7 +141,7 @@ namespace Protocols
         /// </summary>
         /// <param name="arg">arg[0] : the text of the prompt; arg[1-n]: names of the buttons</param>
         /// <param name="translation">if true, arg[0] is treated as a translation id</param>
-        private static ButtonPrompt CreateButtonPrompt(List<string> arg, bool translation = false)
+        private static Profiles.ButtonPrompt CreateButtonPrompt(List<string> arg, bool translation = false)
         {
             var id = arg[0];
             if (translation)
@@ -656,7 +656,7 @@ namespace Protocols
 
                     e.UpdateCallback += (GameTime gameTime, Controller input, bool flag) =>
                     {
-                        if (panel.GetHorizontalSpace() && GameContext.GetCurrent().GetWorldState().A(button, false, true, input))
+                        if (panel.GetHorizontalSpace() && GameContext.GetCurrent().GetWorldState().IsPressed(button, false, true, input))
                         {
                             func?.Invoke(panel);
                         }
@@ -1163,7 +1163,7 @@ namespace Protocols
                         zis.OwnerNode.IsDirty = false;
                         try
                         {
-                            Stream sp = new Kg(createLambda, args[0]);
+                            Stream sp = new DeferredStream(createLambda, args[0]);
                             replay = new ReplayScreen(sp, 1f, null, null);
                             zis.UpdateCallback += (GameTime gameTime, Controller input, bool flag) =>
                             {
