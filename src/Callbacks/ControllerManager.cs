@@ -237,7 +237,7 @@ private  bool IsKeyboardAvailable()
         }
         private void ReleaseWorkers(Scripting.GameSession session)
         {
-            foreach (Gameplay.Worker worker in session.D<Gameplay.Worker>()) {
+            foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>()) {
                 // Workers whose controller is still enabled are left alone, as are those whose
                 // controller is neither a gamepad nor a half of one.
                 if (worker.GetAssignedController().IsEnabled() || (!Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out Profiles.GamePadController gamePad) && !Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out gamePad))) {
@@ -279,7 +279,7 @@ private  bool IsKeyboardAvailable()
             // gamePads.Count; ids from AddCell that exceed it would overflow the array.
             split.controllerNames = new string[gamePads.Count];
             split.controllerIds = new uint[gamePads.Count];
-            foreach (Gameplay.Worker worker in session.D<Gameplay.Worker>()) {
+            foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>()) {
                 if (worker.GetAssignedController() != null) {
                     Profiles.GamePadController pad;
                     if (Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out pad)) {
@@ -340,7 +340,7 @@ private  bool IsKeyboardAvailable()
                             state = ControllerState.Idle;
                             // Every worker is handed to Protocols.GameSession.A before the screen
                             // is replaced.
-                            using (IEnumerator<Gameplay.Worker> enumerator = session.D<Gameplay.Worker>().GetEnumerator()) {
+                            using (IEnumerator<Gameplay.Worker> enumerator = session.EnumerateOfType<Gameplay.Worker>().GetEnumerator()) {
                                 while (enumerator.MoveNext()) {
                                     Gameplay.Worker worker = enumerator.Current;
                                     Protocols.GameSession.A(worker);
@@ -389,7 +389,7 @@ private  bool IsKeyboardAvailable()
             // sets needsRefresh again is not wiped out.
             needsRefresh = false;
             Scripting.GameSession session = Protocols.GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
-            Entities.GameModeBase mode = session.c<Entities.GameModeBase>();
+            Entities.GameModeBase mode = session.FindEntity<Entities.GameModeBase>();
             // Gamepads are reassigned unless the game mode reports ab(); in that case workers on
             // lost controllers are released instead.
             if (mode == null || !mode.ab()) {
@@ -398,7 +398,7 @@ private  bool IsKeyboardAvailable()
                 ReleaseWorkers(session);
             }
             if (mode != null) {
-                mode.a(session.c<Entities.TrackMap>());
+                mode.a(session.FindEntity<Entities.TrackMap>());
             }
         }
 

@@ -269,7 +269,7 @@ namespace Discord
                     exception = exception.InnerException;
                 }
 
-                var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.c<LevelBase>();
+                var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.FindEntity<LevelBase>();
                 if (runningLevel != null)
                 {
                     sb.AppendLine($"{runningLevel.GetModeSetting().ToString()}:{runningLevel.GetStartTicks()}:{runningLevel.Bo()}:{runningLevel.GetActionCount()}");
@@ -352,7 +352,7 @@ namespace Discord
             {
                 foreach (var session in GameContext.GetCurrent().GetEntities())
                 {
-                    var saving = session.C<SaveManager>();
+                    var saving = session.GetSystem<SaveManager>();
                     if (saving != null)
                     {
                         // A failing save is logged, and dumping goes on with the next session.

@@ -260,9 +260,9 @@ namespace Entities
                 // resuming the replay and closing.
                 for (int i = 0; i < 30; i++)
                 {
-                    this.replay.GetWorld().A(this.lastGameTime);
-                    this.replay.GetWorld().A(target, renderer, this.replay.GetReplay().B() ?? gameTime);
-                    foreach (Emitter emitter in this.replay.GetWorld().D<Emitter>())
+                    this.replay.GetWorld().Update(this.lastGameTime);
+                    this.replay.GetWorld().Draw(target, renderer, this.replay.GetReplay().B() ?? gameTime);
+                    foreach (Emitter emitter in this.replay.GetWorld().EnumerateOfType<Emitter>())
                     {
                         emitter.F(false);
                     }

@@ -220,7 +220,7 @@ namespace Entities
             if (stage == 2)
             {
                 GameApp.PlaceStartingBlocks(session, saveCode.GetGameMode(), items, saveCode, skipIntroCheck);
-                session.Remove<LevelBase>();
+                session.GetEntityManager().RemoveAllOfType<LevelBase>();
 
                 if (saveCode.GetGameMode() == GameMode.Tutorial)
                 {

@@ -87,7 +87,7 @@ namespace Interop2
 
             // Only the last entity is searched; every other NameplateHud on it is switched off so
             // that a single list is shown.
-            var huds = GameContext.GetCurrent().GetEntities().ToList().Last().GetComponents<NameplateHud>().ToList();
+            var huds = GameContext.GetCurrent().GetEntities().ToList().Last().EnumerateOfType<NameplateHud>().ToList();
             for ( int i = 0; i < huds.Count; i++ )
             {
                 if ( huds[ i ] != this )

@@ -203,7 +203,7 @@ namespace Profiles
 
         public LobbyScreen FindMenu()
         {
-            return this.session.c<LobbyScreen>();
+            return this.session.FindEntity<LobbyScreen>();
         }
 
         /// <summary>
@@ -217,7 +217,7 @@ namespace Profiles
             {
                 return;
             }
-            GameModeBase currentMode = this.session.c<GameModeBase>();
+            GameModeBase currentMode = this.session.FindEntity<GameModeBase>();
             if (currentMode != null && !(currentMode is LobbyScreen))
             {
                 string[] array = q.Split(new char[]
@@ -237,7 +237,7 @@ namespace Profiles
         public GameplayScreen(Scripting.GameSession q, GameModeBase r)
         {
             this.session = q;
-            this.map = q.c<TrackMap>();
+            this.map = q.FindEntity<TrackMap>();
             this.mode = r;
             this.TransitionOffTime = 0f;
             this.TransitionOnTime = 0f;
@@ -256,7 +256,7 @@ namespace Profiles
         public override IEnumerable EnumerateEntities()
         {
             yield return this;
-            IEnumerator enumerator = this.session.A().GetEnumerator();
+            IEnumerator enumerator = this.session.Enumerate().GetEnumerator();
             try
             {
                 while (enumerator.MoveNext())
@@ -397,7 +397,7 @@ namespace Profiles
                     current.SetPosition(GameModeBase.A((Loader)null));
                 }
                 ((SceneNode)worker).Position2 = current.GetPosition();
-                this.session.A(worker);
+                this.session.Add(worker);
             }
         }
 
@@ -413,10 +413,10 @@ namespace Profiles
             ((SceneNode)q).Position2 = startPoint;
             if (!GameContext.GetCurrent().GetDebugMode())
             {
-                q.B(this.session.c<TrackMap>());
+                q.B(this.session.FindEntity<TrackMap>());
             }
             q.ac();
-            this.session.A(q);
+            this.session.Add(q);
             GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.S(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
             {
@@ -465,7 +465,7 @@ namespace Profiles
                 NotificationPopup.ShowHighscore(GameplayScreen.pendingHighscore.Item1, GameplayScreen.pendingHighscore.Item2, GameplayScreen.pendingHighscore.Item3);
                 GameplayScreen.pendingHighscore = null;
             }
-            this.map = this.session.c<TrackMap>();
+            this.map = this.session.FindEntity<TrackMap>();
             // With no map, no map parts, or an empty tile at (0,0), the zoom grows with the fourth
             // power of FadeAlpha. For example, 0.5 gives 0.0625 × 60 = 3.75. Once terrain is present the
             // zoom is 0.
@@ -551,7 +551,7 @@ namespace Profiles
                 GameContext.GetCurrent().GetUserSession().C("atm_main_menu");
                 this.ambientPlaying = true;
             }
-            this.session.A(q);
+            this.session.Add(q);
             if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.ScreenManager.GetScreen() is VideoScreen))
             {
                 // Any listed button held or pressed restarts the idle timer. Only a frame with
@@ -600,7 +600,7 @@ namespace Profiles
             }
             if (!flag)
             {
-                GameModeBase currentMode = this.session.c<GameModeBase>();
+                GameModeBase currentMode = this.session.FindEntity<GameModeBase>();
                 if (currentMode != null)
                 {
                     currentMode.A(this.joiningController, this.map);
@@ -637,7 +637,7 @@ namespace Profiles
                 settingsManager.anS = new Vector3(0f, 0.3f, 1f) * 0.2f;
                 settingsManager.PostProcessEnabled = true;
             }
-            GameModeBase currentMode = this.session.c<GameModeBase>();
+            GameModeBase currentMode = this.session.FindEntity<GameModeBase>();
             if (IsActive() && !(currentMode is SaveTaskScene) && SaveManager.GetScratchBuffer() != null)
             {
                 SaveManager.FlushLastSave();
@@ -651,15 +651,15 @@ namespace Profiles
                 currentMode.F(false);
                 currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
-                this.session.A(currentMode);
+                this.session.Add(currentMode);
                 currentMode.ac();
                 this.joinCode = string.Empty;
             }
             if (currentMode is LobbyJoiner || currentMode is OnlineLobbyScreen)
             {
-                this.session.C<NetworkReplicator>().ResetTimer();
+                this.session.GetSystem<NetworkReplicator>().ResetTimer();
             }
-            TrackMap currentMap = this.session.c<TrackMap>();
+            TrackMap currentMap = this.session.FindEntity<TrackMap>();
             if (currentMap != null)
             {
                 currentMap.SetIsDrawing(false);
@@ -670,7 +670,7 @@ namespace Profiles
             {
                 return;
             }
-            GameplayScreen.IsSwitchReady = this.session.C<NetworkReplicator>().HasReplicatedState();
+            GameplayScreen.IsSwitchReady = this.session.GetSystem<NetworkReplicator>().HasReplicatedState();
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
                 Controller controllerInfo = this.Input.FindHeld(ControllerState.Button.Menu, true);
@@ -816,8 +816,8 @@ namespace Profiles
         public override void Draw(RenderTarget2D q, BlueprintRenderer r, GameTime s)
         {
             GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
-            this.ScreenManager.PendingFrames = (this.session.C<SceneRenderer>().NoCameras ? 2 : 0);
-            this.session.A(q, r, s);
+            this.ScreenManager.PendingFrames = (this.session.GetSystem<SceneRenderer>().NoCameras ? 2 : 0);
+            this.session.Draw(q, r, s);
         }
 
         /// <summary>
@@ -835,13 +835,13 @@ namespace Profiles
             this.session = new BatchBuilder().Add(new NetworkReplicator(new EntityCreator(), ChannelKind.Option6, ChannelKind.Option7, ChannelKind.Option8)).Add(new PhysicsSystem()).Add(new ConnectionResolver()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
             if (GameContext.GetCurrent().GetIsReady())
             {
-                this.session.A<SceneRenderer>(true);
+                this.session.SetSystemPaused<SceneRenderer>(true);
             }
             this.map = new TrackMap();
             GameContext.GetCurrent().GetViewManager().Reinitialize();
-            this.session.A(this.map);
-            this.session.A(GameContext.GetCurrent().GetViewManager().Camera);
-            this.session.A(GameContext.GetCurrent().GetViewManager().ObjectRenderer);
+            this.session.Add(this.map);
+            this.session.Add(GameContext.GetCurrent().GetViewManager().Camera);
+            this.session.Add(GameContext.GetCurrent().GetViewManager().ObjectRenderer);
             // Terrain is spawned after the map is added to the session. Afterwards the renderer
             // zoom is set to BaseZoom (13).
             GameplayScreen.SpawnTerrain(this.map, hadPreviousGame, false);

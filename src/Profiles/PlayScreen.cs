@@ -20,9 +20,9 @@ namespace Profiles
             TransitionOffTime = 0f;
             TransitionOnTime = 0f;
             this.session = session;
-            trackMap = session.c<TrackMap>();
-            tutorialLevel = (TutorialLevel)session.c<LevelBase>();
-            sceneRenderer = session.C<SceneRenderer>();
+            trackMap = session.FindEntity<TrackMap>();
+            tutorialLevel = (TutorialLevel)session.FindEntity<LevelBase>();
+            sceneRenderer = session.GetSystem<SceneRenderer>();
         }
 
         public override void Initialize()
@@ -33,7 +33,7 @@ namespace Profiles
             blueprintRenderer.BlurScale = 0f;
             blueprintRenderer.DistortionAmount = 2f;
             tutorial = new TutorialController(trackMap, this.tutorialLevel, this.ScreenManager, trackMap.GetUnits().Count);
-            session.A((Scripting.Context)tutorial);
+            session.Add((Scripting.Context)tutorial);
             blueprintRenderer.ObjectRenderer.A(trackMap, new GameTime(), false);
             int playerCount = trackMap.GetUnits().Count;
             switch (playerCount)
@@ -57,7 +57,7 @@ namespace Profiles
             {
                 ControllerState.Button.Help
             }), false), null, null, null, null, null, null, null, null, null, null), false);
-            session.A((Scripting.Context)this.helpWidget);
+            session.Add((Scripting.Context)this.helpWidget);
         }
 
         public override void Unload()
@@ -133,7 +133,7 @@ namespace Profiles
 
         private void UpdateSession(GameTime gameTime)
         {
-            this.session.A(gameTime);
+            this.session.Update(gameTime);
             if (this.tutorial.CurrentStep == TutorialController.TutorialStep.Stopped)
             {
                 this.exitCountdown.Start();
@@ -143,7 +143,7 @@ namespace Profiles
         public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
             this.sceneRenderer.Enabled = this.IsActive() && !this.exitCountdown.IsRunning;
-            this.session.A(target, renderer, gameTime);
+            this.session.Draw(target, renderer, gameTime);
             if (this.exitCountdown.IsRunning && !this.exitCountdown.IsExpired)
             {
                 renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), GameContext.GetCurrent().GetScreenManager().ColorAt(4));

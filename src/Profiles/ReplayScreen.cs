@@ -216,9 +216,9 @@ namespace Profiles
 			session = new Scripting.BatchBuilder().Add(player).Add(new Entities.ConnectionResolver()).Add(new Entities.OrderedUpdateSystem(true)).Add(sceneRenderer = new Entities.SceneRenderer()).Add(new Entities.EmptyGameSystem()).ToBatch();
 			// The session runs one step before and one after Play so the player starts from an
 			// initialised world and the first frame already holds playback state.
-			session.a().A((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
+			session.GetEntityManager().Update((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
 			player.Play();
-			session.a().A((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
+			session.GetEntityManager().Update((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
 			// Replay uses a variable time step with a 30 fps target; Unload restores a fixed step
 			// at 60 fps.
 			Protocols.GameContext.GetCurrent().Game.IsFixedTimeStep = false;
@@ -227,7 +227,7 @@ namespace Profiles
 
 		public GameEngine.GameMode GetGameMode()
 		{
-			return session.c<Effects.LevelBase>().GetGameMode();
+			return session.FindEntity<Effects.LevelBase>().GetGameMode();
 		}
 
 		/// <summary>
@@ -238,7 +238,7 @@ namespace Profiles
 		{
 			// Cleared so LoadSteps adds the nameplate and minimap overlays to the new session.
 			overlaysAdded = false;
-			session.A(player, false);
+			session.Add(player, false);
 			session.Dispose();
 			player.ResetTimeline();
 			Initialize();
@@ -260,8 +260,8 @@ namespace Profiles
 			base.LateUpdate(q);
 			if (!overlaysAdded)
 			{
-				session.A((Scripting.Context)new Interop2.NameplateHud());
-				session.A((Scripting.Context)new Interop2.MinimapOverlay());
+				session.Add((Scripting.Context)new Interop2.NameplateHud());
+				session.Add((Scripting.Context)new Interop2.MinimapOverlay());
 				overlaysAdded = true;
 			}
 			// The idle return only applies once playback has finished and the debug-mode flag is
@@ -302,7 +302,7 @@ namespace Profiles
 			// replaces the session.
 			if (trackMap == null || !trackMap.DCS)
 			{
-				trackMap = session.c<Entities.TrackMap>();
+				trackMap = session.FindEntity<Entities.TrackMap>();
 			}
 			switch (cameraMode)
 			{
@@ -343,7 +343,7 @@ namespace Profiles
 			// runs every frame until it switches screens.
 			if (!player.IsFinished())
 			{
-				session.A(q);
+				session.Add(q);
 				UpdateCamera();
 			}
 			// End handling order: a pending action wins, then exiting to main, then lobby or end
@@ -556,7 +556,7 @@ namespace Profiles
 			{
 				player.Advance(45, gameTime);
 			}
-			session.A(player.CurrentTime);
+			session.Update(player.CurrentTime);
 			UpdateCamera();
 			stopwatch.Stop();
 			Protocols.Log.Write($"It took {45}:{stopwatch.Elapsed.TotalSeconds}s", Protocols.Log.LogLevel.Info);
@@ -572,7 +572,7 @@ namespace Profiles
 				// ResetReplay replaces the session.
 				if (level == null || level.Removed)
 				{
-					level = session.c<Effects.LevelBase>();
+					level = session.FindEntity<Effects.LevelBase>();
 				}
 				if (level == null)
 				{
@@ -611,7 +611,7 @@ namespace Profiles
 				// Scene rendering is off while halted, after the end, or when the base check
 				// fails.
 				sceneRenderer.Enabled = (player == null || player.PlaybackSpeed != 0.0) && !player.IsFinished() && IsActive();
-				session.A(q, r, player.CurrentTime == null ? s : player.CurrentTime);
+				session.Draw(q, r, player.CurrentTime == null ? s : player.CurrentTime);
 				if (paused)
 				{
 					hudTimer.Update(s);

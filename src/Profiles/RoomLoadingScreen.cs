@@ -107,7 +107,7 @@ namespace Profiles {
             _replayRecorder = session.GetSystem<ReplayRecorder>();
             _lobby = GameApp.GetActiveScreen();
             _startedAsMaster = GameApp.GetActiveHost().GetIsConnected();
-            _levels = new EntityFilter<LevelBase>(session.GetEntities(), false, false);
+            _levels = new EntityFilter<LevelBase>(session.GetEntityManager(), false, false);
             _levels.Refresh();
             GameContext.GetCurrent().GetGameEvents().SetSortOrder(SortOrder.InGame);
         }

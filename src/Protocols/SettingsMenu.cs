@@ -83,14 +83,14 @@ namespace Protocols {
 				// The language reload acts on the last session only, and switches it to a fresh
 				// main menu.
 				Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
-				GameModeBase mode = session.c<GameModeBase>();
+				GameModeBase mode = session.FindEntity<GameModeBase>();
 				UpdateContext context = new UpdateContext();
-				context.Input = session.c<TrackMap>();
+				context.Input = session.FindEntity<TrackMap>();
 				mode.A(context, new MainMenuScreen());
 				mode.F(false);
 			}
 			if (this.themeChanged) {
-				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().c<GameModeBase>();
+				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().FindEntity<GameModeBase>();
 				Type modeType = mode.GetType();
 				mode = null;
 				// The current mode type is recreated through its parameterless constructor. If
@@ -156,7 +156,7 @@ namespace Protocols {
 			// If several workers use this controller, the last one wins. A worker at index 2 gives
 			// "DefaultChar_2". With no match, or no session, the shared "DefaultChar" key is used.
 			String settingKey = "DefaultChar";
-			List<Worker> workers = GameContext.GetCurrent().GetEntities().LastOrDefault()?.c<TrackMap>()?.GetUnits();
+			List<Worker> workers = GameContext.GetCurrent().GetEntities().LastOrDefault()?.FindEntity<TrackMap>()?.GetUnits();
 			if (workers != null) {
 				for (Int32 index = 0; index < workers.Count; index++) {
 					if (workers[index].GetAssignedController() == this.controller) {
@@ -550,7 +550,7 @@ namespace Protocols {
 					// Hats on existing workers are refreshed across every session at once; null
 					// worker slots are skipped.
 					GameContext.GetCurrent().GetEntities().ForEach(session => {
-						session.c<TrackMap>().GetUnits().ForEach(worker => {
+						session.FindEntity<TrackMap>().GetUnits().ForEach(worker => {
 							worker?.RefreshHatSprite();
 						});
 					});

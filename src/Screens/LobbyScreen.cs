@@ -426,8 +426,8 @@ namespace Screens
             // Snowballs and hit effects are cleared when the lobby is rebuilt over the gameplay
             // world.
             if (gameplay != null && !GameContext.AllowTelemetry && !CanAcceptPlayers()) {
-                gameplay.World().GetScene().RemoveAll<Snowball>();
-                gameplay.World().GetScene().RemoveAll<TentacleHitEffect>();
+                gameplay.World().GetEntityManager().RemoveAllOfType<Snowball>();
+                gameplay.World().GetEntityManager().RemoveAllOfType<TentacleHitEffect>();
             }
             this.AddTitle(new LobbyMenu());
             MenuBuilder menu = new MenuBuilder();

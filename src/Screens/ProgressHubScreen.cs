@@ -209,11 +209,11 @@ namespace Screens
 				var previous = GameContext.GetCurrent().GetEntities()?.Last();
 				if (previous != null)
 				{
-					foreach (var passenger in previous.D<WorkerActor>())
+					foreach (var passenger in previous.EnumerateOfType<WorkerActor>())
 					{
 						passenger.Destroy(false);
 					}
-					foreach (var worker in previous.D<ShopItem>())
+					foreach (var worker in previous.EnumerateOfType<ShopItem>())
 					{
 						worker.Destroy(false);
 					}

@@ -25,7 +25,7 @@ namespace Screens
 				GameContext.GetCurrent().GetSettings().SetBool("SombreroEnable", b);
 				GameContext.GetCurrent().GetEntities().ForEach(delegate(GameSession maker)
 				{
-					maker.GetComponent<TrackMap>().GetUnits().ForEach(delegate(Worker shopObject)
+					maker.FindEntity<TrackMap>().GetUnits().ForEach(delegate(Worker shopObject)
 					{
 						if (shopObject != null)
 						{
@@ -41,7 +41,7 @@ namespace Screens
 				GameContext.GetCurrent().GetSettings().SetBool("SupporterWagon", b);
 				GameContext.GetCurrent().GetEntities().ForEach(delegate(GameSession maker)
 				{
-					maker.GetComponent<TrackMap>().GetUnits().ForEach(delegate(Worker shopObject)
+					maker.FindEntity<TrackMap>().GetUnits().ForEach(delegate(Worker shopObject)
 					{
 						if (shopObject != null)
 						{

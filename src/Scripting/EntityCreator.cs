@@ -396,9 +396,9 @@ namespace Scripting
 				Context entity = current.Value();
 				// An entity whose Id is already in the registry is skipped, so running this more
 				// than once does not add duplicates.
-				if (!session.GetEntityRegistry().Contains(entity.EntityId))
+				if (!session.GetEntityManager().Contains(entity.EntityId))
 				{
-					session.GetEntityRegistry().Add(entity, false);
+					session.GetEntityManager().Add(entity, false);
 				}
 			}
 			Log.Write("Finished entityCreator.CheckInstantiation()", Log.LogLevel.Info);

@@ -43,9 +43,9 @@ namespace Statistics
             SetContacts(new List<ParticleSlot>());
             pool = new ParticlePool(100);
             session = space;
-            selector = space.B();
-            maps = new EntityFilter<TrackMap>(space.a(), false, false);
-            tracker = new ItemTracker(space.a(), new AndFilter(new TypeFilter<PhysicsBody>(), new NotFilter(new TypeFilter<ja>())));
+            selector = space.GetSelector();
+            maps = new EntityFilter<TrackMap>(space.GetEntityManager(), false, false);
+            tracker = new ItemTracker(space.GetEntityManager(), new AndFilter(new TypeFilter<PhysicsBody>(), new NotFilter(new TypeFilter<ja>())));
         }
 
         /// <summary>
