@@ -220,7 +220,7 @@ namespace Entities {
         /// <returns>True when the scene is complete.</returns>
         private Boolean CreateScene() {
             if (_loadStep == 0) {
-                GameContext.GetCurrent().GetUserSession().Reset();
+                GameContext.GetCurrent().GetUserSession().StopAllSounds();
                 GameContext.GetCurrent().GetViewManager().ResetObjects();
                 GameContext.GetCurrent().SetJoinPolicy(Difficulty.Open);
                 Context.Frozen();

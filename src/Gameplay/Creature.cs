@@ -1025,7 +1025,7 @@ namespace Wagons2
                if (this.noteEmitter.IsActive || !base.GetTertiaryService().IsMusicOn())
                {
                   this.noteEmitter.Stop();
-                  GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
+                  GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
                }
             }
             this.noteEmitter.Update(q, true);
@@ -1118,7 +1118,7 @@ namespace Wagons2
                   if (this.playlist.Count == 0)
                   {
                      this.noteEmitter.ResetCounter();
-                     GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
+                     GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
                      this.FillPlaylist();
                      return;
                   }

@@ -70,11 +70,11 @@ namespace Gameplay
 			if (firstPress == false && this.guiEvent.IsRunning)
 			{
 				// The sound key carries EntityId, so stopping it ends only this button's loop.
-				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
 			}
 			else if (!this.guiEvent.IsRunning)
 			{
-				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + EntityId);
+				GameContext.GetCurrent().GetUserSession().StopSoundByName("uiConfirm" + EntityId);
 			}
 			firstPress = this.guiEvent.IsRunning;
 		}

@@ -44,12 +44,12 @@ namespace Profiles
                     break;
                 case 3:
                     {
-                        GameContext.GetCurrent().GetUserSession().D(0.5f);
+                        GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(0.5f);
                         break;
                     }
                 case 4:
                     {
-                        GameContext.GetCurrent().GetUserSession().D(0.5f);
+                        GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(0.5f);
                         break;
                     }
             }
@@ -76,7 +76,7 @@ namespace Profiles
             {
                 this.ScreenManager.ClearScreens();
                 this.ScreenManager.AddScreen((IScreen)new WorldGenerationScreen(false, false, null));
-                GameContext.GetCurrent().GetUserSession().D(1f);
+                GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(1f);
             }
             else if (!exitCountdown.IsRunning)
             {
