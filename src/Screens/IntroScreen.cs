@@ -30,7 +30,7 @@ namespace Screens
 			logoTimer.Start();
 		}
 
-		public override void Attach(UpdateContext a)
+		public override void Apply(UpdateContext a)
 		{
 			if (DCs)
 			{

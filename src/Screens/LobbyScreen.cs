@@ -971,9 +971,9 @@ namespace Screens
             return 0;
         }
 
-        public override void Attach(UpdateContext context)
+        public override void Apply(UpdateContext context)
         {
-            base.Attach(context);
+            base.Apply(context);
             // Per-frame lobby logic is skipped while a connect task is still in progress.
             if (this.connectTask == null || this.connectTask.IsCompleted) {
                 this.CheckSlowHost(context);

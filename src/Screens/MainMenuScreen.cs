@@ -51,9 +51,9 @@ namespace Screens
             base.NavigateTo(context, next);
         }
 
-        public override void Attach(UpdateContext context)
+        public override void Apply(UpdateContext context)
         {
-            base.Attach(context);
+            base.Apply(context);
             // Only warns when replays are enabled. The achievements warning also needs a
             // translation of its text, because otherwise there is nothing to show.
             if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetUnits()) && GameContext.EnableReplays)

@@ -34,7 +34,7 @@ namespace Screens
 		/// full-version message is shown. onlineBlocked keeps it from being shown again on every
 		/// update. When the condition ends, a(context.Input) runs once and the flag is cleared.
 		/// </summary>
-		public override void Attach(UpdateContext context)
+		public override void Apply(UpdateContext context)
 		{
 			if (GameContext.EnableReplays && onlineButton != null && !onlineButton.aR().a(context.Input.GetUnits()))
 			{
@@ -50,7 +50,7 @@ namespace Screens
 				ResetHint(context.Input);
 				onlineBlocked = false;
 			}
-			base.Attach(context);
+			base.Apply(context);
 		}
 
 		private void OpenOnlineLobby(UpdateContext context, Worker worker)

@@ -28,8 +28,8 @@ namespace Screens {
 			SetStartHandler(new Action<UpdateContext, Worker>(OnBack), false);
 			SetNetworked(false);
 		}
-		public override void Attach(UpdateContext context) {
-			base.Attach(context);
+		public override void Apply(UpdateContext context) {
+			base.Apply(context);
 			UpdateHint(context);
 		}
 		/// <summary>

@@ -134,8 +134,8 @@ namespace Screens {
 		/// Runs every update. It refreshes the region label when settings change, handles back-out
 		/// from the connecting popup, performs a queued join, and updates the hover hints.
 		/// </summary>
-		public void Attach(UpdateContext context) {
-			base.Attach(context);
+		public override void Apply(UpdateContext context) {
+			base.Apply(context);
 			string @string = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
