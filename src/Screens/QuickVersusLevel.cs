@@ -69,10 +69,10 @@ namespace Screens
 			// The sync objects are created here, not in the constructor, so they exist before
 			// StartGame calls Remove on them.
 			this.c_team_count_sync = Callbacks.LqFactory.Create<int>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_team_count, (c, x) => (c as QuickVersusLevel).c_team_count = x);
-			this.c_player_path_sync = Statistics.NetSerializers.SyncReference<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_player_path, (c, x) => (c as QuickVersusLevel).c_player_path = x, this.d);
-			this.c_ai_path_sync = Statistics.NetSerializers.SyncReference<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_ai_path, (c, x) => (c as QuickVersusLevel).c_ai_path = x, this.d);
-			this.c_rail_blocker_sync = Statistics.NetSerializers.SyncReference<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).rail_blocker, (c, x) => (c as QuickVersusLevel).rail_blocker = x, this.d);
-			this.c_player_blocker_sync = Statistics.NetSerializers.SyncReference<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).player_vert_empty_rail_blocker, (c, x) => (c as QuickVersusLevel).player_vert_empty_rail_blocker = x, this.d);
+			this.c_player_path_sync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_player_path, (c, x) => (c as QuickVersusLevel).c_player_path = x, this.d);
+			this.c_ai_path_sync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_ai_path, (c, x) => (c as QuickVersusLevel).c_ai_path = x, this.d);
+			this.c_rail_blocker_sync = Statistics.NetSerializers.CreateSender<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).rail_blocker, (c, x) => (c as QuickVersusLevel).rail_blocker = x, this.d);
+			this.c_player_blocker_sync = Statistics.NetSerializers.CreateSender<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).player_vert_empty_rail_blocker, (c, x) => (c as QuickVersusLevel).player_vert_empty_rail_blocker = x, this.d);
 		}
 		public QuickVersusLevel(Entities.TrackMap nv, Layout.SaveCode ld) : base(nv, ld)
 		{

@@ -217,10 +217,10 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Initialize()
 	{
-		firstTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
-		secondTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
-		firstGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
-		secondGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
+		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
+		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
+		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
+		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
 		base.Initialize();
 	}
 

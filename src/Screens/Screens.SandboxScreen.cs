@@ -171,17 +171,17 @@ namespace Screens
 		public override void Initialize()
 		{
 			base.Initialize();
-			DoorNotifier = NetSerializers.SyncReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
-			TrapNotifier = NetSerializers.SyncReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
-			GateNotifier = NetSerializers.SyncReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
+			DoorNotifier = NetSerializers.CreateSender<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
+			TrapNotifier = NetSerializers.CreateSender<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
+			GateNotifier = NetSerializers.CreateSender<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
 			ChargeTimerNotifier = chargeTimer.Sampler();
-			CursorNotifier = NetSerializers.SyncReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
+			CursorNotifier = NetSerializers.CreateSender<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
 			PhaseNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).phase, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).phase = (PhaseKind)value;
 			});
 			CooldownNotifier = cooldownTimer.Sampler();
-			EvaluatorNotifier = NetSerializers.SyncReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
+			EvaluatorNotifier = NetSerializers.CreateSender<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
 			SkinNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).skin, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).skin = (Kind)value;
@@ -198,8 +198,8 @@ namespace Screens
 			{
 				(entity as SandboxScreen).themeChanged = value;
 			});
-			NavigatorNotifier = NetSerializers.SyncReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, FindById);
-			BoardNotifier = NetSerializers.SyncReference<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
+			NavigatorNotifier = NetSerializers.CreateSender<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, FindById);
+			BoardNotifier = NetSerializers.CreateSender<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
 			{
 				(entity as SandboxScreen).Board2 = value;
 				(entity as SandboxScreen).ConfigureBoard();

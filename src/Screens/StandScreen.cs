@@ -151,8 +151,8 @@ namespace Screens
 			base.Initialize();
 			this.levelSync = LqFactory.Create<int>(Priority.High, new ValueFactory<int>((Context context) => (context as StandScreen).level), new ItemHandler<int>((Context context, int value) => (context as StandScreen).SetLevel(value)));
 			this.stoppedSync = LqFactory.Create<bool>(Priority.High, new ValueFactory<bool>((Context context) => (context as StandScreen).GetStoppedFlag()), new ItemHandler<bool>((Context context, bool value) => (context as StandScreen).SetStoppedFlag(value)));
-			this.piecesSync = NetSerializers.SyncReferenceList<ShopItem>(Priority.High, new ValueFactory<List<ShopItem>>((Context context) => (context as StandScreen).pieces), new ItemHandler<List<ShopItem>>(this.ApplyPieces), new Func<int, Context>(this.FindById));
-			this.vehicleSignal = NetSerializers.SyncReference<Robot>(Priority.High, new ValueFactory<Robot>((Context context) => (context as StandScreen).robot), new ItemHandler<Robot>((Context context, Robot value) => (context as StandScreen).robot = value), new Func<int, Context>(this.FindById));
+			this.piecesSync = NetSerializers.CreateSender<ShopItem>(Priority.High, new ValueFactory<List<ShopItem>>((Context context) => (context as StandScreen).pieces), new ItemHandler<List<ShopItem>>(this.ApplyPieces), new Func<int, Context>(this.FindById));
+			this.vehicleSignal = NetSerializers.CreateSender<Robot>(Priority.High, new ValueFactory<Robot>((Context context) => (context as StandScreen).robot), new ItemHandler<Robot>((Context context, Robot value) => (context as StandScreen).robot = value), new Func<int, Context>(this.FindById));
 		}
 
 		private int CountOwned(Train train, int tier, ItemKind kind)

@@ -105,7 +105,7 @@ namespace Screens
             {
                 (owner as Station).SetStationActive(value);
             });
-            promptSync = Statistics.NetSerializers.SyncReference<Wagons2.Robot>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as Station).robot, delegate (Scripting.Context owner, Wagons2.Robot value)
+            promptSync = Statistics.NetSerializers.CreateSender<Wagons2.Robot>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as Station).robot, delegate (Scripting.Context owner, Wagons2.Robot value)
             {
                 (owner as Station).robot = value;
             }, new Func<int, Scripting.Context>(this.FindById));

@@ -168,7 +168,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		offsetYSender = LqFactory.Create<int>(Priority.High,
 			context => ((TileMap)context).OffsetY,
 			(context, value) => ((TileMap)context).OffsetY = value);
-		tilesSender = NetSerializers.SyncReferenceGrid<WorldObject>(Priority.High,
+		tilesSender = NetSerializers.CreateSender<WorldObject>(Priority.High,
 			context => ((TileMap)context).tiles,
 			(context, value) => {
 				TileMap map = (TileMap)context;
