@@ -32,11 +32,11 @@ namespace Screens
 		/// <summary>
 		/// While replays are enabled and the online button does not accept the current input, the
 		/// full-version message is shown. onlineBlocked keeps it from being shown again on every
-		/// update. When the condition ends, a(context.Input) runs once and the flag is cleared.
+		/// update. When the condition ends, ResetHint(context.Input) runs once and the flag is cleared.
 		/// </summary>
 		public override void Apply(UpdateContext context)
 		{
-			if (GameContext.EnableReplays && onlineButton != null && !onlineButton.aR().a(context.Input.GetUnits()))
+			if (GameContext.EnableReplays && onlineButton != null && !onlineButton.GetTextBox().IsUnselected(context.Input.GetUnits()))
 			{
 				if (!onlineBlocked)
 				{

@@ -42,9 +42,9 @@ namespace Screens {
 			}
 			Strings.Instance iD = Strings.Instance.None;
 			// Colour blindness is checked first, so it wins if both toggles match.
-			if (colorBlindnessToggle.A(context, AccessibilityCallbacks.motionSicknessFilter ?? (AccessibilityCallbacks.motionSicknessFilter = new Predicate<Worker>(AccessibilityCallbacks.Instance.MatchesColorBlindnessHover)))) {
+			if (colorBlindnessToggle.HasMatch(context, AccessibilityCallbacks.motionSicknessFilter ?? (AccessibilityCallbacks.motionSicknessFilter = new Predicate<Worker>(AccessibilityCallbacks.Instance.MatchesColorBlindnessHover)))) {
 				iD = Strings.Instance.ColorBlindnessModeExp;
-			} else if (motionSicknessToggle.A(context, AccessibilityCallbacks.colorBlindnessFilter ?? (AccessibilityCallbacks.colorBlindnessFilter = new Predicate<Worker>(AccessibilityCallbacks.Instance.MatchesMotionSicknessHover)))) {
+			} else if (motionSicknessToggle.HasMatch(context, AccessibilityCallbacks.colorBlindnessFilter ?? (AccessibilityCallbacks.colorBlindnessFilter = new Predicate<Worker>(AccessibilityCallbacks.Instance.MatchesMotionSicknessHover)))) {
 				iD = Strings.Instance.MotionSicknessModeExp;
 			}
 			if (shownHint != iD) {

@@ -83,19 +83,19 @@ namespace Screens {
 			RegionCode io = new RegionCode(currentRegion, -1f);
 			regionButton = new BackActionButton(Strings.Instance.Region, "\n" + Strings.GetText(io.Region), null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			((SceneNode)regionButton).SetPosition(new Vector3(7f, 2.5f, 1f));
-			regionButton.A(new Action<UpdateContext, Worker>(OnRegion));
+			regionButton.OnSelected(new Action<UpdateContext, Worker>(OnRegion));
 			lJ2.Add((IPositioned)regionButton);
 			if (GameContext.GetCurrent().GetShowBadges()) {
 				BackActionButton pf = new BackActionButton(Strings.Instance.BrowseSessions, null, null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 				((SceneNode)pf).SetPosition(new Vector3(7f, 2.5f, 1f));
-				pf.A(new Action<UpdateContext, Worker>(OnBrowseSessions));
+				pf.OnSelected(new Action<UpdateContext, Worker>(OnBrowseSessions));
 				lJ2.Add(pf);
 			}
 			// The time attack button exists only under these two flags. Attach checks
 			// timeAttackButton for null because of this.
 			if (GameContext.GetCurrent().GetShowNotifications() && !GameContext.AllowTelemetry) {
 				timeAttackButton = new BackActionButton(Strings.Instance.None, "", null, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false);
-				timeAttackButton.A(new Action<UpdateContext, Worker>(OnCreateTimeAttack));
+				timeAttackButton.OnSelected(new Action<UpdateContext, Worker>(OnCreateTimeAttack));
 				string text = Strings.GetText(Strings.Instance.CreateTimeModeLobby);
 				// Inserts the second mode name after the first line of the label. For
 				// "Create\nLobby" with "Halloween" this gives "Create/Halloween\nLobby". If the

@@ -72,7 +72,7 @@ namespace Screens
 
 				qualityPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			qualityButton.b(2.5f);
+			qualityButton.SetWidth(2.5f);
 			menu.Add(qualityButton);
 			BackActionButton windowButton = null;
 			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.A(GameApp.GetWindowMode()), (q, r) =>
@@ -96,7 +96,7 @@ namespace Screens
 				}));
 				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			windowButton.b(2.5f);
+			windowButton.SetWidth(2.5f);
 			menu.Add(windowButton);
 
 			// The resolution list is rebuilt from the adapter's supported modes each time the
@@ -133,7 +133,7 @@ namespace Screens
 				}
 				resolutionPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Resolution), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			resolutionButton.b(2.5f);
+			resolutionButton.SetWidth(2.5f);
 			RefreshResolutionLabel();
 			menu.Add(resolutionButton);
 
@@ -151,7 +151,7 @@ namespace Screens
 		private void RefreshResolutionLabel()
 		{
 			resolutionButton.D(true);
-			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
+			resolutionButton.SetText(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ namespace Screens
 			GameContext.GetCurrent().GetSettings().SetInt("windowmode", (int)mode);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.FullscreenResolution.X);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.FullscreenResolution.Y);
-			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
+			windowButton.SetText(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();
 		}
@@ -176,7 +176,7 @@ namespace Screens
 		{
 			GameContext.GetCurrent().GetViewManager().SetMode(quality, false);
 			GameContext.GetCurrent().GetSettings().SetInt("quality", (int)quality);
-			qualityButton.A(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
+			qualityButton.SetText(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
 		}
 
 		/// <summary>
