@@ -17,7 +17,7 @@ namespace Components
     /// A flying carrier for one payload; it moves on its own after launch and triggers or delivers
     /// the payload on arrival.
     /// </summary>
-    public class CannonShot : SceneNode, IMovement, IUpdatable, IAffected
+    public class CannonShot : SceneNode, IMovement, Scripting.IUpdatable, IAffected
     {
         /// <summary>
         /// Gravity-like term added to Acceleration each update; Acceleration is the actual travel
@@ -46,7 +46,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(positionSensor, speedSensor, targetSender, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, baseSender);
+            buffer.PushAll(positionSensor, speedSensor, targetSender, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Layer Layer => Layer.Front;
@@ -103,7 +103,7 @@ namespace Components
         /// Steps the flight by Euler integration: velocity then position, both over elapsed game
         /// time.
         /// </summary>
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             Acceleration += Velocity5 * (float) context.Time.ElapsedGameTime.TotalSeconds;
             Position2 = Position2 + Acceleration * (float) context.Time.ElapsedGameTime.TotalSeconds;
@@ -121,7 +121,7 @@ namespace Components
 
             SceneObject payload = FindChild<SceneObject>();
 
-            if (payload == null || payload.IsRemoved)
+            if (payload == null || payload.Removed)
             {
                 SetAwake(false);
                 return;
@@ -132,7 +132,7 @@ namespace Components
             {
                 Dynamite dynamite;
 
-                if (ObjectLookup.TryFind<Dynamite, SceneObject>(payload, out dynamite))
+                if (ObjectLookup.TryCast<Dynamite, SceneObject>(payload, out dynamite))
                 {
                     if (!dynamite.IsReady())
                         dynamite.Trigger();

@@ -197,7 +197,7 @@ namespace Components
 			{
 				((PingLine)owner).Nodes = nodes;
 				((PingLine)owner).SyncNodes();
-			}, new Func<int, Context>(base.d));
+			}, new Func<int, Context>(base.FindById));
 			this.SecondaryEffect = LqFactory.Create<List<Vector2>>(Priority.Medium, (Context owner) => ((PingLine)owner).Positions, delegate(Context owner, List<Vector2> positions)
 			{
 				((PingLine)owner).Positions = positions;
@@ -354,12 +354,12 @@ namespace Components
 		}
 
 		/// <summary>
-		/// A node counts as special when it is flagged DCs, is a block inside a BoxWagon, is a
+		/// A node counts as special when it is flagged Removed, is a block inside a BoxWagon, is a
 		/// wagon with b() set, is a depleted ObjectProperty, or is a Breakable whose state changed.
 		/// </summary>
 		protected bool IsSpecialNode(SceneObject node)
 		{
-			return node.DCs || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
+			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
 		}
 
 		public void DrawOverlay(FrameContext frame)
@@ -368,7 +368,7 @@ namespace Components
 
 		public void DrawNodes(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -388,12 +388,12 @@ namespace Components
 				// It is never shown for II nodes.
 				if (!(node is II) && (i < this.Nodes.Count - 1 || node != null || this.emptyTailFrames > 3))
 				{
-					this.circleModel.A(Matrix.CreateTranslation(position), frame.Input2, Permissions.Combo143);
+					this.circleModel.Draw(Matrix.CreateTranslation(position), frame.Input2, Permissions.Combo143);
 				}
 				if (i > 0)
 				{
 					// Relies on UpdateLineMatrices having filled the segment matrices this frame.
-					this.lineModel.A(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo143);
+					this.lineModel.Draw(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo143);
 				}
 				if (node is IEntityMover)
 				{
@@ -408,7 +408,7 @@ namespace Components
 
 		public void DrawLineMask(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -418,14 +418,14 @@ namespace Components
 				SceneObject node = this.Nodes[i];
 				if (i > 0)
 				{
-					PingLine.lineMaskModel.A(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo76);
+					PingLine.lineMaskModel.Draw(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo76);
 				}
 			}
 		}
 
 		public void DrawPointsAndPings(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -445,7 +445,7 @@ namespace Components
 
 		public void DrawPointer(FrameContext frame)
 		{
-			if (this.DCs || !this.IsEnabled)
+			if (this.Removed || !this.IsEnabled)
 			{
 				return;
 			}
@@ -455,7 +455,7 @@ namespace Components
 				// Snaps to tile centres. For example, x = 2.3 becomes round(2.8) - 0.5 = 2.5.
 				position.X = (float)Math.Round((double)(position.X + 0.5f)) - 0.5f;
 				position.Y = (float)Math.Round((double)(position.Y + 0.5f)) - 0.5f;
-				this.selectorModel.c().A(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
+				this.selectorModel.GetMesh().A(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
 			}
 		}
 	}

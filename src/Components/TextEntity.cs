@@ -59,7 +59,7 @@ namespace Components
 		{
 			base.SetPosition(q);
 			// Every position change resizes the text box to the current scale's X and Y.
-			textBox.A(new Vector2(scale.X, scale.Y));
+			textBox.SetSize(new Vector2(scale.X, scale.Y));
 		}
 
 		public TextEntity(Switch q = Switch.Off)
@@ -78,20 +78,20 @@ namespace Components
 
 		public void Attach(Hint.Alignment q)
 		{
-			textBox.A(q);
-			SetPosition(new Vector3(textBox.H(), 1f));
+			textBox.SetAlignment(q);
+			SetPosition(new Vector3(textBox.GetSize(), 1f));
 		}
 
 		public void Attach(GameModeBase q)
 		{
-			((Context)q).A((Context)this);
+			((Context)q).AddChild((Context)this);
 			Parent = (IMovable)q;
 		}
 
 		public override void SetEnabled(bool q)
 		{
 			// Updates the text box with the world position before enabling or disabling it.
-			textBox.a(WorldPosition);
+			textBox.SetPosition(WorldPosition);
 			base.SetEnabled(q);
 		}
 
@@ -102,7 +102,7 @@ namespace Components
 				// A null format falls back to "{0}", which shows the localized string as it is.
 				r = "{0}";
 			}
-			textBox.A(s);
+			textBox.SetAxis(s);
 			format = r;
 			textId = q;
 			entries = t;
@@ -115,7 +115,7 @@ namespace Components
 			{
 				// The format receives exactly one argument, so a format referring to {1} or higher
 				// throws FormatException.
-				textBox.A(string.Format(format, Strings.GetText(textId)), entries);
+				textBox.SetText(string.Format(format, Strings.GetText(textId)), entries);
 			}
 		}
 
@@ -125,18 +125,18 @@ namespace Components
 
 		public virtual void Attach(FrameContext q)
 		{
-			if (!DCs)
+			if (!Removed)
 			{
-				textBox.A(q);
+				textBox.Draw(q);
 			}
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (textBox != null)
 			{
-				textBox.k();
+				textBox.Release();
 			}
 		}
 	}

@@ -21,35 +21,35 @@ namespace Entities
         {
             base.Attach(gameSession);
             context = new UpdateContext();
-            maps = new EntityFilter<TrackMap>(gameSession.GetEntities());
-            stores = new EntityFilter<ValueStore>(gameSession.GetEntities());
+            maps = new EntityFilter<TrackMap>(gameSession.GetEntityManager());
+            stores = new EntityFilter<ValueStore>(gameSession.GetEntityManager());
         }
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             context.PreviousTime = elapsedTime;
             context.Time = gameTime;
-            if (stores.Items().Count == 0)
+            if (stores.Items.Count == 0)
             {
                 context.Screen = DefaultEnvironment;
             }
             else
             {
-                context.Screen = stores.Items().First();
+                context.Screen = stores.Items.First();
             }
 
             // Without a TrackMap, Input keeps its value from the last frame.
-            if (maps.Items().Count > 0)
+            if (maps.Items.Count > 0)
             {
-                context.Input = maps.Items().First();
+                context.Input = maps.Items.First();
             }
 
-            foreach (var item in Items())
+            foreach (var item in Items)
             {
                 // Every IMovement item is cast to Context and used without a null check, so items
                 // here are expected to be Context entities.
                 var entity = item as Context;
-                if (entity.IsActive && !entity.IsSleeping)
+                if (entity.IsActive && !entity.IsAsleep)
                 {
                     item.Apply(context);
                 }

@@ -125,7 +125,7 @@ namespace Entities
         public void Attach(Scripting.GameSession gameSession)
         {
             session = gameSession;
-            gameSession.GetWorld().SubscribeAdded(OnEntityAdded);
+            gameSession.GetEntityManager().SubscribeAdded(OnEntityAdded);
         }
 
         public virtual System.Collections.IEnumerable Enumerate()
@@ -222,9 +222,9 @@ namespace Entities
             Protocols.GameContext.GetCurrent().IsHeadless = !Support.GameVersion.IsCompatibleVersion(recordingLabel);
             // World updates run on both sides of the timeline reset so entities from the previous
             // part are flushed before new state is read.
-            session.GetWorld().Update(null, null);
+            session.GetEntityManager().Update(null, null);
             timelines.ResetTimelines();
-            session.GetWorld().Update(null, null);
+            session.GetEntityManager().Update(null, null);
             // Two frames are read up front so there is an interval to interpolate within. Playback
             // starts at the first frame's time, and the second becomes the next target.
             double firstTime = ReadFrame();
@@ -262,7 +262,7 @@ namespace Entities
             }
             elapsed = nextFrameTime;
             timelines.ClearPendingInserts();
-            timelines.ApplyPendingChanges(session.GetWorld(), elapsed);
+            timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
             // The elapsed time of this step is the recording time covered by the skip, not real
             // time.
             replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(nextFrameTime - startTime));
@@ -306,7 +306,7 @@ namespace Entities
                 needsNextPart = true;
             }
             timelines.ClearPendingInserts();
-            timelines.ApplyPendingChanges(session.GetWorld(), elapsed);
+            timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
             replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(delta));
             session.Update(replayTime);
         }
@@ -334,8 +334,8 @@ namespace Entities
         /// </summary>
         public bool WaitForState(Contracts.Kind? target)
         {
-            Effects.Train train = session.Find<Effects.Train>();
-            Effects.LevelBase level = session.Find<Effects.LevelBase>();
+            Effects.Train train = session.FindEntity<Effects.Train>();
+            Effects.LevelBase level = session.FindEntity<Effects.LevelBase>();
             bool untilEnd = false;
             if (!target.HasValue)
             {
@@ -365,7 +365,7 @@ namespace Entities
                     {
                         // The train may not exist at the start of the recording, so it is looked
                         // up again on every step until it appears.
-                        train = session.Find<Effects.Train>();
+                        train = session.FindEntity<Effects.Train>();
                     }
                     if (train != null && train.GetCurrentBiome() == target)
                     {
@@ -473,31 +473,31 @@ namespace Entities
         /// </summary>
         public float GetCameraZoom()
         {
-            if (trackMaps.Items().Count != 0)
+            if (trackMaps.Items.Count != 0)
             {
-                return trackMaps.Items().First().GetPartWidth(0);
+                return trackMaps.Items.First().GetPartWidth(0);
             }
             return 20;
         }
 
         public void Attach(Scripting.GameSession session)
         {
-            composites = new Layout.SpatialIndex<Components.IComposite>(session.GetWorld());
-            behaviors = new Layout.SpatialIndex<IEntityBehavior>(session.GetWorld());
+            composites = new Layout.SpatialIndex<Components.IComposite>(session.GetEntityManager());
+            behaviors = new Layout.SpatialIndex<IEntityBehavior>(session.GetEntityManager());
             frameContext = new Interop2.FrameContext();
             frameContext.Input2 = Protocols.GameContext.GetCurrent().GetViewManager();
-            renderables = new Scripting.EntityFilter<Layout.IRenderable>(session.GetWorld(), false, false);
-            trackMaps = new Scripting.EntityFilter<TrackMap>(session.GetWorld(), false, false);
-            eventSinks = new Scripting.EntityFilter<Scripting.IEventSink>(session.GetWorld(), false, false);
-            eventListeners = new Scripting.EntityFilter<Rendering.IEventListener>(session.GetWorld(), false, false);
-            updateListeners = new Scripting.EntityFilter<Rendering.IUpdateListener>(session.GetWorld(), false, false);
-            eventHandlers = new Scripting.EntityFilter<Rendering.IEventHandler>(session.GetWorld(), false, false);
-            renderContexts = new Scripting.EntityFilter<Rendering.IRenderContext>(session.GetWorld(), false, false);
-            shopReceivers = new Layout.SpatialIndex<Game.Terrain.IShopReceiver>(session.GetWorld());
-            rotators = new Scripting.EntityFilter<IEntityRotator>(session.GetWorld(), false, false);
-            placers = new Scripting.EntityFilter<IEntityPlacer>(session.GetWorld(), false, false);
-            resizers = new Scripting.EntityFilter<IEntityResizer>(session.GetWorld(), false, false);
-            valueStores = new Scripting.EntityFilter<Layout.ValueStore>(session.GetWorld(), false, false);
+            renderables = new Scripting.EntityFilter<Layout.IRenderable>(session.GetEntityManager(), false, false);
+            trackMaps = new Scripting.EntityFilter<TrackMap>(session.GetEntityManager(), false, false);
+            eventSinks = new Scripting.EntityFilter<Scripting.IEventSink>(session.GetEntityManager(), false, false);
+            eventListeners = new Scripting.EntityFilter<Rendering.IEventListener>(session.GetEntityManager(), false, false);
+            updateListeners = new Scripting.EntityFilter<Rendering.IUpdateListener>(session.GetEntityManager(), false, false);
+            eventHandlers = new Scripting.EntityFilter<Rendering.IEventHandler>(session.GetEntityManager(), false, false);
+            renderContexts = new Scripting.EntityFilter<Rendering.IRenderContext>(session.GetEntityManager(), false, false);
+            shopReceivers = new Layout.SpatialIndex<Game.Terrain.IShopReceiver>(session.GetEntityManager());
+            rotators = new Scripting.EntityFilter<IEntityRotator>(session.GetEntityManager(), false, false);
+            placers = new Scripting.EntityFilter<IEntityPlacer>(session.GetEntityManager(), false, false);
+            resizers = new Scripting.EntityFilter<IEntityResizer>(session.GetEntityManager(), false, false);
+            valueStores = new Scripting.EntityFilter<Layout.ValueStore>(session.GetEntityManager(), false, false);
             viewMatrix = Protocols.GameContext.GetCurrent().GetViewManager().Camera.GetViewMatrix();
         }
 
@@ -521,24 +521,24 @@ namespace Entities
         {
             frameContext.PreviousTime = previousTime;
             frameContext.Time = gameTime;
-            if (trackMaps.Items().Count > 0)
+            if (trackMaps.Items.Count > 0)
             {
-                frameContext.Input = trackMaps.Items().First();
+                frameContext.Input = trackMaps.Items.First();
             }
             else
             {
                 return;
             }
-            if (valueStores.Items().Count > 0)
+            if (valueStores.Items.Count > 0)
             {
-                frameContext.Screen = valueStores.Items().First();
+                frameContext.Screen = valueStores.Items.First();
             }
             else
             {
                 frameContext.Screen = EntityUpdater.DefaultEnvironment;
             }
             shopReceivers.FlushDirtyEntities();
-            foreach (Rendering.IRenderContext context in renderContexts.Items())
+            foreach (Rendering.IRenderContext context in renderContexts.Items)
             {
                 context.Prepare(frameContext);
             }
@@ -548,13 +548,13 @@ namespace Entities
         {
             get
             {
-                return trackMaps.Items().Count == 0;
+                return trackMaps.Items.Count == 0;
             }
         }
 
         public virtual void UpdateObjects(GameTime gameTime, GameTime previousTime)
         {
-            foreach (IEntityResizer resizer in resizers.Items())
+            foreach (IEntityResizer resizer in resizers.Items)
             {
                 if (Enabled)
                 {
@@ -595,9 +595,9 @@ namespace Entities
         {
             frameContext.PreviousTime = previousTime;
             frameContext.Time = gameTime;
-            if (trackMaps.Items().Count > 0)
+            if (trackMaps.Items.Count > 0)
             {
-                frameContext.Input = trackMaps.Items().First();
+                frameContext.Input = trackMaps.Items.First();
             }
             else
             {
@@ -644,7 +644,7 @@ namespace Entities
         public void ProcessDeferred(Support.BlueprintRenderer renderer, GameTime gameTime)
         {
             processedCount = 0;
-            foreach (IEntityResizer resizer in resizers.Items())
+            foreach (IEntityResizer resizer in resizers.Items)
             {
                 if (Enabled)
                 {
@@ -694,7 +694,7 @@ namespace Entities
 
         public void ApplyFinalizers(Support.BlueprintRenderer renderer, GameTime gameTime)
         {
-            foreach (IEntityPlacer placer in placers.Items())
+            foreach (IEntityPlacer placer in placers.Items)
             {
                 placer.Complete(frameContext);
             }
@@ -715,7 +715,7 @@ namespace Entities
 
         public void UpdateHud(Effects.Blueprint blueprint, float alpha)
         {
-            foreach (Layout.IRenderable renderable in renderables.Items())
+            foreach (Layout.IRenderable renderable in renderables.Items)
             {
                 renderable.Draw(blueprint, alpha);
             }
@@ -724,7 +724,7 @@ namespace Entities
         public void RenderPostPass(Contracts.OverlayRenderer overlay, GameTime gameTime)
         {
             overlay.BeginOverlay(true, false);
-            foreach (Scripting.IEventSink sink in eventSinks.Items())
+            foreach (Scripting.IEventSink sink in eventSinks.Items)
             {
                 sink.Handle(frameContext);
             }
@@ -734,19 +734,19 @@ namespace Entities
         public void RenderSprites(Contracts.OverlayRenderer overlay, GameTime gameTime)
         {
             overlay.BeginOverlay(true, true);
-            foreach (Rendering.IUpdateListener listener in updateListeners.Items())
+            foreach (Rendering.IUpdateListener listener in updateListeners.Items)
             {
                 listener.Update(frameContext);
             }
             overlay.EndOverlay();
             overlay.BeginOverlay(false, true);
-            foreach (Rendering.IEventHandler handler in eventHandlers.Items())
+            foreach (Rendering.IEventHandler handler in eventHandlers.Items)
             {
                 handler.HandleEvent(frameContext);
             }
             overlay.EndOverlay();
             overlay.GetSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
-            foreach (Rendering.IEventListener listener in eventListeners.Items())
+            foreach (Rendering.IEventListener listener in eventListeners.Items)
             {
                 listener.OnEvent(frameContext);
             }
@@ -819,7 +819,7 @@ namespace Entities
             renderer.ClearDirtyObjects();
             // Rotators go through base, mask and stencil passes, each drawn under its own state.
             // The overlay is drawn last with non-premultiplied blending.
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawBase(frameContext);
             }
@@ -827,7 +827,7 @@ namespace Entities
             renderer.Device.DepthStencilState = renderer.StencilRadiusState;
             renderer.DrawObjects(frameContext.Time);
             renderer.ClearDirtyObjects();
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawMask(frameContext);
             }
@@ -835,7 +835,7 @@ namespace Entities
             renderer.Device.DepthStencilState = renderer.StencilBlueprintState;
             renderer.DrawObjects(frameContext.Time);
             renderer.ClearDirtyObjects();
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawStencil(frameContext);
             }
@@ -846,7 +846,7 @@ namespace Entities
             renderer.DrawObjects(frameContext.Time);
             renderer.Device.BlendState = BlendState.NonPremultiplied;
             renderer.Device.DepthStencilState = renderer.DepthOnlyState;
-            foreach (IEntityRotator rotator in rotators.Items())
+            foreach (IEntityRotator rotator in rotators.Items)
             {
                 rotator.DrawOverlay(frameContext);
             }

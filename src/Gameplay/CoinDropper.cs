@@ -15,7 +15,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -47,18 +47,18 @@ namespace Gameplay
             position.Z = startPosition.Z + 1.5f * EaseInOut(timer.GetElapsedFraction());
             // Keeps the particle body 0.25 units above the coin, matching the offset used in
             // ScrewPart.
-            ScrewBody.Position(position + new Vector3(0f, 0f, 0.25f));
+            ScrewBody.Position = position + new Vector3(0f, 0f, 0.25f);
             InvalidateMatrix();
             timer.ApplyState(frame);
-            if (timer.IsExpired())
+            if (timer.IsExpired)
             {
                 Vector3 worldPosition = WorldPosition;
                 Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(renderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
-                emitter.Position(worldPosition);
-                emitter.Velocity(rotation);
-                emitter.Scale(scale);
+                emitter.Position = worldPosition;
+                emitter.Velocity = rotation;
+                emitter.Scale = scale;
                 emitter.Restart();
-                A(new Screens.Emitter(emitter, false));
+                AddChild(new Screens.Emitter(emitter, false));
                 Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_coins_select", worldPosition, frame.Input.c(worldPosition));
                 // Turning off after the burst ensures it happens only once.
                 F(false);

@@ -29,12 +29,12 @@ namespace Profiles
         {
             GameContext.GetCurrent().GetUserSession().B();
             blueprintRenderer.ResetObjects();
-            blueprintRenderer.DistortionEnabled(false);
-            blueprintRenderer.BlurScale(0f);
-            blueprintRenderer.DistortionAmount(2f);
+            blueprintRenderer.DistortionEnabled = false;
+            blueprintRenderer.BlurScale = 0f;
+            blueprintRenderer.DistortionAmount = 2f;
             tutorial = new TutorialController(trackMap, this.tutorialLevel, this.ScreenManager, trackMap.GetUnits().Count);
             session.A((Scripting.Context)tutorial);
-            blueprintRenderer.ObjectRenderer().A(trackMap, new GameTime(), false);
+            blueprintRenderer.ObjectRenderer.A(trackMap, new GameTime(), false);
             int playerCount = trackMap.GetUnits().Count;
             switch (playerCount)
             {
@@ -64,7 +64,7 @@ namespace Profiles
         {
             if (ownsTrackMap)
             {
-                trackMap.ReleaseChildren();
+                trackMap.Destroy();
             }
             trackMap = null;
         }
@@ -72,13 +72,13 @@ namespace Profiles
         public override void Update(GameTime gameTime)
         {
             this.exitCountdown.Update(gameTime);
-            if (this.exitCountdown.IsExpired())
+            if (this.exitCountdown.IsExpired)
             {
                 this.ScreenManager.ClearScreens();
                 this.ScreenManager.AddScreen((IScreen)new WorldGenerationScreen(false, false, null));
                 GameContext.GetCurrent().GetUserSession().D(1f);
             }
-            else if (!exitCountdown.IsRunning())
+            else if (!exitCountdown.IsRunning)
             {
                 if (!started)
                 {
@@ -92,13 +92,13 @@ namespace Profiles
 
         private void HandleInput()
         {
-            if (this.Input.A(ControllerState.Button.Help, true, false, null))
+            if (this.Input.IsPressed(ControllerState.Button.Help, true, false, null))
             {
                 this.tutorial.ShowStepMessage();
             }
-            if (this.Input.A(ControllerState.Button.Menu, true, false, null))
+            if (this.Input.IsPressed(ControllerState.Button.Menu, true, false, null))
             {
-                MenuFactory.OpenPauseMenu(this.Input.A(ControllerState.Button.Menu, true));
+                MenuFactory.OpenPauseMenu(this.Input.FindPressed(ControllerState.Button.Menu, true));
             }
         }
 
@@ -107,11 +107,11 @@ namespace Profiles
             base.LateUpdate(gameTime);
             if (GameContext.GetCurrent().GetDebugModeFlag())
             {
-                if (!idleCountdown.IsRunning())
+                if (!idleCountdown.IsRunning)
                 {
                     idleCountdown.Start();
                 }
-                if (!this.Input.A(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.A(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.A(ControllerState.Button.Dash, false, false, null) && !this.Input.A(ControllerState.Button.Help, false, false, null) && !this.Input.A(ControllerState.Button.ReplayFaster, false, null) && !this.Input.A(ControllerState.Button.ReplaySlower, false, null) && !this.Input.A(ControllerState.Button.GameDown, false, null) && !this.Input.A(ControllerState.Button.GameRight, false, null) && !this.Input.A(ControllerState.Button.GameLeft, false, null) && !this.Input.A(ControllerState.Button.GameUp, false, null))
+                if (!this.Input.IsPressed(ControllerState.Button.ReplayResume, false, false, null) && !this.Input.IsPressed(ControllerState.Button.ReplayHalt, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Dash, false, false, null) && !this.Input.IsPressed(ControllerState.Button.Help, false, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplayFaster, false, null) && !this.Input.IsTriggered(ControllerState.Button.ReplaySlower, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameDown, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameRight, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameLeft, false, null) && !this.Input.IsTriggered(ControllerState.Button.GameUp, false, null))
                 {
                     idleCountdown.Update(gameTime);
                 }
@@ -120,7 +120,7 @@ namespace Profiles
                     idleCountdown.Stop();
                     idleCountdown.Start();
                 }
-                if (this.idleCountdown.IsExpired())
+                if (this.idleCountdown.IsExpired)
                 {
                     Protocols.GameSession.e();
                     this.ScreenManager.ClearScreens();
@@ -142,13 +142,13 @@ namespace Profiles
 
         public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
-            this.sceneRenderer.set_Enabled(this.aXm && !this.exitCountdown.IsRunning());
+            this.sceneRenderer.Enabled = this.IsActive() && !this.exitCountdown.IsRunning;
             this.session.A(target, renderer, gameTime);
-            if (this.exitCountdown.IsRunning() && !this.exitCountdown.IsExpired())
+            if (this.exitCountdown.IsRunning && !this.exitCountdown.IsExpired)
             {
-                renderer.Batcher().FillScreen(this.exitCountdown.GetElapsedFraction(), this.aXG.a(4));
+                renderer.Batcher.FillScreen(this.exitCountdown.GetElapsedFraction(), GameContext.GetCurrent().GetScreenManager().ColorAt(4));
             }
-            renderer.Batcher();
+            _ = renderer.Batcher;
         }
 
         private bool ownsTrackMap = true;
@@ -157,7 +157,7 @@ namespace Profiles
 
         private TutorialController tutorial;
 
-        private Countdown exitCountdown = new Countdown(2f, Priority.Low, null, false);
+        private Protocols.Countdown exitCountdown = new Protocols.Countdown(2f, Priority.Low, null, false);
 
         private TutorialLevel tutorialLevel;
 
@@ -171,6 +171,6 @@ namespace Profiles
 
         private SpriteWidget helpWidget;
 
-        private Countdown idleCountdown = new Countdown(45f, Priority.Low, null, false);
+        private Protocols.Countdown idleCountdown = new Protocols.Countdown(45f, Priority.Low, null, false);
     }
 }

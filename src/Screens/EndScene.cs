@@ -104,10 +104,10 @@ namespace Screens
 			lastFrameEvent.Start();
 			this.SetPosition(new Vector3(LINE_LENGTH, 5.5f, 1));
 			this.resultsText = new Hint();
-			resultsText.b(false);
-			resultsText.A(Outcome.Option0);
-			resultsText.A(Axis.Option0);
-			resultsText.A(new Vector2(LINE_LENGTH, LINE_HEIGHT));
+			resultsText.SetShowBackground(false);
+			resultsText.SetOutcome(Outcome.Option0);
+			resultsText.SetAxis(Axis.Option0);
+			resultsText.SetSize(new Vector2(LINE_LENGTH, LINE_HEIGHT));
 			composeText();
 		}
 
@@ -119,24 +119,24 @@ namespace Screens
 		{
 			if (lastFrame == null || lastFrame.C() == -1)
 			{
-				this.resultsText.A(Strings.GetText(Strings.Instance.GameOver), null);
+				this.resultsText.SetText(Strings.GetText(Strings.Instance.GameOver), null);
 				return;
 			}
 			// An index at or past teamIds.Length leaves the previous text unchanged.
 			if (lastFrame.C() < teamIds.Length)
 			{
-				this.resultsText.A(string.Format(Strings.GetText(Strings.Instance.TeamWins), Strings.GetText(teamIds[lastFrame.C()])), null);
+				this.resultsText.SetText(string.Format(Strings.GetText(Strings.Instance.TeamWins), Strings.GetText(teamIds[lastFrame.C()])), null);
 			}
 		}
 
 		public override void SetEnabled(bool enabled)
 		{
 			base.SetEnabled(enabled);
-			this.resultsText.a(this.WorldPosition);
+			this.resultsText.SetPosition(this.WorldPosition);
 		}
 		public void DrawLabels(FrameContext frame)
 		{
-			this.resultsText.A(frame);
+			this.resultsText.Draw(frame);
 		}
 		public void DrawMarkers(FrameContext frame)
 		{
@@ -189,7 +189,7 @@ namespace Screens
 				{
 					foreach (Worker worker in context.Input.GetUnits())
 					{
-						if (worker.FindCurrentWorkSite() != null && worker.DCP)
+						if (worker.FindCurrentWorkSite() != null && worker.IsOwner)
 						{
 							worker.Thrust(Vector3.Zero);
 							worker.Velocity(Vector3.Zero);
@@ -229,7 +229,7 @@ namespace Screens
 						{
 							// A worker that fails this test is not moved but still takes its slot,
 							// so later players keep the same places in the line.
-							if (foundWorker.DCP == true || DCq == true)
+							if (foundWorker.IsOwner == true || IsMaster == true)
 							{
 								foundWorker.Thrust(Vector3.Zero);
 								foundWorker.Velocity(Vector3.Zero);
@@ -302,7 +302,7 @@ namespace Screens
 
 		public void Attach(GameModeBase mode)
 		{
-			(mode as Context).A(this);
+			(mode as Context).AddChild(this);
 			base.Parent = (IMovable)mode;
 			return;
 		}

@@ -18,7 +18,7 @@ using Support;
 
 namespace Screens
 {
-	internal class FadingNode : SceneNode, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor, IRenderContext
+	internal class FadingNode : SceneNode, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext
 	{
 		private Countdown startDelay;
 
@@ -237,9 +237,9 @@ namespace Screens
 			Destroy(false);
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (baseMesh != null)
 			{
 				baseMesh.Dispose3();

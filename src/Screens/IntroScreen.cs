@@ -32,7 +32,7 @@ namespace Screens
 
 		public override void Apply(UpdateContext a)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

@@ -20,25 +20,19 @@ namespace Wagons
 			buffer.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override bool IsIdle
+		public override bool IsIdle()
 		{
-			get
-			{
-				return false;
-			}
+			return false;
 		}
 
-		public override bool IsChasing
+		public override bool IsChasing()
 		{
-			get
-			{
-				return true;
-			}
+			return true;
 		}
 
 		public BotBig() : base(false)
 		{
-			renderState = ((SceneObject) this).GetPrimaryService().A("Bot_Big");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Bot_Big");
 		}
 
 		public void Draw(Blueprint blueprint, float scale)
@@ -49,7 +43,7 @@ namespace Wagons
 
 		public override void Remove(FrameContext frame)
 		{
-			if (!this.DCs)
+			if (!this.Removed)
 			{
 				// Each physics property adds its own permission bit, so the combinations
 				// accumulate.
@@ -70,7 +64,7 @@ namespace Wagons
 				{
 					permissions |= Permissions.Option1;
 				}
-				renderState.A(TransformMatrix, frame.Input2, permissions);
+				renderState.Draw(TransformMatrix, frame.Input2, permissions);
 			}
 		}
 	}

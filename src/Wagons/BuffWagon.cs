@@ -188,8 +188,8 @@ namespace Wagons
 			float num = ChargeCapacityFor(0);
 			// Base capacity followed by the bonus at the level GetLevel() reports, e.g. "6" and "+6" at
 			// level 2.
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (ChargeCapacityFor(GetLevel()) - ChargeCapacityFor(0)).ToString()));
-			list.Add(PairFactory.A<string, string>("Emoji/Bucket", null));
+			list.Add(PairFactory.Create<string, string>(num.ToString(), "+" + (ChargeCapacityFor(GetLevel()) - ChargeCapacityFor(0)).ToString()));
+			list.Add(PairFactory.Create<string, string>("Emoji/Bucket", null));
 			return list;
 		}
 
@@ -202,7 +202,7 @@ namespace Wagons
 			}, delegate(Context q, Breakable r)
 			{
 				((BuffWagon)q).bucket = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.ChargeNotifier = LqFactory.Create<float>(Priority.High, delegate(Context q)
 			{
 				return ((BuffWagon)q).Charge;
@@ -223,10 +223,10 @@ namespace Wagons
 			this.drainRate = 1f;
 			this.bucketSlot = new Vector3(-0.25625f, 0f, 0.725f);
 			this.bucketOffset = new Vector3(0f, 0f, 1.6f);
-			this.coH = new Vector3(0f, 0f, 1.025f);
+			this.labelAnchor = new Vector3(0f, 0f, 1.025f);
 			this.coD = 2;
 			this.spreadTimer.Start();
-			this.shieldModel = GetPrimaryService().A("EnergyShield_5");
+			this.shieldModel = GetPrimaryService().LoadModel("EnergyShield_5");
 		}
 		
 		protected Vector3 bucketOffset;
@@ -252,7 +252,7 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = GetPrimaryService().A("BuffWagon_" + num.ToString());
+			renderState = GetPrimaryService().LoadModel("BuffWagon_" + num.ToString());
 		}
 		
 		public override bool TryLink(SceneObject q, bool r)
@@ -263,7 +263,7 @@ namespace Wagons
 			}
 			// Any Breakable links here. When r is true this only answers whether it could link,
 			// and nothing is moved.
-			if (q is Breakable && !IsBurning())
+			if (q is Breakable && !IsBlocked())
 			{
 				if (!r)
 				{
@@ -304,13 +304,13 @@ namespace Wagons
 			for (int num = this.boostedDynamite.Count - 1; num >= 0; num--)
 			{
 				Dynamite dynamite = this.boostedDynamite[num];
-				if (dynamite.DCs || dynamite.Parent == null)
+				if (dynamite.Removed || dynamite.Parent == null)
 				{
 					this.boostedDynamite.RemoveAt(num);
 				}
 			}
-			// Drop a bucket that reports DCs so the later steps never touch it.
-			if (this.bucket != null && this.bucket.DCs)
+			// Drop a bucket that reports Removed so the later steps never touch it.
+			if (this.bucket != null && this.bucket.Removed)
 			{
 				this.bucket = null;
 				this.TargetFinder.Remove(this);
@@ -324,7 +324,7 @@ namespace Wagons
 				}
 				// Charge only rises while the bucket sits on this wagon. If it is carried away,
 				// charge drains at drainRate per second until it floors at 0.
-				if (this.bucket.Parent == this && !this.IsBurning())
+				if (this.bucket.Parent == this && !this.IsBlocked())
 				{
 					Charge = Charge + (float)(q.Time.ElapsedGameTime.TotalSeconds) * chargeRate;
 				}
@@ -358,7 +358,7 @@ namespace Wagons
 		
 		public void ApplyPulse(UpdateContext q)
 		{
-			if (BEF)
+			if (IsReplayed)
 			{
 				return;
 			}
@@ -374,7 +374,7 @@ namespace Wagons
 				{
 					float distanceSquared = (entity.J() - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;
-					if (worker != null && worker.DCP && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
+					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
 					{
 						CommodityFlags flags = CommodityFlags.apc;
 						// From level 1 the shielded worker also receives the apb flag.
@@ -411,7 +411,7 @@ namespace Wagons
 						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
-							A(new EffectSprite((GridPoint2)PairFactory.A<int, int>(num4, num5), false));
+							A(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
 						}
 					}
 				}
@@ -455,7 +455,7 @@ namespace Wagons
 			if (this.bucket != null && Children.Contains(this.bucket))
 			{
 				this.bucket.Position2 = vector;
-				this.bucket.RenderState.A(AnimationData.Type.Idle);
+				this.bucket.RenderState.Play(AnimationData.Type.Idle);
 			}
 			if (this.BucketModel != null)
 			{
@@ -480,9 +480,9 @@ namespace Wagons
 		
 		private float previousCharge;
 		
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (this.bucket != null)
 			{
 				this.bucket.b(3f);
@@ -533,7 +533,7 @@ namespace Wagons
 				shieldPosition.Z = 0f;
 				// The shield sits on the ground plane, scaled slightly past the pulse radius.
 				shieldTransform = Matrix.CreateScale(ComputePulseRadius() + 0.1f) * Matrix.CreateTranslation(shieldPosition);
-				shieldModel.A(shieldTransform, new Vector4(1f, (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), 0f, 0f), q.Input2, permissions);
+				shieldModel.DrawTinted(shieldTransform, new Vector4(1f, (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), 0f, 0f), q.Input2, permissions);
 			}
 		}
 	}

@@ -135,20 +135,20 @@ namespace Wagons
         {
             this.train = train;
 
-            cannonModel = GetPrimaryService().Load("CannonWagon_Canon");
-            holderModel = GetPrimaryService().Load("CannonWagon_CanonHolder");
+            cannonModel = GetPrimaryService().LoadModel("CannonWagon_Canon");
+            holderModel = GetPrimaryService().LoadModel("CannonWagon_CanonHolder");
             tier = 0;
         }
 
-        public override bool CanTarget(Worker worker, SceneObject item)
+        public override bool CanInteractWith(Worker worker, SceneObject item)
         {
             // Material blocks are only targetable while no reload is pending.
-            return base.CanTarget(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
+            return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
         }
 
-        public override void Update(UpdateContext context)
+        public override void Attach(UpdateContext context)
         {
-            base.Update(context);
+            base.Attach(context);
 
             // Timers take their synced state before any state test below reads them.
             shotTimer.ApplyState(context);
@@ -195,7 +195,7 @@ namespace Wagons
                 {
                     // Stone is turned into dynamite aimed at a worker; idle workers are preferred,
                     // any living worker is the fallback.
-                    Worker[] candidates = workers.Where(x => !x.IsDead() && !x.stateMachine.IsOccupied()).ToArray();
+                    Worker[] candidates = workers.Where(x => !x.IsDead() && !x.stateMachine.IsActive()).ToArray();
 
                     if (candidates.Count() == 0)
                     {
@@ -289,7 +289,7 @@ namespace Wagons
                 cannonModel.SetPlaying(true);
                 cannonModel.SetSpeed(2f);
                 // Binds the shoot animation to the shot timer so both stay in step.
-                cannonModel.Bind(shotTimer, true);
+                cannonModel.SyncTo(shotTimer, true);
                 return;
             }
 
@@ -299,9 +299,9 @@ namespace Wagons
             }
         }
 
-        public override void UpdateAnimation(FrameContext frame)
+        public override void DrawNormal(FrameContext frame)
         {
-            base.UpdateAnimation(frame);
+            base.DrawNormal(frame);
 
             if (IsHidden())
                 return;
@@ -320,7 +320,7 @@ namespace Wagons
             holderModel.Draw(rotationMatrix, frame.Input2, flags);
         }
 
-        public override bool TryTargetOrAttach(SceneObject item, bool dryRun)
+        public override bool TryLink(SceneObject item, bool dryRun)
         {
             // Only one block can be loaded at a time.
             if (FindChild<MaterialBlock>() != null)

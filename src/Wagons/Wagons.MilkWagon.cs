@@ -56,7 +56,7 @@ namespace Wagons
 			state.PushAll(ProgressSprite, PassengerBinding, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()
@@ -64,7 +64,7 @@ namespace Wagons
 			return ItemKind.Milk;
 		}
 
-		public override bool CanAcceptLamp(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
 			return item is Creature;
 		}
@@ -90,7 +90,7 @@ namespace Wagons
 			{
 				// Rises only when the boosted level is above the upgrade level: 0.05 per second
 				// per passenger, 0.10 with one extra boosted level.
-				return 0.05f * (1 + Math.Max(0, GetBoostedLevel() - GetUpgradeLevel()));
+				return 0.05f * (1 + Math.Max(0, GetBoostedLevel() - GetLevel()));
 			}
 		}
 
@@ -98,7 +98,7 @@ namespace Wagons
 		{
 			// Level 0 holds 2 units, level 1 holds 4, level 2 holds 6, which matches the six stage
 			// models.
-			get { return 2 + GetUpgradeLevel() * 2; }
+			get { return 2 + GetLevel() * 2; }
 		}
 
 		public int PassengerCount
@@ -125,7 +125,7 @@ namespace Wagons
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.Create<string, string>("2", "+" + (GetUpgradeLevel() * 2).ToString()),
+				PairFactory.Create<string, string>("2", "+" + (GetLevel() * 2).ToString()),
 				PairFactory.Create<string, string>("Emoji/Cow", null)
 			};
 		}
@@ -248,7 +248,7 @@ namespace Wagons
 			// Replacing the passenger list from the network goes through SetPassengers, so the
 			// detach and attach steps still run.
 			PassengerBinding = NetSerializers.Create<Creature>(Priority.High, wagon => (wagon as MilkWagon).passengers,
-				SetPassengers, ResolveContext);
+				SetPassengers, FindById);
 			// The base update queue is released and replaced with one that syncs the commodity
 			// flags as a byte.
 			updateQueue.TryRelease();
@@ -298,7 +298,7 @@ namespace Wagons
 			}
 		}
 
-		protected override bool TryDrink(bool mustManuallyBeAccepted, bool mustBeVisible, Worker drinker)
+		protected override bool TryRelease(bool mustManuallyBeAccepted, bool mustBeVisible, Worker drinker)
 		{
 			// A player who already has a speed boost cannot drink.
 			if (Milk >= 1f && !drinker.HasSpeedBoost())
@@ -353,7 +353,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int level = GetUpgradeLevel() + 1;
+			int level = GetLevel() + 1;
 			if (level >= 3)
 				level = 3;
 			if (level <= 1)
@@ -365,19 +365,19 @@ namespace Wagons
 					AnimationData.Type.Idle);
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Update(state);
+			base.Attach(state);
 
 			List<Creature> gone = new List<Creature>();
 			foreach (Creature passenger in passengers)
 			{
 				// A passenger is dropped when removed, when it gets another parent, or when it
 				// strays 4 units away.
-				if (passenger.IsRemoved || passenger.Parent != null
+				if (passenger.Removed || passenger.Parent != null
 					|| (passenger.WorldPosition - WorldPosition).LengthSquared() >= MaxLeashDistanceSquared)
 				{
 					gone.Add(passenger);
@@ -492,13 +492,13 @@ namespace Wagons
 			return false;
 		}
 
-		public override void DrawMilk(Matrix grounded, Matrix basic, FrameContext state, Permissions permissions)
+		public override void Draw(Matrix grounded, Matrix basic, FrameContext state, Permissions permissions)
 		{
-			base.DrawMilk(grounded, basic, state, permissions);
+			base.Draw(grounded, basic, state, permissions);
 
 			if (Milk > 0f)
 			{
-				if (GetUpgradeLevel() <= 1)
+				if (GetLevel() <= 1)
 				{
 					// Lower levels scale one milk mesh vertically by the fill ratio, for example 1
 					// of 2 units gives half height.
@@ -507,7 +507,7 @@ namespace Wagons
 
 					milkModel.Draw(grounded * milkTransform, state.Input2, permissions);
 				}
-				else if (GetUpgradeLevel() == 2)
+				else if (GetLevel() == 2)
 				{
 					// At level 2 whole units pick a stage model; less than one unit shows nothing.
 					int stage = (int) Milk;

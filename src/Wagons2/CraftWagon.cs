@@ -136,7 +136,7 @@ namespace Wagons2
             onPendingCraftChanged = NetSerializers.A<SceneObject>(Priority.Low, (Context q) => (q as CraftWagon).pendingCraft, delegate (Context q, SceneObject value)
             {
                 pendingCraft = value;
-            }, d);
+            }, FindById);
             onCraftingChanged = LqFactory.Create<bool>(Priority.High, (Context q) => IsActive(), delegate (Context q, bool value)
             {
                 (q as CraftWagon).SetActive(value);
@@ -172,11 +172,11 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A placement is refused outright while IsBurning() or IsBroken() holds, even when the piece would fit.
+        /// A placement is refused outright while IsBlocked() or IsInactive() holds, even when the piece would fit.
         /// </summary>
-        public override bool CanAcceptPlacement(Worker pk, SceneObject v)
+        public override bool CanInteractWith(Worker pk, SceneObject v)
         {
-            if (IsBurning() || IsBroken())
+            if (IsBlocked() || IsInactive())
             {
                 return false;
             }
@@ -186,26 +186,26 @@ namespace Wagons2
                 return true;
             }
 
-            return base.CanAcceptPlacement(pk, v);
+            return base.CanInteractWith(pk, v);
         }
 
         /// <summary>
         /// Gives nothing while the wagon is flagged as crafting, otherwise the first finished
         /// piece.
         /// </summary>
-        public override SceneObject GetPendingCraft()
+        public override SceneObject FindSelectable()
         {
             if (IsActive())
             {
                 return null;
             }
 
-            return TakeCraftOutput();
+            return FindSelectableRoot();
         }
 
         public bool CanHoldPiece(SceneObject v)
         {
-            if (IsBurning() || IsBroken())
+            if (IsBlocked() || IsInactive())
             {
                 return false;
             }
@@ -323,9 +323,9 @@ namespace Wagons2
             }
         }
 
-        public override SceneObject TakeCraftOutput()
+        public override SceneObject FindSelectableRoot()
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -343,9 +343,9 @@ namespace Wagons2
             return null;
         }
 
-        public override bool TryAcceptPiece(SceneObject v, bool dryRun)
+        public override bool TryLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -380,22 +380,22 @@ namespace Wagons2
                 return true;
             }
 
-            return base.TryAcceptPiece(v, dryRun);
+            return base.TryLink(v, dryRun);
         }
 
         /// <summary>
         /// Hands back a finished piece only when the given piece can also be taken in; the piece
         /// returned is not removed here.
         /// </summary>
-        public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
+        public override SceneObject ResolveLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
 
             SceneObject nn = null;
-            nn = TakeCraftOutput();
+            nn = FindSelectableRoot();
             if (nn == null)
             {
                 return null;
@@ -408,7 +408,7 @@ namespace Wagons2
                 return nn;
             }
 
-            if (TryAcceptPiece(v, dryRun))
+            if (TryLink(v, dryRun))
             {
                 return nn;
             }
@@ -416,9 +416,9 @@ namespace Wagons2
             return null;
         }
 
-        public override bool CanAcceptPiece(SceneObject v)
+        public override bool CanLinkTo(SceneObject v)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -442,9 +442,9 @@ namespace Wagons2
             return false;
         }
 
-        public override void TickCraft(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
-            if (!IsBurning())
+            if (!IsBlocked())
             {
                 // Arrangement only sets a flag, so StartCraftIfReady runs once on the next tick
                 // and not in the middle of rearranging.
@@ -464,12 +464,12 @@ namespace Wagons2
                 }
             }
 
-            base.TickCraft(q);
+            base.Attach(q);
         }
 
-        public override void RenderCraft(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.RenderCraft(q);
+            base.UpdateVisuals(q);
             // Where DCR does not hold, the timer is driven from the synced pendingCraft: it runs
             // while a piece is pending and stops once it is cleared.
             if (!DCR)
@@ -489,20 +489,20 @@ namespace Wagons2
             // Ties the crafting animation to the timer so its frames follow the 3.2 s progress.
             if (craftTimer.IsRunning() && pendingCraft != null)
             {
-                pendingCraft.RenderState.A(false);
-                pendingCraft.RenderState.A(AnimationData.Type.Craft);
-                pendingCraft.RenderState.A(craftTimer, true);
+                pendingCraft.RenderState.SetLooping(false);
+                pendingCraft.RenderState.Play(AnimationData.Type.Craft);
+                pendingCraft.RenderState.SyncTo(craftTimer, true);
             }
 
             foreach (TrackPiece item in FindIdleOutputs())
             {
-                item.RenderState.A(AnimationData.Type.IdleCraft);
+                item.RenderState.Play(AnimationData.Type.IdleCraft);
             }
         }
 
-        public override void BeginArrangement()
+        public override void ArrangeCargo()
         {
-            base.BeginArrangement();
+            base.ArrangeCargo();
             arrangementPending = true;
             Vector3 vector3 = standardSlotOffset;
             Vector3 vector2 = railSlotOffset;
@@ -518,16 +518,16 @@ namespace Wagons2
                     if (block.GetKind() == MaterialBlock.MaterialKind.Stone)
                     {
                         block.Position2 = vector2;
-                        block.RenderState.A(AnimationData.Type.Idle);
+                        block.RenderState.Play(AnimationData.Type.Idle);
                         // Each block moves the next one up by its own rendered height, so blocks
                         // of different heights stack without overlap.
-                        vector2 += new Vector3(0f, 0f, block.RenderState.d());
+                        vector2 += new Vector3(0f, 0f, block.RenderState.GetHeight());
                     }
                     else if (block.GetKind() == MaterialBlock.MaterialKind.Wood)
                     {
                         block.Position2 = vector3;
-                        block.RenderState.A(AnimationData.Type.Idle);
-                        vector3 += new Vector3(0f, 0f, block.RenderState.d());
+                        block.RenderState.Play(AnimationData.Type.Idle);
+                        vector3 += new Vector3(0f, 0f, block.RenderState.GetHeight());
                     }
                 }
                 else if (item is TrackPiece)

@@ -17,7 +17,7 @@ namespace Wagons2
 	/// Physics prop built from an ItemDefinition: it expires after a set time, may explode or burst
 	/// into particles, is removed by view mode, and can bounce inside the screen.
 	/// </summary>
-	public sealed class Crate : PhysicsBody, IMovement, IUpdatable
+	public sealed class Crate : PhysicsBody, IMovement, Scripting.IUpdatable
 	{
 		private Countdown lifetime;
 
@@ -76,7 +76,7 @@ namespace Wagons2
 				Drag(definition.Friction);
 				Friction(definition.Restitution);
 				Mass(definition.Mass);
-				renderState = GetPrimaryService().GetModel(definition.Model);
+				renderState = GetPrimaryService().LoadModel(definition.Model);
 				if (definition.Ball)
 				{
 					// Ball items use BoundingBox.X as the circle size; boxes use X and Z.
@@ -92,7 +92,7 @@ namespace Wagons2
 			{
 				// Unknown names still get a model so the crate can be drawn until its first update
 				// destroys it.
-				renderState = GetPrimaryService().GetModel("Cow_1");
+				renderState = GetPrimaryService().LoadModel("Cow_1");
 			}
 		}
 
@@ -152,11 +152,11 @@ namespace Wagons2
 				// disappears.
 				if (definition.ExplosionRadiusOnTimeover > 0)
 				{
-					Spawn(new DynamiteBlast(WorldPosition, definition.ExplosionRadiusOnTimeover));
+					AddChild(new DynamiteBlast(WorldPosition, definition.ExplosionRadiusOnTimeover));
 				}
 				else if (definition.DeleteWithParticleExplosion)
 				{
-					Spawn(new ModelSpawner(WorldPosition, Velocity(), definition.Id));
+					AddChild(new ModelSpawner(WorldPosition, Velocity(), definition.Id));
 				}
 				Destroy(false);
 				return;
@@ -210,9 +210,9 @@ namespace Wagons2
 			return false;
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		public override void Add(FrameContext frame)

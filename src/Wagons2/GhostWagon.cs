@@ -18,9 +18,9 @@ namespace Wagons2
 		public GhostWagon() : base("GhostWagon_1", 1.6f, 0.75f, Switch.On)
 		{
 			this.Settled = false;
-			this.renderState.A(AnimationData.Type.IdleGhostWagon);
+			this.renderState.Play(AnimationData.Type.IdleGhostWagon);
 			this.Pinned = true;
-			this.coH = new Vector3(0f, 0f, 1.125f);
+			this.labelAnchor = new Vector3(0f, 0f, 1.125f);
 		}
 
 		public override void Serialize(ref LqBuffer buffer)
@@ -42,7 +42,7 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString())
+				PairFactory.Create<string, string>("1", "+" + this.GetLevel().ToString())
 			};
 		}
 

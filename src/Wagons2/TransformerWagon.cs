@@ -50,7 +50,7 @@ namespace Wagons2
 				return false;
 			}
 			MaterialBlock block;
-			if (ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && block.GetKind() != this.linkedCargo.GetKind())
+			if (ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && block.GetKind() != this.linkedCargo.GetKind())
 			{
 				return false;
 			}
@@ -108,9 +108,9 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.GetLevel()) - this.GetConversionTime(0))),
-				PairFactory.A<string, string>("3", "+" + this.GetLevel().ToString()),
-				PairFactory.A<string, string>("Emoji/Wood", "Emoji/Iron")
+				PairFactory.Create<string, string>(Strings.FormatSeconds(this.GetConversionTime(0)), Strings.FormatSeconds(this.GetConversionTime(this.GetLevel()) - this.GetConversionTime(0))),
+				PairFactory.Create<string, string>("3", "+" + this.GetLevel().ToString()),
+				PairFactory.Create<string, string>("Emoji/Wood", "Emoji/Iron")
 			};
 		}
 
@@ -148,7 +148,7 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("TransformerWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("TransformerWagon_" + level.ToString());
 		}
 
 		private int CountPendingCargo()
@@ -195,12 +195,12 @@ namespace Wagons2
 			}
 		}
 
-		public override bool CanAcceptTarget(SceneObject target)
+		public override bool CanTake(SceneObject target)
 		{
 			MaterialBlock block;
 			// Pending blocks must all share one kind, taken from the first pending block; the
 			// count check keeps the stack under GetCapacity (3 + level).
-			return ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && (this.CountPendingCargo() == 0 || this.GetFirstPendingCargo().GetKind() == block.GetKind()) && this.CountPendingCargo() < this.GetCapacity();
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && (this.CountPendingCargo() == 0 || this.GetFirstPendingCargo().GetKind() == block.GetKind()) && this.CountPendingCargo() < this.GetCapacity();
 		}
 
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
@@ -220,18 +220,18 @@ namespace Wagons2
 			return false;
 		}
 
-		public override bool TryAttach(SceneObject target, bool simulate)
+		public override bool TryLink(SceneObject target, bool simulate)
 		{
-			if (base.TryAttach(target, simulate))
+			if (base.TryLink(target, simulate))
 			{
 				return true;
 			}
-			if (this.IsBurning() || !this.CanAcceptTarget(target))
+			if (this.IsBlocked() || !this.CanTake(target))
 			{
 				return false;
 			}
 			MaterialBlock block;
-			if (ObjectLookup.A<MaterialBlock, SceneObject>(target, out block))
+			if (ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block))
 			{
 				if (!simulate)
 				{
@@ -260,9 +260,9 @@ namespace Wagons2
 			base.ReleaseCargo();
 		}
 
-		public override SceneObject FindNearestCargo(Vector3 position)
+		public override SceneObject PickAt(Vector3 position)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -287,7 +287,7 @@ namespace Wagons2
 
 		public SceneObject FindCargoOfKind(MaterialBlock.MaterialKind kind)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -301,20 +301,20 @@ namespace Wagons2
 			return null;
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
-			base.UpdateState(frame);
+			base.UpdateVisuals(frame);
 			this.particles.Position(this.WorldPosition + this.GetInputOffset());
 			this.particles.Update(frame, true);
-			if (this.IsBurning() && this.particles.IsActive())
+			if (this.IsBlocked() && this.particles.IsActive())
 			{
 				this.particles.Stop();
 			}
-			if (!this.IsBurning() && !this.particles.IsActive())
+			if (!this.IsBlocked() && !this.particles.IsActive())
 			{
 				this.particles.Restart();
 			}
-			if (!this.IsBurning())
+			if (!this.IsBlocked())
 			{
 				this.feedTimer.ApplyState(frame);
 			}
@@ -329,10 +329,10 @@ namespace Wagons2
 				this.feedTimer.Stop();
 				this.GetTertiaryService().PlaySoundByName("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
 			}
-			// Passing !DCq lets only the Z coordinate be set when DCq is true, leaving X and Y to
+			// Passing !IsMaster lets only the Z coordinate be set when IsMaster is true, leaving X and Y to
 			// be driven elsewhere.
-			this.LayoutCargo(!this.DCq);
-			if (this.DCq && !this.BEF)
+			this.LayoutCargo(!this.IsMaster);
+			if (this.IsMaster && !this.IsReplayed)
 			{
 				this.dropTimer.ApplyState(frame);
 				if (this.droppingCargo != null && !this.dropTimer.IsRunning())
@@ -362,7 +362,7 @@ namespace Wagons2
 				float fraction = this.feedTimer.GetRemainingFraction();
 				// Lowers the input stack by the height of the converting block as the feed timer
 				// runs, so it appears to sink into the wagon.
-				offset = fraction * this.GetInputOffset() + (1f - fraction) * (this.GetInputOffset() - new Vector3(0f, 0f, this.convertingCargo.RenderState.d()));
+				offset = fraction * this.GetInputOffset() + (1f - fraction) * (this.GetInputOffset() - new Vector3(0f, 0f, this.convertingCargo.RenderState.GetHeight()));
 			}
 			float height = 0f;
 			foreach (MaterialBlock block in this.GetPendingCargo())
@@ -375,7 +375,7 @@ namespace Wagons2
 				{
 					block.Position2 = offset + new Vector3(0f, 0f, height);
 				}
-				height += block.RenderState.d();
+				height += block.RenderState.GetHeight();
 			}
 			height = 0f;
 			// Walks converted blocks newest first, so the most recently converted block sits at
@@ -393,7 +393,7 @@ namespace Wagons2
 					{
 						converted.Position2 = this.outputOffset + new Vector3(0f, 0f, height);
 					}
-					height += converted.RenderState.d();
+					height += converted.RenderState.GetHeight();
 				}
 			}
 		}
@@ -402,10 +402,10 @@ namespace Wagons2
 		{
 		}
 
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
-			base.HandleInteraction(context);
-			if (!this.IsBurning())
+			base.Attach(context);
+			if (!this.IsBlocked())
 			{
 				this.conversionTimer.ApplyState(context);
 				int pending = this.CountPendingCargo();
@@ -430,11 +430,11 @@ namespace Wagons2
 					this.convertingCargo.SetKind((this.convertingCargo.GetKind() == MaterialBlock.MaterialKind.Stone) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Stone);
 					// Existing converted blocks are raised by the new block's height, since it
 					// takes the bottom slot of the output stack.
-					float height = this.convertingCargo.RenderState.d();
+					float height = this.convertingCargo.RenderState.GetHeight();
 					foreach (MaterialBlock block in this.convertedCargo)
 					{
 						block.Position2 = this.outputOffset + new Vector3(0f, 0f, height);
-						height += block.RenderState.d();
+						height += block.RenderState.GetHeight();
 					}
 					this.convertedCargo.Add(this.convertingCargo);
 					this.droppingCargo = this.convertingCargo;
@@ -448,16 +448,16 @@ namespace Wagons2
 			}
 		}
 
-		public override void OnRemoved()
+		public override void ArrangeCargo()
 		{
-			base.OnRemoved();
+			base.ArrangeCargo();
 			IEnumerable<MaterialBlock> children = this.GetChildren<MaterialBlock>();
 			foreach (MaterialBlock block in children)
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 			}
 			this.LayoutCargo(false);
-			if (this.DCq)
+			if (this.IsMaster)
 			{
 				// Drops converted entries no longer attached as children so the list matches what
 				// the wagon still carries.

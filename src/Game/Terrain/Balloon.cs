@@ -65,8 +65,8 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 			});
 	}
 	
-	public override void ReleaseChildren(){
-		base.ReleaseChildren();
+	public override void Destroy(){
+		base.Destroy();
 	}
 	/// <summary>
 	/// Starts 20 units up. Apply lowers it by 1 per second, so it lands after about 19.75 s at the
@@ -83,7 +83,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	private void LoadModels(){
 		trackModel = GetPrimaryService().GetModel("Track_1_straight" + Contracts.BiomeExtensions.GetSuffix(GetLayer()));
 		balloonModel = GetPrimaryService().GetModel("Balloon_1");
-		balloonModel.PlayAnimation(Contracts.AnimationData.Type.Respawn);
+		balloonModel.Play(Contracts.AnimationData.Type.Respawn);
 		renderState = GetPrimaryService().GetModel("Target_1");
 	}
 	
