@@ -123,7 +123,7 @@ namespace Screens {
 		}
 
 		protected void PlaceBarricades(GridPoint2 cell) {
-			PlaceEntity(new Rock(), cell.X, cell.Y - 1);
+			PlaceEntity(new Gameplay.Rock(), cell.X, cell.Y - 1);
 			PlaceEntity(new Breakable(), cell.X + 1, cell.Y - 1);
 			PlaceEntity(new Barrel(), cell.X + 2, cell.Y - 1);
 		}

@@ -150,7 +150,7 @@ namespace Screens {
 			// Pressing menu back while the connecting popup is up closes it. The region menu is
 			// then never opened, because OnConnectingClosed finds connectingPopup null.
 			if (connectingPopup != null && GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, null)) {
-				connectingPopup.g();
+				connectingPopup.ExitScreen();
 				connectingPopup = null;
 				GameApp.GetActiveScreen().H();
 			}
@@ -345,7 +345,7 @@ namespace Screens {
 			}
 			internal void OnConnectingClosed(bool result) {
 				if (owner.connectingPopup != null) {
-					owner.connectingPopup.g();
+					owner.connectingPopup.ExitScreen();
 					owner.connectingPopup = null;
 					owner.OpenRegionMenu(onRegionChosen, true, joinAfterChoice, options);
 				}

@@ -41,32 +41,32 @@ namespace Screens
 				var list = new List<LayoutElement>();
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Disabled), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Disabled, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Minimal), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Minimal, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Low), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Low, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Medium), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Medium, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.High), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.High, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Ultra), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Ultra, qualityButton);
 				}));
 
@@ -81,17 +81,17 @@ namespace Screens
 				var list = new List<LayoutElement>();
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Fullscreen), () =>
 				{
-					windowModePopup.g();
+					windowModePopup.ExitScreen();
 					ApplyWindowMode(StatisticsScope.Fullscreen, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Windowed), () =>
 				{
-					windowModePopup.g();
+					windowModePopup.ExitScreen();
 					ApplyWindowMode(StatisticsScope.Windowed, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.BorderlessWindowed), () =>
 				{
-					windowModePopup.g();
+					windowModePopup.ExitScreen();
 					ApplyWindowMode(StatisticsScope.BorderlessWindowed, windowButton);
 				}));
 				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
@@ -123,7 +123,7 @@ namespace Screens
 					var resolution = supportedResolutions[i];
 					list.Add(MenuFactory2.CreateActionItem(resolution.X.ToString() + "x" + resolution.Y.ToString(), () =>
 					{
-						resolutionPopup.g();
+						resolutionPopup.ExitScreen();
 						// The resolution is applied first and saved afterwards.
 						GameApp.ApplyResolution(resolution.X, resolution.Y);
 						GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", resolution.X);
