@@ -13,7 +13,7 @@ namespace Screens
     {
         private bool drawEnabled;
 
-        private ParticleEmitter emitter;
+        private Contracts.ParticleEmitter emitter;
 
         public override void Serialize(ref LqBuffer q)
         {
@@ -24,7 +24,7 @@ namespace Screens
         /// An emitter that is passed in inactive is restarted right away. A null emitter is
         /// accepted here, but Tick and Update would then throw.
         /// </summary>
-        public Emitter(ParticleEmitter q, bool r = false) : base(Switch.Off)
+        public Emitter(Contracts.ParticleEmitter q, bool r = false) : base(Switch.Off)
         {
             this.emitter = q;
             this.drawEnabled = r;

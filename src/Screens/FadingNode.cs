@@ -50,7 +50,7 @@ namespace Screens
 
 		private float holdDuration = 3f;
 
-		private readonly Tile tile;
+		private readonly Rendering.Tile tile;
 
 		private bool appearing = true;
 
@@ -76,7 +76,7 @@ namespace Screens
 			}
 		}
 
-		public Tile Controller
+		public Rendering.Tile Controller
 		{
 			get
 			{
@@ -101,7 +101,7 @@ namespace Screens
 			base.Initialize();
 		}
 
-		public FadingNode(bool appearing, Tile tile, MeshBuilder mesh, MeshBuilder baseBuilder, MeshBuilder overlayBuilder, MeshBuilder detailBuilder, bool upward = false, float delay = 1f)
+		public FadingNode(bool appearing, Rendering.Tile tile, MeshBuilder mesh, MeshBuilder baseBuilder, MeshBuilder overlayBuilder, MeshBuilder detailBuilder, bool upward = false, float delay = 1f)
 			: base(true, Priority.Medium, Switch.Off)
 		{
 			this.appearing = appearing;

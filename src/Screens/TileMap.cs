@@ -559,11 +559,11 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			builder = new TerritoryBuilder(this.InitialRegionTile, GetWidth(), GetHeight());
 		else
 			builder = new TerritoryBuilder(this.RebuildRegionTile, GetWidth(), GetHeight());
-		Dictionary<GridPoint2, Tile> regions = builder.BuildRegions(true, true, 4, false);
+		Dictionary<GridPoint2, Rendering.Tile> regions = builder.BuildRegions(true, true, 4, false);
 		fadingNodes = new List<FadingNode>();
 		// Regions are shared by many cells in the dictionary, so Distinct visits each region once;
 		// null entries are cells the builder left without a region.
-		foreach (Tile region in regions.Values.Distinct().Reverse()) {
+		foreach (Rendering.Tile region in regions.Values.Distinct().Reverse()) {
 			if (region == null)
 				continue;
 			float cameraX = view.Camera().GetFocusX() - 15f;
