@@ -10,11 +10,11 @@ namespace Callbacks
     {
         bool IsReady();
 
-        int GetRetryCount();
+        int GetSessionKeyLength();
 
         bool CanAccept(int count);
 
-        int GetCount();
+        int GetLastErrorCode();
 
         bool HasPending();
 
@@ -29,9 +29,9 @@ namespace Callbacks
 
         bool Exists(string name);
 
-        System.Threading.Tasks.Task<bool> ValidateAsync(string name, bool force);
+        System.Threading.Tasks.Task<bool> ConnectAsync(string name, bool force);
 
-        System.Collections.Generic.IReadOnlyCollection<Profiles.PlayerInfo> GetEntries();
+        System.Collections.Generic.IReadOnlyCollection<Profiles.PlayerInfo> GetPlayers();
 
         ServerEntry CreateView();
 
@@ -86,30 +86,30 @@ namespace Callbacks
         [System.Runtime.CompilerServices.SpecialName]
         void SetState(IndexHandler state);
 
-        char GetSeparator();
+        char GetRegionCode();
 
-        string Format(char separator);
+        string GetRegionForCode(char separator);
 
         void Clear();
 
         [System.Runtime.CompilerServices.SpecialName]
         string Title();
 
-        bool CanLock(string name, int count);
+        bool CreatePrivateRoom(string name, int count);
 
-        bool IsValidIndex(int index);
+        bool JoinRandomRoom(int index);
 
-        bool Accepts(int count);
+        bool CreatePublicRoom(int count);
 
-        void Rename(string name);
+        void JoinPrivateRoom(string name);
 
-        void Start();
+        void LeaveRoom();
 
         ClientIdentity Find(int index);
 
         int GetPriority();
 
-        int GetCapacity();
+        int GetLocalPlayerIndex();
 
         System.Collections.Generic.IReadOnlyCollection<ClientIdentity> GetMatches();
 
@@ -119,11 +119,11 @@ namespace Callbacks
 
         void Finish();
 
-        bool Accept(ServerEntry view);
+        bool UpdateRoom(ServerEntry view);
 
         void Pause();
 
-        void Seek(int position);
+        void SetRoomFlags(int position);
     }
 
     /// <summary>

@@ -95,7 +95,7 @@ namespace Entities
                 }
                 if (this.network.HasPending())
                 {
-                    var networkedPlayers = this.network.GetEntries();
+                    var networkedPlayers = this.network.GetPlayers();
                     bool allReady = true;
 
                     foreach (var player in networkedPlayers)
@@ -105,7 +105,7 @@ namespace Entities
                     if (allReady)
                     {
                         networkNode.Connection = RunState.Paused;
-                        this.network.Accept(networkNode);
+                        this.network.UpdateRoom(networkNode);
                     }
                 }
             }
@@ -143,7 +143,7 @@ namespace Entities
                 bool flag = this.owner.readyStates[this.worker];
                 if (this.owner.network != null)
                 {
-                    PlayerInfo info = this.worker.GetWorkerIds(this.owner.network.GetEntries());
+                    PlayerInfo info = this.worker.GetWorkerIds(this.owner.network.GetPlayers());
                     if (info != null)
                     {
                         flag = (info.State == NetworkPlayerState.Ready);

@@ -177,7 +177,7 @@ namespace Interop2
         {
         }
 
-        public Task<bool> ValidateAsync(string region, bool secure)
+        public Task<bool> ConnectAsync(string region, bool secure)
         {
             this.CheckState();
             this.Clear();
@@ -278,19 +278,19 @@ namespace Interop2
             nameServerHost = "ns.exitgames.com";
         }
 
-        public int GetRetryCount()
+        public int GetSessionKeyLength()
         {
             return 4;
         }
 
-        public bool Accepts(int lossThreshold)
+        public bool CreatePublicRoom(int lossThreshold)
         {
             return this.JoinRoomInternal("room" + this.GetLabel(), true, lossThreshold);
         }
 
         public string GetLabel()
         {
-            int roomCodeLetterLength = this.GetRetryCount();
+            int roomCodeLetterLength = this.GetSessionKeyLength();
             string roomCodeAllowedLetters = "123456789abcdefghjkmnorstuvwxyz";
             string roomCode = "";
             Random r = new Random();
@@ -304,7 +304,7 @@ namespace Interop2
             return roomCode;
         }
 
-        public bool CanLock(string roomCode, int lossThreshold)
+        public bool CreatePrivateRoom(string roomCode, int lossThreshold)
         {
             return this.JoinRoomInternal("room" + roomCode, false, lossThreshold);
         }
@@ -315,10 +315,10 @@ namespace Interop2
             return this.client.JoinOrCreateRoom(roomCode, newRoom, lossThreshold, 14, 0, (int)GameApp.GetCrossplayMode());
         }
 
-        public void Rename(string joinRegionCode)
+        public void JoinPrivateRoom(string joinRegionCode)
         {
             this.CheckState();
-            var expectedCountofSubstring = this.GetRetryCount();
+            var expectedCountofSubstring = this.GetSessionKeyLength();
             if (joinRegionCode.Length == expectedCountofSubstring)
             {
                 var roomName = "room" + joinRegionCode.Substring(0, expectedCountofSubstring);
@@ -326,7 +326,7 @@ namespace Interop2
             }
         }
 
-        public string Format(char codeRegion)
+        public string GetRegionForCode(char codeRegion)
         {
             switch (codeRegion)
             {
@@ -363,7 +363,7 @@ namespace Interop2
             return "";
         }
 
-        public char GetSeparator()
+        public char GetRegionCode()
         {
             return this.RegionToChar(this.Title());
         }
@@ -410,19 +410,19 @@ namespace Interop2
             return 'X';
         }
 
-        public bool Accept(ServerEntry roomConfig)
+        public bool UpdateRoom(ServerEntry roomConfig)
         {
             this.CheckState();
             GameApp.Profiler.SetFriendList(roomConfig);
-            return this.client.CreateRoom(roomConfig.ServerName, roomConfig.IsPrivate, roomConfig.IsVisible, this.GetEntries().Count, (int) (byte) roomConfig.Mode, (int) roomConfig.Connection, (int) roomConfig.Status, roomConfig.Port);
+            return this.client.CreateRoom(roomConfig.ServerName, roomConfig.IsPrivate, roomConfig.IsVisible, this.GetPlayers().Count, (int) (byte) roomConfig.Mode, (int) roomConfig.Connection, (int) roomConfig.Status, roomConfig.Port);
         }
 
-        public void Seek(int networkLag)
+        public void SetRoomFlags(int networkLag)
         {
             this.networkLag = networkLag;
         }
 
-        public bool IsValidIndex(int minimumProtocolVersion)
+        public bool JoinRandomRoom(int minimumProtocolVersion)
         {
             this.CheckState();
             string sqlLobbyFilter = string.Format("C0 < {0} AND C1 = {1} ", 5 - minimumProtocolVersion, 0);
@@ -439,7 +439,7 @@ namespace Interop2
             return this.client.JoinRandomRoom(sqlLobbyFilter);
         }
 
-        public void Start()
+        public void LeaveRoom()
         {
             this.CheckState();
             this.client.LeaveRoom();
@@ -451,7 +451,7 @@ namespace Interop2
             return this.client.GetLocalActorNumber();
         }
 
-        public int GetCapacity()
+        public int GetLocalPlayerIndex()
         {
             this.CheckState();
             int localActorNumber = this.GetPriority();
@@ -801,7 +801,7 @@ namespace Interop2
                     Log.Write("[Room] Player join id=" + channelId, Log.LogLevel.Info);
                     if (channelId == this.localPlayer.ActorNumber)
                     {
-                        if (this.GetEntries().Count > 4)
+                        if (this.GetPlayers().Count > 4)
                         {
                             Log.Write("Disconnect by user because ListRoomPlayers().Count > 0", Log.LogLevel.Info);
                             this.Restart();
@@ -843,7 +843,7 @@ namespace Interop2
             this.CheckState();
             if (this.cachedRoomInfo != null && this.HasPending())
             {
-                this.client.UpdatePlayerCount(this.GetEntries().Count, this.networkLag);
+                this.client.UpdatePlayerCount(this.GetPlayers().Count, this.networkLag);
             }
         }
 
@@ -1011,7 +1011,7 @@ namespace Interop2
             roomInfo.Status = (FailureCode) room.Status;
             roomInfo.Mode = (GameMode) (byte) room.Mode;
             roomInfo.Port = room.Port;
-            int regionCodeSubStrLength = this.GetRetryCount();
+            int regionCodeSubStrLength = this.GetSessionKeyLength();
             roomInfo.Address =
                 roomInfo.ServerName.Substring(roomInfo.ServerName.Length - regionCodeSubStrLength, regionCodeSubStrLength);
             this.cachedRoomInfo = roomInfo;
@@ -1065,7 +1065,7 @@ namespace Interop2
 
         public IReadOnlyCollection<PlayerInfo> GetLocalPlayers()
         {
-            IReadOnlyCollection<PlayerInfo> allPlayers = this.GetEntries();
+            IReadOnlyCollection<PlayerInfo> allPlayers = this.GetPlayers();
             List<PlayerInfo> filteredPlayers = new List<PlayerInfo>();
             foreach (PlayerInfo player in allPlayers)
             {
@@ -1078,7 +1078,7 @@ namespace Interop2
             return filteredPlayers;
         }
 
-        public IReadOnlyCollection<PlayerInfo> GetEntries()
+        public IReadOnlyCollection<PlayerInfo> GetPlayers()
         {
             if (this.roomPlayersReader == null)
             {
@@ -1152,7 +1152,7 @@ namespace Interop2
             RefreshRoomProperties();
         }
 
-        public int GetCount()
+        public int GetLastErrorCode()
         {
             return this.lastErrorCode;
         }

@@ -160,7 +160,7 @@ namespace Profiles {
         /// <param name="gameTime">Time since last Update() call.</param>
         private void SyncPlayers(GameTime gameTime) {
             _players.Clear();
-            _players.AddRange(GameApp.GetActiveScreen().GetEntries());
+            _players.AddRange(GameApp.GetActiveScreen().GetPlayers());
             Int32 localId = GameApp.GetActiveHost().GetTimeoutSeconds();
             NetworkClient host = GameApp.GetActiveHost();
 
@@ -353,23 +353,23 @@ namespace Profiles {
                     // local player count, while a client calls Rename with that address.
                     case PacketKind.Hello:
                         if (_startedAsMaster) {
-                            GameApp.GetActiveScreen().CanLock(_lastRoomInfo.Address, Protocols.GameSession.GetLocalCount());
+                            GameApp.GetActiveScreen().CreatePrivateRoom(_lastRoomInfo.Address, Protocols.GameSession.GetLocalCount());
                             return;
                         }
-                        GameApp.GetActiveScreen().Rename(_lastRoomInfo.Address);
+                        GameApp.GetActiveScreen().JoinPrivateRoom(_lastRoomInfo.Address);
                         return;
 
                     // On Error a new task checks whether the last room name can still be rejoined;
                     // the result is read at the top of Update.
                     case PacketKind.Error:
-                        _reconnectTask = GameApp.GetActiveScreen().ValidateAsync(_lastRoomName, true);
+                        _reconnectTask = GameApp.GetActiveScreen().ConnectAsync(_lastRoomName, true);
                         return;
 
                     case PacketKind.Ping:
                         _reconnecting = false;
                         if (_startedAsMaster) {
                             Log.Write("Restore room settings", Log.LogLevel.Info);
-                            GameApp.GetActiveScreen().Accept(_lastRoomInfo);
+                            GameApp.GetActiveScreen().UpdateRoom(_lastRoomInfo);
                         }
                         // If this peer started as a client but came back as host, the room cannot
                         // go on without the original host, so it leaves and restarts.
@@ -478,12 +478,12 @@ namespace Profiles {
                         // result screen.
                         if (level.IsAutoPlay()) {
                             roomInfo.Connection = RunState.Idle;
-                            GameApp.GetActiveScreen().Accept(roomInfo);
+                            GameApp.GetActiveScreen().UpdateRoom(roomInfo);
                             _leaveToLobby = true;
                             return;
                         }
                         roomInfo.Connection = RunState.Stopped;
-                        GameApp.GetActiveScreen().Accept(roomInfo);
+                        GameApp.GetActiveScreen().UpdateRoom(roomInfo);
                         return;
 
                     case RunState.Stopped:
@@ -507,7 +507,7 @@ namespace Profiles {
                         // units exist.
                         if (GameApp.GetActiveHost().GetIsConnected()) {
                             roomInfo.Connection = RunState.Paused;
-                            GameApp.GetActiveScreen().Accept(roomInfo);
+                            GameApp.GetActiveScreen().UpdateRoom(roomInfo);
                         }
                         if (_session.FindEntity<LevelBase>() != null) {
                             _session.FindEntity<LevelBase>().UpdateTimers();
@@ -547,7 +547,7 @@ namespace Profiles {
                 if (GameApp.GetActiveHost().GetServerInfo().IsPrivate != isOpen) {
                     Log.Write(String.Format("Set room open state to {0}", isOpen), Log.LogLevel.Info);
                     GameApp.GetActiveHost().GetServerInfo().IsPrivate = isOpen;
-                    GameApp.GetActiveScreen().Accept(GameApp.GetActiveHost().GetServerInfo());
+                    GameApp.GetActiveScreen().UpdateRoom(GameApp.GetActiveHost().GetServerInfo());
                 }
             }
 

@@ -111,17 +111,17 @@ namespace Profiles
             return "";
         }
 
-        public Task<bool> ValidateAsync(string name, bool force)
+        public Task<bool> ConnectAsync(string name, bool force)
         {
             return Task.FromResult(false);
         }
 
-        public bool CanLock(string name, int index)
+        public bool CreatePrivateRoom(string name, int index)
         {
             return false;
         }
 
-        public bool Accepts(int index)
+        public bool CreatePublicRoom(int index)
         {
             return false;
         }
@@ -151,7 +151,7 @@ namespace Profiles
         {
         }
 
-        public int GetCapacity()
+        public int GetLocalPlayerIndex()
         {
             return -1;
         }
@@ -164,7 +164,7 @@ namespace Profiles
         /// <summary>
         /// Returns a fixed 4, unlike the other getters here, which return -1.
         /// </summary>
-        public int GetRetryCount()
+        public int GetSessionKeyLength()
         {
             return 4;
         }
@@ -184,7 +184,7 @@ namespace Profiles
             return Callbacks.PacketKind.Timeout;
         }
 
-        public int GetCount()
+        public int GetLastErrorCode()
         {
             return 0;
         }
@@ -204,16 +204,16 @@ namespace Profiles
             return false;
         }
 
-        public void Rename(string name)
+        public void JoinPrivateRoom(string name)
         {
         }
 
-        public bool IsValidIndex(int index)
+        public bool JoinRandomRoom(int index)
         {
             return false;
         }
 
-        public void Start()
+        public void LeaveRoom()
         {
         }
 
@@ -227,7 +227,7 @@ namespace Profiles
             return new Callbacks.ClientIdentity[] { };
         }
 
-        public IReadOnlyCollection<PlayerInfo> GetEntries()
+        public IReadOnlyCollection<PlayerInfo> GetPlayers()
         {
             return new PlayerInfo[] { };
         }
@@ -237,7 +237,7 @@ namespace Profiles
             return new Callbacks.ServerEntry[] { };
         }
 
-        public bool Accept(Callbacks.ServerEntry entry)
+        public bool UpdateRoom(Callbacks.ServerEntry entry)
         {
             return false;
         }
@@ -293,12 +293,12 @@ namespace Profiles
         {
         }
 
-        public char GetSeparator()
+        public char GetRegionCode()
         {
             return 'x';
         }
 
-        public string Format(char separator)
+        public string GetRegionForCode(char separator)
         {
             return "";
         }
@@ -332,7 +332,7 @@ namespace Profiles
         {
         }
 
-        public void Seek(int position)
+        public void SetRoomFlags(int position)
         {
         }
     }

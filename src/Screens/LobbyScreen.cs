@@ -316,7 +316,7 @@ namespace Screens
             char regionCode = key.Substring(keyLength, 1)[0];
             this.sessionKey = key.Substring(0, keyLength);
             string region = GameApp.GetActiveScreen().GetRegionForCode(regionCode);
-            GameApp.GetActiveScreen().Disconnect();
+            GameApp.GetActiveScreen().Restart();
             this.connectTask = GameApp.GetActiveScreen().ConnectAsync(region, false);
         }
 
@@ -341,7 +341,7 @@ namespace Screens
                 }
                 if (!GetLobbyState().GetIsHandshaking()) {
                     if (!connect) return;
-                    GameApp.GetActiveScreen().Disconnect();
+                    GameApp.GetActiveScreen().Restart();
                     this.connectTask = GameApp.GetActiveScreen().ConnectAsync(null, false);
                     return;
                 }

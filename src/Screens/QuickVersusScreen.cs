@@ -553,7 +553,7 @@ public class QuickVersusScreen : Effects.LevelBase
 				{
 					statisticsRecorded = true;
 					int team = GetLeadingTeam();
-					int[] playerIds = GameApp.GetActiveScreen().k().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
+					int[] playerIds = GameApp.GetActiveScreen().GetPlayers().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
 						.ToArray();
 					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickVsWins, StatisticsCategory.awD, 1f, null, playerIds);
 				}

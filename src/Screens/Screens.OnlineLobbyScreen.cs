@@ -124,11 +124,11 @@ namespace Screens {
 		/// </summary>
 		void ApplyRegion(string name) {
 			if (name == "cn") {
-				GameApp.SetActiveScreen(GameApp.GetActiveScreen().A(true));
+				GameApp.SetActiveScreen(GameApp.GetActiveScreen().Configure(true));
 			} else {
-				GameApp.SetActiveScreen(GameApp.GetActiveScreen().A(false));
+				GameApp.SetActiveScreen(GameApp.GetActiveScreen().Configure(false));
 			}
-			GameApp.GetActiveScreen().A(name);
+			GameApp.GetActiveScreen().Exists(name);
 		}
 		/// <summary>
 		/// Runs every update. It refreshes the region label when settings change, handles back-out
@@ -152,7 +152,7 @@ namespace Screens {
 			if (connectingPopup != null && GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, null)) {
 				connectingPopup.ExitScreen();
 				connectingPopup = null;
-				GameApp.GetActiveScreen().H();
+				GameApp.GetActiveScreen().Clear();
 			}
 			if (!string.IsNullOrEmpty(pendingJoinTarget)) {
 				// The target is cleared after the join call, so each queued target is used exactly
@@ -190,7 +190,7 @@ namespace Screens {
 			connectingPopup = new OptInPanel(ms);
 			connectingPopup.aXi = true;
 			GameContext.GetCurrent().GetRenderer().AddScreen(connectingPopup);
-			GameApp.GetActiveScreen().A(new Action<bool>(state.OnConnectingClosed));
+			GameApp.GetActiveScreen().Subscribe(new Action<bool>(state.OnConnectingClosed));
 		}
 		/// <summary>
 		/// Lists the active screen's regions sorted by CompareRegions. The auto entry goes first
@@ -200,7 +200,7 @@ namespace Screens {
 			if (!regionMenuOpen) {
 				regionMenuOpen = true;
 				StackPanel ms = new StackPanel();
-				List<RegionCode> list = new List<RegionCode>(GameApp.GetActiveScreen().h());
+				List<RegionCode> list = new List<RegionCode>(GameApp.GetActiveScreen().GetItems());
 				if (LobbyCallbacks.RegionComparer == null) {
 					LobbyCallbacks.RegionComparer = new Comparison<RegionCode>(LobbyCallbacks.Instance.CompareRegions);
 				}
@@ -223,7 +223,7 @@ namespace Screens {
 		void StartLobby(UpdateContext context, bool privateLobby, bool timeAttack = false) {
 			LobbyScreen oH = null;
 			if (privateLobby) {
-				oH = new LobbyScreen(GameApp.GetActiveScreen().d(), true);
+				oH = new LobbyScreen(GameApp.GetActiveScreen().GetLabel(), true);
 			} else {
 				if (Analytics.BannedFromLobbies) {
 					if (LobbyCallbacks.NoOpBanNotice == null) {
