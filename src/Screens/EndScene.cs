@@ -213,7 +213,7 @@ namespace Screens
 				}
 				else
 				{
-					IReadOnlyCollection<PlayerInfo> players = controller.GetEntries();
+					IReadOnlyCollection<PlayerInfo> players = controller.GetPlayers();
 					foreach (PlayerInfo player in players)
 					{
 						Worker foundWorker = null;
