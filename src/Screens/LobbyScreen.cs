@@ -185,13 +185,13 @@ namespace Screens
             }
         }
 
-        public Mode Difficulty()
+        public Contracts.Mode Difficulty()
         {
-            Mode difficulty = this.FindChild<DifficultyPicker>()?.SelectedValue() ?? Mode.Option1;
+            Contracts.Mode difficulty = this.FindChild<DifficultyPicker>()?.SelectedValue() ?? Contracts.Mode.Option1;
             return difficulty;
         }
 
-        public void SetDifficulty(Mode difficulty)
+        public void SetDifficulty(Contracts.Mode difficulty)
         {
             DifficultyPicker picker = this.FindChild<DifficultyPicker>();
             if (picker != null) {
@@ -382,7 +382,7 @@ namespace Screens
         /// it shows only a "connecting" text; the real lobby is built from UpdateNetwork after the
         /// room reports Idle.
         /// </summary>
-        public override void SpawnPlayers()
+        public override void BuildItems()
         {
             if (Bot != null) {
                 Bot.ResetPose();
