@@ -75,7 +75,7 @@ namespace Screens
 			qualityButton.SetWidth(2.5f);
 			menu.Add(qualityButton);
 			BackActionButton windowButton = null;
-			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.A(GameApp.GetWindowMode()), (q, r) =>
+			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.GetDisplayName(GameApp.GetWindowMode()), (q, r) =>
 			{
 				OptInPanel windowModePopup = null;
 				var list = new List<LayoutElement>();
@@ -108,7 +108,7 @@ namespace Screens
 				supportedResolutions = new List<GridPoint2>();
 				foreach (var displayMode in Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
 				{
-					var resolution = PairFactory.Create(displayMode.Width, displayMode.Height);
+					var resolution = (GridPoint2)PairFactory.Create(displayMode.Width, displayMode.Height);
 					// The adapter can report the same width and height more than once, so only the
 					// first of each size is kept.
 					if (!supportedResolutions.Contains(resolution))
@@ -164,7 +164,7 @@ namespace Screens
 			GameContext.GetCurrent().GetSettings().SetInt("windowmode", (int)mode);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.FullscreenResolution.X);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.FullscreenResolution.Y);
-			windowButton.SetText(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
+			windowButton.SetText(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.GetDisplayName(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();
 		}
@@ -184,15 +184,15 @@ namespace Screens
 		/// </summary>
 		private List<GridPoint2> supportedResolutions = new List<GridPoint2>
 		{
-			PairFactory.Create(3840, 2160),
-			PairFactory.Create(2048, 1080),
-			PairFactory.Create(1920, 1080),
-			PairFactory.Create(1920, 1200),
-			PairFactory.Create(1600, 1200),
-			PairFactory.Create(1024, 768),
-			PairFactory.Create(1440, 960),
-			PairFactory.Create(1440, 900),
-			PairFactory.Create(1280, 720)
+			(GridPoint2)PairFactory.Create(3840, 2160),
+			(GridPoint2)PairFactory.Create(2048, 1080),
+			(GridPoint2)PairFactory.Create(1920, 1080),
+			(GridPoint2)PairFactory.Create(1920, 1200),
+			(GridPoint2)PairFactory.Create(1600, 1200),
+			(GridPoint2)PairFactory.Create(1024, 768),
+			(GridPoint2)PairFactory.Create(1440, 960),
+			(GridPoint2)PairFactory.Create(1440, 900),
+			(GridPoint2)PairFactory.Create(1280, 720)
 		};
 
 		private BackActionButton resolutionButton;
