@@ -81,7 +81,7 @@ namespace Screens
             }
         }
 
-        public override void OnEnter()
+        public override void BuildItems()
         {
             // The privacy question is not asked on the first run. After it is shown once, the flag
             // keeps it from being asked again.

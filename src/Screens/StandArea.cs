@@ -186,7 +186,7 @@ namespace Screens
           // leaderboard is shown; two or more always count.
           if ((count > 0 && ((global::Protocols.GameContext.GetCurrent().GetShowChat() && !Slots.IsSet(this)) || global::Protocols.GameContext.GetCurrent().GetShowLeaderboard())) || count > 1)
           {
-            firstHint.SetVisible(firstHint.FindWorkerInside(q.Input.GetUnits()) != null);
+            firstHint.SetVisible(firstHint.FindInside(q.Input.GetUnits()) != null);
             // The countdown runs only when every worker is on the first stand.
             if (firstHint.GetWorkersInside(q.Input.GetUnits()).Count == count)
               r = true;
