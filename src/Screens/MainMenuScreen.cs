@@ -109,7 +109,7 @@ namespace Screens
 
             SetConditionValue("MainMenu");
 
-            // The screen is cleared before pages are rebuilt, because OnEnter runs again every
+            // The screen is cleared before pages are rebuilt, because BuildItems runs again every
             // time the menu is entered.
             ResetState();
             Reset();
