@@ -166,6 +166,22 @@ namespace F
 			return GR.Complete(new RecordWriter(28).Put(0, (byte)(found ? 1 : 0)).Put(4, leaderboard.Value).Put(12, score).Put(16, (byte)(changed ? 1 : 0)).Put(20, rankAfter).Put(24, rankBefore).Bytes);
 		}
 
+		/// <summary>The local user's score and global rank on a leaderboard; false before a first score.</summary>
+		public static bool GetLocalEntry(string leaderboardName, out int score, out int rank)
+		{
+			score = rank = 0;
+			lock (gate)
+			{
+				Dictionary<ulong, int> board;
+				int index = leaderboards.IndexOf(leaderboardName);
+				ulong user = D.DisplayInfo.B().Value;
+				if (index < 0 || !scores.TryGetValue((ulong)index + 1, out board) || !board.TryGetValue(user, out score))
+					return false;
+				rank = Rank(board, user);
+				return true;
+			}
+		}
+
 		private static int Rank(Dictionary<ulong, int> board, ulong user)
 		{
 			int score = board[user];
