@@ -20,7 +20,7 @@ using Protocols;
 
 namespace Effects
 {
-	public class ThrownProjectile : SceneNode, IMovement, IUpdatable
+	public class ThrownProjectile : SceneNode, IMovement, Scripting.IUpdatable
 	{
 		protected Sender Motion;
 
@@ -32,7 +32,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.BEE);
+			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.Slot);
 		}
 
 		public Scripting.Layer Layer() { return Scripting.Layer.Front; }
@@ -73,7 +73,7 @@ namespace Effects
 			// The throw sound plays once, on the first update.
 			if (!hasPlayedSound)
 			{
-				GameContext.GetCurrent().GetUserSession().A("sfx_bandit_throws", WorldPosition, context.Input.c(WorldPosition), null);
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_throws", WorldPosition, context.Input.c(WorldPosition), null);
 				hasPlayedSound = true;
 			}
 

@@ -30,7 +30,7 @@ namespace Gameplay
 		/// </summary>
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsAlwaysVisible()
@@ -44,7 +44,7 @@ namespace Gameplay
 			// ApplyTerrain reads IsActivated.
 			activated = value;
 			ApplyTerrain();
-			if (DCq)
+			if (IsMaster)
 			{
 				// OR-assignment: activating can set Settled, deactivating never clears it.
 				Settled |= value;
@@ -78,7 +78,7 @@ namespace Gameplay
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
 			// finds that parent and DCq holds.
-			if (GetLayer() == Kind.Option6 && ObjectLookup.A(Parent, out worldObject) && DCq)
+			if (GetLayer() == Kind.Option6 && ObjectLookup.TryCast(Parent, out worldObject) && DCq)
 			{
 				worldObject.Hidden = true;
 				Settled = false;
@@ -157,9 +157,9 @@ namespace Gameplay
 				}
 				break;
 			}
-			if (renderState.c() != null)
+			if (renderState.GetMesh() != null)
 			{
-				renderState.c().aUf = true;
+				renderState.GetMesh().aUf = true;
 			}
 			maskModel = GetPrimaryService().A("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just
@@ -175,14 +175,14 @@ namespace Gameplay
 		{
 			// Spawns at the top of the model, offset half a unit left and one unit down from
 			// there.
-			A((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
+			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
 		public void AttachFloppy()
 		{
 			Floppy floppy = new Floppy();
 			floppy.Parent = this;
-			A((Context)floppy);
+			AddChild((Context)floppy);
 		}
 	}
 }

@@ -40,7 +40,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(DrawBinding, fuseSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.Push(DrawBinding, fuseSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public int GetFuseCount()
@@ -82,7 +82,7 @@ namespace Gameplay
 
 		public Dynamite(int count = 0)
 		{
-			Emitter.Scale(Vector3.One * 0.1f);
+			Emitter.Scale = Vector3.One * 0.1f;
 			Emitter.sizeFunc = ((Loader loader) => Vector3.One * 0.08f);
 			this.SetFuseCount(count);
 			Selectable = true;
@@ -97,7 +97,7 @@ namespace Gameplay
 			if (!linked)
 			{
 				renderState.A(Animation);
-				if (!Cooldown.IsRunning())
+				if (!Cooldown.IsRunning)
 				{
 					Arm();
 				}
@@ -126,9 +126,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void Attach(UpdateContext context)
+		public override void Apply(UpdateContext context)
 		{
-			base.Attach(context);
+			base.Apply(context);
 			// Registers as a blocker once after being moved by an IAffected; the flag stops repeat
 			// registration.
 			if (pendingRegistration)
@@ -138,7 +138,7 @@ namespace Gameplay
 			}
 			// The exploded statistic is sent once per dynamite, and only when a throwing worker is
 			// known.
-			if (Cooldown.IsExpired() && !statisticsReported && thrower != null)
+			if (Cooldown.IsExpired && !statisticsReported && thrower != null)
 			{
 				statisticsReported = true;
 				StatisticsUpdate.Schedule(this, StatisticsType.DynamiteExploded, StatisticsCategory.Sum, 1f, thrower);
@@ -173,7 +173,7 @@ namespace Gameplay
 				if (GetFuseCount() >= 1 && GetFuseCount() <= 2 && (position - WorldPosition).LengthSquared() >= innerRadiusSquared)
 				{
 					PropertyState tree;
-					if (ObjectLookup.A(target, out tree))
+					if (ObjectLookup.TryCast(target, out tree))
 					{
 						tree.ChopOnce();
 						if (GetFuseCount() == 1)
@@ -183,7 +183,7 @@ namespace Gameplay
 						continue;
 					}
 					ObjectProperty rock;
-					if (ObjectLookup.A(target, out rock))
+					if (ObjectLookup.TryCast(target, out rock))
 					{
 						rock.Mine();
 						if (GetFuseCount() == 1)
@@ -302,12 +302,12 @@ namespace Gameplay
 			{
 				StatisticsUpdate.Schedule(this, StatisticsType.SnowmenBlownUp, StatisticsCategory.Sum, snowmanCount, thrower);
 			}
-			A(new DynamiteBlast(WorldPosition, BlastSize));
+			AddChild(new DynamiteBlast(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> hit in hits)
 			{
 				SceneObject source = hit.First;
 				Vector3 origin = hit.Second;
-				A(new ModelExplosion(source.RenderState.c(), origin, source.Velocity(), source.Position()));
+				AddChild(new ModelExplosion(source.RenderState.c(), origin, source.Velocity(), source.Position()));
 			}
 			// Scans a 2B by 2B grid of offsets from -B to B-1 and keeps cells strictly inside
 			// radius B; B=2 covers 12 cells.
@@ -327,7 +327,7 @@ namespace Gameplay
 						// Only cells whose DCY is above zero get a sprite.
 						if (map.GetTileAtCell(cellX, cellY).DCY > 0f)
 						{
-							A(new EffectSprite(PairFactory.Create(cellX, cellY), false));
+							AddChild(new EffectSprite(PairFactory.Create(cellX, cellY), false));
 						}
 					}
 				}

@@ -24,7 +24,7 @@ namespace Gameplay
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace Gameplay
             if (isFirst)
             {
                 var porte = new TrackPiece();
-                ((Context)this).A((Context)porte);
+                ((Context)this).AddChild((Context)porte);
                 ((SceneNode)porte).Parent = this;
                 // The entrance is fixed and not selectable, so it only moves with this piece and
                 // can't be picked on its own.
@@ -164,9 +164,9 @@ namespace Gameplay
             watcher?.AssignUnit(this);
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         /// <summary>
@@ -222,7 +222,7 @@ namespace Gameplay
                 result.IsFixed = true;
                 ((SceneObject)result).Selectable = false;
                 result.SetEnds(porte.GetEnds());
-                ((Context)this).A((Context)result);
+                ((Context)this).AddChild((Context)result);
                 // Each track is added to this context before it is appended to the train.
                 train.TryAppendCar(result, true, true);
             }

@@ -24,11 +24,11 @@ namespace Gameplay
 	/// Friendly worker that walks to goalPosition, waves on arrival, and shows the trailer or
 	/// announcement banner according to the owner's state.
 	/// </summary>
-	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, IUpdatable
+	public class WorkerNpc : PhysicsBody, IRenderContext, IMovement, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public override bool IsVisibleToPlayer
@@ -159,9 +159,9 @@ namespace Gameplay
 			InvalidateMatrix();
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		private static FadeTransition CreateBanner(string text, bool centered)
@@ -184,7 +184,7 @@ namespace Gameplay
 		public override void Add(FrameContext frame)
 		{
 			base.Add(frame);
-			this.renderState.A(0.06f);
+			this.renderState.SetSpeed(0.06f);
 			// This acts only on a change, toggling showingTrailer so that each transition fades
 			// out the old banner and builds a new one exactly once.
 			if (this.owner.aR().b() != this.showingTrailer)
@@ -226,25 +226,25 @@ namespace Gameplay
 			{
 				if (this.carrying)
 				{
-					this.renderState.A(AnimationData.Type.Carry);
+					this.renderState.Play(AnimationData.Type.Carry);
 				}
 				else
 				{
-					this.renderState.A(AnimationData.Type.Walk);
+					this.renderState.Play(AnimationData.Type.Walk);
 				}
-				this.renderState.A(0.15f / Velocity2().Length());
+				this.renderState.SetSpeed(0.15f / Velocity2().Length());
 			}
 			else if (this.carrying)
 			{
-				this.renderState.A(AnimationData.Type.IdleCarry);
+				this.renderState.Play(AnimationData.Type.IdleCarry);
 			}
 			else if (Vector3.Distance(this.WorldPosition, this.goalPosition) <= 0.1f)
 			{
-				this.renderState.A(AnimationData.Type.Wave);
+				this.renderState.Play(AnimationData.Type.Wave);
 			}
 			else
 			{
-				this.renderState.A(AnimationData.Type.Idle);
+				this.renderState.Play(AnimationData.Type.Idle);
 			}
 			if (HeldPiece != null)
 			{
@@ -252,9 +252,9 @@ namespace Gameplay
 				{
 					// Children whose render state fails this check are synced to the worker's
 					// render state so that held pieces follow its animation.
-					if (!child.RenderState.A(29, RenderState.b(), RenderState))
+					if (!child.RenderState.IsSynced(29, RenderState.GetAnimationType(), RenderState))
 					{
-						child.RenderState.a(this.renderState);
+						child.RenderState.Match(this.renderState);
 					}
 				}
 			}
@@ -262,8 +262,8 @@ namespace Gameplay
 
 		public override void Remove(FrameContext frame)
 		{
-			// Once the owner is DCs, the worker removes itself instead of drawing.
-			if (this.owner.DCs)
+			// Once the owner is Removed, the worker removes itself instead of drawing.
+			if (this.owner.Removed)
 			{
 				this.F(true);
 				return;
@@ -281,7 +281,7 @@ namespace Gameplay
 
 		public void Attach(UpdateContext context)
 		{
-			if (this.owner.DCs)
+			if (this.owner.Removed)
 			{
 				this.F(true);
 				return;
@@ -311,7 +311,7 @@ namespace Gameplay
 
 		private const int MaxCountdown = 30;
 
-		private ParticleEmitter emitter;
+		private Contracts.ParticleEmitter emitter;
 
 		private string message = "";
 

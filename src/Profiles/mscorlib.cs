@@ -343,15 +343,15 @@ namespace Statistics
     public class SyncFactory
     {
         /// <summary>
-        /// F() runs first unless BEI is already set, so the buffer read by A below is ready before
+        /// Initialize runs first unless the context is initialized, so the buffer Serialize fills is ready before
         /// the record is built.
         /// </summary>
         public static SyncRecord Create(Scripting.Context context, bool bound)
         {
-            if (!context.BEI)
-                context.F();
+            if (!context.IsInitialized)
+                context.Initialize();
             Callbacks.LqBuffer records = default(Callbacks.LqBuffer);
-            context.A(ref records);
+            context.Serialize(ref records);
             return new SyncRecord(context, ref records, bound);
         }
     }
@@ -399,7 +399,7 @@ namespace Statistics
 
         public int Id()
         {
-            return this.context.DCT;
+            return this.context.EntityId;
         }
 
         /// <summary>
@@ -480,13 +480,13 @@ namespace Statistics
             }
             if (GameApp.GetActiveScreen() != null)
             {
-                if (this.context.Bo() || this.context.DCO.a(this.context))
+                if (this.context.Bo() || this.context.Slots.a(this.context))
                 {
                     if (sender.Kind == Callbacks.Priority.Low)
                     {
                         // A Low sender is allowed only when the active screen's priority equals
                         // the value the context reports for -1.
-                        return GameApp.GetActiveScreen().GetPriority() == this.context.DCO.a(-1, this.context);
+                        return GameApp.GetActiveScreen().GetPriority() == this.context.Slots.a(-1, this.context);
                     }
                     return sender.Kind == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
                 }
@@ -704,7 +704,7 @@ namespace Statistics
         {
             builder.Append(this.context.ToString());
             builder.Append(" id=");
-            builder.Append(this.context.DCT);
+            builder.Append(this.context.EntityId);
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {
@@ -717,7 +717,7 @@ namespace Statistics
             System.Text.StringBuilder builder = new System.Text.StringBuilder();
             builder.Append(this.context.ToString());
             builder.Append(" id=");
-            builder.Append(this.context.DCT);
+            builder.Append(this.context.EntityId);
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {

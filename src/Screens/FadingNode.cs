@@ -18,7 +18,7 @@ using Support;
 
 namespace Screens
 {
-	internal class FadingNode : SceneNode, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor, IRenderContext
+	internal class FadingNode : SceneNode, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext
 	{
 		private Countdown startDelay;
 
@@ -234,12 +234,12 @@ namespace Screens
 		public void Disable()
 		{
 			DetachChildren();
-			F(false);
+			Destroy(false);
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			if (baseMesh != null)
 			{
 				baseMesh.Dispose3();

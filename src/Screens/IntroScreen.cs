@@ -32,11 +32,11 @@ namespace Screens
 
 		public override void Attach(UpdateContext a)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}
-			if (a.Input.aG().Count > 0)
+			if (a.Input.GetUnits().Count > 0)
 			{
 				if (GameContext.GetCurrent().GetDebugMode())
 				{
@@ -67,7 +67,7 @@ namespace Screens
 
 					s.Parent = this;
 					s.Position2 = new Vector3(0f, -8.5f, 0f);
-					A(s);
+					AddChild(s);
 					logoTimer.Restart(LogoInterval);
 				}
 			}

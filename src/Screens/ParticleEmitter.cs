@@ -149,7 +149,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		// An owner that is no longer present ends the emitter immediately.
 		if ((owner != null) && !owner.DCS)
 		{
-			this.F(false);
+			this.Destroy(false);
 			return;
 		}
 		GameTime time = frame.Time;
@@ -211,7 +211,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			{
 				if (overTimeCountdown.IsExpired())
 				{
-					F(false);
+					Destroy(false);
 					return;
 				}
 				// During over-time only the last spawned particle keeps moving; it is the one that
@@ -241,7 +241,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			}
 			else
 			{
-				this.F(false);
+				this.Destroy(false);
 			}
 		}
 	}
@@ -315,7 +315,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			// Spawns on a random vertex of the model, falling back to the owner's model, then
 			// clears it so the particle is drawn as a sprite.
 			model = model ?? owner.RenderState;
-			ColoredVertex vertex = model.c().F().A(random);
+			ColoredVertex vertex = model.GetMesh().F().A(random);
 			if (!settings.RandomPosition)
 			{
 				vector = settings.Radius * vertex.Position;
@@ -424,7 +424,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			frame.Input2.A(particles[index].Sprite);
 			return;
 		}
-		List<MeshNode> list = model.C();
+		List<MeshNode> list = model.GetFrames();
 		// Model particles step through mesh frames by age, clamped to the last frame at end of
 		// life.
 		int frameIndex = (int)((1f - particles[index].NormalizedAge()) * (float)list.Count());

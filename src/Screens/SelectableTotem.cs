@@ -10,7 +10,7 @@ namespace Screens
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, StateSync);
+            buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, Slot);
         }
 
         public SelectableTotem() : base(null, Vector3.Zero, Vector3.Zero, Vector3.One, Profiles.ParticleEmitter.EmitterPreset.Default)
@@ -20,7 +20,7 @@ namespace Screens
         /// <summary>
         /// Takes its model, position, velocity and scale from the piece it replaces.
         /// </summary>
-        public SelectableTotem(Game.Terrain.ScrewPart part) : base(part.RenderState.GetModel(), part.WorldPosition, part.Velocity(), part.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
+        public SelectableTotem(Game.Terrain.ScrewPart part) : base(part.RenderState.GetMesh(), part.WorldPosition, part.Velocity(), part.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
         {
         }
 

@@ -72,7 +72,7 @@ namespace Wagons2
                 {
                     value.RenderState.A(AnimationData.Type.IdleCraft);
                 }
-            }, d);
+            }, FindById);
             railSlotChanged = NetSerializers.A<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot2, delegate (Context q, MaterialBlock value)
             {
                 (q as RailCraftWagon).craftSlot2 = value;
@@ -80,11 +80,11 @@ namespace Wagons2
                 {
                     value.RenderState.A(AnimationData.Type.IdleCraft);
                 }
-            }, d);
+            }, FindById);
             outputChanged = NetSerializers.A<SceneObject>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftOutput, delegate (Context q, SceneObject value)
             {
                 (q as RailCraftWagon).craftOutput = value;
-            }, d);
+            }, FindById);
             // Senders are created before base.Initialize, the reverse of CraftWagon.
             base.Initialize();
         }
@@ -103,20 +103,20 @@ namespace Wagons2
             craftingHolder = new Countdown(3f, Priority.Low, null, false);
         }
 
-        public override bool CanAcceptPlacement(Worker pk, SceneObject v)
+        public override bool CanInteractWith(Worker pk, SceneObject v)
         {
-            if (CanAcceptDynamite(v))
+            if (CanTake(v))
             {
                 return true;
             }
 
-            return base.CanAcceptPlacement(pk, v);
+            return base.CanInteractWith(pk, v);
         }
 
         /// <summary>
         /// While the crafting timer runs the output counts as not ready and nothing is offered.
         /// </summary>
-        public override SceneObject GetPendingCraft()
+        public override SceneObject FindSelectable()
         {
             if (craftingHolder.IsRunning())
             {
@@ -130,19 +130,19 @@ namespace Wagons2
         /// Accepts a block only when its kind has a free slot; anything that is not a MaterialBlock
         /// is refused.
         /// </summary>
-        public override bool CanAcceptDynamite(SceneObject v)
+        public override bool CanTake(SceneObject v)
         {
             if (v is MaterialBlock)
             {
-                return CanHoldKind((v as MaterialBlock).GetKind());
+                return CanAcceptKind((v as MaterialBlock).GetKind());
             }
 
             return false;
         }
 
-        public override bool CanHoldKind(MaterialBlock.MaterialKind supplyType)
+        public override bool CanAcceptKind(MaterialBlock.MaterialKind supplyType)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -193,7 +193,7 @@ namespace Wagons2
             railSlotChanged.Remove(this);
             // The sound is keyed by this wagon, so CancelRailCraft can find and stop the same
             // sound instance.
-            GetTertiaryService().PlaySoundByName("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + GetTrain().ah());
+            GetTertiaryService().PlaySoundByName("sfx_train_rail_crafting", new Vector3?(WorldPosition), GetLayer(), "TrainCrafting" + GetTrain().GetPathId());
         }
 
         /// <summary>
@@ -204,15 +204,15 @@ namespace Wagons2
         {
             if (!HasBothSlots())
             {
-                GetTertiaryService().GetSoundHandle("TrainCrafting" + GetTrain().ah()).Stop(false);
+                GetTertiaryService().GetSoundHandle("TrainCrafting" + GetTrain().GetPathId()).Stop(false);
             }
         }
 
         protected override void ApplyTerrain()
         {
             base.ApplyTerrain();
-            // Where DCq holds, stored track pieces follow the wagon's layer after every update.
-            if (DCq)
+            // Where IsMaster holds, stored track pieces follow the wagon's layer after every update.
+            if (IsMaster)
             {
                 foreach (TrackPiece item in GetChildren<TrackPiece>())
                 {
@@ -221,11 +221,11 @@ namespace Wagons2
             }
         }
 
-        public override SceneObject TakeOutput()
+        public override SceneObject FindSelectableRoot()
         {
             // Selectable is cleared even when nothing is returned.
             Selectable = false;
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -241,9 +241,9 @@ namespace Wagons2
             return null;
         }
 
-        public override bool TryAcceptPiece(SceneObject v, bool dryRun)
+        public override bool TryLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -265,7 +265,7 @@ namespace Wagons2
                         craftSlot2 = block;
                         craftSlot2.Parent = this;
                         craftSlot2.Position2 = railSlotOffset;
-                        craftSlot2.RenderState.A(AnimationData.Type.IdleCraft);
+                        craftSlot2.RenderState.Play(AnimationData.Type.IdleCraft);
                         railSlotChanged.Remove(this);
                         // Filling the second slot crafts right away, inside this call.
                         if (craftSlot2 != null && craftSlot1 != null)
@@ -284,7 +284,7 @@ namespace Wagons2
                         craftSlot1 = block;
                         craftSlot1.Parent = this;
                         craftSlot1.Position2 = craftSlotOffset;
-                        craftSlot1.RenderState.A(AnimationData.Type.IdleCraft);
+                        craftSlot1.RenderState.Play(AnimationData.Type.IdleCraft);
                         craftSlotChanged.Remove(this);
                         if (craftSlot2 != null && craftSlot1 != null)
                         {
@@ -295,15 +295,15 @@ namespace Wagons2
                     return true;
                 }
 
-                return base.TryAcceptPiece(v, dryRun);
+                return base.TryLink(v, dryRun);
             }
 
             return false;
         }
 
-        public override SceneObject ExchangePiece(SceneObject v, bool dryRun)
+        public override SceneObject ResolveLink(SceneObject v, bool dryRun)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return null;
             }
@@ -311,11 +311,11 @@ namespace Wagons2
             SceneObject nn = null;
             if (!dryRun)
             {
-                nn = TakeOutput();
+                nn = FindSelectableRoot();
             }
             else
             {
-                nn = GetPendingCraft();
+                nn = FindSelectable();
             }
 
             if (nn == null)
@@ -328,7 +328,7 @@ namespace Wagons2
                 return nn;
             }
 
-            if (TryAcceptPiece(v, dryRun))
+            if (TryLink(v, dryRun))
             {
                 return nn;
             }
@@ -343,9 +343,9 @@ namespace Wagons2
             return null;
         }
 
-        public override bool CanAcceptPiece(SceneObject v)
+        public override bool CanLinkTo(SceneObject v)
         {
-            if (IsBurning())
+            if (IsBlocked())
             {
                 return false;
             }
@@ -359,7 +359,7 @@ namespace Wagons2
                 {
                     block.Position2 = railSlotOffset;
                     block.Parent = this;
-                    block.RenderState.A(AnimationData.Type.IdleCraft);
+                    block.RenderState.Play(AnimationData.Type.IdleCraft);
                     return true;
                 }
 
@@ -367,7 +367,7 @@ namespace Wagons2
                 {
                     block.Position2 = craftSlotOffset;
                     block.Parent = this;
-                    block.RenderState.A(AnimationData.Type.IdleCraft);
+                    block.RenderState.Play(AnimationData.Type.IdleCraft);
                     return true;
                 }
 
@@ -377,9 +377,9 @@ namespace Wagons2
             return false;
         }
 
-        public override void TickCraft(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
-            if (!IsBurning())
+            if (!IsBlocked())
             {
                 craftingHolder.ApplyState(q);
                 if (craftingHolder.IsExpired())
@@ -390,22 +390,22 @@ namespace Wagons2
                 }
             }
 
-            base.TickCraft(q);
+            base.Attach(q);
         }
 
-        public override void RenderCraft(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.RenderCraft(q);
+            base.UpdateVisuals(q);
             if (craftingHolder.IsRunning() && craftOutput != null)
             {
-                craftOutput.RenderState.A(false);
-                craftOutput.RenderState.A(AnimationData.Type.Craft);
-                craftOutput.RenderState.A(craftingHolder, true);
+                craftOutput.RenderState.SetLooping(false);
+                craftOutput.RenderState.Play(AnimationData.Type.Craft);
+                craftOutput.RenderState.SyncTo(craftingHolder, true);
             }
             else if (!craftingHolder.IsRunning() && craftOutput != null)
             {
-                craftOutput.RenderState.A(AnimationData.Type.IdleCraft);
-                craftOutput.RenderState.A(true);
+                craftOutput.RenderState.Play(AnimationData.Type.IdleCraft);
+                craftOutput.RenderState.SetLooping(true);
             }
         }
     }

@@ -18,7 +18,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(this.effect, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public override void Initialize()
@@ -27,7 +27,7 @@ namespace Game.Terrain
             this.effect = NetSerializers.A<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
             {
                 ((CartLink)x).cart = y;
-            }, new Func<int, Context>(((Context)this).d));
+            }, new Func<int, Context>(((Context)this).FindById));
         }
 
         private int stackLimit;
@@ -110,7 +110,7 @@ namespace Game.Terrain
             SceneObject top = this.cart.FindChild<SceneObject>();
             if (top != null)
             {
-                if (top is IStatisticsFilter && (top as IStatisticsFilter).A(q, this.stackLimit))
+                if (top is IStatisticsFilter && (top as IStatisticsFilter).Accepts(q, this.stackLimit))
                 {
                     // When r is true this only checks; nothing is attached and the cart does not
                     // move.
