@@ -1147,7 +1147,7 @@ namespace Screens
             if (this.isOnline && GameApp.GetActiveHost().GetServerInfo() != null) {
                 // Online presence includes a "join" string made of the room address plus the
                 // region code, in the same form as the private session key.
-                GameApp.Profiler.UpdatePresence(this.isPublicRoom ? WagonKind.PublicLobby : WagonKind.PrivateLobby, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, "join " + GameApp.GetActiveHost().GetServerInfo().Address + GameApp.GetActiveScreen().GetRegionCode().ToString());
+                GameApp.Profiler.UpdatePresence(this.isPublicRoom ? WagonKind.Lobby : WagonKind.LobbyPrivate, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, "join " + GameApp.GetActiveHost().GetServerInfo().Address + GameApp.GetActiveScreen().GetRegionCode().ToString());
             } else {
                 GameApp.Profiler.UpdatePresence(WagonKind.Lobby, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, string.Empty);
             }
