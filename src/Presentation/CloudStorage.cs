@@ -110,8 +110,8 @@ namespace Presentation
 				System.Threading.Thread.Sleep(10000);
 				byte[] q=Contracts.StorageExtensions.ReadFileBytes(Owner,ReplayPath);
 				bool r=false;
-				string s=Statistics.GameApp.Profiler.a(-1);
-				string t=Statistics.GameApp.Profiler.A(IncludeScores);
+				string s=Statistics.GameApp.Profiler.GetUserId(-1);
+				string t=Statistics.GameApp.Profiler.GetAuthTicket(IncludeScores);
 				if(string.IsNullOrEmpty(t))
 				{
 					return System.Threading.Tasks.Task.FromResult(false);
@@ -338,8 +338,8 @@ namespace Presentation
 			}
 			AvatarUploadJob r=new AvatarUploadJob();
 			r.Owner=this;
-			r.Ticket=Statistics.GameApp.Profiler.A(false);
-			r.UserId=Statistics.GameApp.Profiler.a(-1);
+			r.Ticket=Statistics.GameApp.Profiler.GetAuthTicket(false);
+			r.UserId=Statistics.GameApp.Profiler.GetUserId(-1);
 			System.Threading.Tasks.Task.Run(r.Run);
 		}
 

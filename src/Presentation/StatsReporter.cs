@@ -81,7 +81,7 @@ namespace Presentation
                     {
                         // Throws if SetTicketProvider has not been called first, and the catch
                         // below then logs it as a send failure.
-                        string TicketString = Ticket.A(false);
+                        string TicketString = Ticket.GetAuthTicket(false);
                         // Data is placed inside the events array as it stands, so it must already
                         // be one or more valid JSON objects separated by commas.
                         var response = await Client.PostAsync(

@@ -341,11 +341,11 @@ namespace Profiles
             IGameClient client = GameApp.Profiler;
             // The handler is added here and removed in Exit. Delegate.Remove matches on target and
             // method, so the fresh delegate created there still removes this one.
-            client.A((StatusCallback)Delegate.Combine(client.A(), new StatusCallback(this.HandleCommand)));
-            GameApp.Profiler.a();
+            client.MessageCallback = (StatusCallback)Delegate.Combine(client.MessageCallback, new StatusCallback(this.HandleCommand));
+            GameApp.Profiler.MarkUpdatePending();
             if (!(this.mode is LobbyScreen))
             {
-                GameApp.Profiler.A(WagonKind.MainMenu, 0, (SaveCode)null, 0, (string)null);
+                GameApp.Profiler.UpdatePresence(WagonKind.MainMenu, 0, (SaveCode)null, 0, (string)null);
             }
             // From here on, the active mode is read from the session, not from this field.
             this.mode = null;
@@ -444,7 +444,7 @@ namespace Profiles
             this.session = null;
             this.mode = null;
             IGameClient client = GameApp.Profiler;
-            client.A((StatusCallback)Delegate.Remove(client.A(), new StatusCallback(this.HandleCommand)));
+            client.MessageCallback = (StatusCallback)Delegate.Remove(client.MessageCallback, new StatusCallback(this.HandleCommand));
         }
 
         /// <summary>
@@ -692,7 +692,7 @@ namespace Profiles
                 {
                     if (currentMode is OnlineLobbyScreen)
                     {
-                        GameApp.Profiler.A(this.joiningController.GetId(), new Action(this.AssignJoiningController));
+                        GameApp.Profiler.ScheduleCallback(this.joiningController.GetId(), new Action(this.AssignJoiningController));
                     }
                     else
                     {

@@ -185,7 +185,7 @@ namespace Profiles
 			bool flag = false;
 			foreach (System.Collections.Generic.KeyValuePair<string, Effects.Pair<string, System.Collections.Generic.List<int>>> item in player.Profile.BwK)
 			{
-				if (Statistics.GameApp.Profiler.A(item.Key, true))
+				if (Statistics.GameApp.Profiler.CanJoin(item.Key, true))
 				{
 					flag = true;
 					break;
