@@ -370,7 +370,7 @@ namespace Presentation
         /// Gifting needs the friend state to be non-zero; otherwise an error dialog explains that
         /// gifting is not possible.
         /// </summary>
-        public void MarkUpdatePending()
+        public void Connect()
         {
             if ((int)SteamFriends.a() == 0)
             {
@@ -424,7 +424,7 @@ namespace Presentation
                 }
             }
         }
-        public void StartSession()
+        public void MarkUpdatePending()
         {
             achievementsEnabled = true;
         }
@@ -435,7 +435,7 @@ namespace Presentation
         }
         public void ResetState()
         {
-            SteamUserStats.A();
+            SteamUserStats.A(true);
         }
         /// <summary>
         /// Only replies whose Owner is Option1 are processed. Unlocked names that are not
@@ -466,7 +466,7 @@ namespace Presentation
         }
         public void Reset()
         {
-            SteamUserStats.A(true);
+            SteamUserStats.A();
         }
         public bool TrySetStatistic(StatisticsType id, int value)
         {
@@ -648,7 +648,7 @@ namespace Presentation
         /// The file is read only if it exists; a read error leaves the current list unchanged.
         /// Empty lines are dropped and duplicates merge in the set.
         /// </summary>
-        public void Connect()
+        public void StartSession()
         {
             string text = null;
             if (!GameApp.FileStorage.Exists("blocklist.txt").Result)
