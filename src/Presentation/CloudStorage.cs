@@ -514,7 +514,7 @@ namespace Presentation
 
 		private void CheckLeaderboardAllowed(bool q,ref bool r)
 		{
-			r=!Protocols.GameContext.GetCurrent().GetSettings().A("AnonymizeLeaderboard",false);
+			r=!Protocols.GameContext.GetCurrent().GetSettings().GetBool("AnonymizeLeaderboard",false);
 			if(!r&q)
 			{
 				Statistics.MenuFactory2.CreateInfoDialog(Protocols.Strings.GetText(Protocols.Strings.Instance.Error),Protocols.Strings.GetText(Protocols.Strings.Instance.ActivateHighscoresInPrivacyPolicy),CallbackCache.OnPrivacyDenied ?? (CallbackCache.OnPrivacyDenied=CallbackCache.Instance.OnPrivacyNotice),false);
@@ -543,7 +543,7 @@ namespace Presentation
 			{
 				return System.Threading.Tasks.Task.FromResult(false);
 			}
-			if(t.Replay!=null&&t.Replay.Progress.D()==Contracts.Mode.Option4)
+			if(t.Replay!=null&&t.Replay.Progress.GetVariant()==Contracts.Mode.Option4)
 			{
 				return System.Threading.Tasks.Task.FromResult(false);
 			}
@@ -562,7 +562,7 @@ namespace Presentation
 					{
 						t.Replay=new Profiles.LoadOptions();
 						t.Replay.ReadFields(new System.IO.BinaryReader(v));
-						if(t.Replay.Progress.D()==Contracts.Mode.Option4)
+						if(t.Replay.Progress.GetVariant()==Contracts.Mode.Option4)
 						{
 							return System.Threading.Tasks.Task.FromResult(false);
 						}

@@ -385,7 +385,7 @@ namespace Presentation
             for (int count = SteamFriends.A(Fl.aAO), i = 0; i < count; i++)
             {
                 var id = SteamFriends.A(i, Fl.aAO);
-                ((ContainerBase)menu).AddChild(new PartyInviteItem(id, onSelected));
+                ((Profiles.ContainerBase)menu).AddChild(new PartyInviteItem(id, onSelected));
             }
             MenuFactory2.CreateMenuPopup(Strings.GetText(Strings.Instance.ChooseFriendToInviteToGame), menu, true);
         }

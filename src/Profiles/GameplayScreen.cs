@@ -45,7 +45,7 @@ namespace Profiles
         /// </summary>
         private static bool settingEnabled;
         private static Kind currentSetting;
-        private static Tuple<int, int, Mode> pendingHighscore;
+        private static Tuple<int, int, Contracts.Mode> pendingHighscore;
         private bool ambientPlaying;
         private Controller joiningController;
 
@@ -97,9 +97,9 @@ namespace Profiles
         /// Holds a single pending highscore. A second call before Update shows it overwrites the
         /// first, so only the latest one is displayed.
         /// </summary>
-        public static void QueueRequest(int q, int r, Mode s)
+        public static void QueueRequest(int q, int r, Contracts.Mode s)
         {
-            pendingHighscore = new Tuple<int, int, Mode>(q, r, s);
+            pendingHighscore = new Tuple<int, int, Contracts.Mode>(q, r, s);
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace Profiles
             base.LateUpdate(q);
             if (GameplayScreen.CurrentSetting() == Kind.Option6)
             {
-                bool flag2 = GameContext.GetCurrent().GetSettings().A("UnderwaterVision", true);
+                bool flag2 = GameContext.GetCurrent().GetSettings().GetBool("UnderwaterVision", true);
                 BlueprintRenderer settingsManager = GameContext.GetCurrent().GetViewManager();
                 if (flag2)
                 {
