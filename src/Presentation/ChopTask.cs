@@ -212,7 +212,7 @@ namespace Presentation
                 return null;
             }
             // Only runs while holding a Barrel or a Rock.
-            if (r.GetLayer() == null || !(r.GetLayer() is Barrel) && !(r.GetLayer() is Rock))
+            if (r.GetLayer() == null || !(r.GetLayer() is Barrel) && !(r.GetLayer() is Gameplay.Rock))
             {
                 return null;
             }

@@ -69,7 +69,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (worker.GetLayer() == null || !(worker.GetLayer() is Barrel) && !(worker.GetLayer() is Rock))
+            if (worker.GetLayer() == null || !(worker.GetLayer() is Barrel) && !(worker.GetLayer() is Gameplay.Rock))
                 return null;
 
             if (this.target == null || !this.target.CanInteractWith(worker, worker.GetLayer()))
