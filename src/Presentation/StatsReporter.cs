@@ -40,7 +40,7 @@ namespace Presentation
             Ticket = provider;
         }
 
-        public void OnItemEvent(Kind kind, ItemKind itemKind, int count, float value, bool flag)
+        public void SetItem(Kind kind, ItemKind itemKind, int count, float value, bool flag)
         {
         }
 
@@ -48,11 +48,11 @@ namespace Presentation
         {
         }
 
-        public void OnSessionStats(StatisticsRecord stats, SaveCode saveCode, int level, int score, bool completed, float duration, long time, int count, ToolKind tool)
+        public void SpawnWagon(StatisticsRecord stats, SaveCode saveCode, int level, int score, bool completed, float duration, long time, int count, ToolKind tool)
         {
         }
 
-        public void OnIdsReceived(List<long> ids)
+        public void RemoveWagons(List<long> ids)
         {
         }
 
