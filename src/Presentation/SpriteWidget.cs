@@ -34,7 +34,7 @@ namespace Presentation {
             return Scripting.Layer.Middle;
         }
 
-        public virtual void Render(Interop2.FrameContext context) {
+        public virtual void OnEvent(Interop2.FrameContext context) {
             if (context.Handled) {
                 return;
             }
@@ -84,7 +84,7 @@ namespace Presentation {
             }
         }
 
-        public virtual void Attach(Statistics.UpdateContext context) {
+        public virtual void Apply(Statistics.UpdateContext context) {
             this.Update(context.Time);
         }
 
