@@ -13,6 +13,7 @@ namespace Gameplay
     using Profiles;
     using Rendering;
     using Scripting;
+    using HardRock = Game.Terrain.HardRock;
     
     /// <summary>
     /// A rock tile that rebuilds its cell meshes on each draw, using State as the cell mask.

@@ -137,7 +137,7 @@ namespace Layout
                 {
                     for (int j = 0; j < GetRows(); j++)
                     {
-                        GetTiles()[i, j].Position3 = (GridPoint2)PairFactory.Create(i, j);
+                        GetTiles()[i, j].Position3 = (Discord.GridPoint2)PairFactory.Create(i, j);
                     }
                 }
             }

@@ -134,7 +134,7 @@ namespace Layout
                             int n = counters[info.Index]++;
                             if (info.Entries.Count > n)
                             {
-                                crater.PlaceContentAt(cmi, cmj, new Game.Terrain.CreditEntryTrigger(info.Entries[n].Name));
+                                crater.PlaceContentAt(cmi, cmj, new Game.Terrain.CreditEntryTrigger(new Discord.GridPoint2(info.Index, n)));
                                 ph.State.HasCredit = true;
                                 if (left is not null)
                                 {

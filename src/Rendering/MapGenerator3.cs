@@ -80,7 +80,7 @@ namespace Rendering {
 					TileBehavior behavior = new TileBehavior(template) {
 						kind = kinds[x, y]
 					};
-					tiles[x, y] = behavior.CreateTile((GridPoint2)PairFactory.Create((int)x, y), random, new Tower(height));
+					tiles[x, y] = behavior.CreateTile((Discord.GridPoint2)PairFactory.Create((int)x, y), random, new Tower(height));
 					// The radius is set after CreateTile has already run, so it cannot have
 					// affected the tile that was created.
 					if (behavior.kind == CullMode.Road) {
