@@ -23,13 +23,13 @@ namespace Entities
         public override void Attach(GameSession gameSession)
         {
             base.Attach(gameSession);
-            maps = new EntityFilter<TrackMap>(gameSession.GetEntities());
+            maps = new EntityFilter<TrackMap>(gameSession.GetEntityManager());
             contacts = new ContactResolver(gameSession);
         }
 
         private TrackMap GetMap()
         {
-            return maps.Items().First();
+            return maps.Items.First();
         }
 
         public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
@@ -39,7 +39,7 @@ namespace Entities
             contacts.Reset();
             ResolveContacts();
 
-            foreach (PhysicsBody label in TrackedItems())
+            foreach (PhysicsBody label in TrackedItems)
             {
                 if (!label.Settled || label.IsStatic || !label.IsSpawned || label.Parent != null)
                 {

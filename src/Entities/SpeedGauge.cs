@@ -46,7 +46,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)BEE);
+			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)Slot);
 		}
 
 		static SpeedGauge()
@@ -91,9 +91,9 @@ namespace Entities
 			base.Initialize();
 			SpeedValueBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedValueGetter ?? (SpeedGaugeCache.SpeedValueGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedValue)), SpeedGaugeCache.SpeedValueSetter ?? (SpeedGaugeCache.SpeedValueSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedValue)));
 			SpeedDeltaBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedDeltaGetter ?? (SpeedGaugeCache.SpeedDeltaGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedDelta)), SpeedGaugeCache.SpeedDeltaSetter ?? (SpeedGaugeCache.SpeedDeltaSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedDelta)));
-			TargetBinding = NetSerializers.A<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(d));
+			TargetBinding = NetSerializers.A<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(FindById));
 			ModeSource = LqFactory.Create<byte>(Priority.High);
-			if (DCq)
+			if (IsMaster)
 			{
 				ModeSource.Set((byte)mode, this);
 			}
@@ -128,7 +128,7 @@ namespace Entities
 			{
 				r = GetTarget().GetBrakingForce();
 			}
-			if (q.Input.aG().Any(SpeedGaugeCache.HasControlPredicate ?? (SpeedGaugeCache.HasControlPredicate = new Func<Worker, bool>(SpeedGaugeCache.Instance.IsControlSource))))
+			if (q.Input.GetUnits().Any(SpeedGaugeCache.HasControlPredicate ?? (SpeedGaugeCache.HasControlPredicate = new Func<Worker, bool>(SpeedGaugeCache.Instance.IsControlSource))))
 			{
 				r = GetTarget().GetMaxPowerForce();
 				s = 0f;
@@ -181,7 +181,7 @@ namespace Entities
 		/// </summary>
 		private void GetSpeedRange(UpdateContext q, Mode r, out float s, out float u)
 		{
-			int v = q.Input.aG().Count;
+			int v = q.Input.GetUnits().Count;
 			float w = EndlessRougeScene.GetDelayFor(v, Kind.Option1);
 			float x = EndlessRougeScene.GetDelayFor(v, q.Input.CPA[0].aJ());
 			s = 0.1f;
@@ -225,7 +225,7 @@ namespace Entities
 
 		public void UpdateColor(UpdateContext q)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}
@@ -258,9 +258,9 @@ namespace Entities
 			// at the first such worker.
 			if (IsWarning && q.Input != null)
 			{
-				for (int num = 0; num < q.Input.aG().Count; num++)
+				for (int num = 0; num < q.Input.GetUnits().Count; num++)
 				{
-					if (q.Input.aG()[num].GetLayer() is Locomotive && ((SceneObject)(q.Input.aG()[num].GetLayer() as Locomotive)).GetLayer() == Kind.Option8)
+					if (q.Input.GetUnits()[num].GetLayer() is Locomotive && ((SceneObject)(q.Input.GetUnits()[num].GetLayer() as Locomotive)).GetLayer() == Kind.Option8)
 					{
 						IsWarning = false;
 						return;

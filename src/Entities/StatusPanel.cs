@@ -69,14 +69,14 @@ namespace Entities {
     private void FindTrackedWorker(UpdateContext update) {
       // Looks again only once the tracked worker is gone or inactive, so the choice stays stable
       // across frames.
-      if (trackedWorker == null || trackedWorker.IsRemoved ||
+      if (trackedWorker == null || trackedWorker.Removed ||
           !((ComponentSlot<Worker>) trackedWorker.stateMachine).IsActive()) {
         trackedWorker = null;
         // Workers are searched only when there is exactly one train; otherwise the panel stays
         // hidden.
         if (update.Input.Trains.Count == 1) {
-          for (var i = 0; i < update.Input.GetWorkers().Count; i++) {
-            var worker = update.Input.GetWorkers()[i];
+          for (var i = 0; i < update.Input.GetUnits().Count; i++) {
+            var worker = update.Input.GetUnits()[i];
             if (((ComponentSlot<Worker>) worker.stateMachine).IsActive()) {
               trackedWorker = worker;
               break;

@@ -28,7 +28,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(wagonSignal, activeSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			buffer.PushAll(wagonSignal, activeSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public WagonBase GetWagon()
@@ -63,11 +63,11 @@ namespace Gameplay
 					if (DCS)
 					{
 						GameContext.GetCurrent().GetUserSession().A("sfx_shop_item_place", position, GetLayer(), null);
-						ParticleEmitter emitter = new ParticleEmitter(wagon.RenderState.c(), ParticleEmitter.EmitterPreset.Default);
-						emitter.Position(wagon.WorldPosition);
-						emitter.Velocity(wagon.Velocity());
+						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
+						emitter.Position = wagon.WorldPosition;
+						emitter.Velocity(wagon.Velocity);
 						emitter.Restart();
-						A((Context)new Emitter(emitter, false));
+						AddChild((Context)new Emitter(emitter, false));
 					}
 				}
 			}
@@ -79,7 +79,7 @@ namespace Gameplay
 			wagonSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as Hub).GetWagon(), delegate(Context entity, WagonBase value)
 			{
 				(entity as Hub).SetWagon(value);
-			}, d);
+			}, FindById);
 		}
 
 		public Hub(WagonBase wagon)
@@ -103,7 +103,7 @@ namespace Gameplay
 				{
 					// Adds the wagon as a child only when DCS is false on it, so it is not added
 					// twice.
-					A((Context)GetWagon());
+					AddChild((Context)GetWagon());
 				}
 				wagonSignal.Remove(this);
 			}

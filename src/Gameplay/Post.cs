@@ -52,7 +52,7 @@ namespace Gameplay
             ColumnCount = columns;
             SlotSpacing = spacing;
             ResetToFirstPage();
-            TitleLabel.A(Contracts.Hint.Alignment.BrU);
+            TitleLabel.SetAlignment(Contracts.Hint.Alignment.BrU);
             needsRedraw = true;
         }
 
@@ -62,7 +62,7 @@ namespace Gameplay
         /// </summary>
         public void SetMatrixValid(bool forward)
         {
-            if (DCq)
+            if (IsMaster)
             {
                 if (forward)
                 {
@@ -102,7 +102,7 @@ namespace Gameplay
         {
             needsRedraw = true;
             keepFilling = false;
-            if (DCq)
+            if (IsMaster)
             {
                 SetCurrentPage(0);
             }
@@ -129,7 +129,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public Scripting.Layer Layer()
@@ -169,11 +169,11 @@ namespace Gameplay
         /// </summary>
         private bool IsEligible(Worker worker)
         {
-            if (worker.stateMachine.A())
+            if (worker.stateMachine.IsActive())
             {
                 return false;
             }
-            if (!((Scripting.Context)worker).DCP)
+            if (!((Scripting.Context)worker).IsOwner)
             {
                 return false;
             }
@@ -199,12 +199,12 @@ namespace Gameplay
             // right is [p+6, p+12]; compact gives [p, p+2] and [p+10, p+12].
             Vector3 workerPosition = worker.WorldPosition;
             Vector3 postPosition = WorldPosition;
-            float zoneWidth = TitleLabel.H().X / 2f;
+            float zoneWidth = TitleLabel.GetSize().X / 2f;
             if (IsCompact)
             {
-                zoneWidth = TitleLabel.H().X / 6f;
+                zoneWidth = TitleLabel.GetSize().X / 6f;
             }
-            return workerPosition.X >= postPosition.X && workerPosition.X <= postPosition.X + zoneWidth && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.H().Y;
+            return workerPosition.X >= postPosition.X && workerPosition.X <= postPosition.X + zoneWidth && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.GetSize().Y;
         }
 
         private bool IsInRightZone(Worker worker)
@@ -215,12 +215,12 @@ namespace Gameplay
             }
             Vector3 workerPosition = worker.WorldPosition;
             Vector3 postPosition = WorldPosition;
-            float zoneWidth = TitleLabel.H().X / 2f;
+            float zoneWidth = TitleLabel.GetSize().X / 2f;
             if (IsCompact)
             {
-                zoneWidth = TitleLabel.H().X / 6f;
+                zoneWidth = TitleLabel.GetSize().X / 6f;
             }
-            return workerPosition.X >= postPosition.X + TitleLabel.H().X - zoneWidth && workerPosition.X <= postPosition.X + TitleLabel.H().X && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.H().Y;
+            return workerPosition.X >= postPosition.X + TitleLabel.GetSize().X - zoneWidth && workerPosition.X <= postPosition.X + TitleLabel.GetSize().X && workerPosition.Y <= postPosition.Y && workerPosition.Y >= postPosition.Y - TitleLabel.GetSize().Y;
         }
 
         public void Apply(Statistics.UpdateContext context)
@@ -234,9 +234,9 @@ namespace Gameplay
             // currently in a zone.
             TitleLabel.a(false);
             TitleLabel.B(false);
-            foreach (Worker item in context.Input.aG())
+            foreach (Worker item in context.Input.GetUnits())
             {
-                if (!((Scripting.Context)item).DCP)
+                if (!((Scripting.Context)item).IsOwner)
                 {
                     continue;
                 }
@@ -255,11 +255,11 @@ namespace Gameplay
                 }
                 if (IsInLeftZone(item))
                 {
-                    TitleLabel.a(true);
+                    TitleLabel.SetVisible(true);
                 }
                 else if (IsInRightZone(item))
                 {
-                    TitleLabel.B(true);
+                    TitleLabel.SetHighlighted(true);
                 }
                 // The press is consumed here. The left zone passes false and the right zone passes
                 // true, matching the forward flag of SetMatrixValid.
@@ -267,16 +267,16 @@ namespace Gameplay
                 {
                     if (IsInLeftZone(item))
                     {
-                        ((Scripting.Context)this).A(new Entities.ToggleBinding(this, false));
+                        ((Scripting.Context)this).AddChild(new Entities.ToggleBinding(this, false));
                     }
                     else if (IsInRightZone(item))
                     {
-                        ((Scripting.Context)this).A(new Entities.ToggleBinding(this, true));
+                        ((Scripting.Context)this).AddChild(new Entities.ToggleBinding(this, true));
                     }
                 }
                 if (item.GetAssignedController() != null && item.GetAssignedController().IsHeld(Callbacks.ControllerState.Button.MainAction) && (IsInLeftZone(item) || IsInRightZone(item)))
                 {
-                    TitleLabel.D();
+                    TitleLabel.Click();
                 }
             }
             if (IsCompact)
@@ -367,7 +367,7 @@ namespace Gameplay
         /// </summary>
         protected virtual void PopulatePage(Statistics.UpdateContext context, bool redrawButtons)
         {
-            if (!DCq)
+            if (!IsMaster)
             {
                 return;
             }

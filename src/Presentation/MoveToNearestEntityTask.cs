@@ -27,9 +27,9 @@ namespace Presentation
                 return null;
             }
             // target is null on the first tick; the check relies on HasPath being false then.
-            if (!HasPath() || target.IsRemoved)
+            if (!HasPath() || target.Removed)
             {
-                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsAssigned());
+                target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
                 LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, target.WorldPosition, null, 2.5f);
                 if (linkedList != null)
                 {

@@ -36,9 +36,9 @@ namespace Protocols
         private Interop2.ISaveManager saveManager;
         private GraphicsDevice graphicsDevice;
         private ContentManager content;
-        private Callbacks.ControllerManager menuController;
+        private Profiles.ProgressSaveData menuController;
         private DebugOverlay lobby;
-        private Profiles.ProgressSaveData worldState;
+        private Callbacks.ControllerManager worldState;
         private Statistics.StatisticsRegistry gameEvents;
         private Contracts.SavedSettings settings;
         private Callbacks.ClockSync replayRecorder;
@@ -214,7 +214,7 @@ namespace Protocols
                                             // manager, and the explosion is placed at the target
                                             // node's position and velocity. A missing node throws,
                                             // and the loop's catch handles it.
-                                            session.AddEntity(new Effects.ModelExplosion(GetCurrent().GetScreenManager().FindSlot(modelIndex), node.WorldPosition, node.Velocity(), node.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+                                            session.Add(new Effects.ModelExplosion(GetCurrent().GetScreenManager().FindSlot(modelIndex), node.WorldPosition, node.Velocity(), node.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
                                             break;
                                         }
                                     case "players":
@@ -226,9 +226,9 @@ namespace Protocols
                                             }
                                             GameContext.WriteLine("Player List:");
                                             GameContext.WriteLine("Name\tId\tPosX\tPosY\tModel\tModelId");
-                                            foreach (Gameplay.Worker worker in session.GetEntities<Gameplay.Worker>())
+                                            foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>())
                                             {
-                                                GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetLabel(), worker.Id, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.ModelName, worker.GetWorkerId()));
+                                                GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetLabel(), worker.EntityId, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.ModelName, worker.GetWorkerId()));
                                             }
                                             break;
                                         }
@@ -343,7 +343,7 @@ namespace Protocols
                                                             // becomes (-0.5, 0.5). The node's position is
                                                             // subtracted so that the result is a move relative
                                                             // to where the node is now.
-                                                            Vector3 offset = GetCurrent().GetViewManager().Camera().Unproject(new Vector2(screenPoint.X * 2f - 1f, 1f - screenPoint.Y * 2f)) - node.WorldPosition;
+                                                            Vector3 offset = GetCurrent().GetViewManager().Camera.Unproject(new Vector2(screenPoint.X * 2f - 1f, 1f - screenPoint.Y * 2f)) - node.WorldPosition;
                                                             // Z is zeroed so that only the X/Y position changes
                                                             // and the node keeps its height. The same is done in
                                                             // the two-argument form above.
@@ -451,14 +451,14 @@ namespace Protocols
         private static void DumpEntity(Scripting.Context entity)
         {
             StringBuilder stringBuilder = new StringBuilder();
-            stringBuilder.Append(string.Format("eid:{0}", entity.Id));
+            stringBuilder.Append(string.Format("eid:{0}", entity.EntityId));
             if (entity is Presentation.SceneNode node)
             {
                 stringBuilder.Append(string.Format("\tgPos:\t{0:0.00}\t{1:0.00}", node.WorldPosition.X, node.WorldPosition.Y));
                 stringBuilder.Append(string.Format("\tlPos:\t{0:0.00}\t{1:0.00}", node.Position2.X, node.Position2.Y));
                 if (node.Parent is Scripting.Context parent)
                 {
-                    stringBuilder.Append(string.Format("\tpEid:\t{0}\t{1}", parent.Id, parent.GetType().Name));
+                    stringBuilder.Append(string.Format("\tpEid:\t{0}\t{1}", parent.EntityId, parent.GetType().Name));
                 }
                 else
                 {
@@ -467,7 +467,7 @@ namespace Protocols
             }
             if (entity is Components.SceneObject sceneObject)
             {
-                stringBuilder.Append(string.Format("\tModel:\t{0}\t{1}", sceneObject.RenderState.ModelName, sceneObject.RenderState.GetModel().GetId()));
+                stringBuilder.Append(string.Format("\tModel:\t{0}\t{1}", sceneObject.RenderState.Name, sceneObject.RenderState.GetMesh().GetId()));
             }
             WriteLine(stringBuilder.ToString());
         }
@@ -480,7 +480,7 @@ namespace Protocols
                 // The label is the fixed text "T List:". It is not the name of the type that was
                 // asked for.
                 Log.Write("T List:", Log.LogLevel.Info);
-                foreach (T entity in session.GetEntities<T>())
+                foreach (T entity in session.EnumerateOfType<T>())
                 {
                     GameContext.DumpEntity(entity);
                 }
@@ -494,7 +494,7 @@ namespace Protocols
             // The context is made current before the services are built, so any constructor that
             // reads GetCurrent() sees this context.
             context.MakeCurrent();
-            context.SetMenuController(new Profiles.NullControllerManager());
+            context.SetWorldState(new Profiles.NullControllerManager());
             context.SetSettings(new Contracts.SavedSettings());
             context.SetScreenManager(new Profiles.GameScreen());
             context.SetUserSession(new Profiles.NullSoundManager());
@@ -502,7 +502,7 @@ namespace Protocols
             context.SetLobby(new DebugOverlay());
             context.SetGameEvents(new Statistics.StatisticsRegistry());
             context.SetRenderer(new Statistics.IRenderer(null));
-            context.SetWorldState(new Profiles.ProgressSaveData());
+            context.SetMenuController(new Profiles.ProgressSaveData());
             if (withClockSync)
             {
                 context.SetReplayRecorder(new Callbacks.ClockSync());
@@ -578,8 +578,8 @@ namespace Protocols
         private void Initialize(Func<ContentManager, Contracts.IGameHost> createHost)
         {
             SetGameEvents(new Statistics.StatisticsRegistry());
-            SetWorldState(new Profiles.ProgressSaveData());
-            GetWorldState().LoadProgress();
+            SetMenuController(new Profiles.ProgressSaveData());
+            GetMenuController().LoadProgress();
             SetSettings(new Contracts.SavedSettings());
             GetSettings().Load();
             // The settings keys differ from the fields they fill. Keep each key as it is, or
@@ -601,7 +601,7 @@ namespace Protocols
             SetScreenManager(createHost(GetContent()));
             SetRenderer(new Statistics.IRenderer(GetGraphicsDevice()));
             SetViewManager(new Support.BlueprintRenderer(GetGraphicsDevice()));
-            SetMenuController(new Callbacks.ControllerManager());
+            SetWorldState(new Callbacks.ControllerManager());
             SetUserSession(new Statistics.SoundManager());
             SetSaveManager(new Interop2.ISaveManager());
             SetReplayRecorder(new Callbacks.ClockSync());
@@ -621,8 +621,8 @@ namespace Protocols
             // instance is the current one.
             GetCurrent().GetGameEvents().ResetAndGet(Statistics.SortOrder.Ascending);
             GetCurrent().GetGameEvents().ResetAndGet(Statistics.SortOrder.Descending);
-            SetWorldState(new Profiles.ProgressSaveData());
-            GetWorldState().LoadProgress();
+            SetMenuController(new Profiles.ProgressSaveData());
+            GetMenuController().LoadProgress();
             SetSettings(new Contracts.SavedSettings());
             GetSettings().Load();
             SetSaveManager(new Interop2.ISaveManager());
@@ -779,13 +779,13 @@ namespace Protocols
         }
 
         [SpecialName]
-        public Callbacks.ControllerManager GetMenuController()
+        public Profiles.ProgressSaveData GetMenuController()
         {
             return menuController;
         }
 
         [SpecialName]
-        private void SetMenuController(Callbacks.ControllerManager value)
+        private void SetMenuController(Profiles.ProgressSaveData value)
         {
             menuController = value;
         }
@@ -803,13 +803,13 @@ namespace Protocols
         }
 
         [SpecialName]
-        public Profiles.ProgressSaveData GetWorldState()
+        public Callbacks.ControllerManager GetWorldState()
         {
             return worldState;
         }
 
         [SpecialName]
-        private void SetWorldState(Profiles.ProgressSaveData value)
+        private void SetWorldState(Callbacks.ControllerManager value)
         {
             worldState = value;
         }

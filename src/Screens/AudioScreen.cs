@@ -18,17 +18,17 @@ namespace Screens
             var sfxSlider = new VolumeSlider(Strings.Instance.SoundVolume, (int)Math.Round(soundManager.GetEffectiveEffectsVolume() * 100.0f), (a) =>
             {
                 soundManager.ApplyEffectsVolume(a / 100.0f);
-                GameContext.GetCurrent().GetSettings().a("soundvolume", a);
+                GameContext.GetCurrent().GetSettings().SetInt("soundvolume", a);
             });
             var musicSlider = new VolumeSlider(Strings.Instance.MusicVolume, (int)Math.Round(soundManager.GetEffectiveMusicVolume() * 100.0f), (a) =>
             {
 				soundManager.ApplyMusicVolume(a / 100.0f);
-				GameContext.GetCurrent().GetSettings().a("musicvolume", a);
+				GameContext.GetCurrent().GetSettings().SetInt("musicvolume", a);
             });
-            menu.A(sfxSlider);
-            menu.A(musicSlider);
+            menu.Add(sfxSlider);
+            menu.Add(musicSlider);
 
-            menu.A(this);
+            menu.Attach(this);
             SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());
@@ -44,6 +44,19 @@ namespace Screens
         private partial class VolumeSlider : SelectorControl<int>
         {
             private Action<int> valueChanged;
+
+            /// <summary>
+            /// Whole percents from 0 to 100, starting at value. valueChanged gets each later pick.
+            /// </summary>
+            public VolumeSlider(Strings.Instance label, int value, Action<int> valueChanged) : base(label, Switch.Off)
+            {
+                for (int percent = 0; percent <= 100; percent++)
+                {
+                    items.Add(new Callbacks.ItemSlot<int>(percent, percent.ToString()));
+                }
+                SelectIndex(value);
+                this.valueChanged = valueChanged;
+            }
 
             /// <summary>
             /// The callback runs after the base has updated the selection, so SelectedValue is the

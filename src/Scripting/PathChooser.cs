@@ -38,7 +38,7 @@ namespace Scripting
 					// The search stops at the first tile whose centre lies outside the view,
 					// recording it as Destination; the cost only counts rises, e.g. 2 to 5 costs
 					// 3, descents cost 0.
-					var dbl = Akm.Context.Input.Pathfinder.A(r, r.Position2, (Discord.GridPoint2 Abj) =>
+					var dbl = Akm.Context.Input.Pathfinder.FindPathToPredicate(r, r.Position2, (Discord.GridPoint2 Abj) =>
 					{
 						if (!Entities.TrackMap.IsInsideView(Akm.Context.Input.GetTileCenter(Abj)))
 						{
@@ -46,7 +46,7 @@ namespace Scripting
 							return true;
 						}
 						return false;
-					}, (Discord.GridPoint2 Abk, Discord.GridPoint2 Abl) => System.Math.Max(0, Abl.A() - Abk.A()), 30, -1, true);
+					}, (Discord.GridPoint2 Abk, Discord.GridPoint2 Abl) => System.Math.Max(0, Abl.X - Abk.X), 30, -1, true);
 					// No route within range ends this behavior by returning null.
 					if (dbl != null)
 					{

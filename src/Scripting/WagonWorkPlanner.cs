@@ -263,10 +263,10 @@ namespace Scripting {
                         }
                         if (wagon is Wagons2.BoxWagon) {
                             Wagons2.BoxWagon box = wagon as Wagons2.BoxWagon;
-                            if (box.CanAddOfKind(MaterialKind.Stone)) {
+                            if (box.CanAcceptKind(MaterialKind.Stone)) {
                                 this.stoneBoxWagons.Add(box);
                             }
-                            if (box.CanAddOfKind(MaterialKind.Wood)) {
+                            if (box.CanAcceptKind(MaterialKind.Wood)) {
                                 this.woodBoxWagons.Add(box);
                             }
                             context.woodCount += box.CountSecondary();
@@ -292,13 +292,13 @@ namespace Scripting {
                             context.hasStoneCargoNeed |= transformer.CanAcceptKind(MaterialKind.Stone);
                         } else {
                             if (wagon is Wagons2.DynamiteWagon2) {
-                                if ((wagon as Wagons2.DynamiteWagon2).GetPendingCraft() != null) {
+                                if ((wagon as Wagons2.DynamiteWagon2).FindSelectable() != null) {
                                     this.pickupWagons.Add(wagon);
-                                } else if ((wagon as Wagons2.DynamiteWagon2).CanHoldKind(MaterialKind.Stone)) {
+                                } else if ((wagon as Wagons2.DynamiteWagon2).CanAcceptKind(MaterialKind.Stone)) {
                                     this.dynamiteWagons.Add(wagon as Wagons2.DynamiteWagon2);
                                 }
                             } else if (wagon is Wagons2.DynamiteWagon) {
-                                if ((wagon as Wagons2.DynamiteWagon).GetPickupTarget() != null) {
+                                if ((wagon as Wagons2.DynamiteWagon).FindSelectable() != null) {
                                     this.pickupWagons.Add(wagon);
                                 }
                             } else if (wagon is Wagons.SlotMachineWagon) {
@@ -385,7 +385,7 @@ namespace Scripting {
                 Effects.LevelBase level = context.worker.IsOnGround();
                 if (level is Components.EndlessRougeScene) {
                     Screens.StandScreen stand = (level as Components.EndlessRougeScene).GetScoreboard();
-                    if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().I(), 0.9f)) {
+                    if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().GetPosition(), 0.9f)) {
                         behavior = null;
                     }
                     emote.AddBubble(stand.GetContinueButton());
@@ -394,7 +394,7 @@ namespace Scripting {
                     emote.SetItemStore(stand);
                 } else if (level is Screens.SandboxScreen) {
                     Screens.Station station = (level as Screens.SandboxScreen).GetEvaluator();
-                    if (!Entities.TrackMap.IsNearCenter(station.GetLobbyHint().I(), 0.9f)) {
+                    if (!Entities.TrackMap.IsNearCenter(station.GetLobbyHint().GetPosition(), 0.9f)) {
                         behavior = null;
                     }
                     emote.AddBubble(station.GetContinueHint());
@@ -1469,7 +1469,7 @@ namespace Scripting {
             if (this.showPlanOverlay && this.ShouldShowPlan(context)) {
                 foreach (Discord.GridPoint2 tile in this.pingRouteTiles) {
                     float offset = 0.52380955f;
-                    gridGroundModel.c().A(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
+                    gridGroundModel.GetMesh().A(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
                 }
             }
         }
@@ -1772,7 +1772,7 @@ namespace Scripting {
                 this.bridgeObject = this.step.context.routeMap.GetNodeAt(this.step.context.routeMap.GetTileCenter(tile), false) as Game.Terrain.MaterialBlock;
                 // The goal is a block the held block can stack onto, limited by the worker's carry
                 // capacity.
-                if (this.bridgeObject != null && (this.step.context.targetObject as Game.Terrain.MaterialBlock).CanStack(this.bridgeObject, this.step.context.worker.GetCarryCapacity())) {
+                if (this.bridgeObject != null && (this.step.context.targetObject as Game.Terrain.MaterialBlock).Accepts(this.bridgeObject, this.step.context.worker.GetCarryCapacity())) {
                     return true;
                 }
                 return false;
@@ -1874,7 +1874,7 @@ namespace Scripting {
                     cost += 10f;
                 }
                 Game.Terrain.TrackPiece track;
-                if (Support.ObjectLookup.A<Game.Terrain.TrackPiece, IMovable>(child, out track) && track.IsDisabled) {
+                if (Support.ObjectLookup.TryCast<Game.Terrain.TrackPiece, IMovable>(child, out track) && track.IsDisabled) {
                     return float.PositiveInfinity;
                 }
                 return cost + this.planner.EstimateStepCost(from, to);

@@ -28,10 +28,10 @@ namespace Wagons2
 
 		private void SetUp()
 		{
-			renderState = ((SceneObject) this).GetPrimaryService().A("Ghost_1");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Ghost_1");
 			ResetMovement();
 			stateTimer = new Countdown(2f, Priority.Low, null, false);
-			renderState.A(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 		}
 
 		public override void Initialize()
@@ -47,7 +47,7 @@ namespace Wagons2
 			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((GhostEnemy) entity).target = value;
-			}, new Func<int, Context>(((Context) this).d));
+			}, new Func<int, Context>(((Context) this).FindById));
 		}
 
 		public GhostEnemy() : base(0.6f, 1f, 0.9f, new Shape(0.4f))
@@ -97,9 +97,9 @@ namespace Wagons2
 					this.SetState(context, GhostState.Chase);
 					return;
 				}
-				// A target flagged DCs is dropped and broadcast as null, and the next update then
+				// A target flagged Removed is dropped and broadcast as null, and the next update then
 				// picks a fresh target.
-				if (target.DCs)
+				if (target.Removed)
 				{
 					target = null;
 					targetSender.Remove(this);
@@ -216,7 +216,7 @@ namespace Wagons2
 		public override void Add(FrameContext frame)
 		{
 			base.Add(frame);
-			renderState.A(AnimationData.Type.Idle);
+			renderState.Play(AnimationData.Type.Idle);
 			if (state == GhostState.Attack)
 			{
 				((SceneObject) this).Pinned = true;

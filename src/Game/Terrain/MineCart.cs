@@ -48,7 +48,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer q)
         {
-            q.PushAll(startSender, endSender, stateSender, progressSender, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+            q.PushAll(startSender, endSender, stateSender, progressSender, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -65,11 +65,11 @@ namespace Game.Terrain
             startSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).start, delegate (Context x, TrackSegment y)
             {
                 ((MineCart)x).SetStart(y);
-            }, new Func<int, Context>(((Context)this).d));
+            }, new Func<int, Context>(((Context)this).FindById));
             endSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).end, delegate (Context x, TrackSegment y)
             {
                 ((MineCart)x).SetEnd(y);
-            }, new Func<int, Context>(((Context)this).d));
+            }, new Func<int, Context>(((Context)this).FindById));
             progressSender = NetSerializers.A(Priority.High, (Context x) => ((MineCart)x).progress, delegate (Context x, float y)
             {
                 ((MineCart)x).progress = y;
@@ -148,7 +148,7 @@ namespace Game.Terrain
             this.InvalidateMatrix();
         }
 
-        public void Attach(UpdateContext q)
+        public void Apply(UpdateContext q)
         {
             // Carts that are held by a parent don't move on their own.
             if (this.Parent != null)
@@ -243,12 +243,12 @@ namespace Game.Terrain
             float num = 0f;
             foreach (SceneObject current in this.GetChildren<SceneObject>())
             {
-                current.RenderState.A(AnimationData.Type.IdleCart);
+                current.RenderState.Play(AnimationData.Type.IdleCart);
                 current.Position2 = new Vector3(0f, 0f, num);
-                num += current.RenderState.d();
+                num += current.RenderState.GetHeight();
                 if (num > 0.2f)
                 {
-                    num = current.RenderState.d();
+                    num = current.RenderState.GetHeight();
                 }
             }
         }

@@ -48,12 +48,12 @@ namespace Game.Terrain
 
         public void PlayOpenAnimation(FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Permissions.Combo139);
+            renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo139);
         }
 
         public void PlayCloseAnimation(FrameContext frame)
         {
-            renderState.A(TransformMatrix, frame.Input2, Permissions.Combo72);
+            renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo72);
         }
 
         public virtual void DrawStatus(FrameContext frame)
@@ -152,13 +152,13 @@ namespace Game.Terrain
 
         protected override void OnParentRemoved(IMovable parent)
         {
-            // When DCs holds, dropping plays no sound and keeps the current animation.
-            if (DCs)
+            // When Removed holds, dropping plays no sound and keeps the current animation.
+            if (Removed)
             {
                 return;
             }
             GetTertiaryService().A("sfx_tool_place", new Vector3?(WorldPosition), GetKind(), null);
-            renderState.A(restAnimation);
+            renderState.Play(restAnimation);
         }
 
         public Tool(string name, float warningDuration) : base(false, Priority.Medium, Switch.On)
