@@ -748,7 +748,7 @@ namespace Entities
             overlay.GetSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend);
             foreach (Rendering.IEventListener listener in eventListeners.Items)
             {
-                listener.OnEvent(frameContext);
+                listener.Draw(frameContext);
             }
             overlay.GetSpriteBatch().End();
         }

@@ -220,9 +220,9 @@ namespace Layout
         }
 
         public static GridPoint2 Unreachable = new GridPoint2(-1000, -1000);
-        public static byte Lookup1 = (byte)ObjectLookup.TryCast(1ul);
-        public static byte Lookup10 = (byte)ObjectLookup.TryCast(10ul);
-        public static byte Lookup100 = (byte)ObjectLookup.TryCast(100ul);
-        public static byte Lookup1000 = (byte)ObjectLookup.TryCast(1000ul);
+        public static byte Lookup1 = (byte)ObjectLookup.Log2(1ul);
+        public static byte Lookup10 = (byte)ObjectLookup.Log2(10ul);
+        public static byte Lookup100 = (byte)ObjectLookup.Log2(100ul);
+        public static byte Lookup1000 = (byte)ObjectLookup.Log2(1000ul);
     }
 }

@@ -14,7 +14,7 @@ namespace Layout;
 /// Row of text widgets drawn along the top of the screen; a widget that is not enabled ends the
 /// current row, so later widgets start a new line at the left edge.
 /// </summary>
-public class ToolbarPanel : Context, IEventListener
+public class ToolbarPanel : Context, Rendering.IEventListener
 {
 	private List<TextWidget> items = new List<TextWidget>();
 

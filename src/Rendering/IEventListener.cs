@@ -7,6 +7,6 @@ namespace Rendering
     /// </summary>
     public interface IEventListener
     {
-        void OnEvent(Interop2.FrameContext frame);
+        void Draw(Interop2.FrameContext frame);
     }
 }

@@ -18,6 +18,7 @@ using System.Linq;
 using System.Text;
 using Wagons;
 using Wagons2;
+using Mode = Contracts.Mode;
 
 namespace Rendering
 {

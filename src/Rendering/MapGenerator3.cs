@@ -12,6 +12,7 @@ using Profiles;
 using Protocols;
 using Rendering;
 using Statistics;
+using Mode = Components.Mode;
 
 namespace Rendering {
 	/// <summary>

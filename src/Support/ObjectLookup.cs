@@ -18,6 +18,20 @@ namespace Support
 			return target != null;
 		}
 
+		/// <summary>
+		/// The index of the highest set bit of value (floor of its base-2 logarithm); 0 for 0 and 1.
+		/// </summary>
+		public static int Log2(ulong value)
+		{
+			int bits = 0;
+			while (value > 1)
+			{
+				value >>= 1;
+				bits++;
+			}
+			return bits;
+		}
+
 		public static void ForEach<T0, T1>(IEnumerable<T0> items, Action<T0, T1> action, T1 argument)
 		{
 			foreach (T0 item in items)
