@@ -117,14 +117,14 @@ namespace Layout
         }
 
         /// <summary>
-        /// The counter comes before the header, and ReadState reads them in the same order.
+        /// The counter comes before the header, and Read reads them in the same order.
         /// </summary>
-        public void WriteState(BinaryWriter writer)
+        public void Write(BinaryWriter writer)
         {
             counter.Write(writer);
             WriteHeader(writer);
         }
-        public void ReadState(BinaryReader reader)
+        public void Read(BinaryReader reader)
         {
             counter.Read(reader);
             ReadHeader(reader);
@@ -208,12 +208,12 @@ namespace Layout
             // always be unlocked.
             if (DifficultyExtensions.ForcedBiome == 0)
             {
-                if (GameContext.GetCurrent().GetMenuController().UnlockedBiomes.Contains(ss) == false)
+                if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(ss) == false)
                 {
                     return false;
                 }
             }
-            if (kk.Any(pp => GameContext.GetCurrent().GetMenuController().UnlockedItems.ContainsKey((int)pp) == false))
+            if (kk.Any(pp => GameContext.GetCurrent().GetMenuController().intStatistics.ContainsKey((int)pp) == false))
             {
                 return false;
             }
@@ -232,7 +232,7 @@ namespace Layout
             Kind ss = PickSeedEntry();
             if (DifficultyExtensions.ForcedBiome == 0)
             {
-                if (GameContext.GetCurrent().GetMenuController().UnlockedBiomes.Contains(ss) == false)
+                if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(ss) == false)
                 {
                     return false;
                 }
@@ -360,11 +360,11 @@ namespace Layout
                 if (recorder != null)
                     recorder(pair);
             }
-            public void WriteKey(BinaryWriter writer)
+            public void Write(BinaryWriter writer)
             {
                 writer.Write(key);
             }
-            public void ReadKey(BinaryReader reader)
+            public void Read(BinaryReader reader)
             {
                 key = reader.ReadUInt64();
             }

@@ -123,7 +123,7 @@ namespace Layout
                 category = RenderLayer.Plain;
         }
 
-        public void Save(BinaryWriter q)
+        public void Write(BinaryWriter q)
         {
             // Layout per tile: category byte, terrain byte, connection count byte, then one byte
             // per connection.
@@ -136,8 +136,27 @@ namespace Layout
             }
         }
 
-        public void Load(BinaryReader q)
+        /// <summary>
+        /// Reads back what Write wrote, in the same order.
+        /// </summary>
+        public void Read(BinaryReader q)
         {
+            this.category = (RenderLayer)q.ReadByte();
+            this.terrain = (Kind)q.ReadByte();
+            int count = q.ReadByte();
+            this.connections = new List<BlendMode>(count);
+            for (int i = 0; i < count; i++)
+            {
+                this.connections.Add((BlendMode)q.ReadByte());
+            }
+        }
+
+        /// <summary>
+        /// An empty tile for Read to fill.
+        /// </summary>
+        public TileInfo()
+        {
+            this.connections = new List<BlendMode>();
         }
     }
 }

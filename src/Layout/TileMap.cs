@@ -52,7 +52,7 @@ namespace Layout
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
-            WriteTo(writer);
+            Write(writer);
             writer.Flush();
             // GetBuffer may be longer than the data, so only stream.Length bytes are encoded.
             return Convert.ToBase64String(stream.GetBuffer(), 0, (int)stream.Length);
@@ -62,12 +62,12 @@ namespace Layout
         {
             MemoryStream stream = new MemoryStream();
             BinaryWriter writer = new BinaryWriter(stream);
-            WriteTo(writer);
+            Write(writer);
             writer.Flush();
             return stream.ToArray();
         }
 
-        public void WriteTo(BinaryWriter q)
+        public void Write(BinaryWriter q)
         {
             // Header is version, then dimension 0 and dimension 1 as 32-bit ints, followed by
             // tiles row by row in x-major order.
@@ -78,7 +78,26 @@ namespace Layout
             {
                 for (int y = 0; y < GetTiles().GetLength(1); y++)
                 {
-                    GetTiles()[x, y].Save(q);
+                    GetTiles()[x, y].Write(q);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Reads back what Write wrote: the version, both dimensions, then the tiles.
+        /// </summary>
+        public void Read(BinaryReader q)
+        {
+            q.ReadInt32();
+            int width = q.ReadInt32();
+            int height = q.ReadInt32();
+            SetTiles(new TileInfo[width, height]);
+            for (int x = 0; x < width; x++)
+            {
+                for (int y = 0; y < height; y++)
+                {
+                    GetTiles()[x, y] = new TileInfo();
+                    GetTiles()[x, y].Read(q);
                 }
             }
         }
