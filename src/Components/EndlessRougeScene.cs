@@ -1990,7 +1990,7 @@ namespace Components
                     // cells are concatenated; a leg with no route is skipped without ending the
                     // whole path.
                     Vector3 to = line.GetNodePosition(i);
-                    LinkedList<Vector3> route = Map.Pathfinder.FindPath(new SpawnArea(), from, to, null, 1, -1, true);
+                    LinkedList<Vector3> route = Map.Pathfinder.FindPathWithinLimit(new SpawnArea(), from, to, null, 1, -1, true);
                     from = to;
                     if (route != null)
                     {

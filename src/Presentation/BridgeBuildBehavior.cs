@@ -96,7 +96,7 @@ namespace Presentation
 
             // The goal lambda returns a float score; the path ends at a tile whose neighbours
             // score.
-            var path = map.Pathfinder.FindPath(worker, worker.WorldPosition, (end) => this.SmarterPoint(map, end).Second, new Func<GridPoint2, GridPoint2, float>(this.planner.EstimatePingStep), 40, -1);
+            var path = map.Pathfinder.FindBestScorePath(worker, worker.WorldPosition, (end) => this.SmarterPoint(map, end).Second, new Func<GridPoint2, GridPoint2, float>(this.planner.EstimatePingStep), 40, -1);
 
             if (path != null)
             {
@@ -170,7 +170,7 @@ namespace Presentation
 
             // The goal lambda writes target as a side effect, so after success target is the open
             // tile next to the path end.
-            var path = map.Pathfinder.FindPath(worker, worker.WorldPosition, (end) =>
+            var path = map.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, (end) =>
             {
                 this.target = (GridPoint2)PairFactory.Create(end.X, end.Y + 1);
                 if (this.IsOpenBridgeTile(map))

@@ -150,7 +150,7 @@ namespace Presentation
             LinkedList<Vector3> linkedList = null;
             if (allowedTiles.Count > 0)
             {
-                linkedList = r.Pathfinder.FindPath(q, q.WorldPosition, delegate(GridPoint2 q2)
+                linkedList = r.Pathfinder.FindPathToPredicate(q, q.WorldPosition, delegate(GridPoint2 q2)
                 {
                     if (!TrackMap.IsNearCenter(TrackMap.TileToWorld(q2), 0.9f))
                     {
@@ -190,7 +190,7 @@ namespace Presentation
             if (linkedList == null)
             {
                 // Fallback search: the score of each tile is its best neighbour score.
-                linkedList = r.Pathfinder.FindPath(q, q.WorldPosition, (GridPoint2 q2) => FindBestNeighbor(r, q, q2).Second, planner.EstimatePingStep, 40, -1);
+                linkedList = r.Pathfinder.FindBestScorePath(q, q.WorldPosition, (GridPoint2 q2) => FindBestNeighbor(r, q, q2).Second, planner.EstimatePingStep, 40, -1);
                 if (linkedList != null)
                 {
                     candidate = FindBestNeighbor(r, q, TrackMap.ToTile(linkedList.Last.Value)).First;

@@ -52,7 +52,7 @@ namespace Presentation
             }
             if (r.GetLayer() is Dynamite && !HasPath())
             {
-                LinkedList<Vector3> linkedList = world.Pathfinder.FindPath(r, r.WorldPosition, delegate(GridPoint2 q2)
+                LinkedList<Vector3> linkedList = world.Pathfinder.FindBestScorePath(r, r.WorldPosition, delegate(GridPoint2 q2)
                 {
                     // Score counts obstacles in all eight neighbours, 0 to 8; tiles off centre are
                     // rejected with -1.

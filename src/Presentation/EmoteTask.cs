@@ -72,7 +72,7 @@ namespace Presentation
                 // Only items that are not held and are on their owner are visited.
                 if (!pW.GetLayer() && ((object)pW.Parent == pW.GetOwner()))
                 {
-                    LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, pW.WorldPosition, null, 1.8f);
+                    LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPathByDistance(r, r.WorldPosition, pW.WorldPosition, null, 1.8f);
                     if (linkedList != null)
                     {
                         SetPath(linkedList);
@@ -102,7 +102,7 @@ namespace Presentation
                 Hint hL = bubbles[currentBubble];
                 // Aims at the bubble centre: position plus half the width, minus half the height.
                 Vector3 vector = hL.GetPosition() + new Vector3(hL.GetSize().X / 2f, -hL.GetSize().Y / 2f, 0f);
-                LinkedList<Vector3> linkedList = q.Pathfinder.FindPath(r, r.WorldPosition, vector, null, 1.5f);
+                LinkedList<Vector3> linkedList = q.Pathfinder.FindPathByDistance(r, r.WorldPosition, vector, null, 1.5f);
                 if (linkedList != null)
                 {
                     SetPath(linkedList);

@@ -42,7 +42,7 @@ namespace Presentation
                 this.arrived = false;
                 if (context.Input.Tracks.Count > 0)
                 {
-                    var path = context.Input.Pathfinder.FindPath(worker, startTile, wagonTile, (Func<GridPoint2, GridPoint2, float>)null, 3, -1, true);
+                    var path = context.Input.Pathfinder.FindPathWithinLimit(worker, startTile, wagonTile, (Func<GridPoint2, GridPoint2, float>)null, 3, -1, true);
                     if (path != null)
                         this.SetPath(path);
                 }

@@ -39,7 +39,7 @@ namespace Presentation
                 Vector3 unitPosition = r.WorldPosition;
                 // The score does not depend on the tile it is given, so every tile scores the
                 // same, 1/(1+squared distance).
-                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, (GridPoint2 q2) => 1f / (1f + (enginePosition - unitPosition).LengthSquared()), null, 30, -1);
+                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindBestScorePath(r, r.WorldPosition, (GridPoint2 q2) => 1f / (1f + (enginePosition - unitPosition).LengthSquared()), null, 30, -1);
                 if (linkedList != null)
                 {
                     lastEnginePosition = enginePosition;

@@ -30,7 +30,7 @@ namespace Presentation
             if (!HasPath() || target.Removed)
             {
                 target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
-                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, target.WorldPosition, null, 2.5f);
+                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPathByDistance(r, r.WorldPosition, target.WorldPosition, null, 2.5f);
                 if (linkedList != null)
                 {
                     SetPath(linkedList);

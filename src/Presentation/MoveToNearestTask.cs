@@ -46,7 +46,7 @@ namespace Presentation
                 }
                 else
                 {
-                    LinkedList<Vector3> linkedList2 = q.Input.Pathfinder.FindPath(r, r.WorldPosition, dCV, null, 2.5f, 35f, true);
+                    LinkedList<Vector3> linkedList2 = q.Input.Pathfinder.FindPathWithinRadius(r, r.WorldPosition, dCV, null, 2.5f, 35f, true);
                     if (linkedList2 != null)
                     {
                         SetPath(linkedList2, target.WorldPosition);

@@ -100,7 +100,7 @@ namespace Presentation
                 {
                     // The goal predicate stops at the first allowed placeable tile and records it
                     // in chosenTile as a side effect.
-                    LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPath(r, r.WorldPosition, delegate(GridPoint2 q2)
+                    LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPathToPredicate(r, r.WorldPosition, delegate(GridPoint2 q2)
                     {
                         if (hashSet.Contains(q2))
                         {
@@ -129,7 +129,7 @@ namespace Presentation
                 {
                     // Scores placeable tiles by closeness to the target: Manhattan distance 0
                     // gives 1, distance 3 gives 0.25; -1 rejects a tile.
-                    LinkedList<Vector3> linkedList2 = q.Input.Pathfinder.FindPath(r, r.WorldPosition, delegate(GridPoint2 q2)
+                    LinkedList<Vector3> linkedList2 = q.Input.Pathfinder.FindBestScorePath(r, r.WorldPosition, delegate(GridPoint2 q2)
                     {
                         if (hashSet.Contains(q2))
                         {

@@ -57,7 +57,7 @@ namespace Presentation
 
             if (this.target != null)
             {
-                var path = map.Pathfinder.FindPath(worker, pos, this.target.WorldPosition, new Func<GridPoint2, GridPoint2, float>(this.planner.EstimatePingStep), 1, -1, true);
+                var path = map.Pathfinder.FindPathWithinLimit(worker, pos, this.target.WorldPosition, new Func<GridPoint2, GridPoint2, float>(this.planner.EstimatePingStep), 1, -1, true);
                 if (path != null)
                 {
                     this.SetPath(path, this.target.WorldPosition);

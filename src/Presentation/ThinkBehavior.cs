@@ -32,7 +32,7 @@ namespace Presentation
                 worker.ShowEmote("Thinking");
                 var pos = worker.WorldPosition;
                 var startTile = TrackMap.ToTile(pos);
-                var path = context.Input.Pathfinder.FindPath(worker, pos, (end) =>
+                var path = context.Input.Pathfinder.FindPathToPredicate(worker, pos, (end) =>
                 {
                     // Wanders to any tile more than 5 tiles from where thinking began.
                     return end.DistanceTo(startTile) > 5F;

@@ -45,7 +45,7 @@ namespace Presentation
 
                 // Goal is any tile with no blocker within 1 unit of its world centre, searched up
                 // to 35 steps from the worker.
-                var path = context.Input.Pathfinder.FindPath(worker, position, (tile) => context.Input.FindBlockerNear(TrackMap.TileToWorld(tile), 1F) == null, (Func<GridPoint2, GridPoint2, float>)null, 35, -1, true);
+                var path = context.Input.Pathfinder.FindPathToPredicate(worker, position, (tile) => context.Input.FindBlockerNear(TrackMap.TileToWorld(tile), 1F) == null, (Func<GridPoint2, GridPoint2, float>)null, 35, -1, true);
 
                 if (path != null)
                     this.SetPath(path);
@@ -90,7 +90,7 @@ namespace Presentation
         /// </summary>
         public static bool CanReach(TrackMap map, Worker worker, WagonBase wagon, int limit)
         {
-            return map.Pathfinder.FindPath(worker, worker.WorldPosition, wagon.WorldPosition, (Func<GridPoint2, GridPoint2, float>)null, ReachDistance, (float)limit, false) != null;
+            return map.Pathfinder.FindPathWithinRadius(worker, worker.WorldPosition, wagon.WorldPosition, (Func<GridPoint2, GridPoint2, float>)null, ReachDistance, (float)limit, false) != null;
         }
 
         public CarryToWagonBehavior(SceneObject item, WagonBase wagon)
@@ -191,7 +191,7 @@ namespace Presentation
                     }
                 }
 
-                var path = context.Input.Pathfinder.FindPath(worker, worker.WorldPosition, (end) =>
+                var path = context.Input.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, (end) =>
                 {
                     Vector3 endVec = TrackMap.TileToWorld(end);
 
@@ -246,7 +246,7 @@ namespace Presentation
                 // The goal distance is picked again on every replan, giving a different wander
                 // length each time.
                 var distThreshold = random.NextIntInRange(4, 10);
-                var path = context.Input.Pathfinder.FindPath(worker, pos, (end) =>
+                var path = context.Input.Pathfinder.FindPathToPredicate(worker, pos, (end) =>
                 {
                     return end.DistanceTo(startTile) > distThreshold;
                 }, (cur, next) => 1 + (TrackMap.IsNearCenter(context.Input.GetTileCenter(next), 0.9F) ? 0 : 100), 40, -1, true);
@@ -351,14 +351,14 @@ namespace Presentation
                 Func<GridPoint2, GridPoint2, float> cost = (cur, next) => 1 + (occupied.Contains(next) ? 10 : 1) + (TrackMap.IsNearCenter(context.Input.GetTileCenter(next), 0.9F) ? 0 : 100);
                 if (this.surroundings != null && this.surroundings.Count > 0)
                 {
-                    path = context.Input.Pathfinder.FindPath(worker, worker.WorldPosition, (end) =>
+                    path = context.Input.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, (end) =>
                     {
                         return this.surroundings.Contains(end);
                     }, cost, 30, -1, true);
                 }
                 else
                 {
-                    path = context.Input.Pathfinder.FindPath(worker, worker.WorldPosition, (end) => context.Input.GetTileAt(end).FindChild<ScrewPart>() != null, cost, 30, -1, true);
+                    path = context.Input.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, (end) => context.Input.GetTileAt(end).FindChild<ScrewPart>() != null, cost, 30, -1, true);
                 }
 
                 if (path != null)

@@ -32,7 +32,7 @@ namespace Presentation
         {
             // Filled in by the goal lambda; it is only valid when a path was found.
             var selected = GridPoint2.InvalidTile;
-            var path = map.Pathfinder.FindPath(worker, worker.WorldPosition, (end) =>
+            var path = map.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, (end) =>
             {
                 int x = end.GetX();
                 int y = end.GetY();

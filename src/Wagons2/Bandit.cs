@@ -343,7 +343,7 @@ namespace Wagons2
                 case BanditState.Steal:
                 {
                     // All steps cost 1 here, so the route home ignores nearby workers.
-                    path = context.Input.Pathfinder.A(this, Position2, HomePosition, (from, to) => 1f,
+                    path = context.Input.Pathfinder.FindPathWithinLimit(this, Position2, HomePosition, (from, to) => 1f,
                         1, -1, true);
 
                     // No route home falls through to Patrol; the recursive call has already set
@@ -476,7 +476,7 @@ namespace Wagons2
                 // The goal test accepts a cell next to a block object: beyond the last row, before
                 // row 0, or either column side, and it stores that block's world position as the
                 // throw target.
-                path = map.Pathfinder.A(this,
+                path = map.Pathfinder.FindPathToPredicate(this,
                     base.Position2,
                     cell =>
                     {
@@ -537,7 +537,7 @@ namespace Wagons2
             // longer be selected, or is no longer the node at the target spot.
             if ((path == null || targetItem == null || !targetItem.Selectable || map.GetNodeAt(targetPosition, false) != targetItem))
             {
-                path = map.Pathfinder.A(this, WorldPosition,
+                path = map.Pathfinder.FindPathToPredicate(this, WorldPosition,
                     cell =>
                     {
                         var node = map.GetNodeAt(map.GetTileCenter(cell), true);

@@ -168,7 +168,7 @@ namespace Wagons2
 					else {
 						// The path goal is any tile whose centre lies within 2 of a wagon, with
 						// uniform step cost and no search limit.
-						path = map.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
+						path = map.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 							return (Scripting.Context)map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).a(map.GetTileCenter(tile), 2f) != (Scripting.Context)null;
 						}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 							return 1f;
@@ -194,7 +194,7 @@ namespace Wagons2
 				case BlobCreature.BlobState.Search: {
 					// Search looks at most 20 steps for a crater tile of kind Option4; when none
 					// is found, the blob wanders instead.
-					path = map.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
+					path = map.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 						Entities.WorldObject ground = map.GetTileAt(tile);
 						return (object)ground is Game.Terrain.CraterTile && ground.GetKind() == Contracts.Kind.Option4;
 					}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
@@ -383,7 +383,7 @@ namespace Wagons2
 		}
 		private void Roam ( Statistics.UpdateContext context ) {
 			if (null == path) {
-				path = context.Input.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
+				path = context.Input.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					// The roam goal is any tile whose BGo value is at or below the view minimum,
 					// with no search limit.
 					return tile.X <= context.Input.GetViewMin();

@@ -249,7 +249,7 @@ namespace Wagons2
 				case CamelCreature.CamelState.Seek: {
 					// The path goes straight to homePosition with uniform cost and a limit
 					// argument of 1.
-					path = map.Pathfinder.A((Components.SceneObject)this, Position2, homePosition, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
+					path = map.Pathfinder.FindPathWithinLimit((Components.SceneObject)this, Position2, homePosition, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 						return 1f;
 					}, 1, -1, true);
 					if (path == null) {
@@ -307,7 +307,7 @@ namespace Wagons2
 				}
 			}
 			if ((null == path) || ((Scripting.Context)drinkSource == (Scripting.Context)null)) {
-				path = map.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
+				path = map.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					Components.SceneObject node = map.GetNodeOnTile(tile);
 					return ((Scripting.Context)node != (Scripting.Context)null) && ((object)node is Gameplay.Breakable) && ((object)node as Gameplay.Breakable).Bg();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {

@@ -174,7 +174,7 @@ namespace Wagons2
 			{
 				// Every step costs 1. A null result means there is no route, and the creep then
 				// falls back to Chase.
-				path = map.Pathfinder.A(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
+				path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
 				if (path == null)
 				{
 					this.SetState(context, CreepState.Chase);

@@ -219,7 +219,7 @@ namespace Wagons2
           if (target != null)
           {
             // The pathfinder is given a uniform step cost of 1.
-            path = map.Pathfinder.FindPath(this, Position2, target.Position2, (a, b) => 1f, 1, -1, true);
+            path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (a, b) => 1f, 1, -1, true);
             if (path == null)
             {
               SetState(q, GhostState.Idle);

@@ -191,7 +191,7 @@ namespace Wagons2
 					targetSender.Remove(this);
 					if (target != null)
 					{
-						path = map.Pathfinder.A(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
+						path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
 						if (path == null)
 						{
 							this.SetState(context, GhostState.Chase);
