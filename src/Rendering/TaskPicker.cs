@@ -28,150 +28,150 @@ namespace Rendering {
     /// </summary>
     public static List<ISceneNode> AllTasks = new List<ISceneNode> {
       new BranchNode(Strings.Instance.TaskPickAxeOnlyOnePlayer,
-          context => context.Scene.GetCount(StatisticsType.PickaxeUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
-          context => context.World.Input.GetWorkers().Count > 1),
+          context => context.Scene.CountPositive(StatisticsType.NumberOfPickaxePickups) <= 1 ? RenderMode.Kept : RenderMode.Broken,
+          context => context.World.Input.GetUnits().Count > 1),
       new BranchNode(Strings.Instance.TaskAxeOnlyOnePlayer,
-          context => context.Scene.GetCount(StatisticsType.AxeUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
-          context => context.World.Input.GetWorkers().Count > 1),
+          context => context.Scene.CountPositive(StatisticsType.NumberOfAxePickups) <= 1 ? RenderMode.Kept : RenderMode.Broken,
+          context => context.World.Input.GetUnits().Count > 1),
       new BranchNode(Strings.Instance.TaskBucketOnlyOnePlayer,
-          context => context.Scene.GetCount(StatisticsType.BucketUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
-          context => context.World.Input.GetWorkers().Count > 1),
+          context => context.Scene.CountPositive(StatisticsType.NumberOfBucketPickups) <= 1 ? RenderMode.Kept : RenderMode.Broken,
+          context => context.World.Input.GetUnits().Count > 1),
       new BranchNode(Strings.Instance.TaskAllPlayersChopTree,
-          context => context.Scene.GetCount(StatisticsType.TreeChoppers) < context.World.Input.GetWorkers().Count
+          context => context.Scene.CountPositive(StatisticsType.TreesChopped) < context.World.Input.GetUnits().Count
               ? RenderMode.Pending
               : RenderMode.Reached,
-          context => context.World.Input.GetWorkers().Count > 1),
+          context => context.World.Input.GetUnits().Count > 1),
       new BranchNode(Strings.Instance.TaskAllPlayersMineRock,
-          context => context.Scene.GetCount(StatisticsType.RockMiners) < context.World.Input.GetWorkers().Count
+          context => context.Scene.CountPositive(StatisticsType.RocksMined) < context.World.Input.GetUnits().Count
               ? RenderMode.Pending
               : RenderMode.Reached,
-          context => context.World.Input.GetWorkers().Count > 1),
+          context => context.World.Input.GetUnits().Count > 1),
       new BranchNode(Strings.Instance.TaskDontDie,
-          context => ((IStatisticsStore) context.Scene).GetValue(StatisticsType.PlayerDeaths) > 0f
+          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.Deaths) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => {
             // Only the first train's biome is checked, so Trains must not be empty when tasks are
             // filtered.
-            var biome = context.World.Input.Trains[0].GetBiome();
+            var biome = context.World.Input.Tracks[0].GetBiome();
             return biome == Kind.Option3 || biome == Kind.Option4 || biome == Kind.Option5 || biome == Kind.Option7;
           }),
       new BranchNode(Strings.Instance.TaskNothingStolen,
-          context => ((IStatisticsStore) context.Scene).GetValue(StatisticsType.ItemsStolen) > 0f
+          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.StolenCommodities) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => CountMatchingAhead(context, entity => entity is Bandit) > 0),
       new BranchNode(Strings.Instance.TaskKillNoAnimals,
-          context => ((IStatisticsStore) context.Scene).GetValue(StatisticsType.AnimalsKilled) > 0f
+          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.KilledAnimals) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => CountMatchingAhead(context, entity => entity is IInteractive) > 0),
       new BranchNode(Strings.Instance.TaskNoFire,
-          context => ((IStatisticsStore) context.Scene).GetValue(StatisticsType.FireSeconds) > 0f
+          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.TrainBurningDuration) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
-          context => BiomeExtensions.IsNatural(context.World.Input.Trains[0].GetBiome())),
+          context => BiomeExtensions.IsNatural(context.World.Input.Tracks[0].GetBiome())),
       new BranchNode(Strings.Instance.TaskDontDashIntoPlayers,
-          context => ((IStatisticsStore) context.Scene).GetValue(StatisticsType.PlayerDashHits) > 0f
+          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.DashedIntoPlayers) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           null),
       new TimedBranchNode(Strings.Instance.TaskUseNDynamites, 5f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.DynamitesUsed),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.DynamitesUsed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Trains[0].HasWagon<DynamiteWagon2>() && context.Mode != GameMode.TimeAttack)
+          context => context.World.Input.Tracks[0].HasWagon<DynamiteWagon2>() && context.Mode != GameMode.TimeAttack)
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskUseNDynamites, 2f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.DynamitesUsed),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.DynamitesUsed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Trains[0].HasWagon<DynamiteWagon2>() && context.Mode == GameMode.TimeAttack),
+          context => context.World.Input.Tracks[0].HasWagon<DynamiteWagon2>() && context.Mode == GameMode.TimeAttack),
       new TimedBranchNode(Strings.Instance.TaskBuildAtLeastNTracksAhead, 8f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.TracksAhead),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxTracksAheadOfTrain),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           null)
           .AddChild(12f)
           .AddChild(14f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskNTimesDashed, 50f, true,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.Dashes),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.Dashed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           null)
           .AddChild(80f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskTransformNCommodities, 15f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CommoditiesTransformed),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.TransformedCommodities),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Trains[0].HasWagon<TransformerWagon>())
+          context => context.World.Input.Tracks[0].HasWagon<TransformerWagon>())
           .AddChild(30f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskAtLeastNAnimalsAtMilkWagon, 3f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.AnimalsAtMilkWagon),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxAnimalsAtMilkWagon),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Trains[0].HasWagon<MilkWagon>() &&
+          context => context.World.Input.Tracks[0].HasWagon<MilkWagon>() &&
                      CountMatchingAhead(context, entity => entity is Creature && (entity as Creature).Selectable) >= 3),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 15f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterProductiveSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 0))
           .AddChild(20f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 9f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterProductiveSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 1))
           .AddChild(12f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 6f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterProductiveSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 2))
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 10f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterProductiveSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode == GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 0))
           .AddChild(20f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 5f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterProductiveSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode == GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 1))
           .AddChild(12f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 3f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterProductiveSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode == GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 2))
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterUnProductivityForNSeconds, 40f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CrafterIdleSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonStallTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack),
       new TimedBranchNode(Strings.Instance.TaskStackUpNCommodities, 20f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.CommoditiesStacked),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.HighestStack),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           null)
           .AddChild(30f)
           .AddChild(40f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskFireNSeconds, 10f, false,
-          stats => ((IStatisticsStore) stats).GetValue(StatisticsType.FireSeconds),
+          stats => ((IStatisticsStore) stats).Get(StatisticsType.TrainBurningDuration),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => {
             // Fire tasks are offered only in these biomes, while the no-fire task elsewhere needs
             // a natural biome, so both can be in the pool at once.
-            var biome = context.World.Input.Trains[0].GetBiome();
+            var biome = context.World.Input.Tracks[0].GetBiome();
             return biome == Kind.Option2 || biome == Kind.Option3 || biome == Kind.Option4;
           })
           .AddChild(20f)
@@ -212,7 +212,7 @@ namespace Rendering {
 
       ((Context) update.Input).AddChild(new MenuScreen());
       context.World = update;
-      context.Scene = GameContext.GetCurrent().GetGameEvents().GetTracker(SortOrder.Current);
+      context.Scene = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Current);
       var list = availableTasks.FindAll(IsAvailable);
       // A refill triggers at one candidate or fewer, not only at zero, so a lone leftover task is
       // not picked again and again. The refill appends AllTasks without clearing, so remaining
@@ -255,8 +255,8 @@ namespace Rendering {
     /// </summary>
     private static int CountMatchingAhead(StepContext step, System.Func<SceneObject, bool> filter) {
       // GetCount() - 1 assumes there is at least one tile map.
-      var lastMap = step.World.Input.GetTileMaps().GetAt(step.World.Input.GetTileMaps().GetCount() - 1);
-      return step.World.Input.CountEntitiesBetween(step.World.Input.Trains[0].GetPosition().X,
+      var lastMap = step.World.Input.GetMapParts()[step.World.Input.GetMapParts().GetCount() - 1];
+      return step.World.Input.CountNodes(step.World.Input.Tracks[0].GetPosition().X,
           lastMap.OffsetX + lastMap.GetWidth(), filter);
     }
 
@@ -265,8 +265,8 @@ namespace Rendering {
     /// false unless a CraftingWagon is also attached.
     /// </summary>
     private static bool HasWagonInSlot<T>(StepContext step, int slot) {
-      if (step.World.Input.Trains[0].HasWagon<CraftingWagon>()) {
-        foreach (WagonBase wagon in step.World.Input.Trains[0].GetWagons()) {
+      if (step.World.Input.Tracks[0].HasWagon<CraftingWagon>()) {
+        foreach (WagonBase wagon in step.World.Input.Tracks[0].GetWagons()) {
           if (wagon is T && wagon.GetSlotIndex() == slot) {
             return true;
           }
