@@ -97,7 +97,7 @@ namespace Layout
 			this.dirtyItems = new System.Collections.Generic.HashSet<T0>();
 			// The view matrix is captured once here, so later camera changes do not affect how
 			// bounds map to screen areas.
-			this.viewMatrix = GameContext.GetCurrent().GetViewManager().I().U();
+			this.viewMatrix = GameContext.GetCurrent().GetViewManager().Camera.GetViewMatrix();
 			// Indexes entities that already exist, since the subscriptions above only see later
 			// changes.
 			this.Rebuild();
@@ -125,7 +125,7 @@ namespace Layout
 
 		public void QueryMatching(System.Func<T0, bool> predicate, ref App.Contracts.AreaQuery area)
 		{
-			this.index.A(predicate, ref area);
+			this.index.Filter(predicate, ref area);
 		}
 
 		public bool IsMatchingType(Context entity)
@@ -167,7 +167,7 @@ namespace Layout
 		{
 			// The index slot must be released before the id mapping is dropped, because the id is
 			// read from itemIds.
-			this.index.A(this.itemIds[item]);
+			this.index.Remove(this.itemIds[item]);
 			this.itemIds.Remove(item);
 			item.RemoveListener(this);
 			// Dropping the dirty entry keeps the next flush from updating an id that no longer
@@ -178,7 +178,7 @@ namespace Layout
 		private void AddItem(T0 item)
 		{
 			App.Contracts.AreaQuery area = this.ToArea(item.GetBounds());
-			int id = this.index.A(ref area, item);
+			int id = this.index.Insert(ref area, item);
 			this.itemIds.Add(item, id);
 			item.AddListener(this);
 		}
@@ -204,7 +204,7 @@ namespace Layout
 				motion.X = step.X;
 				motion.Y = step.Y;
 			}
-			this.index.A(this.itemIds[item], ref area, motion);
+			this.index.Update(this.itemIds[item], ref area, motion);
 			this.isUpdating = false;
 		}
 
@@ -221,7 +221,7 @@ namespace Layout
 			// Starts from an empty index; itemIds is not cleared, so calling this again would
 			// re-add existing keys and throw.
 			this.index = new App.Contracts.SpatialIndex<T0>();
-			foreach (Context entity in this.entityManager.Entities())
+			foreach (Context entity in this.entityManager.Entities)
 			{
 				this.OnEntityAdded(entity);
 			}

@@ -25,7 +25,7 @@ namespace Layout {
     private static SpriteFont font;
 
     public TextWidget() : base(Switch.On) {
-      font = GameContext.GetCurrent().GetScreenManager().GetDefaultFont();
+      font = GameContext.GetCurrent().GetScreenManager().Font();
     }
 
     public virtual bool IsEnabled() {
@@ -76,7 +76,7 @@ namespace Layout {
       var num = font.MeasureString(" | ").X * scale * (segments.Length - 1);
       for (uint r = 0U; r < segments.Length; r++) {
         // Each column is as wide as the wider of its text and its 0.7-scaled caption.
-        num += System.Math.Max(font.MeasureString(segments[r].Name).X,
+        num += System.Math.Max(font.MeasureString(segments[r].Name()).X,
                      shadowTexts == null ? 0f : font.MeasureString(shadowTexts[r]).X * 0.7f) *
                scale;
       }
@@ -89,7 +89,7 @@ namespace Layout {
         return 0f;
       }
 
-      var vector = font.MeasureString(segments[0].Name) * scale;
+      var vector = font.MeasureString(segments[0].Name()) * scale;
       var vector2 = shadowTexts == null ? Vector2.Zero : font.MeasureString(shadowTexts[0]) * 0.7f * scale;
       // Outside Asian scripts, 25% of the text height and 17.5% of the caption height are trimmed
       // to take out line spacing. At height 40 the text counts as 30.
@@ -120,7 +120,7 @@ namespace Layout {
 
       // offset acts as padding on each side, so the panel is the content size plus 2 × offset.
       var vector3 = vector + 2f * offset;
-      var renderer = frame.Input2.GetOverlayRenderer();
+      var renderer = frame.Input2.Batcher;
       renderer.DrawRectangleAt((int) position.X, (int) position.Y, (int) vector3.X, (int) vector3.Y,
           Vector2.Zero, tint * opacity);
       var vector4 = position;
@@ -138,15 +138,15 @@ namespace Layout {
         // Segments with no shapes take the plain-string path; the others are drawn as rich text at
         // the previous frame's time.
         if (segments[i].IsEmpty()) {
-          renderer.DrawStringAlignedColored(segments[i].Name, vector4 + offset, Vector2.Zero, font, scale,
+          renderer.DrawStringAlignedColored(segments[i].Name(), vector4 + offset, Vector2.Zero, font, scale,
               Color.White * opacity, Axis.Option0);
         } else {
-          renderer.DrawRichText2D(segments[i].Name, segments[i].GetShapesAt(frame.PreviousTime), vector4 + offset,
+          renderer.DrawRichText2D(segments[i].Name(), segments[i].GetShapesAt(frame.PreviousTime), vector4 + offset,
               Vector2.Zero, font, scale, Color.White * opacity,
               Axis.Option0);
         }
 
-        offset.X += System.Math.Max(font.MeasureString(segments[i].Name).X,
+        offset.X += System.Math.Max(font.MeasureString(segments[i].Name()).X,
                    shadowTexts == null ? 0f : font.MeasureString(shadowTexts[i]).X * 0.7f) *
                scale;
         if (i != segments.Length - 1) {

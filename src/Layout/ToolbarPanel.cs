@@ -33,7 +33,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 	{
 		// Horizontal pixel shift read once at construction, added after scaling so it stays in raw
 		// pixels; 0 when the setting is absent.
-		offsetX = GameContext.GetCurrent().GetSettings().A("TaskbarOffsetX", 0);
+		offsetX = GameContext.GetCurrent().GetSettings().GetInt("TaskbarOffsetX", 0);
 	}
 
 	public override void Serialize(ref LqBuffer q)
@@ -46,7 +46,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		base.Initialize();
 		// Binds the item list for network sync; AddItem marks it through this sender after each
 		// change.
-		ItemsBinding = NetSerializers.A<List<TextWidget>>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.d);
+		ItemsBinding = NetSerializers.SyncReferenceList<TextWidget>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.FindById);
 	}
 
 	public void AddItem(TextWidget q)

@@ -53,7 +53,7 @@ namespace Rendering {
           context => {
             // Only the first train's biome is checked, so Trains must not be empty when tasks are
             // filtered.
-            var biome = context.World.Input.Tracks[0].GetBiome();
+            var biome = context.World.Input.Tracks[0].GetTrainClass();
             return biome == Kind.Option3 || biome == Kind.Option4 || biome == Kind.Option5 || biome == Kind.Option7;
           }),
       new BranchNode(Strings.Instance.TaskNothingStolen,
@@ -70,7 +70,7 @@ namespace Rendering {
           context => ((IStatisticsStore) context.Scene).Get(StatisticsType.TrainBurningDuration) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
-          context => BiomeExtensions.IsNatural(context.World.Input.Tracks[0].GetBiome())),
+          context => BiomeExtensions.IsNatural(context.World.Input.Tracks[0].GetTrainClass())),
       new BranchNode(Strings.Instance.TaskDontDashIntoPlayers,
           context => ((IStatisticsStore) context.Scene).Get(StatisticsType.DashedIntoPlayers) > 0f
               ? RenderMode.Broken
@@ -79,13 +79,13 @@ namespace Rendering {
       new TimedBranchNode(Strings.Instance.TaskUseNDynamites, 5f, false,
           stats => ((IStatisticsStore) stats).Get(StatisticsType.DynamitesUsed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Tracks[0].HasWagon<DynamiteWagon2>() && context.Mode != GameMode.TimeAttack)
+          context => context.World.Input.Tracks[0].HasWagonOfType<DynamiteWagon2>() && context.Mode != GameMode.TimeAttack)
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskUseNDynamites, 2f, false,
           stats => ((IStatisticsStore) stats).Get(StatisticsType.DynamitesUsed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Tracks[0].HasWagon<DynamiteWagon2>() && context.Mode == GameMode.TimeAttack),
+          context => context.World.Input.Tracks[0].HasWagonOfType<DynamiteWagon2>() && context.Mode == GameMode.TimeAttack),
       new TimedBranchNode(Strings.Instance.TaskBuildAtLeastNTracksAhead, 8f, false,
           stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxTracksAheadOfTrain),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
@@ -102,14 +102,14 @@ namespace Rendering {
       new TimedBranchNode(Strings.Instance.TaskTransformNCommodities, 15f, false,
           stats => ((IStatisticsStore) stats).Get(StatisticsType.TransformedCommodities),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Tracks[0].HasWagon<TransformerWagon>())
+          context => context.World.Input.Tracks[0].HasWagonOfType<TransformerWagon>())
           .AddChild(30f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskAtLeastNAnimalsAtMilkWagon, 3f, false,
           stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxAnimalsAtMilkWagon),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
-          context => context.World.Input.Tracks[0].HasWagon<MilkWagon>() &&
+          context => context.World.Input.Tracks[0].HasWagonOfType<MilkWagon>() &&
                      CountMatchingAhead(context, entity => entity is Creature && (entity as Creature).Selectable) >= 3),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 15f, false,
@@ -171,7 +171,7 @@ namespace Rendering {
           context => {
             // Fire tasks are offered only in these biomes, while the no-fire task elsewhere needs
             // a natural biome, so both can be in the pool at once.
-            var biome = context.World.Input.Tracks[0].GetBiome();
+            var biome = context.World.Input.Tracks[0].GetTrainClass();
             return biome == Kind.Option2 || biome == Kind.Option3 || biome == Kind.Option4;
           })
           .AddChild(20f)
@@ -256,7 +256,7 @@ namespace Rendering {
     private static int CountMatchingAhead(StepContext step, System.Func<SceneObject, bool> filter) {
       // GetCount() - 1 assumes there is at least one tile map.
       var lastMap = step.World.Input.GetMapParts()[step.World.Input.GetMapParts().GetCount() - 1];
-      return step.World.Input.CountNodes(step.World.Input.Tracks[0].GetPosition().X,
+      return step.World.Input.CountNodes(step.World.Input.Tracks[0].GetHeadPosition().X,
           lastMap.OffsetX + lastMap.GetWidth(), filter);
     }
 
@@ -265,7 +265,7 @@ namespace Rendering {
     /// false unless a CraftingWagon is also attached.
     /// </summary>
     private static bool HasWagonInSlot<T>(StepContext step, int slot) {
-      if (step.World.Input.Tracks[0].HasWagon<CraftingWagon>()) {
+      if (step.World.Input.Tracks[0].HasWagonOfType<CraftingWagon>()) {
         foreach (WagonBase wagon in step.World.Input.Tracks[0].GetWagons()) {
           if (wagon is T && wagon.GetSlotIndex() == slot) {
             return true;
