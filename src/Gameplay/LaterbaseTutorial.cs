@@ -17,9 +17,9 @@ namespace Gameplay
     /// <summary>
     /// A rock tile that rebuilds its cell meshes on each draw, using State as the cell mask.
     /// </summary>
-    public class CellView : Game.Terrain.HardRock, IComposite, IAnimatable, Scripting.IUpdatable, IRenderVisitor
+    public class CellView : global::Game.Terrain.HardRock, IComposite, IAnimatable, Scripting.IUpdatable, IRenderVisitor
     {
-        public Game.Terrain.HardRock.CellMask State;
+        public global::Game.Terrain.HardRock.CellMask State;
         private Sender stateSender;
         private List<Tuple<MeshNode, Matrix>> influencingSurrounding = new List<Tuple<MeshNode, Matrix>>();
         
@@ -34,7 +34,7 @@ namespace Gameplay
 
             // State is only animated after this runs. Describe pushes stateSender, so
             // ApplyAnimations must be called before Describe.
-            this.stateSender = LqFactory.Create<Game.Terrain.HardRock.CellMask>(
+            this.stateSender = LqFactory.Create<global::Game.Terrain.HardRock.CellMask>(
                 this.animationClock,
                 context => (context as CellView).State,
                 (context, value) => (context as CellView).State = value
@@ -58,7 +58,7 @@ namespace Gameplay
             string elementName = "Cell_" + BiomeExtensions.GetLayer(this.GetKind()).ToString();
             // The height returned by the cell builder becomes the base height before the faces are
             // drawn.
-            this.SetBaseHeight(Game.Terrain.HardRock.CellBuilder.BuildCells(this.Position3, null, this.influencingSurrounding, this.TransformMatrix, this.CellInfo, elementName, this.State));
+            this.SetBaseHeight(global::Game.Terrain.HardRock.CellBuilder.BuildCells(this.Position3, null, this.influencingSurrounding, this.TransformMatrix, this.CellInfo, elementName, this.State));
 
             this.DrawFaces(mesh, swapViewport, drawDebugOverlays, performUpdate);
         }
