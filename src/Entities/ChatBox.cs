@@ -124,7 +124,7 @@ namespace Entities
 			float totalWidth = 0f;
 			foreach (Worker worker in frame.Input.GetUnits())
 			{
-				if (playerIndex == (int)worker.PlayerIndex)
+				if (playerIndex == (int)worker.Slots)
 				{
 					float scale = iconHeight / worker.GetBodySprite().GetHeight();
 					position.X += worker.GetBodySprite().GetWidth() * scale + 2f;
@@ -147,7 +147,7 @@ namespace Entities
 			float totalWidth = 0f;
 			foreach (Worker worker in frame.Input.GetUnits())
 			{
-				if (playerIndex == (int)worker.PlayerIndex)
+				if (playerIndex == (int)worker.Slots)
 				{
 					float scale = iconHeight / worker.GetBodySprite().GetHeight();
 					totalWidth += worker.GetBodySprite().GetWidth() * scale;

@@ -44,7 +44,7 @@ namespace Entities {
         public void Resize(UpdateContext context) {
             // Decays one layer unless the context is already handled; the particle burst below
             // still plays either way.
-            WorldObject target=context.Input.GetTile(gridPosition);
+            WorldObject target=context.Input.GetTileAt(gridPosition);
             if(!context.Handled)
                 target.Decay();
 

@@ -86,7 +86,7 @@ namespace Entities
             LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
-                Kind current = level.Map.CPA[0].aJ();
+                Kind current = level.Map.Tracks[0].aJ();
                 if (current == target)
                 {
                     return;
@@ -127,14 +127,14 @@ namespace Entities
             {
                 screen = new LoadingScreen(replay,
                     (LevelBase l) =>
-                    l.Map.CPA[0].aJ() == target || !(l.GetActionCount() < targetLevel));
+                    l.Map.Tracks[0].aJ() == target || !(l.GetActionCount() < targetLevel));
             }
             else
             {
                 // For Option6 the replay also stops once the map is no longer outdoor.
                 screen = new LoadingScreen(replay,
                     (LevelBase l) =>
-                    l.Map.CPA[0].aJ() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.CPA[0].aJ()));
+                    l.Map.Tracks[0].aJ() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.Tracks[0].aJ()));
             }
             parent.g();
             parent.OnClosed = () =>
@@ -152,12 +152,12 @@ namespace Entities
             LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
-                state = level.Map.CPA[0].aJ();
+                state = level.Map.Tracks[0].aJ();
             }
             int maxLevel = replay.GetReplay().C().BwL - 5;
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase l) =>
-                l.Map.CPA[0].aJ() != state || !(l.GetActionCount() < maxLevel));
+                l.Map.Tracks[0].aJ() != state || !(l.GetActionCount() < maxLevel));
             parent.g();
             parent.OnClosed = () =>
             {
@@ -245,7 +245,7 @@ namespace Entities
             }
             if (this.level != null)
             {
-                this.progressLabel.ReplaceText(string.Format(" {0} / {1} ", Strings.GetText(BiomeExtensions.ToLevelId(((SceneObject)this.level.Map.CPA[0].aM()).GetLayer())), this.level.GetActionCount()));
+                this.progressLabel.ReplaceText(string.Format(" {0} / {1} ", Strings.GetText(BiomeExtensions.ToLevelId(((SceneObject)this.level.Map.Tracks[0].aM()).GetLayer())), this.level.GetActionCount()));
                 this.progressLabel.Reset();
             }
         }

@@ -49,12 +49,12 @@ namespace Entities
             Pair<string, string> pair = PairFactory.Create<string, string>((string)voterId, (string)targetId);
             bool handled = false;
             bool added = false;
-            if (q.Input.CoX.IsAssigned && !q.Input.DCs && !q.Input.CoX.Get(q.Input).Contains(pair))
+            if (q.Input.BlockedNames.IsAssigned && !q.Input.DCs && !q.Input.BlockedNames.Get(q.Input).Contains(pair))
             {
                 NameMatcher matcher = new NameMatcher();
                 added = true;
-                q.Input.CoX.Get(q.Input).Add(pair);
-                q.Input.CoX.ClearFor(this);
+                q.Input.BlockedNames.Get(q.Input).Add(pair);
+                q.Input.BlockedNames.ClearFor(this);
                 ClientIdentity identity = GameApp.GetActiveScreen().b(GameApp.GetActiveHost().C());
                 if (identity == null)
                 {
@@ -63,7 +63,7 @@ namespace Entities
                 matcher.targetName = identity.RawId;
                 bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
                 int playerCount = GameApp.GetActiveScreen().K().aZQ;
-                int votes = Enumerable.Count<Pair<string, string>>(q.Input.CoX.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
+                int votes = Enumerable.Count<Pair<string, string>>(q.Input.BlockedNames.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
                 {
                     if ((playerCount == 4 && votes >= 2) || votes >= playerCount - 1 || isOwnerVote)

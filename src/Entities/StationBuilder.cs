@@ -92,7 +92,7 @@ namespace Entities
                 station.UpdateLayout(this.tile, this.character);
             }
             // On placement, local players' interaction menus are closed.
-            foreach (Gameplay.Worker worker in context.Input.GetPlayers())
+            foreach (Gameplay.Worker worker in context.Input.GetUnits())
             {
                 if (worker.IsLocal)
                 {

@@ -74,7 +74,7 @@ namespace Entities {
         trackedWorker = null;
         // Workers are searched only when there is exactly one train; otherwise the panel stays
         // hidden.
-        if (update.Input.Trains.Count == 1) {
+        if (update.Input.Tracks.Count == 1) {
           for (var i = 0; i < update.Input.GetUnits().Count; i++) {
             var worker = update.Input.GetUnits()[i];
             if (((ComponentSlot<Worker>) worker.stateMachine).IsActive()) {

@@ -815,7 +815,7 @@ namespace Entities
             }
             if (train != null) {
                 foreach (WagonBase wagon in train.GetWagonList ()) {
-                    if (!wagon.IsLocked () && filter.Accepts (wagon)) {
+                    if (!wagon.Pinned && filter.Accepts (wagon)) {
                         Vector3 offset = position - wagon.Position2;
                         if (wagon.DefaultStatus.IntersectsSector (new Vector2 (offset.X, offset.Y), new Vector2 (direction.X, direction.Y), angle, radius)) {
                             float score = useDistance ? filter.GetDistance (offset) : DirectionalScore (direction, offset);

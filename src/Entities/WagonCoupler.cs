@@ -51,7 +51,7 @@ namespace Entities
         if (IsActive && (!IsReplica) && (!((ShopItem)wagon).GetLayer()))
         {
           WagonBase newWagon = WagonBase.Create(wagon.Thrust());
-          newWagon.SetDrag(wagon.Drag());
+          newWagon.SetLevel(wagon.Drag());
           bool placed = false;
           if (wagon.GetLayer().GetTrain().HasSpace())
           {

@@ -131,7 +131,7 @@ namespace Gameplay
 					floor.tiles[i, j] = new EmptyTile(new GridPoint2(i, j));
 				}
 			}
-			a.Input.A(floor);
+			a.Input.AddMapPart(floor);
 			var progress = GameContext.GetCurrent().GetMenuController();
 			var list = AssetLibrary.GetFilteredIds();
 			int x = 9;
@@ -142,7 +142,7 @@ namespace Gameplay
 				foreach (int characterId in group)
 				{
 					var actor = new WorkerActor(characterId);
-					a.Input.A(actor, PairFactory.Create(x, y + 2 * index), false);
+					a.Input.PlaceNodeAt(actor, (GridPoint2)PairFactory.Create(x, y + 2 * index), false);
 					// Characters missing from the filtered list are pinned.
 					actor.Pinned = !list.Contains(characterId);
 					index++;

@@ -59,7 +59,7 @@ namespace Gameplay
                 emitter.Scale = scale;
                 emitter.Restart();
                 A(new Screens.Emitter(emitter, false));
-                Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_coins_select", worldPosition, frame.Input.c(worldPosition));
+                Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_coins_select", worldPosition, frame.Input.GetSelectionInfo(worldPosition));
                 // Turning off after the burst ensures it happens only once.
                 F(false);
             }

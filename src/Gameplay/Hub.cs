@@ -57,7 +57,7 @@ namespace Gameplay
 				}
 				if (wagon != null)
 				{
-					GetWagon().A(this);
+					GetWagon().SetHub(this);
 					// Sound and particles only when DCS holds, so syncing a wagon in elsewhere
 					// does not replay them unless that holds.
 					if (DCS)
@@ -65,7 +65,7 @@ namespace Gameplay
 						GameContext.GetCurrent().GetUserSession().A("sfx_shop_item_place", position, GetLayer(), null);
 						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
 						emitter.Position = wagon.WorldPosition;
-						emitter.Velocity(wagon.Velocity);
+						emitter.Velocity = wagon.Velocity();
 						emitter.Restart();
 						A((Context)new Emitter(emitter, false));
 					}
@@ -98,7 +98,7 @@ namespace Gameplay
 			if (wagon != null)
 			{
 				SetWagon(wagon);
-				GetWagon().A(this);
+				GetWagon().SetHub(this);
 				if (!GetWagon().DCS)
 				{
 					// Adds the wagon as a child only when DCS is false on it, so it is not added
@@ -113,7 +113,7 @@ namespace Gameplay
 		{
 			// Unlink the wagon from this slot before clearing the field; throws if the slot is
 			// empty.
-			GetWagon().A((Hub)null);
+			GetWagon().SetHub((Hub)null);
 			WagonBase result = GetWagon();
 			SetWagon(null);
 			wagonSignal.Remove(this);

@@ -160,7 +160,7 @@ namespace Gameplay
                     map.tiles[i, j] = new Screens.EmptyTile(new Discord.GridPoint2(i, j));
                 }
             }
-            context.Input.A(map);
+            context.Input.AddMapPart(map);
         }
 
         /// <summary>
@@ -301,7 +301,7 @@ namespace Gameplay
             // restocks the new page in the same update.
             if (needsRedraw)
             {
-                if (!IsCompact && context.Input.aF().a() == 0)
+                if (!IsCompact && context.Input.GetMapParts().GetCount() == 0)
                 {
                     CreateEmptyMap(context);
                 }
@@ -326,7 +326,7 @@ namespace Gameplay
             int y = (int)WorldPosition.Y - 2;
             for (int j = 0; j < ColumnCount; j++)
             {
-                context.Input.A((Components.SceneObject)null, Effects.PairFactory.Create(x, y), false);
+                context.Input.PlaceNodeAt((Components.SceneObject)null, (Discord.GridPoint2)Effects.PairFactory.Create(x, y), false);
                 x += SlotSpacing;
             }
         }
@@ -380,19 +380,19 @@ namespace Gameplay
             {
                 if (redrawButtons)
                 {
-                    Components.SceneObject existing = context.Input.B(Effects.PairFactory.Create(x, y));
+                    Components.SceneObject existing = context.Input.GetNodeOnTile((Discord.GridPoint2)Effects.PairFactory.Create(x, y));
                     if (existing != null)
                     {
                         // The removed object leaves SpawnedItems so the compact parent check no
                         // longer touches it.
                         SpawnedItems.Remove(existing);
                     }
-                    context.Input.A((Components.SceneObject)null, Effects.PairFactory.Create(x, y), false);
+                    context.Input.PlaceNodeAt((Components.SceneObject)null, (Discord.GridPoint2)Effects.PairFactory.Create(x, y), false);
                 }
-                else if (firstIndex + j < itemCount && context.Input.B(Effects.PairFactory.Create(x, y)) == null)
+                else if (firstIndex + j < itemCount && context.Input.GetNodeOnTile((Discord.GridPoint2)Effects.PairFactory.Create(x, y)) == null)
                 {
                     Components.SceneObject newItem = ItemProvider(firstIndex + j);
-                    context.Input.A(newItem, Effects.PairFactory.Create(x, y), false);
+                    context.Input.PlaceNodeAt(newItem, (Discord.GridPoint2)Effects.PairFactory.Create(x, y), false);
                     ((Presentation.SceneNode)newItem).Position2 = new Vector3(ItemOffsetX, 0f, 0f);
                     if (newItem is ShopItem)
                     {

@@ -611,8 +611,8 @@ namespace Entities
 					while (enumerator.MoveNext())
 					{
 						Gameplay.WagonBase wagon = enumerator.Current;
-						int level = wagon.BE();
-						wagon.c(level + 1);
+						int level = wagon.GetLevel();
+						wagon.SetLevel(level + 1);
 					}
 				}
 			}
@@ -666,8 +666,8 @@ namespace Entities
 					while (enumerator.MoveNext())
 					{
 						Gameplay.WagonBase wagon = enumerator.Current;
-						int level = wagon.BE();
-						wagon.c(level - 1);
+						int level = wagon.GetLevel();
+						wagon.SetLevel(level - 1);
 					}
 				}
 			}

@@ -126,6 +126,14 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// The hub (the shop's track piece) the wagon stands on, null once it is taken from it.
+		/// </summary>
+		public void SetHub(Hub value)
+		{
+			hub = value;
+		}
+
+		/// <summary>
 		/// The wagon coupled in front of this one, null for the first.
 		/// </summary>
 		public void SetFrontWagon(WagonBase value)
@@ -382,6 +390,8 @@ namespace Gameplay
 		private FadeTransition waterHint;
 
 		private Effects.Train train;
+
+		private Hub hub;
 
 		private WagonBase frontWagon;
 

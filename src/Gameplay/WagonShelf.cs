@@ -41,8 +41,8 @@ namespace Gameplay
 					// tier.
 					ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.Contains((int)kind) && progress.intStatistics.GetValue((int)kind) >= tier, kind, tier);
 					entity.SetQuantity(tier);
-					WagonBase wagon = WagonBase.ForKind(kind);
-					more = (tier < wagon.MaxTier);
+					WagonBase wagon = WagonBase.Create(kind);
+					more = (tier < wagon.MaxLevel);
 					tier++;
 					count++;
 				}

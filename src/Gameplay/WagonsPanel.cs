@@ -40,7 +40,7 @@ namespace Gameplay
 					map.tiles[i, j] = new Screens.EmptyTile(new Discord.GridPoint2(i, j));
 				}
 			}
-			context.Input.A(map);
+			context.Input.AddMapPart(map);
 			Screens.StandScreen stand = new Screens.StandScreen(new Layout.SaveCode());
 			Profiles.ProgressSaveData progress = Protocols.GameContext.GetCurrent().GetMenuController();
 			// Columns start at 7 and rows at 10, and both step by 2 per entry.
@@ -52,7 +52,7 @@ namespace Gameplay
 				Wagons.Locomotive locomotive = new Wagons.Locomotive(stand, kind);
 				locomotive.Halted = true;
 				locomotive.Pinned = !progress.unlockedAchievements.Contains(kind);
-				context.Input.A(locomotive, Effects.PairFactory.Create(column, row + 2 * index), false);
+				context.Input.PlaceNodeAt(locomotive, (Discord.GridPoint2)Effects.PairFactory.Create(column, row + 2 * index), false);
 				index++;
 				if (!locomotive.Pinned)
 				{
@@ -73,11 +73,11 @@ namespace Gameplay
 					// A wagon is locked when its statistic is missing or its recorded value is
 					// below the wagon's quantity. A recorded 2 unlocks quantities 0 to 2.
 					wagon.Pinned = !progress.intStatistics.a(wagon.Thrust()) || progress.intStatistics.A(wagon.Thrust()) < index;
-					context.Input.A(wagon, Effects.PairFactory.Create(column, row + 2 * index), false);
-					WagonBase wagonBase = WagonBase.B(item);
+					context.Input.PlaceNodeAt(wagon, (Discord.GridPoint2)Effects.PairFactory.Create(column, row + 2 * index), false);
+					WagonBase wagonBase = WagonBase.Create(item);
 					// This is tested before index grows, so quantities 0 through coD are all
 					// placed, giving coD + 1 wagons. The loop always places at least one.
-					hasMore = index < wagonBase.coD;
+					hasMore = index < wagonBase.MaxLevel;
 					if (!wagon.Pinned)
 					{
 						unlockedCount++;
