@@ -36,7 +36,7 @@ namespace Components
 		protected TimeTracker seedSource;
 		protected int startX;
 		protected int endX;
-		protected Train activePiece;
+		protected Effects.Train activePiece;
 
 		private const int START_LENGTH = 20;
 		public const int TargetScore = 35;
@@ -70,11 +70,11 @@ namespace Components
 		{
 			base.Initialize();
 
-			pieceBindings = NetSerializers.CreateReference<Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, ResolveContext);
+			pieceBindings = NetSerializers.CreateReference<Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
 			scoreTracker = seedSource.Sampler();
 			rowCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).startX, (q, value) => (q as QuickModeScreen).startX = value);
 			columnCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).endX, (q, value) => (q as QuickModeScreen).endX = value);
-			tileBindings = NetSerializers.CreateReference<TrackPiece>(Priority.High, q => (q as QuickModeScreen).goalTile, (q, value) => (q as QuickModeScreen).goalTile = value, ResolveContext);
+			tileBindings = NetSerializers.CreateReference<TrackPiece>(Priority.High, q => (q as QuickModeScreen).goalTile, (q, value) => (q as QuickModeScreen).goalTile = value, FindById);
 		}
 
 		public override void OnUpdate()
@@ -85,7 +85,7 @@ namespace Components
 			foreach (WorldObject tile in Map.GetMapParts().GetAt(1).tiles)
 			{
 				WorldEntity found;
-				if (ObjectLookup.TryGet<WorldEntity, IMovable>(tile.Child, out found))
+				if (ObjectLookup.TryCast<WorldEntity, IMovable>(tile.Child, out found))
 				{
 					entrance = found;
 					break;
@@ -99,9 +99,9 @@ namespace Components
 
 			// The bot introduction needs both a unit with a set worker slot and one without; Find
 			// returns null for whichever is absent.
-			if (Map.GetUnits().Any(w => ((ComponentSlot<Worker>)w.stateMachine).IsSet()))
+			if (Map.GetUnits().Any(w => ((ComponentSlot<Worker>)w.stateMachine).IsActive()))
 			{
-				Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(w => ((ComponentSlot<Worker>)w.stateMachine).IsSet()), Map.GetUnits().Find(w => !((ComponentSlot<Worker>)w.stateMachine).IsSet()));
+				Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(w => ((ComponentSlot<Worker>)w.stateMachine).IsActive()), Map.GetUnits().Find(w => !((ComponentSlot<Worker>)w.stateMachine).IsActive()));
 				AddChild(Goal);
 			}
 		}
@@ -178,7 +178,7 @@ namespace Components
 						WaitForMapParts();
 					}
 					CreateActivePiece(GetDelayFor(state), items);
-					TileMap lastPart = Map.GetMapParts().Last();
+					Screens.TileMap lastPart = Map.GetMapParts().Last();
 					// The goal here is a fresh piece placed two cells short of the right edge of
 					// the last map part; endX is that part's offset plus width. For example,
 					// offset 40 and width 12 give endX 52 and a goal at column 50.
@@ -294,9 +294,9 @@ namespace Components
 			return base.GetDelayFor(q) + 0.01f;
 		}
 
-		protected Train CreateActivePiece(float delay, List<ItemKind> items)
+		protected Effects.Train CreateActivePiece(float delay, List<ItemKind> items)
 		{
-			activePiece = new Train(0);
+			activePiece = new Effects.Train(0);
 			Map.Tracks.Add(activePiece);
 			pieceBindings.Remove(this);
 			AddChild(activePiece);
@@ -339,7 +339,7 @@ namespace Components
 							firstTrack = false;
 							WorldObject tile = Map.GetTileAt(cell);
 							CraterTile crater;
-							if (ObjectLookup.TryGet<CraterTile, WorldObject>(tile, out crater))
+							if (ObjectLookup.TryCast<CraterTile, WorldObject>(tile, out crater))
 							{
 								if (crater.FindChild<BridgeSupport>() == null)
 								{
@@ -354,7 +354,7 @@ namespace Components
 							else
 							{
 								Game.Terrain.Rock rock;
-								if (ObjectLookup.TryGet<Game.Terrain.Rock, WorldObject>(tile, out rock))
+								if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out rock))
 								{
 									rock.FindChild<ObjectProperty>()?.ApplyState(true);
 									rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.SetAwake(true);
@@ -363,7 +363,7 @@ namespace Components
 								else
 								{
 									Plant plant;
-									if (ObjectLookup.TryGet<Plant, WorldObject>(tile, out plant))
+									if (ObjectLookup.TryCast<Plant, WorldObject>(tile, out plant))
 									{
 										plant.FindChild<PropertyState>()?.FellTree();
 										plant.FindChild<MaterialBlock>()?.SetAwake(true);
@@ -850,7 +850,7 @@ namespace Components
 			return worker;
 		}
 
-		public override Train CreateEntity(Vector3 q, SceneObject r)
+		public override Effects.Train CreateEntity(Vector3 q, SceneObject r)
 		{
 			return activePiece;
 		}
@@ -896,24 +896,24 @@ namespace Components
 			// wagons.
 			if (!activePiece.GetWagonList()[0].IsDestroyed())
 			{
-				IItemSource source = GameApp.Profiler.GetScoreSource(-1);
-				GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
+				IItemSource source = GameApp.Profiler.GetUserInfo(-1);
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
 				switch (GetModeSetting().GetVariant())
 				{
 					case Mode.Option0:
-						GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Mode.Option1:
-						GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Mode.Option2:
-						GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
 						break;
 				}
 				int wagons = activePiece.GetCarCount();
 				if (wagons >= 10)
 				{
-					GameApp.Profiler.Submit(GameEngine.LeaderboardID.QuickWagons, new SpawnEntry(source, wagons));
+					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickWagons, new SpawnEntry(source, wagons));
 				}
 			}
 			return !activePiece.GetWagonList()[0].IsDestroyed();

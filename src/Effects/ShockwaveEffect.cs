@@ -29,7 +29,7 @@ namespace Effects
 		private Microsoft.Xna.Framework.Vector3 center;
 		private Profiles.Sender centerSync;
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
-			buffer.PushAll(centerSync, (Profiles.Sender)BEE);
+			buffer.PushAll(centerSync, (Profiles.Sender)Slot);
 		}
 		public override void Initialize () {
 			base.Initialize();
@@ -51,7 +51,7 @@ namespace Effects
 		}
 		public void Resize ( Statistics.UpdateContext context ) {
 			Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			emitter.Position(center);
+			emitter.Position = center;
 			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BqG);
 			emitter.Restart();
 			// The burst is handed to a child Emitter before this effect switches off, so the

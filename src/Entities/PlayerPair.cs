@@ -42,14 +42,14 @@ namespace Entities
 
         public void Resize(UpdateContext q)
         {
-            if (BEF)
+            if (IsReplayed)
             {
                 return;
             }
             Pair<string, string> pair = PairFactory.Create<string, string>((string)voterId, (string)targetId);
             bool handled = false;
             bool added = false;
-            if (q.Input.BlockedNames.IsAssigned && !q.Input.DCs && !q.Input.BlockedNames.Get(q.Input).Contains(pair))
+            if (q.Input.BlockedNames.IsAssigned && !q.Input.Removed && !q.Input.BlockedNames.Get(q.Input).Contains(pair))
             {
                 NameMatcher matcher = new NameMatcher();
                 added = true;

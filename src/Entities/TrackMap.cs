@@ -126,7 +126,7 @@ namespace Entities
         }
         public override void Serialize (ref LqBuffer buffer)
         {
-            buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)BaseSync);
+            buffer.PushAll (PartsSync, TracksSync, BuildingSync, ClockSync, (Sender)BlockedNames, (Sender)Slot);
         }
         public Layer Layer ()
         {
@@ -1167,7 +1167,7 @@ namespace Entities
                 return tile.Hidden && tile.CanEnter (node);
             }
             SpawnArea area;
-            if (ObjectLookup.TryGet <SpawnArea, SceneObject>(node, out area)) {
+            if (ObjectLookup.TryCast <SpawnArea, SceneObject>(node, out area)) {
                 return area.CanSpawnAt (GetTrackAt ((GridPoint2)PairFactory.Create <int, int>(x, y)), occupant, tile);
             }
             // A track cannot stand on a track that is already bound to a train.
@@ -1416,7 +1416,7 @@ namespace Entities
                 ground.Children.ForEach (child =>
                 {
                     SceneObject node;
-                    if (ObjectLookup.TryGet <SceneObject, IMovable>(child, out node) && node.Hidden) {
+                    if (ObjectLookup.TryCast <SceneObject, IMovable>(child, out node) && node.Hidden) {
                         node.Destroy (false);
                     }
                 });
@@ -1481,7 +1481,7 @@ namespace Entities
         {
             for (int i = blockers.Count - 1; i >= 0; i--) {
                 ExplodingProjectile blocker = blockers [i];
-                if (!((Context)blocker).IsDisposed && !blocker.IsReady () && blocker.ShouldUseAltStatus ()) {
+                if (!((Context)blocker).Removed && !blocker.IsReady () && blocker.ShouldUseAltStatus ()) {
                     float reach = blocker.BlastSize + radius;
                     if ((blocker.WorldPosition - position).LengthSquared () <= reach * reach) {
                         return blocker;
@@ -1502,12 +1502,12 @@ namespace Entities
         /// </summary>
         public void UpdateSteamBlocked (UpdateContext context)
         {
-            if (IsDisposed) {
+            if (Removed) {
                 return;
             }
             for (int i = blockers.Count - 1; i >= 0; i--) {
                 ExplodingProjectile blocker = blockers [i];
-                if (((Context)blocker).IsDisposed || blocker.Parent == null) {
+                if (((Context)blocker).Removed || blocker.Parent == null) {
                     blockers.RemoveAt (i);
                 }
             }

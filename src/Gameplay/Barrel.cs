@@ -20,7 +20,7 @@ namespace Gameplay
         {
             this.renderState = GetPrimaryService().A("Axe_1");
             this.restAnimation = AnimationData.Type.Floor;
-            this.RenderState.A(this.restAnimation);
+            this.RenderState.Play(this.restAnimation);
         }
 
         /// <summary>
@@ -28,9 +28,9 @@ namespace Gameplay
         /// </summary>
         public bool hasFelled;
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         protected override void OnParentAssigned(IMovable parent)

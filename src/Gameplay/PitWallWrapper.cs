@@ -26,17 +26,13 @@ namespace Gameplay
 			buffer.PushAll(ownerSignal, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		[Browsable(false)]
-		public override BoundingBox WorldBounds
+		public override BoundingBox GetBounds()
 		{
-			get
-			{
 				if (owner != null)
 				{
-					return owner.WorldBounds;
+					return owner.GetBounds();
 				}
 				return default(BoundingBox);
-			}
 		}
 
 		[Browsable(false)]
@@ -67,7 +63,7 @@ namespace Gameplay
 			ownerSignal = NetSerializers.A(Priority.High, (Context entity) => (entity as PitWallWrapper).owner, delegate(Context entity, Character value)
 			{
 				(entity as PitWallWrapper).owner = value;
-			}, d);
+			}, FindById);
 		}
 
 		public PitWallWrapper(Character wrapped)

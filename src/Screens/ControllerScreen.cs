@@ -17,12 +17,12 @@ namespace Screens
             var toggle = new ToggleButton(Strings.Instance.EnableVibration, GamePadController.IsEnabled(), (enabled, q, r) =>
             {
                 GamePadController.SetEnabled(enabled);
-                GameContext.GetCurrent().GetSettings().a("rumble", enabled);
+                GameContext.GetCurrent().GetSettings().SetBool("rumble", enabled);
             }, Switch.On, true);
 
-            menu.A(toggle);
+            menu.Add(toggle);
 
-            menu.A(this);
+            menu.Attach(this);
             SetStartHandler((q, r) =>
             {
                 NavigateTo(q, new SettingsScreen());

@@ -33,7 +33,7 @@ namespace Screens
 
 		public float GetSpriteHeight()
 		{
-			return Sprite.E();
+			return Sprite.GetHeight();
 		}
 
 		public FloatingTitle(string key, Scripting.Switch state = Scripting.Switch.Off, bool localized = true, bool animated = true, float duration = 1.5f) : base(false, Callbacks.Priority.Medium, state)
@@ -109,9 +109,9 @@ namespace Screens
 
 		public void ApplyStyle(Interop2.FrameContext frame)
 		{
-			if (!DCs)
+			if (!Removed)
 			{
-				Sprite.c().A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
+				Sprite.GetMesh().A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
 			}
 		}
 	}

@@ -141,7 +141,7 @@ namespace Scripting
 			Register(36, typeof(QuickVersusScreen), () => new QuickVersusScreen(null, null));
 			Register(37, typeof(KingOfTheHillMatch), () => new KingOfTheHillMatch(null, null));
 			Register(39, typeof(TrackMap), () => new TrackMap());
-			Register(40, typeof(TileMap), () => new TileMap());
+			Register(40, typeof(Screens.TileMap), () => new Screens.TileMap());
 			Register(41, typeof(BlockObject), () => new BlockObject());
 			Register(42, typeof(TerrainTile), () => new TerrainTile());
 			Register(43, typeof(Game.Terrain.HardRock), () => new Game.Terrain.HardRock());
@@ -184,7 +184,7 @@ namespace Scripting
 			Register(57, typeof(TerrainDecal), () => new TerrainDecal());
 			Register(59, typeof(BridgeSupport), () => new BridgeSupport());
 			Register(60, typeof(Pillars), () => new Pillars());
-			Register(61, typeof(Tower), () => new Tower());
+			Register(61, typeof(Wagons.Tower), () => new Wagons.Tower());
 			Register(62, typeof(Wall), () => new Wall());
 			Register(63, typeof(MaterialBlock), () => new MaterialBlock());
 			// The parameters used here give a valid default object; the real values are applied
@@ -209,14 +209,14 @@ namespace Scripting
 			Register(82, typeof(TrackPiece), () => new TrackPiece());
 			Register(83, typeof(CraftStation), () => new CraftStation());
 			Register(84, typeof(PropertyState), () => new PropertyState());
-			Register(85, typeof(GrassTile), () => new GrassTile());
+			Register(85, typeof(Game.Terrain.GrassTile), () => new Game.Terrain.GrassTile());
 			Register(87, typeof(BoundaryBehavior), () => new BoundaryBehavior());
 			Register(89, typeof(QuickModeScreen), () => new QuickModeScreen(null, null));
 			Register(90, typeof(Squirrel), () => new Squirrel());
 			Register(91, typeof(TrackSegment), () => new TrackSegment());
 			Register(92, typeof(MineCart), () => new MineCart(null, null));
 			Register(93, typeof(CartLink), () => new CartLink(null));
-			Register(94, typeof(TerrainMarker), () => new TerrainMarker());
+			Register(94, typeof(TrackEnd), () => new TrackEnd());
 			Register(95, typeof(BoxWagon), () => new BoxWagon());
 			Register(96, typeof(CraftingWagon), () => new CraftingWagon());
 			Register(97, typeof(SuperchargerWagon), () => new SuperchargerWagon());
@@ -225,8 +225,8 @@ namespace Scripting
 			Register(100, typeof(CannonFireEffect), () => new CannonFireEffect(Microsoft.Xna.Framework.Vector3.Zero));
 			Register(101, typeof(QuickVersusLevel), () => new QuickVersusLevel(null, null));
 			Register(102, typeof(EndlessRougeScene), () => new EndlessRougeScene(null, null));
-			Register(902, typeof(TerrainPatch), () => new TerrainPatch(null, null));
-			Register(903, typeof(TerrainPatch.Segment), () => new TerrainPatch.Segment());
+			Register(902, typeof(PlayScene), () => new PlayScene(null, null));
+			Register(903, typeof(PlayScene.UnitSlot), () => new PlayScene.UnitSlot());
 			Register(103, typeof(CrateEntity), () => new CrateEntity(null));
 			Register(104, typeof(Wagon), () => new Wagon(null, 0, ItemKind.Default, 0));
 			Register(105, typeof(StandScreen), () => new StandScreen(null));
@@ -287,7 +287,7 @@ namespace Scripting
 			Register(208, typeof(SettingsButton), () => new SettingsButton());
 			Register(209, typeof(GameModeButton), () => new GameModeButton(GameEngine.GameMode.None, null));
 			Register(210, typeof(LobbyMenu), () => new LobbyMenu());
-			Register(211, typeof(LobbyOption), () => new LobbyOption());
+			Register(211, typeof(TutorialOption), () => new TutorialOption());
 			Register(212, typeof(ToggleOption), () => new ToggleOption(false));
 			Register(213, typeof(SettingsScreen), () => new SettingsScreen(null));
 			Register(214, typeof(Meteor), () => new Meteor(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero));
@@ -361,7 +361,7 @@ namespace Scripting
 			Register(383, typeof(MiningSpeedGauge), () => new MiningSpeedGauge());
 			Register(384, typeof(ThemedDecoration), () => new ThemedDecoration(Kind.Option1));
 			Register(385, typeof(ScrollingActionPanel), () => new ScrollingActionPanel());
-			Register(386, typeof(Crate), () => new Crate(null));
+			Register(386, typeof(Wagons2.Crate), () => new Wagons2.Crate(null));
 			Register(387, typeof(ModelSpawner), () => new ModelSpawner(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero, null));
 			Register(388, typeof(PropSpawner), () => new PropSpawner(null, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(389, typeof(ValueStore), () => new ValueStore());
@@ -396,7 +396,7 @@ namespace Scripting
 				Context entity = current.Value();
 				// An entity whose Id is already in the registry is skipped, so running this more
 				// than once does not add duplicates.
-				if (!session.GetEntityRegistry().Contains(entity.Id))
+				if (!session.GetEntityRegistry().Contains(entity.EntityId))
 				{
 					session.GetEntityRegistry().Add(entity, false);
 				}

@@ -234,7 +234,7 @@ namespace Statistics {
 			// There is one label per line, and empty text still yields one empty label.
 			foreach (string line in text.Split('\n')) {
 				TextLabel label = new TextLabel(line, false);
-				label.FontScale(scale);
+				label.FontScale = scale;
 				label.Padding.Y = 0.001f;
 				label.Padding.W = 0.001f;
 				((ContainerBase)panel).AddChild(label);
@@ -262,7 +262,7 @@ namespace Statistics {
 		/// </summary>
 		public static OptInPanel CreateConfirmDialog(string title, string message, Action onAccept, Action onReject, bool negative = false, Strings.Instance acceptButton = Strings.Instance.BtnAccept, Strings.Instance rejectButton = Strings.Instance.BtnReject) {
 			TextLabel label = new TextLabel(message, new Vector4(BorderWidth), new Vector4(0f), OverlayColor);
-			label.AutoWidth(true);
+			label.AutoWidth = true;
 			return CreateConfirmItemDialog(title, (LayoutElement)label, onAccept, onReject, negative, acceptButton, rejectButton);
 		}
 
@@ -515,7 +515,7 @@ namespace Statistics {
 			foreach (string name in names) {
 				string key = null;
 				KeyboardController keyboard;
-				if (ObjectLookup.A<KeyboardController, Controller>(worker.GetAssignedController(), out keyboard)) {
+				if (ObjectLookup.TryCast<KeyboardController, Controller>(worker.GetAssignedController(), out keyboard)) {
 					if (keyboard.IsSplit()) {
 						if (keyboard.GetParent() != null && ReferenceEquals(keyboard.GetParent().GetLeft(), keyboard)) {
 							if (page == 0) {
@@ -572,7 +572,7 @@ namespace Statistics {
 				if (!worker.GetAssignedController().IsHeld(ControllerState.Button.EmojiTrigger)) {
 					if (menu.F() >= 0) {
 						worker.ShowEmote(names[menu.F()]);
-					} else if (!timer.IsExpired() && lastIndex >= 0) {
+					} else if (!timer.IsExpired && lastIndex >= 0) {
 						worker.ShowEmote(names[lastIndex]);
 					}
 					((LayoutElement)menu).MarkRootDirty();
@@ -585,7 +585,7 @@ namespace Statistics {
 				if (menu.F() >= 0) {
 					lastIndex = menu.F();
 					timer.Stop();
-				} else if (!timer.IsRunning()) {
+				} else if (!timer.IsRunning) {
 					timer.Start();
 				}
 			};
@@ -633,7 +633,7 @@ namespace Statistics {
 			widget.InputState = worker.GetAssignedController();
 			// The anchor is raised by half of the value returned by d() on the worker's render
 			// state, so the picker sits above the worker rather than at its base.
-			widget.AnchorOffset = new Vector3(0f, 0f, worker.RenderState.d() / 2f);
+			widget.AnchorOffset = new Vector3(0f, 0f, worker.RenderState.GetHeight() / 2f);
 
 			return widget;
 		}
@@ -643,8 +643,8 @@ namespace Statistics {
 		/// </summary>
 		public static StackPanel CreateGroupedList(List<Worker> workers, Func<IEnumerable<Worker>, LayoutElement> buildRow) {
 			IEnumerable<IGrouping<int, Worker>> groups = workers
-				.Where(worker => ((Context)worker).DCO.a((Context)worker) && !((Context)worker).DCP)
-				.GroupBy(worker => ((Context)worker).DCO.A((Context)worker));
+				.Where(worker => ((Context)worker).Slots.a((Context)worker) && !((Context)worker).IsOwner)
+				.GroupBy(worker => ((Context)worker).Slots.A((Context)worker));
 			float iconSize = 0.03f;
 			Vector4 groupPadding = new Vector4(0.005f, 0f, 0.005f, 0f);
 			Vector4 iconPadding = new Vector4(0.005f, 0f, 0f, 0f);

@@ -38,7 +38,7 @@ namespace Wagons
 			state.PushAll(LampSprite, fuelSync, levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()
@@ -60,7 +60,7 @@ namespace Wagons
 			}
 		}
 
-		public override float GetLampStat(MaterialBlock.MaterialKind kind)
+		public override float GetFillRatio(MaterialBlock.MaterialKind kind)
 		{
 			if (kind == MaterialBlock.MaterialKind.Wood)
 				return (float) Children.Count / Capacity;
@@ -111,7 +111,7 @@ namespace Wagons
 		{
 			List<Pair<string, string>> stats = new List<Pair<string, string>>();
 			stats.Add(PairFactory.Create<string, string>(RadiusForLevel(0).ToString(),
-				"+" + (RadiusForLevel(GetUpgradeLevel()) - RadiusForLevel(0)).ToString()));
+				"+" + (RadiusForLevel(GetLevel()) - RadiusForLevel(0)).ToString()));
 			stats.Add(PairFactory.Create<string, string>("Emoji/Wood", null));
 			return stats;
 		}
@@ -121,7 +121,7 @@ namespace Wagons
 			base.Initialize();
 			LampSprite = burnTimer.Sampler();
 			fuelSync = NetSerializers.Create<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
-				(wagon, value) => (wagon as LightWagon).Fuel = value, ResolveContext);
+				(wagon, value) => (wagon as LightWagon).Fuel = value, FindById);
 		}
 
 		float burnTime = 20f;
@@ -155,7 +155,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int newLevel = GetUpgradeLevel() + 1;
+			int newLevel = GetLevel() + 1;
 			if (newLevel >= 2)
 				newLevel = 2;
 			if (newLevel <= 1)
@@ -163,14 +163,14 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("LightWagon_" + newLevel.ToString());
 		}
 
-		public override bool CanAcceptLamp(SceneObject item)
+		public override bool CanTake(SceneObject item)
 		{
 			MaterialBlock block;
 			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(item, out block)
 				&& block.GetKind() == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity;
 		}
 
-		public override bool CanAcceptStat(MaterialBlock.MaterialKind kind)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
 		{
 			return kind == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity;
 		}
@@ -180,7 +180,7 @@ namespace Wagons
 			if (base.TryLink(item, mustManuallyBeAccepted))
 				return true;
 
-			if (CanAcceptLamp(item) && !IsBroken())
+			if (CanTake(item) && !IsBroken())
 			{
 				if (!mustManuallyBeAccepted)
 				{
@@ -211,12 +211,12 @@ namespace Wagons
 			return null;
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Update(state);
+			base.Attach(state);
 
 			if (!IsBroken() && !IsVisibleToCamera)
 			{
@@ -325,7 +325,7 @@ namespace Wagons
 
 			foreach (MaterialBlock block in GetChildren<MaterialBlock>())
 			{
-				block.RenderState.PlayAnimation(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if (block != Fuel)
 				{
 					block.Position2 = offset;

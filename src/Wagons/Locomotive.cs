@@ -45,7 +45,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)BaseSync);
+        (Sender)Slots);
     }
     /// <summary>
     /// A halted engine counts as fixed in place.
@@ -133,7 +133,7 @@ namespace Wagons
     }
     public override bool CanInteractWith(Worker worker, SceneObject target)
     {
-      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsBusy());
+      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsActive());
     }
     /// <summary>
     /// Nothing is selectable while replays are enabled or once the engine is halted.
@@ -174,7 +174,7 @@ namespace Wagons
       if (ObjectLookup.TryCast<Worker, IMovable>(Parent, out worker))
       {
         Quad<CountdownSnapshot<float, float, float>[], float[], float[], float[]> track;
-        if (GameContext.GetCurrent().GetScreenManager().GetAnimationCache().TryGetTrack(worker.GetWorkerId(), worker.RenderState.GetAnimationName(), "Wagon", out track))
+        if (GameContext.GetCurrent().GetScreenManager().GetAnimationCache().TryGetEntry(worker.GetWorkerId(), worker.RenderState.GetAnimationType(), "Wagon", out track))
         {
           // The same frame index reads the position arrays and the velocity snapshot, so all of
           // them must have an entry for every animation frame.
@@ -219,7 +219,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)BaseSync);
+        (Sender)Slots);
     }
     protected bool Drag()
     {

@@ -187,11 +187,11 @@ namespace Wagons
 		{
 			List<Pair<string, string>> list = new List<Pair<string, string>>();
 			int num = BeamLengthFor(0);
-			list.Add(PairFactory.A<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
+			list.Add(PairFactory.Create<string, string>(num.ToString(), "+" + (BeamLengthFor(GetLevel()) - BeamLengthFor(0)).ToString()));
 			float num2 = IntervalFor(0);
-			list.Add(PairFactory.A<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
-			list.Add(PairFactory.A<string, string>("3", "+" + (2 * GetLevel()).ToString()));
-			list.Add(PairFactory.A<string, string>("Emoji/Iron", null));
+			list.Add(PairFactory.Create<string, string>(num2.ToString(), "-" + (IntervalFor(0) - IntervalFor(GetLevel())).ToString()));
+			list.Add(PairFactory.Create<string, string>("3", "+" + (2 * GetLevel()).ToString()));
+			list.Add(PairFactory.Create<string, string>("Emoji/Iron", null));
 			return list;
 		}
 
@@ -205,13 +205,13 @@ namespace Wagons
 			}, delegate(Context q, MaterialBlock r)
 			{
 				((MineWagon)q).LinkedOre = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.RateNotifier = this.beamTimer.Sampler();
 		}
 		
 		public MineWagon() : base("MineWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.coH = new Vector3(0f, 0f, this.coQ);
+			this.labelAnchor = new Vector3(0f, 0f, this.coQ);
 			this.fuelTimer = new Countdown(this.fuelDuration, Priority.High, null, false);
 			this.coD = 2;
 			this.cycleTimer = new Countdown(MineInterval, Priority.Low, null, false);
@@ -248,17 +248,17 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = GetPrimaryService().A("MineWagon_" + num.ToString());
+			renderState = GetPrimaryService().LoadModel("MineWagon_" + num.ToString());
 		}
 		
 		public override bool CanTake(SceneObject q)
 		{
 			MaterialBlock block;
 			// Only Stone is accepted, up to 3 + level blocks, counting the one being burned.
-			return ObjectLookup.A<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
 		
-		public override bool AcceptsOreType(MaterialBlock.MaterialKind q)
+		public override bool CanAcceptKind(MaterialBlock.MaterialKind q)
 		{
 			return q == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
@@ -269,7 +269,7 @@ namespace Wagons
 			{
 				return true;
 			}
-			if (CanTake(q) && !IsBurning())
+			if (CanTake(q) && !IsBlocked())
 			{
 				if (!r)
 				{
@@ -286,7 +286,7 @@ namespace Wagons
 		/// </summary>
 		public override SceneObject PickAt(Vector3 q)
 		{
-			if (IsBurning())
+			if (IsBlocked())
 			{
 				return null;
 			}
@@ -349,7 +349,7 @@ namespace Wagons
 				{
 					PropertyState tree;
 					ObjectProperty rock;
-					if (ObjectLookup.A<PropertyState, IEntity>(entity, out tree))
+					if (ObjectLookup.TryCast<PropertyState, IEntity>(entity, out tree))
 					{
 						tree.ChopOnce();
 						if (tree.IsFullyChopped)
@@ -357,7 +357,7 @@ namespace Wagons
 							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.awD, 1f, null, null);
 						}
 					}
-					else if (ObjectLookup.A<ObjectProperty, IEntity>(entity, out rock))
+					else if (ObjectLookup.TryCast<ObjectProperty, IEntity>(entity, out rock))
 					{
 						rock.Mine();
 						if (rock.IsDepleted)
@@ -378,7 +378,7 @@ namespace Wagons
 				return;
 			}
 			base.Attach(q);
-			if (!IsBurning() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				this.fuelTimer.ApplyState(q);
 				// When fuel runs out, the ore being burned is destroyed and the next stone is
@@ -447,15 +447,15 @@ namespace Wagons
 				LinkedOre.Position2 = vector;
 				// Remaining blocks stack above the burning ore, each offset by the height of the
 				// one below.
-				vector += new Vector3(0f, 0f, LinkedOre.RenderState.d());
+				vector += new Vector3(0f, 0f, LinkedOre.RenderState.GetHeight());
 			}
 			foreach (MaterialBlock block in GetChildren<MaterialBlock>())
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if ((Context)block != (Context)LinkedOre)
 				{
 					block.Position2 = vector;
-					vector += new Vector3(0f, 0f, block.RenderState.d());
+					vector += new Vector3(0f, 0f, block.RenderState.GetHeight());
 				}
 			}
 			Frozen();
@@ -501,12 +501,12 @@ namespace Wagons
 			}
 			if (this.fuelTimer.IsRunning() && !IsVisibleToCamera)
 			{
-				RenderState.A(AnimationData.Type.Crunch);
+				RenderState.Play(AnimationData.Type.Crunch);
 				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + GetTrain()?.GetPathId());
 			}
 			else
 			{
-				RenderState.A(AnimationData.Type.Idle);
+				RenderState.Play(AnimationData.Type.Idle);
 				GetTertiaryService().GetSoundHandle("WMine" + GetTrain()?.GetPathId())?.Stop(false);
 			}
 			this.leftBeam.Update(q, true);
@@ -524,7 +524,7 @@ namespace Wagons
 		{
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();
@@ -542,7 +542,7 @@ namespace Wagons
 			}
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();

@@ -79,10 +79,10 @@ namespace Wagons
       bottomSpinSignal = bottomSpin.Sampler();
       topOffset = LqFactory.Create<int>(Priority.High, 0);
       bottomOffset = LqFactory.Create<int>(Priority.High, 0);
-      if (DCq)
+      if (IsMaster)
       {
         // A wheel has 12 frames and 4 symbols, so each symbol is 3 frames apart. Only the side
-        // where DCq holds picks the random starting symbol, and the value then syncs to the
+        // where IsMaster holds picks the random starting symbol, and the value then syncs to the
         // others.
         topOffset.Set(rng.NextIntInRange(0, 4) * 3, this);
         bottomOffset.Set(rng.NextIntInRange(0, 4) * 3, this);
@@ -112,8 +112,8 @@ namespace Wagons
         1f,
         2f
       };
-      coH = new Vector3(-0.0625f, 0.0f, 1.2f);
-      topWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
+      labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
+      topWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       topWheel.A(AnimationData.Type.Spin);
       topWheel.A(false);
 
@@ -128,7 +128,7 @@ namespace Wagons
           ++num;
         }
       }
-      bottomWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
+      bottomWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       bottomWheel.A(AnimationData.Type.Spin);
       bottomWheel.A(false);
     }
@@ -141,11 +141,11 @@ namespace Wagons
       Attach(DashObject);
     }
 
-    public override void Tick(UpdateContext q)
+    public override void Attach(UpdateContext q)
     {
       if (GameContext.EnableReplays) return;
 
-      base.Tick(q);
+      base.Attach(q);
       if (leverTimer.IsExpired())
       {
         leverTimer.Stop();
@@ -193,7 +193,7 @@ namespace Wagons
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
-      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
+      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         GetTertiaryService().PlaySoundByName("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
@@ -204,9 +204,9 @@ namespace Wagons
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
       // DCq holds actually starts the timer.
-      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
+      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
-        if (!q && DCq)
+        if (!q && IsMaster)
         {
           leverTimer.Stop();
           leverTimer.Start();
@@ -234,34 +234,34 @@ namespace Wagons
       // SetupVisuals.
       if (this.GetLevel() == 1) num = 1.05f;
       if (this.GetLevel() == 2) num = 1.1f;
-      s.Input2.A(topWheel.c(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
-      s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
+      s.Input2.A(topWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
+      s.Input2.A(bottomWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
 
-    public override void Present(FrameContext q)
+    public override void UpdateVisuals(FrameContext q)
     {
-      base.Present(q);
+      base.UpdateVisuals(q);
       if (leverTimer.IsRunning() && !leverTimer.IsExpired())
       {
-        renderState.A(AnimationData.Type.ActivateLever);
-        renderState.A(leverTimer, true);
+        renderState.Play(AnimationData.Type.ActivateLever);
+        renderState.SyncTo(leverTimer, true);
       }
       else
-        renderState.A(AnimationData.Type.Idle);
+        renderState.Play(AnimationData.Type.Idle);
       if (topSpin.IsRunning())
         this.SetWheelFrame(topWheel, topSpin, (int) topOffset);
       else
-        topWheel.A((int) topOffset);
+        topWheel.SetFrame((int) topOffset);
       if (bottomSpin.IsRunning())
         this.SetWheelFrame(bottomWheel, bottomSpin, (int) bottomOffset);
       else
-        bottomWheel.A((int) bottomOffset);
+        bottomWheel.SetFrame((int) bottomOffset);
     }
 
     private Pair<AccessMode, AccessMode> PickOutcome()
     {
       GridPoint2 tile = outcomeTable.PickFrom(rng);
-      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.A(), (AccessMode) tile.a());
+      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.X, (AccessMode) tile.Y);
     }
 
     // Place the wheel starting point to match the sequence.
@@ -284,7 +284,7 @@ namespace Wagons
       val *= r.Duration() / turnsPerSpin;
       int int32 = (int) Math.Round((double) (12 * val));
       int val2 = (s + int32)%12;
-      q.A(val2);
+      q.SetFrame(val2);
     }
 
     private void FillPrize(AccessMode q, SlotMachineWagon.FallingItem r)
@@ -359,16 +359,16 @@ namespace Wagons
       int num = this.GetLevel() + 1;
       if (num >= 3) num = 3;
       if (num <= 1) num = 1;
-      this.renderState = this.GetPrimaryService().A("SlotMachineWagon_" + num);
-      this.topWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
+      this.renderState = this.GetPrimaryService().LoadModel("SlotMachineWagon_" + num);
+      this.topWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.topWheel.A(AnimationData.Type.Spin);
       this.topWheel.A(false);
-      this.bottomWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
+      this.bottomWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.bottomWheel.A(AnimationData.Type.Spin);
       this.bottomWheel.A(false);
-      if (num == 1) this.coH = new Vector3(-0.0625f, 0.0f, 1.2f);
-      if (num == 2) this.coH = new Vector3(-0.0625f, 0.0f, 1.3f);
-      if (num == 3) this.coH = new Vector3(-0.0625f, 0.0f, 1.35f);
+      if (num == 1) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
+      if (num == 2) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.3f);
+      if (num == 3) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.35f);
     }
 
     private void AdoptChild(IMovable q)
@@ -380,7 +380,7 @@ namespace Wagons
     /// A projectile node that carries prize children along a ballistic arc and places them when it
     /// drops below ground.
     /// </summary>
-    public class FallingItem : SceneNode, IMovement, IUpdatable, IAffected
+    public class FallingItem : SceneNode, IMovement, Scripting.IUpdatable, IAffected
     {
       public Vector3 Gravity = new Vector3(0.0f, 0.0f, -12f);
       public Vector3 Velocity3 = Vector3.Zero;

@@ -12,7 +12,7 @@ namespace Wagons2
         public CraftingWagon() : base("Wagon_1", 1.6f, 0.75f, Scripting.Switch.On)
         {
             craftTimer = new Protocols.Countdown(this.ComputeRate(), Callbacks.Priority.High, (Action) null, false);
-            this.coH = new Vector3(0, 0, 0.625f);
+            this.labelAnchor = new Vector3(0, 0, 0.625f);
             this.cod = true;
         }
 
@@ -38,7 +38,7 @@ namespace Wagons2
         private bool refreshRequested = false;
         private Components.SceneObject craftedItem;
 
-        public override Protocols.ItemKind Kind() { return Protocols.ItemKind.apg; }
+        public override Protocols.ItemKind GetKind() { return Protocols.ItemKind.apg; }
 
         public float FillRatio()
         {
@@ -79,10 +79,10 @@ namespace Wagons2
         public override List<Effects.Pair<string, string>> BuildStats()
         {
             List<Effects.Pair<string, string>> rows = new
-                List<Effects.Pair<string, string>>() {Effects.PairFactory.A(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.GetLevel(), this.GetLevel()) - this.ComputeWeight(0, 0)))};
+                List<Effects.Pair<string, string>>() {Effects.PairFactory.Create(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.GetLevel(), this.GetLevel()) - this.ComputeWeight(0, 0)))};
             int baseCapacity = this.CapacityForLevel(0);
-            rows.Add(Effects.PairFactory.A((baseCapacity.ToString() ?? ""), "+" + (this.CapacityForLevel(this.GetLevel()) - this.CapacityForLevel(0))));
-            rows.Add(Effects.PairFactory.A("Emoji/Wood", "Emoji/Iron"));
+            rows.Add(Effects.PairFactory.Create((baseCapacity.ToString() ?? ""), "+" + (this.CapacityForLevel(this.GetLevel()) - this.CapacityForLevel(0))));
+            rows.Add(Effects.PairFactory.Create("Emoji/Wood", "Emoji/Iron"));
             return rows;
         }
 
@@ -169,7 +169,7 @@ namespace Wagons2
         {
             if (item == null)
             {
-                if (!this.DCR || this.BEF)
+                if (!this.DCR || this.IsReplayed)
                 {
                     this.craftTimer.Stop();
                 }
@@ -181,7 +181,7 @@ namespace Wagons2
                 this.craftedItem = item;
                 if (item != null)
                 {
-                    if (!this.DCR || this.BEF)
+                    if (!this.DCR || this.IsReplayed)
                     {
                         this.craftTimer.Restart(this.ComputeRate());
                     }
@@ -192,14 +192,14 @@ namespace Wagons2
                         if (this.soundLevel != level)
                         {
                             this.soundLevel = level;
-                            this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah())?.Stop(false);
+                            this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().GetPathId())?.Stop(false);
                         }
 
-                        Statistics.SoundHandle sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah());
+                        Statistics.SoundHandle sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().GetPathId());
                         if (sound == null)
                         {
-                            this.GetTertiaryService().PlaySoundByName("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().ah());
-                            sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().ah());
+                            this.GetTertiaryService().PlaySoundByName("sfx_wagon_craft_level_" + level, this.WorldPosition, this.GetLayer(), "TrainCrafting" + this.GetTrain().GetPathId());
+                            sound = this.GetTertiaryService().GetSoundHandle("TrainCrafting" + this.GetTrain().GetPathId());
                         }
                         else
                         {
@@ -229,7 +229,7 @@ namespace Wagons2
                 {
                     if ((this.GetTrain() != null))
                     {
-                        this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().ah());
+                        this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().GetPathId());
                     }
                 }
             }
@@ -269,7 +269,7 @@ namespace Wagons2
             {
                 level = 1;
             }
-            this.renderState = this.GetPrimaryService().A("Wagon_" + level);
+            this.renderState = this.GetPrimaryService().LoadModel("Wagon_" + level);
         }
 
         private IEnumerable<BoxWagon> NeighbourBoxWagons()
@@ -318,7 +318,7 @@ namespace Wagons2
 
         public override Components.SceneObject FindSelectable()
         {
-            if (this.IsBurning() || IsVisibleToCamera)
+            if (this.IsBlocked() || IsVisibleToCamera)
             {
                 return null;
             }
@@ -347,7 +347,7 @@ namespace Wagons2
 
         private void TryStartCrafting()
         {
-            if (!this.DCR || this.BEF)
+            if (!this.DCR || this.IsReplayed)
             {
                 return;
             }
@@ -427,7 +427,7 @@ namespace Wagons2
 
         private void UpdateActivityStatistics(Statistics.UpdateContext context)
         {
-            if (this.IsBurning())
+            if (this.IsBlocked())
             {
                 activityTracker.Clear2();
             }
@@ -485,7 +485,7 @@ namespace Wagons2
 
         public override Components.SceneObject PickAt(Vector3 position)
         {
-            if (this.IsBurning())
+            if (this.IsBlocked())
             {
                 return null;
             }
@@ -497,7 +497,7 @@ namespace Wagons2
 
         public override bool TryLink(Components.SceneObject target, bool apply)
         {
-            if (this.IsBurning())
+            if (this.IsBlocked())
             {
                 return false;
             }
@@ -509,19 +509,19 @@ namespace Wagons2
 
         public override Components.SceneObject ResolveLink(Components.SceneObject target, bool apply)
         {
-            this.IsBurning();
+            this.IsBlocked();
             return null;
         }
 
         public override bool CanLinkTo(Components.SceneObject target)
         {
-            this.IsBurning();
+            this.IsBlocked();
             return false;
         }
 
-        public override void Tick(Statistics.UpdateContext context)
+        public override void Attach(Statistics.UpdateContext context)
         {
-            if (!this.IsBurning())
+            if (!this.IsBlocked())
             {
                 this.craftTimer.ApplyState(context);
                 if (this.craftTimer.IsExpired())
@@ -539,83 +539,83 @@ namespace Wagons2
             }
 
             this.UpdateActivityStatistics(context);
-            base.Tick(context);
+            base.Attach(context);
         }
 
         public override void Add(Interop2.FrameContext frame)
         {
             base.Add(frame);
-            if (!this.DCR || this.BEF)
+            if (!this.DCR || this.IsReplayed)
             {
                 craftTimer.ApplyState(frame);
             }
 
             if (this.craftTimer.IsRunning() && this.GetCraftedItem() != null)
             {
-                this.RenderState.A(false);
-                this.GetCraftedItem().RenderState.A(false);
+                this.RenderState.SetLooping(false);
+                this.GetCraftedItem().RenderState.SetLooping(false);
                 if (this.GetLevel() == 0)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Craft1);
-                    this.GetCraftedItem().RenderState.A(Contracts.AnimationData.Type.Craft1);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Craft1);
+                    this.GetCraftedItem().RenderState.Play(Contracts.AnimationData.Type.Craft1);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft1);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft1);
                     }
                 }
                 else if (this.GetLevel() == 1)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Craft2);
-                    this.GetCraftedItem().RenderState.A(Contracts.AnimationData.Type.Craft2B);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Craft2);
+                    this.GetCraftedItem().RenderState.Play(Contracts.AnimationData.Type.Craft2B);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.Craft2A);
-                        track.RenderState.A(this.craftTimer, true);
+                        track.RenderState.Play(Contracts.AnimationData.Type.Craft2A);
+                        track.RenderState.SyncTo(this.craftTimer, true);
                     }
                 }
                 else if (this.GetLevel() >= 2)
                 {
-                    this.RenderState.A(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
-                    this.GetCraftedItem().RenderState.A(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
+                    this.RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
+                    this.GetCraftedItem().RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft3);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft3);
                     }
                 }
 
-                this.RenderState.A(this.craftTimer, true);
-                this.GetCraftedItem().RenderState.A(this.craftTimer, true);
+                this.RenderState.SyncTo(this.craftTimer, true);
+                this.GetCraftedItem().RenderState.SyncTo(this.craftTimer, true);
             }
             else
             {
                 if (this.GetLevel() == 0)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Idle);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft1);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft1);
                     }
                 }
                 else if (this.GetLevel() == 1)
                 {
-                    this.RenderState.A(Contracts.AnimationData.Type.Idle);
+                    this.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft2);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft2);
                     }
                 }
                 else if (this.GetLevel() >= 2)
                 {
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
-                        track.RenderState.A(Contracts.AnimationData.Type.IdleCraft3);
+                        track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft3);
                     }
                 }
             }
 
             if (this.craftTimer.IsExpired() && this.GetTrain() != null)
             {
-                this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().ah());
+                this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().GetPathId());
             }
         }
 
@@ -623,7 +623,7 @@ namespace Wagons2
         {
             base.ApplyTerrain();
 
-            if (this.DCq)
+            if (this.IsMaster)
             {
                 foreach (Game.Terrain.TrackPiece track in this.GetChildren<Game.Terrain.TrackPiece>())
                 {
@@ -652,12 +652,12 @@ namespace Wagons2
                     if (block.GetKind() == Game.Terrain.MaterialBlock.MaterialKind.Stone)
                     {
                         ((Presentation.SceneNode)block).Position2 = Vector3.Zero;
-                        block.RenderState.A(Contracts.AnimationData.Type.Idle);
+                        block.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     }
                     else if (block.GetKind() == Game.Terrain.MaterialBlock.MaterialKind.Wood)
                     {
                         ((Presentation.SceneNode)block).Position2 = Vector3.Zero;
-                        block.RenderState.A(Contracts.AnimationData.Type.Idle);
+                        block.RenderState.Play(Contracts.AnimationData.Type.Idle);
                     }
                 }
             }
@@ -668,10 +668,10 @@ namespace Wagons2
             Game.Terrain.TrackPiece track = child as Game.Terrain.TrackPiece;
             if (track != null && track != this.GetCraftedItem())
             {
-                return Effects.PairFactory.A(true, track);
+                return Effects.PairFactory.Create(true, track);
             }
 
-            return Effects.PairFactory.A(false, (Game.Terrain.TrackPiece) null);
+            return Effects.PairFactory.Create(false, (Game.Terrain.TrackPiece) null);
         }
 
         private bool CanSupplyActive(BoxWagon wagon)

@@ -205,7 +205,7 @@ namespace Wagons2
           {
             // After the handover the ghost goes to sleep, and Remove skips the base call while the
             // state is Pursue.
-            Spawn(new Pursuit(target, ChaseRange));
+            AddChild(new Pursuit(target, ChaseRange));
             SetAwake(false);
             return;
           }
@@ -243,7 +243,7 @@ namespace Wagons2
       if (Velocity2().LengthSquared() > 0.05f)
       {
         renderState.Play(AnimationData.Type.GhostWalk);
-        renderState.SetAnimationSpeed(0.15f / Velocity2().Length());
+        renderState.SetSpeed(0.15f / Velocity2().Length());
       }
       else
       {

@@ -17,7 +17,7 @@ namespace Wagons2
 	{
 		public SeedWagon() : base("SeedWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.renderState.A(AnimationData.Type.Idle);
+			this.renderState.Play(AnimationData.Type.Idle);
 		}
 
 		public override void Serialize(ref LqBuffer buffer)
@@ -39,14 +39,14 @@ namespace Wagons2
 		/// <summary>
 		/// Nothing runs while GetTrain() is null, because the tile kind to plant comes from it.
 		/// </summary>
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
 			if (this.GetTrain() == null)
 			{
 				return;
 			}
-			base.HandleInteraction(context);
-			if (this.IsBurning())
+			base.Attach(context);
+			if (this.IsBlocked())
 			{
 				return;
 			}
@@ -94,20 +94,20 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("SeedWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("SeedWagon_" + level.ToString());
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
 			// The craft animation plays over the last part of the 15 s cycle: fractions
 			// 0.8667..1.0 map onto animation progress 0..1 by dividing by 0.1333.
 			if (this.seedTimer.GetElapsedFraction() > CraftAnimationStart)
 			{
-				this.RenderState.A(AnimationData.Type.CraftSeed);
-				this.RenderState.A((this.seedTimer.GetElapsedFraction() - CraftAnimationStart) / 0.13333333f, false);
+				this.RenderState.Play(AnimationData.Type.CraftSeed);
+				this.RenderState.SetProgress((this.seedTimer.GetElapsedFraction() - CraftAnimationStart) / 0.13333333f, false);
 				return;
 			}
-			this.RenderState.A(AnimationData.Type.Idle);
+			this.RenderState.Play(AnimationData.Type.Idle);
 		}
 
 		private const float SeedRange = 2f;

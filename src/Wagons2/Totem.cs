@@ -17,7 +17,7 @@ namespace Wagons2
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
+            buffer.PushAll(OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slots);
         }
 
         private float spacing = 1f;
@@ -59,7 +59,7 @@ namespace Wagons2
 
         public override void Add(Interop2.FrameContext frame)
         {
-            totemModels[6].Animate(frame.Time);
+            totemModels[6].Update(frame.Time);
         }
 
         public override bool IsSelectable()
@@ -72,9 +72,9 @@ namespace Wagons2
             return null;
         }
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         /// <summary>

@@ -46,7 +46,7 @@ namespace Game.Terrain
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(DrawBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+			q.PushAll(DrawBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -121,7 +121,7 @@ namespace Game.Terrain
 			Cooldown.Stop();
 		}
 
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			Cooldown.ApplyState(q);
 			// A visible projectile under a CannonShot is removed without exploding.
@@ -153,14 +153,14 @@ namespace Game.Terrain
 				if ((dCV - WorldPosition).LengthSquared() >= num)
 				{
 					PropertyState pS;
-                    if (ObjectLookup.A<PropertyState, SceneObject>(item, out pS))
+                    if (ObjectLookup.TryCast<PropertyState, SceneObject>(item, out pS))
 					{
                         pS.ChopOnce();
                         pS.ChopOnce();
 						continue;
 					}
 					ObjectProperty objectProperty;
-					if (ObjectLookup.A<ObjectProperty, SceneObject>(item, out objectProperty))
+					if (ObjectLookup.TryCast<ObjectProperty, SceneObject>(item, out objectProperty))
 					{
                         objectProperty.Mine();
                         objectProperty.Mine();
@@ -175,12 +175,12 @@ namespace Game.Terrain
 				}
 			}
 			// The strike uses BlastSize as its radius and applies its own damage to Workers.
-			A(new TentacleStrike(WorldPosition, BlastSize));
+			AddChild(new TentacleStrike(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> item2 in list2)
 			{
 				SceneObject cka = item2.First;
 				Vector3 ckB = item2.Second;
-				A(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			OnSplash?.Invoke(list2.Select((Pair<SceneObject, Vector3> q) => q.First).ToList());
 		}

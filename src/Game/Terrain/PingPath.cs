@@ -32,7 +32,7 @@ namespace Game.Terrain
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.BEE);
+			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -55,7 +55,7 @@ namespace Game.Terrain
 		}
 
 		/// <summary>
-		/// Returns the first unit, skipping those whose stateMachine.A() is true, that TrackLocator
+		/// Returns the first unit, skipping those whose stateMachine.IsActive() is true, that TrackLocator
 		/// resolves to the same train as the line's first point. Returns null when the line has no
 		/// points.
 		/// </summary>
@@ -70,7 +70,7 @@ namespace Game.Terrain
 			for (int i = 0; i < map.GetUnits().Count; i++)
 			{
 				Worker worker = map.GetUnits()[i];
-				if (!worker.stateMachine.A() && train == map.TrackLocator(worker.WorldPosition, worker))
+				if (!worker.stateMachine.IsActive() && train == map.TrackLocator(worker.WorldPosition, worker))
 				{
 					return worker;
 				}
@@ -88,12 +88,12 @@ namespace Game.Terrain
 			return worker != null && worker.emoteEffect != null || (worker != null && worker.GetInteractionMenu().aR() != null && worker.GetInteractionMenu().aR().Value);
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			this.Animator.ApplyState(context);
 			// While any unit matches this check, the line is only hidden or shown again and its
 			// dead nodes are cleared to null. No points are merged or removed in this branch.
-			if (context.Input.GetUnits().Any(worker => worker.stateMachine.A()))
+			if (context.Input.GetUnits().Any(worker => worker.stateMachine.IsActive()))
 			{
 				if (this.Animator.IsExpired())
 				{
@@ -106,7 +106,7 @@ namespace Game.Terrain
 				for (int i = 0; i < this.Nodes.Count; i++)
 				{
 					SceneObject node = this.Nodes[i];
-					if (node != null && node.DCs)
+					if (node != null && node.Removed)
 					{
 						// Nulling keeps the index aligned with Positions, so the point falls back
 						// to its stored planar position.
@@ -115,8 +115,8 @@ namespace Game.Terrain
 				}
 				return;
 			}
-			// Pruning runs only when the active host's b() is false or this line's DCq is set.
-			if (!GameApp.GetActiveHost().b() || this.DCq)
+			// Pruning runs only when the active host's b() is false or this line's IsMaster is set.
+			if (!GameApp.GetActiveHost().b() || this.IsMaster)
 			{
 				if (this.Animator.IsExpired())
 				{
