@@ -42,7 +42,7 @@ namespace Entities
 
 		protected TrackedValue<byte> ModeSource;
 
-		private Mode mode;
+		private Contracts.Mode mode;
 
 		public override void Serialize(ref LqBuffer q)
 		{
@@ -99,7 +99,7 @@ namespace Entities
 			}
 		}
 
-		public SpeedGauge(Mode q)
+		public SpeedGauge(Contracts.Mode q)
 		{
 			SetShadowText(Strings.GetText(Strings.Instance.Speed).ToUpperInvariant());
 			mode = q;
@@ -179,7 +179,7 @@ namespace Entities
 		/// gives 0.137 to 0.206. Both ends are then shifted by the difference between two scene
 		/// delays.
 		/// </summary>
-		private void GetSpeedRange(UpdateContext q, Mode r, out float s, out float u)
+		private void GetSpeedRange(UpdateContext q, Contracts.Mode r, out float s, out float u)
 		{
 			int v = q.Input.GetUnits().Count;
 			float w = EndlessRougeScene.GetDelayFor(v, Kind.Option1);
@@ -231,7 +231,7 @@ namespace Entities
 			}
 			float r;
 			float s;
-			GetSpeedRange(q, (Mode)ModeSource.Get(this), out r, out s);
+			GetSpeedRange(q, (Contracts.Mode)ModeSource.Get(this), out r, out s);
 			float u = SpeedValue;
 			if (GetTarget() != null && GetTarget().HasLocomotive())
 			{

@@ -291,10 +291,10 @@ namespace Gameplay
 			DropCargo();
 		}
 
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
 			ReleaseCargo();
-			base.ReleaseChildren();
+			base.Destroy();
 		}
 
 		/// <summary>
