@@ -80,7 +80,7 @@ namespace Entities
                         ((Presentation.SceneNode)r).Parent = (Scripting.IMovable)null;
                         // Only the authority sends the network message and upgrades the slot;
                         // replicas just apply the level locally.
-                        if (!this.IsReplica)
+                        if (!this.IsReplayed)
                         {
                             Statistics.GameApp.Network?.SendWagonUpgrade(((Components.SceneObject)this.wagon).GetLayer(), this.wagon.GetKind(), this.wagon.GetLevel(), q.Input.Players[0].GetPosition().X, false);
                             r.GetSlot()?.UpgradePiece(q, r, this.wagon);

@@ -175,6 +175,16 @@ namespace Entities
         LevelBase level;
         Thread loaderThread;
 
+        /// <summary>
+        /// The panel that fast-forwards the replay until condition holds for its level.
+        /// </summary>
+        public LoadingScreen(ReplayScreen replay, Func<LevelBase, bool> condition) : base(BuildPanel(out TextLabel label))
+        {
+            this.progressLabel = label;
+            this.replay = replay;
+            this.condition = condition;
+        }
+
         public override void Initialize()
         {
             base.Initialize();

@@ -91,7 +91,7 @@ namespace Entities
         {
             base.Update(time);
 
-            if (GetGameLoadingState() == IScreen.ActionState.Done)
+            if (GetState() == IScreen.ActionState.Done)
             {
                 return;
             }

@@ -7,7 +7,7 @@ namespace Entities {
   /// </summary>
   public sealed class PlainLabel : TextWidget {
     public override void Serialize(ref LqBuffer buffer) {
-      buffer.Append(StateSender);
+      buffer.Append(Slot);
     }
   }
 }

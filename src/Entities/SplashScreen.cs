@@ -30,12 +30,12 @@ namespace Entities
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            if (GetGameLoadingState() == IScreen.ActionState.Done)
+            if (GetState() == IScreen.ActionState.Done)
             {
                 return;
             }
 
-            if (GetGameLoadingState() == IScreen.ActionState.Running && !timer.IsRunning)
+            if (GetState() == IScreen.ActionState.Running && !timer.IsRunning)
             {
                 timer.Start();
             }
@@ -43,7 +43,7 @@ namespace Entities
             timer.Update(gameTime);
 
             MouseState mouseState = Mouse.GetState();
-            if (timer.IsExpired || controllerContext.GetButtonState(ControllerState.Button.MenuAccept, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuBack, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuDown, false, null) || controllerContext.GetButtonState(ControllerState.Button.MenuUp, false, null) || mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed || mouseState.MiddleButton == ButtonState.Pressed)
+            if (timer.IsExpired || Input.IsPressed(ControllerState.Button.MenuAccept, false, false, null) || Input.IsPressed(ControllerState.Button.MenuBack, false, false, null) || Input.IsPressed(ControllerState.Button.MenuDown, false, false, null) || Input.IsPressed(ControllerState.Button.MenuUp, false, false, null) || mouseState.LeftButton == ButtonState.Pressed || mouseState.RightButton == ButtonState.Pressed || mouseState.MiddleButton == ButtonState.Pressed)
             {
                 CheckAutoStart();
             }

@@ -21,7 +21,7 @@ namespace Entities {
     private WagonWorkPlanner.WorkMode lastMode;
 
     public override void Serialize(ref LqBuffer buffer) {
-      buffer.Append(StateSender);
+      buffer.Append(Slot);
     }
 
     public override bool IsEnabled() {

@@ -18,7 +18,7 @@ namespace Entities {
     private bool wasWarning;
 
     public override void Serialize(ref LqBuffer buffer) {
-      buffer.PushAll(warningSender, StateSender);
+      buffer.PushAll(warningSender, Slot);
     }
 
     public override bool IsEnabled() {

@@ -42,13 +42,13 @@ namespace Entities
     {
       if (wagon != null && wagon.GetLayer() != null)
       {
-        if ((!IsReplica) && !(wagon is ActivatableEntity))
+        if ((!IsReplayed) && !(wagon is ActivatableEntity))
         {
           GameContext.GetCurrent().GetMenuController().Highlight(wagon.Thrust(), 0);
           GameContext.GetCurrent().GetMenuController().Refresh();
         }
         // Only the authoritative, active copy changes the train; replicas just receive the result.
-        if (IsActive && (!IsReplica) && (!((ShopItem)wagon).GetLayer()))
+        if (IsActive && (!IsReplayed) && (!((ShopItem)wagon).GetLayer()))
         {
           WagonBase newWagon = WagonBase.Create(wagon.Thrust());
           newWagon.SetLevel(wagon.Drag());
@@ -57,7 +57,7 @@ namespace Entities
           {
             wagon.GetLayer().GetTrain().Insert(wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer()) + 1, newWagon);
             placed = true;
-            if (!IsReplica)
+            if (!IsReplayed)
             {
               // The last argument is false for an insert and true for a replace.
               GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
@@ -71,7 +71,7 @@ namespace Entities
             {
               wagon.GetLayer().GetTrain().Replace(index, newWagon);
               placed = true;
-              if (!IsReplica)
+              if (!IsReplayed)
               {
                 GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
               }

@@ -120,7 +120,7 @@ namespace Entities
         {
             base.Update(gameTime);
 
-            if (GetGameLoadingState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
+            if (GetState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
             {
                 GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
                 GameContext.GetCurrent().GetSettings().Flush();
@@ -132,7 +132,7 @@ namespace Entities
                 return;
             }
 
-            if (GetGameLoadingState() == IScreen.ActionState.Running)
+            if (GetState() == IScreen.ActionState.Running)
             {
                 if (delayFrames <= 0)
                 {

@@ -88,7 +88,7 @@ namespace Gameplay
 	/// Shows points earned toward the next unlock. For example, a total of 10 with 3 remaining
 	/// shows 7 of 10.
 	/// </summary>
-	public class UnlockProgressBar : ProgressBar
+	public class UnlockProgressBar : ScaledWidget
 	{
 		public UnlockProgressBar() : base(!GameplayScreen.IsSettingEnabled(), 18f, 1.5f, "", Switch.Off)
 		{
@@ -99,7 +99,7 @@ namespace Gameplay
 		}
 	}
 
-	public class CharacterGrid : ProgressBar, IMovement, Scripting.IUpdatable
+	public class CharacterGrid : ScaledWidget, IMovement, Scripting.IUpdatable
 	{
 		/// <summary>
 		/// Width is two units per group. The value shown is filtered ids out of available ids.

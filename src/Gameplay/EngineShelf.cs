@@ -14,12 +14,12 @@ namespace Gameplay
 		/// </summary>
 		public EngineShelf() : base(true, null, ProgressSaveData.ownedAchievements.Count, 2, 3, Strings.GetText(Strings.Instance.Engines))
 		{
-			base.columnOffset = 2;
-			base.itemOffsetX = 1f;
-			base.UpdateLayout();
+			base.StartOffset = 2;
+			base.ItemOffsetX = 1f;
+			base.OnBehaviorDetached(this);
 			this.alwaysVisible = true;
-			this.label.SetAlignment(Hint.Alignment.Center);
-			this.itemFactory = new Func<int, SceneObject>(this.CreateItem);
+			this.TitleLabel.SetAlignment(Hint.Alignment.Center);
+			this.ItemProvider = new Func<int, SceneObject>(this.CreateItem);
 		}
 
 		private SceneObject CreateItem(int index)

@@ -6,6 +6,7 @@ using Components;
 using Effects;
 using Game.Terrain;
 using Interop2;
+using Layout;
 using Microsoft.Xna.Framework;
 using Profiles;
 using Protocols;
@@ -19,7 +20,7 @@ namespace Gameplay
 	/// Base of every wagon: a model on the train with a level, a place between its front and
 	/// back neighbours, heat, and the state every wagon shares (on fire, running).
 	/// </summary>
-	public abstract class WagonBase : PhysicsBody
+	public abstract class WagonBase : PhysicsBody, IMovement
 	{
 		/// <summary>
 		/// Wagons go from level 0 to 2 (model suffixes 1 to 3).
@@ -318,10 +319,18 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// One update: a running wagon whose heat reaches the maximum catches fire, and a wagon
-		/// that catches fire drops its cargo once.
+		/// The train is simulated by the host.
 		/// </summary>
-		public virtual void Attach(UpdateContext context)
+		public Scripting.Layer Layer()
+		{
+			return Scripting.Layer.Front;
+		}
+
+		/// <summary>
+		/// One update (the entity updater runs it): a running wagon whose heat reaches the maximum
+		/// catches fire, and a wagon that catches fire drops its cargo once.
+		/// </summary>
+		public virtual void Apply(UpdateContext context)
 		{
 			if (running && IsLocalAuthority && !broken && heat >= maxHeat)
 			{

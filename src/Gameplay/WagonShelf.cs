@@ -18,11 +18,11 @@ namespace Gameplay
 	{
 		public WagonShelf() : base(true, null, ProgressSaveData.GetTrackedStatistics().Count, 3, 2, Strings.GetText(Strings.Instance.Wagons))
 		{
-			base.columnOffset = 2;
-			base.itemOffsetX = 0f;
-			base.UpdateLayout();
+			base.StartOffset = 2;
+			base.ItemOffsetX = 0f;
+			base.OnBehaviorDetached(this);
 			this.alwaysVisible = true;
-			this.label.SetAlignment(Hint.Alignment.Left);
+			this.TitleLabel.SetAlignment(Hint.Alignment.Left);
 			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
 			List<ItemKind> kinds = ProgressSaveData.GetTrackedStatistics();
 			// The constructed StandScreen is discarded. Only its constructor side effects remain.
@@ -65,14 +65,14 @@ namespace Gameplay
 			return entity;
 		}
 
-		protected override void Place(UpdateContext context, bool clear)
+		protected override void PopulatePage(UpdateContext context, bool clear)
 		{
-			if (this.IsSpawned)
+			if (this.IsMaster)
 			{
-				int x = (int)this.WorldPosition.X + this.columnOffset;
+				int x = (int)this.WorldPosition.X + this.StartOffset;
 				int top = (int)this.WorldPosition.Y - 2;
-				int first = this.GetPage() * this.columnsPerPage;
-				for (int i = 0; i < this.columnsPerPage; i++)
+				int first = this.GetCurrentPage() * this.ColumnCount;
+				for (int i = 0; i < this.ColumnCount; i++)
 				{
 					int y = top;
 					for (int j = 0; j < 3; j++)
@@ -83,14 +83,14 @@ namespace Gameplay
 							context.Input.PlaceNodeAt(null, (GridPoint2)PairFactory.Create<int, int>(x, y), false);
 							if (node != null)
 							{
-								this.items.Remove(node);
+								this.SpawnedItems.Remove(node);
 							}
 						}
 						else
 						{
 							// Stops at the first column past the item count, which can leave part
 							// of the page empty.
-							if (base.itemCount <= first + i)
+							if (base.TotalItems <= first + i)
 							{
 								return;
 							}
@@ -100,18 +100,18 @@ namespace Gameplay
 							{
 								ActivatableEntity entity = this.CreateItem(first + i, j);
 								context.Input.PlaceNodeAt(entity, (GridPoint2)PairFactory.Create<int, int>(x, y), false);
-								((SceneNode)entity).Position2 = new Vector3(this.itemOffsetX, 0f, 0f);
+								((SceneNode)entity).Position2 = new Vector3(this.ItemOffsetX, 0f, 0f);
 								if (entity != null)
 								{
 									((ShopItem)entity).GetPrimaryService();
 								}
-								this.items.Add(entity);
+								this.SpawnedItems.Add(entity);
 							}
 						}
 						// Tiers stack downward from the top, two tiles apart.
 						y -= this.rowSpacing;
 					}
-					x += this.columnSpacing;
+					x += this.SlotSpacing;
 				}
 			}
 		}

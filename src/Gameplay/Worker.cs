@@ -8,6 +8,7 @@ using Discord;
 using Entities;
 using Game.Terrain;
 using Interop2;
+using Layout;
 using Microsoft.Xna.Framework;
 using Presentation;
 using Profiles;
@@ -23,7 +24,7 @@ namespace Gameplay
 	/// work planner when it is a bot), who carries tools and items, takes from and gives to
 	/// wagons, and can dash, burn, be stunned or die.
 	/// </summary>
-	public class Worker : PhysicsBody
+	public class Worker : PhysicsBody, IMovement
 	{
 		/// <summary>
 		/// Walking speed in units a second before speedMultiplier and boosts.
@@ -637,10 +638,19 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// One update: timers, then the controller's stick, dash and actions, unless the input is
-		/// locked, the worker is disabled, asleep or dead, or a bot steers it.
+		/// A worker is simulated by the machine of the player it belongs to.
 		/// </summary>
-		public void Attach(UpdateContext context)
+		public Scripting.Layer Layer()
+		{
+			return Scripting.Layer.Middle;
+		}
+
+		/// <summary>
+		/// One update (the entity updater runs it): timers, then the controller's stick, dash and
+		/// actions, unless the input is locked, the worker is disabled, asleep or dead, or a bot
+		/// steers it.
+		/// </summary>
+		public void Apply(UpdateContext context)
 		{
 			if (!firstUpdate)
 			{
