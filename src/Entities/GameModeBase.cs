@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Callbacks;
 using Gameplay;
+using Layout;
 using Microsoft.Xna.Framework;
 using Presentation;
 using Profiles;
@@ -17,7 +18,7 @@ namespace Entities
 	/// stand on) in BuildItems, runs a back or start handler on the menu buttons, and hands over
 	/// to the next screen with NavigateTo.
 	/// </summary>
-	public abstract class GameModeBase : SceneNode
+	public abstract class GameModeBase : SceneNode, IMovement
 	{
 		protected GameModeBase(Switch state) : base(state)
 		{
@@ -71,9 +72,10 @@ namespace Entities
 		}
 
 		/// <summary>
-		/// One update: a worker whose controller presses the handler's button runs it.
+		/// One update (the entity updater runs it for every IMovement): a worker whose
+		/// controller presses the handler's button runs it.
 		/// </summary>
-		public virtual void Attach(UpdateContext context)
+		public virtual void Apply(UpdateContext context)
 		{
 			if (startHandler == null || context.Input == null)
 			{
@@ -89,6 +91,14 @@ namespace Entities
 					return;
 				}
 			}
+		}
+
+		/// <summary>
+		/// Menu screens update on the back layer.
+		/// </summary>
+		public virtual Scripting.Layer Layer()
+		{
+			return Scripting.Layer.Back;
 		}
 
 		/// <summary>
