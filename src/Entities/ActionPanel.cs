@@ -238,7 +238,7 @@ namespace Entities
 		/// When the exit fade ends, the pending action is promoted; a null pending action leaves
 		/// the panel Idle.
 		/// </summary>
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired)
 			{

@@ -18,7 +18,7 @@ namespace Entities
 	/// Corner chat overlay: toggles typing on key presses and draws the input box with the message
 	/// history stacked above it.
 	/// </summary>
-	public sealed class ChatBox : Context, Scripting.IEventListener, IMovement, IUpdatable
+	public sealed class ChatBox : Context, Rendering.IEventListener, IMovement, IUpdatable
 	{
 		private List<ChatMessage> messages = new List<ChatMessage>();
 
@@ -41,12 +41,9 @@ namespace Entities
 			buffer.Append((Sender)Slot);
 		}
 
-		public Layer Layer
+		public Scripting.Layer Layer()
 		{
-			get
-			{
-				return Layer.Back;
-			}
+			return Scripting.Layer.Back;
 		}
 
 		public ChatBox()
@@ -161,7 +158,7 @@ namespace Entities
 			return (int)totalWidth + (count - 1) * 2;
 		}
 
-		public void Draw(FrameContext frame)
+		public void OnEvent(FrameContext frame)
 		{
 			float screenWidth = frame.Input2.GetWidth();
 			float screenHeight = frame.Input2.GetHeight();

@@ -50,7 +50,7 @@ namespace Entities
             return Scripting.Layer.Back;
         }
 
-        public void Attach(Statistics.UpdateContext q)
+        public void Apply(Statistics.UpdateContext q)
         {
             // Does nothing without a stand, and stays awake until the stand stops.
             if ((Scripting.Context)this.stand == (Scripting.Context)null)

@@ -35,7 +35,7 @@ namespace Entities
             entities = gameSession.GetEntityManager();
         }
 
-        public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
+        public void Present(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             if (maps.Items.Count == 0)
             {

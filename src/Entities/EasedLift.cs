@@ -58,7 +58,7 @@ namespace Entities
             }
         }
 
-        public void Update(Statistics.UpdateContext context)
+        public void Prepare(Statistics.UpdateContext context)
         {
             if (this.target != (Scripting.Context)null)
             {

@@ -20,11 +20,11 @@ namespace Entities {
 		public virtual IEnumerable Enumerate() {
 			return Enumerable.Empty<object>();
 		}
-		public void Draw(RenderTarget2D target, BlueprintRenderer graphics, GameTime gameTime, GameTime updateTime) {
+		public void Render(RenderTarget2D target, BlueprintRenderer graphics, GameTime gameTime, GameTime updateTime) {
 			GameContext.GetCurrent().GetLobby().Draw(graphics, updateTime);
 		}
 
-		public void Update(GameTime gameTimeArg, GameTime updateTimeArg) {
+		public void Present(GameTime gameTimeArg, GameTime updateTimeArg) {
 			GameContext.GetCurrent().GetLobby().Update(gameTimeArg, true);
 		}
 	}

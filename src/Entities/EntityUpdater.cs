@@ -25,7 +25,7 @@ namespace Entities
             stores = new EntityFilter<ValueStore>(gameSession.GetEntityManager());
         }
 
-        public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
+        public void Present(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             context.PreviousTime = elapsedTime;
             context.Time = gameTime;

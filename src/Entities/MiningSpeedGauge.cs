@@ -29,7 +29,7 @@ namespace Entities
 			WarningColor = new Color(219, 72, 46, 180);
 			NeutralColor = new Color(30, 30, 30, 180);
 			CautionColor = new Color(238, 183, 23, 180);
-			// Uses the same premultiply as SpeedGauge; the colours are worked out but UpdateColor
+			// Uses the same premultiply as SpeedGauge; the colours are worked out but Prepare
 			// leaves the tint alone.
 			float q = WarningColor.A / 255f;
 			WarningColor = new Color(WarningColor.ToVector3() - (1f - q) * AssetLibrary.shadowColor.ToVector3());
@@ -68,7 +68,7 @@ namespace Entities
 			return base.Draw(q, r, s, t);
 		}
 
-		public void UpdateColor(UpdateContext q)
+		public void Prepare(UpdateContext q)
 		{
 		}
 	}

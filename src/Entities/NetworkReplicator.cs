@@ -300,7 +300,7 @@ namespace Entities
             GetClockSync().Reset();
         }
 
-        public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
+        public void Present(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             // While replays are enabled the replicator does nothing; replay playback drives the
             // state instead.

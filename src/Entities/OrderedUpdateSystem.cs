@@ -41,7 +41,7 @@ namespace Entities
         {
         }
 
-        public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
+        public void Present(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             // Without a TrackMap the queue is kept, so items wait until a map exists.
             if (maps.Items.Count == 0)

@@ -32,7 +32,7 @@ namespace Entities
             return maps.Items.First();
         }
 
-        public void Update(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
+        public void Present(Microsoft.Xna.Framework.GameTime gameTime, Microsoft.Xna.Framework.GameTime elapsedTime)
         {
             // Contacts are resolved before integration, so positions are corrected before this
             // frame's movement.

@@ -171,7 +171,7 @@ namespace Entities
             Protocols.GameContext.GetCurrent().GetGameEvents().Raise(Statistics.SortOrder.ReplayClosed);
         }
 
-        public void Draw(RenderTarget2D target, Support.BlueprintRenderer renderer, GameTime gameTime, GameTime previousTime)
+        public void Render(RenderTarget2D target, Support.BlueprintRenderer renderer, GameTime gameTime, GameTime previousTime)
         {
             session.Draw(replayTime);
         }
@@ -274,7 +274,7 @@ namespace Entities
         /// Moves the recording clock by real elapsed time scaled by playbackSpeed, then reads
         /// frames until the clock is back behind the next frame time.
         /// </summary>
-        public void Update(GameTime gameTime, GameTime previousTime)
+        public void Present(GameTime gameTime, GameTime previousTime)
         {
             if (playbackSpeed == 0 || !Playing || paused)
             {
@@ -517,7 +517,7 @@ namespace Entities
         /// Does nothing without a track map, so frameContext.Input is never null in the later
         /// passes.
         /// </summary>
-        public void Update(GameTime gameTime, GameTime previousTime)
+        public void Present(GameTime gameTime, GameTime previousTime)
         {
             frameContext.PreviousTime = previousTime;
             frameContext.Time = gameTime;

@@ -140,9 +140,9 @@ namespace Entities {
             }
 
             if (_session != null && _sceneCreated) {
-                _session.GetSystem<EntityManager>().Update(gameTime, gameTime);
-                _session.GetSystem<NetworkReplicator>().Update(gameTime, gameTime);
-                _session.GetSystem<SceneRenderer>().Update(gameTime, gameTime);
+                _session.GetEntityManager().Update(gameTime, gameTime);
+                _session.GetSystem<NetworkReplicator>().Present(gameTime, gameTime);
+                _session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
             }
 
             if (_startDelay <= 0 && GetState() == IScreen.ActionState.Active) {

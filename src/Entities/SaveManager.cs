@@ -80,7 +80,7 @@ namespace Entities {
 			this.sceneFilter.Refresh();
 		}
 
-		public void Update(GameTime gameTime, GameTime updateTime) {
+		public void Present(GameTime gameTime, GameTime updateTime) {
 			lastGameTime = gameTime.TotalGameTime.TotalMilliseconds;
 			if (sceneFilter.Items.Count > 0) {
 				EndlessRougeScene state = sceneFilter.Items.First();

@@ -115,7 +115,7 @@ namespace Entities
 		/// force alone with a locomotive, and max power with no delta when any input worker holds a
 		/// control locomotive.
 		/// </summary>
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			if (GetTarget() == null)
 			{
@@ -223,7 +223,7 @@ namespace Entities
 			u = u - w + x;
 		}
 
-		public void UpdateColor(UpdateContext q)
+		public void Prepare(UpdateContext q)
 		{
 			if (Removed)
 			{

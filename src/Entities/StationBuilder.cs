@@ -64,7 +64,7 @@ namespace Entities
             return Scripting.Layer.Back;
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             if (station != (Scripting.Context)null)
             {

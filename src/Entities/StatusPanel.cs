@@ -41,7 +41,7 @@ namespace Entities {
       return Scripting.Layer.Back;
     }
 
-    public void Attach(UpdateContext update) {
+    public void Apply(UpdateContext update) {
       FindTrackedWorker(update);
       if (trackedWorker != null) {
         tint = PanelColor;

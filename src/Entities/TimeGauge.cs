@@ -69,7 +69,7 @@ namespace Entities
 			return base.Draw(q, r, s, t);
 		}
 
-		public void UpdateColor(UpdateContext q)
+		public void Prepare(UpdateContext q)
 		{
 			if (Removed)
 			{

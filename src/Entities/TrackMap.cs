@@ -346,7 +346,7 @@ namespace Entities
         /// Recomputes paths at most once per timer period of 1.5 seconds, and only while active.
         /// The timer is advanced after the check.
         /// </summary>
-        public void Attach (UpdateContext context)
+        public void Apply (UpdateContext context)
         {
             if (GetIsActive () && pathRefreshTimer.IsExpired) {
                 pathRefreshTimer.Start ();
@@ -1500,7 +1500,7 @@ namespace Entities
         /// Removes disposed or unparented blockers, iterating backwards so RemoveAt keeps the
         /// indices valid. It then refreshes HasPlayerParts.
         /// </summary>
-        public void UpdateSteamBlocked (UpdateContext context)
+        public void Prepare (UpdateContext context)
         {
             if (Removed) {
                 return;

@@ -47,7 +47,7 @@ namespace Entities {
       return Scripting.Layer.Back;
     }
 
-    public void Attach(UpdateContext update) {
+    public void Apply(UpdateContext update) {
       var isWarning = engine.IsWarning;
       // Reacts only to changes, so the texts and tint are not rebuilt every frame.
       if (wasWarning == isWarning) {

@@ -235,9 +235,9 @@ namespace Entities
                 for (int i = 0; i < 3; i++)
                 {
                     session.GetEntityManager().Update(gameTime, gameTime);
-                    session.GetSystem<SceneRenderer>().Update(gameTime, gameTime);
-                    session.GetSystem<EntityUpdater>().Update(gameTime, gameTime);
-                    session.GetSystem<SaveManager>().Update(gameTime, gameTime);
+                    session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
+                    session.GetSystem<EntityUpdater>().Present(gameTime, gameTime);
+                    session.GetSystem<SaveManager>().Present(gameTime, gameTime);
                 }
 
                 return true;

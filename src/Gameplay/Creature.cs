@@ -406,7 +406,7 @@ namespace Gameplay
       /// Keeps a free creature on the ground height of its tile. Bridge supports force height 0,
       /// and Pufferfish floats 0.75 above. The matrix is rebuilt only when Z really changes.
       /// </summary>
-      public virtual void SyncTerrain(UpdateContext q)
+      public virtual void Prepare(UpdateContext q)
       {
          if (q.Input != null)
          {
@@ -952,9 +952,9 @@ namespace Wagons2
       /// With no map, no parts, or an empty tile at cell (0,0), the bot goes idle and stops
       /// chasing.
       /// </summary>
-      public override void SyncTerrain(UpdateContext q)
+      public override void Prepare(UpdateContext q)
       {
-         base.SyncTerrain(q);
+         base.Prepare(q);
          if (GameContext.GetCurrent().GetRenderer().IsEnabled())
          {
             TrackMap map = q.Input;

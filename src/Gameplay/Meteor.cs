@@ -255,7 +255,7 @@ namespace Gameplay
 			Shape()?.Attach((Context)this);
 		}
 
-		public void Attach(UpdateContext q)
+		public void Apply(UpdateContext q)
 		{
 			if (((Context)this).IsMaster)
 			{

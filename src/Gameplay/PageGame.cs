@@ -94,12 +94,9 @@ namespace Gameplay
             this.SetValueText(Strings.GetText(Strings.Instance.BtnChooseSaveGame), Axis.Option1);
         }
 
-        public Layer Layer
+        public Scripting.Layer Layer()
         {
-            get
-            {
-                return Layer.Back;
-            }
+            return Scripting.Layer.Back;
         }
 
         /// <summary>
@@ -111,7 +108,7 @@ namespace Gameplay
             return p.IsConfirmPressed && IsFocused;
         }
 
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             if (IsEnabled == false)
             {
@@ -216,9 +213,9 @@ namespace Gameplay
             SetText(Strings.Instance.None, "...", Axis.Option0, null);
         }
 
-        public Layer Layer
+        public Scripting.Layer Layer()
         {
-            get { return Layer.Back; }
+            return Scripting.Layer.Back;
         }
 
         /// <summary>
@@ -229,7 +226,7 @@ namespace Gameplay
             return p.IsConfirmPressed;
         }
 
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             if (IsAvailable == false)
             {

@@ -53,7 +53,7 @@ namespace Gameplay
         protected Protocols.Countdown LifeTimer;
         protected Contracts.ParticleEmitter Trail;
 
-        public virtual void Attach(Statistics.UpdateContext context)
+        public virtual void Apply(Statistics.UpdateContext context)
         {
             var flatPosition = new Microsoft.Xna.Framework.Vector2(position.X , position.Y);
 

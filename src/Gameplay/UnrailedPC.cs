@@ -197,7 +197,7 @@ namespace Gameplay
 		/// over a half. Every qualifying unit is handled, so two players pressing in the same frame
 		/// each move the selection.
 		/// </summary>
-		public virtual void Attach(Statistics.UpdateContext a)
+		public virtual void Apply(Statistics.UpdateContext a)
 		{
 			textBox.SetVisible(false);
 			textBox.SetHighlighted(false);

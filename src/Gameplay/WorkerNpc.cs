@@ -55,12 +55,9 @@ namespace Gameplay
 			}
 		}
 
-		public Layer Layer
+		public Scripting.Layer Layer()
 		{
-			get
-			{
-				return Layer.Back;
-			}
+			return Scripting.Layer.Back;
 		}
 
 		public WorkerNpc(BackActionButton owner) : base(true, 2.2f, 1f, 0.9f, new Shape(0.4f), Priority.Medium, Switch.Off)
@@ -76,7 +73,7 @@ namespace Gameplay
 			base.OnSetActive(value);
 		}
 
-		public void CheckPlayerRoute(UpdateContext context)
+		public void Prepare(UpdateContext context)
 		{
 			if (!GameContext.GetCurrent().GetRenderer().D())
 			{
@@ -279,7 +276,7 @@ namespace Gameplay
 			}
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			if (this.owner.Removed)
 			{

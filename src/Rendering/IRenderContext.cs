@@ -6,10 +6,10 @@ namespace Rendering
     using Statistics;
 
     /// <summary>
-    /// Prepares for a frame with its frame context.
+    /// Prepares for a frame with its update context (renderers pass their frame context).
     /// </summary>
     public interface IRenderContext
     {
-        void Prepare(Interop2.FrameContext context);
+        void Prepare(Statistics.UpdateContext context);
     }
 }
