@@ -64,7 +64,7 @@ namespace Entities
             return Scripting.Layer.Back;
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             if (station != (Scripting.Context)null)
             {
@@ -92,7 +92,7 @@ namespace Entities
                 station.UpdateLayout(this.tile, this.character);
             }
             // On placement, local players' interaction menus are closed.
-            foreach (Gameplay.Worker worker in context.Input.GetPlayers())
+            foreach (Gameplay.Worker worker in context.Input.GetUnits())
             {
                 if (worker.IsLocal)
                 {

@@ -346,7 +346,7 @@ namespace Entities
         /// Recomputes paths at most once per timer period of 1.5 seconds, and only while active.
         /// The timer is advanced after the check.
         /// </summary>
-        public void Attach (UpdateContext context)
+        public void Apply (UpdateContext context)
         {
             if (GetIsActive () && pathRefreshTimer.IsExpired) {
                 pathRefreshTimer.Start ();
@@ -815,7 +815,7 @@ namespace Entities
             }
             if (train != null) {
                 foreach (WagonBase wagon in train.GetWagonList ()) {
-                    if (!wagon.IsLocked () && filter.Accepts (wagon)) {
+                    if (!wagon.Pinned && filter.Accepts (wagon)) {
                         Vector3 offset = position - wagon.Position2;
                         if (wagon.DefaultStatus.IntersectsSector (new Vector2 (offset.X, offset.Y), new Vector2 (direction.X, direction.Y), angle, radius)) {
                             float score = useDistance ? filter.GetDistance (offset) : DirectionalScore (direction, offset);
@@ -1500,7 +1500,7 @@ namespace Entities
         /// Removes disposed or unparented blockers, iterating backwards so RemoveAt keeps the
         /// indices valid. It then refreshes HasPlayerParts.
         /// </summary>
-        public void UpdateSteamBlocked (UpdateContext context)
+        public void Prepare (UpdateContext context)
         {
             if (Removed) {
                 return;
