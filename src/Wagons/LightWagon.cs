@@ -35,10 +35,10 @@ namespace Wagons
 
 		public override void Serialize(ref LqBuffer state)
 		{
-			state.PushAll(LampSprite, fuelSync, levelSync, healthSync, fireSync, couplingSync, ownerSync,
+			state.PushAll(LampSprite, fuelSync, upgradeSync, slotSync, indexSync, burnSync, damageSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()

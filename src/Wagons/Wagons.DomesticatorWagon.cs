@@ -28,10 +28,10 @@ namespace Wagons
 
 		public override void Serialize(ref LqBuffer state)
 		{
-			state.PushAll(levelSync, healthSync, fireSync, couplingSync, ownerSync,
+			state.PushAll(upgradeSync, slotSync, indexSync, burnSync, damageSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()

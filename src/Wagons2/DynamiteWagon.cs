@@ -39,7 +39,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
     /// </summary>
     public DynamiteWagon() : base("DynamiteWagonFast_1", 1.6f, 0.75f, Switch.On) {
 		capacity = 20;
-		attachItemOffset = new Microsoft.Xna.Framework.Vector3(0f, 0f, 1.125f);
+		labelAnchor = new Microsoft.Xna.Framework.Vector3(0f, 0f, 1.125f);
 		Fuse = new Countdown(DynamiteWagonFastTime, Priority.High, null, false);
 	}
 
@@ -105,7 +105,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		base.RefreshLevelVisuals();
 		// Load plus one, clamped to 1..3, picks the skin: a load of 0 gives _1, 1 gives _2, and 2
 		// or more gives _3.
-		int num = getLoad() + 1;
+		int num = GetLevel() + 1;
 		if (num >= 3) {
 			num = 3;
 		}
@@ -116,7 +116,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		// The offsets move only when the skin is at level 2 or 3, and nothing sets them back when
 		// it drops to 1.
 		if (num >= 2) {
-			attachItemOffset = new Microsoft.Xna.Framework.Vector3(0f, 0f, 1.2f);
+			labelAnchor = new Microsoft.Xna.Framework.Vector3(0f, 0f, 1.2f);
 			dynamiteDropItemOffset = new Microsoft.Xna.Framework.Vector3(-0.3375f, 0f, 1.2f);
 		}
 	}
@@ -125,8 +125,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		base.SyncDynamite();
 		// Only the authoritative side writes the fuse count, so that the inventory size is
 		// mirrored onto the held dynamite.
-		if (IsAuthoritative && GetDynamite() != null && GetDynamite().GetFuseCount() != getInventory()) {
-			GetDynamite().SetFuseCount(getInventory());
+		if (IsAuthoritative && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel()) {
+			GetDynamite().SetFuseCount(GetBoostedLevel());
 		}
 	}
 
@@ -138,7 +138,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return new List<Pair<string, string>>
 		{
 			PairFactory.Create<string, string>(Strings.FormatSeconds(DynamiteWagonFastTime), (string)null),
-			PairFactory.Create<string, string>("3", "+" + getLoad()),
+			PairFactory.Create<string, string>("3", "+" + GetLevel()),
 			PairFactory.Create<string, string>("Emoji/Iron", (string)null)
 		};
 	}
@@ -205,7 +205,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 			return;
 		}
 		Fuse.Restart(getDynamiteFastDuration());
-		Dynamite dynamite = new Dynamite(getInventory());
+		Dynamite dynamite = new Dynamite(GetBoostedLevel());
 		dynamite.Parent = this;
 		dynamite.Position2 = Microsoft.Xna.Framework.Vector3.Zero;
 		Attach(dynamite);
