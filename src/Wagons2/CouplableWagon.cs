@@ -11,7 +11,7 @@ namespace Wagons2 {
 
 		private Vector3 coupleOffset = new Vector3 (0f, 0f, 0.6f);
 
-		public override void WriteState(ref LqBuffer buffer) {
+		public override void Serialize(ref LqBuffer buffer) {
 			buffer.PushAll (upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 

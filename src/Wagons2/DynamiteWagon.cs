@@ -43,7 +43,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Fuse = new Countdown(DynamiteWagonFastTime, Priority.High, null, false);
 	}
 
-	public override void Visit(ref LqBuffer buffer) {
+	public override void Serialize(ref LqBuffer buffer) {
 		buffer.PushAll(fuseSender, wagonSender1, wagonSender2, wagonSender3, wagonSender4, wagonSender5, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 	}
 
