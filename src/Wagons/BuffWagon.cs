@@ -469,12 +469,12 @@ namespace Wagons
 			base.ReleaseCargo();
 			if (this.BucketModel != null)
 			{
-				this.BucketModel.F(false);
+				this.BucketModel.Destroy(false);
 				this.BucketModel = null;
 			}
 			foreach (IMovable child in new List<IMovable>(Children))
 			{
-				((Context)child).F(false);
+				((Context)child).Destroy(false);
 			}
 		}
 		

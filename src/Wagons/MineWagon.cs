@@ -388,7 +388,7 @@ namespace Wagons
 					this.fuelTimer.Stop();
 					if (LinkedOre != null)
 					{
-						LinkedOre.F(true);
+						LinkedOre.Destroy(true);
 						LinkedOre = null;
 					}
 				}
@@ -537,7 +537,7 @@ namespace Wagons
 			base.ReleaseCargo();
 			if (this.OreModel != null)
 			{
-				this.OreModel.F(false);
+				this.OreModel.Destroy(false);
 				this.OreModel = null;
 			}
 			this.leftBeam.Stop();
@@ -549,7 +549,7 @@ namespace Wagons
 			}
 			foreach (IMovable child in new List<IMovable>(Children))
 			{
-				((Context)child).F(false);
+				((Context)child).Destroy(false);
 			}
 		}
 	}

@@ -29,7 +29,7 @@ namespace Wagons
 		{
 			switch (kind)
 			{
-				case ItemKind.RailCraft:
+				case ItemKind.Crafting:
 					// A temporary wagon is built only to take its render state.
 					renderState = new RailCraftWagon().RenderState;
 					break;

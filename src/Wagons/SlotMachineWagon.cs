@@ -221,7 +221,7 @@ namespace Wagons
       base.ReleaseCargo();
       if (DashObject != null)
       {
-        DashObject.F(false);
+        DashObject.Destroy(false);
         DashObject = null;
       }
     }
@@ -422,7 +422,7 @@ namespace Wagons
         if (this.WorldPosition.Z < 0.0 && this.GetCarriedObject() != null)
         {
           while (q.Input.CanPlaceOnPart(this.GetCarriedObject(), this.WorldPosition, false, false, (Worker) null)) ;
-          this.F(false);
+          this.Destroy(false);
         }
         this.InvalidateMatrix();
       }

@@ -5,7 +5,7 @@ namespace Wagons
     /// </summary>
     public class TierUnit : Wagon, Statistics.Passenger
     {
-        public override void SerializeState(
+        public override void Serialize(
           ref Callbacks.LqBuffer q)
         {
             q.PushAll(this.Observers, this.AttachedTracks, this.ExtraFlags, this.IntegerValues, this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)Slots);

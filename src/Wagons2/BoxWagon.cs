@@ -402,14 +402,14 @@ namespace Wagons2
 			// second time.
 			if (this.Body != null)
 			{
-				this.Body.F(false);
+				this.Body.Destroy(false);
 				this.Body = null;
 			}
 			// The child list is copied before the loop because releasing a child can change this
 			// wagon's children while they are being walked.
 			foreach (IMovable child in new List<IMovable>(this.Children))
 			{
-				((Context)child).F(false);
+				((Context)child).Destroy(false);
 			}
 		}
 

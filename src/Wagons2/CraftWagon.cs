@@ -48,7 +48,7 @@ namespace Wagons2
 
         public override ItemKind GetKind()
         {
-            return ItemKind.CraftingWagon;
+            return ItemKind.Crafting;
         }
 
         public bool IsActive()
@@ -167,7 +167,7 @@ namespace Wagons2
             List<IMovable> list = new List<IMovable>(Children);
             foreach (IMovable v in list)
             {
-                ((Context)v).F(false);
+                ((Context)v).Destroy(false);
             }
         }
 
@@ -291,7 +291,7 @@ namespace Wagons2
                 craftTimer.Stop();
                 if (pendingCraft != null)
                 {
-                    pendingCraft.F(false);
+                    pendingCraft.Destroy(false);
                     pendingCraft = null;
                     onPendingCraftChanged.Remove(this);
                 }
@@ -308,8 +308,8 @@ namespace Wagons2
             {
                 MaterialBlock block = FindStandardCraft();
                 MaterialBlock block2 = FindRailCraft();
-                block.F(false);
-                block2.F(false);
+                block.Destroy(false);
+                block2.Destroy(false);
                 // Clearing the reference is what turns the piece into an idle output that
                 // FindIdleOutputs yields.
                 pendingCraft = null;
@@ -317,7 +317,7 @@ namespace Wagons2
             }
             else if (pendingCraft != null)
             {
-                pendingCraft.F(false);
+                pendingCraft.Destroy(false);
                 pendingCraft = null;
                 onPendingCraftChanged.Remove(this);
             }

@@ -307,7 +307,7 @@ namespace Wagons2
             base.ReleaseCargo();
             foreach (Scripting.IMovable child in new List<Scripting.IMovable>(this.Children))
             {
-                ((Scripting.Context) child).F(false);
+                ((Scripting.Context) child).Destroy(false);
             }
         }
 
@@ -358,7 +358,7 @@ namespace Wagons2
                     this.craftTimer.Stop();
                     if (this.GetCraftedItem() != null)
                     {
-                        this.GetCraftedItem().F(false);
+                        this.GetCraftedItem().Destroy(false);
                         this.SetCraftedItem(null);
                     }
                 }
@@ -400,14 +400,14 @@ namespace Wagons2
             {
                 Game.Terrain.MaterialBlock idleBlock = this.FindIdleSlot();
                 Game.Terrain.MaterialBlock activeBlock = this.FindActiveSlot();
-                idleBlock.F(true);
-                activeBlock.F(true);
+                idleBlock.Destroy(true);
+                activeBlock.Destroy(true);
                 this.SetCraftedItem(null);
                 this.craftedItemSync.Remove(this);
                 Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.RailsCrafted, Statistics.StatisticsCategory.awD, 1f, null, null);
             } else {
                 if (this.GetCraftedItem() != null) {
-                    this.GetCraftedItem().F(false);
+                    this.GetCraftedItem().Destroy(false);
                     this.SetCraftedItem(null);
                 }
             }

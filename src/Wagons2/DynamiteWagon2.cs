@@ -207,7 +207,7 @@ namespace Wagons2
 
             if (ironStack != null)
             {
-                ironStack.F(false);
+                ironStack.Destroy(false);
                 ironStack = null;
             }
 
@@ -216,7 +216,7 @@ namespace Wagons2
             List<IMovable> list = new List<IMovable>(Children);
             foreach (IMovable v in list)
             {
-                ((Context)v).F(false);
+                ((Context)v).Destroy(false);
             }
         }
 
@@ -333,7 +333,7 @@ namespace Wagons2
                 // dynamite.
                 if (!fuseTimer.IsExpired() && fuseTimer.Remaining() < CountdownThreshold && GetIron() != null)
                 {
-                    GetIron().F(false);
+                    GetIron().Destroy(false);
                 }
 
                 if (GetDynamite() == null && GetIron() != null && !IsInactive())

@@ -133,7 +133,7 @@ namespace Wagons2
 					// returns true, not just once per attack.
 					if (base.FindNearby(target.Position2, 0.1f))
 					{
-						this.F(false);
+						this.Destroy(false);
 						this.ShowTooltip("sfx_ghost_attacks", null);
 					}
 					// The ghost integrates its own motion during Attack and returns, skipping the

@@ -52,13 +52,13 @@ namespace Wagons2
 					// Null or empty text only hides the old view; no new label is made.
 					if (labelView != null)
 					{
-						labelView.F(false);
+						labelView.Destroy(false);
 					}
 					return;
 				}
 				if (labelView != null)
 				{
-					labelView.F(false);
+					labelView.Destroy(false);
 				}
 				// A new view is built per text change; the old one was hidden just above.
 				labelView = LabelFactory.CreateEmojiLabel(label);

@@ -43,7 +43,7 @@ namespace Wagons2
 
         public override ItemKind GetKind()
         {
-            return ItemKind.CraftingWagon;
+            return ItemKind.Crafting;
         }
 
         public MaterialBlock GetCraftSlot()
@@ -185,8 +185,8 @@ namespace Wagons2
             craftOutput.Position2 = Vector3.Zero;
             A(craftOutput);
             outputChanged.Remove(this);
-            craftSlot2.F(false);
-            craftSlot1.F(false);
+            craftSlot2.Destroy(false);
+            craftSlot1.Destroy(false);
             craftSlot2 = null;
             craftSlot1 = null;
             craftSlotChanged.Remove(this);

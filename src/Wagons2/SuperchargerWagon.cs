@@ -149,12 +149,12 @@ namespace Wagons2
 			base.ReleaseCargo();
 			if (this.ironRecipe != null)
 			{
-				this.ironRecipe.F(false);
+				this.ironRecipe.Destroy(false);
 				this.ironRecipe = null;
 			}
 			foreach (IMovable child in new List<IMovable>(this.Children))
 			{
-				child.F(false);
+				child.Destroy(false);
 			}
 		}
 
@@ -226,7 +226,7 @@ namespace Wagons2
 				this.superchargeTimer.Stop();
 				if (this.GetHeldCargo() != null)
 				{
-					this.GetHeldCargo().F(true);
+					this.GetHeldCargo().Destroy(true);
 					this.SetHeldCargo(null);
 				}
 			}

@@ -247,13 +247,13 @@ namespace Wagons2
 			base.ReleaseCargo();
 			if (this.recipeLabel != null)
 			{
-				this.recipeLabel.F(false);
+				this.recipeLabel.Destroy(false);
 				this.recipeLabel = null;
 			}
 			// Iterates a copy because removing a child changes Children during the loop.
 			foreach (IMovable child in new List<IMovable>(this.Children))
 			{
-				child.F(false);
+				child.Destroy(false);
 			}
 			this.convertedCargo.Clear();
 			this.attachmentNotifier.Remove(this);
