@@ -125,7 +125,7 @@ namespace Wagons2
 			modelName = name;
 			// Placeholder lifetime; the first update restarts it with the definition's TimeAlive.
 			lifetime = new Countdown(60f, Priority.Low, null, false);
-			renderState = GameContext.GetCurrent().GetScreenManager().GetModel("Crate_1");
+			renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("Crate_1");
 			if (name != null)
 			{
 				LoadDefinition(name);

@@ -109,7 +109,7 @@ namespace Wagons2
         public Train()
             : base("Train_1", 2f, 0.75f, Switch.On)
         {
-            this.numbersModel = GameContext.GetCurrent().GetScreenManager().GetModel("Numbers_1");
+            this.numbersModel = GameContext.GetCurrent().GetScreenManager().LoadModel("Numbers_1");
             this.SteamEmitter = new Contracts.ParticleEmitter(null, 0.2f);
             this.SteamEmitter.ParentNode = this;
             // The steam emitter takes the layer current at construction; ApplyTerrain later
