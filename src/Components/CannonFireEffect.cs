@@ -20,7 +20,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(locationSender, baseSender);
+            buffer.PushAll(locationSender, Slot);
         }
 
         public override void Initialize()
@@ -37,14 +37,14 @@ namespace Components
             this.location = location;
         }
 
-        public int Scale => 0;
+        public int Scale() => 0;
 
         public void Resize(UpdateContext context)
         {
             GameContext.GetCurrent().GetUserSession().PlaySound("sfx_wagon_cannon_shoot", location, context.Input.GetSelectionInfo(location), null);
 
-            ParticleEmitter emitter = new ParticleEmitter(null, 0.2f);
-            emitter.SetMode(ParticleEmitter.EmitterMode.Burst);
+            Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
+            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Burst);
             emitter.Position(location);
             emitter.Restart();
 

@@ -14,7 +14,7 @@ namespace Components
     /// <summary>
     /// One-shot spawner that places a crate of the named item at its position, then removes itself.
     /// </summary>
-    public sealed class PropSpawner : Context, IScalable, IUpdatable
+    public sealed class PropSpawner : Context, IScalable, Scripting.IUpdatable
     {
         public Sender SyncedModelName;
 
@@ -31,7 +31,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(SyncedPosition, SyncedModelName, baseSender);
+            buffer.PushAll(SyncedPosition, SyncedModelName, Slot);
         }
 
         public override void Initialize()
@@ -62,7 +62,7 @@ namespace Components
             {
                 Crate crate = new Crate(ModelName);
                 (crate as SceneNode).Position2 = Position;
-                Spawn(crate);
+                AddChild(crate);
             }
             // Runs on every peer whether or not a crate was spawned.
             Destroy(false);

@@ -41,11 +41,11 @@ namespace Effects
 				this.F(false);
 				return;
 			}
-			Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
+			Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
 			string emitterName = context.Screen.a(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), (string)null);
-			// A worker using the hearth dash emitter that has DCP set is moved over to the plain
+			// A worker using the hearth dash emitter that has IsOwner set is moved over to the plain
 			// dash emitter key.
-			if ((emitterName == "EmitterDashHearth") && ((Scripting.Context)target).DCP) {
+			if ((emitterName == "EmitterDashHearth") && ((Scripting.Context)target).IsOwner) {
 				context.Screen.A(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), "EmitterDash");
 			}
 			// EmitterDash is the fallback name when no emitter is registered for the worker.
@@ -54,7 +54,7 @@ namespace Effects
 			durationTimer.Start();
 		}
 		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
-			buffer.PushAll(targetSync, (Profiles.Sender)BEE);
+			buffer.PushAll(targetSync, (Profiles.Sender)Slot);
 		}
 		[System.Runtime.CompilerServices.SpecialName]
 		public Scripting.Layer Layer () {
@@ -67,7 +67,7 @@ namespace Effects
 				return ((object)entity as DashAbility).target;
 			}, delegate(Scripting.Context entity, Gameplay.Worker value) {
 				((object)entity as DashAbility).target = value;
-			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).d));
+			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).FindById));
 		}
 		public DashAbility ( Gameplay.Worker worker ) : base(Scripting.Switch.On) {
 			target = worker;
@@ -75,7 +75,7 @@ namespace Effects
 		public void Attach ( Statistics.UpdateContext context ) {
 			durationTimer.ApplyState(context);
 			// The effect switches itself off once the 0.6 s duration has expired.
-			if (durationTimer.IsExpired()) {
+			if (durationTimer.IsExpired) {
 				this.F(false);
 			}
 		}

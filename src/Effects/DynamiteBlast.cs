@@ -32,9 +32,9 @@ namespace Effects
 				Vector3 position = entity.J();
 				float distanceSquared = (position - Owner.center).LengthSquared();
 				// Distance is compared squared against RadiusSquared to avoid a square root.
-				if (entity is Worker && (entity as Context).DCP && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
+				if (entity is Worker && (entity as Context).IsOwner && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
 				{
-					Owner.A(new ModelExplosion((entity as Worker).RenderState.c(), position, entity.Velocity(), entity.Position()));
+					Owner.A(new ModelExplosion((entity as Worker).RenderState.GetMesh(), position, entity.Velocity(), entity.Position()));
 				}
 				return true;
 			}
@@ -50,7 +50,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(centerSync, radiusSync, BEE);
+			buffer.Push(centerSync, radiusSync, Slot);
 		}
 
 		public override void Initialize()
@@ -91,7 +91,7 @@ namespace Effects
 			DynamiteBlastContext context = new DynamiteBlastContext();
 			context.Owner = this;
 			context.Input = update;
-			GameContext.GetCurrent().GetUserSession().A("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
 			// The query box is 2r on each side, a square around the circle; ApplyBlastTo then
 			// trims to the circle.
 			AreaQuery area = new AreaQuery(new Vector2(center.X, center.Y), 2f * radius, 2f * radius);
@@ -106,9 +106,9 @@ namespace Effects
 			}
 			// Radius 2.5 or less uses the normal explosion, larger radii the large one.
 			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Explosion : Contracts.ParticleEmitter.EmitterMode.LargeExplosion);
-			emitter.Position(center);
+			emitter.Position = center;
 			emitter.Restart();
-			A(new Emitter(emitter, true));
+			AddChild(new Emitter(emitter, true));
 			F(false);
 		}
 	}

@@ -293,15 +293,15 @@ namespace Effects
             {
                 (level as LevelBase).Map = map;
                 map.TrackLocator = new Func<Vector3, SceneObject, Train>((level as LevelBase).CreateEntity);
-            }, new Func<int, Context>(this.GetEntityById));
+            }, new Func<int, Context>(this.FindById));
             this.ValueStore = LqFactory.Create<float>(Priority.High, level => (level as LevelBase).progress, (level, value) => (level as LevelBase).progress = value);
             this.ModeStore = LqFactory.Create<SaveCode>(Priority.High, level => (level as LevelBase).GameMode, new ItemHandler<SaveCode>(this.ApplySaveCode));
             // DayTimer must already exist here; it is built in the constructor.
             this.TimerStore = this.DayTimer.Sampler();
             this.TerrainStore = LqFactory.Create<byte>(Priority.High, level => (byte)(level as LevelBase).Biome, (level, value) => (level as LevelBase).SetBiome((Kind)value));
             this.StepStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetActionCounter(), (level, value) => (level as LevelBase).SetActionCounter(value));
-            this.BoardStore = NetSerializers.Create<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.GetEntityById));
-            this.PlayerStore = NetSerializers.Create<ToolbarPanel>(Priority.High, level => (level as LevelBase).ActiveLayer, (level, value) => (level as LevelBase).ActiveLayer = value, new Func<int, Context>(this.GetEntityById));
+            this.BoardStore = NetSerializers.Create<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.FindById));
+            this.PlayerStore = NetSerializers.Create<ToolbarPanel>(Priority.High, level => (level as LevelBase).ActiveLayer, (level, value) => (level as LevelBase).ActiveLayer = value, new Func<int, Context>(this.FindById));
             this.TimeStore = LqFactory.Create<long>(Priority.High, level => (level as LevelBase).GetStartTicks(), (level, value) => (level as LevelBase).SetStartTicks(value));
             this.PausedStore = LqFactory.Create<bool>(Priority.High, level => (level as LevelBase).GetIsLive(), (level, value) => (level as LevelBase).SetIsLive(value));
             this.TickStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetTick(), (level, value) => (level as LevelBase).SetTick(value));
@@ -703,34 +703,34 @@ namespace Effects
                 switch (this.CurrentMusic)
                 {
                     case MusicTheme.InGame:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_ingame_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_ingame_atm");
                         break;
                     case MusicTheme.Winter:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_winter_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                         break;
                     case MusicTheme.Lava:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_lava_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
                         break;
                     case MusicTheme.Desert:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_desert_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                         break;
                     case MusicTheme.Mars:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_mars_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_mars_atm");
                         break;
                     case MusicTheme.Credits:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_credits_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_credits_atm");
                         break;
                     case MusicTheme.Underwater:
-                        GameContext.GetCurrent().GetUserSession().PlayAmbience("music_underwater_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                         break;
                     default:
-                        GameContext.GetCurrent().GetUserSession().SetAmbiencePlaying(false);
+                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(false);
                         break;
                 }
             }
             if (!this.IsMusicAllowed(theme))
             {
-                GameContext.GetCurrent().GetUserSession().StopMusic(true);
+                GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
             }
             else if (!GameContext.GetCurrent().GetUserSession().IsMusicPlaying() || this.QueuedMusic != theme)
             {
@@ -860,7 +860,7 @@ namespace Effects
                 if (sky != this.CurrentSky)
                 {
                     this.CurrentSky = sky;
-                    GameContext.GetCurrent().GetUserSession().SetAtmosphere(sky, 3f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(sky, 3f);
                 }
             }
         }
@@ -1029,7 +1029,7 @@ namespace Effects
             }
             TileMap mapPart = new TileMap(offsetX, part, previous, part.GetSpawnRadius());
             mapPart.UpdateTiles();
-            this.ActionQueue.LastFrame(mapPart);
+            this.ActionQueue.LastFrame = mapPart;
             this.Map.AddMapPart(mapPart);
             if (mapPart.GetTerrainType() == Kind.Option5)
             {
@@ -1053,7 +1053,7 @@ namespace Effects
                 // the first Breakable effect, and the result is null when there is none.
                 Func<EnergyShield> shieldSource = () =>
                 {
-                    TerrainEntity effect = this.Effects.Items().FirstOrDefault(candidate => candidate is Breakable);
+                    TerrainEntity effect = this.Effects.Items.FirstOrDefault(candidate => candidate is Breakable);
                     if (effect != null)
                     {
                         return effect.FindChild<EnergyShield>();
@@ -1146,7 +1146,7 @@ namespace Effects
             if (!this.IsRemote)
             {
                 // Profiling reports only from the local, non-remote instance.
-                GameApp.Profiler?.Report(this.AnalyticsId, context.Input.GetUnits().Count, this.GetModeSetting(), this.GetAnalyticsCount(), string.Empty);
+                GameApp.Profiler?.UpdatePresence(this.AnalyticsId, context.Input.GetUnits().Count, this.GetModeSetting(), this.GetAnalyticsCount(), string.Empty);
             }
             // Rescales the day timer's elapsed fraction so it reads 0 where the countdown
             // animation starts and 1 when the timer ends. For example, with a 15 s delay and a

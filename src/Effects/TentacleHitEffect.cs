@@ -27,13 +27,13 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(targetSync, positionSync, BEE);
+			q.PushAll(targetSync, positionSync, Slot);
 		}
 
 		public override void Initialize()
 		{
 			base.Initialize();
-			targetSync = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, d);
+			targetSync = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as TentacleHitEffect).target, (Context q, Worker r) => (q as TentacleHitEffect).target = r, FindById);
 			positionSync = LqFactory.Create<Vector3>(Priority.Medium, (Context q) => (q as TentacleHitEffect).position, (Context q, Vector3 r) => (q as TentacleHitEffect).position = r);
 		}
 
@@ -51,12 +51,12 @@ namespace Effects
 
 		public void Resize(UpdateContext q)
 		{
-			GameContext.GetCurrent().GetUserSession().A("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
             // Target may be null for ground or object hits, in which case only the sound and
             // particles play.
-            if ((Context)target != null && ((Context)target).DCP && target.CanAcceptItem(q.Input))
+            if ((Context)target != null && ((Context)target).IsOwner && target.CanAcceptItem(q.Input))
 			{
-				A(new ModelExplosion(target.RenderState.c(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(target.RenderState.c(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			Contracts.ParticleEmitter particleEmitter = new Contracts.ParticleEmitter(null, 0.2f);
 			// Particles are kept at least 0.01 above the ground.
@@ -65,9 +65,9 @@ namespace Effects
 				position.Z = 0.01f;
 			}
 			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqa);
-			particleEmitter.Position(position);
+			particleEmitter.Position = position;
 			particleEmitter.Restart();
-			A(new Emitter(particleEmitter, true));
+			AddChild(new Emitter(particleEmitter, true));
 			F(false);
 		}
 	}

@@ -28,7 +28,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(positionSync, radiusSync, BEE);
+			q.PushAll(positionSync, radiusSync, Slot);
 		}
 
 		public override void Initialize()
@@ -52,7 +52,7 @@ namespace Effects
 
 		public void Resize(UpdateContext q)
 		{
-			GameContext.GetCurrent().GetUserSession().A("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
 			// A square query of side 2*radius narrows the candidates, then the squared-distance
 			// test keeps only those inside the circle.
 			AreaQuery area = new AreaQuery(new Vector2(position.X, position.Y), 2f * radius, 2f * radius);
@@ -61,7 +61,7 @@ namespace Effects
 			{
 				Vector3 vector = entity.J();
 				float num2 = (vector - position).LengthSquared();
-				if (entity is Worker && ((Context)entity).DCP && num2 < num && ((Worker)entity).CanAcceptItem(q.Input))
+				if (entity is Worker && ((Context)entity).IsOwner && num2 < num && ((Worker)entity).CanAcceptItem(q.Input))
 				{
 					A(new ModelExplosion(((Worker)entity).RenderState.c(), vector, entity.Velocity(), entity.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 				}
@@ -76,9 +76,9 @@ namespace Effects
 			}
 			// A blast radius of 2.5 or less uses the smaller particle mode.
 			particleEmitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Bqd : Contracts.ParticleEmitter.EmitterMode.Bqe);
-			particleEmitter.Position(position);
+			particleEmitter.Position = position;
 			particleEmitter.Restart();
-			A(new Emitter(particleEmitter, true));
+			AddChild(new Emitter(particleEmitter, true));
 			F(false);
 		}
 	}

@@ -13,14 +13,14 @@ namespace Gameplay
     {
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Barrel() : base("Axe", 2f)
         {
             this.renderState = GetPrimaryService().A("Axe_1");
             this.restAnimation = AnimationData.Type.Floor;
-            this.RenderState.A(this.restAnimation);
+            this.RenderState.Play(this.restAnimation);
         }
 
         /// <summary>
@@ -28,9 +28,9 @@ namespace Gameplay
         /// </summary>
         public bool hasFelled;
 
-        public override void ReleaseChildren()
+        public override void Destroy()
         {
-            base.ReleaseChildren();
+            base.Destroy();
         }
 
         protected override void OnParentAssigned(IMovable parent)

@@ -44,12 +44,12 @@ namespace Gameplay
 		private ModelAsset innerModel;
 		private bool unusedFlag;
 		private readonly List<ParticleSlot> trackedParts = new List<ParticleSlot>();
-		private Countdown cooldown = new Countdown(0.5f, Priority.Low, null, false);
+		private Protocols.Countdown cooldown = new Protocols.Countdown(0.5f, Priority.Low, null, false);
 		private HashSet<SceneObject> affected = new HashSet<SceneObject>();
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			q.PushAll(heightBinding, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public ColliderManager Shape()
@@ -137,7 +137,7 @@ namespace Gameplay
 			base.OnEnabledChanged(q);
 			if (q)
 			{
-				((Context)this).A(new TimedActor(45f, this, true));
+				((Context)this).AddChild(new TimedActor(45f, this, true));
 			}
 		}
 
@@ -149,7 +149,7 @@ namespace Gameplay
 		private void HitObject(UpdateContext q, SceneObject target, bool force)
 		{
 			Worker worker;
-			if (ObjectLookup.A<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).DCP)
+			if (ObjectLookup.TryCast<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).DCP)
 			{
 				worker.TryTakeItem(q.Input, false);
 				// The affected set keeps each object to one debris burst, even though it may be
@@ -157,13 +157,13 @@ namespace Gameplay
 				if (!affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 			}
-			// Everything below runs only when the DCq flag is set on this meteor; the worker item
+			// Everything below runs only when the IsMaster flag is set on this meteor; the worker item
 			// grab above does not depend on it.
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				bool hide = target.Hidden;
 				bool drop = false;
@@ -175,7 +175,7 @@ namespace Gameplay
 				else if (!(target is Hub) && !(target is TrackEnd))
 				{
 					TrackPiece track;
-					if (ObjectLookup.A<TrackPiece, SceneObject>(target, out track))
+					if (ObjectLookup.TryCast<TrackPiece, SceneObject>(target, out track))
 					{
 						// Disabled or fixed track pieces stay in place; only free pieces are
 						// knocked loose.
@@ -194,7 +194,7 @@ namespace Gameplay
 					{
 						ObjectProperty property;
 						WagonBase wagon;
-						if (ObjectLookup.A<ObjectProperty, SceneObject>(target, out property))
+						if (ObjectLookup.TryCast<ObjectProperty, SceneObject>(target, out property))
 						{
 							if (force)
 							{
@@ -217,7 +217,7 @@ namespace Gameplay
 								drop = true;
 							}
 						}
-						else if (ObjectLookup.A<WagonBase, SceneObject>(target, out wagon))
+						else if (ObjectLookup.TryCast<WagonBase, SceneObject>(target, out wagon))
 						{
 							// Wagons are neither hidden nor scattered.
 							hide = false;
@@ -239,7 +239,7 @@ namespace Gameplay
 				if (drop && !affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 				if (hide)
@@ -257,7 +257,7 @@ namespace Gameplay
 
 		public void Attach(UpdateContext q)
 		{
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				((SceneNode)this).Position2 = Position2 + Speed * Direction * (float)q.Time.ElapsedGameTime.TotalSeconds;
 				// The height change is pushed once per frame after the position step.
@@ -267,7 +267,7 @@ namespace Gameplay
 			// Candidates are taken from a square of side twice the radius; TryHitCandidate then
 			// keeps only those within 0.5 of the meteor's surface.
 			AreaQuery area = new AreaQuery(new Vector2(WorldPosition.X, WorldPosition.Y), radius, radius);
-			Filter(candidate => TryHitCandidate(q, candidate), ref area);
+			Query(candidate => TryHitCandidate(q, candidate), ref area);
 			if (((Context)this).DCq)
 			{
 				ForEachTileInRange(tile => ApplyImpulse(q, tile), q.Input, true);
@@ -276,7 +276,7 @@ namespace Gameplay
 				if (Position2.Z < 0f && !hasImpacted)
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
-					((Context)this).A(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
+					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
 					F(false);
 				}
 			}
@@ -340,8 +340,8 @@ namespace Gameplay
 			// Pulses the inner glow between 0.75 and 1.25 of the base colour; the sine of a cosine
 			// gives a smooth wave with a period of about 1.57 seconds.
 			Vector4 glow = new Vector4((GetPrimaryService().a(42) * (float)(Math.Sin(Math.PI / 2 * Math.Cos(q.Time.TotalGameTime.TotalSeconds * 4d)) * 0.25 + 1d)).ToVector3(), 1f);
-			innerModel.A(TransformMatrix, q.Input2, glow, flags);
-			renderState.a(TransformMatrix, q.Input2, flags);
+			innerModel.DrawTinted(TransformMatrix, glow, q.Input2, flags);
+			renderState.Draw(TransformMatrix, q.Input2, flags);
 		}
 
 		private bool TryHitCandidate(UpdateContext context, IEntity q)
@@ -351,7 +351,7 @@ namespace Gameplay
 			if (DistanceTo(q.J()) < 0.5f)
 			{
 				SceneObject u = q as SceneObject;
-				if (!((Context)u).DCs)
+				if (!((Context)u).Removed)
 				{
 					HitObject(context, u, false);
 				}
@@ -363,7 +363,7 @@ namespace Gameplay
 		private void ApplyImpulse(UpdateContext context, WorldObject q)
 		{
 			global::Game.Terrain.HardRock rock;
-			if (ObjectLookup.A<global::Game.Terrain.HardRock, WorldObject>(q, out rock))
+			if (ObjectLookup.TryCast<global::Game.Terrain.HardRock, WorldObject>(q, out rock))
 			{
 				// Solves a quadratic in the meteor's height against the tile's distance beyond
 				// searchRadius. Rock is lowered only when the smaller root is no higher than its
@@ -407,7 +407,7 @@ namespace Gameplay
 				}
 				// The crater keeps the original tile's kind and cell position.
 				CraterTile crater = new CraterTile(q.GetKind(), q.Position3);
-				TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.X);
+				Screens.TileMap map = context.Input.GetPartAtColumn(q.WorldPosition2.X);
 				map.SetTile(q.Position3.X, q.Position3.Y, crater);
 				// The children are snapshotted before being hit with force, because hitting can
 				// reparent them.
@@ -422,7 +422,7 @@ namespace Gameplay
 				if (q.Child != null)
 				{
 					BridgeSupport newSupport = new BridgeSupport();
-					((Context)this).A(newSupport);
+					((Context)this).AddChild(newSupport);
 					newSupport.Parent = crater;
 					while (q.Child != null)
 					{
@@ -443,11 +443,11 @@ namespace Gameplay
 			private Vector3 origin;
 			private Vector3 direction;
 			private Color tint;
-			private Countdown lifetime = new Countdown(3f, Priority.Low, null, false);
+			private Protocols.Countdown lifetime = new Protocols.Countdown(3f, Priority.Low, null, false);
 
 			public override void Serialize(ref LqBuffer q)
 			{
-				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)BEE);
+				q.PushAll(originBinding, directionBinding, tintBinding, (Sender)Slot);
 			}
 
 			public int Scale()
@@ -482,14 +482,14 @@ namespace Gameplay
 			public void Resize(UpdateContext q)
 			{
 				Contracts.ParticleEmitter burst = new Contracts.ParticleEmitter(null, 0.2f);
-				burst.Position(origin);
+				burst.Position = origin;
 				burst.tint = tint.ToVector4();
 				// Only the Z component carries the heading angle from atan2(x, -y); the emitter
 				// takes it as a rotation, not as a speed.
-				burst.Velocity(new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y)));
+				burst.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqi);
 				burst.Restart();
-				A(new Emitter(burst, false));
+				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables
 				// itself.
 				F(false);
@@ -507,7 +507,7 @@ namespace Gameplay
 
 			public override void Serialize(ref LqBuffer q)
 			{
-				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)BEE);
+				q.PushAll(originBinding, directionBinding, blockIdBinding, (Sender)Slot);
 			}
 
 			public int Scale()
@@ -553,10 +553,10 @@ namespace Gameplay
 			public void Resize(UpdateContext q)
 			{
 				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(mesh, Profiles.ParticleEmitter.EmitterPreset.Spray);
-				debris.Position(origin);
-				debris.Velocity(new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y)));
+				debris.Position = origin;
+				debris.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				debris.Restart();
-				A(new Emitter(debris, false));
+				AddChild(new Emitter(debris, false));
 				F(false);
 			}
 		}

@@ -65,34 +65,34 @@ namespace Gameplay
 		{
 			base.OnDraw(frame);
 			// Press progress from 0 to 1 drives the text box fill. It is 0 while idle.
-			var edgeActivation = this.guiEvent.IsRunning() ? this.guiEvent.GetElapsedFraction() : 0;
+			var edgeActivation = this.guiEvent.IsRunning ? this.guiEvent.GetElapsedFraction() : 0;
 			textBox.a(edgeActivation);
-			if (firstPress == false && this.guiEvent.IsRunning())
+			if (firstPress == false && this.guiEvent.IsRunning)
 			{
-				// The sound key carries DCT, so stopping it ends only this button's loop.
-				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + DCT);
+				// The sound key carries EntityId, so stopping it ends only this button's loop.
+				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
 			}
-			else if (!this.guiEvent.IsRunning())
+			else if (!this.guiEvent.IsRunning)
 			{
-				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + DCT);
+				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + EntityId);
 			}
-			firstPress = this.guiEvent.IsRunning();
+			firstPress = this.guiEvent.IsRunning;
 		}
 
 		/** A worker stands on the button. */
 		public virtual void Apply(UpdateContext context)
 		{
-			textBox.A(textBox.A(context.Input.aG(), null) != null);
-			if (textBox.A(context.Input.aG()))
+			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
+			if (textBox.A(context.Input.GetUnits()))
 			{
-				if (!guiEvent.IsRunning())
+				if (!guiEvent.IsRunning)
 				{
 					guiEvent.Start();
 				}
 				guiEvent.ApplyState(context);
 				// Fires on every update in which the countdown reports expired while a worker is
 				// still on the button.
-				if (guiEvent.IsExpired())
+				if (guiEvent.IsExpired)
 				{
 					OnConfirm()?.Invoke(context);
 				}
@@ -110,11 +110,11 @@ namespace Gameplay
 	{
 		public Hint.Alignment Anchor()
 		{
-			return textBox.g();
+			return textBox.GetAlignment();
 		}
 		public void Attach(Hint.Alignment alignment)
 		{
-			textBox.A(alignment);
+			textBox.SetAlignment(alignment);
 		}
 
 		private Predicate<Worker> _triggerRobot;
@@ -169,7 +169,7 @@ namespace Gameplay
 			// on.
 			if (GameContext.EnableReplays && !allowDuringReplays)
 				this.IsEnabled(false);
-			textBox.atM = textFlag;
+			textBox.Uppercase = textFlag;
 			if (format == null)
 				format = "{0}";
 			if (onSelected != null)
@@ -180,7 +180,7 @@ namespace Gameplay
 
 		public void SetWidth(float height)
 		{
-			textBox.A(new Vector2(textBox.H().X, height));
+			textBox.SetSize(new Vector2(textBox.GetSize().X, height));
 		}
 
 		public Scripting.Layer Layer()
@@ -201,11 +201,11 @@ namespace Gameplay
 			// is cleared and nothing fires.
 			if (!IsEnabled() || ConfirmFilter() != null && !ConfirmFilter()(context))
 			{
-				textBox.A(false);
+				textBox.SetActive(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.aG(), TargetFilter()) != null);
-			Worker worker = textBox.B(context.Input.aG(), TargetFilter());
+			textBox.A(textBox.A(context.Input.GetUnits(), TargetFilter()) != null);
+			Worker worker = textBox.B(context.Input.GetUnits(), TargetFilter());
 			if (worker != null)
 			{
 				var optInPanel = GameContext.GetCurrent().GetRenderer().GetScreen() as OptInPanel;
@@ -218,10 +218,10 @@ namespace Gameplay
 
 				currentFrame = 30;
 			}
-			worker = textBox.b(context.Input.aG(), TargetFilter());
+			worker = textBox.b(context.Input.GetUnits(), TargetFilter());
 			if(worker != null)
 			{
-				textBox.D();
+				textBox.Click();
 			}
 		}
 	}
@@ -240,7 +240,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(stateBinding, toggleBinding, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public bool IsOn()
@@ -257,28 +257,28 @@ namespace Gameplay
 			{
 				if(!isMultiline)
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BrG : Hint.Alignment.BrJ);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BrG : Hint.Alignment.BrJ);
 				}
 				else
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BruI : Hint.Alignment.BruJ);
-					textBox.A(Outcome.Option0);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BruI : Hint.Alignment.BruJ);
+					textBox.SetOutcome(Outcome.Option0);
 				}
 			}
 			else
 			{
 				if(!isMultiline)
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BrY : Hint.Alignment.Bsa);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BrY : Hint.Alignment.Bsa);
 				}
 				else
 				{
-					textBox.A(_confirmed ? Hint.Alignment.BsC : Hint.Alignment.BsD);
-					textBox.A(Outcome.Option0);
+					textBox.SetAlignment(_confirmed ? Hint.Alignment.BsC : Hint.Alignment.BsD);
+					textBox.SetOutcome(Outcome.Option0);
 				}
 			}
 			// Size follows the text box, because the style switch can change it.
-			this.SetPosition(new Vector3(textBox.H().X, textBox.H().Y, 1f));
+			this.SetPosition(new Vector3(textBox.GetSize().X, textBox.GetSize().Y, 1f));
 		}
 
 		public override void Initialize()
@@ -290,9 +290,9 @@ namespace Gameplay
 			{
 				(x as ToggleButton).SetOn(value);
 			});
-			stateBinding = LqFactory.Create<byte>(animationClock, (Context x) => (byte)(x as ToggleButton).GetTextBox().G(), delegate(Context x, byte y)
+			stateBinding = LqFactory.Create<byte>(animationClock, (Context x) => (byte)(x as ToggleButton).GetTextBox().GetKind(), delegate(Context x, byte y)
 			{
-				(x as ToggleButton).GetTextBox().A((Kind)y, false);
+				(x as ToggleButton).GetTextBox().SetKind((Kind)y, false);
 			});
 		}
 
@@ -308,7 +308,7 @@ namespace Gameplay
 			// style.
 			if (Strings.GetText(textId).Contains("\n"))
 				isMultiline = true;
-			textBox.a(textBox.A());
+			textBox.SetVisible(textBox.IsVisible());
 			Toggled = onToggled;
 			isPair = pair;
 			this.SetOn(on);
@@ -331,7 +331,7 @@ namespace Gameplay
 		
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return this.textBox.A(context.Input.aG(), filter) != null;
+			return this.textBox.A(context.Input.GetUnits(), filter) != null;
 		}
 
 		/// <summary>
@@ -343,11 +343,11 @@ namespace Gameplay
 		{
 			if (!this.CanActivate(context))
 			{
-				textBox.A(false);
+				textBox.SetActive(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.aG(), null) != null);
-			Worker worker = textBox.B(context.Input.aG(), null);
+			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
+			Worker worker = textBox.B(context.Input.GetUnits(), null);
 			if (worker != null)
 			{
 				// While an OptInPanel is up, the press is ignored and the state is left unchanged.
@@ -364,9 +364,9 @@ namespace Gameplay
 				}
 				this.OnActivated(context);
 			}
-			if (textBox.b(context.Input.aG(), null) != null)
+			if (textBox.b(context.Input.GetUnits(), null) != null)
 			{
-				textBox.D();
+				textBox.Click();
 			}
 		}
 	}

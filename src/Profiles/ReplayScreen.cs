@@ -155,7 +155,7 @@ namespace Profiles
 		/// constructor runs.
 		/// </summary>
 		public ReplayScreen(string path, float speed = 1f, Statistics.IScreen returnTo = null, Callbacks.IController inputController = null)
-			: this(Statistics.GameApp.FileStorage.B(path).Result, speed, returnTo, inputController)
+			: this(Statistics.GameApp.FileStorage.OpenStream(path).Result, speed, returnTo, inputController)
 		{
 			replayPath = path;
 		}
@@ -209,9 +209,9 @@ namespace Profiles
 		public override void Initialize()
 		{
 			renderer.ResetObjects();
-			renderer.DistortionEnabled(false);
-			renderer.BlurScale(0f);
-			renderer.DistortionAmount(2f);
+			renderer.DistortionEnabled = false;
+			renderer.BlurScale = 0f;
+			renderer.DistortionAmount = 2f;
 			// A new session is built on every call, so ResetReplay must dispose the old one first.
 			session = new Scripting.BatchBuilder().Add(player).Add(new Entities.ConnectionResolver()).Add(new Entities.OrderedUpdateSystem(true)).Add(sceneRenderer = new Entities.SceneRenderer()).Add(new Entities.EmptyGameSystem()).ToBatch();
 			// The session runs one step before and one after Play so the player starts from an
@@ -272,7 +272,7 @@ namespace Profiles
 			}
 			// With no input the countdown advances here and again below, so idle time counts twice
 			// per frame; any listed input restarts the 20 second countdown.
-			if (!Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameDown, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameRight, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameLeft, false, (Callbacks.Controller)null) && !Input.A(Callbacks.ControllerState.Button.GameUp, false, (Callbacks.Controller)null))
+			if (!Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) && !Input.IsPressed(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameDown, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameRight, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameLeft, false, (Callbacks.Controller)null) && !Input.IsTriggered(Callbacks.ControllerState.Button.GameUp, false, (Callbacks.Controller)null))
 			{
 				idleTimer.Update(q);
 			}
@@ -282,7 +282,7 @@ namespace Profiles
 				idleTimer.Start();
 			}
 			idleTimer.Update(q);
-			if (idleTimer.IsExpired())
+			if (idleTimer.IsExpired)
 			{
 				Protocols.GameSession.e();
 				ScreenManager.ClearScreens();
@@ -297,7 +297,7 @@ namespace Profiles
 			{
 				return;
 			}
-			CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera();
+			CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera;
 			// The map is looked up again when missing or when its DCS flag is set, since a reset
 			// replaces the session.
 			if (trackMap == null || !trackMap.DCS)
@@ -378,7 +378,7 @@ namespace Profiles
 				return;
 			}
 			Protocols.GameContext.GetCurrent().GetLobby().A(q, true);
-			if (Input.A(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
+			if (Input.IsPressed(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
 			{
 				if (returnScreen == null)
 				{
@@ -389,7 +389,7 @@ namespace Profiles
 					ScreenManager.AddScreen(returnScreen);
 				}
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
+			else if (Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
 			{
 				Entities.ReplayPlayer slowerPlayer = player;
 				// Each press changes speed by 0.25, clamped to 0 (halted) and 100; for example
@@ -399,7 +399,7 @@ namespace Profiles
 				double currentSpeed = player.PlaybackSpeed;
 				player.PlaybackSpeed = System.Math.Max(minSpeed, currentSpeed);
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null))
+			else if (Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null))
 			{
 				Entities.ReplayPlayer fasterPlayer = player;
 				fasterPlayer.PlaybackSpeed = fasterPlayer.PlaybackSpeed + 0.25;
@@ -407,75 +407,75 @@ namespace Profiles
 				double newSpeed = player.PlaybackSpeed;
 				player.PlaybackSpeed = System.Math.Min(maxSpeed, newSpeed);
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null))
+			else if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null))
 			{
 				player.PlaybackSpeed = 1.0;
 			}
-			else if (Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null))
+			else if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null))
 			{
 				player.PlaybackSpeed = 0.0;
 			}
 			if (cameraControlEnabled)
 			{
-				CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera();
+				CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera;
 				// Free-camera pan speed scales with frame time and zoom; at 33 ms and zoom 1 one
 				// frame moves about 0.33 units.
 				float step = 0.01f * (float)q.ElapsedGameTime.TotalMilliseconds;
 				// Only the first matching key in this chain acts each frame, so camera keys do not
 				// combine.
-				if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D0))
+				if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D0))
 				{
 					cameraMode = CameraMode.Overview;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D1))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D1))
 				{
 					cameraMode = CameraMode.FreeCamera;
 					cameraPosition = camera.GetPosition();
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D2))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D2))
 				{
 					cameraMode = CameraMode.TrackPoint;
 					cameraPosition = camera.GetPosition();
 					trackIndex = 0;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D3))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D3))
 				{
 					cameraMode = CameraMode.TrackPoint;
 					cameraPosition = camera.GetPosition();
 					trackIndex = 1;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D4))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D4))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 0;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D5))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D5))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 1;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D6))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D6))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 2;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.D7))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.D7))
 				{
 					cameraMode = CameraMode.CarFollow;
 					cameraPosition = camera.GetPosition();
 					carIndex = 3;
 					cameraMoved = false;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.PageDown))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.PageDown))
 				{
 					// Zoom moves by 0.01 per frame while held, staying roughly within 0.05 to 2.
 					if (zoom > 0.05f)
@@ -483,53 +483,53 @@ namespace Profiles
 						zoom -= 0.01f;
 					}
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.PageUp))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.PageUp))
 				{
 					if (zoom < 2f)
 					{
 						zoom += 0.01f;
 					}
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F1))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F1))
 				{
 					zoom = 1f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F2))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F2))
 				{
 					zoom = 0.5f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F3))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F3))
 				{
 					zoom = 0.4f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F4))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F4))
 				{
 					zoom = 0.3f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.F5))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.F5))
 				{
 					zoom = 0.2f;
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.I))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.I))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(0f, step * zoom, 0f);
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.J))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.J))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(0f - step * zoom, 0f, 0f);
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.K))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.K))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(0f, 0f - step * zoom, 0f);
 				}
-				else if (Input.BaF.A(Microsoft.Xna.Framework.Input.Keys.L))
+				else if (Input.FrameTimer.WasKeyPressed(Microsoft.Xna.Framework.Input.Keys.L))
 				{
 					cameraPosition += new Microsoft.Xna.Framework.Vector3(step * zoom, 0f, 0f);
 				}
 			}
 			// Playback-control input restores the HUD countdown and, during the exit prompt, any
 			// such press leaves to the main menu.
-			if (Input.A(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) || Input.A(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
+			if (Input.IsPressed(Callbacks.ControllerState.Button.ReplayResume, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.ReplayHalt, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.Dash, false, false, (Callbacks.Controller)null) || Input.IsPressed(Callbacks.ControllerState.Button.Help, false, false, (Callbacks.Controller)null) || Input.IsTriggered(Callbacks.ControllerState.Button.ReplayFaster, false, (Callbacks.Controller)null) || Input.IsTriggered(Callbacks.ControllerState.Button.ReplaySlower, false, (Callbacks.Controller)null))
 			{
 				hudTimer.Start();
 				if (IsExiting())
@@ -568,9 +568,9 @@ namespace Profiles
 			Effects.LevelBase level = null;
 			RunUntil(delegate
 			{
-				// The level is looked up again when missing or when its DCs flag is set, because
+				// The level is looked up again when missing or when its Removed flag is set, because
 				// ResetReplay replaces the session.
-				if (level == null || level.DCs)
+				if (level == null || level.Removed)
 				{
 					level = session.c<Effects.LevelBase>();
 				}
@@ -601,7 +601,7 @@ namespace Profiles
 
 		public System.Threading.Tasks.Task<bool> SaveReplayAsync()
 		{
-			return Statistics.GameApp.FileStorage.A(replayPath, player.Profile, true);
+			return Statistics.GameApp.FileStorage.WriteResults(replayPath, player.Profile, true);
 		}
 
 		public override void Draw(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
@@ -615,7 +615,7 @@ namespace Profiles
 				if (paused)
 				{
 					hudTimer.Update(s);
-					hudHidden = hudTimer.IsExpired();
+					hudHidden = hudTimer.IsExpired;
 				}
 				if (!IsActive())
 				{
@@ -624,9 +624,9 @@ namespace Profiles
 				if (IsExiting())
 				{
 					// The exit prompt alpha follows a sine with a period of about 4.4 seconds.
-					r.Batcher().a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
-					r.Batcher().A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, aXG.b(), 0.8f, Contracts.Axis.Option2);
-					r.Batcher().c();
+					r.Batcher.a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
+					r.Batcher.A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), 0.8f, Contracts.Axis.Option2);
+					r.Batcher.c();
 				}
 				else
 				{
@@ -634,21 +634,21 @@ namespace Profiles
 					{
 						return;
 					}
-					float width = r.ViewportWidth();
-					float height = r.ViewportHeight();
+					float width = r.ViewportWidth;
+					float height = r.ViewportHeight;
 					// The prompt text scale follows viewport height; at 1080 pixels high and
 					// batcher scale 1 it is about 0.22.
 					float scaleFactor = 0.0002037037f;
-					float batcherScale = r.Batcher().auk;
+					float batcherScale = r.Batcher.auk;
 					float z = scaleFactor * height * batcherScale;
 					string text = promptTimeline.Name() + " " + player.PlaybackSpeed;
 					Microsoft.Xna.Framework.Vector2 position = default(Microsoft.Xna.Framework.Vector2);
 					position.X = width * 0.1f;
 					position.Y = height * 0.9f;
 					Microsoft.Xna.Framework.Vector2 zero = Microsoft.Xna.Framework.Vector2.Zero;
-					r.Batcher().A().Begin();
-					r.Batcher().A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().b(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
-					r.Batcher().A().End();
+					r.Batcher.A().Begin();
+					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().b(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
+					r.Batcher.A().End();
 				}
 			}
 		}

@@ -116,11 +116,11 @@ namespace Profiles {
         /// Gives each local character without controller the controller of its local player.
         /// </summary>
         private void AssignControllers() {
-            if (_levels.Items().Count > 0) {
-                TrackMap map = _levels.Items().First().Map;
+            if (_levels.Items.Count > 0) {
+                TrackMap map = _levels.Items.First().Map;
                 if (map != null && !map.IsRemoved) {
                     foreach (Worker worker in map.GetUnits()) {
-                        if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsEnabled()) {
+                        if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsActive()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {
                                 if (player.GetLocalId() == worker.GetToolIndex() && worker.IsAlive) {
                                     worker.SetAssignedController(player.Controller);
@@ -178,10 +178,10 @@ namespace Profiles {
             // Only the host that started the room reconciles characters, and only while
             // handshaking; every other peer leaves the character list to replication.
             if (GameApp.GetActiveHost().GetIsConnected() && _startedAsMaster && host.GetIsHandshaking()) {
-                if (_levels.Items().Count == 0) {
+                if (_levels.Items.Count == 0) {
                     return;
                 }
-                LevelBase level = _levels.Items().First();
+                LevelBase level = _levels.Items.First();
                 TrackMap map = level.Map;
                 if (map == null) {
                     return;
@@ -197,7 +197,7 @@ namespace Profiles {
                         // A character belongs to a player when its tool index matches the player
                         // id, its peer id matches the persistent id, and its state machine is off,
                         // which keeps bots out of the match.
-                        if (worker.GetToolIndex() == player.PlayerId && (Int32) worker.PeerId == player.PersistentId && !worker.stateMachine.IsEnabled()) {
+                        if (worker.GetToolIndex() == player.PlayerId && (Int32) worker.PeerId == player.PersistentId && !worker.stateMachine.IsActive()) {
                             // A second match for the same player is marked as a duplicate; with
                             // three or more matches only the last one is removed in this pass.
                             if (found) {
@@ -251,7 +251,7 @@ namespace Profiles {
                 // Each bot takes over the peer id of the first unit found on the same train, which
                 // makes the owner of that train the owner of the bot.
                 foreach (Worker bot in level.Map.GetUnits()) {
-                    if (bot.stateMachine.IsEnabled()) {
+                    if (bot.stateMachine.IsActive()) {
                         Train train = map.TrackLocator(bot.WorldPosition, bot);
                         peerId = bot.PeerId;
                         Int32 botPeerId = peerId.GetOrDefault2(-1, bot);
@@ -282,7 +282,7 @@ namespace Profiles {
                     Log.Write("Create BOT character", Log.LogLevel.Info);
                     Worker newBot = new Worker(0, AssetLibrary.LevelCount, null, -1);
                     newBot.SetToolIndex(Protocols.GameSession.DefaultLocalId);
-                    newBot.stateMachine.SetEnabled(true);
+                    newBot.stateMachine.SetActive(true);
                     level.OnUnitPlaced(newBot);
                     _session.Add(newBot);
                     peerId = newBot.PeerId;
@@ -461,10 +461,10 @@ namespace Profiles {
                         }
                         SyncPlayers(gameTime);
                         _session.Update(gameTime);
-                        if (_levels.Items().Count == 0) {
+                        if (_levels.Items.Count == 0) {
                             return;
                         }
-                        LevelBase level = _levels.Items().First();
+                        LevelBase level = _levels.Items.First();
                         if (GameApp.GetActiveHost().GetIsConnected()) {
                             // The host sends the level's action count to the lobby every frame
                             // while the match runs.
@@ -529,11 +529,11 @@ namespace Profiles {
             base.LateUpdate(gameTime);
             HandleInput();
 
-            if (_levels.Items().Count == 0) {
+            if (_levels.Items.Count == 0) {
                 return;
             }
 
-            LevelBase level = _levels.Items().First();
+            LevelBase level = _levels.Items.First();
             TrackMap map = level.Map;
 
             if (level.IsLocalAuthority) {
@@ -593,11 +593,11 @@ namespace Profiles {
             _matchStopwatch.Stop();
             _replayRecorder.Stop();
 
-            if (_levels.Items().Count == 0) {
+            if (_levels.Items.Count == 0) {
                 return Task.FromResult(String.Empty);
             }
 
-            LevelBase level = _levels.Items().First();
+            LevelBase level = _levels.Items.First();
             Boolean finished = level.EndTurn();
             String modeName = GameModeExtensions.GetModeDisplayName(level.GetGameMode());
             // The replay is only stored permanently when results are saved, we started as host,
@@ -649,8 +649,8 @@ namespace Profiles {
             if (Input.IsPressed(ControllerState.Button.Respawn, false, false, null)) {
                 Controller controller = Input.FindPressed(ControllerState.Button.Respawn, true);
                 Worker worker = null;
-                if (_levels.Items().Count > 0) {
-                    foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
+                if (_levels.Items.Count > 0) {
+                    foreach (Worker candidate in _levels.Items.First().Map.GetUnits()) {
                         if (candidate.GetAssignedController() == controller) {
                             worker = candidate;
                             break;
@@ -665,14 +665,14 @@ namespace Profiles {
                 }
             } else if (Input.IsPressed(ControllerState.Button.RespawnBot, false, false, null)) {
                 Controller controller = Input.FindPressed(ControllerState.Button.RespawnBot, true);
-                if (_levels.Items().Count > 0) {
-                    LevelBase level = _levels.Items().First();
+                if (_levels.Items.Count > 0) {
+                    LevelBase level = _levels.Items.First();
                     foreach (Worker worker in level.Map.GetUnits()) {
                         // RespawnBot refreshes the bot that follows the pressing player's own
                         // character, but only when that bot is alive and enabled.
-                        if (worker.GetAssignedController() == controller && !worker.stateMachine.IsEnabled()) {
+                        if (worker.GetAssignedController() == controller && !worker.stateMachine.IsActive()) {
                             foreach (Worker bot in level.Map.GetUnits()) {
-                                if (bot.stateMachine.IsFollowing(level.Map, worker)) {
+                                if (bot.stateMachine.MatchesTarget(level.Map, worker)) {
                                     if (bot.IsDead() || bot.isDisabled) {
                                         break;
                                     }
@@ -687,8 +687,8 @@ namespace Profiles {
             } else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null)) {
                 Controller controller = Input.FindPressed(ControllerState.Button.Menu, true);
                 Worker worker = null;
-                if (_levels.Items().Count > 0) {
-                    foreach (Worker candidate in _levels.Items().First().Map.GetUnits()) {
+                if (_levels.Items.Count > 0) {
+                    foreach (Worker candidate in _levels.Items.First().Map.GetUnits()) {
                         if (candidate.GetAssignedController() == controller) {
                             worker = candidate;
                             break;

@@ -10,7 +10,7 @@ namespace Screens
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(OriginSync, SizeSync, VelocitySync, ModelSync, BEE);
+            buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, Slot);
         }
 
         public ItemSlot()
@@ -22,7 +22,7 @@ namespace Screens
         /// Carries over the screw's model, world position, velocity and position into the burst.
         /// </summary>
         public ItemSlot(Game.Terrain.ScrewPart screw)
-            : base(screw.RenderState.c(), screw.WorldPosition, screw.Velocity(), screw.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
+            : base(screw.RenderState.GetMesh(), screw.WorldPosition, screw.Velocity(), screw.Position(), Profiles.ParticleEmitter.EmitterPreset.Default)
         {
         }
 

@@ -37,7 +37,7 @@ namespace Screens {
 		private int boardSize = 20;
 
 		public override void Serialize(ref LqBuffer state) {
-			state.PushAll(leftBaseSender, rightBaseSender, zoneIndexSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)BEE);
+			state.PushAll(leftBaseSender, rightBaseSender, zoneIndexSender, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 		}
 
 		public override GameEngine.GameMode GetGameMode() {
@@ -58,8 +58,8 @@ namespace Screens {
 			base.Initialize();
 			// The two trains and the zone index are replicated with high priority. Each getter and
 			// setter casts the context back to this match.
-			leftBaseSender = NetSerializers.A<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, d);
-			rightBaseSender = NetSerializers.A<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, d);
+			leftBaseSender = NetSerializers.SyncReference<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, d);
+			rightBaseSender = NetSerializers.SyncReference<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, d);
 			zoneIndexSender = LqFactory.Create<int>(Priority.High, (Context context) => (context as KingOfTheHillMatch).zoneIndex, (Context context, int value) => (context as KingOfTheHillMatch).zoneIndex = value);
 		}
 
@@ -132,7 +132,7 @@ namespace Screens {
 			// The train receives the current number of tracks before it is added to Map.Tracks, so
 			// each new train gets the next count.
 			Train train = new(System.Linq.Enumerable.Count(Map.Tracks));
-			((Context)this).A(train);
+			((Context)this).AddChild(train);
 			train.AddDefaultWagons();
 			train.StartRunning();
 			Map.Tracks.Add(train);

@@ -23,7 +23,7 @@ using Components;
 using Interop2;
 using Game.Terrain;
 
-public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRenderVisitor, IRenderContext {
+public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext {
 	public const int CheckColumn = 20;
 
 	private Sender layerSender;
@@ -76,7 +76,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	public override void Serialize(ref LqBuffer buffer) {
-		buffer.PushAll(layerSender, offsetXSender, offsetYSender, tilesSender, terrainSender, (Sender)SyncState);
+		buffer.PushAll(layerSender, offsetXSender, offsetYSender, tilesSender, terrainSender, (Sender)Slot);
 	}
 
 	public Layer GetLayerKind() {
@@ -168,7 +168,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		offsetYSender = LqFactory.Create<int>(Priority.High,
 			context => ((TileMap)context).OffsetY,
 			(context, value) => ((TileMap)context).OffsetY = value);
-		tilesSender = NetSerializers.CreateGrid<WorldObject>(Priority.High,
+		tilesSender = NetSerializers.SyncReferenceGrid<WorldObject>(Priority.High,
 			context => ((TileMap)context).tiles,
 			(context, value) => {
 				TileMap map = (TileMap)context;
@@ -340,7 +340,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 		if (x < 0 || y < 0 || x >= GetWidth() || y >= GetHeight())
 			return null;
 		Context occupant = tiles[x, y].Child as Context;
-		if (occupant != null && occupant.IsRemoved)
+		if (occupant != null && occupant.Removed)
 			return null;
 		return occupant as IMovable;
 	}
@@ -517,7 +517,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, IUpdatable, IRende
 	}
 
 	private void UpdateFading(UpdateContext context) {
-		if (IsRemoved)
+		if (Removed)
 			return;
 		// Waits for pending mesh work so regions are built from up-to-date tiles.
 		if (needsRebuild)

@@ -195,7 +195,7 @@ namespace Wagons
                 {
                     // Stone is turned into dynamite aimed at a worker; idle workers are preferred,
                     // any living worker is the fallback.
-                    Worker[] candidates = workers.Where(x => !x.IsDead() && !x.stateMachine.IsOccupied()).ToArray();
+                    Worker[] candidates = workers.Where(x => !x.IsDead() && !x.stateMachine.IsActive()).ToArray();
 
                     if (candidates.Count() == 0)
                     {
@@ -289,7 +289,7 @@ namespace Wagons
                 cannonModel.SetPlaying(true);
                 cannonModel.SetSpeed(2f);
                 // Binds the shoot animation to the shot timer so both stay in step.
-                cannonModel.Bind(shotTimer, true);
+                cannonModel.SyncTo(shotTimer, true);
                 return;
             }
 

@@ -121,7 +121,7 @@ namespace Wagons
 			base.Initialize();
 			LampSprite = burnTimer.Sampler();
 			fuelSync = NetSerializers.Create<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
-				(wagon, value) => (wagon as LightWagon).Fuel = value, ResolveContext);
+				(wagon, value) => (wagon as LightWagon).Fuel = value, FindById);
 		}
 
 		float burnTime = 20f;
@@ -325,7 +325,7 @@ namespace Wagons
 
 			foreach (MaterialBlock block in GetChildren<MaterialBlock>())
 			{
-				block.RenderState.PlayAnimation(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if (block != Fuel)
 				{
 					block.Position2 = offset;

@@ -205,7 +205,7 @@ namespace Wagons
 			}, delegate(Context q, MaterialBlock r)
 			{
 				((MineWagon)q).LinkedOre = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.RateNotifier = this.beamTimer.Sampler();
 		}
 		
@@ -255,7 +255,7 @@ namespace Wagons
 		{
 			MaterialBlock block;
 			// Only Stone is accepted, up to 3 + level blocks, counting the one being burned.
-			return ObjectLookup.A<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(q, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && Children.Count < Capacity;
 		}
 		
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind q)
@@ -349,7 +349,7 @@ namespace Wagons
 				{
 					PropertyState tree;
 					ObjectProperty rock;
-					if (ObjectLookup.A<PropertyState, IEntity>(entity, out tree))
+					if (ObjectLookup.TryCast<PropertyState, IEntity>(entity, out tree))
 					{
 						tree.ChopOnce();
 						if (tree.IsFullyChopped)
@@ -357,7 +357,7 @@ namespace Wagons
 							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.awD, 1f, null, null);
 						}
 					}
-					else if (ObjectLookup.A<ObjectProperty, IEntity>(entity, out rock))
+					else if (ObjectLookup.TryCast<ObjectProperty, IEntity>(entity, out rock))
 					{
 						rock.Mine();
 						if (rock.IsDepleted)
@@ -447,15 +447,15 @@ namespace Wagons
 				LinkedOre.Position2 = vector;
 				// Remaining blocks stack above the burning ore, each offset by the height of the
 				// one below.
-				vector += new Vector3(0f, 0f, LinkedOre.RenderState.d());
+				vector += new Vector3(0f, 0f, LinkedOre.RenderState.GetHeight());
 			}
 			foreach (MaterialBlock block in GetChildren<MaterialBlock>())
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 				if ((Context)block != (Context)LinkedOre)
 				{
 					block.Position2 = vector;
-					vector += new Vector3(0f, 0f, block.RenderState.d());
+					vector += new Vector3(0f, 0f, block.RenderState.GetHeight());
 				}
 			}
 			Frozen();
@@ -501,12 +501,12 @@ namespace Wagons
 			}
 			if (this.fuelTimer.IsRunning() && !IsVisibleToCamera)
 			{
-				RenderState.A(AnimationData.Type.Crunch);
+				RenderState.Play(AnimationData.Type.Crunch);
 				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + GetTrain()?.GetPathId());
 			}
 			else
 			{
-				RenderState.A(AnimationData.Type.Idle);
+				RenderState.Play(AnimationData.Type.Idle);
 				GetTertiaryService().GetSoundHandle("WMine" + GetTrain()?.GetPathId())?.Stop(false);
 			}
 			this.leftBeam.Update(q, true);
@@ -524,7 +524,7 @@ namespace Wagons
 		{
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();
@@ -542,7 +542,7 @@ namespace Wagons
 			}
 			this.leftBeam.Stop();
 			this.rightBeam.Stop();
-			if (DCq)
+			if (IsMaster)
 			{
 				this.cycleTimer.Stop();
 				this.beamTimer.Stop();

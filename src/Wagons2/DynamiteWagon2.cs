@@ -87,7 +87,7 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where DCq
+        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where IsMaster
         /// holds.
         /// </summary>
         public override void SpawnDynamite()
@@ -126,7 +126,7 @@ namespace Wagons2
         protected override void SyncDynamite()
         {
             base.SyncDynamite();
-            if (DCq && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
+            if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
             {
                 GetDynamite().SetFuseCount(GetBoostedLevel());
             }
@@ -230,7 +230,7 @@ namespace Wagons2
             MaterialBlock block;
             // Takes a stone block only while the wagon holds neither iron nor dynamite, so it has
             // at most one of either.
-            return GetIron() == null && ObjectLookup.A<MaterialBlock, SceneObject>(v, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
+            return GetIron() == null && ObjectLookup.TryCast<MaterialBlock, SceneObject>(v, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && GetDynamite() == null;
         }
 
         public override bool CanAcceptKind(MaterialBlock.MaterialKind supplyType)
@@ -289,12 +289,12 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// Only runs where DCq holds and needs loaded iron; restarting the fuse and spawning happen
+        /// Only runs where IsMaster holds and needs loaded iron; restarting the fuse and spawning happen
         /// together so the countdown matches the new dynamite.
         /// </summary>
         private void RespawnDynamite()
         {
-            if (!DCq)
+            if (!IsMaster)
             {
                 return;
             }
@@ -369,7 +369,7 @@ namespace Wagons2
             base.UpdateVisuals(q);
             if (IsVisibleToCamera)
             {
-                renderState.A(AnimationData.Type.Idle);
+                renderState.Play(AnimationData.Type.Idle);
                 return;
             }
 
@@ -378,31 +378,31 @@ namespace Wagons2
                 float num = fuseTimer.GetElapsedFraction();
                 if (fuseTimer.Remaining() < CountdownThreshold)
                 {
-                    renderState.A(AnimationData.Type.CraftDynamite);
-                    renderState.A(false);
+                    renderState.Play(AnimationData.Type.CraftDynamite);
+                    renderState.SetLooping(false);
                     // Frames follow the last 2.5 s: 2.5 s left gives frame 0 and 0 s left gives
                     // the last frame, e.g. 1.25 s left with 9 frames gives frame 4.
                     num = fuseTimer.Remaining() / CountdownThreshold;
-                    renderState.A((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
+                    renderState.SetFrame((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
                     GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
                 }
                 else
                 {
-                    renderState.A(AnimationData.Type.Idle);
+                    renderState.Play(AnimationData.Type.Idle);
                 }
             }
             else if (fuseTimer.IsExpired() && GetDynamite() != null)
             {
-                renderState.A(AnimationData.Type.IdleCraft);
+                renderState.Play(AnimationData.Type.IdleCraft);
             }
             else
             {
-                renderState.A(AnimationData.Type.Idle);
+                renderState.Play(AnimationData.Type.Idle);
             }
 
             if (GetDynamite() != null)
             {
-                GetDynamite().RenderState.A(AnimationData.Type.IdleCraft);
+                GetDynamite().RenderState.Play(AnimationData.Type.IdleCraft);
             }
         }
 
@@ -422,9 +422,9 @@ namespace Wagons2
             Vector3 vector = ironSlotOffset;
             foreach (MaterialBlock item in GetChildren<MaterialBlock>())
             {
-                item.RenderState.A(AnimationData.Type.Idle);
+                item.RenderState.Play(AnimationData.Type.Idle);
                 item.Position2 = vector;
-                vector += new Vector3(0f, 0f, item.RenderState.d());
+                vector += new Vector3(0f, 0f, item.RenderState.GetHeight());
             }
 
             // The iron label is closed once arrangement starts, so it is not shown again until it

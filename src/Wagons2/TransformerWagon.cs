@@ -50,7 +50,7 @@ namespace Wagons2
 				return false;
 			}
 			MaterialBlock block;
-			if (ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && block.GetKind() != this.linkedCargo.GetKind())
+			if (ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && block.GetKind() != this.linkedCargo.GetKind())
 			{
 				return false;
 			}
@@ -200,7 +200,7 @@ namespace Wagons2
 			MaterialBlock block;
 			// Pending blocks must all share one kind, taken from the first pending block; the
 			// count check keeps the stack under GetCapacity (3 + level).
-			return ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && (this.CountPendingCargo() == 0 || this.GetFirstPendingCargo().GetKind() == block.GetKind()) && this.CountPendingCargo() < this.GetCapacity();
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && (this.CountPendingCargo() == 0 || this.GetFirstPendingCargo().GetKind() == block.GetKind()) && this.CountPendingCargo() < this.GetCapacity();
 		}
 
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
@@ -231,7 +231,7 @@ namespace Wagons2
 				return false;
 			}
 			MaterialBlock block;
-			if (ObjectLookup.A<MaterialBlock, SceneObject>(target, out block))
+			if (ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block))
 			{
 				if (!simulate)
 				{
@@ -329,10 +329,10 @@ namespace Wagons2
 				this.feedTimer.Stop();
 				this.GetTertiaryService().PlaySoundByName("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
 			}
-			// Passing !DCq lets only the Z coordinate be set when DCq is true, leaving X and Y to
+			// Passing !IsMaster lets only the Z coordinate be set when IsMaster is true, leaving X and Y to
 			// be driven elsewhere.
-			this.LayoutCargo(!this.DCq);
-			if (this.DCq && !this.BEF)
+			this.LayoutCargo(!this.IsMaster);
+			if (this.IsMaster && !this.IsReplayed)
 			{
 				this.dropTimer.ApplyState(frame);
 				if (this.droppingCargo != null && !this.dropTimer.IsRunning())
@@ -362,7 +362,7 @@ namespace Wagons2
 				float fraction = this.feedTimer.GetRemainingFraction();
 				// Lowers the input stack by the height of the converting block as the feed timer
 				// runs, so it appears to sink into the wagon.
-				offset = fraction * this.GetInputOffset() + (1f - fraction) * (this.GetInputOffset() - new Vector3(0f, 0f, this.convertingCargo.RenderState.d()));
+				offset = fraction * this.GetInputOffset() + (1f - fraction) * (this.GetInputOffset() - new Vector3(0f, 0f, this.convertingCargo.RenderState.GetHeight()));
 			}
 			float height = 0f;
 			foreach (MaterialBlock block in this.GetPendingCargo())
@@ -375,7 +375,7 @@ namespace Wagons2
 				{
 					block.Position2 = offset + new Vector3(0f, 0f, height);
 				}
-				height += block.RenderState.d();
+				height += block.RenderState.GetHeight();
 			}
 			height = 0f;
 			// Walks converted blocks newest first, so the most recently converted block sits at
@@ -393,7 +393,7 @@ namespace Wagons2
 					{
 						converted.Position2 = this.outputOffset + new Vector3(0f, 0f, height);
 					}
-					height += converted.RenderState.d();
+					height += converted.RenderState.GetHeight();
 				}
 			}
 		}
@@ -430,11 +430,11 @@ namespace Wagons2
 					this.convertingCargo.SetKind((this.convertingCargo.GetKind() == MaterialBlock.MaterialKind.Stone) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Stone);
 					// Existing converted blocks are raised by the new block's height, since it
 					// takes the bottom slot of the output stack.
-					float height = this.convertingCargo.RenderState.d();
+					float height = this.convertingCargo.RenderState.GetHeight();
 					foreach (MaterialBlock block in this.convertedCargo)
 					{
 						block.Position2 = this.outputOffset + new Vector3(0f, 0f, height);
-						height += block.RenderState.d();
+						height += block.RenderState.GetHeight();
 					}
 					this.convertedCargo.Add(this.convertingCargo);
 					this.droppingCargo = this.convertingCargo;
@@ -454,10 +454,10 @@ namespace Wagons2
 			IEnumerable<MaterialBlock> children = this.GetChildren<MaterialBlock>();
 			foreach (MaterialBlock block in children)
 			{
-				block.RenderState.A(AnimationData.Type.Idle);
+				block.RenderState.Play(AnimationData.Type.Idle);
 			}
 			this.LayoutCargo(false);
-			if (this.DCq)
+			if (this.IsMaster)
 			{
 				// Drops converted entries no longer attached as children so the list matches what
 				// the wagon still carries.

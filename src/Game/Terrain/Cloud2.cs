@@ -18,7 +18,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Cloud2()
@@ -43,11 +43,11 @@ namespace Game.Terrain
             {
                 // The cloud is handed to a timed actor with 70, which is meant to end it after its
                 // crossing.
-                A(new Components.TimedActor(70f, this, true));
+                AddChild(new Components.TimedActor(70f, this, true));
             }
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             position += drift*(float)context.Time.ElapsedGameTime.TotalSeconds;
 

@@ -47,7 +47,7 @@ namespace Game.Terrain
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(TargetBinding, ElapsedBinding, VelocityBinding, PositionBinding, updateQueue, worldNotifier, parentNotifier, BEE);
+			q.PushAll(TargetBinding, ElapsedBinding, VelocityBinding, PositionBinding, updateQueue, worldNotifier, parentNotifier, Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -87,7 +87,7 @@ namespace Game.Terrain
 			TargetBinding = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as Snowball).thrower, delegate(Context q, Worker r)
 			{
 				(q as Snowball).thrower = r;
-			}, d);
+			}, FindById);
 		}
 
 		public Snowball(Worker q, Vector3 r, Vector3 s)
@@ -99,13 +99,13 @@ namespace Game.Terrain
 			thrower = q;
 		}
 
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			elapsed += (float)q.Time.ElapsedGameTime.TotalSeconds;
 			// The elapsed time is pushed to the network every update, because the position is
 			// derived from it.
 			ElapsedBinding.Remove(this);
-			if (!DCs)
+			if (!Removed)
 			{
 				if (CheckHits(q.Input))
 				{
@@ -114,7 +114,7 @@ namespace Game.Terrain
 				// Landing below 0.1 height ends in a splash with no target.
 				if (position.Z < 0.1f)
 				{
-					A(new TentacleHitEffect(null, WorldPosition));
+					AddChild(new TentacleHitEffect(null, WorldPosition));
 					F(false);
 				}
 			}
@@ -140,11 +140,11 @@ namespace Game.Terrain
 				// a splash with no target.
 				if (item is Worker && !(item as Worker).IsDead())
 				{
-					A(new TentacleHitEffect(item as Worker, WorldPosition));
+					AddChild(new TentacleHitEffect(item as Worker, WorldPosition));
 				}
 				else
 				{
-					A(new TentacleHitEffect(null, WorldPosition));
+					AddChild(new TentacleHitEffect(null, WorldPosition));
 				}
 			}
 			if (u > 0)
