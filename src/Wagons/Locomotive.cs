@@ -74,7 +74,7 @@ namespace Wagons
       // Option1 gets no model and no description text.
       if (((SceneObject)this).GetLayer() != Kind.Option1)
       {
-        renderState = ((SceneObject)this).GetPrimaryService().LoadModel(Train.GetTrainName(((SceneObject)this).GetLayer()));
+        renderState = ((SceneObject)this).GetPrimaryService().LoadModel(Wagons2.Train.GetTrainName(((SceneObject)this).GetLayer()));
         // Normal text is the fallback for any kind the switch does not list.
         Strings.Instance description = Strings.Instance.NormalTrainEngineDescription;
         // Index 4 by default; only the Credits and Underwater kinds drop to 0.
@@ -179,8 +179,8 @@ namespace Wagons
           // The same frame index reads the position arrays and the velocity snapshot, so all of
           // them must have an entry for every animation frame.
           int frameIndex = worker.RenderState.GetFrame();
-          ((SceneNode)this).Position2 = new Vector3(track.Item2[frameIndex], track.Item3[frameIndex], track.Item4[frameIndex]);
-          SetVelocity(new Vector3(0f, 0f, (-track.Item1[frameIndex].Item3)));
+          ((SceneNode)this).Position2 = new Vector3(track.Second[frameIndex], track.Third[frameIndex], track.Fourth[frameIndex]);
+          SetVelocity(new Vector3(0f, 0f, (-track.First[frameIndex].Third)));
           // Returning keeps a found pose from being overwritten; a carried engine with no track
           // keeps its last pose.
           return;

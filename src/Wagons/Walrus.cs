@@ -14,7 +14,7 @@ namespace Wagons
     /// <summary>
     /// A cow variant with its own model, sounds and walk animation.
     /// </summary>
-    public class Walrus : Cow, IDrawable, IInteractive
+    public class Walrus : Cow, Statistics.IDrawable, IInteractive
     {
         /// <summary>
         /// Pushes the synced channels in a fixed order; any reader must take them in this same

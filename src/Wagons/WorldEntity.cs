@@ -9,7 +9,7 @@ namespace Wagons
     {
         protected Contracts.ParticleEmitter Anchor;
 
-        public override void Visit(
+        public override void Serialize(
           ref Callbacks.LqBuffer q)
         {
             q.PushAll(this.OwnerSync, this.SlotSync, this.QuantitySync, this.PlacedSync, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Profiles.Sender)Slots);
