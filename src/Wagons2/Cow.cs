@@ -25,7 +25,7 @@ namespace Wagons2
   /// Wanders, herds with nearby bodies and flees from workers, bandits and rock tiles. The herd
   /// list is synced between players, and a cow with a leader never flees.
   /// </summary>
-  public class Cow : Creature, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IDrawable, IInteractive
+  public class Cow : Creature, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, Statistics.IDrawable, IInteractive
   {
     private const float ThreatRadius = 4f;
 
@@ -300,17 +300,17 @@ namespace Wagons2
       base.GetTertiaryService().PlaySoundByName("sfx_animal_pickup_cow", new Vector3?(WorldPosition), CurrentTile, (string)null);
     }
 
-    public int GetScore()
+    public int GetRenderLayer()
     {
       return 10;
     }
 
-    public void FaceLeft(FrameContext q)
+    public void PlayOpenAnimation(FrameContext q)
     {
       renderState.Draw(TransformMatrix, q.Input2, Permissions.Combo139);
     }
 
-    public void FaceRight(FrameContext q)
+    public void PlayCloseAnimation(FrameContext q)
     {
       renderState.Draw(TransformMatrix, q.Input2, Permissions.Combo72);
     }

@@ -270,15 +270,15 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		GetTertiaryService().PlaySoundByName("sfx_pufferfish_pickup",WorldPosition,CurrentTile,null);
 	}
 	
-	public int PointValue(){
+	public int GetRenderLayer(){
 		return 10;
 	}
 	
-	public void DrawHighlight(Interop2.FrameContext frame){
+	public void PlayOpenAnimation(Interop2.FrameContext frame){
 		renderState.Draw(TransformMatrix,frame.Input2,Contracts.Permissions.Combo139);
 	}
 	
-	public void DrawOutline(Interop2.FrameContext frame){
+	public void PlayCloseAnimation(Interop2.FrameContext frame){
 		renderState.Draw(TransformMatrix,frame.Input2,Contracts.Permissions.Combo72);
 	}
 	private Protocols.Countdown stateTimer;
