@@ -701,17 +701,17 @@ namespace Wagons2
             }
         }
 
-        public int GetCapacity()
+        public int GetRenderLayer()
         {
             return 10;
         }
 
-        public void PlayEnterAnim(Interop2.FrameContext frame)
+        public void PlayOpenAnimation(Interop2.FrameContext frame)
         {
             renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
         }
 
-        public void PlayExitAnim(Interop2.FrameContext frame)
+        public void PlayCloseAnimation(Interop2.FrameContext frame)
         {
             renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
         }

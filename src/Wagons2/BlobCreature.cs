@@ -411,15 +411,15 @@ namespace Wagons2
 			particleEmitter.Draw(frame.Input2);
 			base.Remove(frame);
 		}
-		public int GetPriority () {
+		public int GetRenderLayer () {
 			return 10;
 		}
-		public void RenderFront ( Interop2.FrameContext frame ) {
+		public void PlayOpenAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
 			}
 		}
-		public void RenderBack ( Interop2.FrameContext frame ) {
+		public void PlayCloseAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
 			}

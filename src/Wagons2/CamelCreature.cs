@@ -402,15 +402,15 @@ namespace Wagons2
 		protected override void OnSpawn () {
 			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
-		public int GetPriority () {
+		public int GetRenderLayer () {
 			return 10;
 		}
-		public void RenderFront ( Interop2.FrameContext frame ) {
+		public void PlayOpenAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
 			}
 		}
-		public void RenderBack ( Interop2.FrameContext frame ) {
+		public void PlayCloseAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
 			}
