@@ -343,8 +343,8 @@ namespace Wagons2
 			base.Add(frame);
 			particleEmitter.Position(Position2);
 			particleEmitter.Update((Statistics.UpdateContext)frame, true);
-			// A blob carried by a worker skips the model and animation updates here; RenderFront
-			// and RenderBack draw it instead.
+			// A blob carried by a worker skips the model and animation updates here; PlayOpenAnimation
+			// and PlayCloseAnimation draw it instead.
 			if ((object)Parent is Gameplay.Worker) {
 				return;
 			}
