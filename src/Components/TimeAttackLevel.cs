@@ -347,7 +347,7 @@ namespace Components
 			foreach (WorldObject tile in tiles)
 			{
 				WorldEntity found;
-				if (ObjectLookup.TryGet<WorldEntity, IMovable>(tile.Child, out found))
+				if (ObjectLookup.TryCast<WorldEntity, IMovable>(tile.Child, out found))
 				{
 					startEntity = found;
 					break;
@@ -1265,10 +1265,10 @@ namespace Components
 			// Only runs with at least 10 cars are submitted to the wagon leaderboard.
 			if (carCount >= 10)
 			{
-				GameApp.Profiler.Submit(GameEngine.LeaderboardID.TimeAttackWagons, new SpawnEntry(GameApp.Profiler.GetUserId(-1), carCount));
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackWagons, new SpawnEntry(GameApp.Profiler.GetUserId(-1), carCount));
 			}
 			int best = (int)GameContext.GetCurrent().GetGameEvents().GetSummary(SortOrder.Descending).GetValue(GameEngine.StatisticsType.TimeAttackBestScore, true);
-			GameApp.Profiler.Submit(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
+			GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
 			return true;
 		}
 
@@ -1322,7 +1322,7 @@ namespace Components
 							first = false;
 							WorldObject worldTile = Map.GetTileAt(tile);
 							CraterTile crater;
-							if (ObjectLookup.TryGet<CraterTile, WorldObject>(worldTile, out crater))
+							if (ObjectLookup.TryCast<CraterTile, WorldObject>(worldTile, out crater))
 							{
 								if (crater.FindChild<BridgeSupport>() == null)
 								{
@@ -1337,7 +1337,7 @@ namespace Components
 							else
 							{
 								Game.Terrain.Rock rock;
-								if (ObjectLookup.TryGet<Game.Terrain.Rock, WorldObject>(worldTile, out rock))
+								if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(worldTile, out rock))
 								{
 									rock.FindChild<ObjectProperty>()?.ApplyState(true);
 									rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.Destroy(true);
@@ -1346,7 +1346,7 @@ namespace Components
 								else
 								{
 									Plant plant;
-									if (ObjectLookup.TryGet<Plant, WorldObject>(worldTile, out plant))
+									if (ObjectLookup.TryCast<Plant, WorldObject>(worldTile, out plant))
 									{
 										plant.FindChild<PropertyState>()?.FellTree();
 										plant.FindChild<MaterialBlock>()?.Destroy(true);

@@ -91,7 +91,7 @@ namespace Effects
 			DynamiteBlastContext context = new DynamiteBlastContext();
 			context.Owner = this;
 			context.Input = update;
-			GameContext.GetCurrent().GetUserSession().A("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_explosion", center, context.Input.Input.GetSelectionInfo(center));
 			// The query box is 2r on each side, a square around the circle; ApplyBlastTo then
 			// trims to the circle.
 			AreaQuery area = new AreaQuery(new Vector2(center.X, center.Y), 2f * radius, 2f * radius);
@@ -106,7 +106,7 @@ namespace Effects
 			}
 			// Radius 2.5 or less uses the normal explosion, larger radii the large one.
 			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Explosion : Contracts.ParticleEmitter.EmitterMode.LargeExplosion);
-			emitter.Position(center);
+			emitter.Position = center;
 			emitter.Restart();
 			AddChild(new Emitter(emitter, true));
 			F(false);

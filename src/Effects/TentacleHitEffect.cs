@@ -51,7 +51,7 @@ namespace Effects
 
 		public void Resize(UpdateContext q)
 		{
-			GameContext.GetCurrent().GetUserSession().A("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_tentacle_bullet_hit", position, q.Input.GetSelectionInfo(position), null);
             // Target may be null for ground or object hits, in which case only the sound and
             // particles play.
             if ((Context)target != null && ((Context)target).IsOwner && target.CanAcceptItem(q.Input))
@@ -65,7 +65,7 @@ namespace Effects
 				position.Z = 0.01f;
 			}
 			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqa);
-			particleEmitter.Position(position);
+			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			AddChild(new Emitter(particleEmitter, true));
 			F(false);

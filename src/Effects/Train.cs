@@ -1353,7 +1353,7 @@ namespace Effects
             }
             if (this.GetWagons().Any((WagonBase w) => w.B()))
             {
-                if (!this.burnTimer.IsRunning())
+                if (!this.burnTimer.IsRunning)
                 {
                     this.burnTimer.Begin();
                 }
@@ -1361,11 +1361,11 @@ namespace Effects
                 // The burn statistic is counted once per full second of burning; the leftover past
                 // 1 s is kept rather than dropped, so uneven frame times still add up to whole
                 // seconds.
-                if (this.burnTimer.Elapsed() >= 1f)
+                if (this.burnTimer.Elapsed >= 1f)
                 {
                     StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.awD, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
-                    timer.Elapsed(timer.Elapsed() - 1f);
+                    timer.Elapsed(timer.Elapsed - 1f);
                     // Returning here skips nothing else, because the burn block is the last step
                     // of the update.
                     return;
@@ -1569,18 +1569,18 @@ namespace Effects
                 // than that distance, unless the warning is muted.
                 if (q.Input.GetTrackChain(this, null).Count <= num4 && !this.crashWarningMuted)
                 {
-                    GameContext.GetCurrent().GetUserSession().A("sfx_train_crash_warning", this.GetTender().WorldPosition, this.GetTrainClass(), "trainCrashWarning" + this.GetPathId().ToString());
+                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_train_crash_warning", this.GetTender().WorldPosition, this.GetTrainClass(), "trainCrashWarning" + this.GetPathId().ToString());
                     this.GetTender()?.SetWarningVisible(true);
                     return;
                 }
-                GameContext.GetCurrent().GetUserSession().a("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
                 this.GetTender()?.SetWarningVisible(false);
             }
         }
 
         protected virtual void StopCrashWarning()
         {
-            GameContext.GetCurrent().GetUserSession().a("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
         }
 
         private void PlaceOnStraight(TrackPiece q, ITrackPiece r, float s)

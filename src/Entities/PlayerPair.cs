@@ -68,20 +68,20 @@ namespace Entities
                 {
                     if ((playerCount == 4 && votes >= 2) || votes >= playerCount - 1 || isOwnerVote)
                     {
-                        Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.aG());
+                        Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
                         GameApp.GetActiveHost().C(blocked);
                         handled = true;
                     }
                 }
             }
-            if (added && q.Input.aG() != null && !handled)
+            if (added && q.Input.GetUnits() != null && !handled)
             {
                 Worker voter = null;
                 Worker target = null;
-                for (int i = 0; i < q.Input.aG().Count; i++)
+                for (int i = 0; i < q.Input.GetUnits().Count; i++)
                 {
-                    Worker worker = q.Input.aG()[i];
+                    Worker worker = q.Input.GetUnits()[i];
                     ClientIdentity identity = GameApp.GetActiveScreen().b(worker.Slots.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {

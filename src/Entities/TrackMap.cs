@@ -23,6 +23,9 @@ using Statistics;
 using Support;
 using Wagons;
 using Wagons2;
+using Countdown = Protocols.Countdown;
+using TileMap = Screens.TileMap;
+using Train = Effects.Train;
 namespace Entities
 {
     public class TrackMap : Context, IMovement, Scripting.IUpdatable, IUpdateListener, IRenderContext, IScalable
@@ -345,7 +348,7 @@ namespace Entities
         /// </summary>
         public void Attach (UpdateContext context)
         {
-            if (GetIsActive () && pathRefreshTimer.IsExpired ()) {
+            if (GetIsActive () && pathRefreshTimer.IsExpired) {
                 pathRefreshTimer.Start ();
                 RecomputeOptimalPaths ();
             }
@@ -514,7 +517,7 @@ namespace Entities
             SceneObject bestNode = null;
             float bestDistance = float.MaxValue;
             areaQuery.Set (new Vector2 (position.X, position.Y), 2 * radius, 2 * radius);
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
                     float distance = (position - entity.GetCenter ()).LengthSquared ();
@@ -536,7 +539,7 @@ namespace Entities
             SceneObject bestNode = null;
             float bestDistance = float.MaxValue;
             areaQuery.Set (new Vector2 (position.X, position.Y), 2 * radius, 2 * radius);
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
                     float distance = (position - entity.GetCenter ()).LengthSquared ();
@@ -685,7 +688,7 @@ namespace Entities
             filter = filter ??(Func <SceneObject , bool >)(node => true);
             int count = 0;
             AreaQuery area = new AreaQuery (new Vector2 (fromX, 0), new Vector2 (toX, GetColumnOfX (toX)));
-            ForEachInArea (entity =>
+            Query (entity =>
             {
                 if (entity is SceneObject)
                 {
@@ -774,7 +777,7 @@ namespace Entities
             SearchState.BestNode = null;
             SearchState.Target = position;
             AreaQuery area = new AreaQuery (new Vector2 (position.X, position.Y), radius, radius);
-            ForEachInArea (CheckCandidate, ref area);
+            Query (CheckCandidate, ref area);
             return SearchState.BestNode;
         }
         /// <summary>
@@ -1027,7 +1030,7 @@ namespace Entities
                                 if (child is Duck || child is Snowman || child is Flamingo) {
                                     animals++;
                                 }
-                                if (child is IHasEnabledState && (child as IHasEnabledState).IsEnabled ()) {
+                                if (child is IHasEnabledState && (child as IHasEnabledState).IsEnabled) {
                                     enabled++;
                                 }
                             }
@@ -1164,7 +1167,7 @@ namespace Entities
                 return tile.Hidden && tile.CanEnter (node);
             }
             SpawnArea area;
-            if (ObjectLookup.TryGet <SpawnArea, SceneObject>(node, out area)) {
+            if (ObjectLookup.TryCast <SpawnArea, SceneObject>(node, out area)) {
                 return area.CanSpawnAt (GetTrackAt ((GridPoint2)PairFactory.Create <int, int>(x, y)), occupant, tile);
             }
             // A track cannot stand on a track that is already bound to a train.
@@ -1413,7 +1416,7 @@ namespace Entities
                 ground.Children.ForEach (child =>
                 {
                     SceneObject node;
-                    if (ObjectLookup.TryGet <SceneObject, IMovable>(child, out node) && node.Hidden) {
+                    if (ObjectLookup.TryCast <SceneObject, IMovable>(child, out node) && node.Hidden) {
                         node.Destroy (false);
                     }
                 });

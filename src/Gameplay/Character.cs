@@ -78,7 +78,7 @@ namespace Gameplay
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
 			// finds that parent and IsMaster holds.
-			if (GetLayer() == Kind.Option6 && ObjectLookup.A(Parent, out worldObject) && IsMaster)
+			if (GetLayer() == Kind.Option6 && ObjectLookup.TryCast(Parent, out worldObject) && IsMaster)
 			{
 				worldObject.Hidden = true;
 				Settled = false;
@@ -175,14 +175,14 @@ namespace Gameplay
 		{
 			// Spawns at the top of the model, offset half a unit left and one unit down from
 			// there.
-			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
+			A((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
 		public void AttachFloppy()
 		{
 			Floppy floppy = new Floppy();
 			floppy.Parent = this;
-			AddChild((Context)floppy);
+			A((Context)floppy);
 		}
 	}
 }

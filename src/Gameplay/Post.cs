@@ -234,7 +234,7 @@ namespace Gameplay
             // currently in a zone.
             TitleLabel.a(false);
             TitleLabel.B(false);
-            foreach (Worker item in context.Input.aG())
+            foreach (Worker item in context.Input.GetUnits())
             {
                 if (!((Scripting.Context)item).IsOwner)
                 {

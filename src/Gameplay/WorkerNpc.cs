@@ -311,7 +311,7 @@ namespace Gameplay
 
 		private const int MaxCountdown = 30;
 
-		private ParticleEmitter emitter;
+		private Contracts.ParticleEmitter emitter;
 
 		private string message = "";
 

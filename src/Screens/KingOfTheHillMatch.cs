@@ -58,8 +58,8 @@ namespace Screens {
 			base.Initialize();
 			// The two trains and the zone index are replicated with high priority. Each getter and
 			// setter casts the context back to this match.
-			leftBaseSender = NetSerializers.A<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, FindById);
-			rightBaseSender = NetSerializers.A<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, FindById);
+			leftBaseSender = NetSerializers.SyncReference<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, FindById);
+			rightBaseSender = NetSerializers.SyncReference<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, FindById);
 			zoneIndexSender = LqFactory.Create<int>(Priority.High, (Context context) => (context as KingOfTheHillMatch).zoneIndex, (Context context, int value) => (context as KingOfTheHillMatch).zoneIndex = value);
 		}
 
@@ -132,7 +132,7 @@ namespace Screens {
 			// The train receives the current number of tracks before it is added to Map.Tracks, so
 			// each new train gets the next count.
 			Train train = new(System.Linq.Enumerable.Count(Map.Tracks));
-			((Context)this).AddChild(train);
+			((Context)this).A(train);
 			train.AddDefaultWagons();
 			train.StartRunning();
 			Map.Tracks.Add(train);

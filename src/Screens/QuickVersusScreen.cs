@@ -217,10 +217,10 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Initialize()
 	{
-		firstTrainSender = NetSerializers.A<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
-		secondTrainSender = NetSerializers.A<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
-		firstGoalSender = NetSerializers.A<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
-		secondGoalSender = NetSerializers.A<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
+		firstTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
+		secondTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
+		firstGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
+		secondGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
 		base.Initialize();
 	}
 
@@ -652,7 +652,7 @@ public class QuickVersusScreen : Effects.LevelBase
 				if (!Map.TryConnectTrack(track, Map.GetTileCenter(cell), Map.GetUnits()[0], previous, false))
 				{
 					WorldObject tile = Map.GetTileAt(cell);
-					if (ObjectLookup.A<CraterTile, WorldObject>(tile, out CraterTile crater))
+					if (ObjectLookup.TryCast<CraterTile, WorldObject>(tile, out CraterTile crater))
 					{
 						if (crater.FindChild<BridgeSupport>() == null)
 						{
@@ -660,12 +660,12 @@ public class QuickVersusScreen : Effects.LevelBase
 							Map.CanPlaceOnPart(new MaterialBlock(BiomeExtensions.IsWalkable(crater.GetKind()) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Iron, MaterialBlock.WoodType.Dark), crater.WorldPosition, false, false, null);
 						}
 					}
-					else if (ObjectLookup.A<Game.Terrain.Rock, WorldObject>(tile, out Game.Terrain.Rock rock))
+					else if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out Game.Terrain.Rock rock))
 					{
 						rock.FindChild<ObjectProperty>()?.ApplyState(true);
 						rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.F(true);
 					}
-					else if (ObjectLookup.A<Plant, WorldObject>(tile, out Plant plant))
+					else if (ObjectLookup.TryCast<Plant, WorldObject>(tile, out Plant plant))
 					{
 						plant.FindChild<PropertyState>()?.FellTree();
 						plant.FindChild<MaterialBlock>()?.F(true);

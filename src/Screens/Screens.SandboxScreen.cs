@@ -114,7 +114,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(DoorNotifier, GateNotifier, TrapNotifier, EvaluatorNotifier, PhaseNotifier, CursorNotifier, ChargeTimerNotifier, CooldownNotifier, SkinNotifier, ActiveNotifier, BoardNotifier, ToolNotifier, FlagNotifier, NavigatorNotifier, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)StateSync);
+			buffer.PushAll(DoorNotifier, GateNotifier, TrapNotifier, EvaluatorNotifier, PhaseNotifier, CursorNotifier, ChargeTimerNotifier, CooldownNotifier, SkinNotifier, ActiveNotifier, BoardNotifier, ToolNotifier, FlagNotifier, NavigatorNotifier, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 		}
 
 		private bool GetIsActive()
@@ -171,17 +171,17 @@ namespace Screens
 		public override void Initialize()
 		{
 			base.Initialize();
-			DoorNotifier = NetSerializers.CreateReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
-			TrapNotifier = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
-			GateNotifier = NetSerializers.CreateReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
+			DoorNotifier = NetSerializers.SyncReference<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
+			TrapNotifier = NetSerializers.SyncReference<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
+			GateNotifier = NetSerializers.SyncReference<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
 			ChargeTimerNotifier = chargeTimer.Sampler();
-			CursorNotifier = NetSerializers.CreateReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
+			CursorNotifier = NetSerializers.SyncReference<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
 			PhaseNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).phase, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).phase = (PhaseKind)value;
 			});
 			CooldownNotifier = cooldownTimer.Sampler();
-			EvaluatorNotifier = NetSerializers.CreateReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
+			EvaluatorNotifier = NetSerializers.SyncReference<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
 			SkinNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).skin, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).skin = (Kind)value;
@@ -198,8 +198,8 @@ namespace Screens
 			{
 				(entity as SandboxScreen).themeChanged = value;
 			});
-			NavigatorNotifier = NetSerializers.CreateReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, FindById);
-			BoardNotifier = NetSerializers.CreateReference<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
+			NavigatorNotifier = NetSerializers.SyncReference<SpeedGauge>(Priority.High, entity => (entity as SandboxScreen).navigator, (entity, value) => (entity as SandboxScreen).navigator = value, FindById);
+			BoardNotifier = NetSerializers.SyncReference<Train>(Priority.High, entity => (entity as SandboxScreen).Board2, delegate(Context entity, Train value)
 			{
 				(entity as SandboxScreen).Board2 = value;
 				(entity as SandboxScreen).ConfigureBoard();

@@ -83,12 +83,12 @@ namespace Wagons
 
 		public CompassWagon() : base("CompassWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			needleModel = ((SceneObject)this).GetPrimaryService().A("CompassWagon_Needle");
-			symbolsModel = ((SceneObject)this).GetPrimaryService().A("CompassWagonSymbols");
+			needleModel = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagon_Needle");
+			symbolsModel = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagonSymbols");
 			coD = 1;
 		}
 
-		public override void UpdateState(UpdateContext q)
+		public override void Attach(UpdateContext q)
 		{
 			// During replays the needle state comes from the stateBinding instead of being
 			// recomputed.
@@ -96,7 +96,7 @@ namespace Wagons
 			{
 				return;
 			}
-			base.UpdateState(q);
+			base.Attach(q);
 			if (GetTrain() == null)
 			{
 				return;
@@ -210,13 +210,13 @@ namespace Wagons
 			{
 				num = 1;
 			}
-			renderState = ((SceneObject)this).GetPrimaryService().A("CompassWagon_" + num.ToString());
+			renderState = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagon_" + num.ToString());
 		}
 
-		public override void DrawNeedle(FrameContext q)
+		public override void DrawNormal(FrameContext q)
 		{
-			base.DrawNeedle(q);
-			if (IsBurning() || GetTrain() == null)
+			base.DrawNormal(q);
+			if (IsBlocked() || GetTrain() == null)
 			{
 				return;
 			}
@@ -234,7 +234,7 @@ namespace Wagons
 				{
 					break;
 				}
-				if (!IsBroken())
+				if (!IsInactive())
 				{
 					Vector3 vector = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;

@@ -45,7 +45,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)Slot);
+        (Sender)Slots);
     }
     /// <summary>
     /// A halted engine counts as fixed in place.
@@ -133,7 +133,7 @@ namespace Wagons
     }
     public override bool CanInteractWith(Worker worker, SceneObject target)
     {
-      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsActive());
+      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsBusy());
     }
     /// <summary>
     /// Nothing is selectable while replays are enabled or once the engine is halted.
@@ -219,7 +219,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)Slot);
+        (Sender)Slots);
     }
     protected bool Drag()
     {

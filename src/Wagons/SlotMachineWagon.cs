@@ -112,8 +112,8 @@ namespace Wagons
         1f,
         2f
       };
-      coH = new Vector3(-0.0625f, 0.0f, 1.2f);
-      topWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
+      labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
+      topWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       topWheel.A(AnimationData.Type.Spin);
       topWheel.A(false);
 
@@ -128,7 +128,7 @@ namespace Wagons
           ++num;
         }
       }
-      bottomWheel = GetPrimaryService().A("SlotMachineWagonWheel_1");
+      bottomWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
       bottomWheel.A(AnimationData.Type.Spin);
       bottomWheel.A(false);
     }
@@ -141,11 +141,11 @@ namespace Wagons
       Attach(DashObject);
     }
 
-    public override void Tick(UpdateContext q)
+    public override void Attach(UpdateContext q)
     {
       if (GameContext.EnableReplays) return;
 
-      base.Tick(q);
+      base.Attach(q);
       if (leverTimer.IsExpired())
       {
         leverTimer.Stop();
@@ -193,7 +193,7 @@ namespace Wagons
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
-      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
+      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         GetTertiaryService().PlaySoundByName("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
@@ -204,7 +204,7 @@ namespace Wagons
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
       // IsMaster holds actually starts the timer.
-      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBurning()))
+      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         if (!q && IsMaster)
         {
@@ -238,9 +238,9 @@ namespace Wagons
       s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
 
-    public override void Present(FrameContext q)
+    public override void UpdateVisuals(FrameContext q)
     {
-      base.Present(q);
+      base.UpdateVisuals(q);
       if (leverTimer.IsRunning() && !leverTimer.IsExpired())
       {
         renderState.A(AnimationData.Type.ActivateLever);
@@ -359,16 +359,16 @@ namespace Wagons
       int num = this.GetLevel() + 1;
       if (num >= 3) num = 3;
       if (num <= 1) num = 1;
-      this.renderState = this.GetPrimaryService().A("SlotMachineWagon_" + num);
-      this.topWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
+      this.renderState = this.GetPrimaryService().LoadModel("SlotMachineWagon_" + num);
+      this.topWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.topWheel.A(AnimationData.Type.Spin);
       this.topWheel.A(false);
-      this.bottomWheel = this.GetPrimaryService().A("SlotMachineWagonWheel_" + num);
+      this.bottomWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
       this.bottomWheel.A(AnimationData.Type.Spin);
       this.bottomWheel.A(false);
-      if (num == 1) this.coH = new Vector3(-0.0625f, 0.0f, 1.2f);
-      if (num == 2) this.coH = new Vector3(-0.0625f, 0.0f, 1.3f);
-      if (num == 3) this.coH = new Vector3(-0.0625f, 0.0f, 1.35f);
+      if (num == 1) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
+      if (num == 2) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.3f);
+      if (num == 3) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.35f);
     }
 
     private void AdoptChild(IMovable q)
@@ -380,7 +380,7 @@ namespace Wagons
     /// A projectile node that carries prize children along a ballistic arc and places them when it
     /// drops below ground.
     /// </summary>
-    public class FallingItem : SceneNode, IMovement, Scripting.IUpdatable, IAffected
+    public class FallingItem : SceneNode, IMovement, IUpdatable, IAffected
     {
       public Vector3 Gravity = new Vector3(0.0f, 0.0f, -12f);
       public Vector3 Velocity3 = Vector3.Zero;

@@ -35,7 +35,7 @@ namespace Wagons
 		public MeshBuilder Slot2 () { return this.meshBuilder; }
 		public override void Serialize (ref LqBuffer buffer)
 		{
-			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BaseEntitySync);
+			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slots);
 		}
 		public override Vector3 Velocity2 ()
 		{
@@ -507,7 +507,7 @@ namespace Wagons
 			// accepts it.
 			return train.GetStand () != null && (train.GetStand ().IsOpen () || train.GetStand ().CanAccept (train, this.GetSlot () != null));
 		}
-		protected override void Reset ()
+		public override void Reset ()
 		{
 			base.Reset ();
 		}
@@ -602,7 +602,7 @@ namespace Wagons
 					return;
 				}
 				IEntityBehavior behavior;
-				if (ObjectLookup.TryGet<IEntityBehavior, WagonBase> (this.wagonModel, out behavior)) {
+				if (ObjectLookup.TryCast<IEntityBehavior, WagonBase> (this.wagonModel, out behavior)) {
 					behavior.HandleInput (frame);
 				}
 			}
@@ -629,7 +629,7 @@ namespace Wagons
 			// attachment pose.
 			if (this.wagonModel != null && !this.useLocalMatrix) {
 				Worker worker;
-				if (ObjectLookup.TryGet<Worker, IMovable> (this.Parent, out worker)) {
+				if (ObjectLookup.TryCast<Worker, IMovable> (this.Parent, out worker)) {
 					Quad<CountdownSnapshot<float, float, float>[], float[], float[], float[]> pose;
 					if (GameContext.GetCurrent ().GetScreenManager ().GetPoseLibrary ().TryGetAttachment (worker.GetWorkerId (), worker.RenderState.GetAnimationName (), "Wagon", out pose)) {
 						int frameIndex = worker.RenderState.GetFrameIndex ();

@@ -63,24 +63,24 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return this.FindChild<Dynamite>();
 	}
 
-	public override bool CanHold(SceneObject A_1) {
+	public override bool CanTake(SceneObject A_1) {
 		return false;
 	}
 
-	public override bool CanCollide(MaterialBlock.MaterialKind A_1) {
+	public override bool CanAcceptKind(MaterialBlock.MaterialKind A_1) {
 		return false;
 	}
 
-	public override float GetScale(MaterialBlock.MaterialKind E) {
+	public override float GetFillRatio(MaterialBlock.MaterialKind E) {
 		return 1f;
 	}
 
 
-	public override bool TryAttach(SceneObject E, bool dontAttach) {
-		if (base.TryAttach(E, dontAttach)) {
+	public override bool TryLink(SceneObject E, bool dontAttach) {
+		if (base.TryLink(E, dontAttach)) {
 			return true;
 		}
-		if (CanHold(E) && !IsBlocked()) {
+		if (CanTake(E) && !IsBlocked()) {
 			if (!dontAttach) {
 				E.SetVelocity(Microsoft.Xna.Framework.Vector3.Zero);
 				E.Parent = this;
@@ -90,7 +90,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return false;
 	}
 
-	public override void Ignite() {
+	public override void SpawnDynamite() {
 		Dynamite dynamite = new Dynamite(0);
 		dynamite.Parent = this;
 		Attach(dynamite);
@@ -112,7 +112,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		if (num <= 1) {
 			num = 1;
 		}
-		renderState = GetPrimaryService().LoadTemplate("DynamiteWagonFast_" + num);
+		renderState = GetPrimaryService().LoadModel("DynamiteWagonFast_" + num);
 		// The offsets move only when the skin is at level 2 or 3, and nothing sets them back when
 		// it drops to 1.
 		if (num >= 2) {
@@ -182,14 +182,14 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	/// <summary>
 	/// Nothing can be picked up while the fuse is still counting down.
 	/// </summary>
-	public override SceneObject GetPickupTarget() {
+	public override SceneObject FindSelectable() {
 		if (!Fuse.IsExpired()) {
 			return null;
 		}
 		return GetDynamite();
 	}
 
-    public override SceneObject GetUseTarget() {
+    public override SceneObject FindSelectableRoot() {
         if (!Fuse.IsExpired()) {
 			return null;
 		}
@@ -211,7 +211,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Attach(dynamite);
 	}
 
-	public override void Tick(UpdateContext updateArgs) {
+	public override void Attach(UpdateContext updateArgs) {
 		Fuse.ApplyState(updateArgs);
 
         // The fuse advances only while the wagon is unblocked and not visible to the camera;
@@ -248,11 +248,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
         {
             wasOnRails = false;
         }
-		base.Tick(updateArgs);
+		base.Attach(updateArgs);
 	}
 
-	public override void UpdateAnimation(FrameContext state) {
-		base.UpdateAnimation(state);
+	public override void UpdateVisuals(FrameContext state) {
+		base.UpdateVisuals(state);
 		if (IsVisibleToCamera) {
 			renderState.PlayAnimation(AnimationData.Type.Idle);
 			return;
@@ -290,8 +290,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	public override void ArrangeCarts() {
-		base.ArrangeCarts();
+	public override void ArrangeCargo() {
+		base.ArrangeCargo();
 		// Children are stacked along Z from the drop offset, each one placed after the previous
 		// child's render depth.
 		Microsoft.Xna.Framework.Vector3 beginPosition = dynamiteDropItemOffset;
