@@ -137,7 +137,7 @@ namespace Gameplay
 			base.OnEnabledChanged(q);
 			if (q)
 			{
-				((Context)this).A(new TimedActor(45f, this, true));
+				((Context)this).AddChild(new TimedActor(45f, this, true));
 			}
 		}
 
@@ -157,7 +157,7 @@ namespace Gameplay
 				if (!affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 			}
@@ -239,7 +239,7 @@ namespace Gameplay
 				if (drop && !affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).A(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 				if (hide)
@@ -276,7 +276,7 @@ namespace Gameplay
 				if (Position2.Z < 0f && !hasImpacted)
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
-					((Context)this).A(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
+					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
 					F(false);
 				}
 			}
@@ -422,7 +422,7 @@ namespace Gameplay
 				if (q.Child != null)
 				{
 					BridgeSupport newSupport = new BridgeSupport();
-					((Context)this).A(newSupport);
+					((Context)this).AddChild(newSupport);
 					newSupport.Parent = crater;
 					while (q.Child != null)
 					{

@@ -132,7 +132,7 @@ namespace Screens {
 			// The train receives the current number of tracks before it is added to Map.Tracks, so
 			// each new train gets the next count.
 			Train train = new(System.Linq.Enumerable.Count(Map.Tracks));
-			((Context)this).A(train);
+			((Context)this).AddChild(train);
 			train.AddDefaultWagons();
 			train.StartRunning();
 			Map.Tracks.Add(train);
