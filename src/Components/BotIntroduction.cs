@@ -98,11 +98,11 @@ namespace Components {
             }
             // Resetting both flags re-creates the hint on the next frame, which loops the prompt
             // until the player acts.
-            if (_helpShown && _helpHint.GetState() == IScreen.ActionState.Finished && !BabelHoldTimer.IsRunning()) {
+            if (_helpShown && _helpHint.GetState() == IScreen.ActionState.Finished && !BabelHoldTimer.IsRunning) {
                 _hintShown = false;
                 _helpShown = false;
             }
-            if (BabelTimer.IsExpired()) {
+            if (BabelTimer.IsExpired) {
                 BabelTimer.Stop();
                 // _helpHint is non-null here because BabelTimer only starts alongside its
                 // creation.
@@ -110,7 +110,7 @@ namespace Components {
             }
             // A non-short-circuit & is used here; both operands are plain bools, so the result
             // matches &&.
-            if (readyToAdvance & !BabelHoldTimer.IsRunning()) {
+            if (readyToAdvance & !BabelHoldTimer.IsRunning) {
                 BabelHoldTimer.Start();
                 _helpHint?.Dismiss();
             }
@@ -118,7 +118,7 @@ namespace Components {
             BabelTimer.Update(context.Time);
             // Both timers are ticked before this check, so the advance happens in the same frame
             // the hold expires.
-            if (BabelHoldTimer.IsExpired()) {
+            if (BabelHoldTimer.IsExpired) {
                 hintIndex++;
                 BabelHoldTimer.Stop();
                 BabelTimer.Stop();

@@ -49,7 +49,7 @@ namespace Components
             // frame.
             foreach (FloatingDebris item in debris)
                 item.Apply(context);
-            if (spawnTimer.IsExpired())
+            if (spawnTimer.IsExpired)
             {
                 this.SpawnDebris(context.Input);
                 spawnTimer.Start();

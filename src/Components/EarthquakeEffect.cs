@@ -144,7 +144,7 @@ namespace Components
             GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
             this.emitter.capacity = 20;
             this.emitter.Restart();
-            GameContext.GetCurrent().GetViewManager()?.Camera().Shake(this.shakeTimer.Duration());
+            GameContext.GetCurrent().GetViewManager()?.Camera().Shake(this.shakeTimer.Duration);
             this.shakeTimer.Start();
             this.cycleTimer.Stop();
         }
@@ -154,7 +154,7 @@ namespace Components
             this.rotateTimer.Stop();
             this.settleTimer.Start();
             // This shake uses the rotate timer's 1 s length while the settle timer runs.
-            frame.Input2.Camera().Shake(this.rotateTimer.Duration());
+            frame.Input2.Camera().Shake(this.rotateTimer.Duration);
             this.emitter.Stop();
         }
         private void StartRotation(FrameContext frame)
@@ -170,7 +170,7 @@ namespace Components
             this.rotateTimer.Start();
             this.shakeTimer.Stop();
             // This shake uses the settle timer's 1 s length, which equals the rotation's.
-            frame.Input2.Camera().Shake(this.settleTimer.Duration());
+            frame.Input2.Camera().Shake(this.settleTimer.Duration);
         }
         private void EndSettle(FrameContext frame)
         {
@@ -226,13 +226,13 @@ namespace Components
                 }
                 else
                 {
-                    if (this.shakeTimer.IsExpired())
+                    if (this.shakeTimer.IsExpired)
                         this.StartRotation(frame);
-                    if (this.settleTimer.IsExpired())
+                    if (this.settleTimer.IsExpired)
                         this.EndSettle(frame);
-                    if (this.cycleTimer.IsExpired())
+                    if (this.cycleTimer.IsExpired)
                         this.StartShake();
-                    if (this.rotateTimer.IsRunning())
+                    if (this.rotateTimer.IsRunning)
                     {
                         // Squaring the elapsed fraction eases the rotation in; at half time the
                         // angle has covered a quarter of the way.
@@ -244,7 +244,7 @@ namespace Components
                             camera.SetAngle(this.startAngle * (1f - num2) + this.targetAngle * num2);
                         }
                         this.currentAngle = frame.Input2.Camera().GetAngle();
-                        if (this.rotateTimer.IsExpired())
+                        if (this.rotateTimer.IsExpired)
                         {
                             this.FinishRotation(frame);
                             // Only a positive target marks the view as rotated; negative tilts

@@ -64,7 +64,7 @@ namespace Components
         private TrackPiece pathTile;
         private int level;
         private TrackPiece rootTile;
-        protected Train ActiveBolt;
+        protected global::Effects.Train ActiveBolt;
         private RunState state;
         private bool routeReady;
         private bool pullbackHandled;
@@ -124,9 +124,9 @@ namespace Components
         {
             if (progress == null)
             {
-                if (LogEntries.Items().Count > 0)
+                if (LogEntries.Items.Count > 0)
                 {
-                    progress = LogEntries.Items().First();
+                    progress = LogEntries.Items.First();
                 }
                 else
                 {
@@ -267,7 +267,7 @@ namespace Components
             // Synced fields are bound through lambdas on the scene instance. The train setter also
             // re-applies its configuration on clients.
             DistanceChanged = LqFactory.Create<int>(Priority.High, scene => (scene as EndlessRougeScene).DistanceReached, new ItemHandler<int>(OnDistanceReached));
-            MapChanged = NetSerializers.CreateReference<Train>(Priority.High, scene => (scene as EndlessRougeScene).ActiveBolt, (scene, value) =>
+            MapChanged = NetSerializers.CreateReference<global::Effects.Train>(Priority.High, scene => (scene as EndlessRougeScene).ActiveBolt, (scene, value) =>
             {
                 (scene as EndlessRougeScene).ActiveBolt = value;
                 (scene as EndlessRougeScene).ConfigureBolt();
@@ -275,10 +275,10 @@ namespace Components
             BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
             PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
             SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
-            SpeedChanged = speedTimer.Sampler();
+            SpeedChanged = speedTimer.Sampler;
             RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
             ModeChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).state, (scene, value) => (scene as EndlessRougeScene).state = (RunState)value);
-            ThrottleChanged = throttleTimer.Sampler();
+            ThrottleChanged = throttleTimer.Sampler;
             ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
             SwapChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).CurrentBiome, (scene, value) => (scene as EndlessRougeScene).CurrentBiome = (Kind)value);
             PauseChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).paused, (scene, value) => (scene as EndlessRougeScene).paused = value);
@@ -293,7 +293,7 @@ namespace Components
         protected override void CreateEffects()
         {
             base.CreateEffects();
-            LogEntries = Filter<PlayerProgress>(false);
+            LogEntries = CreateFilter<PlayerProgress>(false);
             LogEntries.Refresh();
         }
 
@@ -642,9 +642,9 @@ namespace Components
             base.QueueAction(builder);
         }
 
-        protected virtual Train SpawnBolt()
+        protected virtual global::Effects.Train SpawnBolt()
         {
-            ActiveBolt = new Train(Map.Tracks.Count());
+            ActiveBolt = new global::Effects.Train(Map.Tracks.Count());
             MapChanged.Remove(this);
             Map.Tracks.Add(ActiveBolt);
             AddChild(ActiveBolt);
@@ -795,16 +795,16 @@ namespace Components
             {
                 return;
             }
-            EntityFilter<Barrel> barrels = Filter<Barrel>(false);
+            EntityFilter<Barrel> barrels = CreateFilter<Barrel>(false);
             barrels.Refresh();
-            foreach (Barrel barrel in barrels.Items())
+            foreach (Barrel barrel in barrels.Items)
             {
                 barrel.Destroy(true);
             }
             barrels.Dispose();
-            EntityFilter<Breakable> bolts = Filter<Breakable>(false);
+            EntityFilter<Breakable> bolts = CreateFilter<Breakable>(false);
             bolts.Refresh();
-            foreach (Breakable bolt in bolts.Items())
+            foreach (Breakable bolt in bolts.Items)
             {
                 // Bolts mounted on a live buff wagon are kept.
                 if (!(bolt.Parent is BuffWagon) || (bolt.Parent as BuffWagon).Removed)
@@ -813,9 +813,9 @@ namespace Components
                 }
             }
             bolts.Dispose();
-            EntityFilter<Gameplay.Rock> rocks = Filter<Gameplay.Rock>(false);
+            EntityFilter<Gameplay.Rock> rocks = CreateFilter<Gameplay.Rock>(false);
             rocks.Refresh();
-            foreach (Gameplay.Rock rock in rocks.Items())
+            foreach (Gameplay.Rock rock in rocks.Items)
             {
                 rock.Destroy(true);
             }
@@ -913,7 +913,7 @@ namespace Components
             {
                 case RunState.Waiting:
                     botTimer.ApplyState(context);
-                    if (botTimer.IsExpired())
+                    if (botTimer.IsExpired)
                     {
                         ShowHelp();
                     }
@@ -1017,13 +1017,13 @@ namespace Components
                         }
                         // Departure needs everyone ready after the speed timer expires, then a
                         // full throttle timer. Leaving readiness resets the throttle timer.
-                        if (AreAllPlayersReady() && speedTimer.IsExpired())
+                        if (AreAllPlayersReady() && speedTimer.IsExpired)
                         {
-                            if (!throttleTimer.IsRunning())
+                            if (!throttleTimer.IsRunning)
                             {
                                 throttleTimer.Start();
                             }
-                            else if (!throttleTimer.IsExpired())
+                            else if (!throttleTimer.IsExpired)
                             {
                                 throttleTimer.Update(context.Time);
                             }
@@ -1067,7 +1067,7 @@ namespace Components
                 case RunState.Placing:
                     ActiveBolt.autoReverse = false;
                     MessagePump.Paused = false;
-                    foreach (Train train in Map.Tracks)
+                    foreach (global::Effects.Train train in Map.Tracks)
                     {
                         train.HaltWagons();
                     }
@@ -1106,7 +1106,7 @@ namespace Components
                         }
                         // Laying out the next stop waits until the speed timer has finished its
                         // run.
-                        if (speedTimer.IsRunning() && !speedTimer.IsExpired())
+                        if (speedTimer.IsRunning && !speedTimer.IsExpired)
                         {
                             speedTimer.ApplyState(context);
                         }
@@ -1128,7 +1128,7 @@ namespace Components
                                 CompleteTurn();
                                 // The next station's marker is shown after a win, or on
                                 // Mode.Option4, and only when the run is not live.
-                                if (isWinning || GetModeSetting().GetVariant() == Mode.Option4)
+                                if (isWinning || GetModeSetting().GetVariant() == Contracts.Mode.Option4)
                                 {
                                     if (!GetIsLive())
                                     {
@@ -1184,7 +1184,7 @@ namespace Components
             int cars = ActiveBolt.GetCarCount();
             if (cars >= 5)
             {
-                Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
             }
         }
 
@@ -1195,12 +1195,12 @@ namespace Components
             bool near = Vector3.Distance(WaitForMapParts().WorldPosition, ActiveBolt.GetHeadPosition()) < 4f;
             // When the root tile has been removed (the station was blown up), the stop timer
             // starts without a station visit.
-            if (!StopTimer.IsRunning() && WaitForMapParts().IsRemoved)
+            if (!StopTimer.IsRunning && WaitForMapParts().IsRemoved)
             {
                 StopTimer.Start();
                 StopTimer.Reset(true);
             }
-            else if (!StopTimer.IsRunning() & near && WaitForMapParts().ConnectedRail != null)
+            else if (!StopTimer.IsRunning & near && WaitForMapParts().ConnectedRail != null)
             {
                 GetPathLength();
                 scoreboard.AddLevel(1);
@@ -1240,7 +1240,7 @@ namespace Components
             {
                 ActiveBolt.SetTargetSpeed(0f);
                 ActiveBolt.ReleaseBrakes();
-                if (StopTimer.IsExpired())
+                if (StopTimer.IsExpired)
                 {
                     StopTimer.Stop();
                     // A connected root outside biome Option6 starts a station stop (Retreating).
@@ -1250,12 +1250,12 @@ namespace Components
                         SetState(RunState.Retreating);
                         RaiseEvent(RunEvent.ShowHint);
                         speedTimer.Start();
-                        foreach (Train train in Map.Tracks)
+                        foreach (global::Effects.Train train in Map.Tracks)
                         {
                             train.HaltWagons();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
+                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
                     }
                     else
                     {
@@ -1265,7 +1265,7 @@ namespace Components
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
+                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1454,7 +1454,7 @@ namespace Components
             }
             // Biomes add multiples of the resistance for this player count. The final biome
             // replaces the whole value with a flat 0.7.
-            float resistance = Train.ComputeResistance(67f, players);
+            float resistance = global::Effects.Train.ComputeResistance(67f, players);
             switch (biome)
             {
                 case Kind.Option2:
@@ -1487,7 +1487,7 @@ namespace Components
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
             cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
-            AddChild(new Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+            AddChild(new global::Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
             Map.GetNodeAtCell(cell.X + 1, cell.Y - 1).Destroy(false);
             Map.GetNodeAtCell(cell.X - 1, cell.Y - 1)?.Destroy(false);
@@ -1551,7 +1551,7 @@ namespace Components
                 PatchLayerGenerator patches = new PatchLayerGenerator();
                 // The patch generator is queued and waited on repeatedly for as long as it reports
                 // being open-ended.
-                while (patches.IsOpenEnded())
+                while (patches.IsOpenEnded)
                 {
                     base.QueueAction(patches);
                     base.WaitForMapParts();
@@ -1692,7 +1692,7 @@ namespace Components
             ControlBase animals = null;
             bool noEnemies = false;
             // Enemies are left out only on Mode.Option4 when the setting is enabled.
-            if (difficulty == Mode.Option4 && GameContext.GetCurrent().GetSettings().GetBool("disableEnemiesOnKidsDifficulty", false))
+            if (difficulty == Contracts.Mode.Option4 && GameContext.GetCurrent().GetSettings().GetBool("disableEnemiesOnKidsDifficulty", false))
             {
                 noEnemies = true;
             }
@@ -1811,7 +1811,7 @@ namespace Components
                         // Easy and kids difficulty get one pufferfish group, others get three.
                         // Each group appears with a 2 in 3 chance and holds 1 to groups fish,
                         // filling a 2x2 grid column by column.
-                        int groups = difficulty == Mode.Option0 || difficulty == Mode.Option4 ? 1 : 3;
+                        int groups = difficulty == Contracts.Mode.Option0 || difficulty == Contracts.Mode.Option4 ? 1 : 3;
                         for (int group = 0; group < groups; group++)
                         {
                             if (rng.NextIntBelow(3) != 1)
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
-                Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())
@@ -1900,13 +1900,13 @@ namespace Components
             {
                 switch (GetModeSetting().GetVariant())
                 {
-                    case Mode.Option0:
+                    case Contracts.Mode.Option0:
                         GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
                         break;
-                    case Mode.Option1:
+                    case Contracts.Mode.Option1:
                         GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
                         break;
-                    case Mode.Option2:
+                    case Contracts.Mode.Option2:
                         GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
@@ -1915,13 +1915,13 @@ namespace Components
             {
                 switch (GetModeSetting().GetVariant())
                 {
-                    case Mode.Option0:
+                    case Contracts.Mode.Option0:
                         GameApp.Profiler.SubmitScore(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
                         break;
-                    case Mode.Option1:
+                    case Contracts.Mode.Option1:
                         GameApp.Profiler.SubmitScore(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
                         break;
-                    case Mode.Option2:
+                    case Contracts.Mode.Option2:
                         GameApp.Profiler.SubmitScore(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
@@ -1933,7 +1933,7 @@ namespace Components
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
-            Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
+            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
             GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetGlobal(StatisticsType.StationsSkipped);
@@ -1949,7 +1949,7 @@ namespace Components
             return true;
         }
 
-        public override Train CreateEntity(Vector3 position, SceneObject owner)
+        public override global::Effects.Train CreateEntity(Vector3 position, SceneObject owner)
         {
             return ActiveBolt;
         }
@@ -2057,8 +2057,8 @@ namespace Components
                             }
                             else
                             {
-                                Game.Terrain.Rock rock;
-                                if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out rock))
+                                global::Game.Terrain.Rock rock;
+                                if (ObjectLookup.TryCast<global::Game.Terrain.Rock, WorldObject>(tile, out rock))
                                 {
                                     rock.FindChild<ObjectProperty>()?.ApplyState(true);
                                     rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.Destroy(true);
@@ -2156,11 +2156,11 @@ namespace Components
                     ActiveBolt.crashWarningMuted = true;
                     // Scrolling ramps up with the speed timer's progress, 0.99 while departing,
                     // and full speed otherwise.
-                    if (speedTimer.IsRunning() && !speedTimer.IsExpired())
+                    if (speedTimer.IsRunning && !speedTimer.IsExpired)
                     {
                         SetScrollSpeed(speedTimer.GetElapsedFraction());
                     }
-                    else if (AreAllPlayersReady() && speedTimer.IsExpired())
+                    else if (AreAllPlayersReady() && speedTimer.IsExpired)
                     {
                         SetScrollSpeed(0.99f);
                     }
@@ -2169,7 +2169,7 @@ namespace Components
                         SetScrollSpeed(1f);
                     }
                     bool saving = scoreboard.GetSaveButton().IsPressed(Map.GetUnits());
-                    if (!throttleTimer.IsRunning())
+                    if (!throttleTimer.IsRunning)
                     {
                         scoreboard.SetProgress(0f, saving);
                         return;
@@ -2185,7 +2185,7 @@ namespace Components
                     break;
                 case RunState.Placing:
                     pullbackHandled = false;
-                    if (speedTimer.IsRunning() && !speedTimer.IsExpired())
+                    if (speedTimer.IsRunning && !speedTimer.IsExpired)
                     {
                         SetScrollSpeed(0.99f * speedTimer.GetRemainingFraction());
                         return;
@@ -2244,7 +2244,7 @@ namespace Components
         protected override bool IsMusicAllowed(MusicTheme theme)
         {
             // Music is held back while the stop timer runs.
-            return base.IsMusicAllowed(theme) && !StopTimer.IsRunning();
+            return base.IsMusicAllowed(theme) && !StopTimer.IsRunning;
         }
 
         private void OnTaskCompleted(ISceneNode task, bool succeeded)

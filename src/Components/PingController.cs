@@ -201,7 +201,7 @@ namespace Components
 				}
 				// Cursor movement pauses while the hover timer runs on a target, which holds the
 				// cursor briefly on each snap.
-				if (this.hoverTarget == null || this.hoverTimer.IsExpired())
+				if (this.hoverTarget == null || this.hoverTimer.IsExpired)
 				{
 					// At a screen edge (|x| or |y| above 0.95), motion outward is cancelled.
 					if ((screenPosition.X > 0.95f && direction.X > 0f) || (screenPosition.X < -0.95f && direction.X < 0f))
@@ -236,7 +236,7 @@ namespace Components
 					if (direction.LengthSquared() > 0f)
 					{
 						excluded = this.lockedTarget;
-						if (!this.hoverTimer.IsRunning() || this.hoverTimer.IsExpired())
+						if (!this.hoverTimer.IsRunning || this.hoverTimer.IsExpired)
 						{
 							this.hoverTimer.Start();
 						}

@@ -36,7 +36,7 @@ namespace Components
 		protected TimeTracker seedSource;
 		protected int startX;
 		protected int endX;
-		protected Effects.Train activePiece;
+		protected global::Effects.Train activePiece;
 
 		private const int START_LENGTH = 20;
 		public const int TargetScore = 35;
@@ -70,7 +70,7 @@ namespace Components
 		{
 			base.Initialize();
 
-			pieceBindings = NetSerializers.CreateReference<Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
+			pieceBindings = NetSerializers.CreateReference<global::Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
 			scoreTracker = seedSource.Sampler();
 			rowCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).startX, (q, value) => (q as QuickModeScreen).startX = value);
 			columnCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).endX, (q, value) => (q as QuickModeScreen).endX = value);
@@ -172,7 +172,7 @@ namespace Components
 					// The patch generator is queued again and map parts are awaited until it stops
 					// reporting open-ended, so the map is complete before the train and goal are
 					// placed on its last part.
-					while (patches.IsOpenEnded())
+					while (patches.IsOpenEnded)
 					{
 						QueueAction(patches);
 						WaitForMapParts();
@@ -219,7 +219,7 @@ namespace Components
 
 				// On the normal path the difficulty is reset to Option2 here, replacing the
 				// variant set at step 1.
-				SetDifficulty(Mode.Option2);
+				SetDifficulty(Contracts.Mode.Option2);
 				CreateActivePiece(GetDelayFor(state), items);
 				startX = (int)startTracks[0].WorldPosition.X;
 				rowCounter.Remove(this);
@@ -294,9 +294,9 @@ namespace Components
 			return base.GetDelayFor(q) + 0.01f;
 		}
 
-		protected Effects.Train CreateActivePiece(float delay, List<ItemKind> items)
+		protected global::Effects.Train CreateActivePiece(float delay, List<ItemKind> items)
 		{
-			activePiece = new Effects.Train(0);
+			activePiece = new global::Effects.Train(0);
 			Map.Tracks.Add(activePiece);
 			pieceBindings.Remove(this);
 			AddChild(activePiece);
@@ -850,7 +850,7 @@ namespace Components
 			return worker;
 		}
 
-		public override Effects.Train CreateEntity(Vector3 q, SceneObject r)
+		public override global::Effects.Train CreateEntity(Vector3 q, SceneObject r)
 		{
 			return activePiece;
 		}
@@ -900,13 +900,13 @@ namespace Components
 				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
 				switch (GetModeSetting().GetVariant())
 				{
-					case Mode.Option0:
+					case Contracts.Mode.Option0:
 						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
 						break;
-					case Mode.Option1:
+					case Contracts.Mode.Option1:
 						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
 						break;
-					case Mode.Option2:
+					case Contracts.Mode.Option2:
 						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
 						break;
 				}

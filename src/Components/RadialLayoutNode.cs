@@ -171,7 +171,7 @@ namespace Components {
                 }
                 else {
                     this.selectDelay.Update(gameTime);
-                    if (this.selectDelay.IsExpired() || !this.selectDelay.IsRunning()) {
+                    if (this.selectDelay.IsExpired || !this.selectDelay.IsRunning) {
                         base.SetSelectedIndex(index);
                         this.pendingIndex = index;
                         this.UpdateCallback?.Invoke(gameTime, controller, true);
@@ -181,7 +181,7 @@ namespace Components {
             }
             // Selection is cleared only after the stick has stayed released for the release
             // timer's half second.
-            if (this.releaseTimer.IsExpired() || !this.releaseTimer.IsRunning()) {
+            if (this.releaseTimer.IsExpired || !this.releaseTimer.IsRunning) {
                 this.pendingIndex = -1;
                 base.SetSelectedIndex(-1);
                 this.selectDelay.Stop();

@@ -159,7 +159,7 @@ namespace Components
         public bool Selected { get; internal set; } = false;
 
         [Browsable(false)] 
-        public float MotionProgress => movement.Duration();
+        public float MotionProgress => movement.Duration;
 
         [Browsable(false)]
         public virtual bool Selectable { get; set; }
@@ -215,13 +215,13 @@ namespace Components
 
             // This order means a countdown that starts and expires within one update fires both
             // callbacks in the same call.
-            if (!movement.IsRunning())
+            if (!movement.IsRunning)
             {
                 OnActionUpdated(q, r, s);
                 movement.Start();
             }
 
-            if (movement.IsExpired())
+            if (movement.IsExpired)
             {
                 OnActionStarted(q, r, s);
                 movement.Stop();

@@ -229,7 +229,7 @@ namespace Components
 		public override void Initialize()
 		{
 			base.Initialize();
-			ClockSync = RoundClock.Sampler();
+			ClockSync = RoundClock.Sampler;
 			ScoreSync = LqFactory.Create<int>(Priority.High, context => (context as TimeAttackLevel).StartColumn, SetStartColumn);
 			PieceSync = NetSerializers.CreateReference<Train>(Priority.High, context => (context as TimeAttackLevel).Board3, (context, value) =>
 			{
@@ -572,7 +572,7 @@ namespace Components
 			ModeStore.Remove(this);
 			builder.SetVerbose(true);
 			builder.SetSymmetric(true);
-			builder.Style = Mode.Option0;
+			builder.Style = Contracts.Mode.Option0;
 			QueueAction(builder);
 		}
 
@@ -640,7 +640,7 @@ namespace Components
 			}
 			if (timeGauge != null)
 			{
-				int seconds = (int)RoundClock.Remaining();
+				int seconds = (int)RoundClock.Remaining;
 				timeGauge.RemainingSeconds = seconds;
 			}
 			if (miningGauge != null)
@@ -765,11 +765,11 @@ namespace Components
 			// The multiplier is recomputed at most once every SpeedUpdateInterval frames and only
 			// while the round clock runs; in between it keeps its last value.
 			speedUpdateTimer--;
-			if (speedUpdateTimer <= 0 && RoundClock.IsRunning())
+			if (speedUpdateTimer <= 0 && RoundClock.IsRunning)
 			{
 				// Remaining time is clamped at zero so the last band never pushes the multiplier
 				// past 2.5.
-				float minutes = RoundClock.Remaining() / 60f;
+				float minutes = RoundClock.Remaining / 60f;
 				if (minutes < 0f)
 				{
 					minutes = 0f;
@@ -842,7 +842,7 @@ namespace Components
 				}
 				break;
 			case PlayState.Waiting:
-				if (!DayTimer.IsRunning())
+				if (!DayTimer.IsRunning)
 				{
 					Board3.SetTargetSpeed(0f);
 					DayTimer.Stop();
@@ -957,7 +957,7 @@ namespace Components
 			// When the remaining time falls to the default delay, the level switches to its final
 			// phase. Restarting DayTimer begins the end sequence that Waiting checks in
 			// UpdateRunning and ApplyFrame.
-			if (RoundClock.Remaining() <= GetDefaultDelay() && State == PlayState.Running)
+			if (RoundClock.Remaining <= GetDefaultDelay() && State == PlayState.Running)
 			{
 				State = PlayState.Waiting;
 				DayTimer.Stop();
@@ -1032,7 +1032,7 @@ namespace Components
 		{
 			// Packs the distance into the low 16 bits and the round duration into the high bits;
 			// distances of 65536 or more wrap.
-			return (GetActionCounter() & 65535) | ((int)RoundClock.Duration() << 16);
+			return (GetActionCounter() & 65535) | ((int)RoundClock.Duration << 16);
 		}
 
 		/// <summary>
@@ -1388,7 +1388,7 @@ namespace Components
 			base.OnFrame(context);
 			// Refreshed before anything calls ComputeSpeed so the static speed formula sees this
 			// frame's clock.
-			remainingTime = RoundClock.Remaining();
+			remainingTime = RoundClock.Remaining;
 			RefreshWagons();
 			for (int i = 0; i < context.Input.GetWorkers().Count; i++)
 			{
@@ -1421,21 +1421,21 @@ namespace Components
 		{
 			base.ApplyFrame(context);
 			// The HUD is rebuilt only when the whole second or the distance changes.
-			if (lastRemainingSeconds != (int)RoundClock.Remaining() || GetActionCounter() != lastDistance)
+			if (lastRemainingSeconds != (int)RoundClock.Remaining || GetActionCounter() != lastDistance)
 			{
 				lastDistance = GetActionCounter();
-				lastRemainingSeconds = (int)RoundClock.Remaining();
+				lastRemainingSeconds = (int)RoundClock.Remaining;
 				RefreshHud();
 			}
 			if (State == PlayState.Waiting)
 			{
 				// The tender's effects stop in the last 7.75 seconds of the end timer and are
 				// applied once when the timer ends.
-				if (DayTimer.IsRunning() && DayTimer.Remaining() <= 7.75f)
+				if (DayTimer.IsRunning && DayTimer.Remaining <= 7.75f)
 				{
 					Board3.GetTender()?.StopEffects();
 				}
-				if (!effectsApplied && !DayTimer.IsRunning())
+				if (!effectsApplied && !DayTimer.IsRunning)
 				{
 					effectsApplied = true;
 					Board3.GetTender()?.ApplyTypeEffects();

@@ -47,7 +47,7 @@ namespace Components
 		{
 			base.Initialize();
 			// Controller() must already be set when this runs, since its Sampler is taken here.
-			link2 = Controller().Sampler();
+			link2 = Controller().Sampler;
 		}
 
 		public TimedActor(float duration, SceneObject owner, bool start = true)
@@ -73,7 +73,7 @@ namespace Components
 			// The countdown advances only through this call, so time passes only while the
 			// behavior is checked.
 			Controller().ApplyState(context);
-			return !Controller().IsExpired();
+			return !Controller().IsExpired;
 		}
 	}
 }

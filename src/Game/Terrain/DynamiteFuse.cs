@@ -16,7 +16,7 @@ namespace Game.Terrain
         {
             base.Initialize();
             // The fuse timer state is synced so every peer counts down together.
-            this.fuseState = this.fuseTimer.Sampler();
+            this.fuseState = this.fuseTimer.Sampler;
         }
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
@@ -74,7 +74,7 @@ namespace Game.Terrain
             if (!linked)
             {
                 renderState.PlayAnimation(trailType);
-                if (!fuseTimer.IsRunning())
+                if (!fuseTimer.IsRunning)
                 {
                     Ignite();
                 }
@@ -90,7 +90,7 @@ namespace Game.Terrain
         public void Apply(Statistics.UpdateContext context)
         {
             fuseTimer.ApplyState(context);
-            if (fuseTimer.IsExpired())
+            if (fuseTimer.IsExpired)
             {
                 Profiles.Loader random = new Profiles.Loader();
                 // The rocket heads mostly along +Z, with x jitter of ±0.25 and y jitter of ±0.15.
@@ -100,7 +100,7 @@ namespace Game.Terrain
             else
             {
                 // A disabled owning track relights the fuse if it is not burning.
-                if ((this.owner != null && this.owner.IsDisabled) && !fuseTimer.IsRunning())
+                if ((this.owner != null && this.owner.IsDisabled) && !fuseTimer.IsRunning)
                 {
                     fuseTimer.Start();
                 }
@@ -120,7 +120,7 @@ namespace Game.Terrain
         {
             base.Add(frame);
             this.SetLayer(frame.Input.KindAt(WorldPosition));
-            if (this.fuseTimer.IsRunning())
+            if (this.fuseTimer.IsRunning)
             {
                 // Exp makes the sine's argument grow faster, so the override toggles faster and
                 // faster toward detonation.
@@ -151,7 +151,7 @@ namespace Game.Terrain
 
         public override void Remove(Interop2.FrameContext frame)
         {
-            if (this.fuseTimer.IsRunning())
+            if (this.fuseTimer.IsRunning)
             {
                 trailEmitter.Draw(frame.Input2);
             }

@@ -72,12 +72,12 @@ namespace Game.Terrain
 
 		public bool IsReady()
 		{
-			return Cooldown.IsExpired();
+			return Cooldown.IsExpired;
 		}
 
 		public bool ShouldUseAltStatus()
 		{
-			return Cooldown.IsRunning();
+			return Cooldown.IsRunning;
 		}
 
 		[Browsable(browsable: false)]
@@ -96,7 +96,7 @@ namespace Game.Terrain
 		public override void Initialize()
 		{
 			base.Initialize();
-			DrawBinding = Cooldown.Sampler();
+			DrawBinding = Cooldown.Sampler;
 		}
 
 		public ExplodingProjectile()
@@ -129,7 +129,7 @@ namespace Game.Terrain
 			{
 				F(false);
 			}
-			else if (Cooldown.IsExpired() && !HasExploded)
+			else if (Cooldown.IsExpired && !HasExploded)
 			{
 				// The flag is set before exploding, so a later update cannot explode a second
 				// time.
@@ -204,7 +204,7 @@ namespace Game.Terrain
 		{
 			base.Add(q);
 			Marker = q.Input.GetSelectionInfo(WorldPosition);
-			if (Cooldown.IsRunning())
+			if (Cooldown.IsRunning)
 			{
 				// sin(exp(4f)) speeds up its sign changes as f goes from 0 to 1, so the blinking
 				// gets faster toward detonation.
@@ -234,7 +234,7 @@ namespace Game.Terrain
 
 		public override void Remove(FrameContext q)
 		{
-			if (Cooldown.IsRunning())
+			if (Cooldown.IsRunning)
 			{
 				Emitter.Draw(q.Input2);
 			}

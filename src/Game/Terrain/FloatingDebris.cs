@@ -45,7 +45,7 @@ namespace Game.Terrain
 
     public bool IsExpired()
     {
-      return this.landed && this.fadeTimer.IsExpired();
+      return this.landed && this.fadeTimer.IsExpired;
     }
 
     public Layer Layer()
@@ -80,7 +80,7 @@ namespace Game.Terrain
       this.emitter.Draw(frame.Input2);
       // The body is queued only while the fade timer is not running, so it disappears as soon as
       // it lands; the settled emitter keeps drawing.
-      if (this.fadeTimer.IsRunning())
+      if (this.fadeTimer.IsRunning)
         return;
       frame.Input2.QueueDefaultInstance(this.instance);
     }

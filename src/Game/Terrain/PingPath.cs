@@ -95,7 +95,7 @@ namespace Game.Terrain
 			// dead nodes are cleared to null. No points are merged or removed in this branch.
 			if (context.Input.GetUnits().Any(worker => worker.stateMachine.IsActive()))
 			{
-				if (this.Animator.IsExpired())
+				if (this.Animator.IsExpired)
 				{
 					this.IsEnabled = false;
 				}
@@ -118,7 +118,7 @@ namespace Game.Terrain
 			// Pruning runs only when the active host's b() is false or this line's IsMaster is set.
 			if (!GameApp.GetActiveHost().b() || this.IsMaster)
 			{
-				if (this.Animator.IsExpired())
+				if (this.Animator.IsExpired)
 				{
 					// An expired countdown removes the line itself, not just its visibility as in
 					// the branch above.

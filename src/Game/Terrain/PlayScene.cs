@@ -209,7 +209,7 @@ namespace Game.Terrain
 				}
 				case EndlessRougeScene.RunState.Ending:
 				{
-					foreach (Train train in Map.Tracks)
+					foreach (global::Effects.Train train in Map.Tracks)
 					{
 						train.aj();
 					}
@@ -467,7 +467,7 @@ namespace Game.Terrain
 		{
 			// A unit whose water entity already has a rail finishes the route.
 			TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
-			Train rail;
+			global::Effects.Train rail;
 			if ((object)waterTrack == null)
 			{
 				rail = null;
@@ -601,7 +601,7 @@ namespace Game.Terrain
 				chunk.TileAt(0, 3).Dca = false;
 				chunk.TileAt(2, 3).Dca = false;
 			}
-			if (showCharacter || GetModeSetting().GetVariant() == Mode.Option4)
+			if (showCharacter || GetModeSetting().GetVariant() == Contracts.Mode.Option4)
 			{
 				if (!GetIsLive())
 				{

@@ -95,7 +95,7 @@ namespace Game.Terrain
             }
             lastScreenX = screenX;
             warningTimer.ApplyState(frame);
-            if (warningTimer.IsExpired())
+            if (warningTimer.IsExpired)
             {
                 // Icon showing, warning not: swap them and stop here.
                 if (offScreen && iconLabel.IsNotHidden() && !warningLabel.IsNotHidden())
@@ -140,7 +140,7 @@ namespace Game.Terrain
 
         public void ShouldUseAltStatus()
         {
-            if (!warningTimer.IsRunning())
+            if (!warningTimer.IsRunning)
             {
                 warningTimer.Start();
             }
