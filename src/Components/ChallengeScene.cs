@@ -144,7 +144,7 @@ namespace Components
         protected override void UpdateFrame(UpdateContext q)
         {
             // The train halts once its position reaches the finish column.
-            if (train.aI().X >= finishX)
+            if (train.GetHeadPosition().X >= finishX)
             {
                 train.SetSpeedLimit(0f);
             }
@@ -174,7 +174,7 @@ namespace Components
         {
             if (train != null)
             {
-                return train.aI().X;
+                return train.GetHeadPosition().X;
             }
 
             return 0f;

@@ -157,7 +157,7 @@ namespace Components
 			this.isBlocked = (GameContext.GetCurrent().GetViewManager().ZoomLevel <= 0f && context.Input.GetTileAt(TrackMap.ToTile(this.cursor)) is HardRock);
 			if (context.Input.Tracks.Count > 1)
 			{
-				Vector3 trackPosition = context.Input.TrackLocator(worker.WorldPosition, worker).aI();
+				Vector3 trackPosition = context.Input.TrackLocator(worker.WorldPosition, worker).GetHeadPosition();
 				// With more than one track, the cursor may not cross to the other half, split
 				// around y = 10. The gap from 9 to 11 is left unblocked.
 				if (trackPosition.Y >= 10f && this.cursor.Y < 9f)
@@ -368,7 +368,7 @@ namespace Components
 				this.draft = new PingDraft();
 				if (context.Input.Tracks != null && context.Input.Tracks.Count > 0)
 				{
-					this.draft.ApplyMode(context.Input.Tracks[0].aJ());
+					this.draft.ApplyMode(context.Input.Tracks[0].GetTrainClass());
 				}
 				base.AddChild(this.draft);
 				if (this.prompt != null)

@@ -50,7 +50,7 @@ namespace Entities
             if (locomotive != null && train != null)
             {
                 // The speed is reset to the train's current X value before any other change.
-                train.SetCurrentSpeed(train.aI().X);
+                train.SetCurrentSpeed(train.GetHeadPosition().X);
                 // Progress, notifications and the network message are skipped for linked
                 // locomotives and when IsReplayed is set.
                 if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
@@ -117,7 +117,7 @@ namespace Entities
                     train.SetTrainClass(((Components.SceneObject)locomotive).GetLayer());
                     if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                     {
-                        Statistics.GameApp.Network?.A(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
+                        Statistics.GameApp.Network?.A(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.GetHeadPosition().X, true);
                     }
 
                     if (locomotive is Wagons.LinkedLocomotive)

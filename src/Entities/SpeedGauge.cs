@@ -121,7 +121,7 @@ namespace Entities
 			{
 				return;
 			}
-			GetTarget().aJ();
+			GetTarget().GetTrainClass();
 			float r = GetTarget().GetStopForce();
 			float s = GetTarget().GetStopForce() - GetTarget().GetBrakingForce();
 			if (GetTarget().HasLocomotive())

@@ -268,7 +268,7 @@ namespace Gameplay
 				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.J(), this);
 				if (train != null)
 				{
-					SetLayer(train.aJ());
+					SetLayer(train.GetTrainClass());
 				}
 			}
 			StopFillSound();

@@ -381,7 +381,7 @@ namespace Interop2
 					// Adding 0.1 to each channel makes the train a little lighter than the rail
 					// colour, so it shows on top of its own track.
 					trainColor = new Microsoft.Xna.Framework.Color(trainColor.ToVector3() + new Microsoft.Xna.Framework.Vector3(0.1f));
-					DrawDot(train.aI(), frame.Input2, trainColor, 2f);
+					DrawDot(train.GetHeadPosition(), frame.Input2, trainColor, 2f);
 				}
 			}
 			overlay.EndBatch();

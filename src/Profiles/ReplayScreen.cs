@@ -323,7 +323,7 @@ namespace Profiles
 				{
 					// The camera sits 20 units back along its look direction from the target,
 					// raised slightly on Z.
-					camera.SetPosition(-20f * camera.GetLookDirection() + trackMap.Tracks[trackIndex].aI() + new Microsoft.Xna.Framework.Vector3(0f, 0f, 0.64f));
+					camera.SetPosition(-20f * camera.GetLookDirection() + trackMap.Tracks[trackIndex].GetHeadPosition() + new Microsoft.Xna.Framework.Vector3(0f, 0f, 0.64f));
 				}
 				break;
 			case CameraMode.CarFollow:

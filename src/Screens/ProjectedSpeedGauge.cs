@@ -40,7 +40,7 @@ namespace Screens
 			{
 				return;
 			}
-			GetTarget().aJ();
+			GetTarget().GetTrainClass();
 			float r = GetTarget().GetForwardForce();
 			float s = 0f;
 			if (q.Input.GetUnits().Any(ProjectedGaugeCache.ControlPredicate ?? (ProjectedGaugeCache.ControlPredicate = new Func<Worker, bool>(ProjectedGaugeCache.PredicateInstance.IsProjectionSource))))

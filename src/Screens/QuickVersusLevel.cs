@@ -423,7 +423,7 @@ namespace Screens
 			if (c_player_path != null && c_ai_path != null)
 			{
 				// Progress is the further of the two trains along X.
-				return Math.Max(c_player_path.aI().X, c_ai_path.aI().X);
+				return Math.Max(c_player_path.GetHeadPosition().X, c_ai_path.GetHeadPosition().X);
 			}
 			return 0;
 		}

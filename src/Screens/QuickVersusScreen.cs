@@ -117,8 +117,8 @@ public class QuickVersusScreen : Effects.LevelBase
 		int num = ErosionGenerator.Scale;
 		// Team one's distance is shifted by the X offset so both trains are compared along the
 		// same track length.
-		float num2 = firstTrain.aI().X + (float)num - Map.GetActiveLevel();
-		float num3 = secondTrain.aI().X - Map.GetActiveLevel();
+		float num2 = firstTrain.GetHeadPosition().X + (float)num - Map.GetActiveLevel();
+		float num3 = secondTrain.GetHeadPosition().X - Map.GetActiveLevel();
 		string status;
 		// Gaps under half a metre are shown as a tie.
 		if (Math.Abs(num2 - num3) < 0.5f)
@@ -567,7 +567,7 @@ public class QuickVersusScreen : Effects.LevelBase
 	{
 		if (firstTrain != null && secondTrain != null)
 		{
-			return Math.Max(firstTrain.aI().X, secondTrain.aI().X);
+			return Math.Max(firstTrain.GetHeadPosition().X, secondTrain.GetHeadPosition().X);
 		}
 		return 0f;
 	}
@@ -605,7 +605,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		// firstTrain.
 		if (firstGoal.ConnectedRail != null && secondGoal.ConnectedRail != null)
 		{
-			if (Vector3.Distance(firstGoal.WorldPosition, firstTrain.aI()) < Vector3.Distance(secondGoal.WorldPosition, secondTrain.aI()))
+			if (Vector3.Distance(firstGoal.WorldPosition, firstTrain.GetHeadPosition()) < Vector3.Distance(secondGoal.WorldPosition, secondTrain.GetHeadPosition()))
 			{
 				return 1;
 			}

@@ -38,7 +38,7 @@ namespace Screens
             human = new Worker(3, mE.Type.P3, null, -1);
             human.stateMachine.SetActive(false);
             GridPoint2 match;
-            game.Input.TryFindFreeTile(train.aI(), human, out match, 10, null);
+            game.Input.TryFindFreeTile(train.GetHeadPosition(), human, out match, 10, null);
         }
 
         public override void Update(UpdateContext game)

@@ -438,10 +438,10 @@ namespace Scripting {
                     this.LastErrorReason = ErrorReason.None;
                     this.SetBehavior(new Presentation.HeartEyesBehavior());
                     return;
-                } else if (!Contracts.BiomeExtensions.IsNatural(this.train.aJ()) && step.context.worker.GetJetpackFuel() < 9f) {
+                } else if (!Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) && step.context.worker.GetJetpackFuel() < 9f) {
                     this.SetBehavior(new Presentation.ShieldGuardBehavior());
                     return;
-                } else if (this.train.aJ() == Contracts.Kind.Option8) {
+                } else if (this.train.GetTrainClass() == Contracts.Kind.Option8) {
                     if (step.context.targetObject != null) {
                         this.SetBehavior(new Presentation.MoveToTask());
                         return;
@@ -516,7 +516,7 @@ namespace Scripting {
                         // A junction as the first lay tile is walked to directly, at most 25
                         // steps, before any other track work.
                         if (search.step.context.wantsTrack && this.layTiles.Count > 0 && search.step.context.routeMap.IsJunction(this.layTiles[0])) {
-                            path = search.step.context.routeMap.Pathfinder.A(search.step.context.worker, search.step.context.worker.WorldPosition, search.step.context.routeMap.GetTileCenter(this.layTiles[0]), null, 1, 25, true);
+                            path = search.step.context.routeMap.Pathfinder.FindPathWithinLimit(search.step.context.worker, search.step.context.worker.WorldPosition, search.step.context.routeMap.GetTileCenter(this.layTiles[0]), null, 1, 25, true);
                             if (path != null) {
                                 behavior = new Presentation.WalkAlongPathTask(path, search.step.context.routeMap.GetTrackAt(this.layTiles[0]));
                             }
@@ -550,7 +550,7 @@ namespace Scripting {
                         if (behavior == null) {
                             if (search.step.context.wantsBridge) {
                                 if (search.step.context.carriedWagon != null && search.step.context.routeMap.GetActiveBuilding() != null && search.step.context.routeMap.GetActiveBuilding().Parent is Wagons.BuffWagon) {
-                                    if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.aJ()) || search.step.context.carriedWagon.IsFull()) {
+                                    if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) || search.step.context.carriedWagon.IsFull()) {
                                         behavior = new Presentation.PickupFromWagonTask(search.step.context.carriedWagon, 2);
                                         this.SetBehavior(behavior);
                                         return;
@@ -572,7 +572,7 @@ namespace Scripting {
                             // TestRouteTile overwrites foundObject on every tile it tests, so
                             // after a found path it holds the accepted goal object. It must be
                             // used before any other search runs.
-                            path = search.step.context.routeMap.Pathfinder.A(search.step.context.worker, search.step.context.worker.WorldPosition, new Func<Discord.GridPoint2, bool>(search.TestRouteTile), new Func<Discord.GridPoint2, Discord.GridPoint2, float>(search.CostRouteTile), 45, -1, true);
+                            path = search.step.context.routeMap.Pathfinder.FindPathToPredicate(search.step.context.worker, search.step.context.worker.WorldPosition, new Func<Discord.GridPoint2, bool>(search.TestRouteTile), new Func<Discord.GridPoint2, Discord.GridPoint2, float>(search.CostRouteTile), 45, -1, true);
                             // When no path is found, foundObject may be null, so the && keeps the
                             // view test from running.
                             if (path != null && Entities.TrackMap.IsInsideView(search.foundObject.WorldPosition)) {
@@ -626,7 +626,7 @@ namespace Scripting {
                                 if (search.step.context.wantsWater && this.woodBridgeTiles.Count == 0 && this.stoneBridgeTiles.Count == 0) {
                                     if (this.pingLine == null) {
                                         this.LastErrorReason = ErrorReason.PingRequiredButMissing;
-                                    } else if (Contracts.BiomeExtensions.IsWalkable(this.train.aJ())) {
+                                    } else if (Contracts.BiomeExtensions.IsWalkable(this.train.GetTrainClass())) {
                                         this.LastErrorReason = ErrorReason.NoWoodAccess;
                                     } else {
                                         this.LastErrorReason = ErrorReason.NoIronAccess;
@@ -668,7 +668,7 @@ namespace Scripting {
                         BridgeRouteSearch bridgeSearch = new BridgeRouteSearch();
                         bridgeSearch.step = step;
                         bridgeSearch.bridgeObject = null;
-                        LinkedList<Vector3> bridgePath = bridgeSearch.step.context.routeMap.Pathfinder.A(bridgeSearch.step.context.worker, bridgeSearch.step.context.worker.WorldPosition, new Func<Discord.GridPoint2, bool>(bridgeSearch.TestBridgeTile), null, 4, -1, true);
+                        LinkedList<Vector3> bridgePath = bridgeSearch.step.context.routeMap.Pathfinder.FindPathToPredicate(bridgeSearch.step.context.worker, bridgeSearch.step.context.worker.WorldPosition, new Func<Discord.GridPoint2, bool>(bridgeSearch.TestBridgeTile), null, 4, -1, true);
                         Game.Terrain.MaterialBlock heldBlock = (Game.Terrain.MaterialBlock)bridgeSearch.step.context.targetObject;
                         if (bridgePath != null) {
                             behavior = new Presentation.WalkAlongPathTask(bridgePath, bridgeSearch.bridgeObject);
@@ -677,7 +677,7 @@ namespace Scripting {
                                 if (this.pingLine == null) {
                                     this.LastErrorReason = ErrorReason.PingRequiredButMissing;
                                 } else {
-                                    bool walkable = Contracts.BiomeExtensions.IsWalkable(this.train.aJ());
+                                    bool walkable = Contracts.BiomeExtensions.IsWalkable(this.train.GetTrainClass());
                                     if (walkable && heldBlock.GetKind() == MaterialKind.Wood) {
                                         behavior = new Presentation.BridgeBuildBehavior(this, null);
                                     } else if (!walkable && heldBlock.GetKind() == MaterialKind.Stone) {
@@ -731,8 +731,8 @@ namespace Scripting {
                                 behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetLayer(), targetWagon, carryLimit);
                             } else if (bridgeSearch.step.context.hasStoneCargoNeed && cargoFilter.cargoKind.GetKind() == MaterialKind.Stone || bridgeSearch.step.context.hasCargoNeed && cargoFilter.cargoKind.GetKind() == MaterialKind.Wood) {
                                 behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetLayer(), this.FindClosest<Wagons2.TransformerWagon>(bridgeSearch.step.context.worker, this.transformerWagons.FindAll(new Predicate<Wagons2.TransformerWagon>(cargoFilter.MatchesCargoTarget))));
-                            } else if ((cargoFilter.cargoKind.WorldPosition - this.train.aI()).LengthSquared() >= this.resourceRange * this.resourceRange) {
-                                behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.aI()));
+                            } else if ((cargoFilter.cargoKind.WorldPosition - this.train.GetHeadPosition()).LengthSquared() >= this.resourceRange * this.resourceRange) {
+                                behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.GetHeadPosition()));
                             } else {
                                 behavior = new Presentation.MoveToTask();
                             }
@@ -841,7 +841,7 @@ namespace Scripting {
                         if (step.context.trackChain.Count > 0) {
                             behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(step.context.trackChain.Last().WorldPosition));
                         } else {
-                            behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.aI()));
+                            behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.GetHeadPosition()));
                         }
                     } else if (step.context.targetObject != null && behavior == null) {
                         behavior = new Presentation.MoveToTask();
@@ -871,7 +871,7 @@ namespace Scripting {
             search.excludedTiles = trackChain;
             search.tileSet = tileSet;
             search.foundSuggestion = null;
-            LinkedList<Vector3> path = search.routeMap.Pathfinder.A(worker, worker.WorldPosition, new Func<Discord.GridPoint2, bool>(search.TestSuggestionTile), new Func<Discord.GridPoint2, Discord.GridPoint2, float>(search.CostSuggestionTile), maxSteps, -1, true);
+            LinkedList<Vector3> path = search.routeMap.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, new Func<Discord.GridPoint2, bool>(search.TestSuggestionTile), new Func<Discord.GridPoint2, Discord.GridPoint2, float>(search.CostSuggestionTile), maxSteps, -1, true);
             if (path != null) {
                 suggestion = search.foundSuggestion;
                 return path;
@@ -886,13 +886,13 @@ namespace Scripting {
             search.excludedTiles = trackChain;
             search.tileSet = tileSet;
             search.foundObject = null;
-            search.startPosition = currentTrain.aI();
+            search.startPosition = currentTrain.GetHeadPosition();
             search.lastTarget = search.startPosition;
             if (search.excludedTiles.Count > 0) {
                 search.lastTarget = search.excludedTiles.Last().WorldPosition;
             }
             search.maxDistanceSquared = minDistance * minDistance;
-            LinkedList<Vector3> path = search.routeMap.Pathfinder.A(worker, worker.WorldPosition, new Func<Discord.GridPoint2, bool>(search.TestCostTile), new Func<Discord.GridPoint2, Discord.GridPoint2, float>(search.CostTile), maxSteps, -1, true);
+            LinkedList<Vector3> path = search.routeMap.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, new Func<Discord.GridPoint2, bool>(search.TestCostTile), new Func<Discord.GridPoint2, Discord.GridPoint2, float>(search.CostTile), maxSteps, -1, true);
             if (path != null) {
                 resource = search.foundObject;
                 return path;
@@ -902,7 +902,7 @@ namespace Scripting {
         }
 
         private bool CanReachTrack(Gameplay.Worker worker, Entities.TrackMap routeMap, Game.Terrain.TrackPiece track) {
-            return routeMap.Pathfinder.A(worker, worker.WorldPosition, track.WorldPosition, null, 1, 30, false) != null;
+            return routeMap.Pathfinder.FindPathWithinLimit(worker, worker.WorldPosition, track.WorldPosition, null, 1, 30, false) != null;
         }
 
         private void UpdateTrackPlan(Entities.TrackMap routeMap, Effects.Train currentTrain, Gameplay.Worker worker, List<Game.Terrain.TrackPiece> trackChain, bool useRangeSearch) {
@@ -992,7 +992,7 @@ namespace Scripting {
                         this.pathAgent.usedPositions.Add(piece);
                     }
                     start = startTrack.WorldPosition;
-                    LinkedList<Vector3> path = route.layout.layout.routeMap.Pathfinder.A(this.pathAgent, start, target, new Func<Discord.GridPoint2, Discord.GridPoint2, float>(route.layout.layout.GetLayoutCost), 0, -1, true);
+                    LinkedList<Vector3> path = route.layout.layout.routeMap.Pathfinder.FindPathWithinLimit(this.pathAgent, start, target, new Func<Discord.GridPoint2, Discord.GridPoint2, float>(route.layout.layout.GetLayoutCost), 0, -1, true);
                     // The route sets are cleared only on replan, so a kept route keeps last
                     // round's tiles. When the pathfinder finds no path, all three sets stay empty.
                     this.pingRouteTiles.Clear();
@@ -1019,7 +1019,7 @@ namespace Scripting {
                         // instead of infinity. Its tiles go into slowRouteTiles. TestLayoutTile
                         // accepts a neighbour tile only if it is in that set.
                         if (route.layout.expandNeighbors && !crossesBolt) {
-                            LinkedList<Vector3> slowPath = route.layout.layout.routeMap.Pathfinder.A(this.pathAgent, start, target, new Func<Discord.GridPoint2, Discord.GridPoint2, float>(route.GetRouteStepCost), 1, -1, true);
+                            LinkedList<Vector3> slowPath = route.layout.layout.routeMap.Pathfinder.FindPathWithinLimit(this.pathAgent, start, target, new Func<Discord.GridPoint2, Discord.GridPoint2, float>(route.GetRouteStepCost), 1, -1, true);
                             if (slowPath != null) {
                                 foreach (Vector3 point in slowPath) {
                                     this.slowRouteTiles.Add(Entities.TrackMap.ToTile(point));
@@ -1303,7 +1303,7 @@ namespace Scripting {
         /// for a tile next to one.
         /// </summary>
         private bool HasReachableBridgeSite(Entities.TrackMap routeMap, Gameplay.Worker worker) {
-            return (this.woodBridgeTiles.Count > 0 || this.stoneBridgeTiles.Count > 0) && routeMap.Pathfinder.A(worker, worker.WorldPosition, new Func<Discord.GridPoint2, bool>(this.IsNextToBridgeSite), null, 25, -1, false) != null;
+            return (this.woodBridgeTiles.Count > 0 || this.stoneBridgeTiles.Count > 0) && routeMap.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, new Func<Discord.GridPoint2, bool>(this.IsNextToBridgeSite), null, 25, -1, false) != null;
         }
 
         /// <summary>
@@ -1667,7 +1667,7 @@ namespace Scripting {
                         if (this.step.context.planner.stoneBridgeTiles.Count > 0 && ((Game.Terrain.MaterialBlock)this.foundObject).GetKind() == MaterialKind.Stone) {
                             return true;
                         }
-                        bool walkable = Contracts.BiomeExtensions.IsWalkable(this.step.context.planner.train.aJ());
+                        bool walkable = Contracts.BiomeExtensions.IsWalkable(this.step.context.planner.train.GetTrainClass());
                         if (walkable && ((Game.Terrain.MaterialBlock)this.foundObject).GetKind() == MaterialKind.Wood) {
                             return true;
                         }

@@ -55,7 +55,7 @@ namespace Wagons2
 				this.seedTimer.Start();
 			}
 			this.seedTimer.ApplyState(context);
-			Kind kind = this.GetTrain().aJ();
+			Kind kind = this.GetTrain().GetTrainClass();
 			if (this.seedTimer.IsExpired())
 			{
 				SceneObject seed;

@@ -97,7 +97,7 @@ namespace Game.Terrain
 				int step = (ActionIndex - progress.ProgressLevel) / 2;
 				if (step == target || (target < step && step % 5 == 0))
 				{
-					ActiveBolt.aI();
+					ActiveBolt.GetHeadPosition();
 					generator.Bordered = true;
 				}
 			}
@@ -148,7 +148,7 @@ namespace Game.Terrain
 			{
 				case EndlessRougeScene.RunState.Placing:
 				{
-					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.aI().X > unitSlot.Unit.DCV.X)
+					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X)
 					{
 						UnitProperty unit = unitSlot.Unit;
 						AddChild(new ModelExplosion(unit.RenderState.c(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
@@ -213,7 +213,7 @@ namespace Game.Terrain
 					{
 						train.aj();
 					}
-					if (ActiveBolt.aI().X > unitSlot.Unit.DCV.X + 2f)
+					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X + 2f)
 					{
 						if (!conveyorAdded)
 						{
@@ -247,7 +247,7 @@ namespace Game.Terrain
 					TrackPiece lastTrack = Map.GetTrackChain(ActiveBolt, (TrackPiece)null).Last();
 					if (lastTrack.IsDisabled)
 					{
-						ActiveBolt.SetCurrentSpeed(ActiveBolt.aI().X);
+						ActiveBolt.SetCurrentSpeed(ActiveBolt.GetHeadPosition().X);
 						ActiveBolt.RecordHeadSpeed();
 						ActiveBolt.SetTargetSpeed(0f);
 						// A stored kind means Option6 is ending, so the run resumes that kind and
@@ -486,7 +486,7 @@ namespace Game.Terrain
 		{
 			TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
 			// Near means within 1 unit of the water entity.
-			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.DCV, ActiveBolt.aI()) < 1f)
+			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.DCV, ActiveBolt.GetHeadPosition()) < 1f)
 			{
 				return true;
 			}
