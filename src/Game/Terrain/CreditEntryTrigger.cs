@@ -85,7 +85,7 @@ namespace Game.Terrain
         bool IsPlayerInRange(FrameContext frame)
         {
             var origin = WorldPosition;
-            var playerX = frame.Input.CPA.Count > 0 ? frame.Input.CPA[0].aI().X : (frame.Input.aG().Count > 0 ? frame.Input.aG()[0].WorldPosition.X : 0);
+            var playerX = frame.Input.Tracks.Count > 0 ? frame.Input.Tracks[0].GetHeadPosition().X : (frame.Input.GetUnits().Count > 0 ? frame.Input.GetUnits()[0].WorldPosition.X : 0);
             playerX += 7.0f;
             // In a scrolling section the window moves back by the entry index, for example entry 3
             // at X=100 in a 5-entry section covers 97 to 102.

@@ -70,7 +70,7 @@ namespace Game.Terrain
             var origin = WorldPosition;
             // Uses the first player from one list, else the first from the second list, else 0
             // when there are none.
-            var playerX = frame.Input.CPA.Count > 0 ? frame.Input.CPA[0].aI().X : (frame.Input.aG().Count > 0 ? frame.Input.aG()[0].WorldPosition.X : 0);
+            var playerX = frame.Input.Tracks.Count > 0 ? frame.Input.Tracks[0].GetHeadPosition().X : (frame.Input.GetUnits().Count > 0 ? frame.Input.GetUnits()[0].WorldPosition.X : 0);
             // Looks ahead by the same 7 units as TriggerOffset, so the label shows before the
             // player reaches the marker.
             playerX += 7.0f;
