@@ -94,7 +94,7 @@ namespace Components
             Contracts.ModelAsset model = GameContext.GetCurrent().GetScreenManager().GetModel(definition.Model);
             // Only the first model part feeds the emitter; a model with no parts spawns nothing,
             // but the spawner is still destroyed.
-            if (model != null && model.GetParts() != null && model.GetParts().Count > 0)
+            if (model != null && model.GetFrames() != null && model.GetFrames().Count > 0)
             {
                 Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(model.GetParts()[0], Profiles.ParticleEmitter.EmitterPreset.Rain);
                 emitter.Position(position);

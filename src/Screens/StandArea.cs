@@ -223,7 +223,7 @@ namespace Screens
       firstHint.SetPosition(WorldPosition);
       // The second stand sits one unit below the first hint's height, measured down from the same
       // world position.
-      secondHint.SetPosition(WorldPosition - new Microsoft.Xna.Framework.Vector3(0.0f, firstHint.Size().Y + 1f, 0.0f));
+      secondHint.SetPosition(WorldPosition - new Microsoft.Xna.Framework.Vector3(0.0f, firstHint.GetSize().Y + 1f, 0.0f));
     }
 
     public void OnInput(Interop2.FrameContext q)

@@ -385,7 +385,7 @@ namespace Scripting {
                 Effects.LevelBase level = context.worker.IsOnGround();
                 if (level is Components.EndlessRougeScene) {
                     Screens.StandScreen stand = (level as Components.EndlessRougeScene).GetScoreboard();
-                    if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().I(), 0.9f)) {
+                    if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().GetPosition(), 0.9f)) {
                         behavior = null;
                     }
                     emote.AddBubble(stand.GetContinueButton());
@@ -394,7 +394,7 @@ namespace Scripting {
                     emote.SetItemStore(stand);
                 } else if (level is Screens.SandboxScreen) {
                     Screens.Station station = (level as Screens.SandboxScreen).GetEvaluator();
-                    if (!Entities.TrackMap.IsNearCenter(station.GetLobbyHint().I(), 0.9f)) {
+                    if (!Entities.TrackMap.IsNearCenter(station.GetLobbyHint().GetPosition(), 0.9f)) {
                         behavior = null;
                     }
                     emote.AddBubble(station.GetContinueHint());
@@ -1469,7 +1469,7 @@ namespace Scripting {
             if (this.showPlanOverlay && this.ShouldShowPlan(context)) {
                 foreach (Discord.GridPoint2 tile in this.pingRouteTiles) {
                     float offset = 0.52380955f;
-                    gridGroundModel.c().A(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
+                    gridGroundModel.GetMesh().A(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
                 }
             }
         }

@@ -64,7 +64,7 @@ namespace Wagons
 				{
 					permissions |= Permissions.Option1;
 				}
-				renderState.A(TransformMatrix, frame.Input2, permissions);
+				renderState.Draw(TransformMatrix, frame.Input2, permissions);
 			}
 		}
 	}

@@ -202,7 +202,7 @@ namespace Wagons
 			}, delegate(Context q, Breakable r)
 			{
 				((BuffWagon)q).bucket = r;
-			}, new Func<int, Context>(d));
+			}, new Func<int, Context>(FindById));
 			this.ChargeNotifier = LqFactory.Create<float>(Priority.High, delegate(Context q)
 			{
 				return ((BuffWagon)q).Charge;
@@ -455,7 +455,7 @@ namespace Wagons
 			if (this.bucket != null && Children.Contains(this.bucket))
 			{
 				this.bucket.Position2 = vector;
-				this.bucket.RenderState.A(AnimationData.Type.Idle);
+				this.bucket.RenderState.Play(AnimationData.Type.Idle);
 			}
 			if (this.BucketModel != null)
 			{
@@ -533,7 +533,7 @@ namespace Wagons
 				shieldPosition.Z = 0f;
 				// The shield sits on the ground plane, scaled slightly past the pulse radius.
 				shieldTransform = Matrix.CreateScale(ComputePulseRadius() + 0.1f) * Matrix.CreateTranslation(shieldPosition);
-				shieldModel.A(shieldTransform, new Vector4(1f, (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), 0f, 0f), q.Input2, permissions);
+				shieldModel.DrawTinted(shieldTransform, new Vector4(1f, (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), 0f, 0f), q.Input2, permissions);
 			}
 		}
 	}

@@ -234,8 +234,8 @@ namespace Wagons
       // SetupVisuals.
       if (this.GetLevel() == 1) num = 1.05f;
       if (this.GetLevel() == 2) num = 1.1f;
-      s.Input2.A(topWheel.c(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
-      s.Input2.A(bottomWheel.c(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
+      s.Input2.A(topWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
+      s.Input2.A(bottomWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
 
     public override void UpdateVisuals(FrameContext q)
@@ -243,25 +243,25 @@ namespace Wagons
       base.UpdateVisuals(q);
       if (leverTimer.IsRunning() && !leverTimer.IsExpired())
       {
-        renderState.A(AnimationData.Type.ActivateLever);
-        renderState.A(leverTimer, true);
+        renderState.Play(AnimationData.Type.ActivateLever);
+        renderState.SyncTo(leverTimer, true);
       }
       else
-        renderState.A(AnimationData.Type.Idle);
+        renderState.Play(AnimationData.Type.Idle);
       if (topSpin.IsRunning())
         this.SetWheelFrame(topWheel, topSpin, (int) topOffset);
       else
-        topWheel.A((int) topOffset);
+        topWheel.SetFrame((int) topOffset);
       if (bottomSpin.IsRunning())
         this.SetWheelFrame(bottomWheel, bottomSpin, (int) bottomOffset);
       else
-        bottomWheel.A((int) bottomOffset);
+        bottomWheel.SetFrame((int) bottomOffset);
     }
 
     private Pair<AccessMode, AccessMode> PickOutcome()
     {
       GridPoint2 tile = outcomeTable.PickFrom(rng);
-      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.A(), (AccessMode) tile.a());
+      return PairFactory.Create<AccessMode, AccessMode>((AccessMode) tile.X, (AccessMode) tile.Y);
     }
 
     // Place the wheel starting point to match the sequence.
@@ -284,7 +284,7 @@ namespace Wagons
       val *= r.Duration() / turnsPerSpin;
       int int32 = (int) Math.Round((double) (12 * val));
       int val2 = (s + int32)%12;
-      q.A(val2);
+      q.SetFrame(val2);
     }
 
     private void FillPrize(AccessMode q, SlotMachineWagon.FallingItem r)
@@ -380,7 +380,7 @@ namespace Wagons
     /// A projectile node that carries prize children along a ballistic arc and places them when it
     /// drops below ground.
     /// </summary>
-    public class FallingItem : SceneNode, IMovement, IUpdatable, IAffected
+    public class FallingItem : SceneNode, IMovement, Scripting.IUpdatable, IAffected
     {
       public Vector3 Gravity = new Vector3(0.0f, 0.0f, -12f);
       public Vector3 Velocity3 = Vector3.Zero;
