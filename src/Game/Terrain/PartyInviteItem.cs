@@ -6,6 +6,7 @@ using Microsoft.Xna.Framework;
 using GameEngine;
 using Presentation;
 using Components;
+using Profiles;
 using L;
 
 namespace Game.Terrain
