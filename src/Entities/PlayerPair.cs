@@ -82,7 +82,7 @@ namespace Entities
                 for (int i = 0; i < q.Input.GetUnits().Count; i++)
                 {
                     Worker worker = q.Input.GetUnits()[i];
-                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.DCO.GetOrDefault2(-1, worker));
+                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.Slots.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {
                         if (identity.RawId == (string)voterId)

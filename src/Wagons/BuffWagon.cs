@@ -411,7 +411,7 @@ namespace Wagons
 						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
-							A(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
+							AddChild(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
 						}
 					}
 				}

@@ -203,7 +203,7 @@ namespace Wagons
         }
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
-      // DCq holds actually starts the timer.
+      // IsMaster holds actually starts the timer.
       if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         if (!q && IsMaster)
