@@ -15,6 +15,6 @@ namespace Core
         public ms.IntPtr Buffer;
         public ms.IntPtr Context;
         public UInt32 Length;
-        public Native.NameList Names;
+        public App.Native.FileAsyncDoneCallback Names;
     }
 }

@@ -269,7 +269,7 @@ namespace Discord
                     exception = exception.InnerException;
                 }
 
-                var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.c<LevelBase>();
+                var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.FindEntity<Effects.LevelBase>();
                 if (runningLevel != null)
                 {
                     sb.AppendLine($"{runningLevel.GetModeSetting().ToString()}:{runningLevel.GetStartTicks()}:{runningLevel.Bo()}:{runningLevel.GetActionCount()}");
@@ -283,7 +283,7 @@ namespace Discord
                 files.Add(storageRoot + dumpID + ".txt");
                 // Writes the report text before the dumps, so the text survives even if dumping
                 // fails.
-                storage.MoveAsync(dumpID + ".txt", sb.ToString()).Wait();
+                storage.WriteText(dumpID + ".txt", sb.ToString()).Wait();
  
 
                 Console.WriteLine(sb.ToString());
@@ -296,7 +296,7 @@ namespace Discord
                     var dumpStateTotal = mono.GetMethod("DumpStateTotal", BindingFlags.NonPublic | BindingFlags.Static);
 
                     var stateDump = (Tuple<string, UInt64, UInt64>) dumpStateTotal.Invoke(null, new object[] { });
-                    Task.Run(async () => await storage.MoveAsync(dumpID + ".json", stateDump.Item1)).Wait();
+                    Task.Run(async () => await storage.WriteText(dumpID + ".json", stateDump.Item1)).Wait();
 
                     files.Add(storageRoot + dumpID + ".json");
                 }
@@ -352,7 +352,7 @@ namespace Discord
             {
                 foreach (var session in GameContext.GetCurrent().GetEntities())
                 {
-                    var saving = session.C<SaveManager>();
+                    var saving = session.GetSystem<SaveManager>();
                     if (saving != null)
                     {
                         // A failing save is logged, and dumping goes on with the next session.

@@ -101,7 +101,7 @@ namespace Discord
 			// text.
 			if (pushToClipboard)
 			{
-				DotOutput.CopyToClipboard(stringBuilder.ToString());
+				Statistics.GameApp.Telemetry.SetClipboardText(stringBuilder.ToString());
 				return "";
 			}
 			return stringBuilder.ToString();

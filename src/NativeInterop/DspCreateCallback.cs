@@ -5,5 +5,5 @@ namespace NativeInterop
     /// <summary>
     /// Called with the DSP state to create it.
     /// </summary>
-    public delegate Core.ResultCode DspCreateCallback(ref Dsp.DspState state);
+    public delegate Core.ResultCode DspCreateCallback(ref App.NativeLayouts.NativeRange state);
 }

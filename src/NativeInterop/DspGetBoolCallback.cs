@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Writes the boolean value, and text at valueText.
     /// </summary>
-    public delegate Core.ResultCode DspGetBoolCallback(ref Dsp.DspState state, Int32 index, ref Boolean value, ms.IntPtr valueText);
+    public delegate Core.ResultCode DspGetBoolCallback(ref App.NativeLayouts.NativeRange state, Int32 index, ref Boolean value, ms.IntPtr valueText);
 }

@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Outputs the clock, offset and length.
     /// </summary>
-    public delegate Core.ResultCode DspGetClockCallback(ref Dsp.DspState state, out UInt64 clock, out UInt32 offset, out UInt32 length);
+    public delegate Core.ResultCode DspGetClockCallback(ref App.NativeLayouts.NativeRange state, out UInt64 clock, out UInt32 offset, out UInt32 length);
 }

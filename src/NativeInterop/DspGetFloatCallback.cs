@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Writes the float value, and text at valueText.
     /// </summary>
-    public delegate Core.ResultCode DspGetFloatCallback(ref Dsp.DspState state, Int32 index, ref Single value, ms.IntPtr valueText);
+    public delegate Core.ResultCode DspGetFloatCallback(ref App.NativeLayouts.NativeRange state, Int32 index, ref Single value, ms.IntPtr valueText);
 }

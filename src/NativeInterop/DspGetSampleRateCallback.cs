@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Writes the sample rate into rate.
     /// </summary>
-    public delegate Core.ResultCode DspGetSampleRateCallback(ref Dsp.DspState state, ref UInt32 rate);
+    public delegate Core.ResultCode DspGetSampleRateCallback(ref App.NativeLayouts.NativeRange state, ref UInt32 rate);
 }

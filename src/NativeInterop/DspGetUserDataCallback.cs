@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Outputs the user data pointer.
     /// </summary>
-    public delegate Core.ResultCode DspGetUserDataCallback(ref Dsp.DspState state, out ms.IntPtr userData);
+    public delegate Core.ResultCode DspGetUserDataCallback(ref App.NativeLayouts.NativeRange state, out ms.IntPtr userData);
 }

@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Fills the matrix at matrix, with rows matrixHop apart.
     /// </summary>
-    public delegate Core.ResultCode DspPanMonoCallback(ref Dsp.DspState state, Int32 targetMode, Single direction, Single extent, Single lowFrequencyGain, Int32 matrixHop, ms.IntPtr matrix);
+    public delegate Core.ResultCode DspPanMonoCallback(ref App.NativeLayouts.NativeRange state, Int32 targetMode, Single direction, Single extent, Single lowFrequencyGain, Int32 matrixHop, ms.IntPtr matrix);
 }

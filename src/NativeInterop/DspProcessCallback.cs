@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Processes input buffers into output buffers for the given operation.
     /// </summary>
-    public delegate Core.ResultCode DspProcessCallback(ref Dsp.DspState state, UInt32 length, ref Native.BufferArray inputBuffers, ref Native.BufferArray outputBuffers, Boolean inputsIdle, Native.ProcessOperation operation);
+    public delegate Core.ResultCode DspProcessCallback(ref App.NativeLayouts.NativeRange state, UInt32 length, ref App.NativeLayouts.BufferArray inputBuffers, ref App.NativeLayouts.BufferArray outputBuffers, Boolean inputsIdle, App.NativeLayouts.ProcessOperation operation);
 }

@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Processes length samples; outputChannels may be updated.
     /// </summary>
-    public delegate Core.ResultCode DspReadCallback(ref Dsp.DspState state, ms.IntPtr inputBuffer, ms.IntPtr outputBuffer, UInt32 length, Int32 inputChannels, ref Int32 outputChannels);
+    public delegate Core.ResultCode DspReadCallback(ref App.NativeLayouts.NativeRange state, ms.IntPtr inputBuffer, ms.IntPtr outputBuffer, UInt32 length, Int32 inputChannels, ref Int32 outputChannels);
 }

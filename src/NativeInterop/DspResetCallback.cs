@@ -5,5 +5,5 @@ namespace NativeInterop
     /// <summary>
     /// Resets the DSP state.
     /// </summary>
-    public delegate Core.ResultCode DspResetCallback(ref Dsp.DspState state);
+    public delegate Core.ResultCode DspResetCallback(ref App.NativeLayouts.NativeRange state);
 }

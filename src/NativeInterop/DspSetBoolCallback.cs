@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Sets the boolean parameter at index.
     /// </summary>
-    public delegate Core.ResultCode DspSetBoolCallback(ref Dsp.DspState state, Int32 index, Boolean value);
+    public delegate Core.ResultCode DspSetBoolCallback(ref App.NativeLayouts.NativeRange state, Int32 index, Boolean value);
 }

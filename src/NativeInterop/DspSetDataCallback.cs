@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Sets length bytes of data at index.
     /// </summary>
-    public delegate Core.ResultCode DspSetDataCallback(ref Dsp.DspState state, Int32 index, ms.IntPtr data, UInt32 length);
+    public delegate Core.ResultCode DspSetDataCallback(ref App.NativeLayouts.NativeRange state, Int32 index, ms.IntPtr data, UInt32 length);
 }

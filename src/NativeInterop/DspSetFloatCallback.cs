@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Sets the float parameter at index.
     /// </summary>
-    public delegate Core.ResultCode DspSetFloatCallback(ref Dsp.DspState state, Int32 index, Single value);
+    public delegate Core.ResultCode DspSetFloatCallback(ref App.NativeLayouts.NativeRange state, Int32 index, Single value);
 }

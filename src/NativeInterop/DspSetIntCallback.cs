@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Sets the integer parameter at index.
     /// </summary>
-    public delegate Core.ResultCode DspSetIntCallback(ref Dsp.DspState state, Int32 index, Int32 value);
+    public delegate Core.ResultCode DspSetIntCallback(ref App.NativeLayouts.NativeRange state, Int32 index, Int32 value);
 }

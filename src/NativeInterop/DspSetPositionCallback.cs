@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Sets the position within the DSP state.
     /// </summary>
-    public delegate Core.ResultCode DspSetPositionCallback(ref Dsp.DspState state, UInt32 position);
+    public delegate Core.ResultCode DspSetPositionCallback(ref App.NativeLayouts.NativeRange state, UInt32 position);
 }

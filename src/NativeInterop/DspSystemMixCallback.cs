@@ -6,5 +6,5 @@ namespace NativeInterop
     /// <summary>
     /// Mixes for the given stage.
     /// </summary>
-    public delegate Core.ResultCode DspSystemMixCallback(ref Dsp.DspState state, Int32 stage);
+    public delegate Core.ResultCode DspSystemMixCallback(ref App.NativeLayouts.NativeRange state, Int32 stage);
 }

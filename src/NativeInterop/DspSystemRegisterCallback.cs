@@ -5,5 +5,5 @@ namespace NativeInterop
     /// <summary>
     /// Registers with the DSP system.
     /// </summary>
-    public delegate Core.ResultCode DspSystemRegisterCallback(ref Dsp.DspState state);
+    public delegate Core.ResultCode DspSystemRegisterCallback(ref App.NativeLayouts.NativeRange state);
 }

@@ -5,5 +5,5 @@ namespace NativeInterop
     /// <summary>
     /// Takes the DSP state and returns a result code.
     /// </summary>
-    public delegate Core.ResultCode NativeHandler(ref Dsp.DspState state);
+    public delegate Core.ResultCode NativeHandler(ref App.NativeLayouts.NativeRange state);
 }

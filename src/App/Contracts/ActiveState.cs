@@ -18,7 +18,7 @@ namespace App.Contracts
 		/// </summary>
 		public override NodeState<ComponentContainer> Transition(UpdateContext context, ComponentContainer container)
 		{
-			return container.GetState<IdleState>();
+			return container.GetNode<IdleState>();
 		}
 	}
 }

@@ -18,12 +18,12 @@ namespace App.Contracts
 
 		public override NodeState<ComponentContainer> InitialNode()
 		{
-			return base.GetState<ActiveState>();
+			return base.GetNode<ActiveState>();
 		}
 
 		public override NodeState<ComponentContainer> FinalNode()
 		{
-			return base.GetState<IdleState>();
+			return base.GetNode<IdleState>();
 		}
 	}
 }

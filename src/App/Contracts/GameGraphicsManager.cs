@@ -7,11 +7,11 @@ namespace App.Contracts
 	/// </summary>
 	public class GameGraphicsManager : GraphicsDeviceManager
 	{
-		private Game game;
+		private Microsoft.Xna.Framework.Game game;
 
 		public bool IsEnabled;
 
-		public GameGraphicsManager(Game game) : base(game)
+		public GameGraphicsManager(Microsoft.Xna.Framework.Game game) : base(game)
 		{
 			this.game = game;
 		}

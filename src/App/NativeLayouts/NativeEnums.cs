@@ -118,3 +118,40 @@ namespace App.NativeLayouts
         Gain = 0
     }
 }
+
+namespace App.NativeLayouts
+{
+    /// <summary>
+    /// Whether a process call does the work or only asks if it would.
+    /// </summary>
+    public enum ProcessOperation
+    {
+        Perform = 0,
+        Query = 1
+    }
+
+    /// <summary>
+    /// How a 3D panner lowers the gain with distance.
+    /// </summary>
+    public enum RolloffType
+    {
+        LinearSquared = 0,
+        Linear = 1,
+        Inverse = 2,
+        InverseTapered = 3,
+        Custom = 4
+    }
+
+    /// <summary>
+    /// The buffers handed to a process call: per buffer its channel count, channel mask and
+    /// speaker mode, and a pointer to its samples.
+    /// </summary>
+    public struct BufferArray
+    {
+        public int BufferCount;
+        public System.IntPtr ChannelCounts;
+        public System.IntPtr ChannelMasks;
+        public System.IntPtr Buffers;
+        public int SpeakerMode;
+    }
+}

@@ -22,40 +22,40 @@ namespace App.NativeLayouts
         public int inputBufferCount;
         public int outputBufferCount;
         public NativeInterop.NativeHandler create;
-        public NativeInterop.bB release;
-        public NativeInterop.bb reset;
-        public NativeInterop.bc read;
-        public NativeInterop.bd process;
-        public NativeInterop.bC setPosition;
+        public NativeInterop.NativeHandler release;
+        public NativeInterop.DspResetCallback reset;
+        public NativeInterop.DspReadCallback read;
+        public NativeInterop.DspProcessCallback process;
+        public NativeInterop.DspSetPositionCallback setPosition;
         /// <summary>
         /// parameterCount has to match the number of descriptions that parameterDescriptions points
         /// to.
         /// </summary>
         public int parameterCount;
         public IntPtr parameterDescriptions;
-        public NativeInterop.bE setParameterFloat;
-        public NativeInterop.be setParameterInt;
-        public NativeInterop.bF setParameterBool;
-        public NativeInterop.bf setParameterData;
-        public NativeInterop.bG getParameterFloat;
-        public NativeInterop.bg getParameterInt;
-        public NativeInterop.bH getParameterBool;
-        public NativeInterop.bh getParameterData;
-        public NativeInterop.bD shouldProcess;
+        public NativeInterop.DspSetFloatCallback setParameterFloat;
+        public NativeInterop.DspSetIntCallback setParameterInt;
+        public NativeInterop.DspSetBoolCallback setParameterBool;
+        public NativeInterop.DspSetDataCallback setParameterData;
+        public NativeInterop.DspGetFloatCallback getParameterFloat;
+        public NativeInterop.DspGetIntCallback getParameterInt;
+        public NativeInterop.DspGetBoolCallback getParameterBool;
+        public NativeInterop.DspDataCallback getParameterData;
+        public NativeInterop.DspShouldProcessCallback shouldProcess;
         public IntPtr userData;
-        public NativeInterop.bI systemRegister;
-        public NativeInterop.bi systemDeregister;
-        public NativeInterop.bJ systemMix;
+        public NativeInterop.DspSystemRegisterCallback systemRegister;
+        public NativeInterop.DspSystemRegisterCallback systemDeregister;
+        public NativeInterop.DspSystemMixCallback systemMix;
     }
 
     public struct NativeBundle
     {
-        public NativeInterop.bp sumMonoMatrix;
-        public NativeInterop.bQ sumStereoMatrix;
-        public NativeInterop.bq sumSurroundMatrix;
-        public NativeInterop.bR sumMonoToSurroundMatrix;
-        public NativeInterop.br sumStereoToSurroundMatrix;
-        public NativeInterop.bS getRolloffGain;
+        public NativeInterop.DspSumMatrixCallback sumMonoMatrix;
+        public NativeInterop.DspSumMatrixCallback sumStereoMatrix;
+        public NativeInterop.DspSumSurroundCallback sumSurroundMatrix;
+        public NativeInterop.DspPanMonoCallback sumMonoToSurroundMatrix;
+        public NativeInterop.DspPanStereoCallback sumStereoToSurroundMatrix;
+        public NativeInterop.DspRolloffGainCallback getRolloffGain;
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using LayoutKind = System.Runtime.InteropServices.LayoutKind;
 using System.Text;
 using Codes;
 using SteamInterop;
