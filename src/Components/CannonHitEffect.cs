@@ -19,7 +19,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(locationSender, effectSender, baseSender);
+            buffer.PushAll(locationSender, effectSender, Slot);
         }
 
         public override void Initialize()
@@ -36,7 +36,7 @@ namespace Components
             this.location = location;
         }
 
-        public int Scale => 0;
+        public int Scale() => 0;
 
         public void Resize(UpdateContext context)
         {

@@ -92,13 +92,13 @@ namespace Components
         private bool crashLogged;
         private bool crashShown;
 
-        private Countdown botTimer = new Countdown(1f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown botTimer = new Protocols.Countdown(1f, Priority.Low, (Action)null, false);
         protected Stack<TrackPiece> endTiles = new Stack<TrackPiece>();
         private List<TrackPiece> startTracks = new List<TrackPiece>();
         protected Kind CurrentBiome = Kind.Option1;
-        private Countdown speedTimer = new Countdown(SpeedDuration, Priority.Low, (Action)null, false);
-        private Countdown throttleTimer = new Countdown(ThrottleDuration, Priority.Low, (Action)null, false);
-        protected Countdown StopTimer = new Countdown(5.5f, Priority.Low, (Action)null, false);
+        private Protocols.Countdown speedTimer = new Protocols.Countdown(SpeedDuration, Priority.Low, (Action)null, false);
+        private Protocols.Countdown throttleTimer = new Protocols.Countdown(ThrottleDuration, Priority.Low, (Action)null, false);
+        protected Protocols.Countdown StopTimer = new Protocols.Countdown(5.5f, Priority.Low, (Action)null, false);
         private int replayCountdown = 100;
 
         public EndlessRougeScene(TrackMap map, SaveCode saveCode) : base(map, saveCode)
@@ -107,7 +107,7 @@ namespace Components
             boltIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().GetAnimation("Bolt") };
             skullIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().GetAnimation("Skull") };
             AnalyticsId = WagonKind.Endless2;
-            TrackUsageTask = new TimedBranchNode(Strings.Instance.TaskUseLessThanNTracks, 99f, false, new Func<IStatisticsTracker, float>(GetTrackUsage), new Func<float, float, RenderMode>((value, limit) => value <= limit ? RenderMode.Passed : RenderMode.Failed), null);
+            TrackUsageTask = new TimedBranchNode(Strings.Instance.TaskUseLessThanNTracks, 99f, false, new Func<IStatisticsTracker, float>(GetTrackUsage), new Func<float, float, RenderMode>((value, limit) => value <= limit ? RenderMode.Kept : RenderMode.Broken), null);
             shifterEnabled = new StringShifter().IsEnabled();
         }
 
@@ -131,7 +131,7 @@ namespace Components
                 else
                 {
                     progress = new PlayerProgress();
-                    Add(progress);
+                    AddChild(progress);
                 }
             }
             return progress;
@@ -271,23 +271,23 @@ namespace Components
             {
                 (scene as EndlessRougeScene).ActiveBolt = value;
                 (scene as EndlessRougeScene).ConfigureBolt();
-            }, new Func<int, Context>(GetById));
-            BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(GetById));
-            PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(GetById));
-            SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(GetById));
+            }, new Func<int, Context>(FindById));
+            BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
+            PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
+            SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
             SpeedChanged = speedTimer.Sampler();
-            RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(GetById));
+            RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
             ModeChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).state, (scene, value) => (scene as EndlessRougeScene).state = (RunState)value);
             ThrottleChanged = throttleTimer.Sampler();
-            ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(GetById));
+            ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
             SwapChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).CurrentBiome, (scene, value) => (scene as EndlessRougeScene).CurrentBiome = (Kind)value);
             PauseChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).paused, (scene, value) => (scene as EndlessRougeScene).paused = value);
             DifficultyChanged = LqFactory.Create<SaveCode.SeedSink>(Priority.High, scene => (scene as EndlessRougeScene).seedSink, (scene, value) => (scene as EndlessRougeScene).seedSink = value);
-            TileCountChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).pathTile, (scene, value) => (scene as EndlessRougeScene).pathTile = value, new Func<int, Context>(GetById));
+            TileCountChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).pathTile, (scene, value) => (scene as EndlessRougeScene).pathTile = value, new Func<int, Context>(FindById));
             ProgressChanged = LqFactory.Create<int>(Priority.High, scene => (scene as EndlessRougeScene).TryAdvanceMapPart(), (scene, value) => (scene as EndlessRougeScene).SetLevel(value));
             FinishChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).isWinning, (scene, value) => (scene as EndlessRougeScene).isWinning = value);
-            TrackerChanged = NetSerializers.CreateReference<SpeedGauge>(Priority.High, scene => (scene as EndlessRougeScene).tracker, (scene, value) => (scene as EndlessRougeScene).tracker = value, new Func<int, Context>(GetById));
-            InputHandlerChanged = NetSerializers.CreateReference<ActionPanel>(Priority.High, scene => (scene as EndlessRougeScene).GetInputHandler(), (scene, value) => (scene as EndlessRougeScene).SetInputHandler(value), new Func<int, Context>(GetById));
+            TrackerChanged = NetSerializers.CreateReference<SpeedGauge>(Priority.High, scene => (scene as EndlessRougeScene).tracker, (scene, value) => (scene as EndlessRougeScene).tracker = value, new Func<int, Context>(FindById));
+            InputHandlerChanged = NetSerializers.CreateReference<ActionPanel>(Priority.High, scene => (scene as EndlessRougeScene).GetInputHandler(), (scene, value) => (scene as EndlessRougeScene).SetInputHandler(value), new Func<int, Context>(FindById));
         }
 
         protected override void CreateEffects()
@@ -303,13 +303,13 @@ namespace Components
             if (created)
             {
                 tracker = new SpeedGauge(GetModeSetting().GetVariant());
-                Add(tracker);
+                AddChild(tracker);
                 ActiveLayer.Add(tracker);
                 UpgradeWarningPanel warning = new UpgradeWarningPanel(tracker);
-                Add(warning);
+                AddChild(warning);
                 ActiveLayer.Add(warning);
                 SetInputHandler(new ActionPanel());
-                Add(GetInputHandler());
+                AddChild(GetInputHandler());
                 ActiveLayer.Add(GetInputHandler());
             }
         }
@@ -343,11 +343,11 @@ namespace Components
             if (!HasOfType<EndlessIntroduction>())
             {
                 Checkpoint = new EndlessIntroduction(ActiveLayer, screw, farthest);
-                Add(Checkpoint);
-                if (Map.GetUnits().Any(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsAutomated()))
+                AddChild(Checkpoint);
+                if (Map.GetUnits().Any(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsActive()))
                 {
-                    Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsAutomated()), Map.GetUnits().Find(worker => !((ComponentSlot<Worker>)worker.stateMachine).IsAutomated()));
-                    Add(Goal);
+                    Goal = new BotIntroduction(Checkpoint, Map.GetUnits().Find(worker => ((ComponentSlot<Worker>)worker.stateMachine).IsActive()), Map.GetUnits().Find(worker => !((ComponentSlot<Worker>)worker.stateMachine).IsActive()));
+                    AddChild(Goal);
                 }
             }
         }
@@ -391,7 +391,7 @@ namespace Components
             SetRootTile(chunk.ContentAt(2, 3) as TrackPiece);
             scoreboard = new StandScreen(GetModeSetting());
             ScoreboardChanged.Remove(this);
-            Add(scoreboard);
+            AddChild(scoreboard);
             return chunk;
         }
 
@@ -647,7 +647,7 @@ namespace Components
             ActiveBolt = new Train(Map.Tracks.Count());
             MapChanged.Remove(this);
             Map.Tracks.Add(ActiveBolt);
-            Add(ActiveBolt);
+            AddChild(ActiveBolt);
             ActiveBolt.AddDefaultWagons();
             ConfigureBolt();
             tracker.SetTarget(ActiveBolt);
@@ -734,11 +734,11 @@ namespace Components
                     scoreboard.AddLevel(1);
                     if (part is TotemPiece)
                     {
-                        Add(new SelectableTotem(part));
+                        AddChild(new SelectableTotem(part));
                     }
                     else
                     {
-                        Add(new ItemSlot(part));
+                        AddChild(new ItemSlot(part));
                     }
                     part.Destroy(false);
                     // Each pickup nudges the worker toward its target.
@@ -807,7 +807,7 @@ namespace Components
             foreach (Breakable bolt in bolts.Items())
             {
                 // Bolts mounted on a live buff wagon are kept.
-                if (!(bolt.Parent is BuffWagon) || (bolt.Parent as BuffWagon).IsRemoved)
+                if (!(bolt.Parent is BuffWagon) || (bolt.Parent as BuffWagon).Removed)
                 {
                     bolt.Destroy(true);
                 }
@@ -825,13 +825,13 @@ namespace Components
 
         private void RespawnPieces(UpdateContext context)
         {
-            if (refreshBolt || BoltPiece == null || BoltPiece.IsRemoved)
+            if (refreshBolt || BoltPiece == null || BoltPiece.Removed)
             {
-                if (BoltPiece == null || BoltPiece.IsRemoved)
+                if (BoltPiece == null || BoltPiece.Removed)
                 {
                     BoltPiece = new Breakable();
                     ((SceneObject)BoltPiece).SetLayer(ActiveBolt.GetTrainClass());
-                    Add(BoltPiece);
+                    AddChild(BoltPiece);
                     BoltChanged.Remove(this);
                 }
                 if (!(BoltPiece.Parent is BuffWagon))
@@ -839,22 +839,22 @@ namespace Components
                     PlacePiece(context, BoltPiece, ref refreshBolt);
                 }
             }
-            if (refreshHead || HeadPiece == null || HeadPiece.IsRemoved)
+            if (refreshHead || HeadPiece == null || HeadPiece.Removed)
             {
-                if (HeadPiece == null || HeadPiece.IsRemoved)
+                if (HeadPiece == null || HeadPiece.Removed)
                 {
                     HeadPiece = new Barrel();
-                    Add(HeadPiece);
+                    AddChild(HeadPiece);
                     SkullChanged.Remove(this);
                 }
                 PlacePiece(context, HeadPiece, ref refreshHead);
             }
-            if (refreshCorner || CornerPiece == null || CornerPiece.IsRemoved)
+            if (refreshCorner || CornerPiece == null || CornerPiece.Removed)
             {
-                if (CornerPiece == null || CornerPiece.IsRemoved)
+                if (CornerPiece == null || CornerPiece.Removed)
                 {
                     CornerPiece = new Gameplay.Rock();
-                    Add(CornerPiece);
+                    AddChild(CornerPiece);
                     PrimaryChanged.Remove(this);
                 }
                 PlacePiece(context, CornerPiece, ref refreshCorner);
@@ -865,7 +865,7 @@ namespace Components
         {
             // A piece is re-placed only when it sits at the origin, has no parent, sits on a world
             // tile, or its parent was removed.
-            if (piece.WorldPosition == Vector3.Zero || piece.Parent == null || piece.Parent is WorldObject || (piece.Parent as Context).IsRemoved)
+            if (piece.WorldPosition == Vector3.Zero || piece.Parent == null || piece.Parent is WorldObject || (piece.Parent as Context).Removed)
             {
                 GridPoint2 cell;
                 Vector3 tail = Map.GetTrackChain(ActiveBolt, null).Last().WorldPosition;
@@ -978,7 +978,7 @@ namespace Components
                             Locomotive locomotive = scoreboard.GetPieces().FirstOrDefault(piece => piece is Locomotive) as Locomotive;
                             if (locomotive != null)
                             {
-                                Add(new ShopPlacement(locomotive, ActiveBolt));
+                                AddChild(new ShopPlacement(locomotive, ActiveBolt));
                             }
                         }
                         botTurnHandled = false;
@@ -1079,7 +1079,7 @@ namespace Components
                         RaiseEvent(RunEvent.ResetStreak);
                         PrepareTileBelow();
                         DayTimer.Start();
-                        TileMap lastPart = Map.GetMapParts().Last();
+                        Screens.TileMap lastPart = Map.GetMapParts().Last();
                         SetRootTile(new Hub(null));
                         // The end column is the last part's offset plus its width. The hub goes
                         // two cells back from that, which leaves a cell for the TrackEnd at end -
@@ -1487,7 +1487,7 @@ namespace Components
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
             cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
-            Add(new Effects.ModelExplosion(station.RenderState.GetMesh(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+            AddChild(new Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
             Map.GetNodeAtCell(cell.X + 1, cell.Y - 1).Destroy(false);
             Map.GetNodeAtCell(cell.X - 1, cell.Y - 1)?.Destroy(false);
@@ -1892,22 +1892,22 @@ namespace Components
 
         public override bool EndTurn()
         {
-            IItemSource source = GameApp.Profiler.GetSource(-1);
+            IItemSource source = GameApp.Profiler.GetUserInfo(-1);
             // The distance board is always submitted. The board per difficulty depends on whether
             // the run was live, and variants other than 0 to 2 submit nothing per difficulty.
-            GameApp.Profiler.Submit(LeaderboardID.EndlessDistance, new SpawnEntry(source, GetActionCount()));
+            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessDistance, new SpawnEntry(source, GetActionCount()));
             if (GetIsLive())
             {
                 switch (GetModeSetting().GetVariant())
                 {
                     case Mode.Option0:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option1:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option2:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1916,13 +1916,13 @@ namespace Components
                 switch (GetModeSetting().GetVariant())
                 {
                     case Mode.Option0:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option1:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Mode.Option2:
-                        GameApp.Profiler.Submit(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1931,20 +1931,20 @@ namespace Components
             // when positive.
             if (cars >= 10)
             {
-                GameApp.Profiler.Submit(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
+                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
             Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
-            GameApp.Profiler.Submit(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
+            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetGlobal(StatisticsType.StationsSkipped);
             if (skipped > 0)
             {
-                GameApp.Profiler.Submit(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
+                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
             }
             int bestScore = (int)record.GetMaximum(StatisticsType.BestScore, true);
             if (bestScore > 0)
             {
-                GameApp.Profiler.Submit(LeaderboardID.EndlessBestScore, new SpawnEntry(source, bestScore));
+                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessBestScore, new SpawnEntry(source, bestScore));
             }
             return true;
         }

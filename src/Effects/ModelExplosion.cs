@@ -40,7 +40,7 @@ namespace Effects
 		/// </summary>
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, BEE);
+			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, Slot);
 		}
 
 		public override void Initialize()
@@ -113,11 +113,11 @@ namespace Effects
 				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(Model, Shape);
 				// Size goes to Velocity and Velocity to Scale; callers pass their values in this
 				// order.
-				emitter.Position(Origin);
-				emitter.Velocity(Size);
-				emitter.Scale(Velocity);
+				emitter.Position = Origin;
+				emitter.Velocity = Size;
+				emitter.Scale = Velocity;
 				emitter.Restart();
-				A(new Emitter(emitter, false));
+				AddChild(new Emitter(emitter, false));
 			}
 			else
 			{

@@ -64,13 +64,13 @@ namespace Effects
                 this.frictionSync,
                 this.doorSync,
                 this.speedHistorySync,
-                this.BEE);
+                this.Slot);
         }
 
         public override double SpeedFloor()
         {
             // The floor is 0 in one mode and -70 otherwise.
-            if (this.DCP)
+            if (this.IsOwner)
             {
                 return 0.0;
             }
@@ -305,7 +305,7 @@ namespace Effects
             this.GetWagonList()[num2] = q;
             this.GetWagonList()[num] = r;
             // The swap is only sent when this flag is set, but relinking always happens locally.
-            if (this.DCq)
+            if (this.IsMaster)
             {
                 this.wagonsSync.Remove(this);
             }
@@ -1177,7 +1177,7 @@ namespace Effects
             this.GetWagonList().Remove(q);
             this.LinkWagons();
             this.wagonsSync.Remove(this);
-            if (!q.DCs)
+            if (!q.Removed)
             {
                 q.F(false);
             }
@@ -1200,7 +1200,7 @@ namespace Effects
             this.wagonsSync.Remove(this);
             if (!r.DCS)
             {
-                base.A(r);
+                base.AddChild(r);
             }
             this.SaveConsist();
         }
@@ -1312,7 +1312,7 @@ namespace Effects
                     this.CheckHeadTrack(q.Input);
                     if (q.Input.GetTileAt(spot).aJ() > 0)
                     {
-                        base.A(new EffectSprite(spot, true));
+                        base.AddChild(new EffectSprite(spot, true));
                     }
                 }
             }
@@ -1353,7 +1353,7 @@ namespace Effects
             }
             if (this.GetWagons().Any((WagonBase w) => w.B()))
             {
-                if (!this.burnTimer.IsRunning())
+                if (!this.burnTimer.IsRunning)
                 {
                     this.burnTimer.Begin();
                 }
@@ -1361,11 +1361,11 @@ namespace Effects
                 // The burn statistic is counted once per full second of burning; the leftover past
                 // 1 s is kept rather than dropped, so uneven frame times still add up to whole
                 // seconds.
-                if (this.burnTimer.Elapsed() >= 1f)
+                if (this.burnTimer.Elapsed >= 1f)
                 {
                     StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.awD, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
-                    timer.Elapsed(timer.Elapsed() - 1f);
+                    timer.Elapsed(timer.Elapsed - 1f);
                     // Returning here skips nothing else, because the burn block is the last step
                     // of the update.
                     return;
@@ -1393,7 +1393,7 @@ namespace Effects
             this.statsCountdown--;
             // Statistics are sent every 200 calls; the front wagon is not counted, and the
             // extra-wagon count is wagons beyond the first four.
-            if (!this.BEF && this.statsCountdown <= 0)
+            if (!this.IsReplayed && this.statsCountdown <= 0)
             {
                 this.statsCountdown = 200;
                 int num = 0;
@@ -1569,18 +1569,18 @@ namespace Effects
                 // than that distance, unless the warning is muted.
                 if (q.Input.GetTrackChain(this, null).Count <= num4 && !this.crashWarningMuted)
                 {
-                    GameContext.GetCurrent().GetUserSession().A("sfx_train_crash_warning", this.GetTender().WorldPosition, this.GetTrainClass(), "trainCrashWarning" + this.GetPathId().ToString());
+                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_train_crash_warning", this.GetTender().WorldPosition, this.GetTrainClass(), "trainCrashWarning" + this.GetPathId().ToString());
                     this.GetTender()?.SetWarningVisible(true);
                     return;
                 }
-                GameContext.GetCurrent().GetUserSession().a("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
                 this.GetTender()?.SetWarningVisible(false);
             }
         }
 
         protected virtual void StopCrashWarning()
         {
-            GameContext.GetCurrent().GetUserSession().a("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
         }
 
         private void PlaceOnStraight(TrackPiece q, ITrackPiece r, float s)

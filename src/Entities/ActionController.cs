@@ -61,9 +61,9 @@ namespace Entities
                     Protocols.GameContext.GetCurrent().GetMenuController().SetUnlockedLevel(this.wagon.GetKind(), this.wagon.GetLevel() + s);
                     Protocols.GameContext.GetCurrent().GetMenuController().Refresh();
                 }
-                Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
-                t.Position(this.wagon.WorldPosition);
-                t.Velocity(this.wagon.Velocity());
+                Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetSize(), Profiles.ParticleEmitter.EmitterPreset.Default);
+                t.Position = this.wagon.WorldPosition;
+                t.Velocity = this.wagon.Velocity();
                 t.Restart();
                 this.Spawn((Scripting.Context)new Screens.Emitter(t, false));
                 // The piece is consumed only while this action is awake and the piece has no

@@ -56,9 +56,9 @@ namespace Entities
         /// </summary>
         private int lastAttempts = -1;
         private BufferedCompressionStream receiveStream
-            = new BufferedCompressionStream(Visibility.ReceiveBufferSize);
+            = new BufferedCompressionStream(Visibility.Read);
         private BufferedCompressionStream sendStream
-            = new BufferedCompressionStream(Visibility.SendBufferSize);
+            = new BufferedCompressionStream(Visibility.Write);
         private GameSession session;
         private TimelineManager stateTimeline;
         private double sendTimer;
@@ -114,12 +114,12 @@ namespace Entities
 
         public bool HasReplicatedState()
         {
-            return isReplicating && GetClockSync().Synced();
+            return isReplicating && GetClockSync().Synced;
         }
 
         public double GetGameTimeMs()
         {
-            return GetClockSync().LocalTime();
+            return GetClockSync().LocalTime;
         }
 
         public bool IsEnabled()
@@ -155,7 +155,7 @@ namespace Entities
             stateTimeline = new TimelineManager(entityCreator, true);
             // A new replicator starts unsynced and not replicating until the clock sync reports
             // Synced() and a full state arrives, or this node is master.
-            GetClockSync().Synced(false);
+            GetClockSync().Synced = false;
             isReplicating = false;
             reader = new BinaryReader(receiveStream);
             writer = new BinaryWriter(sendStream);
@@ -174,8 +174,8 @@ namespace Entities
         {
             stateTimeline.ResetTimelines();
             Log.Write("NetworkReplication: Disposed stateTimeline", Log.LogLevel.Info);
-            session.GetEntities().UnsubscribeAdded(OnEntityAdded);
-            session.GetEntities().UnsubscribeRemoved(OnEntityRemoved);
+            session.GetEntityManager().UnsubscribeAdded(OnEntityAdded);
+            session.GetEntityManager().UnsubscribeRemoved(OnEntityRemoved);
             var targetScreen = GameApp.GetActiveScreen();
             // Delegate removal matches by target and method, so a new ChunkWriter over the same
             // method removes the one added earlier.
@@ -190,9 +190,9 @@ namespace Entities
         public void Attach(GameSession gameSession)
         {
             session = gameSession;
-            gameSession.GetEntities().SubscribeAdded(OnEntityAdded);
-            gameSession.GetEntities().SubscribeRemoved(OnEntityRemoved);
-            entities = gameSession.GetEntities();
+            gameSession.GetEntityManager().SubscribeAdded(OnEntityAdded);
+            gameSession.GetEntityManager().SubscribeRemoved(OnEntityRemoved);
+            entities = gameSession.GetEntityManager();
             var targetScreen = GameApp.GetActiveScreen();
             targetScreen.SetTarget(targetScreen.Target() + new ChunkWriter(OnMessageReceived));
             var indexScreen = GameApp.GetActiveScreen();
@@ -415,7 +415,7 @@ namespace Entities
 
             // A non-master asks for a full state once the clock is synced. The master starts
             // replicating without asking.
-            if (GetClockSync().Synced() && !isReplicating && fullUpdateCooldown <= 0)
+            if (GetClockSync().Synced && !isReplicating && fullUpdateCooldown <= 0)
             {
                 if (!isMaster)
                 {
@@ -640,7 +640,7 @@ namespace Entities
 
         public void RequestFullUpdate()
         {
-            Log.Write("NetRepl: Request full update at=" + GetClockSync().LocalTime(), Log.LogLevel.Info);
+            Log.Write("NetRepl: Request full update at=" + GetClockSync().LocalTime, Log.LogLevel.Info);
             // An empty payload is enough; the request is recognized by its channel kind alone.
             GameApp.GetActiveScreen().SendBuffer((byte) requestChannel, new byte[0], true);
         }
@@ -657,7 +657,7 @@ namespace Entities
             stateTimeline.RefreshTimelines();
             entities.RemoveAll();
             fullUpdateReceived = true;
-            session.GetEntities().Update(null, null);
+            session.GetEntityManager().Update(null, null);
 
             var recorder = session.GetSystem<ReplayRecorder>();
             if (recorder != null)

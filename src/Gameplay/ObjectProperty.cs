@@ -28,7 +28,7 @@ namespace Gameplay
 	/// Mineable rock whose mineLevel steps through the Mine animation frames; past the last frame
 	/// it is depleted and can hold items.
 	/// </summary>
-	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IUpdatable, IEntityMover, IAnimatable, Scripting.IUpdatable
+	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
@@ -49,8 +49,8 @@ namespace Gameplay
 		/// </summary>
 		public void AddMineLevel(int q) {
 			if (q > this.mineLevel) {
-				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
-				debris.Position(this.WorldPosition);
+				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetModel(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				debris.Position = this.WorldPosition;
 				// Debris count equals the number of levels gained; for example, going from 1 to 4
 				// emits 3.
 				debris.capacity = q - this.mineLevel;
@@ -409,7 +409,7 @@ namespace Gameplay
 				// A partly mined rock draws its animated model; an untouched one draws emitter
 				// puffs.
 				if (this.mineLevel >= 1) {
-					if ((!this.UsesVertexBuffer || !GameContext.EnableExperiments || this.bufferDirty) && !this.IsDestroyed) {
+					if ((!this.UsesVertexBuffer || !GameContext.EnableExperiments || this.bufferDirty) && !this.Removed) {
 						Permissions flags = Permissions.None;
 						if (this.IsSolid) {
 							flags |= Permissions.Option8;
@@ -475,7 +475,7 @@ namespace Gameplay
 			}
 		}
 
-		public override void CaptureVertices(MeshBuilder q, TileMap r) {
+		public override void CaptureVertices(MeshBuilder q, Screens.TileMap r) {
 			if (!GameContext.EnableExperiments) {
 				return;
 			}

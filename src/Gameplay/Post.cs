@@ -62,7 +62,7 @@ namespace Gameplay
         /// </summary>
         public void SetMatrixValid(bool forward)
         {
-            if (DCq)
+            if (IsMaster)
             {
                 if (forward)
                 {
@@ -102,7 +102,7 @@ namespace Gameplay
         {
             needsRedraw = true;
             keepFilling = false;
-            if (DCq)
+            if (IsMaster)
             {
                 SetCurrentPage(0);
             }
@@ -129,7 +129,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BEE);
+            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public Scripting.Layer Layer()
@@ -169,11 +169,11 @@ namespace Gameplay
         /// </summary>
         private bool IsEligible(Worker worker)
         {
-            if (worker.stateMachine.A())
+            if (worker.stateMachine.IsActive())
             {
                 return false;
             }
-            if (!((Scripting.Context)worker).DCP)
+            if (!((Scripting.Context)worker).IsOwner)
             {
                 return false;
             }
@@ -232,11 +232,11 @@ namespace Gameplay
             }
             // Both side highlights are cleared every update, then set again only for workers
             // currently in a zone.
-            TitleLabel.SetVisible(false);
-            TitleLabel.SetHighlighted(false);
-            foreach (Worker item in context.Input.aG())
+            TitleLabel.a(false);
+            TitleLabel.B(false);
+            foreach (Worker item in context.Input.GetUnits())
             {
-                if (!((Scripting.Context)item).DCP)
+                if (!((Scripting.Context)item).IsOwner)
                 {
                     continue;
                 }
@@ -267,11 +267,11 @@ namespace Gameplay
                 {
                     if (IsInLeftZone(item))
                     {
-                        ((Scripting.Context)this).A(new Entities.ToggleBinding(this, false));
+                        ((Scripting.Context)this).AddChild(new Entities.ToggleBinding(this, false));
                     }
                     else if (IsInRightZone(item))
                     {
-                        ((Scripting.Context)this).A(new Entities.ToggleBinding(this, true));
+                        ((Scripting.Context)this).AddChild(new Entities.ToggleBinding(this, true));
                     }
                 }
                 if (item.GetAssignedController() != null && item.GetAssignedController().IsHeld(Callbacks.ControllerState.Button.MainAction) && (IsInLeftZone(item) || IsInRightZone(item)))
@@ -367,7 +367,7 @@ namespace Gameplay
         /// </summary>
         protected virtual void PopulatePage(Statistics.UpdateContext context, bool redrawButtons)
         {
-            if (!DCq)
+            if (!IsMaster)
             {
                 return;
             }

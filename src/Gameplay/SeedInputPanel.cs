@@ -130,7 +130,7 @@ namespace Gameplay
 				{
 					return;
 				}
-				lockedControllers[worker.DCT] = worker.GetAssignedController();
+				lockedControllers[worker.EntityId] = worker.GetAssignedController();
 			}
 		}
 
@@ -150,9 +150,9 @@ namespace Gameplay
 			}
 			InputLabel.SetText(TypedText, (List<Discord.Entry>)null);
 			SetEditing(false);
-			foreach (Worker worker in context.Input.aG())
+			foreach (Worker worker in context.Input.GetUnits())
 			{
-				if (worker.DCP && lockedControllers.ContainsKey(worker.DCT))
+				if (worker.IsOwner && lockedControllers.ContainsKey(worker.EntityId))
 				{
 					(worker as Game.Terrain.PhysicsBody).Thrust(Vector3.Zero);
 				}
@@ -179,7 +179,7 @@ namespace Gameplay
 			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
-			if (InputLabel.FindInside(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
+			if (InputLabel.A(context.Input.GetUnits(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
 			{
 				if (!IsEditing())
 				{
@@ -196,7 +196,7 @@ namespace Gameplay
 				textBox.SetActive(false);
 				InputLabel.SetActive(false);
 			}
-			Worker selectedWorker = InputLabel.FindPressed(context.Input.aG(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
+			Worker selectedWorker = InputLabel.B(context.Input.GetUnits(), (Worker candidate) => candidate.DCP && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
 			if (selectedWorker != null)
 			{
 				TryEnterEdit(context, selectedWorker);
@@ -210,9 +210,9 @@ namespace Gameplay
 					controller.StartDelay(0);
 					Protocols.GameContext.GetCurrent().GetWorldState().A(context.Time);
 				}
-				foreach (Worker worker in context.Input.aG())
+				foreach (Worker worker in context.Input.GetUnits())
 				{
-					if (lockedControllers.ContainsKey(worker.DCT))
+					if (lockedControllers.ContainsKey(worker.EntityId))
 					{
 						(worker as Game.Terrain.PhysicsBody).Thrust(Vector3.Zero);
 						// Holding the text back button ends the edit.

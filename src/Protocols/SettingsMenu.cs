@@ -21,8 +21,6 @@ using Statistics;
 using Support;
 
 namespace Protocols {
-	using GameSession = Scripting.GameSession;
-
 	/// <summary>
 	/// Builds the settings panel for one controller and applies choices as they are made. Most
 	/// choices are saved at once; language and themed-menu changes are acted on only when the panel
@@ -84,7 +82,7 @@ namespace Protocols {
 			if (this.languageChanged) {
 				// The language reload acts on the last session only, and switches it to a fresh
 				// main menu.
-				GameSession session = GameContext.GetCurrent().GetEntities().Last<GameSession>();
+				Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
 				GameModeBase mode = session.c<GameModeBase>();
 				UpdateContext context = new UpdateContext();
 				context.Input = session.c<TrackMap>();
@@ -92,7 +90,7 @@ namespace Protocols {
 				mode.F(false);
 			}
 			if (this.themeChanged) {
-				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<GameSession>().c<GameModeBase>();
+				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().c<GameModeBase>();
 				Type modeType = mode.GetType();
 				mode = null;
 				// The current mode type is recreated through its parameterless constructor. If
@@ -283,20 +281,20 @@ namespace Protocols {
 			// 0.8 shows and saves as 80. An unknown argument yields no element.
 			this.parser.RegisterElementFactory("AudioVolume", args => {
 				if (args[0] == "Music") {
-					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().c() * 100), 100){ValueChanged = value => {
-						GameContext.GetCurrent().GetUserSession().A(value / 100f);
+					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetMusicVolume() * 100), 100){ValueChanged = value => {
+						GameContext.GetCurrent().GetUserSession().SetMusicVolume(value / 100f);
 						GameContext.GetCurrent().GetSettings().a("musicvolume", value);
 					}};
 				}
 				else if (args[0] == "Sound") {
-					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().e() * 100), 100){ValueChanged = value => {
-						GameContext.GetCurrent().GetUserSession().C(value / 100f);
+					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetEffectsVolume() * 100), 100){ValueChanged = value => {
+						GameContext.GetCurrent().GetUserSession().SetEffectsVolume(value / 100f);
 						GameContext.GetCurrent().GetSettings().a("soundvolume", value);
 					}};
 				}
 				else if (args[0] == "Atmosphere") {
-					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().E() * 100), 100){ValueChanged = value => {
-						GameContext.GetCurrent().GetUserSession().b(value / 100f);
+					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetAtmosphereVolume() * 100), 100){ValueChanged = value => {
+						GameContext.GetCurrent().GetUserSession().SetAtmosphereVolume(value / 100f);
 						GameContext.GetCurrent().GetSettings().a("atmospherevolume", value);
 					}};
 				}

@@ -250,21 +250,20 @@ namespace Rendering {
 			columnCount = q;
 		}
 
-		public T0 this[GridPoint2 q] {
-			get {
+		public T0 Get(GridPoint2 q) {
 				if (q.X < originX) {
 					throw new System.IndexOutOfRangeException();
 				}
 				// The index is (x - originX) * stride + y + 1. For example, (originX+1, -1) maps
 				// to index 6 when stride is 6.
 				return cells[(q.X - originX) * stride + q.Y + 1];
-			}
-			set {
+		}
+
+		public void Set(GridPoint2 q, T0 value) {
 				if (q.X < originX) {
 					throw new System.IndexOutOfRangeException();
 				}
 				cells[(q.X - originX) * stride + q.Y + 1] = value;
-			}
 		}
 
 		public void Clear() {

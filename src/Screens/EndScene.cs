@@ -54,7 +54,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)BEE);
+			buffer.PushAll(teamNames, winningTeamId, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
 		public Scripting.Layer Layer()
@@ -187,9 +187,9 @@ namespace Screens
 				// order. Otherwise they follow the controller's entry order.
 				if (controller == null || controller.GetPriority() == -1)
 				{
-					foreach (Worker worker in context.Input.aG())
+					foreach (Worker worker in context.Input.GetUnits())
 					{
-						if (worker.FindCurrentWorkSite() != null && worker.DCP)
+						if (worker.FindCurrentWorkSite() != null && worker.IsOwner)
 						{
 							worker.Thrust(Vector3.Zero);
 							worker.Velocity(Vector3.Zero);
@@ -217,7 +217,7 @@ namespace Screens
 					foreach (PlayerInfo player in players)
 					{
 						Worker foundWorker = null;
-						foreach (Worker candidate in context.Input.aG())
+						foreach (Worker candidate in context.Input.GetUnits())
 						{
 							if (object.ReferenceEquals(candidate.A(players), player))
 							{
@@ -229,7 +229,7 @@ namespace Screens
 						{
 							// A worker that fails this test is not moved but still takes its slot,
 							// so later players keep the same places in the line.
-							if (foundWorker.DCP == true || DCq == true)
+							if (foundWorker.IsOwner == true || IsMaster == true)
 							{
 								foundWorker.Thrust(Vector3.Zero);
 								foundWorker.Velocity(Vector3.Zero);
@@ -302,7 +302,7 @@ namespace Screens
 
 		public void Attach(GameModeBase mode)
 		{
-			(mode as Context).A(this);
+			(mode as Context).AddChild(this);
 			base.Parent = (IMovable)mode;
 			return;
 		}

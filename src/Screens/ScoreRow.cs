@@ -106,7 +106,7 @@ namespace Screens
 
 		public void Attach(GameModeBase mode)
 		{
-			(mode as Context).A(this);
+			(mode as Context).AddChild(this);
 			base.Parent = (IMovable)mode;
 		}
 
@@ -116,19 +116,19 @@ namespace Screens
 
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return valueBox.FindInside(context.Input.aG(), filter) != null;
+			return valueBox.A(context.Input.GetUnits(), filter) != null;
 		}
 
 		public void DrawContents(FrameContext frame)
 		{
-			if (DCs)
+			if (Removed)
 				return;
 			valueBox.Draw(frame);
 			labelBox.Draw(frame);
 		}
-		public override void ReleaseChildren()
+		public override void Destroy()
 		{
-			base.ReleaseChildren();
+			base.Destroy();
 			// The boxes are released only if they were created.
 			if (valueBox != null)
 				valueBox.Release();

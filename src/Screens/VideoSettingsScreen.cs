@@ -73,7 +73,7 @@ namespace Screens
 				qualityPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			qualityButton.b(2.5f);
-			menu.A(qualityButton);
+			menu.Add(qualityButton);
 			BackActionButton windowButton = null;
 			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.A(GameApp.GetWindowMode()), (q, r) =>
 			{
@@ -82,22 +82,22 @@ namespace Screens
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Fullscreen), () =>
 				{
 					windowModePopup.g();
-					ApplyWindowMode(StatisticsScope.aXY, windowButton);
+					ApplyWindowMode(StatisticsScope.Fullscreen, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Windowed), () =>
 				{
 					windowModePopup.g();
-					ApplyWindowMode(StatisticsScope.aXy, windowButton);
+					ApplyWindowMode(StatisticsScope.Windowed, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.BorderlessWindowed), () =>
 				{
 					windowModePopup.g();
-					ApplyWindowMode(StatisticsScope.aXZ, windowButton);
+					ApplyWindowMode(StatisticsScope.BorderlessWindowed, windowButton);
 				}));
 				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			windowButton.b(2.5f);
-			menu.A(windowButton);
+			menu.Add(windowButton);
 
 			// The resolution list is rebuilt from the adapter's supported modes each time the
 			// popup opens, which replaces the initial list.
@@ -126,8 +126,8 @@ namespace Screens
 						resolutionPopup.g();
 						// The resolution is applied first and saved afterwards.
 						GameApp.ApplyResolution(resolution.X, resolution.Y);
-						GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
-						GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
+						GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", resolution.X);
+						GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", resolution.Y);
 						RefreshResolutionLabel();
 					}));
 				}
@@ -135,9 +135,9 @@ namespace Screens
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			resolutionButton.b(2.5f);
 			RefreshResolutionLabel();
-			menu.A(resolutionButton);
+			menu.Add(resolutionButton);
 
-			menu.A(this);
+			menu.Attach(this);
 			SetStartHandler((q, r) =>
 			{
 				NavigateTo(q, new SettingsScreen());
@@ -161,9 +161,9 @@ namespace Screens
 		private void ApplyWindowMode(StatisticsScope mode, BackActionButton windowButton)
 		{
 			GameApp.SetWindowMode(mode);
-			GameContext.GetCurrent().GetSettings().a("windowmode", (int)mode);
-			GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
-			GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
+			GameContext.GetCurrent().GetSettings().SetInt("windowmode", (int)mode);
+			GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.FullscreenResolution.X);
+			GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.FullscreenResolution.Y);
 			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();
@@ -175,7 +175,7 @@ namespace Screens
 		private void ApplyQuality(RenderQuality quality, BackActionButton qualityButton)
 		{
 			GameContext.GetCurrent().GetViewManager().SetMode(quality, false);
-			GameContext.GetCurrent().GetSettings().a("quality", (int)quality);
+			GameContext.GetCurrent().GetSettings().SetInt("quality", (int)quality);
 			qualityButton.A(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
 		}
 

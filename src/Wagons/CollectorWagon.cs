@@ -79,7 +79,7 @@ namespace Wagons
 
         private float CurrentInterval()
         {
-            return this.CollectInterval(GetLevel(), GetUpgrades());
+            return this.CollectInterval(GetLevel(), GetBoostedLevel());
         }
 
         private MaterialBlock GetCollectedBlock()
@@ -101,7 +101,7 @@ namespace Wagons
         /// </summary>
         private int Capacity()
         {
-            return 3 + GetUpgrades();
+            return 3 + GetBoostedLevel();
         }
 
         /// <summary>
@@ -114,7 +114,7 @@ namespace Wagons
 
         private int Range()
         {
-            return this.RangeForLevel(GetUpgrades());
+            return this.RangeForLevel(GetBoostedLevel());
         }
 
         public override float GetFillRatio(MaterialBlock.MaterialKind q)
@@ -129,8 +129,8 @@ namespace Wagons
             // Percentage speed-up from the last upgrade, e.g. intervals 2.0 to 1.5 give (2.0/1.5 -
             // 1)*100 = 33%.
             float num = 1,
-                num2 = this.RangeForLevel(GetUpgrades()) - this.RangeForLevel(GetUpgrades() - 1),
-                num3 = (this.CollectInterval(GetLevel() - 1, GetUpgrades() - 1) / this.CollectInterval(GetLevel() - 1, GetUpgrades()) - 1) * 100;
+                num2 = this.RangeForLevel(GetBoostedLevel()) - this.RangeForLevel(GetBoostedLevel() - 1),
+                num3 = (this.CollectInterval(GetLevel() - 1, GetBoostedLevel() - 1) / this.CollectInterval(GetLevel() - 1, GetBoostedLevel()) - 1) * 100;
             return string.Format(q, num2.ToString("0"), num3.ToString("0"), num.ToString("0"));
         }
 
@@ -141,7 +141,7 @@ namespace Wagons
             int rangeBonus = this.RangeForLevel(GetLevel()) - baseRange;
             list.Add(PairFactory.Create<string, string>(baseRange.ToString(), "+" + rangeBonus));
             float baseInterval = this.CollectInterval(0, 0);
-            float intervalBonus = baseInterval - this.CollectInterval(GetLevel(), GetUpgrades());
+            float intervalBonus = baseInterval - this.CollectInterval(GetLevel(), GetBoostedLevel());
             list.Add(PairFactory.Create<string, string>(baseInterval.ToString(), "-" + intervalBonus));
             int num3 = 2 * GetLevel();
             list.Add(PairFactory.Create<string, string>("3", "+" + num3));
@@ -201,24 +201,24 @@ namespace Wagons
             this.renderState = this.GetPrimaryService().LoadModel("CollectorWagon_" + num);
         }
 
-        public override bool AcceptsCargo(SceneObject q)
+        public override bool CanTake(SceneObject q)
         {
             MaterialBlock block = q as MaterialBlock;
             return block != null && block.GetKind() == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity();
         }
 
-        public override bool AcceptsItemType(MaterialBlock.MaterialKind q)
+        public override bool CanAcceptKind(MaterialBlock.MaterialKind q)
         {
             return q == MaterialBlock.MaterialKind.Wood && Children.Count < Capacity();
         }
 
-        public override bool TryAttach(SceneObject q, bool r)
+        public override bool TryLink(SceneObject q, bool r)
         {
-            if (base.TryAttach(q, r))
+            if (base.TryLink(q, r))
             {
                 return true;
             }
-            if (this.AcceptsCargo(q) && !this.IsDisabled())
+            if (this.CanTake(q) && !this.IsDisabled())
             {
                 // With r set, this is only a check: the block is reported as accepted but not
                 // moved.
@@ -232,7 +232,7 @@ namespace Wagons
             return false;
         }
 
-        public override SceneObject FindTransferTarget(Vector3 q)
+        public override SceneObject PickAt(Vector3 q)
         {
             if (this.IsDisabled())
             {
@@ -253,9 +253,9 @@ namespace Wagons
             return null;
         }
 
-        public override void UpdateEffects(FrameContext q)
+        public override void UpdateVisuals(FrameContext q)
         {
-            base.UpdateEffects(q);
+            base.UpdateVisuals(q);
             bool flag = IsVisibleToCamera;
             // Particles only run while burning, off camera, with a block targeted.
             if (GetCollectedBlock() != null && this.loadTimer.IsRunning() && !flag)
@@ -304,11 +304,11 @@ namespace Wagons
                 if (pl is BoxWagon)
                 {
                     BoxWagon qq = (pl as BoxWagon);
-                    if ((pl as BoxWagon).CanAddOfKind(MaterialBlock.MaterialKind.Stone))
+                    if ((pl as BoxWagon).CanAcceptKind(MaterialBlock.MaterialKind.Stone))
                     {
                         acceptsCollect = true;
                     }
-                    if (qq.CanAddOfKind(MaterialBlock.MaterialKind.Wood))
+                    if (qq.CanAcceptKind(MaterialBlock.MaterialKind.Wood))
                     {
                         acceptsLoad = true;
                     }
@@ -327,22 +327,22 @@ namespace Wagons
             SetCollectedBlock(found as MaterialBlock);
         }
 
-        public override void DrawCargo(FrameContext q)
+        public override void DrawNormal(FrameContext q)
         {
-            base.DrawCargo(q);
+            base.DrawNormal(q);
             if (!IsDisabled())
             {
                 repeller.Draw(q.Input2);
             }
         }
 
-        public override void UpdateSimulation(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.UpdateSimulation(q);
+            base.Attach(q);
             // Drops the target once it no longer belongs to an IAffected parent.
             if (GetCollectedBlock() != null && !(GetCollectedBlock().Parent is IAffected))
             {
@@ -392,7 +392,7 @@ namespace Wagons
                                 if (x is BoxWagon)
                                 {
                                     BoxWagon wagon = x as BoxWagon;
-                                    if (wagon != null && wagon.CanAcceptEntry(GetCollectedBlock()))
+                                    if (wagon != null && wagon.CanTake(GetCollectedBlock()))
                                     {
                                         GetCollectedBlock().Parent = wagon;
                                         break;

@@ -45,7 +45,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)BaseSync);
+        (Sender)Slots);
     }
     /// <summary>
     /// A halted engine counts as fixed in place.
@@ -133,7 +133,7 @@ namespace Wagons
     }
     public override bool CanInteractWith(Worker worker, SceneObject target)
     {
-      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsBusy());
+      return (!Pinned && !((ComponentSlot<Worker>)worker.stateMachine).IsActive());
     }
     /// <summary>
     /// Nothing is selectable while replays are enabled or once the engine is halted.
@@ -219,7 +219,7 @@ namespace Wagons
         zNotifier, 
         worldNotifier, 
         parentNotifier, 
-        (Sender)BaseSync);
+        (Sender)Slots);
     }
     protected bool Drag()
     {

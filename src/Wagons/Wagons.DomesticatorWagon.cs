@@ -31,7 +31,7 @@ namespace Wagons
 			state.PushAll(levelSync, healthSync, fireSync, couplingSync, ownerSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
-				(Sender) baseSync);
+				(Sender) Slot);
 		}
 
 		public override ItemKind GetKind()
@@ -104,7 +104,7 @@ namespace Wagons
 		protected override void RefreshLevelVisuals()
 		{
 			base.RefreshLevelVisuals();
-			int newLevel = GetUpgradeLevel() + 1;
+			int newLevel = GetLevel() + 1;
 			// Only models 1 to 3 exist, so the upgrade level is clamped into that range.
 			if (newLevel >= 3)
 				newLevel = 3;
@@ -113,9 +113,9 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("DomesticatorWagon_" + newLevel.ToString());
 		}
 
-		public override void Update(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
-			base.Update(state);
+			base.Attach(state);
 
 			cooldown.ApplyState(state);
 			if (cooldown.IsExpired() && GetWork() != null)

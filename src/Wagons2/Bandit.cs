@@ -10,7 +10,7 @@ namespace Wagons2
     /// Raider creature: patrols with its flock, chases workers within DetectRange, paths to stacked
     /// blocks or track, lifts them and carries or throws them toward its target tile.
     /// </summary>
-    public class Bandit : Gameplay.Creature, Statistics.IDrawable, Game.Terrain.IUpdatable, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
+    public class Bandit : Gameplay.Creature, Statistics.IDrawable, Game.Terrain.IShopReceiver, Entities.IEntityMover, Layout.IAnimatable, Scripting.IUpdatable
     {
         private enum BanditState
         {
@@ -71,14 +71,14 @@ namespace Wagons2
                 case Contracts.Kind.Option1:
                 default:
                 {
-                    renderState = ((Components.SceneObject)this).GetPrimaryService().A("Bandit_1");
+                    renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Bandit_1");
                     canStealTrack = false;
 
                     break;
                 }
                 case Contracts.Kind.Option2:
                 {
-                    renderState = ((Components.SceneObject)this).GetPrimaryService().A("Bandit_3");
+                    renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Bandit_3");
                     canStealTrack = true;
 
                     break;

@@ -82,7 +82,7 @@ namespace Wagons2
 			// Wander is queued and applied on the first update, once a context is available.
 			pendingState = new System.Nullable<CamelCreature.CamelState>(CamelCreature.CamelState.Wander);
 			rotation.Z = ((Components.SceneObject)this).GetPrimaryService().F();
-			renderState = ((Components.SceneObject)this).GetPrimaryService().A("Camel_1");
+			renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Camel_1");
 			turnRate = 0.017f;
 			speed = 0.35f;
 			lifeTimer = new Protocols.TimeTracker(global::Callbacks.Priority.High);
@@ -103,7 +103,7 @@ namespace Wagons2
 				return ((object)entity as CamelCreature).followers;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> value) {
 				((object)entity as CamelCreature).followers = value;
-			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).d));
+			}, new System.Func<int, Scripting.Context>(((Scripting.Context)this).FindById));
 		}
 		private Microsoft.Xna.Framework.Vector3 GetLookAheadPoint () {
 			return Position2 + DriftVector * LookAheadDistance;

@@ -41,12 +41,12 @@ namespace Wagons2
 			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((CreepEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((CreepEnemy) entity).target = value;
-			}, new Func<int, Context>(((Context) this).d));
+			}, new Func<int, Context>(((Context) this).FindById));
 		}
 
 		private void SetUp()
 		{
-			renderState = ((SceneObject) this).GetPrimaryService().A("Creep");
+			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Creep");
 			ResetMovement();
 			stateTimer = new Countdown(3f, Priority.Low, null, false);
 			renderState.Play(AnimationData.Type.Idle);
@@ -193,7 +193,7 @@ namespace Wagons2
 
 		public override void Add(FrameContext frame)
 		{
-			if (DCs)
+			if (Removed)
 			{
 				return;
 			}

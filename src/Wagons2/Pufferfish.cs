@@ -6,7 +6,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	private const float DetectionRangeSquared = 9f;
 
 	public override void Serialize(ref Callbacks.LqBuffer buffer){
-		buffer.PushAll(stateSignal, targetsSignal, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BaseSignal);
+		buffer.PushAll(stateSignal, targetsSignal, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 	}
 	
 	public override Microsoft.Xna.Framework.Vector3 GetLookOffset(){
@@ -14,7 +14,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	}
 	
 	private void Setup(){
-		renderState=GetPrimaryService().GetModel("Fish_2");
+		renderState=GetPrimaryService().LoadModel("Fish_2");
 		soundName=null;
 		turnRate=0.03f;
 		speed=0.2f;
@@ -203,13 +203,13 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 			var itemPosition=item.WorldPosition;
 			if((itemPosition-WorldPosition).LengthSquared()>=innerRadiusSquared){
 				Gameplay.PropertyState tree;
-				if(Support.ObjectLookup.TryGet<Gameplay.PropertyState,Components.SceneObject>(item,out tree)){
+				if(Support.ObjectLookup.TryCast<Gameplay.PropertyState,Components.SceneObject>(item,out tree)){
 					tree.ChopOnce();
 					tree.ChopOnce();
 					continue;
 				}
 				Gameplay.ObjectProperty rock;
-				if(Support.ObjectLookup.TryGet<Gameplay.ObjectProperty,Components.SceneObject>(item,out rock)){
+				if(Support.ObjectLookup.TryCast<Gameplay.ObjectProperty,Components.SceneObject>(item,out rock)){
 					rock.Mine();
 					rock.Mine();
 					continue;
@@ -228,8 +228,8 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		TryInteract(context.Input);
 	}
 	
-	public override void ReleaseChildren(){
-		base.ReleaseChildren();
+	public override void Destroy(){
+		base.Destroy();
 	}
 	
 	public override void Remove(Interop2.FrameContext frame){
@@ -310,7 +310,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	/// Only workers that are not busy and not dead can be hunted.
 	/// </summary>
 	private static bool IsValidTarget(Components.SceneObject candidate){
-		return candidate is Gameplay.Worker && !((Scripting.ComponentSlot<Gameplay.Worker>)(candidate as Gameplay.Worker).stateMachine).IsBusy() && !(candidate as Gameplay.Worker).IsDead();
+		return candidate is Gameplay.Worker && !((Scripting.ComponentSlot<Gameplay.Worker>)(candidate as Gameplay.Worker).stateMachine).IsActive() && !(candidate as Gameplay.Worker).IsDead();
 	}
 
 	private enum PufferfishState{

@@ -39,14 +39,14 @@ namespace Wagons2
 		/// <summary>
 		/// Nothing runs while GetTrain() is null, because the tile kind to plant comes from it.
 		/// </summary>
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
 			if (this.GetTrain() == null)
 			{
 				return;
 			}
-			base.HandleInteraction(context);
-			if (this.IsBurning())
+			base.Attach(context);
+			if (this.IsBlocked())
 			{
 				return;
 			}
@@ -94,10 +94,10 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("SeedWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("SeedWagon_" + level.ToString());
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
 			// The craft animation plays over the last part of the 15 s cycle: fractions
 			// 0.8667..1.0 map onto animation progress 0..1 by dividing by 0.1333.

@@ -33,7 +33,7 @@ namespace Wagons2
 			buffer.PushAll(this.timerNotifier, this.heldCargoNotifier, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override float GetProgress(MaterialBlock.MaterialKind kind)
+		public override float GetFillRatio(MaterialBlock.MaterialKind kind)
 		{
 			if (kind == MaterialBlock.MaterialKind.Stone)
 			{
@@ -74,10 +74,10 @@ namespace Wagons2
 			this.hasLinkedTarget = (target != null);
 		}
 
-		public override bool CanAcceptTarget(SceneObject target)
+		public override bool CanTake(SceneObject target)
 		{
 			MaterialBlock block;
-			return ObjectLookup.A<MaterialBlock, SceneObject>(target, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && this.Children.Count < this.maxCargo;
+			return ObjectLookup.TryCast<MaterialBlock, SceneObject>(target, out block) && block.GetKind() == MaterialBlock.MaterialKind.Stone && this.Children.Count < this.maxCargo;
 		}
 
 		public override bool CanAcceptKind(MaterialBlock.MaterialKind kind)
@@ -99,8 +99,8 @@ namespace Wagons2
 		{
 			return new List<Pair<string, string>>
 			{
-				PairFactory.A<string, string>("1", "+" + this.GetLevel().ToString()),
-				PairFactory.A<string, string>("Emoji/Iron", null)
+				PairFactory.Create<string, string>("1", "+" + this.GetLevel().ToString()),
+				PairFactory.Create<string, string>("Emoji/Iron", null)
 			};
 		}
 
@@ -134,7 +134,7 @@ namespace Wagons2
 			{
 				level = 1;
 			}
-			this.renderState = this.GetPrimaryService().A("SuperchargerWagon_" + level.ToString());
+			this.renderState = this.GetPrimaryService().LoadModel("SuperchargerWagon_" + level.ToString());
 		}
 
 		public bool HasSupportLevel(int level)
@@ -158,13 +158,13 @@ namespace Wagons2
 			}
 		}
 
-		public override bool TryAttach(SceneObject target, bool simulate)
+		public override bool TryLink(SceneObject target, bool simulate)
 		{
-			if (base.TryAttach(target, simulate))
+			if (base.TryLink(target, simulate))
 			{
 				return true;
 			}
-			if (this.CanAcceptTarget(target) && !this.IsBurning())
+			if (this.CanTake(target) && !this.IsBlocked())
 			{
 				if (!simulate)
 				{
@@ -176,9 +176,9 @@ namespace Wagons2
 			return false;
 		}
 
-		public override SceneObject FindOtherTarget(Vector3 position)
+		public override SceneObject PickAt(Vector3 position)
 		{
-			if (this.IsBurning())
+			if (this.IsBlocked())
 			{
 				return null;
 			}
@@ -197,9 +197,9 @@ namespace Wagons2
 			return null;
 		}
 
-		public override void UpdateState(FrameContext frame)
+		public override void UpdateVisuals(FrameContext frame)
 		{
-			base.UpdateState(frame);
+			base.UpdateVisuals(frame);
 			if (this.GetFirstCargo() != null && !this.IsVisibleToCamera)
 			{
 				this.renderState.Play(AnimationData.Type.IdleSuperchargerWagon);
@@ -210,11 +210,11 @@ namespace Wagons2
 			this.GetTertiaryService().StopSoundByName("superchargeSound");
 		}
 
-		public override void HandleInteraction(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
-			base.HandleInteraction(context);
-			// Consumption pauses while IsBurning() is true or IsVisibleToCamera is set.
-			if (this.IsBurning() || this.IsVisibleToCamera)
+			base.Attach(context);
+			// Consumption pauses while IsBlocked() is true or IsVisibleToCamera is set.
+			if (this.IsBlocked() || this.IsVisibleToCamera)
 			{
 				return;
 			}
@@ -240,9 +240,9 @@ namespace Wagons2
 			}
 		}
 
-		public override void OnRemoved()
+		public override void ArrangeCargo()
 		{
-			base.OnRemoved();
+			base.ArrangeCargo();
 			Vector3 offset = this.cargoOffset;
 			// Level 0 uses a different sprite, so the cargo stack is shifted by baseLevelOffset.
 			if (this.GetLevel() == 0)

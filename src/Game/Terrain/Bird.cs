@@ -20,7 +20,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, BEE);
+            buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Scripting.Layer Layer()
@@ -111,7 +111,7 @@ namespace Game.Terrain
 
             if (active)
             {
-                A(new Components.TimedActor(45f, this, true));
+                AddChild(new Components.TimedActor(45f, this, true));
             }
         }
 
@@ -129,7 +129,7 @@ namespace Game.Terrain
             return false;
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             if (!IsAirborne())
             {

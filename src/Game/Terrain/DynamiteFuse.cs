@@ -21,7 +21,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(fuseState, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.BaseSync);
+            buffer.PushAll(fuseState, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, base.Slot);
         }
 
         public Scripting.Layer Layer()
@@ -87,7 +87,7 @@ namespace Game.Terrain
             Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_dynamite_timer", WorldPosition, GetTeam(), null);
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             fuseTimer.ApplyState(context);
             if (fuseTimer.IsExpired())
