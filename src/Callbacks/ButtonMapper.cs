@@ -78,7 +78,7 @@ namespace Callbacks
             _buttonSet.Add((long)button);
             if (xnaButton == 0)
             {
-                _buttonDic.RemoveAll(pair => pair.Value == button);
+                _buttonDic.RemoveAll(pair => pair.Second == button);
                 _movementDic.Remove(button);
                 return;
             }
@@ -389,9 +389,9 @@ namespace Callbacks
                 // A binding fires only when all of its bits are held. For example, _switchR |
                 // _switchL for Join needs both held at once. Actions from all matching bindings
                 // are OR'd together, so several can come back in one poll.
-                if (((int)joyPos & (int)(item.Key)) == (int)(item.Key))
+                if (((int)joyPos & (int)(item.First)) == (int)(item.First))
                 {
-                    button = button | item.Value;
+                    button = button | item.Second;
                 }
             }
         }
@@ -673,32 +673,32 @@ namespace Callbacks
             HashSet<long> _buttonSet_TempClone = new HashSet<long>(_buttonSet, DelegateEqualityComparer<long>.Default());
             foreach (var KVP_Buttons_Button in _buttonDic)
             {
-                if (_buttonSet.Contains((long)KVP_Buttons_Button.Value))
+                if (_buttonSet.Contains((long)KVP_Buttons_Button.Second))
                 {
                     // Before an action's first binding line, a "None:action" line is written. On
                     // load, that line clears the default bindings for the action, so the saved
                     // ones replace the defaults instead of being added to them.
-                    if (_buttonSet_TempClone.Remove((long)KVP_Buttons_Button.Value))
+                    if (_buttonSet_TempClone.Remove((long)KVP_Buttons_Button.Second))
                     {
-                        l_StringBuilder.AppendLine($"None:{KVP_Buttons_Button.Value}");
+                        l_StringBuilder.AppendLine($"None:{KVP_Buttons_Button.Second}");
                     }
                     string str = null;
                     // The two extra bits have no name in the Buttons enum, so they are written
                     // under their own names, and Load reads those names back.
-                    if (KVP_Buttons_Button.Key == _switchL)
+                    if (KVP_Buttons_Button.First == _switchL)
                     {
                         str = "SwitchSL";
                     }
-                    else if (KVP_Buttons_Button.Key == _switchR)
+                    else if (KVP_Buttons_Button.First == _switchR)
                     {
                         str = "SwitchSR";
                     }
                     else
                     {
-                        str = KVP_Buttons_Button.Key.ToString();
+                        str = KVP_Buttons_Button.First.ToString();
                     }
 
-                    l_StringBuilder.AppendLine($"{str}:{KVP_Buttons_Button.Value}");
+                    l_StringBuilder.AppendLine($"{str}:{KVP_Buttons_Button.Second}");
                 }
             }
             // Actions still left in the clone had no binding at all. They are written as "None"
@@ -1092,7 +1092,7 @@ namespace Callbacks
                 {
                     PingMovementSideF = StickMode.None;
                 }
-                _buttonDic.RemoveAll(P => P.Value == qP_Button);
+                _buttonDic.RemoveAll(P => P.Second == qP_Button);
                 List<Buttons> l_list;
                 if (_movementDic.TryGetValue(qP_Button, out l_list))
                 {

@@ -157,8 +157,8 @@ namespace Callbacks
                 Thread.Sleep(5);
                 // The active-host flags are read each pass; a peer that drops connection loses its
                 // initial offset, so its next offset is applied as a jump.
-                bool isHost = GameApp.GetActiveHost().A();
-                if (!GameApp.GetActiveHost().b())
+                bool isHost = GameApp.GetActiveHost().GetIsConnected();
+                if (!GameApp.GetActiveHost().GetIsHandshaking())
                 {
                     this.hasInitialOffset = false;
                     this.Synced = false;
@@ -184,8 +184,8 @@ namespace Callbacks
 
         public void Update(GameTime gameTime)
         {
-            bool isHost = GameApp.GetActiveHost().A();
-            if (!GameApp.GetActiveHost().b())
+            bool isHost = GameApp.GetActiveHost().GetIsConnected();
+            if (!GameApp.GetActiveHost().GetIsHandshaking())
             {
                 this.hasInitialOffset = false;
                 this.Synced = false;
@@ -253,20 +253,20 @@ namespace Callbacks
 
         public void SendTime()
         {
-            if (GameApp.GetActiveHost().C() >= 0)
+            if (GameApp.GetActiveHost().GetTimeoutSeconds() >= 0)
             {
                 // The host reports its shared clock; other peers send their raw elapsed time,
                 // which the host echoes back so they can time the round trip.
-                byte[] bytes = BitConverter.GetBytes(GameApp.GetActiveHost().A() ? this.LocalTime : this.elapsedTime);
+                byte[] bytes = BitConverter.GetBytes(GameApp.GetActiveHost().GetIsConnected() ? this.LocalTime : this.elapsedTime);
                 this.Connection.WriteChunk(100, bytes, 0, bytes.Length, false);
             }
         }
 
         public void SendTimeTo(int channel)
         {
-            if (GameApp.GetActiveHost().C() >= 0)
+            if (GameApp.GetActiveHost().GetTimeoutSeconds() >= 0)
             {
-                byte[] bytes = BitConverter.GetBytes(GameApp.GetActiveHost().A() ? this.LocalTime : this.elapsedTime);
+                byte[] bytes = BitConverter.GetBytes(GameApp.GetActiveHost().GetIsConnected() ? this.LocalTime : this.elapsedTime);
                 this.Connection.WriteChunkIndexed(100, bytes, 0, bytes.Length, false, channel);
             }
         }
@@ -305,7 +305,7 @@ namespace Callbacks
             {
                 if (packet.MessageType == ChannelKind.Option2)
                 {
-                    if (!GameApp.GetActiveHost().A() && this.Connection.CanAccept(packet.Channel))
+                    if (!GameApp.GetActiveHost().GetIsConnected() && this.Connection.CanAccept(packet.Channel))
                     {
                         Log.Write("last error = " + (this.lastOffset - this.pendingCorrection).ToString(), Log.LogLevel.Info);
                         lock (this)
@@ -334,7 +334,7 @@ namespace Callbacks
                 return;
             }
             // Non-hosts compare against elapsed time, matching what they originally sent.
-            if (!GameApp.GetActiveHost().A())
+            if (!GameApp.GetActiveHost().GetIsConnected())
             {
                 now = this.elapsedTime;
             }
@@ -351,7 +351,7 @@ namespace Callbacks
             sample.Gap = now - sentTime;
             sample.Skew = midpoint - remoteTime;
             this.AddSample(packet.Channel, sample);
-            if (GameApp.GetActiveHost().A())
+            if (GameApp.GetActiveHost().GetIsConnected())
             {
                 // The host answers each sample with its current average skew for that channel,
                 // which the peer adopts as its correction.

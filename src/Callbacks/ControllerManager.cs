@@ -69,7 +69,7 @@ namespace Callbacks
             internal void ApplyIdle()
             {
                 owner.state = ControllerState.Idle;
-                Statistics.GameApp.FileStorage.Batch(controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, controllerNames, controllerIds);
+                Statistics.GameApp.FileStorage.Batch(controllerCount, Statistics.GameApp.GetActiveScreen().CreateView()==null, controllerNames, controllerIds);
             }
 
             internal void ApplyReset()
@@ -237,7 +237,7 @@ private  bool IsKeyboardAvailable()
         }
         private void ReleaseWorkers(Scripting.GameSession session)
         {
-            foreach (Gameplay.Worker worker in session.D<Gameplay.Worker>()) {
+            foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>()) {
                 // Workers whose controller is still enabled are left alone, as are those whose
                 // controller is neither a gamepad nor a half of one.
                 if (worker.GetAssignedController().IsEnabled() || (!Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out Profiles.GamePadController gamePad) && !Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out gamePad))) {
@@ -271,7 +271,7 @@ private  bool IsKeyboardAvailable()
                     split.controllerCount = split.controllerCount + CountTouches(gamePad);
                     continue;
                 }
-                if (gamePad.IsEnabled())
+                if (((Controller)gamePad).IsEnabled())
                     stack.Push(gamePad);
             }
             bool missing = false;
@@ -279,7 +279,7 @@ private  bool IsKeyboardAvailable()
             // gamePads.Count; ids from AddCell that exceed it would overflow the array.
             split.controllerNames = new string[gamePads.Count];
             split.controllerIds = new uint[gamePads.Count];
-            foreach (Gameplay.Worker worker in session.D<Gameplay.Worker>()) {
+            foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>()) {
                 if (worker.GetAssignedController() != null) {
                     Profiles.GamePadController pad;
                     if (Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out pad)) {
@@ -294,7 +294,7 @@ private  bool IsKeyboardAvailable()
                         if (split.controllerNames[slot] == null) {
                             split.controllerNames[slot] = Profiles.AssetLibrary.GetCharacterName(worker.GetWorkerId());
                             split.controllerIds[pad.GetId()] = Profiles.AssetLibrary.GetCharacterColor(worker.GetWorkerId()).PackedValue;
-                        } else if (pad.GetLeft() == worker.GetAssignedController()) {
+                        } else if (((Controller)pad).GetLeft() == worker.GetAssignedController()) {
                             split.controllerNames[slot] = Profiles.AssetLibrary.GetCharacterName(worker.GetWorkerId()) + "|" + split.controllerNames[slot];
                         } else {
                             split.controllerNames[slot] += "|" + Profiles.AssetLibrary.GetCharacterName(worker.GetWorkerId());
@@ -306,7 +306,7 @@ private  bool IsKeyboardAvailable()
             // stack. Once the spares run out, the shortage is flagged and the pass stops, leaving
             // later pads unswapped.
             foreach (Profiles.GamePadController gamePad in gamePads) {
-                if (!gamePad.IsEnabled()) {
+                if (!((Controller)gamePad).IsEnabled()) {
                     if (!IsTouched(gamePad))
                         continue;
                     if (stack.Count > 0) {
@@ -340,7 +340,7 @@ private  bool IsKeyboardAvailable()
                             state = ControllerState.Idle;
                             // Every worker is handed to Protocols.GameSession.A before the screen
                             // is replaced.
-                            using (IEnumerator<Gameplay.Worker> enumerator = session.D<Gameplay.Worker>().GetEnumerator()) {
+                            using (IEnumerator<Gameplay.Worker> enumerator = session.EnumerateOfType<Gameplay.Worker>().GetEnumerator()) {
                                 while (enumerator.MoveNext()) {
                                     Gameplay.Worker worker = enumerator.Current;
                                     Protocols.GameSession.A(worker);
@@ -348,11 +348,11 @@ private  bool IsKeyboardAvailable()
                             }
                             Entities.SaveManager.ResetLastSaveSize();
                             Protocols.GameContext.GetCurrent().GetRenderer().ClearScreens();
-                            Statistics.GameApp.GetActiveScreen().a();
+                            Statistics.GameApp.GetActiveScreen().Restart();
                             Protocols.GameContext.GetCurrent().GetRenderer().AddScreen(new Profiles.GameplayScreen(new Screens.MainMenuScreen(), true));
                             return;
                     case ControllerState.Idle:
-                            Statistics.GameApp.FileStorage.Batch(split.controllerCount, Statistics.GameApp.GetActiveScreen().K()==null, split.controllerNames, split.controllerIds);
+                            Statistics.GameApp.FileStorage.Batch(split.controllerCount, Statistics.GameApp.GetActiveScreen().CreateView()==null, split.controllerNames, split.controllerIds);
                             return;
                     default:
                             return;
@@ -363,7 +363,7 @@ private  bool IsKeyboardAvailable()
             // retry prompt does not outlive the shortage.
             if(state == ControllerState.Retry){
             if (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel != null) {
-                (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel).g();
+                (Protocols.GameContext.GetCurrent().GetRenderer().GetScreen() as Profiles.OptInPanel).ExitScreen();
             }
             }
             state = ControllerState.Idle;
@@ -389,16 +389,16 @@ private  bool IsKeyboardAvailable()
             // sets needsRefresh again is not wiped out.
             needsRefresh = false;
             Scripting.GameSession session = Protocols.GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
-            Entities.GameModeBase mode = session.c<Entities.GameModeBase>();
-            // Gamepads are reassigned unless the game mode reports ab(); in that case workers on
+            Entities.GameModeBase mode = session.FindEntity<Entities.GameModeBase>();
+            // Gamepads are reassigned unless the game mode reports CanAcceptPlayers(); in that case workers on
             // lost controllers are released instead.
-            if (mode == null || !mode.ab()) {
+            if (mode == null || !mode.CanAcceptPlayers()) {
                 AssignControllers(session);
             } else {
                 ReleaseWorkers(session);
             }
             if (mode != null) {
-                mode.a(session.c<Entities.TrackMap>());
+                mode.SetTrackMap(session.FindEntity<Entities.TrackMap>());
             }
         }
 

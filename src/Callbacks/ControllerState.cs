@@ -192,12 +192,12 @@ namespace Callbacks
             if (IsDown(button))
             {
                 repeatUsed = true;
-                if (!repeatCooldown.IsRunning())
+                if (!repeatCooldown.IsRunning)
                 {
                     repeatCooldown.Start();
                     return true;
                 }
-                if (repeatCooldown.IsExpired())
+                if (repeatCooldown.IsExpired)
                 {
                     repeatCooldown.Stop();
                 }
@@ -213,11 +213,11 @@ namespace Callbacks
             if (IsDown(button))
             {
                 pressedRepeatUsed = true;
-                if (!pressedRepeatCooldown.IsRunning())
+                if (!pressedRepeatCooldown.IsRunning)
                 {
                     pressedRepeatCooldown.Start();
                 }
-                else if (pressedRepeatCooldown.IsExpired())
+                else if (pressedRepeatCooldown.IsExpired)
                 {
                     return true;
                 }
@@ -234,11 +234,11 @@ namespace Callbacks
             if (IsDown(button))
             {
                 pressedRepeatUsed = true;
-                if (!pressedRepeatCooldown.IsRunning())
+                if (!pressedRepeatCooldown.IsRunning)
                 {
                     pressedRepeatCooldown.Start();
                 }
-                else if (pressedRepeatCooldown.IsExpired())
+                else if (pressedRepeatCooldown.IsExpired)
                 {
                     pressedRepeatCooldown.Stop();
                     return true;

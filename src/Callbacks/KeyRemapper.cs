@@ -684,76 +684,76 @@ namespace Callbacks
                 case SDL_Keycode.SDLK_END:
                     return GetStrings().FindNode("PC/END");
                 case SDL_Keycode.SDLK_F1:
-                    return GetStrings().GetTextIcon("F1", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F1", GetStrings().Font());
                 case SDL_Keycode.SDLK_F2:
-                    return GetStrings().GetTextIcon("F2", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F2", GetStrings().Font());
                 case SDL_Keycode.SDLK_F3:
-                    return GetStrings().GetTextIcon("F3", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F3", GetStrings().Font());
                 case SDL_Keycode.SDLK_F4:
-                    return GetStrings().GetTextIcon("F4", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F4", GetStrings().Font());
                 case SDL_Keycode.SDLK_F5:
-                    return GetStrings().GetTextIcon("F5", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F5", GetStrings().Font());
                 case SDL_Keycode.SDLK_F6:
-                    return GetStrings().GetTextIcon("F6", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F6", GetStrings().Font());
                 case SDL_Keycode.SDLK_F7:
-                    return GetStrings().GetTextIcon("F7", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F7", GetStrings().Font());
                 case SDL_Keycode.SDLK_F8:
-                    return GetStrings().GetTextIcon("F8", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F8", GetStrings().Font());
                 case SDL_Keycode.SDLK_F9:
-                    return GetStrings().GetTextIcon("F9", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F9", GetStrings().Font());
                 case SDL_Keycode.SDLK_F10:
-                    return GetStrings().GetTextIcon("F10", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F10", GetStrings().Font());
                 case SDL_Keycode.SDLK_F11:
-                    return GetStrings().GetTextIcon("F11", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F11", GetStrings().Font());
                 case SDL_Keycode.SDLK_F12:
-                    return GetStrings().GetTextIcon("F12", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F12", GetStrings().Font());
                 case SDL_Keycode.SDLK_F13:
-                    return GetStrings().GetTextIcon("F13", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F13", GetStrings().Font());
                 case SDL_Keycode.SDLK_F14:
-                    return GetStrings().GetTextIcon("F14", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F14", GetStrings().Font());
                 case SDL_Keycode.SDLK_F15:
-                    return GetStrings().GetTextIcon("F15", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F15", GetStrings().Font());
                 case SDL_Keycode.SDLK_F16:
-                    return GetStrings().GetTextIcon("F16", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F16", GetStrings().Font());
                 case SDL_Keycode.SDLK_F17:
-                    return GetStrings().GetTextIcon("F17", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F17", GetStrings().Font());
                 case SDL_Keycode.SDLK_F18:
-                    return GetStrings().GetTextIcon("F18", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F18", GetStrings().Font());
                 case SDL_Keycode.SDLK_F19:
-                    return GetStrings().GetTextIcon("F19", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F19", GetStrings().Font());
                 case SDL_Keycode.SDLK_F20:
-                    return GetStrings().GetTextIcon("F20", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F20", GetStrings().Font());
                 case SDL_Keycode.SDLK_F21:
-                    return GetStrings().GetTextIcon("F21", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F21", GetStrings().Font());
                 case SDL_Keycode.SDLK_F22:
-                    return GetStrings().GetTextIcon("F22", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F22", GetStrings().Font());
                 case SDL_Keycode.SDLK_F23:
-                    return GetStrings().GetTextIcon("F23", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F23", GetStrings().Font());
                 case SDL_Keycode.SDLK_F24:
-                    return GetStrings().GetTextIcon("F24", GetStrings().Font);
+                    return GetStrings().GetTextIcon("F24", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_0:
-                    return GetStrings().GetTextIcon("N0", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N0", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_1:
-                    return GetStrings().GetTextIcon("N1", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N1", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_2:
-                    return GetStrings().GetTextIcon("N2", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N2", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_3:
-                    return GetStrings().GetTextIcon("N3", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N3", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_4:
-                    return GetStrings().GetTextIcon("N4", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N4", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_5:
-                    return GetStrings().GetTextIcon("N5", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N5", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_6:
-                    return GetStrings().GetTextIcon("N6", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N6", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_7:
-                    return GetStrings().GetTextIcon("N7", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N7", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_8:
-                    return GetStrings().GetTextIcon("N8", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N8", GetStrings().Font());
                 case SDL_Keycode.SDLK_KP_9:
-                    return GetStrings().GetTextIcon("N9", GetStrings().Font);
+                    return GetStrings().GetTextIcon("N9", GetStrings().Font());
                 case SDL_Keycode.SDLK_RALT:
                 case SDL_Keycode.SDLK_LALT:
-                    return GetStrings().GetTextIcon("alt", GetStrings().Font);
+                    return GetStrings().GetTextIcon("alt", GetStrings().Font());
             }
             // Keycodes with the scancode mask bit set have no printable character, so they fall
             // back to DEBUG instead of casting an arbitrary value to a char.
@@ -761,7 +761,7 @@ namespace Callbacks
             {
                 return GetStrings().FindNode("DEBUG");
             }
-            return GetStrings().GetTextIcon(((char)keycode).ToString(), GetStrings().Font);
+            return GetStrings().GetTextIcon(((char)keycode).ToString(), GetStrings().Font());
         }
         public void BindButton(Button q, bool r, Action s)
         {
@@ -1418,7 +1418,7 @@ namespace Callbacks
                 // Capture mode accepts only a frame in which exactly one key was newly pressed;
                 // frames with zero or several new keys are ignored and the capture stays pending,
                 // so simultaneous presses never bind an arbitrary key.
-                HashSet<Keys> hashSet = q.JustPressedKeys;
+                HashSet<Keys> hashSet = q.JustPressedKeys();
                 if (hashSet.Count == 1)
                 {
                     Keys keys = hashSet.Last<Keys>();

@@ -151,7 +151,7 @@ namespace Profiles {
     /// Handles count as the same only when both id and slot match.
     /// </summary>
     public bool Differs(Sender q) => id.Value != q.id.Value || slot != q.slot;
-    public Sender Copy() => this;
+    public Sender ToHandle() => this;
 
     /// <summary>
     /// Release is refused while either Resolve lookup still returns something. Clearing slot

@@ -94,7 +94,7 @@ public class MemoryGraph
 
 	private static void DrawSeries(Func<MemorySample, float> selector, Vector2 position, Color color, OverlayRenderer renderer, string label)
 	{
-		renderer.DrawStringAlignedColored(label, new Vector2(0f, labelOffset), position, GameContext.GetCurrent().GetScreenManager().b(), 0.0002f, color, Axis.Option0);
+		renderer.DrawStringAlignedColored(label, new Vector2(0f, labelOffset), position, GameContext.GetCurrent().GetScreenManager().Font(), 0.0002f, color, Axis.Option0);
 		labelOffset += 0.03f;
 		// Nothing to plot before the first sample.
 		if (writeIndex <= 0)

@@ -30,7 +30,7 @@ namespace Callbacks
 		{
 			base.Attach(i);
 			GameContext.GetCurrent().GetViewManager().SetMode(SelectedValue(), false);
-			GameContext.GetCurrent().GetSettings().a("quality", (int)SelectedValue());
+			GameContext.GetCurrent().GetSettings().SetInt("quality", (int)SelectedValue());
 		}
 	}
 }

@@ -474,7 +474,7 @@ namespace Callbacks
                                 Log.Write("readAll: Update (existing) entity of type " + timeline.Owner().GetType().ToString() + " id=" + id.ToString() + " at=" + this.FormatTime(time), Log.LogLevel.Info);
                             }
                             this.activeTimelines.Add(timeline);
-                            if (!timeline.Owner().IsAdded)
+                            if (!timeline.Owner().Managed)
                             {
                                 this.pendingCreates.Add(PairFactory.Create(timeline.Owner(), time));
                             }
@@ -942,7 +942,7 @@ namespace Callbacks
             {
                 return;
             }
-            q.SetDestroyed(true);
+            q.Destroy(true);
         }
 
         private void RemoveTimelineById(int q)

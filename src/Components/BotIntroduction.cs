@@ -40,9 +40,9 @@ namespace Components {
         }
 
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("BotIntroduction", false)) {
+            if (!GameContext.GetCurrent().GetSettings().GetBool("BotIntroduction", false)) {
                 if (!GameContext.GetCurrent().GetDebugModeFlag()) {
-                    GameContext.GetCurrent().GetSettings().Write("BotIntroduction", true);
+                    GameContext.GetCurrent().GetSettings().SetBool("BotIntroduction", true);
                     return true;
                 }
             }

@@ -43,8 +43,8 @@ namespace Components {
         protected override bool CanStart() {
             // The flag is written as soon as the check passes, so the sequence is marked seen even
             // if the player leaves before finishing it.
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("EndlessIntroductionBeta", false)) {
-                GameContext.GetCurrent().GetSettings().Write("EndlessIntroductionBeta", true);
+            if (!GameContext.GetCurrent().GetSettings().GetBool("EndlessIntroductionBeta", false)) {
+                GameContext.GetCurrent().GetSettings().SetBool("EndlessIntroductionBeta", true);
                 return true;
             }
             return false;

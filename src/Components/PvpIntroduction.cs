@@ -37,8 +37,8 @@ namespace Components {
         }
 
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("PvPIntroduction", false)) {
-                GameContext.GetCurrent().GetSettings().Write("PvPIntroduction", true);
+            if (!GameContext.GetCurrent().GetSettings().GetBool("PvPIntroduction", false)) {
+                GameContext.GetCurrent().GetSettings().SetBool("PvPIntroduction", true);
                 return true;
             }
             return false;

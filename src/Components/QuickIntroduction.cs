@@ -36,11 +36,11 @@ namespace Components {
         }
 
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("quickIntroduction", false)) {
+            if (!GameContext.GetCurrent().GetSettings().GetBool("quickIntroduction", false)) {
                 // In debug mode the sequence never starts and the flag is not written, so it still
                 // shows on the first non-debug run.
                 if (!GameContext.GetCurrent().GetDebugModeFlag()) {
-                    GameContext.GetCurrent().GetSettings().Write("quickIntroduction", true);
+                    GameContext.GetCurrent().GetSettings().SetBool("quickIntroduction", true);
                 } else {
                     return false;
                 }

@@ -698,7 +698,7 @@ namespace Profiles
 		{
 			if (useAltFont == false)
 			{
-				return GameContext.GetCurrent().GetScreenManager().b();
+				return GameContext.GetCurrent().GetScreenManager().Font();
 			}
 			return GameContext.GetCurrent().GetScreenManager().d();
 		}
@@ -792,7 +792,7 @@ namespace Profiles
 		{
 			if (useAltFont == false)
 			{
-				return GameContext.GetCurrent().GetScreenManager().b();
+				return GameContext.GetCurrent().GetScreenManager().Font();
 			}
 			return GameContext.GetCurrent().GetScreenManager().d();
 		}
@@ -886,7 +886,7 @@ namespace Profiles
 	{
 		bool autoWidth = false;
 		protected string Text = "";
-		SpriteFont font = GameContext.GetCurrent().GetScreenManager().b();
+		SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
 		float fontScale = 1;
 		bool wrapped;
 		Microsoft.Xna.Framework.Color textColor = Microsoft.Xna.Framework.Color.White;

@@ -19,8 +19,8 @@ namespace Components {
         public SandboxIntroduction(Vector3 spawnPivot, Vector3 trizmoPivot) : base(new Vector3?[] { trizmoPivot, spawnPivot }) {
         }
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("SandboxIntroduction", false)) {
-                GameContext.GetCurrent().GetSettings().Write("SandboxIntroduction", true);
+            if (!GameContext.GetCurrent().GetSettings().GetBool("SandboxIntroduction", false)) {
+                GameContext.GetCurrent().GetSettings().SetBool("SandboxIntroduction", true);
                 return true;
             }
             return false;

@@ -506,7 +506,7 @@ namespace Components
 				{
 					itemTable.Add(ItemKind.Heater);
 				}
-				if ((GetModeSetting().GetSeed() & 1u) != 0u && GameContext.GetCurrent().GetSettings().GetFlag("SupporterWagon", false) && GameContext.GetUseDebugCamera())
+				if ((GetModeSetting().GetSeed() & 1u) != 0u && GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
 				{
 					itemTable.Add(ItemKind.Supporter);
 				}

@@ -33,8 +33,8 @@ namespace Components {
         }
 
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("timeIntroduction", false)) {
-                GameContext.GetCurrent().GetSettings().Write("timeIntroduction", true);
+            if (!GameContext.GetCurrent().GetSettings().GetBool("timeIntroduction", false)) {
+                GameContext.GetCurrent().GetSettings().SetBool("timeIntroduction", true);
                 return true;
             }
             return false;

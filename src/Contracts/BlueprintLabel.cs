@@ -57,7 +57,7 @@ namespace Contracts
 				{
 					textTexture.Dispose();
 				}
-				textTexture = Protocols.GameContext.GetCurrent().GetViewManager().A(Protocols.GameContext.GetCurrent().GetScreenManager().b(), q, new Microsoft.Xna.Framework.Color(this.GetTextColor()), 0.288f, null);
+				textTexture = Protocols.GameContext.GetCurrent().GetViewManager().A(Protocols.GameContext.GetCurrent().GetScreenManager().Font(), q, new Microsoft.Xna.Framework.Color(this.GetTextColor()), 0.288f, null);
 				((RenderTarget2D)textTexture.GetTexture()).Name = "BlueprintText.textTexture";
 				dirty = true;
 			}

@@ -244,14 +244,14 @@ public class OverlayRenderer
 	public void DrawText(string text, float scale, float offsetY = 0f)
 	{
 		batch.Begin();
-		DrawStringAligned(text, new Vector2(4f, 4f + offsetY), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().b(), scale);
+		DrawStringAligned(text, new Vector2(4f, 4f + offsetY), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), scale);
 		batch.End();
 	}
 
 	public void DrawRichText(string text, List<Entry> icons, float scale, float offsetY = 0f)
 	{
 		batch.Begin();
-		DrawRichText2D(text, icons, new Vector2(10f, 10f + offsetY), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().b(), scale, Color.White * alpha);
+		DrawRichText2D(text, icons, new Vector2(10f, 10f + offsetY), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), scale, Color.White * alpha);
 		batch.End();
 	}
 

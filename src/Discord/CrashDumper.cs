@@ -272,7 +272,7 @@ namespace Discord
                 var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.FindEntity<Effects.LevelBase>();
                 if (runningLevel != null)
                 {
-                    sb.AppendLine($"{runningLevel.GetModeSetting().ToString()}:{runningLevel.GetStartTicks()}:{runningLevel.Bo()}:{runningLevel.GetActionCount()}");
+                    sb.AppendLine($"{runningLevel.GetModeSetting().ToString()}:{runningLevel.GetStartTicks()}:{runningLevel.GetTick()}:{runningLevel.GetActionCount()}");
                 }
 
                 CrashHandler.WriteReport();
@@ -288,9 +288,9 @@ namespace Discord
 
                 Console.WriteLine(sb.ToString());
 
-                // On the non-kL.BJn path a state dump is requested from the Mono runtime; on the
-                // kL.BJn path native minidumps are written.
-                if (!kL.BJn)
+                // Off Windows a state dump is requested from the Mono runtime; on Windows native
+                // minidumps are written.
+                if (!OperatingSystem.IsWindows())
                 {
                     var mono = Type.GetType("Mono.Runtime", false);
                     var dumpStateTotal = mono.GetMethod("DumpStateTotal", BindingFlags.NonPublic | BindingFlags.Static);
@@ -324,13 +324,13 @@ namespace Discord
             // arrive as separate arguments.
             var argsString = string.Format("\"{0}\"", string.Join("\" \"", arguments.Select(argument => argument.Replace("\"", "\\\""))));
 
-            if (kL.BJn)
+            if (OperatingSystem.IsWindows())
                 Process.Start("UnrailedCrashDumper.exe", argsString);
             else
-            if (kL.BJO)
+            if (OperatingSystem.IsMacOS())
                 Process.Start("mac/UnrailedCrashDumper", argsString);
             else
-            if (kL.BJo)
+            if (OperatingSystem.IsLinux())
                 Process.Start("linux/UnrailedCrashDumper", argsString);
         }
 

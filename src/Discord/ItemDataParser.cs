@@ -108,7 +108,7 @@ namespace Discord
             if (text.Length == 8)
                 color = new Color((int)SelectByte(value, 24), (int)SelectByte(value, 16), (int)SelectByte(value, 8), (int)SelectByte(value, 0));
             else
-                color = new Color(SelectByte(value, 16), SelectByte(value, 8), SelectByte(value, 0), 255);
+                color = new Color((int)SelectByte(value, 16), (int)SelectByte(value, 8), (int)SelectByte(value, 0), 255);
             return true;
         }
 

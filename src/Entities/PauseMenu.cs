@@ -88,7 +88,7 @@ namespace Entities
         {
             GameContext.GetCurrent().GetUserSession().D(1f);
             this.ScreenManager.ClearScreens();
-            if (GameContext.GetCurrent().GetSettings().A<bool>("tutorialPlayed", false))
+            if (GameContext.GetCurrent().GetSettings().GetBool("tutorialPlayed", false))
             {
                 this.ScreenManager.AddScreen(new GameplayScreen(new LobbyScreen(), false));
                 return;

@@ -55,7 +55,7 @@ namespace Entities
                 added = true;
                 q.Input.CoX.Get(q.Input).Add(pair);
                 q.Input.CoX.ClearFor(this);
-                ClientIdentity identity = GameApp.GetActiveScreen().b(GameApp.GetActiveHost().C());
+                ClientIdentity identity = GameApp.GetActiveScreen().b(GameApp.GetActiveHost().GetTimeoutSeconds());
                 if (identity == null)
                 {
                     return;
@@ -70,7 +70,7 @@ namespace Entities
                     {
                         Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
-                        GameApp.GetActiveHost().C(blocked);
+                        GameApp.GetActiveHost().GetTimeoutSeconds()(blocked);
                         handled = true;
                     }
                 }

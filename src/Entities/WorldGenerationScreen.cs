@@ -122,8 +122,8 @@ namespace Entities
 
             if (GetGameLoadingState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
             {
-                GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
-                GameContext.GetCurrent().GetSettings().Flush();
+                GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
+                GameContext.GetCurrent().GetSettings().Save();
 
                 ScreenManager.ClearScreens();
 

@@ -140,7 +140,7 @@ namespace Gameplay
 			default:
 				// The "taipei" setting replaces the default model with one of two variants, picked
 				// at even odds.
-				if (GameContext.GetCurrent().GetSettings().A("taipei", false))
+				if (GameContext.GetCurrent().GetSettings().GetBool("taipei", false))
 				{
 					if (random.NextDouble() < 0.5)
 					{

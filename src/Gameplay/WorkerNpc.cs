@@ -202,7 +202,7 @@ namespace Gameplay
 						worker.SetJoinPromptVisible(false);
 					}
 				}
-				else if (!GameContext.GetCurrent().GetSettings().A("DisableAnnouncement", false) || GameContext.GetCurrent().GetShowCursor())
+				else if (!GameContext.GetCurrent().GetSettings().GetBool("DisableAnnouncement", false) || GameContext.GetCurrent().GetShowCursor())
 				{
 					this.banner = WorkerNpc.CreateBanner("\uE000 " + Strings.GetText(Strings.Instance.Unrailed2), true);
 					foreach (Worker worker in frame.Input.GetUnits())

@@ -80,7 +80,7 @@ namespace Interop2
             workers.Refresh();
 
             // Steam username display setting
-            if ( GameContext.GetCurrent().GetSettings().GetCustomInteger( "SteamNameDisplay", 0, 1 ) != 2 )
+            if ( GameContext.GetCurrent().GetSettings().GetIntForMode( "SteamNameDisplay", 0, 1 ) != 2 )
             {
                 RemoveGrid( false );
             }
@@ -244,7 +244,7 @@ namespace Interop2
 
             string name;
             // Previews, hidden players, or ping view being turned off all take this branch.
-            if ( IsPreview || first.IsHidden || !GameContext.GetCurrent().GetSettings().GetCustomBool( "EnablePingView", false, true ) )
+            if ( IsPreview || first.IsHidden || !GameContext.GetCurrent().GetSettings().GetBoolForMode( "EnablePingView", false, true ) )
             {
                 // Username
                 name = first.GetDisplayName();
@@ -391,8 +391,8 @@ namespace Interop2
             Vector4 padding = new Vector4( 0f, 0f, 0.015f, 0.015f );
             
             // Screen space display offset
-            int offsetX = GameContext.GetCurrent().GetSettings().GetCustomInteger( "PlayerOffsetX", 0 );
-            int offsetY = GameContext.GetCurrent().GetSettings().GetCustomInteger( "PlayerOffsetY", 0 );
+            int offsetX = GameContext.GetCurrent().GetSettings().GetInt( "PlayerOffsetX", 0 );
+            int offsetY = GameContext.GetCurrent().GetSettings().GetInt( "PlayerOffsetY", 0 );
             // Both offsets are divided by the viewport height, so a pixel offset keeps one unit in
             // both axes; for example 108 pixels at a height of 1080 adds 0.1.
             padding.Z += ( float )offsetX / ( float )GameContext.GetCurrent().GetViewManager().ViewportHeight;

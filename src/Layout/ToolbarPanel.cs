@@ -33,7 +33,7 @@ public class ToolbarPanel : Context, IEventListener
 	{
 		// Horizontal pixel shift read once at construction, added after scaling so it stays in raw
 		// pixels; 0 when the setting is absent.
-		offsetX = GameContext.GetCurrent().GetSettings().A("TaskbarOffsetX", 0);
+		offsetX = GameContext.GetCurrent().GetSettings().GetInt("TaskbarOffsetX", 0);
 	}
 
 	public override void Serialize(ref LqBuffer q)
@@ -101,7 +101,7 @@ public class ToolbarPanel : Context, IEventListener
 		}
 		q.Input2.A();
 		float scale = q.Input2.a();
-		GameContext.GetCurrent().GetScreenManager().b();
+		GameContext.GetCurrent().GetScreenManager().Font();
 		float num = q.Input2.b().auk;
 		// Text scale: base factor times UI scale times screen factor; with both factors 1 this is
 		// 0.0002037037.

@@ -514,7 +514,7 @@ namespace Presentation
 
 		private void CheckLeaderboardAllowed(bool q,ref bool r)
 		{
-			r=!Protocols.GameContext.GetCurrent().GetSettings().A("AnonymizeLeaderboard",false);
+			r=!Protocols.GameContext.GetCurrent().GetSettings().GetBool("AnonymizeLeaderboard",false);
 			if(!r&q)
 			{
 				Statistics.MenuFactory2.CreateInfoDialog(Protocols.Strings.GetText(Protocols.Strings.Instance.Error),Protocols.Strings.GetText(Protocols.Strings.Instance.ActivateHighscoresInPrivacyPolicy),CallbackCache.OnPrivacyDenied ?? (CallbackCache.OnPrivacyDenied=CallbackCache.Instance.OnPrivacyNotice),false);

@@ -72,7 +72,7 @@ namespace Presentation
             {
                 // Nothing is sent or printed unless the EnableTelemetry setting is true, and the
                 // default when the setting is absent is false.
-                if (GameContext.GetCurrent().GetSettings().A("EnableTelemetry", false))
+                if (GameContext.GetCurrent().GetSettings().GetBool("EnableTelemetry", false))
                 {
                     Console.WriteLine(Data);
 

@@ -623,7 +623,7 @@ namespace Profiles
             base.LateUpdate(q);
             if (GameplayScreen.CurrentSetting() == Kind.Option6)
             {
-                bool flag2 = GameContext.GetCurrent().GetSettings().A("UnderwaterVision", true);
+                bool flag2 = GameContext.GetCurrent().GetSettings().GetBool("UnderwaterVision", true);
                 BlueprintRenderer settingsManager = GameContext.GetCurrent().GetViewManager();
                 if (flag2)
                 {

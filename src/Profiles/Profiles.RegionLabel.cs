@@ -13,7 +13,7 @@ namespace Profiles {
 		string text = "";
 		public RegionLabel(RegionCode region) {
 			Padding = new Vector4(0.02f, 0.005f, 0f, 0f);
-			font = GameContext.GetCurrent().GetScreenManager().b();
+			font = GameContext.GetCurrent().GetScreenManager().Font();
 			text = Strings.GetText(region.Region);
 			// The latency is shown only for weights strictly between 0 and 9999. A weight of -1
 			// (unknown) or 9999 or more is left off.

@@ -647,7 +647,7 @@ namespace Profiles
 					position.Y = height * 0.9f;
 					Microsoft.Xna.Framework.Vector2 zero = Microsoft.Xna.Framework.Vector2.Zero;
 					r.Batcher.A().Begin();
-					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().b(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
+					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
 					r.Batcher.A().End();
 				}
 			}

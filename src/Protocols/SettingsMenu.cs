@@ -78,7 +78,7 @@ namespace Protocols {
 				return;
 			}
 			this.isClosing = true;
-			GameContext.GetCurrent().GetSettings().b();
+			GameContext.GetCurrent().GetSettings().Save();
 			if (this.languageChanged) {
 				// The language reload acts on the last session only, and switches it to a fresh
 				// main menu.
@@ -166,7 +166,7 @@ namespace Protocols {
 			}
 			this.parser.SetJsonArray("DefaultCharacter", new List<String[]>() {new String[]{}});
 			this.parser.RegisterElementFactory("DefaultCharacter", args => {
-				Int32 selectedCharacter = GameContext.GetCurrent().GetSettings().A(settingKey, -1);
+				Int32 selectedCharacter = GameContext.GetCurrent().GetSettings().GetInt(settingKey, -1);
 				IGameHost host = GameContext.GetCurrent().GetScreenManager();
 				OptionSelector selector = new OptionSelector(0);
 				this.controller.GetId();
@@ -189,7 +189,7 @@ namespace Protocols {
 					if (index >= 0) {
 						chosen = AssetLibrary.GetFilteredIds()[index];
 					}
-					GameContext.GetCurrent().GetSettings().a(settingKey, chosen);
+					GameContext.GetCurrent().GetSettings().SetInt(settingKey, chosen);
 				};
 				return (StackPanel) NodeBuilder.CreateToggle().A(new TextLabel(Strings.GetText(Strings.Instance.DefaultCharacter), false), null, null, null, null, null, null, null, null, null, null, false).A((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null);
 			});
@@ -264,7 +264,7 @@ namespace Protocols {
 					return new Checkbox(Strings.GetText(Strings.Instance.EnableVibration), GamePadController.IsEnabled(), "✓", "×"){Toggled = enabled => {
 						// The saved setting and the live gamepad state are changed together, so
 						// the choice takes effect without a restart.
-						GameContext.GetCurrent().GetSettings().a("rumble", enabled);
+						GameContext.GetCurrent().GetSettings().SetBool("rumble", enabled);
 						GamePadController.SetEnabled(enabled);
 					}};
 				});
@@ -283,19 +283,19 @@ namespace Protocols {
 				if (args[0] == "Music") {
 					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetMusicVolume() * 100), 100){ValueChanged = value => {
 						GameContext.GetCurrent().GetUserSession().SetMusicVolume(value / 100f);
-						GameContext.GetCurrent().GetSettings().a("musicvolume", value);
+						GameContext.GetCurrent().GetSettings().SetInt("musicvolume", value);
 					}};
 				}
 				else if (args[0] == "Sound") {
 					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetEffectsVolume() * 100), 100){ValueChanged = value => {
 						GameContext.GetCurrent().GetUserSession().SetEffectsVolume(value / 100f);
-						GameContext.GetCurrent().GetSettings().a("soundvolume", value);
+						GameContext.GetCurrent().GetSettings().SetInt("soundvolume", value);
 					}};
 				}
 				else if (args[0] == "Atmosphere") {
 					return new NumberSlider((Int32)(GameContext.GetCurrent().GetUserSession().GetAtmosphereVolume() * 100), 100){ValueChanged = value => {
 						GameContext.GetCurrent().GetUserSession().SetAtmosphereVolume(value / 100f);
-						GameContext.GetCurrent().GetSettings().a("atmospherevolume", value);
+						GameContext.GetCurrent().GetSettings().SetInt("atmospherevolume", value);
 					}};
 				}
 				return null;
@@ -352,7 +352,7 @@ namespace Protocols {
 							break;
 					}
 					GameContext.GetCurrent().GetViewManager().SetMode(quality, false);
-					GameContext.GetCurrent().GetSettings().a("quality", (Int32) quality);
+					GameContext.GetCurrent().GetSettings().SetInt("quality", (Int32) quality);
 				};
 				return selector;
 			});
@@ -363,14 +363,14 @@ namespace Protocols {
 					// option order in the layout must match the enum values.
 					var windowMode = (StatisticsScope) selector.GetHorizontalSpace();
 					GameApp.SetWindowMode(windowMode);
-					GameContext.GetCurrent().GetSettings().a("windowmode", (Int32) windowMode);
+					GameContext.GetCurrent().GetSettings().SetInt("windowmode", (Int32) windowMode);
 					// Changing window mode can change the fullscreen resolution, so the resolution
 					// selector is moved to match and the size is saved again. A resolution not in
 					// the list gives index -1.
 					var resolutionIndex = this.resolutions.IndexOf(GameApp.FullscreenResolution);
 					((LayoutElement) this.resolutionSelector).SetLabel(resolutionIndex.ToString());
-					GameContext.GetCurrent().GetSettings().a("resolutionwidth", GameApp.FullscreenResolution.X);
-					GameContext.GetCurrent().GetSettings().a("resolutionheight", GameApp.FullscreenResolution.Y);
+					GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.FullscreenResolution.X);
+					GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.FullscreenResolution.Y);
 				};
 				return selector;
 			});
@@ -398,8 +398,8 @@ namespace Protocols {
 					this.panel.ResetFrame();
 					var resolution = this.resolutions[selector.GetHorizontalSpace()];
 					GameApp.ApplyResolution(resolution.X, resolution.Y);
-					GameContext.GetCurrent().GetSettings().a("resolutionwidth", resolution.X);
-					GameContext.GetCurrent().GetSettings().a("resolutionheight", resolution.Y);
+					GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", resolution.X);
+					GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", resolution.Y);
 				};
 				return selector;
 			});
@@ -431,24 +431,24 @@ namespace Protocols {
 			this.parser.ParseData("EnableCompass", GameContext.AllowTelemetry ? "[true]" : "[false]");
 			this.parser.RegisterElementFactory("ToggleThemedMainMenu", this.CreateThemedMenuToggle);
 			this.parser.RegisterElementFactory("ToggleColorBlindness", args => {
-				return new Checkbox(Strings.GetText(Strings.Instance.ColorBlindnessMode), GameContext.GetCurrent().GetSettings().A("EnableColorBlindnessMode", false), "✓", "×"){Toggled = enabled => {
-					GameContext.GetCurrent().GetSettings().a("EnableColorBlindnessMode", enabled);
+				return new Checkbox(Strings.GetText(Strings.Instance.ColorBlindnessMode), GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false), "✓", "×"){Toggled = enabled => {
+					GameContext.GetCurrent().GetSettings().SetBool("EnableColorBlindnessMode", enabled);
 				}};
 			});
 			this.parser.RegisterElementFactory("ToggleMotionSickness", args => {
-				return new Checkbox(Strings.GetText(Strings.Instance.MotionSicknessMode), GameContext.GetCurrent().GetSettings().A("EnableMotionSicknessMode", false), "✓", "×"){Toggled = enabled => {
-					GameContext.GetCurrent().GetSettings().a("EnableMotionSicknessMode", enabled);
+				return new Checkbox(Strings.GetText(Strings.Instance.MotionSicknessMode), GameContext.GetCurrent().GetSettings().GetBool("EnableMotionSicknessMode", false), "✓", "×"){Toggled = enabled => {
+					GameContext.GetCurrent().GetSettings().SetBool("EnableMotionSicknessMode", enabled);
 				}};
 			});
 			this.parser.RegisterElementFactory("ToggleUnderwaterVision", args => {
-				return new Checkbox(Strings.GetText(Strings.Instance.UnderWaterVision), GameContext.GetCurrent().GetSettings().A("UnderwaterVision", true), "✓", "×"){Toggled = enabled => {
-					GameContext.GetCurrent().GetSettings().a("UnderwaterVision", enabled);
+				return new Checkbox(Strings.GetText(Strings.Instance.UnderWaterVision), GameContext.GetCurrent().GetSettings().GetBool("UnderwaterVision", true), "✓", "×"){Toggled = enabled => {
+					GameContext.GetCurrent().GetSettings().SetBool("UnderwaterVision", enabled);
 				}};
 			});
 			this.parser.RegisterElementFactory("ToggleCompasWagonSize", args => {
 				var index = 0;
 				// Any stored value other than "Big" or "Medium" shows as Small, at index 0.
-				switch (GameContext.GetCurrent().GetSettings().A("MinimapSize", "Small")) {
+				switch (GameContext.GetCurrent().GetSettings().GetSetting("MinimapSize", "Small")) {
 					case "Big":
 						index = 2;
 						break;
@@ -467,14 +467,14 @@ namespace Protocols {
 							size = MinimapOverlay.Size.Big;
 							break;
 					}
-					GameContext.GetCurrent().GetSettings().a("MinimapSize", size.ToString());
+					GameContext.GetCurrent().GetSettings().SetSetting("MinimapSize", size.ToString());
 				};
 				return selector;
 			});
 			this.parser.RegisterElementFactory("ToggleCompasWagonOrientation", args => {
 				// An unreadable stored value falls back to Right|Up. The value is stored with the
 				// flag enum's ToString, and TryParse reads back that comma-separated form.
-				if (!Enum.TryParse(GameContext.GetCurrent().GetSettings().A("MinimapOrientation", "Right,Up"), out Align orientation)) {
+				if (!Enum.TryParse(GameContext.GetCurrent().GetSettings().GetSetting("MinimapOrientation", "Right,Up"), out Align orientation)) {
 					orientation = Align.Right | Align.Up;
 				}
 				var index = 0;
@@ -531,7 +531,7 @@ namespace Protocols {
 							chosen = Align.CenterH | Align.Down;
 							break;
 					}
-					GameContext.GetCurrent().GetSettings().a("MinimapOrientation", chosen.ToString());
+					GameContext.GetCurrent().GetSettings().SetSetting("MinimapOrientation", chosen.ToString());
 				};
 				return selector;
 			});
@@ -540,13 +540,13 @@ namespace Protocols {
 		private void SetupSupporterPack() {
 			this.parser.SetJsonArray("SupporterPack", new List<String[]>() {new String[]{}});
 			this.parser.RegisterElementFactory("ToggleSupporterWagon", args => {
-				return new Checkbox(Strings.GetText(Strings.Instance.SupporterPackEnableWagon), GameContext.GetCurrent().GetSettings().A("SupporterWagon", true), "✓", "×"){Toggled = enabled => {
-					GameContext.GetCurrent().GetSettings().a("SupporterWagon", enabled);
+				return new Checkbox(Strings.GetText(Strings.Instance.SupporterPackEnableWagon), GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", true), "✓", "×"){Toggled = enabled => {
+					GameContext.GetCurrent().GetSettings().SetBool("SupporterWagon", enabled);
 				}};
 			});
 			this.parser.RegisterElementFactory("ToggleSombrero", args => {
-				return new Checkbox(Strings.GetText(Strings.Instance.SombreroEnable), GameContext.GetCurrent().GetSettings().A("SombreroEnable", true), "✓", "×"){Toggled = enabled => {
-					GameContext.GetCurrent().GetSettings().a("SombreroEnable", enabled);
+				return new Checkbox(Strings.GetText(Strings.Instance.SombreroEnable), GameContext.GetCurrent().GetSettings().GetBool("SombreroEnable", true), "✓", "×"){Toggled = enabled => {
+					GameContext.GetCurrent().GetSettings().SetBool("SombreroEnable", enabled);
 					// Hats on existing workers are refreshed across every session at once; null
 					// worker slots are skipped.
 					GameContext.GetCurrent().GetEntities().ForEach(session => {
@@ -586,20 +586,20 @@ namespace Protocols {
 			this.parser.SetJsonArray("PS4", new List<String[]>() {new String[]{}});
 			this.parser.RegisterElementFactory("PS4Only", this.CreatePlayStationOnlyToggle);
 			this.parser.RegisterElementFactory("Cross", args => {
-				var checkbox = new Checkbox(Strings.GetText(Strings.Instance.CrossPlay), GameContext.GetCurrent().GetSettings().A("enable_cross", true), "✓", "×");
+				var checkbox = new Checkbox(Strings.GetText(Strings.Instance.CrossPlay), GameContext.GetCurrent().GetSettings().GetBool("enable_cross", true), "✓", "×");
 				checkbox.Toggled = enabled => {
-					GameContext.GetCurrent().GetSettings().a("enable_cross", enabled);
+					GameContext.GetCurrent().GetSettings().SetBool("enable_cross", enabled);
 				};
 				// With PlayStation-only on, cross-play is shown unchecked and cannot be changed.
 				// The saved enable_cross value is left as it is.
-				if (GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false)) {
+				if (GameContext.GetCurrent().GetSettings().GetBool("PlayStationOnly", false)) {
 					checkbox.IsReadOnly = true;
 					((LayoutElement) checkbox).SetLabel("false");
 				}
 				return checkbox;
 			});
 			this.parser.RegisterElementFactory("test", args => {
-				var preferredRegion = GameContext.GetCurrent().GetSettings().A("PreferredOnlineRegion", "");
+				var preferredRegion = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", "");
 				var regions = new List<RegionCode>(GameApp.GetActiveScreen().h());
 				regions.Sort((first, second) => {
 					// On first run the "cn" region is put first. All others are sorted by
@@ -631,7 +631,7 @@ namespace Protocols {
 				selector.Trigger += sender => {
 					// The empty name from the blank entry is saved as is, clearing the preference.
 					var regionName = regions[selector.GetHorizontalSpace()].RegionName;
-					GameContext.GetCurrent().GetSettings().a("PreferredOnlineRegion", regionName);
+					GameContext.GetCurrent().GetSettings().SetSetting("PreferredOnlineRegion", regionName);
 				};
 				return new ConfirmDialog((StackPanel) NodeBuilder.CreateToggle().A(new TextLabel(Strings.GetText(Strings.Instance.Region), false), null, null, null, null, null, null, null, null, null, null, false).A((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null), (Action) null, (String) null, (String) null, false);
 			});
@@ -654,18 +654,18 @@ namespace Protocols {
 		}
 
 		private LayoutElement CreateThemedMenuToggle(List<String> args) {
-			var checkbox = new Checkbox(Strings.GetText(Strings.Instance.ThemedMainMenu), GameContext.GetCurrent().GetSettings().A("ThemedMenuEnabled", true), "✓", "×");
+			var checkbox = new Checkbox(Strings.GetText(Strings.Instance.ThemedMainMenu), GameContext.GetCurrent().GetSettings().GetBool("ThemedMenuEnabled", true), "✓", "×");
 			checkbox.Toggled = enabled => {
-				GameContext.GetCurrent().GetSettings().a("ThemedMenuEnabled", enabled);
+				GameContext.GetCurrent().GetSettings().SetBool("ThemedMenuEnabled", enabled);
 				// Acted on only in HandleClosed, which recreates the current game mode.
 				this.themeChanged = true;
 			};
 			return checkbox;
 		}
 		private LayoutElement CreatePlayStationOnlyToggle(List<String> args) {
-			var checkbox = new Checkbox(Strings.GetText(Strings.Instance.PlayStationNetworkOnly), GameContext.GetCurrent().GetSettings().A("PlayStationOnly", false), "✓", "×");
+			var checkbox = new Checkbox(Strings.GetText(Strings.Instance.PlayStationNetworkOnly), GameContext.GetCurrent().GetSettings().GetBool("PlayStationOnly", false), "✓", "×");
 			checkbox.Toggled = enabled => {
-				GameContext.GetCurrent().GetSettings().a("PlayStationOnly", enabled);
+				GameContext.GetCurrent().GetSettings().SetBool("PlayStationOnly", enabled);
 				// The section is rebuilt so the cross-play checkbox picks up its new read-only
 				// state.
 				this.ShowSection("PS4");

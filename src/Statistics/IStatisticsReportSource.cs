@@ -7,6 +7,6 @@ namespace Statistics
     /// </summary>
     public interface IStatisticsReportSource
     {
-        Profiles.Sender GetSender();
+        Profiles.Sender ToHandle();
     }
 }

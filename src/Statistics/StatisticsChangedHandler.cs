@@ -6,5 +6,5 @@ namespace Statistics
     /// <summary>
     /// The flag reports whether the entry changed.
     /// </summary>
-    public delegate void StatisticsChangedHandler(StatisticsEntry entry, Boolean changed);
+    public delegate void StatisticsChangedHandler(SyncRecord entry, Boolean changed);
 }

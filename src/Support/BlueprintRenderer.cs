@@ -883,11 +883,11 @@ namespace Support
             GameApp.FileStorage.SetEnabled(false);
             IGameHost host = GameContext.GetCurrent().GetScreenManager();
             this.defaultMesh = host.CreateAsset("Block", AnimationData.Type.Idle);
-            this.shadowsEnabled = GameContext.GetCurrent().GetSettings().Get("shadows", true);
+            this.shadowsEnabled = GameContext.GetCurrent().GetSettings().GetBool("shadows", true);
             // Quality defaults to 3 (High). The stored integer is cast straight to RenderQuality.
             // The call is forced so the effect and targets are built even when the mode is
             // unchanged.
-            int num = GameContext.GetCurrent().GetSettings().Get("quality", 3);
+            int num = GameContext.GetCurrent().GetSettings().GetInt("quality", 3);
             this.SetMode((RenderQuality)num, true);
             // The 1080p blueprint texture is used at heights up to 1080 and the 4K one above.
             // Debug mode always uses 4K.

@@ -77,7 +77,7 @@ namespace Support
                     null, new Vector4(0.02f), null, null, null, null, Align.Left | Align.CenterV, AxisMatch.None);
             // The ping readout is skipped when the setting is off, in forced single player, or
             // while zoomed in.
-            if (GameContext.GetCurrent().GetSettings().GetFlag("EnablePingView", false, true) && !Parent.ForceSinglePlayer && !Parent.IsZoomedIn)
+            if (GameContext.GetCurrent().GetSettings().GetBoolForMode("EnablePingView", false, true) && !Parent.ForceSinglePlayer && !Parent.IsZoomedIn)
             {
                 panelComponent.WithStyle((RichText)new ConnectionStatusNode(Parent.Team.GetCaptainId(Parent)), null, new Vector4(0.02f, 0f, 0.01f, 0f), null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, null, 2f);
             }

@@ -116,7 +116,7 @@ namespace Game.Terrain
 				return;
 			}
 			// Pruning runs only when the active host's b() is false or this line's IsMaster is set.
-			if (!GameApp.GetActiveHost().b() || this.IsMaster)
+			if (!GameApp.GetActiveHost().GetIsHandshaking() || this.IsMaster)
 			{
 				if (this.Animator.IsExpired())
 				{
