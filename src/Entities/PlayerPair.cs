@@ -70,7 +70,7 @@ namespace Entities
                     {
                         Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
-                        GameApp.GetActiveHost().C(blocked);
+                        GameApp.GetActiveHost().GetTimeoutSeconds()(blocked);
                         handled = true;
                     }
                 }

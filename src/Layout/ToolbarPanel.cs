@@ -101,7 +101,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		}
 		q.Input2.A();
 		float scale = q.Input2.a();
-		GameContext.GetCurrent().GetScreenManager().b();
+		GameContext.GetCurrent().GetScreenManager().Font();
 		float num = q.Input2.b().auk;
 		// Text scale: base factor times UI scale times screen factor; with both factors 1 this is
 		// 0.0002037037.
