@@ -50,7 +50,7 @@ namespace Entities
             if (locomotive != null && train != null)
             {
                 // The speed is reset to the train's current X value before any other change.
-                train.SetCurrentSpeed(train.aI().X);
+                train.SetCurrentSpeed(train.GetHeadPosition().X);
                 // Progress, notifications and the network message are skipped for linked
                 // locomotives and when IsReplayed is set.
                 if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))

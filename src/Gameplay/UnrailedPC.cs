@@ -197,7 +197,7 @@ namespace Gameplay
 		/// over a half. Every qualifying unit is handled, so two players pressing in the same frame
 		/// each move the selection.
 		/// </summary>
-		public virtual void Attach(Statistics.UpdateContext a)
+		public virtual void Apply(Statistics.UpdateContext a)
 		{
 			textBox.SetVisible(false);
 			textBox.SetHighlighted(false);
@@ -611,8 +611,8 @@ namespace Entities
 					while (enumerator.MoveNext())
 					{
 						Gameplay.WagonBase wagon = enumerator.Current;
-						int level = wagon.BE();
-						wagon.c(level + 1);
+						int level = wagon.GetLevel();
+						wagon.SetLevel(level + 1);
 					}
 				}
 			}
@@ -666,8 +666,8 @@ namespace Entities
 					while (enumerator.MoveNext())
 					{
 						Gameplay.WagonBase wagon = enumerator.Current;
-						int level = wagon.BE();
-						wagon.c(level - 1);
+						int level = wagon.GetLevel();
+						wagon.SetLevel(level - 1);
 					}
 				}
 			}

@@ -110,8 +110,8 @@ namespace Presentation
 				System.Threading.Thread.Sleep(10000);
 				byte[] q=Contracts.StorageExtensions.ReadFileBytes(Owner,ReplayPath);
 				bool r=false;
-				string s=Statistics.GameApp.Profiler.a(-1);
-				string t=Statistics.GameApp.Profiler.A(IncludeScores);
+				string s=Statistics.GameApp.Profiler.GetUserId(-1);
+				string t=Statistics.GameApp.Profiler.GetAuthTicket(IncludeScores);
 				if(string.IsNullOrEmpty(t))
 				{
 					return System.Threading.Tasks.Task.FromResult(false);
@@ -338,8 +338,8 @@ namespace Presentation
 			}
 			AvatarUploadJob r=new AvatarUploadJob();
 			r.Owner=this;
-			r.Ticket=Statistics.GameApp.Profiler.A(false);
-			r.UserId=Statistics.GameApp.Profiler.a(-1);
+			r.Ticket=Statistics.GameApp.Profiler.GetAuthTicket(false);
+			r.UserId=Statistics.GameApp.Profiler.GetUserId(-1);
 			System.Threading.Tasks.Task.Run(r.Run);
 		}
 
@@ -514,7 +514,7 @@ namespace Presentation
 
 		private void CheckLeaderboardAllowed(bool q,ref bool r)
 		{
-			r=!Protocols.GameContext.GetCurrent().GetSettings().A("AnonymizeLeaderboard",false);
+			r=!Protocols.GameContext.GetCurrent().GetSettings().GetBool("AnonymizeLeaderboard",false);
 			if(!r&q)
 			{
 				Statistics.MenuFactory2.CreateInfoDialog(Protocols.Strings.GetText(Protocols.Strings.Instance.Error),Protocols.Strings.GetText(Protocols.Strings.Instance.ActivateHighscoresInPrivacyPolicy),CallbackCache.OnPrivacyDenied ?? (CallbackCache.OnPrivacyDenied=CallbackCache.Instance.OnPrivacyNotice),false);
@@ -543,7 +543,7 @@ namespace Presentation
 			{
 				return System.Threading.Tasks.Task.FromResult(false);
 			}
-			if(t.Replay!=null&&t.Replay.Progress.D()==Contracts.Mode.Option4)
+			if(t.Replay!=null&&t.Replay.Progress.GetVariant()==Contracts.Mode.Option4)
 			{
 				return System.Threading.Tasks.Task.FromResult(false);
 			}
@@ -562,7 +562,7 @@ namespace Presentation
 					{
 						t.Replay=new Profiles.LoadOptions();
 						t.Replay.ReadFields(new System.IO.BinaryReader(v));
-						if(t.Replay.Progress.D()==Contracts.Mode.Option4)
+						if(t.Replay.Progress.GetVariant()==Contracts.Mode.Option4)
 						{
 							return System.Threading.Tasks.Task.FromResult(false);
 						}

@@ -45,7 +45,7 @@ namespace Profiles
         /// </summary>
         private static bool settingEnabled;
         private static Kind currentSetting;
-        private static Tuple<int, int, Mode> pendingHighscore;
+        private static Tuple<int, int, Contracts.Mode> pendingHighscore;
         private bool ambientPlaying;
         private Controller joiningController;
 
@@ -97,9 +97,9 @@ namespace Profiles
         /// Holds a single pending highscore. A second call before Update shows it overwrites the
         /// first, so only the latest one is displayed.
         /// </summary>
-        public static void QueueRequest(int q, int r, Mode s)
+        public static void QueueRequest(int q, int r, Contracts.Mode s)
         {
-            pendingHighscore = new Tuple<int, int, Mode>(q, r, s);
+            pendingHighscore = new Tuple<int, int, Contracts.Mode>(q, r, s);
         }
 
         /// <summary>
@@ -341,11 +341,11 @@ namespace Profiles
             IGameClient client = GameApp.Profiler;
             // The handler is added here and removed in Exit. Delegate.Remove matches on target and
             // method, so the fresh delegate created there still removes this one.
-            client.A((StatusCallback)Delegate.Combine(client.A(), new StatusCallback(this.HandleCommand)));
-            GameApp.Profiler.a();
+            client.MessageCallback = (StatusCallback)Delegate.Combine(client.MessageCallback, new StatusCallback(this.HandleCommand));
+            GameApp.Profiler.MarkUpdatePending();
             if (!(this.mode is LobbyScreen))
             {
-                GameApp.Profiler.A(WagonKind.MainMenu, 0, (SaveCode)null, 0, (string)null);
+                GameApp.Profiler.UpdatePresence(WagonKind.MainMenu, 0, (SaveCode)null, 0, (string)null);
             }
             // From here on, the active mode is read from the session, not from this field.
             this.mode = null;
@@ -444,7 +444,7 @@ namespace Profiles
             this.session = null;
             this.mode = null;
             IGameClient client = GameApp.Profiler;
-            client.A((StatusCallback)Delegate.Remove(client.A(), new StatusCallback(this.HandleCommand)));
+            client.MessageCallback = (StatusCallback)Delegate.Remove(client.MessageCallback, new StatusCallback(this.HandleCommand));
         }
 
         /// <summary>
@@ -623,7 +623,7 @@ namespace Profiles
             base.LateUpdate(q);
             if (GameplayScreen.CurrentSetting() == Kind.Option6)
             {
-                bool flag2 = GameContext.GetCurrent().GetSettings().A("UnderwaterVision", true);
+                bool flag2 = GameContext.GetCurrent().GetSettings().GetBool("UnderwaterVision", true);
                 BlueprintRenderer settingsManager = GameContext.GetCurrent().GetViewManager();
                 if (flag2)
                 {
@@ -692,7 +692,7 @@ namespace Profiles
                 {
                     if (currentMode is OnlineLobbyScreen)
                     {
-                        GameApp.Profiler.A(this.joiningController.GetId(), new Action(this.AssignJoiningController));
+                        GameApp.Profiler.ScheduleCallback(this.joiningController.GetId(), new Action(this.AssignJoiningController));
                     }
                     else
                     {

@@ -185,7 +185,7 @@ namespace Profiles
 			bool flag = false;
 			foreach (System.Collections.Generic.KeyValuePair<string, Effects.Pair<string, System.Collections.Generic.List<int>>> item in player.Profile.BwK)
 			{
-				if (Statistics.GameApp.Profiler.A(item.Key, true))
+				if (Statistics.GameApp.Profiler.CanJoin(item.Key, true))
 				{
 					flag = true;
 					break;
@@ -323,7 +323,7 @@ namespace Profiles
 				{
 					// The camera sits 20 units back along its look direction from the target,
 					// raised slightly on Z.
-					camera.SetPosition(-20f * camera.GetLookDirection() + trackMap.Tracks[trackIndex].aI() + new Microsoft.Xna.Framework.Vector3(0f, 0f, 0.64f));
+					camera.SetPosition(-20f * camera.GetLookDirection() + trackMap.Tracks[trackIndex].GetHeadPosition() + new Microsoft.Xna.Framework.Vector3(0f, 0f, 0.64f));
 				}
 				break;
 			case CameraMode.CarFollow:
@@ -647,7 +647,7 @@ namespace Profiles
 					position.Y = height * 0.9f;
 					Microsoft.Xna.Framework.Vector2 zero = Microsoft.Xna.Framework.Vector2.Zero;
 					r.Batcher.A().Begin();
-					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().b(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
+					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
 					r.Batcher.A().End();
 				}
 			}

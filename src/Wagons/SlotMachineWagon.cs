@@ -203,7 +203,7 @@ namespace Wagons
         }
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
-      // DCq holds actually starts the timer.
+      // IsMaster holds actually starts the timer.
       if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         if (!q && IsMaster)
@@ -221,7 +221,7 @@ namespace Wagons
       base.ReleaseCargo();
       if (DashObject != null)
       {
-        DashObject.F(false);
+        DashObject.Destroy(false);
         DashObject = null;
       }
     }
@@ -422,7 +422,7 @@ namespace Wagons
         if (this.WorldPosition.Z < 0.0 && this.GetCarriedObject() != null)
         {
           while (q.Input.CanPlaceOnPart(this.GetCarriedObject(), this.WorldPosition, false, false, (Worker) null)) ;
-          this.F(false);
+          this.Destroy(false);
         }
         this.InvalidateMatrix();
       }

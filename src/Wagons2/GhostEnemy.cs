@@ -133,7 +133,7 @@ namespace Wagons2
 					// returns true, not just once per attack.
 					if (base.FindNearby(target.Position2, 0.1f))
 					{
-						this.F(false);
+						this.Destroy(false);
 						this.ShowTooltip("sfx_ghost_attacks", null);
 					}
 					// The ghost integrates its own motion during Attack and returns, skipping the
@@ -191,7 +191,7 @@ namespace Wagons2
 					targetSender.Remove(this);
 					if (target != null)
 					{
-						path = map.Pathfinder.A(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
+						path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
 						if (path == null)
 						{
 							this.SetState(context, GhostState.Chase);
