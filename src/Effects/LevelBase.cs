@@ -656,7 +656,7 @@ namespace Effects
 
         protected virtual void UpdateMusic(UpdateContext context)
         {
-            float cameraX = GameContext.GetCurrent().GetViewManager().GetCamera().GetScrollX();
+            float cameraX = GameContext.GetCurrent().GetViewManager().Camera().GetScrollX();
             Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
             if (GameContext.GetCurrent().GetViewManager().IsInShop(focus))
@@ -917,11 +917,11 @@ namespace Effects
             // With chat enabled, the lobby's time offset is added to the camera scroll speed.
             if (GameContext.GetCurrent().GetEnableChat())
             {
-                GameContext.GetCurrent().GetViewManager().GetCamera().SetScrollSpeed(this.GetBaseValue() + GameContext.GetCurrent().GetLobby().GetTimeOffset());
+                GameContext.GetCurrent().GetViewManager().Camera().SetScrollSpeed(this.GetBaseValue() + GameContext.GetCurrent().GetLobby().GetTimeOffset());
             }
             else
             {
-                GameContext.GetCurrent().GetViewManager().GetCamera().SetScrollSpeed(this.GetBaseValue());
+                GameContext.GetCurrent().GetViewManager().Camera().SetScrollSpeed(this.GetBaseValue());
             }
         }
 

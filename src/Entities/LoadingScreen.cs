@@ -64,7 +64,7 @@ namespace Entities
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase current) =>
                 current.GetActionCount() >= minLevel);
-            parent.g();
+            parent.ExitScreen();
             // The loading screen is shown only once the parent panel has finished closing.
             parent.OnClosed = () =>
             {
@@ -136,7 +136,7 @@ namespace Entities
                     (LevelBase l) =>
                     l.Map.Tracks[0].aJ() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.Tracks[0].aJ()));
             }
-            parent.g();
+            parent.ExitScreen();
             parent.OnClosed = () =>
             {
                 GameContext.GetCurrent().GetRenderer().AddScreen(screen);
@@ -158,7 +158,7 @@ namespace Entities
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase l) =>
                 l.Map.Tracks[0].aJ() != state || !(l.GetActionCount() < maxLevel));
-            parent.g();
+            parent.ExitScreen();
             parent.OnClosed = () =>
             {
                 GameContext.GetCurrent().GetRenderer().AddScreen(screen);

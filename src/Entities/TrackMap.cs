@@ -379,11 +379,11 @@ namespace Entities
         }
         public float GetViewMin ()
         {
-            return GameContext.GetCurrent ().GetViewManager ().GetCamera ().GetTarget ().X + ViewMinOffset;
+            return GameContext.GetCurrent ().GetViewManager ().Camera ().GetTarget ().X + ViewMinOffset;
         }
         public float GetViewMax ()
         {
-            return GameContext.GetCurrent ().GetViewManager ().GetCamera ().GetTarget ().X + ViewMaxOffset;
+            return GameContext.GetCurrent ().GetViewManager ().Camera ().GetTarget ().X + ViewMaxOffset;
         }
         public int Scale ()
         {
@@ -1274,12 +1274,12 @@ namespace Entities
         /// </summary>
         public static bool IsInsideView (Vector3 position)
         {
-            float x = GameContext.GetCurrent ().GetViewManager ().GetCamera ().Project (position).X;
+            float x = GameContext.GetCurrent ().GetViewManager ().Camera ().Project (position).X;
             return x > -0.99f && x < 0.99f;
         }
         public static bool IsNearCenter (Vector3 position, float margin = 0.9f)
         {
-            float x = GameContext.GetCurrent ().GetViewManager ().GetCamera ().Project (position).X;
+            float x = GameContext.GetCurrent ().GetViewManager ().Camera ().Project (position).X;
             return x > -margin && x < margin;
         }
         /// <summary>

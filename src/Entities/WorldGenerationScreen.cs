@@ -196,7 +196,7 @@ namespace Entities
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenManager.Layer = 2;
+                ScreenManager.PendingFrames = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 

@@ -188,7 +188,7 @@ namespace Screens {
 			}
 			StackPanel ms = MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Connecting), Strings.GetText(Strings.Instance.PleaseWait), false);
 			connectingPopup = new OptInPanel(ms);
-			connectingPopup.aXi = true;
+			connectingPopup.IsPopup = true;
 			GameContext.GetCurrent().GetRenderer().AddScreen(connectingPopup);
 			GameApp.GetActiveScreen().Subscribe(new Action<bool>(state.OnConnectingClosed));
 		}
