@@ -106,13 +106,13 @@ namespace Components {
                 BabelTimer.Stop();
                 // _helpHint is non-null here because BabelTimer only starts alongside its
                 // creation.
-                _helpHint.Dismiss();
+                _helpHint.ExitScreen();
             }
             // A non-short-circuit & is used here; both operands are plain bools, so the result
             // matches &&.
             if (readyToAdvance & !BabelHoldTimer.IsRunning) {
                 BabelHoldTimer.Start();
-                _helpHint?.Dismiss();
+                _helpHint?.ExitScreen();
             }
             BabelHoldTimer.Update(context.Time);
             BabelTimer.Update(context.Time);

@@ -76,7 +76,7 @@ namespace Effects {
         return;
       } else if(IsComplete(context)) {
         IsActive = false;
-        currentHint.Close();
+        currentHint.ExitScreen();
       } else if(currentHint == null || currentHint.GetState() == IScreen.ActionState.Closed) {
         this.currentHint = CreateHint(hintIndex);
         hintIndex++;
@@ -93,7 +93,7 @@ namespace Effects {
           GameContext.GetCurrent().GetRenderer().AddScreen(currentHint);
         } catch(System.Exception) {
           IsActive = false;
-          currentHint?.Close();
+          currentHint?.ExitScreen();
         }
       }
     }

@@ -260,9 +260,9 @@ namespace Entities
             }
         }
 
-        public override void Render(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
+        public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
         {
-            base.Render(target, renderer, gameTime);
+            base.Draw(target, renderer, gameTime);
             this.frameRendered = true;
             if (this.finished)
             {

@@ -328,7 +328,7 @@ namespace Gameplay
 
                         // begin is assigned only after the item is created, so the callback
                         // reaches it through the captured variable.
-                        begin?.Close();
+                        begin?.ExitScreen();
                     }
                 }));
                 begin = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Seed), l, null, true, p.GetAssignedController());

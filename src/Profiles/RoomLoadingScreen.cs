@@ -727,7 +727,7 @@ namespace Profiles {
         }
 
         private void CloseDisconnectPanel() {
-            _disconnectPanel?.Close();
+            _disconnectPanel?.ExitScreen();
             _disconnectPanel = null;
         }
 

@@ -568,7 +568,7 @@ namespace Protocols {
 			var sectionIndex = (this.parser.GetNamedElement(name) as StackPanel).GetClampedIndex();
 			var firstVisible = (this.parser.GetNamedElement(name) as StackPanel).FirstVisibleIndex;
 			this.Build();
-			this.panel.f();
+			this.panel.ResetFrame();
 			(this.parser.GetNamedElement("menuDiv") as StackPanel).SetSelectedIndex(menuIndex);
 			// The menu list is restored without being marked dirty, while the section is marked
 			// dirty so it redraws.

@@ -1081,7 +1081,7 @@ namespace Screens
 						{
 							loadingPanel = new OptInPanel(MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Loading), Strings.GetText(Strings.Instance.GeneratingMap), false));
 							loadingPanel.AutoClose = false;
-							loadingPanel.IsOverlay = true;
+							loadingPanel.IsPopup = true;
 							((IScreen)loadingPanel).Update(context.Time);
 							GameContext.GetCurrent().GetRenderer().AddScreen(loadingPanel);
 						}
@@ -1124,7 +1124,7 @@ namespace Screens
 						Map.GetMapParts().Last().Suppressed = true;
 					}
 				}
-				loadingPanel?.Close();
+				loadingPanel?.ExitScreen();
 				loadingPanel = null;
 				// The cursor advances only after the charge timer finishes or stops running.
 				if (chargeTimer.IsRunning() && !chargeTimer.IsExpired())
