@@ -21,6 +21,6 @@ namespace Protocols
         [ms.Runtime.InteropServices.FieldOffset(0)]
         public Int16[] Shorts;
         [ms.Runtime.InteropServices.FieldOffset(0)]
-        public UInt32[] Words;
+        public Int32[] Words;
     }
 }

@@ -446,7 +446,7 @@ namespace Statistics
 					break;
 				case GameMode.Endless:
 					BonusSpawner.Active = false;
-					level = new Mode(map, t, null);
+					level = new Components.Mode(map, t, null);
 					break;
 				case GameMode.Quick:
 					BonusSpawner.Active = false;
@@ -510,7 +510,7 @@ namespace Statistics
 			{
 				num++;
 			}
-			return q.FindEntity<Effects.LevelBase>().StartGame(q.Enumerate(), num, u);
+			return q.FindEntity<Effects.LevelBase>().StartGame(q.GetEntityManager(), num, u);
 		}
 
 		/// <summary>

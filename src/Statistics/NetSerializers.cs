@@ -321,16 +321,16 @@ namespace Statistics {
 				if ((Context) value == null) {
 					return -1;
 				}
-				return value.Id;
+				return value.EntityId;
 			};
 			ItemHandler<int> idSetter = (context, id) => {
 				if (id == -1) {
 					setter(context, default(T));
 					return;
 				}
-				// The lookup goes through context.Find, not the find parameter; find is used only
+				// The lookup goes through context.FindById, not the find parameter; find is used only
 				// by the change test below.
-				Context found = context.Find(id);
+				Context found = context.FindById(id);
 				if (found != null && found is T) {
 					setter(context, found as T);
 				}
@@ -372,7 +372,7 @@ namespace Statistics {
 					if ((Context) item == null) {
 						ids.Add(-1);
 					} else {
-						ids.Add(item.Id);
+						ids.Add(item.EntityId);
 					}
 				}
 				return ids;
@@ -385,10 +385,10 @@ namespace Statistics {
 					int id = ids[i];
 					if (id == -1) {
 						result.Add(default(T));
-					} else if (i < count && current[i].Id == id) {
+					} else if (i < count && current[i].EntityId == id) {
 						result.Add(current[i]);
 					} else {
-						Context found = context.Find(id);
+						Context found = context.FindById(id);
 						// An id that cannot be resolved is dropped rather than replaced by null,
 						// so the rebuilt list can come out shorter and later entries shift down.
 						if (found != null && found is T) {
@@ -418,7 +418,7 @@ namespace Statistics {
 						if ((Context) item == null) {
 							ids[i, j] = -1;
 						} else {
-							ids[i, j] = item.Id;
+							ids[i, j] = item.EntityId;
 						}
 					}
 				}
@@ -436,7 +436,7 @@ namespace Statistics {
 						if (id == -1) {
 							items[i, j] = default(T);
 						} else {
-							T item = context.Find(id) as T;
+							T item = context.FindById(id) as T;
 							items[i, j] = item;
 						}
 					}

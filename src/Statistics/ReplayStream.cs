@@ -70,7 +70,7 @@ namespace Statistics {
                 replay.Initialize ();
                 replay.RunUntil (() => replay.GetReplay ().ClR, new GameTime (new TimeSpan (), new TimeSpan ()));
 
-                powerups = new LoadOptions (replay.GetWorld ().c<LevelBase> ());
+                powerups = new LoadOptions (replay.GetWorld ().FindEntity<LevelBase> ());
 
                 // A new stream is needed because the first one's buffer was used and nulled.
                 var stream2 = Create (raw, length, ignore);

@@ -102,7 +102,7 @@ namespace Statistics
                 case GameEngine.StatisticsType.MaxDistanceMedium:
                 case GameEngine.StatisticsType.MaxDistanceHard:
                 case GameEngine.StatisticsType.MaxDistanceHalloween:
-                    return MeasureUnit.Distance;
+                    return MeasureUnit.Meters;
                 case GameEngine.StatisticsType.TrainBurningDuration:
                 case GameEngine.StatisticsType.MaxCraftingWagonProductivityTime:
                 case GameEngine.StatisticsType.MaxCraftingWagonStallTime:
@@ -115,7 +115,7 @@ namespace Statistics
                 case GameEngine.StatisticsType.TimeInUnderwater:
                 case GameEngine.StatisticsType.TimeInMars:
                 case GameEngine.StatisticsType.TimeInShop:
-                    return MeasureUnit.Duration;
+                    return MeasureUnit.Seconds;
                 case GameEngine.StatisticsType.CowsInSpace:
                 case GameEngine.StatisticsType.BanditInHell:
                 case GameEngine.StatisticsType.BlobExtinguished:
@@ -151,7 +151,7 @@ namespace Statistics
                 case GameEngine.StatisticsType.BoltsSpent:
                     return MeasureUnit.Count;
                 default:
-                    return MeasureUnit.None;
+                    return MeasureUnit.Count;
             }
         }
     }
