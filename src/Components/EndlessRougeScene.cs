@@ -1184,7 +1184,7 @@ namespace Components
             int cars = ActiveBolt.GetCarCount();
             if (cars >= 5)
             {
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Max, cars, null, null);
             }
         }
 
@@ -1255,7 +1255,7 @@ namespace Components
                             train.HaltWagons();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
+                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Add, 1f, null, null);
                     }
                     else
                     {
@@ -1265,7 +1265,7 @@ namespace Components
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
+                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Add, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Max, GetActionCount(), null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Add, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())

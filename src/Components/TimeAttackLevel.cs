@@ -1253,7 +1253,7 @@ namespace Components
 			if (Board3.IsReversed() && !statsReported)
 			{
 				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TimeAttackScore, StatisticsCategory.Max, (float)GetActionCount(), null, null);
-				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TimeAttackRunsFinished, StatisticsCategory.Total, 1f, null, null);
+				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TimeAttackRunsFinished, StatisticsCategory.Add, 1f, null, null);
 				statsReported = true;
 			}
 			return Board3.AllWagonsReady();

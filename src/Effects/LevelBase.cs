@@ -342,7 +342,7 @@ namespace Effects
             this.weatherTimer.Reset(true);
             this.ActionQueue = new MessagePump();
             // The lobby receives the save code even when it is null.
-            GameContext.GetCurrent().GetLobby().CurrentSaveCode = saveCode;
+            GameContext.GetCurrent().GetLobby().CurrentLevel = saveCode;
             this.statisticsTimer.Start();
         }
 
@@ -624,7 +624,7 @@ namespace Effects
                                 break;
                         }
                     }
-                    StatisticsUpdate.Schedule(this, statisticsType, StatisticsCategory.Total, 5f, null, null);
+                    StatisticsUpdate.Schedule(this, statisticsType, StatisticsCategory.Add, 5f, null, null);
                 }
             }
         }
@@ -898,9 +898,9 @@ namespace Effects
 
         protected float GetWeatherTime()
         {
-            if (GameContext.GetCurrent().GetLobby().IsTimeSynced())
+            if (GameContext.GetCurrent().GetReplayRecorder().Synced)
             {
-                return GameContext.GetCurrent().GetLobby().GetTimeOffset();
+                return (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime;
             }
             return 0f;
         }
@@ -914,14 +914,14 @@ namespace Effects
                 this.progress = this.GetBaseValue();
                 this.ValueStore.Remove(this);
             }
-            // With chat enabled, the lobby's time offset is added to the camera scroll speed.
+            // With chat enabled, the synced clock time is added to the camera scroll speed.
             if (GameContext.GetCurrent().GetEnableChat())
             {
-                GameContext.GetCurrent().GetViewManager().Camera().SetScrollSpeed(this.GetBaseValue() + GameContext.GetCurrent().GetLobby().GetTimeOffset());
+                GameContext.GetCurrent().GetViewManager().Camera.SetScrollSpeed(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
             }
             else
             {
-                GameContext.GetCurrent().GetViewManager().Camera().SetScrollSpeed(this.GetBaseValue());
+                GameContext.GetCurrent().GetViewManager().Camera.SetScrollSpeed(this.GetBaseValue());
             }
         }
 

@@ -49,7 +49,7 @@ namespace Effects
 			bool hasModified = false;
 			if (rule == StatisticsCategory.Max)
 			{
-				if (GameContext.GetCurrent().GetGameEvents().GetStatisticValue(statisticsType) < value)
+				if (GameContext.GetCurrent().GetGameEvents().GetMax(statisticsType) < value)
 				{
 					hasModified = true;
 				}
@@ -62,7 +62,7 @@ namespace Effects
 			}
 			else if (rule == StatisticsCategory.Set)
 			{
-				if (GameContext.GetCurrent().GetGameEvents().ValueDiffers(statisticsType, value, 0f))
+				if (GameContext.GetCurrent().GetGameEvents().GetMax(statisticsType) != value)
 				{
 					hasModified = true;
 				}
@@ -107,19 +107,19 @@ namespace Effects
 					switch (debugData.Operation)
 					{
 						case StatisticsCategory.Add:
-							GameContext.GetCurrent().GetGameEvents().AddStatistic(debugData.Statistic, debugData.Amount);
+							GameContext.GetCurrent().GetGameEvents().UpdateGlobalAdd(debugData.Statistic, debugData.Amount);
 							if (!IsMenuLevel)
-								GameContext.GetCurrent().GetLobby().AddStatistic(debugData.Statistic, debugData.Amount);
+								GameContext.GetCurrent().GetMenuController().AddStatistic(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Max:
-							GameContext.GetCurrent().GetGameEvents().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
+							GameContext.GetCurrent().GetGameEvents().UpdateGlobalMax(debugData.Statistic, debugData.Amount);
 							if (!IsMenuLevel)
-								GameContext.GetCurrent().GetLobby().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
+								GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Set:
-							GameContext.GetCurrent().GetGameEvents().SetStatistic(debugData.Statistic, debugData.Amount);
+							GameContext.GetCurrent().GetGameEvents().SetGlobal(debugData.Statistic, debugData.Amount);
 							if (!IsMenuLevel)
-								GameContext.GetCurrent().GetLobby().SetStatistic(debugData.Statistic, debugData.Amount);
+								GameContext.GetCurrent().GetMenuController().SetStatistic(debugData.Statistic, debugData.Amount);
 							break;
 					}
 				} else
@@ -129,19 +129,19 @@ namespace Effects
 						case StatisticsCategory.Add:
 							// Per-spot updates are recorded at that spot for the run, but the
 							// saved progress gets only the plain total.
-							GameContext.GetCurrent().GetGameEvents().AddStatistic(debugData.Target, debugData.Statistic, debugData.Amount);
+							GameContext.GetCurrent().GetGameEvents().UpdateAddAtKey(debugData.Target, debugData.Statistic, debugData.Amount);
 							if (!IsMenuLevel)
-								GameContext.GetCurrent().GetLobby().AddStatistic(debugData.Statistic, debugData.Amount);
+								GameContext.GetCurrent().GetMenuController().AddStatistic(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Max:
-							GameContext.GetCurrent().GetGameEvents().SetStatisticIfHigher(debugData.Target, debugData.Statistic, debugData.Amount);
+							GameContext.GetCurrent().GetGameEvents().UpdateMaxAtKey(debugData.Target, debugData.Statistic, debugData.Amount);
 							if (!IsMenuLevel)
-								GameContext.GetCurrent().GetLobby().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
+								GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Set:
-							GameContext.GetCurrent().GetGameEvents().SetStatistic(debugData.Target, debugData.Statistic, debugData.Amount);
+							GameContext.GetCurrent().GetGameEvents().SetAtKey(debugData.Target, debugData.Statistic, debugData.Amount);
 							if (!IsMenuLevel)
-								GameContext.GetCurrent().GetLobby().SetStatistic(debugData.Statistic, debugData.Amount);
+								GameContext.GetCurrent().GetMenuController().SetStatistic(debugData.Statistic, debugData.Amount);
 							break;
 					}
 				}
@@ -152,7 +152,7 @@ namespace Effects
 			{
 				if (debugData.Statistic == GameEngine.StatisticsType.StationReachedEndless || debugData.Statistic == GameEngine.StatisticsType.StationReachedQuick || debugData.Statistic == GameEngine.StatisticsType.StationReachedVersus)
 				{
-					ProgressSaveData progress = GameContext.GetCurrent().GetLobby();
+					ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
 
 					if (progress.CanLevelUp() && !GameContext.GetCurrent().GetIsPaused())
 					{
@@ -163,7 +163,7 @@ namespace Effects
 				}
 				else if (debugData.Statistic == GameEngine.StatisticsType.MaxDistanceHalloween && debugData.Amount >= 120f)
 				{
-					ProgressSaveData progress2 = GameContext.GetCurrent().GetLobby();
+					ProgressSaveData progress2 = GameContext.GetCurrent().GetMenuController();
 					// The seen list prevents repeat notices, and it is saved at once so the unlock
 					// persists.
 					if (!progress2.seenIds.Contains(40) && !GameContext.GetCurrent().GetIsPaused())
@@ -173,10 +173,10 @@ namespace Effects
 						NotificationPopup.ShowNewCharacter(40);
 					}
 				}
-				else if (debugData.Statistic == GameEngine.StatisticsType.KilledSnowmans && GameContext.GetCurrent().GetLobby().GetStatisticValue(GameEngine.StatisticsType.KilledSnowmans) >= 20f && !GameContext.GetCurrent().GetLobby().seenIds.Contains(42) && !GameContext.GetCurrent().GetIsPaused())
+				else if (debugData.Statistic == GameEngine.StatisticsType.KilledSnowmans && GameContext.GetCurrent().GetMenuController().GetStatisticValue(GameEngine.StatisticsType.KilledSnowmans) >= 20f && !GameContext.GetCurrent().GetMenuController().seenIds.Contains(42) && !GameContext.GetCurrent().GetIsPaused())
 				{
-					GameContext.GetCurrent().GetLobby().seenIds.Add(42);
-					GameContext.GetCurrent().GetLobby().SaveProgress();
+					GameContext.GetCurrent().GetMenuController().seenIds.Add(42);
+					GameContext.GetCurrent().GetMenuController().SaveProgress();
 					NotificationPopup.ShowNewCharacter(42);
 				}
 			}

@@ -363,7 +363,7 @@ namespace Entities
             lastSendTime = sendTime;
 
             replicationTime = new Microsoft.Xna.Framework.GameTime(TimeSpan.FromMilliseconds(sendTime), gameTime.ElapsedGameTime);
-            GameContext.GetCurrent().GetLobby().ReplicationTime = sendTime;
+            GameContext.GetCurrent().GetReplayRecorder().ReplicationTime = sendTime;
 
             // Both timers add up frame time in milliseconds and are reset where their interval
             // fires.

@@ -141,7 +141,7 @@ namespace Gameplay
 			if (Cooldown.IsExpired && !statisticsReported && thrower != null)
 			{
 				statisticsReported = true;
-				StatisticsUpdate.Schedule(this, StatisticsType.DynamiteExploded, StatisticsCategory.Sum, 1f, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.DynamiteExploded, StatisticsCategory.Add, 1f, thrower);
 			}
 		}
 
@@ -280,19 +280,19 @@ namespace Gameplay
 			}
 			if (duckCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.DucksBlownUp, StatisticsCategory.Sum, duckCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.DucksBlownUp, StatisticsCategory.Add, duckCount, thrower);
 			}
 			if (creatureCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.AnimalsBlownUp, StatisticsCategory.Sum, creatureCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.AnimalsBlownUp, StatisticsCategory.Add, creatureCount, thrower);
 			}
 			if (treeCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.TreesBlownUp, StatisticsCategory.Sum, treeCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.TreesBlownUp, StatisticsCategory.Add, treeCount, thrower);
 			}
 			if (rockCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.RocksBlownUp, StatisticsCategory.Sum, rockCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.RocksBlownUp, StatisticsCategory.Add, rockCount, thrower);
 			}
 			if (speciesCount > 0)
 			{
@@ -300,7 +300,7 @@ namespace Gameplay
 			}
 			if (snowmanCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.SnowmenBlownUp, StatisticsCategory.Sum, snowmanCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.SnowmenBlownUp, StatisticsCategory.Add, snowmanCount, thrower);
 			}
 			AddChild(new DynamiteBlast(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> hit in hits)

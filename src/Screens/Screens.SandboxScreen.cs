@@ -991,13 +991,13 @@ namespace Screens
 								train.Halt();
 							}
 							Board2.RecordHeadSpeed();
-							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepCrushed, StatisticsCategory.General, 1f, null, null);
+							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepCrushed, StatisticsCategory.Add, 1f, null, null);
 						}
 						else
 						{
 							SetPhase(PhaseKind.Building);
 							Board2.RecordHeadSpeed();
-							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepExtractedAlive, StatisticsCategory.General, 1f, null, null);
+							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepExtractedAlive, StatisticsCategory.Add, 1f, null, null);
 						}
 						SetIsActive(true);
 					}

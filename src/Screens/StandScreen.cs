@@ -356,7 +356,7 @@ namespace Screens
 		public void ResetStand()
 		{
 			this.SetStoppedFlag(false);
-			StatisticsUpdate.Schedule(this, StatisticsType.BoltsSpent, StatisticsCategory.Sum, (float)this.spent, null, null);
+			StatisticsUpdate.Schedule(this, StatisticsType.BoltsSpent, StatisticsCategory.Add, (float)this.spent, null, null);
 			// Unspent points carry over: the new level becomes level minus spent, before pieces
 			// are cleared and spent is recounted.
 			this.SetLevel(this.GetFreeSpace());

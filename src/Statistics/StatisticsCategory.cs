@@ -3,12 +3,13 @@ using ms = global::System;
 namespace Statistics
 {
     /// <summary>
-    /// The scope a statistic is kept in: global, per player or per session.
+    /// How a scheduled statistics update changes the value: adds to it, keeps the higher one, or
+    /// sets it.
     /// </summary>
     public enum StatisticsCategory : int
     {
-        Global,
-        Player,
-        Session,
+        Add,
+        Max,
+        Set,
     }
 }

@@ -354,7 +354,7 @@ namespace Wagons
 						tree.ChopOnce();
 						if (tree.IsFullyChopped)
 						{
-							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.awD, 1f, null, null);
+							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.Add, 1f, null, null);
 						}
 					}
 					else if (ObjectLookup.TryCast<ObjectProperty, IEntity>(entity, out rock))
@@ -362,7 +362,7 @@ namespace Wagons
 						rock.Mine();
 						if (rock.IsDepleted)
 						{
-							StatisticsUpdate.Schedule(this, StatisticsType.WagonRockMined, StatisticsCategory.awD, 1f, null, null);
+							StatisticsUpdate.Schedule(this, StatisticsType.WagonRockMined, StatisticsCategory.Add, 1f, null, null);
 						}
 					}
 				}

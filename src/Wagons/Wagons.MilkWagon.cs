@@ -452,9 +452,9 @@ namespace Wagons
 					AttachPassengers();
 
 					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalsInMilkWagon,
-						StatisticsCategory.Highest, passengers.Count, null, null);
+						StatisticsCategory.Max, passengers.Count, null, null);
 					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalSpeciesInMilkWagon,
-						StatisticsCategory.Highest, CountSpecies(), null, null);
+						StatisticsCategory.Max, CountSpecies(), null, null);
 
 					return true;
 				}

@@ -134,7 +134,7 @@ namespace Wagons2
 			base.OnActionStarted(context, worker, target);
 			((object)target as Gameplay.Breakable).ApplyState(false);
 			base.ShowTooltip("sfx_blob_stone", (string)null);
-			global::Effects.StatisticsUpdate.Schedule((Scripting.Context)this, GameEngine.StatisticsType.StonesFed, global::Statistics.StatisticsCategory.awD, 1f, worker, (int[])null);
+			global::Effects.StatisticsUpdate.Schedule((Scripting.Context)this, GameEngine.StatisticsType.StonesFed, global::Statistics.StatisticsCategory.Add, 1f, worker, (int[])null);
 		}
 		public void SetLeader ( Game.Terrain.PhysicsBody body ) {
 			leader = body;
