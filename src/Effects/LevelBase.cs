@@ -121,7 +121,7 @@ namespace Effects
 
         private int processedPartCount;
 
-        private Mode difficulty;
+        private Contracts.Mode difficulty;
 
         protected int ActionIndex;
 
@@ -297,7 +297,7 @@ namespace Effects
             this.ValueStore = LqFactory.Create<float>(Priority.High, level => (level as LevelBase).progress, (level, value) => (level as LevelBase).progress = value);
             this.ModeStore = LqFactory.Create<SaveCode>(Priority.High, level => (level as LevelBase).GameMode, new ItemHandler<SaveCode>(this.ApplySaveCode));
             // DayTimer must already exist here; it is built in the constructor.
-            this.TimerStore = this.DayTimer.Sampler();
+            this.TimerStore = this.DayTimer.Sampler;
             this.TerrainStore = LqFactory.Create<byte>(Priority.High, level => (byte)(level as LevelBase).Biome, (level, value) => (level as LevelBase).SetBiome((Kind)value));
             this.StepStore = LqFactory.Create<int>(Priority.High, level => (level as LevelBase).GetActionCounter(), (level, value) => (level as LevelBase).SetActionCounter(value));
             this.BoardStore = NetSerializers.CreateSender<TextWidget>(Priority.High, level => (level as LevelBase).Board, (level, value) => (level as LevelBase).Board = value, new Func<int, Context>(this.FindById));
@@ -481,7 +481,7 @@ namespace Effects
             // The start timer begins only once. It needs trains, a checkpoint that has finished,
             // and no active goal. WeatherTriggered stays true afterwards, which blocks a restart
             // after the timer stops.
-            if (this.Map.Tracks.Count > 0 && !this.WeatherTriggered && !this.DayTimer.IsRunning() && this.Checkpoint != null && !this.Checkpoint.IsActive && (this.Goal == null || !this.Goal.IsActive))
+            if (this.Map.Tracks.Count > 0 && !this.WeatherTriggered && !this.DayTimer.IsRunning && this.Checkpoint != null && !this.Checkpoint.IsActive && (this.Goal == null || !this.Goal.IsActive))
             {
                 this.WeatherTriggered = true;
                 this.DayTimer.Start();
@@ -490,7 +490,7 @@ namespace Effects
                     train.ReleaseBrakes();
                 }
             }
-            else if (this.DayTimer.IsExpired())
+            else if (this.DayTimer.IsExpired)
             {
                 foreach (Train train in this.Map.Tracks)
                 {
@@ -498,7 +498,7 @@ namespace Effects
                 }
                 this.DayTimer.Stop();
             }
-            else if (this.DayTimer.IsRunning())
+            else if (this.DayTimer.IsRunning)
             {
                 this.WeatherTriggered = true;
                 this.DayTimer.ApplyState(context);
@@ -520,13 +520,13 @@ namespace Effects
                 score = Math.Max(this.GetScore(0), this.GetScore(1));
             }
             // The current distance is scheduled only when it differs from the stored statistic.
-            if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.CurrentDistance) != score)
+            if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.CurrentDistance) != score)
             {
-                StatisticsUpdate.Schedule(this, StatisticsType.CurrentDistance, StatisticsCategory.Current, (float)score, null, null);
+                StatisticsUpdate.Schedule(this, StatisticsType.CurrentDistance, StatisticsCategory.Set, (float)score, null, null);
             }
             if (this.CanLogStatistics())
             {
-                StatisticsUpdate.Schedule(this, StatisticsType.CurrentStars, StatisticsCategory.Best, (float)score, null, null);
+                StatisticsUpdate.Schedule(this, StatisticsType.MaxDistance, StatisticsCategory.Max, (float)score, null, null);
             }
             if (this.GetModeSetting() != null)
             {
@@ -535,33 +535,33 @@ namespace Effects
                 switch (this.GetModeSetting().GetVariant())
                 {
                     case Mode.Option0:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceEasy) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceEasy) < score)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceEasy, StatisticsCategory.Best, (float)score, null, null);
+                            StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceEasy, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
                     case Mode.Option1:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceMedium) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceMedium) < score)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceMedium, StatisticsCategory.Best, (float)score, null, null);
+                            StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceMedium, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
                     case Mode.Option2:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceHard) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceHard) < score)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceHard, StatisticsCategory.Best, (float)score, null, null);
+                            StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceHard, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
                     case Mode.Option4:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceInsane) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceExtreme) < score)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceInsane, StatisticsCategory.Best, (float)score, null, null);
+                            StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceExtreme, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
                     case Mode.Option3:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceBots) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceKids) < score)
                         {
-                            StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceBots, StatisticsCategory.Best, (float)score, null, null);
+                            StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceKids, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
                     default:
@@ -585,7 +585,7 @@ namespace Effects
             this.statisticsTimer.ApplyState(context);
             // Every 5 s, 5 is added to the time statistic for the shop or for the lead train's
             // biome. A biome without a case schedules StatisticsType.None.
-            if (this.statisticsTimer.IsExpired())
+            if (this.statisticsTimer.IsExpired)
             {
                 this.statisticsTimer.Start();
                 if (context.Input.Tracks.Count > 0)
@@ -651,12 +651,12 @@ namespace Effects
             {
                 return true;
             }
-            return !this.DayTimer.IsRunning();
+            return !this.DayTimer.IsRunning;
         }
 
         protected virtual void UpdateMusic(UpdateContext context)
         {
-            float cameraX = GameContext.GetCurrent().GetViewManager().Camera().GetScrollX();
+            float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetScrollX();
             Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
             if (GameContext.GetCurrent().GetViewManager().IsInShop(focus))
@@ -785,7 +785,7 @@ namespace Effects
             Binding sky = Binding.Option0;
             // The weather timer is 22 s long. On expiry it asks for the sky value Option1 and
             // stops the precipitation sound.
-            if (this.weatherTimer.IsExpired())
+            if (this.weatherTimer.IsExpired)
             {
                 sky = Binding.Option1;
                 this.weatherTimer.Stop();
@@ -1126,7 +1126,7 @@ namespace Effects
             this.TerrainStore.Remove(this);
         }
 
-        protected void SetDifficulty(Mode mode)
+        protected void SetDifficulty(Contracts.Mode mode)
         {
             this.difficulty = mode;
         }

@@ -239,7 +239,7 @@ namespace Effects {
             }
 
             // At most one hazard per expiry; the timer is stopped and restarted later below.
-            if (spawnTimer.IsExpired()) {
+            if (spawnTimer.IsExpired) {
                 var direction = new Vector3((float)random.NextDouble(), 0f, -1f);
                 Vector3 target;
                 if (TryPickTarget(direction, train.GetHeadPosition().X, context.Input, out target)) {
@@ -253,7 +253,7 @@ namespace Effects {
             }
 
             // The timer only runs once the head has entered this map part.
-            if (train.GetHeadPosition().X > map.OffsetX && !spawnTimer.IsRunning()) {
+            if (train.GetHeadPosition().X > map.OffsetX && !spawnTimer.IsRunning) {
                 spawnTimer.Start();
             }
 

@@ -1365,7 +1365,7 @@ namespace Effects
                 {
                     StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.Add, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
-                    timer.Elapsed(timer.Elapsed - 1f);
+                    timer.Elapsed = timer.Elapsed - 1f;
                     // Returning here skips nothing else, because the burn block is the last step
                     // of the update.
                     return;
