@@ -107,7 +107,7 @@ namespace Interop2 {
                 // The debug text is drawn in world space and moves with a sine wave of period
                 // about 4.4 seconds (2π × 700 ms).
                 renderer.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha * (float) Math.Sin(gameTime.TotalGameTime.TotalMilliseconds / 700.0));
-                renderer.Batcher.DrawStringAligned("press any button to continue", new Vector2(1600f, 625f), Vector2.Zero, this.aXG.b(), 0.8f,
+                renderer.Batcher.DrawStringAligned("press any button to continue", new Vector2(1600f, 625f), Vector2.Zero, this.font, 0.8f,
                     Axis.Option2);
                 renderer.Batcher.EndWorldSpace();
             }

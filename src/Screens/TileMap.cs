@@ -278,7 +278,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			for (int y = 0; y < GetHeight(); ++y) {
 				if (!tiles[x, y].IsHighlighted || !tiles[x, y].IsSelected) {
 					if (tiles[x, y] is IStatisticsSink sink)
-						sink.SetCells(GetNeighbors(x, y), GetHeight());
+						sink.UpdateNeighbors(GetNeighbors(x, y), GetHeight());
 					tiles[x, y].Attach();
 				}
 			}

@@ -8,6 +8,10 @@ namespace Statistics
     /// </summary>
     internal interface IStatisticsProvider
     {
-        void Provide(Contracts.Actor actor, Profiles.Profile profile, Boolean includeLocal, Boolean includeRemote, Int32 count);
+        /// <summary>
+        /// The thing standing on this ground, or null.
+        /// </summary>
+        Components.SceneObject GetEntity();
+        void Configure(Contracts.TileNeighbors neighbors, Profiles.FlagSet flags, Boolean leftEdge, Boolean bottomEdge, Int32 height);
     }
 }

@@ -8,6 +8,6 @@ namespace Statistics
     /// </summary>
     internal interface IStatisticsSink
     {
-        void Record(Contracts.Actor actor, Int32 amount);
+        void UpdateNeighbors(Contracts.TileNeighbors neighbors, Int32 height);
     }
 }
