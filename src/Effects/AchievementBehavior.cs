@@ -39,12 +39,12 @@ namespace Effects
 			{
 				((AchievementBehavior)entity).achievementId = (AchievementID)value;
 			});
-			// The trigger is sent as an entity reference and resolved back through FindEntity on
+			// The trigger is sent as an entity reference and resolved back through FindById on
 			// the receiving side.
 			triggerChannel = NetSerializers.CreateSender(Priority.Medium, (Context entity) => ((AchievementBehavior)entity).trigger, delegate(Context entity, Worker value)
 			{
 				((AchievementBehavior)entity).trigger = value;
-			}, (int id) => FindEntity(id));
+			}, (int id) => FindById(id));
 		}
 
 		public AchievementBehavior(AchievementID achievementId, Worker trigger = null)

@@ -35,7 +35,7 @@ namespace Effects
 			link = NetSerializers.CreateSender(Priority.High, (Context entity) => ((ActorBehavior)entity).owner, delegate(Context entity, SceneObject value)
 			{
 				((ActorBehavior)entity).owner = value;
-			}, (int id) => FindEntity(id));
+			}, (int id) => FindById(id));
 		}
 
 		public ActorBehavior(SceneObject owner)
