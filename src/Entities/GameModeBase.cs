@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Callbacks;
+using Contracts;
 using Gameplay;
 using Layout;
 using Microsoft.Xna.Framework;
 using Presentation;
+using Rendering;
 using Profiles;
 using Protocols;
 using Scripting;
@@ -18,7 +20,7 @@ namespace Entities
 	/// stand on) in BuildItems, runs a back or start handler on the menu buttons, and hands over
 	/// to the next screen with NavigateTo.
 	/// </summary>
-	public abstract class GameModeBase : SceneNode, IMovement
+	public abstract class GameModeBase : SceneNode, IMovement, IRenderContext
 	{
 		protected GameModeBase(Switch state) : base(state)
 		{
@@ -91,6 +93,32 @@ namespace Entities
 					return;
 				}
 			}
+		}
+
+		/// <summary>
+		/// The hint under the menu: a note on the button a worker stands on, or the screen's own
+		/// hint (ResetHint).
+		/// </summary>
+		protected Hint hintLabel = new Hint(new Vector2(12f, 1.5f), false);
+
+		/// <summary>
+		/// Back to the screen's own hint: the join prompt while another player may still join
+		/// (fewer than four workers on the map), else none.
+		/// </summary>
+		public void ResetHint(TrackMap input)
+		{
+			bool canJoin = CanAcceptPlayers() && input != null && input.GetUnits().Count < 4;
+			hintLabel.SetText(canJoin ? Strings.GetText(Strings.Instance.PressBtnToJoin) : "");
+			hintLabel.SetVisible(canJoin);
+		}
+
+		/// <summary>
+		/// Draws the hint below the screen's buttons.
+		/// </summary>
+		public void Prepare(Interop2.FrameContext frame)
+		{
+			hintLabel.SetPosition(Position2 + new Vector3(-6f, -6f, 0f));
+			hintLabel.Draw(frame);
 		}
 
 		/// <summary>

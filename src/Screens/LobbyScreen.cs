@@ -1105,7 +1105,7 @@ namespace Screens
             if ((saveButton == null || !saveButton.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal)) && (!this.IsHost || this.savegame == null || this.savegame.Item2 == null || string.IsNullOrEmpty(this.savegame.Item1) || stands == null || !stands.HasAnyPlayerOnStands(context))) {
                 if (!this.canShowHint) {
                     this.canShowHint = true;
-                    this.ClearHint(context.Input);
+                    this.ResetHint(context.Input);
                 }
             } else if (this.canShowHint) {
                 if (GameContext.EnableReplays) {

@@ -61,7 +61,7 @@ namespace Screens
                 if (!stupidControllerUserWarned)
                 {
                     hintLabel.SetText(Strings.GetText(Strings.Instance.HighscoresFullVersionOnly));
-                    hintLabel.Panel.Show();
+                    hintLabel.SetVisible(true);
                     stupidControllerUserWarned = true;
                 }
             }
@@ -70,7 +70,7 @@ namespace Screens
                 if (!stupidControllerUserWarned)
                 {
                     hintLabel.SetText(Strings.GetText(Strings.Instance.AchievementsOnlyInFullVersion));
-                    hintLabel.Panel.Show();
+                    hintLabel.SetVisible(true);
                     stupidControllerUserWarned = true;
                 }
             }

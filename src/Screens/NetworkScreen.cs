@@ -42,7 +42,7 @@ namespace Screens
 				{
 					onlineBlocked = true;
 					hintLabel.SetText(Strings.GetText(Strings.Instance.OnlineFullVersionOnly));
-					hintLabel.Panel.Show();
+					hintLabel.SetVisible(true);
 				}
 			}
 			else if (onlineBlocked)

@@ -54,7 +54,7 @@ namespace Screens {
 					this.ResetHint(context.Input);
 				} else {
 					hintLabel.SetText(Strings.GetText(shownHint));
-					hintLabel.Panel.Show();
+					hintLabel.SetVisible(true);
 				}
 			}
 		}

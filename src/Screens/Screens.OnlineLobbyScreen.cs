@@ -163,14 +163,14 @@ namespace Screens {
 			if (timeAttackButton != null) {
 				// When the time attack button is hovered, its description goes to hintLabel. Otherwise
 				// the default hint is restored from input.
-				if (timeAttackButton.GetTextBox().A(context.Input.GetUnits(), null) != null) {
+				if (timeAttackButton.GetTextBox().FindInside(context.Input.GetUnits(), null) != null) {
 					hintLabel?.SetText(Strings.GetText(Strings.Instance.TimeAttackModeDescription3));
-					hintLabel?.Panel.Show();
+					hintLabel?.SetVisible(true);
 				} else {
 					ResetHint(context.Input);
 				}
 			}
-			randomMatchButton.GetTextBox().A(context.Input.GetUnits(), null);
+			randomMatchButton.GetTextBox().FindInside(context.Input.GetUnits(), null);
 		}
 		/// <summary>
 		/// Shows a "connecting" popup first. The region menu opens only when the active screen
