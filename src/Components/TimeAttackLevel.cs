@@ -229,26 +229,26 @@ namespace Components
 		public override void Initialize()
 		{
 			base.Initialize();
-			ClockSync = RoundClock.Sampler();
+			ClockSync = RoundClock.Sampler;
 			ScoreSync = LqFactory.Create<int>(Priority.High, context => (context as TimeAttackLevel).StartColumn, SetStartColumn);
-			PieceSync = NetSerializers.CreateReference<Train>(Priority.High, context => (context as TimeAttackLevel).Board3, (context, value) =>
+			PieceSync = NetSerializers.CreateSender<Train>(Priority.High, context => (context as TimeAttackLevel).Board3, (context, value) =>
 			{
 				TimeAttackLevel level = context as TimeAttackLevel;
 				level.Board3 = value;
 				level.ConfigureBoard();
 			}, FindById);
-			TrackSync = NetSerializers.CreateReference<Breakable>(Priority.High, context => (context as TimeAttackLevel).CenterGate, (context, value) => (context as TimeAttackLevel).CenterGate = value, FindById);
-			GateSync = NetSerializers.CreateReference<Rock>(Priority.High, context => (context as TimeAttackLevel).LeftGate, (context, value) => (context as TimeAttackLevel).LeftGate = value, FindById);
-			CounterSync = NetSerializers.CreateReference<Barrel>(Priority.High, context => (context as TimeAttackLevel).RightGate, (context, value) => (context as TimeAttackLevel).RightGate = value, FindById);
+			TrackSync = NetSerializers.CreateSender<Breakable>(Priority.High, context => (context as TimeAttackLevel).CenterGate, (context, value) => (context as TimeAttackLevel).CenterGate = value, FindById);
+			GateSync = NetSerializers.CreateSender<Rock>(Priority.High, context => (context as TimeAttackLevel).LeftGate, (context, value) => (context as TimeAttackLevel).LeftGate = value, FindById);
+			CounterSync = NetSerializers.CreateSender<Barrel>(Priority.High, context => (context as TimeAttackLevel).RightGate, (context, value) => (context as TimeAttackLevel).RightGate = value, FindById);
 			// Reference senders resolve objects by context on receipt. Their setters write the
 			// backing fields directly, so a received value is not sent back again.
-			BlockSync = NetSerializers.CreateReference<TrackPiece>(Priority.High, context => (context as TimeAttackLevel).pendingBlock, (context, value) => (context as TimeAttackLevel).pendingBlock = value, FindById);
+			BlockSync = NetSerializers.CreateSender<TrackPiece>(Priority.High, context => (context as TimeAttackLevel).pendingBlock, (context, value) => (context as TimeAttackLevel).pendingBlock = value, FindById);
 			ModeSync = LqFactory.Create<byte>(Priority.High, context => (byte)(context as TimeAttackLevel).state, (context, value) => (context as TimeAttackLevel).state = (PlayState)value);
 			PauseSync = LqFactory.Create<bool>(Priority.High, context => (context as TimeAttackLevel).paused, (context, value) => (context as TimeAttackLevel).paused = value);
-			BonusSync = NetSerializers.CreateReference<ScrollingActionPanel>(Priority.High, context => (context as TimeAttackLevel).ActiveTool, (context, value) => (context as TimeAttackLevel).ActiveTool = value, FindById);
-			LevelSync = NetSerializers.CreateReference<ProjectedSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).projectedGauge, (context, value) => (context as TimeAttackLevel).projectedGauge = value, FindById);
-			TimerSync = NetSerializers.CreateReference<TimeGauge>(Priority.High, context => (context as TimeAttackLevel).timeGauge, (context, value) => (context as TimeAttackLevel).timeGauge = value, FindById);
-			StreakSync = NetSerializers.CreateReference<MiningSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).miningGauge, (context, value) => (context as TimeAttackLevel).miningGauge = value, FindById);
+			BonusSync = NetSerializers.CreateSender<ScrollingActionPanel>(Priority.High, context => (context as TimeAttackLevel).ActiveTool, (context, value) => (context as TimeAttackLevel).ActiveTool = value, FindById);
+			LevelSync = NetSerializers.CreateSender<ProjectedSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).projectedGauge, (context, value) => (context as TimeAttackLevel).projectedGauge = value, FindById);
+			TimerSync = NetSerializers.CreateSender<TimeGauge>(Priority.High, context => (context as TimeAttackLevel).timeGauge, (context, value) => (context as TimeAttackLevel).timeGauge = value, FindById);
+			StreakSync = NetSerializers.CreateSender<MiningSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).miningGauge, (context, value) => (context as TimeAttackLevel).miningGauge = value, FindById);
 			DifficultySync = LqFactory.Create<float>(Priority.High, context => (context as TimeAttackLevel).SpeedMultiplier, SetSpeedMultiplier);
 		}
 
@@ -506,7 +506,7 @@ namespace Components
 				{
 					itemTable.Add(ItemKind.Heater);
 				}
-				if ((GetModeSetting().GetSeed() & 1u) != 0u && GameContext.GetCurrent().GetSettings().GetFlag("SupporterWagon", false) && GameContext.GetUseDebugCamera())
+				if ((GetModeSetting().GetSeed() & 1u) != 0u && GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
 				{
 					itemTable.Add(ItemKind.Supporter);
 				}
@@ -572,7 +572,7 @@ namespace Components
 			ModeStore.Remove(this);
 			builder.SetVerbose(true);
 			builder.SetSymmetric(true);
-			builder.Style = Mode.Option0;
+			builder.Style = Contracts.Mode.Option0;
 			QueueAction(builder);
 		}
 
@@ -640,7 +640,7 @@ namespace Components
 			}
 			if (timeGauge != null)
 			{
-				int seconds = (int)RoundClock.Remaining();
+				int seconds = (int)RoundClock.Remaining;
 				timeGauge.RemainingSeconds = seconds;
 			}
 			if (miningGauge != null)
@@ -765,11 +765,11 @@ namespace Components
 			// The multiplier is recomputed at most once every SpeedUpdateInterval frames and only
 			// while the round clock runs; in between it keeps its last value.
 			speedUpdateTimer--;
-			if (speedUpdateTimer <= 0 && RoundClock.IsRunning())
+			if (speedUpdateTimer <= 0 && RoundClock.IsRunning)
 			{
 				// Remaining time is clamped at zero so the last band never pushes the multiplier
 				// past 2.5.
-				float minutes = RoundClock.Remaining() / 60f;
+				float minutes = RoundClock.Remaining / 60f;
 				if (minutes < 0f)
 				{
 					minutes = 0f;
@@ -842,7 +842,7 @@ namespace Components
 				}
 				break;
 			case PlayState.Waiting:
-				if (!DayTimer.IsRunning())
+				if (!DayTimer.IsRunning)
 				{
 					Board3.SetTargetSpeed(0f);
 					DayTimer.Stop();
@@ -957,7 +957,7 @@ namespace Components
 			// When the remaining time falls to the default delay, the level switches to its final
 			// phase. Restarting DayTimer begins the end sequence that Waiting checks in
 			// UpdateRunning and ApplyFrame.
-			if (RoundClock.Remaining() <= GetDefaultDelay() && State == PlayState.Running)
+			if (RoundClock.Remaining <= GetDefaultDelay() && State == PlayState.Running)
 			{
 				State = PlayState.Waiting;
 				DayTimer.Stop();
@@ -1032,7 +1032,7 @@ namespace Components
 		{
 			// Packs the distance into the low 16 bits and the round duration into the high bits;
 			// distances of 65536 or more wrap.
-			return (GetActionCounter() & 65535) | ((int)RoundClock.Duration() << 16);
+			return (GetActionCounter() & 65535) | ((int)RoundClock.Duration << 16);
 		}
 
 		/// <summary>
@@ -1388,7 +1388,7 @@ namespace Components
 			base.OnFrame(context);
 			// Refreshed before anything calls ComputeSpeed so the static speed formula sees this
 			// frame's clock.
-			remainingTime = RoundClock.Remaining();
+			remainingTime = RoundClock.Remaining;
 			RefreshWagons();
 			for (int i = 0; i < context.Input.GetWorkers().Count; i++)
 			{
@@ -1421,21 +1421,21 @@ namespace Components
 		{
 			base.ApplyFrame(context);
 			// The HUD is rebuilt only when the whole second or the distance changes.
-			if (lastRemainingSeconds != (int)RoundClock.Remaining() || GetActionCounter() != lastDistance)
+			if (lastRemainingSeconds != (int)RoundClock.Remaining || GetActionCounter() != lastDistance)
 			{
 				lastDistance = GetActionCounter();
-				lastRemainingSeconds = (int)RoundClock.Remaining();
+				lastRemainingSeconds = (int)RoundClock.Remaining;
 				RefreshHud();
 			}
 			if (State == PlayState.Waiting)
 			{
 				// The tender's effects stop in the last 7.75 seconds of the end timer and are
 				// applied once when the timer ends.
-				if (DayTimer.IsRunning() && DayTimer.Remaining() <= 7.75f)
+				if (DayTimer.IsRunning && DayTimer.Remaining <= 7.75f)
 				{
 					Board3.GetTender()?.StopEffects();
 				}
-				if (!effectsApplied && !DayTimer.IsRunning())
+				if (!effectsApplied && !DayTimer.IsRunning)
 				{
 					effectsApplied = true;
 					Board3.GetTender()?.ApplyTypeEffects();

@@ -269,10 +269,10 @@ namespace Discord
                     exception = exception.InnerException;
                 }
 
-                var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.c<LevelBase>();
+                var runningLevel = GameContext.GetCurrent()?.GetEntities()?.LastOrDefault()?.FindEntity<Effects.LevelBase>();
                 if (runningLevel != null)
                 {
-                    sb.AppendLine($"{runningLevel.GetModeSetting().ToString()}:{runningLevel.GetStartTicks()}:{runningLevel.Bo()}:{runningLevel.GetActionCount()}");
+                    sb.AppendLine($"{runningLevel.GetModeSetting().ToString()}:{runningLevel.GetStartTicks()}:{runningLevel.GetTick()}:{runningLevel.GetActionCount()}");
                 }
 
                 CrashHandler.WriteReport();
@@ -283,20 +283,20 @@ namespace Discord
                 files.Add(storageRoot + dumpID + ".txt");
                 // Writes the report text before the dumps, so the text survives even if dumping
                 // fails.
-                storage.MoveAsync(dumpID + ".txt", sb.ToString()).Wait();
+                storage.WriteText(dumpID + ".txt", sb.ToString()).Wait();
  
 
                 Console.WriteLine(sb.ToString());
 
-                // On the non-kL.BJn path a state dump is requested from the Mono runtime; on the
-                // kL.BJn path native minidumps are written.
-                if (!kL.BJn)
+                // Off Windows a state dump is requested from the Mono runtime; on Windows native
+                // minidumps are written.
+                if (!OperatingSystem.IsWindows())
                 {
                     var mono = Type.GetType("Mono.Runtime", false);
                     var dumpStateTotal = mono.GetMethod("DumpStateTotal", BindingFlags.NonPublic | BindingFlags.Static);
 
                     var stateDump = (Tuple<string, UInt64, UInt64>) dumpStateTotal.Invoke(null, new object[] { });
-                    Task.Run(async () => await storage.MoveAsync(dumpID + ".json", stateDump.Item1)).Wait();
+                    Task.Run(async () => await storage.WriteText(dumpID + ".json", stateDump.Item1)).Wait();
 
                     files.Add(storageRoot + dumpID + ".json");
                 }
@@ -324,13 +324,13 @@ namespace Discord
             // arrive as separate arguments.
             var argsString = string.Format("\"{0}\"", string.Join("\" \"", arguments.Select(argument => argument.Replace("\"", "\\\""))));
 
-            if (kL.BJn)
+            if (OperatingSystem.IsWindows())
                 Process.Start("UnrailedCrashDumper.exe", argsString);
             else
-            if (kL.BJO)
+            if (OperatingSystem.IsMacOS())
                 Process.Start("mac/UnrailedCrashDumper", argsString);
             else
-            if (kL.BJo)
+            if (OperatingSystem.IsLinux())
                 Process.Start("linux/UnrailedCrashDumper", argsString);
         }
 
@@ -352,7 +352,7 @@ namespace Discord
             {
                 foreach (var session in GameContext.GetCurrent().GetEntities())
                 {
-                    var saving = session.C<SaveManager>();
+                    var saving = session.GetSystem<SaveManager>();
                     if (saving != null)
                     {
                         // A failing save is logged, and dumping goes on with the next session.

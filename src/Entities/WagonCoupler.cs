@@ -28,7 +28,7 @@ namespace Entities
     {
       base.Initialize();
       // The wagon is synced as a reference, resolved on the receiving side through LookupContext.
-      wagonSync = NetSerializers.CreateReference(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
+      wagonSync = NetSerializers.CreateSender(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
     }
     public WagonCoupler(Wagon wagon) : base(Switch.On)
     {
@@ -42,25 +42,25 @@ namespace Entities
     {
       if (wagon != null && wagon.GetLayer() != null)
       {
-        if ((!IsReplica) && !(wagon is ActivatableEntity))
+        if ((!IsReplayed) && !(wagon is ActivatableEntity))
         {
           GameContext.GetCurrent().GetMenuController().Highlight(wagon.Thrust(), 0);
           GameContext.GetCurrent().GetMenuController().Refresh();
         }
         // Only the authoritative, active copy changes the train; replicas just receive the result.
-        if (IsActive && (!IsReplica) && (!((ShopItem)wagon).GetLayer()))
+        if (IsActive && (!IsReplayed) && (!((ShopItem)wagon).GetLayer()))
         {
           WagonBase newWagon = WagonBase.Create(wagon.Thrust());
-          newWagon.SetDrag(wagon.Drag());
+          newWagon.SetLevel(wagon.Drag());
           bool placed = false;
           if (wagon.GetLayer().GetTrain().HasSpace())
           {
             wagon.GetLayer().GetTrain().Insert(wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer()) + 1, newWagon);
             placed = true;
-            if (!IsReplica)
+            if (!IsReplayed)
             {
               // The last argument is false for an insert and true for a replace.
-              GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
+              GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
             }
           }
           else
@@ -71,9 +71,9 @@ namespace Entities
             {
               wagon.GetLayer().GetTrain().Replace(index, newWagon);
               placed = true;
-              if (!IsReplica)
+              if (!IsReplayed)
               {
-                GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
+                GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
               }
             }
           }

@@ -107,7 +107,7 @@ namespace Profiles {
             _replayRecorder = session.GetSystem<ReplayRecorder>();
             _lobby = GameApp.GetActiveScreen();
             _startedAsMaster = GameApp.GetActiveHost().GetIsConnected();
-            _levels = new EntityFilter<LevelBase>(session.GetEntities(), false, false);
+            _levels = new EntityFilter<LevelBase>(session.GetEntityManager(), false, false);
             _levels.Refresh();
             GameContext.GetCurrent().GetGameEvents().SetSortOrder(SortOrder.InGame);
         }
@@ -118,7 +118,7 @@ namespace Profiles {
         private void AssignControllers() {
             if (_levels.Items.Count > 0) {
                 TrackMap map = _levels.Items.First().Map;
-                if (map != null && !map.IsRemoved) {
+                if (map != null && !map.Removed) {
                     foreach (Worker worker in map.GetUnits()) {
                         if (worker.IsAlive && worker.GetAssignedController() == null && !worker.stateMachine.IsActive()) {
                             foreach (Protocols.GameSession player in Protocols.GameSession.GetAll()) {

@@ -35,7 +35,7 @@ namespace Wagons
 
 		public override void Serialize(ref LqBuffer state)
 		{
-			state.PushAll(LampSprite, fuelSync, levelSync, healthSync, fireSync, couplingSync, ownerSync,
+			state.PushAll(LampSprite, fuelSync, upgradeSync, slotSync, indexSync, burnSync, damageSync,
 				PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
 				updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier,
 				(Sender) Slot);
@@ -120,7 +120,7 @@ namespace Wagons
 		{
 			base.Initialize();
 			LampSprite = burnTimer.Sampler();
-			fuelSync = NetSerializers.Create<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
+			fuelSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
 				(wagon, value) => (wagon as LightWagon).Fuel = value, FindById);
 		}
 
