@@ -1075,7 +1075,7 @@ namespace Screens
                 }
                 return;
             }
-            if (this.GameMode() == GameEngine.GameMode.EndlessRouge && this.Difficulty() == Mode.Option4 && (difficultyPicker.IsPointerOverControl(context) || checkpoints.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal))) {
+            if (this.GameMode() == GameEngine.GameMode.EndlessRouge && this.Difficulty() == Contracts.Mode.Option4 && (difficultyPicker.IsPointerOverControl(context) || checkpoints.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal))) {
                 if (this.canShowHint) {
                     if (checkpoints.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal)) {
                         this.Bot.Say(Strings.GetText(Strings.Instance.DifficultyKidsExplanation) + "\n(" + Strings.GetText(Strings.Instance.DifficultyDescription) + ": " + Strings.GetText(Strings.Instance.DifficultyKids) + ")");

@@ -81,7 +81,7 @@ namespace Screens
 				{
 					list.Add(PairFactory.Create(session.GetPlayerIndex(), -1, session.GetLocalId(), session.Controller));
 				}
-				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Mode.Option0);
+				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Contracts.Mode.Option0);
 				GameContext.GetCurrent().GetRenderer().ClearScreens();
 				GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(true, saveCode, list, null, false));
 			}, Axis.Option0, Switch.Off);
