@@ -941,7 +941,7 @@ public class QuickVersusScreen : Effects.LevelBase
 			VoronoiGenerator voronoi = new VoronoiGenerator(LevelLength, false, true);
 			voronoi.Rng = GameMode.CreateSink();
 			SetStatsKey(CellRules.SetBlockedRules);
-			SetDifficulty(Mode.Option2);
+			SetDifficulty(Contracts.Mode.Option2);
 			QueueAction(voronoi);
 			// Set only after the final generator is queued, so GetUnitType switches to the Voronoi
 			// map type.
