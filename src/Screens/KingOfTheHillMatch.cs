@@ -58,8 +58,8 @@ namespace Screens {
 			base.Initialize();
 			// The two trains and the zone index are replicated with high priority. Each getter and
 			// setter casts the context back to this match.
-			leftBaseSender = NetSerializers.CreateSender<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, d);
-			rightBaseSender = NetSerializers.CreateSender<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, d);
+			leftBaseSender = NetSerializers.CreateSender<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, FindById);
+			rightBaseSender = NetSerializers.CreateSender<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, FindById);
 			zoneIndexSender = LqFactory.Create<int>(Priority.High, (Context context) => (context as KingOfTheHillMatch).zoneIndex, (Context context, int value) => (context as KingOfTheHillMatch).zoneIndex = value);
 		}
 

@@ -69,10 +69,10 @@ namespace Screens
 			// The sync objects are created here, not in the constructor, so they exist before
 			// StartGame calls Remove on them.
 			this.c_team_count_sync = Callbacks.LqFactory.Create<int>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_team_count, (c, x) => (c as QuickVersusLevel).c_team_count = x);
-			this.c_player_path_sync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_player_path, (c, x) => (c as QuickVersusLevel).c_player_path = x, this.d);
-			this.c_ai_path_sync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_ai_path, (c, x) => (c as QuickVersusLevel).c_ai_path = x, this.d);
-			this.c_rail_blocker_sync = Statistics.NetSerializers.CreateSender<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).rail_blocker, (c, x) => (c as QuickVersusLevel).rail_blocker = x, this.d);
-			this.c_player_blocker_sync = Statistics.NetSerializers.CreateSender<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).player_vert_empty_rail_blocker, (c, x) => (c as QuickVersusLevel).player_vert_empty_rail_blocker = x, this.d);
+			this.c_player_path_sync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_player_path, (c, x) => (c as QuickVersusLevel).c_player_path = x, this.FindById);
+			this.c_ai_path_sync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.High, c => (c as QuickVersusLevel).c_ai_path, (c, x) => (c as QuickVersusLevel).c_ai_path = x, this.FindById);
+			this.c_rail_blocker_sync = Statistics.NetSerializers.CreateSender<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).rail_blocker, (c, x) => (c as QuickVersusLevel).rail_blocker = x, this.FindById);
+			this.c_player_blocker_sync = Statistics.NetSerializers.CreateSender<Game.Terrain.TrackPiece>(Callbacks.Priority.High, c => (c as QuickVersusLevel).player_vert_empty_rail_blocker, (c, x) => (c as QuickVersusLevel).player_vert_empty_rail_blocker = x, this.FindById);
 		}
 		public QuickVersusLevel(Entities.TrackMap nv, Layout.SaveCode ld) : base(nv, ld)
 		{
@@ -227,7 +227,7 @@ namespace Screens
 		{
 			// The train id is the track count before adding, so ids run 0, 1, 2 in creation order.
 			Effects.Train newSlope = new Effects.Train(Map.Tracks.Count());
-			this.A(newSlope);
+			this.AddChild(newSlope);
 
 			newSlope.AddDefaultWagons();
 

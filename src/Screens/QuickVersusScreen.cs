@@ -155,7 +155,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		// Builds a new intro every update and throws on a null firstTrain, so this must only run
 		// after StartGame's setup step 7.
 		Checkpoint = new PvpIntroduction(ActiveLayer, firstTrain.FindFirstWagon<CannonWagon>());
-		A(Checkpoint);
+		AddChild(Checkpoint);
 	}
 
 	protected override float GetDelayFor(int q)
@@ -217,10 +217,10 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Initialize()
 	{
-		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
-		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
-		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
-		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
+		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.FindById);
+		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.FindById);
+		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.FindById);
+		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.FindById);
 		base.Initialize();
 	}
 
@@ -723,7 +723,7 @@ public class QuickVersusScreen : Effects.LevelBase
 	protected Train CreateCar()
 	{
 		Train num = new Train(Map.Tracks.Count());
-		A(num);
+		AddChild(num);
 		num.AddDefaultWagons();
 		num.SetTrainClass(Biome);
 		(num.GetWagonList()[0] as Wagons2.Train).IsCounting = true;
