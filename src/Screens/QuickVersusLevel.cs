@@ -40,7 +40,7 @@ namespace Screens
 		/// <inheritdoc />
 		public override void Serialize(ref Callbacks.LqBuffer q)
 		{
-			q.A(c_rail_blocker_sync, c_player_blocker_sync, c_team_count_sync, c_player_path_sync, c_ai_path_sync,
+			q.PushAll(c_rail_blocker_sync, c_player_blocker_sync, c_team_count_sync, c_player_path_sync, c_ai_path_sync,
 				MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Profiles.Sender)Slot);
 		}
 
