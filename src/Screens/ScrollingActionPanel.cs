@@ -25,7 +25,7 @@ namespace Screens
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(StateBinding, LabelBinding, ResultBinding, (Sender)Slot);
+			q.PushAll(StateBinding, LabelBinding, ResultBinding, (Sender)Slot);
 		}
 
 		private Quad<int, float, float, string> GetLabelState()
