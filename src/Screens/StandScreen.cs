@@ -155,7 +155,7 @@ namespace Screens
 			this.vehicleSignal = NetSerializers.CreateSender<Robot>(Priority.High, new ValueFactory<Robot>((Context context) => (context as StandScreen).robot), new ItemHandler<Robot>((Context context, Robot value) => (context as StandScreen).robot = value), new Func<int, Context>(this.FindById));
 		}
 
-		private int CountOwned(Train train, int tier, ItemKind kind)
+		private int CountOwned(Effects.Train train, int tier, ItemKind kind)
 		{
 			// Owned count is train wagons of this kind at the tier or above, plus unbought shop
 			// upgrades of exactly this tier. For example, two tier-2 wagons plus one unbought
@@ -196,7 +196,7 @@ namespace Screens
 			return this.pieces;
 		}
 
-		public ControlBase BuildGrid(Train train, Kind kind)
+		public ControlBase BuildGrid(Effects.Train train, Kind kind)
 		{
 			// Resetting first books the spending into the level and empties the old pieces before
 			// new ones are placed.
