@@ -36,9 +36,9 @@ namespace Screens
 
 		public override void NavigateTo(UpdateContext context, GameModeBase next)
 		{
-			// Before leaving, entry 0 of the map parts is disposed and removed. Entry 0
+			// Before leaving, entry 0 of the map parts is destroyed and removed. Entry 0
 			// must exist at this point.
-			context.Input.GetMapParts()[0].Dispose();
+			context.Input.GetMapParts()[0].Destroy();
 			context.Input.GetMapParts().RemoveFirst();
 			base.NavigateTo(context, next);
 		}

@@ -27,9 +27,9 @@ namespace Screens
 
 		public override void NavigateTo(Statistics.UpdateContext context, Entities.GameModeBase next)
 		{
-			// The first map part is disposed and removed before the base switch to the
+			// The first map part is destroyed and removed before the base switch to the
 			// next mode.
-			context.Input.GetMapParts()[0].Dispose();
+			context.Input.GetMapParts()[0].Destroy();
 			context.Input.GetMapParts().RemoveFirst();
 			base.NavigateTo(context, next);
 		}

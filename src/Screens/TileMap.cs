@@ -223,10 +223,10 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	}
 
 	/// <summary>
-	/// Disposing also destroys every tile that is not highlighted.
+	/// Destroying the map also destroys every tile that is not highlighted.
 	/// </summary>
-	public override void Dispose() {
-		base.Dispose();
+	public override void Destroy() {
+		base.Destroy();
 		DisposeMeshes();
 		northMap = null;
 		if (fadingNodes != null) {
