@@ -1,3 +1,4 @@
+// Stands in for the rooms client library's connection states (PhotonPeerTransport.GetState).
 using ms = global::System;
 
 namespace Core

@@ -1,3 +1,4 @@
+// Stands in for the rooms client library's log level, passed when connecting.
 using ms = global::System;
 
 namespace Core

@@ -1,3 +1,4 @@
+// Stands in for the rooms client library's region entry: a region's name and master server address.
 using System;
 using ms = global::System;
 
