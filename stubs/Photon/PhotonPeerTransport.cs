@@ -97,7 +97,7 @@ namespace Core
 			return current != null && current.Socket.Connected;
 		}
 
-		public bool ConnectToNameServer(string appId, string nameServerHost, string nickName, QualityLevel logLevel, string userId, string ticket)
+		public bool ConnectToNameServer(string appId, string nameServerHost, string nickName, QualityLevel level, string userId, string ticket)
 		{
 			lock (this.RegionPings)
 			{
@@ -113,7 +113,7 @@ namespace Core
 			return true;
 		}
 
-		public bool ConnectToRegionMaster(string appId, string region, string address, string nickName, QualityLevel logLevel, string userId, string ticket)
+		public bool ConnectToRegionMaster(string appId, string region, string address, string nickName, QualityLevel level, string userId, string ticket)
 		{
 			if (!this.IsConnected() && !this.Connect(appId, nickName, userId))
 			{

@@ -1,4 +1,4 @@
-// Stands in for the rooms client library's log level, passed when connecting.
+// Stands in for the rooms client library's level setting that the connect calls pass along.
 using ms = global::System;
 
 namespace Core
