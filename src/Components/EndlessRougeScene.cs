@@ -2123,7 +2123,7 @@ namespace Components
                         GameContext.GetCurrent().GetGameEvents().Record(StatisticsType.DistanceToTrain, distance);
                         if (!IsRemote)
                         {
-                            GameContext.GetCurrent().GetMenuController().Record(StatisticsType.DistanceToTrain, distance);
+                            GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(StatisticsType.DistanceToTrain, distance);
                         }
                     }
                 }

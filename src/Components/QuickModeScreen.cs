@@ -268,7 +268,7 @@ namespace Components
 				if (!reverseReported && !IsReplayed)
 				{
 					reverseReported = true;
-					GameContext.GetCurrent().GetMenuController().Record(GameEngine.StatisticsType.TrainReversed, 1f);
+					GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(GameEngine.StatisticsType.TrainReversed, 1f);
 				}
 				CaptureScreenshot(true);
 			}

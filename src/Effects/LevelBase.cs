@@ -520,7 +520,7 @@ namespace Effects
                 score = Math.Max(this.GetScore(0), this.GetScore(1));
             }
             // The current distance is scheduled only when it differs from the stored statistic.
-            if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.CurrentDistance) != score)
+            if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.CurrentDistance) != score)
             {
                 StatisticsUpdate.Schedule(this, StatisticsType.CurrentDistance, StatisticsCategory.Current, (float)score, null, null);
             }
@@ -535,31 +535,31 @@ namespace Effects
                 switch (this.GetModeSetting().GetVariant())
                 {
                     case Mode.Option0:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceEasy) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.TopDistanceEasy) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceEasy, StatisticsCategory.Best, (float)score, null, null);
                         }
                         break;
                     case Mode.Option1:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceMedium) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.TopDistanceMedium) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceMedium, StatisticsCategory.Best, (float)score, null, null);
                         }
                         break;
                     case Mode.Option2:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceHard) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.TopDistanceHard) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceHard, StatisticsCategory.Best, (float)score, null, null);
                         }
                         break;
                     case Mode.Option4:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceInsane) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.TopDistanceInsane) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceInsane, StatisticsCategory.Best, (float)score, null, null);
                         }
                         break;
                     case Mode.Option3:
-                        if (GameContext.GetCurrent().GetMenuController().GetStatistic(StatisticsType.TopDistanceBots) < score)
+                        if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.TopDistanceBots) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.TopDistanceBots, StatisticsCategory.Best, (float)score, null, null);
                         }

@@ -1102,7 +1102,7 @@ namespace Effects
                         WagonBase wagon = WagonBase.B(entry.First);
                         int level = entry.Second;
                         int num = 0;
-                        if (!GameContext.GetCurrent().GetMenuController().BsZ.A((int)((byte)entry.First), out num))
+                        if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)((byte)entry.First), out num))
                         {
                             num = 0;
                         }
@@ -1121,19 +1121,19 @@ namespace Effects
                 TankWagon tankWagon = new TankWagon();
                 CraftingWagon craftingWagon = new CraftingWagon();
                 int num = 0;
-                if (!GameContext.GetCurrent().GetMenuController().BsZ.A(9, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(9, out num))
                 {
                     num = 0;
                 }
                 boxWagon.c(num);
                 boxWagon.aY();
-                if (!GameContext.GetCurrent().GetMenuController().BsZ.A(0, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(0, out num))
                 {
                     num = 0;
                 }
                 ((WagonBase)craftingWagon).c(num);
                 craftingWagon.FillWorkers();
-                if (!GameContext.GetCurrent().GetMenuController().BsZ.A(2, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;
                 }

@@ -58,8 +58,8 @@ namespace Entities
                 // The unlock is recorded even on replicas and when the piece is not applied below.
                 if (this.wagon.GetLevel() + s <= this.wagon.MaxLevel)
                 {
-                    Protocols.GameContext.GetCurrent().GetMenuController().SetUnlockedLevel(this.wagon.GetKind(), this.wagon.GetLevel() + s);
-                    Protocols.GameContext.GetCurrent().GetMenuController().Refresh();
+                    Protocols.GameContext.GetCurrent().GetMenuController().UpdateStatistic(this.wagon.GetKind(), this.wagon.GetLevel() + s);
+                    Protocols.GameContext.GetCurrent().GetMenuController().ResetAutoSaveTimer();
                 }
                 Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetSize(), Profiles.ParticleEmitter.EmitterPreset.Default);
                 t.Position = this.wagon.WorldPosition;

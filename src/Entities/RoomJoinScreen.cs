@@ -178,7 +178,7 @@ namespace Entities {
                     // For version 3 or later, the loading screen's allowOpen flag is set from the
                     // save name and the save is committed.
                     if (!String.IsNullOrEmpty(_saveData.Item1) && _loadOptions != null && _loadOptions.LoadedVersion >= 3) {
-                        loadingScreen.allowOpen = GameContext.GetCurrent().GetMenuController().CanOpen(_saveData.Item1);
+                        loadingScreen.allowOpen = GameContext.GetCurrent().GetMenuController().HasFlag(_saveData.Item1);
                         saveManager.CommitSave(_loadOptions, _saveData.Item1);
                     }
                 }

@@ -212,8 +212,8 @@ namespace Entities {
 				return;
 			}
 			try {
-				GameContext.GetCurrent().GetMenuController().SaveAs(options, fileName);
-				GameContext.GetCurrent().GetMenuController().ClearCurrentFile();
+				GameContext.GetCurrent().GetMenuController().TryAddFlag(options, fileName);
+				GameContext.GetCurrent().GetMenuController().SaveProgress();
 				SaveFileSystem.SetLastSave(fileName);
 			} catch(Exception e) {
 				Log.Write(e.ToString(), Log.LogLevel.Error);

@@ -44,8 +44,8 @@ namespace Entities
       {
         if ((!IsReplica) && !(wagon is ActivatableEntity))
         {
-          GameContext.GetCurrent().GetMenuController().Highlight(wagon.Thrust(), 0);
-          GameContext.GetCurrent().GetMenuController().Refresh();
+          GameContext.GetCurrent().GetMenuController().UpdateStatistic(wagon.Thrust(), 0);
+          GameContext.GetCurrent().GetMenuController().ResetAutoSaveTimer();
         }
         // Only the authoritative, active copy changes the train; replicas just receive the result.
         if (IsActive && (!IsReplica) && (!((ShopItem)wagon).GetLayer()))

@@ -169,7 +169,7 @@ namespace Entities
                 ScreenManager.AddScreen(gameplayScreen);
                 if (!string.IsNullOrEmpty(savedGame.Item1) && loadOptions.LoadedVersion >= 3)
                 {
-                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().Find(savedGame.Item1);
+                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().HasFlag(savedGame.Item1);
                 }
 
                 saveManager.CommitSave(loadOptions, savedGame.Item1);

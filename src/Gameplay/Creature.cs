@@ -925,24 +925,24 @@ namespace Wagons2
          this.playlist.Add("music_ingame_3");
          this.playlist.Add("music_ingame_4");
          this.playlist.Add("music_shop");
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option2))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option2))
          {
             this.playlist.Add("music_desert_1");
             this.playlist.Add("music_desert_2");
             this.playlist.Add("music_desert_3");
             this.playlist.Add("music_desert_4");
          }
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option3))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option3))
          {
             this.playlist.Add("music_winter_1");
             this.playlist.Add("music_winter_2");
          }
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option4))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option4))
          {
             this.playlist.Add("music_lava_1");
             this.playlist.Add("music_lava_2");
          }
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option5))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option5))
          {
             this.playlist.Add("music_space");
          }

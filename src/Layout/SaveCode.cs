@@ -207,12 +207,12 @@ namespace Layout
             // always be unlocked.
             if (DifficultyExtensions.ForcedBiome == 0)
             {
-                if (GameContext.GetCurrent().GetMenuController().UnlockedBiomes.Contains(ss) == false)
+                if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(ss) == false)
                 {
                     return false;
                 }
             }
-            if (kk.Any(pp => GameContext.GetCurrent().GetMenuController().UnlockedItems.ContainsKey((int)pp) == false))
+            if (kk.Any(pp => GameContext.GetCurrent().GetMenuController().intStatistics.ContainsKey((int)pp) == false))
             {
                 return false;
             }
@@ -231,7 +231,7 @@ namespace Layout
             Kind ss = PickSeedEntry();
             if (DifficultyExtensions.ForcedBiome == 0)
             {
-                if (GameContext.GetCurrent().GetMenuController().UnlockedBiomes.Contains(ss) == false)
+                if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(ss) == false)
                 {
                     return false;
                 }

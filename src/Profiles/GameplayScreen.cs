@@ -876,7 +876,7 @@ namespace Profiles
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
-                    if (GameContext.GetCurrent().GetMenuController().Bsz.Contains(Kind.Option6))
+                    if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option6))
                     {
                         return;
                     }

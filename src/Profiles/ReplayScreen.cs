@@ -592,7 +592,7 @@ namespace Profiles
 		{
 			// Export needs the menu-controller check, a known file path, the profile flag and at
 			// least one profile entry.
-			if (Protocols.GameContext.GetCurrent().GetMenuController().A(player.Profile) && !string.IsNullOrEmpty(replayPath) && player.Profile.BwQ)
+			if (Protocols.GameContext.GetCurrent().GetMenuController().CanUseHash(player.Profile) && !string.IsNullOrEmpty(replayPath) && player.Profile.BwQ)
 			{
 				return player.Profile.BwK.Count > 0;
 			}

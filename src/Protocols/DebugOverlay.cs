@@ -492,7 +492,7 @@ namespace Protocols
 						GameContext.GetCurrent().SetIsPaused(value);
 						if (GameContext.GetCurrent().GetMenuController() != null)
 						{
-							GameContext.GetCurrent().GetMenuController().Refresh();
+							GameContext.GetCurrent().GetMenuController().ResetAutoSaveTimer();
 						}
 					}
 				},

@@ -801,7 +801,7 @@ public class QuickVersusScreen : Effects.LevelBase
 					Train mFVar = CreateEntity(pK.WorldPosition, pK);
 					if (firstTrain == mFVar)
 					{
-						GameContext.GetCurrent().GetMenuController().a(GameEngine.StatisticsType.QuickVsFirstTeamWon, 1f);
+						GameContext.GetCurrent().GetMenuController().AddStatistic(GameEngine.StatisticsType.QuickVsFirstTeamWon, 1f);
 						break;
 					}
 				}
@@ -820,7 +820,7 @@ public class QuickVersusScreen : Effects.LevelBase
 				Train mFVar2 = CreateEntity(pK2.WorldPosition, pK2);
 				if (secondTrain == mFVar2)
 				{
-					GameContext.GetCurrent().GetMenuController().a(GameEngine.StatisticsType.QuickVsFirstTeamWon, 1f);
+					GameContext.GetCurrent().GetMenuController().AddStatistic(GameEngine.StatisticsType.QuickVsFirstTeamWon, 1f);
 					break;
 				}
 			}
