@@ -28,21 +28,21 @@ namespace Rendering {
     /// </summary>
     public static List<ISceneNode> AllTasks = new List<ISceneNode> {
       new BranchNode(Strings.Instance.TaskPickAxeOnlyOnePlayer,
-          context => context.Scene.GetCount(StatisticsType.PickaxeUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
+          context => context.Scene.CountPositive(StatisticsType.PickaxeUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
           context => context.World.Input.GetWorkers().Count > 1),
       new BranchNode(Strings.Instance.TaskAxeOnlyOnePlayer,
-          context => context.Scene.GetCount(StatisticsType.AxeUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
+          context => context.Scene.CountPositive(StatisticsType.AxeUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
           context => context.World.Input.GetWorkers().Count > 1),
       new BranchNode(Strings.Instance.TaskBucketOnlyOnePlayer,
-          context => context.Scene.GetCount(StatisticsType.BucketUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
+          context => context.Scene.CountPositive(StatisticsType.BucketUsers) <= 1 ? RenderMode.Kept : RenderMode.Broken,
           context => context.World.Input.GetWorkers().Count > 1),
       new BranchNode(Strings.Instance.TaskAllPlayersChopTree,
-          context => context.Scene.GetCount(StatisticsType.TreeChoppers) < context.World.Input.GetWorkers().Count
+          context => context.Scene.CountPositive(StatisticsType.TreeChoppers) < context.World.Input.GetWorkers().Count
               ? RenderMode.Pending
               : RenderMode.Reached,
           context => context.World.Input.GetWorkers().Count > 1),
       new BranchNode(Strings.Instance.TaskAllPlayersMineRock,
-          context => context.Scene.GetCount(StatisticsType.RockMiners) < context.World.Input.GetWorkers().Count
+          context => context.Scene.CountPositive(StatisticsType.RockMiners) < context.World.Input.GetWorkers().Count
               ? RenderMode.Pending
               : RenderMode.Reached,
           context => context.World.Input.GetWorkers().Count > 1),
