@@ -606,7 +606,7 @@ namespace Entities
             composites.FlushDirtyEntities();
             behaviors.FlushDirtyEntities();
             Protocols.GameContext.GetCurrent().GetViewManager().GameTime = previousTime;
-            visibleArea = renderer.Camera.GetVisibleArea();
+            visibleArea = renderer.Camera.GetWorldBounds();
             try
             {
                 Protocols.GameContext.GetCurrent().GetViewManager().Draw(target, frameContext.Input, this, gameTime, true);

@@ -217,7 +217,7 @@ namespace Interop2
 				noCompass = true;
 				compassLevel = 0;
 			}
-			viewStart = frame.Input2.Camera.S();
+			viewStart = frame.Input2.Camera.GetOffsetX();
 			// Rounds the camera position up to the next multiple of 0.125. Example: 12.3 becomes
 			// 12.375; an exact multiple such as 12.25 still moves up a full step to 12.375.
 			viewStart += 0.125f - viewStart % 0.125f;

@@ -270,7 +270,7 @@ namespace Profiles
 		public override void Render()
 		{
 			base.Render();
-			this.ReleaseSenders();
+			this.Refresh();
 		}
 
 		public virtual void OnViewChanged()

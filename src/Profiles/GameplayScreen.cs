@@ -408,7 +408,7 @@ namespace Profiles
         /// </summary>
         public void AddCharacter(GameModeBase q, bool r = false)
         {
-            GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+            GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
             Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
             ((SceneNode)q).Position2 = startPoint;
             if (!GameContext.GetCurrent().GetDebugMode())
@@ -417,7 +417,7 @@ namespace Profiles
             }
             q.ac();
             this.session.A(q);
-            GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.S(), 10f, 0f);
+            GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
             {
                 this.SpawnPlayers();
@@ -646,7 +646,7 @@ namespace Profiles
             // point as AddCharacter uses.
             if (this.joinCode != string.Empty && currentMode != null && !(currentMode is LobbyScreen))
             {
-                GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
                 currentMode.F(false);
                 currentMode = new LobbyJoiner(this.joinCode);
@@ -815,7 +815,7 @@ namespace Profiles
 
         public override void Draw(RenderTarget2D q, BlueprintRenderer r, GameTime s)
         {
-            GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+            GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
             this.ScreenManager.PendingFrames = (this.session.C<SceneRenderer>().NoCameras ? 2 : 0);
             this.session.A(q, r, s);
         }

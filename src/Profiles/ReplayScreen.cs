@@ -183,7 +183,7 @@ namespace Profiles
 		public bool HasBlockedContent()
 		{
 			bool flag = false;
-			foreach (System.Collections.Generic.KeyValuePair<string, Effects.Pair<string, System.Collections.Generic.List<int>>> item in player.Profile.BwK)
+			foreach (System.Collections.Generic.KeyValuePair<string, Effects.Pair<string, System.Collections.Generic.List<int>>> item in player.Profile.PlayersById)
 			{
 				if (Statistics.GameApp.Profiler.CanJoin(item.Key, true))
 				{
@@ -203,7 +203,7 @@ namespace Profiles
 
 		public bool IsCompatible()
 		{
-			return Support.GameVersion.IsCompatibleVersion(player.Profile.Bwl);
+			return Support.GameVersion.IsCompatibleVersion(player.Profile.Build);
 		}
 
 		public override void Initialize()
@@ -592,9 +592,9 @@ namespace Profiles
 		{
 			// Export needs the menu-controller check, a known file path, the profile flag and at
 			// least one profile entry.
-			if (Protocols.GameContext.GetCurrent().GetMenuController().CanUseHash(player.Profile) && !string.IsNullOrEmpty(replayPath) && player.Profile.BwQ)
+			if (Protocols.GameContext.GetCurrent().GetMenuController().CanUseHash(player.Profile) && !string.IsNullOrEmpty(replayPath) && player.Profile.IsReplayable)
 			{
-				return player.Profile.BwK.Count > 0;
+				return player.Profile.PlayersById.Count > 0;
 			}
 			return false;
 		}

@@ -431,7 +431,7 @@ namespace Profiles {
                 _lastRoomInfo = roomInfo;
                 _lastRoomName = GameApp.GetActiveScreen().Title();
 
-                GameContext.GetCurrent().GetViewManager().Camera.SetFollowing(roomInfo.Connection == RunState.Running);
+                GameContext.GetCurrent().GetViewManager().Camera.SetEnabled(roomInfo.Connection == RunState.Running);
                 GameContext.GetCurrent().GetViewManager().Camera.Refresh();
 
                 AssignControllers();
