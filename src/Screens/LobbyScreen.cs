@@ -431,7 +431,7 @@ namespace Screens
             }
             this.AddTitle(new LobbyMenu());
             MenuBuilder menu = new MenuBuilder();
-            menu.SetOffset(new Vector3(1f, 0f, 0f));
+            menu.Origin(new Vector3(1f, 0f, 0f));
             SeedPicker seedPicker = null;
             if (this.IsOfflineMode()) {
                 TimeAttackScreen timeAttack = new TimeAttackScreen();
@@ -455,7 +455,7 @@ namespace Screens
             } else {
                 menu.Add(new SaveGameButton());
             }
-            menu.Build(this);
+            menu.Attach(this);
             // The daily challenge button is placed at a fixed offset to the right of the seed
             // picker, so it needs the picker's built position.
             if (this.ShowsLobbyControls() && seedPicker != null) {
@@ -464,13 +464,13 @@ namespace Screens
                 challenge.Position2 = seedPicker.Position2 + new Vector3(12.5f, 0f, 0f);
             }
             MenuBuilder standMenu = new MenuBuilder();
-            standMenu.SetOffset(new Vector3(-7f, 0f, 0f));
+            standMenu.Origin(new Vector3(-7f, 0f, 0f));
             if (this.isOnline) {
                 standMenu.Add(new SessionStatusPage());
             }
             StandArea stands;
             standMenu.Add(stands = new StandArea());
-            standMenu.Build(this);
+            standMenu.Attach(this);
             this.AddChild(new BackScreen());
             // Only offline lobbies restore the last snapshot. Online settings come from the host's
             // room.

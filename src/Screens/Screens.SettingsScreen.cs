@@ -19,7 +19,7 @@ namespace Screens {
 		public override void BuildItems() {
 			SetModName("Settings");
 			MenuBuilder lJ = new MenuBuilder();
-			lJ.BZy = 0.5f;
+			lJ.spacing = 0.5f;
 			lJ.Add(new BackActionButton(Strings.Instance.Language, null, new Action<UpdateContext, Worker>(OpenLanguageMenu), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 			lJ.Add(new BackActionButton(Strings.Instance.Graphics, null, new Action<UpdateContext, Worker>(OpenGraphics), Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 			// The controls button needs a vibration string in the current language and replays to
@@ -39,9 +39,9 @@ namespace Screens {
 			}
 			lJ.Add(new BackActionButton(Strings.Instance.Credits, null, SettingsCallbacks.OpenCreditsAction, Hint.Alignment.BrN, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
-			lJ2.BZy = 0.5f;
+			lJ2.spacing = 0.5f;
 			// The second column is offset 8 units to the right of the first.
-			lJ2.Add(lJ2.c() + new Vector3(8f, 0f, 0f));
+			lJ2.Origin(lJ2.Origin() + new Vector3(8f, 0f, 0f));
 			string text = Strings.GetText(Strings.Instance.SupporterPack);
 			Hint.Alignment dir = Hint.Alignment.BrN;
 			// A two-line supporter pack label switches to the BrM alignment.

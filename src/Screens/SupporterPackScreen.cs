@@ -20,7 +20,7 @@ namespace Screens
 			MenuBuilder menuList = new MenuBuilder();
 			// Each toggle stores its flag, then refreshes every unit's hat sprite in every session
 			// so the change shows at once; null units are skipped.
-			menuList.AddToMenu(new ToggleButton(Strings.Instance.SombreroEnable, GameContext.GetCurrent().GetSettings().GetBool("SombreroEnable", false), delegate(bool b, UpdateContext o, Worker p)
+			menuList.Add(new ToggleButton(Strings.Instance.SombreroEnable, GameContext.GetCurrent().GetSettings().GetBool("SombreroEnable", false), delegate(bool b, UpdateContext o, Worker p)
 			{
 				GameContext.GetCurrent().GetSettings().SetBool("SombreroEnable", b);
 				GameContext.GetCurrent().GetEntities().ForEach(delegate(GameSession maker)
@@ -36,7 +36,7 @@ namespace Screens
 			}, Switch.On, true));
 			// The wagon toggle refreshes through the same hat sprite call, so any wagon visuals
 			// must be picked up there.
-			menuList.AddToMenu(new ToggleButton(Strings.Instance.SupporterPackEnableWagon, GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false), delegate(bool b, UpdateContext o, Worker p)
+			menuList.Add(new ToggleButton(Strings.Instance.SupporterPackEnableWagon, GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false), delegate(bool b, UpdateContext o, Worker p)
 			{
 				GameContext.GetCurrent().GetSettings().SetBool("SupporterWagon", b);
 				GameContext.GetCurrent().GetEntities().ForEach(delegate(GameSession maker)
@@ -50,7 +50,7 @@ namespace Screens
 					});
 				});
 			}, Switch.On, true));
-			menuList.AddToMenu(this);
+			menuList.Attach(this);
 			AddExtraChild(OpenSettings, false);
 			// Built with Switch.Off and kept unavailable after configuring, so it is only reached
 			// through navigation.
