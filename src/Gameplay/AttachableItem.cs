@@ -467,7 +467,7 @@ namespace Gameplay
                 return false;
             }
 
-            return DefaultStatus.A(this, other);
+            return DefaultStatus.Overlaps(this, other);
         }
 
         private void UpdateRotation(Components.SceneObject first, Components.SceneObject second, Components.SceneObject third, Components.SceneObject fourth)

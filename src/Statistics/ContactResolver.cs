@@ -76,7 +76,7 @@ namespace Statistics
             {
                 if (block.Settled && !block.IsStatic && block.Parent == null)
                 {
-                    AreaQuery rect = block.DefaultStatus.A(block);
+                    AreaQuery rect = block.DefaultStatus.GetBounds(block);
                     // The shared filter reads current during the selector callback, so it must be
                     // set before Filter runs.
                     filter.current = block;

@@ -130,7 +130,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 				base.TryApproach(target.Position2,3f);
 				UpdateInflation(context,true);
 				if(inflateSound==null || inflateSound.IsStopped()){
-					string soundId="BlowFish"+seededRandom.Next().ToString();
+					string soundId="BlowFish"+seededRandom.NextNonNegativeInt().ToString();
 					GetTertiaryService().PlaySoundByName("sfx_pufferfish_loading_short",WorldPosition,((Components.SceneObject)this).GetLayer(),soundId);
 					inflateSound=GetTertiaryService().GetSoundHandle(soundId);
 					inflateSound?.SetScaledVolume(inflation);
