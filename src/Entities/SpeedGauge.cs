@@ -42,7 +42,7 @@ namespace Entities
 
 		protected TrackedValue<byte> ModeSource;
 
-		private Mode mode;
+		private Contracts.Mode mode;
 
 		public override void Serialize(ref LqBuffer q)
 		{
@@ -91,7 +91,7 @@ namespace Entities
 			base.Initialize();
 			SpeedValueBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedValueGetter ?? (SpeedGaugeCache.SpeedValueGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedValue)), SpeedGaugeCache.SpeedValueSetter ?? (SpeedGaugeCache.SpeedValueSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedValue)));
 			SpeedDeltaBinding = LqFactory.Create<float>(Priority.High, SpeedGaugeCache.SpeedDeltaGetter ?? (SpeedGaugeCache.SpeedDeltaGetter = new ValueFactory<float>(SpeedGaugeCache.Instance.ReadSpeedDelta)), SpeedGaugeCache.SpeedDeltaSetter ?? (SpeedGaugeCache.SpeedDeltaSetter = new ItemHandler<float>(SpeedGaugeCache.Instance.WriteSpeedDelta)));
-			TargetBinding = NetSerializers.A<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(FindById));
+			TargetBinding = NetSerializers.CreateSender<Train>(Priority.High, SpeedGaugeCache.TargetGetter ?? (SpeedGaugeCache.TargetGetter = new ValueFactory<Train>(SpeedGaugeCache.Instance.ReadTarget)), SpeedGaugeCache.TargetSetter ?? (SpeedGaugeCache.TargetSetter = new ItemHandler<Train>(SpeedGaugeCache.Instance.WriteTarget)), new Func<int, Context>(FindById));
 			ModeSource = LqFactory.Create<byte>(Priority.High);
 			if (IsMaster)
 			{
@@ -99,7 +99,7 @@ namespace Entities
 			}
 		}
 
-		public SpeedGauge(Mode q)
+		public SpeedGauge(Contracts.Mode q)
 		{
 			SetShadowText(Strings.GetText(Strings.Instance.Speed).ToUpperInvariant());
 			mode = q;
@@ -115,13 +115,13 @@ namespace Entities
 		/// force alone with a locomotive, and max power with no delta when any input worker holds a
 		/// control locomotive.
 		/// </summary>
-		public virtual void Attach(UpdateContext q)
+		public virtual void Apply(UpdateContext q)
 		{
 			if (GetTarget() == null)
 			{
 				return;
 			}
-			GetTarget().aJ();
+			GetTarget().GetTrainClass();
 			float r = GetTarget().GetStopForce();
 			float s = GetTarget().GetStopForce() - GetTarget().GetBrakingForce();
 			if (GetTarget().HasLocomotive())
@@ -179,11 +179,11 @@ namespace Entities
 		/// gives 0.137 to 0.206. Both ends are then shifted by the difference between two scene
 		/// delays.
 		/// </summary>
-		private void GetSpeedRange(UpdateContext q, Mode r, out float s, out float u)
+		private void GetSpeedRange(UpdateContext q, Contracts.Mode r, out float s, out float u)
 		{
 			int v = q.Input.GetUnits().Count;
 			float w = EndlessRougeScene.GetDelayFor(v, Kind.Option1);
-			float x = EndlessRougeScene.GetDelayFor(v, q.Input.CPA[0].aJ());
+			float x = EndlessRougeScene.GetDelayFor(v, q.Input.Tracks[0].aJ());
 			s = 0.1f;
 			if (v == 1)
 			{
@@ -223,7 +223,7 @@ namespace Entities
 			u = u - w + x;
 		}
 
-		public void UpdateColor(UpdateContext q)
+		public void Prepare(UpdateContext q)
 		{
 			if (Removed)
 			{
@@ -231,7 +231,7 @@ namespace Entities
 			}
 			float r;
 			float s;
-			GetSpeedRange(q, (Mode)ModeSource.Get(this), out r, out s);
+			GetSpeedRange(q, (Contracts.Mode)ModeSource.Get(this), out r, out s);
 			float u = SpeedValue;
 			if (GetTarget() != null && GetTarget().HasLocomotive())
 			{

@@ -21,7 +21,7 @@ namespace Entities {
     private WagonWorkPlanner.WorkMode lastMode;
 
     public override void Serialize(ref LqBuffer buffer) {
-      buffer.Append(StateSender);
+      buffer.Append(Slot);
     }
 
     public override bool IsEnabled() {
@@ -41,7 +41,7 @@ namespace Entities {
       return Scripting.Layer.Back;
     }
 
-    public void Attach(UpdateContext update) {
+    public void Apply(UpdateContext update) {
       FindTrackedWorker(update);
       if (trackedWorker != null) {
         tint = PanelColor;
@@ -74,7 +74,7 @@ namespace Entities {
         trackedWorker = null;
         // Workers are searched only when there is exactly one train; otherwise the panel stays
         // hidden.
-        if (update.Input.Trains.Count == 1) {
+        if (update.Input.Tracks.Count == 1) {
           for (var i = 0; i < update.Input.GetUnits().Count; i++) {
             var worker = update.Input.GetUnits()[i];
             if (((ComponentSlot<Worker>) worker.stateMachine).IsActive()) {

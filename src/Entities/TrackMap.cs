@@ -166,9 +166,9 @@ namespace Entities
         /// </summary>
         public override void Start () {
             base.Start ();
-            TracksSync = NetSerializers.CreateEntitySync <Train>(Priority.High, map => (map as TrackMap).Tracks, (map, value) => (map as TrackMap).Tracks = value, FindById);
-            PartsSync = NetSerializers.CreateEntitySync <TileMap>(Priority.High, map => (map as TrackMap).MapPartsInternal ().ToList (), (map, value) => (map as TrackMap).SetMapParts (value), FindById);
-            BuildingSync = NetSerializers.CreateEntitySync <Breakable>(Priority.High, map => (map as TrackMap).GetActiveBuilding (), (map, value) => (map as TrackMap).SetActiveBuilding (value), FindById);
+            TracksSync = NetSerializers.CreateSender <Train>(Priority.High, map => (map as TrackMap).Tracks, (map, value) => (map as TrackMap).Tracks = value, FindById);
+            PartsSync = NetSerializers.CreateSender <TileMap>(Priority.High, map => (map as TrackMap).MapPartsInternal ().ToList (), (map, value) => (map as TrackMap).SetMapParts (value), FindById);
+            BuildingSync = NetSerializers.CreateSender <Breakable>(Priority.High, map => (map as TrackMap).GetActiveBuilding (), (map, value) => (map as TrackMap).SetActiveBuilding (value), FindById);
             ClockSync = LqFactory.Create <int>(Priority.High, map => (map as TrackMap).GetActiveLevel (), (map, value) => (map as TrackMap).SetActiveLevel (value));
             BlockedNames = LqFactory.Create <List <Pair <string , string >>>(Priority.High, new List <Pair <string , string >>());
         }
@@ -346,7 +346,7 @@ namespace Entities
         /// Recomputes paths at most once per timer period of 1.5 seconds, and only while active.
         /// The timer is advanced after the check.
         /// </summary>
-        public void Attach (UpdateContext context)
+        public void Apply (UpdateContext context)
         {
             if (GetIsActive () && pathRefreshTimer.IsExpired) {
                 pathRefreshTimer.Start ();
@@ -815,7 +815,7 @@ namespace Entities
             }
             if (train != null) {
                 foreach (WagonBase wagon in train.GetWagonList ()) {
-                    if (!wagon.IsLocked () && filter.Accepts (wagon)) {
+                    if (!wagon.Pinned && filter.Accepts (wagon)) {
                         Vector3 offset = position - wagon.Position2;
                         if (wagon.DefaultStatus.IntersectsSector (new Vector2 (offset.X, offset.Y), new Vector2 (direction.X, direction.Y), angle, radius)) {
                             float score = useDistance ? filter.GetDistance (offset) : DirectionalScore (direction, offset);
@@ -1500,7 +1500,7 @@ namespace Entities
         /// Removes disposed or unparented blockers, iterating backwards so RemoveAt keeps the
         /// indices valid. It then refreshes HasPlayerParts.
         /// </summary>
-        public void UpdateSteamBlocked (UpdateContext context)
+        public void Prepare (UpdateContext context)
         {
             if (Removed) {
                 return;

@@ -11,6 +11,7 @@ using Protocols;
 using Rendering;
 using Screens;
 using Support;
+using Mode = Contracts.Mode;
 
 namespace Layout
 {
@@ -116,14 +117,14 @@ namespace Layout
         }
 
         /// <summary>
-        /// The counter comes before the header, and ReadState reads them in the same order.
+        /// The counter comes before the header, and Read reads them in the same order.
         /// </summary>
-        public void WriteState(BinaryWriter writer)
+        public void Write(BinaryWriter writer)
         {
             counter.Write(writer);
             WriteHeader(writer);
         }
-        public void ReadState(BinaryReader reader)
+        public void Read(BinaryReader reader)
         {
             counter.Read(reader);
             ReadHeader(reader);
@@ -359,11 +360,11 @@ namespace Layout
                 if (recorder != null)
                     recorder(pair);
             }
-            public void WriteKey(BinaryWriter writer)
+            public void Write(BinaryWriter writer)
             {
                 writer.Write(key);
             }
-            public void ReadKey(BinaryReader reader)
+            public void Read(BinaryReader reader)
             {
                 key = reader.ReadUInt64();
             }

@@ -196,7 +196,7 @@ namespace Wagons
 		public override void Initialize()
 		{
 			base.Initialize();
-			this.TargetFinder = NetSerializers.A<Breakable>(Priority.Medium, delegate(Context q)
+			this.TargetFinder = NetSerializers.CreateSender<Breakable>(Priority.Medium, delegate(Context q)
 			{
 				return ((BuffWagon)q).bucket;
 			}, delegate(Context q, Breakable r)
@@ -411,7 +411,7 @@ namespace Wagons
 						int num5 = center.Y + num3;
 						if (q.Input.GetTileAtCell(num4, num5).Height > 0f)
 						{
-							A(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
+							AddChild(new EffectSprite((GridPoint2)PairFactory.Create<int, int>(num4, num5), false));
 						}
 					}
 				}
@@ -469,12 +469,12 @@ namespace Wagons
 			base.ReleaseCargo();
 			if (this.BucketModel != null)
 			{
-				this.BucketModel.F(false);
+				this.BucketModel.Destroy(false);
 				this.BucketModel = null;
 			}
 			foreach (IMovable child in new List<IMovable>(Children))
 			{
-				((Context)child).F(false);
+				((Context)child).Destroy(false);
 			}
 		}
 		

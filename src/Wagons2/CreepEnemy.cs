@@ -38,7 +38,7 @@ namespace Wagons2
 				((CreepEnemy) entity).state = (CreepState) value;
 				((CreepEnemy) entity).pendingState = new CreepState?((CreepState) value);
 			});
-			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((CreepEnemy) entity).target, delegate(Context entity, Worker value)
+			targetSender = NetSerializers.CreateSender<Worker>(Priority.High, entity => ((CreepEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((CreepEnemy) entity).target = value;
 			}, new Func<int, Context>(((Context) this).FindById));
@@ -174,7 +174,7 @@ namespace Wagons2
 			{
 				// Every step costs 1. A null result means there is no route, and the creep then
 				// falls back to Chase.
-				path = map.Pathfinder.A(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
+				path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
 				if (path == null)
 				{
 					this.SetState(context, CreepState.Chase);

@@ -66,7 +66,7 @@ namespace Wagons2
         ((Ghost)q).state = (GhostState)r;
         ((Ghost)q).pendingState = (GhostState)r;
       }));
-      targetSender = NetSerializers.CreateReference<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Ghost)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Ghost)q).target = r), base.Resolve);
+      targetSender = NetSerializers.CreateSender<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Ghost)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Ghost)q).target = r), base.Resolve);
     }
 
     private void Setup()
@@ -219,7 +219,7 @@ namespace Wagons2
           if (target != null)
           {
             // The pathfinder is given a uniform step cost of 1.
-            path = map.Pathfinder.FindPath(this, Position2, target.Position2, (a, b) => 1f, 1, -1, true);
+            path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (a, b) => 1f, 1, -1, true);
             if (path == null)
             {
               SetState(q, GhostState.Idle);

@@ -44,7 +44,7 @@ namespace Wagons2
 				((GhostEnemy) entity).state = (GhostState) value;
 				((GhostEnemy) entity).pendingState = new GhostState?((GhostState) value);
 			});
-			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
+			targetSender = NetSerializers.CreateSender<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((GhostEnemy) entity).target = value;
 			}, new Func<int, Context>(((Context) this).FindById));
@@ -133,7 +133,7 @@ namespace Wagons2
 					// returns true, not just once per attack.
 					if (base.FindNearby(target.Position2, 0.1f))
 					{
-						this.F(false);
+						this.Destroy(false);
 						this.ShowTooltip("sfx_ghost_attacks", null);
 					}
 					// The ghost integrates its own motion during Attack and returns, skipping the
@@ -191,7 +191,7 @@ namespace Wagons2
 					targetSender.Remove(this);
 					if (target != null)
 					{
-						path = map.Pathfinder.A(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
+						path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
 						if (path == null)
 						{
 							this.SetState(context, GhostState.Chase);
