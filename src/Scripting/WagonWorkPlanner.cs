@@ -763,7 +763,7 @@ namespace Scripting {
                                 if (this.needyWagons.Count > 0) {
                                     behavior = new Presentation.CarryItemTask(step.context.worker.GetLayer(), this.FindClosest<Gameplay.WagonBase>(step.context.worker, this.needyWagons));
                                     if (hasNeedyWagon) {
-                                        ((Presentation.CarryItemTask)behavior).BEy = true;
+                                        ((Presentation.CarryItemTask)behavior).hasAimBonus = true;
                                     }
                                 } else if (this.IsAutoMode) {
                                     behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(step.context.trackChain[step.context.trackChain.Count - 1].WorldPosition));
@@ -774,7 +774,7 @@ namespace Scripting {
                             } else {
                                 behavior = new Presentation.WaterFillBehavior();
                                 if (hasNeedyWagon) {
-                                    ((Presentation.WaterFillBehavior)behavior).BEy = true;
+                                    ((Presentation.WaterFillBehavior)behavior).hasAimBonus = true;
                                 }
                             }
                         } else if (controlledWorker != null) {

@@ -26,8 +26,8 @@ namespace Game.Terrain
             prompt.Opened += (p) =>
             {
                 onSelected(user);
-                // After reporting the choice, the prompt's E() is called.
-                p.E();
+                // After reporting the choice, the prompt closes.
+                p.MarkDirty();
             };
             // background settings
             Orientation2 = Stacking.Horizontal;
