@@ -92,27 +92,27 @@ namespace Profiles
     {
       List<ItemKind> kinds = new List<ItemKind>
       {
-        ItemKind.Bsk,
-		ItemKind.Bso,
-		ItemKind.Bsj,
-		ItemKind.Bsn,
-		ItemKind.Bsl,
-		ItemKind.Bsp,
-		ItemKind.Bsq,
-		ItemKind.Bsr,
-		ItemKind.Bss,
-		ItemKind.Bst,
-		ItemKind.Bsu,
-		ItemKind.Bsv,
-		ItemKind.Bsw
+        ItemKind.Track,
+		ItemKind.Dynamite,
+		ItemKind.Tank,
+		ItemKind.Ghost,
+		ItemKind.Supercharger,
+		ItemKind.Compass,
+		ItemKind.Light,
+		ItemKind.Box,
+		ItemKind.Milk,
+		ItemKind.Transformer,
+		ItemKind.Brake,
+		ItemKind.Collector,
+		ItemKind.Mine
       };
       if (GameContext.GetUseDebugCamera())
       {
-        kinds.Add(ItemKind.BsG);
+        kinds.Add(ItemKind.SlotMachine);
       }
       if (GameContext.GetCurrent().GetAllowMods())
       {
-        kinds.Add(ItemKind.BsI);
+        kinds.Add(ItemKind.Buff);
       }
       return kinds;
     }
@@ -145,9 +145,9 @@ namespace Profiles
       this.seenIds = new HashSet<int>();
       // Sets the same starting state as ResetProgress; keep both in step.
       this.unlockedAchievements.Add(Kind.Option1);
-      this.intStatistics[(int)ItemKind.Bsk] = 0;
-      this.intStatistics[(int)ItemKind.Bsj] = 0;
-      this.intStatistics[(int)ItemKind.Bso] = 0;
+      this.intStatistics[(int)ItemKind.Track] = 0;
+      this.intStatistics[(int)ItemKind.Tank] = 0;
+      this.intStatistics[(int)ItemKind.Dynamite] = 0;
       this.isDirty = true;
       this.autoSaveTimer.Start();
     }
@@ -318,9 +318,9 @@ namespace Profiles
       this.intStatistics.Clear();
       this.floatStatistics.Clear();
       this.unlockedAchievements.Add(Kind.Option1);
-      this.intStatistics[(int)ItemKind.Bsk] = 0;
-      this.intStatistics[(int)ItemKind.Bsj] = 0;
-      this.intStatistics[(int)ItemKind.Bso] = 0;
+      this.intStatistics[(int)ItemKind.Track] = 0;
+      this.intStatistics[(int)ItemKind.Tank] = 0;
+      this.intStatistics[(int)ItemKind.Dynamite] = 0;
       this.isDirty = false;
       this.SaveProgress();
       this.autoSaveTimer.Start();
