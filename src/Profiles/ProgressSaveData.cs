@@ -669,7 +669,7 @@ namespace Profiles
       }
       foreach (ItemKind kind in ProgressSaveData.GetTrackedStatistics())
       {
-        int maxLevel = WagonBase.A(kind);
+        int maxLevel = WagonBase.Create(kind).MaxLevel;
         if (this.intStatistics.ContainsKey((int)kind))
         {
           int level = this.intStatistics[(int)kind];
@@ -693,7 +693,7 @@ namespace Profiles
       int progress = ProgressSaveData.ownedAchievements.Count;
       foreach (ItemKind kind in ProgressSaveData.GetTrackedStatistics())
       {
-        progress += 1 + WagonBase.A(kind);
+        progress += 1 + WagonBase.Create(kind).MaxLevel;
       }
       return progress;
     }
