@@ -34,7 +34,7 @@ namespace Presentation {
             return Scripting.Layer.Middle;
         }
 
-        public virtual void OnEvent(Interop2.FrameContext context) {
+        public virtual void Draw(Interop2.FrameContext context) {
             if (context.Handled) {
                 return;
             }

@@ -40,7 +40,7 @@ namespace Presentation
             Ticket = provider;
         }
 
-        public void SetItem(Kind kind, ItemKind itemKind, int count, float value, bool flag)
+        public void OnItemEvent(Kind kind, ItemKind itemKind, int count, float value, bool flag)
         {
         }
 
@@ -48,11 +48,11 @@ namespace Presentation
         {
         }
 
-        public void SpawnWagon(StatisticsRecord stats, SaveCode saveCode, int level, int score, bool completed, float duration, long time, int count, ToolKind tool)
+        public void OnSessionStats(StatisticsRecord stats, SaveCode saveCode, int level, int score, bool completed, float duration, long time, int count, ToolKind tool)
         {
         }
 
-        public void RemoveWagons(List<long> ids)
+        public void OnIdsReceived(List<long> ids)
         {
         }
 
