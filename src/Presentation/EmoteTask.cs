@@ -118,7 +118,7 @@ namespace Presentation
         public override BehaviorResult<Worker> Execute(UpdateContext q, Worker r)
         {
             // Unlike the other tasks, this one runs only while a station fade is active.
-            if (GameContext.GetCurrent().GetViewManager().StationFade == 0)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel == 0)
             {
                 return null;
             }

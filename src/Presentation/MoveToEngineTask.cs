@@ -28,7 +28,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext q, Worker r)
         {
-            if (GameContext.GetCurrent().GetViewManager().StationFade > 0)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0)
             {
                 return null;
             }

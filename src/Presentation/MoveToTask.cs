@@ -63,7 +63,7 @@ namespace Presentation
         public override BehaviorResult<Worker> Execute(UpdateContext q, Worker r)
         {
             // No work while a station fade is running; returning null ends the behaviour.
-            if (GameContext.GetCurrent().GetViewManager().StationFade > 0)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0)
             {
                 return null;
             }

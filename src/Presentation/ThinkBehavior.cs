@@ -24,7 +24,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (GameContext.GetCurrent().GetViewManager().PauseTimer > 0F)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
             if (!this.HasPath())

@@ -120,7 +120,7 @@ namespace Presentation
         /// </summary>
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (GameContext.GetCurrent().GetViewManager().PauseTimer > 0F)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
             if (!this.wagon.Accepts(worker.GetLayer()) || this.item != worker.GetLayer())
@@ -164,7 +164,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (GameContext.GetCurrent().GetViewManager().PauseTimer > 0F)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
             if (!this.HasPath())
@@ -234,7 +234,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (GameContext.GetCurrent().GetViewManager().PauseTimer > 0F)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
             if (!this.HasPath())
@@ -339,7 +339,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (GameContext.GetCurrent().GetViewManager().PauseTimer > 0F)
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
             if (!this.HasPath())
