@@ -338,14 +338,14 @@ namespace Profiles
       {
         return;
       }
-      Particle particle;
+      Contracts.Particle particle;
       if (this.pool.Count > 0)
       {
         particle = this.pool.Pop();
       }
       else
       {
-        particle = new Particle();
+        particle = new Contracts.Particle();
       }
       int index = this.random.NextIntBelow(this.meshes.Count);
       var entry = this.meshes[index];
@@ -355,7 +355,7 @@ namespace Profiles
       {
         return;
       }
-      var vertex = entry.First.GetMeshData().A(this.random);
+      var vertex = entry.First.GetMeshData().SamplePoint(this.random);
       var identity = Matrix.Identity;
       // Multiplying by the identity leaves WorldMatrix unchanged, so the vertex goes straight into
       // world space.
