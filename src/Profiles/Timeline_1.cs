@@ -44,7 +44,7 @@ namespace Profiles
             {
                 if (tc.Stopped != null)
                 {
-                    var tl = tc.Stopped.Owner;
+                    var tl = tc.Stopped.Owner();
                     if (tl.Removed)
                     {
                         unfreed.Add(tl);
