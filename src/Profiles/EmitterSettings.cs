@@ -97,7 +97,7 @@ public class EmitterSettings : Resolved
 		// decelerating.
 		MaxParticles = 5;
 		MaxParticlesPerSpawn = 5;
-		Color1 = new Microsoft.Xna.Framework.Color(byte.MaxValue, 0, 0, byte.MaxValue);
+		Color1 = new Microsoft.Xna.Framework.Color(byte.MaxValue, (byte)0, (byte)0, byte.MaxValue);
 		RandomPosition = false;
 		ModelEmitter = false;
 		EnableAmbient = false;
@@ -349,9 +349,9 @@ public class EmitterSettings : Resolved
 	/// <summary>
 	/// Each call builds a new emitter with its own pool from these settings.
 	/// </summary>
-	public ParticleEmitter CreateEmitter(SceneObject owner)
+	public Screens.ParticleEmitter CreateEmitter(SceneObject owner)
     {
-		ParticleEmitter emitter = new ParticleEmitter(this);
+		Screens.ParticleEmitter emitter = new Screens.ParticleEmitter(this);
 		emitter.owner = owner;
 		return emitter;
 	}
