@@ -433,7 +433,7 @@ namespace Statistics
             this.activeMask = ((ulong)1 << this.records.count) - 1;
             for (int index = 0; index < this.records.count; index++)
             {
-                Profiles.Sender sender = this.records.Item(index);
+                Profiles.Sender sender = this.records[index];
                 if (bound)
                 {
                     sender.Bind(this);
@@ -452,7 +452,7 @@ namespace Statistics
         {
             for (int index = 0; index < this.records.count; index++)
             {
-                Profiles.Sender sender = this.records.Item(index);
+                Profiles.Sender sender = this.records[index];
                 if (this.bound)
                 {
                     sender.Bind(null);
@@ -538,7 +538,7 @@ namespace Statistics
                 // A locked sender is always sent unless full is set; otherwise only dirty senders
                 // get a 1 bit. Write applies the same test, so the mask and the payload stay
                 // aligned.
-                if ((full || !this.records.Item(index).IsLocked()) && !GetBit(ref this.dirtyMask, index))
+                if ((full || !this.records[index].IsLocked()) && !GetBit(ref this.dirtyMask, index))
                 {
                     bit = 0;
                 }
@@ -597,7 +597,7 @@ namespace Statistics
             int mask = this.ReadMask(reader);
             for (int index = 0; index < this.records.count; index++)
             {
-                Profiles.Sender sender = this.records.Item(index);
+                Profiles.Sender sender = this.records[index];
                 // Bit 0 of the mask belongs to the current index; the shift below moves the next
                 // index into place.
                 if ((mask & 1) == 1)
@@ -628,7 +628,7 @@ namespace Statistics
             {
                 for (int index = 0; index < this.records.count; index++)
                 {
-                    if (full || !this.records.Item(index).IsLocked())
+                    if (full || !this.records[index].IsLocked())
                     {
                         if (!GetBit(ref this.dirtyMask, index))
                         {
@@ -636,20 +636,20 @@ namespace Statistics
                         }
                     }
                     // Bound records pass the time along to the sender; unbound ones below do not.
-                    this.records.Item(index).Write(this.context, writer, time);
+                    this.records[index].Write(this.context, writer, time);
                 }
                 return;
             }
             for (int index = 0; index < this.records.count; index++)
             {
-                if (full || !this.records.Item(index).IsLocked())
+                if (full || !this.records[index].IsLocked())
                 {
                     if (!GetBit(ref this.dirtyMask, index))
                     {
                         continue;
                     }
                 }
-                this.records.Item(index).Write(this.context, writer);
+                this.records[index].Write(this.context, writer);
             }
         }
 
@@ -657,7 +657,7 @@ namespace Statistics
         {
             for (int index = 0; index < this.records.count; index++)
             {
-                this.records.Item(index).Clear();
+                this.records[index].Clear();
             }
         }
 
@@ -673,7 +673,7 @@ namespace Statistics
             time += this.context.DCp;
             for (int index = 0; index < this.records.count; index++)
             {
-                Profiles.Sender sender = this.records.Item(index);
+                Profiles.Sender sender = this.records[index];
                 // Dirty senders always count as active. Clean ones stay active only while Contains
                 // returns true; after that their active bit is cleared and they are skipped until
                 // Read sets it again.
@@ -708,7 +708,7 @@ namespace Statistics
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {
-                this.records.Item(index).Dump(depth, builder);
+                this.records[index].Dump(depth, builder);
             }
         }
 
@@ -721,7 +721,7 @@ namespace Statistics
             builder.AppendLine();
             for (int index = 0; index < this.records.count; index++)
             {
-                this.records.Item(index).Dump(2, builder);
+                this.records[index].Dump(2, builder);
             }
             System.Console.WriteLine(builder);
         }
