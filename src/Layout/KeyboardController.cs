@@ -55,7 +55,7 @@ namespace Layout
 
         public KeyboardController(KeyboardSlot playerIndex)
         {
-            KeyRemapper.Action2 layout = GameApp.Preferences.GetKeyboardLayout();
+            KeyRemapper.Action2 layout = GameApp.Preferences.Bindings();
             Inputs = KeyRemapper.Create(layout, playerIndex, null).Load();
             slot = playerIndex;
             isSplit = playerIndex != KeyboardSlot.Primary;
@@ -95,7 +95,7 @@ namespace Layout
                     return;
                 }
                 SetEnabled(true);
-                GameContext.GetCurrent().GetEntities().LastOrDefault()?.GetMode<GameModeBase>()?.SetTrackMap(null);
+                GameContext.GetCurrent().GetEntities().LastOrDefault()?.FindEntity<GameModeBase>()?.SetTrackMap(null);
             }
             // Opposite keys cancel: left and right together give X = 0; up gives Y = +1.
             Vector2 vector = new Vector2(0f, 0f);

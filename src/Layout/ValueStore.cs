@@ -95,7 +95,7 @@ namespace Layout
 			{
 				if (IsMaster)
 				{
-					context.Screen.A(this.key, this.payload);
+					context.Screen.SetBytes(this.key, this.payload);
 				}
 			}
 		}
@@ -149,7 +149,7 @@ namespace Layout
 				this.valuesSender.Remove(this);
 				return;
 			}
-			this.A(new ValueStore.PendingWrite(key, bytes));
+			this.AddChild(new ValueStore.PendingWrite(key, bytes));
 		}
 
 		public void SetString(RenderFlags key, string value)
@@ -177,14 +177,14 @@ namespace Layout
 		{
 			// A missing key reads as id 0.
 			int id = this.GetValue<int>(key, 0);
-			return this.d(id) as TEntity;
+			return this.FindById(id) as TEntity;
 		}
 
 		public void SetSerializable<TValue>(RenderFlags key, TValue value) where TValue : class, ISerializable
 		{
 			MemoryStream memoryStream = new MemoryStream();
 			BinaryWriter binaryWriter = new BinaryWriter(memoryStream);
-			value.A(binaryWriter);
+			value.Write(binaryWriter);
 			binaryWriter.Flush();
 			this.SetBytes(key, memoryStream.ToArray());
 		}
@@ -280,11 +280,11 @@ namespace Layout
 				(cached as Context)?.Destroy(false);
 				BinaryReader binaryReader = new BinaryReader(new MemoryStream(bytes));
 				TValue created = Activator.CreateInstance<TValue>();
-				created.A(binaryReader);
+				created.Read(binaryReader);
 				if (created is Context)
 				{
 					// Decoded Context objects are attached to this store as children.
-					this.A(created as Context);
+					this.AddChild(created as Context);
 				}
 				cached = created;
 				this.cachedValues[key] = PairFactory.Create<byte, object>(version, cached);

@@ -15,7 +15,7 @@ namespace Rendering
 
 		public static RenderFlags WithKey(this RenderFlags flags, Gameplay.Worker worker)
 		{
-			return WithBits(flags, worker.GetToolIndex(), ((Scripting.Context)worker).Slots.a(0, (Scripting.Context)worker));
+			return WithBits(flags, worker.GetToolIndex(), ((Scripting.Context)worker).Slots.GetOrDefault2(0, (Scripting.Context)worker));
 		}
 	}
 }
