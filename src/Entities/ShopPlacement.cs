@@ -28,11 +28,11 @@ namespace Entities
 
         public override void Initialize()
         {
-            locomotiveSync = Statistics.NetSerializers.A<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
+            locomotiveSync = Statistics.NetSerializers.CreateSender<Wagons.Locomotive>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).locomotive, delegate (Scripting.Context context, Wagons.Locomotive value)
             {
                 ((ShopPlacement)context).locomotive = value;
             }, FindById);
-            trainSync = Statistics.NetSerializers.A<Effects.Train>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).train, delegate (Scripting.Context context, Effects.Train value)
+            trainSync = Statistics.NetSerializers.CreateSender<Effects.Train>(Callbacks.Priority.Medium, (Scripting.Context context) => ((ShopPlacement)context).train, delegate (Scripting.Context context, Effects.Train value)
             {
                 ((ShopPlacement)context).train = value;
             }, FindById);
@@ -50,7 +50,7 @@ namespace Entities
             if (locomotive != null && train != null)
             {
                 // The speed is reset to the train's current X value before any other change.
-                train.SetCurrentSpeed(train.aI().X);
+                train.SetCurrentSpeed(train.GetHeadPosition().X);
                 // Progress, notifications and the network message are skipped for linked
                 // locomotives and when IsReplayed is set.
                 if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
@@ -117,7 +117,7 @@ namespace Entities
                     train.SetTrainClass(((Components.SceneObject)locomotive).GetLayer());
                     if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                     {
-                        Statistics.GameApp.Network?.A(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
+                        Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
                     }
 
                     if (locomotive is Wagons.LinkedLocomotive)

@@ -77,8 +77,8 @@ namespace Gameplay
 			base.B(value);
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
-			// finds that parent and DCq holds.
-			if (GetLayer() == Kind.Option6 && ObjectLookup.TryCast(Parent, out worldObject) && DCq)
+			// finds that parent and IsMaster holds.
+			if (GetLayer() == Kind.Option6 && ObjectLookup.TryCast(Parent, out worldObject) && IsMaster)
 			{
 				worldObject.Hidden = true;
 				Settled = false;
@@ -140,7 +140,7 @@ namespace Gameplay
 			default:
 				// The "taipei" setting replaces the default model with one of two variants, picked
 				// at even odds.
-				if (GameContext.GetCurrent().GetSettings().A("taipei", false))
+				if (GameContext.GetCurrent().GetSettings().GetBool("taipei", false))
 				{
 					if (random.NextDouble() < 0.5)
 					{

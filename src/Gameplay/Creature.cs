@@ -406,7 +406,7 @@ namespace Gameplay
       /// Keeps a free creature on the ground height of its tile. Bridge supports force height 0,
       /// and Pufferfish floats 0.75 above. The matrix is rebuilt only when Z really changes.
       /// </summary>
-      public virtual void SyncTerrain(UpdateContext q)
+      public virtual void Prepare(UpdateContext q)
       {
          if (q.Input != null)
          {
@@ -610,8 +610,8 @@ namespace Gameplay
          this.healthChannel = LqFactory.Create<byte>(Priority.High, q => (byte)(q as Creature).health, (q, r) => (q as Creature).SetHealth(r));
          this.stateChannel = LqFactory.Create<bool>(Priority.High, q => (q as Creature).IsSelected(), (q, r) => (q as Creature).ApplyState(r));
          // Parents are sent as ids and looked up again with FindById on the receiving side.
-         this.worldNotifier = NetSerializers.Create<Context>(Priority.Medium, q => (q as Creature).Parent as Context, (q, r) => (q as Creature).Parent = (IMovable)r, new Func<int, Context>(((Context)this).FindById));
-         this.xNotifier = NetSerializers.Create<float>(Priority.Medium, q => (q as Creature).position.X, (q, r) =>
+         this.worldNotifier = NetSerializers.CreateSender<Context>(Priority.Medium, q => (q as Creature).Parent as Context, (q, r) => (q as Creature).Parent = (IMovable)r, new Func<int, Context>(((Context)this).FindById));
+         this.xNotifier = NetSerializers.CreateSender<float>(Priority.Medium, q => (q as Creature).position.X, (q, r) =>
          {
             Creature creature = q as Creature;
             // While carried, a received coordinate is thrown away and the local offset is held at
@@ -624,7 +624,7 @@ namespace Gameplay
             }
             creature.position.X = 0f;
          }, new Func<bool>(this.IsXFixed));
-         this.yNotifier = NetSerializers.Create<float>(Priority.Medium, q => (q as Creature).position.Y, (q, r) =>
+         this.yNotifier = NetSerializers.CreateSender<float>(Priority.Medium, q => (q as Creature).position.Y, (q, r) =>
          {
             Creature creature = q as Creature;
             if (creature.Parent == null)
@@ -952,9 +952,9 @@ namespace Wagons2
       /// With no map, no parts, or an empty tile at cell (0,0), the bot goes idle and stops
       /// chasing.
       /// </summary>
-      public override void SyncTerrain(UpdateContext q)
+      public override void Prepare(UpdateContext q)
       {
-         base.SyncTerrain(q);
+         base.Prepare(q);
          if (GameContext.GetCurrent().GetRenderer().IsEnabled())
          {
             TrackMap map = q.Input;

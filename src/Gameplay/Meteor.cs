@@ -149,7 +149,7 @@ namespace Gameplay
 		private void HitObject(UpdateContext q, SceneObject target, bool force)
 		{
 			Worker worker;
-			if (ObjectLookup.TryCast<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).DCP)
+			if (ObjectLookup.TryCast<Worker, SceneObject>(target, out worker) && !worker.IsDead() && ((Context)worker).IsOwner)
 			{
 				worker.TryTakeItem(q.Input, false);
 				// The affected set keeps each object to one debris burst, even though it may be
@@ -255,7 +255,7 @@ namespace Gameplay
 			Shape()?.Attach((Context)this);
 		}
 
-		public void Attach(UpdateContext q)
+		public void Apply(UpdateContext q)
 		{
 			if (((Context)this).IsMaster)
 			{
@@ -268,7 +268,7 @@ namespace Gameplay
 			// keeps only those within 0.5 of the meteor's surface.
 			AreaQuery area = new AreaQuery(new Vector2(WorldPosition.X, WorldPosition.Y), radius, radius);
 			Query(candidate => TryHitCandidate(q, candidate), ref area);
-			if (((Context)this).DCq)
+			if (((Context)this).IsMaster)
 			{
 				ForEachTileInRange(tile => ApplyImpulse(q, tile), q.Input, true);
 				// hasImpacted is never set in this class, so this guard relies on F(false)

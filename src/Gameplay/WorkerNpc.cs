@@ -55,12 +55,9 @@ namespace Gameplay
 			}
 		}
 
-		public Layer Layer
+		public Scripting.Layer Layer()
 		{
-			get
-			{
-				return Layer.Back;
-			}
+			return Scripting.Layer.Back;
 		}
 
 		public WorkerNpc(BackActionButton owner) : base(true, 2.2f, 1f, 0.9f, new Shape(0.4f), Priority.Medium, Switch.Off)
@@ -76,7 +73,7 @@ namespace Gameplay
 			base.OnSetActive(value);
 		}
 
-		public void CheckPlayerRoute(UpdateContext context)
+		public void Prepare(UpdateContext context)
 		{
 			if (!GameContext.GetCurrent().GetRenderer().D())
 			{
@@ -202,7 +199,7 @@ namespace Gameplay
 						worker.SetJoinPromptVisible(false);
 					}
 				}
-				else if (!GameContext.GetCurrent().GetSettings().A("DisableAnnouncement", false) || GameContext.GetCurrent().GetShowCursor())
+				else if (!GameContext.GetCurrent().GetSettings().GetBool("DisableAnnouncement", false) || GameContext.GetCurrent().GetShowCursor())
 				{
 					this.banner = WorkerNpc.CreateBanner("\uE000 " + Strings.GetText(Strings.Instance.Unrailed2), true);
 					foreach (Worker worker in frame.Input.GetUnits())
@@ -279,7 +276,7 @@ namespace Gameplay
 			}
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			if (this.owner.Removed)
 			{

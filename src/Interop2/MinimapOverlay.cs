@@ -124,7 +124,7 @@ namespace Interop2
 					scale = 0.2f;
 					break;
 			}
-			layout = (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, new global::System.Nullable<GameEngine.Align>(GameEngine.Align.Left | GameEngine.Align.Up), new global::System.Nullable<GameEngine.AxisMatch>(GameEngine.AxisMatch.Horizontal | GameEngine.AxisMatch.Vertical), null, null).WithStyle(new Spacer(scale * new Microsoft.Xna.Framework.Vector2(1.75f, 1f)), new global::System.Nullable<Microsoft.Xna.Framework.Vector4>(new Microsoft.Xna.Framework.Vector4(0.01f)), new global::System.Nullable<Microsoft.Xna.Framework.Vector4>(new Microsoft.Xna.Framework.Vector4(0.01f)), new global::System.Nullable<Microsoft.Xna.Framework.Color>(new Microsoft.Xna.Framework.Color(30, 30, 30, 200)), null, null, null, new global::System.Nullable<GameEngine.Align>(orientation), new global::System.Nullable<GameEngine.AxisMatch>(GameEngine.AxisMatch.None));
+			layout = (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, new global::System.Nullable<GameEngine.Align>(GameEngine.Align.Left | GameEngine.Align.Up), new global::System.Nullable<GameEngine.AxisMatch>(GameEngine.AxisMatch.Horizontal | GameEngine.AxisMatch.Vertical), null, null).WithStyle(new Profiles.Spacer(scale * new Microsoft.Xna.Framework.Vector2(1.75f, 1f)), new global::System.Nullable<Microsoft.Xna.Framework.Vector4>(new Microsoft.Xna.Framework.Vector4(0.01f)), new global::System.Nullable<Microsoft.Xna.Framework.Vector4>(new Microsoft.Xna.Framework.Vector4(0.01f)), new global::System.Nullable<Microsoft.Xna.Framework.Color>(new Microsoft.Xna.Framework.Color(30, 30, 30, 200)), null, null, null, new global::System.Nullable<GameEngine.Align>(orientation), new global::System.Nullable<GameEngine.AxisMatch>(GameEngine.AxisMatch.None));
 			ArrangeLayout();
 		}
 
@@ -381,7 +381,7 @@ namespace Interop2
 					// Adding 0.1 to each channel makes the train a little lighter than the rail
 					// colour, so it shows on top of its own track.
 					trainColor = new Microsoft.Xna.Framework.Color(trainColor.ToVector3() + new Microsoft.Xna.Framework.Vector3(0.1f));
-					DrawDot(train.aI(), frame.Input2, trainColor, 2f);
+					DrawDot(train.GetHeadPosition(), frame.Input2, trainColor, 2f);
 				}
 			}
 			overlay.EndBatch();

@@ -40,7 +40,7 @@ namespace Presentation
             Ticket = provider;
         }
 
-        public void OnItemEvent(Kind kind, ItemKind itemKind, int count, float value, bool flag)
+        public void SetItem(Kind kind, ItemKind itemKind, int count, float value, bool flag)
         {
         }
 
@@ -48,11 +48,11 @@ namespace Presentation
         {
         }
 
-        public void OnSessionStats(StatisticsRecord stats, SaveCode saveCode, int level, int score, bool completed, float duration, long time, int count, ToolKind tool)
+        public void SpawnWagon(StatisticsRecord stats, SaveCode saveCode, int level, int score, bool completed, float duration, long time, int count, ToolKind tool)
         {
         }
 
-        public void OnIdsReceived(List<long> ids)
+        public void RemoveWagons(List<long> ids)
         {
         }
 
@@ -72,7 +72,7 @@ namespace Presentation
             {
                 // Nothing is sent or printed unless the EnableTelemetry setting is true, and the
                 // default when the setting is absent is false.
-                if (GameContext.GetCurrent().GetSettings().A("EnableTelemetry", false))
+                if (GameContext.GetCurrent().GetSettings().GetBool("EnableTelemetry", false))
                 {
                     Console.WriteLine(Data);
 
@@ -81,7 +81,7 @@ namespace Presentation
                     {
                         // Throws if SetTicketProvider has not been called first, and the catch
                         // below then logs it as a send failure.
-                        string TicketString = Ticket.A(false);
+                        string TicketString = Ticket.GetAuthTicket(false);
                         // Data is placed inside the events array as it stands, so it must already
                         // be one or more valid JSON objects separated by commas.
                         var response = await Client.PostAsync(

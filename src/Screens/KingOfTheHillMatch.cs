@@ -58,8 +58,8 @@ namespace Screens {
 			base.Initialize();
 			// The two trains and the zone index are replicated with high priority. Each getter and
 			// setter casts the context back to this match.
-			leftBaseSender = NetSerializers.SyncReference<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, d);
-			rightBaseSender = NetSerializers.SyncReference<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, d);
+			leftBaseSender = NetSerializers.CreateSender<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).leftBase, (Context context, Train train) => (context as KingOfTheHillMatch).leftBase = train, d);
+			rightBaseSender = NetSerializers.CreateSender<Train>(Priority.High, (Context context) => (context as KingOfTheHillMatch).rightBase, (Context context, Train train) => (context as KingOfTheHillMatch).rightBase = train, d);
 			zoneIndexSender = LqFactory.Create<int>(Priority.High, (Context context) => (context as KingOfTheHillMatch).zoneIndex, (Context context, int value) => (context as KingOfTheHillMatch).zoneIndex = value);
 		}
 
@@ -123,7 +123,7 @@ namespace Screens {
 		}
 
 		protected void PlaceBarricades(GridPoint2 cell) {
-			PlaceEntity(new Rock(), cell.X, cell.Y - 1);
+			PlaceEntity(new Gameplay.Rock(), cell.X, cell.Y - 1);
 			PlaceEntity(new Breakable(), cell.X + 1, cell.Y - 1);
 			PlaceEntity(new Barrel(), cell.X + 2, cell.Y - 1);
 		}

@@ -51,9 +51,9 @@ namespace Screens
             base.NavigateTo(context, next);
         }
 
-        public override void Attach(UpdateContext context)
+        public override void Apply(UpdateContext context)
         {
-            base.Attach(context);
+            base.Apply(context);
             // Only warns when replays are enabled. The achievements warning also needs a
             // translation of its text, because otherwise there is nothing to show.
             if (page_highscore != null && !page_highscore.GetTextBox().IsUnselected(context.Input.GetUnits()) && GameContext.EnableReplays)
@@ -81,7 +81,7 @@ namespace Screens
             }
         }
 
-        public override void OnEnter()
+        public override void BuildItems()
         {
             // The privacy question is not asked on the first run. After it is shown once, the flag
             // keeps it from being asked again.
@@ -109,7 +109,7 @@ namespace Screens
 
             SetConditionValue("MainMenu");
 
-            // The screen is cleared before pages are rebuilt, because OnEnter runs again every
+            // The screen is cleared before pages are rebuilt, because BuildItems runs again every
             // time the menu is entered.
             ResetState();
             Reset();

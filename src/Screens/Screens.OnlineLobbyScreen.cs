@@ -83,19 +83,19 @@ namespace Screens {
 			RegionCode io = new RegionCode(currentRegion, -1f);
 			regionButton = new BackActionButton(Strings.Instance.Region, "\n" + Strings.GetText(io.Region), null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 			((SceneNode)regionButton).SetPosition(new Vector3(7f, 2.5f, 1f));
-			regionButton.A(new Action<UpdateContext, Worker>(OnRegion));
+			regionButton.OnSelected(new Action<UpdateContext, Worker>(OnRegion));
 			lJ2.Add((IPositioned)regionButton);
 			if (GameContext.GetCurrent().GetShowBadges()) {
 				BackActionButton pf = new BackActionButton(Strings.Instance.BrowseSessions, null, null, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
 				((SceneNode)pf).SetPosition(new Vector3(7f, 2.5f, 1f));
-				pf.A(new Action<UpdateContext, Worker>(OnBrowseSessions));
+				pf.OnSelected(new Action<UpdateContext, Worker>(OnBrowseSessions));
 				lJ2.Add(pf);
 			}
 			// The time attack button exists only under these two flags. Attach checks
 			// timeAttackButton for null because of this.
 			if (GameContext.GetCurrent().GetShowNotifications() && !GameContext.AllowTelemetry) {
 				timeAttackButton = new BackActionButton(Strings.Instance.None, "", null, Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false);
-				timeAttackButton.A(new Action<UpdateContext, Worker>(OnCreateTimeAttack));
+				timeAttackButton.OnSelected(new Action<UpdateContext, Worker>(OnCreateTimeAttack));
 				string text = Strings.GetText(Strings.Instance.CreateTimeModeLobby);
 				// Inserts the second mode name after the first line of the label. For
 				// "Create\nLobby" with "Halloween" this gives "Create/Halloween\nLobby". If the
@@ -124,18 +124,18 @@ namespace Screens {
 		/// </summary>
 		void ApplyRegion(string name) {
 			if (name == "cn") {
-				GameApp.SetActiveScreen(GameApp.GetActiveScreen().A(true));
+				GameApp.SetActiveScreen(GameApp.GetActiveScreen().Configure(true));
 			} else {
-				GameApp.SetActiveScreen(GameApp.GetActiveScreen().A(false));
+				GameApp.SetActiveScreen(GameApp.GetActiveScreen().Configure(false));
 			}
-			GameApp.GetActiveScreen().A(name);
+			GameApp.GetActiveScreen().Exists(name);
 		}
 		/// <summary>
 		/// Runs every update. It refreshes the region label when settings change, handles back-out
 		/// from the connecting popup, performs a queued join, and updates the hover hints.
 		/// </summary>
-		public void Attach(UpdateContext context) {
-			base.Attach(context);
+		public override void Apply(UpdateContext context) {
+			base.Apply(context);
 			string @string = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
@@ -150,9 +150,9 @@ namespace Screens {
 			// Pressing menu back while the connecting popup is up closes it. The region menu is
 			// then never opened, because OnConnectingClosed finds connectingPopup null.
 			if (connectingPopup != null && GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, null)) {
-				connectingPopup.g();
+				connectingPopup.ExitScreen();
 				connectingPopup = null;
-				GameApp.GetActiveScreen().H();
+				GameApp.GetActiveScreen().Clear();
 			}
 			if (!string.IsNullOrEmpty(pendingJoinTarget)) {
 				// The target is cleared after the join call, so each queued target is used exactly
@@ -190,7 +190,7 @@ namespace Screens {
 			connectingPopup = new OptInPanel(ms);
 			connectingPopup.aXi = true;
 			GameContext.GetCurrent().GetRenderer().AddScreen(connectingPopup);
-			GameApp.GetActiveScreen().A(new Action<bool>(state.OnConnectingClosed));
+			GameApp.GetActiveScreen().Subscribe(new Action<bool>(state.OnConnectingClosed));
 		}
 		/// <summary>
 		/// Lists the active screen's regions sorted by CompareRegions. The auto entry goes first
@@ -200,7 +200,7 @@ namespace Screens {
 			if (!regionMenuOpen) {
 				regionMenuOpen = true;
 				StackPanel ms = new StackPanel();
-				List<RegionCode> list = new List<RegionCode>(GameApp.GetActiveScreen().h());
+				List<RegionCode> list = new List<RegionCode>(GameApp.GetActiveScreen().GetItems());
 				if (LobbyCallbacks.RegionComparer == null) {
 					LobbyCallbacks.RegionComparer = new Comparison<RegionCode>(LobbyCallbacks.Instance.CompareRegions);
 				}
@@ -223,7 +223,7 @@ namespace Screens {
 		void StartLobby(UpdateContext context, bool privateLobby, bool timeAttack = false) {
 			LobbyScreen oH = null;
 			if (privateLobby) {
-				oH = new LobbyScreen(GameApp.GetActiveScreen().d(), true);
+				oH = new LobbyScreen(GameApp.GetActiveScreen().GetLabel(), true);
 			} else {
 				if (Analytics.BannedFromLobbies) {
 					if (LobbyCallbacks.NoOpBanNotice == null) {
@@ -345,7 +345,7 @@ namespace Screens {
 			}
 			internal void OnConnectingClosed(bool result) {
 				if (owner.connectingPopup != null) {
-					owner.connectingPopup.g();
+					owner.connectingPopup.ExitScreen();
 					owner.connectingPopup = null;
 					owner.OpenRegionMenu(onRegionChosen, true, joinAfterChoice, options);
 				}

@@ -41,62 +41,62 @@ namespace Screens
 				var list = new List<LayoutElement>();
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Disabled), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Disabled, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Minimal), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Minimal, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Low), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Low, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Medium), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Medium, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.High), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.High, qualityButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(QualityLabels.QualityName(RenderQuality.Ultra), () =>
 				{
-					qualityPopup.g();
+					qualityPopup.ExitScreen();
 					ApplyQuality(RenderQuality.Ultra, qualityButton);
 				}));
 
 				qualityPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			qualityButton.b(2.5f);
+			qualityButton.SetWidth(2.5f);
 			menu.Add(qualityButton);
 			BackActionButton windowButton = null;
-			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.A(GameApp.GetWindowMode()), (q, r) =>
+			windowButton = new BackActionButton(Strings.Instance.Window, ":\n" + WindowModeExtensions.GetDisplayName(GameApp.GetWindowMode()), (q, r) =>
 			{
 				OptInPanel windowModePopup = null;
 				var list = new List<LayoutElement>();
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Fullscreen), () =>
 				{
-					windowModePopup.g();
+					windowModePopup.ExitScreen();
 					ApplyWindowMode(StatisticsScope.Fullscreen, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.Windowed), () =>
 				{
-					windowModePopup.g();
+					windowModePopup.ExitScreen();
 					ApplyWindowMode(StatisticsScope.Windowed, windowButton);
 				}));
 				list.Add(MenuFactory2.CreateActionItem(Strings.GetText(Strings.Instance.BorderlessWindowed), () =>
 				{
-					windowModePopup.g();
+					windowModePopup.ExitScreen();
 					ApplyWindowMode(StatisticsScope.BorderlessWindowed, windowButton);
 				}));
 				windowModePopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Fullscreen), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			windowButton.b(2.5f);
+			windowButton.SetWidth(2.5f);
 			menu.Add(windowButton);
 
 			// The resolution list is rebuilt from the adapter's supported modes each time the
@@ -108,7 +108,7 @@ namespace Screens
 				supportedResolutions = new List<GridPoint2>();
 				foreach (var displayMode in Microsoft.Xna.Framework.Graphics.GraphicsAdapter.DefaultAdapter.SupportedDisplayModes)
 				{
-					var resolution = PairFactory.Create(displayMode.Width, displayMode.Height);
+					var resolution = (GridPoint2)PairFactory.Create(displayMode.Width, displayMode.Height);
 					// The adapter can report the same width and height more than once, so only the
 					// first of each size is kept.
 					if (!supportedResolutions.Contains(resolution))
@@ -123,7 +123,7 @@ namespace Screens
 					var resolution = supportedResolutions[i];
 					list.Add(MenuFactory2.CreateActionItem(resolution.X.ToString() + "x" + resolution.Y.ToString(), () =>
 					{
-						resolutionPopup.g();
+						resolutionPopup.ExitScreen();
 						// The resolution is applied first and saved afterwards.
 						GameApp.ApplyResolution(resolution.X, resolution.Y);
 						GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", resolution.X);
@@ -133,7 +133,7 @@ namespace Screens
 				}
 				resolutionPopup = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Resolution), list, null, true, null);
 			}, Hint.Alignment.BrT, Axis.Option0, Switch.Off, null, true, false);
-			resolutionButton.b(2.5f);
+			resolutionButton.SetWidth(2.5f);
 			RefreshResolutionLabel();
 			menu.Add(resolutionButton);
 
@@ -151,7 +151,7 @@ namespace Screens
 		private void RefreshResolutionLabel()
 		{
 			resolutionButton.D(true);
-			resolutionButton.A(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
+			resolutionButton.SetText(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
 		}
 
 		/// <summary>
@@ -164,7 +164,7 @@ namespace Screens
 			GameContext.GetCurrent().GetSettings().SetInt("windowmode", (int)mode);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.FullscreenResolution.X);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.FullscreenResolution.Y);
-			windowButton.A(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.A(mode), Axis.Option0, null);
+			windowButton.SetText(Strings.Instance.Window, "{0}:\n" + WindowModeExtensions.GetDisplayName(mode), Axis.Option0, null);
 
 			RefreshResolutionLabel();
 		}
@@ -176,7 +176,7 @@ namespace Screens
 		{
 			GameContext.GetCurrent().GetViewManager().SetMode(quality, false);
 			GameContext.GetCurrent().GetSettings().SetInt("quality", (int)quality);
-			qualityButton.A(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
+			qualityButton.SetText(Strings.Instance.Quality, "{0}:\n" + QualityLabels.QualityName(quality), Axis.Option0, null);
 		}
 
 		/// <summary>
@@ -184,15 +184,15 @@ namespace Screens
 		/// </summary>
 		private List<GridPoint2> supportedResolutions = new List<GridPoint2>
 		{
-			PairFactory.Create(3840, 2160),
-			PairFactory.Create(2048, 1080),
-			PairFactory.Create(1920, 1080),
-			PairFactory.Create(1920, 1200),
-			PairFactory.Create(1600, 1200),
-			PairFactory.Create(1024, 768),
-			PairFactory.Create(1440, 960),
-			PairFactory.Create(1440, 900),
-			PairFactory.Create(1280, 720)
+			(GridPoint2)PairFactory.Create(3840, 2160),
+			(GridPoint2)PairFactory.Create(2048, 1080),
+			(GridPoint2)PairFactory.Create(1920, 1080),
+			(GridPoint2)PairFactory.Create(1920, 1200),
+			(GridPoint2)PairFactory.Create(1600, 1200),
+			(GridPoint2)PairFactory.Create(1024, 768),
+			(GridPoint2)PairFactory.Create(1440, 960),
+			(GridPoint2)PairFactory.Create(1440, 900),
+			(GridPoint2)PairFactory.Create(1280, 720)
 		};
 
 		private BackActionButton resolutionButton;

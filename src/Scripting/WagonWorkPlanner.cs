@@ -438,10 +438,10 @@ namespace Scripting {
                     this.LastErrorReason = ErrorReason.None;
                     this.SetBehavior(new Presentation.HeartEyesBehavior());
                     return;
-                } else if (!Contracts.BiomeExtensions.IsNatural(this.train.aJ()) && step.context.worker.GetJetpackFuel() < 9f) {
+                } else if (!Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) && step.context.worker.GetJetpackFuel() < 9f) {
                     this.SetBehavior(new Presentation.ShieldGuardBehavior());
                     return;
-                } else if (this.train.aJ() == Contracts.Kind.Option8) {
+                } else if (this.train.GetTrainClass() == Contracts.Kind.Option8) {
                     if (step.context.targetObject != null) {
                         this.SetBehavior(new Presentation.MoveToTask());
                         return;
@@ -550,7 +550,7 @@ namespace Scripting {
                         if (behavior == null) {
                             if (search.step.context.wantsBridge) {
                                 if (search.step.context.carriedWagon != null && search.step.context.routeMap.GetActiveBuilding() != null && search.step.context.routeMap.GetActiveBuilding().Parent is Wagons.BuffWagon) {
-                                    if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.aJ()) || search.step.context.carriedWagon.IsFull()) {
+                                    if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) || search.step.context.carriedWagon.IsFull()) {
                                         behavior = new Presentation.PickupFromWagonTask(search.step.context.carriedWagon, 2);
                                         this.SetBehavior(behavior);
                                         return;
@@ -626,7 +626,7 @@ namespace Scripting {
                                 if (search.step.context.wantsWater && this.woodBridgeTiles.Count == 0 && this.stoneBridgeTiles.Count == 0) {
                                     if (this.pingLine == null) {
                                         this.LastErrorReason = ErrorReason.PingRequiredButMissing;
-                                    } else if (Contracts.BiomeExtensions.IsWalkable(this.train.aJ())) {
+                                    } else if (Contracts.BiomeExtensions.IsWalkable(this.train.GetTrainClass())) {
                                         this.LastErrorReason = ErrorReason.NoWoodAccess;
                                     } else {
                                         this.LastErrorReason = ErrorReason.NoIronAccess;
@@ -677,7 +677,7 @@ namespace Scripting {
                                 if (this.pingLine == null) {
                                     this.LastErrorReason = ErrorReason.PingRequiredButMissing;
                                 } else {
-                                    bool walkable = Contracts.BiomeExtensions.IsWalkable(this.train.aJ());
+                                    bool walkable = Contracts.BiomeExtensions.IsWalkable(this.train.GetTrainClass());
                                     if (walkable && heldBlock.GetKind() == MaterialKind.Wood) {
                                         behavior = new Presentation.BridgeBuildBehavior(this, null);
                                     } else if (!walkable && heldBlock.GetKind() == MaterialKind.Stone) {
@@ -731,8 +731,8 @@ namespace Scripting {
                                 behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetLayer(), targetWagon, carryLimit);
                             } else if (bridgeSearch.step.context.hasStoneCargoNeed && cargoFilter.cargoKind.GetKind() == MaterialKind.Stone || bridgeSearch.step.context.hasCargoNeed && cargoFilter.cargoKind.GetKind() == MaterialKind.Wood) {
                                 behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetLayer(), this.FindClosest<Wagons2.TransformerWagon>(bridgeSearch.step.context.worker, this.transformerWagons.FindAll(new Predicate<Wagons2.TransformerWagon>(cargoFilter.MatchesCargoTarget))));
-                            } else if ((cargoFilter.cargoKind.WorldPosition - this.train.aI()).LengthSquared() >= this.resourceRange * this.resourceRange) {
-                                behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.aI()));
+                            } else if ((cargoFilter.cargoKind.WorldPosition - this.train.GetHeadPosition()).LengthSquared() >= this.resourceRange * this.resourceRange) {
+                                behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.GetHeadPosition()));
                             } else {
                                 behavior = new Presentation.MoveToTask();
                             }
@@ -841,7 +841,7 @@ namespace Scripting {
                         if (step.context.trackChain.Count > 0) {
                             behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(step.context.trackChain.Last().WorldPosition));
                         } else {
-                            behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.aI()));
+                            behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.GetHeadPosition()));
                         }
                     } else if (step.context.targetObject != null && behavior == null) {
                         behavior = new Presentation.MoveToTask();
@@ -886,7 +886,7 @@ namespace Scripting {
             search.excludedTiles = trackChain;
             search.tileSet = tileSet;
             search.foundObject = null;
-            search.startPosition = currentTrain.aI();
+            search.startPosition = currentTrain.GetHeadPosition();
             search.lastTarget = search.startPosition;
             if (search.excludedTiles.Count > 0) {
                 search.lastTarget = search.excludedTiles.Last().WorldPosition;
@@ -1667,7 +1667,7 @@ namespace Scripting {
                         if (this.step.context.planner.stoneBridgeTiles.Count > 0 && ((Game.Terrain.MaterialBlock)this.foundObject).GetKind() == MaterialKind.Stone) {
                             return true;
                         }
-                        bool walkable = Contracts.BiomeExtensions.IsWalkable(this.step.context.planner.train.aJ());
+                        bool walkable = Contracts.BiomeExtensions.IsWalkable(this.step.context.planner.train.GetTrainClass());
                         if (walkable && ((Game.Terrain.MaterialBlock)this.foundObject).GetKind() == MaterialKind.Wood) {
                             return true;
                         }

@@ -99,7 +99,7 @@ namespace Wagons2
 				((object)entity as CamelCreature).currentState = (CamelCreature.CamelState)value;
 			});
 			bodyAnimation = stateTimer.Sampler();
-			pathSearch = global::Statistics.NetSerializers.A<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
+			pathSearch = global::Statistics.NetSerializers.CreateSender<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
 				return ((object)entity as CamelCreature).followers;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> value) {
 				((object)entity as CamelCreature).followers = value;
@@ -402,15 +402,15 @@ namespace Wagons2
 		protected override void OnSpawn () {
 			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
-		public int GetPriority () {
+		public int GetRenderLayer () {
 			return 10;
 		}
-		public void RenderFront ( Interop2.FrameContext frame ) {
+		public void PlayOpenAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
 			}
 		}
-		public void RenderBack ( Interop2.FrameContext frame ) {
+		public void PlayCloseAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
 			}

@@ -117,11 +117,11 @@ namespace Wagons2
 		public override void Initialize()
 		{
 			base.Initialize();
-			this.attachmentNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
+			this.attachmentNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
 			{
 				(entity as TransformerWagon).convertedCargo = value;
 			}, new Func<int, Context>(this.d));
-			this.slotNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertingCargo, delegate(Context entity, MaterialBlock value)
+			this.slotNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertingCargo, delegate(Context entity, MaterialBlock value)
 			{
 				(entity as TransformerWagon).convertingCargo = value;
 			}, new Func<int, Context>(this.d));
@@ -247,13 +247,13 @@ namespace Wagons2
 			base.ReleaseCargo();
 			if (this.recipeLabel != null)
 			{
-				this.recipeLabel.F(false);
+				this.recipeLabel.Destroy(false);
 				this.recipeLabel = null;
 			}
 			// Iterates a copy because removing a child changes Children during the loop.
 			foreach (IMovable child in new List<IMovable>(this.Children))
 			{
-				child.F(false);
+				child.Destroy(false);
 			}
 			this.convertedCargo.Clear();
 			this.attachmentNotifier.Remove(this);

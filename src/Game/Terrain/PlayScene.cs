@@ -47,7 +47,7 @@ namespace Game.Terrain
 		public override void Initialize()
 		{
 			base.Initialize();
-			slotSender = NetSerializers.A<UnitSlot>(Priority.High, owner => (owner as PlayScene).unitSlot, delegate(Context owner, UnitSlot slot)
+			slotSender = NetSerializers.CreateSender<UnitSlot>(Priority.High, owner => (owner as PlayScene).unitSlot, delegate(Context owner, UnitSlot slot)
 			{
 				(owner as PlayScene).unitSlot = slot;
 			}, FindById);
@@ -97,7 +97,7 @@ namespace Game.Terrain
 				int step = (ActionIndex - progress.ProgressLevel) / 2;
 				if (step == target || (target < step && step % 5 == 0))
 				{
-					ActiveBolt.aI();
+					ActiveBolt.GetHeadPosition();
 					generator.Bordered = true;
 				}
 			}
@@ -148,7 +148,7 @@ namespace Game.Terrain
 			{
 				case EndlessRougeScene.RunState.Placing:
 				{
-					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.aI().X > unitSlot.Unit.DCV.X)
+					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X)
 					{
 						UnitProperty unit = unitSlot.Unit;
 						AddChild(new ModelExplosion(unit.RenderState.c(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
@@ -209,11 +209,11 @@ namespace Game.Terrain
 				}
 				case EndlessRougeScene.RunState.Ending:
 				{
-					foreach (Train train in Map.Tracks)
+					foreach (global::Effects.Train train in Map.Tracks)
 					{
 						train.aj();
 					}
-					if (ActiveBolt.aI().X > unitSlot.Unit.DCV.X + 2f)
+					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X + 2f)
 					{
 						if (!conveyorAdded)
 						{
@@ -247,7 +247,7 @@ namespace Game.Terrain
 					TrackPiece lastTrack = Map.GetTrackChain(ActiveBolt, (TrackPiece)null).Last();
 					if (lastTrack.IsDisabled)
 					{
-						ActiveBolt.SetCurrentSpeed(ActiveBolt.aI().X);
+						ActiveBolt.SetCurrentSpeed(ActiveBolt.GetHeadPosition().X);
 						ActiveBolt.RecordHeadSpeed();
 						ActiveBolt.SetTargetSpeed(0f);
 						// A stored kind means Option6 is ending, so the run resumes that kind and
@@ -467,7 +467,7 @@ namespace Game.Terrain
 		{
 			// A unit whose water entity already has a rail finishes the route.
 			TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
-			Train rail;
+			global::Effects.Train rail;
 			if ((object)waterTrack == null)
 			{
 				rail = null;
@@ -486,7 +486,7 @@ namespace Game.Terrain
 		{
 			TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
 			// Near means within 1 unit of the water entity.
-			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.DCV, ActiveBolt.aI()) < 1f)
+			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.DCV, ActiveBolt.GetHeadPosition()) < 1f)
 			{
 				return true;
 			}
@@ -601,7 +601,7 @@ namespace Game.Terrain
 				chunk.TileAt(0, 3).Dca = false;
 				chunk.TileAt(2, 3).Dca = false;
 			}
-			if (showCharacter || GetModeSetting().GetVariant() == Mode.Option4)
+			if (showCharacter || GetModeSetting().GetVariant() == Contracts.Mode.Option4)
 			{
 				if (!GetIsLive())
 				{
@@ -641,7 +641,7 @@ namespace Game.Terrain
 			public override void Initialize()
 			{
 				base.Initialize();
-				unitSender = NetSerializers.A<UnitProperty>(Priority.High, owner => (owner as UnitSlot).unit, delegate(Context owner, UnitProperty value)
+				unitSender = NetSerializers.CreateSender<UnitProperty>(Priority.High, owner => (owner as UnitSlot).unit, delegate(Context owner, UnitProperty value)
 				{
 					(owner as UnitSlot).unit = value;
 				}, FindById);
