@@ -118,13 +118,13 @@ namespace Layout
                         var right = crater.TileAt(cmi, cmj - 1) as Gameplay.CellView;
                         // Join flags link this cell to a left or upper neighbour that already
                         // shows a credit.
-                        if (left is not null && left.State.HasCredit)
+                        if (left is not null && left.State.Center)
                         {
-                            ph.State.JoinsPreviousRow = true;
+                            ph.State.Left = true;
                         }
-                        if (right is not null && right.State.HasCredit)
+                        if (right is not null && right.State.Center)
                         {
-                            ph.State.JoinsPreviousColumn = true;
+                            ph.State.Top = true;
                         }
                         if (nn is Gameplay.Acorn)
                         {
@@ -135,14 +135,14 @@ namespace Layout
                             if (info.Entries.Count > n)
                             {
                                 crater.PlaceContentAt(cmi, cmj, new Game.Terrain.CreditEntryTrigger(new Discord.GridPoint2(info.Index, n)));
-                                ph.State.HasCredit = true;
+                                ph.State.Center = true;
                                 if (left is not null)
                                 {
-                                    left.State.JoinsNextRow = true;
+                                    left.State.Right = true;
                                 }
                                 if (right is not null)
                                 {
-                                    right.State.JoinsNextColumn = true;
+                                    right.State.Bottom = true;
                                 }
                             }
                         }

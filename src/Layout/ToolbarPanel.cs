@@ -46,7 +46,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		base.Initialize();
 		// Binds the item list for network sync; AddItem marks it through this sender after each
 		// change.
-		ItemsBinding = NetSerializers.SyncReferenceList<TextWidget>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.FindById);
+		ItemsBinding = NetSerializers.CreateSender<TextWidget>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.FindById);
 	}
 
 	public void AddItem(TextWidget q)
