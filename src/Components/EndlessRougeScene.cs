@@ -304,13 +304,13 @@ namespace Components
             {
                 tracker = new SpeedGauge(GetModeSetting().GetVariant());
                 AddChild(tracker);
-                ActiveLayer.Add(tracker);
+                ActiveLayer.AddItem(tracker);
                 UpgradeWarningPanel warning = new UpgradeWarningPanel(tracker);
                 AddChild(warning);
-                ActiveLayer.Add(warning);
+                ActiveLayer.AddItem(warning);
                 SetInputHandler(new ActionPanel());
                 AddChild(GetInputHandler());
-                ActiveLayer.Add(GetInputHandler());
+                ActiveLayer.AddItem(GetInputHandler());
             }
         }
 

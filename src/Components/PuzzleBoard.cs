@@ -163,7 +163,7 @@ namespace Components
         {
             if (setData)
             {
-                net.Screen.Set<PuzzleBoard>(RenderFlags.Board, this);
+                net.Screen.SetSerializable<PuzzleBoard>(RenderFlags.Board, this);
                 NeedsRedraw = true;
                 setData = false;
             }
@@ -171,7 +171,7 @@ namespace Components
             {
                 byte[] data;
                 // DataId is passed by reference so Get can track which revision was last seen.
-                net.Screen.Get(RenderFlags.Board, ref DataId, out data);
+                net.Screen.TryGetBytesIfChanged(RenderFlags.Board, ref DataId, out data);
                 if (data != null)
                 {
                     ReadState(new BinaryReader(new System.IO.MemoryStream(data)));

@@ -317,24 +317,24 @@ namespace Components
 			{
 				timeGauge = new TimeGauge();
 				AddChild(timeGauge);
-				ActiveLayer.Add(timeGauge);
+				ActiveLayer.AddItem(timeGauge);
 				miningGauge = new MiningSpeedGauge();
 				AddChild(miningGauge);
-				ActiveLayer.Add(miningGauge);
+				ActiveLayer.AddItem(miningGauge);
 				projectedGauge = new ProjectedSpeedGauge(GetModeSetting().GetVariant());
 				AddChild(projectedGauge);
-				ActiveLayer.Add(projectedGauge);
+				ActiveLayer.AddItem(projectedGauge);
 				ActiveTool = new ScrollingActionPanel();
 				AddChild(ActiveTool);
-				ActiveLayer.Add(ActiveTool);
+				ActiveLayer.AddItem(ActiveTool);
 				nextItemLabel = new ValueLabel();
 				AddChild(nextItemLabel);
 				nextItemLabel.MeasureWidth(0.8f);
-				ActiveLayer.Add(nextItemLabel);
+				ActiveLayer.AddItem(nextItemLabel);
 				afterNextItemLabel = new ValueLabel();
 				AddChild(afterNextItemLabel);
 				afterNextItemLabel.MeasureWidth(0.6f);
-				ActiveLayer.Add(afterNextItemLabel);
+				ActiveLayer.AddItem(afterNextItemLabel);
 			}
 		}
 
@@ -1049,7 +1049,7 @@ namespace Components
 				ModeStore.Remove(this);
 				seedSink = generator.Rng;
 				OutcomeSync.Remove(this);
-				ActionQueue.Add(generator);
+				ActionQueue.Enqueue(generator);
 				return;
 			}
 			if (levelEvent == LevelEvent.Finish)

@@ -42,11 +42,11 @@ namespace Effects
 				return;
 			}
 			Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
-			string emitterName = context.Screen.a(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), (string)null);
+			string emitterName = context.Screen.GetString(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), (string)null);
 			// A worker using the hearth dash emitter that has IsOwner set is moved over to the plain
 			// dash emitter key.
 			if ((emitterName == "EmitterDashHearth") && ((Scripting.Context)target).IsOwner) {
-				context.Screen.A(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), "EmitterDash");
+				context.Screen.SetString(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), "EmitterDash");
 			}
 			// EmitterDash is the fallback name when no emitter is registered for the worker.
 			Profiles.EmitterSettings settings = (object)Protocols.GameContext.GetCurrent().GetScreenManager().A(emitterName, "EmitterDash") as Profiles.EmitterSettings;

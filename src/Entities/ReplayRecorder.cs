@@ -342,7 +342,7 @@ namespace Entities
             job.saveToDisk = !GameContext.EnableReplays && reason != "Quit"
                          && writeToDisk && players.Count > 0
                          && ((job.sourceState is EndlessRougeScene) || (job.sourceState is HalloweenLevel) || (job.sourceState is TimeAttackLevel))
-                         && job.sourceState.GetModeSetting().GetMode() != Contracts.Mode.Option4;
+                         && job.sourceState.GetModeSetting().GetVariant() != Contracts.Mode.Option4;
 
             return Task.Run<string>(job.Run);
         }

@@ -88,7 +88,7 @@ namespace Entities
                     if (((Components.SceneObject)locomotive).GetLayer() == Contracts.Kind.Option3)
                     {
                         Components.EndlessRougeScene scene = Bp<Components.EndlessRougeScene>();
-                        if (scene != null && scene.GetModeSetting().D() == Contracts.Mode.Option3)
+                        if (scene != null && scene.GetModeSetting().GetVariant() == Contracts.Mode.Option3)
                         {
                             progress.SetStatistic(GameEngine.StatisticsType.ExtremeWinterReached, 1f);
                             if (!progress.seenIds.Contains(43))

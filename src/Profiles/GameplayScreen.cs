@@ -872,7 +872,7 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
@@ -880,7 +880,7 @@ namespace Profiles
                     {
                         return;
                     }
-                    gridLayout.A(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
+                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                         return;
                     }
                     break;
@@ -913,11 +913,11 @@ namespace Profiles
                     GridBoard gridBoard = new GridBoard();
                     // Every cell of the winter board is prepared before the board is wrapped in a
                     // TileMap.
-                    for (int i = 0; i < gridBoard.D(); i++)
+                    for (int i = 0; i < gridBoard.Width(); i++)
                     {
-                        for (int j = 0; j < gridBoard.D(); j++)
+                        for (int j = 0; j < gridBoard.Height(); j++)
                         {
-                            gridBoard.B(i, j).aV();
+                            gridBoard.TileAt(i, j).aV();
                         }
                     }
                     Screens.TileMap part4 = new Screens.TileMap(0, new PlayLevel(gridBoard, Kind.Option1), (Screens.TileMap)null, 10);

@@ -245,7 +245,7 @@ namespace Screens
 			{
 				navigator = new SpeedGauge(GetModeSetting().GetVariant());
 				AddChild(navigator);
-				ActiveLayer.Add(navigator);
+				ActiveLayer.AddItem(navigator);
 			}
 		}
 

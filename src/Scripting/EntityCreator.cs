@@ -365,7 +365,7 @@ namespace Scripting
 			Register(387, typeof(ModelSpawner), () => new ModelSpawner(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero, null));
 			Register(388, typeof(PropSpawner), () => new PropSpawner(null, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(389, typeof(ValueStore), () => new ValueStore());
-			Register(390, typeof(ValueStore.PendingWrite), () => new ValueStore.PendingWrite(RenderFlags.Default, null));
+			Register(390, typeof(ValueStore.PendingWrite), () => new ValueStore.PendingWrite(RenderFlags.None, null));
 			Register(391, typeof(Balloon), () => new Balloon());
 			Register(392, typeof(ValueLabel), () => new ValueLabel());
 			Register(393, typeof(Pufferfish), () => new Pufferfish());

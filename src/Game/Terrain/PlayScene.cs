@@ -181,7 +181,7 @@ namespace Game.Terrain
 						part.UpdateTiles();
 						Map.AddMapPart(part);
 						((global::Effects.LevelBase)this).ClearJobs();
-						ActionQueue.c();
+						ActionQueue.Reset();
 						ActiveBolt.SetTargetSpeed(0.4f);
 						// ActionIndex and ProgressLevel are both set to 1000, so OnSummary's step
 						// restarts at (1000 - 1000) / 2 = 0.
@@ -227,7 +227,7 @@ namespace Game.Terrain
 							part.Suppressed = true;
 							part.UpdateTiles();
 							Map.AddMapPart(part);
-							ActionQueue.A(part);
+							ActionQueue.LastFrame = part;
 							endTiles.Clear();
 							endTiles.Push(part.FindTile<Hub>());
 							// The cast truncates; e.g. a target at X 75 and a unit at X 60 move
@@ -293,14 +293,14 @@ namespace Game.Terrain
 						SetIsLive(true);
 						RaiseEvent(EndlessRougeScene.RunEvent.UpdateSummary);
 						GetPathLength();
-						TrackUsageTask.A((float)(TryAdvanceMapPart() - 3));
+						TrackUsageTask.Spacing((float)(TryAdvanceMapPart() - 3));
 						ClearRefreshFlags(context);
 						// Keeps TrackUsageTask from being queued twice.
-						if (!EventQueue.a(TrackUsageTask))
+						if (!EventQueue.ContainsTask(TrackUsageTask))
 						{
-							EventQueue.A(TrackUsageTask);
+							EventQueue.AddTask(TrackUsageTask);
 						}
-						base.GetInputHandler().A(context, EventQueue.A(GetModeSetting().ForObject(this, ActionIndex), context));
+						base.GetInputHandler().A(context, EventQueue.PickTask(GetModeSetting().ForObject(this, ActionIndex), context));
 					}
 					break;
 				}
@@ -422,7 +422,7 @@ namespace Game.Terrain
 				{
 				}
 				Layout = new WeightedGrid(biome, sourceChunk.Width, sourceChunk.Height, entryRow);
-				Dictionary<GridPoint2, Rendering.Tile> neighbors = sourceChunk.Neighbors.A(false, true, 5, false);
+				Dictionary<GridPoint2, Rendering.Tile> neighbors = sourceChunk.Neighbors.BuildRegions(false, true, 5, false);
 				for (int row = 0; row < sourceChunk.Height; row++)
 				{
 					// The dictionary indexer throws if a rightmost cell is missing.
