@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Callbacks;
+using Contracts;
 using Components;
 using Effects;
 using Game.Terrain;
@@ -189,14 +190,23 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// A broken wagon is on fire: it does no work until it is put out.
+		/// A blocked wagon is on fire: it does no work until it is put out.
 		/// </summary>
-		public bool IsBroken()
+		public bool IsBlocked()
 		{
 			return broken;
 		}
 
-		public void SetBroken(bool value)
+		/// <summary>
+		/// An inactive wagon is not coupled to a train (it stands in the shop or was taken off), so
+		/// it does no work either.
+		/// </summary>
+		public bool IsInactive()
+		{
+			return train == null;
+		}
+
+		public void SetBlocked(bool value)
 		{
 			if (broken != value)
 			{
@@ -326,19 +336,48 @@ namespace Gameplay
 			return Scripting.Layer.Front;
 		}
 
+		void IMovement.Apply(UpdateContext context)
+		{
+			this.Attach(context);
+		}
+
 		/// <summary>
-		/// One update (the entity updater runs it): a running wagon whose heat reaches the maximum
-		/// catches fire, and a wagon that catches fire drops its cargo once.
+		/// One update (the entity updater runs it through IMovement.Apply): a running wagon whose
+		/// heat reaches the maximum catches fire, and a wagon that catches fire drops its cargo
+		/// once.
 		/// </summary>
-		public virtual void Apply(UpdateContext context)
+		public virtual void Attach(UpdateContext context)
 		{
 			if (running && IsLocalAuthority && !broken && heat >= maxHeat)
 			{
-				SetBroken(true);
+				SetBlocked(true);
 			}
-			if (waterHint != null && IsBroken() != cargoDropped)
+			if (IsBlocked() && !cargoDropped)
 			{
-				if (IsBroken())
+				DropCargo();
+				cargoDropped = true;
+			}
+			else if (!IsBlocked())
+			{
+				cargoDropped = false;
+			}
+		}
+
+		public override void Add(FrameContext frame)
+		{
+			base.Add(frame);
+			UpdateVisuals(frame);
+		}
+
+		/// <summary>
+		/// The per-frame look of the wagon: the water hint shows while it burns.
+		/// </summary>
+		public virtual void UpdateVisuals(FrameContext frame)
+		{
+			if (waterHint != null && IsBlocked() != hintShown)
+			{
+				hintShown = IsBlocked();
+				if (hintShown)
 				{
 					waterHint.BeginFadeIn();
 				}
@@ -347,14 +386,84 @@ namespace Gameplay
 					waterHint.BeginFadeOut();
 				}
 			}
-			if (IsBroken() && !cargoDropped)
+		}
+
+		/// <summary>
+		/// Draws the wagon's model at the given (grounded) transform; wagons draw their extra
+		/// parts after it.
+		/// </summary>
+		public virtual void Draw(Matrix grounded, Matrix basic, FrameContext frame, Permissions permissions)
+		{
+			renderState.Draw(grounded, frame.Input2, permissions);
+		}
+
+		public virtual void DrawNormal(FrameContext frame)
+		{
+			renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo143);
+		}
+
+		public virtual void DrawHighlighted(FrameContext frame)
+		{
+			renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo76);
+		}
+
+		/// <summary>
+		/// How full the wagon is with the given material, 0 to 1; a wagon that takes no material
+		/// holds none.
+		/// </summary>
+		public virtual float GetFillRatio(MaterialBlock.MaterialKind kind)
+		{
+			return 0f;
+		}
+
+		/// <summary>
+		/// Whether the wagon takes this material; by default a wagon takes none.
+		/// </summary>
+		public virtual bool CanAcceptKind(MaterialBlock.MaterialKind kind)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// Whether the wagon takes this item from a worker; by default it takes nothing.
+		/// </summary>
+		public virtual bool CanTake(SceneObject item)
+		{
+			return false;
+		}
+
+		/// <summary>
+		/// A worker uses the wagon (pulls its lever, drinks from it); by default a wagon has no
+		/// use and refuses.
+		/// </summary>
+		public virtual bool TryRelease(bool mustBeAccepted, bool mustBeVisible, Worker worker)
+		{
+			return false;
+		}
+
+		public override void OnAttached(SceneObject child)
+		{
+			base.OnAttached(child);
+			ArrangeCargo();
+		}
+
+		public override void OnDetached(SceneObject child)
+		{
+			base.OnDetached(child);
+			ArrangeCargo();
+		}
+
+		/// <summary>
+		/// Lays the cargo out: each piece idles and stacks on the one before it.
+		/// </summary>
+		public virtual void ArrangeCargo()
+		{
+			Vector3 stack = Vector3.Zero;
+			foreach (SceneObject piece in GetChildren<SceneObject>())
 			{
-				DropCargo();
-				cargoDropped = true;
-			}
-			else if (!IsBroken())
-			{
-				cargoDropped = false;
+				piece.RenderState.Play(AnimationData.Type.Idle);
+				piece.Position2 = stack;
+				stack.Z += piece.RenderState.GetHeight();
 			}
 		}
 
@@ -397,6 +506,8 @@ namespace Gameplay
 		private bool cargoDropped;
 
 		private FadeTransition waterHint;
+
+		private bool hintShown;
 
 		private Effects.Train train;
 

@@ -546,16 +546,32 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The main action at a point: put down what is carried, or else pick up what lies there.
+		/// The main action at a point: give what is carried to the wagon there when it takes it,
+		/// else put it down; with empty hands use the wagon there (or take from it), or else pick
+		/// up what lies there.
 		/// </summary>
 		public void InteractAt(TrackMap map, Vector3 position)
 		{
+			SceneObject item = map.GetNodeForPlacement(position, true, true, this);
+			WagonBase wagon = item as WagonBase;
 			if (GetCarriedItem() != null)
 			{
+				if (wagon != null && wagon.CanTake(GetCarriedItem()))
+				{
+					DeliverTo(wagon, GetCarryCapacity());
+					return;
+				}
 				PlaceItem(map, position);
 				return;
 			}
-			SceneObject item = map.GetNodeForPlacement(position, true, true, this);
+			if (wagon != null)
+			{
+				if (!wagon.TryRelease(false, true, this))
+				{
+					TakeFromWagon(wagon);
+				}
+				return;
+			}
 			if (item != null && !(item is Worker) && item.IsMovable)
 			{
 				Hold(item);
