@@ -28,15 +28,15 @@ namespace Entities
         {
             progressLabel = new TextLabel("", false);
             return (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, GameEngine.AxisMatch.None, null, null)
-                .A((StackPanel)NodeBuilder.CreateToggle()
-                        .A(new TextLabel(Strings.GetText(Strings.Instance.PleaseWait), false), null, null, null, null, null, null, null, null, null, null, false)
+                .WithStyle((StackPanel)NodeBuilder.CreateToggle()
+                        .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.PleaseWait), false), null, null, null, null, null, null, null, null, null, null, false)
                         .A(new RichText(new ShapeTimeline("\uE000", new List<SpriteAnimation>
                         {
                             GameContext.GetCurrent().GetScreenManager().c("Loading")
                         }), false), null, null, null, null, null, null, null, null, null, null),
                     new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, null, 0.4f)
                 .A((StackPanel)NodeBuilder.Create()
-                        .A(new TextLabel(Strings.GetText(Strings.Instance.Loading), false), null, null, null, null, null, null, null, null, null, null, false)
+                        .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Loading), false), null, null, null, null, null, null, null, null, null, null, false)
                         .A(progressLabel, null, null, null, null, null, null, null, null, null, null, false)
                         .A(new TextLabel(Strings.GetText(Strings.Instance.MetersAbrv), false), null, null, null, null, null, null, null, null, null, null, false),
                     new Vector4(MenuFactory2.BorderWidth), null, new Color(105, 105, 105, 255), null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, null, GameEngine.Stacking.Horizontal, null, null, null)
@@ -270,9 +270,9 @@ namespace Entities
                 // resuming the replay and closing.
                 for (int i = 0; i < 30; i++)
                 {
-                    this.replay.GetWorld().A(this.lastGameTime);
-                    this.replay.GetWorld().A(target, renderer, this.replay.GetReplay().B() ?? gameTime);
-                    foreach (Emitter emitter in this.replay.GetWorld().D<Emitter>())
+                    this.replay.GetWorld().Update(this.lastGameTime);
+                    this.replay.GetWorld().Draw(target, renderer, this.replay.GetReplay().B() ?? gameTime);
+                    foreach (Emitter emitter in this.replay.GetWorld().EnumerateOfType<Emitter>())
                     {
                         emitter.F(false);
                     }

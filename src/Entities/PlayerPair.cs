@@ -70,7 +70,7 @@ namespace Entities
                     {
                         Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
-                        GameApp.GetActiveHost().C(blocked);
+                        GameApp.GetActiveHost().GetTimeoutSeconds()(blocked);
                         handled = true;
                     }
                 }
@@ -82,7 +82,7 @@ namespace Entities
                 for (int i = 0; i < q.Input.GetUnits().Count; i++)
                 {
                     Worker worker = q.Input.GetUnits()[i];
-                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.DCO.GetOrDefault2(-1, worker));
+                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.Slots.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {
                         if (identity.RawId == (string)voterId)

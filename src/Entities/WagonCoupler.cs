@@ -28,7 +28,7 @@ namespace Entities
     {
       base.Initialize();
       // The wagon is synced as a reference, resolved on the receiving side through LookupContext.
-      wagonSync = NetSerializers.CreateReference(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
+      wagonSync = NetSerializers.CreateSender(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
     }
     public WagonCoupler(Wagon wagon) : base(Switch.On)
     {
@@ -60,7 +60,7 @@ namespace Entities
             if (!IsReplayed)
             {
               // The last argument is false for an insert and true for a replace.
-              GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
+              GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
             }
           }
           else
@@ -73,7 +73,7 @@ namespace Entities
               placed = true;
               if (!IsReplayed)
               {
-                GameApp.Network?.SendWagonPlaced(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
+                GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
               }
             }
           }

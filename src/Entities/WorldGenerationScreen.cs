@@ -122,8 +122,8 @@ namespace Entities
 
             if (GetState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
             {
-                GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
-                GameContext.GetCurrent().GetSettings().Flush();
+                GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
+                GameContext.GetCurrent().GetSettings().Save();
 
                 ScreenManager.ClearScreens();
 
@@ -220,7 +220,7 @@ namespace Entities
             if (stage == 2)
             {
                 GameApp.PlaceStartingBlocks(session, saveCode.GetGameMode(), items, saveCode, skipIntroCheck);
-                session.Remove<LevelBase>();
+                session.GetEntityManager().RemoveAllOfType<LevelBase>();
 
                 if (saveCode.GetGameMode() == GameMode.Tutorial)
                 {

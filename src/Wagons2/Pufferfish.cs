@@ -28,7 +28,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	
 	public override void Initialize(){
 		base.Initialize();
-		targetsSignal = Statistics.NetSerializers.Create<Game.Terrain.PhysicsBody>(Callbacks.Priority.High, delegate(Scripting.Context entity){
+		targetsSignal = Statistics.NetSerializers.CreateSender<Game.Terrain.PhysicsBody>(Callbacks.Priority.High, delegate(Scripting.Context entity){
 				return (entity as Pufferfish).flockTargets;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> targets){
 				(entity as Pufferfish).flockTargets = targets;
@@ -270,15 +270,15 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		GetTertiaryService().PlaySoundByName("sfx_pufferfish_pickup",WorldPosition,CurrentTile,null);
 	}
 	
-	public int PointValue(){
+	public int GetRenderLayer(){
 		return 10;
 	}
 	
-	public void DrawHighlight(Interop2.FrameContext frame){
+	public void PlayOpenAnimation(Interop2.FrameContext frame){
 		renderState.Draw(TransformMatrix,frame.Input2,Contracts.Permissions.Combo139);
 	}
 	
-	public void DrawOutline(Interop2.FrameContext frame){
+	public void PlayCloseAnimation(Interop2.FrameContext frame){
 		renderState.Draw(TransformMatrix,frame.Input2,Contracts.Permissions.Combo72);
 	}
 	private Protocols.Countdown stateTimer;
