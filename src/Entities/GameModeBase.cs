@@ -64,6 +64,34 @@ namespace Entities
 		}
 
 		/// <summary>
+		/// A start point for a player near the middle of the view: the spawn row at the camera, a
+		/// few columns either way.
+		/// </summary>
+		public static Vector3 GetSpawnPosition(Loader random)
+		{
+			random = random ?? new Loader();
+			float x = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
+			return GameplayScreen.MakeOffset(x + random.NextIntInRange(-3, 4));
+		}
+
+		/// <summary>
+		/// A player joins with this controller: a worker for its local session appears on the
+		/// screen where the session last stood.
+		/// </summary>
+		public virtual void AddPlayer(Controller controller, TrackMap map)
+		{
+			Protocols.GameSession player = ControllerManager.FindTouch(controller);
+			if (player == null)
+			{
+				return;
+			}
+			Worker worker = new Worker(map.GetUnits().Count, player.GetPlayerIndex(), controller, -1);
+			worker.SetToolIndex(player.GetLocalId());
+			worker.Position2 = player.GetPosition();
+			AddChild(worker);
+		}
+
+		/// <summary>
 		/// The map whose workers use this screen; null while it is not linked.
 		/// </summary>
 		public void SetTrackMap(TrackMap map)
