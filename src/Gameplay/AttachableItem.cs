@@ -376,7 +376,7 @@ namespace Gameplay
         public AttachableItem(string modelName, float mass, float width, float depth, Profiles.Shape shape)
             : base(false, mass, width, depth, shape, Callbacks.Priority.Medium, Scripting.Switch.On)
         {
-            renderState = base.GetPrimaryService().A(modelName);
+            renderState = base.GetPrimaryService().LoadModel(modelName);
             // Items start at the 90-degree step before any neighbour update.
             SetRotation(RotationStep.Angle90First);
             if (GetSecondaryService().GetKind() == 0)

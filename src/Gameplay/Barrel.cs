@@ -18,7 +18,7 @@ namespace Gameplay
 
         public Barrel() : base("Axe", 2f)
         {
-            this.renderState = GetPrimaryService().A("Axe_1");
+            this.renderState = GetPrimaryService().LoadModel("Axe_1");
             this.restAnimation = AnimationData.Type.Floor;
             this.RenderState.Play(this.restAnimation);
         }

@@ -136,8 +136,8 @@ namespace Gameplay
 		{
 			// Must exist before ApplyState, which resets or stops it.
 			movement = new Countdown(1f, Priority.Low, null, false);
-			emptyModel = GetPrimaryService().A("Bucket");
-			filledModel = GetPrimaryService().A("BucketWater");
+			emptyModel = GetPrimaryService().LoadModel("Bucket");
+			filledModel = GetPrimaryService().LoadModel("BucketWater");
 			renderState = emptyModel;
 			ApplyState(false);
 			InvalidateMatrix();
@@ -206,14 +206,14 @@ namespace Gameplay
 			if (!BiomeExtensions.IsNatural(GetLayer()))
 			{
 				// Off natural terrain both states use the same generator model.
-				emptyModel = GetPrimaryService().A("EnergyShieldGenerator_1");
-				filledModel = GetPrimaryService().A("EnergyShieldGenerator_1");
+				emptyModel = GetPrimaryService().LoadModel("EnergyShieldGenerator_1");
+				filledModel = GetPrimaryService().LoadModel("EnergyShieldGenerator_1");
 				renderState = emptyModel;
 			}
 			else
 			{
-				emptyModel = GetPrimaryService().A("Bucket");
-				filledModel = GetPrimaryService().A("BucketWater");
+				emptyModel = GetPrimaryService().LoadModel("Bucket");
+				filledModel = GetPrimaryService().LoadModel("BucketWater");
 				// Toggling twice leaves the filled flag as it was but rebuilds the model and
 				// labels from the models just loaded.
 				ApplyState(!IsFilled());

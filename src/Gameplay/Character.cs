@@ -105,37 +105,37 @@ namespace Gameplay
 				// Each call rerolls, so reapplying terrain can swap between the two variants.
 				if (random.NextDouble() < 0.5)
 				{
-					renderState = GetPrimaryService().A("Station_2");
+					renderState = GetPrimaryService().LoadModel("Station_2");
 				}
 				else
 				{
-					renderState = GetPrimaryService().A("Station_3");
+					renderState = GetPrimaryService().LoadModel("Station_3");
 				}
 				break;
 			case Kind.Option3:
-				renderState = GetPrimaryService().A("Station_4");
+				renderState = GetPrimaryService().LoadModel("Station_4");
 				break;
 			case Kind.Option4:
-				renderState = GetPrimaryService().A("Station_5");
+				renderState = GetPrimaryService().LoadModel("Station_5");
 				break;
 			case Kind.Option5:
-				renderState = GetPrimaryService().A("Station_6");
+				renderState = GetPrimaryService().LoadModel("Station_6");
 				break;
 			case Kind.Option6:
 				if (IsActivated())
 				{
-					renderState = GetPrimaryService().A("Station_7");
+					renderState = GetPrimaryService().LoadModel("Station_7");
 				}
 				else
 				{
-					renderState = GetPrimaryService().A("Station_7_Ball");
+					renderState = GetPrimaryService().LoadModel("Station_7_Ball");
 				}
 				break;
 			case Kind.Option7:
-				renderState = GetPrimaryService().A("Station_8");
+				renderState = GetPrimaryService().LoadModel("Station_8");
 				break;
 			case Kind.Option8:
-				renderState = GetPrimaryService().A("Station_8");
+				renderState = GetPrimaryService().LoadModel("Station_8");
 				break;
 			default:
 				// The "taipei" setting replaces the default model with one of two variants, picked
@@ -144,16 +144,16 @@ namespace Gameplay
 				{
 					if (random.NextDouble() < 0.5)
 					{
-						renderState = GetPrimaryService().A("Station_101");
+						renderState = GetPrimaryService().LoadModel("Station_101");
 					}
 					else
 					{
-						renderState = GetPrimaryService().A("Station_102");
+						renderState = GetPrimaryService().LoadModel("Station_102");
 					}
 				}
 				else
 				{
-					renderState = GetPrimaryService().A("Station_1");
+					renderState = GetPrimaryService().LoadModel("Station_1");
 				}
 				break;
 			}
@@ -161,7 +161,7 @@ namespace Gameplay
 			{
 				renderState.GetMesh().aUf = true;
 			}
-			maskModel = GetPrimaryService().A("Station_mask");
+			maskModel = GetPrimaryService().LoadModel("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just
 			// changed.
 			Floppy floppy = this.W<Floppy>();

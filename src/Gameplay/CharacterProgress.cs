@@ -25,11 +25,11 @@ namespace Gameplay
 		{
 			characterId = id;
 			renderState =
-				GetPrimaryService().A("Worker_" + id.ToString());
+				GetPrimaryService().LoadModel("Worker_" + id.ToString());
 			// Character 31 uses the with-hat asset instead of "Worker_31".
 			if (id == 31)
 			{
-				renderState = GetPrimaryService().A("Worker_31_With_Hat");
+				renderState = GetPrimaryService().LoadModel("Worker_31_With_Hat");
 			}
 			nameLabel = LabelFactory.CreateEmptyMessage(AssetLibrary.GetCharacterName(id));
 			nameLabel.BaseOffset = new Vector3(0f, 0f, 1.2f);

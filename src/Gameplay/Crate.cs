@@ -14,7 +14,7 @@ namespace Gameplay
 		public Crate()
 			: base(false, 0f, 0.5f, 0.5f, new Shape(0.7f, 0.7f, 0f, 0f), Priority.Medium, Switch.On)
 		{
-			renderState = GameContext.GetCurrent().GetScreenManager().A("Crate_1");
+			renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("Crate_1");
 		}
 	}
 }

@@ -709,7 +709,7 @@ namespace Wagons2
       
       private void InitModel()
       {
-         this.renderState = base.GetPrimaryService().Load("Penguin_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Penguin_1");
          base.Hidden = true;
          this.InvalidateMatrix();
       }
@@ -754,10 +754,10 @@ namespace Wagons2
          this.isSnowman = q;
          if (this.isSnowman)
          {
-            this.renderState = base.GetPrimaryService().Load("Snowman_1");
+            this.renderState = base.GetPrimaryService().LoadModel("Snowman_1");
             return;
          }
-         this.renderState = base.GetPrimaryService().Load("Penguin_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Penguin_1");
       }
    }
    
@@ -771,7 +771,7 @@ namespace Wagons2
       
       public Goat() : base(1.5f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Goat_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Goat_1");
       }
    }
    
@@ -792,7 +792,7 @@ namespace Wagons2
       
       public Sheep() : base(1.5f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Sheep_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Sheep_1");
          this.flock = new Flock<Sheep>();
          this.speed = 2f;
          this.turnRate = 0.02f;
@@ -833,7 +833,7 @@ namespace Wagons2
    {
       public Sheriff() : base(1.5f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Sheriff_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Sheriff_1");
          this.rotation.Z = 3.1415927f;
       }
    }
@@ -892,11 +892,11 @@ namespace Wagons2
          this.turnRate = 0f;
          if (q)
          {
-            this.renderState = base.GetPrimaryService().Load("Worker_44");
+            this.renderState = base.GetPrimaryService().LoadModel("Worker_44");
          }
          else
          {
-            this.renderState = base.GetPrimaryService().Load("Bot_Big");
+            this.renderState = base.GetPrimaryService().LoadModel("Bot_Big");
          }
          this.DriftVector = new Vector3(-1f, 0f, 0f);
          if (!q)
@@ -1171,7 +1171,7 @@ namespace Wagons2
       
       public Squirrel() : base(2.2f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Squirrel_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Squirrel_1");
          this.DriftVector = new Vector3(-1f, 0f, 0f);
       }
       
@@ -1193,7 +1193,7 @@ namespace Wagons2
       public void ApplyState(bool q)
       {
          this.isBig = q;
-         this.renderState = base.GetPrimaryService().Load("Squirrel_" + (this.isBig ? "Big" : "1"));
+         this.renderState = base.GetPrimaryService().LoadModel("Squirrel_" + (this.isBig ? "Big" : "1"));
          if (this.isBig)
          {
             this.cameraOffset = new Vector3(0.5f, 0f, 0.3f);

@@ -58,7 +58,7 @@ namespace Gameplay
 			int radiusStep = Math.Min(count, 2);
 			SetRadius(3f - 0.75f * (float)radiusStep);
 			int modelIndex = Math.Min(count + 1, 8);
-			renderState = GetPrimaryService().A("Dynamite_" + modelIndex);
+			renderState = GetPrimaryService().LoadModel("Dynamite_" + modelIndex);
 			// Sync is flagged only on a change, but size, radius and model are always recomputed,
 			// so the constructor's first call sets them up.
 			if (fuseCount != count)

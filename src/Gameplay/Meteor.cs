@@ -93,8 +93,8 @@ namespace Gameplay
 
 		public Meteor(Vector3 start, Vector3 heading) : base(true, Priority.High, Switch.On)
 		{
-			renderState = GetPrimaryService().A("Meteor_1");
-			innerModel = GetPrimaryService().A("Meteor_1_Inner");
+			renderState = GetPrimaryService().LoadModel("Meteor_1");
+			innerModel = GetPrimaryService().LoadModel("Meteor_1_Inner");
 			position = start;
 			position.Z = InitialHeight;
 			emitter = new Contracts.ParticleEmitter(null, 0.2f);

@@ -19,7 +19,7 @@ namespace Gameplay
 		public Rock()
 			: base("Pickaxe", 2f)
 		{
-			renderState = GetPrimaryService().A("Pickaxe_1");
+			renderState = GetPrimaryService().LoadModel("Pickaxe_1");
 			restAnimation = AnimationData.Type.Floor;
 			RenderState.Play(restAnimation);
 		}

@@ -28,7 +28,7 @@ namespace Gameplay
 
         public ThrownItem(Vector3 start, float speed, Components.SceneObject owner)
             :base(true, 0f, 0.2f, 0f, null, Callbacks.Priority.High, Scripting.Switch.On) {
-            renderState = ((Components.SceneObject)this).GetPrimaryService().A("Crate_1");
+            renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Crate_1");
             renderState.SetLooping(false);
             SetPosition(new Vector3(0.25f));
 

@@ -12,7 +12,7 @@ namespace Gameplay
 
         public TotemPiece()
         {
-            renderState = GetPrimaryService().Load("Totem_1");
+            renderState = GetPrimaryService().LoadModel("Totem_1");
             ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Looping);
         }
 
@@ -47,7 +47,7 @@ namespace Gameplay
                     index = 7;
                     break;
             }
-            renderState = GetPrimaryService().Load("Totem_" + index);
+            renderState = GetPrimaryService().LoadModel("Totem_" + index);
             if (renderState.GetAnimationCount() != 0)
             {
                 renderState.SetPlaying(true);

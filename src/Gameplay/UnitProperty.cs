@@ -33,7 +33,7 @@ namespace Gameplay
         /// </summary>
         public UnitProperty(bool isFirst = false, bool cutOff = true) : base(false, 0f, 0.3f, 0.1f, new Shape(0.5f, 1f, 0.5f, 0f), Priority.High, Switch.On)
         {
-            renderState = GameContext.GetCurrent().GetScreenManager().A("TunnelWater");
+            renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("TunnelWater");
             // Only the first piece of a chain gets the entrance track, so on later pieces
             // GetWaterEntity can return null.
             if (isFirst)
@@ -95,11 +95,11 @@ namespace Gameplay
 
             if (((SceneObject)this).GetLayer() == Kind.Option6)
             {
-                renderState = GameContext.GetCurrent().GetScreenManager().A("TunnelWater_Underwater");
+                renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("TunnelWater_Underwater");
             }
             else
             {
-                renderState = GameContext.GetCurrent().GetScreenManager().A("TunnelWater");
+                renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("TunnelWater");
             }
 
             TrackPiece porte = GetWaterEntity();
@@ -142,11 +142,11 @@ namespace Gameplay
                 {
                     if (((SceneObject)this).GetLayer() == Kind.Option6)
                     {
-                        renderState = GameContext.GetCurrent().GetScreenManager().A("TunnelWater_1_Underwater");
+                        renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("TunnelWater_1_Underwater");
                     }
                     else
                     {
-                        renderState = GameContext.GetCurrent().GetScreenManager().A("TunnelWater_1");
+                        renderState = GameContext.GetCurrent().GetScreenManager().LoadModel("TunnelWater_1");
                     }
                     waterShown = true;
                 }

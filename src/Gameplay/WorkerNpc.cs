@@ -63,7 +63,7 @@ namespace Gameplay
 		public WorkerNpc(BackActionButton owner) : base(true, 2.2f, 1f, 0.9f, new Shape(0.4f), Priority.Medium, Switch.Off)
 		{
 			this.DriftVector = restDirection;
-			this.renderState = ((SceneObject) this).GetPrimaryService().A("Worker_44");
+			this.renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Worker_44");
 			this.owner = owner;
 			this.message = Strings.GetText(Strings.Instance.TrailerMenuHeader).Replace("\n", "") + "\n" + Strings.GetText(Strings.Instance.WatchTrailerMessage);
 		}
