@@ -97,27 +97,27 @@ namespace Entities
                 }));
                 menu.AddMenuItem(MUSICDEBUG, new MenuEntry("Sound: Rain Layer", delegate ()
                 {
-                    GameContext.GetCurrent().GetUserSession().SwitchSong(Binding.Option3, 5.0f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option3, 5.0f);
                 }));
                 menu.AddMenuItem(MUSICDEBUG, new MenuEntry("Sound: Fog Layer", delegate ()
                 {
-                    GameContext.GetCurrent().GetUserSession().SwitchSong(Binding.Option2, 5.0f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option2, 5.0f);
                 }));
                 menu.AddMenuItem(MUSICDEBUG, new MenuEntry("Sound: Night Layer", delegate ()
                 {
-                    GameContext.GetCurrent().GetUserSession().SwitchSong(Binding.Option4, 5.0f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option4, 5.0f);
                 }));
                 menu.AddMenuItem(MUSICDEBUG, new MenuEntry("Sound: Snow Layer", delegate ()
                 {
-                    GameContext.GetCurrent().GetUserSession().SwitchSong(Binding.Option3, 5.0f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option3, 5.0f);
                 }));
                 menu.AddMenuItem(MUSICDEBUG, new MenuEntry("Sound: Earthquake Layer", delegate ()
                 {
-                    GameContext.GetCurrent().GetUserSession().SwitchSong(Binding.Option3, 5.0f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option3, 5.0f);
                 }));
                 menu.AddMenuItem(MUSICDEBUG, new MenuEntry("Sound: Normal Layer", delegate ()
                 {
-                    GameContext.GetCurrent().GetUserSession().SwitchSong(Binding.Option1, 5.0f);
+                    GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option1, 5.0f);
                 }));
             }
 

@@ -30,19 +30,19 @@ namespace Entities
             this.menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialSkip), Strings.GetText(Strings.Instance.TutorialSkipQuestion), new Action(this.Skip)));
             this.menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.TutorialQuit), Strings.GetText(Strings.Instance.TutorialQuitQuestion), new Action(this.Quit)));
             var audioGroup = this.menu.AddMenuItem(null, Strings.GetText(Strings.Instance.Audio));
-            ((SliderEntry)this.menu.AddMenuItem(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.MusicVolume), Strings.GetText(Strings.Instance.MusicVolumeDescription), GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate (float volume)
+            ((SliderEntry)this.menu.AddMenuItem(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.MusicVolume), Strings.GetText(Strings.Instance.MusicVolumeDescription), GameContext.GetCurrent().GetUserSession().GetMusicVolume(), 0f, 1f, 0.05f, 2, delegate (float volume)
             {
-                GameContext.GetCurrent().GetUserSession().A(volume);
+                GameContext.GetCurrent().GetUserSession().SetMusicVolume(volume);
             }))).A(delegate (float volume)
             {
-                GameContext.GetCurrent().GetUserSession().A(volume);
+                GameContext.GetCurrent().GetUserSession().SetMusicVolume(volume);
             });
-            ((SliderEntry)this.menu.AddMenuItem(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.SoundVolume), Strings.GetText(Strings.Instance.SoundVolumeDescription), GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate (float volume)
+            ((SliderEntry)this.menu.AddMenuItem(audioGroup, new SliderEntry(Strings.GetText(Strings.Instance.SoundVolume), Strings.GetText(Strings.Instance.SoundVolumeDescription), GameContext.GetCurrent().GetUserSession().GetEffectsVolume(), 0f, 1f, 0.05f, 2, delegate (float volume)
             {
-                GameContext.GetCurrent().GetUserSession().C(volume);
+                GameContext.GetCurrent().GetUserSession().SetEffectsVolume(volume);
             }))).A(delegate (float volume)
             {
-                GameContext.GetCurrent().GetUserSession().C(volume);
+                GameContext.GetCurrent().GetUserSession().SetEffectsVolume(volume);
             });
         }
 

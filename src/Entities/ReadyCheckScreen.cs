@@ -68,7 +68,7 @@ namespace Entities
                 {
                     if (!this.readyStates[summonee])
                     {
-                        GameContext.GetCurrent().GetUserSession().A("sfx_UI_hover", null, Kind.Option0, null);
+                        GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_hover", null, Kind.Option0, null);
                     }
                     this.readyStates[summonee] = true;
                     summonee.FindCurrentWorkSite().A(NetworkPlayerState.Ready);

@@ -189,7 +189,7 @@ namespace Entities
 
         private bool RunStage()
         {
-            GameContext.GetCurrent().GetUserSession().StopAll();
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
 
             if (stage == 0)
             {

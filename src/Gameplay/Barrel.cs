@@ -37,7 +37,7 @@ namespace Gameplay
         {
             base.OnParentAssigned(parent);
             // Pickup sound plays after the base handler, which for Tool does nothing.
-            GetTertiaryService().A("sfx_axe_pickup", new Vector3?(this.WorldPosition), GetKind(), null);
+            GetTertiaryService().PlaySoundByName("sfx_axe_pickup", new Vector3?(this.WorldPosition), GetKind(), null);
         }
     }
 }

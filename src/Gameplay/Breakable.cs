@@ -226,13 +226,13 @@ namespace Gameplay
 			// One fill cue per action; none once already full.
 			if (!fillCue.HasValue && !IsFilled())
 			{
-				fillCue = GetTertiaryService().A(fillSound, new Vector3?(worker.WorldPosition), GetKind(), null);
+				fillCue = GetTertiaryService().PlaySound(fillSound, new Vector3?(worker.WorldPosition), GetKind(), null);
 			}
 		}
 
 		public void PlayUseSound()
 		{
-			GetTertiaryService().A("sfx_bucket_use", new Vector3?(WorldPosition), GetKind(), null);
+			GetTertiaryService().PlaySoundByName("sfx_bucket_use", new Vector3?(WorldPosition), GetKind(), null);
 		}
 
 		protected override void OnParentAssigned(IMovable parent)
@@ -240,7 +240,7 @@ namespace Gameplay
 			base.OnParentAssigned(parent);
 			barOffset = new Vector3(0f, 0f, 0.65f);
 			barAlpha = 255;
-			GetTertiaryService().A("sfx_bucket_pickup", new Vector3?(WorldPosition), GetKind(), null);
+			GetTertiaryService().PlaySoundByName("sfx_bucket_pickup", new Vector3?(WorldPosition), GetKind(), null);
 		}
 
 		private void StopFillSound()
@@ -256,7 +256,7 @@ namespace Gameplay
 			{
 				return;
 			}
-			GetTertiaryService().A("sfx_bucket_place", new Vector3?(WorldPosition), GetKind(), null);
+			GetTertiaryService().PlaySoundByName("sfx_bucket_place", new Vector3?(WorldPosition), GetKind(), null);
 			renderState.Play(restAnimation);
 			// On the ground the bar sits lower and to the side, at alpha 200 instead of 255.
 			barOffset = new Vector3(-0.45f, 0f, 0.35f);
@@ -280,7 +280,7 @@ namespace Gameplay
 			// Moving from a BuffWagon into a worker's hands plays the place sound.
 			if (parent is BuffWagon && Parent is Worker)
 			{
-				GetTertiaryService().A("sfx_bucket_place", new Vector3?(WorldPosition), GetKind(), null);
+				GetTertiaryService().PlaySoundByName("sfx_bucket_place", new Vector3?(WorldPosition), GetKind(), null);
 			}
 		}
 

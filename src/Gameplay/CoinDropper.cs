@@ -59,7 +59,7 @@ namespace Gameplay
                 emitter.Scale = scale;
                 emitter.Restart();
                 AddChild(new Screens.Emitter(emitter, false));
-                Protocols.GameContext.GetCurrent().GetUserSession().A("sfx_coins_select", worldPosition, frame.Input.GetSelectionInfo(worldPosition));
+                Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_coins_select", worldPosition, frame.Input.GetSelectionInfo(worldPosition));
                 // Turning off after the burst ensures it happens only once.
                 F(false);
             }

@@ -1004,8 +1004,8 @@ namespace Wagons2
                }
                if (this.noteEmitter != null)
                {
-                  bool flag = base.GetTertiaryService().IsPlaying("atm_main_menu") || base.GetTertiaryService().IsPlaying("music_lava_atm") || base.GetTertiaryService().IsPlaying("music_desert_atm") || base.GetTertiaryService().IsPlaying("music_underwater_atm") || base.GetTertiaryService().IsPlaying("music_winter_atm");
-                  if (base.GetTertiaryService().IsMusicOn() && !flag && !this.noteEmitter.IsActive)
+                  bool flag = base.GetTertiaryService().IsMusicTrack("atm_main_menu") || base.GetTertiaryService().IsMusicTrack("music_lava_atm") || base.GetTertiaryService().IsMusicTrack("music_desert_atm") || base.GetTertiaryService().IsMusicTrack("music_underwater_atm") || base.GetTertiaryService().IsMusicTrack("music_winter_atm");
+                  if (base.GetTertiaryService().IsMusicPlaying() && !flag && !this.noteEmitter.IsActive)
                   {
                      this.noteEmitter.Restart();
                   }
@@ -1022,10 +1022,10 @@ namespace Wagons2
             {
                // noteEmitter is only made when rendering was enabled at construction, so this
                // branch expects it to exist.
-               if (this.noteEmitter.IsActive || !base.GetTertiaryService().IsMusicOn())
+               if (this.noteEmitter.IsActive || !base.GetTertiaryService().IsMusicPlaying())
                {
                   this.noteEmitter.Stop();
-                  GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
+                  GameContext.GetCurrent().GetUserSession().PlayMusic("atm_main_menu");
                }
             }
             this.noteEmitter.Update(q, true);
@@ -1118,7 +1118,7 @@ namespace Wagons2
                   if (this.playlist.Count == 0)
                   {
                      this.noteEmitter.ResetCounter();
-                     GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
+                     GameContext.GetCurrent().GetUserSession().PlayMusic("atm_main_menu");
                      this.FillPlaylist();
                      return;
                   }
@@ -1126,7 +1126,7 @@ namespace Wagons2
                   // song exactly once.
                   int num = random.NextIntBelow(this.playlist.Count);
                   string text = this.playlist[num];
-                  base.GetTertiaryService().Play(text);
+                  base.GetTertiaryService().PlayMusic(text);
                   this.playlist.RemoveAt(num);
                   this.noteEmitter.Restart();
                   return;

@@ -109,7 +109,7 @@ namespace Gameplay
 			base.Arm();
 			if (!IsVisibleToCamera)
 			{
-				GameContext.GetCurrent().GetUserSession().A("sfx_dynamite_timer", WorldPosition, Marker);
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_timer", WorldPosition, Marker);
 			}
 		}
 

@@ -62,7 +62,7 @@ namespace Gameplay
 					// does not replay them unless that holds.
 					if (DCS)
 					{
-						GameContext.GetCurrent().GetUserSession().A("sfx_shop_item_place", position, GetLayer(), null);
+						GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_shop_item_place", position, GetLayer(), null);
 						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
 						emitter.Position = wagon.WorldPosition;
 						emitter.Velocity = wagon.Velocity();

@@ -38,7 +38,7 @@ namespace Gameplay
 		{
 			base.OnParentAssigned(parent);
 			// Pickup sound plays after the base handler, which for Tool does nothing.
-			GetTertiaryService().A("sfx_pickaxe_pickup", new Vector3?(WorldPosition), GetKind(), null);
+			GetTertiaryService().PlaySoundByName("sfx_pickaxe_pickup", new Vector3?(WorldPosition), GetKind(), null);
 		}
 	}
 }

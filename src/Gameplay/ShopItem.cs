@@ -84,7 +84,7 @@ namespace Gameplay
                 {
                     // A placed item is detached from whoever carried it.
                     Parent = null;
-                    GetTertiaryService().A("sfx_shop_item_place", WorldPosition, Contracts.Kind.Option0);
+                    GetTertiaryService().PlaySoundByName("sfx_shop_item_place", WorldPosition, Contracts.Kind.Option0);
                 }
             }
         }
@@ -170,13 +170,13 @@ namespace Gameplay
                 renderState.Play(Contracts.AnimationData.Type.Idle);
             }
 
-            GetTertiaryService().A("sfx_shop_item_throw", WorldPosition, Contracts.Kind.Option0);
+            GetTertiaryService().PlaySoundByName("sfx_shop_item_throw", WorldPosition, Contracts.Kind.Option0);
         }
 
         protected override void OnParentAssigned(Scripting.IMovable parent)
         {
             base.OnParentAssigned(parent);
-            GetTertiaryService().A("sfx_shop_item_select", WorldPosition, Contracts.Kind.Option0);
+            GetTertiaryService().PlaySoundByName("sfx_shop_item_select", WorldPosition, Contracts.Kind.Option0);
         }
 
         internal void GetSecondaryService()

@@ -273,7 +273,7 @@ namespace Entities
 			// matching counterpart.
 			if (!b)
 			{
-				global::Protocols.GameContext.GetCurrent().GetUserSession().A();
+				global::Protocols.GameContext.GetCurrent().GetUserSession().PauseAllSounds();
 			}
 		}
 		public override void Initialize()
@@ -307,21 +307,21 @@ namespace Entities
 			// The slider starts at the stored volume, ranges from 0 to 1 in steps of 0.05 and
 			// shows 2 decimals. The same setter is also bound through A(...) below, so both paths
 			// write the same session value.
-			Effects.SliderEntry musicSlider = (Effects.SliderEntry)this.menu.AddMenuItem(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().c(), 0f, 1f, 0.05f, 2, delegate(float q)
+			Effects.SliderEntry musicSlider = (Effects.SliderEntry)this.menu.AddMenuItem(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.MusicVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().GetMusicVolume(), 0f, 1f, 0.05f, 2, delegate(float q)
 			{
-				global::Protocols.GameContext.GetCurrent().GetUserSession().A(q);
+				global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicVolume(q);
 			}));
 			musicSlider.A(delegate(float q)
 			{
-				global::Protocols.GameContext.GetCurrent().GetUserSession().A(q);
+				global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicVolume(q);
 			});
-			Effects.SliderEntry soundSlider = (Effects.SliderEntry)this.menu.AddMenuItem(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().e(), 0f, 1f, 0.05f, 2, delegate(float q)
+			Effects.SliderEntry soundSlider = (Effects.SliderEntry)this.menu.AddMenuItem(audioGroup, new Effects.SliderEntry(global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolume), global::Protocols.Strings.GetText(global::Protocols.Strings.Instance.SoundVolumeDescription), global::Protocols.GameContext.GetCurrent().GetUserSession().GetEffectsVolume(), 0f, 1f, 0.05f, 2, delegate(float q)
 			{
-				global::Protocols.GameContext.GetCurrent().GetUserSession().C(q);
+				global::Protocols.GameContext.GetCurrent().GetUserSession().SetEffectsVolume(q);
 			}));
 			soundSlider.A(delegate(float q)
 			{
-				global::Protocols.GameContext.GetCurrent().GetUserSession().C(q);
+				global::Protocols.GameContext.GetCurrent().GetUserSession().SetEffectsVolume(q);
 			});
 			// The biome and music debug groups are built once, and only when this setting is on at
 			// construction time.
@@ -371,27 +371,27 @@ namespace Entities
 				{
 					// Each layer entry asks the session for a sound layer with a 5-second
 					// argument; several labels share Option3.
-					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option3, 5f);
+					global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicState(global::Contracts.Binding.Option3, 5f);
 				}));
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Fog Layer", delegate
 				{
-					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option2, 5f);
+					global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicState(global::Contracts.Binding.Option2, 5f);
 				}));
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Night Layer", delegate
 				{
-					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option4, 5f);
+					global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicState(global::Contracts.Binding.Option4, 5f);
 				}));
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Snow Layer", delegate
 				{
-					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option3, 5f);
+					global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicState(global::Contracts.Binding.Option3, 5f);
 				}));
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Earthquake Layer", delegate
 				{
-					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option3, 5f);
+					global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicState(global::Contracts.Binding.Option3, 5f);
 				}));
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Normal Layer", delegate
 				{
-					global::Protocols.GameContext.GetCurrent().GetUserSession().A(global::Contracts.Binding.Option1, 5f);
+					global::Protocols.GameContext.GetCurrent().GetUserSession().SetMusicState(global::Contracts.Binding.Option1, 5f);
 				}));
 			}
 		}
@@ -507,7 +507,7 @@ namespace Entities
 			this.ExitScreen();
 			if (!this.isOnline)
 			{
-				global::Protocols.GameContext.GetCurrent().GetUserSession().a();
+				global::Protocols.GameContext.GetCurrent().GetUserSession().ResumeAllSounds();
 			}
 		}
 		public override void LateUpdate(Microsoft.Xna.Framework.GameTime a)

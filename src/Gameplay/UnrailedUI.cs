@@ -70,7 +70,7 @@ namespace Gameplay
 			if (firstPress == false && this.guiEvent.IsRunning)
 			{
 				// The sound key carries EntityId, so stopping it ends only this button's loop.
-				GameContext.GetCurrent().GetUserSession().A("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_confirm", new Vector3?(Position2), Kind.Option0, "uiConfirm" + EntityId);
 			}
 			else if (!this.guiEvent.IsRunning)
 			{
