@@ -274,7 +274,7 @@ namespace Entities
                     this.replay.GetWorld().Draw(target, renderer, this.replay.GetReplay().B() ?? gameTime);
                     foreach (Emitter emitter in this.replay.GetWorld().EnumerateOfType<Emitter>())
                     {
-                        emitter.F(false);
+                        emitter.Destroy(false);
                     }
                 }
                 this.replay.GetReplay().A(1.0);

@@ -28,7 +28,7 @@ namespace Entities
 		public void Resize(Statistics.UpdateContext BCx)
 		{
 			Protocols.GameContext.GetCurrent().GetGameEvents().B(Statistics.SortOrder.awH);
-			this.F(false);
+			this.Destroy(false);
 		}
 	}
 }

@@ -100,7 +100,7 @@ namespace Entities
                     NotificationPopup.ShowVoteKick(voter.displayNameProperty.GetOrDefault2("User", voter), target.displayNameProperty.GetOrDefault2("User", target), target.GetWorkerId());
                 }
             }
-            this.F(false);
+            this.Destroy(false);
         }
 
         private sealed class NameMatcher

@@ -133,7 +133,7 @@ namespace Entities
             }
 
             // Always turned off after one run, even if the locomotive or train is missing.
-            F(false);
+            Destroy(false);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace Entities
 				// Runs only when IsMaster is set and a slider is present.
 				slider.D(flag);
 			}
-			F(false);
+			Destroy(false);
 		}
 
 		public override void Initialize()

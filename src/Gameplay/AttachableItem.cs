@@ -284,7 +284,7 @@ namespace Gameplay
             // keeps it.
             if (child != null && child != item && child.DCS)
             {
-                child.F(false);
+                child.Destroy(false);
             }
 
             child = item;
@@ -322,7 +322,7 @@ namespace Gameplay
             {
                 if (child.DCS)
                 {
-                    child.F(false);
+                    child.Destroy(false);
                 }
 
                 child = null;

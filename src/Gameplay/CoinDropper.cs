@@ -61,7 +61,7 @@ namespace Gameplay
                 AddChild(new Screens.Emitter(emitter, false));
                 Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_coins_select", worldPosition, frame.Input.GetSelectionInfo(worldPosition));
                 // Turning off after the burst ensures it happens only once.
-                F(false);
+                Destroy(false);
             }
         }
 

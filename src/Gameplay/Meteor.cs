@@ -244,7 +244,7 @@ namespace Gameplay
 				}
 				if (hide)
 				{
-					target.F(true);
+					target.Destroy(true);
 				}
 			}
 		}
@@ -277,7 +277,7 @@ namespace Gameplay
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
 					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
-					F(false);
+					Destroy(false);
 				}
 			}
 		}
@@ -430,7 +430,7 @@ namespace Gameplay
 					}
 				}
 				q.Children.Clear();
-				q.F(false);
+				q.Destroy(false);
 				map.MarkRebuild();
 			}
 		}
@@ -492,7 +492,7 @@ namespace Gameplay
 				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables
 				// itself.
-				F(false);
+				Destroy(false);
 			}
 		}
 
@@ -557,7 +557,7 @@ namespace Gameplay
 				debris.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				debris.Restart();
 				AddChild(new Emitter(debris, false));
-				F(false);
+				Destroy(false);
 			}
 		}
 	}

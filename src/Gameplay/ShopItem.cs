@@ -185,7 +185,7 @@ namespace Gameplay
             // motion, at the owner's origin.
             if (Slot == null)
             {
-                F(false);
+                Destroy(false);
             }
             else if (Parent as Scripting.Context != owner)
             {

@@ -91,7 +91,7 @@ namespace Gameplay
             // afterwards.
             if (LifeTimer.IsExpired || WorldPosition .Z <= 0 )
             {
-                F(false);
+                Destroy(false);
             }
 
             Move(context);

@@ -262,7 +262,7 @@ namespace Gameplay
 			// Once the owner is Removed, the worker removes itself instead of drawing.
 			if (this.owner.Removed)
 			{
-				this.F(true);
+				this.Destroy(true);
 				return;
 			}
 			if (!this.IsSolid && !((SceneObject) this).IsVisibleToCamera)
@@ -280,7 +280,7 @@ namespace Gameplay
 		{
 			if (this.owner.Removed)
 			{
-				this.F(true);
+				this.Destroy(true);
 				return;
 			}
 			// Within 0.1 units the worker faces restDirection. Otherwise its speed is proportional
