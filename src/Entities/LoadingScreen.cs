@@ -57,9 +57,9 @@ namespace Entities
             minLevel = minLevel + levels;
             // The target is clamped to 5 actions before the replay's end so the condition can
             // still be met.
-            if (minLevel >= replay.GetReplay().C().BwL)
+            if (minLevel >= replay.GetReplay().Profile.Score)
             {
-                minLevel = replay.GetReplay().C().BwL - 5;
+                minLevel = replay.GetReplay().Profile.Score - 5;
             }
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase current) =>
@@ -121,7 +121,7 @@ namespace Entities
                     }
                 }
             }
-            int targetLevel = replay.GetReplay().C().BwL - 5;
+            int targetLevel = replay.GetReplay().Profile.Score - 5;
             LoadingScreen screen;
             if (target != Kind.Option6)
             {
@@ -154,7 +154,7 @@ namespace Entities
             {
                 state = level.Map.Tracks[0].aJ();
             }
-            int maxLevel = replay.GetReplay().C().BwL - 5;
+            int maxLevel = replay.GetReplay().Profile.Score - 5;
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase l) =>
                 l.Map.Tracks[0].aJ() != state || !(l.GetActionCount() < maxLevel));
@@ -230,7 +230,7 @@ namespace Entities
                 {
                     this.level = session.FindEntity<LevelBase>();
                 }
-                this.replay.GetReplay().A(30, gameTime);
+                this.replay.GetReplay().Advance(30, gameTime);
                 if (--steps == 0)
                 {
                     break;
@@ -249,7 +249,7 @@ namespace Entities
             // stops.
             if (steps > 0)
             {
-                ((IScreen)this.replay).B(this.replay.GetReplay().B());
+                ((IScreen)this.replay).B(this.replay.GetReplay().CurrentTime);
                 this.finished = true;
                 return;
             }
@@ -271,13 +271,13 @@ namespace Entities
                 for (int i = 0; i < 30; i++)
                 {
                     this.replay.GetWorld().Update(this.lastGameTime);
-                    this.replay.GetWorld().Draw(target, renderer, this.replay.GetReplay().B() ?? gameTime);
+                    this.replay.GetWorld().Draw(target, renderer, this.replay.GetReplay().CurrentTime ?? gameTime);
                     foreach (Emitter emitter in this.replay.GetWorld().EnumerateOfType<Emitter>())
                     {
                         emitter.Destroy(false);
                     }
                 }
-                this.replay.GetReplay().A(1.0);
+                this.replay.GetReplay().PlaybackSpeed = 1.0;
                 this.g();
             }
         }
