@@ -65,7 +65,7 @@ namespace Entities
                 t.Position = this.wagon.WorldPosition;
                 t.Velocity = this.wagon.Velocity();
                 t.Restart();
-                this.Spawn((Scripting.Context)new Screens.Emitter(t, false));
+                this.AddChild((Scripting.Context)new Screens.Emitter(t, false));
                 // The piece is consumed only while this action is awake and the piece has no
                 // layer.
                 if (this.IsAwake && (Scripting.Context)r != (Scripting.Context)null && !r.GetLayer())

@@ -12,7 +12,7 @@ namespace Gameplay
 	{
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerNotifier);
+			q.PushAll(this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
 		}
 
 		public GrassTile()

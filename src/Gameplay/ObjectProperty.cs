@@ -56,7 +56,7 @@ namespace Gameplay
 				debris.capacity = q - this.mineLevel;
 				debris.surfaceType = this.GetLayer();
 				this.mineLevel = q;
-				base.Spawn(new Emitter(debris, false));
+				base.AddChild(new Emitter(debris, false));
 				// Depletion adds the debris sound on top of the pickaxe hit.
 				if (this.IsDepleted) {
 					this.ShowTooltip("sfx_pickaxe_stone", null);
@@ -324,7 +324,7 @@ namespace Gameplay
 				// q chooses whether a stone block drops; it is parented to the rock's own parent.
 				if (q) {
 					MaterialBlock block = new MaterialBlock(MaterialBlock.MaterialKind.Stone, MaterialBlock.WoodType.Dark);
-					base.Spawn(block);
+					base.AddChild(block);
 					block.Parent = this.Parent;
 				}
 				this.Selectable = false;
@@ -334,7 +334,7 @@ namespace Gameplay
 				this.SetVelocity(Vector3.Zero);
 				this.SetAwake(false);
 				if (Ability.ContainsAbility<GoldenPickaxe>()) {
-					base.Spawn(new CoinDropper(this.Position2));
+					base.AddChild(new CoinDropper(this.Position2));
 				}
 			}
 		}

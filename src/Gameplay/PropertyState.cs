@@ -54,7 +54,7 @@ namespace Gameplay
 		{
 			// The three tree channels come first, ahead of the shared physics channels; the reader
 			// must consume them in the same order.
-			q.PushAll(this.ChopChannel, this.GrowChannel, this.StateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerNotifier);
+			q.PushAll(this.ChopChannel, this.GrowChannel, this.StateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
 		}
 
 		public GrowthStage GetGrowthStage()
@@ -103,7 +103,7 @@ namespace Gameplay
 				emitter.Position = this.WorldPosition;
 				emitter.capacity = q - this.chopCount;
 				emitter.surfaceType = this.GetLayer();
-				this.Spawn(new Emitter(emitter, false));
+				this.AddChild(new Emitter(emitter, false));
 				this.chopCount = q;
 				// Felling plays the debris sound on top of the axe sound; a partial chop plays
 				// only the axe.
@@ -312,7 +312,7 @@ namespace Gameplay
 				}
 				SceneObject wood = new MaterialBlock(MaterialBlock.MaterialKind.Wood, this.woodType);
 				wood.Parent = this.Parent;
-				this.Spawn(wood);
+				this.AddChild(wood);
 				// Setting the count one past the last frame is what makes IsFullyChopped true.
 				this.ChopTo(AnimationData.FrameCounts[AnimationData.Type.Mine] + 1);
 				this.Selectable = false;
@@ -321,7 +321,7 @@ namespace Gameplay
 				this.SetAwake(false);
 				if (Ability.ContainsAbility<GoldenAxe>())
 				{
-					this.Spawn(BonusSpawner.CreateAt(this.Position2));
+					this.AddChild(BonusSpawner.CreateAt(this.Position2));
 				}
 			}
 		}
