@@ -279,6 +279,10 @@ namespace Gameplay
 			tutorialActive = value;
 		}
 
+		/// <summary>
+		/// Shows or hides the player label above the worker (hidden while a menu banner covers
+		/// the screen).
+		/// </summary>
 		public void SetJoinPromptVisible(bool value)
 		{
 			if (value == (joinPrompt != null))
@@ -287,7 +291,7 @@ namespace Gameplay
 			}
 			if (value)
 			{
-				joinPrompt = LabelFactory.CreateEmojiLabel("Join");
+				joinPrompt = LabelFactory.CreatePlayerLabel(GetDisplayName(), this);
 				joinPrompt.BaseOffset = new Vector3(0f, 0f, 1.6f);
 				Attach(joinPrompt);
 			}
