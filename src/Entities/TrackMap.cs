@@ -152,20 +152,21 @@ namespace Entities
             // Every change to the level is pushed through ClockSync, which must exist by then.
             ClockSync.Remove (this);
         }
-        protected override void Initialize ()
+        public override void Initialize ()
         {
             base.Initialize ();
+            Start ();
             units = CreateFilter <Worker >(true);
             if (IsLocalAuthority && GameContext.AllowTelemetry) {
                 AddChild (new ValueStore());
             }
-            Player = GetChild <ValueStore >();
+            Player = GetComponent <ValueStore >();
         }
         /// <summary>
-        /// The syncs are created in Start, so calls that touch them before Start reach null fields.
+        /// The syncs are created in Start (the first step of Initialize), so calls that touch them
+        /// before Initialize reach null fields.
         /// </summary>
-        public override void Start () {
-            base.Start ();
+        void Start () {
             TracksSync = NetSerializers.CreateSender <Train>(Priority.High, map => (map as TrackMap).Tracks, (map, value) => (map as TrackMap).Tracks = value, FindById);
             PartsSync = NetSerializers.CreateSender <TileMap>(Priority.High, map => (map as TrackMap).MapPartsInternal ().ToList (), (map, value) => (map as TrackMap).SetMapParts (value), FindById);
             BuildingSync = NetSerializers.CreateSender <Breakable>(Priority.High, map => (map as TrackMap).GetActiveBuilding (), (map, value) => (map as TrackMap).SetActiveBuilding (value), FindById);
@@ -222,7 +223,7 @@ namespace Entities
         }
         public List <Worker > GetUnits ()
         {
-            return units.ToList ();
+            return units.Items.ToList ();
         }
         public Breakable GetActiveBuilding ()
         {
@@ -315,7 +316,7 @@ namespace Entities
                 Log.Write ($"Added mapPart with XOFFset {part.OffsetX}", Log.LogLevel.Info);
             }
             // The part is only parented once this map is registered.
-            if (IsRegistered) {
+            if (Managed) {
                 AddChild (part);
             }
             PartsSync.Remove (this);
@@ -370,7 +371,7 @@ namespace Entities
             float start = position.X + ViewMinOffset;
             float end = position.X + ViewMaxOffset;
             for (int i = 0; i < GetMapParts ().GetCount (); i++) {
-                TileMap part = GetMapParts ().GetAt (i);
+                TileMap part = GetMapParts () [i];
                 if ((part.OffsetX >= start) && (part.OffsetX <= end) || (part.OffsetX + part.GetWidth () >= start) && (part.OffsetX + part.GetWidth () <= end) || (part.OffsetX < start) && part.OffsetX + part.GetWidth () > end) {
                     result.Add (part);
                 }
@@ -379,11 +380,11 @@ namespace Entities
         }
         public float GetViewMin ()
         {
-            return GameContext.GetCurrent ().GetViewManager ().GetCamera ().GetTarget ().X + ViewMinOffset;
+            return GameContext.GetCurrent ().GetViewManager ().Camera.GetOffsetX () + ViewMinOffset;
         }
         public float GetViewMax ()
         {
-            return GameContext.GetCurrent ().GetViewManager ().GetCamera ().GetTarget ().X + ViewMaxOffset;
+            return GameContext.GetCurrent ().GetViewManager ().Camera.GetOffsetX () + ViewMaxOffset;
         }
         public int Scale ()
         {
@@ -398,7 +399,7 @@ namespace Entities
         public int FindPartIndex (float x)
         {
             for (int i = GetMapParts ().GetCount () - 1; i >= 0; i--) {
-                if (GetMapParts ().GetAt (i).OffsetX <= x) {
+                if (GetMapParts () [i].OffsetX <= x) {
                     return i;
                 }
             }
@@ -1126,7 +1127,7 @@ namespace Entities
             if (index < 0 || index >= GetMapParts ().GetCount ()) {
                 return null;
             }
-            return GetMapParts ().GetAt (index);
+            return GetMapParts () [index];
         }
         /// <summary>
         /// Scans 15 columns either side over rows 0 to 19, looking only at cells visible on screen.
@@ -1274,12 +1275,12 @@ namespace Entities
         /// </summary>
         public static bool IsInsideView (Vector3 position)
         {
-            float x = GameContext.GetCurrent ().GetViewManager ().GetCamera ().Project (position).X;
+            float x = GameContext.GetCurrent ().GetViewManager ().Camera.ToViewProjection (position).X;
             return x > -0.99f && x < 0.99f;
         }
         public static bool IsNearCenter (Vector3 position, float margin = 0.9f)
         {
-            float x = GameContext.GetCurrent ().GetViewManager ().GetCamera ().Project (position).X;
+            float x = GameContext.GetCurrent ().GetViewManager ().Camera.ToViewProjection (position).X;
             return x > -margin && x < margin;
         }
         /// <summary>
@@ -1490,7 +1491,7 @@ namespace Entities
             }
             return null;
         }
-        public void HandleStopEvent (FrameContext frame)
+        public void Update (FrameContext frame)
         {
             if (GetIsDrawing () && frame.Input2.Pass == 0f && frame.Input2.GetOptions ().IsDebugEnabled ()) {
                 DrawRuler (frame.Input2.GetOverlay ());
