@@ -521,7 +521,7 @@ namespace Entities
             Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
-                    float distance = (position - entity.GetCenter ()).LengthSquared ();
+                    float distance = (position - ((SceneObject)entity).WorldPosition).LengthSquared ();
                     if (distance <= bestDistance) {
                         bestDistance = distance;
                         bestNode = entity as SceneObject;
@@ -543,7 +543,7 @@ namespace Entities
             Query (entity =>
             {
                 if (entity is SceneObject && filter (entity as SceneObject)) {
-                    float distance = (position - entity.GetCenter ()).LengthSquared ();
+                    float distance = (position - ((SceneObject)entity).WorldPosition).LengthSquared ();
                     float limit = score (entity as SceneObject);
                     limit *= limit;
                     if (distance <= bestDistance && distance <= limit) {
@@ -1019,7 +1019,7 @@ namespace Entities
                         }
                         node = new BridgeSupport (BiomeExtensions.IsWalkable (ground.GetKind ()));
                         node.SetLayer (ground.GetKind ());
-                        GameContext.GetCurrent ().GetUserSession ().PlaySound ("sfx_bridge_build", ground.WorldPosition, ground.GetKind (), null);
+                        GameContext.GetCurrent ().GetUserSession ().PlaySoundByName ("sfx_bridge_build", ground.WorldPosition, ground.GetKind (), null);
                     } else {
                         return false;
                     }
@@ -1382,8 +1382,8 @@ namespace Entities
                 if (child is TrackPiece) {
                     count++;
                 } else if (child is IStatisticsProvider) {
-                    for (int j = 0; j < child.GetAttached ().Count; j++) {
-                        if (child.GetAttached () [j] is TrackPiece) {
+                    for (int j = 0; j < ((SceneNode)child).Children.Count; j++) {
+                        if (((SceneNode)child).Children [j] is TrackPiece) {
                             count++;
                             if (count >= 2) {
                                 break;
