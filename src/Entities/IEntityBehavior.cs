@@ -4,11 +4,13 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// A behavior that is activated and deactivated by entity events.
+    /// A world-space element the scene renderer draws in two steps each frame (PreDraw, then
+    /// Draw), and whose static mesh the model export writes out.
     /// </summary>
     public interface IEntityBehavior : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
     {
-        void Activate(Interop2.FrameContext entityEvent);
-        void Deactivate(Interop2.FrameContext entityEvent);
+        void PreDraw(Interop2.FrameContext entityEvent);
+        void Draw(Interop2.FrameContext entityEvent);
+        Discord.MeshBuilder GetStaticMesh();
     }
 }

@@ -4,10 +4,10 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// Places the entity in response to an event.
+    /// An element the scene renderer completes once a frame after every composite is done.
     /// </summary>
     public interface IEntityPlacer : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
     {
-        void Place(Interop2.FrameContext entityEvent);
+        void Complete(Interop2.FrameContext entityEvent);
     }
 }

@@ -4,11 +4,12 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// BeginResize and EndResize bracket a resize.
+    /// An element the scene renderer steps each frame: PreUpdate before the composites are
+    /// visited, Process after.
     /// </summary>
     public interface IEntityResizer : Layout.IEntity, Scripting.IScriptable
     {
-        void BeginResize(Interop2.FrameContext entityEvent);
-        void EndResize(Interop2.FrameContext entityEvent);
+        void PreUpdate(Interop2.FrameContext entityEvent);
+        void Process(Interop2.FrameContext entityEvent);
     }
 }

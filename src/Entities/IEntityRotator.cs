@@ -4,17 +4,14 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// Rotation handling: BeginRotate and EndRotate bracket a continuous rotate.
+    /// An element the scene renderer draws in four passes each frame: its base, its mask, its
+    /// stencil and its overlay.
     /// </summary>
     public interface IEntityRotator : Layout.IEntity, Scripting.IScriptable
     {
-        void RotateLeft(Interop2.FrameContext entityEvent);
-        void RotateRight(Interop2.FrameContext entityEvent);
-        /// <summary>
-        /// Returns the entity to its default rotation.
-        /// </summary>
-        void ResetRotation(Interop2.FrameContext entityEvent);
-        void BeginRotate(Interop2.FrameContext entityEvent);
-        void EndRotate(Interop2.FrameContext entityEvent);
+        void DrawBase(Interop2.FrameContext entityEvent);
+        void DrawMask(Interop2.FrameContext entityEvent);
+        void DrawStencil(Interop2.FrameContext entityEvent);
+        void DrawOverlay(Interop2.FrameContext entityEvent);
     }
 }

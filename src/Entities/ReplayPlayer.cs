@@ -173,7 +173,7 @@ namespace Entities
 
         public void Render(RenderTarget2D target, Support.BlueprintRenderer renderer, GameTime gameTime, GameTime previousTime)
         {
-            session.Draw(replayTime);
+            session.SetTime(replayTime);
         }
 
         /// <summary>
@@ -358,7 +358,7 @@ namespace Entities
             GameTime step = replayTime = new GameTime(TimeSpan.FromMilliseconds(0), TimeSpan.FromMilliseconds(16));
             do
             {
-                Update(step, step);
+                Present(step, step);
                 if (!untilEnd)
                 {
                     if (train == null)
