@@ -58,7 +58,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(StateBinding, TextBinding, ResultBinding, (Sender)Slot);
+			q.PushAll(StateBinding, TextBinding, ResultBinding, (Sender)Slot);
 		}
 
 		public Scripting.Layer Layer()

@@ -16,7 +16,7 @@ namespace Entities
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(locomotiveSync, trainSync, Slot);
+            buffer.PushAll(locomotiveSync, trainSync, Slot);
         }
 
         public ShopPlacement(Wagons.Locomotive placedLocomotive, Effects.Train targetTrain)

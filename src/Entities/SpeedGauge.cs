@@ -46,7 +46,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)Slot);
+			q.PushAll(SpeedValueBinding, SpeedDeltaBinding, TargetBinding, (Sender)ModeSource, (Sender)Slot);
 		}
 
 		static SpeedGauge()

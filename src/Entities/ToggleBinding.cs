@@ -15,7 +15,7 @@ namespace Entities
 	{
 		public override void Serialize(ref LqBuffer r)
 		{
-			r.A(flagSender, sliderSender, Slot);
+			r.PushAll(flagSender, sliderSender, Slot);
 		}
 
 		public ToggleBinding(Post slider, bool flag)

@@ -22,7 +22,7 @@ namespace Entities
 
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.A(ValueBinding, IconBinding, (Sender)Slot);
+			q.PushAll(ValueBinding, IconBinding, (Sender)Slot);
 		}
 
 		public override bool IsEnabled()

@@ -691,7 +691,7 @@ namespace Wagons2
       
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
+         q.PushAll(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       /// <summary>
@@ -782,7 +782,7 @@ namespace Wagons2
 
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
+         q.PushAll(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       public override Vector3 GetLookOffset()
@@ -857,7 +857,7 @@ namespace Wagons2
       
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
+         q.PushAll(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       public override bool IsIdle()
@@ -1156,7 +1156,7 @@ namespace Wagons2
       /// </summary>
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.isBigChannel, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
+         q.PushAll(this.isBigChannel, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       public override bool IsIdle()

@@ -40,7 +40,7 @@ namespace Gameplay
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(DrawBinding, fuseSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+			buffer.PushAll(DrawBinding, fuseSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public int GetFuseCount()

@@ -318,7 +318,7 @@ namespace Gameplay
 			return false;
 		}
 
-		public void Render(FrameContext q)
+		public void Complete(FrameContext q)
 		{
 			if (q.Input2.aOh || q.Input2.aOl > 0f)
 			{
