@@ -62,6 +62,16 @@ namespace Gameplay
 			RefreshHatSprite();
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
+			this.pingController = new PingController();
+			AddChild(this.pingController);
+		}
+
+		/// <summary>
+		/// The worker's ping controller: the line of points its player draws to direct the bots.
+		/// </summary>
+		public PingController GetInteractionMenu()
+		{
+			return pingController;
 		}
 
 		public Controller GetAssignedController()
@@ -708,6 +718,7 @@ namespace Gameplay
 				return;
 			}
 			ControllerState state = controller.GetState();
+			pingController.Tick(this, controller, context, new Vector3(state.GetStick(), 0f));
 			Walk(state.GetStick());
 			if (controller.ConsumePress(ControllerState.Button.Dash, false))
 			{
@@ -753,6 +764,8 @@ namespace Gameplay
 		public FadeTransition emoteEffect;
 
 		private FadeTransition joinPrompt;
+
+		private PingController pingController;
 
 		private int workerId;
 
