@@ -78,7 +78,7 @@ namespace Entities
             {
                 // Only local players with an open interaction menu are visited.
                 if (((Scripting.Context)pk).IsLocalPlayer && (Scripting.Context)pk.GetInteractionMenu() != (Scripting.Context)null)
-                  pk.GetInteractionMenu().GetContinueButton();
+                  pk.GetInteractionMenu().Cancel();
             }
         }
     }

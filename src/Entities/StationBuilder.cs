@@ -96,7 +96,7 @@ namespace Entities
             {
                 if (worker.IsLocal)
                 {
-                    worker.GetInteractionMenu().Hide();
+                    worker.GetInteractionMenu().Cancel();
                 }
             }
         }
