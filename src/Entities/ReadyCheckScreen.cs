@@ -71,7 +71,7 @@ namespace Entities
                         GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_hover", null, Kind.Option0, null);
                     }
                     this.readyStates[summonee] = true;
-                    summonee.FindCurrentWorkSite().A(NetworkPlayerState.Ready);
+                    summonee.FindCurrentWorkSite().SetState(NetworkPlayerState.Ready);
                 }
             }
             if (this.network == null)

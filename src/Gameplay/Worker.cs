@@ -175,6 +175,22 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// The local player (session) this worker belongs to on this machine: the one with its
+		/// local index; null for workers of other machines and bots.
+		/// </summary>
+		public Protocols.GameSession FindCurrentWorkSite()
+		{
+			foreach (Protocols.GameSession session in Protocols.GameSession.GetAll())
+			{
+				if (session.GetLocalId() == toolIndex && session.Controller == controller && controller != null)
+				{
+					return session;
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
 		/// The character ids the given workers use.
 		/// </summary>
 		public static HashSet<int> GetWorkerIds(IEnumerable<Worker> workers)
