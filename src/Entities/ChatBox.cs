@@ -158,7 +158,7 @@ namespace Entities
 			return (int)totalWidth + (count - 1) * 2;
 		}
 
-		public void OnEvent(FrameContext frame)
+		public void Draw(FrameContext frame)
 		{
 			float screenWidth = frame.Input2.GetWidth();
 			float screenHeight = frame.Input2.GetHeight();
