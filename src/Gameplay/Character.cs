@@ -69,7 +69,7 @@ namespace Gameplay
 			random = new Loader();
 			SetLayer(kind);
 			ApplyTerrain();
-			movement.Duration(99f);
+			movement.Duration = 99f;
 		}
 
 		protected override void B(bool value)
