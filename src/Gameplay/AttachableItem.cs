@@ -284,7 +284,7 @@ namespace Gameplay
             // keeps it.
             if (child != null && child != item && child.DCS)
             {
-                child.F(false);
+                child.Destroy(false);
             }
 
             child = item;
@@ -322,7 +322,7 @@ namespace Gameplay
             {
                 if (child.DCS)
                 {
-                    child.F(false);
+                    child.Destroy(false);
                 }
 
                 child = null;
@@ -376,7 +376,7 @@ namespace Gameplay
         public AttachableItem(string modelName, float mass, float width, float depth, Profiles.Shape shape)
             : base(false, mass, width, depth, shape, Callbacks.Priority.Medium, Scripting.Switch.On)
         {
-            renderState = base.GetPrimaryService().A(modelName);
+            renderState = base.GetPrimaryService().LoadModel(modelName);
             // Items start at the 90-degree step before any neighbour update.
             SetRotation(RotationStep.Angle90First);
             if (GetSecondaryService().GetKind() == 0)

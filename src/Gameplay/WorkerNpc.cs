@@ -63,7 +63,7 @@ namespace Gameplay
 		public WorkerNpc(BackActionButton owner) : base(true, 2.2f, 1f, 0.9f, new Shape(0.4f), Priority.Medium, Switch.Off)
 		{
 			this.DriftVector = restDirection;
-			this.renderState = ((SceneObject) this).GetPrimaryService().A("Worker_44");
+			this.renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Worker_44");
 			this.owner = owner;
 			this.message = Strings.GetText(Strings.Instance.TrailerMenuHeader).Replace("\n", "") + "\n" + Strings.GetText(Strings.Instance.WatchTrailerMessage);
 		}
@@ -82,7 +82,7 @@ namespace Gameplay
 			TrackMap map = context.Input;
 			// Without a map, or with no map parts, or with an empty tile at (0,0), the worker
 			// stays visible but cannot be interacted with.
-			if (map == null || map.GetMapParts().a() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
+			if (map == null || map.GetMapParts().GetCount() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
 			{
 				this.visible = true;
 				this.interactable = false;
@@ -262,7 +262,7 @@ namespace Gameplay
 			// Once the owner is Removed, the worker removes itself instead of drawing.
 			if (this.owner.Removed)
 			{
-				this.F(true);
+				this.Destroy(true);
 				return;
 			}
 			if (!this.IsSolid && !((SceneObject) this).IsVisibleToCamera)
@@ -280,7 +280,7 @@ namespace Gameplay
 		{
 			if (this.owner.Removed)
 			{
-				this.F(true);
+				this.Destroy(true);
 				return;
 			}
 			// Within 0.1 units the worker faces restDirection. Otherwise its speed is proportional
