@@ -65,8 +65,8 @@ namespace Wagons
 		private Sender linkedOreNotifier;
 		private MaterialBlock linkedOre;
 		private bool linked;
-		private ParticleEmitter leftBeam;
-		private ParticleEmitter rightBeam;
+		private Contracts.ParticleEmitter leftBeam;
+		private Contracts.ParticleEmitter rightBeam;
 		private int forwardStep;
 		private int backwardStep;
 		public FadeTransition OreModel;
@@ -217,12 +217,12 @@ namespace Wagons
 			this.cycleTimer = new Countdown(MineInterval, Priority.Low, null, false);
 			this.cycleTimer.Start();
 			this.beamTimer = new Countdown(BeamDuration, Priority.High, null, false);
-			this.leftBeam = new ParticleEmitter(null, 0.2f);
-			this.leftBeam.SetMode(ParticleEmitter.EmitterMode.BqE);
+			this.leftBeam = new Contracts.ParticleEmitter(null, 0.2f);
+			this.leftBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.leftBeam.ParentNode = (SceneObject)this;
 			this.leftBeam.Scale(new Vector3(C(), 0.1f, 0.1f));
-			this.rightBeam = new ParticleEmitter(null, 0.2f);
-			this.rightBeam.SetMode(ParticleEmitter.EmitterMode.BqE);
+			this.rightBeam = new Contracts.ParticleEmitter(null, 0.2f);
+			this.rightBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.rightBeam.ParentNode = (SceneObject)this;
 			this.rightBeam.Velocity(new Vector3(0f, 0f, 3.1415927f));
 			this.rightBeam.Scale(new Vector3(C(), this.stepLength, 0.1f));

@@ -20,7 +20,7 @@ namespace Wagons
     /// A locomotive that heats up while a station is nearby and is cooled by a filled Breakable.
     /// Heat ranges from 0 to maxHeat, which is 60.
     /// </summary>
-    internal class OverheatingWagon : Train, IUpdateListener
+    internal class OverheatingWagon : Wagons2.Train, IUpdateListener
     {
         private readonly float overheatDuration = 10f;
 

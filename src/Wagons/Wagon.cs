@@ -259,7 +259,7 @@ namespace Wagons
 					}), false);
 					(title as RichText).Scale (3f);
 				}
-				ButtonPrompt infoPrompt = new ButtonPrompt (Strings.GetText (Strings.Instance.Info), new ControllerState.Button[] {
+				Profiles.ButtonPrompt infoPrompt = new Profiles.ButtonPrompt (Strings.GetText (Strings.Instance.Info), new ControllerState.Button[] {
 					ControllerState.Button.SecondaryAction
 				});
 				infoPrompt.Scale (3f);
@@ -338,7 +338,7 @@ namespace Wagons
 						ScalableNode picture = new ScalableNode (this.GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
 						StackPanel body = (StackPanel)content
 							.WithStyle (picture, null, null, null, null, null, null, new GameEngine.Align? (GameEngine.Align.CenterV | GameEngine.Align.CenterH), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None))
-							.WithStyle (new Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);
+							.WithStyle (new Profiles.Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);
 						LayoutElement dialogContent = (StackPanel)dialogBuilder.WithPanel (body, null, null, null, null, null, null, null, null, null, new float? (1f), null, null);
 						((OptInPanel)(object)MenuFactory2.CreateHoverPopup (Strings.GetText (nameId), dialogContent, delegate {
 							// Clearing the flag when the dialog closes lets the popup's button

@@ -28,8 +28,8 @@ namespace Wagons2
 		public TransformerWagon() : base("TransformerWagon_1", 1.6f, 0.75f, Switch.On)
 		{
 			this.conversionTimer = new Countdown(this.GetConversionDuration(), Priority.High, null, false);
-			this.particles = new ParticleEmitter(null, 0.2f);
-			this.particles.SetMode(ParticleEmitter.EmitterMode.Continuous);
+			this.particles = new Contracts.ParticleEmitter(null, 0.2f);
+			this.particles.SetMode(Contracts.ParticleEmitter.EmitterMode.Continuous);
 			this.particles.Scale(new Vector3(0.55f));
 		}
 
@@ -503,6 +503,6 @@ namespace Wagons2
 
 		private FadeTransition recipeLabel;
 
-		private ParticleEmitter particles = new ParticleEmitter(null, 0.2f);
+		private Contracts.ParticleEmitter particles = new Contracts.ParticleEmitter(null, 0.2f);
 	}
 }
