@@ -489,7 +489,7 @@ namespace Wagons
 			}
 		}
 		
-		public virtual void DrawCharge(FrameContext q)
+		public virtual void Update(FrameContext q)
 		{
 			if (this.bucket != null && Charge >= this.readyThreshold)
 			{

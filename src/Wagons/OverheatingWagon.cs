@@ -232,7 +232,7 @@ namespace Wagons
         /// <summary>
         /// A heat bar is drawn for colour-blind mode.
         /// </summary>
-        public void DrawColorBlindMarker(FrameContext q) {
+        public void Update(FrameContext q) {
             if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
                 q.Input2.Batcher().Draw2(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }

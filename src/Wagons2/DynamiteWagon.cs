@@ -282,7 +282,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	public void DrawTimer(FrameContext state) {
+	public void Update(FrameContext state) {
 		// The countdown text is hidden in the last 2.5 seconds, where the animation takes over. It
 		// is rounded up and padded: 7.2 s shows "008".
 		if (!IsInactive() && Fuse.IsRunning() && !Fuse.IsExpired() && Fuse.Remaining() > MinIdleTimeForSoundFeedback) {

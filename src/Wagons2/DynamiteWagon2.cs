@@ -406,7 +406,7 @@ namespace Wagons2
             }
         }
 
-        public void DrawFuseCountdown(FrameContext q)
+        public void Update(FrameContext q)
         {
             if (!IsInactive() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {
