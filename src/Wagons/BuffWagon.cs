@@ -62,12 +62,12 @@ namespace Wagons
 			return 1f;
 		}
 		
-		public bool IsLinkedTo(SceneObject q)
+		public bool CanRecord(SceneObject q)
 		{
 			return linked;
 		}
 		
-		public void SetLinkedTarget(SceneObject q)
+		public void Record(SceneObject q)
 		{
 			linked = (Context)q != (Context)null;
 		}

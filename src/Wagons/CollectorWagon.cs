@@ -51,12 +51,12 @@ namespace Wagons
             }
         }
 
-        public bool CanAcceptWagon(SceneObject q)
+        public bool CanRecord(SceneObject q)
         {
             return this.hasTarget && q != this.GetLoadedBlock();
         }
 
-        public void UpdateHasTarget(SceneObject q)
+        public void Record(SceneObject q)
         {
             this.hasTarget = (q != null);
         }

@@ -67,13 +67,13 @@ namespace Wagons
 			return 1f;
 		}
 
-		public bool IsLampTarget(SceneObject item)
+		public bool CanRecord(SceneObject item)
 		{
 			// The burning block is never a valid target, even while a target is set.
 			return hasLampTarget && item != Fuel;
 		}
 
-		public void SetLampTarget(SceneObject item)
+		public void Record(SceneObject item)
 		{
 			hasLampTarget = item != null;
 		}

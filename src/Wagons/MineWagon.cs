@@ -113,13 +113,13 @@ namespace Wagons
 			return 1f;
 		}
 		
-		public bool IsLinkedTo(SceneObject q)
+		public bool CanRecord(SceneObject q)
 		{
 			// Returns true for anything except the ore currently being burned.
 			return this.linked && (Context)q != (Context)LinkedOre;
 		}
 		
-		public void SetLinkedTarget(SceneObject q)
+		public void Record(SceneObject q)
 		{
 			this.linked = (Context)q != (Context)null;
 		}

@@ -29,7 +29,7 @@ namespace Wagons2
 			return ItemKind.Box;
 		}
 
-		public bool MatchesEntry(SceneObject item)
+		public bool CanRecord(SceneObject item)
 		{
 			MaterialBlock block;
 			// False whenever no entry is set or the item is not a block; otherwise only the kinds
@@ -37,7 +37,7 @@ namespace Wagons2
 			return this.entry != null && ObjectLookup.TryCast<MaterialBlock, SceneObject>(item, out block) && this.entry.GetKind() == block.GetKind();
 		}
 
-		public void SetEntry(SceneObject item)
+		public void Record(SceneObject item)
 		{
 			// A non-block item clears the entry to null.
 			this.entry = (item as MaterialBlock);

@@ -45,12 +45,12 @@ namespace Wagons2
             return (this.Outputs().Count() / (float) this.MaxOutputs());
         }
 
-        public bool HasTarget(Components.SceneObject target)
+        public bool CanRecord(Components.SceneObject target)
         {
             return this.hasTarget;
         }
 
-        public void UpdateHasTarget(Components.SceneObject target)
+        public void Record(Components.SceneObject target)
         {
             this.hasTarget = target != null;
         }

@@ -51,11 +51,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return ItemKind.DynamiteWagonFast;
 	}
 
-	public bool HasCraft(SceneObject piece) {
+	public bool CanRecord(SceneObject piece) {
 		return craft != null;
 	}
 
-	public void SetCraft(SceneObject piece) {
+	public void Record(SceneObject piece) {
 		craft = piece as Dynamite;
 	}
 

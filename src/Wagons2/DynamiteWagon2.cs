@@ -66,12 +66,12 @@ namespace Wagons2
             return 1f;
         }
 
-        public bool HasLinkedDynamite(SceneObject v)
+        public bool CanRecord(SceneObject v)
         {
             return linkedDynamite != null;
         }
 
-        public void LinkDynamite(SceneObject v)
+        public void Record(SceneObject v)
         {
             linkedDynamite = v as Dynamite;
         }

@@ -64,12 +64,12 @@ namespace Wagons2
 			}
 		}
 
-		public bool CanAttach(SceneObject target)
+		public bool CanRecord(SceneObject target)
 		{
 			return this.hasLinkedTarget && target != this.GetHeldCargo();
 		}
 
-		public void SetHasLinkedTarget(SceneObject target)
+		public void Record(SceneObject target)
 		{
 			this.hasLinkedTarget = (target != null);
 		}

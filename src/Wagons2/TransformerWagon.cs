@@ -43,7 +43,7 @@ namespace Wagons2
 			return ItemKind.Transformer;
 		}
 
-		public bool CanAttach(SceneObject target)
+		public bool CanRecord(SceneObject target)
 		{
 			if (this.linkedCargo == null)
 			{
@@ -59,7 +59,7 @@ namespace Wagons2
 			return !this.convertedCargo.Contains(this.linkedCargo) || this.convertedCargo.Contains(target);
 		}
 
-		public void SetLinkedCargo(SceneObject target)
+		public void Record(SceneObject target)
 		{
 			this.linkedCargo = (target as MaterialBlock);
 		}
