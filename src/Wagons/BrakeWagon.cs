@@ -416,7 +416,7 @@ namespace Wagons
             return list;
         }
 
-        public void DrawCountLabel(FrameContext q)
+        public void HandleEvent(FrameContext q)
         {
             // No label while the wagon is being held.
             if (this.holder != null)
