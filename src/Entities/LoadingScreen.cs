@@ -28,15 +28,15 @@ namespace Entities
         {
             progressLabel = new TextLabel("", false);
             return (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, GameEngine.AxisMatch.None, null, null)
-                .A((StackPanel)NodeBuilder.CreateToggle()
-                        .A(new TextLabel(Strings.GetText(Strings.Instance.PleaseWait), false), null, null, null, null, null, null, null, null, null, null, false)
+                .WithStyle((StackPanel)NodeBuilder.CreateToggle()
+                        .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.PleaseWait), false), null, null, null, null, null, null, null, null, null, null, false)
                         .A(new RichText(new ShapeTimeline("\uE000", new List<SpriteAnimation>
                         {
                             GameContext.GetCurrent().GetScreenManager().c("Loading")
                         }), false), null, null, null, null, null, null, null, null, null, null),
                     new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, null, 0.4f)
                 .A((StackPanel)NodeBuilder.Create()
-                        .A(new TextLabel(Strings.GetText(Strings.Instance.Loading), false), null, null, null, null, null, null, null, null, null, null, false)
+                        .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Loading), false), null, null, null, null, null, null, null, null, null, null, false)
                         .A(progressLabel, null, null, null, null, null, null, null, null, null, null, false)
                         .A(new TextLabel(Strings.GetText(Strings.Instance.MetersAbrv), false), null, null, null, null, null, null, null, null, null, null, false),
                     new Vector4(MenuFactory2.BorderWidth), null, new Color(105, 105, 105, 255), null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, null, GameEngine.Stacking.Horizontal, null, null, null)
@@ -86,7 +86,7 @@ namespace Entities
             LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
-                Kind current = level.Map.CPA[0].aJ();
+                Kind current = level.Map.Tracks[0].aJ();
                 if (current == target)
                 {
                     return;
@@ -127,14 +127,14 @@ namespace Entities
             {
                 screen = new LoadingScreen(replay,
                     (LevelBase l) =>
-                    l.Map.CPA[0].aJ() == target || !(l.GetActionCount() < targetLevel));
+                    l.Map.Tracks[0].aJ() == target || !(l.GetActionCount() < targetLevel));
             }
             else
             {
                 // For Option6 the replay also stops once the map is no longer outdoor.
                 screen = new LoadingScreen(replay,
                     (LevelBase l) =>
-                    l.Map.CPA[0].aJ() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.CPA[0].aJ()));
+                    l.Map.Tracks[0].aJ() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.Tracks[0].aJ()));
             }
             parent.g();
             parent.OnClosed = () =>
@@ -152,12 +152,12 @@ namespace Entities
             LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
-                state = level.Map.CPA[0].aJ();
+                state = level.Map.Tracks[0].aJ();
             }
             int maxLevel = replay.GetReplay().C().BwL - 5;
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase l) =>
-                l.Map.CPA[0].aJ() != state || !(l.GetActionCount() < maxLevel));
+                l.Map.Tracks[0].aJ() != state || !(l.GetActionCount() < maxLevel));
             parent.g();
             parent.OnClosed = () =>
             {
@@ -174,6 +174,16 @@ namespace Entities
         Func<LevelBase, bool> condition;
         LevelBase level;
         Thread loaderThread;
+
+        /// <summary>
+        /// The panel that fast-forwards the replay until condition holds for its level.
+        /// </summary>
+        public LoadingScreen(ReplayScreen replay, Func<LevelBase, bool> condition) : base(BuildPanel(out TextLabel label))
+        {
+            this.progressLabel = label;
+            this.replay = replay;
+            this.condition = condition;
+        }
 
         public override void Initialize()
         {
@@ -245,7 +255,7 @@ namespace Entities
             }
             if (this.level != null)
             {
-                this.progressLabel.ReplaceText(string.Format(" {0} / {1} ", Strings.GetText(BiomeExtensions.ToLevelId(((SceneObject)this.level.Map.CPA[0].aM()).GetLayer())), this.level.GetActionCount()));
+                this.progressLabel.ReplaceText(string.Format(" {0} / {1} ", Strings.GetText(BiomeExtensions.ToLevelId(((SceneObject)this.level.Map.Tracks[0].aM()).GetLayer())), this.level.GetActionCount()));
                 this.progressLabel.Reset();
             }
         }
@@ -260,9 +270,9 @@ namespace Entities
                 // resuming the replay and closing.
                 for (int i = 0; i < 30; i++)
                 {
-                    this.replay.GetWorld().A(this.lastGameTime);
-                    this.replay.GetWorld().A(target, renderer, this.replay.GetReplay().B() ?? gameTime);
-                    foreach (Emitter emitter in this.replay.GetWorld().D<Emitter>())
+                    this.replay.GetWorld().Update(this.lastGameTime);
+                    this.replay.GetWorld().Draw(target, renderer, this.replay.GetReplay().B() ?? gameTime);
+                    foreach (Emitter emitter in this.replay.GetWorld().EnumerateOfType<Emitter>())
                     {
                         emitter.F(false);
                     }

@@ -72,7 +72,7 @@ namespace Entities
 
             if (isAutotest)
             {
-                savedGameSeed = new SaveCode(1u, GameMode.Campaign, Mode.Option0);
+                savedGameSeed = new SaveCode(1u, GameMode.Campaign, Contracts.Mode.Option0);
             }
 
             this.items = items;
@@ -87,7 +87,7 @@ namespace Entities
 
             if (loadDefaultGame)
             {
-                saveCode = new SaveCode(1u, GameMode.Campaign, Mode.Option0);
+                saveCode = new SaveCode(1u, GameMode.Campaign, Contracts.Mode.Option0);
             }
             else
             {
@@ -120,10 +120,10 @@ namespace Entities
         {
             base.Update(gameTime);
 
-            if (GetGameLoadingState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
+            if (GetState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
             {
-                GameContext.GetCurrent().GetSettings().Set("tutorialPlayed", true);
-                GameContext.GetCurrent().GetSettings().Flush();
+                GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
+                GameContext.GetCurrent().GetSettings().Save();
 
                 ScreenManager.ClearScreens();
 
@@ -132,7 +132,7 @@ namespace Entities
                 return;
             }
 
-            if (GetGameLoadingState() == IScreen.ActionState.Running)
+            if (GetState() == IScreen.ActionState.Running)
             {
                 if (delayFrames <= 0)
                 {
@@ -220,7 +220,7 @@ namespace Entities
             if (stage == 2)
             {
                 GameApp.PlaceStartingBlocks(session, saveCode.GetGameMode(), items, saveCode, skipIntroCheck);
-                session.Remove<LevelBase>();
+                session.GetEntityManager().RemoveAllOfType<LevelBase>();
 
                 if (saveCode.GetGameMode() == GameMode.Tutorial)
                 {
@@ -235,9 +235,9 @@ namespace Entities
                 for (int i = 0; i < 3; i++)
                 {
                     session.GetEntityManager().Update(gameTime, gameTime);
-                    session.GetSystem<SceneRenderer>().Update(gameTime, gameTime);
-                    session.GetSystem<EntityUpdater>().Update(gameTime, gameTime);
-                    session.GetSystem<SaveManager>().Update(gameTime, gameTime);
+                    session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
+                    session.GetSystem<EntityUpdater>().Present(gameTime, gameTime);
+                    session.GetSystem<SaveManager>().Present(gameTime, gameTime);
                 }
 
                 return true;

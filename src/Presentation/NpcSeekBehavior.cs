@@ -57,7 +57,7 @@ namespace Presentation
 
             if (this.target != null)
             {
-                var path = map.Pathfinder.FindPath(worker, pos, this.target.WorldPosition, new Func<GridPoint2, GridPoint2, float>(this.planner.EstimatePingStep), 1, -1, true);
+                var path = map.Pathfinder.FindPathWithinLimit(worker, pos, this.target.WorldPosition, new Func<GridPoint2, GridPoint2, float>(this.planner.EstimatePingStep), 1, -1, true);
                 if (path != null)
                 {
                     this.SetPath(path, this.target.WorldPosition);
@@ -69,7 +69,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (worker.GetLayer() == null || !(worker.GetLayer() is Barrel) && !(worker.GetLayer() is Rock))
+            if (worker.GetLayer() == null || !(worker.GetLayer() is Barrel) && !(worker.GetLayer() is Gameplay.Rock))
                 return null;
 
             if (this.target == null || !this.target.CanInteractWith(worker, worker.GetLayer()))

@@ -117,8 +117,8 @@ public class QuickVersusScreen : Effects.LevelBase
 		int num = ErosionGenerator.Scale;
 		// Team one's distance is shifted by the X offset so both trains are compared along the
 		// same track length.
-		float num2 = firstTrain.aI().X + (float)num - Map.GetActiveLevel();
-		float num3 = secondTrain.aI().X - Map.GetActiveLevel();
+		float num2 = firstTrain.GetHeadPosition().X + (float)num - Map.GetActiveLevel();
+		float num3 = secondTrain.GetHeadPosition().X - Map.GetActiveLevel();
 		string status;
 		// Gaps under half a metre are shown as a tie.
 		if (Math.Abs(num2 - num3) < 0.5f)
@@ -217,10 +217,10 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Initialize()
 	{
-		firstTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
-		secondTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
-		firstGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
-		secondGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
+		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
+		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
+		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
+		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
 		base.Initialize();
 	}
 
@@ -553,7 +553,7 @@ public class QuickVersusScreen : Effects.LevelBase
 				{
 					statisticsRecorded = true;
 					int team = GetLeadingTeam();
-					int[] playerIds = GameApp.GetActiveScreen().k().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
+					int[] playerIds = GameApp.GetActiveScreen().GetPlayers().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
 						.ToArray();
 					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickVsWins, StatisticsCategory.awD, 1f, null, playerIds);
 				}
@@ -567,7 +567,7 @@ public class QuickVersusScreen : Effects.LevelBase
 	{
 		if (firstTrain != null && secondTrain != null)
 		{
-			return Math.Max(firstTrain.aI().X, secondTrain.aI().X);
+			return Math.Max(firstTrain.GetHeadPosition().X, secondTrain.GetHeadPosition().X);
 		}
 		return 0f;
 	}
@@ -605,7 +605,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		// firstTrain.
 		if (firstGoal.ConnectedRail != null && secondGoal.ConnectedRail != null)
 		{
-			if (Vector3.Distance(firstGoal.WorldPosition, firstTrain.aI()) < Vector3.Distance(secondGoal.WorldPosition, secondTrain.aI()))
+			if (Vector3.Distance(firstGoal.WorldPosition, firstTrain.GetHeadPosition()) < Vector3.Distance(secondGoal.WorldPosition, secondTrain.GetHeadPosition()))
 			{
 				return 1;
 			}

@@ -44,7 +44,7 @@ namespace Wagons2
 				((GhostEnemy) entity).state = (GhostState) value;
 				((GhostEnemy) entity).pendingState = new GhostState?((GhostState) value);
 			});
-			targetSender = NetSerializers.A<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
+			targetSender = NetSerializers.CreateSender<Worker>(Priority.High, entity => ((GhostEnemy) entity).target, delegate(Context entity, Worker value)
 			{
 				((GhostEnemy) entity).target = value;
 			}, new Func<int, Context>(((Context) this).FindById));
@@ -191,7 +191,7 @@ namespace Wagons2
 					targetSender.Remove(this);
 					if (target != null)
 					{
-						path = map.Pathfinder.A(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
+						path = map.Pathfinder.FindPathWithinLimit(this, Position2, target.Position2, (from, to) => 1f, 1, -1, true);
 						if (path == null)
 						{
 							this.SetState(context, GhostState.Chase);
