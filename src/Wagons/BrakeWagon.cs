@@ -304,13 +304,13 @@ namespace Wagons
             }
         }
 
-        public override void Attach(UpdateContext q)
+        public override void Apply(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.Attach(q);
+            base.Apply(q);
             // While visible to the camera the wagon is held in its reset state: charges, speed
             // offset and use count are all zeroed every tick.
             if (IsVisibleToCamera)

@@ -289,13 +289,13 @@ namespace Wagons
 			return null;
 		}
 		
-		public override void Attach(UpdateContext q)
+		public override void Apply(UpdateContext q)
 		{
 			if (GameContext.EnableReplays)
 			{
 				return;
 			}
-			base.Attach(q);
+			base.Apply(q);
 			if (this.bucket != null && this.bucket.GetLayer() != GetLayer())
 			{
 				this.bucket.SetLayer(GetLayer());

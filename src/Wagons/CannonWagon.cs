@@ -146,9 +146,9 @@ namespace Wagons
             return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
         }
 
-        public override void Attach(UpdateContext context)
+        public override void Apply(UpdateContext context)
         {
-            base.Attach(context);
+            base.Apply(context);
 
             // Timers take their synced state before any state test below reads them.
             shotTimer.ApplyState(context);

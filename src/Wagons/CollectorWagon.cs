@@ -336,13 +336,13 @@ namespace Wagons
             }
         }
 
-        public override void Attach(UpdateContext q)
+        public override void Apply(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.Attach(q);
+            base.Apply(q);
             // Drops the target once it no longer belongs to an IAffected parent.
             if (GetCollectedBlock() != null && !(GetCollectedBlock().Parent is IAffected))
             {

@@ -211,12 +211,12 @@ namespace Wagons
 			return null;
 		}
 
-		public override void Attach(UpdateContext state)
+		public override void Apply(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Attach(state);
+			base.Apply(state);
 
 			if (!IsBroken() && !IsVisibleToCamera)
 			{

@@ -371,13 +371,13 @@ namespace Wagons
 			}), ref area);
 		}
 		
-		public override void Attach(UpdateContext q)
+		public override void Apply(UpdateContext q)
 		{
 			if (GameContext.EnableReplays)
 			{
 				return;
 			}
-			base.Attach(q);
+			base.Apply(q);
 			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				this.fuelTimer.ApplyState(q);

@@ -127,7 +127,7 @@ namespace Wagons
             }
         }
 
-        public override void Attach(UpdateContext q) {
+        public override void Apply(UpdateContext q) {
             if (!this.IsHovered() && this.GetOverheatActive()) {
                 this.overheatTimer.ApplyState(q);
                 this.UpdateStationCheck(q);
@@ -156,7 +156,7 @@ namespace Wagons
                 this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
             }
 
-            base.Attach(q);
+            base.Apply(q);
         }
 
         protected override void ApplyTerrain() {

@@ -141,11 +141,11 @@ namespace Wagons
       Attach(DashObject);
     }
 
-    public override void Attach(UpdateContext q)
+    public override void Apply(UpdateContext q)
     {
       if (GameContext.EnableReplays) return;
 
-      base.Attach(q);
+      base.Apply(q);
       if (leverTimer.IsExpired())
       {
         leverTimer.Stop();

@@ -113,9 +113,9 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("DomesticatorWagon_" + newLevel.ToString());
 		}
 
-		public override void Attach(UpdateContext state)
+		public override void Apply(UpdateContext state)
 		{
-			base.Attach(state);
+			base.Apply(state);
 
 			cooldown.ApplyState(state);
 			if (cooldown.IsExpired() && GetWork() != null)

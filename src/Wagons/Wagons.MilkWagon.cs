@@ -365,12 +365,12 @@ namespace Wagons
 					AnimationData.Type.Idle);
 		}
 
-		public override void Attach(UpdateContext state)
+		public override void Apply(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Attach(state);
+			base.Apply(state);
 
 			List<Creature> gone = new List<Creature>();
 			foreach (Creature passenger in passengers)

@@ -20,9 +20,9 @@ namespace Wagons
 		{
 		}
 
-		public override void Attach(UpdateContext state)
+		public override void Apply(UpdateContext state)
 		{
-			base.Attach(state);
+			base.Apply(state);
 		}
 	}
 }

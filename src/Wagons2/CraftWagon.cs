@@ -442,7 +442,7 @@ namespace Wagons2
             return false;
         }
 
-        public override void Attach(UpdateContext q)
+        public override void Apply(UpdateContext q)
         {
             if (!IsBlocked())
             {
@@ -464,7 +464,7 @@ namespace Wagons2
                 }
             }
 
-            base.Attach(q);
+            base.Apply(q);
         }
 
         public override void UpdateVisuals(FrameContext q)

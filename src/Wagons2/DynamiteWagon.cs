@@ -211,7 +211,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Attach(dynamite);
 	}
 
-	public override void Attach(UpdateContext updateArgs) {
+	public override void Apply(UpdateContext updateArgs) {
 		Fuse.ApplyState(updateArgs);
 
         // The fuse advances only while the wagon is unblocked and not visible to the camera;
@@ -248,7 +248,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
         {
             wasOnRails = false;
         }
-		base.Attach(updateArgs);
+		base.Apply(updateArgs);
 	}
 
 	public override void UpdateVisuals(FrameContext state) {

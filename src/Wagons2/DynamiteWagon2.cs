@@ -311,7 +311,7 @@ namespace Wagons2
             A(pn);
         }
 
-        public override void Attach(UpdateContext q)
+        public override void Apply(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
             // The fuse runs only while IsBlocked() is false and the wagon is not visible to the camera;
@@ -361,7 +361,7 @@ namespace Wagons2
                 isBurning = false;
             }
 
-            base.Attach(q);
+            base.Apply(q);
         }
 
         public override void UpdateVisuals(FrameContext q)

@@ -45,13 +45,13 @@ namespace Wagons2
             }
         }
 
-        public override void Attach(Statistics.UpdateContext context)
+        public override void Apply(Statistics.UpdateContext context)
         {
             // Thrust normalizes, so only the direction of launchVelocity matters; Speed sets its
             // pace.
             Thrust(launchVelocity);
 
-            base.Attach(context);
+            base.Apply(context);
         }
     }
 }

@@ -44,7 +44,7 @@ namespace Wagons2
             }
         }
 
-        public override void Attach(Statistics.UpdateContext context)
+        public override void Apply(Statistics.UpdateContext context)
         {
             // Stops steering once the target worker is dead and keeps its last heading; a target
             // that isn't a worker is always followed.
@@ -57,7 +57,7 @@ namespace Wagons2
 
             PreviousDirection = DriftVector;
 
-            base.Attach(context);
+            base.Apply(context);
         }
 
         protected override void Move(Statistics.UpdateContext context)

@@ -210,9 +210,9 @@ namespace Wagons2
 			this.GetTertiaryService().StopSoundByName("superchargeSound");
 		}
 
-		public override void Attach(UpdateContext context)
+		public override void Apply(UpdateContext context)
 		{
-			base.Attach(context);
+			base.Apply(context);
 			// Consumption pauses while IsBlocked() is true or IsVisibleToCamera is set.
 			if (this.IsBlocked() || this.IsVisibleToCamera)
 			{

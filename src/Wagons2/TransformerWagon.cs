@@ -402,9 +402,9 @@ namespace Wagons2
 		{
 		}
 
-		public override void Attach(UpdateContext context)
+		public override void Apply(UpdateContext context)
 		{
-			base.Attach(context);
+			base.Apply(context);
 			if (!this.IsBlocked())
 			{
 				this.conversionTimer.ApplyState(context);
