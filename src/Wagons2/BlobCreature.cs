@@ -48,7 +48,7 @@ namespace Wagons2
 		private float followDuration = 12f;
 		private bool isAggressive = true;
 		private int searchesLeft = 2;
-		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
+		public override void Serialize ( ref Callbacks.LqBuffer buffer ) {
 			// The order of channels pushed here fixes the sync layout, so it has to stay matched
 			// with every peer that reads this state.
 			buffer.PushAll(aggressiveSync, healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);

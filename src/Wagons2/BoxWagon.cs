@@ -94,13 +94,13 @@ namespace Wagons2
 		{
 			// Capacity grows by two per level: a level of 0 gives 3 slots, a level of 2 gives 7.
 			// Both kinds share the same formula.
-			return WagonBase.Be() * 2 + 3;
+			return this.GetBoostedLevel() * 2 + 3;
 		}
 
 		[SpecialName]
 		private int PrimaryCapacity()
 		{
-			return WagonBase.Be() * 2 + 3;
+			return this.GetBoostedLevel() * 2 + 3;
 		}
 
 		public override string FormatDescription(string format)
@@ -112,7 +112,7 @@ namespace Wagons2
 		{
 			// Shows the bonus as twice the level, for example "+4" at level 2.
 			return new List<Pair<string, string>> {
-				PairFactory.Create<string, string>("3", "+" + (2 * WagonBase.BE()))
+				PairFactory.Create<string, string>("3", "+" + (2 * this.GetLevel()))
 			};
 		}
 
@@ -136,7 +136,7 @@ namespace Wagons2
 			base.RefreshLevelVisuals();
 			// The variant is the level plus one, clamped to 1..3, so any level of 2 or more uses
 			// "BoxWagon_3" and a negative level still uses "BoxWagon_1".
-			int num = WagonBase.BE() + 1;
+			int num = this.GetLevel() + 1;
 			if (num >= 3)
 			{
 				num = 3;
