@@ -304,13 +304,13 @@ namespace Wagons
             }
         }
 
-        public override void Apply(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.Apply(q);
+            base.Attach(q);
             // While visible to the camera the wagon is held in its reset state: charges, speed
             // offset and use count are all zeroed every tick.
             if (IsVisibleToCamera)

@@ -289,13 +289,13 @@ namespace Wagons
 			return null;
 		}
 		
-		public override void Apply(UpdateContext q)
+		public override void Attach(UpdateContext q)
 		{
 			if (GameContext.EnableReplays)
 			{
 				return;
 			}
-			base.Apply(q);
+			base.Attach(q);
 			if (this.bucket != null && this.bucket.GetLayer() != GetLayer())
 			{
 				this.bucket.SetLayer(GetLayer());

@@ -146,9 +146,9 @@ namespace Wagons
             return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
         }
 
-        public override void Apply(UpdateContext context)
+        public override void Attach(UpdateContext context)
         {
-            base.Apply(context);
+            base.Attach(context);
 
             // Timers take their synced state before any state test below reads them.
             shotTimer.ApplyState(context);

@@ -336,13 +336,13 @@ namespace Wagons
             }
         }
 
-        public override void Apply(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (GameContext.EnableReplays)
             {
                 return;
             }
-            base.Apply(q);
+            base.Attach(q);
             // Drops the target once it no longer belongs to an IAffected parent.
             if (GetCollectedBlock() != null && !(GetCollectedBlock().Parent is IAffected))
             {

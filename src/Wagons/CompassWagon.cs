@@ -88,7 +88,7 @@ namespace Wagons
 			coD = 1;
 		}
 
-		public override void Apply(UpdateContext q)
+		public override void Attach(UpdateContext q)
 		{
 			// During replays the needle state comes from the stateBinding instead of being
 			// recomputed.
@@ -96,7 +96,7 @@ namespace Wagons
 			{
 				return;
 			}
-			base.Apply(q);
+			base.Attach(q);
 			if (GetTrain() == null)
 			{
 				return;

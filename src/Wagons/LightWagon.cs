@@ -211,12 +211,12 @@ namespace Wagons
 			return null;
 		}
 
-		public override void Apply(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Apply(state);
+			base.Attach(state);
 
 			if (!IsBroken() && !IsVisibleToCamera)
 			{

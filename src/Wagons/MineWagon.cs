@@ -371,13 +371,13 @@ namespace Wagons
 			}), ref area);
 		}
 		
-		public override void Apply(UpdateContext q)
+		public override void Attach(UpdateContext q)
 		{
 			if (GameContext.EnableReplays)
 			{
 				return;
 			}
-			base.Apply(q);
+			base.Attach(q);
 			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				this.fuelTimer.ApplyState(q);

@@ -69,9 +69,9 @@ namespace Wagons
 				base.Remove(state);
 		}
 
-		public override void Apply(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
-			base.Apply(state);
+			base.Attach(state);
 
 			// Without a pending override the preview is kept at X = -100, out of the play area.
 			if (!HasPendingOverride && WorldPosition.X > 0f)

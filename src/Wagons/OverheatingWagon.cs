@@ -127,7 +127,7 @@ namespace Wagons
             }
         }
 
-        public override void Apply(UpdateContext q) {
+        public override void Attach(UpdateContext q) {
             if (!this.IsHovered() && this.GetOverheatActive()) {
                 this.overheatTimer.ApplyState(q);
                 this.UpdateStationCheck(q);
@@ -156,7 +156,7 @@ namespace Wagons
                 this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
             }
 
-            base.Apply(q);
+            base.Attach(q);
         }
 
         protected override void ApplyTerrain() {

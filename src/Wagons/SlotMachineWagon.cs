@@ -141,11 +141,11 @@ namespace Wagons
       Attach(DashObject);
     }
 
-    public override void Apply(UpdateContext q)
+    public override void Attach(UpdateContext q)
     {
       if (GameContext.EnableReplays) return;
 
-      base.Apply(q);
+      base.Attach(q);
       if (leverTimer.IsExpired())
       {
         leverTimer.Stop();

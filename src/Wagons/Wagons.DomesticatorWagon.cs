@@ -113,9 +113,9 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("DomesticatorWagon_" + newLevel.ToString());
 		}
 
-		public override void Apply(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
-			base.Apply(state);
+			base.Attach(state);
 
 			cooldown.ApplyState(state);
 			if (cooldown.IsExpired() && GetWork() != null)

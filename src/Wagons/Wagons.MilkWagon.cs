@@ -365,12 +365,12 @@ namespace Wagons
 					AnimationData.Type.Idle);
 		}
 
-		public override void Apply(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
 			if (GameContext.EnableReplays)
 				return;
 
-			base.Apply(state);
+			base.Attach(state);
 
 			List<Creature> gone = new List<Creature>();
 			foreach (Creature passenger in passengers)

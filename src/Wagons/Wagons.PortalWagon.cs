@@ -20,9 +20,9 @@ namespace Wagons
 		{
 		}
 
-		public override void Apply(UpdateContext state)
+		public override void Attach(UpdateContext state)
 		{
-			base.Apply(state);
+			base.Attach(state);
 		}
 	}
 }

@@ -519,7 +519,7 @@ namespace Wagons2
             return false;
         }
 
-        public override void Apply(Statistics.UpdateContext context)
+        public override void Attach(Statistics.UpdateContext context)
         {
             if (!this.IsBlocked())
             {
@@ -539,7 +539,7 @@ namespace Wagons2
             }
 
             this.UpdateActivityStatistics(context);
-            base.Apply(context);
+            base.Attach(context);
         }
 
         public override void Add(Interop2.FrameContext frame)

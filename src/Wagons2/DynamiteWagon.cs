@@ -211,7 +211,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Attach(dynamite);
 	}
 
-	public override void Apply(UpdateContext updateArgs) {
+	public override void Attach(UpdateContext updateArgs) {
 		Fuse.ApplyState(updateArgs);
 
         // The fuse advances only while the wagon is unblocked and not visible to the camera;
@@ -248,7 +248,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
         {
             wasOnRails = false;
         }
-		base.Apply(updateArgs);
+		base.Attach(updateArgs);
 	}
 
 	public override void UpdateVisuals(FrameContext state) {

@@ -311,7 +311,7 @@ namespace Wagons2
             A(pn);
         }
 
-        public override void Apply(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             fuseTimer.ApplyState(q);
             // The fuse runs only while IsBlocked() is false and the wagon is not visible to the camera;
@@ -361,7 +361,7 @@ namespace Wagons2
                 isBurning = false;
             }
 
-            base.Apply(q);
+            base.Attach(q);
         }
 
         public override void UpdateVisuals(FrameContext q)

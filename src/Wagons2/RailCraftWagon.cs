@@ -377,7 +377,7 @@ namespace Wagons2
             return false;
         }
 
-        public override void Apply(UpdateContext q)
+        public override void Attach(UpdateContext q)
         {
             if (!IsBlocked())
             {
@@ -390,7 +390,7 @@ namespace Wagons2
                 }
             }
 
-            base.Apply(q);
+            base.Attach(q);
         }
 
         public override void UpdateVisuals(FrameContext q)

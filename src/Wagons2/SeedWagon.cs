@@ -39,13 +39,13 @@ namespace Wagons2
 		/// <summary>
 		/// Nothing runs while GetTrain() is null, because the tile kind to plant comes from it.
 		/// </summary>
-		public override void Apply(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
 			if (this.GetTrain() == null)
 			{
 				return;
 			}
-			base.Apply(context);
+			base.Attach(context);
 			if (this.IsBlocked())
 			{
 				return;

@@ -210,9 +210,9 @@ namespace Wagons2
 			this.GetTertiaryService().StopSoundByName("superchargeSound");
 		}
 
-		public override void Apply(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
-			base.Apply(context);
+			base.Attach(context);
 			// Consumption pauses while IsBlocked() is true or IsVisibleToCamera is set.
 			if (this.IsBlocked() || this.IsVisibleToCamera)
 			{

@@ -379,8 +379,8 @@ namespace Wagons2
         /// Per-tick update. The deferred actions set in OnReleased and OnPlaced run here, each only
         /// once.
         /// </summary>
-        public override void Apply(UpdateContext q) {
-            base.Apply(q);
+        public override void Attach(UpdateContext q) {
+            base.Attach(q);
             if (this.pushWorkers) {
                 foreach (Worker ad in q.Input.GetUnits()) {
                     ad.MoveTowardTarget(0.5f, Train.PulseFactor);

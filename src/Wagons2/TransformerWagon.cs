@@ -402,9 +402,9 @@ namespace Wagons2
 		{
 		}
 
-		public override void Apply(UpdateContext context)
+		public override void Attach(UpdateContext context)
 		{
-			base.Apply(context);
+			base.Attach(context);
 			if (!this.IsBlocked())
 			{
 				this.conversionTimer.ApplyState(context);
