@@ -328,7 +328,7 @@ namespace Wagons
                 }
                 return;
             }
-            if (!IsDisabled() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsVisibleToCamera)
             {
                 this.idleTimer.ApplyState(q);
                 if (!this.idleTimer.IsRunning())
@@ -339,7 +339,7 @@ namespace Wagons
             if (this.brakeTimer.IsRunning())
             {
                 this.brakeTimer.ApplyState(q);
-                if (!IsDisabled() && this.brakeTimer.IsRunning() && GetTrain() != null)
+                if (!IsBlocked() && this.brakeTimer.IsRunning() && GetTrain() != null)
                 {
                     // Keeps the train slowed to at least 0.45 while braking without lowering a
                     // larger offset set elsewhere.

@@ -218,7 +218,7 @@ namespace Wagons
             {
                 return true;
             }
-            if (this.CanTake(q) && !this.IsDisabled())
+            if (this.CanTake(q) && !this.IsBlocked())
             {
                 // With r set, this is only a check: the block is reported as accepted but not
                 // moved.
@@ -234,7 +234,7 @@ namespace Wagons
 
         public override SceneObject PickAt(Vector3 q)
         {
-            if (this.IsDisabled())
+            if (this.IsBlocked())
             {
                 return null;
             }
@@ -330,7 +330,7 @@ namespace Wagons
         public override void DrawNormal(FrameContext q)
         {
             base.DrawNormal(q);
-            if (!IsDisabled())
+            if (!IsBlocked())
             {
                 repeller.Draw(q.Input2);
             }
@@ -348,7 +348,7 @@ namespace Wagons
             {
                 SetCollectedBlock(null);
             }
-            if (!IsDisabled() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsVisibleToCamera)
             {
                 this.loadTimer.ApplyState(q);
                 if (this.loadTimer.IsExpired())
