@@ -62,12 +62,12 @@ namespace Wagons
 			return 1f;
 		}
 		
-		public bool IsLinkedTo(SceneObject q)
+		public bool CanRecord(SceneObject q)
 		{
 			return linked;
 		}
 		
-		public void SetLinkedTarget(SceneObject q)
+		public void Record(SceneObject q)
 		{
 			linked = (Context)q != (Context)null;
 		}
@@ -489,7 +489,7 @@ namespace Wagons
 			}
 		}
 		
-		public virtual void DrawCharge(FrameContext q)
+		public virtual void Update(FrameContext q)
 		{
 			if (this.bucket != null && Charge >= this.readyThreshold)
 			{

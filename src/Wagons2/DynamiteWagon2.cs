@@ -66,12 +66,12 @@ namespace Wagons2
             return 1f;
         }
 
-        public bool HasLinkedDynamite(SceneObject v)
+        public bool CanRecord(SceneObject v)
         {
             return linkedDynamite != null;
         }
 
-        public void LinkDynamite(SceneObject v)
+        public void Record(SceneObject v)
         {
             linkedDynamite = v as Dynamite;
         }
@@ -406,7 +406,7 @@ namespace Wagons2
             }
         }
 
-        public void DrawFuseCountdown(FrameContext q)
+        public void Update(FrameContext q)
         {
             if (!IsInactive() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
             {

@@ -28,8 +28,8 @@ namespace Wagons2
 		public TransformerWagon() : base("TransformerWagon_1", 1.6f, 0.75f, Switch.On)
 		{
 			this.conversionTimer = new Countdown(this.GetConversionDuration(), Priority.High, null, false);
-			this.particles = new ParticleEmitter(null, 0.2f);
-			this.particles.SetMode(ParticleEmitter.EmitterMode.Continuous);
+			this.particles = new Contracts.ParticleEmitter(null, 0.2f);
+			this.particles.SetMode(Contracts.ParticleEmitter.EmitterMode.Continuous);
 			this.particles.Scale(new Vector3(0.55f));
 		}
 
@@ -43,7 +43,7 @@ namespace Wagons2
 			return ItemKind.Transformer;
 		}
 
-		public bool CanAttach(SceneObject target)
+		public bool CanRecord(SceneObject target)
 		{
 			if (this.linkedCargo == null)
 			{
@@ -59,7 +59,7 @@ namespace Wagons2
 			return !this.convertedCargo.Contains(this.linkedCargo) || this.convertedCargo.Contains(target);
 		}
 
-		public void SetLinkedCargo(SceneObject target)
+		public void Record(SceneObject target)
 		{
 			this.linkedCargo = (target as MaterialBlock);
 		}
@@ -503,6 +503,6 @@ namespace Wagons2
 
 		private FadeTransition recipeLabel;
 
-		private ParticleEmitter particles = new ParticleEmitter(null, 0.2f);
+		private Contracts.ParticleEmitter particles = new Contracts.ParticleEmitter(null, 0.2f);
 	}
 }
