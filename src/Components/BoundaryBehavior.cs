@@ -27,7 +27,7 @@ namespace Components
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(link, ActiveState);
+			buffer.PushAll(link, Slot);
 		}
 
 		public override bool ShouldContinue(UpdateContext context)

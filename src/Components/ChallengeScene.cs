@@ -22,7 +22,7 @@ namespace Components
         public override void Serialize(ref LqBuffer q)
         {
             // The team count is synced ahead of the base level fields.
-            q.A(teamCountSync, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, Slot);
+            q.PushAll(teamCountSync, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, Slot);
         }
         [SpecialName] public override int GetPlayerCount()   => 1;
         [SpecialName] public override int GetTeamCount()     => teamCount;

@@ -32,9 +32,9 @@ namespace Components
 		public override void Initialize()
 		{
 			base.Initialize();
-			wagonSync = NetSerializers.Create<MilkWagon>(Priority.High, link => (link as WagonLink).wagon,
+			wagonSync = NetSerializers.SyncReference<MilkWagon>(Priority.High, link => (link as WagonLink).wagon,
 				(link, value) => (link as WagonLink).wagon = value, FindById);
-			passengerSync = NetSerializers.Create<Creature>(Priority.High, link => (link as WagonLink).passenger,
+			passengerSync = NetSerializers.SyncReference<Creature>(Priority.High, link => (link as WagonLink).passenger,
 				(link, value) => (link as WagonLink).passenger = value, FindById);
 		}
 

@@ -18,7 +18,7 @@ namespace Components
         {
             // The block is sent by reference and resolved on the receiver through FindById, so the
             // block must already exist there.
-            this.blockSync = NetSerializers.Create<MaterialBlock>(Priority.Medium, (Context q) => (q as Coupler).GetBlock(), (Context q, MaterialBlock r) => (q as Coupler).SetBlock(r), new System.Func<int, Context>(this.FindById));
+            this.blockSync = NetSerializers.SyncReference<MaterialBlock>(Priority.Medium, (Context q) => (q as Coupler).GetBlock(), (Context q, MaterialBlock r) => (q as Coupler).SetBlock(r), new System.Func<int, Context>(this.FindById));
             base.Initialize();
         }
 

@@ -27,8 +27,8 @@ namespace Components {
             base.Initialize();
             // The getter and setter lambdas let each sender read and replace the toolbar reference
             // on whichever instance FindById resolves, so the field must stay non-readonly.
-            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as EndlessIntroduction)._toolbar, (context, value) => (context as EndlessIntroduction)._toolbar = value, FindById);
-            RightHint = NetSerializers.CreateSender<Character>(Priority.High, context => (context as EndlessIntroduction)._character, (context, value) => (context as EndlessIntroduction)._character = value, FindById);
+            LeftHint = NetSerializers.SyncReference<ToolbarPanel>(Priority.High, context => (context as EndlessIntroduction)._toolbar, (context, value) => (context as EndlessIntroduction)._toolbar = value, FindById);
+            RightHint = NetSerializers.SyncReference<Character>(Priority.High, context => (context as EndlessIntroduction)._character, (context, value) => (context as EndlessIntroduction)._character = value, FindById);
         }
 
         /// <summary>

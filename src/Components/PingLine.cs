@@ -193,7 +193,7 @@ namespace Components
 			base.Initialize();
 			// Network-synced lists. Each setter replaces the list and calls SyncNodes, so that
 			// segmentMatrices grows to match the new node count.
-			this.PrimaryEffect = NetSerializers.A<SceneObject>(Priority.Medium, (Context owner) => ((PingLine)owner).Nodes, delegate(Context owner, List<SceneObject> nodes)
+			this.PrimaryEffect = NetSerializers.SyncReferenceList<SceneObject>(Priority.Medium, (Context owner) => ((PingLine)owner).Nodes, delegate(Context owner, List<SceneObject> nodes)
 			{
 				((PingLine)owner).Nodes = nodes;
 				((PingLine)owner).SyncNodes();

@@ -22,8 +22,8 @@ namespace Components {
         }
 
         public override void Initialize() {
-            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as PvpIntroduction)._loadoutSelector, (context, value) => (context as PvpIntroduction)._loadoutSelector = value, FindById);
-            RightHint = NetSerializers.CreateSender<CannonWagon>(Priority.High, context => (context as PvpIntroduction)._modeSelect, (context, value) => (context as PvpIntroduction)._modeSelect = value, FindById);
+            LeftHint = NetSerializers.SyncReference<ToolbarPanel>(Priority.High, context => (context as PvpIntroduction)._loadoutSelector, (context, value) => (context as PvpIntroduction)._loadoutSelector = value, FindById);
+            RightHint = NetSerializers.SyncReference<CannonWagon>(Priority.High, context => (context as PvpIntroduction)._modeSelect, (context, value) => (context as PvpIntroduction)._modeSelect = value, FindById);
             base.Initialize();
         }
 

@@ -23,8 +23,8 @@ namespace Components {
         }
 
         public override void Initialize() {
-            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as QuickIntroduction)._loadoutSelector, (context, value) => (context as QuickIntroduction)._loadoutSelector = value, FindById);
-            RightHint = NetSerializers.CreateSender<WorldEntity>(Priority.High, context => (context as QuickIntroduction)._modeSelect, (context, value) => (context as QuickIntroduction)._modeSelect = value, FindById);
+            LeftHint = NetSerializers.SyncReference<ToolbarPanel>(Priority.High, context => (context as QuickIntroduction)._loadoutSelector, (context, value) => (context as QuickIntroduction)._loadoutSelector = value, FindById);
+            RightHint = NetSerializers.SyncReference<WorldEntity>(Priority.High, context => (context as QuickIntroduction)._modeSelect, (context, value) => (context as QuickIntroduction)._modeSelect = value, FindById);
             // Here base.LoadVisuals runs after the senders are created; the endless step calls it
             // first. Keep this in mind if the base class reads LeftHint or RightHint.
             base.Initialize();

@@ -70,11 +70,11 @@ namespace Components
 		{
 			base.Initialize();
 
-			pieceBindings = NetSerializers.CreateReference<global::Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
+			pieceBindings = NetSerializers.SyncReference<global::Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
 			scoreTracker = seedSource.Sampler();
 			rowCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).startX, (q, value) => (q as QuickModeScreen).startX = value);
 			columnCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).endX, (q, value) => (q as QuickModeScreen).endX = value);
-			tileBindings = NetSerializers.CreateReference<TrackPiece>(Priority.High, q => (q as QuickModeScreen).goalTile, (q, value) => (q as QuickModeScreen).goalTile = value, FindById);
+			tileBindings = NetSerializers.SyncReference<TrackPiece>(Priority.High, q => (q as QuickModeScreen).goalTile, (q, value) => (q as QuickModeScreen).goalTile = value, FindById);
 		}
 
 		public override void OnUpdate()

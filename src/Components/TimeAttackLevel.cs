@@ -231,24 +231,24 @@ namespace Components
 			base.Initialize();
 			ClockSync = RoundClock.Sampler;
 			ScoreSync = LqFactory.Create<int>(Priority.High, context => (context as TimeAttackLevel).StartColumn, SetStartColumn);
-			PieceSync = NetSerializers.CreateReference<Train>(Priority.High, context => (context as TimeAttackLevel).Board3, (context, value) =>
+			PieceSync = NetSerializers.SyncReference<Train>(Priority.High, context => (context as TimeAttackLevel).Board3, (context, value) =>
 			{
 				TimeAttackLevel level = context as TimeAttackLevel;
 				level.Board3 = value;
 				level.ConfigureBoard();
 			}, FindById);
-			TrackSync = NetSerializers.CreateReference<Breakable>(Priority.High, context => (context as TimeAttackLevel).CenterGate, (context, value) => (context as TimeAttackLevel).CenterGate = value, FindById);
-			GateSync = NetSerializers.CreateReference<Rock>(Priority.High, context => (context as TimeAttackLevel).LeftGate, (context, value) => (context as TimeAttackLevel).LeftGate = value, FindById);
-			CounterSync = NetSerializers.CreateReference<Barrel>(Priority.High, context => (context as TimeAttackLevel).RightGate, (context, value) => (context as TimeAttackLevel).RightGate = value, FindById);
+			TrackSync = NetSerializers.SyncReference<Breakable>(Priority.High, context => (context as TimeAttackLevel).CenterGate, (context, value) => (context as TimeAttackLevel).CenterGate = value, FindById);
+			GateSync = NetSerializers.SyncReference<Rock>(Priority.High, context => (context as TimeAttackLevel).LeftGate, (context, value) => (context as TimeAttackLevel).LeftGate = value, FindById);
+			CounterSync = NetSerializers.SyncReference<Barrel>(Priority.High, context => (context as TimeAttackLevel).RightGate, (context, value) => (context as TimeAttackLevel).RightGate = value, FindById);
 			// Reference senders resolve objects by context on receipt. Their setters write the
 			// backing fields directly, so a received value is not sent back again.
-			BlockSync = NetSerializers.CreateReference<TrackPiece>(Priority.High, context => (context as TimeAttackLevel).pendingBlock, (context, value) => (context as TimeAttackLevel).pendingBlock = value, FindById);
+			BlockSync = NetSerializers.SyncReference<TrackPiece>(Priority.High, context => (context as TimeAttackLevel).pendingBlock, (context, value) => (context as TimeAttackLevel).pendingBlock = value, FindById);
 			ModeSync = LqFactory.Create<byte>(Priority.High, context => (byte)(context as TimeAttackLevel).state, (context, value) => (context as TimeAttackLevel).state = (PlayState)value);
 			PauseSync = LqFactory.Create<bool>(Priority.High, context => (context as TimeAttackLevel).paused, (context, value) => (context as TimeAttackLevel).paused = value);
-			BonusSync = NetSerializers.CreateReference<ScrollingActionPanel>(Priority.High, context => (context as TimeAttackLevel).ActiveTool, (context, value) => (context as TimeAttackLevel).ActiveTool = value, FindById);
-			LevelSync = NetSerializers.CreateReference<ProjectedSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).projectedGauge, (context, value) => (context as TimeAttackLevel).projectedGauge = value, FindById);
-			TimerSync = NetSerializers.CreateReference<TimeGauge>(Priority.High, context => (context as TimeAttackLevel).timeGauge, (context, value) => (context as TimeAttackLevel).timeGauge = value, FindById);
-			StreakSync = NetSerializers.CreateReference<MiningSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).miningGauge, (context, value) => (context as TimeAttackLevel).miningGauge = value, FindById);
+			BonusSync = NetSerializers.SyncReference<ScrollingActionPanel>(Priority.High, context => (context as TimeAttackLevel).ActiveTool, (context, value) => (context as TimeAttackLevel).ActiveTool = value, FindById);
+			LevelSync = NetSerializers.SyncReference<ProjectedSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).projectedGauge, (context, value) => (context as TimeAttackLevel).projectedGauge = value, FindById);
+			TimerSync = NetSerializers.SyncReference<TimeGauge>(Priority.High, context => (context as TimeAttackLevel).timeGauge, (context, value) => (context as TimeAttackLevel).timeGauge = value, FindById);
+			StreakSync = NetSerializers.SyncReference<MiningSpeedGauge>(Priority.High, context => (context as TimeAttackLevel).miningGauge, (context, value) => (context as TimeAttackLevel).miningGauge = value, FindById);
 			DifficultySync = LqFactory.Create<float>(Priority.High, context => (context as TimeAttackLevel).SpeedMultiplier, SetSpeedMultiplier);
 		}
 

@@ -22,8 +22,8 @@ namespace Components {
         }
 
         public override void Initialize() {
-            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as TimeIntroduction)._loadoutSelector, (context, value) => (context as TimeIntroduction)._loadoutSelector = value, FindById);
-            RightHint = NetSerializers.CreateSender<WorldEntity>(Priority.High, context => (context as TimeIntroduction)._modeSelect, (context, value) => (context as TimeIntroduction)._modeSelect = value, FindById);
+            LeftHint = NetSerializers.SyncReference<ToolbarPanel>(Priority.High, context => (context as TimeIntroduction)._loadoutSelector, (context, value) => (context as TimeIntroduction)._loadoutSelector = value, FindById);
+            RightHint = NetSerializers.SyncReference<WorldEntity>(Priority.High, context => (context as TimeIntroduction)._modeSelect, (context, value) => (context as TimeIntroduction)._modeSelect = value, FindById);
             base.Initialize();
         }
 

@@ -40,7 +40,7 @@ namespace Components
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(link2, link, ActiveState);
+			buffer.PushAll(link2, link, Slot);
 		}
 
 		public override void Initialize()

@@ -51,7 +51,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	
 	public override void Initialize(){
 		base.Initialize();
-		UpdateSignal = Statistics.NetSerializers.Create(Callbacks.Priority.High, delegate(Scripting.Context entity){
+		UpdateSignal = Statistics.NetSerializers.SyncFloat(Callbacks.Priority.High, delegate(Scripting.Context entity){
 				return (entity as Balloon).altitude;
 			}, delegate(Scripting.Context entity, float value){
 				(entity as Balloon).altitude = value;

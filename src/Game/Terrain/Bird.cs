@@ -51,7 +51,7 @@ namespace Game.Terrain
         {
             useAnimationPredicates = true;
             // Altitude is sent over the network and set on receipt through SetAltitude.
-            Sprite = Statistics.NetSerializers.A(Callbacks.Priority.High, entity => (entity as Bird).position.Z,
+            Sprite = Statistics.NetSerializers.SyncFloat(Callbacks.Priority.High, entity => (entity as Bird).position.Z,
                 new Callbacks.ItemHandler<float>(SetAltitude), () => false);
 
             base.Initialize();

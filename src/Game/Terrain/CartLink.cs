@@ -24,7 +24,7 @@ namespace Game.Terrain
         public override void Initialize()
         {
             base.Initialize();
-            this.effect = NetSerializers.A<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
+            this.effect = NetSerializers.SyncReference<MineCart>(Priority.High, (Context x) => ((CartLink)x).cart, delegate (Context x, MineCart y)
             {
                 ((CartLink)x).cart = y;
             }, new Func<int, Context>(((Context)this).FindById));
@@ -39,18 +39,18 @@ namespace Game.Terrain
             cart = q;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsHidden()
+        public override bool HasPendingOverride
         {
+            get
+            {
             return base.HasPendingOverride;
-        }
-
-        [System.Runtime.CompilerServices.SpecialName]
-        public override void SetHidden(bool q)
-        {
+            }
+            set
+            {
             // Hiding mirrors onto the cart, so the cart must not be null here.
-            this.cart.HasPendingOverride = q;
-            base.HasPendingOverride = q;
+            this.cart.HasPendingOverride = value;
+            base.HasPendingOverride = value;
+            }
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -24,7 +24,7 @@ namespace Game.Terrain
 
         public Cloud(string q = "Cloud_1") : base(false, Priority.Medium, Switch.On)
         {
-            renderState = GetPrimaryService().A(q);
+            renderState = GetPrimaryService().LoadModel(q);
         }
 
         /// <summary>

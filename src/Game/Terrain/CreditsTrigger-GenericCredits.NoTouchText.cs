@@ -43,7 +43,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(indexState, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, Slot);
+            buffer.PushAll(indexState, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, Slot);
         }
 
         public override void Initialize()

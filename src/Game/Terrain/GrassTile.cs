@@ -15,7 +15,7 @@ namespace Game.Terrain
 	{
 		public GrassTile() : base(false, Priority.High, Switch.On)
 		{
-			this.renderState = this.GetPrimaryService().Load("Grass_winter_1");
+			this.renderState = this.GetPrimaryService().LoadModel("Grass_winter_1");
 		}
 
 		public override void Remove(FrameContext frame)

@@ -62,15 +62,15 @@ namespace Game.Terrain
             base.Initialize();
             // Start, end, progress and state are synchronised. Any new field that needs syncing
             // must be added here and in Render.
-            startSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).start, delegate (Context x, TrackSegment y)
+            startSender = NetSerializers.SyncReference<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).start, delegate (Context x, TrackSegment y)
             {
                 ((MineCart)x).SetStart(y);
             }, new Func<int, Context>(((Context)this).FindById));
-            endSender = NetSerializers.A<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).end, delegate (Context x, TrackSegment y)
+            endSender = NetSerializers.SyncReference<TrackSegment>(Priority.High, (Context x) => ((MineCart)x).end, delegate (Context x, TrackSegment y)
             {
                 ((MineCart)x).SetEnd(y);
             }, new Func<int, Context>(((Context)this).FindById));
-            progressSender = NetSerializers.A(Priority.High, (Context x) => ((MineCart)x).progress, delegate (Context x, float y)
+            progressSender = NetSerializers.SyncFloat(Priority.High, (Context x) => ((MineCart)x).progress, delegate (Context x, float y)
             {
                 ((MineCart)x).progress = y;
             }, (Func<bool>)(() => false));

@@ -139,8 +139,8 @@ namespace Game.Terrain {
 			// contact and position predicates; others sync position only.
 			if (Frozen())
 			{
-				xNotifier = NetSerializers.A(animationClock, (Context c) => (c as PhysicsBody).position.X, (Context c, float v) => { (c as PhysicsBody).position.X = v; (c as PhysicsBody).InvalidateMatrix(); }, PositionXMotion, HasParentX, HasContactsX, PositionX);
-				yNotifier = NetSerializers.A(animationClock, (Context c) => (c as PhysicsBody).position.Y, (Context c, float v) => { (c as PhysicsBody).position.Y = v; (c as PhysicsBody).InvalidateMatrix(); }, PositionYMotion, HasParentY, HasContactsY, PositionY);
+				xNotifier = NetSerializers.SyncFloat(animationClock, (Context c) => (c as PhysicsBody).position.X, (Context c, float v) => { (c as PhysicsBody).position.X = v; (c as PhysicsBody).InvalidateMatrix(); }, PositionXMotion, HasParentX, HasContactsX, PositionX);
+				yNotifier = NetSerializers.SyncFloat(animationClock, (Context c) => (c as PhysicsBody).position.Y, (Context c, float v) => { (c as PhysicsBody).position.Y = v; (c as PhysicsBody).InvalidateMatrix(); }, PositionYMotion, HasParentY, HasContactsY, PositionY);
 			}
 			else
 			{

@@ -17,7 +17,7 @@ namespace Game.Terrain
 	{
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(this.PrimaryEffect, this.SecondaryEffect, this.Slot);
+			buffer.PushAll(this.PrimaryEffect, this.SecondaryEffect, this.Slot);
 		}
 
 		public Scripting.Layer Layer()

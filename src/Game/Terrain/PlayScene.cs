@@ -47,7 +47,7 @@ namespace Game.Terrain
 		public override void Initialize()
 		{
 			base.Initialize();
-			slotSender = NetSerializers.A<UnitSlot>(Priority.High, owner => (owner as PlayScene).unitSlot, delegate(Context owner, UnitSlot slot)
+			slotSender = NetSerializers.SyncReference<UnitSlot>(Priority.High, owner => (owner as PlayScene).unitSlot, delegate(Context owner, UnitSlot slot)
 			{
 				(owner as PlayScene).unitSlot = slot;
 			}, FindById);
@@ -641,7 +641,7 @@ namespace Game.Terrain
 			public override void Initialize()
 			{
 				base.Initialize();
-				unitSender = NetSerializers.A<UnitProperty>(Priority.High, owner => (owner as UnitSlot).unit, delegate(Context owner, UnitProperty value)
+				unitSender = NetSerializers.SyncReference<UnitProperty>(Priority.High, owner => (owner as UnitSlot).unit, delegate(Context owner, UnitProperty value)
 				{
 					(owner as UnitSlot).unit = value;
 				}, FindById);

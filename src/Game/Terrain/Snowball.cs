@@ -79,12 +79,12 @@ namespace Game.Terrain
 			{
 				(q as Snowball).velocity = r;
 			});
-			ElapsedBinding = NetSerializers.A(animationClock, (Context q) => (q as Snowball).elapsed, delegate(Context q, float r)
+			ElapsedBinding = NetSerializers.SyncFloat(animationClock, (Context q) => (q as Snowball).elapsed, delegate(Context q, float r)
 			{
 				(q as Snowball).elapsed = r;
 				(q as Snowball).InvalidateMatrix();
 			}, () => false);
-			TargetBinding = NetSerializers.A<Worker>(Priority.Medium, (Context q) => (q as Snowball).thrower, delegate(Context q, Worker r)
+			TargetBinding = NetSerializers.SyncReference<Worker>(Priority.Medium, (Context q) => (q as Snowball).thrower, delegate(Context q, Worker r)
 			{
 				(q as Snowball).thrower = r;
 			}, FindById);

@@ -17,7 +17,7 @@ namespace Game.Terrain
 	public class TargetBlock : Components.SceneObject
 	{
 		public override void Serialize(ref Callbacks.LqBuffer q) {
-			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
+			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, Slot);
 		}
 
 		[SpecialName]

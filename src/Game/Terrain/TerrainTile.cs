@@ -21,7 +21,7 @@ namespace Game.Terrain {
         public override void Serialize(ref LqBuffer buffer) {
             // The push order must match the order the notifiers are read back on the other side;
             // the base notifiers come after the tile's own state flag.
-            buffer.PushAll(stateNotifier, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, (Sender)baseNotifier);
+            buffer.PushAll(stateNotifier, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, (Sender)Slot);
         }
 
         /// <summary>

@@ -317,7 +317,7 @@ namespace Game.Terrain
             // Disabled state goes out at High priority, ahead of the other Medium signals.
             disabledSignal = LqFactory.Create<bool>(Priority.High, new ValueFactory<bool>(q => ((TrackPiece)q).IsDisabled), new ItemHandler<bool>((q, value) => ((TrackPiece)q).IsDisabled = value));
             stateSignal = LqFactory.Create<byte>(Priority.Medium, new ValueFactory<byte>(q => ((TrackPiece)q).PackEnds()), new ItemHandler<byte>((q, value) => ((TrackPiece)q).ApplyReplicatedEnds(value)));
-            worldNotifier = NetSerializers.CreateReference<Context>(Priority.Medium, new ValueFactory<Context>(q => ((TrackPiece)q).Parent as Context), new ItemHandler<Context>((q, value) => ((TrackPiece)q).ApplyReplicatedParent(value)), new Func<int, Context>(FindById));
+            worldNotifier = NetSerializers.SyncReference<Context>(Priority.Medium, new ValueFactory<Context>(q => ((TrackPiece)q).Parent as Context), new ItemHandler<Context>((q, value) => ((TrackPiece)q).ApplyReplicatedParent(value)), new Func<int, Context>(FindById));
         }
 
         /// <summary>

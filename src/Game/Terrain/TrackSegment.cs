@@ -17,7 +17,7 @@ namespace Game.Terrain
 
         public TrackSegment() : base(false, Priority.High, Switch.On)
         {
-            this.renderState = this.GetPrimaryService().A("Tunnel");
+            this.renderState = this.GetPrimaryService().LoadModel("Tunnel");
         }
 
         public void TurnAround()

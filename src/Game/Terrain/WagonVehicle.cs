@@ -55,10 +55,10 @@ namespace Game.Terrain {
         /// </summary>
         public override void Initialize() {
             base.Initialize();
-            this.AttachBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Game.Terrain.WagonVehicle)context).GetAttachedPiece(), (context, value) => ((global::Game.Terrain.WagonVehicle)context).SetAttachedPiece(value), new global::System.Func<int, global::Scripting.Context>(this.FindById));
+            this.AttachBinding = global::Statistics.NetSerializers.SyncReference<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Game.Terrain.WagonVehicle)context).GetAttachedPiece(), (context, value) => ((global::Game.Terrain.WagonVehicle)context).SetAttachedPiece(value), new global::System.Func<int, global::Scripting.Context>(this.FindById));
             // On the receiving side a new piece also needs a new display copy, so the setter
             // rebuilds it.
-            this.PhysicsBinding = global::Statistics.NetSerializers.CreateSender<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Game.Terrain.WagonVehicle)context).Piece, (context, value) => {
+            this.PhysicsBinding = global::Statistics.NetSerializers.SyncReference<global::Gameplay.WagonBase>(global::Callbacks.Priority.Medium, context => ((global::Game.Terrain.WagonVehicle)context).Piece, (context, value) => {
                 global::Game.Terrain.WagonVehicle vehicle = (global::Game.Terrain.WagonVehicle)context;
                 vehicle.Piece = value;
                 vehicle.CreateDisplayPiece();
