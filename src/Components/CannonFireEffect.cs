@@ -45,7 +45,7 @@ namespace Components
 
             Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
             emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Burst);
-            emitter.Position(location);
+            emitter.Position = location;
             emitter.Restart();
 
             AddChild(new Emitter(emitter, true));

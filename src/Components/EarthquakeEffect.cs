@@ -82,7 +82,7 @@ namespace Components
             if (GameContext.GetCurrent().GetViewManager() != null)
                 this.startAngle = GameContext.GetCurrent().GetViewManager().Camera().GetAngle();
             this.emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
-            this.emitter.Scale(new Vector3(40f, 0.0f, 1f));
+            this.emitter.Scale = new Vector3(40f, 0.0f, 1f);
             this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Quake);
             // Particles that fall below the tile surface while moving down bounce with 5% of their
             // speed, reversed, and are snapped onto the surface.
@@ -209,8 +209,8 @@ namespace Components
             {
                 // The emitter's height is set once, lazily, from the column under the camera,
                 // because the camera may not exist at construction.
-                if ((double)this.emitter.Scale().Y == 0.0)
-                    this.emitter.Scale(new Vector3(40f, (float)frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1f));
+                if ((double)this.emitter.Scale.Y == 0.0)
+                    this.emitter.Scale = new Vector3(40f, (float)frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1f);
                 this.rotateTimer.ApplyState((UpdateContext)frame);
                 this.cycleTimer.ApplyState((UpdateContext)frame);
                 this.shakeTimer.ApplyState((UpdateContext)frame);
@@ -260,7 +260,7 @@ namespace Components
                     }
                     Loader lb = this.sharedRandom;
                     CameraBase le1 = GameContext.GetCurrent().GetViewManager().Camera();
-                    this.emitter.Position(new Vector3(le1.GetPosition().X + 4f, this.emitter.Scale().Y / 2f, 0.0f));
+                    this.emitter.Position = new Vector3(le1.GetPosition().X + 4f, this.emitter.Scale.Y / 2f, 0.0f);
                     this.emitter.Update((UpdateContext)frame, true);
                 }
             }

@@ -51,7 +51,7 @@ namespace Components
             // With reduced effects only tiles already past stage 0 grow.
             alwaysGrow = !GameContext.GetCurrent().GetRenderer().IsReducedEffects();
             emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
-            emitter.Scale(new Vector3(40f, 0, 1));
+            emitter.Scale = new Vector3(40f, 0, 1);
             emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.ForceField);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
@@ -72,12 +72,12 @@ namespace Components
             {
                 emitter.capacity = (int)(emitter.capacity * 0.8f);
             }
-            if (emitter.Scale().Y == 0)
+            if (emitter.Scale.Y == 0)
             {
-                emitter.Scale(new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1));
+                emitter.Scale = new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1);
             }
             CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera();
-            emitter.Position(new Vector3(camera.GetPosition().X + 4f, emitter.Scale().Y / 2f, 10));
+            emitter.Position = new Vector3(camera.GetPosition().X + 4f, emitter.Scale.Y / 2f, 10);
             // The false flag differs from the other zones' emitter updates.
             emitter.Update(frame, false);
         }

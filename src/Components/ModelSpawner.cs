@@ -97,9 +97,9 @@ namespace Components
             if (model != null && model.GetFrames() != null && model.GetFrames().Count > 0)
             {
                 Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(model.GetParts()[0], Profiles.ParticleEmitter.EmitterPreset.Rain);
-                emitter.Position(position);
-                emitter.Velocity(direction);
-                emitter.Scale(definition.Scale);
+                emitter.Position = position;
+                emitter.Velocity = direction;
+                emitter.Scale = definition.Scale;
                 emitter.Restart();
                 AddChild(new Emitter(emitter, false));
             }

@@ -32,7 +32,7 @@ namespace Components
         public ShockwaveZone()
         {
             emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
-            emitter.Scale(new Vector3(40f, 0, 1));
+            emitter.Scale = new Vector3(40f, 0, 1);
             emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Shockwave);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
@@ -58,12 +58,12 @@ namespace Components
             {
                 emitter.capacity = (int)(emitter.capacity * 0.80f);
             }
-            if (emitter.Scale().Y == 0)
+            if (emitter.Scale.Y == 0)
             {
-                emitter.Scale(new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1));
+                emitter.Scale = new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1);
             }
             CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera();
-            emitter.Position(new Vector3(camera.GetPosition().X + 4f, emitter.Scale().Y / 2f, 10));
+            emitter.Position = new Vector3(camera.GetPosition().X + 4f, emitter.Scale.Y / 2f, 10);
             emitter.Update(frame, true);
         }
         public void Attach(FrameContext frame)

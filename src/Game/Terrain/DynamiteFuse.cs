@@ -59,7 +59,7 @@ namespace Game.Terrain
             trailEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Sparks);
             // Each spark lives a random 0.4 to 0.8 seconds.
             trailEmitter.lifeFunc = ((Profiles.Loader random) => 0.4f + 0.4f * (float)random.NextDouble());
-            trailEmitter.Scale(Vector3.One * 0.1f);
+            trailEmitter.Scale = Vector3.One * 0.1f;
             trailEmitter.sizeFunc = ((Profiles.Loader random) => Vector3.One * 0.08f);
             this.Selectable = false;
             this.owner = track;
@@ -133,13 +133,13 @@ namespace Game.Terrain
                     HasPendingOverride = false;
                 }
                 // The first frame only restarts the emitter; after that it is moved and updated.
-                if (!trailEmitter.IsActive())
+                if (!trailEmitter.IsActive)
                 {
                     trailEmitter.Restart();
                 }
                 else
                 {
-                    trailEmitter.Position(ShouldUseAltStatus());
+                    trailEmitter.Position = ShouldUseAltStatus();
                     trailEmitter.Update(frame, true);
                 }
             }

@@ -106,7 +106,7 @@ namespace Game.Terrain
 			Cooldown = new Countdown(GetRadius(), Priority.Medium, null, false);
 			Emitter = new Contracts.ParticleEmitter(null, 0.2f);
 			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BQx);
-			Emitter.Scale(Vector3.One * 0.3f);
+			Emitter.Scale = Vector3.One * 0.3f;
 			Emitter.lifeFunc = ((Loader q) => 0.4f + 0.4f * (float)q.NextDouble());
 			Emitter.sizeFunc = ((Loader q) => Vector3.One * 0.2f);
 		}
@@ -216,14 +216,14 @@ namespace Game.Terrain
 				{
 					base.HasPendingOverride = false;
 				}
-				if (!Emitter.IsActive())
+				if (!Emitter.IsActive)
 				{
 					Emitter.Restart();
 					// The frame a dead emitter restarts, it skips the position and particle
 					// update.
 					return;
 				}
-				Emitter.Position(GetTargetPoint());
+				Emitter.Position = GetTargetPoint();
 				Emitter.Update(q, true);
 			}
 			else
@@ -243,7 +243,7 @@ namespace Game.Terrain
 
 		public void Draw(Blueprint q, float r)
 		{
-			if (Emitter.IsActive() && !IsReady())
+			if (Emitter.IsActive && !IsReady())
 			{
 				Vector3 vector = WorldPosition;
 				Vector3 position = GameContext.GetCurrent().GetViewManager().I().d(vector);

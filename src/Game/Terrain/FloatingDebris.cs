@@ -29,11 +29,11 @@ namespace Game.Terrain
     {
       this.emitter = new ParticleEmitter((UpdateContext) null, 0.2f);
       this.emitter.ParentNode = this;
-      this.emitter.Position(this.emitterOffset);
+      this.emitter.Position = this.emitterOffset;
       this.emitter.SetMode(ParticleEmitter.EmitterMode.Trail);
       this.emitter.Restart();
       this.scale = new Vector3(0.5f);
-      this.emitter.Scale(this.scale * 0.5f);
+      this.emitter.Scale = this.scale * 0.5f;
       // Falls at 4 units a second, so a piece spawned at height 10 lands after 2.5 s.
       this.fallVelocity = new Vector3(0.0f, 0.0f, -4f);
       this.position = start;

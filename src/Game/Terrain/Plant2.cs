@@ -37,7 +37,7 @@ namespace Game.Terrain
 		public override void SetEnabled(bool q) {
 			base.SetEnabled(q);
 			// Re-anchors the emitter at the block's world position when the enabled state changes.
-			this.emitter.Position(this.WorldPosition);
+			this.emitter.Position = this.WorldPosition;
 		}
 
 		[SpecialName]

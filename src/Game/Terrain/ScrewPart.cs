@@ -24,7 +24,7 @@ namespace Game.Terrain
             ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqf);
             ScrewBody.Restart();
             ScrewBody.ParentNode = this;
-            ScrewBody.Position(new Vector3(0f, 0f, 0.25f));
+            ScrewBody.Position = new Vector3(0f, 0f, 0.25f);
         }
 
         public override void Add(Interop2.FrameContext frame)

@@ -50,7 +50,7 @@ namespace Game.Terrain
 		public override void SetEnabled(bool q) {
 			base.SetEnabled(q);
 			// The emitter follows the block only when the enabled state changes, not every frame.
-			this.emitter.Position(this.WorldPosition);
+			this.emitter.Position = this.WorldPosition;
 		}
 
 		[SpecialName]
