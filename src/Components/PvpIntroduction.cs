@@ -22,8 +22,8 @@ namespace Components {
         }
 
         public override void Initialize() {
-            LeftHint = NetSerializers.SyncReference<ToolbarPanel>(Priority.High, context => (context as PvpIntroduction)._loadoutSelector, (context, value) => (context as PvpIntroduction)._loadoutSelector = value, FindById);
-            RightHint = NetSerializers.SyncReference<CannonWagon>(Priority.High, context => (context as PvpIntroduction)._modeSelect, (context, value) => (context as PvpIntroduction)._modeSelect = value, FindById);
+            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as PvpIntroduction)._loadoutSelector, (context, value) => (context as PvpIntroduction)._loadoutSelector = value, FindById);
+            RightHint = NetSerializers.CreateSender<CannonWagon>(Priority.High, context => (context as PvpIntroduction)._modeSelect, (context, value) => (context as PvpIntroduction)._modeSelect = value, FindById);
             base.Initialize();
         }
 
@@ -37,8 +37,8 @@ namespace Components {
         }
 
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("PvPIntroduction", false)) {
-                GameContext.GetCurrent().GetSettings().Write("PvPIntroduction", true);
+            if (!GameContext.GetCurrent().GetSettings().GetBool("PvPIntroduction", false)) {
+                GameContext.GetCurrent().GetSettings().SetBool("PvPIntroduction", true);
                 return true;
             }
             return false;

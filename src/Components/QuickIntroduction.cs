@@ -23,8 +23,8 @@ namespace Components {
         }
 
         public override void Initialize() {
-            LeftHint = NetSerializers.SyncReference<ToolbarPanel>(Priority.High, context => (context as QuickIntroduction)._loadoutSelector, (context, value) => (context as QuickIntroduction)._loadoutSelector = value, FindById);
-            RightHint = NetSerializers.SyncReference<WorldEntity>(Priority.High, context => (context as QuickIntroduction)._modeSelect, (context, value) => (context as QuickIntroduction)._modeSelect = value, FindById);
+            LeftHint = NetSerializers.CreateSender<ToolbarPanel>(Priority.High, context => (context as QuickIntroduction)._loadoutSelector, (context, value) => (context as QuickIntroduction)._loadoutSelector = value, FindById);
+            RightHint = NetSerializers.CreateSender<WorldEntity>(Priority.High, context => (context as QuickIntroduction)._modeSelect, (context, value) => (context as QuickIntroduction)._modeSelect = value, FindById);
             // Here base.LoadVisuals runs after the senders are created; the endless step calls it
             // first. Keep this in mind if the base class reads LeftHint or RightHint.
             base.Initialize();
@@ -36,11 +36,11 @@ namespace Components {
         }
 
         protected override bool CanStart() {
-            if (!GameContext.GetCurrent().GetSettings().ReadBool("quickIntroduction", false)) {
+            if (!GameContext.GetCurrent().GetSettings().GetBool("quickIntroduction", false)) {
                 // In debug mode the sequence never starts and the flag is not written, so it still
                 // shows on the first non-debug run.
                 if (!GameContext.GetCurrent().GetDebugModeFlag()) {
-                    GameContext.GetCurrent().GetSettings().Write("quickIntroduction", true);
+                    GameContext.GetCurrent().GetSettings().SetBool("quickIntroduction", true);
                 } else {
                     return false;
                 }

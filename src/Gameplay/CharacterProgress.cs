@@ -88,7 +88,7 @@ namespace Gameplay
 	/// Shows points earned toward the next unlock. For example, a total of 10 with 3 remaining
 	/// shows 7 of 10.
 	/// </summary>
-	public class UnlockProgressBar : ProgressBar
+	public class UnlockProgressBar : ScaledWidget
 	{
 		public UnlockProgressBar() : base(!GameplayScreen.IsSettingEnabled(), 18f, 1.5f, "", Switch.Off)
 		{
@@ -99,7 +99,7 @@ namespace Gameplay
 		}
 	}
 
-	public class CharacterGrid : ProgressBar, IMovement, Scripting.IUpdatable
+	public class CharacterGrid : ScaledWidget, IMovement, Scripting.IUpdatable
 	{
 		/// <summary>
 		/// Width is two units per group. The value shown is filtered ids out of available ids.
@@ -131,7 +131,7 @@ namespace Gameplay
 					floor.tiles[i, j] = new EmptyTile(new GridPoint2(i, j));
 				}
 			}
-			a.Input.A(floor);
+			a.Input.AddMapPart(floor);
 			var progress = GameContext.GetCurrent().GetMenuController();
 			var list = AssetLibrary.GetFilteredIds();
 			int x = 9;
@@ -142,7 +142,7 @@ namespace Gameplay
 				foreach (int characterId in group)
 				{
 					var actor = new WorkerActor(characterId);
-					a.Input.A(actor, PairFactory.Create(x, y + 2 * index), false);
+					a.Input.PlaceNodeAt(actor, (GridPoint2)PairFactory.Create(x, y + 2 * index), false);
 					// Characters missing from the filtered list are pinned.
 					actor.Pinned = !list.Contains(characterId);
 					index++;

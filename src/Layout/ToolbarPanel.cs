@@ -14,7 +14,7 @@ namespace Layout;
 /// Row of text widgets drawn along the top of the screen; a widget that is not enabled ends the
 /// current row, so later widgets start a new line at the left edge.
 /// </summary>
-public class ToolbarPanel : Context, IEventListener
+public class ToolbarPanel : Context, Rendering.IEventListener
 {
 	private List<TextWidget> items = new List<TextWidget>();
 
@@ -33,7 +33,7 @@ public class ToolbarPanel : Context, IEventListener
 	{
 		// Horizontal pixel shift read once at construction, added after scaling so it stays in raw
 		// pixels; 0 when the setting is absent.
-		offsetX = GameContext.GetCurrent().GetSettings().A("TaskbarOffsetX", 0);
+		offsetX = GameContext.GetCurrent().GetSettings().GetInt("TaskbarOffsetX", 0);
 	}
 
 	public override void Serialize(ref LqBuffer q)
@@ -46,7 +46,7 @@ public class ToolbarPanel : Context, IEventListener
 		base.Initialize();
 		// Binds the item list for network sync; AddItem marks it through this sender after each
 		// change.
-		ItemsBinding = NetSerializers.A<List<TextWidget>>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.d);
+		ItemsBinding = NetSerializers.CreateSender<TextWidget>(Priority.Medium, (Context owner) => ((ToolbarPanel)owner).items, (Context owner, List<TextWidget> value) => ((ToolbarPanel)owner).items = value, this.FindById);
 	}
 
 	public void AddItem(TextWidget q)
@@ -101,7 +101,7 @@ public class ToolbarPanel : Context, IEventListener
 		}
 		q.Input2.A();
 		float scale = q.Input2.a();
-		GameContext.GetCurrent().GetScreenManager().b();
+		GameContext.GetCurrent().GetScreenManager().Font();
 		float num = q.Input2.b().auk;
 		// Text scale: base factor times UI scale times screen factor; with both factors 1 this is
 		// 0.0002037037.

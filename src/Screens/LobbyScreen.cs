@@ -185,13 +185,13 @@ namespace Screens
             }
         }
 
-        public Mode Difficulty()
+        public Contracts.Mode Difficulty()
         {
-            Mode difficulty = this.FindChild<DifficultyPicker>()?.SelectedValue() ?? Mode.Option1;
+            Contracts.Mode difficulty = this.FindChild<DifficultyPicker>()?.SelectedValue() ?? Contracts.Mode.Option1;
             return difficulty;
         }
 
-        public void SetDifficulty(Mode difficulty)
+        public void SetDifficulty(Contracts.Mode difficulty)
         {
             DifficultyPicker picker = this.FindChild<DifficultyPicker>();
             if (picker != null) {
@@ -316,7 +316,7 @@ namespace Screens
             char regionCode = key.Substring(keyLength, 1)[0];
             this.sessionKey = key.Substring(0, keyLength);
             string region = GameApp.GetActiveScreen().GetRegionForCode(regionCode);
-            GameApp.GetActiveScreen().Disconnect();
+            GameApp.GetActiveScreen().Restart();
             this.connectTask = GameApp.GetActiveScreen().ConnectAsync(region, false);
         }
 
@@ -341,7 +341,7 @@ namespace Screens
                 }
                 if (!GetLobbyState().GetIsHandshaking()) {
                     if (!connect) return;
-                    GameApp.GetActiveScreen().Disconnect();
+                    GameApp.GetActiveScreen().Restart();
                     this.connectTask = GameApp.GetActiveScreen().ConnectAsync(null, false);
                     return;
                 }
@@ -382,7 +382,7 @@ namespace Screens
         /// it shows only a "connecting" text; the real lobby is built from UpdateNetwork after the
         /// room reports Idle.
         /// </summary>
-        public override void SpawnPlayers()
+        public override void BuildItems()
         {
             if (Bot != null) {
                 Bot.ResetPose();
@@ -426,8 +426,8 @@ namespace Screens
             // Snowballs and hit effects are cleared when the lobby is rebuilt over the gameplay
             // world.
             if (gameplay != null && !GameContext.AllowTelemetry && !CanAcceptPlayers()) {
-                gameplay.World().GetScene().RemoveAll<Snowball>();
-                gameplay.World().GetScene().RemoveAll<TentacleHitEffect>();
+                gameplay.World().GetEntityManager().RemoveAllOfType<Snowball>();
+                gameplay.World().GetEntityManager().RemoveAllOfType<TentacleHitEffect>();
             }
             this.AddTitle(new LobbyMenu());
             MenuBuilder menu = new MenuBuilder();
@@ -971,9 +971,9 @@ namespace Screens
             return 0;
         }
 
-        public override void Attach(UpdateContext context)
+        public override void Apply(UpdateContext context)
         {
-            base.Attach(context);
+            base.Apply(context);
             // Per-frame lobby logic is skipped while a connect task is still in progress.
             if (this.connectTask == null || this.connectTask.IsCompleted) {
                 this.CheckSlowHost(context);
@@ -1147,7 +1147,7 @@ namespace Screens
             if (this.isOnline && GameApp.GetActiveHost().GetServerInfo() != null) {
                 // Online presence includes a "join" string made of the room address plus the
                 // region code, in the same form as the private session key.
-                GameApp.Profiler.UpdatePresence(this.isPublicRoom ? WagonKind.PublicLobby : WagonKind.PrivateLobby, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, "join " + GameApp.GetActiveHost().GetServerInfo().Address + GameApp.GetActiveScreen().GetRegionCode().ToString());
+                GameApp.Profiler.UpdatePresence(this.isPublicRoom ? WagonKind.Lobby : WagonKind.LobbyPrivate, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, "join " + GameApp.GetActiveHost().GetServerInfo().Address + GameApp.GetActiveScreen().GetRegionCode().ToString());
             } else {
                 GameApp.Profiler.UpdatePresence(WagonKind.Lobby, context.Input.GetUnits().Count, new SaveCode(this.MaxPlayers(), this.GameMode(), this.Difficulty()), 0, string.Empty);
             }

@@ -217,10 +217,10 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Initialize()
 	{
-		firstTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
-		secondTrainSender = NetSerializers.SyncReference<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
-		firstGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
-		secondGoalSender = NetSerializers.SyncReference<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
+		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
+		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
+		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
+		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
 		base.Initialize();
 	}
 
@@ -553,7 +553,7 @@ public class QuickVersusScreen : Effects.LevelBase
 				{
 					statisticsRecorded = true;
 					int team = GetLeadingTeam();
-					int[] playerIds = GameApp.GetActiveScreen().k().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
+					int[] playerIds = GameApp.GetActiveScreen().GetPlayers().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
 						.ToArray();
 					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickVsWins, StatisticsCategory.awD, 1f, null, playerIds);
 				}

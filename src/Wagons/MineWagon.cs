@@ -199,7 +199,7 @@ namespace Wagons
 		{
 			base.Initialize();
 			this.PowerNotifier = this.fuelTimer.Sampler();
-			this.linkedOreNotifier = NetSerializers.A<MaterialBlock>(Priority.High, delegate(Context q)
+			this.linkedOreNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, delegate(Context q)
 			{
 				return ((MineWagon)q).LinkedOre;
 			}, delegate(Context q, MaterialBlock r)
@@ -388,7 +388,7 @@ namespace Wagons
 					this.fuelTimer.Stop();
 					if (LinkedOre != null)
 					{
-						LinkedOre.F(true);
+						LinkedOre.Destroy(true);
 						LinkedOre = null;
 					}
 				}
@@ -537,7 +537,7 @@ namespace Wagons
 			base.ReleaseCargo();
 			if (this.OreModel != null)
 			{
-				this.OreModel.F(false);
+				this.OreModel.Destroy(false);
 				this.OreModel = null;
 			}
 			this.leftBeam.Stop();
@@ -549,7 +549,7 @@ namespace Wagons
 			}
 			foreach (IMovable child in new List<IMovable>(Children))
 			{
-				((Context)child).F(false);
+				((Context)child).Destroy(false);
 			}
 		}
 	}

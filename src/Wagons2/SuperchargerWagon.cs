@@ -108,7 +108,7 @@ namespace Wagons2
 		{
 			base.Initialize();
 			this.timerNotifier = this.superchargeTimer.Sampler();
-			this.heldCargoNotifier = NetSerializers.A<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
+			this.heldCargoNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
 			{
 				(entity as SuperchargerWagon).SetHeldCargo(value);
 			}, new Func<int, Context>(this.d));
@@ -149,12 +149,12 @@ namespace Wagons2
 			base.ReleaseCargo();
 			if (this.ironRecipe != null)
 			{
-				this.ironRecipe.F(false);
+				this.ironRecipe.Destroy(false);
 				this.ironRecipe = null;
 			}
 			foreach (IMovable child in new List<IMovable>(this.Children))
 			{
-				child.F(false);
+				child.Destroy(false);
 			}
 		}
 
@@ -226,7 +226,7 @@ namespace Wagons2
 				this.superchargeTimer.Stop();
 				if (this.GetHeldCargo() != null)
 				{
-					this.GetHeldCargo().F(true);
+					this.GetHeldCargo().Destroy(true);
 					this.SetHeldCargo(null);
 				}
 			}
