@@ -267,19 +267,19 @@ namespace Components
             // Synced fields are bound through lambdas on the scene instance. The train setter also
             // re-applies its configuration on clients.
             DistanceChanged = LqFactory.Create<int>(Priority.High, scene => (scene as EndlessRougeScene).DistanceReached, new ItemHandler<int>(OnDistanceReached));
-            MapChanged = NetSerializers.CreateReference<global::Effects.Train>(Priority.High, scene => (scene as EndlessRougeScene).ActiveBolt, (scene, value) =>
+            MapChanged = NetSerializers.CreateSender<global::Effects.Train>(Priority.High, scene => (scene as EndlessRougeScene).ActiveBolt, (scene, value) =>
             {
                 (scene as EndlessRougeScene).ActiveBolt = value;
                 (scene as EndlessRougeScene).ConfigureBolt();
             }, new Func<int, Context>(FindById));
-            BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
-            PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
-            SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
+            BoltChanged = NetSerializers.CreateSender<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
+            PrimaryChanged = NetSerializers.CreateSender<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
+            SkullChanged = NetSerializers.CreateSender<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
             SpeedChanged = speedTimer.Sampler;
-            RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
+            RootChanged = NetSerializers.CreateSender<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
             ModeChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).state, (scene, value) => (scene as EndlessRougeScene).state = (RunState)value);
             ThrottleChanged = throttleTimer.Sampler;
-            ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
+            ScoreboardChanged = NetSerializers.CreateSender<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
             SwapChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).CurrentBiome, (scene, value) => (scene as EndlessRougeScene).CurrentBiome = (Kind)value);
             PauseChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).paused, (scene, value) => (scene as EndlessRougeScene).paused = value);
             DifficultyChanged = LqFactory.Create<SaveCode.SeedSink>(Priority.High, scene => (scene as EndlessRougeScene).seedSink, (scene, value) => (scene as EndlessRougeScene).seedSink = value);
