@@ -39,18 +39,18 @@ namespace Game.Terrain
             cart = q;
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsHidden()
+        public override bool HasPendingOverride
         {
+            get
+            {
             return base.HasPendingOverride;
-        }
-
-        [System.Runtime.CompilerServices.SpecialName]
-        public override void SetHidden(bool q)
-        {
+            }
+            set
+            {
             // Hiding mirrors onto the cart, so the cart must not be null here.
-            this.cart.HasPendingOverride = q;
-            base.HasPendingOverride = q;
+            this.cart.HasPendingOverride = value;
+            base.HasPendingOverride = value;
+            }
         }
 
         [System.Runtime.CompilerServices.SpecialName]
