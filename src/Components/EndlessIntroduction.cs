@@ -20,7 +20,7 @@ namespace Components {
         private ToolbarPanel _toolbar;
 
         public override void Serialize(ref LqBuffer buffer) {
-            buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
+            buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)Slot);
         }
 
         public override void Initialize() {

@@ -18,7 +18,7 @@ namespace Components {
         private ToolbarPanel _loadoutSelector;
 
         public override void Serialize(ref LqBuffer buffer) {
-            buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
+            buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)Slot);
         }
 
         public override void Initialize() {

@@ -19,7 +19,7 @@ namespace Components {
         protected Sender RightHint;
 
         public override void Serialize(ref LqBuffer buffer) {
-            buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)WHITE);
+            buffer.PushAll(LeftHint, RightHint, stepVisual, (Sender)Slot);
         }
 
         public override void Initialize() {

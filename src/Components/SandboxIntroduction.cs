@@ -11,7 +11,7 @@ namespace Components {
     /// </summary>
     public class SandboxIntroduction : TutorialStep {
         public override void Serialize(ref LqBuffer buffer) {
-            buffer.PushAll(stepVisual, (Sender)WHITE);
+            buffer.PushAll(stepVisual, (Sender)Slot);
         }
         /// <summary>
         /// The order is reversed on purpose: step 0 points at trizmoPivot and step 1 at spawnPivot.

@@ -68,9 +68,9 @@ namespace Gameplay
 			this.message = Strings.GetText(Strings.Instance.TrailerMenuHeader).Replace("\n", "") + "\n" + Strings.GetText(Strings.Instance.WatchTrailerMessage);
 		}
 
-		protected override void OnSetActive(bool value)
+		protected override void OnActiveChanged(bool value)
 		{
-			base.OnSetActive(value);
+			base.OnActiveChanged(value);
 		}
 
 		public void Prepare(UpdateContext context)

@@ -228,7 +228,18 @@ namespace Scripting
 
         public void SetAwake(bool value)
         {
-            awake = value;
+            if (awake != value)
+            {
+                awake = value;
+                OnActiveChanged(value);
+            }
+        }
+
+        /// <summary>
+        /// Runs whenever SetAwake changes the awake state.
+        /// </summary>
+        protected virtual void OnActiveChanged(bool active)
+        {
         }
 
         /// <summary>

@@ -18,7 +18,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Cloud2()
@@ -27,7 +27,7 @@ namespace Game.Terrain
             Profiles.Loader random = new Profiles.Loader();
 
             // Variant number is taken from NextIntInRange over 1 to VariantCount.
-            renderState = GetPrimaryService().A("Cloud_" + random.NextIntInRange(1, VariantCount).ToString());
+            renderState = GetPrimaryService().LoadModel("Cloud_" + random.NextIntInRange(1, VariantCount).ToString());
 
             float variation = (float)random.NextDouble()*0.1f;
 

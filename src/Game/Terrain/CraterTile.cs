@@ -16,7 +16,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer q)
         {
-            q.PushAll(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, syncNotifier);
+            q.PushAll(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
         }
         public CraterTile(Contracts.Kind q, Discord.GridPoint2 r, bool s = false, int t = 0) : base(q, r)
         {

@@ -51,7 +51,7 @@ namespace Game.Terrain
 
                     role = entry.Role;
                     entryName = entry.Name;
-                    renderState = GetPrimaryService().A(entry.AssetName);
+                    renderState = GetPrimaryService().LoadModel(entry.AssetName);
                     isFeatured = entry.IsFeatured;
                     // Crate sprites keep their rotation; every other asset gets a rotation from
                     // the primary service.
@@ -63,7 +63,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(TrackedState, updateQueue, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, Slot);
+            buffer.PushAll(TrackedState, updateQueue, xNotifier, this.yNotifier, zNotifier, this.worldNotifier, this.parentNotifier, Slot);
         }
 
         public override void Initialize()
@@ -98,7 +98,7 @@ namespace Game.Terrain
         public override BoundingBox GetBounds()
         {
             if(RenderState != null)
-                return WorldBounds;
+                return base.GetBounds();
             return new BoundingBox();
         }
 

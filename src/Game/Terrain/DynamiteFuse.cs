@@ -95,7 +95,7 @@ namespace Game.Terrain
                 Profiles.Loader random = new Profiles.Loader();
                 // The rocket heads mostly along +Z, with x jitter of ±0.25 and y jitter of ±0.15.
                 this.AddChild(new Screens.DynamiteBlast(WorldPosition, new Microsoft.Xna.Framework.Vector3((0.5f * ((float)random.NextDouble() - 0.5f)), (0.3f * ((float)random.NextDouble() - 0.5f)), 1f)));
-                this.SetActive(false);
+                this.SetAwake(false);
             }
             else
             {

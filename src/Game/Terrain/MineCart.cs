@@ -84,7 +84,7 @@ namespace Game.Terrain
 
         public MineCart(TrackSegment q, TrackSegment r) : base(true, Priority.High, Switch.On)
         {
-            renderState = GetPrimaryService().A("Cart");
+            renderState = GetPrimaryService().LoadModel("Cart");
             this.SetStart(q);
             this.SetEnd(r);
             // A progress of -1 gives a sigmoid of about 0.0025. The cart starts near the start

@@ -24,7 +24,7 @@ namespace Game.Terrain
 	public class OptionSetting : SceneObject, Statistics.IDrawable, IMovement, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer q) {
-			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
+			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.Slot);
 		}
 
 		[SpecialName]
@@ -75,7 +75,7 @@ namespace Game.Terrain
 			if (this.Parent != null && SceneQueries.ResolveKind(this.Parent, Kind.Option0) == Kind.Option6) {
 				// Unit square centred on the geyser, covering half a tile on each side.
 				AreaQuery boundingBox = new AreaQuery(new Vector2(this.WorldPosition.X - 0.5f, this.WorldPosition.Y - 0.5f), new Vector2(this.WorldPosition.X + 0.5f, this.WorldPosition.Y + 0.5f));
-				this.ForEachInArea((IEntity q2) => {
+				this.Query((IEntity q2) => {
 					Worker worker;
 					// Only local workers are handled, so each client refreshes its own players.
 					if (ObjectLookup.TryCast<Worker, IEntity>(q2, out worker) && worker.IsLocal) {

@@ -93,7 +93,7 @@ namespace Game.Terrain
 		public Snowball(Worker q, Vector3 r, Vector3 s)
 			: base(false, Priority.Medium, Switch.On)
 		{
-			renderState = GetPrimaryService().A("Snowball_1");
+			renderState = GetPrimaryService().LoadModel("Snowball_1");
 			origin = r;
 			velocity = s;
 			thrower = q;
