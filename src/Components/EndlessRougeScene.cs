@@ -113,7 +113,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(DistanceChanged, BoltChanged, SkullChanged, PrimaryChanged, ScoreboardChanged, ModeChanged, RootChanged, SpeedChanged, ThrottleChanged, SwapChanged, PauseChanged, MapChanged, DifficultyChanged, TileCountChanged, ProgressChanged, FinishChanged, InputHandlerChanged, TrackerChanged, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncSender);
+            buffer.PushAll(DistanceChanged, BoltChanged, SkullChanged, PrimaryChanged, ScoreboardChanged, ModeChanged, RootChanged, SpeedChanged, ThrottleChanged, SwapChanged, PauseChanged, MapChanged, DifficultyChanged, TileCountChanged, ProgressChanged, FinishChanged, InputHandlerChanged, TrackerChanged, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
         }
 
         /// <summary>

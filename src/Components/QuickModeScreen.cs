@@ -57,7 +57,7 @@ namespace Components
 
 		public override void Serialize(ref LqBuffer s)
 		{
-			s.PushAll(scoreTracker, pieceBindings, rowCounter, columnCounter, tileBindings, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncObject);
+			s.PushAll(scoreTracker, pieceBindings, rowCounter, columnCounter, tileBindings, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, ActionStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
 		}
 
 		public override int GetPlayerCount() => 1;

@@ -19,7 +19,7 @@ namespace Components
     bool wasVisible;
 
     public override void Serialize(ref LqBuffer buffer) {
-			buffer.PushAll(stepVisual, (Sender)ParentSender);
+			buffer.PushAll(stepVisual, (Sender)Slot);
     }
 
     /// <summary>

@@ -7,7 +7,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	private const float AltitudeRate = -1f;
 
 	public override void Serialize(ref Callbacks.LqBuffer buffer){
-		buffer.PushAll(flavorSignal, UpdateSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BaseSignal);
+		buffer.PushAll(flavorSignal, UpdateSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 	}
 	private Microsoft.Xna.Framework.Vector3 balloonOffset;
 	

@@ -20,7 +20,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+            buffer.PushAll(Sprite, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public Scripting.Layer Layer()
@@ -60,7 +60,7 @@ namespace Game.Terrain
         public Bird()
             : base(true, Callbacks.Priority.High, Scripting.Switch.On)
         {
-            renderState = GetPrimaryService().A("Bird_1");
+            renderState = GetPrimaryService().LoadModel("Bird_1");
             renderState.Play(Contracts.AnimationData.Type.Fly);
 
             SetLayer(Contracts.Kind.Option1);
@@ -74,7 +74,7 @@ namespace Game.Terrain
             {
                 case Contracts.Kind.Option4:
                 {
-                    renderState = GetPrimaryService().A("SpookyBird_1");
+                    renderState = GetPrimaryService().LoadModel("SpookyBird_1");
                     renderState.Play(Contracts.AnimationData.Type.Fly);
 
                     break;
@@ -82,14 +82,14 @@ namespace Game.Terrain
                 case Contracts.Kind.Option5:
                 case Contracts.Kind.Option7:
                 {
-                    renderState = GetPrimaryService().A("Ufo_1");
+                    renderState = GetPrimaryService().LoadModel("Ufo_1");
                     renderState.Play(Contracts.AnimationData.Type.Fly);
 
                     break;
                 }
                 case Contracts.Kind.Option6:
                 {
-                    renderState = GetPrimaryService().A("Fish_1");
+                    renderState = GetPrimaryService().LoadModel("Fish_1");
 
                     renderState.Play(Contracts.AnimationData.Type.Swim);
 
@@ -97,7 +97,7 @@ namespace Game.Terrain
                 }
                 default:
                 {
-                    renderState = GetPrimaryService().A("Bird_1");
+                    renderState = GetPrimaryService().LoadModel("Bird_1");
                     renderState.Play(Contracts.AnimationData.Type.Fly);
 
                     break;

@@ -102,7 +102,7 @@ namespace Game.Terrain
 		public ExplodingProjectile()
 			: base(false, Priority.Medium, Switch.On)
 		{
-			renderState = GetPrimaryService().A("Projectile_1");
+			renderState = GetPrimaryService().LoadModel("Projectile_1");
 			Cooldown = new Countdown(GetRadius(), Priority.Medium, null, false);
 			Emitter = new Contracts.ParticleEmitter(null, 0.2f);
 			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BQx);

@@ -38,7 +38,7 @@ namespace Game.Terrain
 		/// buffer.
 		/// </summary>
 		public override void Serialize(ref Callbacks.LqBuffer q) {
-			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
+			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, Slot);
 		}
 
 		protected override void ApplyTerrain() {

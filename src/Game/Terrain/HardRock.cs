@@ -26,7 +26,7 @@ namespace Game.Terrain {
     protected Protocols.ColorChannels CellInfo;
     
     public override void Serialize(ref Callbacks.LqBuffer q) {
-        q.A(HeightProperty, VisibleProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
+        q.PushAll(HeightProperty, VisibleProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
     }
     /// <summary>
     /// Returns a value in the range [1, 2), used as the default depth of a new tile.

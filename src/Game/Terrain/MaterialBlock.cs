@@ -169,11 +169,11 @@ namespace Game.Terrain
 				{
 					woodType = WoodType.Light;
 				}
-				renderState = GetPrimaryService().A("Wood_" + woodType.ToString());
+				renderState = GetPrimaryService().LoadModel("Wood_" + woodType.ToString());
 			}
 			else
 			{
-				renderState = GetPrimaryService().A("Iron_1");
+				renderState = GetPrimaryService().LoadModel("Iron_1");
 			}
 		}
 

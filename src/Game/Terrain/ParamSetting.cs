@@ -25,7 +25,7 @@ namespace Game.Terrain
 	public class ParamSetting : SceneObject, IAffected
 	{
 		public override void Serialize(ref LqBuffer q) {
-			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
+			q.PushAll(this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, Slot);
 		}
 
 		public ParamSetting()

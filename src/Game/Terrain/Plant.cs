@@ -8,7 +8,7 @@ namespace Game.Terrain {
         protected Profiles.Sender GrowthProperty;
         protected Profiles.Sender TintProperty;
         public override void Serialize(ref Callbacks.LqBuffer q) {
-            q.A(GrowthProperty, TintProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
+            q.PushAll(GrowthProperty, TintProperty, offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
         }
         public Gameplay.PropertyState.TreeOrigin Attach() {
             return treeOrigin;

@@ -35,7 +35,7 @@ namespace Game.Terrain
 
         public RadioSpeaker() : base(false, Priority.Medium, Switch.On)
         {
-            renderState = GetPrimaryService().A("Radio_1_Big");
+            renderState = GetPrimaryService().LoadModel("Radio_1_Big");
         }
 
         public override void Remove(FrameContext q)

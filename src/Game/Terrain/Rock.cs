@@ -21,7 +21,7 @@ namespace Game.Terrain {
     protected Contracts.ModelAsset TileSet;
     
     public override void Serialize(ref Callbacks.LqBuffer q) {
-        q.A(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
+        q.PushAll(offsetXNotifier, offsetYNotifier, positionNotifier, kindNotifier, lockNotifier, hiddenNotifier, visibleNotifier, stageNotifier, Slot);
     }
 
     /// <summary>

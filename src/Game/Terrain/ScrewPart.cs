@@ -13,13 +13,13 @@ namespace Game.Terrain
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         public ScrewPart()
             : base(false, Callbacks.Priority.High, Scripting.Switch.On)
         {
-            renderState = GetPrimaryService().A("Screw_1");
+            renderState = GetPrimaryService().LoadModel("Screw_1");
             ScrewBody = new Contracts.ParticleEmitter(null, 0.2f);
             ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqf);
             ScrewBody.Restart();

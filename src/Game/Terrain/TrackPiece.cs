@@ -46,7 +46,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(stateSignal, isFixedSignal, activeSignal, disabledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)OwnerSignal);
+            buffer.PushAll(stateSignal, isFixedSignal, activeSignal, disabledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         [Browsable(false)]
