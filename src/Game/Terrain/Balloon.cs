@@ -55,7 +55,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 				return (entity as Balloon).altitude;
 			}, delegate(Scripting.Context entity, float value){
 				(entity as Balloon).altitude = value;
-			}, delegate{
+			}, delegate(){
 				return false;
 			});
 		flavorSignal = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, delegate(Scripting.Context entity){
