@@ -182,7 +182,7 @@ namespace Components
 
         public override Type GetUnitType()
         {
-            if (Map.GetMapParts().a() == 0)
+            if (Map.GetMapParts().GetCount() == 0)
             {
                 return typeof(UniformGenerator.UniformMap);
             }

@@ -80,7 +80,7 @@ namespace Components
             // Rotation begins from the camera's current angle, so a quake starting on a tilted
             // view can rotate it back.
             if (GameContext.GetCurrent().GetViewManager() != null)
-                this.startAngle = GameContext.GetCurrent().GetViewManager().Camera().GetAngle();
+                this.startAngle = GameContext.GetCurrent().GetViewManager().Camera.GetAngle();
             this.emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             this.emitter.Scale = new Vector3(40f, 0.0f, 1f);
             this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Quake);
@@ -144,7 +144,7 @@ namespace Components
             GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
             this.emitter.capacity = 20;
             this.emitter.Restart();
-            GameContext.GetCurrent().GetViewManager()?.Camera().Shake(this.shakeTimer.Duration);
+            GameContext.GetCurrent().GetViewManager()?.Camera.Shake(this.shakeTimer.Duration);
             this.shakeTimer.Start();
             this.cycleTimer.Stop();
         }
@@ -154,7 +154,7 @@ namespace Components
             this.rotateTimer.Stop();
             this.settleTimer.Start();
             // This shake uses the rotate timer's 1 s length while the settle timer runs.
-            frame.Input2.Camera().Shake(this.rotateTimer.Duration);
+            frame.Input2.Camera.Shake(this.rotateTimer.Duration);
             this.emitter.Stop();
         }
         private void StartRotation(FrameContext frame)
@@ -170,7 +170,7 @@ namespace Components
             this.rotateTimer.Start();
             this.shakeTimer.Stop();
             // This shake uses the settle timer's 1 s length, which equals the rotation's.
-            frame.Input2.Camera().Shake(this.settleTimer.Duration);
+            frame.Input2.Camera.Shake(this.settleTimer.Duration);
         }
         private void EndSettle(FrameContext frame)
         {
@@ -189,7 +189,7 @@ namespace Components
             if (!this.rotationAllowed)
                 return;
             // Returning the camera to zero happens only when rotation was allowed to change it.
-            GameContext.GetCurrent().GetViewManager().Camera().SetAngle(0.0f);
+            GameContext.GetCurrent().GetViewManager().Camera.SetAngle(0.0f);
         }
         public void Tick(FrameContext frame)
         {
@@ -200,17 +200,17 @@ namespace Components
                 this.emitter.capacity = (int)(this.emitter.capacity * 0.8f);
                 if (this.rotationAllowed)
                 {
-                    CameraBase camera = frame.Input2.Camera();
+                    CameraBase camera = frame.Input2.Camera;
                     camera.SetAngle(camera.GetAngle() * 0.8f);
                 }
-                this.startAngle = frame.Input2.Camera().GetAngle();
+                this.startAngle = frame.Input2.Camera.GetAngle();
             }
             else
             {
                 // The emitter's height is set once, lazily, from the column under the camera,
                 // because the camera may not exist at construction.
                 if ((double)this.emitter.Scale.Y == 0.0)
-                    this.emitter.Scale = new Vector3(40f, (float)frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1f);
+                    this.emitter.Scale = new Vector3(40f, (float)frame.Input.GetColumnOfX(frame.Input2.Camera.GetOffsetX()), 1f);
                 this.rotateTimer.ApplyState((UpdateContext)frame);
                 this.cycleTimer.ApplyState((UpdateContext)frame);
                 this.shakeTimer.ApplyState((UpdateContext)frame);
@@ -220,7 +220,7 @@ namespace Components
                     this.SetIsRotating(false);
                     if (this.rotationAllowed)
                     {
-                        CameraBase camera = frame.Input2.Camera();
+                        CameraBase camera = frame.Input2.Camera;
                         camera.SetAngle(camera.GetAngle() * 0.9f);
                     }
                 }
@@ -240,10 +240,10 @@ namespace Components
                         float num2 = num1 * num1;
                         if (this.rotationAllowed)
                         {
-                            CameraBase camera = frame.Input2.Camera();
+                            CameraBase camera = frame.Input2.Camera;
                             camera.SetAngle(this.startAngle * (1f - num2) + this.targetAngle * num2);
                         }
-                        this.currentAngle = frame.Input2.Camera().GetAngle();
+                        this.currentAngle = frame.Input2.Camera.GetAngle();
                         if (this.rotateTimer.IsExpired)
                         {
                             this.FinishRotation(frame);
@@ -259,7 +259,7 @@ namespace Components
                         }
                     }
                     Loader lb = this.sharedRandom;
-                    CameraBase le1 = GameContext.GetCurrent().GetViewManager().Camera();
+                    CameraBase le1 = GameContext.GetCurrent().GetViewManager().Camera;
                     this.emitter.Position = new Vector3(le1.GetPosition().X + 4f, this.emitter.Scale.Y / 2f, 0.0f);
                     this.emitter.Update((UpdateContext)frame, true);
                 }

@@ -321,7 +321,7 @@ namespace Components
             Character farthest = null;
             // Scans map part 1 for the last screw and the rightmost character beyond column 15,
             // which the introduction points at.
-            WorldObject[,] tiles = Map.GetMapParts().Get(1).tiles;
+            WorldObject[,] tiles = Map.GetMapParts()[1].tiles;
             foreach (WorldObject tile in tiles)
             {
                 ScrewPart foundScrew;

@@ -71,7 +71,7 @@ namespace Components
 			base.Initialize();
 
 			pieceBindings = NetSerializers.CreateSender<global::Effects.Train>(Priority.High, q => (q as QuickModeScreen).activePiece, (q, value) => (q as QuickModeScreen).activePiece = value, FindById);
-			scoreTracker = seedSource.Sampler();
+			scoreTracker = seedSource.Sampler;
 			rowCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).startX, (q, value) => (q as QuickModeScreen).startX = value);
 			columnCounter = LqFactory.Create<int>(Priority.High, q => (q as QuickModeScreen).endX, (q, value) => (q as QuickModeScreen).endX = value);
 			tileBindings = NetSerializers.CreateSender<TrackPiece>(Priority.High, q => (q as QuickModeScreen).goalTile, (q, value) => (q as QuickModeScreen).goalTile = value, FindById);
@@ -82,7 +82,7 @@ namespace Components
 			base.OnUpdate();
 
 			WorldEntity entrance = null;
-			foreach (WorldObject tile in Map.GetMapParts().GetAt(1).tiles)
+			foreach (WorldObject tile in Map.GetMapParts()[1].tiles)
 			{
 				WorldEntity found;
 				if (ObjectLookup.TryCast<WorldEntity, IMovable>(tile.Child, out found))
@@ -113,14 +113,14 @@ namespace Components
 
 		private void LogStatistics()
 		{
-			string[] values = new string[] { GetModeSetting().ToString(), TimeFormatter.FormatMinutes((int)seedSource.Elapsed()) };
+			string[] values = new string[] { GetModeSetting().ToString(), TimeFormatter.FormatMinutes((int)seedSource.Elapsed) };
 			Board.SetValues(values);
 			Board.SetLabels(new string[] { Strings.GetText(Strings.Instance.Seed).ToUpperInvariant(), Strings.GetText(Strings.Instance.Time).ToUpper() });
 		}
 
 		protected void RefreshSeed(UpdateContext q)
 		{
-			SetActionCounter((int)seedSource.Elapsed());
+			SetActionCounter((int)seedSource.Elapsed);
 		}
 
 		public override bool StartGame(EntityManager q, int state, bool done)

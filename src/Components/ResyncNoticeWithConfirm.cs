@@ -244,13 +244,13 @@ namespace Profiles
 				if (!layoutContext.HasValue)
 				{
 					var grap = GameContext.GetCurrent().GetViewManager();
-					var multi = (float)grap.ViewportWidth() / (float)grap.ViewportHeight();
+					var multi = (float)grap.ViewportWidth / (float)grap.ViewportHeight;
 					// Example: a 1920x1080 viewport at scale 1 gives an available size of (1.777,
 					// 1). At scale 2 it gives (0.888, 0.5).
-					var pafr = new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(multi, 1) / grap.Batcher().Scale);
+					var pafr = new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(multi, 1) / grap.Batcher.Scale);
 					pafr.Input = ActiveInput;
 					layoutContext = pafr;
-					lastScale = grap.Batcher().Scale;
+					lastScale = grap.Batcher.Scale;
 				}
 				layoutContext.Value.CollectAlignGroups(Root);
 			}
@@ -285,19 +285,19 @@ namespace Profiles
 			}
 			// A scale change discards the layout and skips this frame. Render returns early until
 			// Update builds a new context at the new scale.
-			if (p.Batcher().Scale != lastScale)
+			if (p.Batcher.Scale != lastScale)
 			{
-				lastScale = p.Batcher().Scale;
+				lastScale = p.Batcher.Scale;
 				layoutContext = null;
 				Root.Reset();
 				return;
 			}
-			var pun = p.Batcher();
-			p.Batcher().ClearOverlay();
+			var pun = p.Batcher;
+			p.Batcher.ClearOverlay();
 			pun.DrawOverlayTarget(null, null);
 			Root.Draw(pun, q, drawOffset, FadeAlpha);
 			pun.EndBatch();
-			p.Batcher().PresentOverlay(t);
+			p.Batcher.PresentOverlay(t);
 		}
 
         
@@ -321,8 +321,8 @@ namespace Profiles
 			if (layoutContext == null)
 			{
 				var grap = GameContext.GetCurrent().GetViewManager();
-				var multi = (float)grap.ViewportWidth() / (float)grap.ViewportHeight();
-				var pafr = new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(multi, 1) / grap.Batcher().Scale);
+				var multi = (float)grap.ViewportWidth / (float)grap.ViewportHeight;
+				var pafr = new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(multi, 1) / grap.Batcher.Scale);
 				pafr.Input = ActiveInput;
 				layoutContext = pafr;
 			}

@@ -343,7 +343,7 @@ namespace Components
 			base.OnUpdate();
 			RefreshHud();
 			WorldEntity startEntity = null;
-			WorldObject[,] tiles = Map.GetMapParts().GetPart(1).Tiles;
+			WorldObject[,] tiles = Map.GetMapParts()[1].Tiles;
 			foreach (WorldObject tile in tiles)
 			{
 				WorldEntity found;
@@ -946,7 +946,7 @@ namespace Components
 				}
 			}
 			float headX = Board3.GetHeadPosition().X;
-			int distanceLeft = Map.GetMapParts().GetLast().EndColumn - (int)headX;
+			int distanceLeft = Map.GetMapParts().PeekLast().EndColumn - (int)headX;
 			// Once the train is within 4 columns of the generated end, it waits for the queued map
 			// parts and the pause is lifted.
 			if (distanceLeft < 4 && IsPaused)

@@ -1008,14 +1008,14 @@ namespace Effects
                 return false;
             }
             this.pendingParts.Remove(part);
-            TileMap previous = this.Map.GetMapParts().GetLast();
+            TileMap previous = this.Map.GetMapParts().PeekLast();
             part = this.ProcessJob(part);
             if (part.IsTerminal())
             {
                 // A terminal part chains onto the part before the last one. The oldest part is
                 // then removed from the front and reset, so the map keeps a sliding window of
                 // parts.
-                previous = this.Map.GetMapParts().GetAt(this.Map.GetMapParts().GetCount() - 2);
+                previous = this.Map.GetMapParts()[this.Map.GetMapParts().GetCount() - 2];
                 TileMap removed = this.Map.GetMapParts().RemoveFirst();
                 Log.Write(string.Format("Deleted mapPart with XOFFset {0}", removed.OffsetX), Log.LogLevel.Info);
                 removed.ResetAll(true);
@@ -1114,7 +1114,7 @@ namespace Effects
 
         protected int GetTotalOffset()
         {
-            TileMap last = this.Map.GetMapParts().GetLast();
+            TileMap last = this.Map.GetMapParts().PeekLast();
             // The total includes the queue's pending amount, so it reaches past the parts already
             // attached. With no parts it is just that pending amount.
             return (last != null ? last.OffsetX : 0) + (last?.GetWidth() ?? 0) + this.ActionQueue.PendingBytes;

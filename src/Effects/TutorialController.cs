@@ -290,7 +290,7 @@ namespace Effects
         public void Attach(Statistics.UpdateContext q)
         {
             Microsoft.Xna.Framework.GameTime gameTime = q.Time;
-            if (trackMap.GetMapParts().a() < 2)
+            if (trackMap.GetMapParts().GetCount() < 2)
             {
                 return;
             }

@@ -82,7 +82,7 @@ namespace Gameplay
 			TrackMap map = context.Input;
 			// Without a map, or with no map parts, or with an empty tile at (0,0), the worker
 			// stays visible but cannot be interacted with.
-			if (map == null || map.GetMapParts().a() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
+			if (map == null || map.GetMapParts().GetCount() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
 			{
 				this.visible = true;
 				this.interactable = false;

@@ -469,7 +469,7 @@ namespace Profiles
             // With no map, no map parts, or an empty tile at (0,0), the zoom grows with the fourth
             // power of FadeAlpha. For example, 0.5 gives 0.0625 × 60 = 3.75. Once terrain is present the
             // zoom is 0.
-            if (this.map == null || this.map.GetMapParts().a() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
+            if (this.map == null || this.map.GetMapParts().GetCount() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
             {
                 GameContext.GetCurrent().GetViewManager().ZoomLevel = totalSeconds * totalSeconds * totalSeconds * totalSeconds * 60f;
             }
@@ -856,7 +856,7 @@ namespace Profiles
         /// </summary>
         public static void SpawnTerrain(TrackMap q, bool r, bool s)
         {
-            if (!GameplayScreen.IsSettingEnabled() || q == null || q.GetMapParts().a() != 0)
+            if (!GameplayScreen.IsSettingEnabled() || q == null || q.GetMapParts().GetCount() != 0)
             {
                 return;
             }

@@ -22,7 +22,7 @@ namespace Protocols {
             int height = map.GetPartWidth(start.X);
             TileMap lastPart = map.GetMapParts().Last();
             int num = lastPart.OffsetX + lastPart.GetWidth();
-            int offset = map.GetMapParts().Get(partIndex).OffsetX;
+            int offset = map.GetMapParts()[partIndex].OffsetX;
             // Columns are local to the part at partIndex; offset turns them into world columns.
             Func<int, int, bool> isWalkable = (x, y) =>
             {

@@ -1739,7 +1739,7 @@ namespace Scripting {
                             return true;
                         }
                     }
-                } else if (this.step.context.wantsCargo && this.step.context.planner.milkWagons.Count > 0 && this.step.context.planner.milkWagons[0].PassengerCount() < 4) {
+                } else if (this.step.context.wantsCargo && this.step.context.planner.milkWagons.Count > 0 && this.step.context.planner.milkWagons[0].PassengerCount < 4) {
                     Gameplay.Creature creature = null;
                     if (this.tileObjects.TryGetValue(tile, out creature) && creature.Selectable) {
                         this.foundObject = creature;

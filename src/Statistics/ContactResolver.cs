@@ -82,7 +82,7 @@ namespace Statistics
                     filter.current = block;
                     selector.Filter(filter.predicate, ref rect);
                     // The tile checks run only when a map exists with a non-zero part count.
-                    if (this.maps.Items.Count > 0 && this.maps.Items.First<TrackMap>().GetMapParts().a() != 0)
+                    if (this.maps.Items.Count > 0 && this.maps.Items.First<TrackMap>().GetMapParts().GetCount() != 0)
                     {
                         // Rounding X and Y gives the cell corner nearest the body, and the four
                         // cells around it are tested. Example: X 3.6 gives cells 4 and 3.

@@ -57,7 +57,7 @@ namespace Game.Terrain
                 TrackMap map = q.Input;
                 // An empty map, a map with no parts, or an EmptyTile at cell (0,0) counts as
                 // silent.
-                if (map == null || map.GetMapParts().a() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
+                if (map == null || map.GetMapParts().GetCount() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
                 {
                     this.idle = true;
                     this.playing = false;
