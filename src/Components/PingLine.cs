@@ -397,7 +397,7 @@ namespace Components
 				}
 				if (node is IEntityMover)
 				{
-					(node as IEntityMover).E(frame);
+					(node as IEntityMover).PlayOpenAnimation(frame);
 				}
 			}
 		}
@@ -434,7 +434,7 @@ namespace Components
 				SceneObject node = this.Nodes[i];
 				if (node is IEntityMover)
 				{
-					(node as IEntityMover).e(frame);
+					(node as IEntityMover).PlayCloseAnimation(frame);
 				}
 			}
 			foreach (Worker worker in frame.axW.GetUnits())

@@ -5,12 +5,13 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// Move handling: BeginMove and EndMove bracket a move.
+    /// An object drawn in render layers (GetRenderLayer) with two passes: PlayOpenAnimation draws
+    /// it plainly, PlayCloseAnimation draws its highlighted (back) form.
     /// </summary>
-    public interface IEntityMover : Layout.IEntity, Scripting.IScriptable
+    public interface IEntityMover : Scripting.IScriptable
     {
-        Int32 GetSpeed();
-        void BeginMove(Interop2.FrameContext entityEvent);
-        void EndMove(Interop2.FrameContext entityEvent);
+        Int32 GetRenderLayer();
+        void PlayOpenAnimation(Interop2.FrameContext entityEvent);
+        void PlayCloseAnimation(Interop2.FrameContext entityEvent);
     }
 }

@@ -6,7 +6,7 @@ namespace Entities
     /// <summary>
     /// Places the entity in response to an event.
     /// </summary>
-    public interface IEntityPlacer : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
+    public interface IEntityPlacer : Scripting.IScriptable, Rendering.IRenderVisitor
     {
         void Place(Interop2.FrameContext entityEvent);
     }

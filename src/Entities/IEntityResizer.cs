@@ -6,7 +6,7 @@ namespace Entities
     /// <summary>
     /// BeginResize and EndResize bracket a resize.
     /// </summary>
-    public interface IEntityResizer : Layout.IEntity, Scripting.IScriptable
+    public interface IEntityResizer : Scripting.IScriptable
     {
         void BeginResize(Interop2.FrameContext entityEvent);
         void EndResize(Interop2.FrameContext entityEvent);

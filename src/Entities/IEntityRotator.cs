@@ -6,7 +6,7 @@ namespace Entities
     /// <summary>
     /// Rotation handling: BeginRotate and EndRotate bracket a continuous rotate.
     /// </summary>
-    public interface IEntityRotator : Layout.IEntity, Scripting.IScriptable
+    public interface IEntityRotator : Scripting.IScriptable
     {
         void RotateLeft(Interop2.FrameContext entityEvent);
         void RotateRight(Interop2.FrameContext entityEvent);

@@ -1382,7 +1382,7 @@ namespace Scripting {
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);
             if (tileObject.Child is T && tileObject.Child is Entities.IEntityMover) {
-                (tileObject.Child as Entities.IEntityMover).e(context);
+                (tileObject.Child as Entities.IEntityMover).PlayCloseAnimation(context);
             }
         }
 
@@ -1392,7 +1392,7 @@ namespace Scripting {
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);
             if (tileObject.Child is T && tileObject.Child is Entities.IEntityMover) {
-                (tileObject.Child as Entities.IEntityMover).E(context);
+                (tileObject.Child as Entities.IEntityMover).PlayOpenAnimation(context);
             }
         }
 

@@ -1,16 +1,11 @@
 namespace Game.Terrain
 {
 	/// <summary>
-	/// An object drawn in render layers: the replay view groups these by descending
+	/// An object the replay view draws in render layers: it groups these by descending
 	/// GetRenderLayer and draws each group twice, first the PlayCloseAnimation pass (stencil),
-	/// then the PlayOpenAnimation pass (opaque).
+	/// then the PlayOpenAnimation pass (opaque). The members come from IEntityMover.
 	/// </summary>
-	public interface IShopReceiver : Rendering.IRenderVisitor
+	public interface IShopReceiver : Rendering.IRenderVisitor, Entities.IEntityMover
 	{
-		int GetRenderLayer();
-
-		void PlayCloseAnimation(Interop2.FrameContext frame);
-
-		void PlayOpenAnimation(Interop2.FrameContext frame);
 	}
 }
