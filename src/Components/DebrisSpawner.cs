@@ -73,12 +73,12 @@ namespace Components
             Vector3 vecPosition = new Vector3(0, 0, 10);
             debris.Add(new FloatingDebris(vector3 + vecPosition));
         }
-        public void ApplyToDebris(FrameContext frame)
+        public void Process(FrameContext frame)
         {
             foreach (FloatingDebris item in debris)
                 item.Remove(frame);
         }
-        public void Refresh(FrameContext frame)
+        public void PreUpdate(FrameContext frame)
         {
         }
     }

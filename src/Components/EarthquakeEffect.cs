@@ -191,7 +191,7 @@ namespace Components
             // Returning the camera to zero happens only when rotation was allowed to change it.
             GameContext.GetCurrent().GetViewManager().Camera.SetAngle(0.0f);
         }
-        public void Tick(FrameContext frame)
+        public void PreUpdate(FrameContext frame)
         {
             // While zoomed in, particles fade by 20% a frame and the tilt decays toward zero; the
             // start angle follows so a later rotation begins from the real angle.
@@ -265,7 +265,7 @@ namespace Components
                 }
             }
         }
-        public void Attach(FrameContext frame)
+        public void Process(FrameContext frame)
         {
             this.emitter.Draw(frame.Input2);
         }

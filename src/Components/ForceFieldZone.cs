@@ -66,7 +66,7 @@ namespace Components
             }
             base.Update(progress);
         }
-        public void Tick(FrameContext frame)
+        public void PreUpdate(FrameContext frame)
         {
             if (frame.Input2.ZoomLevel > 0f || isEnding)
             {
@@ -81,7 +81,7 @@ namespace Components
             // The false flag differs from the other zones' emitter updates.
             emitter.Update(frame, false);
         }
-        public void Attach(FrameContext frame)
+        public void Process(FrameContext frame)
         {
             emitter.Draw(frame.Input2);
         }

@@ -85,7 +85,7 @@ namespace Components
 			this.prompt = null;
 		}
 
-		public void UpdatePromptPosition(FrameContext frame)
+		public void PreUpdate(FrameContext frame)
 		{
 			if (this.prompt != null)
 			{
@@ -93,7 +93,7 @@ namespace Components
 			}
 		}
 
-		public void UpdateHover(FrameContext frame)
+		public void Process(FrameContext frame)
 		{
 			this.HasDraft();
 		}

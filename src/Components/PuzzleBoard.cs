@@ -159,7 +159,7 @@ namespace Components
         /// Only the side that just loaded data sends it; every other call polls for incoming state
         /// and applies it.
         /// </summary>
-        public void Synchronize(FrameContext net)
+        public void PreUpdate(FrameContext net)
         {
             if (setData)
             {

@@ -50,7 +50,7 @@ namespace Components
             }
             base.Update(progress);
         }
-        public void Tick(FrameContext frame)
+        public void PreUpdate(FrameContext frame)
         {
             // While zoomed in or ending, particles drain by 20% a frame; the int cast lets the
             // count reach zero.
@@ -66,7 +66,7 @@ namespace Components
             emitter.Position = new Vector3(camera.GetPosition().X + 4f, emitter.Scale.Y / 2f, 10);
             emitter.Update(frame, true);
         }
-        public void Attach(FrameContext frame)
+        public void Process(FrameContext frame)
         {
             emitter.Draw(frame.Input2);
         }

@@ -4,11 +4,11 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// BeginResize and EndResize bracket a resize.
+    /// Each frame PreUpdate runs before the objects are updated and Process when they are drawn.
     /// </summary>
     public interface IEntityResizer : Scripting.IScriptable
     {
-        void BeginResize(Interop2.FrameContext entityEvent);
-        void EndResize(Interop2.FrameContext entityEvent);
+        void PreUpdate(Interop2.FrameContext entityEvent);
+        void Process(Interop2.FrameContext entityEvent);
     }
 }

@@ -2092,7 +2092,7 @@ namespace Support
             {
                 if (current is IEntityResizer)
                 {
-                    (current as IEntityResizer).Prepare(frameContext);
+                    (current as IEntityResizer).Process(frameContext);
                 }
                 else
                 {
