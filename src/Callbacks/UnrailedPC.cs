@@ -425,6 +425,11 @@ namespace Layout
 
         [System.Runtime.CompilerServices.SpecialName]
         Components.ColliderManager Shape();
+
+        /// <summary>
+        /// The collision shape the collider manager indexes the entity by.
+        /// </summary>
+        Profiles.Shape Collider();
     }
 }
 

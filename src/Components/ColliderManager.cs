@@ -31,7 +31,7 @@ namespace Components
         private HashSet<IEntity> pending = new HashSet<IEntity>(IdentityComparer<IEntity>.Instance);
 
         public ColliderManager()
-            : base(isExceptScene: true)
+            : base(true)
         {
         }
 
@@ -55,7 +55,7 @@ namespace Components
                 {
                     Log.Write("Only one collider allowed entity has two", Log.LogLevel.Error);
                 }
-                entity.Controller(this);
+                entity.SetShape(this);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Components
                 handles.Remove(entity);
                 if (entity.Shape() == this)
                 {
-                    entity.Controller((ColliderManager)null);
+                    entity.SetShape((ColliderManager)null);
                 }
             }
             pending.Remove(entity);
@@ -95,7 +95,7 @@ namespace Components
             }
         }
 
-        public void Update(GameTime gameTime, GameTime elapsed)
+        public void Present(GameTime gameTime, GameTime elapsed)
         {
             updating = true;
             foreach (IEntity entity in pending)

@@ -254,7 +254,7 @@ namespace Components
             }
         }
 
-        public void Update(GameTime gameTime = null, GameTime realTime = null)
+        public void Present(GameTime gameTime = null, GameTime realTime = null)
         {
             // Ids added during this pass (including by handlers) are reached too, because the
             // count is read on every iteration.

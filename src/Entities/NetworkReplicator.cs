@@ -657,7 +657,7 @@ namespace Entities
             stateTimeline.RefreshTimelines();
             entities.RemoveAll();
             fullUpdateReceived = true;
-            session.GetEntityManager().Update(null, null);
+            session.GetEntityManager().Present(null, null);
 
             var recorder = session.GetSystem<ReplayRecorder>();
             if (recorder != null)

@@ -222,9 +222,9 @@ namespace Entities
             Protocols.GameContext.GetCurrent().IsHeadless = !Support.GameVersion.IsCompatibleVersion(recordingLabel);
             // World updates run on both sides of the timeline reset so entities from the previous
             // part are flushed before new state is read.
-            session.GetEntityManager().Update(null, null);
+            session.GetEntityManager().Present(null, null);
             timelines.ResetTimelines();
-            session.GetEntityManager().Update(null, null);
+            session.GetEntityManager().Present(null, null);
             // Two frames are read up front so there is an interval to interpolate within. Playback
             // starts at the first frame's time, and the second becomes the next target.
             double firstTime = ReadFrame();

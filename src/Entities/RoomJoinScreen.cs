@@ -140,7 +140,7 @@ namespace Entities {
             }
 
             if (_session != null && _sceneCreated) {
-                _session.GetEntityManager().Update(gameTime, gameTime);
+                _session.GetEntityManager().Present(gameTime, gameTime);
                 _session.GetSystem<NetworkReplicator>().Present(gameTime, gameTime);
                 _session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
             }

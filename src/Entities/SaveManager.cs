@@ -89,7 +89,7 @@ namespace Entities {
 					maxPlayers = j;
 				}
 				if (state.GetTotalOffset()) {
-					this.session.GetEntityManager().Update(null, null);
+					this.session.GetEntityManager().Present(null, null);
 					if (state.CanTurnFinish()) {
 						SaveCheckpoint();
 						if (CheckpointSize > 0) {
@@ -140,7 +140,7 @@ namespace Entities {
 					Log.Write("stateTimeline.Update()", Log.LogLevel.Info);
 					timelines.ApplyPendingChanges(session.GetEntityManager(), savedGameTime);
 					Log.Write("EntityManager.Update()", Log.LogLevel.Info);
-					session.GetEntityManager().Update(null, null);
+					session.GetEntityManager().Present(null, null);
 					if (readCheckpoint) {
 						int nLastCheckpointBytes = reader.ReadInt32();
 						Console.WriteLine("Last checkpoint size=" + nLastCheckpointBytes.ToString());
@@ -167,7 +167,7 @@ namespace Entities {
 					}
 				}
 			}
-			session.GetEntityManager().Update(null, null);
+			session.GetEntityManager().Present(null, null);
 			timelines.RefreshTimelines();
 			int count = 0;
 			foreach (Context entity in session.GetEntityManager().GetEntities()) {
@@ -200,7 +200,7 @@ namespace Entities {
 			if (map != null) {
 				map.BlockedNames.SetValue(new List<Pair<string, string>>(), map);
 			}
-			session.GetEntityManager().Update(null, null);
+			session.GetEntityManager().Present(null, null);
 			return loadOptions;
 		}
 
@@ -227,7 +227,7 @@ namespace Entities {
 				CheckpointSize = 0;
 				return;
 			}
-			session.GetEntityManager().Update(null, null);
+			session.GetEntityManager().Present(null, null);
 			using (var ms = new MemoryStream(LastCheckpoint)) {
 				using (var zipStream = new DeflateStream(ms, CompressionLevel.Fastest, true)) {
 					zipStream.SetFlushMode(BlendMode.Sync);

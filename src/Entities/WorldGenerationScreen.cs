@@ -234,7 +234,7 @@ namespace Entities
                 GameTime gameTime = new GameTime();
                 for (int i = 0; i < 3; i++)
                 {
-                    session.GetEntityManager().Update(gameTime, gameTime);
+                    session.GetEntityManager().Present(gameTime, gameTime);
                     session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
                     session.GetSystem<EntityUpdater>().Present(gameTime, gameTime);
                     session.GetSystem<SaveManager>().Present(gameTime, gameTime);

@@ -379,11 +379,11 @@ namespace Gameplay
             renderState = base.GetPrimaryService().A(modelName);
             // Items start at the 90-degree step before any neighbour update.
             SetRotation(RotationStep.Angle90First);
-            if (GetSecondaryService().GetKind() == 0)
+            if (Collider().GetKind() == 0)
             {
                 // The offset is the shape's size beyond one cell on each axis, never negative: a
                 // 3×1 shape gives (2, 0, 0).
-                Thrust(new Vector3(global::System.Math.Max(0f, GetSecondaryService().GetWidth() - 1f), global::System.Math.Max(0f, GetSecondaryService().GetHeight() - 1f), 0f));
+                Thrust(new Vector3(global::System.Math.Max(0f, Collider().GetWidth() - 1f), global::System.Math.Max(0f, Collider().GetHeight() - 1f), 0f));
             }
         }
 

@@ -216,9 +216,9 @@ namespace Profiles
 			session = new Scripting.BatchBuilder().Add(player).Add(new Entities.ConnectionResolver()).Add(new Entities.OrderedUpdateSystem(true)).Add(sceneRenderer = new Entities.SceneRenderer()).Add(new Entities.EmptyGameSystem()).ToBatch();
 			// The session runs one step before and one after Play so the player starts from an
 			// initialised world and the first frame already holds playback state.
-			session.GetEntityManager().Update((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
+			session.GetEntityManager().Present((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
 			player.Play();
-			session.GetEntityManager().Update((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
+			session.GetEntityManager().Present((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
 			// Replay uses a variable time step with a 30 fps target; Unload restores a fixed step
 			// at 60 fps.
 			Protocols.GameContext.GetCurrent().Game.IsFixedTimeStep = false;

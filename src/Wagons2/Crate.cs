@@ -80,11 +80,11 @@ namespace Wagons2
 				if (definition.Ball)
 				{
 					// Ball items use BoundingBox.X as the circle size; boxes use X and Z.
-					GetSecondaryService().SetCircle(definition.BoundingBox.X);
+					Collider().SetCircle(definition.BoundingBox.X);
 				}
 				else
 				{
-					GetSecondaryService().InitRectangle(definition.BoundingBox.X, definition.BoundingBox.Z, 0f, 0f);
+					Collider().InitRectangle(definition.BoundingBox.X, definition.BoundingBox.Z, 0f, 0f);
 				}
 				SetPosition(definition.Scale);
 			}

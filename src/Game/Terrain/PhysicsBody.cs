@@ -92,11 +92,11 @@ namespace Game.Terrain {
 		public bool Settled { get => settled; protected set { settled = value; StateMotion.Remove(this); } }
 		private bool settled = true;
 
-		protected Shape GetSecondaryService() { return collider; }
+		public Shape Collider() { return collider; }
 		protected void Collider(Shape value) { collider = value;  }
 		private Shape collider;
 		[System.ComponentModel.Browsable(false)]
-		public override Shape DefaultStatus => GetSecondaryService();
+		public override Shape DefaultStatus => Collider();
 
 		[System.ComponentModel.Browsable(false)]
 		public List<ParticleSlot> Contacts { get => this.contacts; private set => this.contacts = value; }
@@ -112,7 +112,7 @@ namespace Game.Terrain {
 		private Vector3 lastStep;
 
 		public ColliderManager Shape() { return controller; }
-		public void Controller(ColliderManager value) { controller = value; }
+		public void SetShape(ColliderManager value) { controller = value; }
 		private ColliderManager controller;
 
 		public bool Frozen() { return frozen; }
