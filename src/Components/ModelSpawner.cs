@@ -91,12 +91,12 @@ namespace Components
                 Destroy(false);
                 return;
             }
-            Contracts.ModelAsset model = GameContext.GetCurrent().GetScreenManager().GetModel(definition.Model);
+            Contracts.ModelAsset model = GameContext.GetCurrent().GetScreenManager().LoadModel(definition.Model);
             // Only the first model part feeds the emitter; a model with no parts spawns nothing,
             // but the spawner is still destroyed.
             if (model != null && model.GetFrames() != null && model.GetFrames().Count > 0)
             {
-                Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(model.GetParts()[0], Profiles.ParticleEmitter.EmitterPreset.Rain);
+                Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(model.GetFrames()[0], Profiles.ParticleEmitter.EmitterPreset.Rain);
                 emitter.Position = position;
                 emitter.Velocity = direction;
                 emitter.Scale = definition.Scale;

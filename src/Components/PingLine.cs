@@ -437,7 +437,7 @@ namespace Components
 					(node as IEntityMover).PlayCloseAnimation(frame);
 				}
 			}
-			foreach (Worker worker in frame.axW.GetUnits())
+			foreach (Worker worker in frame.Input.GetUnits())
 			{
 				worker.e(frame);
 			}

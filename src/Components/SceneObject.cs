@@ -113,7 +113,7 @@ namespace Components
                 }
             }
 
-            renderState.Update(q.axw);
+            renderState.Update(q.Time);
         }
 
         public virtual void Remove(FrameContext q)
@@ -141,7 +141,7 @@ namespace Components
                 if (HasPendingOverride)
                     r |= Permissions.Option1;
 
-                renderState.Draw(TransformMatrix, q.Bpm, r);
+                renderState.Draw(TransformMatrix, q.Input2, r);
             }
         }
 
@@ -387,7 +387,7 @@ namespace Components
 
         private void RestoreVertexData()
         {
-            var q = bufferHolder?.GetPrimaryBatch()?.A();
+            var q = bufferHolder?.GetPrimaryBatch()?.GetVertexBuffer();
             // Writing back only when dirty avoids re-uploading an intact slice; the flag is
             // cleared only after a successful write.
             if (bufferDirty && q != null)
@@ -399,7 +399,7 @@ namespace Components
 
         private void ClearVertexData()
         {
-            var q = bufferHolder?.GetPrimaryBatch()?.A();
+            var q = bufferHolder?.GetPrimaryBatch()?.GetVertexBuffer();
             // Blanking happens once per dirty cycle and only when a target buffer exists.
             if (!bufferDirty && q != null)
             {

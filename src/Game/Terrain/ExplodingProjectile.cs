@@ -180,7 +180,7 @@ namespace Game.Terrain
 			{
 				SceneObject cka = item2.First;
 				Vector3 ckB = item2.Second;
-				AddChild(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(cka.RenderState.GetMesh(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			OnSplash?.Invoke(list2.Select((Pair<SceneObject, Vector3> q) => q.First).ToList());
 		}

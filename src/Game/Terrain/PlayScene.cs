@@ -151,7 +151,7 @@ namespace Game.Terrain
 					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X)
 					{
 						UnitProperty unit = unitSlot.Unit;
-						AddChild(new ModelExplosion(unit.RenderState.c(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
+						AddChild(new ModelExplosion(unit.RenderState.GetMesh(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
 						unit.Destroy(false);
 						unitSlot.Unit = null;
 					}

@@ -576,11 +576,11 @@ namespace Game.Terrain
             base.Add(frame);
             if (this.needsRefresh)
             {
-                this.RefreshModels(frame.Map);
+                this.RefreshModels(frame.Input);
             }
-            if (frame.Map != null)
+            if (frame.Input != null)
             {
-                this.TintColor = frame.Map.GetSelectionInfo(this.WorldPosition);
+                this.TintColor = frame.Input.GetSelectionInfo(this.WorldPosition);
             }
             if (!this.HasParentLink)
             {
