@@ -290,6 +290,11 @@ namespace Scripting
 
         [System.Runtime.CompilerServices.SpecialName]
         void SetPositionValue(Microsoft.Xna.Framework.Vector3 position);
+
+        /// <summary>
+        /// Where the object is in the world.
+        /// </summary>
+        Microsoft.Xna.Framework.Vector3 WorldPosition { get; }
     }
 
     public interface ISelector

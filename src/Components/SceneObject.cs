@@ -187,7 +187,7 @@ namespace Components
             var v = r * r;
             Query((Func<IEntity, bool>) (w =>
             {
-                var x = (w.J() - s).LengthSquared();
+                var x = (w.WorldPosition - s).LengthSquared();
                 if (w is SceneObject && x < v)
                     t.Add(w as SceneObject);
 

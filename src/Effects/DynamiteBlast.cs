@@ -29,7 +29,7 @@ namespace Effects
 			/// </summary>
 			internal bool ApplyBlastTo(IEntity entity)
 			{
-				Vector3 position = entity.J();
+				Vector3 position = entity.WorldPosition;
 				float distanceSquared = (position - Owner.center).LengthSquared();
 				// Distance is compared squared against RadiusSquared to avoid a square root.
 				if (entity is Worker && (entity as Context).IsOwner && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))

@@ -59,7 +59,7 @@ namespace Effects
 			float num = radius * radius;
 			A(delegate(IEntity entity)
 			{
-				Vector3 vector = entity.J();
+				Vector3 vector = entity.WorldPosition;
 				float num2 = (vector - position).LengthSquared();
 				if (entity is Worker && ((Context)entity).IsOwner && num2 < num && ((Worker)entity).CanAcceptItem(q.Input))
 				{

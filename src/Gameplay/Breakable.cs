@@ -265,7 +265,7 @@ namespace Gameplay
 			{
 				// When IsMaster holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
-				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.J(), this);
+				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.WorldPosition, this);
 				if (train != null)
 				{
 					SetLayer(train.GetTrainClass());

@@ -348,7 +348,7 @@ namespace Gameplay
 		{
 			// DistanceTo subtracts the radius, so this tests a gap of less than 0.5 from the
 			// meteor's surface, not from its centre.
-			if (DistanceTo(q.J()) < 0.5f)
+			if (DistanceTo(q.WorldPosition) < 0.5f)
 			{
 				SceneObject u = q as SceneObject;
 				if (!((Context)u).Removed)

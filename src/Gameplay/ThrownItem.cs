@@ -74,7 +74,7 @@ namespace Gameplay
 
                     if (((Components.SceneObject)worker).CanAcceptItem(context.Input))
                     {
-                        var impact = new Microsoft.Xna.Framework.Vector3(hit.J().X, hit.J().Y, 0f);
+                        var impact = new Microsoft.Xna.Framework.Vector3(hit.WorldPosition.X, hit.WorldPosition.Y, 0f);
                         A(new Effects.ModelExplosion(worker.RenderState.c(), impact, hit.D(), hit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
 
                         F(false);

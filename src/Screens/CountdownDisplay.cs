@@ -50,7 +50,7 @@ namespace Screens
 				this.model.SetProgress(1f - q, true);
 				// The transform is built from Parent, so SetProgress needs a parent while the
 				// countdown is visible.
-				this.transform = (Matrix.CreateScale(scale) * Matrix.CreateTranslation(this.Parent.J() + position + this.offset));
+				this.transform = (Matrix.CreateScale(scale) * Matrix.CreateTranslation(this.Parent.WorldPosition + position + this.offset));
 				this.SetEnabled(false);
 				this.lastFraction = num2;
 			}

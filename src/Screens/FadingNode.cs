@@ -221,7 +221,7 @@ namespace Screens
 						// the piece.
 						if (item2 is Context && item2 == (item as WorldObject).SecondaryOccupant)
 						{
-							Microsoft.Xna.Framework.Vector3 savedPosition = item2.J();
+							Microsoft.Xna.Framework.Vector3 savedPosition = item2.WorldPosition;
 							item2.A(null);
 							item2.A(savedPosition);
 						}

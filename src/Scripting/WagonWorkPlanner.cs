@@ -1637,7 +1637,7 @@ namespace Scripting {
             public PlanStep step;
 
             internal bool RecordResourceTile(Layout.IEntity entity) {
-                Vector3 entityPosition = entity.J();
+                Vector3 entityPosition = entity.WorldPosition;
                 if (entity is Gameplay.Creature && !(entity as Gameplay.Creature).Hidden) {
                     Discord.GridPoint2 tile = Entities.TrackMap.ToTile(entityPosition);
                     this.tileObjects[tile] = entity as Gameplay.Creature;

@@ -129,10 +129,10 @@ namespace Statistics
             {
                 return false;
             }
-            float num = block.S().GetMinExtent(block.J());
-            float num2 = staticBlock.S().GetMinExtent(staticBlock.J());
-            float num3 = block.S().GetMaxExtent(block.J());
-            float num4 = staticBlock.S().GetMaxExtent(staticBlock.J());
+            float num = block.S().GetMinExtent(block.WorldPosition);
+            float num2 = staticBlock.S().GetMinExtent(staticBlock.WorldPosition);
+            float num3 = block.S().GetMaxExtent(block.WorldPosition);
+            float num4 = staticBlock.S().GetMaxExtent(staticBlock.WorldPosition);
             if (num > num2 || num3 < num2)
             {
                 return num2 <= num && num4 >= num;
@@ -142,7 +142,7 @@ namespace Statistics
 
         private void AddContact(IEntity block, IEntity staticBlock, bool isRotating = false)
         {
-            if (!isRotating && ((block is SceneObject && !(block as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(block.J())) || (staticBlock is SceneObject && !(staticBlock as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(staticBlock.J()))))
+            if (!isRotating && ((block is SceneObject && !(block as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(block.WorldPosition)) || (staticBlock is SceneObject && !(staticBlock as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(staticBlock.WorldPosition))))
             {
                 return;
             }

@@ -372,7 +372,7 @@ namespace Wagons
 				float pulseRadiusSquared = num * num;
 				A(new Func<IEntity, bool>(delegate(IEntity entity)
 				{
-					float distanceSquared = (entity.J() - pulseCenter).LengthSquared();
+					float distanceSquared = (entity.WorldPosition - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;
 					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
 					{

@@ -344,7 +344,7 @@ namespace Wagons
 			ParticlePool beamFilter = new ParticlePool(1);
 			A(new Func<IEntity, bool>(delegate(IEntity entity)
 			{
-				Vector3 position = entity.J();
+				Vector3 position = entity.WorldPosition;
 				if (beamLine.CollideWithPoint(this, new Vector2(position.X, position.Y), beamFilter) != null)
 				{
 					PropertyState tree;
