@@ -142,7 +142,7 @@ namespace Statistics
 
         private void AddContact(IEntity block, IEntity staticBlock, bool isRotating = false)
         {
-            if (!isRotating && ((block is SceneObject && !(block as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(block.WorldPosition)) || (staticBlock is SceneObject && !(staticBlock as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(staticBlock.WorldPosition))))
+            if (!isRotating && ((block is SceneObject && !(block as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().IsInZoomArea(block.WorldPosition)) || (staticBlock is SceneObject && !(staticBlock as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().IsInZoomArea(staticBlock.WorldPosition))))
             {
                 return;
             }
