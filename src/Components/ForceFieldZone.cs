@@ -51,7 +51,7 @@ namespace Components
             // With reduced effects only tiles already past stage 0 grow.
             alwaysGrow = !GameContext.GetCurrent().GetRenderer().IsReducedEffects();
             emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
-            emitter.Scale(new Vector3(40f, 0, 1));
+            emitter.Scale = new Vector3(40f, 0, 1);
             emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.ForceField);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
@@ -66,22 +66,22 @@ namespace Components
             }
             base.Update(progress);
         }
-        public void Tick(FrameContext frame)
+        public void PreUpdate(FrameContext frame)
         {
             if (frame.Input2.ZoomLevel > 0f || isEnding)
             {
                 emitter.capacity = (int)(emitter.capacity * 0.8f);
             }
-            if (emitter.Scale().Y == 0)
+            if (emitter.Scale.Y == 0)
             {
-                emitter.Scale(new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1));
+                emitter.Scale = new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera.GetOffsetX()), 1);
             }
-            CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera();
-            emitter.Position(new Vector3(camera.GetPosition().X + 4f, emitter.Scale().Y / 2f, 10));
+            CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera;
+            emitter.Position = new Vector3(camera.GetPosition().X + 4f, emitter.Scale.Y / 2f, 10);
             // The false flag differs from the other zones' emitter updates.
             emitter.Update(frame, false);
         }
-        public void Attach(FrameContext frame)
+        public void Process(FrameContext frame)
         {
             emitter.Draw(frame.Input2);
         }

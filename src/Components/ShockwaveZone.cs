@@ -32,7 +32,7 @@ namespace Components
         public ShockwaveZone()
         {
             emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
-            emitter.Scale(new Vector3(40f, 0, 1));
+            emitter.Scale = new Vector3(40f, 0, 1);
             emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Shockwave);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
@@ -50,7 +50,7 @@ namespace Components
             }
             base.Update(progress);
         }
-        public void Tick(FrameContext frame)
+        public void PreUpdate(FrameContext frame)
         {
             // While zoomed in or ending, particles drain by 20% a frame; the int cast lets the
             // count reach zero.
@@ -58,15 +58,15 @@ namespace Components
             {
                 emitter.capacity = (int)(emitter.capacity * 0.80f);
             }
-            if (emitter.Scale().Y == 0)
+            if (emitter.Scale.Y == 0)
             {
-                emitter.Scale(new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera().GetOffsetX()), 1));
+                emitter.Scale = new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera.GetOffsetX()), 1);
             }
-            CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera();
-            emitter.Position(new Vector3(camera.GetPosition().X + 4f, emitter.Scale().Y / 2f, 10));
+            CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera;
+            emitter.Position = new Vector3(camera.GetPosition().X + 4f, emitter.Scale.Y / 2f, 10);
             emitter.Update(frame, true);
         }
-        public void Attach(FrameContext frame)
+        public void Process(FrameContext frame)
         {
             emitter.Draw(frame.Input2);
         }

@@ -6,7 +6,7 @@ namespace Entities
     /// <summary>
     /// An element the scene renderer completes once a frame after every composite is done.
     /// </summary>
-    public interface IEntityPlacer : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
+    public interface IEntityPlacer : Scripting.IScriptable, Rendering.IRenderVisitor
     {
         void Complete(Interop2.FrameContext entityEvent);
     }

@@ -35,7 +35,7 @@ namespace Game.Terrain
 
         public RadioSpeaker() : base(false, Priority.Medium, Switch.On)
         {
-            renderState = GetPrimaryService().A("Radio_1_Big");
+            renderState = GetPrimaryService().LoadModel("Radio_1_Big");
         }
 
         public override void Remove(FrameContext q)
@@ -57,7 +57,7 @@ namespace Game.Terrain
                 TrackMap map = q.Input;
                 // An empty map, a map with no parts, or an EmptyTile at cell (0,0) counts as
                 // silent.
-                if (map == null || map.GetMapParts().a() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
+                if (map == null || map.GetMapParts().GetCount() == 0 || map.GetTileAtCell(0, 0) is EmptyTile)
                 {
                     this.idle = true;
                     this.playing = false;
