@@ -115,7 +115,7 @@ namespace Profiles {
     public bool Contains(Scripting.Context q, double r) => Serializer.TryUpdate(id, q, r);
 
     public void Remove(Scripting.Context q) {
-      if (IsAlive && (q == null || !q.Removed || q.k())) {
+      if (IsAlive && (q == null || !q.Removed || q.IsReplayed)) {
         Serializer.Initialize(id);
       }
     }

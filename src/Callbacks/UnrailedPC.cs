@@ -393,11 +393,6 @@ namespace Layout
         void SetItems(Scripting.RingBuffer<T> items);
     }
 
-    public interface IRenderable : Scripting.IUpdatable
-    {
-        void Draw(Effects.Blueprint target, float delta);
-    }
-
     public interface IMovement : Scripting.IUpdatable
     {
         void Apply(Statistics.UpdateContext input);

@@ -49,7 +49,7 @@ namespace Contracts
           if (processes.Count() == 1)
           {
             flags = AudioFlags.OC;
-            audioSystem.A(32, flags, CursorFlags.gC | CursorFlags.gc | CursorFlags.ge, IntPtr.Zero);
+            audioSystem.A(32, flags, CursorFlags.ProfileEnable | CursorFlags.ChannelLowpass | CursorFlags.ChannelDistanceFilter, IntPtr.Zero);
             // Returning here skips the default initialisation below, so exactly one init call
             // runs.
             return;
@@ -58,7 +58,7 @@ namespace Contracts
       }
       flags = AudioFlags.Ob;
 
-      audioSystem.A(32, flags, CursorFlags.GZ, IntPtr.Zero);
+      audioSystem.A(32, flags, CursorFlags.Normal, IntPtr.Zero);
     }
 
     private static ResultCode AudioCallback(
@@ -68,7 +68,7 @@ namespace Contracts
       NativeString source,
       NativeString detail)
     {
-      return ResultCode.ef;
+      return ResultCode.Ok;
     }
 
     /// <summary>
@@ -166,9 +166,9 @@ namespace Contracts
       GameContext context = GameContext.GetCurrent();
       audioSystem.a();
       Transform3 listener = default(Transform3);
-      Vector3 position = context.GetViewManager().I().P();
-      Vector3 pivot = context.GetViewManager().I().p();
-      Vector3 scale = context.GetViewManager().I().Q();
+      Vector3 position = context.GetViewManager().Camera.GetPosition();
+      Vector3 pivot = context.GetViewManager().Camera.GetLookDirection();
+      Vector3 scale = context.GetViewManager().Camera.ComputeUpVector();
       listener.Position = new Vector3Float
       {
         X = position.X,

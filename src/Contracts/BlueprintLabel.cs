@@ -36,7 +36,7 @@ namespace Contracts
 
 		public BlueprintLabel()
 		{
-			blueprintBox = Protocols.GameContext.GetCurrent().GetScreenManager().A("BlueprintBox", AnimationData.Type.Idle);
+			blueprintBox = Protocols.GameContext.GetCurrent().GetScreenManager().CreateAsset("BlueprintBox", AnimationData.Type.Idle);
 		}
 
 		public void SetPosition(Vector3 q)
@@ -57,7 +57,7 @@ namespace Contracts
 				{
 					textTexture.Dispose();
 				}
-				textTexture = Protocols.GameContext.GetCurrent().GetViewManager().A(Protocols.GameContext.GetCurrent().GetScreenManager().Font(), q, new Microsoft.Xna.Framework.Color(this.GetTextColor()), 0.288f, null);
+				textTexture = Protocols.GameContext.GetCurrent().GetViewManager().RenderText(Protocols.GameContext.GetCurrent().GetScreenManager().Font(), q, new Microsoft.Xna.Framework.Color(this.GetTextColor()), 0.288f, null);
 				((RenderTarget2D)textTexture.GetTexture()).Name = "BlueprintText.textTexture";
 				dirty = true;
 			}

@@ -82,7 +82,7 @@ namespace Contracts
         {
             if (this.count == 0)
                 return;
-            Effect effect = GameContext.GetCurrent().GetViewManager().Effect();
+            Effect effect = GameContext.GetCurrent().GetViewManager().Effect;
             // Skips drawing when the shared effect has been disposed, for example during shutdown.
             if (effect.IsDisposed)
                 return;

@@ -8,7 +8,7 @@ namespace Contracts
   /// </summary>
   public interface IKeyBindings
   {
-    iy.Action2 Bindings();
+    KeyRemapper.Action2 Bindings();
 
     string FindBinding(Keys first, Keys second);
   }

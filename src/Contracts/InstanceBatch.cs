@@ -141,7 +141,7 @@ namespace Contracts
             VertexBufferExtensions.SetTwoVertexBuffers(this.Device, this.modelBinding, this.instanceBinding);
             this.Device.Indices = modelMeshPart.IndexBuffer;
             gameData.ApplyColorParameters(transform, effectTechnique, false, Vector4.One);
-            gameData.Effect().CurrentTechnique.Passes[0].Apply();
+            gameData.Effect.CurrentTechnique.Passes[0].Apply();
             GraphicsDeviceExtensions.DrawInstanced(this.Device, PrimitiveType.TriangleList, modelMeshPart.VertexOffset, modelMeshPart.StartIndex, modelMeshPart.PrimitiveCount, this.count);
         }
 

@@ -73,7 +73,7 @@ namespace Contracts
 
 		public void Update(GameTime gameTime)
 		{
-			ControllerManager input = GameContext.GetCurrent().GetMenuController();
+			ControllerManager input = GameContext.GetCurrent().GetWorldState();
 			int count = current.Entries.Count;
 			if (input.IsPressed(ControllerState.Button.MenuBack))
 			{

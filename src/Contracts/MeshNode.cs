@@ -257,7 +257,7 @@ namespace Contracts
             {
                 // Without an explicit parent, a clone smoothed by the current screen scale becomes
                 // the parent.
-                float scale = GameContext.GetCurrent().GetScreenManager().GetScale();
+                float scale = GameContext.GetCurrent().GetScreenManager().Scale();
                 this.SetParent(this.CloneScaled(scale));
                 return;
             }

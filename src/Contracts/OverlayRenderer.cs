@@ -260,7 +260,7 @@ public class OverlayRenderer
 		batch.Begin(SpriteSortMode.Deferred, BlendState.NonPremultiplied, null, null, RasterizerState.CullNone, null);
 		// The blend state is non-premultiplied, so only the alpha channel is faded. For example,
 		// alpha 255 and opacity 0.5 give about 0.5 alpha.
-		Color fadedColor = gw.A(color, color.A / 255f * opacity);
+		Color fadedColor = new Color(color, color.A / 255f * opacity);
 		DrawRectangleAt(0, 0, Device.Viewport.Width, Device.Viewport.Height, Vector2.Zero, fadedColor);
 		batch.End();
 	}
@@ -449,7 +449,7 @@ public class OverlayRenderer
 		if (triangle == null)
 		{
 			// The triangle sprite is looked up on first use and cached.
-			triangle = GameContext.GetCurrent().GetScreenManager().B("triangle");
+			triangle = GameContext.GetCurrent().GetScreenManager().LoadSettings("triangle");
 		}
 		SpriteEffects spriteEffects = SpriteEffects.None;
 		switch (flip)

@@ -59,12 +59,12 @@ namespace Contracts
 			// is added here.
 			if(emitter.sourceNote != null)
 			{
-				foreach (Particle fragment in emitter.Particles())
+				foreach (Particle fragment in emitter.Particles)
 					emitter.sourceNote.DrawInstance(renderer, fragment.data);
 			}
 			else
 			{
-				foreach (Particle fragment in emitter.Particles())
+				foreach (Particle fragment in emitter.Particles)
 					AddParticle(fragment.data);
 			}
 		}
@@ -132,7 +132,7 @@ namespace Contracts
 			Device.Indices = effect.GetIndexBuffer();
 
 			renderer.ApplyColorParameters(Matrix.Identity, technique, false, Vector4.One);
-			renderer.Effect().CurrentTechnique.Passes[0].Apply();
+			renderer.Effect.CurrentTechnique.Passes[0].Apply();
 
 			App.Contracts.GraphicsDeviceExtensions.DrawInstanced(Device, PrimitiveType.TriangleList, 0, 0, effect.GetPrimitiveCount(), count);
 		}

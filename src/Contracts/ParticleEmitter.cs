@@ -227,7 +227,7 @@ namespace Contracts
                 strength = 1f;
             }
 
-            return strength * GameContext.GetCurrent().GetViewManager().I().R();
+            return strength * GameContext.GetCurrent().GetViewManager().Camera.ComputeUpVector();
         }
 
         /// <summary>
@@ -906,7 +906,7 @@ namespace Contracts
         private void UpdateRedBurst(UpdateContext context, Loader loader, Particle particle)
         {
             particle.acceleration = GetGravity();
-            float progress = particle.Progress;
+            float progress = particle.Progress();
             particle.Tint = Vector4.Lerp(AssetLibrary.colorPalette[22].ToVector4(), Color.DarkRed.ToVector4(), progress);
             // Size falls from 0.4 at spawn to 0 at end of life along 1 - p². At half of life it is
             // 0.3.
@@ -942,7 +942,7 @@ namespace Contracts
         private void UpdateSmallRedBurst(UpdateContext context, Loader loader, Particle particle)
         {
             particle.acceleration = GetGravity();
-            float progress = particle.Progress;
+            float progress = particle.Progress();
             particle.Tint = Vector4.Lerp(AssetLibrary.colorPalette[22].ToVector4(), Color.DarkRed.ToVector4(), progress);
             particle.Size = (1f - progress * progress) * 0.4f;
             if (particle.position.Z < 0f)
@@ -960,7 +960,7 @@ namespace Contracts
         private void UpdateVioletBurst(UpdateContext context, Loader loader, Particle particle)
         {
             particle.acceleration = GetGravity();
-            float progress = particle.Progress;
+            float progress = particle.Progress();
             particle.Tint = Vector4.Lerp(AssetLibrary.colorPalette[22].ToVector4(), Color.DarkViolet.ToVector4(), progress);
             particle.Size = (1f - progress * progress) * 0.4f;
             if (particle.position.Z < 0f)
@@ -978,7 +978,7 @@ namespace Contracts
         private void UpdateGreenBurst(UpdateContext context, Loader loader, Particle particle)
         {
             particle.acceleration = GetGravity();
-            float progress = particle.Progress;
+            float progress = particle.Progress();
             particle.Tint = Vector4.Lerp(AssetLibrary.colorPalette[12].ToVector4(), AssetLibrary.colorPalette[4].ToVector4(), progress);
             particle.Size = (1f - progress * progress) * 0.4f;
             if (particle.position.Z < 0f)
@@ -1467,7 +1467,7 @@ namespace Contracts
                 var num = (float)loader.NextDouble() * 0.4f;
                 var num2 = (float)loader.NextDouble() * 0.4f;
                 particle.acceleration = new Vector3(num, num2, -0.5f);
-                particle.data.aum = 0.4f;
+                particle.data.Alpha = 0.4f;
             }
 
             internal Vector3 SnowFall(Vector3 spawn, Loader loader)
@@ -1633,7 +1633,7 @@ namespace Contracts
 
             internal void ShrinkOverLife(UpdateContext context, Loader loader, Particle particle)
             {
-                var num = particle.Progress;
+                var num = particle.Progress();
                 particle.Size = (1f - num * num) * 0.4f;
             }
 
@@ -1708,14 +1708,14 @@ namespace Contracts
 
             internal void LerpColor(UpdateContext context, Loader loader, Particle particle)
             {
-                var num = particle.Progress;
+                var num = particle.Progress();
                 particle.Tint = Vector4.Lerp(startColor, endColor, num);
                 particle.Size = (1f - num * num) * 0.4f;
             }
 
             internal void PulseColor(UpdateContext context, Loader loader, Particle particle)
             {
-                var num = particle.Progress;
+                var num = particle.Progress();
                 var num2 = 0.75f;
                 // Up to 75% of life the tint moves from start to middle colour. After that it
                 // moves from end colour back toward middle as p goes from 0.75 to 1, so it starts
@@ -1737,7 +1737,7 @@ namespace Contracts
             internal void FadeColor(UpdateContext context, Loader loader, Particle particle)
             {
                 particle.acceleration = new Vector3(-0.3f, 0f, 0f);
-                var num = particle.Progress;
+                var num = particle.Progress();
                 particle.Tint = Vector4.Lerp(fromColor, toColor, num);
                 particle.Size = (1f - num * num) * 0.4f;
             }
@@ -1755,7 +1755,7 @@ namespace Contracts
                 // Velocity is damped by 4% each update, so the loss depends on frame rate rather
                 // than elapsed time.
                 particle.velocity *= 0.96f;
-                var num = particle.Progress;
+                var num = particle.Progress();
                 particle.Tint = Vector4.Lerp(fromGlow, toGlow, num);
                 particle.Size = (1f - num * num) * 0.4f;
             }

@@ -55,7 +55,7 @@ namespace Contracts
 
 		public ParticleEmitter2(MeshNode node)
 		{
-			random = Protocols.GameContext.GetCurrent().GetScreenManager().A(typeof(ParticleEmitter2));
+			random = Protocols.GameContext.GetCurrent().GetScreenManager().GetService(typeof(ParticleEmitter2));
 			Anchor(node);
 		}
 

@@ -43,7 +43,7 @@ namespace Contracts
         {
             // Nothing is drawn once the countdown is no longer running.
             float num = car.GetRemainingFraction();
-            if (car.IsRunning())
+            if (car.IsRunning)
             {
                 this.Draw2(f, num, pos, state, alpha);
             }
@@ -70,10 +70,10 @@ namespace Contracts
                     height = 12;
                     // The background is Border larger on each axis and centered on the same point,
                     // so it frames the fill.
-                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num3 + (int)this.Border, height + (int)this.Border), gw.A(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num3 + (int)this.Border) / 2f, (float)(height + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
+                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num3 + (int)this.Border, height + (int)this.Border), new Color(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num3 + (int)this.Border) / 2f, (float)(height + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
                     // The fill sits 0.001 deeper in layer depth so it sorts relative to its
                     // background.
-                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, (int)num2, height), gw.A(Color.LimeGreen, alpha), 0f, new Vector2((float)num3 / 2f, (float)height / 2f), num, SpriteEffects.None, pos.Z + 0.001f);
+                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, (int)num2, height), new Color(Color.LimeGreen, alpha), 0f, new Vector2((float)num3 / 2f, (float)height / 2f), num, SpriteEffects.None, pos.Z + 0.001f);
                     break;
                 case BarStyle.DrainRight:
                     // Drain styles show the remaining portion. Example: percent 0.25 gives 30 of
@@ -81,7 +81,7 @@ namespace Contracts
                     num2 = (int)(40f * (1f - percent));
                     num4 = 10;
                     num5 = 40;
-                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num4 + (int)this.Border, num5 + (int)this.Border), gw.A(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num4 + (int)this.Border) / 2f, (float)(num5 + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
+                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num4 + (int)this.Border, num5 + (int)this.Border), new Color(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num4 + (int)this.Border) / 2f, (float)(num5 + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
                     // The origin's Y moves with the fill height so the bar stays anchored at one
                     // end as it shrinks.
                     f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num4, (int)num2), AssetLibrary.PaletteColorOf(71), 0f, new Vector2((float)num4 / 2f, (float)(-(float)num5 / 2 + num2)), num, SpriteEffects.None, pos.Z + 0.001f);
@@ -90,14 +90,14 @@ namespace Contracts
                     num2 = (int)(40f * (1f - percent));
                     num4 = 10;
                     num5 = 40;
-                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num4 + (int)this.Border, num5 + (int)this.Border), gw.A(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num4 + (int)this.Border) / 2f, (float)(num5 + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
+                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num4 + (int)this.Border, num5 + (int)this.Border), new Color(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num4 + (int)this.Border) / 2f, (float)(num5 + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
                     f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num4, (int)(num2)), AssetLibrary.ConvertColorToGamma(AssetLibrary.PaletteColorOf(42)), 0f, new Vector2((float)num4 / 2f, (float)(-(float)num5 / 2 + num2)), num, SpriteEffects.None, pos.Z + 0.001f);
                     break;
                 case BarStyle.FillLeft:
                     num2 = (int)(40f * percent);
                     num3 = 10;
                     height = 40;
-                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num3 + (int)this.Border, height + (int)this.Border), gw.A(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num3 + (int)this.Border) / 2f, (float)(height + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
+                    f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num3 + (int)this.Border, height + (int)this.Border), new Color(this.GetBackgroundColor(), alpha), 0f, new Vector2((float)(num3 + (int)this.Border) / 2f, (float)(height + (int)this.Border) / 2f), num, SpriteEffects.None, pos.Z);
                     f.GetSpriteBatch().Draw(this.Pixel, new Vector2(pos.X, pos.Y), new Rectangle(0, 0, num3, (int)(num2)), AssetLibrary.PaletteColorOf(70), 0f, new Vector2((float)num3 / 2f, (float)(-(float)height / 2 + num2)), num, SpriteEffects.None, pos.Z + 0.001f);
                     break;
                 default:

@@ -126,40 +126,40 @@ namespace Contracts
 
 		public ColorChannels GetTileIndices()
 		{
-			// A neighbour that is not HardRock gets the index 5. The fourth neighbour fills aRm
-			// and the third fills aRM.
+			// A neighbour that is not HardRock gets the index 5. The fourth neighbour fills Alpha
+			// and the third fills Blue.
 			ColorChannels result = default(ColorChannels);
 			if (firstNeighbor is HardRock)
 			{
-				result.aRL = (firstNeighbor as HardRock).Variant;
+				result.Red = (firstNeighbor as HardRock).Variant;
 			}
 			else
 			{
-				result.aRL = 5;
+				result.Red = 5;
 			}
 			if (secondNeighbor is HardRock)
 			{
-				result.aRl = (secondNeighbor as HardRock).Variant;
+				result.Green = (secondNeighbor as HardRock).Variant;
 			}
 			else
 			{
-				result.aRl = 5;
+				result.Green = 5;
 			}
 			if (fourthNeighbor is HardRock)
 			{
-				result.aRm = (fourthNeighbor as HardRock).Variant;
+				result.Alpha = (fourthNeighbor as HardRock).Variant;
 			}
 			else
 			{
-				result.aRm = 5;
+				result.Alpha = 5;
 			}
 			if (thirdNeighbor is HardRock)
 			{
-				result.aRM = (thirdNeighbor as HardRock).Variant;
+				result.Blue = (thirdNeighbor as HardRock).Variant;
 			}
 			else
 			{
-				result.aRM = 5;
+				result.Blue = 5;
 			}
 			return result;
 		}

@@ -11,6 +11,7 @@ using Protocols;
 using Rendering;
 using Screens;
 using Support;
+using Mode = Contracts.Mode;
 
 namespace Layout
 {

@@ -135,7 +135,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 				strength = 1f;
 			}
 		}
-		return strength * GameContext.GetCurrent().GetViewManager().I().R();
+		return strength * GameContext.GetCurrent().GetViewManager().Camera.ComputeUpVector();
 	}
 
 	protected override void M()

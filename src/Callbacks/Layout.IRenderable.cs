@@ -1,0 +1,7 @@
+namespace Layout
+{
+    public interface IRenderable : Scripting.IUpdatable
+    {
+        void Draw(Effects.Blueprint target, float delta);
+    }
+}
