@@ -49,13 +49,13 @@ namespace Entities
             Pair<string, string> pair = PairFactory.Create<string, string>((string)voterId, (string)targetId);
             bool handled = false;
             bool added = false;
-            if (q.Input.CoX.IsAssigned && !q.Input.Removed && !q.Input.CoX.Get(q.Input).Contains(pair))
+            if (q.Input.BlockedNames.IsAssigned && !q.Input.Removed && !q.Input.BlockedNames.Get(q.Input).Contains(pair))
             {
                 NameMatcher matcher = new NameMatcher();
                 added = true;
-                q.Input.CoX.Get(q.Input).Add(pair);
-                q.Input.CoX.ClearFor(this);
-                ClientIdentity identity = GameApp.GetActiveScreen().b(GameApp.GetActiveHost().GetTimeoutSeconds());
+                q.Input.BlockedNames.Get(q.Input).Add(pair);
+                q.Input.BlockedNames.ClearFor(this);
+                ClientIdentity identity = GameApp.GetActiveScreen().b(GameApp.GetActiveHost().C());
                 if (identity == null)
                 {
                     return;
@@ -63,7 +63,7 @@ namespace Entities
                 matcher.targetName = identity.RawId;
                 bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
                 int playerCount = GameApp.GetActiveScreen().K().aZQ;
-                int votes = Enumerable.Count<Pair<string, string>>(q.Input.CoX.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
+                int votes = Enumerable.Count<Pair<string, string>>(q.Input.BlockedNames.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
                 {
                     if ((playerCount == 4 && votes >= 2) || votes >= playerCount - 1 || isOwnerVote)
@@ -82,7 +82,7 @@ namespace Entities
                 for (int i = 0; i < q.Input.GetUnits().Count; i++)
                 {
                     Worker worker = q.Input.GetUnits()[i];
-                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.DCO.GetOrDefault2(-1, worker));
+                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.Slots.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {
                         if (identity.RawId == (string)voterId)

@@ -83,14 +83,14 @@ namespace Protocols {
 				// The language reload acts on the last session only, and switches it to a fresh
 				// main menu.
 				Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>();
-				GameModeBase mode = session.c<GameModeBase>();
+				GameModeBase mode = session.FindEntity<GameModeBase>();
 				UpdateContext context = new UpdateContext();
-				context.Input = session.c<TrackMap>();
+				context.Input = session.FindEntity<TrackMap>();
 				mode.A(context, new MainMenuScreen());
 				mode.F(false);
 			}
 			if (this.themeChanged) {
-				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().c<GameModeBase>();
+				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().FindEntity<GameModeBase>();
 				Type modeType = mode.GetType();
 				mode = null;
 				// The current mode type is recreated through its parameterless constructor. If
@@ -156,7 +156,7 @@ namespace Protocols {
 			// If several workers use this controller, the last one wins. A worker at index 2 gives
 			// "DefaultChar_2". With no match, or no session, the shared "DefaultChar" key is used.
 			String settingKey = "DefaultChar";
-			List<Worker> workers = GameContext.GetCurrent().GetEntities().LastOrDefault()?.c<TrackMap>()?.GetUnits();
+			List<Worker> workers = GameContext.GetCurrent().GetEntities().LastOrDefault()?.FindEntity<TrackMap>()?.GetUnits();
 			if (workers != null) {
 				for (Int32 index = 0; index < workers.Count; index++) {
 					if (workers[index].GetAssignedController() == this.controller) {
@@ -191,7 +191,7 @@ namespace Protocols {
 					}
 					GameContext.GetCurrent().GetSettings().SetInt(settingKey, chosen);
 				};
-				return (StackPanel) NodeBuilder.CreateToggle().A(new TextLabel(Strings.GetText(Strings.Instance.DefaultCharacter), false), null, null, null, null, null, null, null, null, null, null, false).A((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null);
+				return (StackPanel) NodeBuilder.CreateToggle().WithStyle(new TextLabel(Strings.GetText(Strings.Instance.DefaultCharacter), false), null, null, null, null, null, null, null, null, null, null, false).WithStyle((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null);
 			});
 			this.parser.RegisterElementFactory("DeadZone", args => {
 				// Pressure is a 0–1 fraction shown as a whole percentage: 0.25 shows as 25, and
@@ -213,7 +213,7 @@ namespace Protocols {
 				// The legend is enabled unless a second argument is exactly "false"; a missing
 				// argument means enabled.
 				Boolean enabled = args.Count <= 1 || args[1] != "false";
-				return new ButtonPrompt(button, enabled);
+				return new Interop2.ButtonPrompt(button, enabled);
 			});
 			this.parser.SetJsonArray("ControlButtons", Enumerable.ToList(Enumerable.Select(controlButtons, button => {
 				return new String[] {button.ToString()};
@@ -550,7 +550,7 @@ namespace Protocols {
 					// Hats on existing workers are refreshed across every session at once; null
 					// worker slots are skipped.
 					GameContext.GetCurrent().GetEntities().ForEach(session => {
-						session.c<TrackMap>().GetUnits().ForEach(worker => {
+						session.FindEntity<TrackMap>().GetUnits().ForEach(worker => {
 							worker?.RefreshHatSprite();
 						});
 					});
@@ -633,7 +633,7 @@ namespace Protocols {
 					var regionName = regions[selector.GetHorizontalSpace()].RegionName;
 					GameContext.GetCurrent().GetSettings().SetSetting("PreferredOnlineRegion", regionName);
 				};
-				return new ConfirmDialog((StackPanel) NodeBuilder.CreateToggle().A(new TextLabel(Strings.GetText(Strings.Instance.Region), false), null, null, null, null, null, null, null, null, null, null, false).A((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null), (Action) null, (String) null, (String) null, false);
+				return new ConfirmDialog((StackPanel) NodeBuilder.CreateToggle().WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Region), false), null, null, null, null, null, null, null, null, null, null, false).WithStyle((StackPanel) selector, null, null, null, null, null, null, null, null, null, null, null, null), (Action) null, (String) null, (String) null, false);
 			});
 		}
 

@@ -67,8 +67,8 @@ namespace Protocols
             typeParser.Add("div", (List<string> attributes) => { return new StackPanel(); });
             typeParser.Add("CrtPlayer", (List<string> attributes) => { return new WorkerPortrait(); });
             typeParser.Add("gridDiv", (List<string> attributes) => { return new GridContainer(); });
-            typeParser.Add("minWidth", (List<string> attributes) => { return new Spacer(new Vector2(ParseFloat(attributes[0]), 0f)); });
-            typeParser.Add("minHeight", (List<string> attributes) => { return new Spacer(new Vector2(0f, ParseFloat(attributes[0]))); });
+            typeParser.Add("minWidth", (List<string> attributes) => { return new Profiles.Spacer(new Vector2(ParseFloat(attributes[0]), 0f)); });
+            typeParser.Add("minHeight", (List<string> attributes) => { return new Profiles.Spacer(new Vector2(0f, ParseFloat(attributes[0]))); });
             typeParser.Add("image", (List<string> attributes) => { return LoadSizedImage(attributes[2], attributes[0], attributes[1]); });
             typeParser.Add("avatar", (List<string> attributes) => { return new AvatarNode(Base64Codec.Decode(attributes[0])); });
             typeParser.Add("lr", (List<string> attributes) => { return new ToggleChildrenNode(); });
@@ -141,7 +141,7 @@ namespace Protocols
         /// </summary>
         /// <param name="arg">arg[0] : the text of the prompt; arg[1-n]: names of the buttons</param>
         /// <param name="translation">if true, arg[0] is treated as a translation id</param>
-        private static ButtonPrompt CreateButtonPrompt(List<string> arg, bool translation = false)
+        private static Profiles.ButtonPrompt CreateButtonPrompt(List<string> arg, bool translation = false)
         {
             var id = arg[0];
             if (translation)
@@ -150,7 +150,7 @@ namespace Protocols
             }
             GameContext.GetCurrent().GetScreenManager();
             var buttons = arg.Skip(1).Select((a) => { return (ControllerState.Button)Enum.Parse(typeof(ControllerState.Button), a); }).ToArray();
-            return new ButtonPrompt(id, buttons);
+            return new Profiles.ButtonPrompt(id, buttons);
         }
 
         /// <param name="path">path of the image</param>
@@ -656,7 +656,7 @@ namespace Protocols
 
                     e.UpdateCallback += (GameTime gameTime, Controller input, bool flag) =>
                     {
-                        if (panel.GetHorizontalSpace() && GameContext.GetCurrent().GetWorldState().A(button, false, true, input))
+                        if (panel.GetHorizontalSpace() && GameContext.GetCurrent().GetWorldState().IsPressed(button, false, true, input))
                         {
                             func?.Invoke(panel);
                         }
@@ -1163,7 +1163,7 @@ namespace Protocols
                         zis.OwnerNode.IsDirty = false;
                         try
                         {
-                            Stream sp = new Kg(createLambda, args[0]);
+                            Stream sp = new DeferredStream(createLambda, args[0]);
                             replay = new ReplayScreen(sp, 1f, null, null);
                             zis.UpdateCallback += (GameTime gameTime, Controller input, bool flag) =>
                             {

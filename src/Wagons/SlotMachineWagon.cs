@@ -203,7 +203,7 @@ namespace Wagons
         }
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
-      // DCq holds actually starts the timer.
+      // IsMaster holds actually starts the timer.
       if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
       {
         if (!q && IsMaster)
@@ -221,7 +221,7 @@ namespace Wagons
       base.ReleaseCargo();
       if (DashObject != null)
       {
-        DashObject.F(false);
+        DashObject.Destroy(false);
         DashObject = null;
       }
     }
@@ -395,8 +395,8 @@ namespace Wagons
 
       public override void Initialize()
       {
-        positionSync = NetSerializers.A<Vector3>(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
-        rotationSync = NetSerializers.A<float>(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
+        positionSync = NetSerializers.CreateSender<Vector3>(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
+        rotationSync = NetSerializers.CreateSender<float>(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
         {
           ((FallingItem) q).position.Z = r;
           ((FallingItem) q).InvalidateMatrix();
@@ -422,7 +422,7 @@ namespace Wagons
         if (this.WorldPosition.Z < 0.0 && this.GetCarriedObject() != null)
         {
           while (q.Input.CanPlaceOnPart(this.GetCarriedObject(), this.WorldPosition, false, false, (Worker) null)) ;
-          this.F(false);
+          this.Destroy(false);
         }
         this.InvalidateMatrix();
       }

@@ -99,7 +99,7 @@ namespace Wagons2
 				((object)entity as CamelCreature).currentState = (CamelCreature.CamelState)value;
 			});
 			bodyAnimation = stateTimer.Sampler();
-			pathSearch = global::Statistics.NetSerializers.A<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
+			pathSearch = global::Statistics.NetSerializers.CreateSender<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
 				return ((object)entity as CamelCreature).followers;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> value) {
 				((object)entity as CamelCreature).followers = value;
@@ -249,7 +249,7 @@ namespace Wagons2
 				case CamelCreature.CamelState.Seek: {
 					// The path goes straight to homePosition with uniform cost and a limit
 					// argument of 1.
-					path = map.Pathfinder.A((Components.SceneObject)this, Position2, homePosition, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
+					path = map.Pathfinder.FindPathWithinLimit((Components.SceneObject)this, Position2, homePosition, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 						return 1f;
 					}, 1, -1, true);
 					if (path == null) {
@@ -307,7 +307,7 @@ namespace Wagons2
 				}
 			}
 			if ((null == path) || ((Scripting.Context)drinkSource == (Scripting.Context)null)) {
-				path = map.Pathfinder.A((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
+				path = map.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					Components.SceneObject node = map.GetNodeOnTile(tile);
 					return ((Scripting.Context)node != (Scripting.Context)null) && ((object)node is Gameplay.Breakable) && ((object)node as Gameplay.Breakable).Bg();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
@@ -402,15 +402,15 @@ namespace Wagons2
 		protected override void OnSpawn () {
 			((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_animal_pickup_camel", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 		}
-		public int GetPriority () {
+		public int GetRenderLayer () {
 			return 10;
 		}
-		public void RenderFront ( Interop2.FrameContext frame ) {
+		public void PlayOpenAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo139);
 			}
 		}
-		public void RenderBack ( Interop2.FrameContext frame ) {
+		public void PlayCloseAnimation ( Interop2.FrameContext frame ) {
 			if ((object)Parent is Gameplay.Worker) {
 				renderState.Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo72);
 			}
