@@ -22,9 +22,9 @@ namespace Callbacks {
 			this.Attach(Strings.GetCurrentLanguage());
 			languageChanged = false;
 		}
-		public override void Attach(UpdateContext context) {
-			base.Attach(context);
-			// The rebuild waits for the next Attach, so the parent screen is not replaced in the
+		public override void Apply(UpdateContext context) {
+			base.Apply(context);
+			// The rebuild waits for the next Apply, so the parent screen is not replaced in the
 			// middle of a selection callback.
 			if (languageChanged) {
 				(Parent as LanguageScreen)?.ReopenLanguage(context);

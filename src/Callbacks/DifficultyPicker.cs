@@ -52,9 +52,9 @@ namespace Callbacks
       q.LoadSavegame(null);
     }
 
-    public override void Attach(Statistics.UpdateContext q)
+    public override void Apply(Statistics.UpdateContext q)
     {
-      base.Attach(q);
+      base.Apply(q);
       // Kids is kept only in endless mode; in any other mode the selection moves one step on, to
       // low.
       if (SelectedValue() != Contracts.Mode.Option4 || !(Parent is LobbyScreen) || (Parent as LobbyScreen).GameMode() == GameEngine.GameMode.EndlessRouge)

@@ -59,9 +59,9 @@ namespace Callbacks
       RefreshSelectedItem();
     }
 
-    public override void Attach(Statistics.UpdateContext q)
+    public override void Apply(Statistics.UpdateContext q)
     {
-      base.Attach(q);
+      base.Apply(q);
       if (!(Parent is Screens.LobbyScreen))
         return;
       Screens.LobbyScreen lobby = Parent as Screens.LobbyScreen;

@@ -416,7 +416,7 @@ namespace Layout
         void Move(Microsoft.Xna.Framework.Vector3 offset);
 
         [System.Runtime.CompilerServices.SpecialName]
-        void SetShape(Components.ColliderManager shape);
+        void Controller(Components.ColliderManager shape);
 
         [System.Runtime.CompilerServices.SpecialName]
         Components.ColliderManager Shape();
