@@ -398,11 +398,6 @@ namespace Layout
         void SetItems(Scripting.RingBuffer<T> items);
     }
 
-    public interface IRenderable : Scripting.IUpdatable
-    {
-        void Draw(Effects.Blueprint target, float delta);
-    }
-
     public interface IMovement : Scripting.IUpdatable
     {
         void Apply(Statistics.UpdateContext input);
@@ -426,7 +421,7 @@ namespace Layout
         void Move(Microsoft.Xna.Framework.Vector3 offset);
 
         [System.Runtime.CompilerServices.SpecialName]
-        void SetShape(Components.ColliderManager shape);
+        void Controller(Components.ColliderManager shape);
 
         [System.Runtime.CompilerServices.SpecialName]
         Components.ColliderManager Shape();
