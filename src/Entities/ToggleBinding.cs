@@ -15,7 +15,7 @@ namespace Entities
 	{
 		public override void Serialize(ref LqBuffer r)
 		{
-			r.A(flagSender, sliderSender, Slot);
+			r.PushAll(flagSender, sliderSender, Slot);
 		}
 
 		public ToggleBinding(Post slider, bool flag)
@@ -37,7 +37,7 @@ namespace Entities
 				// Runs only when IsMaster is set and a slider is present.
 				slider.D(flag);
 			}
-			F(false);
+			Destroy(false);
 		}
 
 		public override void Initialize()

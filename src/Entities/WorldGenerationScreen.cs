@@ -169,7 +169,7 @@ namespace Entities
                 ScreenManager.AddScreen(gameplayScreen);
                 if (!string.IsNullOrEmpty(savedGame.Item1) && loadOptions.LoadedVersion >= 3)
                 {
-                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().Find(savedGame.Item1);
+                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().HasFlag(savedGame.Item1);
                 }
 
                 saveManager.CommitSave(loadOptions, savedGame.Item1);
@@ -234,7 +234,7 @@ namespace Entities
                 GameTime gameTime = new GameTime();
                 for (int i = 0; i < 3; i++)
                 {
-                    session.GetEntityManager().Update(gameTime, gameTime);
+                    session.GetEntityManager().Present(gameTime, gameTime);
                     session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
                     session.GetSystem<EntityUpdater>().Present(gameTime, gameTime);
                     session.GetSystem<SaveManager>().Present(gameTime, gameTime);

@@ -28,7 +28,7 @@ namespace Gameplay
 
         public ThrownItem(Vector3 start, float speed, Components.SceneObject owner)
             :base(true, 0f, 0.2f, 0f, null, Callbacks.Priority.High, Scripting.Switch.On) {
-            renderState = ((Components.SceneObject)this).GetPrimaryService().A("Crate_1");
+            renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Crate_1");
             renderState.SetLooping(false);
             SetPosition(new Vector3(0.25f));
 
@@ -74,7 +74,7 @@ namespace Gameplay
 
                     if (((Components.SceneObject)worker).CanAcceptItem(context.Input))
                     {
-                        var impact = new Microsoft.Xna.Framework.Vector3(hit.J().X, hit.J().Y, 0f);
+                        var impact = new Microsoft.Xna.Framework.Vector3(hit.WorldPosition.X, hit.WorldPosition.Y, 0f);
                         A(new Effects.ModelExplosion(worker.RenderState.c(), impact, hit.D(), hit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
 
                         F(false);
@@ -91,7 +91,7 @@ namespace Gameplay
             // afterwards.
             if (LifeTimer.IsExpired || WorldPosition .Z <= 0 )
             {
-                F(false);
+                Destroy(false);
             }
 
             Move(context);

@@ -408,7 +408,7 @@ namespace Profiles
         /// </summary>
         public void AddCharacter(GameModeBase q, bool r = false)
         {
-            GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+            GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
             Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
             ((SceneNode)q).Position2 = startPoint;
             if (!GameContext.GetCurrent().GetDebugMode())
@@ -417,7 +417,7 @@ namespace Profiles
             }
             q.ac();
             this.session.Add(q);
-            GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.S(), 10f, 0f);
+            GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
             {
                 this.SpawnPlayers();
@@ -469,7 +469,7 @@ namespace Profiles
             // With no map, no map parts, or an empty tile at (0,0), the zoom grows with the fourth
             // power of FadeAlpha. For example, 0.5 gives 0.0625 × 60 = 3.75. Once terrain is present the
             // zoom is 0.
-            if (this.map == null || this.map.GetMapParts().a() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
+            if (this.map == null || this.map.GetMapParts().GetCount() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
             {
                 GameContext.GetCurrent().GetViewManager().ZoomLevel = totalSeconds * totalSeconds * totalSeconds * totalSeconds * 60f;
             }
@@ -646,7 +646,7 @@ namespace Profiles
             // point as AddCharacter uses.
             if (this.joinCode != string.Empty && currentMode != null && !(currentMode is LobbyScreen))
             {
-                GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
                 currentMode.F(false);
                 currentMode = new LobbyJoiner(this.joinCode);
@@ -815,7 +815,7 @@ namespace Profiles
 
         public override void Draw(RenderTarget2D q, BlueprintRenderer r, GameTime s)
         {
-            GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+            GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
             this.ScreenManager.PendingFrames = (this.session.GetSystem<SceneRenderer>().NoCameras ? 2 : 0);
             this.session.Draw(q, r, s);
         }
@@ -856,7 +856,7 @@ namespace Profiles
         /// </summary>
         public static void SpawnTerrain(TrackMap q, bool r, bool s)
         {
-            if (!GameplayScreen.IsSettingEnabled() || q == null || q.GetMapParts().a() != 0)
+            if (!GameplayScreen.IsSettingEnabled() || q == null || q.GetMapParts().GetCount() != 0)
             {
                 return;
             }
@@ -872,15 +872,15 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
-                    if (GameContext.GetCurrent().GetMenuController().Bsz.Contains(Kind.Option6))
+                    if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option6))
                     {
                         return;
                     }
-                    gridLayout.A(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
+                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                         return;
                     }
                     break;
@@ -913,11 +913,11 @@ namespace Profiles
                     GridBoard gridBoard = new GridBoard();
                     // Every cell of the winter board is prepared before the board is wrapped in a
                     // TileMap.
-                    for (int i = 0; i < gridBoard.D(); i++)
+                    for (int i = 0; i < gridBoard.Width(); i++)
                     {
-                        for (int j = 0; j < gridBoard.D(); j++)
+                        for (int j = 0; j < gridBoard.Height(); j++)
                         {
-                            gridBoard.B(i, j).aV();
+                            gridBoard.TileAt(i, j).aV();
                         }
                     }
                     Screens.TileMap part4 = new Screens.TileMap(0, new PlayLevel(gridBoard, Kind.Option1), (Screens.TileMap)null, 10);

@@ -7,7 +7,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	private const float AltitudeRate = -1f;
 
 	public override void Serialize(ref Callbacks.LqBuffer buffer){
-		buffer.PushAll(flavorSignal, UpdateSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)BaseSignal);
+		buffer.PushAll(flavorSignal, UpdateSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
 	}
 	private Microsoft.Xna.Framework.Vector3 balloonOffset;
 	
@@ -55,7 +55,7 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 				return (entity as Balloon).altitude;
 			}, delegate(Scripting.Context entity, float value){
 				(entity as Balloon).altitude = value;
-			}, delegate{
+			}, delegate(){
 				return false;
 			});
 		flavorSignal = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, delegate(Scripting.Context entity){

@@ -102,11 +102,11 @@ namespace Game.Terrain
 		public ExplodingProjectile()
 			: base(false, Priority.Medium, Switch.On)
 		{
-			renderState = GetPrimaryService().A("Projectile_1");
+			renderState = GetPrimaryService().LoadModel("Projectile_1");
 			Cooldown = new Countdown(GetRadius(), Priority.Medium, null, false);
 			Emitter = new Contracts.ParticleEmitter(null, 0.2f);
 			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BQx);
-			Emitter.Scale(Vector3.One * 0.3f);
+			Emitter.Scale = Vector3.One * 0.3f;
 			Emitter.lifeFunc = ((Loader q) => 0.4f + 0.4f * (float)q.NextDouble());
 			Emitter.sizeFunc = ((Loader q) => Vector3.One * 0.2f);
 		}
@@ -180,7 +180,7 @@ namespace Game.Terrain
 			{
 				SceneObject cka = item2.First;
 				Vector3 ckB = item2.Second;
-				AddChild(new ModelExplosion(cka.RenderState.c(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(cka.RenderState.GetMesh(), ckB, cka.Velocity(), cka.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			OnSplash?.Invoke(list2.Select((Pair<SceneObject, Vector3> q) => q.First).ToList());
 		}
@@ -216,14 +216,14 @@ namespace Game.Terrain
 				{
 					base.HasPendingOverride = false;
 				}
-				if (!Emitter.IsActive())
+				if (!Emitter.IsActive)
 				{
 					Emitter.Restart();
 					// The frame a dead emitter restarts, it skips the position and particle
 					// update.
 					return;
 				}
-				Emitter.Position(GetTargetPoint());
+				Emitter.Position = GetTargetPoint();
 				Emitter.Update(q, true);
 			}
 			else
@@ -243,7 +243,7 @@ namespace Game.Terrain
 
 		public void Draw(Blueprint q, float r)
 		{
-			if (Emitter.IsActive() && !IsReady())
+			if (Emitter.IsActive && !IsReady())
 			{
 				Vector3 vector = WorldPosition;
 				Vector3 position = GameContext.GetCurrent().GetViewManager().I().d(vector);
