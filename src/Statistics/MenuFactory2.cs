@@ -86,7 +86,7 @@ namespace Statistics {
 		public static StackPanel CreateNumberPicker(string label, int min, int max, Action<int> onChange) {
 			return (StackPanel)NodeBuilder.CreateStyled(null, null, null, PanelColor, null, null, null, null, null, null)
 				.WithStyle(new TextLabel(label, false), new Vector4(BorderWidth), new Vector4(0f, 0f, 0f, BorderWidth), null, null, null, null, null, null, null, null, false)
-				.A(new NumberSlider(min, max), null, null, null, null, null, null, null, null, onChange)
+				.WithStyle(new NumberSlider(min, max), null, null, null, null, null, null, null, null, onChange)
 				.WithStyle(new Profiles.Spacer(new Vector2(0.3f, 0f)), null, null, null, null, null, null, null, null);
 		}
 
@@ -98,7 +98,7 @@ namespace Statistics {
 			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
-				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
+				.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			// An explicit controller wins; otherwise the dialog listens to the parent's active
 			// input, and to none if there is no parent.
@@ -128,7 +128,7 @@ namespace Statistics {
 			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
-				.A(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
@@ -149,7 +149,7 @@ namespace Statistics {
 			parent?.ScreenManager.HideScreen(parent);
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
-				.A(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), OverlayColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), OverlayColor, null, null, null, null, null, null, null, false)
 				.WithStyle(item, null, null, null, null, null, null, null, null)
 				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
@@ -251,7 +251,7 @@ namespace Statistics {
 		public static OptInPanel CreateMenuPopup(string title, StackPanel content, bool withBackButton = true) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
-				.A(content, null, null, OverlayColor, null, true, true, null, null, null, 0.4f, null, null);
+				.WithStyle(content, null, null, OverlayColor, null, true, true, null, null, null, 0.4f, null, null);
 			OptInPanel popup = new OptInPanel((StackPanel)body.WithStyle(withBackButton ? BuildSelectBackMenu() : BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null));
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)popup);
 			return popup;
@@ -276,7 +276,7 @@ namespace Statistics {
 			StackPanel body = (StackPanel)NodeBuilder.Create()
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(content, null, null, null, null, null, null, null, null)
-				.A(BuildAcceptRejectMenu(acceptButton, rejectButton), null, null, null, null, null, null, null, null, null, null, null, null)
+				.WithStyle(BuildAcceptRejectMenu(acceptButton, rejectButton), null, null, null, null, null, null, null, null, null, null, null, null)
 				.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 					prompt => {
 						prompt.MarkRootDirty();
@@ -299,7 +299,7 @@ namespace Statistics {
 			StackPanel body = (StackPanel)NodeBuilder.Create()
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(content, null, null, null, null, null, null, null, null)
-				.A(BuildAcceptMenu(button), null, null, null, null, null, null, null, null, null, null, null, null)
+				.WithStyle(BuildAcceptMenu(button), null, null, null, null, null, null, null, null, null, null, null, null)
 				.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 					prompt => {
 						prompt.MarkRootDirty();
@@ -317,7 +317,7 @@ namespace Statistics {
 		public static IScreen CreateConfirmedActionDialog(string title, string message, string confirmTitle, string confirmMessage, Action onConfirm) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
-				.A(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, false)
+				.WithStyle(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, false)
 				.A(BuildBackMenu(Strings.Instance.BtnBack), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(false), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
@@ -340,7 +340,7 @@ namespace Statistics {
 		public static OptInPanel CreateInfoDialog(string title, string message, Action onSelected, bool negative = false) {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
-				.A(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
+				.WithStyle(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
 				.A(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
@@ -372,7 +372,7 @@ namespace Statistics {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
 				.WithStyle(content, new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null)
-				.A(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
 					prompt.MarkRootDirty();
@@ -392,7 +392,7 @@ namespace Statistics {
 		public static StackPanel CreateStaticLabel(string title, string message, bool negative = false) {
 			return (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
-				.A(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
+				.WithStyle(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
 				.A((StackPanel)NodeBuilder.Create(), null, null, null, null, true, true, null, null, null, null, null, null);
 		}
 
