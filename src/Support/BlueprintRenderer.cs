@@ -1187,7 +1187,7 @@ namespace Support
             List<ISceneItem> visObjects = new List<ISceneItem>();
             GameSession lastSession = GameContext.GetCurrent().GetEntities().Last<GameSession>();
             AreaQuery frustum = this.Camera.GetWorldBounds();
-            lastSession.GetSpatialIndex().Query(delegate(IEntity entity)
+            lastSession.GetSelector().Filter(delegate(IEntity entity)
                                      {
                                          ISceneItem item;
                                          if (ObjectLookup.TryCast<ISceneItem, IEntity>(entity, out item))
