@@ -46,7 +46,7 @@ namespace Effects {
       float height = renderer.ViewportHeight;
       float textScale = 0.00015f * width;
       overlay.GetSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend); // draw text
-      Vector2 promptSize = Resources.GetFont().MeasureString(helpPrompt.Name) * textScale;
+      Vector2 promptSize = Protocols.GameContext.GetCurrent().GetScreenManager().Font().MeasureString(helpPrompt.Name) * textScale;
       overlay.DrawRichText2D(helpPrompt.Name, helpPrompt.GetShapesAt(gameTime), new Vector2(width - promptSize.Y * 1.2f, height - promptSize.Y * 2), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().GetFont(), textScale, Color.White, Axis.Option2);
       overlay.GetSpriteBatch().End();
     }

@@ -114,9 +114,9 @@ namespace Effects
       foreach(char character in text) {
         if(character == '\n') {
           if(lineCount == 0 && side == Contracts.Axis.Option2) {
-            shapes.Add(Resources.GetAnimation("PointerRight"));
+            shapes.Add(Protocols.GameContext.GetCurrent().GetScreenManager().FindNode("PointerRight"));
           } else {
-            shapes.Add(Resources.GetAnimation("PointerEmpty"));
+            shapes.Add(Protocols.GameContext.GetCurrent().GetScreenManager().FindNode("PointerEmpty"));
           }
           lineCount++;
         } else if(timeline != null && "@".Contains(character)) {
@@ -127,11 +127,11 @@ namespace Effects
       if(side == Contracts.Axis.Option0) {
         text = text.Replace("\n", "\n\uE002 ");
         text = "\uE002 " + text;
-        shapes.Insert(0, Resources.GetAnimation("PointerLeft"));
+        shapes.Insert(0, Protocols.GameContext.GetCurrent().GetScreenManager().FindNode("PointerLeft"));
       } else {
         text = text.Replace("\n", " \uE002\n");
         text += " \uE002";
-        shapes.Add(Resources.GetAnimation("PointerEmpty"));
+        shapes.Add(Protocols.GameContext.GetCurrent().GetScreenManager().FindNode("PointerEmpty"));
       }
       timeline = new Discord.ShapeTimeline(text, shapes);
       isAligned = true;
@@ -227,8 +227,8 @@ namespace Effects
         DrawBackdrop(renderer);
       }
 
-      overlay.DrawRichText2D(timeline.Name, timeline.GetShapesAt(gameTime), position, Vector2.Zero, Resources.GetFont(), textScale, Color.White, alignment);
-      Vector2 promptSize = Resources.GetFont().MeasureString(continuePrompt.Name) * textScale;
+      overlay.DrawRichText2D(timeline.Name, timeline.GetShapesAt(gameTime), position, Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), textScale, Color.White, alignment);
+      Vector2 promptSize = Protocols.GameContext.GetCurrent().GetScreenManager().Font().MeasureString(continuePrompt.Name) * textScale;
       overlay.DrawRichText2D(continuePrompt.Name, continuePrompt.GetShapesAt(gameTime), new Vector2(renderer.ViewportWidth - promptSize.Y * 1.2f, renderer.ViewportHeight - promptSize.Y * 2), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().GetFont(), textScale, Color.White, Contracts.Axis.Option2);
 			overlay.GetSpriteBatch().End();
     }
