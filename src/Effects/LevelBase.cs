@@ -77,7 +77,7 @@ namespace Effects
 
         protected bool WeatherTriggered;
 
-        protected EntityFilter<TerrainEntity> Effects;
+        protected EntityFilter<Tool> Effects;
 
         protected SaveCode GameMode;
 
@@ -349,7 +349,7 @@ namespace Effects
         protected override void CreateEffects()
         {
             base.CreateEffects();
-            this.Effects = this.CreateFilter<TerrainEntity>(false);
+            this.Effects = this.CreateFilter<Tool>(false);
         }
 
         protected override void OnStart(bool isStarting)
@@ -1053,7 +1053,7 @@ namespace Effects
                 // the first Breakable effect, and the result is null when there is none.
                 Func<EnergyShield> shieldSource = () =>
                 {
-                    TerrainEntity effect = this.Effects.Items.FirstOrDefault(candidate => candidate is Breakable);
+                    Tool effect = this.Effects.Items.FirstOrDefault(candidate => candidate is Breakable);
                     if (effect != null)
                     {
                         return effect.FindChild<EnergyShield>();

@@ -1286,7 +1286,7 @@ namespace Effects
             // last frame go out first.
             this.FlushPendingChanges();
             float num = this.GetBrakeEffort();
-            if (Ability.ContainsAbility<nZ>())
+            if (Ability.ContainsAbility<Screens.SpeedBoost>())
             {
                 // This ability forces the effort to zero, but the forward push when track runs out
                 // still applies at least 0.7.

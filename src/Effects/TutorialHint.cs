@@ -14,7 +14,7 @@ namespace Effects
 	/// </summary>
 	public class TutorialHint : Profiles.RenderPass
 	{
-		public static Microsoft.Xna.Framework.Color BackdropColor = Support.ColorHelper.WithAlpha(Microsoft.Xna.Framework.Color.Black, 0.6f);
+		public static Microsoft.Xna.Framework.Color BackdropColor = Microsoft.Xna.Framework.Color.Black * 0.6f;
 		private Microsoft.Xna.Framework.Vector2 anchor;
     private System.Func<Microsoft.Xna.Framework.Vector2> anchorSource;
 		private Microsoft.Xna.Framework.Vector2 textOffset;

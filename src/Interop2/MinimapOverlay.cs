@@ -44,7 +44,7 @@ namespace Interop2
 
 		private EntityFilter<CompassWagon> compassWagons;
 
-		private EntityFilter<Resource> resources;
+		private EntityFilter<Game.Terrain.MaterialBlock> resources;
 
 		private float lastColumn;
 
@@ -89,9 +89,9 @@ namespace Interop2
 			}
 			levels = e<LevelBase>(false);
 			levels.Refresh();
-			compassWagons = e<CompassWagon>(false);
+			compassWagons = CreateFilter<CompassWagon>(false);
 			compassWagons.Refresh();
-			resources = e<Resource>(false);
+			resources = CreateFilter<Game.Terrain.MaterialBlock>(false);
 			resources.Refresh();
 			texture = new Microsoft.Xna.Framework.Graphics.Texture2D(GameContext.GetCurrent().GetGraphicsDevice(), 36, 20);
 			pixels = (Microsoft.Xna.Framework.Color*)(void*)global::System.Runtime.InteropServices.Marshal.AllocHGlobal(sizeof(Microsoft.Xna.Framework.Color) * texture.Width * texture.Height);
@@ -356,7 +356,7 @@ namespace Interop2
 			overlay.GetSpriteBatch().DrawStretched(texture, new Microsoft.Xna.Framework.Vector2(offset, 0f), new Microsoft.Xna.Framework.Vector2(35f, texture.Height), new Microsoft.Xna.Framework.Vector2(left, top), panel.ArrangedSize, Microsoft.Xna.Framework.Color.White, 0f);
 			if (tenderOffScreen)
 			{
-				foreach (Resource resource in resources.Items)
+				foreach (Game.Terrain.MaterialBlock resource in resources.Items)
 				{
 					// Resources held by a worker are skipped; the worker's own dot stands for
 					// them.
