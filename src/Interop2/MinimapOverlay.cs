@@ -40,7 +40,7 @@ namespace Interop2
 
 		private FadeTransition transition;
 
-		private EntityFilter<LevelBase> levels;
+		private EntityFilter<Effects.LevelBase> levels;
 
 		private EntityFilter<CompassWagon> compassWagons;
 
@@ -87,7 +87,7 @@ namespace Interop2
 				F(false);
 				return;
 			}
-			levels = e<LevelBase>(false);
+			levels = CreateFilter<Effects.LevelBase>(false);
 			levels.Refresh();
 			compassWagons = CreateFilter<CompassWagon>(false);
 			compassWagons.Refresh();
