@@ -275,7 +275,7 @@ namespace Effects
                         // are.
                         foreach (var r3 in cursors)
                         {
-                            r3.A(Vector3.Zero);
+                            r3.CursorPosition = Vector3.Zero;
                         }
 
                         break;
@@ -369,12 +369,12 @@ namespace Effects
                         stepTimers[r].Update(gameTime);
                         if (!stepDone[r])
                         {
-                            cursors[r].A(trackMap.GetUnits()[r].WorldPosition + cursorOffset);
-                            cursors[r].A(Callbacks.ControllerState.Button.Dash);
+                            cursors[r].CursorPosition = trackMap.GetUnits()[r].WorldPosition + cursorOffset;
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.Dash;
                         }
                         else
                         {
-                            cursors[r].A(Vector3.Zero);
+                            cursors[r].CursorPosition = Vector3.Zero;
                         }
                     }
                     // Advancing needs every player to have dashed and every player's 1 s timer to
@@ -391,15 +391,15 @@ namespace Effects
                         // Otherwise it points back to the barrel and re-arms it.
                         if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Barrel)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(trackMap.GetTileWorldPos(treeCells[r].X + playerOffsets[r].X, treeCells[r].Y + playerOffsets[r].Y));
+                            cursors[r].CursorPosition = trackMap.GetTileWorldPos(treeCells[r].X + playerOffsets[r].X, treeCells[r].Y + playerOffsets[r].Y);
                         }
                         else
                         {
                             barrels[r].at();
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(barrels[r].WorldPosition);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                            cursors[r].CursorPosition = barrels[r].WorldPosition;
                         }
                         // Done only when the held barrel reports cib. Merely picking it up is not
                         // enough.
@@ -418,18 +418,18 @@ namespace Effects
                     {
                         if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Rock)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
                             // Unlike the wood step, this always uses player 0's iron cell plus
                             // this player's offset. It matches only when every zone's search found
                             // the same relative cell.
-                            cursors[r].A(trackMap.GetTileWorldPos(ironCells[0].X + playerOffsets[r].X, ironCells[0].Y + playerOffsets[r].Y));
+                            cursors[r].CursorPosition = trackMap.GetTileWorldPos(ironCells[0].X + playerOffsets[r].X, ironCells[0].Y + playerOffsets[r].Y);
                         }
                         else
                         {
                             rocks[r].at();
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(rocks[r].WorldPosition);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                            cursors[r].CursorPosition = rocks[r].WorldPosition;
                         }
                         if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Rock && ((Gameplay.Rock)trackMap.GetUnits()[r].GetLayer()).cib)
                         {
@@ -448,30 +448,30 @@ namespace Effects
                     {
                         if (craftedTracks[r] == null)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
-                            cursors[r].A(boxWagons[r].WorldPosition);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
+                            cursors[r].CursorPosition = boxWagons[r].WorldPosition;
                         }
                         else if (craftingWagons[r].NextSlot() != null)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(craftingWagons[r].WorldPosition);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                            cursors[r].CursorPosition = craftingWagons[r].WorldPosition;
                         }
                         else
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(craftedTracks[r].WorldPosition);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                            cursors[r].CursorPosition = craftedTracks[r].WorldPosition;
                         }
                         if (craftingWagons[r].NextSlot() != null)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                             // The crafted piece is remembered when it appears, so later frames can
                             // point at it even after the wagon slot empties.
                             craftedTracks[r] = (global::Game.Terrain.TrackPiece)craftingWagons[r].NextSlot();
                         }
                         if (trackMap.GetUnits()[r].GetLayer() != null && trackMap.GetUnits()[r].GetLayer() is global::Game.Terrain.TrackPiece)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(trackMap.GetTileWorldPos(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y));
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                            cursors[r].CursorPosition = trackMap.GetTileWorldPos(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y);
                         }
                         var placed = trackMap.GetTrackAt((Discord.GridPoint2)PairFactory.Create(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y));
                         if (placed is global::Game.Terrain.TrackPiece)
@@ -480,7 +480,7 @@ namespace Effects
                             // Placed track is made non-selectable so players cannot pick it back
                             // up and undo the step.
                             placed.Selectable = false;
-                            cursors[r].A(Vector3.Zero);
+                            cursors[r].CursorPosition = Vector3.Zero;
                         }
                     }
                     if (stepDone.All((bool done) => done))
@@ -491,7 +491,7 @@ namespace Effects
                 case TutorialController.TutorialStep.PlaceBridge:
                     for (int r = 0; r < playerCount; r++)
                     {
-                        cursors[r].A(trackMap.GetTileCenter(Offset(trackCells[1], r)));
+                        cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(trackCells[1], r));
                         if (craftingWagons[r].NextSlot() != null)
                         {
                             craftedTracks[r] = (global::Game.Terrain.TrackPiece)craftingWagons[r].NextSlot();
@@ -501,26 +501,26 @@ namespace Effects
                         // HasWoodSource.
                         if (v is global::Game.Terrain.MaterialBlock block && (int)block.GetKind() == 0)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                         }
                         else
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                         }
                         var w = trackMap.GetNodeOnTile(Offset(trackCells[1], r));
                         // The bridge hints apply only after a support stands on the second track
                         // cell. Until then the player is only kept supplied with wood.
                         if (w is global::Game.Terrain.BridgeSupport)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             if (craftedTracks[r] == null)
                             {
-                                cursors[r].A(boxWagons[r].WorldPosition);
+                                cursors[r].CursorPosition = boxWagons[r].WorldPosition;
                             }
                             else
                             {
-                                cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                                cursors[r].A(craftedTracks[r].WorldPosition);
+                                cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                                cursors[r].CursorPosition = craftedTracks[r].WorldPosition;
                             }
                             // A new tree is planted only if the player has no crafted piece, the
                             // wagon is idle, no wood is left anywhere and the player is not done.
@@ -538,15 +538,15 @@ namespace Effects
                             }
                             if (trackMap.GetUnits()[r].GetLayer() is global::Game.Terrain.TrackPiece)
                             {
-                                cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                                cursors[r].A(trackMap.GetTileCenter(Offset(trackCells[1], r)));
+                                cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                                cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(trackCells[1], r));
                             }
                             var rb = trackMap.GetTrackAt(Offset(trackCells[1], r));
                             // Once done, the player stays done even if the track is later removed
                             // from the cell.
                             if (rb != null || stepDone[r] == true)
                             {
-                                cursors[r].A(Vector3.Zero);
+                                cursors[r].CursorPosition = Vector3.Zero;
                                 stepDone[r] = true;
                                 if (rb != null)
                                 {
@@ -570,8 +570,8 @@ namespace Effects
                 case TutorialController.TutorialStep.FillBucket:
                     for (int r = 0; r < playerCount; r++)
                     {
-                        cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                        cursors[r].A(breakables[r].WorldPosition);
+                        cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                        cursors[r].CursorPosition = breakables[r].WorldPosition;
                         bool v = false;
                         // Checks column 8, rows 0 to 3, plus (9,4) and (10,4) in the player's zone
                         // for any bridge support. If there is none and no wood, a tree is
@@ -597,9 +597,9 @@ namespace Effects
                         }
                         if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Breakable)
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(trackMap.GetTileCenter(Offset(breakableTargetCell, r)));
+                            cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(breakableTargetCell, r));
                         }
                         // Done as soon as the breakable reports Bg. Where it is then carried is
                         // not checked here.
@@ -617,45 +617,45 @@ namespace Effects
                     for (int r = 0; r < playerCount; r++)
                     {
                         var v = (Wagons.OverheatingWagon)Workers[r].GetWagonList()[0];
-                        cursors[r].A(Callbacks.ControllerState.Button.None);
+                        cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                         cursors[r].AnimateSecondary = false;
-                        cursors[r].A(v.WorldPosition);
+                        cursors[r].CursorPosition = v.WorldPosition;
                         // The hint chain runs in order: fetch the bucket, then fill it at the
                         // target cell, then pour it on the first needy wagon in slots 0, 2, 3.
                         // Slot 1 gets no pointer, but it still counts toward completion below.
                         if (stepDone[r])
                         {
-                            cursors[r].A(Vector3.Zero);
+                            cursors[r].CursorPosition = Vector3.Zero;
                         }
                         else if (!(trackMap.GetUnits()[r].GetLayer() is Gameplay.Breakable))
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.MainAction);
-                            cursors[r].A(breakables[r].WorldPosition);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
+                            cursors[r].CursorPosition = breakables[r].WorldPosition;
                             breakables[r].at();
                         }
                         else if (!breakables[r].Bg())
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(trackMap.GetTileCenter(Offset(breakableTargetCell, r)));
+                            cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(breakableTargetCell, r));
                         }
                         else if (Workers[r].GetWagonList()[0].B())
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(Workers[r].GetWagonList()[0].WorldPosition);
+                            cursors[r].CursorPosition = Workers[r].GetWagonList()[0].WorldPosition;
                         }
                         else if (Workers[r].GetWagonList()[2].B())
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(Workers[r].GetWagonList()[2].WorldPosition);
+                            cursors[r].CursorPosition = Workers[r].GetWagonList()[2].WorldPosition;
                         }
                         else if (Workers[r].GetWagonList()[3].B())
                         {
-                            cursors[r].A(Callbacks.ControllerState.Button.None);
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
-                            cursors[r].A(Workers[r].GetWagonList()[3].WorldPosition);
+                            cursors[r].CursorPosition = Workers[r].GetWagonList()[3].WorldPosition;
                         }
                         // Done only while no wagon reports B. Otherwise done is cleared again and
                         // the waiting bubble is hidden, so this step can fall back.
@@ -689,12 +689,12 @@ namespace Effects
                         // No prompt is shown while an emote effect is already playing.
                         if (!stepDone[r] && trackMap.GetUnits()[r].emoteEffect == null)
                         {
-                            cursors[r].A(trackMap.GetUnits()[r].WorldPosition + cursorOffset);
-                            cursors[r].A(Callbacks.ControllerState.Button.EmojiTrigger);
+                            cursors[r].CursorPosition = trackMap.GetUnits()[r].WorldPosition + cursorOffset;
+                            cursors[r].PressedButton = Callbacks.ControllerState.Button.EmojiTrigger;
                         }
                         else
                         {
-                            cursors[r].A(Vector3.Zero);
+                            cursors[r].CursorPosition = Vector3.Zero;
                         }
                         stepTimers[r].Update(gameTime);
                     }
@@ -757,7 +757,7 @@ namespace Effects
                 // frame.
                 if (stepDone[s])
                 {
-                    cursors[s].A(Vector3.Zero);
+                    cursors[s].CursorPosition = Vector3.Zero;
                 }
                 bubbleTimers[s].Update(q);
             }

@@ -12,7 +12,7 @@ namespace Protocols
 	/// </summary>
 	internal class PointerCursor
 	{
-		private Entry pointerSprite = GameContext.GetCurrent().GetScreenManager().B("Pointer/Pointer");
+		private Entry pointerSprite = GameContext.GetCurrent().GetScreenManager().LoadSettings("Pointer/Pointer");
 
 		private Countdown bobTimer = new Countdown(0.5f, Priority.Low, null, false);
 
@@ -60,7 +60,7 @@ namespace Protocols
 					{
 						num = ((frameIndex < 4) ? 0 : 1);
 					}
-					Entry q2 = controller.GetButtonBinding(PressedButton).A(num);
+					Entry q2 = controller.GetButtonBinding(PressedButton).GetFrame(num);
 					q.DrawSpriteWorld(q2, CursorPosition + ButtonOffset, 0.01f, 1f, Flags2.Option1);
 				}
 				// Sine over the remaining fraction gives a Z offset from -0.1 up to +0.1 and back
