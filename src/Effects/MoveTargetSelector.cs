@@ -79,7 +79,7 @@ namespace Effects {
 
             while (queue.GetCount() > 0) {
                 var current = queue.Dequeue();
-                var cell = new GridPoint2(current.Y, current.Z);
+                var cell = new GridPoint2(current.Second, current.Third);
                 // check collision
                 if (cell.X < 0 ||
                     cell.Y < 0 ||
@@ -87,7 +87,7 @@ namespace Effects {
                     cell.Y >= map.GetHeight() ||
                     distances[cell.X, cell.Y] > 0)
                     continue;
-                distances[cell.X, cell.Y] = current.X;
+                distances[cell.X, cell.Y] = current.First;
                 var tile = map.tiles[cell.X, cell.Y];
                 // Crater and terrain tiles are recorded and expanded like open ground.
                 if (tile is CraterTile || tile is TerrainTile) {
@@ -112,7 +112,7 @@ namespace Effects {
                 }
                 // Neighbours are queued one step further; off-map or already visited cells are
                 // dropped when dequeued.
-                var value = current.X + 1;
+                var value = current.First + 1;
                 var kf = cell + new GridPoint2(0, 1);
                 queue.Enqueue(PairFactory.Create(value, kf.X, kf.Y));
                 kf = cell + new GridPoint2(0, -1);
