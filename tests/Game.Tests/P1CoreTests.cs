@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using Contracts;
+using Effects;
 using Protocols;
 using Xunit;
 
@@ -48,6 +50,21 @@ namespace Game.Tests
 			Assert.Equal((Scalar)7f, values.Combine());
 			Assert.Equal(Scalar.Identity(), new List<Scalar>().Combine());
 			Assert.Equal((Scalar)5f, values.Total());
+		}
+	
+		[Fact]
+		public void SearchStepsLeaveThePriorityQueueShortestFirstThenByCell()
+		{
+			PriorityQueue<CountdownSnapshot<int, int, int>> queue = new PriorityQueue<CountdownSnapshot<int, int, int>>();
+			queue.Enqueue(PairFactory.Create(3, 0, 0));
+			queue.Enqueue(PairFactory.Create(1, 5, 2));
+			queue.Enqueue(PairFactory.Create(2, 1, 1));
+			queue.Enqueue(PairFactory.Create(1, 4, 9));
+			Assert.Equal(PairFactory.Create(1, 4, 9), queue.Dequeue());
+			Assert.Equal(PairFactory.Create(1, 5, 2), queue.Dequeue());
+			Assert.Equal(2, queue.Dequeue().First);
+			Assert.Equal(3, queue.Dequeue().First);
+			Assert.Equal(0, queue.GetCount());
 		}
 	}
 }
