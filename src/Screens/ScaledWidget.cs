@@ -23,12 +23,12 @@ namespace Screens
 		/// <summary>
 		/// The scale accessors read and write Position2, and setting it lays the labels out again.
 		/// </summary>
-		public override Vector3 GetScale()
+		public override Vector3 Position()
 		{
 			return base.Position2;
 		}
 
-		public override void SetScale(Vector3 value)
+		public override void SetPosition(Vector3 value)
 		{
 			base.Position2 = value;
 			OnBehaviorDetached(this);
