@@ -34,7 +34,7 @@ namespace Screens
 		/// Shows the forward force, plus the step to the next force when any input worker is a
 		/// projection source.
 		/// </summary>
-		public override void Attach(UpdateContext q)
+		public override void Apply(UpdateContext q)
 		{
 			if (GetTarget() == null)
 			{

@@ -104,7 +104,7 @@ namespace Screens
 			FinishAction();
 		}
 
-		public override void Attach(UpdateContext q)
+		public override void Apply(UpdateContext q)
 		{
 			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired())
 			{
