@@ -138,9 +138,9 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		return strength * GameContext.GetCurrent().GetViewManager().I().R();
 	}
 
-	protected override void M()
+	protected override void OnAttached()
 	{
-		base.M();
+		base.OnAttached();
 		spawnTimer.Start();
 	}
 
