@@ -24,7 +24,7 @@ namespace Screens
 
 		public CountdownDisplay() : base(false, Priority.Medium, Switch.Off)
 		{
-			this.model = global::Protocols.GameContext.GetCurrent().GetScreenManager().A("Numbers_1");
+			this.model = global::Protocols.GameContext.GetCurrent().GetScreenManager().FindAsset("Numbers_1");
 			this.model.Play(AnimationData.Type.Countdown);
 			this.model.SetLooping(false);
 			((SceneNode)this).SetPosition(new Vector3(2f, 2f, 2f));

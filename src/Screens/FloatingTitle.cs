@@ -62,16 +62,16 @@ namespace Screens
 			}
 			if (localized)
 			{
-				Sprite = Protocols.GameContext.GetCurrent().GetScreenManager().A(key + "_" + language + suffix);
+				Sprite = Protocols.GameContext.GetCurrent().GetScreenManager().FindAsset(key + "_" + language + suffix);
 			}
 			else
 			{
-				Sprite = Protocols.GameContext.GetCurrent().GetScreenManager().A(key + suffix);
+				Sprite = Protocols.GameContext.GetCurrent().GetScreenManager().FindAsset(key + suffix);
 			}
 			// A sprite that is not found falls back to the "_en" name, even for unlocalized keys.
 			if (Sprite == null)
 			{
-				Sprite = Protocols.GameContext.GetCurrent().GetScreenManager().A(key + "_en" + suffix);
+				Sprite = Protocols.GameContext.GetCurrent().GetScreenManager().FindAsset(key + "_en" + suffix);
 			}
 			pulse.Start();
 		}

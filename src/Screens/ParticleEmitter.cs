@@ -96,7 +96,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 	public ParticleEmitter(string settingsId)
 		: base(Switch.Off)
 	{
-		settings = GameContext.GetCurrent().GetScreenManager().A(settingsId, (string)null) as EmitterSettings;
+		settings = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(settingsId, (string)null) as EmitterSettings;
 		SetValid(true);
 		particles = new ParticleState[settings.MaxParticles];
 	}
@@ -104,7 +104,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 	public void A(BinaryReader reader)
 	{
 		string text = reader.ReadString();
-		settings = GameContext.GetCurrent().GetScreenManager().A(text, (string)null) as EmitterSettings;
+		settings = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(text, (string)null) as EmitterSettings;
 		// A preset id that does not resolve leaves the emitter marked invalid instead of throwing.
 		SetValid(settings != null);
 	}
