@@ -432,7 +432,7 @@ namespace Screens
 		{
 			// Before any map part exists the uniform map type is reported, after that the merged
 			// map.
-			if (Map.GetMapParts().a() == 0)
+			if (Map.GetMapParts().GetCount() == 0)
 			{
 				return typeof(Layout.UniformGenerator.UniformMap);
 			}

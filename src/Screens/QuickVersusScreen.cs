@@ -624,7 +624,7 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override Type GetUnitType()
 	{
-		if (Map.GetMapParts().a() == 0)
+		if (Map.GetMapParts().GetCount() == 0)
 		{
 			return typeof(UniformGenerator.UniformMap);
 		}

@@ -387,7 +387,7 @@ namespace Screens
 					}
 				}
 			}
-			Map.GetMapParts().GetAt(0).MarkRebuild();
+			Map.GetMapParts()[0].MarkRebuild();
 			foreach (SceneObject content in trackLevel.GetContents().Where((SceneObject item) => item is TrackPiece))
 			{
 				content.SetLayer(Biome);
@@ -1310,8 +1310,8 @@ namespace Screens
 			if (!mapPartsRefreshed && context.Input.GetMapParts().GetCount() > 1 && phase != PhaseKind.Preparing && !GetIsActive())
 			{
 				mapPartsRefreshed = true;
-				Map.GetMapParts().GetAt(0).MarkRebuild();
-				Map.GetMapParts().GetAt(1).MarkRebuild();
+				Map.GetMapParts()[0].MarkRebuild();
+				Map.GetMapParts()[1].MarkRebuild();
 			}
 		}
 
