@@ -272,7 +272,7 @@ namespace Screens
             if (this.robot != (Scripting.Context)null)
             {
                 // Only the first train is checked, so at least one train must exist.
-                if (!frame.Input.Trains[0].HasCompleteSet())
+                if (!frame.Input.Tracks[0].HasCompleteSet())
                 {
                     if (!this.robot.textLabel.IsShown())
                     {
@@ -294,9 +294,9 @@ namespace Screens
 
         public void Attach(Statistics.UpdateContext context)
         {
-            if (context.Input.Trains.Count != 0)
+            if (context.Input.Tracks.Count != 0)
             {
-                Effects.Train train = context.Input.Trains[0];
+                Effects.Train train = context.Input.Tracks[0];
                 // The speed sample is recorded only when the selector is usable and the value
                 // differs from the last record.
                 if (this.distanceSelector.ApplyAnimations() && this.distanceSelector.SelectedValue() != train.GetLastSpeedRecord())
