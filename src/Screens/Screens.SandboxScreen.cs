@@ -1050,11 +1050,11 @@ namespace Screens
 						evaluator.ResetStation();
 						SetIsActive(true);
 						chargeTimer.Start();
-						themeChanged = Board2.GetBiome() != Biome;
+						themeChanged = Board2.GetTrainClass() != Biome;
 						if (themeChanged)
 						{
-							Biome = Board2.GetBiome();
-							skin = Board2.GetBiome();
+							Biome = Board2.GetTrainClass();
+							skin = Board2.GetTrainClass();
 						}
 						FlagNotifier.Remove(this);
 						bool showLoading = false;
@@ -1096,9 +1096,9 @@ namespace Screens
 					{
 						GridPoint2 tile = TrackMap.ToTile(GetCursor().WorldPosition);
 						Character character = Map.GetNodeAtCell(tile.X, tile.Y + 1) as Character;
-						if (character.GetLayer() != Board2.GetBiome())
+						if (character.GetLayer() != Board2.GetTrainClass())
 						{
-							character.SetLayer(Board2.GetBiome());
+							character.SetLayer(Board2.GetTrainClass());
 						}
 					}
 				}
@@ -1157,7 +1157,7 @@ namespace Screens
 				break;
 			}
 			Board2.SetPowerClass(context.Input.GetUnits().Count);
-			Board2.SetSpeedLimit(EndlessRougeScene.GetDelayFor(context.Input.GetUnits().Count, Board2.GetBiome()));
+			Board2.SetSpeedLimit(EndlessRougeScene.GetDelayFor(context.Input.GetUnits().Count, Board2.GetTrainClass()));
 		}
 
 		/// <summary>
@@ -1242,7 +1242,7 @@ namespace Screens
 			if (Door == null || Door.Removed)
 			{
 				Door = new Breakable();
-				Door.SetLayer(Board2.GetBiome());
+				Door.SetLayer(Board2.GetTrainClass());
 				AddChild(Door);
 				DoorNotifier.Remove(this);
 			}
