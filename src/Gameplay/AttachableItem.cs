@@ -284,7 +284,7 @@ namespace Gameplay
             // keeps it.
             if (child != null && child != item && child.DCS)
             {
-                child.F(false);
+                child.Destroy(false);
             }
 
             child = item;
@@ -322,7 +322,7 @@ namespace Gameplay
             {
                 if (child.DCS)
                 {
-                    child.F(false);
+                    child.Destroy(false);
                 }
 
                 child = null;
@@ -376,14 +376,14 @@ namespace Gameplay
         public AttachableItem(string modelName, float mass, float width, float depth, Profiles.Shape shape)
             : base(false, mass, width, depth, shape, Callbacks.Priority.Medium, Scripting.Switch.On)
         {
-            renderState = base.GetPrimaryService().A(modelName);
+            renderState = base.GetPrimaryService().LoadModel(modelName);
             // Items start at the 90-degree step before any neighbour update.
             SetRotation(RotationStep.Angle90First);
-            if (GetSecondaryService().GetKind() == 0)
+            if (Collider().GetKind() == 0)
             {
                 // The offset is the shape's size beyond one cell on each axis, never negative: a
                 // 3×1 shape gives (2, 0, 0).
-                Thrust(new Vector3(global::System.Math.Max(0f, GetSecondaryService().GetWidth() - 1f), global::System.Math.Max(0f, GetSecondaryService().GetHeight() - 1f), 0f));
+                Thrust(new Vector3(global::System.Math.Max(0f, Collider().GetWidth() - 1f), global::System.Math.Max(0f, Collider().GetHeight() - 1f), 0f));
             }
         }
 

@@ -15,7 +15,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
         [System.Runtime.CompilerServices.SpecialName]
@@ -61,7 +61,7 @@ namespace Gameplay
                 AddChild(new Screens.Emitter(emitter, false));
                 Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_coins_select", worldPosition, frame.Input.GetSelectionInfo(worldPosition));
                 // Turning off after the burst ensures it happens only once.
-                F(false);
+                Destroy(false);
             }
         }
 

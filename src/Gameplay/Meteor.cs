@@ -93,8 +93,8 @@ namespace Gameplay
 
 		public Meteor(Vector3 start, Vector3 heading) : base(true, Priority.High, Switch.On)
 		{
-			renderState = GetPrimaryService().A("Meteor_1");
-			innerModel = GetPrimaryService().A("Meteor_1_Inner");
+			renderState = GetPrimaryService().LoadModel("Meteor_1");
+			innerModel = GetPrimaryService().LoadModel("Meteor_1_Inner");
 			position = start;
 			position.Z = InitialHeight;
 			emitter = new Contracts.ParticleEmitter(null, 0.2f);
@@ -244,7 +244,7 @@ namespace Gameplay
 				}
 				if (hide)
 				{
-					target.F(true);
+					target.Destroy(true);
 				}
 			}
 		}
@@ -277,7 +277,7 @@ namespace Gameplay
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
 					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
-					F(false);
+					Destroy(false);
 				}
 			}
 		}
@@ -318,7 +318,7 @@ namespace Gameplay
 			return false;
 		}
 
-		public void Render(FrameContext q)
+		public void Complete(FrameContext q)
 		{
 			if (q.Input2.aOh || q.Input2.aOl > 0f)
 			{
@@ -348,7 +348,7 @@ namespace Gameplay
 		{
 			// DistanceTo subtracts the radius, so this tests a gap of less than 0.5 from the
 			// meteor's surface, not from its centre.
-			if (DistanceTo(q.J()) < 0.5f)
+			if (DistanceTo(q.WorldPosition) < 0.5f)
 			{
 				SceneObject u = q as SceneObject;
 				if (!((Context)u).Removed)
@@ -430,7 +430,7 @@ namespace Gameplay
 					}
 				}
 				q.Children.Clear();
-				q.F(false);
+				q.Destroy(false);
 				map.MarkRebuild();
 			}
 		}
@@ -492,7 +492,7 @@ namespace Gameplay
 				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables
 				// itself.
-				F(false);
+				Destroy(false);
 			}
 		}
 
@@ -557,7 +557,7 @@ namespace Gameplay
 				debris.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
 				debris.Restart();
 				AddChild(new Emitter(debris, false));
-				F(false);
+				Destroy(false);
 			}
 		}
 	}
