@@ -242,6 +242,22 @@ namespace Profiles
             return null;
         }
 
+        /// <summary>
+        /// No sprites are loaded here, so there are no layers.
+        /// </summary>
+        public List<Entry> Layers()
+        {
+            return new List<Entry>();
+        }
+
+        /// <summary>
+        /// No entity definitions are loaded here, so neither the key nor the fallback resolves.
+        /// </summary>
+        public Support.Resolved LoadOrDefault(string name, string fallback = null)
+        {
+            return null;
+        }
+
         public void Reset()
         {
             
