@@ -326,8 +326,8 @@ namespace Profiles
         public override void Initialize()
         {
             base.Initialize();
-            GameContext.GetCurrent().GetUserSession().A(true);
-            GameContext.GetCurrent().GetUserSession().B();
+            GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
             GameContext.GetCurrent().GetViewManager().ResetSettings();
             GameContext.GetCurrent().GetRenderer().G();
             this.StartAmbientMusic();
@@ -359,23 +359,23 @@ namespace Profiles
         {
             if (!GameplayScreen.IsSettingEnabled())
             {
-                GameContext.GetCurrent().GetUserSession().C("atm_main_menu");
+                GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
             }
             else if (!this.ambientPlaying)
             {
                 switch (GameplayScreen.CurrentSetting())
                 {
                     case Kind.Option4:
-                        GameContext.GetCurrent().GetUserSession().C("music_lava_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
                         break;
                     case Kind.Option6:
-                        GameContext.GetCurrent().GetUserSession().C("music_underwater_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                         break;
                     case Kind.Option2:
-                        GameContext.GetCurrent().GetUserSession().C("music_desert_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                         break;
                     case Kind.Option3:
-                        GameContext.GetCurrent().GetUserSession().C("music_winter_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                         break;
                 }
             }
@@ -487,19 +487,19 @@ namespace Profiles
                     {
                         if (!this.ambientPlaying)
                         {
-                            GameContext.GetCurrent().GetUserSession().C("music_lava_atm");
-                            GameContext.GetCurrent().GetUserSession().A(true);
+                            GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
+                            GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
                             this.ambientPlaying = true;
                         }
                     }
-                    else if (!GameContext.GetCurrent().GetUserSession().b())
+                    else if (!GameContext.GetCurrent().GetUserSession().IsMusicPlaying())
                     {
                         // The lava theme plays the full track only when the renderer check fails
                         // and nothing is already playing. The flag is then cleared so the ambience
                         // restarts when the check passes again.
-                        GameContext.GetCurrent().GetUserSession().c("music_lava");
-                        GameContext.GetCurrent().GetUserSession().a(false);
-                        GameContext.GetCurrent().GetUserSession().A(Binding.Option4, 3f);
+                        GameContext.GetCurrent().GetUserSession().PlayMusic("music_lava");
+                        GameContext.GetCurrent().GetUserSession().SetMusicPlaying(false);
+                        GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option4, 3f);
                         this.ambientPlaying = false;
                     }
                 }
@@ -513,16 +513,16 @@ namespace Profiles
                     {
                         if (this.ambientPlaying)
                         {
-                            GameContext.GetCurrent().GetUserSession().a(true);
-                            GameContext.GetCurrent().GetUserSession().c("music_main_menu_winter");
+                            GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
+                            GameContext.GetCurrent().GetUserSession().PlayMusic("music_main_menu_winter");
                             this.ambientPlaying = false;
                         }
                     }
                     else if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-                        GameContext.GetCurrent().GetUserSession().A(true);
-                        GameContext.GetCurrent().GetUserSession().C("music_winter_atm");
+                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                     }
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option6)
@@ -531,8 +531,8 @@ namespace Profiles
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-                        GameContext.GetCurrent().GetUserSession().A(true);
-                        GameContext.GetCurrent().GetUserSession().C("music_underwater_atm");
+                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                     }
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option2)
@@ -541,14 +541,14 @@ namespace Profiles
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-                        GameContext.GetCurrent().GetUserSession().A(true);
-                        GameContext.GetCurrent().GetUserSession().C("music_desert_atm");
+                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                     }
                 }
             }
-            else if (!GameContext.GetCurrent().GetUserSession().b())
+            else if (!GameContext.GetCurrent().GetUserSession().IsMusicPlaying())
             {
-                GameContext.GetCurrent().GetUserSession().C("atm_main_menu");
+                GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
                 this.ambientPlaying = true;
             }
             this.session.Add(q);
@@ -745,7 +745,7 @@ namespace Profiles
                                     Protocols.GameSession.A(currentPlayer);
                                     ((Context)currentPlayer).F(true);
                                     currentMode.a(currentMap);
-                                    GameContext.GetCurrent().GetUserSession().A("sfx_stone_throw", default(Vector3?), GameplayScreen.CurrentSetting(), (string)null);
+                                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_stone_throw", default(Vector3?), GameplayScreen.CurrentSetting(), (string)null);
                                 }
                                 else
                                 {

@@ -27,7 +27,7 @@ namespace Profiles
 
         public override void Initialize()
         {
-            GameContext.GetCurrent().GetUserSession().B();
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
             blueprintRenderer.ResetObjects();
             blueprintRenderer.DistortionEnabled = false;
             blueprintRenderer.BlurScale = 0f;
@@ -44,12 +44,12 @@ namespace Profiles
                     break;
                 case 3:
                     {
-                        GameContext.GetCurrent().GetUserSession().D(0.5f);
+                        GameContext.GetCurrent().GetUserSession().SetEffectsMultiplier(0.5f);
                         break;
                     }
                 case 4:
                     {
-                        GameContext.GetCurrent().GetUserSession().D(0.5f);
+                        GameContext.GetCurrent().GetUserSession().SetEffectsMultiplier(0.5f);
                         break;
                     }
             }
@@ -76,7 +76,7 @@ namespace Profiles
             {
                 this.ScreenManager.ClearScreens();
                 this.ScreenManager.AddScreen((IScreen)new WorldGenerationScreen(false, false, null));
-                GameContext.GetCurrent().GetUserSession().D(1f);
+                GameContext.GetCurrent().GetUserSession().SetEffectsMultiplier(1f);
             }
             else if (!exitCountdown.IsRunning)
             {

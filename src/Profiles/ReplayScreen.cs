@@ -550,7 +550,7 @@ namespace Profiles
 			System.Diagnostics.Stopwatch stopwatch = new System.Diagnostics.Stopwatch();
 			ResetReplay();
 			// The user-session flag stays set only for the fast-forward and is cleared afterwards.
-			Protocols.GameContext.GetCurrent().GetUserSession().aWU = true;
+			Protocols.GameContext.GetCurrent().GetUserSession().isDisabled = true;
 			stopwatch.Restart();
 			while (!condition())
 			{
@@ -560,7 +560,7 @@ namespace Profiles
 			UpdateCamera();
 			stopwatch.Stop();
 			Protocols.Log.Write($"It took {45}:{stopwatch.Elapsed.TotalSeconds}s", Protocols.Log.LogLevel.Info);
-			Protocols.GameContext.GetCurrent().GetUserSession().aWU = false;
+			Protocols.GameContext.GetCurrent().GetUserSession().isDisabled = false;
 		}
 
 		public void SeekTo(float target)

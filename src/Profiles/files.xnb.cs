@@ -936,7 +936,7 @@ namespace Profiles
 				return;
 			case 4:
 				this.LoadSoundBanks();
-				GameContext.GetCurrent().GetUserSession().G();
+				GameContext.GetCurrent().GetUserSession().LoadVolumeSettings();
 				return;
 			case 5:
 				GameContext.GetCurrent().GetSaveManager().n();
