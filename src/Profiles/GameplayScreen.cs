@@ -170,7 +170,7 @@ namespace Profiles
             this.spawnPlayersOnEnter = r;
             if (q == null)
             {
-                int num = GameApp.GetActiveScreen().e();
+                int num = GameApp.GetActiveScreen().GetSessionKeyLength();
                 // A LobbyJoiner is opened from Locale only when its length equals the value
                 // returned by the active screen; otherwise the intro is used.
                 if (GameApp.Locale.Length == num)
@@ -197,8 +197,8 @@ namespace Profiles
             {
                 this.demoCountdown.Start();
             }
-            GameContext.GetCurrent().GetGameEvents().B(SortOrder.Main);
-            GameContext.GetCurrent().GetGameEvents().B(SortOrder.Impossible);
+            GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.Ascending);
+            GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.Descending);
         }
 
         public LobbyScreen FindMenu()
@@ -800,13 +800,13 @@ namespace Profiles
                 {
                     if (((Context)current2).IsOwner)
                     {
-                        float height = GameContext.GetCurrent().GetGameEvents().b(SortOrder.Main).A(current2, StatisticsType.MaxDistance);
+                        float height = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Ascending).GetAtPosition(current2, StatisticsType.MaxDistance);
                         // Both sides are squared distances, and a new value is recorded only when
                         // it beats the stored one by more than 100. For example, with a stored
                         // 400, a reading of 501 counts and one of 500 does not.
                         if (((SceneNode)current2).Position2.LengthSquared() > height + 100f)
                         {
-                            StatisticsUpdate.Schedule(current2, StatisticsType.MaxDistance, StatisticsCategory.Height, ((SceneNode)current2).Position2.LengthSquared(), current2, null);
+                            StatisticsUpdate.Schedule(current2, StatisticsType.MaxDistance, StatisticsCategory.Max, ((SceneNode)current2).Position2.LengthSquared(), current2, null);
                         }
                     }
                 }
