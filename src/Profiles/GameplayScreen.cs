@@ -469,7 +469,7 @@ namespace Profiles
             // With no map, no map parts, or an empty tile at (0,0), the zoom grows with the fourth
             // power of FadeAlpha. For example, 0.5 gives 0.0625 × 60 = 3.75. Once terrain is present the
             // zoom is 0.
-            if (this.map == null || this.map.GetMapParts().a() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
+            if (this.map == null || this.map.GetMapParts().GetCount() == 0 || this.map.GetTileAtCell(0, 0) is EmptyTile)
             {
                 GameContext.GetCurrent().GetViewManager().ZoomLevel = totalSeconds * totalSeconds * totalSeconds * totalSeconds * 60f;
             }
@@ -856,7 +856,7 @@ namespace Profiles
         /// </summary>
         public static void SpawnTerrain(TrackMap q, bool r, bool s)
         {
-            if (!GameplayScreen.IsSettingEnabled() || q == null || q.GetMapParts().a() != 0)
+            if (!GameplayScreen.IsSettingEnabled() || q == null || q.GetMapParts().GetCount() != 0)
             {
                 return;
             }
@@ -872,7 +872,7 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridLayout.FindFirst(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
@@ -880,7 +880,7 @@ namespace Profiles
                     {
                         return;
                     }
-                    gridLayout.A(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
+                    gridLayout.FindFirst(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridPanel.FindFirst(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                         return;
                     }
                     break;
@@ -913,9 +913,9 @@ namespace Profiles
                     GridBoard gridBoard = new GridBoard();
                     // Every cell of the winter board is prepared before the board is wrapped in a
                     // TileMap.
-                    for (int i = 0; i < gridBoard.D(); i++)
+                    for (int i = 0; i < gridBoard.Width(); i++)
                     {
-                        for (int j = 0; j < gridBoard.D(); j++)
+                        for (int j = 0; j < gridBoard.Height(); j++)
                         {
                             gridBoard.B(i, j).aV();
                         }
