@@ -290,6 +290,11 @@ namespace Scripting
 
         [System.Runtime.CompilerServices.SpecialName]
         void SetPositionValue(Microsoft.Xna.Framework.Vector3 position);
+
+        /// <summary>
+        /// Where the object is in the world.
+        /// </summary>
+        Microsoft.Xna.Framework.Vector3 WorldPosition { get; }
     }
 
     public interface ISelector
@@ -393,11 +398,6 @@ namespace Layout
         void SetItems(Scripting.RingBuffer<T> items);
     }
 
-    public interface IRenderable : Scripting.IUpdatable
-    {
-        void Draw(Effects.Blueprint target, float delta);
-    }
-
     public interface IMovement : Scripting.IUpdatable
     {
         void Apply(Statistics.UpdateContext input);
@@ -421,10 +421,15 @@ namespace Layout
         void Move(Microsoft.Xna.Framework.Vector3 offset);
 
         [System.Runtime.CompilerServices.SpecialName]
-        void SetShape(Components.ColliderManager shape);
+        void Controller(Components.ColliderManager shape);
 
         [System.Runtime.CompilerServices.SpecialName]
         Components.ColliderManager Shape();
+
+        /// <summary>
+        /// The collision shape the collider manager indexes the entity by.
+        /// </summary>
+        Profiles.Shape Collider();
     }
 }
 

@@ -113,7 +113,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(DistanceChanged, BoltChanged, SkullChanged, PrimaryChanged, ScoreboardChanged, ModeChanged, RootChanged, SpeedChanged, ThrottleChanged, SwapChanged, PauseChanged, MapChanged, DifficultyChanged, TileCountChanged, ProgressChanged, FinishChanged, InputHandlerChanged, TrackerChanged, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)SyncSender);
+            buffer.PushAll(DistanceChanged, BoltChanged, SkullChanged, PrimaryChanged, ScoreboardChanged, ModeChanged, RootChanged, SpeedChanged, ThrottleChanged, SwapChanged, PauseChanged, MapChanged, DifficultyChanged, TileCountChanged, ProgressChanged, FinishChanged, InputHandlerChanged, TrackerChanged, MapStore, ValueStore, ModeStore, TimerStore, TerrainStore, StepStore, PlayerStore, TimeStore, CountStore, PausedStore, TickStore, BoardStore, (Sender)Slot);
         }
 
         /// <summary>
@@ -267,19 +267,19 @@ namespace Components
             // Synced fields are bound through lambdas on the scene instance. The train setter also
             // re-applies its configuration on clients.
             DistanceChanged = LqFactory.Create<int>(Priority.High, scene => (scene as EndlessRougeScene).DistanceReached, new ItemHandler<int>(OnDistanceReached));
-            MapChanged = NetSerializers.CreateReference<global::Effects.Train>(Priority.High, scene => (scene as EndlessRougeScene).ActiveBolt, (scene, value) =>
+            MapChanged = NetSerializers.CreateSender<global::Effects.Train>(Priority.High, scene => (scene as EndlessRougeScene).ActiveBolt, (scene, value) =>
             {
                 (scene as EndlessRougeScene).ActiveBolt = value;
                 (scene as EndlessRougeScene).ConfigureBolt();
             }, new Func<int, Context>(FindById));
-            BoltChanged = NetSerializers.CreateReference<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
-            PrimaryChanged = NetSerializers.CreateReference<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
-            SkullChanged = NetSerializers.CreateReference<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
+            BoltChanged = NetSerializers.CreateSender<Breakable>(Priority.High, scene => (scene as EndlessRougeScene).BoltPiece, (scene, value) => (scene as EndlessRougeScene).BoltPiece = value, new Func<int, Context>(FindById));
+            PrimaryChanged = NetSerializers.CreateSender<Gameplay.Rock>(Priority.High, scene => (scene as EndlessRougeScene).CornerPiece, (scene, value) => (scene as EndlessRougeScene).CornerPiece = value, new Func<int, Context>(FindById));
+            SkullChanged = NetSerializers.CreateSender<Barrel>(Priority.High, scene => (scene as EndlessRougeScene).HeadPiece, (scene, value) => (scene as EndlessRougeScene).HeadPiece = value, new Func<int, Context>(FindById));
             SpeedChanged = speedTimer.Sampler;
-            RootChanged = NetSerializers.CreateReference<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
+            RootChanged = NetSerializers.CreateSender<TrackPiece>(Priority.High, scene => (scene as EndlessRougeScene).rootTile, (scene, value) => (scene as EndlessRougeScene).rootTile = value, new Func<int, Context>(FindById));
             ModeChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).state, (scene, value) => (scene as EndlessRougeScene).state = (RunState)value);
             ThrottleChanged = throttleTimer.Sampler;
-            ScoreboardChanged = NetSerializers.CreateReference<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
+            ScoreboardChanged = NetSerializers.CreateSender<StandScreen>(Priority.High, scene => (scene as EndlessRougeScene).scoreboard, (scene, value) => (scene as EndlessRougeScene).scoreboard = value, new Func<int, Context>(FindById));
             SwapChanged = LqFactory.Create<byte>(Priority.High, scene => (byte)(scene as EndlessRougeScene).CurrentBiome, (scene, value) => (scene as EndlessRougeScene).CurrentBiome = (Kind)value);
             PauseChanged = LqFactory.Create<bool>(Priority.High, scene => (scene as EndlessRougeScene).paused, (scene, value) => (scene as EndlessRougeScene).paused = value);
             DifficultyChanged = LqFactory.Create<SaveCode.SeedSink>(Priority.High, scene => (scene as EndlessRougeScene).seedSink, (scene, value) => (scene as EndlessRougeScene).seedSink = value);
@@ -304,13 +304,13 @@ namespace Components
             {
                 tracker = new SpeedGauge(GetModeSetting().GetVariant());
                 AddChild(tracker);
-                ActiveLayer.Add(tracker);
+                ActiveLayer.AddItem(tracker);
                 UpgradeWarningPanel warning = new UpgradeWarningPanel(tracker);
                 AddChild(warning);
-                ActiveLayer.Add(warning);
+                ActiveLayer.AddItem(warning);
                 SetInputHandler(new ActionPanel());
                 AddChild(GetInputHandler());
-                ActiveLayer.Add(GetInputHandler());
+                ActiveLayer.AddItem(GetInputHandler());
             }
         }
 
@@ -321,7 +321,7 @@ namespace Components
             Character farthest = null;
             // Scans map part 1 for the last screw and the rightmost character beyond column 15,
             // which the introduction points at.
-            WorldObject[,] tiles = Map.GetMapParts().Get(1).tiles;
+            WorldObject[,] tiles = Map.GetMapParts()[1].tiles;
             foreach (WorldObject tile in tiles)
             {
                 ScrewPart foundScrew;
@@ -1184,7 +1184,7 @@ namespace Components
             int cars = ActiveBolt.GetCarCount();
             if (cars >= 5)
             {
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Maximum, cars, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainLength, StatisticsCategory.Max, cars, null, null);
             }
         }
 
@@ -1255,7 +1255,7 @@ namespace Components
                             train.HaltWagons();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Count, 1f, null, null);
+                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Add, 1f, null, null);
                     }
                     else
                     {
@@ -1265,7 +1265,7 @@ namespace Components
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Count, 1f, null, null);
+                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Add, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1487,7 +1487,7 @@ namespace Components
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
             cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
-            AddChild(new global::Effects.ModelExplosion(station.RenderState.GetModel(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+            AddChild(new global::Effects.ModelExplosion(station.RenderState.GetMesh(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
             Map.GetNodeAtCell(cell.X + 1, cell.Y - 1).Destroy(false);
             Map.GetNodeAtCell(cell.X - 1, cell.Y - 1)?.Destroy(false);
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Maximum, GetActionCount(), null, null);
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Count, 1f, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Max, GetActionCount(), null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Add, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())

@@ -317,24 +317,24 @@ namespace Components
 			{
 				timeGauge = new TimeGauge();
 				AddChild(timeGauge);
-				ActiveLayer.Add(timeGauge);
+				ActiveLayer.AddItem(timeGauge);
 				miningGauge = new MiningSpeedGauge();
 				AddChild(miningGauge);
-				ActiveLayer.Add(miningGauge);
+				ActiveLayer.AddItem(miningGauge);
 				projectedGauge = new ProjectedSpeedGauge(GetModeSetting().GetVariant());
 				AddChild(projectedGauge);
-				ActiveLayer.Add(projectedGauge);
+				ActiveLayer.AddItem(projectedGauge);
 				ActiveTool = new ScrollingActionPanel();
 				AddChild(ActiveTool);
-				ActiveLayer.Add(ActiveTool);
+				ActiveLayer.AddItem(ActiveTool);
 				nextItemLabel = new ValueLabel();
 				AddChild(nextItemLabel);
 				nextItemLabel.MeasureWidth(0.8f);
-				ActiveLayer.Add(nextItemLabel);
+				ActiveLayer.AddItem(nextItemLabel);
 				afterNextItemLabel = new ValueLabel();
 				AddChild(afterNextItemLabel);
 				afterNextItemLabel.MeasureWidth(0.6f);
-				ActiveLayer.Add(afterNextItemLabel);
+				ActiveLayer.AddItem(afterNextItemLabel);
 			}
 		}
 
@@ -343,7 +343,7 @@ namespace Components
 			base.OnUpdate();
 			RefreshHud();
 			WorldEntity startEntity = null;
-			WorldObject[,] tiles = Map.GetMapParts().GetPart(1).Tiles;
+			WorldObject[,] tiles = Map.GetMapParts()[1].Tiles;
 			foreach (WorldObject tile in tiles)
 			{
 				WorldEntity found;
@@ -946,7 +946,7 @@ namespace Components
 				}
 			}
 			float headX = Board3.GetHeadPosition().X;
-			int distanceLeft = Map.GetMapParts().GetLast().EndColumn - (int)headX;
+			int distanceLeft = Map.GetMapParts().PeekLast().EndColumn - (int)headX;
 			// Once the train is within 4 columns of the generated end, it waits for the queued map
 			// parts and the pause is lifted.
 			if (distanceLeft < 4 && IsPaused)
@@ -1049,7 +1049,7 @@ namespace Components
 				ModeStore.Remove(this);
 				seedSink = generator.Rng;
 				OutcomeSync.Remove(this);
-				ActionQueue.Add(generator);
+				ActionQueue.Enqueue(generator);
 				return;
 			}
 			if (levelEvent == LevelEvent.Finish)
@@ -1253,7 +1253,7 @@ namespace Components
 			if (Board3.IsReversed() && !statsReported)
 			{
 				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TimeAttackScore, StatisticsCategory.Max, (float)GetActionCount(), null, null);
-				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TimeAttackRunsFinished, StatisticsCategory.Total, 1f, null, null);
+				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TimeAttackRunsFinished, StatisticsCategory.Add, 1f, null, null);
 				statsReported = true;
 			}
 			return Board3.AllWagonsReady();

@@ -140,7 +140,7 @@ namespace Entities {
             }
 
             if (_session != null && _sceneCreated) {
-                _session.GetEntityManager().Update(gameTime, gameTime);
+                _session.GetEntityManager().Present(gameTime, gameTime);
                 _session.GetSystem<NetworkReplicator>().Present(gameTime, gameTime);
                 _session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
             }
@@ -220,7 +220,7 @@ namespace Entities {
         /// <returns>True when the scene is complete.</returns>
         private Boolean CreateScene() {
             if (_loadStep == 0) {
-                GameContext.GetCurrent().GetUserSession().Reset();
+                GameContext.GetCurrent().GetUserSession().StopAllSounds();
                 GameContext.GetCurrent().GetViewManager().ResetObjects();
                 GameContext.GetCurrent().SetJoinPolicy(Difficulty.Open);
                 Context.Frozen();

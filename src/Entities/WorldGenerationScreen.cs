@@ -189,14 +189,14 @@ namespace Entities
 
         private bool RunStage()
         {
-            GameContext.GetCurrent().GetUserSession().StopAll();
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
 
             if (stage == 0)
             {
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenManager.Layer = 2;
+                ScreenManager.PendingFrames = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 
@@ -234,7 +234,7 @@ namespace Entities
                 GameTime gameTime = new GameTime();
                 for (int i = 0; i < 3; i++)
                 {
-                    session.GetEntityManager().Update(gameTime, gameTime);
+                    session.GetEntityManager().Present(gameTime, gameTime);
                     session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
                     session.GetSystem<EntityUpdater>().Present(gameTime, gameTime);
                     session.GetSystem<SaveManager>().Present(gameTime, gameTime);

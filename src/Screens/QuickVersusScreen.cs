@@ -155,7 +155,7 @@ public class QuickVersusScreen : Effects.LevelBase
 		// Builds a new intro every update and throws on a null firstTrain, so this must only run
 		// after StartGame's setup step 7.
 		Checkpoint = new PvpIntroduction(ActiveLayer, firstTrain.FindFirstWagon<CannonWagon>());
-		A(Checkpoint);
+		AddChild(Checkpoint);
 	}
 
 	protected override float GetDelayFor(int q)
@@ -217,10 +217,10 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override void Initialize()
 	{
-		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.d);
-		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.d);
-		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.d);
-		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.d);
+		firstTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).firstTrain = value, this.FindById);
+		secondTrainSender = NetSerializers.CreateSender<Train>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondTrain, (Context owner, Train value) => ((QuickVersusScreen)owner).secondTrain = value, this.FindById);
+		firstGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).firstGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).firstGoal = value, this.FindById);
+		secondGoalSender = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context owner) => ((QuickVersusScreen)owner).secondGoal, (Context owner, TrackPiece value) => ((QuickVersusScreen)owner).secondGoal = value, this.FindById);
 		base.Initialize();
 	}
 
@@ -555,7 +555,7 @@ public class QuickVersusScreen : Effects.LevelBase
 					int team = GetLeadingTeam();
 					int[] playerIds = GameApp.GetActiveScreen().GetPlayers().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
 						.ToArray();
-					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickVsWins, StatisticsCategory.awD, 1f, null, playerIds);
+					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickVsWins, StatisticsCategory.Add, 1f, null, playerIds);
 				}
 				return true;
 			}
@@ -624,7 +624,7 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	public override Type GetUnitType()
 	{
-		if (Map.GetMapParts().a() == 0)
+		if (Map.GetMapParts().GetCount() == 0)
 		{
 			return typeof(UniformGenerator.UniformMap);
 		}
@@ -723,7 +723,7 @@ public class QuickVersusScreen : Effects.LevelBase
 	protected Train CreateCar()
 	{
 		Train num = new Train(Map.Tracks.Count());
-		A(num);
+		AddChild(num);
 		num.AddDefaultWagons();
 		num.SetTrainClass(Biome);
 		(num.GetWagonList()[0] as Wagons2.Train).IsCounting = true;
@@ -941,7 +941,7 @@ public class QuickVersusScreen : Effects.LevelBase
 			VoronoiGenerator voronoi = new VoronoiGenerator(LevelLength, false, true);
 			voronoi.Rng = GameMode.CreateSink();
 			SetStatsKey(CellRules.SetBlockedRules);
-			SetDifficulty(Mode.Option2);
+			SetDifficulty(Contracts.Mode.Option2);
 			QueueAction(voronoi);
 			// Set only after the final generator is queued, so GetUnitType switches to the Voronoi
 			// map type.

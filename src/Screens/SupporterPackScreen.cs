@@ -51,10 +51,8 @@ namespace Screens
 				});
 			}, Switch.On, true));
 			menuList.Attach(this);
-			AddExtraChild(OpenSettings, false);
-			// Built with Switch.Off and kept unavailable after configuring, so it is only reached
-			// through navigation.
-			SetAvailability(false);
+			SetStartHandler(OpenSettings, false);
+			SetNetworked(false);
 		}
 
 		public SupporterPackScreen()
@@ -64,7 +62,7 @@ namespace Screens
 
 		private void OpenSettings(UpdateContext context, Worker worker)
 		{
-			AddToMenu(context, new SettingsScreen());
+			NavigateTo(context, new SettingsScreen());
 		}
 	}
 }

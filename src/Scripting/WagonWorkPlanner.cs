@@ -1382,7 +1382,7 @@ namespace Scripting {
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);
             if (tileObject.Child is T && tileObject.Child is Entities.IEntityMover) {
-                (tileObject.Child as Entities.IEntityMover).e(context);
+                (tileObject.Child as Entities.IEntityMover).PlayCloseAnimation(context);
             }
         }
 
@@ -1392,7 +1392,7 @@ namespace Scripting {
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);
             if (tileObject.Child is T && tileObject.Child is Entities.IEntityMover) {
-                (tileObject.Child as Entities.IEntityMover).E(context);
+                (tileObject.Child as Entities.IEntityMover).PlayOpenAnimation(context);
             }
         }
 
@@ -1637,7 +1637,7 @@ namespace Scripting {
             public PlanStep step;
 
             internal bool RecordResourceTile(Layout.IEntity entity) {
-                Vector3 entityPosition = entity.J();
+                Vector3 entityPosition = entity.WorldPosition;
                 if (entity is Gameplay.Creature && !(entity as Gameplay.Creature).Hidden) {
                     Discord.GridPoint2 tile = Entities.TrackMap.ToTile(entityPosition);
                     this.tileObjects[tile] = entity as Gameplay.Creature;
@@ -1739,7 +1739,7 @@ namespace Scripting {
                             return true;
                         }
                     }
-                } else if (this.step.context.wantsCargo && this.step.context.planner.milkWagons.Count > 0 && this.step.context.planner.milkWagons[0].PassengerCount() < 4) {
+                } else if (this.step.context.wantsCargo && this.step.context.planner.milkWagons.Count > 0 && this.step.context.planner.milkWagons[0].PassengerCount < 4) {
                     Gameplay.Creature creature = null;
                     if (this.tileObjects.TryGetValue(tile, out creature) && creature.Selectable) {
                         this.foundObject = creature;

@@ -65,8 +65,8 @@ namespace Wagons
 		private Sender linkedOreNotifier;
 		private MaterialBlock linkedOre;
 		private bool linked;
-		private ParticleEmitter leftBeam;
-		private ParticleEmitter rightBeam;
+		private Contracts.ParticleEmitter leftBeam;
+		private Contracts.ParticleEmitter rightBeam;
 		private int forwardStep;
 		private int backwardStep;
 		public FadeTransition OreModel;
@@ -113,13 +113,13 @@ namespace Wagons
 			return 1f;
 		}
 		
-		public bool IsLinkedTo(SceneObject q)
+		public bool CanRecord(SceneObject q)
 		{
 			// Returns true for anything except the ore currently being burned.
 			return this.linked && (Context)q != (Context)LinkedOre;
 		}
 		
-		public void SetLinkedTarget(SceneObject q)
+		public void Record(SceneObject q)
 		{
 			this.linked = (Context)q != (Context)null;
 		}
@@ -217,12 +217,12 @@ namespace Wagons
 			this.cycleTimer = new Countdown(MineInterval, Priority.Low, null, false);
 			this.cycleTimer.Start();
 			this.beamTimer = new Countdown(BeamDuration, Priority.High, null, false);
-			this.leftBeam = new ParticleEmitter(null, 0.2f);
-			this.leftBeam.SetMode(ParticleEmitter.EmitterMode.BqE);
+			this.leftBeam = new Contracts.ParticleEmitter(null, 0.2f);
+			this.leftBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.leftBeam.ParentNode = (SceneObject)this;
 			this.leftBeam.Scale(new Vector3(C(), 0.1f, 0.1f));
-			this.rightBeam = new ParticleEmitter(null, 0.2f);
-			this.rightBeam.SetMode(ParticleEmitter.EmitterMode.BqE);
+			this.rightBeam = new Contracts.ParticleEmitter(null, 0.2f);
+			this.rightBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.rightBeam.ParentNode = (SceneObject)this;
 			this.rightBeam.Velocity(new Vector3(0f, 0f, 3.1415927f));
 			this.rightBeam.Scale(new Vector3(C(), this.stepLength, 0.1f));
@@ -344,7 +344,7 @@ namespace Wagons
 			ParticlePool beamFilter = new ParticlePool(1);
 			A(new Func<IEntity, bool>(delegate(IEntity entity)
 			{
-				Vector3 position = entity.J();
+				Vector3 position = entity.WorldPosition;
 				if (beamLine.CollideWithPoint(this, new Vector2(position.X, position.Y), beamFilter) != null)
 				{
 					PropertyState tree;
@@ -354,7 +354,7 @@ namespace Wagons
 						tree.ChopOnce();
 						if (tree.IsFullyChopped)
 						{
-							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.awD, 1f, null, null);
+							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.Add, 1f, null, null);
 						}
 					}
 					else if (ObjectLookup.TryCast<ObjectProperty, IEntity>(entity, out rock))
@@ -362,7 +362,7 @@ namespace Wagons
 						rock.Mine();
 						if (rock.IsDepleted)
 						{
-							StatisticsUpdate.Schedule(this, StatisticsType.WagonRockMined, StatisticsCategory.awD, 1f, null, null);
+							StatisticsUpdate.Schedule(this, StatisticsType.WagonRockMined, StatisticsCategory.Add, 1f, null, null);
 						}
 					}
 				}
