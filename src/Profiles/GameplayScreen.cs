@@ -326,13 +326,8 @@ namespace Profiles
         public override void Initialize()
         {
             base.Initialize();
-<<<<<<< HEAD
-            GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
-            GameContext.GetCurrent().GetUserSession().StopAllSounds();
-=======
             GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
             GameContext.GetCurrent().GetUserSession().B();
->>>>>>> main
             GameContext.GetCurrent().GetViewManager().ResetSettings();
             GameContext.GetCurrent().GetRenderer().G();
             this.StartAmbientMusic();
@@ -493,11 +488,7 @@ namespace Profiles
                         if (!this.ambientPlaying)
                         {
                             GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
-<<<<<<< HEAD
-                            GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
-=======
                             GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
->>>>>>> main
                             this.ambientPlaying = true;
                         }
                     }
@@ -507,11 +498,7 @@ namespace Profiles
                         // and nothing is already playing. The flag is then cleared so the ambience
                         // restarts when the check passes again.
                         GameContext.GetCurrent().GetUserSession().PlayMusic("music_lava");
-<<<<<<< HEAD
-                        GameContext.GetCurrent().GetUserSession().SetMusicPlaying(false);
-=======
                         GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(false);
->>>>>>> main
                         GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option4, 3f);
                         this.ambientPlaying = false;
                     }
@@ -526,11 +513,7 @@ namespace Profiles
                     {
                         if (this.ambientPlaying)
                         {
-<<<<<<< HEAD
-                            GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
-=======
                             GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
->>>>>>> main
                             GameContext.GetCurrent().GetUserSession().PlayMusic("music_main_menu_winter");
                             this.ambientPlaying = false;
                         }
@@ -538,11 +521,7 @@ namespace Profiles
                     else if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-<<<<<<< HEAD
-                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
-=======
                         GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
->>>>>>> main
                         GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                     }
                 }
@@ -552,11 +531,7 @@ namespace Profiles
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-<<<<<<< HEAD
-                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
-=======
                         GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
->>>>>>> main
                         GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                     }
                 }
@@ -566,11 +541,7 @@ namespace Profiles
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-<<<<<<< HEAD
-                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
-=======
                         GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
->>>>>>> main
                         GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                     }
                 }
@@ -901,11 +872,7 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-<<<<<<< HEAD
-                        gridLayout.FindFirst(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
-=======
                         gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
->>>>>>> main
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
@@ -913,11 +880,7 @@ namespace Profiles
                     {
                         return;
                     }
-<<<<<<< HEAD
-                    gridLayout.FindFirst(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
-=======
                     gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
->>>>>>> main
                     return;
                 }
                 case Kind.Option6:
@@ -930,11 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-<<<<<<< HEAD
-                        gridPanel.FindFirst(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
-=======
                         gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
->>>>>>> main
                         return;
                     }
                     break;

@@ -44,20 +44,12 @@ namespace Profiles
                     break;
                 case 3:
                     {
-<<<<<<< HEAD
-                        GameContext.GetCurrent().GetUserSession().SetEffectsMultiplier(0.5f);
-=======
                         GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(0.5f);
->>>>>>> main
                         break;
                     }
                 case 4:
                     {
-<<<<<<< HEAD
-                        GameContext.GetCurrent().GetUserSession().SetEffectsMultiplier(0.5f);
-=======
                         GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(0.5f);
->>>>>>> main
                         break;
                     }
             }
@@ -84,11 +76,7 @@ namespace Profiles
             {
                 this.ScreenManager.ClearScreens();
                 this.ScreenManager.AddScreen((IScreen)new WorldGenerationScreen(false, false, null));
-<<<<<<< HEAD
-                GameContext.GetCurrent().GetUserSession().SetEffectsMultiplier(1f);
-=======
                 GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(1f);
->>>>>>> main
             }
             else if (!exitCountdown.IsRunning)
             {
