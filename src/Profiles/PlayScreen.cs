@@ -27,7 +27,7 @@ namespace Profiles
 
         public override void Initialize()
         {
-            GameContext.GetCurrent().GetUserSession().B();
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
             blueprintRenderer.ResetObjects();
             blueprintRenderer.DistortionEnabled = false;
             blueprintRenderer.BlurScale = 0f;
