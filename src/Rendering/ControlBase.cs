@@ -319,16 +319,10 @@ namespace Rendering
         }
 
         /// <summary>
-        /// Places the given object in to the cell's location in the grid.
-        /// </summary>
-        /// <param name="xIdx">The horizontal position of the object to change.</param>
-        /// <param name="yIdx">The vertical position of the object to change.</param>
-        /// <param name="entity">The object to place in to the cell's location.</param>
-        /// <summary>
         /// Builds a patch from the map objects its class declares as public fields. Each field is
-        /// given a new object of its type, placed in declaration order on the next cell, row by row
-        /// from (0, 0); when the rows run out the patch grows upward, and every cell left without
-        /// ground gets a plain terrain tile of the patch's style.
+        /// given a new object of its type (made with its default arguments), placed in declaration
+        /// order on the next cell, row by row from (0, 0); when the rows run out the patch grows
+        /// upward, and every cell left without ground gets a plain terrain tile of the patch's style.
         /// </summary>
         protected void PlaceDeclaredObjects()
         {
@@ -357,12 +351,27 @@ namespace Rendering
             }
             for (int i = 0; i < fields.Count; i++)
             {
-                SceneObject item = (SceneObject)Activator.CreateInstance(fields[i].FieldType);
+                // The constructor taking the fewest arguments, all of them optional, with their defaults.
+                System.Reflection.ConstructorInfo constructor = null;
+                foreach (System.Reflection.ConstructorInfo candidate in fields[i].FieldType.GetConstructors())
+                {
+                    if (Array.TrueForAll(candidate.GetParameters(), parameter => parameter.IsOptional) && (constructor == null || candidate.GetParameters().Length < constructor.GetParameters().Length))
+                    {
+                        constructor = candidate;
+                    }
+                }
+                SceneObject item = (SceneObject)constructor.Invoke(Array.ConvertAll(constructor.GetParameters(), parameter => parameter.DefaultValue));
                 fields[i].SetValue(this, item);
                 this.PlaceContentAt(i % this.Width(), i / this.Width(), item);
             }
         }
 
+        /// <summary>
+        /// Places the given object in to the cell's location in the grid.
+        /// </summary>
+        /// <param name="xIdx">The horizontal position of the object to change.</param>
+        /// <param name="yIdx">The vertical position of the object to change.</param>
+        /// <param name="entity">The object to place in to the cell's location.</param>
         public virtual void PlaceContentAt(int xIdx, int yIdx, SceneObject entity)
         {
             this.PlaceContent((GridPoint2)PairFactory.Create(xIdx, yIdx), entity);
