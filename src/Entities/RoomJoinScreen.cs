@@ -140,7 +140,7 @@ namespace Entities {
             }
 
             if (_session != null && _sceneCreated) {
-                _session.GetEntityManager().Update(gameTime, gameTime);
+                _session.GetEntityManager().Present(gameTime, gameTime);
                 _session.GetSystem<NetworkReplicator>().Present(gameTime, gameTime);
                 _session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
             }
@@ -178,7 +178,7 @@ namespace Entities {
                     // For version 3 or later, the loading screen's allowOpen flag is set from the
                     // save name and the save is committed.
                     if (!String.IsNullOrEmpty(_saveData.Item1) && _loadOptions != null && _loadOptions.LoadedVersion >= 3) {
-                        loadingScreen.allowOpen = GameContext.GetCurrent().GetMenuController().CanOpen(_saveData.Item1);
+                        loadingScreen.allowOpen = GameContext.GetCurrent().GetMenuController().HasFlag(_saveData.Item1);
                         saveManager.CommitSave(_loadOptions, _saveData.Item1);
                     }
                 }
@@ -220,7 +220,7 @@ namespace Entities {
         /// <returns>True when the scene is complete.</returns>
         private Boolean CreateScene() {
             if (_loadStep == 0) {
-                GameContext.GetCurrent().GetUserSession().Reset();
+                GameContext.GetCurrent().GetUserSession().StopAllSounds();
                 GameContext.GetCurrent().GetViewManager().ResetObjects();
                 GameContext.GetCurrent().SetJoinPolicy(Difficulty.Open);
                 Context.Frozen();

@@ -18,7 +18,7 @@ namespace Gameplay
 
         public Barrel() : base("Axe", 2f)
         {
-            this.renderState = GetPrimaryService().A("Axe_1");
+            this.renderState = GetPrimaryService().LoadModel("Axe_1");
             this.restAnimation = AnimationData.Type.Floor;
             this.RenderState.Play(this.restAnimation);
         }
@@ -37,7 +37,7 @@ namespace Gameplay
         {
             base.OnParentAssigned(parent);
             // Pickup sound plays after the base handler, which for Tool does nothing.
-            GetTertiaryService().A("sfx_axe_pickup", new Vector3?(this.WorldPosition), GetKind(), null);
+            GetTertiaryService().PlaySoundByName("sfx_axe_pickup", new Vector3?(this.WorldPosition), GetKind(), null);
         }
     }
 }

@@ -62,6 +62,16 @@ namespace Gameplay
 			RefreshHatSprite();
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
+			this.pingController = new PingController();
+			AddChild(this.pingController);
+		}
+
+		/// <summary>
+		/// The worker's ping controller: the line of points its player draws to direct the bots.
+		/// </summary>
+		public PingController GetInteractionMenu()
+		{
+			return pingController;
 		}
 
 		public Controller GetAssignedController()
@@ -162,6 +172,22 @@ namespace Gameplay
 		public void SetToolIndex(int value)
 		{
 			toolIndex = value;
+		}
+
+		/// <summary>
+		/// The local player (session) this worker belongs to on this machine: the one with its
+		/// local index; null for workers of other machines and bots.
+		/// </summary>
+		public Protocols.GameSession FindCurrentWorkSite()
+		{
+			foreach (Protocols.GameSession session in Protocols.GameSession.GetAll())
+			{
+				if (session.GetLocalId() == toolIndex && session.Controller == controller && controller != null)
+				{
+					return session;
+				}
+			}
+			return null;
 		}
 
 		/// <summary>
@@ -279,6 +305,10 @@ namespace Gameplay
 			tutorialActive = value;
 		}
 
+		/// <summary>
+		/// Shows or hides the player label above the worker (hidden while a menu banner covers
+		/// the screen).
+		/// </summary>
 		public void SetJoinPromptVisible(bool value)
 		{
 			if (value == (joinPrompt != null))
@@ -287,7 +317,7 @@ namespace Gameplay
 			}
 			if (value)
 			{
-				joinPrompt = LabelFactory.CreateEmojiLabel("Join");
+				joinPrompt = LabelFactory.CreatePlayerLabel(GetDisplayName(), this);
 				joinPrompt.BaseOffset = new Vector3(0f, 0f, 1.6f);
 				Attach(joinPrompt);
 			}
@@ -546,16 +576,32 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The main action at a point: put down what is carried, or else pick up what lies there.
+		/// The main action at a point: give what is carried to the wagon there when it takes it,
+		/// else put it down; with empty hands use the wagon there (or take from it), or else pick
+		/// up what lies there.
 		/// </summary>
 		public void InteractAt(TrackMap map, Vector3 position)
 		{
+			SceneObject item = map.GetNodeForPlacement(position, true, true, this);
+			WagonBase wagon = item as WagonBase;
 			if (GetCarriedItem() != null)
 			{
+				if (wagon != null && wagon.CanTake(GetCarriedItem()))
+				{
+					DeliverTo(wagon, GetCarryCapacity());
+					return;
+				}
 				PlaceItem(map, position);
 				return;
 			}
-			SceneObject item = map.GetNodeForPlacement(position, true, true, this);
+			if (wagon != null)
+			{
+				if (!wagon.TryRelease(false, true, this))
+				{
+					TakeFromWagon(wagon);
+				}
+				return;
+			}
 			if (item != null && !(item is Worker) && item.IsMovable)
 			{
 				Hold(item);
@@ -688,6 +734,7 @@ namespace Gameplay
 				return;
 			}
 			ControllerState state = controller.GetState();
+			pingController.Tick(this, controller, context, new Vector3(state.GetStick(), 0f));
 			Walk(state.GetStick());
 			if (controller.ConsumePress(ControllerState.Button.Dash, false))
 			{
@@ -733,6 +780,8 @@ namespace Gameplay
 		public FadeTransition emoteEffect;
 
 		private FadeTransition joinPrompt;
+
+		private PingController pingController;
 
 		private int workerId;
 

@@ -46,7 +46,7 @@ namespace Game.Terrain
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(stateSignal, isFixedSignal, activeSignal, disabledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)OwnerSignal);
+            buffer.PushAll(stateSignal, isFixedSignal, activeSignal, disabledSignal, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         [Browsable(false)]
@@ -576,11 +576,11 @@ namespace Game.Terrain
             base.Add(frame);
             if (this.needsRefresh)
             {
-                this.RefreshModels(frame.Map);
+                this.RefreshModels(frame.Input);
             }
-            if (frame.Map != null)
+            if (frame.Input != null)
             {
-                this.TintColor = frame.Map.GetSelectionInfo(this.WorldPosition);
+                this.TintColor = frame.Input.GetSelectionInfo(this.WorldPosition);
             }
             if (!this.HasParentLink)
             {
