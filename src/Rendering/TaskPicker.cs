@@ -267,7 +267,7 @@ namespace Rendering {
     private static bool HasWagonInSlot<T>(StepContext step, int slot) {
       if (step.World.Input.Tracks[0].HasWagonOfType<CraftingWagon>()) {
         foreach (WagonBase wagon in step.World.Input.Tracks[0].GetWagons()) {
-          if (wagon is T && wagon.GetSlotIndex() == slot) {
+          if (wagon is T && wagon.GetLevel() == slot) {
             return true;
           }
         }
