@@ -114,8 +114,8 @@ namespace Components
 		private void LogStatistics()
 		{
 			string[] values = new string[] { GetModeSetting().ToString(), TimeFormatter.FormatMinutes((int)seedSource.Elapsed) };
-			Board.SetValues(values);
-			Board.SetLabels(new string[] { Strings.GetText(Strings.Instance.Seed).ToUpperInvariant(), Strings.GetText(Strings.Instance.Time).ToUpper() });
+			Board.SetTexts(values);
+			Board.SetShadowTexts(new string[] { Strings.GetText(Strings.Instance.Seed).ToUpperInvariant(), Strings.GetText(Strings.Instance.Time).ToUpper() });
 		}
 
 		protected void RefreshSeed(UpdateContext q)

@@ -505,7 +505,7 @@ namespace Effects
             }
             // Enumerable.Last throws when there are no map parts, so at least one part must exist
             // before the first frame.
-            this.ActionQueue.LastFrame(Enumerable.Last<TileMap>(this.Map.GetMapParts()));
+            this.ActionQueue.LastFrame = Enumerable.Last<TileMap>(this.Map.GetMapParts());
             this.CollectPendingPart();
             this.UpdateTimers();
             score = 0;
