@@ -22,6 +22,7 @@ using Screens;
 using Statistics;
 using Support;
 using GameSession = Protocols.GameSession;
+using TileMap = Screens.TileMap;
 
 namespace Effects
 {

@@ -11,6 +11,7 @@ namespace Effects {
     using Profiles;
     using Protocols;
     using Screens;
+    using TileMap = Screens.TileMap;
     using Scripting;
     using Statistics;
     using Wagons2;

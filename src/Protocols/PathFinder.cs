@@ -10,6 +10,7 @@ namespace Protocols {
     using Layout;
     using Rendering;
     using Screens;
+    using TileMap = Screens.TileMap;
 
     internal class PathFinder
     {

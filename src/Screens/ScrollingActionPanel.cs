@@ -94,7 +94,7 @@ namespace Screens
 				CurrentAction = r;
 				currentLabel = s;
 				ActiveAction = CurrentAction;
-				CountdownSnapshot<int, float, float> snapshot = CurrentAction.A(ActionContext);
+				CountdownSnapshot<int, float, float> snapshot = CurrentAction.CreateSpawnRequest(ActionContext);
 				SetLabelState(PairFactory.Create<int, float, float, string>(snapshot.First, snapshot.Second, snapshot.Third, currentLabel));
 				Timer.Start();
 				return;
@@ -121,7 +121,7 @@ namespace Screens
 					tint = Color.Black;
 					base.SetState(ActionPanel.ActionState.Entering);
 					Timer.Start();
-					CountdownSnapshot<int, float, float> snapshot = CurrentAction.A(ActionContext);
+					CountdownSnapshot<int, float, float> snapshot = CurrentAction.CreateSpawnRequest(ActionContext);
 					SetLabelState(PairFactory.Create<int, float, float, string>(snapshot.First, snapshot.Second, snapshot.Third, currentLabel));
 					return;
 				}
@@ -137,7 +137,7 @@ namespace Screens
 				if (GetState() == ActionPanel.ActionState.Active && CurrentAction != null)
 				{
 					EvaluateAction(q);
-					CountdownSnapshot<int, float, float> snapshot2 = CurrentAction.A(ActionContext);
+					CountdownSnapshot<int, float, float> snapshot2 = CurrentAction.CreateSpawnRequest(ActionContext);
 					SetLabelState(PairFactory.Create<int, float, float, string>(snapshot2.First, snapshot2.Second, snapshot2.Third, currentLabel));
 				}
 			}

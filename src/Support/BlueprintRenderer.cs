@@ -24,6 +24,7 @@ using Layout;
 using Effects;
 using Components;
 using GameSession = Scripting.GameSession;
+using IRenderable = Rendering.IRenderable;
 
 namespace Support
 {
