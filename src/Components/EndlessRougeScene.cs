@@ -358,8 +358,8 @@ namespace Components
             // wood and six stone blocks on row 2.
             ControlBase chunk = new ControlBase(12, 5, true, Kind.Option0);
             chunk.Overlay.X = (Scalar)0;
-            chunk.IsDirty = true;
-            chunk.ScrollX = 3;
+            chunk.IsDirty(true);
+            chunk.ScrollX(3);
             int row = 4;
             chunk.TileAt(1, row).Hidden = false;
             chunk.TileAt(2, row).Hidden = false;
@@ -1168,7 +1168,7 @@ namespace Components
                         GetPathLength();
                         // The track-usage task allows three fewer tracks than the optimal path
                         // length computed in CompleteTurn.
-                        TrackUsageTask.Spacing = TryAdvanceMapPart() - 3;
+                        TrackUsageTask.Spacing(TryAdvanceMapPart() - 3);
                         if (!EventQueue.ContainsTask(TrackUsageTask))
                         {
                             EventQueue.AddTask(TrackUsageTask);
@@ -1650,7 +1650,7 @@ namespace Components
             // A 3x4 end chunk: track, hub and track end on row 2, with the station and its wall
             // below. Z offsets the chunk so it ends at SegmentLength.
             ControlBase chunk = new ControlBase(3, 4, true, Kind.Option0);
-            chunk.ScrollY = 2;
+            chunk.ScrollY(2);
             chunk.PlaceContentAt(0, 2, new TrackPiece(true, false));
             chunk.PlaceContentAt(1, 2, new Hub(null));
             chunk.PlaceContentAt(2, 2, new TrackEnd());
@@ -1661,8 +1661,8 @@ namespace Components
             chunk.TileAt(0, 3).Hidden = false;
             chunk.TileAt(1, 3).Hidden = false;
             chunk.TileAt(2, 3).Hidden = false;
-            chunk.IsDirty = true;
-            chunk.Overlay.X = (Scalar)(SegmentLength - chunk.Width);
+            chunk.IsDirty(true);
+            chunk.Overlay.X = (Scalar)(SegmentLength - chunk.Width());
             // Each end segment pushes its hub onto endTiles. CompleteTurn pops it, so builds and
             // turns must stay paired.
             endTiles.Push(chunk.ContentAt(1, 2) as TrackPiece);

@@ -418,15 +418,15 @@ namespace Game.Terrain
 			{
 				int entryRow;
 				// First row whose rightmost cell holds a TrackPiece; Height if none does.
-				for (entryRow = 0; entryRow < sourceChunk.Height && !(sourceChunk.ContentAt(sourceChunk.Width - 1, entryRow) is TrackPiece); entryRow++)
+				for (entryRow = 0; entryRow < sourceChunk.Height() && !(sourceChunk.ContentAt(sourceChunk.Width() - 1, entryRow) is TrackPiece); entryRow++)
 				{
 				}
-				Layout = new WeightedGrid(biome, sourceChunk.Width, sourceChunk.Height, entryRow);
+				Layout = new WeightedGrid(biome, sourceChunk.Width(), sourceChunk.Height(), entryRow);
 				Dictionary<GridPoint2, Rendering.Tile> neighbors = sourceChunk.Neighbors.BuildRegions(false, true, 5, false);
-				for (int row = 0; row < sourceChunk.Height; row++)
+				for (int row = 0; row < sourceChunk.Height(); row++)
 				{
 					// The dictionary indexer throws if a rightmost cell is missing.
-					Layout.Tiles.Add(neighbors[new GridPoint2(sourceChunk.Width - 1, row)]);
+					Layout.Tiles.Add(neighbors[new GridPoint2(sourceChunk.Width() - 1, row)]);
 				}
 				foreach (Rendering.Tile tile in (Layout.Tiles))
 				{
@@ -436,10 +436,10 @@ namespace Game.Terrain
 				Layout.PlaceChunk(sourceChunk, true);
 				List<ControlBase> boards = new List<ControlBase>();
 				ControlBase start = new ControlBase(4, 3, true, Kind.Option0);
-				start.IsDirty = true;
+				start.IsDirty(true);
 				start.Overlay.X = 0;
-				start.ScrollX = 1;
-				start.ScrollY = 0;
+				start.ScrollX(1);
+				start.ScrollY(0);
 				Character character = new Character(biome);
 				start.PlaceContentAt(2, 2, character);
 				start.TileAt(2, 2).Dca = false;
@@ -450,11 +450,11 @@ namespace Game.Terrain
 				}
 				// Track fills row 1 except the last column, e.g. width 4 puts track in columns 0
 				// to 2.
-				for (int column = 0; column < start.Width - 1; column++)
+				for (int column = 0; column < start.Width() - 1; column++)
 				{
 					start.PlaceContentAt(column, 1, new TrackPiece());
 				}
-				start.PlaceContentAt(start.Width - 1, 1, new TrackEnd());
+				start.PlaceContentAt(start.Width() - 1, 1, new TrackEnd());
 				boards.Add(start);
 				// Segment stream seeded by 1000002 + biome, separate from the target draw.
 				boards.AddRange(EndlessRougeScene.BuildSegments(biome, new Loader((ulong)saveCode.GetSeed(), 1000002ul + ((uint)biome)), saveCode.GetVariant()));
@@ -589,7 +589,7 @@ namespace Game.Terrain
 		private ControlBase BuildStartChunk(Kind kind, bool showCharacter)
 		{
 			ControlBase chunk = new ControlBase(3, 4, true, Kind.Option0);
-			chunk.ScrollY = 2;
+			chunk.ScrollY(2);
 			chunk.PlaceContentAt(0, 2, new TrackPiece(true, false));
 			chunk.PlaceContentAt(1, 2, new Hub(null));
 			chunk.PlaceContentAt(2, 2, new TrackEnd());
@@ -610,9 +610,9 @@ namespace Game.Terrain
 			}
 			chunk.PlaceContentAt(1, 3, character);
 			chunk.TileAt(1, 3).Dca = false;
-			chunk.IsDirty = true;
+			chunk.IsDirty(true);
 			// For example, width 3 gives overlay Z 32.
-			chunk.Overlay.X = 35 - chunk.Width;
+			chunk.Overlay.X = 35 - chunk.Width();
 			return chunk;
 		}
 		public class UnitSlot : Context
