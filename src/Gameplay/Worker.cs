@@ -222,13 +222,14 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// A bot is steered by its work planner instead of a controller.
+		/// A bot is steered by its work planner (its state machine is active) instead of a
+		/// controller.
 		/// </summary>
 		public bool IsBot
 		{
 			get
 			{
-				return controller == null && stateMachine.IsAutoMode;
+				return stateMachine.IsActive();
 			}
 		}
 
@@ -729,7 +730,13 @@ namespace Gameplay
 			{
 				statusFlags = CommodityFlags.None;
 			}
-			if (Removed || isDisabled || !awake || IsStunned() || InputLocked || !controllerActive || controller == null)
+			if (Removed || isDisabled || !awake || IsStunned())
+			{
+				return;
+			}
+			// A bot's planner steers it; it does nothing while the planner is inactive.
+			stateMachine.Update(context, this);
+			if (InputLocked || !controllerActive || controller == null)
 			{
 				return;
 			}
@@ -803,18 +810,19 @@ namespace Gameplay
 
 		private CommodityFlags statusFlags;
 
-		private Countdown emoteTimer = new Countdown(EmoteTime, Priority.Low, null, false);
+		// Timers start expired (zero duration); Restart(duration) arms them when used.
+		private Countdown emoteTimer = new Countdown(0f, Priority.Low, null, false);
 
-		private Countdown dashTimer = new Countdown(DashTime, Priority.Low, null, false);
+		private Countdown dashTimer = new Countdown(0f, Priority.Low, null, false);
 
-		private Countdown dashCooldown = new Countdown(DashCooldown, Priority.Low, null, false);
+		private Countdown dashCooldown = new Countdown(0f, Priority.Low, null, false);
 
-		private Countdown boostTimer = new Countdown(BoostTime, Priority.Low, null, false);
+		private Countdown boostTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown stunTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
 
-		private Countdown carryTimer = new Countdown(0.3f, Priority.Low, null, false);
+		private Countdown carryTimer = new Countdown(0f, Priority.Low, null, false);
 	}
 }
