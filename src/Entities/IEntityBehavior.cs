@@ -7,7 +7,7 @@ namespace Entities
     /// A world-space element the scene renderer draws in two steps each frame (PreDraw, then
     /// Draw), and whose static mesh the model export writes out.
     /// </summary>
-    public interface IEntityBehavior : Layout.IEntity, Scripting.IScriptable, Rendering.IRenderVisitor
+    public interface IEntityBehavior : Scripting.IScriptable, Rendering.IRenderVisitor
     {
         void PreDraw(Interop2.FrameContext entityEvent);
         void Draw(Interop2.FrameContext entityEvent);

@@ -7,7 +7,7 @@ namespace Entities
     /// An element the scene renderer draws in four passes each frame: its base, its mask, its
     /// stencil and its overlay.
     /// </summary>
-    public interface IEntityRotator : Layout.IEntity, Scripting.IScriptable
+    public interface IEntityRotator : Scripting.IScriptable
     {
         void DrawBase(Interop2.FrameContext entityEvent);
         void DrawMask(Interop2.FrameContext entityEvent);

@@ -48,7 +48,7 @@ namespace Entities
 
         private void LeaveTutorial(bool restart)
         {
-            GameContext.GetCurrent().GetUserSession().D(1f);
+            GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(1f);
             this.ScreenManager.ClearScreens();
             this.ScreenManager.AddScreen(new WorldGenerationScreen(restart, false, null));
         }
@@ -86,7 +86,7 @@ namespace Entities
 
         private void Quit()
         {
-            GameContext.GetCurrent().GetUserSession().D(1f);
+            GameContext.GetCurrent().GetUserSession().SetMusicMultiplier(1f);
             this.ScreenManager.ClearScreens();
             if (GameContext.GetCurrent().GetSettings().GetBool("tutorialPlayed", false))
             {

@@ -169,7 +169,7 @@ namespace Entities
                 ScreenManager.AddScreen(gameplayScreen);
                 if (!string.IsNullOrEmpty(savedGame.Item1) && loadOptions.LoadedVersion >= 3)
                 {
-                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().Find(savedGame.Item1);
+                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().HasFlag(savedGame.Item1);
                 }
 
                 saveManager.CommitSave(loadOptions, savedGame.Item1);
@@ -196,7 +196,7 @@ namespace Entities
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenManager.Layer = 2;
+                ScreenManager.PendingFrames = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 
@@ -234,7 +234,7 @@ namespace Entities
                 GameTime gameTime = new GameTime();
                 for (int i = 0; i < 3; i++)
                 {
-                    session.GetEntityManager().Update(gameTime, gameTime);
+                    session.GetEntityManager().Present(gameTime, gameTime);
                     session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
                     session.GetSystem<EntityUpdater>().Present(gameTime, gameTime);
                     session.GetSystem<SaveManager>().Present(gameTime, gameTime);

@@ -365,7 +365,7 @@ namespace Entities
 				Profiles.MenuGroup lc2 = this.menu.AddMenuItem(null, "Music Debug");
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Next Song", delegate
 				{
-					global::Protocols.GameContext.GetCurrent().GetUserSession().C();
+					global::Protocols.GameContext.GetCurrent().GetUserSession().PlayIngameMusic();
 				}));
 				this.menu.AddMenuItem(lc2, new Effects.MenuEntry("Sound: Rain Layer", delegate
 				{

@@ -74,7 +74,7 @@ namespace Gameplay
 			}
 			else if (!this.guiEvent.IsRunning)
 			{
-				GameContext.GetCurrent().GetUserSession().B("uiConfirm" + EntityId);
+				GameContext.GetCurrent().GetUserSession().StopSoundByName("uiConfirm" + EntityId);
 			}
 			firstPress = this.guiEvent.IsRunning;
 		}

@@ -183,7 +183,7 @@ namespace Profiles
 		public bool HasBlockedContent()
 		{
 			bool flag = false;
-			foreach (System.Collections.Generic.KeyValuePair<string, Effects.Pair<string, System.Collections.Generic.List<int>>> item in player.Profile.BwK)
+			foreach (System.Collections.Generic.KeyValuePair<string, Effects.Pair<string, System.Collections.Generic.List<int>>> item in player.Profile.PlayersById)
 			{
 				if (Statistics.GameApp.Profiler.CanJoin(item.Key, true))
 				{
@@ -203,7 +203,7 @@ namespace Profiles
 
 		public bool IsCompatible()
 		{
-			return Support.GameVersion.IsCompatibleVersion(player.Profile.Bwl);
+			return Support.GameVersion.IsCompatibleVersion(player.Profile.Build);
 		}
 
 		public override void Initialize()
@@ -216,9 +216,9 @@ namespace Profiles
 			session = new Scripting.BatchBuilder().Add(player).Add(new Entities.ConnectionResolver()).Add(new Entities.OrderedUpdateSystem(true)).Add(sceneRenderer = new Entities.SceneRenderer()).Add(new Entities.EmptyGameSystem()).ToBatch();
 			// The session runs one step before and one after Play so the player starts from an
 			// initialised world and the first frame already holds playback state.
-			session.GetEntityManager().Update((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
+			session.GetEntityManager().Present((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
 			player.Play();
-			session.GetEntityManager().Update((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
+			session.GetEntityManager().Present((Microsoft.Xna.Framework.GameTime)null, (Microsoft.Xna.Framework.GameTime)null);
 			// Replay uses a variable time step with a 30 fps target; Unload restores a fixed step
 			// at 60 fps.
 			Protocols.GameContext.GetCurrent().Game.IsFixedTimeStep = false;
@@ -592,9 +592,9 @@ namespace Profiles
 		{
 			// Export needs the menu-controller check, a known file path, the profile flag and at
 			// least one profile entry.
-			if (Protocols.GameContext.GetCurrent().GetMenuController().A(player.Profile) && !string.IsNullOrEmpty(replayPath) && player.Profile.BwQ)
+			if (Protocols.GameContext.GetCurrent().GetMenuController().CanUseHash(player.Profile) && !string.IsNullOrEmpty(replayPath) && player.Profile.IsReplayable)
 			{
-				return player.Profile.BwK.Count > 0;
+				return player.Profile.PlayersById.Count > 0;
 			}
 			return false;
 		}

@@ -245,7 +245,7 @@ namespace Screens
 			{
 				navigator = new SpeedGauge(GetModeSetting().GetVariant());
 				AddChild(navigator);
-				ActiveLayer.Add(navigator);
+				ActiveLayer.AddItem(navigator);
 			}
 		}
 
@@ -387,7 +387,7 @@ namespace Screens
 					}
 				}
 			}
-			Map.GetMapParts().GetAt(0).MarkRebuild();
+			Map.GetMapParts()[0].MarkRebuild();
 			foreach (SceneObject content in trackLevel.GetContents().Where((SceneObject item) => item is TrackPiece))
 			{
 				content.SetLayer(Biome);
@@ -991,13 +991,13 @@ namespace Screens
 								train.Halt();
 							}
 							Board2.RecordHeadSpeed();
-							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepCrushed, StatisticsCategory.General, 1f, null, null);
+							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepCrushed, StatisticsCategory.Add, 1f, null, null);
 						}
 						else
 						{
 							SetPhase(PhaseKind.Building);
 							Board2.RecordHeadSpeed();
-							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepExtractedAlive, StatisticsCategory.General, 1f, null, null);
+							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepExtractedAlive, StatisticsCategory.Add, 1f, null, null);
 						}
 						SetIsActive(true);
 					}
@@ -1081,7 +1081,7 @@ namespace Screens
 						{
 							loadingPanel = new OptInPanel(MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Loading), Strings.GetText(Strings.Instance.GeneratingMap), false));
 							loadingPanel.AutoClose = false;
-							loadingPanel.IsOverlay = true;
+							loadingPanel.IsPopup = true;
 							((IScreen)loadingPanel).Update(context.Time);
 							GameContext.GetCurrent().GetRenderer().AddScreen(loadingPanel);
 						}
@@ -1124,7 +1124,7 @@ namespace Screens
 						Map.GetMapParts().Last().Suppressed = true;
 					}
 				}
-				loadingPanel?.Close();
+				loadingPanel?.ExitScreen();
 				loadingPanel = null;
 				// The cursor advances only after the charge timer finishes or stops running.
 				if (chargeTimer.IsRunning() && !chargeTimer.IsExpired())
@@ -1310,8 +1310,8 @@ namespace Screens
 			if (!mapPartsRefreshed && context.Input.GetMapParts().GetCount() > 1 && phase != PhaseKind.Preparing && !GetIsActive())
 			{
 				mapPartsRefreshed = true;
-				Map.GetMapParts().GetAt(0).MarkRebuild();
-				Map.GetMapParts().GetAt(1).MarkRebuild();
+				Map.GetMapParts()[0].MarkRebuild();
+				Map.GetMapParts()[1].MarkRebuild();
 			}
 		}
 

@@ -80,11 +80,11 @@ namespace Wagons2
 				if (definition.Ball)
 				{
 					// Ball items use BoundingBox.X as the circle size; boxes use X and Z.
-					GetSecondaryService().SetCircle(definition.BoundingBox.X);
+					Collider().SetCircle(definition.BoundingBox.X);
 				}
 				else
 				{
-					GetSecondaryService().InitRectangle(definition.BoundingBox.X, definition.BoundingBox.Z, 0f, 0f);
+					Collider().InitRectangle(definition.BoundingBox.X, definition.BoundingBox.Z, 0f, 0f);
 				}
 				SetPosition(definition.Scale);
 			}
@@ -171,10 +171,10 @@ namespace Wagons2
 			{
 				// Screen corners in clip space, from (-1,1) top left to (1,-1) bottom right,
 				// turned into world points.
-				Microsoft.Xna.Framework.Vector3 topLeft = GameContext.GetCurrent().GetViewManager().GetCamera().Unproject(new Microsoft.Xna.Framework.Vector2(-1f, 1f));
-				Microsoft.Xna.Framework.Vector3 topRight = GameContext.GetCurrent().GetViewManager().GetCamera().Unproject(new Microsoft.Xna.Framework.Vector2(1f, 1f));
-				Microsoft.Xna.Framework.Vector3 bottomLeft = GameContext.GetCurrent().GetViewManager().GetCamera().Unproject(new Microsoft.Xna.Framework.Vector2(-1f, -1f));
-				Microsoft.Xna.Framework.Vector3 bottomRight = GameContext.GetCurrent().GetViewManager().GetCamera().Unproject(new Microsoft.Xna.Framework.Vector2(1f, -1f));
+				Microsoft.Xna.Framework.Vector3 topLeft = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(-1f, 1f));
+				Microsoft.Xna.Framework.Vector3 topRight = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(1f, 1f));
+				Microsoft.Xna.Framework.Vector3 bottomLeft = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(-1f, -1f));
+				Microsoft.Xna.Framework.Vector3 bottomRight = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(1f, -1f));
 				Microsoft.Xna.Framework.Vector3 current = Position2;
 				Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(current.X, current.Y);
 				Microsoft.Xna.Framework.Vector3 currentVelocity = Velocity2();
