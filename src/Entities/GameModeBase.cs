@@ -141,10 +141,16 @@ namespace Entities
 		}
 
 		/// <summary>
-		/// Draws the hint below the screen's buttons.
+		/// Draws the hint below the screen's buttons. The scene renderer prepares its render
+		/// contexts with its frame context (a FrameContext is an UpdateContext).
 		/// </summary>
-		public void Prepare(Interop2.FrameContext frame)
+		public void Prepare(UpdateContext context)
 		{
+			Interop2.FrameContext frame = context as Interop2.FrameContext;
+			if (frame == null)
+			{
+				return;
+			}
 			hintLabel.SetPosition(Position2 + new Vector3(-6f, -6f, 0f));
 			hintLabel.Draw(frame);
 		}
