@@ -20,7 +20,8 @@ namespace Entities
         {
             SetupContentPane();
 
-            SetAlphaToZeroInstantly(true);
+            // Shown at once, without a fade-in.
+            TransitionOnTime = 0f;
         }
 
         private void SetupContentPane()

@@ -20,7 +20,7 @@ namespace Entities {
         private bool tinted;
 
         public override void Serialize(ref LqBuffer buffer) {
-            buffer.PushAll(positionNotifier, tintedNotifier, (Sender)baseNotifier);
+            buffer.PushAll(positionNotifier, tintedNotifier, (Sender)Slot);
         }
 
         public override void Initialize() {

@@ -42,8 +42,8 @@ namespace Entities
         public LoadingScreen2()
         {
             loadingSequence = GameContext.GetCurrent().GetScreenManager().GetLoadingSequence();
-            timeoutBeforeFadeout = 0.0f;
-            AlphaValue = 1.5f;
+            TransitionOnTime = 0.0f;
+            TransitionOffTime = 1.5f;
         }
 
         public override void Initialize()
@@ -91,7 +91,7 @@ namespace Entities
         {
             base.Update(time);
 
-            if (GetState() == IScreen.ActionState.Done)
+            if (IsExiting())
             {
                 return;
             }
@@ -150,7 +150,7 @@ namespace Entities
                 y = x / num1;
                 y1 = (renderer.ViewportHeight - y) / 2f;
             }
-            background.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(), ApplyFade(Color.White), 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
+            background.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(), Color.White * FadeAlpha, 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
 
             if (!assetsLoaded)
             {
@@ -176,7 +176,7 @@ namespace Entities
                     }
                 }
                 Entry icon = loadingIcons[iconIndex];
-                loadingIcons[iconIndex].Draw(batcher.GetSpriteBatch(), new Rectangle((int)(x2 + vector2_2.X + 10f), (int)y2, (int)(x * 0.033333335f), (int)(x * 0.04375)), new Rectangle?(new Rectangle(0, 0, icon.GetWidth(), icon.GetHeight())), ApplyFade(Color.White), 0.0f, new Vector2(0.0f, icon.GetHeight() / 2f), Vector2.One, SpriteEffects.None, 0.0f);
+                loadingIcons[iconIndex].Draw(batcher.GetSpriteBatch(), new Rectangle((int)(x2 + vector2_2.X + 10f), (int)y2, (int)(x * 0.033333335f), (int)(x * 0.04375)), new Rectangle?(new Rectangle(0, 0, icon.GetWidth(), icon.GetHeight())), Color.White * FadeAlpha, 0.0f, new Vector2(0.0f, icon.GetHeight() / 2f), Vector2.One, SpriteEffects.None, 0.0f);
             }
             batcher.GetSpriteBatch().End();
         }

@@ -87,7 +87,7 @@ namespace Entities
 
                     if (((Components.SceneObject)locomotive).GetLayer() == Contracts.Kind.Option3)
                     {
-                        Components.EndlessRougeScene scene = Bp<Components.EndlessRougeScene>();
+                        Components.EndlessRougeScene scene = GetComponent<Components.EndlessRougeScene>();
                         if (scene != null && scene.GetModeSetting().GetVariant() == Contracts.Mode.Option3)
                         {
                             progress.SetStatistic(GameEngine.StatisticsType.ExtremeWinterReached, 1f);

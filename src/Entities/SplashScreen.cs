@@ -17,20 +17,20 @@ namespace Entities
 
         public SplashScreen()
         {
-            timeoutBeforeFadeout = 1.5f;
-            AlphaValue = 1.5f;
+            TransitionOnTime = 1.5f;
+            TransitionOffTime = 1.5f;
         }
 
         private void CheckAutoStart()
         {
-            Fade();
+            ExitScreen();
             ScreenManager.AddScreen(new GameplayScreen(null, false));
         }
 
         public override void Update(GameTime gameTime)
         {
             base.Update(gameTime);
-            if (GetState() == IScreen.ActionState.Done)
+            if (IsExiting())
             {
                 return;
             }
@@ -74,7 +74,7 @@ namespace Entities
                 y = x / num1;
                 y1 = (renderer.ViewportHeight - y) / 2f;
             }
-            sourceTexture.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(new Rectangle(0, 0, sourceTexture.GetWidth(), sourceTexture.GetHeight())), ApplyFade(Color.White), 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
+            sourceTexture.Draw(batcher.GetSpriteBatch(), new Rectangle((int)x1, (int)y1, (int)x, (int)y), new Rectangle?(new Rectangle(0, 0, sourceTexture.GetWidth(), sourceTexture.GetHeight())), Color.White * FadeAlpha, 0.0f, Vector2.Zero, Vector2.One, SpriteEffects.None, 0.0f);
             batcher.GetSpriteBatch().End();
         }
     }

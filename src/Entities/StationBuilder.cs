@@ -76,10 +76,10 @@ namespace Entities
                 }
                 else
                 {
-                    // Only the authority deactivates, so the builder is removed once.
-                    if (HasAuthority)
+                    // Only the authority (not a remote copy) removes the builder, so it goes once.
+                    if (!IsRemote())
                     {
-                        SetActive(false);
+                        Destroy();
                     }
                 }
             }

@@ -27,8 +27,8 @@ namespace Entities
     public override void Initialize()
     {
       base.Initialize();
-      // The wagon is synced as a reference, resolved on the receiving side through LookupContext.
-      wagonSync = NetSerializers.CreateSender(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(LookupContext));
+      // The wagon is synced as a reference, resolved on the receiving side through FindById.
+      wagonSync = NetSerializers.CreateSender(Priority.High, new ValueFactory<Wagon>(context => (context as WagonCoupler).wagon), new ItemHandler<Wagon>((context, value) => (context as WagonCoupler).wagon = value), new Func<int, Context>(FindById));
     }
     public WagonCoupler(Wagon wagon) : base(Switch.On)
     {

@@ -64,8 +64,8 @@ namespace Entities
         {
             this.skipIntroCheck = skipIntroLevelObjectCheck;
             this.savedGame = WorldGenerationScreen.ReadSaveData(savedGameData);
-            timeoutBeforeFadeout = 0.0f;
-            AlphaValue = 0.0f;
+            TransitionOnTime = 0.0f;
+            TransitionOffTime = 0.0f;
             WorldGenerationScreen.lastSaveCode = savedGameSeed;
             WorldGenerationScreen.lastSkipIntroCheck = skipIntroLevelObjectCheck;
             WorldGenerationScreen.lastItems = items;
@@ -120,7 +120,7 @@ namespace Entities
         {
             base.Update(gameTime);
 
-            if (GetState() != IScreen.ActionState.Done && saveCode.GetGameMode() == GameMode.None)
+            if (!IsExiting() && saveCode.GetGameMode() == GameMode.None)
             {
                 GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
                 GameContext.GetCurrent().GetSettings().Save();
@@ -144,7 +144,7 @@ namespace Entities
                     }
                     else
                     {
-                        Fade();
+                        ExitScreen();
 
                         ScreenManager.AddScreen(nextScreen);
                     }

@@ -282,7 +282,7 @@ namespace Gameplay
         {
             // A replaced child that is still active is turned off; passing the same item again
             // keeps it.
-            if (child != null && child != item && child.DCS)
+            if (child != null && child != item && child.Managed)
             {
                 child.Destroy(false);
             }
@@ -297,21 +297,21 @@ namespace Gameplay
                 // The child sits at this item's origin, raised by DepthScale on Z.
                 child.Position2 = new Vector3(0f, 0f, DepthScale);
                 child.Parent2 = this;
-                // The child is only added here while this item is active; OnEnabledChanged adds it
+                // The child is only added here while this item is managed; AttachChildren adds it
                 // later otherwise.
-                if (DCS && !child.DCS)
+                if (Managed && !child.Managed)
                 {
-                    A(child);
+                    AddChild(child);
                 }
             }
         }
 
-        protected override void OnEnabledChanged(bool enabled)
+        protected override void AttachChildren(bool enabled)
         {
-            base.OnEnabledChanged(enabled);
-            if (enabled && child != null && !child.DCS)
+            base.AttachChildren(enabled);
+            if (enabled && child != null && !child.Managed)
             {
-                A(child);
+                AddChild(child);
             }
         }
 
@@ -320,7 +320,7 @@ namespace Gameplay
             base.Destroy();
             if (child != null)
             {
-                if (child.DCS)
+                if (child.Managed)
                 {
                     child.Destroy(false);
                 }

@@ -30,7 +30,7 @@ namespace Gameplay
     public BackScreen() : base(global::Protocols.Strings.Instance.Back, null, null, Contracts.Hint.Alignment.BottomLeft, Contracts.Axis.Option2, Scripting.Switch.On, null, true, false)
     {
       // OnBack is added to the existing press handler, not in place of it.
-      SetOnPressed(GetOnPressed() + new Action<Statistics.UpdateContext, Worker>(OnBack));
+      OnSelected(OnSelected() + new Action<Statistics.UpdateContext, Worker>(OnBack));
     }
 
     private void OnBack(Statistics.UpdateContext q, Worker r)

@@ -33,7 +33,7 @@ namespace Gameplay
 			}
 			nameLabel = LabelFactory.CreateEmptyMessage(AssetLibrary.GetCharacterName(id));
 			nameLabel.BaseOffset = new Vector3(0f, 0f, 1.2f);
-			A(nameLabel);
+			AddChild(nameLabel);
 			// The name label starts fading out. Add shows it only while movement.B() is true.
 			nameLabel.BeginFadeOut();
 			// Rotation of -π/2 about Z.

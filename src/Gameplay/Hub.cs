@@ -58,12 +58,12 @@ namespace Gameplay
 				if (wagon != null)
 				{
 					GetWagon().SetHub(this);
-					// Sound and particles only when DCS holds, so syncing a wagon in elsewhere
-					// does not replay them unless that holds.
-					if (DCS)
+					// Sound and particles only while the hub is managed (in its session), so a
+					// wagon synced in elsewhere does not replay them.
+					if (Managed)
 					{
 						GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_shop_item_place", position, GetLayer(), null);
-						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
+						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 						emitter.Position = wagon.WorldPosition;
 						emitter.Velocity = wagon.Velocity();
 						emitter.Restart();
@@ -99,9 +99,9 @@ namespace Gameplay
 			{
 				SetWagon(wagon);
 				GetWagon().SetHub(this);
-				if (!GetWagon().DCS)
+				if (!GetWagon().Managed)
 				{
-					// Adds the wagon as a child only when DCS is false on it, so it is not added
+					// Adds the wagon as a child only when it is not managed yet, so it is not added
 					// twice.
 					AddChild((Context)GetWagon());
 				}

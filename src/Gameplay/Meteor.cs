@@ -132,9 +132,9 @@ namespace Gameplay
 			});
 		}
 
-		protected override void OnEnabledChanged(bool q)
+		protected override void AttachChildren(bool q)
 		{
-			base.OnEnabledChanged(q);
+			base.AttachChildren(q);
 			if (q)
 			{
 				((Context)this).AddChild(new TimedActor(45f, this, true));
@@ -157,7 +157,7 @@ namespace Gameplay
 				if (!affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.GetMesh(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 			}
@@ -239,7 +239,7 @@ namespace Gameplay
 				if (drop && !affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.GetMesh(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 				if (hide)

@@ -28,7 +28,7 @@ namespace Gameplay
         /// </summary>
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(SlotIndex, SlotChanged, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
+            buffer.PushAll(SlotIndex, SlotChanged, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         protected Sender SlotIndex;
@@ -190,7 +190,7 @@ namespace Gameplay
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
+            buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public override void Initialize()

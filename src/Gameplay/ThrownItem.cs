@@ -60,7 +60,7 @@ namespace Gameplay
             // The hit area is sized by BaseMass, so a heavier subclass also gets a wider hit box.
             var area = new App.Contracts.AreaQuery(flatPosition, BaseMass(), BaseMass());
 
-            A((Layout.IEntity hit) => {
+            Query((Layout.IEntity hit) => {
                 Worker worker = hit as Worker;
 
                 if (hit is Worker && !worker.IsDead())
@@ -75,9 +75,9 @@ namespace Gameplay
                     if (((Components.SceneObject)worker).CanAcceptItem(context.Input))
                     {
                         var impact = new Microsoft.Xna.Framework.Vector3(hit.WorldPosition.X, hit.WorldPosition.Y, 0f);
-                        A(new Effects.ModelExplosion(worker.RenderState.c(), impact, hit.D(), hit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
+                        AddChild(new Effects.ModelExplosion(worker.RenderState.GetMesh(), impact, hit.Velocity(), hit.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 
-                        F(false);
+                        Destroy(false);
                     }
                 }
 

@@ -7,7 +7,7 @@ namespace Gameplay
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, StateSync);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public TotemPiece()
