@@ -57,7 +57,7 @@ namespace Entities
             var hashSet = new System.Collections.Generic.HashSet<TrackPiece>();
             foreach (Train item in map.Tracks)
             {
-                item.SyncWithMap(map);
+                item.ReleaseTracks(map);
 
                 TrackPiece next = null;
                 var current = item.GetHeadCar();

@@ -32,7 +32,7 @@ namespace Entities
                         .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.PleaseWait), false), null, null, null, null, null, null, null, null, null, null, false)
                         .A(new RichText(new ShapeTimeline("\uE000", new List<SpriteAnimation>
                         {
-                            GameContext.GetCurrent().GetScreenManager().c("Loading")
+                            GameContext.GetCurrent().GetScreenManager().FindNode("Loading")
                         }), false), null, null, null, null, null, null, null, null, null, null),
                     new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, null, 0.4f)
                 .A((StackPanel)NodeBuilder.Create()
@@ -86,7 +86,7 @@ namespace Entities
             LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
-                Kind current = level.Map.Tracks[0].aJ();
+                Kind current = level.Map.Tracks[0].GetTrainClass();
                 if (current == target)
                 {
                     return;
@@ -127,14 +127,14 @@ namespace Entities
             {
                 screen = new LoadingScreen(replay,
                     (LevelBase l) =>
-                    l.Map.Tracks[0].aJ() == target || !(l.GetActionCount() < targetLevel));
+                    l.Map.Tracks[0].GetTrainClass() == target || !(l.GetActionCount() < targetLevel));
             }
             else
             {
                 // For Option6 the replay also stops once the map is no longer outdoor.
                 screen = new LoadingScreen(replay,
                     (LevelBase l) =>
-                    l.Map.Tracks[0].aJ() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.Tracks[0].aJ()));
+                    l.Map.Tracks[0].GetTrainClass() == target || l.GetActionCount() >= targetLevel || !BiomeExtensions.IsOutdoor(l.Map.Tracks[0].GetTrainClass()));
             }
             parent.ExitScreen();
             parent.OnClosed = () =>
@@ -152,12 +152,12 @@ namespace Entities
             LevelBase level = replay.GetWorld().FindEntity<LevelBase>();
             if (level != null)
             {
-                state = level.Map.Tracks[0].aJ();
+                state = level.Map.Tracks[0].GetTrainClass();
             }
             int maxLevel = replay.GetReplay().Profile.Score - 5;
             LoadingScreen screen = new LoadingScreen(replay,
                 (LevelBase l) =>
-                l.Map.Tracks[0].aJ() != state || !(l.GetActionCount() < maxLevel));
+                l.Map.Tracks[0].GetTrainClass() != state || !(l.GetActionCount() < maxLevel));
             parent.ExitScreen();
             parent.OnClosed = () =>
             {
@@ -255,7 +255,7 @@ namespace Entities
             }
             if (this.level != null)
             {
-                this.progressLabel.ReplaceText(string.Format(" {0} / {1} ", Strings.GetText(BiomeExtensions.ToLevelId(((SceneObject)this.level.Map.Tracks[0].aM()).GetLayer())), this.level.GetActionCount()));
+                this.progressLabel.ReplaceText(string.Format(" {0} / {1} ", Strings.GetText(BiomeExtensions.ToLevelId(((SceneObject)this.level.Map.Tracks[0].GetHeadCar()).GetLayer())), this.level.GetActionCount()));
                 this.progressLabel.Reset();
             }
         }

@@ -167,7 +167,7 @@ namespace Entities
 
             private Worker worker;
 
-            private SpriteFont font = GameContext.GetCurrent().GetScreenManager().D();
+            private SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
         }
     }
 }

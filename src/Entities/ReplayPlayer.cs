@@ -367,7 +367,7 @@ namespace Entities
                         // up again on every step until it appears.
                         train = session.FindEntity<Effects.Train>();
                     }
-                    if (train != null && train.GetCurrentBiome() == target)
+                    if (train != null && train.GetTrainClass() == target)
                     {
                         playbackSpeed = 1;
                         return true;

@@ -117,7 +117,7 @@ namespace Entities
                     train.SetTrainClass(((Components.SceneObject)locomotive).GetLayer());
                     if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                     {
-                        Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
+                        Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.Locomotive, 0, train.GetHeadPosition().X, true);
                     }
 
                     if (locomotive is Wagons.LinkedLocomotive)

@@ -183,7 +183,7 @@ namespace Entities
 		{
 			int v = q.Input.GetUnits().Count;
 			float w = EndlessRougeScene.GetDelayFor(v, Kind.Option1);
-			float x = EndlessRougeScene.GetDelayFor(v, q.Input.Tracks[0].aJ());
+			float x = EndlessRougeScene.GetDelayFor(v, q.Input.Tracks[0].GetTrainClass());
 			s = 0.1f;
 			if (v == 1)
 			{

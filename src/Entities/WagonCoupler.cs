@@ -53,27 +53,27 @@ namespace Entities
           WagonBase newWagon = WagonBase.Create(wagon.Thrust());
           newWagon.SetLevel(wagon.Drag());
           bool placed = false;
-          if (wagon.GetLayer().GetTrain().HasSpace())
+          if (wagon.GetLayer().GetTrain().HasRoomForCars())
           {
-            wagon.GetLayer().GetTrain().Insert(wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer()) + 1, newWagon);
+            wagon.GetLayer().GetTrain().InsertWagon(wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer()) + 1, newWagon);
             placed = true;
             if (!IsReplayed)
             {
               // The last argument is false for an insert and true for a replace.
-              GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, false);
+              GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetKind(), newWagon.GetLevel(), context.Input.Tracks[0].GetHeadPosition().X, false);
             }
           }
           else
           {
             int index = wagon.GetLayer().GetTrain().GetWagons().IndexOf(wagon.GetLayer());
             WagonBase existing = wagon.GetLayer().GetTrain().GetWagons()[index];
-            if (wagon.GetLayer().GetTrain().CanReplace(existing, wagon.GetSlot() != null))
+            if (wagon.GetLayer().GetTrain().CanRemoveWagon(existing, wagon.GetSlot() != null))
             {
-              wagon.GetLayer().GetTrain().Replace(index, newWagon);
+              wagon.GetLayer().GetTrain().ReplaceWagon(index, newWagon);
               placed = true;
               if (!IsReplayed)
               {
-                GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetCost(), newWagon.GetLevel(), context.Input.Devices[0].GetCursor().X, true);
+                GameApp.Network?.OnItemEvent(((SceneObject)newWagon).GetLayer(), newWagon.GetKind(), newWagon.GetLevel(), context.Input.Tracks[0].GetHeadPosition().X, true);
               }
             }
           }
@@ -83,9 +83,10 @@ namespace Entities
             ((ShopItem)wagon).ApplyState(true);
             ((SceneNode)wagon).Parent = null;
             wagon.SetTrain(null);
+            // A wagon bought from an activatable shop item starts working at once.
             if (wagon is ActivatableEntity)
             {
-              newWagon.Activate();
+              newWagon.StartEngine();
             }
           }
         }

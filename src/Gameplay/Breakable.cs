@@ -141,7 +141,7 @@ namespace Gameplay
 			renderState = emptyModel;
 			ApplyState(false);
 			InvalidateMatrix();
-			fillSound = GetPrimaryService().b("sfx_bucket_fill");
+			fillSound = GetPrimaryService().LoadEntries("sfx_bucket_fill");
 			restAnimation = AnimationData.Type.Idle;
 			splash = new Contracts.ParticleEmitter(null, 0.2f);
 			splash.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqc);
@@ -153,8 +153,8 @@ namespace Gameplay
 			filledIconLabel.Hide();
 			List<SpriteAnimation> animations = new List<SpriteAnimation>
 			{
-				GetPrimaryService().c("WarningAni"),
-				GetPrimaryService().c("BucketWater")
+				GetPrimaryService().FindNode("WarningAni"),
+				GetPrimaryService().FindNode("BucketWater")
 			};
 			filledWarningLabel = LabelFactory.CreateMessageLines(animations);
 			filledWarningLabel.BaseOffset = new Vector3(0f, 0f, 0.6f);

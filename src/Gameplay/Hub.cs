@@ -45,15 +45,15 @@ namespace Gameplay
 				{
 					// Wagon types not listed keep the previous icon, since iconEntry is not reset
 					// here.
-					iconEntry = GetPrimaryService().B("PowerUps/Track/Track");
+					iconEntry = GetPrimaryService().LoadSettings("PowerUps/Track/Track");
 				}
 				else if (wagon is TankWagon)
 				{
-					iconEntry = GetPrimaryService().B("PowerUps/Tank/Tank");
+					iconEntry = GetPrimaryService().LoadSettings("PowerUps/Tank/Tank");
 				}
 				else if (wagon is DynamiteWagon2)
 				{
-					iconEntry = GetPrimaryService().B("PowerUps/Dynamite/Dynamite");
+					iconEntry = GetPrimaryService().LoadSettings("PowerUps/Dynamite/Dynamite");
 				}
 				if (wagon != null)
 				{

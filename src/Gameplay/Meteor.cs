@@ -117,7 +117,8 @@ namespace Gameplay
 			}
 			// The hit shape is fixed here, so later scale changes do not resize it.
 			hitShape = new Profiles.Shape(radius, radius, 0f, 0f);
-			SetVelocity(new Vector3(GetPrimaryService().F(), GetPrimaryService().F(), GetPrimaryService().F()));
+			// A random angle (0 to 2π) per axis; Opacity is the host's random-angle draw.
+			SetVelocity(new Vector3(GetPrimaryService().Opacity(), GetPrimaryService().Opacity(), GetPrimaryService().Opacity()));
 		}
 
 		public override void Initialize()
@@ -276,7 +277,7 @@ namespace Gameplay
 				if (Position2.Z < 0f && !hasImpacted)
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
-					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
+					((Context)this).AddChild(new ModelExplosion(renderState.GetMesh(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
 					Destroy(false);
 				}
 			}
@@ -339,7 +340,7 @@ namespace Gameplay
 			}
 			// Pulses the inner glow between 0.75 and 1.25 of the base colour; the sine of a cosine
 			// gives a smooth wave with a period of about 1.57 seconds.
-			Vector4 glow = new Vector4((GetPrimaryService().a(42) * (float)(Math.Sin(Math.PI / 2 * Math.Cos(q.Time.TotalGameTime.TotalSeconds * 4d)) * 0.25 + 1d)).ToVector3(), 1f);
+			Vector4 glow = new Vector4((GetPrimaryService().ColorAt(42) * (float)(Math.Sin(Math.PI / 2 * Math.Cos(q.Time.TotalGameTime.TotalSeconds * 4d)) * 0.25 + 1d)).ToVector3(), 1f);
 			innerModel.DrawTinted(TransformMatrix, glow, q.Input2, flags);
 			renderState.Draw(TransformMatrix, q.Input2, flags);
 		}
@@ -526,10 +527,10 @@ namespace Gameplay
 					return Math.Min(GameContext.FrameCount, order);
 				}, (q, id) =>
 				{
-					MeshNode found = GameContext.GetCurrent().GetScreenManager().A(id);
+					MeshNode found = GameContext.GetCurrent().GetScreenManager().FindSlot(id);
 					if (found == null)
 					{
-						found = GameContext.GetCurrent().GetScreenManager().A("Block_1", AnimationData.Type.Idle);
+						found = GameContext.GetCurrent().GetScreenManager().CreateAsset("Block_1", AnimationData.Type.Idle);
 					}
 					(q as BlockDrop).mesh = found;
 				});

@@ -166,7 +166,7 @@ namespace Gameplay
 			if (WorkerNpc.pillFrames.Count == 0)
 			{
 				// The pill sprite is loaded once and shared by every banner.
-				WorkerNpc.pillFrames.Add(GameContext.GetCurrent().GetScreenManager().c("New_Pill"));
+				WorkerNpc.pillFrames.Add(GameContext.GetCurrent().GetScreenManager().FindNode("New_Pill"));
 			}
 			RichText label = new RichText(new ShapeTimeline(text, WorkerNpc.pillFrames), false);
 			label.Scale(3f);
