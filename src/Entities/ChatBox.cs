@@ -160,8 +160,8 @@ namespace Entities
 
 		public void Draw(FrameContext frame)
 		{
-			float screenWidth = frame.Input2.GetWidth();
-			float screenHeight = frame.Input2.GetHeight();
+			float screenWidth = frame.Input2.ViewportWidth;
+			float screenHeight = frame.Input2.ViewportHeight;
 			SpriteFont font = GameContext.GetCurrent().GetScreenManager().GetChatFont();
 			int activePlayer = ((GameApp.GetActiveScreen() != null) ? GameApp.GetActiveScreen().GetPlayerIndex() : (-1));
 			float padX = padding.X * screenWidth;
@@ -187,12 +187,12 @@ namespace Entities
 			float boxHeight = boxSize.Y + 2f * padY;
 			float boxX = screenWidth - margin.X * screenWidth - boxWidth;
 			float boxY = screenHeight - margin.Y * screenWidth - boxHeight;
-			frame.Input2.GetRenderer().FillRectangle((int)boxX, (int)boxY, (int)boxWidth, (int)boxHeight, Vector2.Zero, Color.Black * 0.3f);
+			frame.Input2.Batcher.DrawRectangleAt((int)boxX, (int)boxY, (int)boxWidth, (int)boxHeight, Vector2.Zero, Color.Black * 0.3f);
 			int iconsWidth = LayoutPlayerIcons(frame, activePlayer, new Vector2(boxX + padX, boxY + padY), boxSize.Y);
-			frame.Input2.GetRenderer().DrawString(inputText, new Vector2(boxX + padX + (float)iconsWidth + padX, boxY + padY), Vector2.Zero, font, 0.2f, Axis.Option0);
+			frame.Input2.Batcher.DrawStringAligned(inputText, new Vector2(boxX + padX + (float)iconsWidth + padX, boxY + padY), Vector2.Zero, font, 0.2f, Axis.Option0);
 			// History sits above the input box, separated by LineGap times the screen height.
 			Vector2 linePosition = new Vector2(boxX, boxY - historyHeight - LineGap * screenHeight);
-			frame.Input2.GetRenderer().FillRectangle((int)linePosition.X, (int)linePosition.Y, (int)boxWidth, (int)historyHeight, Vector2.Zero, Color.Black * 0.3f);
+			frame.Input2.Batcher.DrawRectangleAt((int)linePosition.X, (int)linePosition.Y, (int)boxWidth, (int)historyHeight, Vector2.Zero, Color.Black * 0.3f);
 			linePosition.X += padX;
 			foreach (ChatMessage message2 in messages)
 			{
@@ -201,7 +201,7 @@ namespace Entities
 				linePosition.Y += padY;
 				iconsWidth = 0;
 				iconsWidth = LayoutPlayerIcons(frame, (int)message2.PlayerIndex, linePosition, boxSize.Y);
-				frame.Input2.GetRenderer().DrawString(message2.Text, linePosition + new Vector2(iconsWidth + padX, 0f), Vector2.Zero, font, 0.2f, Axis.Option0);
+				frame.Input2.Batcher.DrawStringAligned(message2.Text, linePosition + new Vector2(iconsWidth + padX, 0f), Vector2.Zero, font, 0.2f, Axis.Option0);
 				linePosition.Y += boxSize.Y + padY;
 			}
 		}

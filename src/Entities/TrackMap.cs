@@ -1493,8 +1493,9 @@ namespace Entities
         }
         public void Update (FrameContext frame)
         {
-            if (GetIsDrawing () && frame.Input2.Pass == 0f && frame.Input2.GetOptions ().IsDebugEnabled ()) {
-                DrawRuler (frame.Input2.GetOverlay ());
+            // The debug ruler is drawn in the overlay, outside the scene depth pass.
+            if (GetIsDrawing () && !frame.Input2.IsRenderingScene && Protocols.GameContext.GetCurrent ().GetDebugModeFlag ()) {
+                DrawRuler (frame.Input2.Batcher);
             }
         }
         /// <summary>

@@ -280,8 +280,8 @@ namespace Entities {
         public void Add(FrameContext frame) {}
 
         public virtual void Remove(FrameContext frame) {
-            // Bare tiles draw no layer model; culling is checked before the matrix is rebuilt.
-            if(stage>0&&!frame.Input2.IsCulled(WorldPosition)) {
+            // Bare tiles draw no layer model; tiles out of view are left to the renderer's culling.
+            if(stage>0) {
                 this.UpdateStageTransform();
                 Model.Draw(stageTransform, frame.Input2, Permissions.Option8);
             }

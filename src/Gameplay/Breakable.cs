@@ -144,7 +144,7 @@ namespace Gameplay
 			fillSound = GetPrimaryService().LoadEntries("sfx_bucket_fill");
 			restAnimation = AnimationData.Type.Idle;
 			splash = new Contracts.ParticleEmitter(null, 0.2f);
-			splash.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqc);
+			splash.SetMode(Contracts.ParticleEmitter.EmitterMode.Splash);
 			// Keep the base labels as the empty pair before any swap replaces them.
 			emptyIconLabel = iconLabel;
 			emptyWarningLabel = warningLabel;
@@ -310,7 +310,7 @@ namespace Gameplay
 		public override void DrawStatus(FrameContext frame)
 		{
 			base.DrawStatus(frame);
-			frame.Input2.b().Draw3(movement, WorldPosition + barOffset, StatusBar.BarStyle.DrainRight, barAlpha);
+			frame.Input2.Batcher.DrawModel(movement, WorldPosition + barOffset, StatusBar.BarStyle.DrainRight, barAlpha);
 			splash.Draw(frame.Input2);
 		}
 	}

@@ -135,7 +135,7 @@ namespace Gameplay
 
 		public virtual void Handle(FrameContext frame)
 		{
-			frame.Input2.b().Draw3(Timer, Position2, StatusBar.BarStyle.FillRight, byte.MaxValue);
+			frame.Input2.Batcher.DrawModel(Timer, Position2, StatusBar.BarStyle.FillRight, byte.MaxValue);
 		}
 	}
 }

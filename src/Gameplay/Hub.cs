@@ -152,7 +152,7 @@ namespace Gameplay
 			if (iconEntry != null && GetWagon() != null)
 			{
 				// Icon drawn 1.3 units above the slot.
-				frame.Input2.b().A(iconEntry, WorldPosition + iconOffset, 1f);
+				frame.Input2.Batcher.DrawSpriteWorld(iconEntry, WorldPosition + iconOffset, 1f);
 			}
 		}
 	}

@@ -98,7 +98,7 @@ namespace Gameplay
 			position = start;
 			position.Z = InitialHeight;
 			emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqd);
+			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Fireball);
 			emitter.Restart();
 			emitter.ParentNode = this;
 			((SceneNode)this).SetPosition(new Vector3(1.5f));
@@ -321,7 +321,7 @@ namespace Gameplay
 
 		public void Complete(FrameContext q)
 		{
-			if (q.Input2.aOh || q.Input2.aOl > 0f)
+			if (q.Input2.IsRenderingScene || q.Input2.ZoomLevel > 0f)
 			{
 				return;
 			}
@@ -488,7 +488,7 @@ namespace Gameplay
 				// Only the Z component carries the heading angle from atan2(x, -y); the emitter
 				// takes it as a rotation, not as a speed.
 				burst.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
-				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqi);
+				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Debris);
 				burst.Restart();
 				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables

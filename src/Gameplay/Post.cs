@@ -225,8 +225,8 @@ namespace Gameplay
 
         public void Apply(Statistics.UpdateContext context)
         {
-            // A compact post does nothing at all while the view manager's aOl is not positive.
-            if (IsCompact && Protocols.GameContext.GetCurrent().GetViewManager().aOl <= 0f)
+            // A compact post does nothing at all while the view manager's ZoomLevel is not positive.
+            if (IsCompact && Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel <= 0f)
             {
                 return;
             }

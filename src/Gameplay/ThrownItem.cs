@@ -44,7 +44,7 @@ namespace Gameplay
             Collider(new Profiles.Shape(BaseMass ()));
 
             Trail = new Contracts.ParticleEmitter(null, 0.2f);
-            Trail.SetMode(Contracts.ParticleEmitter.EmitterMode.BqJ);
+            Trail.SetMode(Contracts.ParticleEmitter.EmitterMode.Trail);
         }
 
         protected float Speed;

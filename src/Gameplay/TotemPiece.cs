@@ -13,7 +13,7 @@ namespace Gameplay
         public TotemPiece()
         {
             renderState = GetPrimaryService().LoadModel("Totem_1");
-            ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Looping);
+            ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Swirl);
         }
 
         /// <summary>
