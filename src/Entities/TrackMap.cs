@@ -1297,9 +1297,9 @@ namespace Entities
             while (mark <= GetViewMax ()) {
                 if (mark - GetActiveLevel () >= 0) {
                     Vector3 at = new Vector3(mark, 0, -1.5f);
-                    renderer.DrawString3D ("|", at, GameContext.GetCurrent ().GetScreenManager ().GetDefaultFont (), 0.0064f , Color.White, Axis.Option1);
+                    renderer.DrawString3D ("|", at, GameContext.GetCurrent ().GetScreenManager ().Font (), 0.0064f , Color.White, Axis.Option1);
                     at = new Vector3(mark, 0, -2.5f);
-                    renderer.DrawString3D ($"{mark - GetActiveLevel ()}m", at, GameContext.GetCurrent ().GetScreenManager ().GetDefaultFont (), 0.0064f , Color.White, Axis.Option1);
+                    renderer.DrawString3D ($"{mark - GetActiveLevel ()}m", at, GameContext.GetCurrent ().GetScreenManager ().Font (), 0.0064f , Color.White, Axis.Option1);
                 }
                 drawn++;
                 if (drawn > RulerMarkCount) {
