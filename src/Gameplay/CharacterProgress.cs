@@ -34,11 +34,11 @@ namespace Gameplay
 			nameLabel = LabelFactory.CreateEmptyMessage(AssetLibrary.GetCharacterName(id));
 			nameLabel.BaseOffset = new Vector3(0f, 0f, 1.2f);
 			AddChild(nameLabel);
-			// The name label starts fading out. Add shows it only while movement.B() is true.
+			// The name label starts fading out. Add shows it only while the action timer runs.
 			nameLabel.BeginFadeOut();
 			// Rotation of -π/2 about Z.
 			rotation.Z = -1.57079637f;
-			movement.A(20f);
+			movement.Duration = 20f;
 		}
 
 		public override bool IsPersistent()
@@ -53,7 +53,7 @@ namespace Gameplay
 
 		public override void Add(FrameContext a)
 		{
-			var flag = movement.B();
+			var flag = movement.IsRunning;
 			if (flag)
 			{
 				nameLabel.IsNotHidden();

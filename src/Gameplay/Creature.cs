@@ -56,7 +56,7 @@ namespace Gameplay
       public Creature(float q, float r, float s, Shape u) : base(true, q, r, s, u, Priority.Medium, Switch.On)
       {
          instanceCount++;
-         this.movement.SetDamping(0.58F);
+         this.movement.Duration = 0.58F;
          this.DriftVector = new Vector3(1F, 0F, 0F);
          this.seededRandom = new Loader((ulong)DateTime.Now.Ticks, (ulong)instanceCount);
          this.timeTracker = new TimeTracker(Priority.High);
@@ -354,7 +354,7 @@ namespace Gameplay
       {
          if (q < this.health)
          {
-            Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetAtlas(), Profiles.ParticleEmitter.EmitterPreset.Default);
+            Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
             lD.Position = this.WorldPosition;
             if (q > 0)
             {
@@ -744,9 +744,9 @@ namespace Wagons2
          base.Attach(q);
       }
       
-      public bool IsSnowman()
+      public bool IsEnabled
       {
-         return this.isSnowman;
+         get { return this.isSnowman; }
       }
       
       public void ApplyState(bool q)

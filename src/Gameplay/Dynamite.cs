@@ -96,7 +96,7 @@ namespace Gameplay
 		{
 			if (!linked)
 			{
-				renderState.A(Animation);
+				renderState.Play(Animation);
 				if (!Cooldown.IsRunning)
 				{
 					Arm();
@@ -212,7 +212,7 @@ namespace Gameplay
 									duckCounted = true;
 									speciesCount++;
 								}
-								if ((target as Duck).GetSnowman())
+								if ((target as Duck).IsEnabled)
 								{
 									snowmanCount++;
 								}
@@ -248,7 +248,7 @@ namespace Gameplay
 									flamingoCounted = true;
 									speciesCount++;
 								}
-								if ((target as Flamingo).GetSnowman())
+								if ((target as Flamingo).IsEnabled)
 								{
 									snowmanCount++;
 								}
@@ -260,7 +260,7 @@ namespace Gameplay
 									snowmanCounted = true;
 									speciesCount++;
 								}
-								if ((target as Snowman).IsSnowman())
+								if ((target as Snowman).IsEnabled)
 								{
 									snowmanCount++;
 								}

@@ -99,7 +99,7 @@ namespace Gameplay
 		{
 			if (q > this.chopCount)
 			{
-				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetTexture(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 				emitter.Position = this.WorldPosition;
 				emitter.capacity = q - this.chopCount;
 				emitter.surfaceType = this.GetLayer();
@@ -218,7 +218,7 @@ namespace Gameplay
 					break;
 			}
 			num /= r.speedMultiplier;
-			this.movement.SetSpeed(num);
+			this.movement.Duration = num;
 			base.OnActionUpdated(q, r, s);
 		}
 
@@ -234,23 +234,23 @@ namespace Gameplay
 			{
 				case Kind.Option2:
 					empty = "Tree_desert_";
-					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Sand : MaterialBlock.WoodType.Dark);
+					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Cactus : MaterialBlock.WoodType.Dark);
 					break;
 				case Kind.Option3:
 					empty = "Tree_snow_";
-					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Normal : MaterialBlock.WoodType.Normal);
+					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Light : MaterialBlock.WoodType.Light);
 					break;
 				case Kind.Option4:
 					empty = "Tree_lava_";
-					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Pamplemousse : MaterialBlock.WoodType.Normal);
+					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Pumpkin : MaterialBlock.WoodType.Light);
 					break;
 				case Kind.Option5:
 					empty = "Tree_space_";
-					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Space : MaterialBlock.WoodType.Purple);
+					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Crystal : MaterialBlock.WoodType.Kryptonite);
 					break;
 				case Kind.Option6:
 					empty = "Tree_underwater_";
-					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.PineA : MaterialBlock.WoodType.PineB);
+					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Coral1 : MaterialBlock.WoodType.Coral2);
 					break;
 				case Kind.Option7:
 				case Kind.Option8:
@@ -259,7 +259,7 @@ namespace Gameplay
 					break;
 				default:
 					empty = "Tree_";
-					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Normal : MaterialBlock.WoodType.Dark);
+					this.woodType = ((this.GetTreeOrigin() == TreeOrigin.Planted) ? MaterialBlock.WoodType.Light : MaterialBlock.WoodType.Dark);
 					break;
 			}
 			// This must run after the switch, because the prefix chosen there is joined to this

@@ -131,7 +131,7 @@ namespace Gameplay
             Slot = slot;
             // An index of -1 is the default when no slot position is given.
             SetIndex(slotIndex);
-            movement.A(20f);
+            movement.Duration = 20f;
         }
 
         public void GetPrimaryService()
