@@ -37,7 +37,7 @@ namespace Entities
             {
             }));
 
-            if (GameContext.GetCurrent().GetLobby().IsActive() && !GameContext.GetCurrent().GetDebugModeFlag())
+            if (GameContext.GetCurrent().GetLobby().Enabled() && !GameContext.GetCurrent().GetDebugModeFlag())
             {
                 menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.ExportFiles), Strings.GetText(Strings.Instance.ExportFilesQuersion), delegate ()
                 {

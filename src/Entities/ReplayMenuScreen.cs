@@ -46,9 +46,9 @@ namespace Entities
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
 		{
 			_ = r.Batcher;
-			r.Batcher.a(MenuOffset, FadeAlpha);
-			menu.A(r.Batcher, s, FadeAlpha);
-			r.Batcher.c();
+			r.Batcher.BeginWorldSpace(MenuOffset, FadeAlpha);
+			menu.Draw(r.Batcher, s, FadeAlpha);
+			r.Batcher.EndWorldSpace();
 		}
 
 		private void BuildMenu()
@@ -71,11 +71,11 @@ namespace Entities
 			menu.AddMenuItem(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.RestartReplay), OnRestartReplay));
 			// Mesh export and seed display are shown only when the lobby check passes or the cheat
 			// button is held while the menu is built.
-			if (Protocols.GameContext.GetCurrent().GetLobby().C() || Protocols.GameContext.GetCurrent().GetWorldState().A(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
+			if (Protocols.GameContext.GetCurrent().GetLobby().Enabled() || Protocols.GameContext.GetCurrent().GetWorldState().IsTriggered(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
 			{
 				menu.AddMenuItem(new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj", OnMeshShot));
 				// The seed entry has an empty action; it only displays the mode setting as text.
-				menu.A((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+				menu.AddMenuItem((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 				{
 				}));
 			}

@@ -281,7 +281,7 @@ namespace Entities
 			base.Initialize();
 			// This runs on every Update while either condition holds, so AddDebugEntries may be
 			// called more than once; each call appends a full new set of entries.
-			if (global::Protocols.GameContext.GetCurrent().GetLobby().C() || global::Protocols.GameContext.GetCurrent().GetWorldState().A(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
+			if (global::Protocols.GameContext.GetCurrent().GetLobby().Enabled() || global::Protocols.GameContext.GetCurrent().GetWorldState().IsTriggered(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
 			{
 				this.AddDebugEntries();
 			}
@@ -461,7 +461,7 @@ namespace Entities
 			}));
 			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Kill players", "Really?", new System.Action(this.KillPlayers)));
 			// The seed entry only shows the value; its action is empty.
-			this.menu.A(null, new Effects.MenuEntry("Seed", this.session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+			this.menu.AddMenuItem((Profiles.MenuGroup)null, new Effects.MenuEntry("Seed", this.session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 			{
 			}));
 			this.menu.AddMenuItem(null, new Effects.MenuEntry("EndGame", new System.Action(this.EndGame)));
@@ -529,9 +529,9 @@ namespace Entities
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D a, Support.BlueprintRenderer b, Microsoft.Xna.Framework.GameTime c)
 		{
 			_ = b.Batcher;
-			b.Batcher.a(this.MenuOffset, this.FadeAlpha);
-			this.menu.A(b.Batcher, c, this.FadeAlpha);
-			b.Batcher.c();
+			b.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
+			this.menu.Draw(b.Batcher, c, this.FadeAlpha);
+			b.Batcher.EndWorldSpace();
 		}
 		private void QuitToLobbyOnline()
 		{
