@@ -77,7 +77,7 @@ namespace Entities
             foreach (Gameplay.Worker pk in q.Input.GetUnits())
             {
                 // Only local players with an open interaction menu are visited.
-                if (((Scripting.Context)pk).IsLocalPlayer && (Scripting.Context)pk.GetInteractionMenu() != (Scripting.Context)null)
+                if (pk.IsLocal && (Scripting.Context)pk.GetInteractionMenu() != (Scripting.Context)null)
                   pk.GetInteractionMenu().Cancel();
             }
         }

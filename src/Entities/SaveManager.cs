@@ -170,19 +170,19 @@ namespace Entities {
 			session.GetEntityManager().Present(null, null);
 			timelines.RefreshTimelines();
 			int count = 0;
-			foreach (Context entity in session.GetEntityManager().GetEntities()) {
+			foreach (Context entity in session.GetEntityManager().EnumerateOfType<Context>()) {
 				if (count % 1000 == 0) {
 					GameApp.TickScreen();
 				}
 				count++;
 				entity.SetRecursing(false);
-				entity.IsDirty = false;
+				entity.SetDirty(false);
 				int playerIndex = GameApp.GetActiveScreen().GetLocalPlayerIndex();
-				entity.Owner.Reset();
+				entity.Slots.ClearFor(entity);
 				if (playerIndex == -1) {
-					entity.Owner.AssignDefault(entity);
+					entity.Slots.Set(-1, entity);
 				} else {
-					entity.Owner.Assign(playerIndex, entity);
+					entity.Slots.Set(playerIndex, entity);
 				}
 				if (entity is Worker) {
 					entity.SetAwake(false);
