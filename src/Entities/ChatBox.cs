@@ -162,8 +162,8 @@ namespace Entities
 		{
 			float screenWidth = frame.Input2.ViewportWidth;
 			float screenHeight = frame.Input2.ViewportHeight;
-			SpriteFont font = GameContext.GetCurrent().GetScreenManager().GetChatFont();
-			int activePlayer = ((GameApp.GetActiveScreen() != null) ? GameApp.GetActiveScreen().GetPlayerIndex() : (-1));
+			SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
+			int activePlayer = ((GameApp.GetActiveScreen() != null) ? GameApp.GetActiveScreen().GetLocalPlayerIndex() : (-1));
 			float padX = padding.X * screenWidth;
 			// Vertical padding scales with screen width, as margin.Y does below, so both axes use
 			// the same unit.
@@ -177,7 +177,7 @@ namespace Entities
 			foreach (ChatMessage message in messages)
 			{
 				Vector2 lineSize = font.MeasureString(message.Text) * 0.2f;
-				lineSize.X += MeasurePlayerIcons(frame, (int)message.PlayerIndex, lineSize.Y) + padX;
+				lineSize.X += MeasurePlayerIcons(frame, message.Slots.GetOrDefault2(-1, message), lineSize.Y) + padX;
 				// The box takes the widest and tallest line, so every history row uses this shared
 				// height.
 				boxSize = Vector2.Max(boxSize, lineSize);
@@ -200,7 +200,7 @@ namespace Entities
 				// historyHeight.
 				linePosition.Y += padY;
 				iconsWidth = 0;
-				iconsWidth = LayoutPlayerIcons(frame, (int)message2.PlayerIndex, linePosition, boxSize.Y);
+				iconsWidth = LayoutPlayerIcons(frame, message2.Slots.GetOrDefault2(-1, message2), linePosition, boxSize.Y);
 				frame.Input2.Batcher.DrawStringAligned(message2.Text, linePosition + new Vector2(iconsWidth + padX, 0f), Vector2.Zero, font, 0.2f, Axis.Option0);
 				linePosition.Y += boxSize.Y + padY;
 			}

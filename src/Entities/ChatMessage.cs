@@ -25,12 +25,10 @@ namespace Entities
 			buffer.PushAll(textSender, ownerSender, (Sender)Slot);
 		}
 
-		public int Scale
+		[System.Runtime.CompilerServices.SpecialName]
+		public int Scale()
 		{
-			get
-			{
-				return 0;
-			}
+			return 0;
 		}
 
 		public override void Initialize()

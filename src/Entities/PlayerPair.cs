@@ -55,7 +55,7 @@ namespace Entities
                 added = true;
                 q.Input.BlockedNames.Get(q.Input).Add(pair);
                 q.Input.BlockedNames.ClearFor(this);
-                ClientIdentity identity = GameApp.GetActiveScreen().b(GameApp.GetActiveHost().C());
+                ClientIdentity identity = GameApp.GetActiveScreen().Find(GameApp.GetActiveHost().C());
                 if (identity == null)
                 {
                     return;
@@ -82,7 +82,7 @@ namespace Entities
                 for (int i = 0; i < q.Input.GetUnits().Count; i++)
                 {
                     Worker worker = q.Input.GetUnits()[i];
-                    ClientIdentity identity = GameApp.GetActiveScreen().b(worker.Slots.GetOrDefault2(-1, worker));
+                    ClientIdentity identity = GameApp.GetActiveScreen().Find(worker.Slots.GetOrDefault2(-1, worker));
                     if (identity != null)
                     {
                         if (identity.RawId == (string)voterId)

@@ -188,7 +188,7 @@ namespace Entities {
         }
 
         private Boolean AllPlayersLoaded() {
-            foreach (PlayerInfo player in _lobby.GetEntries()) {
+            foreach (PlayerInfo player in _lobby.GetPlayers()) {
                 if (player.State != GameEngine.Network.NetworkPlayerState.Loaded) {
                     return false;
                 }
@@ -239,7 +239,7 @@ namespace Entities {
                     // A world is generated only when there is no save buffer, or the buffer is
                     // empty; otherwise the save is loaded and the scene counts as done.
                     if (_saveData == null || _saveData.Item2 == null || _saveData.Item3 == 0) {
-                        IReadOnlyCollection<PlayerInfo> entries = _lobby.GetEntries();
+                        IReadOnlyCollection<PlayerInfo> entries = _lobby.GetPlayers();
                         _playerSlots = new List<Quad<Int32, Int32, Int32, Controller>>();
                         List<Quad<Int32, Int32, Int32, Controller>> secondTeam = new List<Quad<Int32, Int32, Int32, Controller>>();
 

@@ -1517,7 +1517,7 @@ namespace Entities
             // Only the host applies vote blocking. Each entry whose First equals the local id
             // counts as a vote against it.
             if (BlockedNames.IsAssigned && BlockedNames.Get (this).Count > 0 && GameApp.GetActiveHost ().IsHost ()) {
-                ClientIdentity identity = GameApp.GetActiveScreen ().FindIdentity (GameApp.GetActiveHost ().GetLocalUserId ());
+                ClientIdentity identity = GameApp.GetActiveScreen ().Find (GameApp.GetActiveHost ().GetLocalUserId ());
                 if (identity != null) {
                     var ownName = identity.RawId;
                     int players = GameApp.GetActiveHost ().GetLobbySettings ().PlayerCount;

@@ -36,8 +36,8 @@ namespace Gameplay
     private void OnBack(Statistics.UpdateContext q, Worker r)
     {
       Entities.SaveManager.ResetLastSaveSize();
-      // An open active screen is closed before the lobby is ended.
-      if (Statistics.GameApp.GetActiveScreen() != null && Statistics.GameApp.GetActiveScreen().IsOpen())
+      // A ready (connected) active screen is closed before the lobby is ended.
+      if (Statistics.GameApp.GetActiveScreen() != null && Statistics.GameApp.GetActiveScreen().IsReady())
         Statistics.GameApp.GetActiveScreen().Close();
       if (!(Parent is LobbyScreen))
         return;
