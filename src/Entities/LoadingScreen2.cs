@@ -41,7 +41,7 @@ namespace Entities
 
         public LoadingScreen2()
         {
-            loadingSequence = GameContext.GetCurrent().GetScreenManager().GetLoadingSequence();
+            loadingSequence = GameContext.GetCurrent().GetScreenManager().Meshes();
             TransitionOnTime = 0.0f;
             TransitionOffTime = 1.5f;
         }

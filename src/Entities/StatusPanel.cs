@@ -87,7 +87,7 @@ namespace Entities {
     }
 
     private void ShowResource(string resource) {
-      var animation = GameContext.GetCurrent().GetScreenManager().GetAnimation(resource);
+      var animation = GameContext.GetCurrent().GetScreenManager().FindNode(resource);
       SetSegments(new[] {
           Strings.BuildPromptFromBindings("{0}",
               new System.Collections.Generic.List<SpriteAnimation> {

@@ -384,7 +384,7 @@ namespace Gameplay
 			}
 			// The tilt is rolled once, on the first stage after the start.
 			if (this.mineLevel == 1) {
-				this.mineRoll = this.GetPrimaryService().RandomRotation();
+				this.mineRoll = this.GetPrimaryService().Speed();
 				this.UpdateTransform();
 			}
 			this.AddMineLevel(this.mineLevel + 1);
