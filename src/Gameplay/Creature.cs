@@ -674,19 +674,20 @@ namespace Wagons2
       private bool isSnowman;
       
       /// <summary>
-      /// This accessor returns position, not velocity, and the matching setter writes position with
-      /// Z flattened to 0.
+      /// Returns position, and the setter writes position with Z flattened to 0.
       /// </summary>
-      public override Microsoft.Xna.Framework.Vector3 GetVelocity()
+      public override Microsoft.Xna.Framework.Vector3 Position2
       {
-         return this.position;
-      }
-      
-      public override void SetVelocity5(Microsoft.Xna.Framework.Vector3 q)
-      {
-         this.position = q;
-         this.position.Z = 0f;
-         this.InvalidateMatrix();
+         get
+         {
+            return this.position;
+         }
+         set
+         {
+            this.position = value;
+            this.position.Z = 0f;
+            this.InvalidateMatrix();
+         }
       }
       
       public override void Serialize(ref LqBuffer q)
@@ -702,7 +703,7 @@ namespace Wagons2
          base.OnParentChanged(q);
          if (q != null)
          {
-            this.ApplyState(InputPulse.TryPulse(q.GetPosition(), false));
+            this.ApplyState(InputPulse.TryPulse(q.WorldPosition, false));
          }
       }
       
