@@ -13,11 +13,11 @@ namespace Entities
         private Statistics.Passenger passenger;
         private Gameplay.WagonBase wagon;
 
-        public override void Visit(
+        public override void Serialize(
           ref Callbacks.LqBuffer q)
         {
             // Both references are sent so replicas can resolve the same passenger and wagon by id.
-            q.PushAll(this.passengerSync, this.wagonSync, (Profiles.Sender)this.ContextSync);
+            q.PushAll(this.passengerSync, this.wagonSync, (Profiles.Sender)this.Slot);
         }
 
         public override void Initialize()

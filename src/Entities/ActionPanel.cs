@@ -135,7 +135,7 @@ namespace Entities
 					// is never shown.
 					text = string.Format(Strings.GetText(u) + " ({1}/{2})", (object)r, (object)s, (object)r);
 				}
-				SetText(Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode("Scroll") }));
+				SetSegments(new[] { Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode("Scroll") }) });
 				TextBinding.Remove(this);
 			}
 		}

@@ -14,12 +14,12 @@ namespace Entities
         private Profiles.Sender standSync;
         private Profiles.Sender characterSync;
 
-        public override void Visit(
+        public override void Serialize(
           ref Callbacks.LqBuffer q)
         {
             // Position, stand and character are all synchronised at high priority, so replicas lay
             // out the same stand.
-            q.PushAll(this.positionSync, this.standSync, this.characterSync, (Profiles.Sender)this.ContextSync);
+            q.PushAll(this.positionSync, this.standSync, this.characterSync, (Profiles.Sender)this.Slot);
         }
 
         [System.Runtime.CompilerServices.SpecialName]

@@ -69,7 +69,7 @@ namespace Entities
             this.liftTimer.ApplyState(context);
             if (this.liftTimer.IsExpired)
             {
-                this.SetActive(false);
+                this.Destroy();
             }
         }
 

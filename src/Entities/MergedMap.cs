@@ -14,7 +14,7 @@ namespace Entities
     {
         private readonly bool isTerminal;
 
-        public override bool IsTerminal => isTerminal;
+        public override bool IsTerminal() => isTerminal;
 
         private static int ComputeWidth(int width, WorldObject[,] previousTiles)
         {

@@ -16,7 +16,7 @@ namespace Entities
     {
         public PauseMenu()
         {
-            this.a(true);
+            this.IsPopup = true;
             this.TransitionOnTime = 1f;
             this.TransitionOffTime = 1f;
             this.BuildMenu();

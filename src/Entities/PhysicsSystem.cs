@@ -41,7 +41,7 @@ namespace Entities
 
             foreach (PhysicsBody label in TrackedItems)
             {
-                if (!label.Settled || label.IsStatic || !label.IsSpawned || label.Parent != null)
+                if (!label.Settled || label.IsStatic || !label.IsActive || label.Parent != null)
                 {
                     continue;
                 }

@@ -260,7 +260,7 @@ namespace Entities
 			{
 				for (int num = 0; num < q.Input.GetUnits().Count; num++)
 				{
-					if (q.Input.GetUnits()[num].GetLayer() is Locomotive && ((SceneObject)(q.Input.GetUnits()[num].GetLayer() as Locomotive)).GetLayer() == Kind.Option8)
+					if (q.Input.GetUnits()[num].GetCarriedItem() is Locomotive && ((SceneObject)(q.Input.GetUnits()[num].GetCarriedItem() as Locomotive)).GetLayer() == Kind.Option8)
 					{
 						IsWarning = false;
 						return;

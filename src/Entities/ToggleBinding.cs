@@ -9,7 +9,7 @@ namespace Entities
 {
 	/// <summary>
 	/// Carries a slider and a flag through two senders. On Resize it applies the flag to the
-	/// slider, then calls F(false).
+	/// slider (a page step), then destroys itself.
 	/// </summary>
 	public sealed class ToggleBinding : Context, IScalable, IUpdatable
 	{
@@ -35,7 +35,7 @@ namespace Entities
 			if (IsMaster && slider != null)
 			{
 				// Runs only when IsMaster is set and a slider is present.
-				slider.D(flag);
+				slider.SetMatrixValid(flag);
 			}
 			Destroy(false);
 		}

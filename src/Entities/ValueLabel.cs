@@ -60,7 +60,7 @@ namespace Entities
 				// marked dirty.
 				if (!string.IsNullOrEmpty(iconName))
 				{
-					SetText(Strings.BuildPromptFromBindings("\uE000", new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode(iconName) }));
+					SetSegments(new[] { Strings.BuildPromptFromBindings("\uE000", new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode(iconName) }) });
 				}
 				IconBinding.Remove(this);
 			}

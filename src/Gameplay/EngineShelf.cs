@@ -17,7 +17,7 @@ namespace Gameplay
 			base.StartOffset = 2;
 			base.ItemOffsetX = 1f;
 			base.OnBehaviorDetached(this);
-			this.alwaysVisible = true;
+			this.IsCompact = true;
 			this.TitleLabel.SetAlignment(Hint.Alignment.Center);
 			this.ItemProvider = new Func<int, SceneObject>(this.CreateItem);
 		}

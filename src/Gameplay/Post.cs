@@ -129,7 +129,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
+            buffer.PushAll(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public Scripting.Layer Layer()
@@ -177,7 +177,7 @@ namespace Gameplay
             {
                 return false;
             }
-            if (worker.GetSecondaryService() is ShopItem || worker.GetLayer() != null)
+            if (worker.GetCarriedItem() is ShopItem || worker.GetLayer() != null)
             {
                 if (IsCompact)
                 {

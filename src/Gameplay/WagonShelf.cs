@@ -39,7 +39,7 @@ namespace Gameplay
 				{
 					// A tier is unlocked when the recorded statistic for the kind is at least that
 					// tier.
-					ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.Contains((int)kind) && progress.intStatistics.GetValue((int)kind) >= tier, kind, tier);
+					ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.ContainsKey((int)kind) && progress.intStatistics[(int)kind] >= tier, kind, tier);
 					entity.SetQuantity(tier);
 					WagonBase wagon = WagonBase.Create(kind);
 					more = (tier < wagon.MaxLevel);
@@ -60,7 +60,7 @@ namespace Gameplay
 				return null;
 			}
 			ItemKind kind = kinds[index];
-			ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.Contains((int)kind) && progress.intStatistics.GetValue((int)kind) >= tier, kind, tier);
+			ActivatableEntity entity = new ActivatableEntity(progress.intStatistics.ContainsKey((int)kind) && progress.intStatistics[(int)kind] >= tier, kind, tier);
 			entity.SetQuantity(tier);
 			return entity;
 		}
