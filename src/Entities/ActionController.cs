@@ -53,7 +53,7 @@ namespace Entities
                 int s = 1;
                 // Only on a non-locomotive, non-storage, non-tank, non-default wagon with MaxLevel
                 // 7 at level 0 does the step become 2, e.g. level 0 to 2.
-                if (this.wagon.GetLevel() + 2 <= this.wagon.MaxLevel && this.wagon.GetKind() != Protocols.ItemKind.Locomotive && this.wagon.GetKind() != default(Protocols.ItemKind) && this.wagon.GetKind() != Protocols.ItemKind.Storage && this.wagon.GetKind() != Protocols.ItemKind.Tank && this.wagon.MaxLevel == 7 && this.wagon.GetLevel() == 0)
+                if (this.wagon.GetLevel() + 2 <= this.wagon.MaxLevel && this.wagon.GetKind() != Protocols.ItemKind.Locomotive && this.wagon.GetKind() != default(Protocols.ItemKind) && this.wagon.GetKind() != Protocols.ItemKind.Box && this.wagon.GetKind() != Protocols.ItemKind.Tank && this.wagon.MaxLevel == 7 && this.wagon.GetLevel() == 0)
                   s = 2;
                 // The unlock is recorded even on replicas and when the piece is not applied below.
                 if (this.wagon.GetLevel() + s <= this.wagon.MaxLevel)
@@ -82,7 +82,7 @@ namespace Entities
                         // replicas just apply the level locally.
                         if (!this.IsReplayed)
                         {
-                            Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)this.wagon).GetLayer(), this.wagon.GetKind(), this.wagon.GetLevel(), q.Input.Players[0].GetPosition().X, false);
+                            Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)this.wagon).GetLayer(), this.wagon.GetKind(), this.wagon.GetLevel(), q.Input.Tracks[0].GetHeadPosition().X, false);
                             r.GetSlot()?.UpgradePiece(q, r, this.wagon);
                         }
                     }

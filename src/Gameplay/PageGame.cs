@@ -318,7 +318,7 @@ namespace Gameplay
                         {
                             var n = SaveCode.FromCode(jsonn);
                             // Remote lobbies are left as they are; only the host applies the code.
-                            if (n != null && Parent is LobbyScreen && !(Parent as LobbyScreen).IsRemote)
+                            if (n != null && Parent is LobbyScreen && !(Parent as LobbyScreen).IsRemote())
                             {
                                 (Parent as LobbyScreen).SetMaxPlayers(n.GetSeed());
                                 (Parent as LobbyScreen).SetGameMode(n.GetGameMode());

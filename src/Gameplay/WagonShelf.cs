@@ -21,7 +21,7 @@ namespace Gameplay
 			base.StartOffset = 2;
 			base.ItemOffsetX = 0f;
 			base.OnBehaviorDetached(this);
-			this.alwaysVisible = true;
+			this.IsCompact = true;
 			this.TitleLabel.SetAlignment(Hint.Alignment.Left);
 			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
 			List<ItemKind> kinds = ProgressSaveData.GetTrackedStatistics();

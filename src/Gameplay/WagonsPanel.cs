@@ -72,7 +72,7 @@ namespace Gameplay
 					wagon.IsPlacing = true;
 					// A wagon is locked when its statistic is missing or its recorded value is
 					// below the wagon's quantity. A recorded 2 unlocks quantities 0 to 2.
-					wagon.Pinned = !progress.intStatistics.ContainsKey(wagon.Thrust()) || progress.intStatistics[wagon.Thrust()] < index;
+					wagon.Pinned = !progress.intStatistics.ContainsKey((int)wagon.Thrust()) || progress.intStatistics[(int)wagon.Thrust()] < index;
 					context.Input.PlaceNodeAt(wagon, (Discord.GridPoint2)Effects.PairFactory.Create(column, row + 2 * index), false);
 					WagonBase wagonBase = WagonBase.Create(item);
 					// This is tested before index grows, so quantities 0 through coD are all
