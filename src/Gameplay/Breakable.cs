@@ -53,7 +53,7 @@ namespace Gameplay
 
 		private EnergyShield GetShield()
 		{
-			return this.W<EnergyShield>();
+			return this.FindChild<EnergyShield>();
 		}
 
 		public float GetShieldStrength()
@@ -161,12 +161,12 @@ namespace Gameplay
 			filledWarningLabel.Hide();
 		}
 
-		protected override void B(bool value)
+		protected override void AttachChildren(bool value)
 		{
-			base.B(value);
+			base.AttachChildren(value);
 			if (value)
 			{
-				// Creates a shield child only when B gets true.
+				// Creates a shield child only when children are attached.
 				EnergyShield shield = new EnergyShield("EnergyShield_5");
 				shield.SetLayer(GetLayer());
 				shield.Parent = this;
@@ -265,7 +265,7 @@ namespace Gameplay
 			{
 				// When IsMaster holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
-				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.WorldPosition, this);
+				Train train = this.GetComponent<Effects.LevelBase>()?.CreateEntity(parent.WorldPosition, this);
 				if (train != null)
 				{
 					SetLayer(train.GetTrainClass());

@@ -72,9 +72,9 @@ namespace Gameplay
 			movement.Duration = 99f;
 		}
 
-		protected override void B(bool value)
+		protected override void AttachChildren(bool value)
 		{
-			base.B(value);
+			base.AttachChildren(value);
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
 			// finds that parent and IsMaster holds.
@@ -164,7 +164,7 @@ namespace Gameplay
 			maskModel = GetPrimaryService().LoadModel("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just
 			// changed.
-			Floppy floppy = this.W<Floppy>();
+			Floppy floppy = this.FindChild<Floppy>();
 			if (floppy != null)
 			{
 				floppy.PlaceAbove(this);

@@ -20,7 +20,7 @@ namespace Gameplay
 	public class HardRock : PhysicsBody, IStatisticsSink, INeighborAware
 	{
 		public override void Serialize(ref LqBuffer q) {
-			q.PushAll(this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
+			q.PushAll(this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
 		}
 
 		public HardRock()

@@ -57,7 +57,7 @@ namespace Gameplay
 			return colliders;
 		}
 
-		public void SetParent(ColliderManager q)
+		public void Controller(ColliderManager q)
 		{
 			colliders = q;
 		}
@@ -86,7 +86,7 @@ namespace Gameplay
 			return trackedParts;
 		}
 
-		public override Profiles.Shape GetHitShape()
+		public Profiles.Shape Collider()
 		{
 			return hitShape;
 		}
@@ -205,7 +205,7 @@ namespace Gameplay
 								// each child removes it from the list being walked.
 								foreach (IMovable child in property.Children.ToArray())
 								{
-									child.A(property.Parent);
+									((SceneNode)child).Parent = property.Parent;
 									HitObject(q, child as SceneObject, true);
 								}
 							}
@@ -427,7 +427,7 @@ namespace Gameplay
 					newSupport.Parent = crater;
 					while (q.Child != null)
 					{
-						q.Child.A(newSupport);
+						((SceneNode)q.Child).Parent = newSupport;
 					}
 				}
 				q.Children.Clear();
