@@ -53,7 +53,7 @@ namespace Gameplay
 
 		private EnergyShield GetShield()
 		{
-			return this.W<EnergyShield>();
+			return this.FindChild<EnergyShield>();
 		}
 
 		public float GetShieldStrength()
@@ -141,10 +141,10 @@ namespace Gameplay
 			renderState = emptyModel;
 			ApplyState(false);
 			InvalidateMatrix();
-			fillSound = GetPrimaryService().b("sfx_bucket_fill");
+			fillSound = GetPrimaryService().LoadEntries("sfx_bucket_fill");
 			restAnimation = AnimationData.Type.Idle;
 			splash = new Contracts.ParticleEmitter(null, 0.2f);
-			splash.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqc);
+			splash.SetMode(Contracts.ParticleEmitter.EmitterMode.Splash);
 			// Keep the base labels as the empty pair before any swap replaces them.
 			emptyIconLabel = iconLabel;
 			emptyWarningLabel = warningLabel;
@@ -153,20 +153,20 @@ namespace Gameplay
 			filledIconLabel.Hide();
 			List<SpriteAnimation> animations = new List<SpriteAnimation>
 			{
-				GetPrimaryService().c("WarningAni"),
-				GetPrimaryService().c("BucketWater")
+				GetPrimaryService().FindNode("WarningAni"),
+				GetPrimaryService().FindNode("BucketWater")
 			};
 			filledWarningLabel = LabelFactory.CreateMessageLines(animations);
 			filledWarningLabel.BaseOffset = new Vector3(0f, 0f, 0.6f);
 			filledWarningLabel.Hide();
 		}
 
-		protected override void B(bool value)
+		protected override void AttachChildren(bool value)
 		{
-			base.B(value);
+			base.AttachChildren(value);
 			if (value)
 			{
-				// Creates a shield child only when B gets true.
+				// Creates a shield child only when children are attached.
 				EnergyShield shield = new EnergyShield("EnergyShield_5");
 				shield.SetLayer(GetLayer());
 				shield.Parent = this;
@@ -265,7 +265,7 @@ namespace Gameplay
 			{
 				// When IsMaster holds, dropping may make a train entity from the parent, and the bucket
 				// then takes that train's layer.
-				Train train = this.Bp<Effects.LevelBase>()?.CreateEntity(parent.WorldPosition, this);
+				Train train = this.GetComponent<Effects.LevelBase>()?.CreateEntity(parent.WorldPosition, this);
 				if (train != null)
 				{
 					SetLayer(train.GetTrainClass());
@@ -310,7 +310,7 @@ namespace Gameplay
 		public override void DrawStatus(FrameContext frame)
 		{
 			base.DrawStatus(frame);
-			frame.Input2.b().Draw3(movement, WorldPosition + barOffset, StatusBar.BarStyle.DrainRight, barAlpha);
+			frame.Input2.Batcher.DrawModel(movement, WorldPosition + barOffset, StatusBar.BarStyle.DrainRight, barAlpha);
 			splash.Draw(frame.Input2);
 		}
 	}

@@ -72,9 +72,9 @@ namespace Gameplay
 			movement.Duration = 99f;
 		}
 
-		protected override void B(bool value)
+		protected override void AttachChildren(bool value)
 		{
-			base.B(value);
+			base.AttachChildren(value);
 			WorldObject worldObject;
 			// An Option6 station hides the parent object and clears Settled only when the lookup
 			// finds that parent and IsMaster holds.
@@ -164,7 +164,7 @@ namespace Gameplay
 			maskModel = GetPrimaryService().LoadModel("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just
 			// changed.
-			Floppy floppy = this.W<Floppy>();
+			Floppy floppy = this.FindChild<Floppy>();
 			if (floppy != null)
 			{
 				floppy.PlaceAbove(this);
@@ -175,7 +175,7 @@ namespace Gameplay
 		{
 			// Spawns at the top of the model, offset half a unit left and one unit down from
 			// there.
-			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
+			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.GetHeight()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
 		public void AttachFloppy()
