@@ -180,7 +180,7 @@ namespace Wagons
 			if (base.TryLink(item, mustManuallyBeAccepted))
 				return true;
 
-			if (CanTake(item) && !IsBroken())
+			if (CanTake(item) && !IsBlocked())
 			{
 				if (!mustManuallyBeAccepted)
 				{
@@ -195,7 +195,7 @@ namespace Wagons
 
 		public override SceneObject PickAt(Vector3 position)
 		{
-			if (IsBroken())
+			if (IsBlocked())
 				return null;
 
 			// The only block, which is the one burning, cannot be taken.
@@ -218,7 +218,7 @@ namespace Wagons
 
 			base.Attach(state);
 
-			if (!IsBroken() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				burnTimer.ApplyState(state);
 
@@ -289,7 +289,7 @@ namespace Wagons
 
 		public override void Draw(Blueprint blueprint, float intensity)
 		{
-			if (!IsBroken() && FirstFuel != null)
+			if (!IsBlocked() && FirstFuel != null)
 			{
 				if (Settled || !base.Thrust())
 				{

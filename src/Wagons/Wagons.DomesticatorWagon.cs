@@ -130,7 +130,7 @@ namespace Wagons
 				return true;
 
 			// if broken cannot serve someone
-			if (IsBroken())
+			if (IsBlocked())
 				return false;
 
 			// Only one creature fits; a second one is refused while GetWork returns a child.
@@ -169,7 +169,7 @@ namespace Wagons
 				return true;
 
 			// if broken cannot serve someone
-			if (IsBroken())
+			if (IsBlocked())
 				return false;
 
 			if (orderer is Creature && GetWork() == null)

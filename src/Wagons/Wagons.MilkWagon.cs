@@ -394,7 +394,7 @@ namespace Wagons
 				AttachPassengers();
 			}
 
-			if (!IsBroken() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				// Milk grows once per passenger, so three animals fill it three times as fast.
 				foreach (Creature passenger in passengers)
@@ -428,7 +428,7 @@ namespace Wagons
 				return true;
 			}
 
-			if (IsBroken())
+			if (IsBlocked())
 			{
 				return false;
 			}
@@ -483,7 +483,7 @@ namespace Wagons
 			}
 
 			// if broken cannot serve someone
-			if (IsBroken())
+			if (IsBlocked())
 				return false;
 
 			if (item is Creature)
