@@ -230,7 +230,7 @@ namespace Wagons
 			case 0:
 			{
 				// A target at (-1,-1) stands for no target, so no needle is drawn.
-				if (GetTrain().X().BGo == -1 && GetTrain().X().BGP == -1)
+				if (GetTrain().X().X == -1 && GetTrain().X().Y == -1)
 				{
 					break;
 				}

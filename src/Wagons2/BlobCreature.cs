@@ -384,7 +384,7 @@ namespace Wagons2
 		private void Roam ( Statistics.UpdateContext context ) {
 			if (null == path) {
 				path = context.Input.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
-					// The roam goal is any tile whose BGo value is at or below the view minimum,
+					// The roam goal is any tile whose X value is at or below the view minimum,
 					// with no search limit.
 					return tile.X <= context.Input.GetViewMin();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
