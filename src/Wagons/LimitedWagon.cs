@@ -35,7 +35,7 @@ namespace Wagons
         public override bool TryLink(SceneObject q, bool r) {
             if (q is Passenger && this.GetLevel() < this.capacity) {
                 if (!r) {
-                    this.Spawn((Context)new ActionController(q as Passenger, this));
+                    this.AddChild((Context)new ActionController(q as Passenger, this));
                     q.Parent = (IMovable)null;
                 }
 

@@ -174,7 +174,7 @@ namespace Wagons
                 base.SetHeat(0f);
                 (s as Breakable).ApplyState(false);
                 (s as Breakable).Consume();
-                this.Spawn((Context)new CarBinding(this));
+                this.AddChild((Context)new CarBinding(this));
                 return;
             }
 

@@ -29,7 +29,7 @@ namespace Wagons
             Gameplay.WagonBase o = this.GetLayer();
             ((Presentation.SceneNode)this).Parent = (Scripting.IMovable)o;
             this.SetTrain(o);
-            ((Scripting.Context)this).Spawn((Scripting.Context)new Entities.ActionController((Statistics.Passenger)this, o));
+            ((Scripting.Context)this).AddChild((Scripting.Context)new Entities.ActionController((Statistics.Passenger)this, o));
         }
 
         protected override void RebuildInfoPanel()

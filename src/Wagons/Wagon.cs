@@ -226,13 +226,13 @@ namespace Wagons
 				this.wagonModel.Destroy();
 				this.wagonModel = null;
 			}
-			// CreateForType may return null. In that case the popup, description and render state
+			// Create may return null. In that case the popup, description and render state
 			// are not rebuilt at all.
-			this.wagonModel = WagonBase.CreateForType (this.wagonType);
+			this.wagonModel = WagonBase.Create (this.wagonType);
 			if (this.wagonModel != null) {
-				// The level is copied into the model here, so SetQuantity must run before
+				// The level is copied into the model here, so SetLevel must run before
 				// SetWagonType for the model to see it.
-				this.wagonModel.SetQuantity (this.Drag ());
+				this.wagonModel.SetLevel (this.Drag ());
 				this.wagonModel.Parent = this;
 				this.renderState = this.wagonModel.RenderState;
 				this.description = Strings.GetText (descriptionId);
@@ -245,7 +245,7 @@ namespace Wagons
 				// Tier units show the upgrade text, formatted by the model, instead of the plain
 				// description.
 				if (this is TierUnit) {
-					this.description = this.wagonModel.FormatUpgradeText (Strings.GetText (upgradeId));
+					this.description = this.wagonModel.FormatDescription (Strings.GetText (upgradeId));
 				}
 				LayoutElement title;
 				// With no wagon name there is no icon to prefix, so the title falls back to plain
@@ -285,7 +285,7 @@ namespace Wagons
 						string[] lines = Strings.GetText (descriptionExtended).Split (new char[] {
 							'\n'
 						});
-						List<Pair<string, string>> rows = this.wagonModel.GetUpgradeRows ();
+						List<Pair<string, string>> rows = this.wagonModel.GetStats ();
 						List<LayoutElement> items = new List<LayoutElement> ();
 						for (int i = 0; i < lines.Length; i++) {
 							string line = lines [i];
@@ -549,7 +549,7 @@ namespace Wagons
 					WagonBase train = this.GetLayer ();
 					this.Parent = train;
 					this.SetTrain (train);
-					this.AttachChild (new WagonCoupler (this));
+					this.AddChild (new WagonCoupler (this));
 				}, delegate {
 				}, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
 				return;
@@ -557,7 +557,7 @@ namespace Wagons
 			WagonBase currentLayer = this.GetLayer ();
 			this.Parent = currentLayer;
 			this.SetTrain (currentLayer);
-			this.AttachChild (new WagonCoupler (this));
+			this.AddChild (new WagonCoupler (this));
 		}
 		protected override void OnParentChanged (IMovable parent)
 		{

@@ -456,7 +456,7 @@ namespace Wagons2
 
                     projectile.Position2 = targetPosition + new Microsoft.Xna.Framework.Vector3(0, 0, 0.5f);
 
-                    A(projectile);
+                    AddChild(projectile);
 
                     EnterState(context, BanditState.Wait);
                 }

@@ -282,7 +282,7 @@ namespace Wagons2
                     // pieces out later.
                     pendingCraft.Position2 = Vector3.Zero;
                     pendingCraft.Parent = this;
-                    A(pendingCraft);
+                    AddChild(pendingCraft);
                     onPendingCraftChanged.Remove(this);
                 }
             }

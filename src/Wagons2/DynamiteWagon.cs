@@ -93,7 +93,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	public override void SpawnDynamite() {
 		Dynamite dynamite = new Dynamite(0);
 		dynamite.Parent = this;
-		Attach(dynamite);
+		AddChild(dynamite);
 		Fuse.Reset(true);
 	}
 
@@ -208,7 +208,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		Dynamite dynamite = new Dynamite(GetBoostedLevel());
 		dynamite.Parent = this;
 		dynamite.Position2 = Microsoft.Xna.Framework.Vector3.Zero;
-		Attach(dynamite);
+		AddChild(dynamite);
 	}
 
 	public override void Attach(UpdateContext updateArgs) {

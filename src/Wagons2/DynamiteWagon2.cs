@@ -94,7 +94,7 @@ namespace Wagons2
         {
             Dynamite pn = new Dynamite(0);
             pn.Parent = this;
-            A(pn);
+            AddChild(pn);
             fuseTimer.Reset(true);
         }
 
@@ -308,7 +308,7 @@ namespace Wagons2
             Dynamite pn = new Dynamite(GetBoostedLevel());
             pn.Parent = this;
             pn.Position2 = Vector3.Zero;
-            A(pn);
+            AddChild(pn);
         }
 
         public override void Attach(UpdateContext q)

@@ -183,7 +183,7 @@ namespace Wagons2
             craftOutput.SetLayer(GetLayer());
             craftOutput.Parent = this;
             craftOutput.Position2 = Vector3.Zero;
-            A(craftOutput);
+            AddChild(craftOutput);
             outputChanged.Remove(this);
             craftSlot2.Destroy(false);
             craftSlot1.Destroy(false);

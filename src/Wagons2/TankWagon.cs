@@ -93,7 +93,7 @@ namespace Wagons2
                 EnergyShield r = new EnergyShield("EnergyShield_5");
                 r.SetLayer(this.GetLayer());
                 r.Parent = this;
-                this.Spawn((Context)r);
+                this.AddChild((Context)r);
             }
         }
 
@@ -141,7 +141,7 @@ namespace Wagons2
                 this.GetTrain().SetHeat(0f);
                 (s as Breakable).ApplyState(false);
                 (s as Breakable).Consume();
-                this.Spawn((Context)new CarBinding(this.GetTrain()));
+                this.AddChild((Context)new CarBinding(this.GetTrain()));
             }
         }
 

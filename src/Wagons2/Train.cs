@@ -191,7 +191,7 @@ namespace Wagons2
                     r.Add(new Pair<SceneObject, Vector3>(u, ab));
                 }
             }
-            this.Spawn((Context)new DynamiteBlast(this.WorldPosition, this.blastRadius));
+            this.AddChild((Context)new DynamiteBlast(this.WorldPosition, this.blastRadius));
             // Scans a square of 2 * blastRadius cells per side around the locomotive's tile. With
             // radius 3 the offsets run from -3 to 2 on each axis, and only cells with dx*dx +
             // dy*dy < 9 get an effect.
@@ -205,7 +205,7 @@ namespace Wagons2
                         int ai = ae.Y + ag;
                         // Cells with no height get no debris sprite.
                         if (q.GetTileAtCell(ah, ai).Height > 0f) {
-                            this.Spawn((Context)new EffectSprite(PairFactory.Create(ah, ai), false));
+                            this.AddChild((Context)new EffectSprite(PairFactory.Create(ah, ai), false));
                         }
                     }
                 }
@@ -214,7 +214,7 @@ namespace Wagons2
             foreach (Pair<SceneObject, Vector3> an in r) {
                 SceneObject ak = an.First;
                 Vector3 al = an.Second;
-                this.Spawn((Context)new ModelExplosion(ak.RenderState.GetMesh(), al, rotation, scale, Profiles.ParticleEmitter.EmitterPreset.Default));
+                this.AddChild((Context)new ModelExplosion(ak.RenderState.GetMesh(), al, rotation, scale, Profiles.ParticleEmitter.EmitterPreset.Default));
             }
         }
 
