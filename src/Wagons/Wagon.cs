@@ -45,18 +45,19 @@ namespace Wagons
 		{
 			this.Movement = value;
 		}
-		public override Vector3 GetOffset ()
+		public override Vector3 Position2
 		{
-			return this.position;
-		}
-		public override void SetOffset (Vector3 value)
-		{
-			if (this.GetLayer () != null) {
-				this.position = value;
-				this.InvalidateMatrix ();
-				return;
+			get {
+				return this.position;
 			}
-			base.Position2 = value;
+			set {
+				if (this.GetLayer () != null) {
+					this.position = value;
+					this.InvalidateMatrix ();
+					return;
+				}
+				base.Position2 = value;
+			}
 		}
 		public override Vector3 Velocity ()
 		{
