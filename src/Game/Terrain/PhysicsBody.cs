@@ -80,7 +80,7 @@ namespace Game.Terrain {
 
 		protected Vector3 Movement;
 
-		public Vector3 GetLayer() { return DriftVector; }
+		public Vector3 Drift() { return DriftVector; }
 		public void Drift(Vector3 value) { DriftVector = value; }
 		protected Vector3 DriftVector;
 
