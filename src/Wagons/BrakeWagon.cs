@@ -127,7 +127,7 @@ namespace Wagons
             // Any local change to charges must be followed by levelSync.Remove(this) or remote
             // copies keep the old value.
             this.levelSync = LqFactory.Create<int>(Priority.High, (Context q) => (q as BrakeWagon).charges, (Context q, int r) => (q as BrakeWagon).charges = r);
-            this.releaseSync = this.brakeTimer.Sampler();
+            this.releaseSync = this.brakeTimer.Sampler;
             this.countSync = LqFactory.Create<int>(Priority.High, (Context q) => (q as BrakeWagon).brakeCount, (Context q, int r) => (q as BrakeWagon).brakeCount = r);
         }
 
@@ -245,7 +245,7 @@ namespace Wagons
             // Predicts whether this request will succeed: either another charge can be added, or
             // the wagon is full and the door has finished opening. Non-authority callers only
             // receive this prediction.
-            bool flag = (!this.brakeTimer.IsRunning() && CanBrake() && !r && this.charges < ChargeThreshold()) || (this.charges >= ChargeThreshold() && this.doorTimer.IsExpired());
+            bool flag = (!this.brakeTimer.IsRunning && CanBrake() && !r && this.charges < ChargeThreshold()) || (this.charges >= ChargeThreshold() && this.doorTimer.IsExpired);
             // The dash marker is dropped and the sound played on the first non-probe success, on
             // every peer.
             if (!q && flag)
@@ -265,7 +265,7 @@ namespace Wagons
             }
             if (IsLocalAuthority)
             {
-                if (!CanBrake() || this.brakeTimer.IsRunning())
+                if (!CanBrake() || this.brakeTimer.IsRunning)
                 {
                     return false;
                 }
@@ -276,7 +276,7 @@ namespace Wagons
                     this.levelSync.Remove(this);
                     return true;
                 }
-                if (this.charges >= ChargeThreshold() && this.doorTimer.IsExpired())
+                if (this.charges >= ChargeThreshold() && this.doorTimer.IsExpired)
                 {
                     ApplyBrake();
                     return true;
@@ -331,21 +331,21 @@ namespace Wagons
             if (!IsBlocked() && !IsVisibleToCamera)
             {
                 this.idleTimer.ApplyState(q);
-                if (!this.idleTimer.IsRunning())
+                if (!this.idleTimer.IsRunning)
                 {
                     this.idleTimer.Start();
                 }
             }
-            if (this.brakeTimer.IsRunning())
+            if (this.brakeTimer.IsRunning)
             {
                 this.brakeTimer.ApplyState(q);
-                if (!IsBlocked() && this.brakeTimer.IsRunning() && GetTrain() != null)
+                if (!IsBlocked() && this.brakeTimer.IsRunning && GetTrain() != null)
                 {
                     // Keeps the train slowed to at least 0.45 while braking without lowering a
                     // larger offset set elsewhere.
                     this.GetTrain().SetSpeedOffset(System.Math.Max(0.45f, this.GetTrain().GetSpeedOffset()));
                 }
-                if (this.brakeTimer.IsExpired())
+                if (this.brakeTimer.IsExpired)
                 {
                     this.brakeTimer.Stop();
                     // Only clear the slowdown when no other brake wagon on this train is still
@@ -356,7 +356,7 @@ namespace Wagons
                         foreach (WagonBase pl in this.GetTrain().GetWagonList())
                         {
                             BrakeWagon qe = pl as BrakeWagon;
-                            if (qe != null && qe.brakeTimer?.IsRunning() == true)
+                            if (qe != null && qe.brakeTimer?.IsRunning == true)
                             {
                                 flag = true;
                             }
@@ -443,14 +443,14 @@ namespace Wagons
             }
             // Closing takes priority over opening: while the cooldown runs, the door plays its
             // close animation synced to closeTimer.
-            if (this.brakeTimer.IsRunning() || (IsVisibleToCamera && this.doorTimer.IsRunning()))
+            if (this.brakeTimer.IsRunning || (IsVisibleToCamera && this.doorTimer.IsRunning))
             {
-                if (!this.closeTimer.IsRunning())
+                if (!this.closeTimer.IsRunning)
                 {
                     // The trigger sound plays once, when the close cycle starts, and only if a
                     // brake actually fired.
                     this.closeTimer.Restart(1f);
-                    if (this.brakeTimer.IsRunning())
+                    if (this.brakeTimer.IsRunning)
                     {
                         base.PlaySound("sfx_wagon_brake_trigger", null);
                     }
@@ -458,7 +458,7 @@ namespace Wagons
                 this.closeTimer.ApplyState(q);
                 this.renderState.Play(AnimationData.Type.Deactivate);
                 this.renderState.SyncTo(this.closeTimer, true);
-                if (this.closeTimer.IsExpired())
+                if (this.closeTimer.IsExpired)
                 {
                     this.renderState.Play(AnimationData.Type.Idle);
                     this.doorTimer.Stop();
@@ -469,7 +469,7 @@ namespace Wagons
             {
                 // The door opens only when full and uses remain; ActiveBrakeWagon holds it open
                 // until the brake fires.
-                if (!this.doorTimer.IsRunning())
+                if (!this.doorTimer.IsRunning)
                 {
                     base.PlaySound("sfx_wagon_brake_door_open", null);
                     this.doorTimer.Restart(1f);
@@ -477,7 +477,7 @@ namespace Wagons
                 this.doorTimer.ApplyState(q);
                 this.renderState.Play(AnimationData.Type.Activate);
                 this.renderState.SyncTo(this.doorTimer, true);
-                if (this.doorTimer.IsExpired())
+                if (this.doorTimer.IsExpired)
                 {
                     this.renderState.Play(AnimationData.Type.ActiveBrakeWagon);
                     this.closeTimer.Stop();

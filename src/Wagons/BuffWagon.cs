@@ -347,7 +347,7 @@ namespace Wagons
 					// Sprites spread only while charged. The timer restarts after each spread,
 					// giving one spread every 2 seconds.
 					this.spreadTimer.ApplyState(q);
-					if (this.spreadTimer.IsExpired())
+					if (this.spreadTimer.IsExpired)
 					{
 						SpawnEffectSprites(q);
 						this.spreadTimer.Start();

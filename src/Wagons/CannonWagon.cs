@@ -110,8 +110,8 @@ namespace Wagons
                 o => ((CannonWagon)o).train,
                 (o, value) => ((CannonWagon)o).train = value,
                 Resolve);
-            reloadTimerSender = reloadTimer.Sampler();
-            shotTimerSender = shotTimer.Sampler();
+            reloadTimerSender = reloadTimer.Sampler;
+            shotTimerSender = shotTimer.Sampler;
             aimSender = NetSerializers.RegisterSerializers(Priority.Medium,
                 o => ((CannonWagon)o).aim,
                 (o, value) => ((CannonWagon)o).aim = value,
@@ -143,7 +143,7 @@ namespace Wagons
         public override bool CanInteractWith(Worker worker, SceneObject item)
         {
             // Material blocks are only targetable while no reload is pending.
-            return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired() || !reloadTimer.IsRunning()) && item is MaterialBlock;
+            return base.CanInteractWith(worker, item) || (reloadTimer.IsExpired || !reloadTimer.IsRunning) && item is MaterialBlock;
         }
 
         public override void Attach(UpdateContext context)
@@ -243,7 +243,7 @@ namespace Wagons
             }
 
             // Only after the shot is gone can the full timer end return the cannon to Ready.
-            if (state == CannonWagonState.Firing && shotTimer.IsExpired())
+            if (state == CannonWagonState.Firing && shotTimer.IsExpired)
             {
                 state = CannonWagonState.Ready;
 
@@ -326,7 +326,7 @@ namespace Wagons
             if (FindChild<MaterialBlock>() != null)
                 return false;
 
-            if (reloadTimer.IsExpired() || !reloadTimer.IsRunning())
+            if (reloadTimer.IsExpired || !reloadTimer.IsRunning)
             {
                 if (item is MaterialBlock block && block.GetKind() == MaterialBlock.MaterialKind.Wood)
                 {
@@ -339,7 +339,7 @@ namespace Wagons
                 }
             }
 
-            if (reloadTimer.IsExpired() || !reloadTimer.IsRunning())
+            if (reloadTimer.IsExpired || !reloadTimer.IsRunning)
             {
                 if (item is MaterialBlock block && block.GetKind() == MaterialBlock.MaterialKind.Stone)
                 {

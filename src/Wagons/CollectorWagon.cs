@@ -152,7 +152,7 @@ namespace Wagons
         public override void Initialize()
         {
             base.Initialize();
-            this.designSync = this.loadTimer.Sampler();
+            this.designSync = this.loadTimer.Sampler;
             this.loadedSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context q) => (q as CollectorWagon).GetLoadedBlock(), (Context q, MaterialBlock r) => (q as CollectorWagon).SetLoadedBlock(r), new System.Func<int, Context>(this.FindById));
             this.collectedSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context q) => (q as CollectorWagon).GetCollectedBlock(), (Context q, MaterialBlock r) => (q as CollectorWagon).SetCollectedBlock(r), new System.Func<int, Context>(this.FindById));
         }
@@ -258,11 +258,11 @@ namespace Wagons
             base.UpdateVisuals(q);
             bool flag = IsVisibleToCamera;
             // Particles only run while burning, off camera, with a block targeted.
-            if (GetCollectedBlock() != null && this.loadTimer.IsRunning() && !flag)
+            if (GetCollectedBlock() != null && this.loadTimer.IsRunning && !flag)
             {
                 repeller.Emit(GetCollectedBlock().RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Ascend);
                 repeller.ParentNode = GetCollectedBlock();
-                if (!repeller.IsActive())
+                if (!repeller.IsActive)
                 {
                     repeller.Restart();
                 }
@@ -273,7 +273,7 @@ namespace Wagons
             }
             repeller.SetEmitterTime(this.CurrentInterval() / (float)this.emitterDivisor);
             repeller.Update(q, true);
-            if (!flag && this.loadTimer.IsRunning())
+            if (!flag && this.loadTimer.IsRunning)
             {
                 RenderState.Play(AnimationData.Type.Collect);
                 // The sound key includes the train's path id, so each train has its own collector
@@ -351,7 +351,7 @@ namespace Wagons
             if (!IsBlocked() && !IsVisibleToCamera)
             {
                 this.loadTimer.ApplyState(q);
-                if (this.loadTimer.IsExpired())
+                if (this.loadTimer.IsExpired)
                 {
                     this.loadTimer.Stop();
                     // A loaded block whose burn time ran out is destroyed, and the next child is
@@ -370,9 +370,9 @@ namespace Wagons
                         this.loadTimer.Restart(this.loadDuration);
                     }
                 }
-                if (this.loadTimer.IsRunning())
+                if (this.loadTimer.IsRunning)
                 {
-                    if (!this.collectTimer.IsRunning())
+                    if (!this.collectTimer.IsRunning)
                     {
                         this.collectTimer.Start();
                     }
@@ -381,7 +381,7 @@ namespace Wagons
                     {
                         SetCollectedBlock(null);
                     }
-                    if (this.collectTimer.IsExpired())
+                    if (this.collectTimer.IsExpired)
                     {
                         // The block goes to the first box wagon that accepts it; if none does, it
                         // stays on the ground and the target is still cleared.

@@ -146,7 +146,7 @@ namespace Wagons
 				return;
 			}
 			stateTimer.ApplyState(context);
-			if (stateTimer.IsExpired())
+			if (stateTimer.IsExpired)
 			{
 				// Expiry flips the phase, with walkTime following Active and a random stand time
 				// following inactive.

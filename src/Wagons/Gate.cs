@@ -48,12 +48,12 @@ namespace Wagons
                         renderState.Play(AnimationData.Type.Opened);
                         return;
                     case Gate.GateState.Opening:
-                        this.timer.Duration(Gate.OpeningDuration);
+                        this.timer.Duration = Gate.OpeningDuration;
                         this.timer.Start();
                         renderState.Play(AnimationData.Type.Open);
                         return;
                     case Gate.GateState.Holding:
-                        this.timer.Duration(Gate.HoldingDuration);
+                        this.timer.Duration = Gate.HoldingDuration;
                         this.timer.Start();
                         renderState.Play(AnimationData.Type.Open);
                         return;
@@ -80,7 +80,7 @@ namespace Wagons
             this.timer.ApplyState(q);
             // The timer only drives the animation while the gate is Opening.
             renderState.SyncTo(this.timer, this.GetWorldPosition() == Gate.GateState.Opening);
-            if (this.timer.IsExpired())
+            if (this.timer.IsExpired)
             {
                 if (this.GetWorldPosition() == Gate.GateState.Holding)
                 {

@@ -119,7 +119,7 @@ namespace Wagons
 		public override void Initialize()
 		{
 			base.Initialize();
-			LampSprite = burnTimer.Sampler();
+			LampSprite = burnTimer.Sampler;
 			fuelSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
 				(wagon, value) => (wagon as LightWagon).Fuel = value, FindById);
 		}
@@ -222,7 +222,7 @@ namespace Wagons
 			{
 				burnTimer.ApplyState(state);
 
-				if (burnTimer.IsExpired())
+				if (burnTimer.IsExpired)
 				{
 					// The timer is stopped before the spent block is destroyed, so a new block can
 					// restart it below.
@@ -245,7 +245,7 @@ namespace Wagons
 					}
 				}
 
-				if (burnTimer.IsRunning())
+				if (burnTimer.IsRunning)
 				{
 					lightTimer.ApplyState(state);
 
@@ -254,7 +254,7 @@ namespace Wagons
 					if (IsBoosted())
 						lightTimer.ApplyState(state);
 
-					if (lightTimer.IsExpired())
+					if (lightTimer.IsExpired)
 					{
 						LightUpSurroundings(state);
 						lightTimer.Start();
@@ -281,7 +281,7 @@ namespace Wagons
 					int y = center.Y + dy;
 					if (state.Input.GetCell(x, y).Darkness > 0f)
 					{
-						Add(new EffectSprite((GridPoint2) PairFactory.Create<int, int>(x, y), false));
+						AddChild(new EffectSprite((GridPoint2) PairFactory.Create<int, int>(x, y), false));
 					}
 				}
 			}
@@ -294,7 +294,7 @@ namespace Wagons
 				if (Settled || !base.Thrust())
 				{
 					// The light flickers when the last block has under 5 seconds left.
-					if (Children.Count == 1 && burnTimer.Remaining() < 5f)
+					if (Children.Count == 1 && burnTimer.Remaining < 5f)
 					{
 						intensity *= ((float) Math.Sin(blueprint.GetTime() * 250f) + 1f) / 2f;
 					}

@@ -198,7 +198,7 @@ namespace Wagons
 		public override void Initialize()
 		{
 			base.Initialize();
-			this.PowerNotifier = this.fuelTimer.Sampler();
+			this.PowerNotifier = this.fuelTimer.Sampler;
 			this.linkedOreNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, delegate(Context q)
 			{
 				return ((MineWagon)q).LinkedOre;
@@ -206,7 +206,7 @@ namespace Wagons
 			{
 				((MineWagon)q).LinkedOre = r;
 			}, new Func<int, Context>(FindById));
-			this.RateNotifier = this.beamTimer.Sampler();
+			this.RateNotifier = this.beamTimer.Sampler;
 		}
 		
 		public MineWagon() : base("MineWagon_1", 1.6f, 0.75f, Switch.On)
@@ -220,12 +220,12 @@ namespace Wagons
 			this.leftBeam = new Contracts.ParticleEmitter(null, 0.2f);
 			this.leftBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.leftBeam.ParentNode = (SceneObject)this;
-			this.leftBeam.Scale(new Vector3(C(), 0.1f, 0.1f));
+			this.leftBeam.Scale = new Vector3(C(), 0.1f, 0.1f);
 			this.rightBeam = new Contracts.ParticleEmitter(null, 0.2f);
 			this.rightBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.rightBeam.ParentNode = (SceneObject)this;
-			this.rightBeam.Velocity(new Vector3(0f, 0f, 3.1415927f));
-			this.rightBeam.Scale(new Vector3(C(), this.stepLength, 0.1f));
+			this.rightBeam.Velocity = new Vector3(0f, 0f, 3.1415927f);
+			this.rightBeam.Scale = new Vector3(C(), this.stepLength, 0.1f);
 		}
 		
 		protected override void AttachSprite()
@@ -383,7 +383,7 @@ namespace Wagons
 				this.fuelTimer.ApplyState(q);
 				// When fuel runs out, the ore being burned is destroyed and the next stone is
 				// linked below.
-				if (this.fuelTimer.IsExpired())
+				if (this.fuelTimer.IsExpired)
 				{
 					this.fuelTimer.Stop();
 					if (LinkedOre != null)
@@ -401,15 +401,15 @@ namespace Wagons
 						this.fuelTimer.Restart(this.fuelDuration);
 					}
 				}
-				if (this.fuelTimer.IsRunning())
+				if (this.fuelTimer.IsRunning)
 				{
-					if (!this.cycleTimer.IsRunning())
+					if (!this.cycleTimer.IsRunning)
 					{
 						this.cycleTimer.Start();
 					}
 					this.cycleTimer.ApplyState(q);
 					this.beamTimer.ApplyState(q);
-					if (this.cycleTimer.IsExpired())
+					if (this.cycleTimer.IsExpired)
 					{
 						this.beamTimer.Restart(BeamDuration);
 						this.cycleTimer.Restart(MineInterval);
@@ -418,12 +418,12 @@ namespace Wagons
 						this.forwardStep = -1;
 						this.backwardStep = -1;
 					}
-					if (this.beamTimer.IsRunning())
+					if (this.beamTimer.IsRunning)
 					{
 						float num = this.beamTimer.GetElapsedFraction();
 						FireBeam(q, num, true);
 						FireBeam(q, num, false);
-						if (this.beamTimer.IsExpired())
+						if (this.beamTimer.IsExpired)
 						{
 							this.beamTimer.Stop();
 							return;
@@ -470,7 +470,7 @@ namespace Wagons
 		{
 			base.Add(q);
 			float num;
-			if (this.beamTimer.IsRunning())
+			if (this.beamTimer.IsRunning)
 			{
 				if (IsVisibleToCamera)
 				{
@@ -479,19 +479,19 @@ namespace Wagons
 				}
 				else
 				{
-					if (!this.leftBeam.IsActive())
+					if (!this.leftBeam.IsActive)
 					{
 						this.leftBeam.Restart();
 					}
-					if (!this.rightBeam.IsActive())
+					if (!this.rightBeam.IsActive)
 					{
 						this.rightBeam.Restart();
 					}
 					num = this.beamTimer.GetElapsedFraction();
-					this.leftBeam.Position(new Vector3(0f, num * BeamLength, 0f));
+					this.leftBeam.Position = new Vector3(0f, num * BeamLength, 0f);
 					// The beams mirror each other along the track. The right beam is rotated π at
 					// construction.
-					this.rightBeam.Position(new Vector3(0f, -num * BeamLength, 0f));
+					this.rightBeam.Position = new Vector3(0f, -num * BeamLength, 0f);
 				}
 			}
 			else
@@ -499,7 +499,7 @@ namespace Wagons
 				this.leftBeam.Stop();
 				this.rightBeam.Stop();
 			}
-			if (this.fuelTimer.IsRunning() && !IsVisibleToCamera)
+			if (this.fuelTimer.IsRunning && !IsVisibleToCamera)
 			{
 				RenderState.Play(AnimationData.Type.Crunch);
 				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + GetTrain()?.GetPathId());

@@ -145,7 +145,7 @@ namespace Wagons
                             this.GetTertiaryService().StopSoundByName("TrainOverheatSound");
                         }
 
-                        if (this.overheatTimer.IsExpired() && base.GetHeat() < this.GetMaxHeat()) {
+                        if (this.overheatTimer.IsExpired && base.GetHeat() < this.GetMaxHeat()) {
                             this.overheatTimer.Restart(overheatDuration);
                         }
                     } else {
@@ -209,20 +209,20 @@ namespace Wagons
                 // values.
                 if (this.GetLayer() == Kind.Option6) {
                     if (GameContext.GetCurrent().GetSettings().GetBool("UnderwaterVision", true)) {
-                        r.BlurScale(r.BlurScale() * 0.99f + 0.005f);
-                        r.DistortionScale(r.DistortionScale() * 0.99f + 0.005f);
-                        r.BlurStart(16f);
-                        r.BlurEnd(10f);
+                        r.BlurScale = r.BlurScale * 0.99f + 0.005f;
+                        r.DistortionScale = r.DistortionScale * 0.99f + 0.005f;
+                        r.BlurStart = 16f;
+                        r.BlurEnd = 10f;
                     }
 
                     r.FogTint = 0.95f * r.FogTint + 0.05f * (new Vector3(0f, PulseFactor, 1f) * PulseFactor);
                     r.PostProcessEnabled = true;
                 } else {
                     float ab = Math.Max(s * s * s - 0.2f, 0f);
-                    r.BlurScale(r.BlurScale() * 0.95f + 0.05f * ab);
-                    r.DistortionScale(r.DistortionScale() * 0.95f + 0.05f * ab);
-                    r.BlurStart(20f * ab);
-                    r.BlurEnd(33f);
+                    r.BlurScale = r.BlurScale * 0.95f + 0.05f * ab;
+                    r.DistortionScale = r.DistortionScale * 0.95f + 0.05f * ab;
+                    r.BlurStart = 20f * ab;
+                    r.BlurEnd = 33f;
                     r.FogTint = r.FogTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().GetPaletteColor(16).ToVector3(), ab * 0.28f);
                     r.PostProcessEnabled = false;
                 }
@@ -234,7 +234,7 @@ namespace Wagons
         /// </summary>
         public void Update(FrameContext q) {
             if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
-                q.Input2.Batcher().Draw2(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
+                q.Input2.Batcher.Draw2(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }
         }
     }

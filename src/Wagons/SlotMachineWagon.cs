@@ -74,9 +74,9 @@ namespace Wagons
     public override void Initialize()
     {
       base.Initialize();
-      leverSignal = leverTimer.Sampler();
-      topSpinSignal = topSpin.Sampler();
-      bottomSpinSignal = bottomSpin.Sampler();
+      leverSignal = leverTimer.Sampler;
+      topSpinSignal = topSpin.Sampler;
+      bottomSpinSignal = bottomSpin.Sampler;
       topOffset = LqFactory.Create<int>(Priority.High, 0);
       bottomOffset = LqFactory.Create<int>(Priority.High, 0);
       if (IsMaster)
@@ -146,13 +146,13 @@ namespace Wagons
       if (GameContext.EnableReplays) return;
 
       base.Attach(q);
-      if (leverTimer.IsExpired())
+      if (leverTimer.IsExpired)
       {
         leverTimer.Stop();
       }
       // Both wheels must finish before the result is applied. The offsets are snapped to the
       // symbol frame, 3 × symbol, and a prize drops only on a match.
-      if (topSpin.IsExpired() && bottomSpin.IsExpired())
+      if (topSpin.IsExpired && bottomSpin.IsExpired)
       {
         topSpin.Stop();
         topOffset.Set(3 * (int) lastOutcome.First, this);
@@ -163,7 +163,7 @@ namespace Wagons
       }
       // Once the lever is past 70% of its pull and no wheel is turning, the outcome is chosen and
       // both spins start.
-      if (leverTimer.GetElapsedFraction() > LeverThreshold && leverTimer.IsRunning() && (!topSpin.IsRunning() && !bottomSpin.IsRunning()))
+      if (leverTimer.GetElapsedFraction() > LeverThreshold && leverTimer.IsRunning && (!topSpin.IsRunning && !bottomSpin.IsRunning))
       {
         lastOutcome = PickOutcome();
         // Sets the starting point for the top wheel.
@@ -175,12 +175,12 @@ namespace Wagons
         // turns. For example, with top 3.25 and bottom 2.5, the bottom becomes 3.5.
         while (val1 - val2 >= 0)
           val2 += 1f / turnsPerSpin;
-        topSpin.Duration(val1);
+        topSpin.Duration = val1;
         // Stop is called before Start so that a timer still marked as running restarts from zero
         // with the new duration.
         topSpin.Stop();
         topSpin.Start();
-        bottomSpin.Duration(val2);
+        bottomSpin.Duration = val2;
         bottomSpin.Stop();
         bottomSpin.Start();
       }
@@ -193,7 +193,7 @@ namespace Wagons
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
-      if (!q && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
+      if (!q && !topSpin.IsRunning && (!bottomSpin.IsRunning && !this.IsBlocked()))
       {
         GetTertiaryService().PlaySoundByName("sfx_shop_item_place", new Vector3?(WorldPosition), Kind.Option0, null);
         if (DashObject != null)
@@ -204,7 +204,7 @@ namespace Wagons
       }
       // A new pull is accepted only when the lever and both wheels are idle. Only the side where
       // IsMaster holds actually starts the timer.
-      if (!leverTimer.IsRunning() && !topSpin.IsRunning() && (!bottomSpin.IsRunning() && !this.IsBlocked()))
+      if (!leverTimer.IsRunning && !topSpin.IsRunning && (!bottomSpin.IsRunning && !this.IsBlocked()))
       {
         if (!q && IsMaster)
         {
@@ -241,18 +241,18 @@ namespace Wagons
     public override void UpdateVisuals(FrameContext q)
     {
       base.UpdateVisuals(q);
-      if (leverTimer.IsRunning() && !leverTimer.IsExpired())
+      if (leverTimer.IsRunning && !leverTimer.IsExpired)
       {
         renderState.Play(AnimationData.Type.ActivateLever);
         renderState.SyncTo(leverTimer, true);
       }
       else
         renderState.Play(AnimationData.Type.Idle);
-      if (topSpin.IsRunning())
+      if (topSpin.IsRunning)
         this.SetWheelFrame(topWheel, topSpin, (int) topOffset);
       else
         topWheel.SetFrame((int) topOffset);
-      if (bottomSpin.IsRunning())
+      if (bottomSpin.IsRunning)
         this.SetWheelFrame(bottomWheel, bottomSpin, (int) bottomOffset);
       else
         bottomWheel.SetFrame((int) bottomOffset);
@@ -281,7 +281,7 @@ namespace Wagons
       float val = r.GetFraction(true);
       // This converts elapsed spin time into turns. At 12 frames per turn, the last frame lands on
       // the target symbol chosen by WheelStart.
-      val *= r.Duration() / turnsPerSpin;
+      val *= r.Duration / turnsPerSpin;
       int int32 = (int) Math.Round((double) (12 * val));
       int val2 = (s + int32)%12;
       q.SetFrame(val2);

@@ -253,7 +253,7 @@ namespace Wagons
 				// text at the same scale.
 				if (string.IsNullOrEmpty (WagonNames.GetWagonName (Thrust ()))) {
 					title = new TextLabel (this.description, false);
-					(title as TextLabel).FontScale (3f);
+					(title as TextLabel).FontScale = 3f;
 				} else {
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
 						this.GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
@@ -318,7 +318,7 @@ namespace Wagons
 										.WithStyle (icon, null, null, null, null, null, null, null, null);
 								} else if (this.Drag () > 0) {
 									TextLabel bonus = new TextLabel (row.Second, false);
-									bonus.TextColor (Color.DarkOrange);
+									bonus.TextColor = Color.DarkOrange;
 									cell = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, new GameEngine.Stacking? (GameEngine.Stacking.Horizontal), null)
 										.WithStyle (cell, null, null, null, null, null, null, null, null)
 										.WithItem (bonus, null, null, null, null, null, null, null, null, null, null, false);

@@ -75,7 +75,7 @@ namespace Wagons
 			// dropped loose.
 			if (GetWork() != null)
 			{
-				Add(new ModelExplosion(GetWork().RenderState.GetMesh(), GetWork().WorldPosition, GetWork().Velocity(),
+				AddChild(new ModelExplosion(GetWork().RenderState.GetMesh(), GetWork().WorldPosition, GetWork().Velocity(),
 					GetWork().Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 				GetWork().Destroy(false);
 			}
@@ -86,7 +86,7 @@ namespace Wagons
 			base.DropCargo();
 			if (GetWork() != null)
 			{
-				Add(new ModelExplosion(GetWork().RenderState.GetMesh(), GetWork().WorldPosition, GetWork().Velocity(),
+				AddChild(new ModelExplosion(GetWork().RenderState.GetMesh(), GetWork().WorldPosition, GetWork().Velocity(),
 					GetWork().Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 				GetWork().Destroy(false);
 			}
@@ -118,7 +118,7 @@ namespace Wagons
 			base.Attach(state);
 
 			cooldown.ApplyState(state);
-			if (cooldown.IsExpired() && GetWork() != null)
+			if (cooldown.IsExpired && GetWork() != null)
 			{
 				GetWork().ApplyState(true);
 			}
@@ -155,7 +155,7 @@ namespace Wagons
 		public override SceneObject FindSelectableRoot()
 		{
 			// The creature becomes selectable only after the cooldown has finished.
-			if (GetWork() != null && cooldown.IsExpired())
+			if (GetWork() != null && cooldown.IsExpired)
 			{
 				return GetWork();
 			}
@@ -186,7 +186,7 @@ namespace Wagons
 
 			// The cooldown starts only when it is not already running, so stopping again does not
 			// reset it.
-			if (GetWork() != null && !cooldown.IsRunning())
+			if (GetWork() != null && !cooldown.IsRunning)
 			{
 				cooldown.Restart(GetCurrentMaxCooldown());
 
@@ -197,7 +197,7 @@ namespace Wagons
 			}
 
 			// Losing the creature cancels a running cooldown so the hand is no longer drawn.
-			if (GetWork() == null && cooldown.IsRunning())
+			if (GetWork() == null && cooldown.IsRunning)
 			{
 				cooldown.Stop();
 			}
@@ -209,7 +209,7 @@ namespace Wagons
 			if (!IsPreview || UpdateWhenHidden)
 				cooldown.ApplyState(state);
 
-			if (GetWork() != null && cooldown.IsRunning() && !cooldown.IsExpired())
+			if (GetWork() != null && cooldown.IsRunning && !cooldown.IsExpired)
 			{
 				hand.Update(state.Time);
 				hand.Draw(handTransform * TransformMatrix, state.Input2, Permissions.Combo12);

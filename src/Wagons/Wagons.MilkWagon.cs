@@ -467,7 +467,7 @@ namespace Wagons
 			{
 				item.ClearParentKeepingTransform();
 
-				Add(new WagonLink(this, item as Creature));
+				AddChild(new WagonLink(this, item as Creature));
 
 				return true;
 			}

@@ -25,7 +25,7 @@ namespace Wagons
             this.Anchor.SetMode(Contracts.ParticleEmitter.EmitterMode.Continuous);
             this.Anchor.Restart();
             this.Anchor.ParentNode = (Components.SceneObject)this;
-            this.Anchor.Position(new Vector3(0.0f, 0.0f, 0.5f));
+            this.Anchor.Position = new Vector3(0.0f, 0.0f, 0.5f);
         }
 
         protected override void OnParentChanged(Scripting.IMovable q)

@@ -371,7 +371,7 @@ namespace Wagons2
 
             stateTimer.Update(context.Time);
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 if (context.Input.FindNearestUnit(Position2, ThreatRange) != null)
                 {
@@ -388,7 +388,7 @@ namespace Wagons2
             ((Game.Terrain.PhysicsBody)this).Thrust(Microsoft.Xna.Framework.Vector3.Zero);
             stateTimer.Update(context.Time);
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 if (GetCarriedItem() != null)
                 {
@@ -424,7 +424,7 @@ namespace Wagons2
                 }
             }
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 pursuedWorker = null;
 
@@ -450,7 +450,7 @@ namespace Wagons2
 
                 FindNearby(targetPosition, 0);
 
-                if (stateTimer.IsExpired())
+                if (stateTimer.IsExpired)
                 {
                     var projectile = new Effects.ThrownProjectile(GetCarriedItem(), true);
 

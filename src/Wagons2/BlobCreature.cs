@@ -80,7 +80,7 @@ namespace Wagons2
 			pendingState = new System.Nullable<BlobCreature.BlobState>(BlobCreature.BlobState.Seek);
 			particleEmitter = new Contracts.ParticleEmitter(null, 0.2f);
 			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqb);
-			particleEmitter.Scale(Microsoft.Xna.Framework.Vector3.One * 0.5f);
+			particleEmitter.Scale = Microsoft.Xna.Framework.Vector3.One * 0.5f;
 			particleEmitter.positionFunc = delegate(Microsoft.Xna.Framework.Vector3 origin, Profiles.Loader random) {
 				Microsoft.Xna.Framework.Vector3 offset = origin - position;
 				// Particles always spawn at a fixed height of 0.6 above the creature, whatever
@@ -150,12 +150,12 @@ namespace Wagons2
 					return;
 				}
 				case BlobCreature.BlobState.Seek: {
-					stateTimer.Duration(idleDuration);
+					stateTimer.Duration = idleDuration;
 					stateTimer.Start();
 					return;
 				}
 				case BlobCreature.BlobState.Follow: {
-					stateTimer.Duration(followDuration);
+					stateTimer.Duration = followDuration;
 					stateTimer.Start();
 					return;
 				}
@@ -234,14 +234,14 @@ namespace Wagons2
 			}
 			switch (currentState) {
 				case BlobCreature.BlobState.Seek: {
-					if (stateTimer.IsExpired()) {
+					if (stateTimer.IsExpired) {
 						if ((Scripting.Context)leader != (Scripting.Context)null) {
 							this.ChangeState(context, BlobCreature.BlobState.Follow);
 						}
 						else if (IsAggressive()) {
 							this.ChangeState(context, BlobCreature.BlobState.Attack);
 						}
-						else if (!searchCooldown.IsExpired() && searchesLeft > 0) {
+						else if (!searchCooldown.IsExpired && searchesLeft > 0) {
 							this.ChangeState(context, BlobCreature.BlobState.Search);
 						}
 						else {
@@ -253,7 +253,7 @@ namespace Wagons2
 				case BlobCreature.BlobState.Follow: {
 					// Follow lasts followDuration (12 s), then drops back to Seek, which picks
 					// Follow again if a leader is still set.
-					if ((Scripting.Context)leader == (Scripting.Context)null || stateTimer.IsExpired()) {
+					if ((Scripting.Context)leader == (Scripting.Context)null || stateTimer.IsExpired) {
 						this.ChangeState(context, BlobCreature.BlobState.Seek);
 					}
 					else if ((Scripting.Context)leader != (Scripting.Context)null) {
@@ -299,10 +299,10 @@ namespace Wagons2
 				case BlobCreature.BlobState.Search: {
 					// The search cooldown (5 s) starts when Search is first entered, and the blob
 					// only moves toward the crater after it has expired.
-					if (!searchCooldown.IsRunning()) {
+					if (!searchCooldown.IsRunning) {
 						searchCooldown.Start();
 					}
-					if (searchCooldown.IsExpired()) {
+					if (searchCooldown.IsExpired) {
 						if (this.MoveAlongPath(0.5f)) {
 							// Reaching the crater makes the blob aggressive again and sends it to
 							// attack right away.
@@ -341,7 +341,7 @@ namespace Wagons2
 		}
 		public override void Add ( Interop2.FrameContext frame ) {
 			base.Add(frame);
-			particleEmitter.Position(Position2);
+			particleEmitter.Position = Position2;
 			particleEmitter.Update((Statistics.UpdateContext)frame, true);
 			// A blob carried by a worker skips the model and animation updates here; PlayOpenAnimation
 			// and PlayCloseAnimation draw it instead.

@@ -98,7 +98,7 @@ namespace Wagons2
 			}, delegate(Scripting.Context entity, byte value) {
 				((object)entity as CamelCreature).currentState = (CamelCreature.CamelState)value;
 			});
-			bodyAnimation = stateTimer.Sampler();
+			bodyAnimation = stateTimer.Sampler;
 			pathSearch = global::Statistics.NetSerializers.CreateSender<Game.Terrain.PhysicsBody>(global::Callbacks.Priority.High, delegate(Scripting.Context entity) {
 				return ((object)entity as CamelCreature).followers;
 			}, delegate(Scripting.Context entity, System.Collections.Generic.List<Game.Terrain.PhysicsBody> value) {
@@ -164,7 +164,7 @@ namespace Wagons2
 						Microsoft.Xna.Framework.Vector3 force = this.ComputeFlockForce(followers, 0.5f, 0.125f, 2f);
 						this.Thrust(force);
 					}
-					if (stateTimer.IsExpired()) {
+					if (stateTimer.IsExpired) {
 						this.ChangeState(context, CamelCreature.CamelState.Rest);
 					}
 					break;
@@ -270,7 +270,7 @@ namespace Wagons2
 			if ((stateTimer.GetRemainingFraction() <= 0.5f) && ((Scripting.Context)drinkSource != (Scripting.Context)null) && (!drinkSource.HasParentLink)) {
 				drinkSource.ApplyState(false);
 			}
-			if (stateTimer.IsExpired()) {
+			if (stateTimer.IsExpired) {
 				this.ChangeState(context, CamelCreature.CamelState.Wander);
 				if (((Scripting.Context)drinkSource != (Scripting.Context)null) && (!drinkSource.HasParentLink)) {
 					drinkSource.ShouldUseAltStatus();
@@ -279,13 +279,13 @@ namespace Wagons2
 		}
 		private void UpdateWander ( Statistics.UpdateContext context ) {
 			stateTimer.Update(context.Time);
-			if (stateTimer.IsExpired()) {
+			if (stateTimer.IsExpired) {
 				this.ChangeState(context, CamelCreature.CamelState.Return);
 			}
 		}
 		private void UpdateLead ( Statistics.UpdateContext context ) {
 			stateTimer.Update(context.Time);
-			if (stateTimer.IsExpired()) {
+			if (stateTimer.IsExpired) {
 				nearbyWorker = null;
 				this.ChangeState(context, CamelCreature.CamelState.Rest);
 			}
@@ -379,7 +379,7 @@ namespace Wagons2
 				renderState.Play(Contracts.AnimationData.Type.Drink);
 				renderState.SetLooping(false);
 				renderState.SyncTo(stateTimer, false);
-				if (stateTimer.IsExpired()) {
+				if (stateTimer.IsExpired) {
 					((Components.SceneObject)this).GetTertiaryService().PlaySoundByName("sfx_bucket_ripped", new System.Nullable<Microsoft.Xna.Framework.Vector3>(WorldPosition), CurrentTile, (string)null);
 				}
 			}

@@ -207,7 +207,7 @@ namespace Wagons2
         SetState(q, pendingState.Value);
       }
       timer.Update(q.Time);
-      if (timer.IsExpired())
+      if (timer.IsExpired)
       {
         SetState(q, NextState());
         if (!(this is Walrus))

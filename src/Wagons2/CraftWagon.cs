@@ -274,7 +274,7 @@ namespace Wagons2
             {
                 // A running timer is left alone, so adding a block mid-craft does not restart the
                 // 3.2 s count.
-                if (!craftTimer.IsRunning())
+                if (!craftTimer.IsRunning)
                 {
                     craftTimer.Start();
                     pendingCraft = new TrackPiece();
@@ -286,7 +286,7 @@ namespace Wagons2
                     onPendingCraftChanged.Remove(this);
                 }
             }
-            else if (craftTimer.IsRunning())
+            else if (craftTimer.IsRunning)
             {
                 craftTimer.Stop();
                 if (pendingCraft != null)
@@ -457,7 +457,7 @@ namespace Wagons2
                 craftTimer.ApplyState(q);
                 // Stopping before CompleteCraft keeps IsRunning false, so the next
                 // StartCraftIfReady can begin a new craft.
-                if (craftTimer.IsExpired())
+                if (craftTimer.IsExpired)
                 {
                     craftTimer.Stop();
                     CompleteCraft();
@@ -474,7 +474,7 @@ namespace Wagons2
             // while a piece is pending and stops once it is cleared.
             if (!DCR)
             {
-                if (pendingCraft != null && !craftTimer.IsRunning())
+                if (pendingCraft != null && !craftTimer.IsRunning)
                 {
                     craftTimer.Start();
                 }
@@ -487,7 +487,7 @@ namespace Wagons2
             }
 
             // Ties the crafting animation to the timer so its frames follow the 3.2 s progress.
-            if (craftTimer.IsRunning() && pendingCraft != null)
+            if (craftTimer.IsRunning && pendingCraft != null)
             {
                 pendingCraft.RenderState.SetLooping(false);
                 pendingCraft.RenderState.Play(AnimationData.Type.Craft);

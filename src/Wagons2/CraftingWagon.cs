@@ -73,7 +73,7 @@ namespace Wagons2
 
         internal float GetCraftProgress()
         {
-            return this.craftTimer.Remaining();
+            return this.craftTimer.Remaining;
         }
 
         public override List<Effects.Pair<string, string>> BuildStats()
@@ -342,7 +342,7 @@ namespace Wagons2
 
         public bool IsCrafting()
         {
-            return this.craftTimer.IsRunning();
+            return this.craftTimer.IsRunning;
         }
 
         private void TryStartCrafting()
@@ -351,7 +351,7 @@ namespace Wagons2
             {
                 return;
             }
-            if (this.craftTimer.IsRunning())
+            if (this.craftTimer.IsRunning)
             {
                 if (this.CountActive() <= 0 || this.CountIdle() <= 0)
                 {
@@ -435,7 +435,7 @@ namespace Wagons2
             {
                 if ((!IsVisibleToCamera && this.GetTrain() != null) && this.GetTrain().af())
                 {
-                    if (this.craftTimer.IsRunning())
+                    if (this.craftTimer.IsRunning)
                     {
                         if (wasIdle)
                         {
@@ -443,12 +443,12 @@ namespace Wagons2
                         }
 
                         wasIdle = false;
-                        if (!this.activityTracker.IsRunning())
+                        if (!this.activityTracker.IsRunning)
                         {
                             this.activityTracker.Begin();
                         }
 
-                        float craftingTime = (int) this.activityTracker.Elapsed();
+                        float craftingTime = (int) this.activityTracker.Elapsed;
                         if (craftingTime > 0f)
                         {
                             Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CraftingTime, Statistics.StatisticsCategory.Max, craftingTime, null, null);
@@ -462,12 +462,12 @@ namespace Wagons2
                         }
 
                         wasIdle = true;
-                        if (!this.activityTracker.IsRunning())
+                        if (!this.activityTracker.IsRunning)
                         {
                             this.activityTracker.Begin();
                         }
 
-                        float idleTime = (int) this.activityTracker.Elapsed();
+                        float idleTime = (int) this.activityTracker.Elapsed;
                         if (idleTime > 0f)
                         {
                             Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CraftingIdleTime, Statistics.StatisticsCategory.Max, idleTime, null, null);
@@ -524,7 +524,7 @@ namespace Wagons2
             if (!this.IsBlocked())
             {
                 this.craftTimer.ApplyState(context);
-                if (this.craftTimer.IsExpired())
+                if (this.craftTimer.IsExpired)
                 {
                     this.craftTimer.Stop();
                     this.FinishCraft();
@@ -550,7 +550,7 @@ namespace Wagons2
                 craftTimer.ApplyState(frame);
             }
 
-            if (this.craftTimer.IsRunning() && this.GetCraftedItem() != null)
+            if (this.craftTimer.IsRunning && this.GetCraftedItem() != null)
             {
                 this.RenderState.SetLooping(false);
                 this.GetCraftedItem().RenderState.SetLooping(false);
@@ -613,7 +613,7 @@ namespace Wagons2
                 }
             }
 
-            if (this.craftTimer.IsExpired() && this.GetTrain() != null)
+            if (this.craftTimer.IsExpired && this.GetTrain() != null)
             {
                 this.GetTertiaryService().StopSoundByName("TrainCrafting" + this.GetTrain().GetPathId());
             }

@@ -141,12 +141,12 @@ namespace Wagons2
 			}
 			// Starts the countdown only once, so later updates keep counting down instead of
 			// resetting it.
-			if (!lifetime.IsRunning())
+			if (!lifetime.IsRunning)
 			{
 				lifetime.Restart(definition.TimeAlive);
 			}
 			lifetime.ApplyState(context);
-			if (lifetime.IsExpired())
+			if (lifetime.IsExpired)
 			{
 				// A blast takes precedence over the particle burst; an item with neither just
 				// disappears.
@@ -171,10 +171,10 @@ namespace Wagons2
 			{
 				// Screen corners in clip space, from (-1,1) top left to (1,-1) bottom right,
 				// turned into world points.
-				Microsoft.Xna.Framework.Vector3 topLeft = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(-1f, 1f));
-				Microsoft.Xna.Framework.Vector3 topRight = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(1f, 1f));
-				Microsoft.Xna.Framework.Vector3 bottomLeft = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(-1f, -1f));
-				Microsoft.Xna.Framework.Vector3 bottomRight = GameContext.GetCurrent().GetViewManager().Camera().Unproject(new Microsoft.Xna.Framework.Vector2(1f, -1f));
+				Microsoft.Xna.Framework.Vector3 topLeft = GameContext.GetCurrent().GetViewManager().Camera.Unproject(new Microsoft.Xna.Framework.Vector2(-1f, 1f));
+				Microsoft.Xna.Framework.Vector3 topRight = GameContext.GetCurrent().GetViewManager().Camera.Unproject(new Microsoft.Xna.Framework.Vector2(1f, 1f));
+				Microsoft.Xna.Framework.Vector3 bottomLeft = GameContext.GetCurrent().GetViewManager().Camera.Unproject(new Microsoft.Xna.Framework.Vector2(-1f, -1f));
+				Microsoft.Xna.Framework.Vector3 bottomRight = GameContext.GetCurrent().GetViewManager().Camera.Unproject(new Microsoft.Xna.Framework.Vector2(1f, -1f));
 				Microsoft.Xna.Framework.Vector3 current = Position2;
 				Microsoft.Xna.Framework.Vector2 position = new Microsoft.Xna.Framework.Vector2(current.X, current.Y);
 				Microsoft.Xna.Framework.Vector3 currentVelocity = Velocity2();

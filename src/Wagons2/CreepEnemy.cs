@@ -110,7 +110,7 @@ namespace Wagons2
 			switch (state)
 			{
 				case CreepState.Chase:
-					if (stateTimer.IsExpired())
+					if (stateTimer.IsExpired)
 					{
 						this.SetState(context, CreepState.Idle);
 						return;
@@ -155,7 +155,7 @@ namespace Wagons2
 			switch (newState)
 			{
 				case CreepState.Chase:
-					stateTimer.Duration(3f);
+					stateTimer.Duration = 3f;
 					stateTimer.Start();
 					return;
 				case CreepState.Idle:
@@ -184,7 +184,7 @@ namespace Wagons2
 				pathNode = path.First;
 				// The 1-second timer only starts here, because in Idle the creep repaths on
 				// arrival or on target movement and not on expiry.
-				stateTimer.Duration(1f);
+				stateTimer.Duration = 1f;
 				stateTimer.Start();
 				return;
 			}
@@ -216,7 +216,7 @@ namespace Wagons2
 			stepTimer.Update(context.Time);
 			// A footstep sounds once half the walk cycle has elapsed, with the frame duration
 			// multiplied by the frame count and divided by 2.
-			if (Thrust().LengthSquared() > 0f && renderState.GetAnimationType() == AnimationData.Type.Walk && stepTimer.Elapsed() > renderState.GetSpeed() * renderState.GetFrames(AnimationData.Type.Walk).Count / 2f)
+			if (Thrust().LengthSquared() > 0f && renderState.GetAnimationType() == AnimationData.Type.Walk && stepTimer.Elapsed > renderState.GetSpeed() * renderState.GetFrames(AnimationData.Type.Walk).Count / 2f)
 			{
 				// Tiles of kind Option5 play no step sound.
 				if (context.Input.GetTileAt(TrackMap.ToTile(Position2)).GetKind() != Kind.Option5)

@@ -146,7 +146,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 
 	public override void CacheEffect() {
 		base.CacheEffect();
-		fuseSender = Fuse.Sampler();
+		fuseSender = Fuse.Sampler;
 	}
 
 	public override void OnReset() {
@@ -154,7 +154,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
     protected override void TickDynamite() {
-		if (Fuse.IsExpired() && GetDynamite() != null) {
+		if (Fuse.IsExpired && GetDynamite() != null) {
 			GetDynamite().Trigger();
 		}
 		base.TickDynamite();
@@ -176,21 +176,21 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 	public bool IsFuseLit() {
-		return Fuse.IsExpired();
+		return Fuse.IsExpired;
 	}
 
 	/// <summary>
 	/// Nothing can be picked up while the fuse is still counting down.
 	/// </summary>
 	public override SceneObject FindSelectable() {
-		if (!Fuse.IsExpired()) {
+		if (!Fuse.IsExpired) {
 			return null;
 		}
 		return GetDynamite();
 	}
 
     public override SceneObject FindSelectableRoot() {
-        if (!Fuse.IsExpired()) {
+        if (!Fuse.IsExpired) {
 			return null;
 		}
 		return GetDynamite();
@@ -222,11 +222,11 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 			}
 			// During the first 2 seconds after a restart (more than 8 of the 10 seconds left),
 			// this wagon is removed from the fuse sender.
-			if (Fuse.Remaining() > getDynamiteFastDuration() - 2f) {
+			if (Fuse.Remaining > getDynamiteFastDuration() - 2f) {
 				fuseSender.Remove(this);
 			}
-			if (!Fuse.IsExpired()) {
-				Fuse.Remaining();
+			if (!Fuse.IsExpired) {
+				_ = Fuse.Remaining;
 			}
 			if (GetDynamite() == null && !IsInactive()) {
 				attackDynamite();
@@ -257,14 +257,14 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 			renderState.Play(AnimationData.Type.Idle);
 			return;
 		}
-		if (Fuse.IsRunning() && !Fuse.IsExpired()) {
+		if (Fuse.IsRunning && !Fuse.IsExpired) {
 			float num = Fuse.GetElapsedFraction();
 			// In the last 2.5 seconds the craft animation is scrubbed by what remains: 1.25 s left
 			// gives the middle frame, and 0 s gives the last one.
-			if (Fuse.Remaining() < MinIdleTimeForSoundFeedback) {
+			if (Fuse.Remaining < MinIdleTimeForSoundFeedback) {
 				renderState.Play(AnimationData.Type.CraftDynamite);
 				renderState.SetLooping(false);
-				num = Fuse.Remaining() / MinIdleTimeForSoundFeedback;
+				num = Fuse.Remaining / MinIdleTimeForSoundFeedback;
 				renderState.SetFrame((int)Math.Round((1f - num) * (float)(AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1)));
 				// The sound is requested on every animation update inside that window, not only
 				// once.
@@ -272,7 +272,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 			} else {
 				renderState.Play(AnimationData.Type.Idle);
 			}
-		} else if (Fuse.IsExpired() && GetDynamite() != null) {
+		} else if (Fuse.IsExpired && GetDynamite() != null) {
 			renderState.Play(AnimationData.Type.IdleCraft);
 		} else {
 			renderState.Play(AnimationData.Type.Idle);
@@ -285,8 +285,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	public void Update(FrameContext state) {
 		// The countdown text is hidden in the last 2.5 seconds, where the animation takes over. It
 		// is rounded up and padded: 7.2 s shows "008".
-		if (!IsInactive() && Fuse.IsRunning() && !Fuse.IsExpired() && Fuse.Remaining() > MinIdleTimeForSoundFeedback) {
-			state.Input2.GetTextRenderer().DrawText(string.Format("{0:000}", (int)(Fuse.Remaining() + 1f)), WorldPosition + progressOffset, GetPrimaryService().GetRotation(), 0.0026f, Microsoft.Xna.Framework.Color.White, Axis.Option1);
+		if (!IsInactive() && Fuse.IsRunning && !Fuse.IsExpired && Fuse.Remaining > MinIdleTimeForSoundFeedback) {
+			state.Input2.GetTextRenderer().DrawText(string.Format("{0:000}", (int)(Fuse.Remaining + 1f)), WorldPosition + progressOffset, GetPrimaryService().GetRotation(), 0.0026f, Microsoft.Xna.Framework.Color.White, Axis.Option1);
 		}
 	}
 

@@ -152,7 +152,7 @@ namespace Wagons2
             base.Initialize();
             // The fuse sender is created by the timer, so fuseTimer has to be built first, in the
             // constructor.
-            fuseChanged = fuseTimer.Sampler();
+            fuseChanged = fuseTimer.Sampler;
         }
 
         private readonly Vector3 countdownOffset = new Vector3(0.16f, 0.15f, 0.31f);
@@ -183,7 +183,7 @@ namespace Wagons2
 
         protected override void TickDynamite()
         {
-            if (fuseTimer.IsExpired() && GetDynamite() != null)
+            if (fuseTimer.IsExpired && GetDynamite() != null)
             {
                 GetDynamite().Trigger();
             }
@@ -222,7 +222,7 @@ namespace Wagons2
 
         public bool IsFuseLit()
         {
-            return fuseTimer.IsExpired();
+            return fuseTimer.IsExpired;
         }
 
         public override bool CanTake(SceneObject v)
@@ -275,7 +275,7 @@ namespace Wagons2
         /// </summary>
         public override SceneObject FindSelectableRoot()
         {
-            if (GetIron() == null && GetDynamite() != null && fuseTimer.IsExpired())
+            if (GetIron() == null && GetDynamite() != null && fuseTimer.IsExpired)
             {
                 return GetDynamite();
             }
@@ -324,14 +324,14 @@ namespace Wagons2
                 }
 
                 // The fuse is resent for its first 2 s, e.g. while more than 33 s remain of 35.
-                if (fuseTimer.Remaining() > FuseDuration() - 2f)
+                if (fuseTimer.Remaining > FuseDuration() - 2f)
                 {
                     fuseChanged.Remove(this);
                 }
 
                 // In the last 2.5 s the iron block is used up, so GetPendingCraft can offer the
                 // dynamite.
-                if (!fuseTimer.IsExpired() && fuseTimer.Remaining() < CountdownThreshold && GetIron() != null)
+                if (!fuseTimer.IsExpired && fuseTimer.Remaining < CountdownThreshold && GetIron() != null)
                 {
                     GetIron().Destroy(false);
                 }
@@ -373,16 +373,16 @@ namespace Wagons2
                 return;
             }
 
-            if (fuseTimer.IsRunning() && !fuseTimer.IsExpired())
+            if (fuseTimer.IsRunning && !fuseTimer.IsExpired)
             {
                 float num = fuseTimer.GetElapsedFraction();
-                if (fuseTimer.Remaining() < CountdownThreshold)
+                if (fuseTimer.Remaining < CountdownThreshold)
                 {
                     renderState.Play(AnimationData.Type.CraftDynamite);
                     renderState.SetLooping(false);
                     // Frames follow the last 2.5 s: 2.5 s left gives frame 0 and 0 s left gives
                     // the last frame, e.g. 1.25 s left with 9 frames gives frame 4.
-                    num = fuseTimer.Remaining() / CountdownThreshold;
+                    num = fuseTimer.Remaining / CountdownThreshold;
                     renderState.SetFrame((int)Math.Round((double)((1f - num) * (AnimationData.FrameCounts[AnimationData.Type.CraftDynamite] - 1))));
                     GetTertiaryService().PlaySoundByName("sfx_wagon_dynamite", new Vector3?(WorldPosition), GetLayer(), (string)null);
                 }
@@ -391,7 +391,7 @@ namespace Wagons2
                     renderState.Play(AnimationData.Type.Idle);
                 }
             }
-            else if (fuseTimer.IsExpired() && GetDynamite() != null)
+            else if (fuseTimer.IsExpired && GetDynamite() != null)
             {
                 renderState.Play(AnimationData.Type.IdleCraft);
             }
@@ -408,11 +408,11 @@ namespace Wagons2
 
         public void Update(FrameContext q)
         {
-            if (!IsInactive() && fuseTimer.IsRunning() && !fuseTimer.IsExpired() && fuseTimer.Remaining() > CountdownThreshold)
+            if (!IsInactive() && fuseTimer.IsRunning && !fuseTimer.IsExpired && fuseTimer.Remaining > CountdownThreshold)
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.
-                q.Input2.b().A(string.Format("{0:000}", (int)(fuseTimer.Remaining() + 1f)), WorldPosition + countdownOffset, GetPrimaryService().c(), 0.0026f, Color.White, Axis.Option1);
+                q.Input2.b().A(string.Format("{0:000}", (int)(fuseTimer.Remaining + 1f)), WorldPosition + countdownOffset, GetPrimaryService().c(), 0.0026f, Color.White, Axis.Option1);
             }
         }
 

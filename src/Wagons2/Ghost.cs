@@ -135,7 +135,7 @@ namespace Wagons2
       {
         case GhostState.Idle:
         {
-          if (timer.IsExpired())
+          if (timer.IsExpired)
           {
             SetState(q, GhostState.Search);
           }
@@ -144,7 +144,7 @@ namespace Wagons2
         case GhostState.Attack:
         {
           // Ends an attack after 3 s or when the target is gone or dragging, and releases the pin.
-          if (timer.IsExpired() || target == null || target.Drag())
+          if (timer.IsExpired || target == null || target.Drag())
           {
             Pinned = false;
             Settled = true;
@@ -163,7 +163,7 @@ namespace Wagons2
         {
           // Reaching the end of the path or the 1 s timer both start a new search, which finds the
           // path again.
-          if (FollowPath(1f) || timer.IsExpired())
+          if (FollowPath(1f) || timer.IsExpired)
           {
             SetState(q, GhostState.Search);
           }

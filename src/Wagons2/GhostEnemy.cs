@@ -112,7 +112,7 @@ namespace Wagons2
 			switch (state)
 			{
 				case GhostState.Chase:
-					if (stateTimer.IsExpired())
+					if (stateTimer.IsExpired)
 					{
 						this.SetState(context, GhostState.Idle);
 						return;
@@ -122,7 +122,7 @@ namespace Wagons2
 					// The attack ends on timeout, on losing the target, or when the target is
 					// Drag(). In every case the Pinned and Settled flags set on entering Attack
 					// are undone before the ghost returns to Idle.
-					if (stateTimer.IsExpired() || target == null || target.Drag())
+					if (stateTimer.IsExpired || target == null || target.Drag())
 					{
 						((SceneObject) this).Pinned = false;
 						((PhysicsBody) this).Settled = true;
@@ -151,7 +151,7 @@ namespace Wagons2
 						forwardSpeed = 8f;
 					}
 					// Unlike the creep, the ghost also repaths when the 1-second timer expires.
-					if (this.FollowPath(1f) || stateTimer.IsExpired())
+					if (this.FollowPath(1f) || stateTimer.IsExpired)
 					{
 						this.SetState(context, GhostState.Idle);
 					}
@@ -174,7 +174,7 @@ namespace Wagons2
 			switch (newState)
 			{
 				case GhostState.Chase:
-					stateTimer.Duration(2f);
+					stateTimer.Duration = 2f;
 					stateTimer.Start();
 					return;
 				case GhostState.Attack:
@@ -183,7 +183,7 @@ namespace Wagons2
 					turnRate = 0f;
 					((SceneObject) this).Pinned = true;
 					((PhysicsBody) this).Settled = false;
-					stateTimer.Duration(3f);
+					stateTimer.Duration = 3f;
 					stateTimer.Start();
 					return;
 				case GhostState.Idle:
@@ -199,7 +199,7 @@ namespace Wagons2
 						}
 						targetPosition = target.Position2;
 						pathNode = path.First;
-						stateTimer.Duration(1f);
+						stateTimer.Duration = 1f;
 						stateTimer.Start();
 						return;
 					}

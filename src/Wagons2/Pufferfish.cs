@@ -52,14 +52,14 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		switch(newState){
 			case(PufferfishState.Idle):
 				if(hasLeader){
-					stateTimer.Duration(CalmMinTime+CalmRandomTime*(float)seededRandom.NextDouble());
+					stateTimer.Duration = CalmMinTime+CalmRandomTime*(float)seededRandom.NextDouble();
 				}else{
-					stateTimer.Duration(5f+IdleRandomTime*(float)seededRandom.NextDouble());
+					stateTimer.Duration = 5f+IdleRandomTime*(float)seededRandom.NextDouble();
 				}
 				break;
 			
 			case(PufferfishState.Hunting):
-				stateTimer.Duration(huntDuration);
+				stateTimer.Duration = huntDuration;
 				break;
 		}
 		stateTimer.Start();
@@ -114,7 +114,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 			EnterState(context,pendingState.Value);
 		}
 		stateTimer.Update(context.Time);
-		if(stateTimer.IsExpired()){
+		if(stateTimer.IsExpired){
 			EnterState(context,NextState());
 		}
 		// Looks for a worker within 3 units only while not hunting and without a leader.

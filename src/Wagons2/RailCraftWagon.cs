@@ -118,7 +118,7 @@ namespace Wagons2
         /// </summary>
         public override SceneObject FindSelectable()
         {
-            if (craftingHolder.IsRunning())
+            if (craftingHolder.IsRunning)
             {
                 return null;
             }
@@ -231,7 +231,7 @@ namespace Wagons2
             }
 
             // The output is handed out and forgotten only after the crafting timer ends.
-            if (craftOutput != null && !craftingHolder.IsRunning())
+            if (craftOutput != null && !craftingHolder.IsRunning)
             {
                 SceneObject result = craftOutput;
                 craftOutput = null;
@@ -382,7 +382,7 @@ namespace Wagons2
             if (!IsBlocked())
             {
                 craftingHolder.ApplyState(q);
-                if (craftingHolder.IsExpired())
+                if (craftingHolder.IsExpired)
                 {
                     // Timer expiry only ends the animation phase; the output already exists.
                     CancelRailCraft();
@@ -396,13 +396,13 @@ namespace Wagons2
         public override void UpdateVisuals(FrameContext q)
         {
             base.UpdateVisuals(q);
-            if (craftingHolder.IsRunning() && craftOutput != null)
+            if (craftingHolder.IsRunning && craftOutput != null)
             {
                 craftOutput.RenderState.SetLooping(false);
                 craftOutput.RenderState.Play(AnimationData.Type.Craft);
                 craftOutput.RenderState.SyncTo(craftingHolder, true);
             }
-            else if (!craftingHolder.IsRunning() && craftOutput != null)
+            else if (!craftingHolder.IsRunning && craftOutput != null)
             {
                 craftOutput.RenderState.Play(AnimationData.Type.IdleCraft);
                 craftOutput.RenderState.SetLooping(true);

@@ -32,7 +32,7 @@ namespace Wagons2
 
 		public override void Initialize()
 		{
-			this.timerNotifier = this.seedTimer.Sampler();
+			this.timerNotifier = this.seedTimer.Sampler;
 			base.Initialize();
 		}
 
@@ -50,13 +50,13 @@ namespace Wagons2
 			{
 				return;
 			}
-			if (!this.seedTimer.IsRunning())
+			if (!this.seedTimer.IsRunning)
 			{
 				this.seedTimer.Start();
 			}
 			this.seedTimer.ApplyState(context);
 			Kind kind = this.GetTrain().GetTrainClass();
-			if (this.seedTimer.IsExpired())
+			if (this.seedTimer.IsExpired)
 			{
 				SceneObject seed;
 				// Non-walkable kinds become ObjectProperty instances with a mine level; walkable

@@ -107,7 +107,7 @@ namespace Wagons2
 		public override void Initialize()
 		{
 			base.Initialize();
-			this.timerNotifier = this.superchargeTimer.Sampler();
+			this.timerNotifier = this.superchargeTimer.Sampler;
 			this.heldCargoNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
 			{
 				(entity as SuperchargerWagon).SetHeldCargo(value);
@@ -221,7 +221,7 @@ namespace Wagons2
 			this.superchargeTimer.ApplyState(context);
 			// When a cycle ends the held block is released through F(true), then the next child is
 			// picked up to start a new 20 s cycle.
-			if (this.superchargeTimer.IsExpired())
+			if (this.superchargeTimer.IsExpired)
 			{
 				this.superchargeTimer.Stop();
 				if (this.GetHeldCargo() != null)

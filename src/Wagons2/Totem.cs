@@ -43,9 +43,9 @@ namespace Wagons2
 
         private Profiles.PlayerProgress GetProgress()
         {
-            if (this.progressFilter.Items().Count > 0)
+            if (this.progressFilter.Items.Count > 0)
             {
-                return this.progressFilter.Items().First<Profiles.PlayerProgress>();
+                return this.progressFilter.Items.First<Profiles.PlayerProgress>();
             }
             return null;
         }

@@ -116,7 +116,7 @@ namespace Wagons2
             // updates only the smoke emitter's surface type.
             this.SteamEmitter.surfaceType = this.GetLayer();
             this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Dormant);
-            this.SteamEmitter.Scale(new Microsoft.Xna.Framework.Vector3(0.15f, 0.15f, 0.15f));
+            this.SteamEmitter.Scale = new Microsoft.Xna.Framework.Vector3(0.15f, 0.15f, 0.15f);
             this.smokeEmitter.Scale(new Vector3(0.1f, 0.1f, 0.1f));
             this.SetLayer(Kind.Option1);
             this.ApplyTerrain();
@@ -261,19 +261,19 @@ namespace Wagons2
 
                 case Kind.Option3: {
                     this.smokeEmitter.Position(this.TypeThreeOffset);
-                    this.SteamEmitter.Position(this.TypeThreeSideOffset);
+                    this.SteamEmitter.Position = this.TypeThreeSideOffset;
                     return;
                 }
 
                 case Kind.Option4: {
                     this.smokeEmitter.Position(this.TypeFourOffset);
-                    this.SteamEmitter.Position(this.TypeFourSideOffset);
+                    this.SteamEmitter.Position = this.TypeFourSideOffset;
                     return;
                 }
 
                 case Kind.Option5: {
                     this.smokeEmitter.Position(this.TypeFiveOffset);
-                    this.SteamEmitter.Position(this.TypeFiveSideOffset);
+                    this.SteamEmitter.Position = this.TypeFiveSideOffset;
                     return;
                 }
 

@@ -30,7 +30,7 @@ namespace Wagons2
 			this.conversionTimer = new Countdown(this.GetConversionDuration(), Priority.High, null, false);
 			this.particles = new Contracts.ParticleEmitter(null, 0.2f);
 			this.particles.SetMode(Contracts.ParticleEmitter.EmitterMode.Continuous);
-			this.particles.Scale(new Vector3(0.55f));
+			this.particles.Scale = new Vector3(0.55f);
 		}
 
 		public override void Serialize(ref LqBuffer buffer)
@@ -304,13 +304,13 @@ namespace Wagons2
 		public override void UpdateVisuals(FrameContext frame)
 		{
 			base.UpdateVisuals(frame);
-			this.particles.Position(this.WorldPosition + this.GetInputOffset());
+			this.particles.Position = this.WorldPosition + this.GetInputOffset();
 			this.particles.Update(frame, true);
-			if (this.IsBlocked() && this.particles.IsActive())
+			if (this.IsBlocked() && this.particles.IsActive)
 			{
 				this.particles.Stop();
 			}
-			if (!this.IsBlocked() && !this.particles.IsActive())
+			if (!this.IsBlocked() && !this.particles.IsActive)
 			{
 				this.particles.Restart();
 			}
@@ -320,11 +320,11 @@ namespace Wagons2
 			}
 			// Starts the feed animation with the time left on the conversion, so the input block
 			// sinks over the same span the conversion takes.
-			if (!this.feedTimer.IsRunning() && this.convertingCargo != null)
+			if (!this.feedTimer.IsRunning && this.convertingCargo != null)
 			{
-				this.feedTimer.Restart(this.conversionTimer.Remaining());
+				this.feedTimer.Restart(this.conversionTimer.Remaining);
 			}
-			if (this.feedTimer.IsExpired())
+			if (this.feedTimer.IsExpired)
 			{
 				this.feedTimer.Stop();
 				this.GetTertiaryService().PlaySoundByName("sfx_wagon_transformer", new Vector3?(this.WorldPosition), this.GetLayer(), null);
@@ -335,18 +335,18 @@ namespace Wagons2
 			if (this.IsMaster && !this.IsReplayed)
 			{
 				this.dropTimer.ApplyState(frame);
-				if (this.droppingCargo != null && !this.dropTimer.IsRunning())
+				if (this.droppingCargo != null && !this.dropTimer.IsRunning)
 				{
 					this.dropTimer.Restart(DropDuration);
 				}
 				// Interpolates the dropped block from dropStartOffset to outputOffset over the 1.5
 				// s drop; fraction runs from 1 down to 0.
-				if (this.dropTimer.IsRunning() && !this.dropTimer.IsExpired() && this.droppingCargo != null && this.droppingCargo.Parent == this)
+				if (this.dropTimer.IsRunning && !this.dropTimer.IsExpired && this.droppingCargo != null && this.droppingCargo.Parent == this)
 				{
 					float fraction = this.dropTimer.GetRemainingFraction();
 					this.droppingCargo.Position2 = fraction * this.dropStartOffset + (1f - fraction) * this.outputOffset;
 				}
-				if (this.dropTimer.IsExpired())
+				if (this.dropTimer.IsExpired)
 				{
 					this.dropTimer.Stop();
 					this.droppingCargo = null;
@@ -357,7 +357,7 @@ namespace Wagons2
 		private void LayoutCargo(bool heightOnly)
 		{
 			Vector3 offset = this.GetInputOffset();
-			if (this.feedTimer.IsRunning() && !this.feedTimer.IsExpired() && this.convertingCargo != null)
+			if (this.feedTimer.IsRunning && !this.feedTimer.IsExpired && this.convertingCargo != null)
 			{
 				float fraction = this.feedTimer.GetRemainingFraction();
 				// Lowers the input stack by the height of the converting block as the feed timer
@@ -411,7 +411,7 @@ namespace Wagons2
 				int pending = this.CountPendingCargo();
 				// A new conversion starts only when none is in progress and the output stack is
 				// below 3 + level; a full output stalls the input.
-				if (this.convertingCargo == null && !this.conversionTimer.IsRunning() && pending > 0 && this.convertedCargo.Count() < this.GetMaxConverted())
+				if (this.convertingCargo == null && !this.conversionTimer.IsRunning && pending > 0 && this.convertedCargo.Count() < this.GetMaxConverted())
 				{
 					this.convertingCargo = this.GetFirstPendingCargo();
 					this.slotNotifier.Remove(this);
@@ -419,11 +419,11 @@ namespace Wagons2
 				}
 				// Stops a timer left running once no pending cargo remains and nothing is being
 				// converted.
-				if (this.convertingCargo == null && this.conversionTimer.IsRunning() && pending == 0)
+				if (this.convertingCargo == null && this.conversionTimer.IsRunning && pending == 0)
 				{
 					this.conversionTimer.Stop();
 				}
-				if (this.conversionTimer.IsExpired() && this.convertingCargo != null)
+				if (this.conversionTimer.IsExpired && this.convertingCargo != null)
 				{
 					this.conversionTimer.Stop();
 					// Swaps Stone and Wood; any kind other than Stone becomes Stone.
