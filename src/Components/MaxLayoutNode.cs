@@ -29,10 +29,10 @@ namespace Components {
                 this.Reset();
                 this.needsReset = false;
             }
-            IEnumerable<IEnumerable<float>> rows = this.Parent.GetHorizontalSpace().Select(row => ((ContainerBase)(row as StackPanel)).GetHorizontalSpace().Select(cell => cell.GetHorizontalSpace()));
+            IEnumerable<IEnumerable<float>> rows = this.Parent.elements.Select(row => ((ContainerBase)(row as StackPanel)).elements.Select(cell => cell.GetHorizontalSpace()));
             // Every sibling row must have no more cells than this row, or the column index runs
             // past the array.
-            float[] columnWidths = new float[((ContainerBase)this).GetHorizontalSpace().Count];
+            float[] columnWidths = new float[((ContainerBase)this).elements.Count];
             foreach (IEnumerable<float> row in rows) {
                 int column = 0;
                 foreach (float cellWidth in row) {
@@ -40,8 +40,8 @@ namespace Components {
                     column++;
                 }
             }
-            for (int index = 0; index < ((ContainerBase)this).GetHorizontalSpace().Count; index++) {
-                ((ContainerBase)this).GetHorizontalSpace()[index].ArrangeHorizontal(columnWidths[index]);
+            for (int index = 0; index < ((ContainerBase)this).elements.Count; index++) {
+                ((ContainerBase)this).elements[index].ArrangeHorizontal(columnWidths[index]);
             }
             return true;
         }

@@ -26,22 +26,22 @@ namespace Components {
         /// </summary>
         public override Vector2 Measure(LayoutElement.LayoutContext context) {
             if (this.EnableNavigation) {
-                foreach (LayoutElement child in ((ContainerBase)this).GetHorizontalSpace()) {
+                foreach (LayoutElement child in ((ContainerBase)this).elements) {
                     child.OwnerNode = this;
                 }
             }
             else {
-                foreach (LayoutElement child in ((ContainerBase)this).GetHorizontalSpace()) {
+                foreach (LayoutElement child in ((ContainerBase)this).elements) {
                     child.OwnerNode = this.OwnerNode;
                 }
             }
-            if (((ContainerBase)this).GetHorizontalSpace().Count == 0) {
+            if (((ContainerBase)this).elements.Count == 0) {
                 return Vector2.Zero;
             }
-            foreach (LayoutElement child in ((ContainerBase)this).GetHorizontalSpace()) {
+            foreach (LayoutElement child in ((ContainerBase)this).elements) {
                 child.EnsureMeasured(context);
             }
-            LayoutElement first = ((ContainerBase)this).GetHorizontalSpace()[0];
+            LayoutElement first = ((ContainerBase)this).elements[0];
             this.centerOffset = -new Vector2(first.ArrangedSize.X / 2f + first.Margin.X + first.Padding.X,
                                      first.ArrangedSize.Y / 2f + first.Margin.Y + first.Padding.Y);
             // Size is the diameter plus one child's full space on each axis, so a child at the rim
@@ -53,18 +53,18 @@ namespace Components {
             Vector2 center = position + this.ArrangedSize / 2f;
             // Child 0 sits straight up and the rest follow clockwise at equal steps; with four
             // children the step is 90 degrees.
-            float step = (float)(Math.PI * 2.0 / ((ContainerBase)this).GetHorizontalSpace().Count);
+            float step = (float)(Math.PI * 2.0 / ((ContainerBase)this).elements.Count);
             // Positions are snapped to pixelStep so circle placement does not blur sprites.
             center.X -= center.X % this.pixelStep;
             center.Y -= center.Y % this.pixelStep;
-            for (int i = 0; i < ((ContainerBase)this).GetHorizontalSpace().Count; i++) {
+            for (int i = 0; i < ((ContainerBase)this).elements.Count; i++) {
                 float cos = (float)Math.Cos(step * i);
                 var        sin = (float)Math.Sin(step * i);
                 var offset = new Vector2 { Y = -cos * Radius, X = sin * Radius };
 
                 offset.X -= offset.X % this.pixelStep;
                 offset.Y -= offset.Y % this.pixelStep;
-                LayoutElement child = ((ContainerBase)this).GetHorizontalSpace()[i];
+                LayoutElement child = ((ContainerBase)this).elements[i];
                 Vector2 childPosition = this.centerOffset + offset + center;
                 childPosition.X += child.Margin.X + child.Spacing.X;
                 childPosition.Y += child.Margin.Y + child.Spacing.Y;
@@ -160,9 +160,9 @@ namespace Components {
                 if (angle < 0f) {
                     angle += 1f;
                 }
-                angle *= ((ContainerBase)this).GetHorizontalSpace().Count;
+                angle *= ((ContainerBase)this).elements.Count;
                 int index = Convert.ToInt32(angle);
-                index %= ((ContainerBase)this).GetHorizontalSpace().Count;
+                index %= ((ContainerBase)this).elements.Count;
                 // A change to another sector restarts the short select delay, so a quick sweep
                 // across sectors does not select each one.
                 if (this.pendingIndex != index && this.pendingIndex != -1) {

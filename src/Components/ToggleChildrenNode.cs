@@ -27,15 +27,15 @@ namespace Components {
                     // Padding and margin are removed first, then child 1's width, and child 0 is
                     // arranged in what remains.
                     width -= ((LayoutElement)this).GetHorizontalSpace() - this.ArrangedSize.X;
-                    width -= ((ContainerBase)this).GetHorizontalSpace()[1].GetHorizontalSpace();
-                    ((ContainerBase)this).GetHorizontalSpace()[0].ArrangeHorizontal(width);
+                    width -= ((ContainerBase)this).elements[1].GetHorizontalSpace();
+                    ((ContainerBase)this).elements[0].ArrangeHorizontal(width);
                     return true;
                 }
             }
             else if (this.AxisMatchChildren && base.ArrangeHorizontal(width)) {
                 width -= ((LayoutElement)this).GetHorizontalSpace() - this.ArrangedSize.X;
-                ((ContainerBase)this).GetHorizontalSpace()[1].ArrangeHorizontal(width);
-                ((ContainerBase)this).GetHorizontalSpace()[0].ArrangeHorizontal(width);
+                ((ContainerBase)this).elements[1].ArrangeHorizontal(width);
+                ((ContainerBase)this).elements[0].ArrangeHorizontal(width);
                 return true;
             }
             return false;
@@ -45,15 +45,15 @@ namespace Components {
             if (this.Orientation2 == Stacking.Vertical) {
                 base.ArrangeVertical(height);
                 height -= ((LayoutElement)this).GetVerticalSpace() - this.ArrangedSize.Y;
-                height -= ((ContainerBase)this).GetHorizontalSpace()[1].GetVerticalSpace();
-                ((ContainerBase)this).GetHorizontalSpace()[0].ArrangeVertical(height);
+                height -= ((ContainerBase)this).elements[1].GetVerticalSpace();
+                ((ContainerBase)this).elements[0].ArrangeVertical(height);
                 return;
             }
             if (this.AxisMatchChildren) {
                 base.ArrangeVertical(height);
                 height -= ((LayoutElement)this).GetVerticalSpace() - this.ArrangedSize.Y;
-                ((ContainerBase)this).GetHorizontalSpace()[1].ArrangeVertical(height);
-                ((ContainerBase)this).GetHorizontalSpace()[0].ArrangeVertical(height);
+                ((ContainerBase)this).elements[1].ArrangeVertical(height);
+                ((ContainerBase)this).elements[0].ArrangeVertical(height);
             }
         }
 
@@ -62,8 +62,8 @@ namespace Components {
             // explicitly.
             if (this.IsArranged) {
                 base.Reset();
-                ((ContainerBase)this).GetHorizontalSpace()[1].Reset();
-                ((ContainerBase)this).GetHorizontalSpace()[0].Reset();
+                ((ContainerBase)this).elements[1].Reset();
+                ((ContainerBase)this).elements[0].Reset();
             }
         }
     }
