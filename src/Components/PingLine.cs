@@ -285,7 +285,7 @@ namespace Components
 		/// For example, points at (0,0) and (3,0) give a length of 3 and a scale of 3 along X.
 		/// Coincident points divide by a length of zero.
 		/// </summary>
-		public void UpdateLineMatrices(FrameContext frame)
+		public void PreUpdate(FrameContext frame)
 		{
 			for (int i = 1; i < this.Nodes.Count; i++)
 			{
@@ -362,11 +362,11 @@ namespace Components
 			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
 		}
 
-		public void DrawOverlay(FrameContext frame)
+		public void Process(FrameContext frame)
 		{
 		}
 
-		public void DrawNodes(FrameContext frame)
+		public void DrawBase(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -392,7 +392,7 @@ namespace Components
 				}
 				if (i > 0)
 				{
-					// Relies on UpdateLineMatrices having filled the segment matrices this frame.
+					// Relies on PreUpdate having filled the segment matrices this frame.
 					this.lineModel.Draw(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo143);
 				}
 				if (node is IEntityMover)
@@ -406,7 +406,7 @@ namespace Components
 		{
 		}
 
-		public void DrawLineMask(FrameContext frame)
+		public void DrawMask(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -423,7 +423,7 @@ namespace Components
 			}
 		}
 
-		public void DrawPointsAndPings(FrameContext frame)
+		public void DrawStencil(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -443,7 +443,7 @@ namespace Components
 			}
 		}
 
-		public void DrawPointer(FrameContext frame)
+		public void DrawOverlay(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{

@@ -4,17 +4,15 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// Rotation handling: BeginRotate and EndRotate bracket a continuous rotate.
+    /// Drawn by the replay view in its stencil passes: DrawBase, then DrawMask and DrawStencil
+    /// under the colorless states, then DrawOverlay with non-premultiplied blending.
     /// </summary>
     public interface IEntityRotator : Scripting.IScriptable
     {
-        void RotateLeft(Interop2.FrameContext entityEvent);
-        void RotateRight(Interop2.FrameContext entityEvent);
-        /// <summary>
-        /// Returns the entity to its default rotation.
-        /// </summary>
-        void ResetRotation(Interop2.FrameContext entityEvent);
-        void BeginRotate(Interop2.FrameContext entityEvent);
-        void EndRotate(Interop2.FrameContext entityEvent);
+        void DrawBase(Interop2.FrameContext entityEvent);
+        void DrawMask(Interop2.FrameContext entityEvent);
+        void DrawStencil(Interop2.FrameContext entityEvent);
+        void DrawOverlay(Interop2.FrameContext entityEvent);
+        void DrawPlaceholder(Interop2.FrameContext entityEvent);
     }
 }
