@@ -74,7 +74,7 @@ namespace Components
 		{
 			if (this.finishedLine != null)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 			}
 			this.finishedLine = null;
 		}
@@ -309,7 +309,7 @@ namespace Components
 				{
 					if (this.prompt != null)
 					{
-						this.prompt.F(false);
+						this.prompt.Destroy(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
 					base.AddChild(this.prompt);
@@ -320,7 +320,7 @@ namespace Components
 				{
 					if (this.prompt != null)
 					{
-						this.prompt.F(false);
+						this.prompt.Destroy(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
 					base.AddChild(this.prompt);
@@ -355,7 +355,7 @@ namespace Components
 			this.FreeFormMode = freeForm;
 			if (this.finishedLine != null && replaceFinished)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 				this.finishedLine = null;
 			}
 			if (!this.HasDraft())
@@ -373,7 +373,7 @@ namespace Components
 				base.AddChild(this.draft);
 				if (this.prompt != null)
 				{
-					this.prompt.F(false);
+					this.prompt.Destroy(false);
 					this.prompt = null;
 				}
 				this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
@@ -395,7 +395,7 @@ namespace Components
 				{
 					if (this.prompt != null)
 					{
-						this.prompt.F(false);
+						this.prompt.Destroy(false);
 					}
 					this.acceptPromptShown = true;
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
@@ -426,7 +426,7 @@ namespace Components
 		{
 			if (this.finishedLine != null)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 				this.finishedLine = null;
 			}
 			if (this.draft != null)
@@ -435,7 +435,7 @@ namespace Components
 				PingPath path = new PingPath(this.draft);
 				base.AddChild(path);
 				this.finishedLine = path;
-				this.draft.F(false);
+				this.draft.Destroy(false);
 				this.draft = null;
 				this.prompt.BeginFadeOut();
 			}
@@ -467,11 +467,11 @@ namespace Components
 		{
 			if (this.HasDraft())
 			{
-				this.draft.F(false);
+				this.draft.Destroy(false);
 				this.draft = null;
 				if (this.prompt != null)
 				{
-					this.prompt.F(false);
+					this.prompt.Destroy(false);
 				}
 				this.prompt = null;
 			}
@@ -482,17 +482,17 @@ namespace Components
 			base.Reset();
 			if (this.draft != null)
 			{
-				this.draft.F(false);
+				this.draft.Destroy(false);
 				this.draft = null;
 			}
 			if (this.finishedLine != null)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 				this.finishedLine = null;
 			}
 			if (this.prompt != null)
 			{
-				this.prompt.F(false);
+				this.prompt.Destroy(false);
 			}
 			this.prompt = null;
 		}

@@ -272,7 +272,7 @@ namespace Components
 				this.Positions.RemoveAt(this.Positions.Count - 1);
 				return;
 			}
-			this.F(false);
+			this.Destroy(false);
 		}
 
 		public int NodeCount()

@@ -244,7 +244,7 @@ namespace Gameplay
 				}
 				if (hide)
 				{
-					target.F(true);
+					target.Destroy(true);
 				}
 			}
 		}

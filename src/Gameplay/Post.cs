@@ -293,7 +293,7 @@ namespace Gameplay
                     ShopItem shopItem = spawned as ShopItem;
                     if (!(shopItem.Parent is Worker) && !(shopItem.Parent is WagonBase) && shopItem.Parent != shopItem.GetOwner())
                     {
-                        SpawnedItems[i].F(false);
+                        SpawnedItems[i].Destroy(false);
                     }
                 }
             }

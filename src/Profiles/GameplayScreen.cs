@@ -743,7 +743,7 @@ namespace Profiles
                                         }
                                     }
                                     Protocols.GameSession.A(currentPlayer);
-                                    ((Context)currentPlayer).F(true);
+                                    ((Context)currentPlayer).Destroy(true);
                                     currentMode.a(currentMap);
                                     GameContext.GetCurrent().GetUserSession().A("sfx_stone_throw", default(Vector3?), GameplayScreen.CurrentSetting(), (string)null);
                                 }

@@ -124,7 +124,7 @@ namespace Profiles
                 {
                     Protocols.GameSession.e();
                     this.ScreenManager.ClearScreens();
-                    this.tutorial.F(true);
+                    this.tutorial.Destroy(true);
                     this.ScreenManager.AddScreen((IScreen)new GameplayScreen(new MainMenuScreen(), false));
                     this.ScreenManager.AddScreen((IScreen)new VideoScreen());
                 }

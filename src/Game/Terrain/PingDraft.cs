@@ -55,7 +55,7 @@ namespace Game.Terrain
 				}
 				if (this.Nodes.Count <= 1)
 				{
-					this.F(false);
+					this.Destroy(false);
 				}
 			}
 		}

@@ -122,7 +122,7 @@ namespace Game.Terrain
 				{
 					// An expired countdown removes the line itself, not just its visibility as in
 					// the branch above.
-					this.F(false);
+					this.Destroy(false);
 				}
 				// Indices to remove, gathered first and removed afterwards so that the loop
 				// indices stay valid. Contains keeps an index from being added twice.
@@ -213,7 +213,7 @@ namespace Game.Terrain
 						// leaving a gap.
 						if (!removePrevious && !removeCurrent && ((previous != null && this.IsSpecialNode(previous)) || (current != null && this.IsSpecialNode(current))))
 						{
-							this.F(false);
+							this.Destroy(false);
 							break;
 						}
 						if (removePrevious && !list.Contains(j - 1))
@@ -238,7 +238,7 @@ namespace Game.Terrain
 					// A single remaining point cannot draw a segment, so the line is removed.
 					if (this.Nodes.Count <= 1)
 					{
-						this.F(false);
+						this.Destroy(false);
 					}
 				}
 			}
