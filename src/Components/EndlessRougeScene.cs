@@ -1669,7 +1669,7 @@ namespace Components
             return chunk;
         }
 
-        public static ControlBase[] BuildSegments(Kind biome, Loader rng, Mode difficulty)
+        public static ControlBase[] BuildSegments(Kind biome, Loader rng, Contracts.Mode difficulty)
         {
             // Option0 resolves to a concrete biome from context flags, checked in this order.
             if (biome == Kind.Option0)

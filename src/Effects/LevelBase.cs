@@ -121,7 +121,7 @@ namespace Effects
 
         private int processedPartCount;
 
-        private Mode difficulty;
+        private Contracts.Mode difficulty;
 
         protected int ActionIndex;
 
@@ -1126,7 +1126,7 @@ namespace Effects
             this.TerrainStore.Remove(this);
         }
 
-        protected void SetDifficulty(Mode mode)
+        protected void SetDifficulty(Contracts.Mode mode)
         {
             this.difficulty = mode;
         }

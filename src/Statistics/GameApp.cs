@@ -446,7 +446,7 @@ namespace Statistics
 					break;
 				case GameMode.Endless:
 					BonusSpawner.Active = false;
-					level = new Mode(map, t, null);
+					level = new Components.Mode(map, t, null);
 					break;
 				case GameMode.Quick:
 					BonusSpawner.Active = false;
