@@ -340,7 +340,7 @@ namespace Components
             }
             // The introduction is created only once, together with a bot intro when any unit is
             // automated.
-            if (!HasOfType<EndlessIntroduction>())
+            if (!HasComponent<EndlessIntroduction>())
             {
                 Checkpoint = new EndlessIntroduction(ActiveLayer, screw, farthest);
                 AddChild(Checkpoint);
@@ -2121,7 +2121,7 @@ namespace Components
                     {
                         float distance = Vector3.DistanceSquared(head, worker.WorldPosition);
                         GameContext.GetCurrent().GetGameEvents().Record(StatisticsType.DistanceToTrain, distance);
-                        if (!IsRemote)
+                        if (!IsRemote())
                         {
                             GameContext.GetCurrent().GetMenuController().Record(StatisticsType.DistanceToTrain, distance);
                         }
@@ -2224,7 +2224,7 @@ namespace Components
                 }
             }
             // Remote peers do not run OnFrame, so the display is updated here.
-            if (IsRemote)
+            if (IsRemote())
             {
                 UpdateDisplay(context);
             }
