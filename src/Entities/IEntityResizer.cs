@@ -4,7 +4,8 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// Each frame PreUpdate runs before the objects are updated and Process when they are drawn.
+    /// An element the scene renderer steps each frame: PreUpdate before the composites are
+    /// visited, Process after.
     /// </summary>
     public interface IEntityResizer : Scripting.IScriptable
     {

@@ -4,8 +4,8 @@ using p = Microsoft.Xna.Framework;
 namespace Entities
 {
     /// <summary>
-    /// Drawn by the replay view in its stencil passes: DrawBase, then DrawMask and DrawStencil
-    /// under the colorless states, then DrawOverlay with non-premultiplied blending.
+    /// An element the scene renderer draws in four passes each frame: its base, its mask, its
+    /// stencil and its overlay.
     /// </summary>
     public interface IEntityRotator : Scripting.IScriptable
     {
@@ -13,6 +13,5 @@ namespace Entities
         void DrawMask(Interop2.FrameContext entityEvent);
         void DrawStencil(Interop2.FrameContext entityEvent);
         void DrawOverlay(Interop2.FrameContext entityEvent);
-        void DrawPlaceholder(Interop2.FrameContext entityEvent);
     }
 }

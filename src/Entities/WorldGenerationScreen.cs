@@ -169,7 +169,7 @@ namespace Entities
                 ScreenManager.AddScreen(gameplayScreen);
                 if (!string.IsNullOrEmpty(savedGame.Item1) && loadOptions.LoadedVersion >= 3)
                 {
-                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().Find(savedGame.Item1);
+                    gameplayScreen.uploadEnabled = GameContext.GetCurrent().GetMenuController().HasFlag(savedGame.Item1);
                 }
 
                 saveManager.CommitSave(loadOptions, savedGame.Item1);
@@ -189,14 +189,14 @@ namespace Entities
 
         private bool RunStage()
         {
-            GameContext.GetCurrent().GetUserSession().StopAll();
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
 
             if (stage == 0)
             {
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
                 Context.Reset();
 
-                ScreenManager.Layer = 2;
+                ScreenManager.PendingFrames = 2;
 
                 session = new BatchBuilder().Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new ConnectionResolver()).Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager()).ToBatch();
 

@@ -55,7 +55,7 @@ namespace Layout
 
         public KeyboardController(KeyboardSlot playerIndex)
         {
-            KeyRemapper.Action2 layout = GameApp.Preferences.GetKeyboardLayout();
+            KeyRemapper.Action2 layout = GameApp.Preferences.Bindings();
             Inputs = KeyRemapper.Create(layout, playerIndex, null).Load();
             slot = playerIndex;
             isSplit = playerIndex != KeyboardSlot.Primary;

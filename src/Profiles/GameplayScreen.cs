@@ -326,7 +326,7 @@ namespace Profiles
         public override void Initialize()
         {
             base.Initialize();
-            GameContext.GetCurrent().GetUserSession().A(true);
+            GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
             GameContext.GetCurrent().GetUserSession().B();
             GameContext.GetCurrent().GetViewManager().ResetSettings();
             GameContext.GetCurrent().GetRenderer().G();
@@ -359,23 +359,23 @@ namespace Profiles
         {
             if (!GameplayScreen.IsSettingEnabled())
             {
-                GameContext.GetCurrent().GetUserSession().C("atm_main_menu");
+                GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
             }
             else if (!this.ambientPlaying)
             {
                 switch (GameplayScreen.CurrentSetting())
                 {
                     case Kind.Option4:
-                        GameContext.GetCurrent().GetUserSession().C("music_lava_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
                         break;
                     case Kind.Option6:
-                        GameContext.GetCurrent().GetUserSession().C("music_underwater_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                         break;
                     case Kind.Option2:
-                        GameContext.GetCurrent().GetUserSession().C("music_desert_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                         break;
                     case Kind.Option3:
-                        GameContext.GetCurrent().GetUserSession().C("music_winter_atm");
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                         break;
                 }
             }
@@ -408,7 +408,7 @@ namespace Profiles
         /// </summary>
         public void AddCharacter(GameModeBase q, bool r = false)
         {
-            GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+            GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
             Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
             ((SceneNode)q).Position2 = startPoint;
             if (!GameContext.GetCurrent().GetDebugMode())
@@ -417,7 +417,7 @@ namespace Profiles
             }
             q.ac();
             this.session.Add(q);
-            GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.S(), 10f, 0f);
+            GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
             {
                 this.SpawnPlayers();
@@ -487,19 +487,19 @@ namespace Profiles
                     {
                         if (!this.ambientPlaying)
                         {
-                            GameContext.GetCurrent().GetUserSession().C("music_lava_atm");
-                            GameContext.GetCurrent().GetUserSession().A(true);
+                            GameContext.GetCurrent().GetUserSession().PlayStinger("music_lava_atm");
+                            GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
                             this.ambientPlaying = true;
                         }
                     }
-                    else if (!GameContext.GetCurrent().GetUserSession().b())
+                    else if (!GameContext.GetCurrent().GetUserSession().IsMusicPlaying())
                     {
                         // The lava theme plays the full track only when the renderer check fails
                         // and nothing is already playing. The flag is then cleared so the ambience
                         // restarts when the check passes again.
-                        GameContext.GetCurrent().GetUserSession().c("music_lava");
-                        GameContext.GetCurrent().GetUserSession().a(false);
-                        GameContext.GetCurrent().GetUserSession().A(Binding.Option4, 3f);
+                        GameContext.GetCurrent().GetUserSession().PlayMusic("music_lava");
+                        GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(false);
+                        GameContext.GetCurrent().GetUserSession().SetMusicState(Binding.Option4, 3f);
                         this.ambientPlaying = false;
                     }
                 }
@@ -513,16 +513,16 @@ namespace Profiles
                     {
                         if (this.ambientPlaying)
                         {
-                            GameContext.GetCurrent().GetUserSession().a(true);
-                            GameContext.GetCurrent().GetUserSession().c("music_main_menu_winter");
+                            GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying(true);
+                            GameContext.GetCurrent().GetUserSession().PlayMusic("music_main_menu_winter");
                             this.ambientPlaying = false;
                         }
                     }
                     else if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-                        GameContext.GetCurrent().GetUserSession().A(true);
-                        GameContext.GetCurrent().GetUserSession().C("music_winter_atm");
+                        GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_winter_atm");
                     }
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option6)
@@ -531,8 +531,8 @@ namespace Profiles
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-                        GameContext.GetCurrent().GetUserSession().A(true);
-                        GameContext.GetCurrent().GetUserSession().C("music_underwater_atm");
+                        GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_underwater_atm");
                     }
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option2)
@@ -541,14 +541,14 @@ namespace Profiles
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
-                        GameContext.GetCurrent().GetUserSession().A(true);
-                        GameContext.GetCurrent().GetUserSession().C("music_desert_atm");
+                        GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
+                        GameContext.GetCurrent().GetUserSession().PlayStinger("music_desert_atm");
                     }
                 }
             }
-            else if (!GameContext.GetCurrent().GetUserSession().b())
+            else if (!GameContext.GetCurrent().GetUserSession().IsMusicPlaying())
             {
-                GameContext.GetCurrent().GetUserSession().C("atm_main_menu");
+                GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
                 this.ambientPlaying = true;
             }
             this.session.Add(q);
@@ -646,7 +646,7 @@ namespace Profiles
             // point as AddCharacter uses.
             if (this.joinCode != string.Empty && currentMode != null && !(currentMode is LobbyScreen))
             {
-                GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
                 currentMode.F(false);
                 currentMode = new LobbyJoiner(this.joinCode);
@@ -745,7 +745,7 @@ namespace Profiles
                                     Protocols.GameSession.A(currentPlayer);
                                     ((Context)currentPlayer).Destroy(true);
                                     currentMode.a(currentMap);
-                                    GameContext.GetCurrent().GetUserSession().A("sfx_stone_throw", default(Vector3?), GameplayScreen.CurrentSetting(), (string)null);
+                                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_stone_throw", default(Vector3?), GameplayScreen.CurrentSetting(), (string)null);
                                 }
                                 else
                                 {
@@ -815,7 +815,7 @@ namespace Profiles
 
         public override void Draw(RenderTarget2D q, BlueprintRenderer r, GameTime s)
         {
-            GameContext.GetCurrent().GetViewManager().Camera.a(CameraDistance);
+            GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
             this.ScreenManager.PendingFrames = (this.session.GetSystem<SceneRenderer>().NoCameras ? 2 : 0);
             this.session.Draw(q, r, s);
         }
@@ -872,15 +872,15 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
-                    if (GameContext.GetCurrent().GetMenuController().Bsz.Contains(Kind.Option6))
+                    if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option6))
                     {
                         return;
                     }
-                    gridLayout.A(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
+                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.A(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                         return;
                     }
                     break;
@@ -913,11 +913,11 @@ namespace Profiles
                     GridBoard gridBoard = new GridBoard();
                     // Every cell of the winter board is prepared before the board is wrapped in a
                     // TileMap.
-                    for (int i = 0; i < gridBoard.D(); i++)
+                    for (int i = 0; i < gridBoard.Width(); i++)
                     {
-                        for (int j = 0; j < gridBoard.D(); j++)
+                        for (int j = 0; j < gridBoard.Height(); j++)
                         {
-                            gridBoard.B(i, j).aV();
+                            gridBoard.TileAt(i, j).aV();
                         }
                     }
                     Screens.TileMap part4 = new Screens.TileMap(0, new PlayLevel(gridBoard, Kind.Option1), (Screens.TileMap)null, 10);

@@ -510,7 +510,7 @@ namespace Statistics
 			{
 				num++;
 			}
-			return q.FindEntity<Effects.LevelBase>().StartGame(q.Enumerate(), num, u);
+			return q.FindEntity<Effects.LevelBase>().StartGame(q.GetEntityManager(), num, u);
 		}
 
 		/// <summary>

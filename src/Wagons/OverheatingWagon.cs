@@ -20,7 +20,7 @@ namespace Wagons
     /// A locomotive that heats up while a station is nearby and is cooled by a filled Breakable.
     /// Heat ranges from 0 to maxHeat, which is 60.
     /// </summary>
-    internal class OverheatingWagon : Train, IUpdateListener
+    internal class OverheatingWagon : Wagons2.Train, IUpdateListener
     {
         private readonly float overheatDuration = 10f;
 
@@ -232,7 +232,7 @@ namespace Wagons
         /// <summary>
         /// A heat bar is drawn for colour-blind mode.
         /// </summary>
-        public void DrawColorBlindMarker(FrameContext q) {
+        public void Update(FrameContext q) {
             if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
                 q.Input2.Batcher().Draw2(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }
