@@ -81,7 +81,7 @@ namespace Components
 
 		public PingController() : base(Switch.Off)
 		{
-			this.pointerModel = GameContext.GetCurrent().GetScreenManager().A("PingPointer");
+			this.pointerModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingPointer");
 			this.prompt = null;
 		}
 

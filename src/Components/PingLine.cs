@@ -139,47 +139,47 @@ namespace Components
 			// entries load the same texture.
 			if (PingLine.lineMaskModel == null)
 			{
-				PingLine.lineMaskModel = GameContext.GetCurrent().GetScreenManager().A("PingLine_mask");
+				PingLine.lineMaskModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingLine_mask");
 			}
 			if (PingLine.defaultCircleModel == null)
 			{
-				PingLine.defaultCircleModel = GameContext.GetCurrent().GetScreenManager().A("PingCircle");
+				PingLine.defaultCircleModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircle");
 			}
 			if (PingLine.defaultLineModel == null)
 			{
-				PingLine.defaultLineModel = GameContext.GetCurrent().GetScreenManager().A("PingLine");
+				PingLine.defaultLineModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingLine");
 			}
 			if (PingLine.defaultPointerModel == null)
 			{
-				PingLine.defaultPointerModel = GameContext.GetCurrent().GetScreenManager().A("PingPointer");
+				PingLine.defaultPointerModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingPointer");
 			}
 			if (PingLine.defaultSelectorModel == null)
 			{
-				PingLine.defaultSelectorModel = GameContext.GetCurrent().GetScreenManager().A("PingCircleSelector");
+				PingLine.defaultSelectorModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircleSelector");
 			}
 			if (PingLine.defaultGridEntry == null)
 			{
-				PingLine.defaultGridEntry = GameContext.GetCurrent().GetScreenManager().B("Textures/CircleGrid_3");
+				PingLine.defaultGridEntry = GameContext.GetCurrent().GetScreenManager().LoadSettings("Textures/CircleGrid_3");
 			}
 			if (PingLine.winterCircleModel == null)
 			{
-				PingLine.winterCircleModel = GameContext.GetCurrent().GetScreenManager().A("PingCircleWinter");
+				PingLine.winterCircleModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircleWinter");
 			}
 			if (PingLine.winterLineModel == null)
 			{
-				PingLine.winterLineModel = GameContext.GetCurrent().GetScreenManager().A("PingLineWinter");
+				PingLine.winterLineModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingLineWinter");
 			}
 			if (PingLine.winterPointerModel == null)
 			{
-				PingLine.winterPointerModel = GameContext.GetCurrent().GetScreenManager().A("PingPointerWinter");
+				PingLine.winterPointerModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingPointerWinter");
 			}
 			if (PingLine.winterSelectorModel == null)
 			{
-				PingLine.winterSelectorModel = GameContext.GetCurrent().GetScreenManager().A("PingCircleSelectorWinter");
+				PingLine.winterSelectorModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircleSelectorWinter");
 			}
 			if (PingLine.winterGridEntry == null)
 			{
-				PingLine.winterGridEntry = GameContext.GetCurrent().GetScreenManager().B("Textures/CircleGrid_3");
+				PingLine.winterGridEntry = GameContext.GetCurrent().GetScreenManager().LoadSettings("Textures/CircleGrid_3");
 			}
 			// ApplyMode must run after the static models are loaded, or it would copy nulls.
 			this.ApplyMode(Kind.Option1);

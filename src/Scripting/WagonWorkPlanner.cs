@@ -142,12 +142,12 @@ namespace Scripting {
         /// instances.
         /// </summary>
         public WagonWorkPlanner() {
-            pingCircleModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("PingCircle");
-            unitGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("UnitGround");
-            straightTrackModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("Track_1_straight");
-            woodBridgeModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("Bridge_wood");
-            gridGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("GridGround");
-            gridTexture = Protocols.GameContext.GetCurrent().GetScreenManager().B("Textures/Grid_1");
+            pingCircleModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircle");
+            unitGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("UnitGround");
+            straightTrackModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("Track_1_straight");
+            woodBridgeModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("Bridge_wood");
+            gridGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("GridGround");
+            gridTexture = Protocols.GameContext.GetCurrent().GetScreenManager().LoadSettings("Textures/Grid_1");
             base.SetActive(false);
         }
 
