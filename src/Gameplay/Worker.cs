@@ -729,6 +729,11 @@ namespace Gameplay
 			{
 				statusFlags = CommodityFlags.None;
 			}
+			// A bot is steered by its state machine, which runs only while it is active.
+			if (!Removed && !isDisabled && awake && !IsStunned())
+			{
+				stateMachine.Update(context, this);
+			}
 			if (Removed || isDisabled || !awake || IsStunned() || InputLocked || !controllerActive || controller == null)
 			{
 				return;
