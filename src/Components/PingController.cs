@@ -109,7 +109,7 @@ namespace Components
 			{
 				return false;
 			}
-			bool isTarget = (candidate is IResettable && ((IResettable)candidate).E()) || candidate is IDrawable;
+			bool isTarget = (candidate is IResettable && ((IResettable)candidate).IsEnabled()) || candidate is Statistics.IDrawable;
 			bool isZoomed = GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f;
 			if (isTarget && ((candidate.IsSolid && !isZoomed) || (candidate.IsMovable && isZoomed)))
 			{

@@ -39,7 +39,7 @@ namespace Gameplay
 			return true;
 		}
 
-		public bool IsNotDepleted() {
+		public bool IsEnabled() {
 			return !this.IsDepleted;
 		}
 

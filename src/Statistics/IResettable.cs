@@ -4,10 +4,11 @@ using ms = global::System;
 namespace Statistics
 {
     /// <summary>
-    /// The result reports how the reset went.
+    /// Whether the object can still be used (a track piece that is not disabled, iron that is not
+    /// used up); pings snap only to such objects.
     /// </summary>
     public interface IResettable
     {
-        Boolean Reset();
+        Boolean IsEnabled();
     }
 }

@@ -17,7 +17,7 @@ using Wagons2;
 using Microsoft.Xna.Framework;
 namespace Game.Terrain
 {
-	public class MaterialBlock : SceneObject, IStatisticsFilter, IShopReceiver, IEntityMover, IAnimatable, IUpdatable, IRenderVisitor, IDrawable
+	public class MaterialBlock : SceneObject, IStatisticsFilter, IShopReceiver, IEntityMover, IAnimatable, IUpdatable, IRenderVisitor, Statistics.IDrawable
 	{
 		public enum MaterialKind
 		{

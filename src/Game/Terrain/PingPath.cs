@@ -138,7 +138,7 @@ namespace Game.Terrain
 						// A node is moved up to its parent when the parent is a snap target. This
 						// is skipped when the parent is already the neighbouring point, so two
 						// adjacent points never collapse onto the same object.
-						if (((parent is IResettable && ((IResettable)parent).E()) || parent is IDrawable) && parent != previous && parent != next)
+						if (((parent is IResettable && ((IResettable)parent).IsEnabled()) || parent is Statistics.IDrawable) && parent != previous && parent != next)
 						{
 							current = parent;
 							this.Nodes[j] = current;

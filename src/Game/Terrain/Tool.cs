@@ -21,7 +21,7 @@ namespace Game.Terrain
     /// Carryable tool that, when left behind near the left screen edge, swaps its icon label for a
     /// warning label and plays a warning sound.
     /// </summary>
-    public class Tool : SceneObject, IUpdateListener, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IDrawable
+    public class Tool : SceneObject, IUpdateListener, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, Statistics.IDrawable
     {
         public int GetRenderLayer()
         {

@@ -198,8 +198,8 @@ namespace Game.Terrain
                 {
                     usesSpaceVariant = value;
                     string suffix = usesSpaceVariant ? "_space" : "";
-                    straightModel = GetPrimaryService().Load("Track_1_straight" + suffix);
-                    curveModel = GetPrimaryService().Load("Track_1_curve" + suffix);
+                    straightModel = GetPrimaryService().LoadModel("Track_1_straight" + suffix);
+                    curveModel = GetPrimaryService().LoadModel("Track_1_curve" + suffix);
                 }
             }
         }
@@ -325,8 +325,8 @@ namespace Game.Terrain
         /// </summary>
         public TrackPiece(bool fixedInPlace = false, bool connToCraft = false) : base(false, Priority.Medium, Switch.On)
         {
-            straightModel = GetPrimaryService().Load("Track_1_straight");
-            curveModel = GetPrimaryService().Load("Track_1_curve");
+            straightModel = GetPrimaryService().LoadModel("Track_1_straight");
+            curveModel = GetPrimaryService().LoadModel("Track_1_curve");
             this.UseStraightModel();
             StartDirection = Direction.Left;
             EndDirection = Direction.Right;
@@ -434,8 +434,8 @@ namespace Game.Terrain
                 kind = SceneQueries.ResolveKind(this.Parent, kind);
             }
             const string pathName = "Track_";
-            this.straightModel = GetPrimaryService().Load(pathName + this.modelLevel.ToString() + "_straight" + BiomeExtensions.GetSuffix(kind));
-            this.curveModel = GetPrimaryService().Load(pathName + this.modelLevel.ToString() + "_curve" + BiomeExtensions.GetSuffix(kind));
+            this.straightModel = GetPrimaryService().LoadModel(pathName + this.modelLevel.ToString() + "_straight" + BiomeExtensions.GetSuffix(kind));
+            this.curveModel = GetPrimaryService().LoadModel(pathName + this.modelLevel.ToString() + "_curve" + BiomeExtensions.GetSuffix(kind));
             if (this.IsStraight)
             {
                 this.UseStraightModel();
