@@ -41,7 +41,7 @@ namespace Components
 
         public void Resize(UpdateContext context)
         {
-            GameContext.GetCurrent().GetUserSession().PlaySound("sfx_wagon_cannon_shoot", location, context.Input.GetSelectionInfo(location), null);
+            GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_wagon_cannon_shoot", location, context.Input.GetSelectionInfo(location), null);
 
             Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
             emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Burst);

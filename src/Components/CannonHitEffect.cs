@@ -42,7 +42,7 @@ namespace Components
         {
             // This plays on every update the effect stays awake, since nothing here puts it to
             // sleep.
-            GameContext.GetCurrent().GetUserSession().PlaySound("sfx_wagon_cannon_hit", location, context.Input.GetSelectionInfo(location), null);
+            GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_wagon_cannon_hit", location, context.Input.GetSelectionInfo(location), null);
         }
     }
 }

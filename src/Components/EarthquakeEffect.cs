@@ -141,7 +141,7 @@ namespace Components
         }
         private void StartShake()
         {
-            GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
+            GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
             this.emitter.capacity = 20;
             this.emitter.Restart();
             GameContext.GetCurrent().GetViewManager()?.Camera.Shake(this.shakeTimer.Duration);
@@ -150,7 +150,7 @@ namespace Components
         }
         private void FinishRotation(FrameContext frame)
         {
-            GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
+            GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
             this.rotateTimer.Stop();
             this.settleTimer.Start();
             // This shake uses the rotate timer's 1 s length while the settle timer runs.
@@ -160,11 +160,11 @@ namespace Components
         private void StartRotation(FrameContext frame)
         {
             if ((double)this.startAngle == 0.0 && (double)this.targetAngle != 0.0)
-                GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_rotate_down", new Vector3?(), Kind.Option4, (string)null);
+                GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_earthquake_rotate_down", new Vector3?(), Kind.Option4, (string)null);
             else if ((double)this.startAngle != 0.0 && (double)this.targetAngle == 0.0)
-                GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_rotate_up", new Vector3?(), Kind.Option4, (string)null);
+                GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_earthquake_rotate_up", new Vector3?(), Kind.Option4, (string)null);
             else
-                GameContext.GetCurrent().GetUserSession().PlaySound("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
+                GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_earthquake_shake", new Vector3?(), Kind.Option4, (string)null);
             this.emitter.capacity = 100;
             this.emitter.Restart();
             this.rotateTimer.Start();

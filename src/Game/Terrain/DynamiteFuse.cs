@@ -84,7 +84,7 @@ namespace Game.Terrain
         public void Ignite()
         {
             fuseTimer.Start();
-            Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_dynamite_timer", WorldPosition, GetTeam(), null);
+            Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_timer", WorldPosition, GetTeam(), null);
         }
 
         public void Apply(Statistics.UpdateContext context)

@@ -195,10 +195,10 @@ namespace Game.Terrain
 				switch (kind)
 				{
 				case MaterialKind.Wood:
-					GetTertiaryService().A("sfx_wood_pickup", WorldPosition, soundKind);
+					GetTertiaryService().PlaySoundByName("sfx_wood_pickup", WorldPosition, soundKind);
 					break;
 				case MaterialKind.Stone:
-					GetTertiaryService().A("sfx_stone_pickup", WorldPosition, soundKind);
+					GetTertiaryService().PlaySoundByName("sfx_stone_pickup", WorldPosition, soundKind);
 					break;
 				}
 			}
@@ -212,10 +212,10 @@ namespace Game.Terrain
 				switch (kind)
 				{
 				case MaterialKind.Wood:
-					GetTertiaryService().A("sfx_wood_place", WorldPosition, soundKind2);
+					GetTertiaryService().PlaySoundByName("sfx_wood_place", WorldPosition, soundKind2);
 					break;
 				case MaterialKind.Stone:
-					GetTertiaryService().A("sfx_stone_place", WorldPosition, soundKind2);
+					GetTertiaryService().PlaySoundByName("sfx_stone_place", WorldPosition, soundKind2);
 					break;
 				}
 			}
@@ -232,10 +232,10 @@ namespace Game.Terrain
 			switch (kind)
 			{
 			case MaterialKind.Wood:
-				GetTertiaryService().A("sfx_wood_pickup", WorldPosition, soundKind);
+				GetTertiaryService().PlaySoundByName("sfx_wood_pickup", WorldPosition, soundKind);
 				break;
 			case MaterialKind.Stone:
-				GetTertiaryService().A("sfx_stone_pickup", WorldPosition, soundKind);
+				GetTertiaryService().PlaySoundByName("sfx_stone_pickup", WorldPosition, soundKind);
 				break;
 			}
 		}
@@ -255,10 +255,10 @@ namespace Game.Terrain
 				switch (kind)
 				{
 				case MaterialKind.Wood:
-					GetTertiaryService().A("sfx_wood_throw", WorldPosition, soundKind);
+					GetTertiaryService().PlaySoundByName("sfx_wood_throw", WorldPosition, soundKind);
 					break;
 				case MaterialKind.Stone:
-					GetTertiaryService().A("sfx_stone_throw", WorldPosition, soundKind);
+					GetTertiaryService().PlaySoundByName("sfx_stone_throw", WorldPosition, soundKind);
 					break;
 				}
 			}

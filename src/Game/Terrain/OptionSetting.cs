@@ -82,7 +82,7 @@ namespace Game.Terrain
 						// The breath sound plays only when fuel is at or below 0.9 and the worker
 						// is not stunned; the timer resets regardless.
 						if (worker.GetBreathFuel() <= 0.9f && !worker.IsStunned()) {
-							GameContext.GetCurrent().GetUserSession().PlaySound("sfx_player_breathe", new Vector3?(worker.WorldPosition), worker.GetLayer(), null);
+							GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_player_breathe", new Vector3?(worker.WorldPosition), worker.GetLayer(), null);
 						}
 						worker.ResetBreathTimer(null);
 					}

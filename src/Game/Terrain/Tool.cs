@@ -91,7 +91,7 @@ namespace Game.Terrain
             // cue name lets it be stopped later.
             if (-1f <= screenX && offScreen)
             {
-                GetTertiaryService().A("sfx_tool_warning", new Vector3?(WorldPosition), GetLayer(), "toolWarningSound");
+                GetTertiaryService().PlaySoundByName("sfx_tool_warning", new Vector3?(WorldPosition), GetLayer(), "toolWarningSound");
             }
             lastScreenX = screenX;
             warningTimer.ApplyState(frame);
@@ -157,7 +157,7 @@ namespace Game.Terrain
             {
                 return;
             }
-            GetTertiaryService().A("sfx_tool_place", new Vector3?(WorldPosition), GetKind(), null);
+            GetTertiaryService().PlaySoundByName("sfx_tool_place", new Vector3?(WorldPosition), GetKind(), null);
             renderState.Play(restAnimation);
         }
 

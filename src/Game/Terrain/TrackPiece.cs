@@ -340,7 +340,7 @@ namespace Game.Terrain
             // The pickup sound plays only when a piece moves from a wagon to a worker.
             if (Parent is WagonBase && value is Worker && !IsSilent)
             {
-                GetTertiaryService().PlaySound("sfx_rail_pickup", WorldPosition, ((WagonBase)Parent).GetLayer(), null);
+                GetTertiaryService().PlaySoundByName("sfx_rail_pickup", WorldPosition, ((WagonBase)Parent).GetLayer(), null);
             }
             // Only the authority updates the layer, taking it from a world object or bridge
             // parent. When both lookups match, the bridge wins because it is applied second.
@@ -758,7 +758,7 @@ namespace Game.Terrain
                 if (ConnectedRail == null && GameContext.GetCurrent().GetViewManager().MuteTimer <= 0f)
                 {
                     Kind kind = SceneQueries.ResolveKind(value, GetLayer());
-                    GameContext.GetCurrent().GetUserSession().PlaySound("sfx_rail_throw", WorldPosition, kind, null);
+                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_rail_throw", WorldPosition, kind, null);
                 }
             }
         }
