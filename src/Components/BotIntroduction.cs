@@ -30,7 +30,7 @@ namespace Components {
         private readonly Countdown BabelTimer = new Countdown(10f, Priority.Low, null, false);
 
         public override void Serialize(ref LqBuffer buffer) {
-            buffer.PushAll(stepVisual, (Sender)WHITE);
+            buffer.PushAll(stepVisual, (Sender)Slot);
         }
 
         public BotIntroduction(TutorialStep blockingStep, Worker bot, Worker player) : base(Switch.Off, new Vector3?[0]) {

@@ -4,7 +4,6 @@ using System.Linq;
 using System.Security.Policy;
 using GameEngine;
 using Microsoft.Xna.Framework;
-using UnrailedCrashDumper;
 using Contracts;
 using Discord;
 using Entities;
