@@ -32,7 +32,7 @@ namespace Components
 			return new BoundingBox(WorldPosition, WorldPosition + scale);
 		}
 
-		public MeshBuilder GetLayer()
+		public MeshBuilder GetStaticMesh()
 		{
 			return layer;
 		}
@@ -119,11 +119,11 @@ namespace Components
 			}
 		}
 
-		public virtual void OnDraw(FrameContext q)
+		public virtual void PreDraw(FrameContext q)
 		{
 		}
 
-		public virtual void Attach(FrameContext q)
+		public virtual void Draw(FrameContext q)
 		{
 			if (!Removed)
 			{

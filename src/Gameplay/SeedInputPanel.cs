@@ -352,9 +352,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void Attach(Interop2.FrameContext frame)
+		public override void Draw(Interop2.FrameContext frame)
 		{
-			base.Attach(frame);
+			base.Draw(frame);
 			InputLabel.Draw(frame);
 		}
 

@@ -34,9 +34,9 @@ namespace Gameplay
       TimeAttackGrid.SetPosition(WorldPosition + new Microsoft.Xna.Framework.Vector3(6f, 0.0f, 0.0f));
     }
 
-    public override void Attach(Interop2.FrameContext q)
+    public override void Draw(Interop2.FrameContext q)
     {
-      base.Attach(q);
+      base.Draw(q);
       TimeAttackGrid.Draw(q);
     }
   }

@@ -180,9 +180,9 @@ namespace Gameplay
 			float num = this.selectorPanel.GetSize().X / 2f;
 			return a.X >= vector.X + num && a.X <= vector.X + this.selectorPanel.GetSize().X && a.Y <= vector.Y && a.Y >= vector.Y - this.selectorPanel.GetSize().Y;
 		}
-		public override void Attach(Interop2.FrameContext a)
+		public override void Draw(Interop2.FrameContext a)
 		{
-			base.Attach(a);
+			base.Draw(a);
 			this.selectorPanel.Draw(a);
 		}
 		public override void SetEnabled(bool a)

@@ -61,9 +61,9 @@ namespace Gameplay
 			return Scripting.Layer.Back;
 		}
 
-		public override void OnDraw(FrameContext frame)
+		public override void PreDraw(FrameContext frame)
 		{
-			base.OnDraw(frame);
+			base.PreDraw(frame);
 			// Press progress from 0 to 1 drives the text box fill. It is 0 while idle.
 			var edgeActivation = this.guiEvent.IsRunning ? this.guiEvent.GetElapsedFraction() : 0;
 			textBox.a(edgeActivation);

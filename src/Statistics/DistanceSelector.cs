@@ -45,9 +45,9 @@ namespace Statistics
             }
         }
 
-        public override void Attach(Interop2.FrameContext frame)
+        public override void Draw(Interop2.FrameContext frame)
         {
-            base.Attach(frame);
+            base.Draw(frame);
         }
 
         private void RebuildItems(UpdateContext context)

@@ -57,9 +57,9 @@ namespace Game.Terrain
       }
     }
 
-    public override void OnDraw(Interop2.FrameContext q)
+    public override void PreDraw(Interop2.FrameContext q)
     {
-      base.OnDraw(q);
+      base.PreDraw(q);
       char r = Statistics.GameApp.GetActiveScreen().GetSessionSuffix();
       // Text is rebuilt only when the hide setting or the suffix changes since the last refresh.
       if (global::Protocols.GameContext.GetCurrent().GetHideSessionId() == hideSessionId && sessionSuffix == r)
