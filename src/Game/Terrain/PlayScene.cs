@@ -148,10 +148,10 @@ namespace Game.Terrain
 			{
 				case EndlessRougeScene.RunState.Placing:
 				{
-					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X)
+					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.WorldPosition.X)
 					{
 						UnitProperty unit = unitSlot.Unit;
-						AddChild(new ModelExplosion(unit.RenderState.GetMesh(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
+						AddChild(new ModelExplosion(unit.RenderState.GetMesh(), unit.WorldPosition, unit.Velocity(), unit.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 						unit.Destroy(false);
 						unitSlot.Unit = null;
 					}
@@ -213,7 +213,7 @@ namespace Game.Terrain
 					{
 						train.aj();
 					}
-					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X + 2f)
+					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.WorldPosition.X + 2f)
 					{
 						if (!conveyorAdded)
 						{
@@ -232,7 +232,7 @@ namespace Game.Terrain
 							endTiles.Push(part.FindTile<Hub>());
 							// The cast truncates; e.g. a target at X 75 and a unit at X 60 move
 							// the active level by 15.
-							int shift = (int)(planner.Target.DCV.X - unitSlot.Unit.DCV.X);
+							int shift = (int)(planner.Target.WorldPosition.X - unitSlot.Unit.WorldPosition.X);
 							Map.SetActiveLevel(Map.GetActiveLevel() + shift);
 							AddChild(new DamageFlashTrigger());
 							SetState(EndlessRougeScene.RunState.Cancelled);
@@ -286,7 +286,7 @@ namespace Game.Terrain
 						PrepareTileBelow();
 						CompleteTurn();
 						RaiseEvent(EndlessRougeScene.RunEvent.Idle);
-						Vector3 conveyorPosition = lastTrack.DCV + new Vector3(0f, -5f, 0f);
+						Vector3 conveyorPosition = lastTrack.WorldPosition + new Vector3(0f, -5f, 0f);
 						ActiveBolt.aK();
 						AddChild(new Conveyor(conveyorPosition));
 						SetState(EndlessRougeScene.RunState.Waiting);
@@ -325,7 +325,7 @@ namespace Game.Terrain
 						{
 							bool placed = false;
 							DynamiteFuse fuse = new DynamiteFuse(track);
-							if (Map.CanPlaceOnPart(fuse, track.DCV + new Vector3(0f, 1f, 0f), true, false, (Worker)null))
+							if (Map.CanPlaceOnPart(fuse, track.WorldPosition + new Vector3(0f, 1f, 0f), true, false, (Worker)null))
 							{
 								placed = true;
 								AddChild(fuse);
@@ -333,7 +333,7 @@ namespace Game.Terrain
 								// one.
 								fuse = new DynamiteFuse(track);
 							}
-							if (Map.CanPlaceOnPart(fuse, track.DCV + new Vector3(0f, -1f, 0f), true, false, (Worker)null))
+							if (Map.CanPlaceOnPart(fuse, track.WorldPosition + new Vector3(0f, -1f, 0f), true, false, (Worker)null))
 							{
 								placed = true;
 								AddChild(fuse);
@@ -486,7 +486,7 @@ namespace Game.Terrain
 		{
 			TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
 			// Near means within 1 unit of the water entity.
-			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.DCV, ActiveBolt.GetHeadPosition()) < 1f)
+			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.WorldPosition, ActiveBolt.GetHeadPosition()) < 1f)
 			{
 				return true;
 			}
@@ -532,7 +532,7 @@ namespace Game.Terrain
 			HashSet<TrackPiece> visited = new HashSet<TrackPiece>(IdentityComparer<TrackPiece>.Instance);
 			TrackPiece current = unit.GetWaterEntity();
 			current.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Right));
-			GridPoint2 cell = TrackMap.ToTile(current.DCV);
+			GridPoint2 cell = TrackMap.ToTile(current.WorldPosition);
 			ActiveBolt.TryAppendCar(current, true, true);
 			// Once null is in the set, a null lookup counts as visited and ends that branch.
 			visited.Add((TrackPiece)null);
@@ -567,7 +567,7 @@ namespace Game.Terrain
 					ActiveBolt.TryAppendCar(next, true, true);
 				}
 				current = next;
-				cell = TrackMap.ToTile(current.DCV);
+				cell = TrackMap.ToTile(current.WorldPosition);
 				current.Selectable = false;
 				current.IsFixed = true;
 			}
