@@ -142,12 +142,12 @@ namespace Scripting {
         /// instances.
         /// </summary>
         public WagonWorkPlanner() {
-            pingCircleModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("PingCircle");
-            unitGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("UnitGround");
-            straightTrackModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("Track_1_straight");
-            woodBridgeModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("Bridge_wood");
-            gridGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().A("GridGround");
-            gridTexture = Protocols.GameContext.GetCurrent().GetScreenManager().B("Textures/Grid_1");
+            pingCircleModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircle");
+            unitGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("UnitGround");
+            straightTrackModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("Track_1_straight");
+            woodBridgeModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("Bridge_wood");
+            gridGroundModel = Protocols.GameContext.GetCurrent().GetScreenManager().LoadModel("GridGround");
+            gridTexture = Protocols.GameContext.GetCurrent().GetScreenManager().LoadSettings("Textures/Grid_1");
             base.SetActive(false);
         }
 
@@ -1469,7 +1469,7 @@ namespace Scripting {
             if (this.showPlanOverlay && this.ShouldShowPlan(context)) {
                 foreach (Discord.GridPoint2 tile in this.pingRouteTiles) {
                     float offset = 0.52380955f;
-                    gridGroundModel.GetMesh().A(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
+                    gridGroundModel.GetMesh().DrawWithMaterial(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
                 }
             }
         }
