@@ -1,0 +1,83 @@
+using System.Collections.Generic;
+using App.Contracts;
+using Discord;
+using Microsoft.Xna.Framework;
+using Xunit;
+
+namespace Game.Tests
+{
+	public class P8ContractsTests
+	{
+		[Fact]
+		public void GridPointsConvertBothWaysAndActAsSetKeys()
+		{
+			GridPoint2 cell = new GridPoint(3, -4).ToCoordinate();
+			Assert.Equal(new GridPoint2(3, -4), cell);
+			Assert.Equal(cell, new GridPoint2(new ShortPoint(cell)));
+			HashSet<GridPoint2> cells = new HashSet<GridPoint2> { cell, new GridPoint2(3, -4), new GridPoint2(-4, 3) };
+			Assert.Equal(2, cells.Count);
+			Assert.Equal(5f, new GridPoint2(0, 0).DistanceTo(new GridPoint2(3, 4)));
+			Assert.NotEqual(GridPoint2.InvalidTile, new GridPoint2(0, 0));
+		}
+
+		[Fact]
+		public void AreaQueryIsCentredAndGrowsToCoverOthers()
+		{
+			AreaQuery area = new AreaQuery(new Vector2(1f, 1f), 2f, 4f);
+			Assert.Equal(new Vector2(0f, -1f), area.Min);
+			Assert.Equal(new Vector2(2f, 3f), area.Max);
+			AreaQuery other = new AreaQuery(new Vector2(5f, 0f), new Vector2(6f, 1f));
+			area.Include(ref other);
+			area.Expand(1f, 0f);
+			Assert.Equal(new Vector2(-1f, -1f), area.Min);
+			Assert.Equal(new Vector2(7f, 3f), area.Max);
+		}
+
+		[Fact]
+		public void SpatialIndexFindsOverlapsStopsOnFalseAndForgetsRemovedItems()
+		{
+			SpatialIndex<string> index = new SpatialIndex<string>();
+			AreaQuery a = new AreaQuery(new Vector2(0f, 0f), new Vector2(1f, 1f));
+			AreaQuery b = new AreaQuery(new Vector2(0.5f, 0.5f), new Vector2(2f, 2f));
+			AreaQuery far = new AreaQuery(new Vector2(10f, 10f), new Vector2(11f, 11f));
+			int ha = index.Insert(ref a, "a");
+			index.Insert(ref b, "b");
+			int hf = index.Insert(ref far, "far");
+			AreaQuery probe = new AreaQuery(new Vector2(0.75f, 0.75f), 0.1f, 0.1f);
+			List<string> found = new List<string>();
+			index.Filter(item => { found.Add(item); return true; }, ref probe);
+			Assert.Equal(new[] { "a", "b" }, found);
+			found.Clear();
+			index.Filter(item => { found.Add(item); return false; }, ref probe);
+			Assert.Single(found);
+
+			index.Remove(ha);
+			AreaQuery moved = new AreaQuery(new Vector2(0.7f, 0.7f), new Vector2(0.8f, 0.8f));
+			index.Update(hf, ref moved, Vector2.Zero);
+			AreaQuery c = new AreaQuery(new Vector2(20f, 20f), new Vector2(21f, 21f));
+			Assert.Equal(ha, index.Insert(ref c, "c"));
+			found.Clear();
+			index.Filter(item => { found.Add(item); return true; }, ref probe);
+			Assert.Equal(new[] { "b", "far" }, found);
+		}
+
+		[Fact]
+		public void SpatialIndexRayReachesOnlyCrossedAreasUpToTheLimit()
+		{
+			SpatialIndex<string> index = new SpatialIndex<string>();
+			AreaQuery near = new AreaQuery(new Vector2(2f, -1f), new Vector2(3f, 1f));
+			AreaQuery beside = new AreaQuery(new Vector2(2f, 5f), new Vector2(3f, 6f));
+			AreaQuery far = new AreaQuery(new Vector2(8f, -1f), new Vector2(9f, 1f));
+			index.Insert(ref near, "near");
+			index.Insert(ref beside, "beside");
+			index.Insert(ref far, "far");
+			GlyphLayout ray = new GlyphLayout { origin = Vector2.Zero, extent = new Vector2(10f, 0f), advance = 1f };
+			List<string> hit = new List<string>();
+			index.Score((r, item) => { hit.Add(item); return 0.5f; }, ref ray);
+			Assert.Equal(new[] { "near" }, hit);
+			hit.Clear();
+			index.Score((r, item) => { hit.Add(item); return 0f; }, ref ray);
+			Assert.Single(hit);
+		}
+	}
+}
