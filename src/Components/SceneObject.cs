@@ -47,7 +47,7 @@ namespace Components
         protected Protocols.Countdown movement = new Protocols.Countdown(1f, Priority.Low, null, false);
 
         [Browsable(false)]
-        public bool IsVisibleToCamera => GameContext.GetCurrent().GetViewManager().A(WorldPosition);
+        public bool IsVisibleToCamera => GameContext.GetCurrent().GetViewManager().IsInZoomArea(WorldPosition);
 
         [Browsable(false)]                                             protected Screens.TileMap  bufferHolder;
         [Browsable(false)]                                             protected int             uploadOffset;
@@ -113,7 +113,7 @@ namespace Components
                 }
             }
 
-            renderState.Update(q.axw);
+            renderState.Update(q.Time);
         }
 
         public virtual void Remove(FrameContext q)
@@ -141,7 +141,7 @@ namespace Components
                 if (HasPendingOverride)
                     r |= Permissions.Option1;
 
-                renderState.Draw(TransformMatrix, q.Bpm, r);
+                renderState.Draw(TransformMatrix, q.Input2, r);
             }
         }
 
@@ -187,7 +187,7 @@ namespace Components
             var v = r * r;
             Query((Func<IEntity, bool>) (w =>
             {
-                var x = (w.J() - s).LengthSquared();
+                var x = (w.WorldPosition - s).LengthSquared();
                 if (w is SceneObject && x < v)
                     t.Add(w as SceneObject);
 
@@ -387,7 +387,7 @@ namespace Components
 
         private void RestoreVertexData()
         {
-            var q = bufferHolder?.GetPrimaryBatch()?.A();
+            var q = bufferHolder?.GetPrimaryBatch()?.GetVertexBuffer();
             // Writing back only when dirty avoids re-uploading an intact slice; the flag is
             // cleared only after a successful write.
             if (bufferDirty && q != null)
@@ -399,7 +399,7 @@ namespace Components
 
         private void ClearVertexData()
         {
-            var q = bufferHolder?.GetPrimaryBatch()?.A();
+            var q = bufferHolder?.GetPrimaryBatch()?.GetVertexBuffer();
             // Blanking happens once per dirty cycle and only when a target buffer exists.
             if (!bufferDirty && q != null)
             {

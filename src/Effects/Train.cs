@@ -1102,7 +1102,7 @@ namespace Effects
                         WagonBase wagon = WagonBase.B(entry.First);
                         int level = entry.Second;
                         int num = 0;
-                        if (!GameContext.GetCurrent().GetMenuController().BsZ.A((int)((byte)entry.First), out num))
+                        if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)((byte)entry.First), out num))
                         {
                             num = 0;
                         }
@@ -1121,19 +1121,19 @@ namespace Effects
                 TankWagon tankWagon = new TankWagon();
                 CraftingWagon craftingWagon = new CraftingWagon();
                 int num = 0;
-                if (!GameContext.GetCurrent().GetMenuController().BsZ.A(9, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(9, out num))
                 {
                     num = 0;
                 }
                 boxWagon.c(num);
                 boxWagon.aY();
-                if (!GameContext.GetCurrent().GetMenuController().BsZ.A(0, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(0, out num))
                 {
                     num = 0;
                 }
                 ((WagonBase)craftingWagon).c(num);
                 craftingWagon.FillWorkers();
-                if (!GameContext.GetCurrent().GetMenuController().BsZ.A(2, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;
                 }
@@ -1297,7 +1297,7 @@ namespace Effects
                 return;
             }
             this.trackAhead = q.Input.GetTrackChain(this, null).Count;
-            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAj, StatisticsCategory.awd, (float)this.trackAhead, null, null);
+            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAj, StatisticsCategory.Max, (float)this.trackAhead, null, null);
             // A new track piece is only taken on once progress has reached the number of pieces
             // already laid.
             if (this.GetWagonList().Count > 0 && this.IsFullyPlaced())
@@ -1363,9 +1363,9 @@ namespace Effects
                 // seconds.
                 if (this.burnTimer.Elapsed >= 1f)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.awD, 1f, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.Add, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
-                    timer.Elapsed(timer.Elapsed - 1f);
+                    timer.Elapsed = timer.Elapsed - 1f;
                     // Returning here skips nothing else, because the burn block is the last step
                     // of the update.
                     return;
@@ -1407,11 +1407,11 @@ namespace Effects
                 }
                 if (num > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBX, StatisticsCategory.awd, (float)num, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBX, StatisticsCategory.Max, (float)num, null, null);
                 }
                 if (num2 > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBb, StatisticsCategory.awd, (float)num2, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBb, StatisticsCategory.Max, (float)num2, null, null);
                 }
             }
         }

@@ -58,14 +58,14 @@ namespace Entities
                 // The unlock is recorded even on replicas and when the piece is not applied below.
                 if (this.wagon.GetLevel() + s <= this.wagon.MaxLevel)
                 {
-                    Protocols.GameContext.GetCurrent().GetMenuController().SetUnlockedLevel(this.wagon.GetKind(), this.wagon.GetLevel() + s);
-                    Protocols.GameContext.GetCurrent().GetMenuController().Refresh();
+                    Protocols.GameContext.GetCurrent().GetMenuController().UpdateStatistic(this.wagon.GetKind(), this.wagon.GetLevel() + s);
+                    Protocols.GameContext.GetCurrent().GetMenuController().ResetAutoSaveTimer();
                 }
                 Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetSize(), Profiles.ParticleEmitter.EmitterPreset.Default);
                 t.Position = this.wagon.WorldPosition;
                 t.Velocity = this.wagon.Velocity();
                 t.Restart();
-                this.Spawn((Scripting.Context)new Screens.Emitter(t, false));
+                this.AddChild((Scripting.Context)new Screens.Emitter(t, false));
                 // The piece is consumed only while this action is awake and the piece has no
                 // layer.
                 if (this.IsAwake && (Scripting.Context)r != (Scripting.Context)null && !r.GetLayer())

@@ -68,10 +68,10 @@ namespace Entities
                 {
                     if (!this.readyStates[summonee])
                     {
-                        GameContext.GetCurrent().GetUserSession().A("sfx_UI_hover", null, Kind.Option0, null);
+                        GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_hover", null, Kind.Option0, null);
                     }
                     this.readyStates[summonee] = true;
-                    summonee.FindCurrentWorkSite().A(NetworkPlayerState.Ready);
+                    summonee.FindCurrentWorkSite().SetState(NetworkPlayerState.Ready);
                 }
             }
             if (this.network == null)

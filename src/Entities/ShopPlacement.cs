@@ -16,7 +16,7 @@ namespace Entities
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.A(locomotiveSync, trainSync, Slot);
+            buffer.PushAll(locomotiveSync, trainSync, Slot);
         }
 
         public ShopPlacement(Wagons.Locomotive placedLocomotive, Effects.Train targetTrain)
@@ -88,7 +88,7 @@ namespace Entities
                     if (((Components.SceneObject)locomotive).GetLayer() == Contracts.Kind.Option3)
                     {
                         Components.EndlessRougeScene scene = Bp<Components.EndlessRougeScene>();
-                        if (scene != null && scene.GetModeSetting().D() == Contracts.Mode.Option3)
+                        if (scene != null && scene.GetModeSetting().GetVariant() == Contracts.Mode.Option3)
                         {
                             progress.SetStatistic(GameEngine.StatisticsType.ExtremeWinterReached, 1f);
                             if (!progress.seenIds.Contains(43))
@@ -133,7 +133,7 @@ namespace Entities
             }
 
             // Always turned off after one run, even if the locomotive or train is missing.
-            F(false);
+            Destroy(false);
         }
     }
 }

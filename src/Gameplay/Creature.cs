@@ -691,7 +691,7 @@ namespace Wagons2
       
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
+         q.PushAll(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       /// <summary>
@@ -709,7 +709,7 @@ namespace Wagons2
       
       private void InitModel()
       {
-         this.renderState = base.GetPrimaryService().Load("Penguin_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Penguin_1");
          base.Hidden = true;
          this.InvalidateMatrix();
       }
@@ -754,10 +754,10 @@ namespace Wagons2
          this.isSnowman = q;
          if (this.isSnowman)
          {
-            this.renderState = base.GetPrimaryService().Load("Snowman_1");
+            this.renderState = base.GetPrimaryService().LoadModel("Snowman_1");
             return;
          }
-         this.renderState = base.GetPrimaryService().Load("Penguin_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Penguin_1");
       }
    }
    
@@ -771,7 +771,7 @@ namespace Wagons2
       
       public Goat() : base(1.5f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Goat_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Goat_1");
       }
    }
    
@@ -782,7 +782,7 @@ namespace Wagons2
 
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
+         q.PushAll(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       public override Vector3 GetLookOffset()
@@ -792,7 +792,7 @@ namespace Wagons2
       
       public Sheep() : base(1.5f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Sheep_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Sheep_1");
          this.flock = new Flock<Sheep>();
          this.speed = 2f;
          this.turnRate = 0.02f;
@@ -833,7 +833,7 @@ namespace Wagons2
    {
       public Sheriff() : base(1.5f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Sheriff_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Sheriff_1");
          this.rotation.Z = 3.1415927f;
       }
    }
@@ -857,7 +857,7 @@ namespace Wagons2
       
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
+         q.PushAll(this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       public override bool IsIdle()
@@ -892,11 +892,11 @@ namespace Wagons2
          this.turnRate = 0f;
          if (q)
          {
-            this.renderState = base.GetPrimaryService().Load("Worker_44");
+            this.renderState = base.GetPrimaryService().LoadModel("Worker_44");
          }
          else
          {
-            this.renderState = base.GetPrimaryService().Load("Bot_Big");
+            this.renderState = base.GetPrimaryService().LoadModel("Bot_Big");
          }
          this.DriftVector = new Vector3(-1f, 0f, 0f);
          if (!q)
@@ -925,24 +925,24 @@ namespace Wagons2
          this.playlist.Add("music_ingame_3");
          this.playlist.Add("music_ingame_4");
          this.playlist.Add("music_shop");
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option2))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option2))
          {
             this.playlist.Add("music_desert_1");
             this.playlist.Add("music_desert_2");
             this.playlist.Add("music_desert_3");
             this.playlist.Add("music_desert_4");
          }
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option3))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option3))
          {
             this.playlist.Add("music_winter_1");
             this.playlist.Add("music_winter_2");
          }
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option4))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option4))
          {
             this.playlist.Add("music_lava_1");
             this.playlist.Add("music_lava_2");
          }
-         if (GameContext.GetCurrent().GetMenuController().UnlockedKinds.Contains(Kind.Option5))
+         if (GameContext.GetCurrent().GetMenuController().unlockedAchievements.Contains(Kind.Option5))
          {
             this.playlist.Add("music_space");
          }
@@ -1004,8 +1004,8 @@ namespace Wagons2
                }
                if (this.noteEmitter != null)
                {
-                  bool flag = base.GetTertiaryService().IsPlaying("atm_main_menu") || base.GetTertiaryService().IsPlaying("music_lava_atm") || base.GetTertiaryService().IsPlaying("music_desert_atm") || base.GetTertiaryService().IsPlaying("music_underwater_atm") || base.GetTertiaryService().IsPlaying("music_winter_atm");
-                  if (base.GetTertiaryService().IsMusicOn() && !flag && !this.noteEmitter.IsActive)
+                  bool flag = base.GetTertiaryService().IsMusicTrack("atm_main_menu") || base.GetTertiaryService().IsMusicTrack("music_lava_atm") || base.GetTertiaryService().IsMusicTrack("music_desert_atm") || base.GetTertiaryService().IsMusicTrack("music_underwater_atm") || base.GetTertiaryService().IsMusicTrack("music_winter_atm");
+                  if (base.GetTertiaryService().IsMusicPlaying() && !flag && !this.noteEmitter.IsActive)
                   {
                      this.noteEmitter.Restart();
                   }
@@ -1022,10 +1022,10 @@ namespace Wagons2
             {
                // noteEmitter is only made when rendering was enabled at construction, so this
                // branch expects it to exist.
-               if (this.noteEmitter.IsActive || !base.GetTertiaryService().IsMusicOn())
+               if (this.noteEmitter.IsActive || !base.GetTertiaryService().IsMusicPlaying())
                {
                   this.noteEmitter.Stop();
-                  GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
+                  GameContext.GetCurrent().GetUserSession().PlayMusic("atm_main_menu");
                }
             }
             this.noteEmitter.Update(q, true);
@@ -1118,7 +1118,7 @@ namespace Wagons2
                   if (this.playlist.Count == 0)
                   {
                      this.noteEmitter.ResetCounter();
-                     GameContext.GetCurrent().GetUserSession().PlayTrack("atm_main_menu");
+                     GameContext.GetCurrent().GetUserSession().PlayMusic("atm_main_menu");
                      this.FillPlaylist();
                      return;
                   }
@@ -1126,7 +1126,7 @@ namespace Wagons2
                   // song exactly once.
                   int num = random.NextIntBelow(this.playlist.Count);
                   string text = this.playlist[num];
-                  base.GetTertiaryService().Play(text);
+                  base.GetTertiaryService().PlayMusic(text);
                   this.playlist.RemoveAt(num);
                   this.noteEmitter.Restart();
                   return;
@@ -1156,7 +1156,7 @@ namespace Wagons2
       /// </summary>
       public override void Serialize(ref LqBuffer q)
       {
-         q.Push(this.isBigChannel, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.ownerChannel);
+         q.PushAll(this.isBigChannel, this.healthChannel, this.stateChannel, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
       }
       
       public override bool IsIdle()
@@ -1171,7 +1171,7 @@ namespace Wagons2
       
       public Squirrel() : base(2.2f, 1f, 0.9f, new Shape(0.4f))
       {
-         this.renderState = base.GetPrimaryService().Load("Squirrel_1");
+         this.renderState = base.GetPrimaryService().LoadModel("Squirrel_1");
          this.DriftVector = new Vector3(-1f, 0f, 0f);
       }
       
@@ -1193,7 +1193,7 @@ namespace Wagons2
       public void ApplyState(bool q)
       {
          this.isBig = q;
-         this.renderState = base.GetPrimaryService().Load("Squirrel_" + (this.isBig ? "Big" : "1"));
+         this.renderState = base.GetPrimaryService().LoadModel("Squirrel_" + (this.isBig ? "Big" : "1"));
          if (this.isBig)
          {
             this.cameraOffset = new Vector3(0.5f, 0f, 0.3f);

@@ -431,7 +431,7 @@ namespace Profiles {
                 _lastRoomInfo = roomInfo;
                 _lastRoomName = GameApp.GetActiveScreen().Title();
 
-                GameContext.GetCurrent().GetViewManager().Camera.SetFollowing(roomInfo.Connection == RunState.Running);
+                GameContext.GetCurrent().GetViewManager().Camera.SetEnabled(roomInfo.Connection == RunState.Running);
                 GameContext.GetCurrent().GetViewManager().Camera.Refresh();
 
                 AssignControllers();
@@ -727,7 +727,7 @@ namespace Profiles {
         }
 
         private void CloseDisconnectPanel() {
-            _disconnectPanel?.Close();
+            _disconnectPanel?.ExitScreen();
             _disconnectPanel = null;
         }
 

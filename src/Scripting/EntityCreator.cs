@@ -152,7 +152,7 @@ namespace Scripting
 			// Returns the view manager's existing camera rather than a new one, so every creation
 			// of this id yields the same shared instance. This throws if there is no current view
 			// manager.
-			Register(48, typeof(CameraBase), () => GameContext.GetCurrent().GetViewManager().GetCamera());
+			Register(48, typeof(CameraBase), () => GameContext.GetCurrent().GetViewManager().Camera());
 			// When a view manager exists, the shared camera is reset and returned instead of a new
 			// one being built; only when there is no view manager does a standalone camera get
 			// made.
@@ -160,8 +160,8 @@ namespace Scripting
 			{
 				if (GameContext.GetCurrent().GetViewManager() != null)
 				{
-					GameContext.GetCurrent().GetViewManager().GetCamera().Reset();
-					return GameContext.GetCurrent().GetViewManager().GetCamera();
+					GameContext.GetCurrent().GetViewManager().Camera().Reset();
+					return GameContext.GetCurrent().GetViewManager().Camera();
 				}
 				return new OrthographicCamera(null);
 			});
@@ -365,7 +365,7 @@ namespace Scripting
 			Register(387, typeof(ModelSpawner), () => new ModelSpawner(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero, null));
 			Register(388, typeof(PropSpawner), () => new PropSpawner(null, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(389, typeof(ValueStore), () => new ValueStore());
-			Register(390, typeof(ValueStore.PendingWrite), () => new ValueStore.PendingWrite(RenderFlags.Default, null));
+			Register(390, typeof(ValueStore.PendingWrite), () => new ValueStore.PendingWrite(RenderFlags.None, null));
 			Register(391, typeof(Balloon), () => new Balloon());
 			Register(392, typeof(ValueLabel), () => new ValueLabel());
 			Register(393, typeof(Pufferfish), () => new Pufferfish());

@@ -76,13 +76,13 @@ namespace Statistics
             {
                 if (block.Settled && !block.IsStatic && block.Parent == null)
                 {
-                    AreaQuery rect = block.DefaultStatus.A(block);
+                    AreaQuery rect = block.DefaultStatus.GetBounds(block);
                     // The shared filter reads current during the selector callback, so it must be
                     // set before Filter runs.
                     filter.current = block;
                     selector.Filter(filter.predicate, ref rect);
                     // The tile checks run only when a map exists with a non-zero part count.
-                    if (this.maps.Items.Count > 0 && this.maps.Items.First<TrackMap>().GetMapParts().a() != 0)
+                    if (this.maps.Items.Count > 0 && this.maps.Items.First<TrackMap>().GetMapParts().GetCount() != 0)
                     {
                         // Rounding X and Y gives the cell corner nearest the body, and the four
                         // cells around it are tested. Example: X 3.6 gives cells 4 and 3.
@@ -129,10 +129,10 @@ namespace Statistics
             {
                 return false;
             }
-            float num = block.S().GetMinExtent(block.J());
-            float num2 = staticBlock.S().GetMinExtent(staticBlock.J());
-            float num3 = block.S().GetMaxExtent(block.J());
-            float num4 = staticBlock.S().GetMaxExtent(staticBlock.J());
+            float num = block.S().GetMinExtent(block.WorldPosition);
+            float num2 = staticBlock.S().GetMinExtent(staticBlock.WorldPosition);
+            float num3 = block.S().GetMaxExtent(block.WorldPosition);
+            float num4 = staticBlock.S().GetMaxExtent(staticBlock.WorldPosition);
             if (num > num2 || num3 < num2)
             {
                 return num2 <= num && num4 >= num;
@@ -142,7 +142,7 @@ namespace Statistics
 
         private void AddContact(IEntity block, IEntity staticBlock, bool isRotating = false)
         {
-            if (!isRotating && ((block is SceneObject && !(block as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(block.J())) || (staticBlock is SceneObject && !(staticBlock as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().A(staticBlock.J()))))
+            if (!isRotating && ((block is SceneObject && !(block as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().IsInZoomArea(block.WorldPosition)) || (staticBlock is SceneObject && !(staticBlock as SceneObject).IsMovable && GameContext.GetCurrent().GetViewManager().IsInZoomArea(staticBlock.WorldPosition))))
             {
                 return;
             }

@@ -62,12 +62,12 @@ namespace Wagons
 			return 1f;
 		}
 		
-		public bool IsLinkedTo(SceneObject q)
+		public bool CanRecord(SceneObject q)
 		{
 			return linked;
 		}
 		
-		public void SetLinkedTarget(SceneObject q)
+		public void Record(SceneObject q)
 		{
 			linked = (Context)q != (Context)null;
 		}
@@ -372,7 +372,7 @@ namespace Wagons
 				float pulseRadiusSquared = num * num;
 				A(new Func<IEntity, bool>(delegate(IEntity entity)
 				{
-					float distanceSquared = (entity.J() - pulseCenter).LengthSquared();
+					float distanceSquared = (entity.WorldPosition - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;
 					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
 					{
@@ -489,7 +489,7 @@ namespace Wagons
 			}
 		}
 		
-		public virtual void DrawCharge(FrameContext q)
+		public virtual void Update(FrameContext q)
 		{
 			if (this.bucket != null && Charge >= this.readyThreshold)
 			{
