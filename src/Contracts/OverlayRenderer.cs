@@ -19,7 +19,7 @@ namespace Contracts;
 public class OverlayRenderer
 {
 	/// <summary>
-	/// Runs the sprite shader bundled in the FNA assembly. OnApply is left empty, so the matrix set
+	/// Runs the sprite shader bundled in the MonoGame assembly. OnApply is left empty, so the matrix set
 	/// through MatrixParameter is not overwritten when the effect is applied.
 	/// </summary>
 	private class SpriteEffect : Effect
@@ -31,7 +31,7 @@ public class OverlayRenderer
 		static SpriteEffect()
 		{
 			// The bytecode is read once per process and shared by all instances.
-			Stream manifestResourceStream = typeof(Effect).Assembly.GetManifestResourceStream("Microsoft.Xna.Framework.Graphics.Effect.Resources.SpriteEffect.fxb");
+			Stream manifestResourceStream = typeof(Effect).Assembly.GetManifestResourceStream("Microsoft.Xna.Framework.Platform.Graphics.Effect.Resources.SpriteEffect.ogl.mgfxo");
 			using MemoryStream memoryStream = new MemoryStream();
 			manifestResourceStream.CopyTo(memoryStream);
 			effectCode = memoryStream.ToArray();

@@ -8,62 +8,42 @@ namespace App.Contracts
 {
 	public static class SpriteFontInternals
 	{
-		private static FieldInfo characterIndexMapField;
-
-		private static FieldInfo croppingDataField;
-
-		private static FieldInfo glyphDataField;
-
-		private static FieldInfo kerningField;
-
-		static SpriteFontInternals()
-		{
-			// These read private SpriteFont fields by name; if a field is missing, its FieldInfo
-			// is null and later calls fail.
-			SpriteFontInternals.characterIndexMapField = typeof(SpriteFont).GetField("characterIndexMap", BindingFlags.Instance | BindingFlags.NonPublic);
-			SpriteFontInternals.croppingDataField = typeof(SpriteFont).GetField("croppingData", BindingFlags.Instance | BindingFlags.NonPublic);
-			SpriteFontInternals.glyphDataField = typeof(SpriteFont).GetField("glyphData", BindingFlags.Instance | BindingFlags.NonPublic);
-			SpriteFontInternals.kerningField = typeof(SpriteFont).GetField("kerning", BindingFlags.Instance | BindingFlags.NonPublic);
-		}
-
 		/// <summary>
 		/// Gives the glyph for character the space glyph's shape, with its width and spacing
-		/// multiplied by scale. The font's shared lists are changed in place.
+		/// multiplied by scale. MonoGame keeps the glyphs in one array in the order of Characters,
+		/// and Glyphs hands out that array, so the font is changed in place.
 		/// </summary>
 		public static void ScaleCharacterWidth(SpriteFont spriteFont, char character, float scale, bool useDefaultCharacterHeight)
 		{
-			Dictionary<char, int> dictionary = (Dictionary<char, int>)SpriteFontInternals.characterIndexMapField.GetValue(spriteFont);
-			List<Microsoft.Xna.Framework.Rectangle> list = (List<Microsoft.Xna.Framework.Rectangle>)SpriteFontInternals.glyphDataField.GetValue(spriteFont);
-			List<Microsoft.Xna.Framework.Rectangle> list2 = (List<Microsoft.Xna.Framework.Rectangle>)SpriteFontInternals.croppingDataField.GetValue(spriteFont);
-			List<Vector3> list3 = (List<Vector3>)SpriteFontInternals.kerningField.GetValue(spriteFont);
-			// The space must be in the font, or the dictionary lookup throws.
-			int num = dictionary[' '];
-			int num2 = list2[num].Height;
+			SpriteFont.Glyph[] glyphs = spriteFont.Glyphs;
+			// The space must be in the font, or the lookup gives -1 and the index throws.
+			int num = spriteFont.Characters.IndexOf(' ');
+			int num2 = glyphs[num].Cropping.Height;
 			if (useDefaultCharacterHeight)
 			{
 				// With useDefaultCharacterHeight, DefaultCharacter must be set, or .Value throws.
 				char defaultCharacter = spriteFont.DefaultCharacter.Value;
-				int index = dictionary[defaultCharacter];
-				num2 = list[index].Height;
+				int index = spriteFont.Characters.IndexOf(defaultCharacter);
+				num2 = glyphs[index].BoundsInTexture.Height;
 			}
-			Vector3 vector = list3[num];
+			SpriteFont.Glyph space = glyphs[num];
 			// Total advance of the space: |left| + width + right. Example: (1, 4, 1) with scale 2
 			// gives 12.
-			float num3 = Math.Abs(vector.X) + vector.Y + vector.Z;
+			float num3 = Math.Abs(space.LeftSideBearing) + space.Width + space.RightSideBearing;
 			num3 *= scale;
-			Microsoft.Xna.Framework.Rectangle rectangle = list[num];
+			Microsoft.Xna.Framework.Rectangle rectangle = space.BoundsInTexture;
 			// Index 32 is used directly here, not the index looked up for the space.
-			Microsoft.Xna.Framework.Rectangle rectangle2 = list2[32];
-			num = dictionary[character];
+			Microsoft.Xna.Framework.Rectangle rectangle2 = glyphs[32].Cropping;
+			num = spriteFont.Characters.IndexOf(character);
 			rectangle.Width = (int)((float)rectangle.Width * scale);
 			rectangle.Height = num2;
 			// All spacing goes into the right bearing, so the glyph gets no left offset.
-			vector.X = 0f;
-			vector.Y = 0f;
-			vector.Z = num3;
-			list3[num] = vector;
-			list[num] = rectangle;
-			list2[num] = rectangle2;
+			glyphs[num].LeftSideBearing = 0f;
+			glyphs[num].Width = 0f;
+			glyphs[num].RightSideBearing = num3;
+			glyphs[num].WidthIncludingBearings = num3;
+			glyphs[num].BoundsInTexture = rectangle;
+			glyphs[num].Cropping = rectangle2;
 		}
 	}
 }
