@@ -1936,7 +1936,7 @@ namespace Components
             global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
             GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
-            int skipped = (int)record.GetGlobal(StatisticsType.StationsSkipped);
+            int skipped = (int)record.GetStatisticValue(StatisticsType.StationsSkipped);
             if (skipped > 0)
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));

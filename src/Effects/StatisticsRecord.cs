@@ -33,7 +33,7 @@ namespace Effects
 		/// </summary>
 		/// <returns>The stat.</returns>
 		/// <param name="stat">Name.</param>
-		public float GetGlobal(GameEngine.StatisticsType stat) {
+		public float GetStatisticValue(GameEngine.StatisticsType stat) {
 			if(globalStats.ContainsKey(stat))
 				return globalStats[stat];
 			else 
@@ -87,7 +87,7 @@ namespace Effects
         EnsureKey(key);
         statsByKey[key][stat] = value;
       }
-      MaxGlobal(stat, value);
+      SetStatisticIfHigher(stat, value);
 		}
 
     public void AddAtPosition(Gameplay.Worker worker, GameEngine.StatisticsType stat, float value) {
@@ -101,7 +101,7 @@ namespace Effects
         statsByKey[key][stat] += value;
       else
         statsByKey[key][stat] = value;
-      this.AddGlobal(stat, value);
+      this.AddStatistic(stat, value);
 		}
 
     public void SetAtPosition(Gameplay.Worker worker, GameEngine.StatisticsType stat, float value) {
@@ -112,7 +112,7 @@ namespace Effects
     public void SetAtKey(Discord.GridPoint2 key, GameEngine.StatisticsType stat, float value) {
       this.EnsureKey(key);
       statsByKey[key][stat] = value;
-			SetGlobal(stat, value);
+			SetStatistic(stat, value);
     }
 
     /// <summary>
@@ -120,8 +120,8 @@ namespace Effects
 		/// </summary>
 		/// <param name="stat">Name.</param>
 		/// <param name="value">Value.</param>
-		public void MaxGlobal(GameEngine.StatisticsType stat, float value) {
-			if(GetGlobal(stat) < value) {
+		public void SetStatisticIfHigher(GameEngine.StatisticsType stat, float value) {
+			if(GetStatisticValue(stat) < value) {
         globalStats[stat] = value;
       }
 		}
@@ -131,7 +131,7 @@ namespace Effects
 		/// </summary>
 		/// <param name="stat">Name.</param>
 		/// <param name="value">Value.</param>
-    public void AddGlobal(GameEngine.StatisticsType stat, float value) {
+    public void AddStatistic(GameEngine.StatisticsType stat, float value) {
       if(globalStats.ContainsKey(stat))
         globalStats[stat] += value;
       else
@@ -143,7 +143,7 @@ namespace Effects
 		/// </summary>
 		/// <param name="stat">Name.</param>
 		/// <param name="value">Value.</param>
-		public void SetGlobal(GameEngine.StatisticsType stat, float value) {
+		public void SetStatistic(GameEngine.StatisticsType stat, float value) {
       globalStats[stat] = value;
     }
 

@@ -277,7 +277,7 @@ namespace Protocols
 				this.SetTarget(args.Progress.GetStatisticValue(this.StatisticType()));
 				return;
 			}
-			float? stat = args.PlayerStats?.GetGlobal(this.StatisticType());
+			float? stat = args.PlayerStats?.GetStatisticValue(this.StatisticType());
 			// With no player stats the target keeps the previous value, so no change is reported.
 			float target = stat ?? this.Value();
 			this.SetTarget(target);

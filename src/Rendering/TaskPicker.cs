@@ -47,7 +47,7 @@ namespace Rendering {
               : RenderMode.Reached,
           context => context.World.Input.GetUnits().Count > 1),
       new BranchNode(Strings.Instance.TaskDontDie,
-          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.Deaths) > 0f
+          context => ((IStatisticsStore) context.Scene).GetStatisticValue(StatisticsType.Deaths) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => {
@@ -57,116 +57,116 @@ namespace Rendering {
             return biome == Kind.Option3 || biome == Kind.Option4 || biome == Kind.Option5 || biome == Kind.Option7;
           }),
       new BranchNode(Strings.Instance.TaskNothingStolen,
-          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.StolenCommodities) > 0f
+          context => ((IStatisticsStore) context.Scene).GetStatisticValue(StatisticsType.StolenCommodities) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => CountMatchingAhead(context, entity => entity is Bandit) > 0),
       new BranchNode(Strings.Instance.TaskKillNoAnimals,
-          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.KilledAnimals) > 0f
+          context => ((IStatisticsStore) context.Scene).GetStatisticValue(StatisticsType.KilledAnimals) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => CountMatchingAhead(context, entity => entity is IInteractive) > 0),
       new BranchNode(Strings.Instance.TaskNoFire,
-          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.TrainBurningDuration) > 0f
+          context => ((IStatisticsStore) context.Scene).GetStatisticValue(StatisticsType.TrainBurningDuration) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           context => BiomeExtensions.IsNatural(context.World.Input.Tracks[0].GetTrainClass())),
       new BranchNode(Strings.Instance.TaskDontDashIntoPlayers,
-          context => ((IStatisticsStore) context.Scene).Get(StatisticsType.DashedIntoPlayers) > 0f
+          context => ((IStatisticsStore) context.Scene).GetStatisticValue(StatisticsType.DashedIntoPlayers) > 0f
               ? RenderMode.Broken
               : RenderMode.Kept,
           null),
       new TimedBranchNode(Strings.Instance.TaskUseNDynamites, 5f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.DynamitesUsed),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.DynamitesUsed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.World.Input.Tracks[0].HasWagonOfType<DynamiteWagon2>() && context.Mode != GameMode.TimeAttack)
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskUseNDynamites, 2f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.DynamitesUsed),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.DynamitesUsed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.World.Input.Tracks[0].HasWagonOfType<DynamiteWagon2>() && context.Mode == GameMode.TimeAttack),
       new TimedBranchNode(Strings.Instance.TaskBuildAtLeastNTracksAhead, 8f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxTracksAheadOfTrain),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxTracksAheadOfTrain),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           null)
           .AddChild(12f)
           .AddChild(14f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskNTimesDashed, 50f, true,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.Dashed),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.Dashed),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           null)
           .AddChild(80f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskTransformNCommodities, 15f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.TransformedCommodities),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.TransformedCommodities),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.World.Input.Tracks[0].HasWagonOfType<TransformerWagon>())
           .AddChild(30f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskAtLeastNAnimalsAtMilkWagon, 3f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxAnimalsAtMilkWagon),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxAnimalsAtMilkWagon),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.World.Input.Tracks[0].HasWagonOfType<MilkWagon>() &&
                      CountMatchingAhead(context, entity => entity is Creature && (entity as Creature).Selectable) >= 3),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 15f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 0))
           .AddChild(20f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 9f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 1))
           .AddChild(12f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 6f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 2))
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 10f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode == GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 0))
           .AddChild(20f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 5f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode == GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 1))
           .AddChild(12f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterProductivityForNSeconds, 3f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonProductivityTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonProductivityTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode == GameMode.TimeAttack && HasWagonInSlot<CraftingWagon>(context, 2))
           .AddChild(8f)
           .GetParent(),
       new TimedBranchNode(
           Strings.Instance.TaskCrafterUnProductivityForNSeconds, 40f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.MaxCraftingWagonStallTime),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.MaxCraftingWagonStallTime),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => context.Mode != GameMode.TimeAttack),
       new TimedBranchNode(Strings.Instance.TaskStackUpNCommodities, 20f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.HighestStack),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.HighestStack),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           null)
           .AddChild(30f)
           .AddChild(40f)
           .GetParent(),
       new TimedBranchNode(Strings.Instance.TaskFireNSeconds, 10f, false,
-          stats => ((IStatisticsStore) stats).Get(StatisticsType.TrainBurningDuration),
+          stats => ((IStatisticsStore) stats).GetStatisticValue(StatisticsType.TrainBurningDuration),
           (value, target) => value >= target ? RenderMode.Reached : RenderMode.Pending,
           context => {
             // Fire tasks are offered only in these biomes, while the no-fire task elsewhere needs

@@ -13,9 +13,9 @@ namespace Statistics
         /// <summary>
         /// Reads the value stored for a statistic type.
         /// </summary>
-        Single Get(StatisticsType type);
-        void Set(StatisticsType type, Single value);
-        void Add(StatisticsType type, Single value);
-        void SetMax(StatisticsType type, Single value);
+        Single GetStatisticValue(StatisticsType type);
+        void SetStatistic(StatisticsType type, Single value);
+        void AddStatistic(StatisticsType type, Single value);
+        void SetStatisticIfHigher(StatisticsType type, Single value);
     }
 }

@@ -80,7 +80,7 @@ namespace Statistics
                 float total = 0f;
                 for (int i = 0; i < related.Length; i++)
                 {
-                    total += store.Get(related[i]);
+                    total += store.GetStatisticValue(related[i]);
                 }
                 return total;
             }

@@ -26,7 +26,7 @@ namespace Statistics
 			float max = 0.0f;
 			foreach(System.Collections.Generic.KeyValuePair<SortOrder, Effects.StatisticsRecord> entry in records)
 			{
-				float value = entry.Value.GetGlobal(stat);
+				float value = entry.Value.GetStatisticValue(stat);
 				if(value > max) max = value;
 			}
 			return max;
@@ -41,7 +41,7 @@ namespace Statistics
       float min = float.PositiveInfinity;
 			foreach(System.Collections.Generic.KeyValuePair<SortOrder, Effects.StatisticsRecord> entry in records)
 			{
-				float value = entry.Value.GetGlobal(stat);
+				float value = entry.Value.GetStatisticValue(stat);
 				if(value < min) min = value;
 			}
 			return min;
@@ -135,7 +135,7 @@ namespace Statistics
 		public void UpdateGlobalMax(GameEngine.StatisticsType stat, float value) {
 			foreach(System.Collections.Generic.KeyValuePair<SortOrder, Effects.StatisticsRecord> entry in records)
 			{
-				entry.Value.MaxGlobal(stat, value);
+				entry.Value.SetStatisticIfHigher(stat, value);
 			}
 		}
 
@@ -144,7 +144,7 @@ namespace Statistics
     public void UpdateGlobalAdd(GameEngine.StatisticsType stat, float value) {
       foreach(System.Collections.Generic.KeyValuePair<SortOrder, Effects.StatisticsRecord> entry in records)
 			{
-				entry.Value.AddGlobal(stat, value);
+				entry.Value.AddStatistic(stat, value);
 			}
 		}
 
@@ -153,7 +153,7 @@ namespace Statistics
 		public void SetGlobal(GameEngine.StatisticsType stat, float value) {
       foreach(System.Collections.Generic.KeyValuePair<SortOrder, Effects.StatisticsRecord> entry in records)
 			{
-				entry.Value.SetGlobal(stat, value);
+				entry.Value.SetStatistic(stat, value);
 			}
 		}
 
@@ -200,7 +200,7 @@ namespace Statistics
 		internal bool HasDifference(GameEngine.StatisticsType stat, float reference, float tolerance) {
 			foreach(System.Collections.Generic.KeyValuePair<SortOrder, Effects.StatisticsRecord> entry in records)
 			{
-				float value = entry.Value.GetGlobal(stat);
+				float value = entry.Value.GetStatisticValue(stat);
         if(System.Math.Abs(reference - value) > tolerance) {
           return true;
         }
