@@ -87,7 +87,7 @@ namespace Entities
 
                     if (((Components.SceneObject)locomotive).GetLayer() == Contracts.Kind.Option3)
                     {
-                        Components.EndlessRougeScene scene = Bp<Components.EndlessRougeScene>();
+                        Components.EndlessRougeScene scene = GetComponent<Components.EndlessRougeScene>();
                         if (scene != null && scene.GetModeSetting().GetVariant() == Contracts.Mode.Option3)
                         {
                             progress.SetStatistic(GameEngine.StatisticsType.ExtremeWinterReached, 1f);
@@ -117,7 +117,7 @@ namespace Entities
                     train.SetTrainClass(((Components.SceneObject)locomotive).GetLayer());
                     if (!IsReplayed && !(locomotive is Wagons.LinkedLocomotive))
                     {
-                        Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.aUB, 0, train.aI().X, true);
+                        Statistics.GameApp.Network?.OnItemEvent(((Components.SceneObject)locomotive).GetLayer(), Protocols.ItemKind.Locomotive, 0, train.GetHeadPosition().X, true);
                     }
 
                     if (locomotive is Wagons.LinkedLocomotive)

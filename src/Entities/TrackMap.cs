@@ -1297,9 +1297,9 @@ namespace Entities
             while (mark <= GetViewMax ()) {
                 if (mark - GetActiveLevel () >= 0) {
                     Vector3 at = new Vector3(mark, 0, -1.5f);
-                    renderer.DrawString3D ("|", at, GameContext.GetCurrent ().GetScreenManager ().GetDefaultFont (), 0.0064f , Color.White, Axis.Option1);
+                    renderer.DrawString3D ("|", at, GameContext.GetCurrent ().GetScreenManager ().Font (), 0.0064f , Color.White, Axis.Option1);
                     at = new Vector3(mark, 0, -2.5f);
-                    renderer.DrawString3D ($"{mark - GetActiveLevel ()}m", at, GameContext.GetCurrent ().GetScreenManager ().GetDefaultFont (), 0.0064f , Color.White, Axis.Option1);
+                    renderer.DrawString3D ($"{mark - GetActiveLevel ()}m", at, GameContext.GetCurrent ().GetScreenManager ().Font (), 0.0064f , Color.White, Axis.Option1);
                 }
                 drawn++;
                 if (drawn > RulerMarkCount) {
@@ -1493,8 +1493,9 @@ namespace Entities
         }
         public void Update (FrameContext frame)
         {
-            if (GetIsDrawing () && frame.Input2.Pass == 0f && frame.Input2.GetOptions ().IsDebugEnabled ()) {
-                DrawRuler (frame.Input2.GetOverlay ());
+            // The debug ruler is drawn in the overlay, outside the scene depth pass.
+            if (GetIsDrawing () && !frame.Input2.IsRenderingScene && Protocols.GameContext.GetCurrent ().GetDebugModeFlag ()) {
+                DrawRuler (frame.Input2.Batcher);
             }
         }
         /// <summary>
@@ -1516,7 +1517,7 @@ namespace Entities
             // Only the host applies vote blocking. Each entry whose First equals the local id
             // counts as a vote against it.
             if (BlockedNames.IsAssigned && BlockedNames.Get (this).Count > 0 && GameApp.GetActiveHost ().IsHost ()) {
-                ClientIdentity identity = GameApp.GetActiveScreen ().FindIdentity (GameApp.GetActiveHost ().GetLocalUserId ());
+                ClientIdentity identity = GameApp.GetActiveScreen ().Find (GameApp.GetActiveHost ().GetLocalUserId ());
                 if (identity != null) {
                     var ownName = identity.RawId;
                     int players = GameApp.GetActiveHost ().GetLobbySettings ().PlayerCount;

@@ -7,13 +7,13 @@ namespace Gameplay
     {
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, StateSync);
+            buffer.PushAll(updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public TotemPiece()
         {
             renderState = GetPrimaryService().LoadModel("Totem_1");
-            ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Looping);
+            ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Swirl);
         }
 
         /// <summary>
