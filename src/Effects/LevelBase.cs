@@ -598,7 +598,7 @@ namespace Effects
                     }
                     else
                     {
-                        switch (context.Input.Tracks[0].GetCurrentBiome())
+                        switch (context.Input.Tracks[0].GetTrainClass())
                         {
                             case Kind.Option1:
                                 statisticsType = StatisticsType.TimeInGrass;
@@ -666,7 +666,7 @@ namespace Effects
             }
             else if (context.Input.Tracks.Count > 0)
             {
-                switch (context.Input.Tracks[0].GetCurrentBiome())
+                switch (context.Input.Tracks[0].GetTrainClass())
                 {
                     case Kind.Option1:
                         theme = MusicTheme.InGame;
@@ -1161,7 +1161,7 @@ namespace Effects
             ObjectLookup.ForEach<Train, float>(context.Input.Tracks, (train, scale) => train.GetTender()?.SetScale(scale), fraction);
             if (context.Input.Tracks.Count > 0)
             {
-                GameContext.GetCurrent().GetViewManager().AmbientTint = BiomeExtensions.GetTint(context.Input.Tracks[0].GetCurrentBiome());
+                GameContext.GetCurrent().GetViewManager().AmbientTint = BiomeExtensions.GetTint(context.Input.Tracks[0].GetTrainClass());
             }
         }
 

@@ -292,8 +292,8 @@ namespace Effects
 			{
 				// Only the first and last segments of the first track are included, not every
 				// segment between them.
-				area = this.ProjectBounds(map.Tracks[0].GetSegments()[0].GetBounds());
-				AreaQuery lastSegment = this.ProjectBounds(map.Tracks[0].GetSegments()[map.Tracks[0].GetSegments().Count - 1].GetBounds());
+				area = this.ProjectBounds(map.Tracks[0].GetWagons()[0].GetBounds());
+				AreaQuery lastSegment = this.ProjectBounds(map.Tracks[0].GetWagons()[map.Tracks[0].GetWagons().Count - 1].GetBounds());
 				area.Include(ref lastSegment);
 			}
 			foreach (Worker current in map.GetUnits())

@@ -35,10 +35,10 @@ namespace Entities
                             GameContext.GetCurrent().GetScreenManager().FindNode("Loading")
                         }), false), null, null, null, null, null, null, null, null, null, null),
                     new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, null, 0.4f)
-                .A((StackPanel)NodeBuilder.Create()
+                .WithStyle((StackPanel)NodeBuilder.Create()
                         .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Loading), false), null, null, null, null, null, null, null, null, null, null, false)
                         .WithStyle(progressLabel, null, null, null, null, null, null, null, null, null, null, false)
-                        .A(new TextLabel(Strings.GetText(Strings.Instance.MetersAbrv), false), null, null, null, null, null, null, null, null, null, null, false),
+                        .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.MetersAbrv), false), null, null, null, null, null, null, null, null, null, null, false),
                     new Vector4(MenuFactory2.BorderWidth), null, new Color(105, 105, 105, 255), null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, null, GameEngine.Stacking.Horizontal, null, null, null)
                 .A(MenuFactory2.BuildBackMenu(Strings.Instance.BtnClose), null, null, null, null, null, null, null, null, null, null, null, null);
         }

@@ -99,7 +99,7 @@ namespace Statistics {
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
-				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			// An explicit controller wins; otherwise the dialog listens to the parent's active
 			// input, and to none if there is no parent.
 			if (input == null) {
@@ -129,7 +129,7 @@ namespace Statistics {
 			NodeBuilder content = NodeBuilder.CreateStyled(null, new Vector4(0f, 0.015f, 0.015f, 0f), null, null, null, null, Align.Right | Align.Up, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
-				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
+				.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
@@ -151,7 +151,7 @@ namespace Statistics {
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), OverlayColor, null, null, null, null, null, null, null, false)
 				.WithStyle(item, null, null, null, null, null, null, null, null)
-				.A((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
+				.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
 				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
@@ -277,7 +277,7 @@ namespace Statistics {
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(content, null, null, null, null, null, null, null, null)
 				.WithStyle(BuildAcceptRejectMenu(acceptButton, rejectButton), null, null, null, null, null, null, null, null, null, null, null, null)
-				.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
+				.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 					prompt => {
 						prompt.MarkRootDirty();
 						onReject?.Invoke();
@@ -300,7 +300,7 @@ namespace Statistics {
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f, 0.015f, 0.015f, 0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(content, null, null, null, null, null, null, null, null)
 				.WithStyle(BuildAcceptMenu(button), null, null, null, null, null, null, null, null, null, null, null, null)
-				.A(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
+				.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 					prompt => {
 						prompt.MarkRootDirty();
 						onClose?.Invoke();
@@ -318,7 +318,7 @@ namespace Statistics {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, false)
-				.A(BuildBackMenu(Strings.Instance.BtnBack), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(BuildBackMenu(Strings.Instance.BtnBack), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(false), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
 					// The action does not close this box. It opens a second confirm dialog on top,
@@ -341,7 +341,7 @@ namespace Statistics {
 			NodeBuilder body = NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
 				.WithStyle(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
-				.A(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(BuildAcceptMenu(Strings.Instance.BtnAccept), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialog = new OptInPanel((StackPanel)body.WithStyle(new MenuPrompt(true), null, null, null, null, true, null, null, null, (Action<MenuPrompt>)null,
 				prompt => {
 					prompt.MarkRootDirty();
@@ -393,7 +393,7 @@ namespace Statistics {
 			return (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, Align.CenterV | Align.CenterH, AxisMatch.None, null, null)
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, negative)
 				.WithStyle(new TextLabel(message, false), new Vector4(BorderWidth), null, OverlayColor, null, null, null, null, null, null, null, negative)
-				.A((StackPanel)NodeBuilder.Create(), null, null, null, null, true, true, null, null, null, null, null, null);
+				.WithStyle((StackPanel)NodeBuilder.Create(), null, null, null, null, true, true, null, null, null, null, null, null);
 		}
 
 		/// <summary>
