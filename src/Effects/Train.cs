@@ -1518,7 +1518,7 @@ namespace Effects
                                 break;
                             }
                             float num3 = num - (float)((int)num);
-                            Vector3 v = piece.c();
+                            Vector3 v = piece.Position;
                             if (target.IsStraight)
                             {
                                 this.PlaceOnStraight(target, piece, num3);
@@ -1531,7 +1531,7 @@ namespace Effects
                             {
                                 // Velocity is derived from how far the body moved this frame; with
                                 // no update context or when stopped it is zeroed instead.
-                                piece.B((piece.c() - v) / (float)q.Time.ElapsedGameTime.TotalSeconds);
+                                piece.B((piece.Position - v) / (float)q.Time.ElapsedGameTime.TotalSeconds);
                             }
                             else
                             {
@@ -1589,7 +1589,7 @@ namespace Effects
             // not used for the pose.
             Vector3 v = q.StartEdge() - q.EndEdge();
             v.Normalize();
-            r.A((1f - s) * q.StartEdge() + s * q.EndEdge());
+            r.Position = (1f - s) * q.StartEdge() + s * q.EndEdge();
             float num = 0f;
             if (q.StartDirection == TrackPiece.Direction.Left)
             {
@@ -1607,7 +1607,7 @@ namespace Effects
             {
                 num = 1.5707964f;
             }
-            r.a(new Vector3(0f, 0f, num));
+            r.Direction = new Vector3(0f, 0f, num);
         }
 
         private void PlaceOnCurve(TrackPiece q, ITrackPiece r, float s)
@@ -1627,12 +1627,12 @@ namespace Effects
                 if (q.EndDirection == TrackPiece.Direction.Down)
                 {
                     num7 = -num + num5;
-                    r.a(new Vector3(0f, 0f, -num3));
+                    r.Direction = new Vector3(0f, 0f, -num3);
                 }
                 else
                 {
                     num7 = num - num5;
-                    r.a(new Vector3(0f, 0f, num3));
+                    r.Direction = new Vector3(0f, 0f, num3);
                 }
             }
             else if (q.StartDirection == TrackPiece.Direction.Up)
@@ -1641,12 +1641,12 @@ namespace Effects
                 if (q.EndDirection == TrackPiece.Direction.Right)
                 {
                     num6 = num - num5;
-                    r.a(new Vector3(0f, 0f, -num2 + num3));
+                    r.Direction = new Vector3(0f, 0f, -num2 + num3);
                 }
                 else
                 {
                     num6 = -num + num5;
-                    r.a(new Vector3(0f, 0f, -num2 - num3));
+                    r.Direction = new Vector3(0f, 0f, -num2 - num3);
                 }
             }
             else if (q.StartDirection == TrackPiece.Direction.Down)
@@ -1655,12 +1655,12 @@ namespace Effects
                 if (q.EndDirection == TrackPiece.Direction.Right)
                 {
                     num6 = num - num5;
-                    r.a(new Vector3(0f, 0f, num2 - num3));
+                    r.Direction = new Vector3(0f, 0f, num2 - num3);
                 }
                 else
                 {
                     num6 = -num + num5;
-                    r.a(new Vector3(0f, 0f, num2 + num3));
+                    r.Direction = new Vector3(0f, 0f, num2 + num3);
                 }
             }
             else if (q.StartDirection == TrackPiece.Direction.Right)
@@ -1669,15 +1669,15 @@ namespace Effects
                 if (q.EndDirection == TrackPiece.Direction.Down)
                 {
                     num7 = -num + num5;
-                    r.a(new Vector3(0f, 0f, -3.1415927f + num3));
+                    r.Direction = new Vector3(0f, 0f, -3.1415927f + num3);
                 }
                 else
                 {
                     num7 = num - num5;
-                    r.a(new Vector3(0f, 0f, -3.1415927f - num3));
+                    r.Direction = new Vector3(0f, 0f, -3.1415927f - num3);
                 }
             }
-            r.A(q.StartEdge() + new Vector3(num6, num7, 0f));
+            r.Position = q.StartEdge() + new Vector3(num6, num7, 0f);
         }
 
         public float GetAverageSpeed()
