@@ -441,7 +441,7 @@ namespace Effects
         public virtual bool StartGame(EntityManager entities, int seed, bool live)
         {
             MessagePump.Paused = false;
-            GameContext.GetCurrent().GetViewManager().GetWeather().Reset(this.GetModeSetting(), true);
+            GameContext.GetCurrent().GetViewManager().ObjectRenderer.Load(this.GetModeSetting(), true);
             this.SetStartTicks(DateTime.Now.Ticks);
             this.TimeStore.Remove(this);
             this.SetIsLive(live);
@@ -782,7 +782,7 @@ namespace Effects
                         break;
                 }
             }
-            Choice weather = GameContext.GetCurrent().GetViewManager().GetWeather().GetState();
+            Choice weather = GameContext.GetCurrent().GetViewManager().ObjectRenderer.GetState();
             Binding sky = Binding.Option0;
             // The weather timer is 22 s long. On expiry it asks for the sky value Option1 and
             // stops the precipitation sound.
@@ -832,7 +832,7 @@ namespace Effects
             }
             // At night, a sky request with no change or with Option1 becomes Option4, unless the
             // sky is already Option4.
-            if (!GameContext.GetCurrent().GetViewManager().GetWeather().IsDaytime())
+            if (!GameContext.GetCurrent().GetViewManager().ObjectRenderer.IsDaytime())
             {
                 if (this.CurrentSky != Binding.Option4)
                 {
@@ -844,7 +844,7 @@ namespace Effects
             }
             // At daybreak, while the sky is still Option4, those same requests switch it to
             // Option1.
-            if (GameContext.GetCurrent().GetViewManager().GetWeather().IsDaytime())
+            if (GameContext.GetCurrent().GetViewManager().ObjectRenderer.IsDaytime())
             {
                 if (this.CurrentSky == Binding.Option4)
                 {
