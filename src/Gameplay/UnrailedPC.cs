@@ -44,7 +44,7 @@ namespace Gameplay
 			return this.items[this.selectedIndex].BAe;
 		}
 		[global::System.Runtime.CompilerServices.SpecialName]
-		public void Attach(TValue c)
+		public void SelectValue(TValue c)
 		{
 			// Linear search with Equals on the stored value; the first match wins for duplicate
 			// values. If nothing matches, the selection is left unchanged and no hook runs. A null
