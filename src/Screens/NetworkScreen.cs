@@ -55,8 +55,8 @@ namespace Screens
 
 		private void OpenOnlineLobby(UpdateContext context, Worker worker)
 		{
-			// Navigation goes through GameApp.Profiler.A instead of happening directly.
-			GameApp.Profiler.A(-1, delegate
+			// Navigation goes through GameApp.Profiler.ScheduleCallback instead of happening directly.
+			GameApp.Profiler.ScheduleCallback(-1, delegate
 			{
 				NavigateTo(context, new OnlineLobbyScreen());
 			});
