@@ -131,7 +131,7 @@ namespace Components
 			}
 			// Maps 0..1 screen coordinates to -1..1, with Y flipped, before projecting into the
 			// world.
-			this.cursor = GameContext.GetCurrent().GetViewManager().Camera.a(new Vector2(screenPosition.X * 2f - 1f, 1f - screenPosition.Y * 2f));
+			this.cursor = GameContext.GetCurrent().GetViewManager().Camera.ScreenToWorld(new Vector2(screenPosition.X * 2f - 1f, 1f - screenPosition.Y * 2f));
 		}
 
 		public void SetCursorAndSmooth(Vector2 screenPosition)
@@ -194,7 +194,7 @@ namespace Components
 			}
 			if (this.HasDraft())
 			{
-				Vector3 screenPosition = GameContext.GetCurrent().GetViewManager().Camera.E(this.cursor);
+				Vector3 screenPosition = GameContext.GetCurrent().GetViewManager().Camera.ToViewProjection(this.cursor);
 				if (this.hoverTarget != null)
 				{
 					this.hoverTimer.ApplyState(context);

@@ -656,7 +656,7 @@ namespace Effects
 
         protected virtual void UpdateMusic(UpdateContext context)
         {
-            float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetScrollX();
+            float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
             Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
             if (GameContext.GetCurrent().GetViewManager().IsInShop(focus))
@@ -917,11 +917,11 @@ namespace Effects
             // With chat enabled, the synced clock time is added to the camera scroll speed.
             if (GameContext.GetCurrent().GetEnableChat())
             {
-                GameContext.GetCurrent().GetViewManager().Camera.SetScrollSpeed(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
             }
             else
             {
-                GameContext.GetCurrent().GetViewManager().Camera.SetScrollSpeed(this.GetBaseValue());
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue());
             }
         }
 
