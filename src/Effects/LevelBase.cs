@@ -914,7 +914,7 @@ namespace Effects
                 this.progress = this.GetBaseValue();
                 this.ValueStore.Remove(this);
             }
-            // With chat enabled, the synced clock time is added to the camera scroll speed.
+            // With chat enabled, the synced clock time is added to the camera's x position.
             if (GameContext.GetCurrent().GetEnableChat())
             {
                 GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
