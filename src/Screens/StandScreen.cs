@@ -535,7 +535,7 @@ namespace Screens
 				// is hidden again when the worker leaves.
 				if (this.GetSaveButton().FindInside(frame.Input.GetUnits(), (Worker q) => q.IsLocal) != null)
 				{
-					if (!this.robot.textLabel.IsVisible())
+					if (!this.robot.textLabel.IsNotHidden())
 					{
 						if (GameContext.EnableReplays)
 						{
