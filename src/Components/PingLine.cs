@@ -139,47 +139,47 @@ namespace Components
 			// entries load the same texture.
 			if (PingLine.lineMaskModel == null)
 			{
-				PingLine.lineMaskModel = GameContext.GetCurrent().GetScreenManager().A("PingLine_mask");
+				PingLine.lineMaskModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingLine_mask");
 			}
 			if (PingLine.defaultCircleModel == null)
 			{
-				PingLine.defaultCircleModel = GameContext.GetCurrent().GetScreenManager().A("PingCircle");
+				PingLine.defaultCircleModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircle");
 			}
 			if (PingLine.defaultLineModel == null)
 			{
-				PingLine.defaultLineModel = GameContext.GetCurrent().GetScreenManager().A("PingLine");
+				PingLine.defaultLineModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingLine");
 			}
 			if (PingLine.defaultPointerModel == null)
 			{
-				PingLine.defaultPointerModel = GameContext.GetCurrent().GetScreenManager().A("PingPointer");
+				PingLine.defaultPointerModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingPointer");
 			}
 			if (PingLine.defaultSelectorModel == null)
 			{
-				PingLine.defaultSelectorModel = GameContext.GetCurrent().GetScreenManager().A("PingCircleSelector");
+				PingLine.defaultSelectorModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircleSelector");
 			}
 			if (PingLine.defaultGridEntry == null)
 			{
-				PingLine.defaultGridEntry = GameContext.GetCurrent().GetScreenManager().B("Textures/CircleGrid_3");
+				PingLine.defaultGridEntry = GameContext.GetCurrent().GetScreenManager().LoadSettings("Textures/CircleGrid_3");
 			}
 			if (PingLine.winterCircleModel == null)
 			{
-				PingLine.winterCircleModel = GameContext.GetCurrent().GetScreenManager().A("PingCircleWinter");
+				PingLine.winterCircleModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircleWinter");
 			}
 			if (PingLine.winterLineModel == null)
 			{
-				PingLine.winterLineModel = GameContext.GetCurrent().GetScreenManager().A("PingLineWinter");
+				PingLine.winterLineModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingLineWinter");
 			}
 			if (PingLine.winterPointerModel == null)
 			{
-				PingLine.winterPointerModel = GameContext.GetCurrent().GetScreenManager().A("PingPointerWinter");
+				PingLine.winterPointerModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingPointerWinter");
 			}
 			if (PingLine.winterSelectorModel == null)
 			{
-				PingLine.winterSelectorModel = GameContext.GetCurrent().GetScreenManager().A("PingCircleSelectorWinter");
+				PingLine.winterSelectorModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingCircleSelectorWinter");
 			}
 			if (PingLine.winterGridEntry == null)
 			{
-				PingLine.winterGridEntry = GameContext.GetCurrent().GetScreenManager().B("Textures/CircleGrid_3");
+				PingLine.winterGridEntry = GameContext.GetCurrent().GetScreenManager().LoadSettings("Textures/CircleGrid_3");
 			}
 			// ApplyMode must run after the static models are loaded, or it would copy nulls.
 			this.ApplyMode(Kind.Option1);
@@ -272,7 +272,7 @@ namespace Components
 				this.Positions.RemoveAt(this.Positions.Count - 1);
 				return;
 			}
-			this.F(false);
+			this.Destroy(false);
 		}
 
 		public int NodeCount()
@@ -285,7 +285,7 @@ namespace Components
 		/// For example, points at (0,0) and (3,0) give a length of 3 and a scale of 3 along X.
 		/// Coincident points divide by a length of zero.
 		/// </summary>
-		public void UpdateLineMatrices(FrameContext frame)
+		public void PreUpdate(FrameContext frame)
 		{
 			for (int i = 1; i < this.Nodes.Count; i++)
 			{
@@ -362,11 +362,11 @@ namespace Components
 			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
 		}
 
-		public void DrawOverlay(FrameContext frame)
+		public void Process(FrameContext frame)
 		{
 		}
 
-		public void DrawNodes(FrameContext frame)
+		public void DrawBase(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -392,7 +392,7 @@ namespace Components
 				}
 				if (i > 0)
 				{
-					// Relies on UpdateLineMatrices having filled the segment matrices this frame.
+					// Relies on PreUpdate having filled the segment matrices this frame.
 					this.lineModel.Draw(this.segmentMatrices[i - 1], frame.Input2, Permissions.Combo143);
 				}
 				if (node is IEntityMover)
@@ -406,7 +406,7 @@ namespace Components
 		{
 		}
 
-		public void DrawLineMask(FrameContext frame)
+		public void DrawMask(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -423,7 +423,7 @@ namespace Components
 			}
 		}
 
-		public void DrawPointsAndPings(FrameContext frame)
+		public void DrawStencil(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -443,7 +443,7 @@ namespace Components
 			}
 		}
 
-		public void DrawPointer(FrameContext frame)
+		public void DrawOverlay(FrameContext frame)
 		{
 			if (this.Removed || !this.IsEnabled)
 			{
@@ -455,7 +455,7 @@ namespace Components
 				// Snaps to tile centres. For example, x = 2.3 becomes round(2.8) - 0.5 = 2.5.
 				position.X = (float)Math.Round((double)(position.X + 0.5f)) - 0.5f;
 				position.Y = (float)Math.Round((double)(position.Y + 0.5f)) - 0.5f;
-				this.selectorModel.GetMesh().A(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
+				this.selectorModel.GetMesh().DrawWithMaterial(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
 			}
 		}
 	}

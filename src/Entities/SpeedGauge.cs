@@ -183,7 +183,7 @@ namespace Entities
 		{
 			int v = q.Input.GetUnits().Count;
 			float w = EndlessRougeScene.GetDelayFor(v, Kind.Option1);
-			float x = EndlessRougeScene.GetDelayFor(v, q.Input.Tracks[0].aJ());
+			float x = EndlessRougeScene.GetDelayFor(v, q.Input.Tracks[0].GetTrainClass());
 			s = 0.1f;
 			if (v == 1)
 			{
@@ -260,7 +260,7 @@ namespace Entities
 			{
 				for (int num = 0; num < q.Input.GetUnits().Count; num++)
 				{
-					if (q.Input.GetUnits()[num].GetLayer() is Locomotive && ((SceneObject)(q.Input.GetUnits()[num].GetLayer() as Locomotive)).GetLayer() == Kind.Option8)
+					if (q.Input.GetUnits()[num].GetCarriedItem() is Locomotive && ((SceneObject)(q.Input.GetUnits()[num].GetCarriedItem() as Locomotive)).GetLayer() == Kind.Option8)
 					{
 						IsWarning = false;
 						return;

@@ -45,25 +45,25 @@ namespace Gameplay
 				{
 					// Wagon types not listed keep the previous icon, since iconEntry is not reset
 					// here.
-					iconEntry = GetPrimaryService().B("PowerUps/Track/Track");
+					iconEntry = GetPrimaryService().LoadSettings("PowerUps/Track/Track");
 				}
 				else if (wagon is TankWagon)
 				{
-					iconEntry = GetPrimaryService().B("PowerUps/Tank/Tank");
+					iconEntry = GetPrimaryService().LoadSettings("PowerUps/Tank/Tank");
 				}
 				else if (wagon is DynamiteWagon2)
 				{
-					iconEntry = GetPrimaryService().B("PowerUps/Dynamite/Dynamite");
+					iconEntry = GetPrimaryService().LoadSettings("PowerUps/Dynamite/Dynamite");
 				}
 				if (wagon != null)
 				{
 					GetWagon().SetHub(this);
-					// Sound and particles only when DCS holds, so syncing a wagon in elsewhere
-					// does not replay them unless that holds.
-					if (DCS)
+					// Sound and particles only while the hub is managed (in its session), so a
+					// wagon synced in elsewhere does not replay them.
+					if (Managed)
 					{
 						GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_shop_item_place", position, GetLayer(), null);
-						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
+						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 						emitter.Position = wagon.WorldPosition;
 						emitter.Velocity = wagon.Velocity();
 						emitter.Restart();
@@ -99,9 +99,9 @@ namespace Gameplay
 			{
 				SetWagon(wagon);
 				GetWagon().SetHub(this);
-				if (!GetWagon().DCS)
+				if (!GetWagon().Managed)
 				{
-					// Adds the wagon as a child only when DCS is false on it, so it is not added
+					// Adds the wagon as a child only when it is not managed yet, so it is not added
 					// twice.
 					AddChild((Context)GetWagon());
 				}
@@ -152,7 +152,7 @@ namespace Gameplay
 			if (iconEntry != null && GetWagon() != null)
 			{
 				// Icon drawn 1.3 units above the slot.
-				frame.Input2.b().A(iconEntry, WorldPosition + iconOffset, 1f);
+				frame.Input2.Batcher.DrawSpriteWorld(iconEntry, WorldPosition + iconOffset, 1f);
 			}
 		}
 	}

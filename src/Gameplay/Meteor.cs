@@ -57,7 +57,7 @@ namespace Gameplay
 			return colliders;
 		}
 
-		public void SetParent(ColliderManager q)
+		public void Controller(ColliderManager q)
 		{
 			colliders = q;
 		}
@@ -86,7 +86,7 @@ namespace Gameplay
 			return trackedParts;
 		}
 
-		public override Profiles.Shape GetHitShape()
+		public Profiles.Shape Collider()
 		{
 			return hitShape;
 		}
@@ -98,7 +98,7 @@ namespace Gameplay
 			position = start;
 			position.Z = InitialHeight;
 			emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqd);
+			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Fireball);
 			emitter.Restart();
 			emitter.ParentNode = this;
 			((SceneNode)this).SetPosition(new Vector3(1.5f));
@@ -117,7 +117,8 @@ namespace Gameplay
 			}
 			// The hit shape is fixed here, so later scale changes do not resize it.
 			hitShape = new Profiles.Shape(radius, radius, 0f, 0f);
-			SetVelocity(new Vector3(GetPrimaryService().F(), GetPrimaryService().F(), GetPrimaryService().F()));
+			// A random angle (0 to 2π) per axis; Opacity is the host's random-angle draw.
+			SetVelocity(new Vector3(GetPrimaryService().Opacity(), GetPrimaryService().Opacity(), GetPrimaryService().Opacity()));
 		}
 
 		public override void Initialize()
@@ -132,9 +133,9 @@ namespace Gameplay
 			});
 		}
 
-		protected override void OnEnabledChanged(bool q)
+		protected override void AttachChildren(bool q)
 		{
-			base.OnEnabledChanged(q);
+			base.AttachChildren(q);
 			if (q)
 			{
 				((Context)this).AddChild(new TimedActor(45f, this, true));
@@ -157,7 +158,7 @@ namespace Gameplay
 				if (!affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.GetMesh(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 			}
@@ -204,7 +205,7 @@ namespace Gameplay
 								// each child removes it from the list being walked.
 								foreach (IMovable child in property.Children.ToArray())
 								{
-									child.A(property.Parent);
+									((SceneNode)child).Parent = property.Parent;
 									HitObject(q, child as SceneObject, true);
 								}
 							}
@@ -239,7 +240,7 @@ namespace Gameplay
 				if (drop && !affected.Contains(target))
 				{
 					Vector3 offset = WorldPosition - target.WorldPosition;
-					((Context)this).AddChild(new BlockDrop(target.RenderState.c(), target.WorldPosition, offset));
+					((Context)this).AddChild(new BlockDrop(target.RenderState.GetMesh(), target.WorldPosition, offset));
 					affected.Add(target);
 				}
 				if (hide)
@@ -276,7 +277,7 @@ namespace Gameplay
 				if (Position2.Z < 0f && !hasImpacted)
 				{
 					ForEachTileInRange(tile => AbsorbTarget(q, tile), q.Input, false);
-					((Context)this).AddChild(new ModelExplosion(renderState.c(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
+					((Context)this).AddChild(new ModelExplosion(renderState.GetMesh(), WorldPosition, Velocity(), Position(), Profiles.ParticleEmitter.EmitterPreset.Shower));
 					Destroy(false);
 				}
 			}
@@ -320,7 +321,7 @@ namespace Gameplay
 
 		public void Complete(FrameContext q)
 		{
-			if (q.Input2.aOh || q.Input2.aOl > 0f)
+			if (q.Input2.IsRenderingScene || q.Input2.ZoomLevel > 0f)
 			{
 				return;
 			}
@@ -339,7 +340,7 @@ namespace Gameplay
 			}
 			// Pulses the inner glow between 0.75 and 1.25 of the base colour; the sine of a cosine
 			// gives a smooth wave with a period of about 1.57 seconds.
-			Vector4 glow = new Vector4((GetPrimaryService().a(42) * (float)(Math.Sin(Math.PI / 2 * Math.Cos(q.Time.TotalGameTime.TotalSeconds * 4d)) * 0.25 + 1d)).ToVector3(), 1f);
+			Vector4 glow = new Vector4((GetPrimaryService().ColorAt(42) * (float)(Math.Sin(Math.PI / 2 * Math.Cos(q.Time.TotalGameTime.TotalSeconds * 4d)) * 0.25 + 1d)).ToVector3(), 1f);
 			innerModel.DrawTinted(TransformMatrix, glow, q.Input2, flags);
 			renderState.Draw(TransformMatrix, q.Input2, flags);
 		}
@@ -426,7 +427,7 @@ namespace Gameplay
 					newSupport.Parent = crater;
 					while (q.Child != null)
 					{
-						q.Child.A(newSupport);
+						((SceneNode)q.Child).Parent = newSupport;
 					}
 				}
 				q.Children.Clear();
@@ -487,7 +488,7 @@ namespace Gameplay
 				// Only the Z component carries the heading angle from atan2(x, -y); the emitter
 				// takes it as a rotation, not as a speed.
 				burst.Velocity = new Vector3(0f, 0f, (float)Math.Atan2(direction.X, -direction.Y));
-				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqi);
+				burst.SetMode(Contracts.ParticleEmitter.EmitterMode.Debris);
 				burst.Restart();
 				AddChild(new Emitter(burst, false));
 				// One-shot effect: it spawns its emitter on the first update and then disables
@@ -526,10 +527,10 @@ namespace Gameplay
 					return Math.Min(GameContext.FrameCount, order);
 				}, (q, id) =>
 				{
-					MeshNode found = GameContext.GetCurrent().GetScreenManager().A(id);
+					MeshNode found = GameContext.GetCurrent().GetScreenManager().FindSlot(id);
 					if (found == null)
 					{
-						found = GameContext.GetCurrent().GetScreenManager().A("Block_1", AnimationData.Type.Idle);
+						found = GameContext.GetCurrent().GetScreenManager().CreateAsset("Block_1", AnimationData.Type.Idle);
 					}
 					(q as BlockDrop).mesh = found;
 				});

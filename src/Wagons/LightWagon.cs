@@ -119,7 +119,7 @@ namespace Wagons
 		public override void Initialize()
 		{
 			base.Initialize();
-			LampSprite = burnTimer.Sampler();
+			LampSprite = burnTimer.Sampler;
 			fuelSync = NetSerializers.CreateSender<MaterialBlock>(Priority.High, wagon => (wagon as LightWagon).Fuel,
 				(wagon, value) => (wagon as LightWagon).Fuel = value, FindById);
 		}
@@ -180,7 +180,7 @@ namespace Wagons
 			if (base.TryLink(item, mustManuallyBeAccepted))
 				return true;
 
-			if (CanTake(item) && !IsBroken())
+			if (CanTake(item) && !IsBlocked())
 			{
 				if (!mustManuallyBeAccepted)
 				{
@@ -195,7 +195,7 @@ namespace Wagons
 
 		public override SceneObject PickAt(Vector3 position)
 		{
-			if (IsBroken())
+			if (IsBlocked())
 				return null;
 
 			// The only block, which is the one burning, cannot be taken.
@@ -218,11 +218,11 @@ namespace Wagons
 
 			base.Attach(state);
 
-			if (!IsBroken() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsVisibleToCamera)
 			{
 				burnTimer.ApplyState(state);
 
-				if (burnTimer.IsExpired())
+				if (burnTimer.IsExpired)
 				{
 					// The timer is stopped before the spent block is destroyed, so a new block can
 					// restart it below.
@@ -245,7 +245,7 @@ namespace Wagons
 					}
 				}
 
-				if (burnTimer.IsRunning())
+				if (burnTimer.IsRunning)
 				{
 					lightTimer.ApplyState(state);
 
@@ -254,7 +254,7 @@ namespace Wagons
 					if (IsBoosted())
 						lightTimer.ApplyState(state);
 
-					if (lightTimer.IsExpired())
+					if (lightTimer.IsExpired)
 					{
 						LightUpSurroundings(state);
 						lightTimer.Start();
@@ -281,7 +281,7 @@ namespace Wagons
 					int y = center.Y + dy;
 					if (state.Input.GetCell(x, y).Darkness > 0f)
 					{
-						Add(new EffectSprite((GridPoint2) PairFactory.Create<int, int>(x, y), false));
+						AddChild(new EffectSprite((GridPoint2) PairFactory.Create<int, int>(x, y), false));
 					}
 				}
 			}
@@ -289,12 +289,12 @@ namespace Wagons
 
 		public override void Draw(Blueprint blueprint, float intensity)
 		{
-			if (!IsBroken() && FirstFuel != null)
+			if (!IsBlocked() && FirstFuel != null)
 			{
 				if (Settled || !base.Thrust())
 				{
 					// The light flickers when the last block has under 5 seconds left.
-					if (Children.Count == 1 && burnTimer.Remaining() < 5f)
+					if (Children.Count == 1 && burnTimer.Remaining < 5f)
 					{
 						intensity *= ((float) Math.Sin(blueprint.GetTime() * 250f) + 1f) / 2f;
 					}

@@ -148,10 +148,10 @@ namespace Game.Terrain
 			{
 				case EndlessRougeScene.RunState.Placing:
 				{
-					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X)
+					if (CurrentBiome != Kind.Option6 && unitSlot != null && unitSlot.Unit != null && ActiveBolt != null && ActiveBolt.GetHeadPosition().X > unitSlot.Unit.WorldPosition.X)
 					{
 						UnitProperty unit = unitSlot.Unit;
-						AddChild(new ModelExplosion(unit.RenderState.GetMesh(), unit.DCV, unit.D(), unit.G(), Profiles.ParticleEmitter.EmitterPreset.Default));
+						AddChild(new ModelExplosion(unit.RenderState.GetMesh(), unit.WorldPosition, unit.Velocity(), unit.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 						unit.Destroy(false);
 						unitSlot.Unit = null;
 					}
@@ -213,7 +213,7 @@ namespace Game.Terrain
 					{
 						train.aj();
 					}
-					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.DCV.X + 2f)
+					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.WorldPosition.X + 2f)
 					{
 						if (!conveyorAdded)
 						{
@@ -232,7 +232,7 @@ namespace Game.Terrain
 							endTiles.Push(part.FindTile<Hub>());
 							// The cast truncates; e.g. a target at X 75 and a unit at X 60 move
 							// the active level by 15.
-							int shift = (int)(planner.Target.DCV.X - unitSlot.Unit.DCV.X);
+							int shift = (int)(planner.Target.WorldPosition.X - unitSlot.Unit.WorldPosition.X);
 							Map.SetActiveLevel(Map.GetActiveLevel() + shift);
 							AddChild(new DamageFlashTrigger());
 							SetState(EndlessRougeScene.RunState.Cancelled);
@@ -286,7 +286,7 @@ namespace Game.Terrain
 						PrepareTileBelow();
 						CompleteTurn();
 						RaiseEvent(EndlessRougeScene.RunEvent.Idle);
-						Vector3 conveyorPosition = lastTrack.DCV + new Vector3(0f, -5f, 0f);
+						Vector3 conveyorPosition = lastTrack.WorldPosition + new Vector3(0f, -5f, 0f);
 						ActiveBolt.aK();
 						AddChild(new Conveyor(conveyorPosition));
 						SetState(EndlessRougeScene.RunState.Waiting);
@@ -325,7 +325,7 @@ namespace Game.Terrain
 						{
 							bool placed = false;
 							DynamiteFuse fuse = new DynamiteFuse(track);
-							if (Map.CanPlaceOnPart(fuse, track.DCV + new Vector3(0f, 1f, 0f), true, false, (Worker)null))
+							if (Map.CanPlaceOnPart(fuse, track.WorldPosition + new Vector3(0f, 1f, 0f), true, false, (Worker)null))
 							{
 								placed = true;
 								AddChild(fuse);
@@ -333,7 +333,7 @@ namespace Game.Terrain
 								// one.
 								fuse = new DynamiteFuse(track);
 							}
-							if (Map.CanPlaceOnPart(fuse, track.DCV + new Vector3(0f, -1f, 0f), true, false, (Worker)null))
+							if (Map.CanPlaceOnPart(fuse, track.WorldPosition + new Vector3(0f, -1f, 0f), true, false, (Worker)null))
 							{
 								placed = true;
 								AddChild(fuse);
@@ -418,15 +418,15 @@ namespace Game.Terrain
 			{
 				int entryRow;
 				// First row whose rightmost cell holds a TrackPiece; Height if none does.
-				for (entryRow = 0; entryRow < sourceChunk.Height && !(sourceChunk.ContentAt(sourceChunk.Width - 1, entryRow) is TrackPiece); entryRow++)
+				for (entryRow = 0; entryRow < sourceChunk.Height() && !(sourceChunk.ContentAt(sourceChunk.Width() - 1, entryRow) is TrackPiece); entryRow++)
 				{
 				}
-				Layout = new WeightedGrid(biome, sourceChunk.Width, sourceChunk.Height, entryRow);
+				Layout = new WeightedGrid(biome, sourceChunk.Width(), sourceChunk.Height(), entryRow);
 				Dictionary<GridPoint2, Rendering.Tile> neighbors = sourceChunk.Neighbors.BuildRegions(false, true, 5, false);
-				for (int row = 0; row < sourceChunk.Height; row++)
+				for (int row = 0; row < sourceChunk.Height(); row++)
 				{
 					// The dictionary indexer throws if a rightmost cell is missing.
-					Layout.Tiles.Add(neighbors[new GridPoint2(sourceChunk.Width - 1, row)]);
+					Layout.Tiles.Add(neighbors[new GridPoint2(sourceChunk.Width() - 1, row)]);
 				}
 				foreach (Rendering.Tile tile in (Layout.Tiles))
 				{
@@ -436,10 +436,10 @@ namespace Game.Terrain
 				Layout.PlaceChunk(sourceChunk, true);
 				List<ControlBase> boards = new List<ControlBase>();
 				ControlBase start = new ControlBase(4, 3, true, Kind.Option0);
-				start.IsDirty = true;
+				start.IsDirty(true);
 				start.Overlay.X = 0;
-				start.ScrollX = 1;
-				start.ScrollY = 0;
+				start.ScrollX(1);
+				start.ScrollY(0);
 				Character character = new Character(biome);
 				start.PlaceContentAt(2, 2, character);
 				start.TileAt(2, 2).Dca = false;
@@ -450,11 +450,11 @@ namespace Game.Terrain
 				}
 				// Track fills row 1 except the last column, e.g. width 4 puts track in columns 0
 				// to 2.
-				for (int column = 0; column < start.Width - 1; column++)
+				for (int column = 0; column < start.Width() - 1; column++)
 				{
 					start.PlaceContentAt(column, 1, new TrackPiece());
 				}
-				start.PlaceContentAt(start.Width - 1, 1, new TrackEnd());
+				start.PlaceContentAt(start.Width() - 1, 1, new TrackEnd());
 				boards.Add(start);
 				// Segment stream seeded by 1000002 + biome, separate from the target draw.
 				boards.AddRange(EndlessRougeScene.BuildSegments(biome, new Loader((ulong)saveCode.GetSeed(), 1000002ul + ((uint)biome)), saveCode.GetVariant()));
@@ -486,7 +486,7 @@ namespace Game.Terrain
 		{
 			TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
 			// Near means within 1 unit of the water entity.
-			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.DCV, ActiveBolt.GetHeadPosition()) < 1f)
+			if ((object)waterTrack?.ConnectedRail != null && Vector3.Distance(waterTrack.WorldPosition, ActiveBolt.GetHeadPosition()) < 1f)
 			{
 				return true;
 			}
@@ -532,7 +532,7 @@ namespace Game.Terrain
 			HashSet<TrackPiece> visited = new HashSet<TrackPiece>(IdentityComparer<TrackPiece>.Instance);
 			TrackPiece current = unit.GetWaterEntity();
 			current.SetEnds(PairFactory.Create(TrackPiece.Direction.Left, TrackPiece.Direction.Right));
-			GridPoint2 cell = TrackMap.ToTile(current.DCV);
+			GridPoint2 cell = TrackMap.ToTile(current.WorldPosition);
 			ActiveBolt.TryAppendCar(current, true, true);
 			// Once null is in the set, a null lookup counts as visited and ends that branch.
 			visited.Add((TrackPiece)null);
@@ -567,7 +567,7 @@ namespace Game.Terrain
 					ActiveBolt.TryAppendCar(next, true, true);
 				}
 				current = next;
-				cell = TrackMap.ToTile(current.DCV);
+				cell = TrackMap.ToTile(current.WorldPosition);
 				current.Selectable = false;
 				current.IsFixed = true;
 			}
@@ -589,7 +589,7 @@ namespace Game.Terrain
 		private ControlBase BuildStartChunk(Kind kind, bool showCharacter)
 		{
 			ControlBase chunk = new ControlBase(3, 4, true, Kind.Option0);
-			chunk.ScrollY = 2;
+			chunk.ScrollY(2);
 			chunk.PlaceContentAt(0, 2, new TrackPiece(true, false));
 			chunk.PlaceContentAt(1, 2, new Hub(null));
 			chunk.PlaceContentAt(2, 2, new TrackEnd());
@@ -610,9 +610,9 @@ namespace Game.Terrain
 			}
 			chunk.PlaceContentAt(1, 3, character);
 			chunk.TileAt(1, 3).Dca = false;
-			chunk.IsDirty = true;
+			chunk.IsDirty(true);
 			// For example, width 3 gives overlay Z 32.
-			chunk.Overlay.X = 35 - chunk.Width;
+			chunk.Overlay.X = 35 - chunk.Width();
 			return chunk;
 		}
 		public class UnitSlot : Context

@@ -21,7 +21,7 @@ namespace Game.Terrain
     /// Carryable tool that, when left behind near the left screen edge, swaps its icon label for a
     /// warning label and plays a warning sound.
     /// </summary>
-    public class Tool : SceneObject, IUpdateListener, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IDrawable
+    public class Tool : SceneObject, IUpdateListener, IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable, IRenderVisitor, Statistics.IDrawable
     {
         public int GetRenderLayer()
         {
@@ -91,7 +91,7 @@ namespace Game.Terrain
             // cue name lets it be stopped later.
             if (-1f <= screenX && offScreen)
             {
-                GetTertiaryService().A("sfx_tool_warning", new Vector3?(WorldPosition), GetLayer(), "toolWarningSound");
+                GetTertiaryService().PlaySoundByName("sfx_tool_warning", new Vector3?(WorldPosition), GetLayer(), "toolWarningSound");
             }
             lastScreenX = screenX;
             warningTimer.ApplyState(frame);
@@ -157,7 +157,7 @@ namespace Game.Terrain
             {
                 return;
             }
-            GetTertiaryService().A("sfx_tool_place", new Vector3?(WorldPosition), GetKind(), null);
+            GetTertiaryService().PlaySoundByName("sfx_tool_place", new Vector3?(WorldPosition), GetKind(), null);
             renderState.Play(restAnimation);
         }
 
