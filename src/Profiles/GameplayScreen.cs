@@ -416,7 +416,7 @@ namespace Profiles
                 q.B(this.session.FindEntity<TrackMap>());
             }
             q.ac();
-            this.session.Add(q);
+            this.session.Update(q);
             GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
             {
@@ -551,7 +551,7 @@ namespace Profiles
                 GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
                 this.ambientPlaying = true;
             }
-            this.session.Add(q);
+            this.session.Update(q);
             if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.ScreenManager.GetScreen() is VideoScreen))
             {
                 // Any listed button held or pressed restarts the idle timer. Only a frame with

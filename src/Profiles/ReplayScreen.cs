@@ -343,7 +343,7 @@ namespace Profiles
 			// runs every frame until it switches screens.
 			if (!player.IsFinished())
 			{
-				session.Add(q);
+				session.Update(q);
 				UpdateCamera();
 			}
 			// End handling order: a pending action wins, then exiting to main, then lobby or end
