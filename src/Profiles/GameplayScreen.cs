@@ -416,7 +416,7 @@ namespace Profiles
                 q.B(this.session.FindEntity<TrackMap>());
             }
             q.ac();
-            this.session.Update(q);
+            this.session.Add(q);
             GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
             {
