@@ -105,15 +105,15 @@ namespace Game.Terrain {
             switch (GetKind()) {
                 case Contracts.Kind.Option2:
 
-                    return Rendering.RenderQuality.Bch;
+                    return Rendering.RenderQuality.Medium;
                 case Contracts.Kind.Option3:
 
-                    return Rendering.RenderQuality.BcI;
+                    return Rendering.RenderQuality.High;
                 case Contracts.Kind.Option4:
 
-                    return Rendering.RenderQuality.Bch;
+                    return Rendering.RenderQuality.Medium;
             }
-            return Rendering.RenderQuality.Bcg;
+            return Rendering.RenderQuality.Low;
         }
 
         public override Entities.WorldObject Clone(Discord.GridPoint2? q = null) {
