@@ -20,7 +20,8 @@ namespace Entities
         {
             SetupContentPane();
 
-            SetAlphaToZeroInstantly(true);
+            // Shown at once, without a fade-in.
+            TransitionOnTime = 0f;
         }
 
         private void SetupContentPane()
@@ -36,7 +37,7 @@ namespace Entities
             {
             }));
 
-            if (GameContext.GetCurrent().GetLobby().IsActive() && !GameContext.GetCurrent().GetDebugModeFlag())
+            if (GameContext.GetCurrent().GetLobby().Enabled() && !GameContext.GetCurrent().GetDebugModeFlag())
             {
                 menu.AddMenuItem(null, new MenuEntry(Strings.GetText(Strings.Instance.ExportFiles), Strings.GetText(Strings.Instance.ExportFilesQuersion), delegate ()
                 {

@@ -16,7 +16,7 @@ namespace Entities
     {
         public PauseMenu()
         {
-            this.a(true);
+            this.IsPopup = true;
             this.TransitionOnTime = 1f;
             this.TransitionOffTime = 1f;
             this.BuildMenu();
@@ -68,7 +68,7 @@ namespace Entities
         {
             _ = renderer.Batcher;
             renderer.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
-            this.menu.A(renderer.Batcher, gameTime, this.FadeAlpha);
+            this.menu.Draw(renderer.Batcher, gameTime, this.FadeAlpha);
             renderer.Batcher.EndWorldSpace();
         }
 
