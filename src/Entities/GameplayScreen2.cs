@@ -97,7 +97,7 @@ namespace Entities
 			// The session is handed to the result screen, so it is not disposed on exit.
 			disposeOnExit = false;
 			session.SetSystemPaused<EntityUpdater>(true);
-			GameplayScreen gameplay = new GameplayScreen(new SaveTaskScene(saveTask), false);
+			GameplayScreen gameplay = new GameplayScreen(new Game.Terrain.SaveTaskScene(saveTask), false);
 			ScreenManager.ClearScreens();
 			ScreenManager.AddScreen(new ResultScreen(session, null, gameplay, null));
 		}
@@ -148,7 +148,8 @@ namespace Entities
 			}
 			else if (Input.IsPressed(ControllerState.Button.Menu, false, false, null))
 			{
-				MenuFactory.OpenInGameMenu(false, FindWorker(Input.FindPressed(ControllerState.Button.Menu, true)), ReportMatch);
+				// The pause menu reports the match itself when it is left early.
+				ScreenManager.AddScreen(new PauseMenuScreen(session, false, matchStopwatch.ElapsedMilliseconds));
 			}
 		}
 
@@ -166,11 +167,6 @@ namespace Entities
 				}
 			}
 			return null;
-		}
-
-		private void ReportMatch(ToolKind kind)
-		{
-			MatchStatsReporter.ReportMatchResult(session, matchStopwatch.ElapsedMilliseconds, false, kind);
 		}
 
 		public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)

@@ -72,7 +72,7 @@ namespace Entities
 
             if (isAutotest)
             {
-                savedGameSeed = new SaveCode(1u, GameMode.Campaign, Contracts.Mode.Option0);
+                savedGameSeed = new SaveCode(1u, GameMode.Endless, Contracts.Mode.Option0);
             }
 
             this.items = items;
@@ -87,7 +87,7 @@ namespace Entities
 
             if (loadDefaultGame)
             {
-                saveCode = new SaveCode(1u, GameMode.Campaign, Contracts.Mode.Option0);
+                saveCode = new SaveCode(1u, GameMode.Endless, Contracts.Mode.Option0);
             }
             else
             {
@@ -194,7 +194,7 @@ namespace Entities
             if (stage == 0)
             {
                 GameContext.GetCurrent().GetViewManager().ResetSettings();
-                Context.Reset();
+                Context.ResetIdCounters();
 
                 ScreenManager.PendingFrames = 2;
 
