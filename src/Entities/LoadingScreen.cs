@@ -30,17 +30,17 @@ namespace Entities
             return (StackPanel)NodeBuilder.CreateStyled(null, null, null, null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, GameEngine.AxisMatch.None, null, null)
                 .WithStyle((StackPanel)NodeBuilder.CreateToggle()
                         .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.PleaseWait), false), null, null, null, null, null, null, null, null, null, null, false)
-                        .A(new RichText(new ShapeTimeline("\uE000", new List<SpriteAnimation>
+                        .WithStyle(new RichText(new ShapeTimeline("\uE000", new List<SpriteAnimation>
                         {
                             GameContext.GetCurrent().GetScreenManager().FindNode("Loading")
                         }), false), null, null, null, null, null, null, null, null, null, null),
                     new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), MenuFactory2.PanelColor, null, null, null, null, null, null, null, null, 0.4f)
-                .A((StackPanel)NodeBuilder.Create()
+                .WithStyle((StackPanel)NodeBuilder.Create()
                         .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.Loading), false), null, null, null, null, null, null, null, null, null, null, false)
-                        .A(progressLabel, null, null, null, null, null, null, null, null, null, null, false)
-                        .A(new TextLabel(Strings.GetText(Strings.Instance.MetersAbrv), false), null, null, null, null, null, null, null, null, null, null, false),
+                        .WithStyle(progressLabel, null, null, null, null, null, null, null, null, null, null, false)
+                        .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.MetersAbrv), false), null, null, null, null, null, null, null, null, null, null, false),
                     new Vector4(MenuFactory2.BorderWidth), null, new Color(105, 105, 105, 255), null, null, null, GameEngine.Align.CenterV | GameEngine.Align.CenterH, null, GameEngine.Stacking.Horizontal, null, null, null)
-                .A(MenuFactory2.BuildBackMenu(Strings.Instance.BtnClose), null, null, null, null, null, null, null, null, null, null, null, null);
+                .WithStyle(MenuFactory2.BuildBackMenu(Strings.Instance.BtnClose), null, null, null, null, null, null, null, null, null, null, null, null);
         }
 
         /// <summary>
@@ -235,8 +235,8 @@ namespace Entities
                 {
                     break;
                 }
-                this.aXf.A(gameTime);
-                if (this.aXf.A(ControllerState.Button.MenuBack, false, null))
+                this.Input.Update(gameTime);
+                if (this.Input.IsTriggered(ControllerState.Button.MenuBack, false, null))
                 {
                     break;
                 }
@@ -278,7 +278,7 @@ namespace Entities
                     }
                 }
                 this.replay.GetReplay().PlaybackSpeed = 1.0;
-                this.g();
+                this.ExitScreen();
             }
         }
     }
