@@ -328,8 +328,8 @@ namespace Entities
                     // Only tiles that are both highlighted and selected are skipped.
                     if (!part.GetTileLocal (x, y).IsHighlighted || !part.GetTileLocal (x, y).IsSelected) {
                         IMovable node = GetNodeAtCell (x, y);
-                        if (node is INeighborAware) {
-                            (node as INeighborAware).UpdateNeighbors (GetNeighborhood (x, y), GetPartWidth (x));
+                        if (node is IStatisticsSink) {
+                            (node as IStatisticsSink).SetCells (GetNeighborhood (x, y), GetPartWidth (x));
                         }
                     }
                 }
@@ -1101,7 +1101,7 @@ namespace Entities
         {
             TileMap part = GetPartAtColumn (x);
             if (part == null) {
-                return BlockObject.GetEmpty ();
+                return BlockObject.Attach ();
             }
             return part.GetTileLocal (x, y);
         }

@@ -103,11 +103,11 @@ namespace Entities {
             base.SetEnabled(enabled);
         }
 
-        public bool IsAttached(SceneObject target) {
+        public bool CanRecord(SceneObject target) {
             return attached;
         }
 
-        public void SetAttached(SceneObject target) {
+        public void Record(SceneObject target) {
             attached=target!=null;
         }
 

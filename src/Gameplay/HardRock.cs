@@ -17,7 +17,7 @@ namespace Gameplay
 	/// <summary>
 	/// Unmineable rock with themed models and edge puffs that follow its neighbour flags.
 	/// </summary>
-	public class HardRock : PhysicsBody, IStatisticsSink, INeighborAware
+	public class HardRock : PhysicsBody, IStatisticsSink
 	{
 		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
@@ -91,7 +91,7 @@ namespace Gameplay
 			this.SetLayer(q);
 		}
 
-		public void UpdateNeighbors(TileNeighbors q, int r) {
+		public void SetCells(TileNeighbors q, int r) {
 			FlagSet flags = q.GetEdgeFlags(r);
 			// Local neighbour changes rebuild the puffs, but unlike ObjectProperty nothing is
 			// marked for sync.

@@ -28,7 +28,7 @@ namespace Gameplay
 	/// Mineable rock whose mineLevel steps through the Mine animation frames; past the last frame
 	/// it is depleted and can hold items.
 	/// </summary>
-	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable
+	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer q) {
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
@@ -97,11 +97,11 @@ namespace Gameplay
 			this.RefreshModel();
 		}
 
-		public bool IsAttached(SceneObject q) {
+		public bool CanRecord(SceneObject q) {
 			return this.attached;
 		}
 
-		public void SetAttached(SceneObject q) {
+		public void Record(SceneObject q) {
 			this.attached = (q != null);
 		}
 
@@ -175,7 +175,7 @@ namespace Gameplay
 			base.OnActionUpdated(q, r, s);
 		}
 
-		public void UpdateNeighbors(TileNeighbors q, int r) {
+		public void SetCells(TileNeighbors q, int r) {
 			FlagSet flags = q.GetEdgeFlags(r);
 			// Refreshes the edge puffs and sends the flags only when they change.
 			if (!this.neighborFlags.Equals(flags)) {
@@ -319,7 +319,7 @@ namespace Gameplay
 			if (!this.IsDepleted) {
 				// Clears the parent's attached flag before the rock leaves it.
 				if (this.Parent is IStatisticsRecorder) {
-					(this.Parent as IStatisticsRecorder).SetAttached(null);
+					(this.Parent as IStatisticsRecorder).Record(null);
 				}
 				// q chooses whether a stone block drops; it is parented to the rock's own parent.
 				if (q) {
@@ -443,11 +443,11 @@ namespace Gameplay
 			}
 		}
 
-		public int GetPriority() {
+		public int GetRenderLayer() {
 			return 1;
 		}
 
-		public void DrawNormal(FrameContext q) {
+		public void PlayOpenAnimation(FrameContext q) {
 			if (this.Settled) {
 				if (this.mineLevel >= 1) {
 					this.renderState.Draw(this.mineTransform, q.Input2, Permissions.Combo139);
@@ -505,7 +505,7 @@ namespace Gameplay
 			return Vector3.Transform(new Vector3(q, r, s), t.World);
 		}
 
-		public void DrawHighlighted(FrameContext q) {
+		public void PlayCloseAnimation(FrameContext q) {
 			if (this.Settled) {
 				if (this.mineLevel >= 1) {
 					this.renderState.Draw(this.mineTransform, q.Input2, Permissions.Combo72);
@@ -566,7 +566,7 @@ namespace Gameplay
 
 			internal void SetNeighbors(Context q, FlagSet r) {
 				ObjectProperty property = (ObjectProperty)q;
-				// Same change test as UpdateNeighbors, but it does not send again, which avoids
+				// Same change test as SetCells, but it does not send again, which avoids
 				// echoing back.
 				if (!property.neighborFlags.Equals(r)) {
 					property.neighborFlags = r;

@@ -308,7 +308,7 @@ namespace Gameplay
 				IStatisticsRecorder recorder = this.Parent as IStatisticsRecorder;
 				if (recorder != null)
 				{
-					recorder.Detach(null);
+					recorder.Record(null);
 				}
 				SceneObject wood = new MaterialBlock(MaterialBlock.MaterialKind.Wood, this.woodType);
 				wood.Parent = this.Parent;

@@ -209,7 +209,7 @@ namespace Gameplay
             return 9;
         }
 
-        public void PlayHoverAnimation(Interop2.FrameContext frame)
+        public void PlayOpenAnimation(Interop2.FrameContext frame)
         {
             if (!GetLayer())
             {
@@ -217,7 +217,7 @@ namespace Gameplay
             }
         }
 
-        public void PlayIdleAnimation(Interop2.FrameContext frame)
+        public void PlayCloseAnimation(Interop2.FrameContext frame)
         {
             if (!GetLayer())
             {

@@ -4,10 +4,11 @@ using ms = global::System;
 namespace Statistics
 {
     /// <summary>
-    /// Records an amount against an actor.
+    /// A tile object whose look depends on the tiles around it; its map hands it its
+    /// neighbourhood and height.
     /// </summary>
     internal interface IStatisticsSink
     {
-        void Record(Contracts.Actor actor, Int32 amount);
+        void SetCells(Contracts.TileNeighbors neighbors, Int32 height);
     }
 }
