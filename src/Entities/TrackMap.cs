@@ -665,11 +665,11 @@ namespace Entities
                     }
                     bool accepted = filter (node);
                     if (!accepted) {
-                        var provider = node as IStatisticsProvider;
-                        if (provider == null || provider.GetEntity () == null || !filter (provider.GetEntity ())) {
+                        var provider = node as IStatisticsSource;
+                        if (provider == null || provider.GetParent () == null || !filter (provider.GetParent ())) {
                             continue;
                         }
-                        node = provider.GetEntity ();
+                        node = provider.GetParent ();
                     }
                     float distance = (node.Position2 - position).LengthSquared ();
                     if (distance < bestDistance) {
@@ -1381,7 +1381,7 @@ namespace Entities
                 IMovable child = ground.Children [i];
                 if (child is TrackPiece) {
                     count++;
-                } else if (child is IStatisticsProvider) {
+                } else if (child is IStatisticsSource) {
                     for (int j = 0; j < ((SceneNode)child).Children.Count; j++) {
                         if (((SceneNode)child).Children [j] is TrackPiece) {
                             count++;
@@ -1425,9 +1425,9 @@ namespace Entities
             if (track != null) {
                 return track;
             }
-            IStatisticsProvider provider = ground.Children.Find (child => child is IStatisticsProvider) as IStatisticsProvider;
+            IStatisticsSource provider = ground.Children.Find (child => child is IStatisticsSource) as IStatisticsSource;
             if (provider != null) {
-                return provider.GetEntity () as TrackPiece;
+                return provider.GetParent () as TrackPiece;
             }
             return null;
         }

@@ -124,7 +124,7 @@ namespace Gameplay
 			ChopChannel.Remove(this);
 		}
 
-		public SceneObject GetHeldItem()
+		public SceneObject GetParent()
 		{
 			if (this.Children.Count <= 0)
 			{
@@ -328,7 +328,7 @@ namespace Gameplay
 
 		public override SceneObject FindSelectable()
 		{
-			SceneObject item = this.GetHeldItem();
+			SceneObject item = this.GetParent();
 			if (item == null)
 			{
 				return null;
@@ -338,7 +338,7 @@ namespace Gameplay
 
 		public override SceneObject ResolveLink(SceneObject q, bool r)
 		{
-			SceneObject item = this.GetHeldItem();
+			SceneObject item = this.GetParent();
 			if (item != null)
 			{
 				SceneObject result = item.ResolveLink(q, r);
@@ -357,7 +357,7 @@ namespace Gameplay
 
 		public override SceneObject FindSelectableRoot()
 		{
-			SceneObject item = this.GetHeldItem();
+			SceneObject item = this.GetParent();
 			if (item != null)
 			{
 				SceneObject result = item.FindSelectableRoot();

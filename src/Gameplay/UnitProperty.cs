@@ -61,7 +61,7 @@ namespace Gameplay
             return this.FindChild<TrackPiece>();
         }
 
-        public SceneObject GetEntity()
+        public SceneObject GetParent()
         {
             return GetWaterEntity();
         }
