@@ -143,7 +143,7 @@ namespace Gameplay
 			// Mining speed per terrain layer, divided by the worker's multiplier; for example,
 			// Option3 with multiplier 2 gives 0.24.
 			float num = 0.58f;
-			switch (q.Input.TrackLocator(r.WorldPosition, r).GetKind()) {
+			switch (q.Input.TrackLocator(r.WorldPosition, r).GetTrainClass()) {
 				case Kind.Option1:
 					num = 0.58f;
 					break;

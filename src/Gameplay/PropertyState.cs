@@ -195,7 +195,7 @@ namespace Gameplay
 		protected override void OnActionUpdated(UpdateContext q, Worker r, SceneObject s)
 		{
 			float num;
-			switch (q.Input.TrackLocator(r.WorldPosition, r).GetBiome())
+			switch (q.Input.TrackLocator(r.WorldPosition, r).GetTrainClass())
 			{
 				case Kind.Option2:
 					num = 0.53f;

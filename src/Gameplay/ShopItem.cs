@@ -107,11 +107,11 @@ namespace Gameplay
             OwnerSync = Statistics.NetSerializers.CreateSender<Entities.WorldObject>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).owner, delegate (Scripting.Context context, Entities.WorldObject value)
             {
                 ((ShopItem)context).owner = value;
-            }, base.d);
+            }, base.FindById);
             SlotSync = Statistics.NetSerializers.CreateSender<Screens.StandScreen>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).Slot, delegate (Scripting.Context context, Screens.StandScreen value)
             {
                 ((ShopItem)context).Slot = value;
-            }, base.d);
+            }, base.FindById);
             // The received value goes through SetQuantity, which then marks the field for sending
             // again.
             QuantitySync = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, (Scripting.Context context) => (byte)((ShopItem)context).Drag(), delegate (Scripting.Context context, byte value)
