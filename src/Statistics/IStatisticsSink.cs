@@ -4,7 +4,8 @@ using ms = global::System;
 namespace Statistics
 {
     /// <summary>
-    /// Records an amount against an actor.
+    /// A tile object whose look depends on the tiles around it; its map hands it its
+    /// neighbourhood and height.
     /// </summary>
     internal interface IStatisticsSink
     {
