@@ -256,7 +256,7 @@ namespace Wagons
 					(title as TextLabel).FontScale = 3f;
 				} else {
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
-						this.GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
+						((SceneObject)this).GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
 					}), false);
 					(title as RichText).Scale (3f);
 				}
@@ -336,7 +336,7 @@ namespace Wagons
 							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithItem (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithChildren (items);
-						ScalableNode picture = new ScalableNode (this.GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
+						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
 						StackPanel body = (StackPanel)content
 							.WithStyle (picture, null, null, null, null, null, null, new GameEngine.Align? (GameEngine.Align.CenterV | GameEngine.Align.CenterH), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None))
 							.WithStyle (new Profiles.Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);

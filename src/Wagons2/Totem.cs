@@ -30,15 +30,15 @@ namespace Wagons2
             if (totemModels == null)
             {
                 totemModels = new System.Collections.Generic.List<Contracts.ModelAsset>();
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_1"));
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_2"));
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_3"));
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_4"));
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_5"));
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_6"));
-                totemModels.Add(GetPrimaryService().LoadModel("Totem_7"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_1"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_2"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_3"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_4"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_5"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_6"));
+                totemModels.Add(((Components.SceneObject)this).GetPrimaryService().LoadModel("Totem_7"));
             }
-            renderState = GetPrimaryService().LoadModel("Question_1");
+            renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Question_1");
         }
 
         private Profiles.PlayerProgress GetProgress()
