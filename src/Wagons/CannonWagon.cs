@@ -105,11 +105,11 @@ namespace Wagons
             workersSender = NetSerializers.RegisterSerializers<Worker>(Priority.High,
                 o => ((CannonWagon)o).workers,
                 (o, value) => ((CannonWagon)o).workers = value,
-                Resolve);
+                FindById);
             trainSender = NetSerializers.RegisterSerializers<Train>(Priority.High,
                 o => ((CannonWagon)o).train,
                 (o, value) => ((CannonWagon)o).train = value,
-                Resolve);
+                FindById);
             reloadTimerSender = reloadTimer.Sampler;
             shotTimerSender = shotTimer.Sampler;
             aimSender = NetSerializers.RegisterSerializers(Priority.Medium,
@@ -123,7 +123,7 @@ namespace Wagons
             shotSender = NetSerializers.RegisterSerializers<CannonShot>(Priority.Medium,
                 o => ((CannonWagon)o).shot,
                 (o, value) => ((CannonWagon)o).shot = value,
-                Resolve);
+                FindById);
         }
 
         public CannonWagon() : this(null)

@@ -474,7 +474,7 @@ namespace Wagons
 				}
 			});
 			this.Observers = LqFactory.Create<byte> (Priority.High, owner => (byte)((Wagon)owner).Thrust (), (owner, value) => ((Wagon)owner).SetWagonType ((ItemKind)value));
-			this.AttachedTracks = NetSerializers.CreateSender<WagonBase> (Priority.Medium, owner => ((Wagon)owner).GetLayer (), (owner, value) => ((Wagon)owner).SetTrain (value), ((Context)this).Resolve);
+			this.AttachedTracks = NetSerializers.CreateSender<WagonBase> (Priority.Medium, owner => ((Wagon)owner).GetLayer (), (owner, value) => ((Wagon)owner).SetTrain (value), ((Context)this).FindById);
 			// Changing the step or the level rebuilds the panel, because both the index and the
 			// upgrade text depend on them.
 			this.IntegerValues = LqFactory.Create<int> (Priority.High, owner => ((Wagon)owner).upgradeStep, (owner, value) => {

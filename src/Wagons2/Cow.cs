@@ -107,7 +107,7 @@ namespace Wagons2
     public override void Initialize()
     {
       base.Initialize();
-      Behavior = NetSerializers.CreateSender<PhysicsBody>(Priority.High, (ValueFactory<List<PhysicsBody>>)((Context q) => ((Cow)q).herd), (ItemHandler<List<PhysicsBody>>)((Context q, List<PhysicsBody> r) => ((Cow)q).herd = r), base.Resolve);
+      Behavior = NetSerializers.CreateSender<PhysicsBody>(Priority.High, (ValueFactory<List<PhysicsBody>>)((Context q) => ((Cow)q).herd), (ItemHandler<List<PhysicsBody>>)((Context q, List<PhysicsBody> r) => ((Cow)q).herd = r), base.FindById);
     }
 
     public Cow()

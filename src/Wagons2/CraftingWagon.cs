@@ -241,7 +241,7 @@ namespace Wagons2
             this.craftedItemSync = Statistics.NetSerializers.CreateSender<Components.SceneObject>(Callbacks.Priority.Low,
                 entity => (entity as CraftingWagon).GetCraftedItem(),
                 (entity, item) => (entity as CraftingWagon).SetCraftedItem(item),
-                this.d);
+                this.FindById);
         }
 
         public override void FillWorkers()

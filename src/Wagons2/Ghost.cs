@@ -66,7 +66,7 @@ namespace Wagons2
         ((Ghost)q).state = (GhostState)r;
         ((Ghost)q).pendingState = (GhostState)r;
       }));
-      targetSender = NetSerializers.CreateSender<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Ghost)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Ghost)q).target = r), base.Resolve);
+      targetSender = NetSerializers.CreateSender<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Ghost)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Ghost)q).target = r), base.FindById);
     }
 
     private void Setup()

@@ -111,7 +111,7 @@ namespace Wagons2
 			this.heldCargoNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as SuperchargerWagon).GetHeldCargo(), delegate(Context entity, MaterialBlock value)
 			{
 				(entity as SuperchargerWagon).SetHeldCargo(value);
-			}, new Func<int, Context>(this.d));
+			}, new Func<int, Context>(this.FindById));
 		}
 
 		protected override void AttachSprite()

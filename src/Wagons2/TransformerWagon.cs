@@ -120,11 +120,11 @@ namespace Wagons2
 			this.attachmentNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertedCargo, delegate(Context entity, List<MaterialBlock> value)
 			{
 				(entity as TransformerWagon).convertedCargo = value;
-			}, new Func<int, Context>(this.d));
+			}, new Func<int, Context>(this.FindById));
 			this.slotNotifier = NetSerializers.CreateSender<MaterialBlock>(Priority.High, (Context entity) => (entity as TransformerWagon).convertingCargo, delegate(Context entity, MaterialBlock value)
 			{
 				(entity as TransformerWagon).convertingCargo = value;
-			}, new Func<int, Context>(this.d));
+			}, new Func<int, Context>(this.FindById));
 		}
 
 		protected override void AttachSprite()
