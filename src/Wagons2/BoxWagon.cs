@@ -178,7 +178,7 @@ namespace Wagons2
 
 		public MaterialBlock FindSecondary()
 		{
-			using (IEnumerator<SceneObject> enumerator = this.Children.GetEnumerator())
+			using (IEnumerator<SceneObject> enumerator = this.GetChildren<SceneObject>().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -195,7 +195,7 @@ namespace Wagons2
 
 		public MaterialBlock FindPrimary()
 		{
-			using (IEnumerator<SceneObject> enumerator = this.Children.GetEnumerator())
+			using (IEnumerator<SceneObject> enumerator = this.GetChildren<SceneObject>().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{
@@ -350,7 +350,7 @@ namespace Wagons2
 			_ = Vector3.Zero;
 			bool flag = false;
 			bool flag2 = false;
-			using (IEnumerator<SceneObject> enumerator = this.Children.GetEnumerator())
+			using (IEnumerator<SceneObject> enumerator = this.GetChildren<SceneObject>().GetEnumerator())
 			{
 				while (enumerator.MoveNext())
 				{

@@ -193,7 +193,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	
 	private void Explode(Statistics.UpdateContext context){
 		int blastRadius=5;
-		System.Collections.Generic.List<Components.SceneObject> nearby=FindNearby(WorldPosition,blastRadius);
+		System.Collections.Generic.List<Components.SceneObject> nearby=((Components.SceneObject)this).FindNearby(WorldPosition,blastRadius);
 		// 5 - 0.8 = 4.2, squared gives 17.64. Trees and rocks at or beyond this distance are
 		// chopped or mined twice, and workers are skipped.
 		float innerRadiusSquared=blastRadius-0.8f;
