@@ -196,7 +196,7 @@ namespace Wagons
         public override void Remove(FrameContext q) {
             BlueprintRenderer r = q.Input2;
             float s = this.GetHeatFraction();
-            Vector4.Lerp(this.GetPrimaryService().GetPaletteColor(15).ToVector4(), this.GetPrimaryService().GetPaletteColor(16).ToVector4(), s);
+            Vector4.Lerp(this.GetPrimaryService().ColorAt(15).ToVector4(), this.GetPrimaryService().ColorAt(16).ToVector4(), s);
             this.smokeEmitter.Draw(r);
             if (this.IsHovered()) {
                 this.ghostModel.Draw(r);
@@ -223,7 +223,7 @@ namespace Wagons
                     r.DistortionScale = r.DistortionScale * 0.95f + 0.05f * ab;
                     r.BlurStart = 20f * ab;
                     r.BlurEnd = 33f;
-                    r.FogTint = r.FogTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().GetPaletteColor(16).ToVector3(), ab * 0.28f);
+                    r.FogTint = r.FogTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().ColorAt(16).ToVector3(), ab * 0.28f);
                     r.PostProcessEnabled = false;
                 }
             }

@@ -154,7 +154,7 @@ namespace Wagons2
 			}
 			foreach (IMovable child in new List<IMovable>(this.Children))
 			{
-				child.Destroy(false);
+				((Context)child).Destroy(false);
 			}
 		}
 

@@ -184,7 +184,7 @@ namespace Wagons2
         }
 
         private Vector4 GetTankColor() {
-            return Vector4.Lerp(this.GetPrimaryService().GetPaletteColor(15).ToVector4(), this.GetPrimaryService().GetPaletteColor(16).ToVector4(), this.GetFillFraction());
+            return Vector4.Lerp(this.GetPrimaryService().ColorAt(15).ToVector4(), this.GetPrimaryService().ColorAt(16).ToVector4(), this.GetFillFraction());
         }
 
         public override void DrawNormal(FrameContext q) {

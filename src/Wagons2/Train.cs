@@ -634,8 +634,8 @@ namespace Wagons2
                 case Kind.Option3: {
                     this.smokeEmitter.Restart();
                     this.SteamEmitter.Restart();
-                    this.smokeEmitter.tint = this.GetPrimaryService().GetPaletteColor(14).ToVector4();
-                    this.SteamEmitter.tint = this.GetPrimaryService().GetPaletteColor(14).ToVector4();
+                    this.smokeEmitter.tint = this.GetPrimaryService().ColorAt(14).ToVector4();
+                    this.SteamEmitter.tint = this.GetPrimaryService().ColorAt(14).ToVector4();
                     return;
                 }
 
