@@ -85,7 +85,7 @@ namespace Wagons2
       // On unparenting the snowman state stays as it was.
       if (q != null)
       {
-        ApplyState(InputPulse.TryPulse(q.GetPosition(), true));
+        ApplyState(InputPulse.TryPulse(q.WorldPosition, true));
       }
     }
   }

@@ -80,7 +80,7 @@ namespace Wagons2
       if (q != null)
       {
         // The model is picked again on every reparent, from a pulse at the parent's position.
-        ApplyState(InputPulse.TryPulse(q.GetPosition(), true));
+        ApplyState(InputPulse.TryPulse(q.WorldPosition, true));
       }
     }
 
