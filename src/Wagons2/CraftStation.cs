@@ -133,7 +133,7 @@ rightItem.RenderState.Play(AnimationData.Type.Idle);
 }
 // While the timer runs, the craft animation plays once, in step with the timer. Once ready, it
 // switches to a looping idle-craft animation.
-if(!IsReady&&Timer.IsActive()&&HeldEntity!=null) {
+if(!IsReady&&Timer.IsRunning&&HeldEntity!=null) {
 HeldEntity.RenderState.SetLooping(false);
 HeldEntity.RenderState.Play(AnimationData.Type.Craft);
 HeldEntity.RenderState.SyncTo(Timer,false);
