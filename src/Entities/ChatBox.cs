@@ -80,13 +80,13 @@ namespace Entities
 			}
 			// Only one transition runs per update, so pressing open and send together cannot open
 			// and send at once.
-			if (!isTyping && GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.ChatOpen, false, true, null))
+			if (!isTyping && GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.ChatOpen, false, true, null))
 			{
 				isTyping = !isTyping;
 				// Opening clears the placeholder so it is never sent as a message.
 				inputText = string.Empty;
 			}
-			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.ChatSend, false, true, null))
+			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.ChatSend, false, true, null))
 			{
 				isTyping = !isTyping;
 				// Empty input is dropped instead of creating a blank message.
@@ -96,7 +96,7 @@ namespace Entities
 				}
 				inputText = placeholderText;
 			}
-			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.ChatClose, false, true, null))
+			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.ChatClose, false, true, null))
 			{
 				isTyping = !isTyping;
 				inputText = placeholderText;
@@ -160,10 +160,10 @@ namespace Entities
 
 		public void Draw(FrameContext frame)
 		{
-			float screenWidth = frame.Input2.GetWidth();
-			float screenHeight = frame.Input2.GetHeight();
-			SpriteFont font = GameContext.GetCurrent().GetScreenManager().GetChatFont();
-			int activePlayer = ((GameApp.GetActiveScreen() != null) ? GameApp.GetActiveScreen().GetPlayerIndex() : (-1));
+			float screenWidth = frame.Input2.ViewportWidth;
+			float screenHeight = frame.Input2.ViewportHeight;
+			SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
+			int activePlayer = ((GameApp.GetActiveScreen() != null) ? GameApp.GetActiveScreen().GetLocalPlayerIndex() : (-1));
 			float padX = padding.X * screenWidth;
 			// Vertical padding scales with screen width, as margin.Y does below, so both axes use
 			// the same unit.
@@ -177,7 +177,7 @@ namespace Entities
 			foreach (ChatMessage message in messages)
 			{
 				Vector2 lineSize = font.MeasureString(message.Text) * 0.2f;
-				lineSize.X += MeasurePlayerIcons(frame, (int)message.PlayerIndex, lineSize.Y) + padX;
+				lineSize.X += MeasurePlayerIcons(frame, message.Slots.GetOrDefault2(-1, message), lineSize.Y) + padX;
 				// The box takes the widest and tallest line, so every history row uses this shared
 				// height.
 				boxSize = Vector2.Max(boxSize, lineSize);
@@ -187,12 +187,12 @@ namespace Entities
 			float boxHeight = boxSize.Y + 2f * padY;
 			float boxX = screenWidth - margin.X * screenWidth - boxWidth;
 			float boxY = screenHeight - margin.Y * screenWidth - boxHeight;
-			frame.Input2.GetRenderer().FillRectangle((int)boxX, (int)boxY, (int)boxWidth, (int)boxHeight, Vector2.Zero, Color.Black * 0.3f);
+			frame.Input2.Batcher.DrawRectangleAt((int)boxX, (int)boxY, (int)boxWidth, (int)boxHeight, Vector2.Zero, Color.Black * 0.3f);
 			int iconsWidth = LayoutPlayerIcons(frame, activePlayer, new Vector2(boxX + padX, boxY + padY), boxSize.Y);
-			frame.Input2.GetRenderer().DrawString(inputText, new Vector2(boxX + padX + (float)iconsWidth + padX, boxY + padY), Vector2.Zero, font, 0.2f, Axis.Option0);
+			frame.Input2.Batcher.DrawStringAligned(inputText, new Vector2(boxX + padX + (float)iconsWidth + padX, boxY + padY), Vector2.Zero, font, 0.2f, Axis.Option0);
 			// History sits above the input box, separated by LineGap times the screen height.
 			Vector2 linePosition = new Vector2(boxX, boxY - historyHeight - LineGap * screenHeight);
-			frame.Input2.GetRenderer().FillRectangle((int)linePosition.X, (int)linePosition.Y, (int)boxWidth, (int)historyHeight, Vector2.Zero, Color.Black * 0.3f);
+			frame.Input2.Batcher.DrawRectangleAt((int)linePosition.X, (int)linePosition.Y, (int)boxWidth, (int)historyHeight, Vector2.Zero, Color.Black * 0.3f);
 			linePosition.X += padX;
 			foreach (ChatMessage message2 in messages)
 			{
@@ -200,8 +200,8 @@ namespace Entities
 				// historyHeight.
 				linePosition.Y += padY;
 				iconsWidth = 0;
-				iconsWidth = LayoutPlayerIcons(frame, (int)message2.PlayerIndex, linePosition, boxSize.Y);
-				frame.Input2.GetRenderer().DrawString(message2.Text, linePosition + new Vector2(iconsWidth + padX, 0f), Vector2.Zero, font, 0.2f, Axis.Option0);
+				iconsWidth = LayoutPlayerIcons(frame, message2.Slots.GetOrDefault2(-1, message2), linePosition, boxSize.Y);
+				frame.Input2.Batcher.DrawStringAligned(message2.Text, linePosition + new Vector2(iconsWidth + padX, 0f), Vector2.Zero, font, 0.2f, Axis.Option0);
 				linePosition.Y += boxSize.Y + padY;
 			}
 		}

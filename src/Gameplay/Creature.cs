@@ -56,7 +56,7 @@ namespace Gameplay
       public Creature(float q, float r, float s, Shape u) : base(true, q, r, s, u, Priority.Medium, Switch.On)
       {
          instanceCount++;
-         this.movement.SetDamping(0.58F);
+         this.movement.Duration = 0.58F;
          this.DriftVector = new Vector3(1F, 0F, 0F);
          this.seededRandom = new Loader((ulong)DateTime.Now.Ticks, (ulong)instanceCount);
          this.timeTracker = new TimeTracker(Priority.High);
@@ -354,7 +354,7 @@ namespace Gameplay
       {
          if (q < this.health)
          {
-            Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetAtlas(), Profiles.ParticleEmitter.EmitterPreset.Default);
+            Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
             lD.Position = this.WorldPosition;
             if (q > 0)
             {
@@ -674,19 +674,20 @@ namespace Wagons2
       private bool isSnowman;
       
       /// <summary>
-      /// This accessor returns position, not velocity, and the matching setter writes position with
-      /// Z flattened to 0.
+      /// Returns position, and the setter writes position with Z flattened to 0.
       /// </summary>
-      public override Microsoft.Xna.Framework.Vector3 GetVelocity()
+      public override Microsoft.Xna.Framework.Vector3 Position2
       {
-         return this.position;
-      }
-      
-      public override void SetVelocity5(Microsoft.Xna.Framework.Vector3 q)
-      {
-         this.position = q;
-         this.position.Z = 0f;
-         this.InvalidateMatrix();
+         get
+         {
+            return this.position;
+         }
+         set
+         {
+            this.position = value;
+            this.position.Z = 0f;
+            this.InvalidateMatrix();
+         }
       }
       
       public override void Serialize(ref LqBuffer q)
@@ -702,7 +703,7 @@ namespace Wagons2
          base.OnParentChanged(q);
          if (q != null)
          {
-            this.ApplyState(InputPulse.TryPulse(q.GetPosition(), false));
+            this.ApplyState(InputPulse.TryPulse(q.WorldPosition, false));
          }
       }
       
@@ -720,7 +721,7 @@ namespace Wagons2
       /// </summary>
       public Snowman() : base(0f, 0.5f, 0f, new Shape(0.1f))
       {
-         this.rotation.Z = base.GetPrimaryService().NextAngle();
+         this.rotation.Z = base.GetPrimaryService().Opacity();
          if ((double)this.rotation.Z <= -3.14159265358979)
          {
             this.rotation.Z += 1.57079637f;
@@ -744,9 +745,9 @@ namespace Wagons2
          base.Attach(q);
       }
       
-      public bool IsSnowman()
+      public bool IsEnabled
       {
-         return this.isSnowman;
+         get { return this.isSnowman; }
       }
       
       public void ApplyState(bool q)

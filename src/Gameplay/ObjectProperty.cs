@@ -31,7 +31,7 @@ namespace Gameplay
 	public class ObjectProperty : PhysicsBody, IStatisticsSource, IStatisticsSink, INeighborAware, IAffected, IStatisticsRecorder, IResettable, IStatisticsProvider, Game.Terrain.IShopReceiver, IEntityMover, IAnimatable, Scripting.IUpdatable
 	{
 		public override void Serialize(ref LqBuffer q) {
-			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, this.syncSender);
+			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
 		}
 
 		[SpecialName]
@@ -39,7 +39,7 @@ namespace Gameplay
 			return true;
 		}
 
-		public bool IsNotDepleted() {
+		public bool IsEnabled() {
 			return !this.IsDepleted;
 		}
 
@@ -49,7 +49,7 @@ namespace Gameplay
 		/// </summary>
 		public void AddMineLevel(int q) {
 			if (q > this.mineLevel) {
-				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetModel(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 				debris.Position = this.WorldPosition;
 				// Debris count equals the number of levels gained; for example, going from 1 to 4
 				// emits 3.
@@ -171,7 +171,7 @@ namespace Gameplay
 					break;
 			}
 			num /= (float)r.speedMultiplier;
-			this.movement.SetSpeed(num);
+			this.movement.Duration = num;
 			base.OnActionUpdated(q, r, s);
 		}
 
@@ -384,7 +384,7 @@ namespace Gameplay
 			}
 			// The tilt is rolled once, on the first stage after the start.
 			if (this.mineLevel == 1) {
-				this.mineRoll = this.GetPrimaryService().RandomRotation();
+				this.mineRoll = this.GetPrimaryService().Speed();
 				this.UpdateTransform();
 			}
 			this.AddMineLevel(this.mineLevel + 1);

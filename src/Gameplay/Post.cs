@@ -129,7 +129,7 @@ namespace Gameplay
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.Add(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
+            buffer.PushAll(Layout, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Profiles.Sender)Slot);
         }
 
         public Scripting.Layer Layer()
@@ -177,7 +177,7 @@ namespace Gameplay
             {
                 return false;
             }
-            if (worker.GetSecondaryService() is ShopItem || worker.GetLayer() != null)
+            if (worker.GetCarriedItem() is ShopItem || worker.GetLayer() != null)
             {
                 if (IsCompact)
                 {
@@ -225,15 +225,15 @@ namespace Gameplay
 
         public void Apply(Statistics.UpdateContext context)
         {
-            // A compact post does nothing at all while the view manager's aOl is not positive.
-            if (IsCompact && Protocols.GameContext.GetCurrent().GetViewManager().aOl <= 0f)
+            // A compact post does nothing at all while the view manager's ZoomLevel is not positive.
+            if (IsCompact && Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel <= 0f)
             {
                 return;
             }
             // Both side highlights are cleared every update, then set again only for workers
             // currently in a zone.
-            TitleLabel.a(false);
-            TitleLabel.B(false);
+            TitleLabel.SetVisible(false);
+            TitleLabel.SetHighlighted(false);
             foreach (Worker item in context.Input.GetUnits())
             {
                 if (!((Scripting.Context)item).IsOwner)

@@ -176,10 +176,10 @@ namespace Gameplay
 				SetEditing(false);
 				OnEditEnded();
 			}
-			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
+			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().FrameTimer;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
-			if (InputLabel.A(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
+			if (InputLabel.FindInside(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
 			{
 				if (!IsEditing())
 				{
@@ -196,7 +196,7 @@ namespace Gameplay
 				textBox.SetActive(false);
 				InputLabel.SetActive(false);
 			}
-			Worker selectedWorker = InputLabel.B(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
+			Worker selectedWorker = InputLabel.FindPressed(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
 			if (selectedWorker != null)
 			{
 				TryEnterEdit(context, selectedWorker);
@@ -205,10 +205,10 @@ namespace Gameplay
 			{
 				// Controller delays are set to 0 while locked workers are checked, then set to 15
 				// afterwards.
-				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().C())
+				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().GetAll())
 				{
 					controller.StartDelay(0);
-					Protocols.GameContext.GetCurrent().GetWorldState().A(context.Time);
+					Protocols.GameContext.GetCurrent().GetWorldState().Update(context.Time);
 				}
 				foreach (Worker worker in context.Input.GetUnits())
 				{
@@ -222,7 +222,7 @@ namespace Gameplay
 						}
 					}
 				}
-				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().C())
+				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().GetAll())
 				{
 					controller.StartDelay(15);
 				}
@@ -352,9 +352,9 @@ namespace Gameplay
 			}
 		}
 
-		public override void Attach(Interop2.FrameContext frame)
+		public override void Draw(Interop2.FrameContext frame)
 		{
-			base.Attach(frame);
+			base.Draw(frame);
 			InputLabel.Draw(frame);
 		}
 

@@ -27,7 +27,7 @@ namespace Profiles
 
         public override void Initialize()
         {
-            GameContext.GetCurrent().GetUserSession().B();
+            GameContext.GetCurrent().GetUserSession().StopAllSounds();
             blueprintRenderer.ResetObjects();
             blueprintRenderer.DistortionEnabled = false;
             blueprintRenderer.BlurScale = 0f;
@@ -124,7 +124,7 @@ namespace Profiles
                 {
                     Protocols.GameSession.e();
                     this.ScreenManager.ClearScreens();
-                    this.tutorial.F(true);
+                    this.tutorial.Destroy(true);
                     this.ScreenManager.AddScreen((IScreen)new GameplayScreen(new MainMenuScreen(), false));
                     this.ScreenManager.AddScreen((IScreen)new VideoScreen());
                 }
