@@ -125,7 +125,7 @@ namespace Presentation
             // bridges need it.
             if (worker.GetLayer() == null || !(worker.GetLayer() is MaterialBlock))
             {
-                return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
+                return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
             }
 
             this.carryingWood = (worker.GetLayer() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
@@ -143,17 +143,17 @@ namespace Presentation
                 if (this.targetAreas == null || this.targetAreas.Count == 0)
                 {
                     if (!this.FindSuitableBridgeArea(worker, context.Input))
-                        return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoBuildBridgeAccess);
+                        return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoBuildBridgeAccess);
                 }
                 else if (!this.FindSuitableBridgeVoid(worker, context.Input) && !this.FindSuitableBridgeArea(worker, context.Input))
                 {
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoBuildBridgeAccess);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoBuildBridgeAccess);
                 }
             }
 
             var rest = this.TryAim(context, worker);
 
-            if (rest == null && !this.IgnoreErrors)
+            if (rest == null && !this.PathFailed)
             {
                 surrounding = context.Input.GetTileAt(this.target);
                 // Placement is only checked here on arrival, with the result discarded.

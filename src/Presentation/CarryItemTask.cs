@@ -46,7 +46,7 @@ namespace Presentation
 
             if (!HasPath() || (lastWagonPosition - wagon.WorldPosition).LengthSquared() > this.repathDistance)
             {
-                LinkedList<Vector3> linkedList = FindPathTo(q, r, wagon.WorldPosition, 1.75f);
+                LinkedList<Vector3> linkedList = FindPath(q, r, wagon.WorldPosition, 1.75f);
                 lastWagonPosition = wagon.WorldPosition;
                 if (linkedList != null)
                 {

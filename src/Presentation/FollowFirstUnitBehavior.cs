@@ -24,7 +24,7 @@ namespace Presentation
 
         public FollowFirstUnitBehavior()
         {
-            this.turnThreshold = 3F;
+            this.ArrivalRadius = 3F;
         }
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)

@@ -84,7 +84,7 @@ namespace Presentation
                     {
                         return null;
                     }
-                    LinkedList<Vector3> linkedList = FindPathTo(q, r, vector3, 1);
+                    LinkedList<Vector3> linkedList = FindPath(q, r, vector3, 1);
                     if (linkedList != null)
                     {
                         SetPath(linkedList, vector3);

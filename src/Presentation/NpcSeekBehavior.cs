@@ -76,14 +76,14 @@ namespace Presentation
             {
                 worker.ResetMotion();
                 if (!this.FindTarget(worker, context.Input))
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoNPCFound);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoNPCFound);
             }
 
             var result = this.TryAim(context, worker);
 
             if (result == null)
             {
-                this.FaceTowards(this.target.WorldPosition);
+                this.FaceToward(worker, this.target.WorldPosition);
                 this.ClearPath();
                 // Farther than about 1.87 units, the square root of 3.5, the behaviour ends.
                 if ((worker.WorldPosition - this.target.WorldPosition).LengthSquared() > 3.5F)
@@ -96,9 +96,9 @@ namespace Presentation
             return result;
         }
 
-        public override void OnDropped(Worker worker, TrackMap map)
+        public override void OnEnd(Worker worker, TrackMap map)
         {
-            base.OnDropped(worker, map);
+            base.OnEnd(worker, map);
             worker.ResetMotion();
         }
     }

@@ -66,7 +66,7 @@ namespace Presentation
             // Repath when the wagon has moved more than 0.25 units (squared 0.0625).
             if (!HasPath() || (lastWagonPosition - wagon.WorldPosition).LengthSquared() > 0.0625f)
             {
-                LinkedList<Vector3> linkedList = FindPathTo(q, r, wagon.WorldPosition, 1.75f);
+                LinkedList<Vector3> linkedList = FindPath(q, r, wagon.WorldPosition, 1.75f);
                 lastWagonPosition = wagon.WorldPosition;
                 if (linkedList != null)
                 {

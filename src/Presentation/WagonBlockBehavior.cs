@@ -50,7 +50,7 @@ namespace Presentation
                 if (path != null)
                     this.SetPath(path);
                 else
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWagonAccess);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWagonAccess);
             }
 
             // Re-set each tick because the base execution may clear the aim bonus.
@@ -106,7 +106,7 @@ namespace Presentation
             this.item = item;
             this.wagonPosition = wagon.WorldPosition;
             this.wagon = wagon;
-            this.turnThreshold = 0.7F;
+            this.ArrivalRadius = 0.7F;
         }
 
         public CarryToWagonBehavior(SceneObject item, WagonBase wagon, int limit)
@@ -130,11 +130,11 @@ namespace Presentation
             // quarter unit from where it was planned.
             if (!this.HasPath() || (this.wagonPosition - this.wagon.WorldPosition).LengthSquared() > 0.0625F)
             {
-                var path = FindPathTo(context.Input, worker, this.wagon.WorldPosition, ReachDistance);
+                var path = FindPath(context.Input, worker, this.wagon.WorldPosition, ReachDistance);
                 if (path != null)
                     this.SetPath(path, this.wagon.WorldPosition);
                 else
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWagonAccess);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWagonAccess);
             }
 
             var result = base.Execute(context, worker);
@@ -159,7 +159,7 @@ namespace Presentation
 
         public ShieldGuardBehavior()
         {
-            this.turnThreshold = 0.1F;
+            this.ArrivalRadius = 0.1F;
         }
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
@@ -209,7 +209,7 @@ namespace Presentation
                 if (path != null)
                     this.SetPath(path);
                 else
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoShieldAccess);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoShieldAccess);
             }
 
             var result = base.Execute(context, worker);
@@ -303,7 +303,7 @@ namespace Presentation
             if (!this.HasPath() || (this.lastTarget - this.target.WorldPosition).LengthSquared() > 5F)
             {
                 worker.ShowEmote("Angry");
-                var path = FindPathTo(context, worker, this.target.WorldPosition, 1);
+                var path = FindPath(context, worker, this.target.WorldPosition, 1);
                 // Updated even when no path is found, so the next replan waits for further
                 // movement.
                 this.lastTarget = this.target.WorldPosition;
@@ -334,7 +334,7 @@ namespace Presentation
         {
             this.surroundings = s;
 
-            this.turnThreshold = 0.1F;
+            this.ArrivalRadius = 0.1F;
         }
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
@@ -364,7 +364,7 @@ namespace Presentation
                 if (path != null)
                     this.SetPath(path);
                 else
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoBoltAccess);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoBoltAccess);
             }
 
             var result = base.Execute(context, worker);

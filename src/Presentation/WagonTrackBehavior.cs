@@ -29,7 +29,7 @@ namespace Presentation
             // Replans once the wagon drifts more than 0.25 units, 0.0625 squared.
             if (!this.HasPath() || (this.lastTarget - this.item.WorldPosition).LengthSquared() > 0.0625F)
             {
-                var path = FindPathTo(context, worker, this.item.WorldPosition, 1);
+                var path = FindPath(context, worker, this.item.WorldPosition, 1);
                 this.lastTarget = this.item.WorldPosition;
                 if (path != null)
                     this.SetPath(path, this.item.WorldPosition);

@@ -120,9 +120,9 @@ namespace Presentation
             return this;
         }
 
-        public override void OnDropped(Worker worker, TrackMap map)
+        public override void OnEnd(Worker worker, TrackMap map)
         {
-            base.OnDropped(worker, map);
+            base.OnEnd(worker, map);
             // Motion is reset when the behaviour is dropped so the worker does not keep the last
             // thrust.
             worker.ResetMotion();

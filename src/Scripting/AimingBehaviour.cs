@@ -75,6 +75,18 @@ namespace Scripting
             worker.Thrust(target);
         }
 
+        /// <summary>
+        /// Turns the worker on the spot to look at the position.
+        /// </summary>
+        protected void FaceToward(Worker worker, Vector3 position)
+        {
+            Vector3 direction = position - worker.WorldPosition;
+            if (direction.X != 0f || direction.Y != 0f)
+            {
+                worker.SetVelocity(new Vector3(0f, 0f, (float)System.Math.Atan2(direction.Y, direction.X)));
+            }
+        }
+
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
             BehaviorResult<Worker> result = base.Execute(context, worker);
