@@ -34,7 +34,7 @@ namespace Presentation
                 if (path != null)
                     this.SetPath(path, this.item.WorldPosition);
                 else
-                    return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWagonAccess);
+                    return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWagonAccess);
             }
             var result = base.Execute(context, worker);
 

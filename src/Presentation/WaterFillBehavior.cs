@@ -87,7 +87,7 @@ namespace Presentation
 
             if (!(worker.GetLayer() is Breakable))
             {
-                return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
+                return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
             }
 
             // A full carried item ends the behaviour.
@@ -96,7 +96,7 @@ namespace Presentation
 
             if (!this.HasPath() && !this.FindWaterTile(worker, context.Input))
             {
-                return this.ErrorReasonVoid(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWaterAccess);
+                return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoWaterAccess);
             }
 
             // After first arrival the worker stays put and keeps acting every tick instead of
