@@ -22,6 +22,7 @@ using Screens;
 using Statistics;
 using Support;
 using GameSession = Protocols.GameSession;
+using TileMap = Screens.TileMap;
 
 namespace Effects
 {
@@ -77,7 +78,7 @@ namespace Effects
 
         protected bool WeatherTriggered;
 
-        protected EntityFilter<TerrainEntity> Effects;
+        protected EntityFilter<Tool> Effects;
 
         protected SaveCode GameMode;
 
@@ -349,7 +350,7 @@ namespace Effects
         protected override void CreateEffects()
         {
             base.CreateEffects();
-            this.Effects = this.CreateFilter<TerrainEntity>(false);
+            this.Effects = this.CreateFilter<Tool>(false);
         }
 
         protected override void OnStart(bool isStarting)
@@ -505,7 +506,7 @@ namespace Effects
             }
             // Enumerable.Last throws when there are no map parts, so at least one part must exist
             // before the first frame.
-            this.ActionQueue.LastFrame(Enumerable.Last<TileMap>(this.Map.GetMapParts()));
+            this.ActionQueue.LastFrame = Enumerable.Last<TileMap>(this.Map.GetMapParts());
             this.CollectPendingPart();
             this.UpdateTimers();
             score = 0;
@@ -1053,7 +1054,7 @@ namespace Effects
                 // the first Breakable effect, and the result is null when there is none.
                 Func<EnergyShield> shieldSource = () =>
                 {
-                    TerrainEntity effect = this.Effects.Items.FirstOrDefault(candidate => candidate is Breakable);
+                    Tool effect = this.Effects.Items.FirstOrDefault(candidate => candidate is Breakable);
                     if (effect != null)
                     {
                         return effect.FindChild<EnergyShield>();

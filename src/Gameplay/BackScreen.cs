@@ -30,14 +30,14 @@ namespace Gameplay
     public BackScreen() : base(global::Protocols.Strings.Instance.Back, null, null, Contracts.Hint.Alignment.BottomLeft, Contracts.Axis.Option2, Scripting.Switch.On, null, true, false)
     {
       // OnBack is added to the existing press handler, not in place of it.
-      SetOnPressed(GetOnPressed() + new Action<Statistics.UpdateContext, Worker>(OnBack));
+      OnSelected(OnSelected() + new Action<Statistics.UpdateContext, Worker>(OnBack));
     }
 
     private void OnBack(Statistics.UpdateContext q, Worker r)
     {
       Entities.SaveManager.ResetLastSaveSize();
-      // An open active screen is closed before the lobby is ended.
-      if (Statistics.GameApp.GetActiveScreen() != null && Statistics.GameApp.GetActiveScreen().IsOpen())
+      // A ready (connected) active screen is closed before the lobby is ended.
+      if (Statistics.GameApp.GetActiveScreen() != null && Statistics.GameApp.GetActiveScreen().IsReady())
         Statistics.GameApp.GetActiveScreen().Close();
       if (!(Parent is LobbyScreen))
         return;

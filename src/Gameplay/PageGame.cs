@@ -28,7 +28,7 @@ namespace Gameplay
         /// </summary>
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(SlotIndex, SlotChanged, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
+            buffer.PushAll(SlotIndex, SlotChanged, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         protected Sender SlotIndex;
@@ -100,12 +100,12 @@ namespace Gameplay
         }
 
         /// <summary>
-        /// Only a confirm from a worker while this button has focus counts; other workers' confirms
-        /// are ignored.
+        /// Only a confirm while the game window has focus counts, so a click made in another
+        /// window does not open the save list.
         /// </summary>
         bool Continue(Worker p)
         {
-            return p.IsConfirmPressed && IsFocused;
+            return p.IsConfirmPressed && Statistics.GameApp.IsWindowActive();
         }
 
         public void Apply(UpdateContext context)
@@ -130,7 +130,7 @@ namespace Gameplay
                 return;
             }
 
-            valueBox.SetActive(valueBox.FindHovering(context.Input.GetUnits(), Continue) != null);
+            valueBox.SetActive(valueBox.FindInside(context.Input.GetUnits(), Continue) != null);
 
             // A press opens the save list, and a release in the same frame still plays the click.
             var p = valueBox.FindPressed(context.Input.GetUnits(), Continue);
@@ -190,7 +190,7 @@ namespace Gameplay
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)layerNotifier);
+            buffer.PushAll(SlotIndex, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
         }
 
         public override void Initialize()
@@ -246,7 +246,7 @@ namespace Gameplay
                 return;
             }
 
-            textBox.SetActive(textBox.FindHovering(context.Input.GetUnits(), Continue) != null);
+            textBox.SetActive(textBox.FindInside(context.Input.GetUnits(), Continue) != null);
 
             var p = textBox.FindPressed(context.Input.GetUnits(), Continue);
             if (p != null)
@@ -318,7 +318,7 @@ namespace Gameplay
                         {
                             var n = SaveCode.FromCode(jsonn);
                             // Remote lobbies are left as they are; only the host applies the code.
-                            if (n != null && Parent is LobbyScreen && !(Parent as LobbyScreen).IsRemote)
+                            if (n != null && Parent is LobbyScreen && !(Parent as LobbyScreen).IsRemote())
                             {
                                 (Parent as LobbyScreen).SetMaxPlayers(n.GetSeed());
                                 (Parent as LobbyScreen).SetGameMode(n.GetGameMode());

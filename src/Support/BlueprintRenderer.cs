@@ -24,6 +24,7 @@ using Layout;
 using Effects;
 using Components;
 using GameSession = Scripting.GameSession;
+using IRenderable = Rendering.IRenderable;
 
 namespace Support
 {
@@ -1187,7 +1188,7 @@ namespace Support
             List<ISceneItem> visObjects = new List<ISceneItem>();
             GameSession lastSession = GameContext.GetCurrent().GetEntities().Last<GameSession>();
             AreaQuery frustum = this.Camera.GetWorldBounds();
-            lastSession.GetSpatialIndex().Query(delegate(IEntity entity)
+            lastSession.GetSelector().Filter(delegate(IEntity entity)
                                      {
                                          ISceneItem item;
                                          if (ObjectLookup.TryCast<ISceneItem, IEntity>(entity, out item))

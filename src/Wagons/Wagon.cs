@@ -45,18 +45,19 @@ namespace Wagons
 		{
 			this.Movement = value;
 		}
-		public override Vector3 GetOffset ()
+		public override Vector3 Position2
 		{
-			return this.position;
-		}
-		public override void SetOffset (Vector3 value)
-		{
-			if (this.GetLayer () != null) {
-				this.position = value;
-				this.InvalidateMatrix ();
-				return;
+			get {
+				return this.position;
 			}
-			base.Position2 = value;
+			set {
+				if (this.GetLayer () != null) {
+					this.position = value;
+					this.InvalidateMatrix ();
+					return;
+				}
+				base.Position2 = value;
+			}
 		}
 		public override Vector3 Velocity ()
 		{
@@ -226,13 +227,13 @@ namespace Wagons
 				this.wagonModel.Destroy();
 				this.wagonModel = null;
 			}
-			// CreateForType may return null. In that case the popup, description and render state
+			// Create may return null. In that case the popup, description and render state
 			// are not rebuilt at all.
-			this.wagonModel = WagonBase.CreateForType (this.wagonType);
+			this.wagonModel = WagonBase.Create (this.wagonType);
 			if (this.wagonModel != null) {
-				// The level is copied into the model here, so SetQuantity must run before
+				// The level is copied into the model here, so SetLevel must run before
 				// SetWagonType for the model to see it.
-				this.wagonModel.SetQuantity (this.Drag ());
+				this.wagonModel.SetLevel (this.Drag ());
 				this.wagonModel.Parent = this;
 				this.renderState = this.wagonModel.RenderState;
 				this.description = Strings.GetText (descriptionId);
@@ -245,14 +246,14 @@ namespace Wagons
 				// Tier units show the upgrade text, formatted by the model, instead of the plain
 				// description.
 				if (this is TierUnit) {
-					this.description = this.wagonModel.FormatUpgradeText (Strings.GetText (upgradeId));
+					this.description = this.wagonModel.FormatDescription (Strings.GetText (upgradeId));
 				}
 				LayoutElement title;
 				// With no wagon name there is no icon to prefix, so the title falls back to plain
 				// text at the same scale.
 				if (string.IsNullOrEmpty (WagonNames.GetWagonName (Thrust ()))) {
 					title = new TextLabel (this.description, false);
-					(title as TextLabel).FontScale (3f);
+					(title as TextLabel).FontScale = 3f;
 				} else {
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
 						this.GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
@@ -285,7 +286,7 @@ namespace Wagons
 						string[] lines = Strings.GetText (descriptionExtended).Split (new char[] {
 							'\n'
 						});
-						List<Pair<string, string>> rows = this.wagonModel.GetUpgradeRows ();
+						List<Pair<string, string>> rows = this.wagonModel.GetStats ();
 						List<LayoutElement> items = new List<LayoutElement> ();
 						for (int i = 0; i < lines.Length; i++) {
 							string line = lines [i];
@@ -317,7 +318,7 @@ namespace Wagons
 										.WithStyle (icon, null, null, null, null, null, null, null, null);
 								} else if (this.Drag () > 0) {
 									TextLabel bonus = new TextLabel (row.Second, false);
-									bonus.TextColor (Color.DarkOrange);
+									bonus.TextColor = Color.DarkOrange;
 									cell = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, new GameEngine.Stacking? (GameEngine.Stacking.Horizontal), null)
 										.WithStyle (cell, null, null, null, null, null, null, null, null)
 										.WithItem (bonus, null, null, null, null, null, null, null, null, null, null, false);
@@ -549,7 +550,7 @@ namespace Wagons
 					WagonBase train = this.GetLayer ();
 					this.Parent = train;
 					this.SetTrain (train);
-					this.AttachChild (new WagonCoupler (this));
+					this.AddChild (new WagonCoupler (this));
 				}, delegate {
 				}, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
 				return;
@@ -557,7 +558,7 @@ namespace Wagons
 			WagonBase currentLayer = this.GetLayer ();
 			this.Parent = currentLayer;
 			this.SetTrain (currentLayer);
-			this.AttachChild (new WagonCoupler (this));
+			this.AddChild (new WagonCoupler (this));
 		}
 		protected override void OnParentChanged (IMovable parent)
 		{
