@@ -55,7 +55,7 @@ namespace Components
                 {
                     Log.Write("Only one collider allowed entity has two", Log.LogLevel.Error);
                 }
-                entity.SetShape(this);
+                entity.Controller(this);
             }
         }
 
@@ -69,7 +69,7 @@ namespace Components
                 handles.Remove(entity);
                 if (entity.Shape() == this)
                 {
-                    entity.SetShape((ColliderManager)null);
+                    entity.Controller((ColliderManager)null);
                 }
             }
             pending.Remove(entity);

@@ -112,7 +112,7 @@ namespace Game.Terrain {
 		private Vector3 lastStep;
 
 		public ColliderManager Shape() { return controller; }
-		public void SetShape(ColliderManager value) { controller = value; }
+		public void Controller(ColliderManager value) { controller = value; }
 		private ColliderManager controller;
 
 		public bool Frozen() { return frozen; }
