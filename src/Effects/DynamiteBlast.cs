@@ -109,7 +109,7 @@ namespace Effects
 			emitter.Position = center;
 			emitter.Restart();
 			AddChild(new Emitter(emitter, true));
-			F(false);
+			Destroy(false);
 		}
 	}
 }

@@ -125,7 +125,7 @@ namespace Effects
 			}
 			// Runs only once: the effect switches off right after spawning its emitter, even when
 			// the model is null.
-			F(false);
+			Destroy(false);
 		}
 
 		private int GetModelIndex(Context context)

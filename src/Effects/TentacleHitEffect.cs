@@ -68,7 +68,7 @@ namespace Effects
 			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			AddChild(new Emitter(particleEmitter, true));
-			F(false);
+			Destroy(false);
 		}
 	}
 }

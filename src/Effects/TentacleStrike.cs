@@ -79,7 +79,7 @@ namespace Effects
 			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			AddChild(new Emitter(particleEmitter, true));
-			F(false);
+			Destroy(false);
 		}
 	}
 }

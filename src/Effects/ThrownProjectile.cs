@@ -82,7 +82,7 @@ namespace Effects
 			// Below Z -30 the projectile is dropped via F(false) and not moved further.
 			if (IsBelowFloor())
 			{
-				F(false);
+				Destroy(false);
 				return;
 			}
 

@@ -211,7 +211,7 @@ namespace Interop2 {
                 Advance(frame.Time);
             // F(false) runs only after a close request has fully faded out.
             if (this.closeRequested && GetState() == FadeState.Hidden)
-                F(false);
+                Destroy(false);
             // Repeats until layout succeeds; this never ends if the content cannot be arranged.
             while (!this.content.IsArranged) {
                 var layout = new LayoutElement.LayoutContext(new Vector2(2f, 2f));

@@ -84,7 +84,7 @@ namespace Interop2
 			base.LoadContent();
 			if (!GameContext.AllowTelemetry)
 			{
-				F(false);
+				Destroy(false);
 				return;
 			}
 			levels = CreateFilter<Effects.LevelBase>(false);
@@ -196,7 +196,7 @@ namespace Interop2
 		{
 			if (!GameContext.AllowTelemetry)
 			{
-				F(false);
+				Destroy(false);
 				return;
 			}
 			bool noCompass = false;

@@ -101,7 +101,7 @@ namespace Profiles
             else if (GetState() == AbilityState.Finished)
             {
                 // Finished is final; every Update then calls F(false) again.
-                F(false);
+                Destroy(false);
             }
         }
     }

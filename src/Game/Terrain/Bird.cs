@@ -121,7 +121,7 @@ namespace Game.Terrain
             // did.
             if (IsAirborne() && Position2.Z < MinAltitude)
             {
-                F(false);
+                Destroy(false);
 
                 return true;
             }

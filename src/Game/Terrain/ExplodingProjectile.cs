@@ -127,7 +127,7 @@ namespace Game.Terrain
 			// A visible projectile under a CannonShot is removed without exploding.
 			if (base.Parent is CannonShot && base.IsVisibleToCamera)
 			{
-				F(false);
+				Destroy(false);
 			}
 			else if (Cooldown.IsExpired && !HasExploded)
 			{
@@ -135,7 +135,7 @@ namespace Game.Terrain
 				// time.
 				HasExploded = true;
 				Explode(q.Input);
-				F(false);
+				Destroy(false);
 			}
 		}
 

@@ -109,13 +109,13 @@ namespace Game.Terrain
 			{
 				if (CheckHits(q.Input))
 				{
-					F(false);
+					Destroy(false);
 				}
 				// Landing below 0.1 height ends in a splash with no target.
 				if (position.Z < 0.1f)
 				{
 					AddChild(new TentacleHitEffect(null, WorldPosition));
-					F(false);
+					Destroy(false);
 				}
 			}
 		}
