@@ -38,7 +38,7 @@ namespace Effects
 			// Without a target there is nothing to attach to, so the effect switches itself off at
 			// once.
 			if ((Scripting.Context)target == (Scripting.Context)null) {
-				this.F(false);
+				this.Destroy(false);
 				return;
 			}
 			Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
@@ -76,7 +76,7 @@ namespace Effects
 			durationTimer.ApplyState(context);
 			// The effect switches itself off once the 0.6 s duration has expired.
 			if (durationTimer.IsExpired) {
-				this.F(false);
+				this.Destroy(false);
 			}
 		}
 	}

@@ -61,7 +61,7 @@ namespace Effects
 			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
 			progress.UpdateStatistic(this.statistic, this.value);
 			progress.SaveProgress();
-			this.F(false);
+			this.Destroy(false);
 		}
 	}
 	public sealed class AchievementSync : Context, IScalable, IUpdatable
@@ -119,7 +119,7 @@ namespace Effects
 				progress.unlockedAchievements.Add(this.achievement);
 				progress.SaveProgress();
 			}
-			this.F(false);
+			this.Destroy(false);
 		}
 	}
 }

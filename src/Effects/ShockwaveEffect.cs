@@ -57,7 +57,7 @@ namespace Effects
 			// The burst is handed to a child Emitter before this effect switches off, so the
 			// particles outlive the effect.
 			this.A((Scripting.Context)new Screens.Emitter(emitter, false));
-			this.F(false);
+			this.Destroy(false);
 		}
 	}
 }

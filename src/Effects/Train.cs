@@ -1179,7 +1179,7 @@ namespace Effects
             this.wagonsSync.Remove(this);
             if (!q.Removed)
             {
-                q.F(false);
+                q.Destroy(false);
             }
             // Every add or remove rewrites the saved consist, so it always matches the current
             // wagons.
@@ -1210,7 +1210,7 @@ namespace Effects
             // Out-of-range indexes are ignored without error.
             if (this.GetWagonList().Count > q && q >= 0)
             {
-                this.GetWagonList()[q].F(false);
+                this.GetWagonList()[q].Destroy(false);
                 this.GetWagonList().Remove(this.GetWagonList()[q]);
                 this.InsertWagon(q, r);
             }

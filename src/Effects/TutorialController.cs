@@ -817,7 +817,7 @@ namespace Effects
             }
             Discord.GridPoint2 u = Offset(ironCells[q], q);
             r.A(trackMap.GetNeighborhood(u.X, u.Y), GetMapHeight());
-            (trackMap.GetTileAt(u).DcE as Scripting.Context)?.F(true);
+            (trackMap.GetTileAt(u).DcE as Scripting.Context)?.Destroy(true);
             trackMap.PlaceNodeAt(r, u, false);
         }
 

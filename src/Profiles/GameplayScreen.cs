@@ -648,7 +648,7 @@ namespace Profiles
             {
                 GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
-                currentMode.F(false);
+                currentMode.Destroy(false);
                 currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
                 this.session.Add(currentMode);
@@ -872,7 +872,7 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).Destroy(false);
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
@@ -880,7 +880,7 @@ namespace Profiles
                     {
                         return;
                     }
-                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
+                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).Destroy(false);
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).Destroy(false);
                         return;
                     }
                     break;

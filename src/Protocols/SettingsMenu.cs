@@ -87,7 +87,7 @@ namespace Protocols {
 				UpdateContext context = new UpdateContext();
 				context.Input = session.FindEntity<TrackMap>();
 				mode.A(context, new MainMenuScreen());
-				mode.F(false);
+				mode.Destroy(false);
 			}
 			if (this.themeChanged) {
 				GameModeBase mode = GameContext.GetCurrent().GetEntities().Last<Scripting.GameSession>().FindEntity<GameModeBase>();

@@ -663,15 +663,15 @@ public class QuickVersusScreen : Effects.LevelBase
 					else if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out Game.Terrain.Rock rock))
 					{
 						rock.FindChild<ObjectProperty>()?.ApplyState(true);
-						rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.F(true);
+						rock.FindChild<ObjectProperty>()?.FindChild<MaterialBlock>()?.Destroy(true);
 					}
 					else if (ObjectLookup.TryCast<Plant, WorldObject>(tile, out Plant plant))
 					{
 						plant.FindChild<PropertyState>()?.FellTree();
-						plant.FindChild<MaterialBlock>()?.F(true);
+						plant.FindChild<MaterialBlock>()?.Destroy(true);
 					}
-					tile.FindChild<TrackPiece>()?.F(true);
-					tile.FindChild<MaterialBlock>()?.F(true);
+					tile.FindChild<TrackPiece>()?.Destroy(true);
+					tile.FindChild<MaterialBlock>()?.Destroy(true);
 					Map.TryConnectTrack(track, Map.GetTileCenter(cell), null, previous, false);
 				}
 			}
