@@ -872,7 +872,7 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).Destroy(false);
+                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
@@ -880,7 +880,7 @@ namespace Profiles
                     {
                         return;
                     }
-                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).Destroy(false);
+                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).Destroy(false);
+                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
                         return;
                     }
                     break;
