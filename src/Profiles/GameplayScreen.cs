@@ -648,7 +648,7 @@ namespace Profiles
             {
                 GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
-                currentMode.F(false);
+                currentMode.Destroy(false);
                 currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
                 this.session.Add(currentMode);
