@@ -56,7 +56,7 @@ namespace Effects
             // particles play.
             if ((Context)target != null && ((Context)target).IsOwner && target.CanAcceptItem(q.Input))
 			{
-				AddChild(new ModelExplosion(target.RenderState.c(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new ModelExplosion(target.RenderState.GetMesh(), target.WorldPosition, target.Velocity(), target.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			}
 			Contracts.ParticleEmitter particleEmitter = new Contracts.ParticleEmitter(null, 0.2f);
 			// Particles are kept at least 0.01 above the ground.

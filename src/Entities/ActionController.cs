@@ -61,7 +61,7 @@ namespace Entities
                     Protocols.GameContext.GetCurrent().GetMenuController().UpdateStatistic(this.wagon.GetKind(), this.wagon.GetLevel() + s);
                     Protocols.GameContext.GetCurrent().GetMenuController().ResetAutoSaveTimer();
                 }
-                Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetSize(), Profiles.ParticleEmitter.EmitterPreset.Default);
+                Profiles.ParticleEmitter t = new Profiles.ParticleEmitter(this.wagon.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
                 t.Position = this.wagon.WorldPosition;
                 t.Velocity = this.wagon.Velocity();
                 t.Restart();

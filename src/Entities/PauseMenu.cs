@@ -68,7 +68,7 @@ namespace Entities
         {
             _ = renderer.Batcher;
             renderer.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
-            this.menu.A(renderer.Batcher, gameTime, this.FadeAlpha);
+            this.menu.Draw(renderer.Batcher, gameTime, this.FadeAlpha);
             renderer.Batcher.EndWorldSpace();
         }
 

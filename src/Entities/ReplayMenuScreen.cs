@@ -47,7 +47,7 @@ namespace Entities
 		{
 			_ = r.Batcher;
 			r.Batcher.a(MenuOffset, FadeAlpha);
-			menu.A(r.Batcher, s, FadeAlpha);
+			menu.Draw(r.Batcher, s, FadeAlpha);
 			r.Batcher.c();
 		}
 
@@ -75,7 +75,7 @@ namespace Entities
 			{
 				menu.AddMenuItem(new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj", OnMeshShot));
 				// The seed entry has an empty action; it only displays the mode setting as text.
-				menu.A((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+				menu.AddMenuItem((Profiles.MenuGroup)null, new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.ShowSeed), session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 				{
 				}));
 			}

@@ -175,7 +175,7 @@ namespace Gameplay
 		{
 			// Spawns at the top of the model, offset half a unit left and one unit down from
 			// there.
-			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.d()) + new Vector3(-0.5f, 0f, -1f)));
+			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.GetHeight()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
 		public void AttachFloppy()

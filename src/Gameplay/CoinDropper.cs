@@ -53,7 +53,7 @@ namespace Gameplay
             if (timer.IsExpired)
             {
                 Vector3 worldPosition = WorldPosition;
-                Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(renderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
+                Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(renderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
                 emitter.Position = worldPosition;
                 emitter.Velocity = rotation;
                 emitter.Scale = scale;

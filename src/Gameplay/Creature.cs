@@ -354,7 +354,7 @@ namespace Gameplay
       {
          if (q < this.health)
          {
-            Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetAtlas(), Profiles.ParticleEmitter.EmitterPreset.Default);
+            Profiles.ParticleEmitter lD = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
             lD.Position = this.WorldPosition;
             if (q > 0)
             {

@@ -96,7 +96,7 @@ namespace Gameplay
 		{
 			if (!linked)
 			{
-				renderState.A(Animation);
+				renderState.Play(Animation);
 				if (!Cooldown.IsRunning)
 				{
 					Arm();
@@ -307,7 +307,7 @@ namespace Gameplay
 			{
 				SceneObject source = hit.First;
 				Vector3 origin = hit.Second;
-				AddChild(new ModelExplosion(source.RenderState.c(), origin, source.Velocity(), source.Position()));
+				AddChild(new ModelExplosion(source.RenderState.GetMesh(), origin, source.Velocity(), source.Position()));
 			}
 			// Scans a 2B by 2B grid of offsets from -B to B-1 and keeps cells strictly inside
 			// radius B; B=2 covers 12 cells.

@@ -63,7 +63,7 @@ namespace Gameplay
 					if (DCS)
 					{
 						GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_shop_item_place", position, GetLayer(), null);
-						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.c(), Profiles.ParticleEmitter.EmitterPreset.Default);
+						Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(wagon.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 						emitter.Position = wagon.WorldPosition;
 						emitter.Velocity = wagon.Velocity();
 						emitter.Restart();

@@ -49,7 +49,7 @@ namespace Gameplay
 		/// </summary>
 		public void AddMineLevel(int q) {
 			if (q > this.mineLevel) {
-				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetModel(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				Profiles.ParticleEmitter debris = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 				debris.Position = this.WorldPosition;
 				// Debris count equals the number of levels gained; for example, going from 1 to 4
 				// emits 3.

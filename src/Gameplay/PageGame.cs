@@ -130,7 +130,7 @@ namespace Gameplay
                 return;
             }
 
-            valueBox.SetActive(valueBox.FindHovering(context.Input.GetUnits(), Continue) != null);
+            valueBox.SetActive(valueBox.FindInside(context.Input.GetUnits(), Continue) != null);
 
             // A press opens the save list, and a release in the same frame still plays the click.
             var p = valueBox.FindPressed(context.Input.GetUnits(), Continue);
@@ -246,7 +246,7 @@ namespace Gameplay
                 return;
             }
 
-            textBox.SetActive(textBox.FindHovering(context.Input.GetUnits(), Continue) != null);
+            textBox.SetActive(textBox.FindInside(context.Input.GetUnits(), Continue) != null);
 
             var p = textBox.FindPressed(context.Input.GetUnits(), Continue);
             if (p != null)

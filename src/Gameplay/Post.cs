@@ -232,8 +232,8 @@ namespace Gameplay
             }
             // Both side highlights are cleared every update, then set again only for workers
             // currently in a zone.
-            TitleLabel.a(false);
-            TitleLabel.B(false);
+            TitleLabel.SetVisible(false);
+            TitleLabel.SetHighlighted(false);
             foreach (Worker item in context.Input.GetUnits())
             {
                 if (!((Scripting.Context)item).IsOwner)

@@ -99,7 +99,7 @@ namespace Gameplay
 		{
 			if (q > this.chopCount)
 			{
-				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetTexture(), Profiles.ParticleEmitter.EmitterPreset.Default);
+				Profiles.ParticleEmitter emitter = new Profiles.ParticleEmitter(this.RenderState.GetMesh(), Profiles.ParticleEmitter.EmitterPreset.Default);
 				emitter.Position = this.WorldPosition;
 				emitter.capacity = q - this.chopCount;
 				emitter.surfaceType = this.GetLayer();

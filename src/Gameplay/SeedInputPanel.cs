@@ -179,7 +179,7 @@ namespace Gameplay
 			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
-			if (InputLabel.A(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
+			if (InputLabel.FindInside(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
 			{
 				if (!IsEditing())
 				{
@@ -196,7 +196,7 @@ namespace Gameplay
 				textBox.SetActive(false);
 				InputLabel.SetActive(false);
 			}
-			Worker selectedWorker = InputLabel.B(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
+			Worker selectedWorker = InputLabel.FindPressed(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController));
 			if (selectedWorker != null)
 			{
 				TryEnterEdit(context, selectedWorker);

@@ -461,7 +461,7 @@ namespace Entities
 			}));
 			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Kill players", "Really?", new System.Action(this.KillPlayers)));
 			// The seed entry only shows the value; its action is empty.
-			this.menu.A(null, new Effects.MenuEntry("Seed", this.session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
+			this.menu.AddMenuItem(null, new Effects.MenuEntry("Seed", this.session.FindEntity<Effects.LevelBase>().GetModeSetting().ToString(), delegate
 			{
 			}));
 			this.menu.AddMenuItem(null, new Effects.MenuEntry("EndGame", new System.Action(this.EndGame)));
@@ -530,7 +530,7 @@ namespace Entities
 		{
 			_ = b.Batcher;
 			b.Batcher.a(this.MenuOffset, this.FadeAlpha);
-			this.menu.A(b.Batcher, c, this.FadeAlpha);
+			this.menu.Draw(b.Batcher, c, this.FadeAlpha);
 			b.Batcher.c();
 		}
 		private void QuitToLobbyOnline()

@@ -66,7 +66,7 @@ namespace Gameplay
 			base.OnDraw(frame);
 			// Press progress from 0 to 1 drives the text box fill. It is 0 while idle.
 			var edgeActivation = this.guiEvent.IsRunning ? this.guiEvent.GetElapsedFraction() : 0;
-			textBox.a(edgeActivation);
+			textBox.SetProgress(edgeActivation);
 			if (firstPress == false && this.guiEvent.IsRunning)
 			{
 				// The sound key carries EntityId, so stopping it ends only this button's loop.
@@ -82,8 +82,8 @@ namespace Gameplay
 		/** A worker stands on the button. */
 		public virtual void Apply(UpdateContext context)
 		{
-			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
-			if (textBox.A(context.Input.GetUnits()))
+			textBox.SetActive(textBox.FindInside(context.Input.GetUnits(), null) != null);
+			if (textBox.IsPressed(context.Input.GetUnits()))
 			{
 				if (!guiEvent.IsRunning)
 				{
@@ -204,8 +204,8 @@ namespace Gameplay
 				textBox.SetActive(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.GetUnits(), TargetFilter()) != null);
-			Worker worker = textBox.B(context.Input.GetUnits(), TargetFilter());
+			textBox.SetActive(textBox.FindInside(context.Input.GetUnits(), TargetFilter()) != null);
+			Worker worker = textBox.FindPressed(context.Input.GetUnits(), TargetFilter());
 			if (worker != null)
 			{
 				var optInPanel = GameContext.GetCurrent().GetRenderer().GetScreen() as OptInPanel;
@@ -218,7 +218,7 @@ namespace Gameplay
 
 				currentFrame = 30;
 			}
-			worker = textBox.b(context.Input.GetUnits(), TargetFilter());
+			worker = textBox.FindReleased(context.Input.GetUnits(), TargetFilter());
 			if(worker != null)
 			{
 				textBox.Click();
@@ -331,7 +331,7 @@ namespace Gameplay
 		
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return this.textBox.A(context.Input.GetUnits(), filter) != null;
+			return this.textBox.FindInside(context.Input.GetUnits(), filter) != null;
 		}
 
 		/// <summary>
@@ -346,8 +346,8 @@ namespace Gameplay
 				textBox.SetActive(false);
 				return;
 			}
-			textBox.A(textBox.A(context.Input.GetUnits(), null) != null);
-			Worker worker = textBox.B(context.Input.GetUnits(), null);
+			textBox.SetActive(textBox.FindInside(context.Input.GetUnits(), null) != null);
+			Worker worker = textBox.FindPressed(context.Input.GetUnits(), null);
 			if (worker != null)
 			{
 				// While an OptInPanel is up, the press is ignored and the state is left unchanged.
@@ -364,7 +364,7 @@ namespace Gameplay
 				}
 				this.OnActivated(context);
 			}
-			if (textBox.b(context.Input.GetUnits(), null) != null)
+			if (textBox.FindReleased(context.Input.GetUnits(), null) != null)
 			{
 				textBox.Click();
 			}

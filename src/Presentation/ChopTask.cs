@@ -159,25 +159,25 @@ namespace Presentation
                     // candidate is shared with the lambda; it is reset each call so a rejected
                     // tile leaves no stale value.
                     candidate = null;
-                    GridPoint2 kF = new GridPoint2(q2.GetX(), q2.GetY() - 1);
+                    GridPoint2 kF = new GridPoint2(q2.X, q2.Y - 1);
                     candidate = r.GetNodeOnTile(kF);
                     if (IsTarget(q, candidate, kF))
                     {
                         return true;
                     }
-                    kF = new GridPoint2(q2.GetX() - 1, q2.GetY());
+                    kF = new GridPoint2(q2.X - 1, q2.Y);
                     candidate = r.GetNodeOnTile(kF);
                     if (IsTarget(q, candidate, kF))
                     {
                         return true;
                     }
-                    kF = new GridPoint2(q2.GetX() + 1, q2.GetY());
+                    kF = new GridPoint2(q2.X + 1, q2.Y);
                     candidate = r.GetNodeOnTile(kF);
                     if (IsTarget(q, candidate, kF))
                     {
                         return true;
                     }
-                    kF = new GridPoint2(q2.GetX(), q2.GetY() + 1);
+                    kF = new GridPoint2(q2.X, q2.Y + 1);
                     candidate = r.GetNodeOnTile(kF);
                     if (IsTarget(q, candidate, kF))
                     {

@@ -63,35 +63,35 @@ namespace Presentation
                     }
                     if (world.CanPlaceNode(q2, r.GetLayer(), true, true, true))
                     {
-                        if (IsObstacle(world, new GridPoint2(q2.GetX(), q2.GetY() + 1)))
+                        if (IsObstacle(world, new GridPoint2(q2.X, q2.Y + 1)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX(), q2.GetY() - 1)))
+                        if (IsObstacle(world, new GridPoint2(q2.X, q2.Y - 1)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX() - 1, q2.GetY())))
+                        if (IsObstacle(world, new GridPoint2(q2.X - 1, q2.Y)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX() + 1, q2.GetY())))
+                        if (IsObstacle(world, new GridPoint2(q2.X + 1, q2.Y)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX() + 1, q2.GetY() + 1)))
+                        if (IsObstacle(world, new GridPoint2(q2.X + 1, q2.Y + 1)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX() - 1, q2.GetY() - 1)))
+                        if (IsObstacle(world, new GridPoint2(q2.X - 1, q2.Y - 1)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX() + 1, q2.GetY() - 1)))
+                        if (IsObstacle(world, new GridPoint2(q2.X + 1, q2.Y - 1)))
                         {
                             num += 1f;
                         }
-                        if (IsObstacle(world, new GridPoint2(q2.GetX() - 1, q2.GetY() + 1)))
+                        if (IsObstacle(world, new GridPoint2(q2.X - 1, q2.Y + 1)))
                         {
                             num += 1f;
                         }

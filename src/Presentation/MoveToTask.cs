@@ -137,7 +137,7 @@ namespace Presentation
                         }
                         if (q.Input.CanPlaceNode(q2, carriedObject, true, false, true))
                         {
-                            int num = Math.Abs(targetTile.GetX() - q2.GetX()) + Math.Abs(targetTile.GetY() - q2.GetY());
+                            int num = Math.Abs(targetTile.X - q2.X) + Math.Abs(targetTile.Y - q2.Y);
                             return 1f / (1f + num);
                         }
                         return -1f;

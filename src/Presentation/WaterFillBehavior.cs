@@ -34,8 +34,8 @@ namespace Presentation
             var selected = GridPoint2.InvalidTile;
             var path = map.Pathfinder.FindPathToPredicate(worker, worker.WorldPosition, (end) =>
             {
-                int x = end.GetX();
-                int y = end.GetY();
+                int x = end.X;
+                int y = end.Y;
                 // Neighbours are checked in the order up, down, left, right, and the tile itself
                 // last, so an adjacent crater is preferred over a setting on the tile.
                 bool above = this.IsEasyToWater(map.GetTileAtCell(x, y + 1));

@@ -116,7 +116,7 @@ namespace Screens
 
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return valueBox.A(context.Input.GetUnits(), filter) != null;
+			return valueBox.FindInside(context.Input.GetUnits(), filter) != null;
 		}
 
 		public void DrawContents(FrameContext frame)

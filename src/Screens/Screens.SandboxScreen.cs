@@ -765,7 +765,7 @@ namespace Screens
 			GridPoint2 tile = TrackMap.ToTile(GetCursor().WorldPosition);
 			tile = PairFactory.Create(tile.X, tile.Y + 1);
 			Character character = Map.GetNodeOnTile(tile) as Character;
-			AddChild(new ModelExplosion(character.RenderState.GetModel(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+			AddChild(new ModelExplosion(character.RenderState.GetMesh(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			character.Destroy(false);
 			Map.GetNodeAtCell(tile.X + 1, tile.Y - 1).Destroy(false);
 			Map.GetNodeAtCell(tile.X - 1, tile.Y - 1)?.Destroy(false);

@@ -114,8 +114,8 @@ namespace Wagons
       };
       labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
       topWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
-      topWheel.A(AnimationData.Type.Spin);
-      topWheel.A(false);
+      topWheel.Play(AnimationData.Type.Spin);
+      topWheel.SetLooping(false);
 
       int num = 0;
       foreach (AccessMode mode1 in Enum.GetValues(typeof (AccessMode)))
@@ -129,8 +129,8 @@ namespace Wagons
         }
       }
       bottomWheel = GetPrimaryService().LoadModel("SlotMachineWagonWheel_1");
-      bottomWheel.A(AnimationData.Type.Spin);
-      bottomWheel.A(false);
+      bottomWheel.Play(AnimationData.Type.Spin);
+      bottomWheel.SetLooping(false);
     }
 
     protected override void AttachSprite()
@@ -361,11 +361,11 @@ namespace Wagons
       if (num <= 1) num = 1;
       this.renderState = this.GetPrimaryService().LoadModel("SlotMachineWagon_" + num);
       this.topWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
-      this.topWheel.A(AnimationData.Type.Spin);
-      this.topWheel.A(false);
+      this.topWheel.Play(AnimationData.Type.Spin);
+      this.topWheel.SetLooping(false);
       this.bottomWheel = this.GetPrimaryService().LoadModel("SlotMachineWagonWheel_" + num);
-      this.bottomWheel.A(AnimationData.Type.Spin);
-      this.bottomWheel.A(false);
+      this.bottomWheel.Play(AnimationData.Type.Spin);
+      this.bottomWheel.SetLooping(false);
       if (num == 1) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.2f);
       if (num == 2) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.3f);
       if (num == 3) this.labelAnchor = new Vector3(-0.0625f, 0.0f, 1.35f);

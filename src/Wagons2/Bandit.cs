@@ -480,27 +480,27 @@ namespace Wagons2
                     base.Position2,
                     cell =>
                     {
-                        if (cell.BGP == map.GetPartWidth(cell.BGo) && map.GetTileAtCell(cell.BGo, cell.BGP + 1).GetType() == typeof(Screens.BlockObject))
+                        if (cell.Y == map.GetPartWidth(cell.X) && map.GetTileAtCell(cell.X, cell.Y + 1).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo, cell.BGP + 1);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X, cell.Y + 1);
                             return true;
                         }
 
-                        if (cell.BGP == 0 && map.GetTileAtCell(cell.BGo, cell.BGP - 1).GetType() == typeof(Screens.BlockObject))
+                        if (cell.Y == 0 && map.GetTileAtCell(cell.X, cell.Y - 1).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo, cell.BGP - 1);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X, cell.Y - 1);
                             return true;
                         }
 
-                        if (map.GetTileAtCell(cell.BGo + 1, cell.BGP).GetType() == typeof(Screens.BlockObject))
+                        if (map.GetTileAtCell(cell.X + 1, cell.Y).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo + 1, cell.BGP);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X + 1, cell.Y);
                             return true;
                         }
 
-                        if (map.GetTileAtCell(cell.BGo - 1, cell.BGP).GetType() == typeof(Screens.BlockObject))
+                        if (map.GetTileAtCell(cell.X - 1, cell.Y).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo - 1, cell.BGP);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X - 1, cell.Y);
                             return true;
                         }
 

@@ -70,7 +70,7 @@ namespace Wagons2
                 (q as RailCraftWagon).craftSlot1 = value;
                 if (value != null)
                 {
-                    value.RenderState.A(AnimationData.Type.IdleCraft);
+                    value.RenderState.Play(AnimationData.Type.IdleCraft);
                 }
             }, FindById);
             railSlotChanged = NetSerializers.CreateSender<MaterialBlock>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftSlot2, delegate (Context q, MaterialBlock value)
@@ -78,7 +78,7 @@ namespace Wagons2
                 (q as RailCraftWagon).craftSlot2 = value;
                 if (value != null)
                 {
-                    value.RenderState.A(AnimationData.Type.IdleCraft);
+                    value.RenderState.Play(AnimationData.Type.IdleCraft);
                 }
             }, FindById);
             outputChanged = NetSerializers.CreateSender<SceneObject>(Priority.Medium, (Context q) => (q as RailCraftWagon).craftOutput, delegate (Context q, SceneObject value)
