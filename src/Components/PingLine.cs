@@ -455,7 +455,7 @@ namespace Components
 				// Snaps to tile centres. For example, x = 2.3 becomes round(2.8) - 0.5 = 2.5.
 				position.X = (float)Math.Round((double)(position.X + 0.5f)) - 0.5f;
 				position.Y = (float)Math.Round((double)(position.Y + 0.5f)) - 0.5f;
-				this.selectorModel.GetMesh().A(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
+				this.selectorModel.GetMesh().DrawWithMaterial(Matrix.CreateScale(6f) * Matrix.CreateTranslation(position), this.gridEntry, frame.Input2, Permissions.Option8);
 			}
 		}
 	}

@@ -636,12 +636,12 @@ namespace Effects
 			bool result = false;
 			if (this.IsDirty && base.elements.Count > 0)
 			{
-				if (this.theme.ConsumePress(ControllerState.Button.MenuAccept, false, true, controller) && this.children.Count > 0)
+				if (this.theme.IsUp(ControllerState.Button.MenuAccept, false, true, controller) && this.children.Count > 0)
 				{
 					// Confirm keeps focus here only if the selected child could not take it.
 					this.IsDirty = !this.children[this.SelectedIndex].TryNavigate() && this.IsDirty;
 				}
-				if (this.theme.ConsumeHeld(ControllerState.Button.MenuBack, false, true, controller) || this.theme.ConsumeHeld(ControllerState.Button.Menu, false, true, controller))
+				if (this.theme.IsPressed(ControllerState.Button.MenuBack, false, true, controller) || this.theme.IsPressed(ControllerState.Button.Menu, false, true, controller))
 				{
 					this.FocusLost?.Invoke(this);
 					if (this.IsDirty)

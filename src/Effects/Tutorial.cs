@@ -33,7 +33,7 @@ namespace Effects {
 		/// </summary>
 		/// <param name="gameTime">Time of the current game.</param>
 		public override void Update(GameTime gameTime) {
-			if(GameContext.GetCurrent().GetWorldState().WasButtonPressed(ControllerState.Button.Help, false, true)) {
+			if(GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.Help, false, true)) {
 				ExitScreen();
 			} else {
 				base.Update(gameTime);

@@ -97,7 +97,7 @@ namespace Effects
 		/// </summary>
 		/// <param name="gameTime">Time of the current game.</param>
 		public override void Update(GameTime gameTime) {
-			if(Protocols.GameContext.GetCurrent().GetWorldState().WasButtonPressed(continueButton, false, useDefaultButton)) {
+			if(Protocols.GameContext.GetCurrent().GetWorldState().IsPressed(continueButton, false, useDefaultButton)) {
 				ExitScreen();
 			} else {
 				base.Update(gameTime);

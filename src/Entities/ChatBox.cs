@@ -80,13 +80,13 @@ namespace Entities
 			}
 			// Only one transition runs per update, so pressing open and send together cannot open
 			// and send at once.
-			if (!isTyping && GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.ChatOpen, false, true, null))
+			if (!isTyping && GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.ChatOpen, false, true, null))
 			{
 				isTyping = !isTyping;
 				// Opening clears the placeholder so it is never sent as a message.
 				inputText = string.Empty;
 			}
-			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.ChatSend, false, true, null))
+			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.ChatSend, false, true, null))
 			{
 				isTyping = !isTyping;
 				// Empty input is dropped instead of creating a blank message.
@@ -96,7 +96,7 @@ namespace Entities
 				}
 				inputText = placeholderText;
 			}
-			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.ChatClose, false, true, null))
+			else if (isTyping && GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.ChatClose, false, true, null))
 			{
 				isTyping = !isTyping;
 				inputText = placeholderText;

@@ -46,9 +46,9 @@ namespace Entities
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D q, Support.BlueprintRenderer r, Microsoft.Xna.Framework.GameTime s)
 		{
 			_ = r.Batcher;
-			r.Batcher.a(MenuOffset, FadeAlpha);
+			r.Batcher.BeginWorldSpace(MenuOffset, FadeAlpha);
 			menu.Draw(r.Batcher, s, FadeAlpha);
-			r.Batcher.c();
+			r.Batcher.EndWorldSpace();
 		}
 
 		private void BuildMenu()

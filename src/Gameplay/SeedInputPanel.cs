@@ -176,7 +176,7 @@ namespace Gameplay
 				SetEditing(false);
 				OnEditEnded();
 			}
-			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().BaF;
+			Contracts.InputState input = Protocols.GameContext.GetCurrent().GetWorldState().FrameTimer;
 			HashSet<Keys> pressedKeys = input.JustPressedKeys();
 			// With the debug flag set, only keyboard-controlled workers can select the box.
 			if (InputLabel.FindInside(context.Input.GetUnits(), (Worker candidate) => candidate.IsOwner && (!Protocols.GameContext.GetCurrent().GetDebugModeFlag() || candidate.GetAssignedController() is Layout.KeyboardController)) != null)
@@ -205,10 +205,10 @@ namespace Gameplay
 			{
 				// Controller delays are set to 0 while locked workers are checked, then set to 15
 				// afterwards.
-				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().C())
+				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().GetAll())
 				{
 					controller.StartDelay(0);
-					Protocols.GameContext.GetCurrent().GetWorldState().A(context.Time);
+					Protocols.GameContext.GetCurrent().GetWorldState().Update(context.Time);
 				}
 				foreach (Worker worker in context.Input.GetUnits())
 				{
@@ -222,7 +222,7 @@ namespace Gameplay
 						}
 					}
 				}
-				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().C())
+				foreach (Callbacks.Controller controller in Protocols.GameContext.GetCurrent().GetWorldState().GetAll())
 				{
 					controller.StartDelay(15);
 				}

@@ -529,9 +529,9 @@ namespace Entities
 		public override void DrawContent(Microsoft.Xna.Framework.Graphics.RenderTarget2D a, Support.BlueprintRenderer b, Microsoft.Xna.Framework.GameTime c)
 		{
 			_ = b.Batcher;
-			b.Batcher.a(this.MenuOffset, this.FadeAlpha);
+			b.Batcher.BeginWorldSpace(this.MenuOffset, this.FadeAlpha);
 			this.menu.Draw(b.Batcher, c, this.FadeAlpha);
-			b.Batcher.c();
+			b.Batcher.EndWorldSpace();
 		}
 		private void QuitToLobbyOnline()
 		{

@@ -624,9 +624,9 @@ namespace Profiles
 				if (IsExiting())
 				{
 					// The exit prompt alpha follows a sine with a period of about 4.4 seconds.
-					r.Batcher.a(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
-					r.Batcher.A("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), 0.8f, Contracts.Axis.Option2);
-					r.Batcher.c();
+					r.Batcher.BeginWorldSpace(MenuOffset, FadeAlpha * (float)System.Math.Sin(s.TotalGameTime.TotalMilliseconds / 700.0));
+					r.Batcher.DrawStringAligned("press any button to continue", new Microsoft.Xna.Framework.Vector2(1600f, 625f), Microsoft.Xna.Framework.Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), 0.8f, Contracts.Axis.Option2);
+					r.Batcher.EndWorldSpace();
 				}
 				else
 				{
@@ -639,16 +639,16 @@ namespace Profiles
 					// The prompt text scale follows viewport height; at 1080 pixels high and
 					// batcher scale 1 it is about 0.22.
 					float scaleFactor = 0.0002037037f;
-					float batcherScale = r.Batcher.auk;
+					float batcherScale = r.Batcher.Scale;
 					float z = scaleFactor * height * batcherScale;
 					string text = promptTimeline.Name() + " " + player.PlaybackSpeed;
 					Microsoft.Xna.Framework.Vector2 position = default(Microsoft.Xna.Framework.Vector2);
 					position.X = width * 0.1f;
 					position.Y = height * 0.9f;
 					Microsoft.Xna.Framework.Vector2 zero = Microsoft.Xna.Framework.Vector2.Zero;
-					r.Batcher.A().Begin();
-					r.Batcher.A(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
-					r.Batcher.A().End();
+					r.Batcher.GetSpriteBatch().Begin();
+					r.Batcher.DrawRichText2D(text, promptTimeline.GetShapesAt(s), position, zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), z, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option0);
+					r.Batcher.GetSpriteBatch().End();
 				}
 			}
 		}

@@ -467,7 +467,7 @@ namespace Protocols
             }
             if (entity is Components.SceneObject sceneObject)
             {
-                stringBuilder.Append(string.Format("\tModel:\t{0}\t{1}", sceneObject.RenderState.Name, sceneObject.RenderState.GetMesh().GetId()));
+                stringBuilder.Append(string.Format("\tModel:\t{0}\t{1}", sceneObject.RenderState.Name, sceneObject.RenderState.GetMesh().GetRenderOrder()));
             }
             WriteLine(stringBuilder.ToString());
         }

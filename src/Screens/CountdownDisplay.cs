@@ -62,7 +62,7 @@ namespace Screens
 			get
 			{
 				// The bounds come from the first mesh of the model under the current transform.
-				BoundingBox boundingBox = this.model.GetFrames()[0].G();
+				BoundingBox boundingBox = this.model.GetFrames()[0].GetBounds();
 				return new BoundingBox(Vector3.Transform(boundingBox.Min, this.transform), Vector3.Transform(boundingBox.Max, this.transform));
 			}
 		}

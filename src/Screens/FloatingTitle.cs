@@ -111,7 +111,7 @@ namespace Screens
 		{
 			if (!Removed)
 			{
-				Sprite.GetMesh().A(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
+				Sprite.GetMesh().Draw(TransformMatrix, frame.Input2, Contracts.Permissions.Combo12);
 			}
 		}
 	}

@@ -315,7 +315,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			// Spawns on a random vertex of the model, falling back to the owner's model, then
 			// clears it so the particle is drawn as a sprite.
 			model = model ?? owner.RenderState;
-			ColoredVertex vertex = model.GetMesh().F().A(random);
+			ColoredVertex vertex = model.GetMesh().GetMeshData().A(random);
 			if (!settings.RandomPosition)
 			{
 				vector = settings.Radius * vertex.Position;

@@ -1469,7 +1469,7 @@ namespace Scripting {
             if (this.showPlanOverlay && this.ShouldShowPlan(context)) {
                 foreach (Discord.GridPoint2 tile in this.pingRouteTiles) {
                     float offset = 0.52380955f;
-                    gridGroundModel.GetMesh().A(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
+                    gridGroundModel.GetMesh().DrawWithMaterial(Matrix.CreateTranslation(Entities.TrackMap.TileToWorld(tile) + new Vector3(offset, offset, 0.001f)), gridTexture, context.Input2, Contracts.Permissions.Combo139);
                 }
             }
         }

@@ -1037,7 +1037,7 @@ namespace Support
             // The zoom button toggles the locked camera target. During scene loading it also
             // switches the overlay scale between 1 and 1.2 and first updates every IUpdatable in
             // the last session.
-            if (GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.Zoom, false, false, (Controller)null))
+            if (GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.Zoom, false, false, (Controller)null))
             {
                 if (GameApp.IsSceneLoading())
                 {

@@ -277,7 +277,7 @@ namespace Wagons
 					if (!this.infoDialogOpen && this.infoPopup != null && this.infoPopup.IsShown () && GameContext.GetCurrent ().GetWorldState ().WasPressedBy (ControllerState.Button.SecondaryAction, true, input)) {
 						// The controller that pressed the button owns the dialog. When none is
 						// passed in, it is looked up by the same button.
-						Controller activeInput = input ?? GameContext.GetCurrent ().GetWorldState ().FindController (ControllerState.Button.SecondaryAction, true);
+						Controller activeInput = input ?? GameContext.GetCurrent ().GetWorldState ().FindPressed (ControllerState.Button.SecondaryAction, true);
 						this.infoDialogOpen = true;
 						this.infoPopup.BeginFadeOut ();
 						// Each line of the extended description is paired with the model's upgrade
