@@ -71,7 +71,7 @@ namespace Entities
 			menu.AddMenuItem(new Effects.MenuEntry(Protocols.Strings.GetText(Protocols.Strings.Instance.RestartReplay), OnRestartReplay));
 			// Mesh export and seed display are shown only when the lobby check passes or the cheat
 			// button is held while the menu is built.
-			if (Protocols.GameContext.GetCurrent().GetLobby().C() || Protocols.GameContext.GetCurrent().GetWorldState().A(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
+			if (Protocols.GameContext.GetCurrent().GetLobby().Enabled() || Protocols.GameContext.GetCurrent().GetWorldState().IsTriggered(Callbacks.ControllerState.Button.Cheat, false, (Callbacks.Controller)null))
 			{
 				menu.AddMenuItem(new Effects.MenuEntry("Mesh Shot", "Export Map mesh as .obj", OnMeshShot));
 				// The seed entry has an empty action; it only displays the mode setting as text.

@@ -371,7 +371,7 @@ namespace Wagons2
 
             stateTimer.Update(context.Time);
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 if (context.Input.FindNearestUnit(Position2, ThreatRange) != null)
                 {
@@ -388,7 +388,7 @@ namespace Wagons2
             ((Game.Terrain.PhysicsBody)this).Thrust(Microsoft.Xna.Framework.Vector3.Zero);
             stateTimer.Update(context.Time);
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 if (GetCarriedItem() != null)
                 {
@@ -424,7 +424,7 @@ namespace Wagons2
                 }
             }
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 pursuedWorker = null;
 
@@ -450,13 +450,13 @@ namespace Wagons2
 
                 FindNearby(targetPosition, 0);
 
-                if (stateTimer.IsExpired())
+                if (stateTimer.IsExpired)
                 {
                     var projectile = new Effects.ThrownProjectile(GetCarriedItem(), true);
 
                     projectile.Position2 = targetPosition + new Microsoft.Xna.Framework.Vector3(0, 0, 0.5f);
 
-                    A(projectile);
+                    AddChild(projectile);
 
                     EnterState(context, BanditState.Wait);
                 }
