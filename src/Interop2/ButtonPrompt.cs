@@ -25,12 +25,12 @@ namespace Interop2 {
             this.button = button;
             this.allowRebind = allowRebind;
         }
-        public void SetSelected(bool selected) { }
+        public bool AutoWidth { set { } }
         /// <summary>
         /// The opacity value doubles as the horizontal scale factor used by Measure and Draw.
         /// </summary>
         public float GetHorizontalSpace() { return this.opacity; }
-        public void SetOpacity(float value) { this.opacity = value; }
+        public float FontScale { set { this.opacity = value; } }
         public override Vector2 Measure(LayoutContext context) {
             var bindings = context.Input.GetButtonBindings(this.button);
             // Builds a placeholder pattern with one slot per binding, for example "{0}/{1}" for

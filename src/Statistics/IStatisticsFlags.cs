@@ -9,7 +9,7 @@ namespace Statistics
     /// </summary>
     public interface IStatisticsFlags
     {
-        Boolean IsTracking { set; }
-        Single Multiplier { set; }
+        Boolean AutoWidth { set; }
+        Single FontScale { set; }
     }
 }
