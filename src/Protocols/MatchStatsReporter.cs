@@ -23,7 +23,7 @@ namespace Protocols {
 
 				foreach (Worker worker in trackMap.GetUnits()) {
 					// Counts only the living units; the total count is sent alongside.
-					if (((Context)worker).IsAlive)
+					if (worker.IsAlive)
 						num++;
 				}
 				// Milliseconds are divided as integers before the float cast, so 2500 becomes 2

@@ -28,7 +28,7 @@ namespace Protocols {
             Func<int, int, bool> isWalkable = (x, y) =>
             {
                 WorldObject tile = map.GetTileAtCell(x + offset, y);
-                bool walkable = tile.Locked && tile.Hidden && !(tile is HardRock) && !(tile is BlockObject);
+                bool walkable = tile.Locked && tile.Hidden && !(tile is Game.Terrain.HardRock) && !(tile is BlockObject);
                 TrackPiece track = map.GetTrackAt((GridPoint2)PairFactory.Create<int, int>(x + offset, y));
                 if ((track != null && track.IsDisabled) || !walkable)
                     return false;
@@ -40,11 +40,11 @@ namespace Protocols {
                 if (map.GetTrackAt((GridPoint2)PairFactory.Create<int, int>(x + offset, y)) != null)
                     return PathSearchBase.Terrain2.Blocked;
                 WorldObject tile = map.GetTileAtCell(x + offset, y);
-                if (tile is HardRock || tile is BlockObject)
+                if (tile is Game.Terrain.HardRock || tile is BlockObject)
                     return PathSearchBase.Terrain2.Blocked;
                 if (tile is Plant && (tile as Plant).GetComponent<PropertyState>() != null)
                     return PathSearchBase.Terrain2.Rough;
-                if (tile is Rock && (tile as Rock).GetComponent<ObjectProperty>() != null)
+                if (tile is Game.Terrain.Rock && (tile as Game.Terrain.Rock).GetComponent<ObjectProperty>() != null)
                     return PathSearchBase.Terrain2.Rough;
                 if (tile is CraterTile && tile.GetComponent<BridgeSupport>() == null)
                     return PathSearchBase.Terrain2.Steep;

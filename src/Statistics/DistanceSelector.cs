@@ -38,9 +38,9 @@ namespace Statistics
                 base.Attach(context);
             }
             // The list is rebuilt whenever the player count changes, including the first update.
-            if (context.Input.GetPlayers().Count != this.playerCount)
+            if (context.Input.GetUnits().Count != this.playerCount)
             {
-                this.playerCount = context.Input.GetPlayers().Count;
+                this.playerCount = context.Input.GetUnits().Count;
                 this.RebuildItems(context);
             }
         }
@@ -54,9 +54,9 @@ namespace Statistics
         {
             bool wasEmpty = items.Count == 0;
             items.Clear();
-            if (context.Input.Trains.Count != 0)
+            if (context.Input.Tracks.Count != 0)
             {
-                Effects.Train train = context.Input.Trains[0];
+                Effects.Train train = context.Input.Tracks[0];
                 int step = 35;
                 // The bound is inclusive: 0..32 gives 33 entries up to 1120 m, or 58 entries up to
                 // 1995 m with telemetry.
