@@ -103,7 +103,7 @@ namespace Screens
             this.flightTimer.Start();
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Prepare(Statistics.UpdateContext context)
         {
         }
 
@@ -111,7 +111,7 @@ namespace Screens
         {
         }
 
-        public void ApplyForce(Interop2.FrameContext frame)
+        public void Process(Interop2.FrameContext frame)
         {
             this.trailEmitter.Draw(frame.Input2);
             this.blastEmitter.Draw(frame.Input2);
@@ -131,7 +131,7 @@ namespace Screens
             }
         }
 
-        public void Update(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             this.trailEmitter.Update(context, true);
             this.blastEmitter.Update(context, true);

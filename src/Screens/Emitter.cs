@@ -34,12 +34,12 @@ namespace Screens
             }
         }
 
-        public void Tick(FrameContext q)
+        public void Process(FrameContext q)
         {
             this.emitter.Draw(q.Input2);
         }
 
-        public void Update(FrameContext q)
+        public void PreUpdate(FrameContext q)
         {
             this.emitter.Update(q, true);
             // The Destroy(false) call happens once the emitter reports that it is enabled.

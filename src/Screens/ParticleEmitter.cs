@@ -144,7 +144,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		spawnTimer.Start();
 	}
 
-	public void c(FrameContext frame)
+	public void PreUpdate(FrameContext frame)
 	{
 		// An owner that is no longer present ends the emitter immediately.
 		if ((owner != null) && !owner.DCS)
@@ -435,7 +435,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		frame.Input2.A(list[frameIndex], particles[index].Sprite);
 	}
 
-	public void d(FrameContext frame)
+	public void Process(FrameContext frame)
 	{
 		// Once over-time has begun, only the last spawned particle is drawn.
 		if (overTimeCountdown != null)
