@@ -48,12 +48,12 @@ namespace Screens
 			this.SetEnabled(false);
 		}
 
-		public BoundingBox Bounds()
+		public BoundingBox GetBounds()
 		{
 			return new BoundingBox(WorldPosition, WorldPosition + Position());
 		}
 
-		public MeshBuilder Style()
+		public MeshBuilder GetStaticMesh()
 		{
 			return style;
 		}
@@ -126,7 +126,7 @@ namespace Screens
 			rankedTeamRank = lastFrame.A() + 1;
 			rankedTeamLength = lastFrame.a();
 			normalTeamLength = lastFrame.b();
-			// While rankedTeamPosition stays -1, DrawLabels and DrawBars skip the world column
+			// While rankedTeamPosition stays -1, Draw and Process skip the world column
 			// entirely.
 			rankedTeamPosition = -1;
 			normalTeamPosition = -1;
@@ -147,12 +147,12 @@ namespace Screens
 			totalLabel.SetPosition(nowColumn.GetPosition() + new Vector3(Math.Max (nowColumn.GetTextWidth() + BORDER_GAP, rankFlagSize),0f,0));
 			total.SetPosition(totalLabel.GetPosition() + new Vector3(Math.Max(totalLabel.GetTextWidth() + BORDER_GAP, rankFlagSize), 0, 0));
 		}
-		public void DrawLabels(FrameContext frame)
+		public void Draw(FrameContext frame)
 		{
 			heading.Draw(frame);
 			scoreHeading.Draw(frame);
 			rankHeading.Draw(frame);
-			// -1 marks a missing value. That column's text is skipped, and DrawBars skips its bar
+			// -1 marks a missing value. That column's text is skipped, and Process skips its bar
 			// the same way.
 			if (rankedTeamLength != -1)
 				nowColumn.Draw(frame);
@@ -162,7 +162,7 @@ namespace Screens
 				total.Draw(frame);
 		}
 
-		public void DrawBars(FrameContext frame)
+		public void Process(FrameContext frame)
 		{
 			if (rankedTeamLength != -1)
 				renderBox(frame, nowColumn.GetPosition());
@@ -184,9 +184,9 @@ namespace Screens
 				new Vector4(0.9999f, 1, 1, 1), 0.00001f));
 		}
 
-		public void DrawBackground(FrameContext frame) { }
+		public void PreDraw(FrameContext frame) { }
 
-		public void DrawForeground(FrameContext frame) { }
+		public void PreUpdate(FrameContext frame) { }
 		public void Attach(GameModeBase mode)
 		{
 			(mode as Context).AddChild(this);
