@@ -21,7 +21,7 @@ namespace Screens
 
 		private float endDepth;
 
-		public BoundingBox GetHitBox()
+		public BoundingBox GetBounds()
 		{
 			return bounds;
 		}
@@ -76,7 +76,7 @@ namespace Screens
 			pulse.Start();
 		}
 
-		public void UpdatePulse(Interop2.FrameContext frame)
+		public void PreDraw(Interop2.FrameContext frame)
 		{
 			if (animate)
 			{
@@ -107,7 +107,7 @@ namespace Screens
 			return 1f / (1f + (float)Math.Exp(-9f * value + 4f));
 		}
 
-		public void ApplyStyle(Interop2.FrameContext frame)
+		public void Draw(Interop2.FrameContext frame)
 		{
 			if (!Removed)
 			{

@@ -39,7 +39,7 @@ namespace Screens
 			return new BoundingBox(WorldPosition, WorldPosition + Position());
 		}
 
-		public Discord.MeshBuilder GetCellKey()
+		public Discord.MeshBuilder GetStaticMesh()
 		{
 			return cellKey;
 		}
@@ -96,13 +96,13 @@ namespace Screens
 			SetEnabled(false);
 		}
 
-		public virtual void ApplyStyle(Interop2.FrameContext frame)
+		public virtual void Draw(Interop2.FrameContext frame)
 		{
 			TitleLabel.Draw(frame);
 			progressLabel.Draw(frame);
 		}
 
-		public void IgnoreStyle(Interop2.FrameContext frame)
+		public void PreDraw(Interop2.FrameContext frame)
 		{
 		}
 

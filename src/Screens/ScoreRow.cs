@@ -28,11 +28,11 @@ namespace Screens
 		private const float HEADING_WIDTH = 6f;
 		private const float HEADING_HEIGHT = 1.5f;
 
-		public BoundingBox Bounds()
+		public BoundingBox GetBounds()
 		{
 			return new BoundingBox(WorldPosition, WorldPosition + scale);
 		}
-		public MeshBuilder Style()
+		public MeshBuilder GetStaticMesh()
 		{
 			return style;
 		}
@@ -110,16 +110,16 @@ namespace Screens
 			base.Parent = (IMovable)mode;
 		}
 
-		public void DrawBackground(FrameContext frame)
+		public void PreDraw(FrameContext frame)
 		{
 		}
 
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return valueBox.A(context.Input.GetUnits(), filter) != null;
+			return valueBox.FindInside(context.Input.GetUnits(), filter) != null;
 		}
 
-		public void DrawContents(FrameContext frame)
+		public void Draw(FrameContext frame)
 		{
 			if (Removed)
 				return;

@@ -39,7 +39,7 @@ namespace Screens
       return new Microsoft.Xna.Framework.BoundingBox(WorldPosition, WorldPosition + scale);
     }
 
-    public Discord.MeshBuilder GetArea()
+    public Discord.MeshBuilder GetStaticMesh()
     {
       return area;
     }
@@ -134,7 +134,7 @@ namespace Screens
       return firstHint.GetWorkersInside(q.Input.GetUnits(), IsLocalWorker).Count > 0;
     }
 
-    public virtual void Attach(Statistics.UpdateContext q)
+    public virtual void Apply(Statistics.UpdateContext q)
     {
       // With more than four workers both stands are hidden and the countdown is left untouched, so
       // no game can start from here.
@@ -226,7 +226,7 @@ namespace Screens
       secondHint.SetPosition(WorldPosition - new Microsoft.Xna.Framework.Vector3(0.0f, firstHint.GetSize().Y + 1f, 0.0f));
     }
 
-    public void OnInput(Interop2.FrameContext q)
+    public void Draw(Interop2.FrameContext q)
     {
       if (IsHidden)
         return;
@@ -253,7 +253,7 @@ namespace Screens
       Parent = (Scripting.IMovable) q;
     }
 
-    public void UpdateHold(Interop2.FrameContext q)
+    public void PreDraw(Interop2.FrameContext q)
     {
       // Both hints show the same countdown progress, 0 while it is not running.
       float r = holdCountdown.IsRunning() ? holdCountdown.GetElapsedFraction() : 0.0f;
