@@ -149,7 +149,7 @@ namespace Screens
 			Refresh();
 		}
 
-		public void OnEvent(FrameContext frame)
+		public void PreDraw(FrameContext frame)
 		{
 		}
 
@@ -157,7 +157,7 @@ namespace Screens
 		/// Sequence: start delay, then move timer, then hold timer; once the hold expires the
 		/// children are released and FadeCompleted fires once.
 		/// </summary>
-		public void Update(UpdateContext update)
+		public void Prepare(UpdateContext update)
 		{
 			if (startDelay.IsExpired())
 			{
