@@ -551,7 +551,7 @@ namespace Profiles
                 GameContext.GetCurrent().GetUserSession().PlayStinger("atm_main_menu");
                 this.ambientPlaying = true;
             }
-            this.session.Add(q);
+            this.session.Update(q);
             if (GameContext.GetCurrent().GetDebugModeFlag() && !(this.ScreenManager.GetScreen() is VideoScreen))
             {
                 // Any listed button held or pressed restarts the idle timer. Only a frame with
@@ -648,7 +648,7 @@ namespace Profiles
             {
                 GameContext.GetCurrent().GetViewManager().Camera.MoveX(CameraDistance);
                 Vector3 startPoint = GameplayScreen.MakeOffset(CameraDistance);
-                currentMode.F(false);
+                currentMode.Destroy(false);
                 currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
                 this.session.Add(currentMode);
