@@ -73,12 +73,12 @@ namespace Screens
 			this.SetEnabled(false);
 		}
 
-		public BoundingBox Bounds()
+		public BoundingBox GetBounds()
 		{
 			return new BoundingBox(WorldPosition, WorldPosition + this.Position());
 		}
 
-		public MeshBuilder Style()
+		public MeshBuilder GetStaticMesh()
 		{
 			return style;
 		}
@@ -134,11 +134,11 @@ namespace Screens
 			base.SetEnabled(enabled);
 			this.resultsText.SetPosition(this.WorldPosition);
 		}
-		public void DrawLabels(FrameContext frame)
+		public void Draw(FrameContext frame)
 		{
 			this.resultsText.Draw(frame);
 		}
-		public void DrawMarkers(FrameContext frame)
+		public void Process(FrameContext frame)
 		{
 			// Both flags are drawn only once a winner is known.
 			if (lastFrame != null && lastFrame.C() != -1)
@@ -264,7 +264,7 @@ namespace Screens
 		/// A worker standing over a flag gets that flag's Z, so it is lifted onto the flag rather
 		/// than hidden behind it.
 		/// </summary>
-		public void ElevatePlayers(FrameContext frame)
+		public void PreUpdate(FrameContext frame)
 		{
 			foreach (Worker worker in frame.axW.aG())
 			{
@@ -306,7 +306,7 @@ namespace Screens
 			base.Parent = (IMovable)mode;
 			return;
 		}
-		public void DrawBackground(FrameContext frame) { }
+		public void PreDraw(FrameContext frame) { }
 
 		private void assignWinner(Context context, int winner)
 		{

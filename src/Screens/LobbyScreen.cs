@@ -146,12 +146,12 @@ namespace Screens
             buffer.PushAll(this.guideNotifier, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.switchNotifier);
         }
 
-        public BoundingBox Bounds()
+        public BoundingBox GetBounds()
         {
             return this.bounds;
         }
 
-        public MeshBuilder GetOverlay()
+        public MeshBuilder GetStaticMesh()
         {
             return null;
         }
@@ -1120,11 +1120,11 @@ namespace Screens
             }
         }
 
-        public void PreUpdate(FrameContext context)
+        public void PreDraw(FrameContext context)
         {
         }
 
-        public void Update(FrameContext context)
+        public void Draw(FrameContext context)
         {
             this.frameMonitor.AddSample((float)context.Time.ElapsedGameTime.TotalSeconds);
         }
