@@ -127,7 +127,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		return bounds;
 	}
 
-	public MeshBuilder GetStaticTiles() {
+	public MeshBuilder GetStaticMesh() {
 		return staticTiles;
 	}
 
@@ -493,8 +493,8 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			}
 			// Bounds and render passes update only when the whole-map mesh has vertices, so an
 			// empty section keeps its old bounds.
-			if (GetStaticTiles().GetVertices().Count > 0) {
-				bounds = GetStaticTiles().GetBounds();
+			if (GetStaticMesh().GetVertices().Count > 0) {
+				bounds = GetStaticMesh().GetBounds();
 				List<IRenderPass> passes = RenderPasses;
 				if (passes != null)
 					ObjectLookup.ForEach<IRenderPass, TileMap>(passes, (pass, map) => pass.TrackDirty(map), this);
@@ -775,7 +775,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		rock.Variant = count;
 	}
 
-	public void Tick(UpdateContext context) {
+	public void Prepare(UpdateContext context) {
 		if (disposeMeshesPending) {
 			DisposeMeshes();
 			disposeMeshesPending = false;
@@ -789,11 +789,11 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		this.UpdateFading(context);
 	}
 
-	public void HandleUpdate(FrameContext frame) {
+	public void PreDraw(FrameContext frame) {
 		this.UpdateFading(frame);
 	}
 
-	public void HandleEvent(FrameContext frame) {
+	public void Draw(FrameContext frame) {
 		this.Draw(frame.Input2);
 	}
 
