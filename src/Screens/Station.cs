@@ -76,7 +76,7 @@ namespace Screens
             slot = wagon;
         }
 
-        public Discord.MeshBuilder GetLayoutTypes()
+        public Discord.MeshBuilder GetStaticMesh()
         {
             return null;
         }
@@ -251,7 +251,7 @@ namespace Screens
             }
         }
 
-        public void UpdateHints(Interop2.FrameContext frame)
+        public void Draw(Interop2.FrameContext frame)
         {
             if (frame.Input2.Alpha > 0f)
             {
@@ -267,7 +267,7 @@ namespace Screens
             this.GetLobbyHint().SetPadding(9f, 0.5f);
         }
 
-        public void CheckTutorial(Interop2.FrameContext frame)
+        public void PreDraw(Interop2.FrameContext frame)
         {
             if (this.robot != (Scripting.Context)null)
             {
@@ -288,11 +288,11 @@ namespace Screens
             }
         }
 
-        public void OnPostDraw(Statistics.UpdateContext context)
+        public void Prepare(Statistics.UpdateContext context)
         {
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             if (context.Input.Tracks.Count != 0)
             {
