@@ -107,7 +107,7 @@ namespace Screens
 			this.selectedPiece = value;
 		}
 
-		public MeshBuilder GetDefaultOverlay()
+		public MeshBuilder GetStaticMesh()
 		{
 			return null;
 		}
@@ -527,7 +527,7 @@ namespace Screens
 			}
 		}
 
-		public void HandleSaveInput(FrameContext frame)
+		public void PreDraw(FrameContext frame)
 		{
 			if (this.robot != null)
 			{
@@ -577,12 +577,12 @@ namespace Screens
 			}
 		}
 
-		public void OnStep(UpdateContext context)
+		public void Prepare(UpdateContext context)
 		{
 			this.RecountSpent();
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			foreach (ShopItem item in this.pieces)
 			{
