@@ -168,8 +168,8 @@ namespace Entities
 
                 foreach (var worker in player1.GetUnits())
                 {
-                    string str1 = worker.displayNameProperty.HasValue(worker) ? worker.displayNameProperty.GetValue(worker) : "";
-                    string str2 = worker.leaderboardNameProperty.HasValue(worker) ? worker.leaderboardNameProperty.GetValue(worker) : "";
+                    string str1 = worker.displayNameProperty.IsSet(worker) ? worker.displayNameProperty.Get(worker) : "";
+                    string str2 = worker.leaderboardNameProperty.IsSet(worker) ? worker.leaderboardNameProperty.Get(worker) : "";
                     // Only units with both names are tracked. Entries are keyed by leaderboard
                     // name, and each name collects every worker id seen for it.
                     if (!string.IsNullOrEmpty(str2) && !string.IsNullOrEmpty(str1))

@@ -198,7 +198,7 @@ namespace Entities {
 			}
 			var map = session.FindEntity<TrackMap>();
 			if (map != null) {
-				map.BlockedNames.SetValue(new List<Pair<string, string>>(), map);
+				map.BlockedNames.Set(new List<Pair<string, string>>(), map);
 			}
 			session.GetEntityManager().Present(null, null);
 			return loadOptions;

@@ -48,8 +48,8 @@ namespace Profiles {
 			IsReplayable = level.IsReplayable;
 			PlayersById = new Dictionary<string, Pair<string, List<int>>>(DelegateEqualityComparer<string>.Default());
 			foreach (Worker entity in map.GetUnits()) {
-				var userId = entity.leaderboardNameProperty.HasValue(entity) ? entity.leaderboardNameProperty.GetValue(entity) : "";
-				var userName = entity.displayNameProperty.HasValue(entity) ? entity.displayNameProperty.GetValue(entity) : "";
+				var userId = entity.leaderboardNameProperty.IsSet(entity) ? entity.leaderboardNameProperty.Get(entity) : "";
+				var userName = entity.displayNameProperty.IsSet(entity) ? entity.displayNameProperty.Get(entity) : "";
 				if (!string.IsNullOrEmpty(userName) && !string.IsNullOrEmpty(userId)) {
 					if (PlayersById.TryGetValue(userId, out var playerInformationEntry)) {
 						playerInformationEntry.Second.Add(entity.GetWorkerId());

@@ -480,13 +480,13 @@ namespace Statistics
             }
             if (GameApp.GetActiveScreen() != null)
             {
-                if (this.context.Bo() || this.context.Slots.a(this.context))
+                if (this.context.Bo() || this.context.Slots.IsSet(this.context))
                 {
                     if (sender.Kind == Callbacks.Priority.Low)
                     {
                         // A Low sender is allowed only when the active screen's priority equals
                         // the value the context reports for -1.
-                        return GameApp.GetActiveScreen().GetPriority() == this.context.Slots.a(-1, this.context);
+                        return GameApp.GetActiveScreen().GetPriority() == this.context.Slots.GetOrDefault2(-1, this.context);
                     }
                     return sender.Kind == Callbacks.Priority.High && GameApp.GetActiveScreen().HasPending();
                 }

@@ -441,7 +441,7 @@ public class QuickVersusScreen : Effects.LevelBase
 					result2 = mFVar;
 					num2++;
 				}
-				if (team == mFVar && q.Slots.a(-1, q) == unit.Slots.a(-1, unit))
+				if (team == mFVar && q.Slots.GetOrDefault2(-1, q) == unit.Slots.GetOrDefault2(-1, unit))
 				{
 					result3 = true;
 				}

@@ -643,7 +643,7 @@ namespace Statistics {
 		/// </summary>
 		public static StackPanel CreateGroupedList(List<Worker> workers, Func<IEnumerable<Worker>, LayoutElement> buildRow) {
 			IEnumerable<IGrouping<int, Worker>> groups = workers
-				.Where(worker => ((Context)worker).Slots.a((Context)worker) && !((Context)worker).IsOwner)
+				.Where(worker => ((Context)worker).Slots.IsSet((Context)worker) && !((Context)worker).IsOwner)
 				.GroupBy(worker => ((Context)worker).Slots.A((Context)worker));
 			float iconSize = 0.03f;
 			Vector4 groupPadding = new Vector4(0.005f, 0f, 0.005f, 0f);
@@ -655,7 +655,7 @@ namespace Statistics {
 					// Every group has at least one member, so First() always finds one. The
 					// caption is taken from that first member, and the texture is looked up by the
 					// group key.
-					TextureLabel caption = new TextureLabel(group.First().leaderboardNameProperty.a((string)null, (Context)group.First()), GameApp.GetActiveScreen().b(group.Key).aZw, iconSize, false);
+					TextureLabel caption = new TextureLabel(group.First().leaderboardNameProperty.GetOrDefault((string)null, (Context)group.First()), GameApp.GetActiveScreen().b(group.Key).aZw, iconSize, false);
 					return (StackPanel)row
 						.WithStyle((ImageElement)caption, null, groupPadding, null, null, null, null, null, null)
 						.WithStyle(buildRow(group), null, groupPadding, null, null, null, null, null, null);

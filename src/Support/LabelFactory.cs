@@ -73,7 +73,7 @@ namespace Support
         public static FadeTransition CreatePlayerLabel(string pContent, Worker Parent)
         {
             NodeBuilder panelComponent = NodeBuilder.CreateStyled(null, null, null, null, null, null, null, null, Stacking.Horizontal)
-                .WithStyle((ImageElement)new TextureLabel(Parent.leaderboardNameProperty.GetValue((string)null, Parent), pContent, 0.055f, false),
+                .WithStyle((ImageElement)new TextureLabel(Parent.leaderboardNameProperty.GetOrDefault((string)null, Parent), pContent, 0.055f, false),
                     null, new Vector4(0.02f), null, null, null, null, Align.Left | Align.CenterV, AxisMatch.None);
             // The ping readout is skipped when the setting is off, in forced single player, or
             // while zoomed in.
