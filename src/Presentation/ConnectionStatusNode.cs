@@ -32,8 +32,8 @@ namespace Presentation {
             this.refreshTimer.Reset(true);
             if (ConnectionStatusNode.disconnectedIcons.Count == 0) {
                 lock (ConnectionStatusNode.disconnectedIcons) {
-                    ConnectionStatusNode.warningIcons.Add(GameContext.GetCurrent().GetScreenManager().GetAnimation("WarningAni"));
-                    ConnectionStatusNode.disconnectedIcons.Add(GameContext.GetCurrent().GetScreenManager().GetAnimation("NoConnection"));
+                    ConnectionStatusNode.warningIcons.Add(GameContext.GetCurrent().GetScreenManager().FindNode("WarningAni"));
+                    ConnectionStatusNode.disconnectedIcons.Add(GameContext.GetCurrent().GetScreenManager().FindNode("NoConnection"));
                 }
             }
         }

@@ -48,7 +48,7 @@ namespace Profiles
 
         public Entry LoadAsset()
         {
-            return GameContext.GetCurrent().GetScreenManager().B(GetAssetPath());
+            return GameContext.GetCurrent().GetScreenManager().LoadSettings(GetAssetPath());
         }
 
         public string GetTitle()

@@ -126,14 +126,14 @@ public class EmitterSettings : Resolved
 			{
 				Models = new List<ModelAsset>
 				{
-					GameContext.GetCurrent().GetScreenManager().A(value)
+					GameContext.GetCurrent().GetScreenManager().FindAsset(value)
 				};
 			}
 			return true;
         case "preset":
             {
 				// An unresolved preset name is ignored and still counts as handled.
-				EmitterSettings preset = GameContext.GetCurrent().GetScreenManager().A(value, (string)null) as EmitterSettings;
+				EmitterSettings preset = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(value, (string)null) as EmitterSettings;
 				if (preset != null)
 				{
 					preset.CopyTo(this);
@@ -141,7 +141,7 @@ public class EmitterSettings : Resolved
 				return true;
 			}
         case "next":
-            NextPreset = GameContext.GetCurrent().GetScreenManager().A(value, (string)null) as EmitterSettings;
+            NextPreset = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(value, (string)null) as EmitterSettings;
             return true;
         default: return false;
 		}
@@ -165,7 +165,7 @@ public class EmitterSettings : Resolved
 			}
 			foreach (string name in value)
 			{
-				this.Models.Add(GameContext.GetCurrent().GetScreenManager().A(name));
+				this.Models.Add(GameContext.GetCurrent().GetScreenManager().FindAsset(name));
 			}
 			return true;
 		}

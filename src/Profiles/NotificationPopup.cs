@@ -85,7 +85,7 @@ namespace Profiles
 			Enum.TryParse<Strings.Instance> ( q + "_Description", out id2 );
 			NodeBuilder root = NodeBuilder.CreateStyled(null, null, null, null, null, null, new Align?( Align.Left | Align.Up ), new AxisMatch?( AxisMatch.Horizontal | AxisMatch.Vertical ), null, null);
 			NodeBuilder row = NodeBuilder.Create()
-				.WithStyle(new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadTexture(AchievementExtensions.GetPath( q ) ), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
+				.WithStyle(new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadSettings(AchievementExtensions.GetPath( q ) ), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
 				.WithText(new TextLabel( Strings.GetText( id ), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
 				.WithText(new TextLabel( Strings.GetText( id2 ), false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
@@ -105,7 +105,7 @@ namespace Profiles
 			string text = string.Format(Strings.GetText(Strings.Instance.XVoteKickY), q, r);
 			NodeBuilder root = NodeBuilder.CreateStyled(null, null, null, null, null, null, new Align?( Align.Left | Align.Up ), new AxisMatch?( AxisMatch.Horizontal | AxisMatch.Vertical ), null, null);
 			NodeBuilder row = NodeBuilder.Create()
-				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadTexture(string.Concat(new string[]
+				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings(string.Concat(new string[]
 				{
 					"CharacterUnlock/Worker_", 
 					s.ToString()
@@ -152,7 +152,7 @@ namespace Profiles
 			}
 			NodeBuilder root = NodeBuilder.CreateStyled(null, null, null, null, null, null, new Align?( Align.Left | Align.Up ), new AxisMatch?( AxisMatch.Horizontal | AxisMatch.Vertical ), null, null);
 			NodeBuilder row = NodeBuilder.Create()
-				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadTexture("CharacterUnlock/Worker_" + q.ToString()), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
+				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("CharacterUnlock/Worker_" + q.ToString()), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
 				.WithText(new TextLabel(Strings.GetText( Strings.Instance.NewCharacterUnlocked), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
 				.WithText(new TextLabel(text, false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
@@ -199,7 +199,7 @@ namespace Profiles
 			}
 			NodeBuilder root = NodeBuilder.CreateStyled(null, null, null, null, null, null, new Align?( Align.Left | Align.Up ), new AxisMatch?( AxisMatch.Horizontal | AxisMatch.Vertical ), null, null);
 			NodeBuilder row = NodeBuilder.Create()
-				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadTexture("Achievements/2000Tracks"), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
+				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("Achievements/2000Tracks"), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
 				.WithText(new TextLabel(text, false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
 				.WithText(new TextLabel(text2, false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
