@@ -327,7 +327,7 @@ namespace Gameplay
 						// Only cells whose DCY is above zero get a sprite.
 						if (map.GetTileAtCell(cellX, cellY).DCY > 0f)
 						{
-							AddChild(new EffectSprite(PairFactory.Create(cellX, cellY), false));
+							AddChild(new EffectSprite(new GridPoint2(cellX, cellY), false));
 						}
 					}
 				}

@@ -169,7 +169,7 @@ namespace Gameplay
 				WorkerNpc.pillFrames.Add(GameContext.GetCurrent().GetScreenManager().FindNode("New_Pill"));
 			}
 			RichText label = new RichText(new ShapeTimeline(text, WorkerNpc.pillFrames), false);
-			label.Scale(3f);
+			label.FontScale = 3f;
 			label.Padding = new Vector4(0.025f, 0.035f, 0.025f, 0.025f);
 			if (centered)
 			{
@@ -184,7 +184,7 @@ namespace Gameplay
 			this.renderState.SetSpeed(0.06f);
 			// This acts only on a change, toggling showingTrailer so that each transition fades
 			// out the old banner and builds a new one exactly once.
-			if (this.owner.aR().b() != this.showingTrailer)
+			if (!this.owner.GetTextBox().IsUnselected(frame.Input.GetUnits()) != this.showingTrailer)
 			{
 				this.showingTrailer = !this.showingTrailer;
 				if (this.banner != null)
@@ -194,7 +194,7 @@ namespace Gameplay
 				if (this.showingTrailer)
 				{
 					this.banner = WorkerNpc.CreateBanner(this.message, false);
-					foreach (Worker worker in this.owner.aR().a(frame.Input.GetUnits(), null))
+					foreach (Worker worker in this.owner.GetTextBox().GetWorkersInside(frame.Input.GetUnits(), null))
 					{
 						worker.SetJoinPromptVisible(false);
 					}
