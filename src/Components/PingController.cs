@@ -74,14 +74,14 @@ namespace Components
 		{
 			if (this.finishedLine != null)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 			}
 			this.finishedLine = null;
 		}
 
 		public PingController() : base(Switch.Off)
 		{
-			this.pointerModel = GameContext.GetCurrent().GetScreenManager().A("PingPointer");
+			this.pointerModel = GameContext.GetCurrent().GetScreenManager().LoadModel("PingPointer");
 			this.prompt = null;
 		}
 
@@ -109,7 +109,7 @@ namespace Components
 			{
 				return false;
 			}
-			bool isTarget = (candidate is IResettable && ((IResettable)candidate).E()) || candidate is IDrawable;
+			bool isTarget = (candidate is IResettable && ((IResettable)candidate).IsEnabled()) || candidate is Statistics.IDrawable;
 			bool isZoomed = GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f;
 			if (isTarget && ((candidate.IsSolid && !isZoomed) || (candidate.IsMovable && isZoomed)))
 			{
@@ -131,7 +131,7 @@ namespace Components
 			}
 			// Maps 0..1 screen coordinates to -1..1, with Y flipped, before projecting into the
 			// world.
-			this.cursor = GameContext.GetCurrent().GetViewManager().Camera.a(new Vector2(screenPosition.X * 2f - 1f, 1f - screenPosition.Y * 2f));
+			this.cursor = GameContext.GetCurrent().GetViewManager().Camera.ScreenToWorld(new Vector2(screenPosition.X * 2f - 1f, 1f - screenPosition.Y * 2f));
 		}
 
 		public void SetCursorAndSmooth(Vector2 screenPosition)
@@ -194,7 +194,7 @@ namespace Components
 			}
 			if (this.HasDraft())
 			{
-				Vector3 screenPosition = GameContext.GetCurrent().GetViewManager().Camera.E(this.cursor);
+				Vector3 screenPosition = GameContext.GetCurrent().GetViewManager().Camera.ToViewProjection(this.cursor);
 				if (this.hoverTarget != null)
 				{
 					this.hoverTimer.ApplyState(context);
@@ -309,7 +309,7 @@ namespace Components
 				{
 					if (this.prompt != null)
 					{
-						this.prompt.F(false);
+						this.prompt.Destroy(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
 					base.AddChild(this.prompt);
@@ -320,7 +320,7 @@ namespace Components
 				{
 					if (this.prompt != null)
 					{
-						this.prompt.F(false);
+						this.prompt.Destroy(false);
 					}
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
 					base.AddChild(this.prompt);
@@ -355,7 +355,7 @@ namespace Components
 			this.FreeFormMode = freeForm;
 			if (this.finishedLine != null && replaceFinished)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 				this.finishedLine = null;
 			}
 			if (!this.HasDraft())
@@ -373,7 +373,7 @@ namespace Components
 				base.AddChild(this.draft);
 				if (this.prompt != null)
 				{
-					this.prompt.F(false);
+					this.prompt.Destroy(false);
 					this.prompt = null;
 				}
 				this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AddPointCancel, controller), false);
@@ -395,7 +395,7 @@ namespace Components
 				{
 					if (this.prompt != null)
 					{
-						this.prompt.F(false);
+						this.prompt.Destroy(false);
 					}
 					this.acceptPromptShown = true;
 					this.prompt = LabelFactory.WrapMessage(this.BuildPrompt(Strings.Instance.AcceptCancel, controller), false);
@@ -426,7 +426,7 @@ namespace Components
 		{
 			if (this.finishedLine != null)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 				this.finishedLine = null;
 			}
 			if (this.draft != null)
@@ -435,7 +435,7 @@ namespace Components
 				PingPath path = new PingPath(this.draft);
 				base.AddChild(path);
 				this.finishedLine = path;
-				this.draft.F(false);
+				this.draft.Destroy(false);
 				this.draft = null;
 				this.prompt.BeginFadeOut();
 			}
@@ -467,11 +467,11 @@ namespace Components
 		{
 			if (this.HasDraft())
 			{
-				this.draft.F(false);
+				this.draft.Destroy(false);
 				this.draft = null;
 				if (this.prompt != null)
 				{
-					this.prompt.F(false);
+					this.prompt.Destroy(false);
 				}
 				this.prompt = null;
 			}
@@ -482,17 +482,17 @@ namespace Components
 			base.Reset();
 			if (this.draft != null)
 			{
-				this.draft.F(false);
+				this.draft.Destroy(false);
 				this.draft = null;
 			}
 			if (this.finishedLine != null)
 			{
-				this.finishedLine.F(false);
+				this.finishedLine.Destroy(false);
 				this.finishedLine = null;
 			}
 			if (this.prompt != null)
 			{
-				this.prompt.F(false);
+				this.prompt.Destroy(false);
 			}
 			this.prompt = null;
 		}

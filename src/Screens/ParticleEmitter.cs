@@ -96,7 +96,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 	public ParticleEmitter(string settingsId)
 		: base(Switch.Off)
 	{
-		settings = GameContext.GetCurrent().GetScreenManager().A(settingsId, (string)null) as EmitterSettings;
+		settings = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(settingsId, (string)null) as EmitterSettings;
 		SetValid(true);
 		particles = new ParticleState[settings.MaxParticles];
 	}
@@ -104,7 +104,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 	public void A(BinaryReader reader)
 	{
 		string text = reader.ReadString();
-		settings = GameContext.GetCurrent().GetScreenManager().A(text, (string)null) as EmitterSettings;
+		settings = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(text, (string)null) as EmitterSettings;
 		// A preset id that does not resolve leaves the emitter marked invalid instead of throwing.
 		SetValid(settings != null);
 	}
@@ -138,9 +138,9 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		return strength * GameContext.GetCurrent().GetViewManager().Camera.ComputeUpVector();
 	}
 
-	protected override void M()
+	protected override void OnAttached()
 	{
-		base.M();
+		base.OnAttached();
 		spawnTimer.Start();
 	}
 
@@ -315,7 +315,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			// Spawns on a random vertex of the model, falling back to the owner's model, then
 			// clears it so the particle is drawn as a sprite.
 			model = model ?? owner.RenderState;
-			ColoredVertex vertex = model.GetMesh().F().A(random);
+			ColoredVertex vertex = model.GetMesh().GetMeshData().A(random);
 			if (!settings.RandomPosition)
 			{
 				vector = settings.Radius * vertex.Position;

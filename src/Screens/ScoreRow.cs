@@ -49,8 +49,8 @@ namespace Screens
 			labelBox.SetKind(kind, false);
 		}
 
-		public override Vector3 Position4() => base.Position2;
-		public override void Position(Vector3 position)
+		public override Vector3 Position() => base.Position2;
+		public override void SetPosition(Vector3 position)
 		{
 			base.Position2 = position;
 			arrangeBoxes();
@@ -116,7 +116,7 @@ namespace Screens
 
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return valueBox.A(context.Input.GetUnits(), filter) != null;
+			return valueBox.FindInside(context.Input.GetUnits(), filter) != null;
 		}
 
 		public void DrawContents(FrameContext frame)

@@ -9,6 +9,6 @@ namespace Statistics
     /// </summary>
     internal interface IStatisticsSink
     {
-        void SetCells(Contracts.TileNeighbors neighbors, Int32 height);
+        void UpdateNeighbors(Contracts.TileNeighbors neighbors, Int32 height);
     }
 }

@@ -24,6 +24,7 @@ using Layout;
 using Effects;
 using Components;
 using GameSession = Scripting.GameSession;
+using IRenderable = Rendering.IRenderable;
 
 namespace Support
 {
@@ -1037,7 +1038,7 @@ namespace Support
             // The zoom button toggles the locked camera target. During scene loading it also
             // switches the overlay scale between 1 and 1.2 and first updates every IUpdatable in
             // the last session.
-            if (GameContext.GetCurrent().GetWorldState().IsButtonPressed(ControllerState.Button.Zoom, false, false, (Controller)null))
+            if (GameContext.GetCurrent().GetWorldState().IsPressed(ControllerState.Button.Zoom, false, false, (Controller)null))
             {
                 if (GameApp.IsSceneLoading())
                 {
@@ -1187,7 +1188,7 @@ namespace Support
             List<ISceneItem> visObjects = new List<ISceneItem>();
             GameSession lastSession = GameContext.GetCurrent().GetEntities().Last<GameSession>();
             AreaQuery frustum = this.Camera.GetWorldBounds();
-            lastSession.GetSpatialIndex().Query(delegate(IEntity entity)
+            lastSession.GetSelector().Filter(delegate(IEntity entity)
                                      {
                                          ISceneItem item;
                                          if (ObjectLookup.TryCast<ISceneItem, IEntity>(entity, out item))

@@ -371,7 +371,7 @@ namespace Wagons2
 
             stateTimer.Update(context.Time);
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 if (context.Input.FindNearestUnit(Position2, ThreatRange) != null)
                 {
@@ -388,7 +388,7 @@ namespace Wagons2
             ((Game.Terrain.PhysicsBody)this).Thrust(Microsoft.Xna.Framework.Vector3.Zero);
             stateTimer.Update(context.Time);
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 if (GetCarriedItem() != null)
                 {
@@ -424,7 +424,7 @@ namespace Wagons2
                 }
             }
 
-            if (stateTimer.IsExpired())
+            if (stateTimer.IsExpired)
             {
                 pursuedWorker = null;
 
@@ -450,13 +450,13 @@ namespace Wagons2
 
                 FindNearby(targetPosition, 0);
 
-                if (stateTimer.IsExpired())
+                if (stateTimer.IsExpired)
                 {
                     var projectile = new Effects.ThrownProjectile(GetCarriedItem(), true);
 
                     projectile.Position2 = targetPosition + new Microsoft.Xna.Framework.Vector3(0, 0, 0.5f);
 
-                    A(projectile);
+                    AddChild(projectile);
 
                     EnterState(context, BanditState.Wait);
                 }
@@ -480,27 +480,27 @@ namespace Wagons2
                     base.Position2,
                     cell =>
                     {
-                        if (cell.BGP == map.GetPartWidth(cell.BGo) && map.GetTileAtCell(cell.BGo, cell.BGP + 1).GetType() == typeof(Screens.BlockObject))
+                        if (cell.Y == map.GetPartWidth(cell.X) && map.GetTileAtCell(cell.X, cell.Y + 1).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo, cell.BGP + 1);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X, cell.Y + 1);
                             return true;
                         }
 
-                        if (cell.BGP == 0 && map.GetTileAtCell(cell.BGo, cell.BGP - 1).GetType() == typeof(Screens.BlockObject))
+                        if (cell.Y == 0 && map.GetTileAtCell(cell.X, cell.Y - 1).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo, cell.BGP - 1);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X, cell.Y - 1);
                             return true;
                         }
 
-                        if (map.GetTileAtCell(cell.BGo + 1, cell.BGP).GetType() == typeof(Screens.BlockObject))
+                        if (map.GetTileAtCell(cell.X + 1, cell.Y).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo + 1, cell.BGP);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X + 1, cell.Y);
                             return true;
                         }
 
-                        if (map.GetTileAtCell(cell.BGo - 1, cell.BGP).GetType() == typeof(Screens.BlockObject))
+                        if (map.GetTileAtCell(cell.X - 1, cell.Y).GetType() == typeof(Screens.BlockObject))
                         {
-                            targetPosition = Entities.TrackMap.CellToWorld(cell.BGo - 1, cell.BGP);
+                            targetPosition = Entities.TrackMap.CellToWorld(cell.X - 1, cell.Y);
                             return true;
                         }
 

@@ -52,14 +52,14 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		switch(newState){
 			case(PufferfishState.Idle):
 				if(hasLeader){
-					stateTimer.Duration(CalmMinTime+CalmRandomTime*(float)seededRandom.NextDouble());
+					stateTimer.Duration = CalmMinTime+CalmRandomTime*(float)seededRandom.NextDouble();
 				}else{
-					stateTimer.Duration(5f+IdleRandomTime*(float)seededRandom.NextDouble());
+					stateTimer.Duration = 5f+IdleRandomTime*(float)seededRandom.NextDouble();
 				}
 				break;
 			
 			case(PufferfishState.Hunting):
-				stateTimer.Duration(huntDuration);
+				stateTimer.Duration = huntDuration;
 				break;
 		}
 		stateTimer.Start();
@@ -114,7 +114,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 			EnterState(context,pendingState.Value);
 		}
 		stateTimer.Update(context.Time);
-		if(stateTimer.IsExpired()){
+		if(stateTimer.IsExpired){
 			EnterState(context,NextState());
 		}
 		// Looks for a worker within 3 units only while not hunting and without a leader.
@@ -193,7 +193,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 	
 	private void Explode(Statistics.UpdateContext context){
 		int blastRadius=5;
-		System.Collections.Generic.List<Components.SceneObject> nearby=FindNearby(WorldPosition,blastRadius);
+		System.Collections.Generic.List<Components.SceneObject> nearby=((Components.SceneObject)this).FindNearby(WorldPosition,blastRadius);
 		// 5 - 0.8 = 4.2, squared gives 17.64. Trees and rocks at or beyond this distance are
 		// chopped or mined twice, and workers are skipped.
 		float innerRadiusSquared=blastRadius-0.8f;

@@ -198,8 +198,8 @@ namespace Game.Terrain
                 {
                     usesSpaceVariant = value;
                     string suffix = usesSpaceVariant ? "_space" : "";
-                    straightModel = GetPrimaryService().Load("Track_1_straight" + suffix);
-                    curveModel = GetPrimaryService().Load("Track_1_curve" + suffix);
+                    straightModel = GetPrimaryService().LoadModel("Track_1_straight" + suffix);
+                    curveModel = GetPrimaryService().LoadModel("Track_1_curve" + suffix);
                 }
             }
         }
@@ -325,8 +325,8 @@ namespace Game.Terrain
         /// </summary>
         public TrackPiece(bool fixedInPlace = false, bool connToCraft = false) : base(false, Priority.Medium, Switch.On)
         {
-            straightModel = GetPrimaryService().Load("Track_1_straight");
-            curveModel = GetPrimaryService().Load("Track_1_curve");
+            straightModel = GetPrimaryService().LoadModel("Track_1_straight");
+            curveModel = GetPrimaryService().LoadModel("Track_1_curve");
             this.UseStraightModel();
             StartDirection = Direction.Left;
             EndDirection = Direction.Right;
@@ -340,7 +340,7 @@ namespace Game.Terrain
             // The pickup sound plays only when a piece moves from a wagon to a worker.
             if (Parent is WagonBase && value is Worker && !IsSilent)
             {
-                GetTertiaryService().PlaySound("sfx_rail_pickup", WorldPosition, ((WagonBase)Parent).GetLayer(), null);
+                GetTertiaryService().PlaySoundByName("sfx_rail_pickup", WorldPosition, ((WagonBase)Parent).GetLayer(), null);
             }
             // Only the authority updates the layer, taking it from a world object or bridge
             // parent. When both lookups match, the bridge wins because it is applied second.
@@ -434,8 +434,8 @@ namespace Game.Terrain
                 kind = SceneQueries.ResolveKind(this.Parent, kind);
             }
             const string pathName = "Track_";
-            this.straightModel = GetPrimaryService().Load(pathName + this.modelLevel.ToString() + "_straight" + BiomeExtensions.GetSuffix(kind));
-            this.curveModel = GetPrimaryService().Load(pathName + this.modelLevel.ToString() + "_curve" + BiomeExtensions.GetSuffix(kind));
+            this.straightModel = GetPrimaryService().LoadModel(pathName + this.modelLevel.ToString() + "_straight" + BiomeExtensions.GetSuffix(kind));
+            this.curveModel = GetPrimaryService().LoadModel(pathName + this.modelLevel.ToString() + "_curve" + BiomeExtensions.GetSuffix(kind));
             if (this.IsStraight)
             {
                 this.UseStraightModel();
@@ -758,7 +758,7 @@ namespace Game.Terrain
                 if (ConnectedRail == null && GameContext.GetCurrent().GetViewManager().MuteTimer <= 0f)
                 {
                     Kind kind = SceneQueries.ResolveKind(value, GetLayer());
-                    GameContext.GetCurrent().GetUserSession().PlaySound("sfx_rail_throw", WorldPosition, kind, null);
+                    GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_rail_throw", WorldPosition, kind, null);
                 }
             }
         }
