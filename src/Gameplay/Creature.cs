@@ -65,9 +65,9 @@ namespace Gameplay
          this.textLabel.BeginFadeOut();
       }
       
-      protected override void AttachSprite()
+      protected override void OnAttached()
       {
-         base.AttachSprite();
+         base.OnAttached();
          base.Attach(this.textLabel);
       }
       
@@ -553,9 +553,9 @@ namespace Gameplay
          return q;
       }
       
-      protected override void OnToggled(bool q)
+      protected override void AttachChildren(bool q)
       {
-         base.OnToggled(q);
+         base.AttachChildren(q);
          if (q)
          {
             ((Context)this).AddChild(new BoundaryBehavior(this, true));
@@ -611,7 +611,7 @@ namespace Gameplay
          this.stateChannel = LqFactory.Create<bool>(Priority.High, q => (q as Creature).IsSelected(), (q, r) => (q as Creature).ApplyState(r));
          // Parents are sent as ids and looked up again with FindById on the receiving side.
          this.worldNotifier = NetSerializers.CreateSender<Context>(Priority.Medium, q => (q as Creature).Parent as Context, (q, r) => (q as Creature).Parent = (IMovable)r, new Func<int, Context>(((Context)this).FindById));
-         this.xNotifier = NetSerializers.CreateSender<float>(Priority.Medium, q => (q as Creature).position.X, (q, r) =>
+         this.xNotifier = NetSerializers.CreateSender(Priority.Medium, q => (q as Creature).position.X, (q, r) =>
          {
             Creature creature = q as Creature;
             // While carried, a received coordinate is thrown away and the local offset is held at
@@ -624,7 +624,7 @@ namespace Gameplay
             }
             creature.position.X = 0f;
          }, new Func<bool>(this.IsXFixed));
-         this.yNotifier = NetSerializers.CreateSender<float>(Priority.Medium, q => (q as Creature).position.Y, (q, r) =>
+         this.yNotifier = NetSerializers.CreateSender(Priority.Medium, q => (q as Creature).position.Y, (q, r) =>
          {
             Creature creature = q as Creature;
             if (creature.Parent == null)
@@ -909,7 +909,7 @@ namespace Wagons2
          {
             this.FillPlaylist();
             this.noteEmitter = new Contracts.ParticleEmitter(null, 0.2f);
-            this.noteEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Music);
+            this.noteEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Notes);
             this.noteEmitter.ParentNode = this;
             this.noteEmitter.Position = new Vector3(1f, 0f, 2f);
          }
@@ -1067,7 +1067,7 @@ namespace Wagons2
             {
                // Held objects are kept in step with the bot's animation frame so carried items
                // move with its hands.
-               if (!current.RenderState.IsSynced(29, base.RenderState.GetFrame(), base.RenderState))
+               if (!current.RenderState.IsSynced(29, base.RenderState.GetAnimationType(), base.RenderState))
                {
                   current.RenderState.Match(this.renderState);
                }

@@ -41,7 +41,7 @@ namespace Gameplay
 		{
 			// Precondition: the list holds at least one item and selectedIndex is in range; an
 			// empty list throws here.
-			return this.items[this.selectedIndex].BAe;
+			return this.items[this.selectedIndex].Value;
 		}
 		[global::System.Runtime.CompilerServices.SpecialName]
 		public void SelectValue(TValue c)
@@ -51,7 +51,7 @@ namespace Gameplay
 			// stored value throws on Equals.
 			for (int i = 0; i < this.items.Count; i++)
 			{
-				if (this.items[i].BAe.Equals(c))
+				if (this.items[i].Value.Equals(c))
 				{
 					this.SelectIndex(i);
 					return;
@@ -137,7 +137,7 @@ namespace Gameplay
 		{
 			if (this.items.Count > 0)
 			{
-				this.selectorPanel.SetText(this.items[this.selectedIndex].BAF, null);
+				this.selectorPanel.SetText(this.items[this.selectedIndex].Label, null);
 			}
 		}
 		public bool IsPointerOverControl(Statistics.UpdateContext a)
