@@ -329,7 +329,7 @@ namespace Entities
                     if (!part.GetTileLocal (x, y).IsHighlighted || !part.GetTileLocal (x, y).IsSelected) {
                         IMovable node = GetNodeAtCell (x, y);
                         if (node is IStatisticsSink) {
-                            (node as IStatisticsSink).SetCells (GetNeighborhood (x, y), GetPartWidth (x));
+                            (node as IStatisticsSink).UpdateNeighbors (GetNeighborhood (x, y), GetPartWidth (x));
                         }
                     }
                 }
@@ -665,11 +665,11 @@ namespace Entities
                     }
                     bool accepted = filter (node);
                     if (!accepted) {
-                        var provider = node as IStatisticsSource;
-                        if (provider == null || provider.GetParent () == null || !filter (provider.GetParent ())) {
+                        var provider = node as IStatisticsProvider;
+                        if (provider == null || provider.GetEntity () == null || !filter (provider.GetEntity ())) {
                             continue;
                         }
-                        node = provider.GetParent ();
+                        node = provider.GetEntity ();
                     }
                     float distance = (node.Position2 - position).LengthSquared ();
                     if (distance < bestDistance) {
@@ -1381,7 +1381,7 @@ namespace Entities
                 IMovable child = ground.Children [i];
                 if (child is TrackPiece) {
                     count++;
-                } else if (child is IStatisticsSource) {
+                } else if (child is IStatisticsProvider) {
                     for (int j = 0; j < ((SceneNode)child).Children.Count; j++) {
                         if (((SceneNode)child).Children [j] is TrackPiece) {
                             count++;
@@ -1425,9 +1425,9 @@ namespace Entities
             if (track != null) {
                 return track;
             }
-            IStatisticsSource provider = ground.Children.Find (child => child is IStatisticsSource) as IStatisticsSource;
+            IStatisticsProvider provider = ground.Children.Find (child => child is IStatisticsProvider) as IStatisticsProvider;
             if (provider != null) {
-                return provider.GetParent () as TrackPiece;
+                return provider.GetEntity () as TrackPiece;
             }
             return null;
         }

@@ -91,7 +91,7 @@ namespace Gameplay
 			this.SetLayer(q);
 		}
 
-		public void SetCells(TileNeighbors q, int r) {
+		public void UpdateNeighbors(TileNeighbors q, int r) {
 			FlagSet flags = q.GetEdgeFlags(r);
 			// Local neighbour changes rebuild the puffs, but unlike ObjectProperty nothing is
 			// marked for sync.

@@ -175,7 +175,7 @@ namespace Gameplay
 			base.OnActionUpdated(q, r, s);
 		}
 
-		public void SetCells(TileNeighbors q, int r) {
+		public void UpdateNeighbors(TileNeighbors q, int r) {
 			FlagSet flags = q.GetEdgeFlags(r);
 			// Refreshes the edge puffs and sends the flags only when they change.
 			if (!this.neighborFlags.Equals(flags)) {
@@ -566,7 +566,7 @@ namespace Gameplay
 
 			internal void SetNeighbors(Context q, FlagSet r) {
 				ObjectProperty property = (ObjectProperty)q;
-				// Same change test as SetCells, but it does not send again, which avoids
+				// Same change test as UpdateNeighbors, but it does not send again, which avoids
 				// echoing back.
 				if (!property.neighborFlags.Equals(r)) {
 					property.neighborFlags = r;
