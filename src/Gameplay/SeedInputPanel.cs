@@ -78,8 +78,8 @@ namespace Gameplay
 
 		public void SetCurrentSeed(Contracts.Kind seed)
 		{
-			textBox.SetText(seed, false);
-			InputLabel.SetText(seed, false);
+			textBox.SetKind(seed, false);
+			InputLabel.SetKind(seed, false);
 		}
 
 		public override void SetEnabled(bool enabled)
