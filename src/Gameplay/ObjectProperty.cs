@@ -34,9 +34,9 @@ namespace Gameplay
 			q.PushAll(this.mineLevelSender, this.neighborSender, this.PositionXMotion, this.PositionYMotion, this.VelocityXMotion, this.VelocityYMotion, this.StateMotion, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
 		}
 
-		[SpecialName]
-		protected override bool IsAnchored() {
-			return true;
+		// Drawn from its slice of the shared vertex buffer (AppendVertices, CaptureVertices).
+		protected override bool UsesVertexBuffer {
+			get { return true; }
 		}
 
 		public bool IsEnabled() {
