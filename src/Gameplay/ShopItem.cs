@@ -89,16 +89,15 @@ namespace Gameplay
             }
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsDraggable()
+        // Drawn in the zoomed station view (where the shop is), not in the normal view.
+        public override bool IsMovable
         {
-            return true;
+            get { return true; }
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsFixed()
+        public override bool IsSolid
         {
-            return false;
+            get { return false; }
         }
 
         public override void Initialize()
@@ -145,10 +144,9 @@ namespace Gameplay
             }
         }
 
-        [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsSelectable()
+        public override bool Selectable
         {
-            return true;
+            get { return true; }
         }
 
         public override Components.SceneObject FindSelectableRoot()
