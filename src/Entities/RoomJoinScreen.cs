@@ -157,7 +157,7 @@ namespace Entities {
                 TrackMap map = _session.FindEntity<TrackMap>();
                 // The replicator is reset once, on the host, as soon as map parts exist; after
                 // that, local players are marked as loaded.
-                if (_session != null && map != null && map.GetMapParts().Count() > 0) {
+                if (_session != null && map != null && map.GetMapParts().GetCount() > 0) {
                     if (GameApp.GetActiveHost().GetIsConnected() && !_replicatorReset) {
                         _session.GetSystem<NetworkReplicator>().ResetState();
                         _replicatorReset = true;
@@ -223,7 +223,7 @@ namespace Entities {
                 GameContext.GetCurrent().GetUserSession().StopAllSounds();
                 GameContext.GetCurrent().GetViewManager().ResetObjects();
                 GameContext.GetCurrent().SetJoinPolicy(Difficulty.Open);
-                Context.Frozen();
+                Context.ResetIdCounters();
 
                 if (_session == null) {
                     BatchBuilder builder = new BatchBuilder().Add(new NetworkReplicator(new EntityCreator(), ChannelKind.Option3, ChannelKind.Option4, ChannelKind.Option5)).Add(new PhysicsSystem()).Add(new ConnectionResolver()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).Add(new ReplayRecorder(new EntityCreator())).Add(new SaveManager());
