@@ -55,14 +55,14 @@ namespace Entities
                 added = true;
                 q.Input.BlockedNames.Get(q.Input).Add(pair);
                 q.Input.BlockedNames.ClearFor(this);
-                ClientIdentity identity = GameApp.GetActiveScreen().Find(GameApp.GetActiveHost().C());
+                ClientIdentity identity = GameApp.GetActiveScreen().Find(GameApp.GetActiveHost().GetLocalUserId());
                 if (identity == null)
                 {
                     return;
                 }
                 matcher.targetName = identity.RawId;
                 bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
-                int playerCount = GameApp.GetActiveScreen().K().aZQ;
+                int playerCount = GameApp.GetActiveHost().GetLobbySettings().PlayerCount;
                 int votes = Enumerable.Count<Pair<string, string>>(q.Input.BlockedNames.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
                 {
@@ -70,7 +70,7 @@ namespace Entities
                     {
                         Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
-                        GameApp.GetActiveHost().GetTimeoutSeconds()(blocked);
+                        GameApp.GetActiveHost().SetBlocked(blocked);
                         handled = true;
                     }
                 }
