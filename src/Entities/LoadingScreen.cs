@@ -190,7 +190,7 @@ namespace Entities
             base.Initialize();
             // Frame timing is unlocked while loading so updates run as fast as possible; Unload
             // restores both settings.
-            GameContext.GetCurrent().GetUserSession().aWU = true;
+            GameContext.GetCurrent().GetUserSession().isDisabled = true;
             GameContext.GetCurrent().Game.IsFixedTimeStep = false;
             this.UpdateFrame();
             this.replay.isSuspended = true;
@@ -200,7 +200,7 @@ namespace Entities
         public override void Unload()
         {
             base.Unload();
-            GameContext.GetCurrent().GetUserSession().aWU = false;
+            GameContext.GetCurrent().GetUserSession().isDisabled = false;
             GameContext.GetCurrent().Game.IsFixedTimeStep = true;
             this.replay.isSuspended = false;
         }

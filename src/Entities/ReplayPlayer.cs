@@ -352,7 +352,7 @@ namespace Entities
                     target = Contracts.BiomeExtensions.NextBiome(((Components.SceneObject)train.GetTender()).GetLayer());
                 }
             }
-            Protocols.GameContext.GetCurrent().GetUserSession().IsFastForwarding = true;
+            Protocols.GameContext.GetCurrent().GetUserSession().isDisabled = true;
             playbackSpeed = 50;
             // Each step is 16 ms, which is 800 ms of recording at 50x.
             GameTime step = replayTime = new GameTime(TimeSpan.FromMilliseconds(0), TimeSpan.FromMilliseconds(16));
