@@ -154,7 +154,7 @@ namespace Entities
         private void QuitGame()
         {
             ScreenManager.ClearScreens();
-            GameContext.GetCurrent().Quit();
+            GameContext.GetCurrent().Game.Exit();
         }
     }
 }
