@@ -175,7 +175,7 @@ namespace Entities {
 					GameApp.TickScreen();
 				}
 				count++;
-				entity.SetRecursing(false);
+				entity.SetRemote(false);
 				entity.SetDirty(false);
 				int playerIndex = GameApp.GetActiveScreen().GetLocalPlayerIndex();
 				entity.Slots.ClearFor(entity);
