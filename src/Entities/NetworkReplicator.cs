@@ -246,14 +246,14 @@ namespace Entities
             // claim.
             if (!entity.IsRemote() && entity.IsNetworked && GetClient().GetTimeoutSeconds() >= 0)
             {
-                if (!entity.Ownership.IsOwned(entity))
+                if (!entity.Slots.IsSet(entity))
                 {
                     if (!entity.IsInitialized)
                     {
                         entity.Initialize();
                     }
 
-                    entity.Ownership.Claim(GetClient().GetTimeoutSeconds(), entity);
+                    entity.Slots.Set(GetClient().GetTimeoutSeconds(), entity);
                 }
             }
 
