@@ -389,11 +389,11 @@ namespace Gameplay
       }
       
       /// <summary>
-      /// Only a free creature with no parent can be pushed; carried ones follow their parent.
+      /// Only a local (not remote) creature with no parent can be pushed; carried ones follow their parent.
       /// </summary>
       public override void Move(Vector3 q)
       {
-         if (this.Parent == null && ((Context)this).IsFree)
+         if (this.Parent == null && !((Context)this).IsRemote())
          {
             this.position += q;
             this.InvalidateMatrix();
@@ -476,7 +476,7 @@ namespace Gameplay
          {
             this.CurrentTile = q.Input.GetSelectionInfo(this.WorldPosition);
          }
-         if (!((Context)this).IsFree && this.Parent == null)
+         if (((Context)this).IsRemote() && this.Parent == null)
          {
             if (!this.heldThisFrame)
             {
