@@ -324,8 +324,8 @@ namespace Gameplay
 					{
 						int cellX = tile.X + dx;
 						int cellY = tile.Y + dy;
-						// Only cells whose DCY is above zero get a sprite.
-						if (map.GetTileAtCell(cellX, cellY).DCY > 0f)
+						// Only cells with layers (Height above zero) get a sprite.
+						if (map.GetTileAtCell(cellX, cellY).Height > 0f)
 						{
 							AddChild(new EffectSprite(new GridPoint2(cellX, cellY), false));
 						}
