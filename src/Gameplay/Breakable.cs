@@ -70,7 +70,7 @@ namespace Gameplay
 		{
 			if (GetShield() != null)
 			{
-				GetShield().Mass(value);
+				GetShield().SetStrength(value);
 			}
 		}
 
