@@ -89,7 +89,7 @@ namespace Components
 
 		protected override void UpdateMusic(UpdateContext q)
 		{
-			float num = GameContext.GetCurrent().GetViewManager().Camera().GetTargetX();
+			float num = GameContext.GetCurrent().GetViewManager().Camera.GetTargetX();
 			Vector3 position = new Vector3(num, q.Input.GetHeightAt(num) / 2f, 0f);
 			this.Map.GetTileAt(TrackMap.ToTile(position));
 			// Requests the tutorial theme on the first five updates and whenever the queued theme

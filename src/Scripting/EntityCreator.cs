@@ -152,7 +152,7 @@ namespace Scripting
 			// Returns the view manager's existing camera rather than a new one, so every creation
 			// of this id yields the same shared instance. This throws if there is no current view
 			// manager.
-			Register(48, typeof(CameraBase), () => GameContext.GetCurrent().GetViewManager().Camera());
+			Register(48, typeof(CameraBase), () => GameContext.GetCurrent().GetViewManager().Camera);
 			// When a view manager exists, the shared camera is reset and returned instead of a new
 			// one being built; only when there is no view manager does a standalone camera get
 			// made.
@@ -160,8 +160,8 @@ namespace Scripting
 			{
 				if (GameContext.GetCurrent().GetViewManager() != null)
 				{
-					GameContext.GetCurrent().GetViewManager().Camera().Reset();
-					return GameContext.GetCurrent().GetViewManager().Camera();
+					GameContext.GetCurrent().GetViewManager().Camera.Reset();
+					return GameContext.GetCurrent().GetViewManager().Camera;
 				}
 				return new OrthographicCamera(null);
 			});
