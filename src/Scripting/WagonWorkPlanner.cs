@@ -921,7 +921,7 @@ namespace Scripting {
             // Manual mode never looks for a controlled worker, so it always takes the planning
             // branch below.
             Gameplay.Worker controlled = this.IsAutoMode ? this.FindControlledWorker(layout.routeMap) : null;
-            if (controlled == null || controlled.GetInteractionMenu().ar() != null) {
+            if (controlled == null || controlled.GetInteractionMenu().FinishedLine() != null) {
                 TrackPlanContext plan = new TrackPlanContext();
                 plan.layout = layout;
                 Vector3 lastPosition = trackChain.Last().WorldPosition;
@@ -936,7 +936,7 @@ namespace Scripting {
                         this.pingLine.AddNode(null, new Vector2(tile.X + 0.5f, tile.Y + 0.5f));
                     }
                     replan = true;
-                } else if (this.IsAutoMode && (controlled == null || this.pingLine == controlled.GetInteractionMenu().ar()) && this.pingRouteTiles.Count > 0) {
+                } else if (this.IsAutoMode && (controlled == null || this.pingLine == controlled.GetInteractionMenu().FinishedLine()) && this.pingRouteTiles.Count > 0) {
                     // The cached route stays valid only while its leading tiles still hold the
                     // same chain of track. The loop follows NeighbourAtEnd and expects each piece
                     // on the next route tile. The first mismatch, or a first tile with no track,
@@ -959,7 +959,7 @@ namespace Scripting {
                     // The controlled worker's own line replaces ours and is always replanned. That
                     // covers auto mode with a line that differs, or with no route tiles yet.
                     replan = true;
-                    this.pingLine = controlled.GetInteractionMenu().ar();
+                    this.pingLine = controlled.GetInteractionMenu().FinishedLine();
                 }
                 plan.lastObject = trackChain.Last();
                 plan.expandNeighbors = true;
@@ -1418,7 +1418,7 @@ namespace Scripting {
         /// </summary>
         private bool ShouldShowPlan(Statistics.UpdateContext context) {
             Gameplay.Worker worker = this.FindControlledWorker(context.Input);
-            return worker?.emoteEffect != null || (worker?.GetInteractionMenu().aR() ?? false);
+            return worker?.emoteEffect != null || (worker?.GetInteractionMenu().HasDraft() ?? false);
         }
 
         public void RenderHighlights(Interop2.FrameContext context) {

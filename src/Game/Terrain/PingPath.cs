@@ -85,7 +85,7 @@ namespace Game.Terrain
 		protected bool ShouldStayVisible(UpdateContext context)
 		{
 			Worker worker = this.FindWorkerOnTrack(context.Input);
-			return worker != null && worker.emoteEffect != null || (worker != null && worker.GetInteractionMenu().aR() != null && worker.GetInteractionMenu().aR().Value);
+			return worker != null && worker.emoteEffect != null || (worker != null && worker.GetInteractionMenu().HasDraft());
 		}
 
 		public void Apply(UpdateContext context)
