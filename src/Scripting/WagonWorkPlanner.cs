@@ -1413,8 +1413,8 @@ namespace Scripting {
         }
 
         /// <summary>
-        /// The plan overlay shows while the controlled worker has an emote effect or an open menu
-        /// (aR()). With no such worker it is hidden.
+        /// The plan overlay shows while the controlled worker has an emote effect or a ping draft
+        /// (HasDraft()). With no such worker it is hidden.
         /// </summary>
         private bool ShouldShowPlan(Statistics.UpdateContext context) {
             Gameplay.Worker worker = this.FindControlledWorker(context.Input);
