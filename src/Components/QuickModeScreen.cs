@@ -821,7 +821,7 @@ namespace Components
 				float speed = 0.065f;
 				// Before connection, the crawl speed grows with the number of controllers. Counts
 				// outside 1 to 4 keep the 0.065 default.
-				switch (q.Input.GetControllers().Count)
+				switch (q.Input.GetUnits().Count)
 				{
 					case 1:
 						speed = 0.05f;
@@ -836,7 +836,7 @@ namespace Components
 						speed = 0.12f;
 						break;
 				}
-				activePiece.SetPowerClass(q.Input.GetControllers().Count);
+				activePiece.SetPowerClass(q.Input.GetUnits().Count);
 				activePiece.SetSpeedLimit(speed);
 			}
 		}

@@ -850,8 +850,8 @@ namespace Components
 				UpdateRunning(context);
 				break;
 			}
-			Board3.SetPowerClass(context.Input.GetWorkers().Count);
-			float targetSpeed = ComputeSpeed(context.Input.GetWorkers().Count, Board3.GetTender().GetLevel());
+			Board3.SetPowerClass(context.Input.GetUnits().Count);
+			float targetSpeed = ComputeSpeed(context.Input.GetUnits().Count, Board3.GetTender().GetLevel());
 			// The speed limit moves toward the target by 0.0015 per frame while the gap exceeds
 			// 0.1, and snaps to the target once within 0.1; e.g. a gap of 0.4 takes 200 frames to
 			// drop below 0.1 before the snap.
@@ -1390,9 +1390,9 @@ namespace Components
 			// frame's clock.
 			remainingTime = RoundClock.Remaining;
 			RefreshWagons();
-			for (int i = 0; i < context.Input.GetWorkers().Count; i++)
+			for (int i = 0; i < context.Input.GetUnits().Count; i++)
 			{
-				Worker worker = context.Input.GetWorkers()[i];
+				Worker worker = context.Input.GetUnits()[i];
 				if (worker != null)
 				{
 					worker.speedMultiplier = SpeedMultiplier;
