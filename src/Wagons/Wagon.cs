@@ -256,7 +256,7 @@ namespace Wagons
 					(title as TextLabel).FontScale = 3f;
 				} else {
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
-						this.GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
+						((SceneObject)this).GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
 					}), false);
 					(title as RichText).Scale (3f);
 				}
@@ -278,7 +278,7 @@ namespace Wagons
 					if (!this.infoDialogOpen && this.infoPopup != null && this.infoPopup.IsShown () && GameContext.GetCurrent ().GetWorldState ().WasPressedBy (ControllerState.Button.SecondaryAction, true, input)) {
 						// The controller that pressed the button owns the dialog. When none is
 						// passed in, it is looked up by the same button.
-						Controller activeInput = input ?? GameContext.GetCurrent ().GetWorldState ().FindController (ControllerState.Button.SecondaryAction, true);
+						Controller activeInput = input ?? GameContext.GetCurrent ().GetWorldState ().FindPressed (ControllerState.Button.SecondaryAction, true);
 						this.infoDialogOpen = true;
 						this.infoPopup.BeginFadeOut ();
 						// Each line of the extended description is paired with the model's upgrade
@@ -336,7 +336,7 @@ namespace Wagons
 							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithItem (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithChildren (items);
-						ScalableNode picture = new ScalableNode (this.GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
+						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
 						StackPanel body = (StackPanel)content
 							.WithStyle (picture, null, null, null, null, null, null, new GameEngine.Align? (GameEngine.Align.CenterV | GameEngine.Align.CenterH), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None))
 							.WithStyle (new Profiles.Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);
@@ -474,7 +474,7 @@ namespace Wagons
 				}
 			});
 			this.Observers = LqFactory.Create<byte> (Priority.High, owner => (byte)((Wagon)owner).Thrust (), (owner, value) => ((Wagon)owner).SetWagonType ((ItemKind)value));
-			this.AttachedTracks = NetSerializers.CreateSender<WagonBase> (Priority.Medium, owner => ((Wagon)owner).GetLayer (), (owner, value) => ((Wagon)owner).SetTrain (value), ((Context)this).Resolve);
+			this.AttachedTracks = NetSerializers.CreateSender<WagonBase> (Priority.Medium, owner => ((Wagon)owner).GetLayer (), (owner, value) => ((Wagon)owner).SetTrain (value), ((Context)this).FindById);
 			// Changing the step or the level rebuilds the panel, because both the index and the
 			// upgrade text depend on them.
 			this.IntegerValues = LqFactory.Create<int> (Priority.High, owner => ((Wagon)owner).upgradeStep, (owner, value) => {
