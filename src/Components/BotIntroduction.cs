@@ -130,7 +130,7 @@ namespace Components {
             }
         }
 
-        public override void Attach(UpdateContext context) {
+        public override void Apply(UpdateContext context) {
             // Nothing runs while another tutorial step is active, while this one is inactive, or
             // once the game reports it is ready.
             if (_blockingStep != null && _blockingStep.IsActive || !IsActive || GameContext.GetCurrent().GetIsReady()) {
@@ -148,7 +148,7 @@ namespace Components {
                 case 2: {
                         // This is called every frame while hintIndex is 2.
                         _bot.ShowMessage("Warning", 5f);
-                        base.Attach(context);
+                        base.Apply(context);
                     }
                     break;
                 case 3: {

@@ -49,7 +49,7 @@ namespace Components
             buffer.PushAll(positionSensor, speedSensor, targetSender, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
 
-        public Layer Layer => Layer.Front;
+        public Layer Layer() => Scripting.Layer.Front;
 
         public bool IsActive => true;
 

@@ -49,7 +49,7 @@ namespace Effects
             this.flashTimer.Start();
         }
 
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             Blueprint blueprint = GameContext.GetCurrent().GetViewManager().ObjectRenderer;
             if (blueprint != null)

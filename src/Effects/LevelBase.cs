@@ -634,7 +634,7 @@ namespace Effects
         {
         }
 
-        public void Attach(UpdateContext context)
+        public void Apply(UpdateContext context)
         {
             // Game logic runs only on the host. OnFrame runs on every peer.
             if (this.IsHost)

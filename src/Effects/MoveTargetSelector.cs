@@ -49,8 +49,8 @@ namespace Effects {
 
         #region methods
 
-        public Layer Layer {
-            get { return Layer.Front; }
+        public Layer Layer() {
+            return Scripting.Layer.Front;
         }
 
         /// <summary>

@@ -68,7 +68,7 @@ namespace Effects
 			}
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			// The throw sound plays once, on the first update.
 			if (!hasPlayedSound)

@@ -1280,7 +1280,7 @@ namespace Effects
             return this.tracks.PeekLast();
         }
 
-        public void Attach(UpdateContext q)
+        public void Apply(UpdateContext q)
         {
             // Queued senders are flushed before any physics step, so changes recorded since the
             // last frame go out first.

@@ -71,7 +71,7 @@ namespace Effects {
       stepVisual = LqFactory.Create<List<Vector3>>(Priority.Medium, owner => ((TutorialStep)owner).stepPositions, (owner, value) => ((TutorialStep)owner).stepPositions = value);
     }
 
-    public virtual void Attach(Statistics.UpdateContext context) {
+    public virtual void Apply(Statistics.UpdateContext context) {
       if(!IsActive || GameContext.GetCurrent().GetIsReady()) {
         return;
       } else if(IsComplete(context)) {
@@ -98,16 +98,12 @@ namespace Effects {
       }
     }
 
-    public Layer Layer {
-      get {
-				return Layer.Back;
-      }
+    public Layer Layer() {
+				return Scripting.Layer.Back;
     }
 
-    public int Scale {
-      get {
+    public int Scale() {
         return 0;
-      }
     }
 
     public void Resize(Statistics.UpdateContext context) {

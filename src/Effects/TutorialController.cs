@@ -287,7 +287,7 @@ namespace Effects
         /// Per-frame driver for the tutorial state machine. Nothing runs until the map reports at
         /// least two parts.
         /// </summary>
-        public void Attach(Statistics.UpdateContext q)
+        public void Apply(Statistics.UpdateContext q)
         {
             Microsoft.Xna.Framework.GameTime gameTime = q.Time;
             if (trackMap.GetMapParts().GetCount() < 2)

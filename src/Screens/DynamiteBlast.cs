@@ -103,7 +103,7 @@ namespace Screens
             this.flightTimer.Start();
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
         }
 

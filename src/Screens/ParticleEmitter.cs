@@ -114,7 +114,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		writer.Write(settings.Id);
 	}
 
-	public void Attach(UpdateContext context)
+	public void Apply(UpdateContext context)
 	{
 	}
 

@@ -134,7 +134,7 @@ namespace Screens
       return firstHint.GetWorkersInside(q.Input.GetUnits(), IsLocalWorker).Count > 0;
     }
 
-    public virtual void Attach(Statistics.UpdateContext q)
+    public virtual void Apply(Statistics.UpdateContext q)
     {
       // With more than four workers both stands are hidden and the countdown is left untouched, so
       // no game can start from here.

@@ -582,7 +582,7 @@ namespace Screens
 			this.RecountSpent();
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			foreach (ShopItem item in this.pieces)
 			{

@@ -292,7 +292,7 @@ namespace Screens
         {
         }
 
-        public void Attach(Statistics.UpdateContext context)
+        public void Apply(Statistics.UpdateContext context)
         {
             if (context.Input.Tracks.Count != 0)
             {

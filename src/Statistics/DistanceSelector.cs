@@ -31,11 +31,11 @@ namespace Statistics
             return (items.Count > 0 && Protocols.GameContext.GetCurrent().GetViewManager().Alpha > 0f);
         }
 
-        public override void Attach(UpdateContext context)
+        public override void Apply(UpdateContext context)
         {
             if (this.ApplyAnimations())
             {
-                base.Attach(context);
+                base.Apply(context);
             }
             // The list is rebuilt whenever the player count changes, including the first update.
             if (context.Input.GetPlayers().Count != this.playerCount)

@@ -18,12 +18,9 @@ namespace Wagons
 	/// </summary>
 	public class FlamingoBot : Locomotive, IMovement, IUpdatable
 	{
-		public Layer Layer
+		public Layer Layer()
 		{
-			get
-			{
-				return Layer.Front;
-			}
+			return Scripting.Layer.Front;
 		}
 
 		public override void Initialize()
@@ -132,7 +129,7 @@ namespace Wagons
 			}
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			if (stopped)
 			{

@@ -408,7 +408,7 @@ namespace Wagons
       {
       }
 
-      public void Attach(UpdateContext q)
+      public void Apply(UpdateContext q)
       {
         // This uses semi-implicit Euler integration: the velocity is updated first, and then the
         // position moves with the new velocity.

@@ -132,7 +132,7 @@ namespace Wagons2
 			}
 		}
 
-		public void Attach(UpdateContext context)
+		public void Apply(UpdateContext context)
 		{
 			if (definition == null)
 			{
