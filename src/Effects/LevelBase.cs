@@ -441,7 +441,7 @@ namespace Effects
         public virtual bool StartGame(EntityManager entities, int seed, bool live)
         {
             MessagePump.Paused = false;
-            GameContext.GetCurrent().GetViewManager().GetWeather().Reset(this.GetModeSetting(), true);
+            GameContext.GetCurrent().GetViewManager().ObjectRenderer.Load(this.GetModeSetting(), true);
             this.SetStartTicks(DateTime.Now.Ticks);
             this.TimeStore.Remove(this);
             this.SetIsLive(live);
@@ -598,7 +598,7 @@ namespace Effects
                     }
                     else
                     {
-                        switch (context.Input.Tracks[0].GetCurrentBiome())
+                        switch (context.Input.Tracks[0].GetTrainClass())
                         {
                             case Kind.Option1:
                                 statisticsType = StatisticsType.TimeInGrass;
@@ -657,7 +657,7 @@ namespace Effects
 
         protected virtual void UpdateMusic(UpdateContext context)
         {
-            float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetScrollX();
+            float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
             Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
             if (GameContext.GetCurrent().GetViewManager().IsInShop(focus))
@@ -666,7 +666,7 @@ namespace Effects
             }
             else if (context.Input.Tracks.Count > 0)
             {
-                switch (context.Input.Tracks[0].GetCurrentBiome())
+                switch (context.Input.Tracks[0].GetTrainClass())
                 {
                     case Kind.Option1:
                         theme = MusicTheme.InGame;
@@ -782,7 +782,7 @@ namespace Effects
                         break;
                 }
             }
-            Choice weather = GameContext.GetCurrent().GetViewManager().GetWeather().GetState();
+            Choice weather = GameContext.GetCurrent().GetViewManager().ObjectRenderer.GetState();
             Binding sky = Binding.Option0;
             // The weather timer is 22 s long. On expiry it asks for the sky value Option1 and
             // stops the precipitation sound.
@@ -832,7 +832,7 @@ namespace Effects
             }
             // At night, a sky request with no change or with Option1 becomes Option4, unless the
             // sky is already Option4.
-            if (!GameContext.GetCurrent().GetViewManager().GetWeather().IsDaytime())
+            if (!GameContext.GetCurrent().GetViewManager().ObjectRenderer.IsDaytime())
             {
                 if (this.CurrentSky != Binding.Option4)
                 {
@@ -844,7 +844,7 @@ namespace Effects
             }
             // At daybreak, while the sky is still Option4, those same requests switch it to
             // Option1.
-            if (GameContext.GetCurrent().GetViewManager().GetWeather().IsDaytime())
+            if (GameContext.GetCurrent().GetViewManager().ObjectRenderer.IsDaytime())
             {
                 if (this.CurrentSky == Binding.Option4)
                 {
@@ -915,14 +915,14 @@ namespace Effects
                 this.progress = this.GetBaseValue();
                 this.ValueStore.Remove(this);
             }
-            // With chat enabled, the synced clock time is added to the camera scroll speed.
+            // With chat enabled, the synced clock time is added to the camera's x position.
             if (GameContext.GetCurrent().GetEnableChat())
             {
-                GameContext.GetCurrent().GetViewManager().Camera.SetScrollSpeed(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
             }
             else
             {
-                GameContext.GetCurrent().GetViewManager().Camera.SetScrollSpeed(this.GetBaseValue());
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue());
             }
         }
 
@@ -1161,7 +1161,7 @@ namespace Effects
             ObjectLookup.ForEach<Train, float>(context.Input.Tracks, (train, scale) => train.GetTender()?.SetScale(scale), fraction);
             if (context.Input.Tracks.Count > 0)
             {
-                GameContext.GetCurrent().GetViewManager().AmbientTint = BiomeExtensions.GetTint(context.Input.Tracks[0].GetCurrentBiome());
+                GameContext.GetCurrent().GetViewManager().AmbientTint = BiomeExtensions.GetTint(context.Input.Tracks[0].GetTrainClass());
             }
         }
 

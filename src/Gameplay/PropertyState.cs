@@ -124,7 +124,7 @@ namespace Gameplay
 			ChopChannel.Remove(this);
 		}
 
-		public SceneObject GetHeldItem()
+		public SceneObject GetParent()
 		{
 			if (this.Children.Count <= 0)
 			{
@@ -195,7 +195,7 @@ namespace Gameplay
 		protected override void OnActionUpdated(UpdateContext q, Worker r, SceneObject s)
 		{
 			float num;
-			switch (q.Input.TrackLocator(r.WorldPosition, r).GetBiome())
+			switch (q.Input.TrackLocator(r.WorldPosition, r).GetTrainClass())
 			{
 				case Kind.Option2:
 					num = 0.53f;
@@ -308,7 +308,7 @@ namespace Gameplay
 				IStatisticsRecorder recorder = this.Parent as IStatisticsRecorder;
 				if (recorder != null)
 				{
-					recorder.Detach(null);
+					recorder.Record(null);
 				}
 				SceneObject wood = new MaterialBlock(MaterialBlock.MaterialKind.Wood, this.woodType);
 				wood.Parent = this.Parent;
@@ -328,7 +328,7 @@ namespace Gameplay
 
 		public override SceneObject FindSelectable()
 		{
-			SceneObject item = this.GetHeldItem();
+			SceneObject item = this.GetParent();
 			if (item == null)
 			{
 				return null;
@@ -338,7 +338,7 @@ namespace Gameplay
 
 		public override SceneObject ResolveLink(SceneObject q, bool r)
 		{
-			SceneObject item = this.GetHeldItem();
+			SceneObject item = this.GetParent();
 			if (item != null)
 			{
 				SceneObject result = item.ResolveLink(q, r);
@@ -357,7 +357,7 @@ namespace Gameplay
 
 		public override SceneObject FindSelectableRoot()
 		{
-			SceneObject item = this.GetHeldItem();
+			SceneObject item = this.GetParent();
 			if (item != null)
 			{
 				SceneObject result = item.FindSelectableRoot();

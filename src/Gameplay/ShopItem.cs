@@ -107,11 +107,11 @@ namespace Gameplay
             OwnerSync = Statistics.NetSerializers.CreateSender<Entities.WorldObject>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).owner, delegate (Scripting.Context context, Entities.WorldObject value)
             {
                 ((ShopItem)context).owner = value;
-            }, base.d);
+            }, base.FindById);
             SlotSync = Statistics.NetSerializers.CreateSender<Screens.StandScreen>(Callbacks.Priority.High, (Scripting.Context context) => ((ShopItem)context).Slot, delegate (Scripting.Context context, Screens.StandScreen value)
             {
                 ((ShopItem)context).Slot = value;
-            }, base.d);
+            }, base.FindById);
             // The received value goes through SetQuantity, which then marks the field for sending
             // again.
             QuantitySync = Callbacks.LqFactory.Create<byte>(Callbacks.Priority.High, (Scripting.Context context) => (byte)((ShopItem)context).Drag(), delegate (Scripting.Context context, byte value)
@@ -209,7 +209,7 @@ namespace Gameplay
             return 9;
         }
 
-        public void PlayHoverAnimation(Interop2.FrameContext frame)
+        public void PlayOpenAnimation(Interop2.FrameContext frame)
         {
             if (!GetLayer())
             {
@@ -217,7 +217,7 @@ namespace Gameplay
             }
         }
 
-        public void PlayIdleAnimation(Interop2.FrameContext frame)
+        public void PlayCloseAnimation(Interop2.FrameContext frame)
         {
             if (!GetLayer())
             {
