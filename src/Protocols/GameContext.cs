@@ -658,11 +658,16 @@ namespace Protocols
 
         /// <summary>
         /// Only the scheme and port change; the host stays the same. The choice follows the static
-        /// UseHttps flag each time this is called.
+        /// UseHttps flag each time this is called. The GAME_SERVER_URL setting, when set, comes first.
         /// </summary>
         [SpecialName]
         public static string ServerUrl()
         {
+            string configured = Environment.GetEnvironmentVariable("GAME_SERVER_URL");
+            if (!string.IsNullOrEmpty(configured))
+            {
+                return configured.TrimEnd('/');
+            }
             if (UseHttps)
             {
                 return "https://game-server.example:8443";
