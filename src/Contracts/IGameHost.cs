@@ -67,7 +67,7 @@ namespace Contracts
     /// </summary>
     object Serialize(System.Array values);
 
-    float Opacity();
+    float NextAngle();
 
     float Speed();
 

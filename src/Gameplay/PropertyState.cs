@@ -151,7 +151,7 @@ namespace Gameplay
 
 		private void RandomizeRotation()
 		{
-			this.rotation.Z = this.GetPrimaryService().Opacity();
+			this.rotation.Z = this.GetPrimaryService().NextAngle();
 		}
 
 		/// <summary>

@@ -21,7 +21,7 @@ namespace Gameplay
 	/// Base of every wagon: a model on the train with a level, a place between its front and
 	/// back neighbours, heat, and the state every wagon shares (on fire, running).
 	/// </summary>
-	public abstract class WagonBase : PhysicsBody, IMovement
+	public abstract partial class WagonBase : PhysicsBody, IMovement
 	{
 		/// <summary>
 		/// Wagons go from level 0 to 2 (model suffixes 1 to 3).

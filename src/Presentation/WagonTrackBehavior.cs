@@ -23,7 +23,7 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (!this.item.IsServiceable(true, false, worker))
+            if (!this.item.TryRelease(true, false, worker))
                 return null;
 
             // Replans once the wagon drifts more than 0.25 units, 0.0625 squared.
@@ -42,7 +42,7 @@ namespace Presentation
             {
                 // Returning itself keeps the worker at the wagon for as long as servicing is
                 // possible.
-                if (this.item.IsServiceable(true, false, worker))
+                if (this.item.TryRelease(true, false, worker))
                 {
                     worker.TryDash();
                     return this;

@@ -140,7 +140,7 @@ namespace Profiles
             return array.GetValue(this.random.NextIntBelow(array.Length));
         }
 
-        public float Opacity()
+        public float NextAngle()
         {
             // Scales a unit random value to a full turn, giving an angle from 0 up to 2π radians.
             return 2f * (float)this.random.NextDouble() * 3.1415927f;

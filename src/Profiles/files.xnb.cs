@@ -775,7 +775,7 @@ namespace Profiles
 			return array.GetValue(this.random.NextIntBelow(array.Length));
 		}
 
-		public float Opacity()
+		public float NextAngle()
 		{
 			// Returns a uniform angle in [0, 2π).
 			return 2f * (float)this.random.NextDouble() * 3.1415927f;

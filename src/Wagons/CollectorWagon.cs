@@ -168,7 +168,7 @@ namespace Wagons
         public CollectorWagon()
             : base("CollectorWagon_1", 1.6f, 0.75f, Switch.On)
         {
-            this.labelAnchor = new Vector3(0f, 0f, this.wagonLength);
+            this.labelAnchor = new Vector3(0f, 0f, this.GetLength());
             this.loadTimer = new Countdown(this.loadDuration, Priority.High, null, false);
             // The constructor uses the level and upgrades at construction time; the interval is
             // recomputed on every later restart.

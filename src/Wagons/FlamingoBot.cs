@@ -90,7 +90,7 @@ namespace Wagons
 			random = new Loader();
 			renderState = ((SceneObject) this).GetPrimaryService().LoadModel("Flamingo_1");
 			Hidden = true;
-			rotation.Z = ((SceneObject) this).GetPrimaryService().F();
+			rotation.Z = ((SceneObject) this).GetPrimaryService().NextAngle();
 			InvalidateMatrix();
 			// The stand time is uniform in [min, max]. Both are currently 3, so every wait is 3
 			// seconds.

@@ -17,11 +17,11 @@ namespace Wagons
 
         public override void Reset() {
             base.Reset();
-            this.capacity = 10;
+            this.MaxLevel = 10;
         }
 
         public override bool CanInteractWith(Worker q, SceneObject r) {
-            if (r is Passenger && this.GetLevel() < this.capacity) {
+            if (r is Passenger && this.GetLevel() < this.MaxLevel) {
                 return true;
             }
 
@@ -33,7 +33,7 @@ namespace Wagons
         /// ActionController that moves it into the wagon.
         /// </summary>
         public override bool TryLink(SceneObject q, bool r) {
-            if (q is Passenger && this.GetLevel() < this.capacity) {
+            if (q is Passenger && this.GetLevel() < this.MaxLevel) {
                 if (!r) {
                     this.AddChild((Context)new ActionController(q as Passenger, this));
                     q.Parent = (IMovable)null;

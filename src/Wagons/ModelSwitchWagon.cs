@@ -27,6 +27,7 @@ namespace Wagons
 		/// </summary>
 		public void SetKind(ItemKind kind)
 		{
+			this.kind = kind;
 			switch (kind)
 			{
 				case ItemKind.Crafting:
@@ -54,12 +55,22 @@ namespace Wagons
 					renderState = new SeedWagon().RenderState;
 					break;
 
-				case ItemKind.Standard:
+				case ItemKind.Wagon:
 				default:
 					renderState = null;
 					break;
 			}
 		}
+
+		/// <summary>
+		/// The kind whose model the preview shows.
+		/// </summary>
+		public override ItemKind GetKind()
+		{
+			return kind;
+		}
+
+		private ItemKind kind;
 
 		public override void Remove(FrameContext state)
 		{

@@ -118,7 +118,7 @@ namespace Wagons2
         public Bandit(Contracts.Kind kind)
             : base(1.2f, 1f, 0.9f, new Profiles.Shape(0.4f))
         {
-            rotation.Z = ((Components.SceneObject)this).GetPrimaryService().F();
+            rotation.Z = ((Components.SceneObject)this).GetPrimaryService().NextAngle();
             // Patrol is only queued here; Attach enters it after the start delay, once the update
             // context exists.
             pendingState = BanditState.Patrol;

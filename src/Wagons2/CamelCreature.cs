@@ -81,7 +81,7 @@ namespace Wagons2
 			homeKind = kind;
 			// Wander is queued and applied on the first update, once a context is available.
 			pendingState = new System.Nullable<CamelCreature.CamelState>(CamelCreature.CamelState.Wander);
-			rotation.Z = ((Components.SceneObject)this).GetPrimaryService().F();
+			rotation.Z = ((Components.SceneObject)this).GetPrimaryService().NextAngle();
 			renderState = ((Components.SceneObject)this).GetPrimaryService().LoadModel("Camel_1");
 			turnRate = 0.017f;
 			speed = 0.35f;

@@ -54,7 +54,7 @@ namespace Wagons2
 
 		public CreepEnemy() : base(0.6f, 1f, 0.9f, new Shape(0.4f))
 		{
-			rotation.Z = ((SceneObject) this).GetPrimaryService().F();
+			rotation.Z = ((SceneObject) this).GetPrimaryService().NextAngle();
 			pendingState = new CreepState?(CreepState.Chase);
 			SetUp();
 			health = 3;

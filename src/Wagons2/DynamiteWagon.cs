@@ -38,7 +38,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
     /// The template name must match the "DynamiteWagonFast_" + level pattern that UpdateSkin loads.
     /// </summary>
     public DynamiteWagon() : base("DynamiteWagonFast_1", 1.6f, 0.75f, Switch.On) {
-		capacity = 20;
+		MaxLevel = 20;
 		labelAnchor = new Microsoft.Xna.Framework.Vector3(0f, 0f, 1.125f);
 		Fuse = new Countdown(DynamiteWagonFastTime, Priority.High, null, false);
 	}
@@ -144,13 +144,13 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 
-	public override void CacheEffect() {
-		base.CacheEffect();
+	public override void Initialize() {
+		base.Initialize();
 		fuseSender = Fuse.Sampler;
 	}
 
-	public override void OnReset() {
-		base.OnReset();
+	public override void Reset() {
+		base.Reset();
 	}
 
     protected override void TickDynamite() {

@@ -176,9 +176,9 @@ namespace Wagons2
             Attach(ironStack);
         }
 
-        public override void OnReset()
+        public override void Reset()
         {
-            base.OnReset();
+            base.Reset();
         }
 
         protected override void TickDynamite()

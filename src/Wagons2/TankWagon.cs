@@ -34,7 +34,7 @@ namespace Wagons2
 
         public float GetMaxSpeed() {
             // At tier 0 this is 30, and 30 more for each tier.
-            return (1 + this.GetTier()) * 30f;
+            return (1 + this.GetLevel()) * 30f;
         }
 
         public float GetSpeedForLevel(int q) {
@@ -42,7 +42,7 @@ namespace Wagons2
         }
 
         public float GetShieldStrength() {
-            return 3f + 1.6f * (float)this.GetTier();
+            return 3f + 1.6f * (float)this.GetLevel();
         }
 
         /// <summary>
@@ -73,7 +73,7 @@ namespace Wagons2
             : base("TankWagon_1", 1.6f, 0.75f, Switch.On)
         {
             this.tankModel = this.GetPrimaryService().LoadModel("TankWagon_1_Tank");
-            this.smokeEmitter.Position(new Vector3(0f, 0f, 0.9f));
+            this.smokeEmitter.Position = new Vector3(0f, 0f, 0.9f);
             this.labelAnchor = new Vector3(0f, 0f, 1.05f);
         }
 
@@ -125,7 +125,7 @@ namespace Wagons2
                 return false;
             }
 
-            return (r is Passenger && this.GetLevel() < this.capacity) || (r is Breakable && (r as Breakable).IsFilled() && base.GetHeat() >= this.refillThreshold && this.canRefill);
+            return (r is Passenger && this.GetLevel() < this.MaxLevel) || (r is Breakable && (r as Breakable).IsFilled() && base.GetHeat() >= this.refillThreshold && this.canRefill);
         }
 
         /// <summary>

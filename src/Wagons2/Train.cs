@@ -115,9 +115,9 @@ namespace Wagons2
             // The steam emitter takes the layer current at construction; ApplyTerrain later
             // updates only the smoke emitter's surface type.
             this.SteamEmitter.surfaceType = this.GetLayer();
-            this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Dormant);
+            this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.None);
             this.SteamEmitter.Scale = new Microsoft.Xna.Framework.Vector3(0.15f, 0.15f, 0.15f);
-            this.smokeEmitter.Scale(new Vector3(0.1f, 0.1f, 0.1f));
+            this.smokeEmitter.Scale = new Vector3(0.1f, 0.1f, 0.1f);
             this.SetLayer(Kind.Option1);
             this.ApplyTerrain();
         }
@@ -133,7 +133,7 @@ namespace Wagons2
         public override void Reset() {
             base.Reset();
             this.ApplyTerrain();
-            this.capacity = 0;
+            this.MaxLevel = 0;
         }
 
         /// <summary>
@@ -169,8 +169,8 @@ namespace Wagons2
             if (this.IsHovered()) {
                 return;
             }
-            this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Dormant);
-            this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Dormant);
+            this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.None);
+            this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.None);
             // Only arms the blast here; it runs on the next Attach tick, where the track map is
             // available.
             this.explosionPending = BiomeExtensions.IsSpecialTerrain(this.GetLayer());
@@ -250,45 +250,45 @@ namespace Wagons2
 
             switch (this.GetLayer()) {
                 case Kind.Option1: {
-                    this.smokeEmitter.Position(this.TypeOneOffset);
+                    this.smokeEmitter.Position = this.TypeOneOffset;
                     return;
                 }
 
                 case Kind.Option2: {
-                    this.smokeEmitter.Position(this.TypeTwoOffset);
+                    this.smokeEmitter.Position = this.TypeTwoOffset;
                     return;
                 }
 
                 case Kind.Option3: {
-                    this.smokeEmitter.Position(this.TypeThreeOffset);
+                    this.smokeEmitter.Position = this.TypeThreeOffset;
                     this.SteamEmitter.Position = this.TypeThreeSideOffset;
                     return;
                 }
 
                 case Kind.Option4: {
-                    this.smokeEmitter.Position(this.TypeFourOffset);
+                    this.smokeEmitter.Position = this.TypeFourOffset;
                     this.SteamEmitter.Position = this.TypeFourSideOffset;
                     return;
                 }
 
                 case Kind.Option5: {
-                    this.smokeEmitter.Position(this.TypeFiveOffset);
+                    this.smokeEmitter.Position = this.TypeFiveOffset;
                     this.SteamEmitter.Position = this.TypeFiveSideOffset;
                     return;
                 }
 
                 case Kind.Option6: {
-                    this.smokeEmitter.Position(this.TypeSixOffset);
+                    this.smokeEmitter.Position = this.TypeSixOffset;
                     return;
                 }
 
                 case Kind.Option7: {
-                    this.smokeEmitter.Position(this.TypeFiveOffset);
+                    this.smokeEmitter.Position = this.TypeFiveOffset;
                     return;
                 }
 
                 case Kind.Option8: {
-                    this.smokeEmitter.Position(this.TypeFiveOffset);
+                    this.smokeEmitter.Position = this.TypeFiveOffset;
                     return;
                 }
 
@@ -371,7 +371,7 @@ namespace Wagons2
                 this.numbersModel.SetProgress(1f - q, true);
                 // The numbers are placed over the smoke emitter (the chimney), offset upward by
                 // the pulse.
-                this.countdownMatrix = Matrix.CreateScale(u) * Matrix.CreateTranslation(this.smokeEmitter.WorldMatrix().Translation + this.countdownOffset);
+                this.countdownMatrix = Matrix.CreateScale(u) * Matrix.CreateTranslation(this.smokeEmitter.WorldMatrix.Translation + this.countdownOffset);
             }
         }
 
@@ -616,8 +616,8 @@ namespace Wagons2
                 return;
             }
 
-            this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Puffing);
-            this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Puffing);
+            this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Puff);
+            this.SteamEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Puff);
             switch (this.GetLayer()) {
                 case Kind.Option1: {
                     this.smokeEmitter.Restart();
@@ -646,7 +646,7 @@ namespace Wagons2
                 }
 
                 case Kind.Option6: {
-                    this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bubbling);
+                    this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bubbles);
                     this.smokeEmitter.Restart();
                     this.SteamEmitter.Stop();
                     return;
@@ -665,7 +665,7 @@ namespace Wagons2
                 }
 
                 case Kind.Option8: {
-                    this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Sparking);
+                    this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Embers);
                     this.smokeEmitter.Restart();
                     this.SteamEmitter.Stop();
                     return;

@@ -39,7 +39,7 @@ namespace Game.Terrain
 
             if (airborne)
             {
-                rotation.Z = GetPrimaryService().F();
+                rotation.Z = GetPrimaryService().NextAngle();
             }
             else
             {

@@ -56,7 +56,7 @@ namespace Game.Terrain
                     // Crate sprites keep their rotation; every other asset gets a rotation from
                     // the primary service.
                     if(renderState.Name != "Crate_1")
-                        rotation.Z = GetPrimaryService().F();
+                        rotation.Z = GetPrimaryService().NextAngle();
                 }
             }
         }
