@@ -62,12 +62,12 @@ namespace Screens
 			return Scripting.Layer.Back;
 		}
 
-		public override Vector3 Position()
+		public override Vector3 Position4()
 		{
 			return base.Position2;
 		}
 
-		public override void SetPosition(Vector3 position)
+		public override void Position(Vector3 position)
 		{
 			base.Position2 = position;
 			this.SetEnabled(false);

@@ -49,8 +49,8 @@ namespace Screens
 			labelBox.SetKind(kind, false);
 		}
 
-		public override Vector3 Position() => base.Position2;
-		public override void SetPosition(Vector3 position)
+		public override Vector3 Position4() => base.Position2;
+		public override void Position(Vector3 position)
 		{
 			base.Position2 = position;
 			arrangeBoxes();

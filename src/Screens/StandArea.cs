@@ -44,7 +44,7 @@ namespace Screens
       return area;
     }
 
-    public override Microsoft.Xna.Framework.Vector3 Position()
+    public override Microsoft.Xna.Framework.Vector3 GetPosition()
     {
       return Position2;
     }
@@ -53,7 +53,7 @@ namespace Screens
     /// The first hint is moved right away, then UpdateSlotsAt places both hints, keeping the second
     /// below the first.
     /// </summary>
-    public override void SetPosition(Microsoft.Xna.Framework.Vector3 q)
+    public override void SetPosition2(Microsoft.Xna.Framework.Vector3 q)
     {
       Position2 = q;
       firstHint.SetPosition(WorldPosition);

@@ -37,12 +37,12 @@ namespace Screens
 			buffer.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
-		public override Vector3 Position()
+		public override Vector3 Position5()
 		{
 			return base.Position2;
 		}
 
-		public override void SetPosition(Vector3 position)
+		public override void Position(Vector3 position)
 		{
 			base.Position2 = position;
 			this.SetEnabled(false);
