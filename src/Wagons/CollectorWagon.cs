@@ -174,7 +174,7 @@ namespace Wagons
             // recomputed on every later restart.
             this.collectTimer = new Countdown(this.CurrentInterval(), Priority.High, null, false);
             this.collectTimer.Restart(this.CurrentInterval());
-            this.slotCount = 2;
+            this.MaxLevel = 2;
             this.repeller = new WagonRepeller(this);
         }
 

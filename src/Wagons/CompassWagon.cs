@@ -85,7 +85,7 @@ namespace Wagons
 		{
 			needleModel = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagon_Needle");
 			symbolsModel = ((SceneObject)this).GetPrimaryService().LoadModel("CompassWagonSymbols");
-			coD = 1;
+			MaxLevel = 1;
 		}
 
 		public override void Attach(UpdateContext q)
@@ -115,7 +115,7 @@ namespace Wagons
 					SetNeedleState(NeedleState.Lost);
 					return;
 				}
-				TrackPiece headTrack = GetTrain().aq();
+				TrackPiece headTrack = GetTrain().GetHeadCar();
 				GridPoint2 ab = TrackMap.ToTile(headTrack.WorldPosition);
 				int num = Array.IndexOf<GridPoint2>(s, ab);
 				// A single recompute is tried when the head leaves the path. If it still cannot be
@@ -230,13 +230,13 @@ namespace Wagons
 			case 0:
 			{
 				// A target at (-1,-1) stands for no target, so no needle is drawn.
-				if (GetTrain().X().X == -1 && GetTrain().X().Y == -1)
+				if (GetTrain().GetNextCell().X == -1 && GetTrain().GetNextCell().Y == -1)
 				{
 					break;
 				}
 				if (!IsInactive())
 				{
-					Vector3 vector = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
+					Vector3 vector = q.Input.GetTileCenter(GetTrain().GetNextCell()) - WorldPosition;
 					Matrix matrix = Matrix.CreateRotationZ((float)System.Math.Atan2(vector.Y, vector.X) - rotation.Z) * TransformMatrix;
 					needleModel.Draw(matrix, q.Input2, Permissions.Combo12);
 				}
@@ -247,7 +247,7 @@ namespace Wagons
 			{
 				if (GameContext.AllowTelemetry)
 				{
-					Vector3 vector2 = q.Input.GetTileCenter(GetTrain().X()) - WorldPosition;
+					Vector3 vector2 = q.Input.GetTileCenter(GetTrain().GetNextCell()) - WorldPosition;
 					float num2 = (float)System.Math.Atan2(vector2.Y, vector2.X);
 					symbolsModel.SetFrame(4);
 					Matrix matrix2 = Matrix.CreateScale(scale) * Matrix.CreateRotationZ(num2) * Matrix.CreateTranslation(WorldPosition);

@@ -211,9 +211,9 @@ namespace Wagons
 		
 		public MineWagon() : base("MineWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			this.labelAnchor = new Vector3(0f, 0f, this.coQ);
+			this.labelAnchor = new Vector3(0f, 0f, this.GetLength());
 			this.fuelTimer = new Countdown(this.fuelDuration, Priority.High, null, false);
-			this.coD = 2;
+			this.MaxLevel = 2;
 			this.cycleTimer = new Countdown(MineInterval, Priority.Low, null, false);
 			this.cycleTimer.Start();
 			this.beamTimer = new Countdown(BeamDuration, Priority.High, null, false);
@@ -354,7 +354,7 @@ namespace Wagons
 						tree.ChopOnce();
 						if (tree.IsFullyChopped)
 						{
-							StatisticsUpdate.Schedule(this, StatisticsType.WagonTreeChopped, StatisticsCategory.Add, 1f, null, null);
+							StatisticsUpdate.Schedule(this, StatisticsType.TreesChopped, StatisticsCategory.Add, 1f, null, null);
 						}
 					}
 					else if (ObjectLookup.TryCast<ObjectProperty, IEntity>(entity, out rock))
@@ -362,7 +362,7 @@ namespace Wagons
 						rock.Mine();
 						if (rock.IsDepleted)
 						{
-							StatisticsUpdate.Schedule(this, StatisticsType.WagonRockMined, StatisticsCategory.Add, 1f, null, null);
+							StatisticsUpdate.Schedule(this, StatisticsType.RocksMined, StatisticsCategory.Add, 1f, null, null);
 						}
 					}
 				}

@@ -378,7 +378,7 @@ namespace Wagons2
 			// since they may depend on this wagon's contents.
 			if (this.GetTrain() != null)
 			{
-				using (IEnumerator<CraftingWagon> enumerator = this.GetTrain().aU<CraftingWagon>().GetEnumerator())
+				using (IEnumerator<CraftingWagon> enumerator = this.GetTrain().EnumerateWagons<CraftingWagon>().GetEnumerator())
 				{
 					while (enumerator.MoveNext())
 					{

@@ -15,7 +15,7 @@ namespace Wagons2
 
     public CheckpointsOption(bool q) : base(global::Protocols.Strings.Instance.Checkpoints, q, null, Scripting.Switch.On, false)
     {
-      syncState = true;
+      isPair = true;
       SetOn(q);
     }
 

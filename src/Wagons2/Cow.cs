@@ -218,7 +218,7 @@ namespace Wagons2
           {
             if (q.Input.GetTileAt(TrackMap.ToTile(this.WorldPosition)).GetKind() == Kind.Option5)
             {
-              StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CowsInSpecialTerrain, StatisticsCategory.Add, 1f, null, null);
+              StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CowsInSpace, StatisticsCategory.Add, 1f, null, null);
               statReported = true;
             }
           }

@@ -281,7 +281,7 @@ namespace Wagons2
             }
             else
             {
-                return this.GetTrain().aU<BoxWagon>();
+                return this.GetTrain().EnumerateWagons<BoxWagon>();
             }
         }
 

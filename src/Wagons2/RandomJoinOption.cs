@@ -15,7 +15,7 @@ namespace Wagons2
     public RandomJoinOption(bool q) : base(global::Protocols.Strings.Instance.AllowRandomPlayersToJoin, q, null, Scripting.Switch.On, false)
     {
       // State sync is turned on before the initial value is set.
-      syncState = true;
+      isPair = true;
       SetOn(q);
     }
   }

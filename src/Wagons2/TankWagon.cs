@@ -87,8 +87,8 @@ namespace Wagons2
         /// <summary>
         /// A shield is spawned only when the wagon is switched on.
         /// </summary>
-        protected override void OnToggled(bool q) {
-            base.OnToggled(q);
+        protected override void OnActiveChanged(bool q) {
+            base.OnActiveChanged(q);
             if (q) {
                 EnergyShield r = new EnergyShield("EnergyShield_5");
                 r.SetLayer(this.GetLayer());
@@ -160,8 +160,8 @@ namespace Wagons2
             }
         }
 
-        protected override void OnReleased() {
-            base.OnReleased();
+        protected override void ReleaseCargo() {
+            base.ReleaseCargo();
             this.GetShield()?.SetAwake(false);
         }
 

@@ -145,7 +145,7 @@ namespace Wagons2
             if (q) {
                 if (this.warningIcon == null) {
                     this.warningIcon = LabelFactory.CreateMessageLines(new List<SpriteAnimation>() {
-                        this.GetPrimaryService().GetAnimation("WarningAni")
+                        this.GetPrimaryService().FindNode("WarningAni")
                     });
                     this.warningIcon.BaseOffset = this.WarningOffset;
                     this.Attach(this.warningIcon);
@@ -153,7 +153,7 @@ namespace Wagons2
                     this.warningIcon.BeginFadeIn();
                 }
             } else if (this.warningIcon != null) {
-                if (this.warningIcon.IsClosed) {
+                if (this.warningIcon.Removed) {
                     this.warningIcon = null;
                 } else {
                     this.warningIcon.RequestClose();
@@ -164,8 +164,8 @@ namespace Wagons2
         /// <summary>
         /// A hovered (preview) locomotive keeps its emitters and never arms the explosion.
         /// </summary>
-        protected override void OnPlaced() {
-            base.OnPlaced();
+        protected override void OnAttached() {
+            base.OnAttached();
             if (this.IsHovered()) {
                 return;
             }
@@ -454,7 +454,7 @@ namespace Wagons2
                     // Both counts exclude the locomotive itself. For example, 4 wagons with a
                     // maximum of 6 shows "3 of 5".
                     int r = this.GetTrain().GetWagons().Count - 1;
-                    int s = this.GetTrain().GetMaxWagons() - 1;
+                    int s = this.GetTrain().GetMaxCars() - 1;
                     String u = string.Format(Strings.GetText(Strings.Instance.XOfYWagons), r, s);
                     this.wagonLabel.AppendText(u);
                 }
@@ -478,7 +478,7 @@ namespace Wagons2
                 return;
             }
 
-            if (this.lastSpeed < 2f && this.GetTrain().GetSpeed() >= 2f) {
+            if (this.lastSpeed < 2f && this.GetTrain().GetCurrentSpeed() >= 2f) {
                 SoundCue? r = this.quickLoopSound;
                 if (!r.HasValue) {
                 } else {
@@ -491,8 +491,8 @@ namespace Wagons2
                     s.GetValueOrDefault().SetMuted(true);
                 }
 
-                this.lastSpeed = this.GetTrain().GetSpeed();
-            } else if (this.lastSpeed >= 2f && this.GetTrain().GetSpeed() < 2f) {
+                this.lastSpeed = this.GetTrain().GetCurrentSpeed();
+            } else if (this.lastSpeed >= 2f && this.GetTrain().GetCurrentSpeed() < 2f) {
                 SoundCue? u = this.quickLoopSound;
                 if (!u.HasValue) {
                 } else {
@@ -505,7 +505,7 @@ namespace Wagons2
                     ab.GetValueOrDefault().SetMuted(false);
                 }
 
-                this.lastSpeed = this.GetTrain().GetSpeed();
+                this.lastSpeed = this.GetTrain().GetCurrentSpeed();
             }
 
             // Reapplies the layer's ambient setting to both loops when the layer changes.
@@ -531,8 +531,8 @@ namespace Wagons2
             return false;
         }
 
-        protected override void OnReleased() {
-            base.OnReleased();
+        protected override void ReleaseCargo() {
+            base.ReleaseCargo();
             this.pushWorkers = true;
         }
 
@@ -555,7 +555,7 @@ namespace Wagons2
             // nothing until both are present.
             this.loopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySoundByName("sfx_train_loop", new Vector3?(this.WorldPosition), this.GetLayer(), null);
             this.quickLoopSound = GameContext.GetCurrent()?.GetUserSession()?.PlaySoundByName("sfx_train_loop_quicker", new Vector3?(this.WorldPosition), this.GetLayer(), null);
-            if (this.GetTrain().GetSpeed() < 2f) {
+            if (this.GetTrain().GetCurrentSpeed() < 2f) {
                 SoundCue? ah = this.loopSound;
                 if (!ah.HasValue) {
                 } else {
