@@ -198,7 +198,7 @@ namespace Components
 					Map.PlaceNode(new PitWallWrapper(character), activePiece.GetNextCell().X - 1, activePiece.GetNextCell().Y + 1, false);
 					Map.PlaceNode(new TrackEnd(), activePiece.GetNextCell().X + 1, activePiece.GetNextCell().Y, false);
 					Map.RecomputeOptimalPaths();
-					GameContext.GetCurrent().GetRenderer().DetailLevel = 5;
+					GameContext.GetCurrent().GetRenderer().PendingFrames = 5;
 					// BuildTrackToGoal starts from the head car, so it must run after
 					// CreateActivePiece and after the goal is placed and paths are recomputed.
 					BuildTrackToGoal();

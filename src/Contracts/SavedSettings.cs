@@ -32,7 +32,7 @@ namespace Contracts
 
     internal bool GetBoolForMode(string key, bool defaultValue, bool lobbyDefault)
     {
-      if (GameContext.GetCurrent().GetRenderer().D())
+      if (GameContext.GetCurrent().GetRenderer().IsEnabled())
       {
         // In lobby mode the key gets the "Lobby" suffix, giving a separate value and default.
         return this.GetBool(key + Lobby, lobbyDefault);
@@ -42,7 +42,7 @@ namespace Contracts
 
     internal int GetIntForMode(string key, int defaultValue, int lobbyDefault)
     {
-      if (GameContext.GetCurrent().GetRenderer().D())
+      if (GameContext.GetCurrent().GetRenderer().IsEnabled())
       {
         return this.GetInt(key + Lobby, lobbyDefault);
       }

@@ -54,7 +54,7 @@ namespace Effects
             Blueprint blueprint = GameContext.GetCurrent().GetViewManager().ObjectRenderer;
             if (blueprint != null)
             {
-                blueprint.SetZoom(GameplayScreen.BaseZoom);
+                blueprint.SetDaytime(GameplayScreen.BaseZoom);
                 // Only the authority adds a flash, and it does so every frame until the timer
                 // expires.
                 if (IsLocalAuthority)

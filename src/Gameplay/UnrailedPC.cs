@@ -414,9 +414,9 @@ namespace Entities
 			// speed limit of the train captured at construction.
 			this.menu.AddMenuItem(lc, new Effects.SliderEntry("Train base speed", "", this.train.GetSpeedLimit(), 0f, 1f, 0.01f, 2, new System.Action<float>(this.SetTrainSpeed)));
 			// Daytime runs from 0 to 24 in whole-hour steps.
-			this.menu.AddMenuItem(lc, new Effects.SliderEntry("Daytime", "", global::Protocols.GameContext.GetCurrent().GetViewManager().J().af(), 0f, 24f, 1f, 2, delegate(float q)
+			this.menu.AddMenuItem(lc, new Effects.SliderEntry("Daytime", "", global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.GetDaytime(), 0f, 24f, 1f, 2, delegate(float q)
 			{
-				global::Protocols.GameContext.GetCurrent().GetViewManager().J().c(q);
+				global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.SetDaytime(q);
 			}));
 			this.menu.AddMenuItem(lc, new Effects.OptionItem("Weather", "Choose the next weather.", new string[]
 			{
@@ -439,19 +439,19 @@ namespace Entities
 				switch (q)
 				{
 				case 0:
-					global::Protocols.GameContext.GetCurrent().GetViewManager().J().a(new Effects.FlashTintEffect(), -1f);
+					global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.AddEffect(new Effects.FlashTintEffect(), -1f);
 					break;
 				case 1:
-					global::Protocols.GameContext.GetCurrent().GetViewManager().J().a(new Components.ShockwaveZone(), -1f);
+					global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.AddEffect(new Components.ShockwaveZone(), -1f);
 					break;
 				case 2:
-					global::Protocols.GameContext.GetCurrent().GetViewManager().J().a(new Components.ForceFieldZone(), -1f);
+					global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.AddEffect(new Components.ForceFieldZone(), -1f);
 					break;
 				case 3:
-					global::Protocols.GameContext.GetCurrent().GetViewManager().J().a(new Effects.ScreenFlash(), -1f);
+					global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.AddEffect(new Effects.ScreenFlash(), -1f);
 					break;
 				case 4:
-					global::Protocols.GameContext.GetCurrent().GetViewManager().J().a(new Components.EarthquakeEffect(null, 0, false), -1f);
+					global::Protocols.GameContext.GetCurrent().GetViewManager().ObjectRenderer.AddEffect(new Components.EarthquakeEffect(null, 0, false), -1f);
 					break;
 				}
 			}));

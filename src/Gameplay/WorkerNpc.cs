@@ -75,7 +75,7 @@ namespace Gameplay
 
 		public void Prepare(UpdateContext context)
 		{
-			if (!GameContext.GetCurrent().GetRenderer().D())
+			if (!GameContext.GetCurrent().GetRenderer().IsEnabled())
 			{
 				return;
 			}

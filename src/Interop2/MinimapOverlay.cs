@@ -247,7 +247,7 @@ namespace Interop2
 				// Stop then Start restarts the 0.5 second countdown from zero.
 				refreshTimer.Stop();
 				refreshTimer.Start();
-				bool grayscale = !GameContext.GetCurrent().GetViewManager().ObjectRenderer.aG();
+				bool grayscale = !GameContext.GetCurrent().GetViewManager().ObjectRenderer.IsDaytime();
 				Microsoft.Xna.Framework.Color* buffer = pixels;
 				scrollOffset = 0f;
 				// X of -1 marks "not found this pass"; DrawIcon and DrawDot skip any position with

@@ -129,7 +129,7 @@ namespace Presentation
 					long userId = user.StartTime;
 					// The confirm dialog is shown only when the renderer reports it can show one;
 					// otherwise the request is dropped with no reply.
-					if (GameContext.GetCurrent().GetRenderer().D())
+					if (GameContext.GetCurrent().GetRenderer().IsEnabled())
 					{
 						MenuFactory2.CreateConfirmDialog(Strings.GetText(Strings.Instance.AllowToJoin), string.Format(Strings.GetText(Strings.Instance.DiscordUserXWantsToJoinYourGame), user.Details), delegate
 						{

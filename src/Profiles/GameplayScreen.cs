@@ -483,7 +483,7 @@ namespace Profiles
             {
                 if (GameplayScreen.CurrentSetting() == Kind.Option4)
                 {
-                    if (GameContext.GetCurrent().GetViewManager().ObjectRenderer.aG())
+                    if (GameContext.GetCurrent().GetViewManager().ObjectRenderer.IsDaytime())
                     {
                         if (!this.ambientPlaying)
                         {
@@ -505,11 +505,11 @@ namespace Profiles
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option3)
                 {
-                    GameContext.GetCurrent().GetViewManager().ObjectRenderer.c(10f);
+                    GameContext.GetCurrent().GetViewManager().ObjectRenderer.SetDaytime(10f);
                     // While either renderer query reports Choice.Option2, the winter menu track
                     // replaces the ambience. The ambience returns once both queries stop reporting
                     // it.
-                    if (GameContext.GetCurrent().GetViewManager().ObjectRenderer.aE() == Choice.Option2 || GameContext.GetCurrent().GetViewManager().ObjectRenderer.ae() == Choice.Option2)
+                    if (GameContext.GetCurrent().GetViewManager().ObjectRenderer.GetState() == Choice.Option2 || GameContext.GetCurrent().GetViewManager().ObjectRenderer.GetFadingState() == Choice.Option2)
                     {
                         if (this.ambientPlaying)
                         {
@@ -527,7 +527,7 @@ namespace Profiles
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option6)
                 {
-                    GameContext.GetCurrent().GetViewManager().ObjectRenderer.c(10f);
+                    GameContext.GetCurrent().GetViewManager().ObjectRenderer.SetDaytime(10f);
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
@@ -537,7 +537,7 @@ namespace Profiles
                 }
                 else if (GameplayScreen.CurrentSetting() == Kind.Option2)
                 {
-                    GameContext.GetCurrent().GetViewManager().ObjectRenderer.c(10f);
+                    GameContext.GetCurrent().GetViewManager().ObjectRenderer.SetDaytime(10f);
                     if (!this.ambientPlaying)
                     {
                         this.ambientPlaying = true;
@@ -845,8 +845,8 @@ namespace Profiles
             // Terrain is spawned after the map is added to the session. Afterwards the renderer
             // zoom is set to BaseZoom (13).
             GameplayScreen.SpawnTerrain(this.map, hadPreviousGame, false);
-            GameContext.GetCurrent().GetViewManager().ObjectRenderer.A((SaveCode)null, true);
-            GameContext.GetCurrent().GetViewManager().ObjectRenderer.c(GameplayScreen.BaseZoom);
+            GameContext.GetCurrent().GetViewManager().ObjectRenderer.Load((SaveCode)null, true);
+            GameContext.GetCurrent().GetViewManager().ObjectRenderer.SetDaytime(GameplayScreen.BaseZoom);
         }
 
         /// <summary>

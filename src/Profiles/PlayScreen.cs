@@ -34,7 +34,7 @@ namespace Profiles
             blueprintRenderer.DistortionAmount = 2f;
             tutorial = new TutorialController(trackMap, this.tutorialLevel, this.ScreenManager, trackMap.GetUnits().Count);
             session.Add((Scripting.Context)tutorial);
-            blueprintRenderer.ObjectRenderer.A(trackMap, new GameTime(), false);
+            blueprintRenderer.ObjectRenderer.Update(trackMap, new GameTime(), false);
             int playerCount = trackMap.GetUnits().Count;
             switch (playerCount)
             {

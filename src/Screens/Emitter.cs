@@ -55,7 +55,7 @@ namespace Screens
             {
                 // The radius scales with how full the emitter is. For example, 50 of 100 particles
                 // gives r × 0.5.
-                q.A(this.emitter.Position(), 0f, 2.5f, r * this.emitter.ParticleCount() / this.emitter.capacity);
+                q.AddLight(this.emitter.Position(), 0f, 2.5f, r * this.emitter.ParticleCount() / this.emitter.capacity);
             }
         }
     }

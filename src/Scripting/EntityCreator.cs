@@ -176,8 +176,8 @@ namespace Scripting
 			{
 				if (GameContext.GetCurrent().GetViewManager() != null)
 				{
-					GameContext.GetCurrent().GetViewManager().GetBlueprint().Reset();
-					return GameContext.GetCurrent().GetViewManager().GetBlueprint();
+					GameContext.GetCurrent().GetViewManager().ObjectRenderer.Reset();
+					return GameContext.GetCurrent().GetViewManager().ObjectRenderer;
 				}
 				return new Blueprint(null, null, null);
 			});

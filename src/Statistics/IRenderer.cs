@@ -22,6 +22,11 @@ namespace Statistics
 		/// </summary>
 		public int PendingFrames;
 
+		/// <summary>
+		/// 0 at full quality; above 0 (set by the low render qualities) effects are reduced.
+		/// </summary>
+		public static int DetailLevel;
+
 		private readonly GraphicsDevice device;
 
 		private readonly List<IScreen> screens = new List<IScreen>();
@@ -124,6 +129,11 @@ namespace Statistics
 				}
 			}
 			return false;
+		}
+
+		public bool IsReducedEffects()
+		{
+			return DetailLevel > 0;
 		}
 
 		/// <summary>

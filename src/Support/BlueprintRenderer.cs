@@ -984,7 +984,7 @@ namespace Support
             {
                 yTop = 18f;
             }
-            bool flag = GameContext.GetCurrent().GetRenderer().IsOverviewMode();
+            bool flag = GameContext.GetCurrent().GetRenderer().IsOverlayActive();
             // Vertical light extent is 25 plus a zoom term capped at 23, so 25..48. Overview mode
             // fixes the term at 20, giving 45.
             float num = Math.Min(23f, this.ZoomLevel / 1.2f);
@@ -1552,7 +1552,7 @@ namespace Support
             this.parameters.BlurScaleParameter.SetValue((this.BlurScale < this.minBlurScale) ? this.minBlurScale : this.BlurScale);
             // Overview mode pins the blur start at 30. Otherwise it moves from 21 down as
             // BlurStart grows.
-            this.parameters.BlurStartParameter.SetValue(GameContext.GetCurrent().GetRenderer().IsOverviewMode() ? 30f : (21f - this.BlurStart));
+            this.parameters.BlurStartParameter.SetValue(GameContext.GetCurrent().GetRenderer().IsOverlayActive() ? 30f : (21f - this.BlurStart));
             this.parameters.BlurEndParameter.SetValue(this.BlurEnd);
             // Time wraps every hour so the float sent to the shader keeps enough precision for
             // animation. The same wrap is used wherever xTime is set.

@@ -38,7 +38,7 @@ namespace Wagons
 		public void Draw(Blueprint blueprint, float scale)
 		{
 			// The robot is stamped onto the blueprint at its position with size 4.
-			blueprint.A(Position2, 0f, 4f, scale);
+			blueprint.AddLight(Position2, 0f, 4f, scale);
 		}
 
 		public override void Remove(FrameContext frame)

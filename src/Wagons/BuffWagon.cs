@@ -444,7 +444,7 @@ namespace Wagons
 			base.Draw(q, r);
 			if (this.bucket != null && Charge >= this.readyThreshold && Settled)
 			{
-				q.A(this.bucket.WorldPosition, 0f, Charge, r);
+				q.AddLight(this.bucket.WorldPosition, 0f, Charge, r);
 			}
 		}
 		

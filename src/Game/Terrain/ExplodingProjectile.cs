@@ -247,14 +247,14 @@ namespace Game.Terrain
 			{
 				Vector3 vector = WorldPosition;
 				Vector3 position = GameContext.GetCurrent().GetViewManager().I().d(vector);
-				q.A(position, 0f, 1.275f, r * 0.9f);
+				q.AddLight(position, 0f, 1.275f, r * 0.9f);
 				float z = vector.Z;
                 if (z >= 0f)
 				{
 					vector.Z = 0f;
 				}
 				// Shadow size and alpha depend on height z.
-				q.A(vector, 0f, 0.85f + z, r / z);
+				q.AddLight(vector, 0f, 0.85f + z, r / z);
 			}
 		}
 	}

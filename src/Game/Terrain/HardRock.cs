@@ -275,10 +275,10 @@ namespace Game.Terrain {
     }
 
     /// <summary>
-    /// When the renderer's D() flag is set, the shared generator is created from a fixed all-zero
+    /// When the renderer's IsEnabled() flag is set, the shared generator is created from a fixed all-zero
     /// seed instead of the default one.
     /// </summary>
-    static Profiles.Loader random = Protocols.GameContext.GetCurrent().GetRenderer().D() ? new Profiles.Loader(UInt64.MinValue, UInt64.MinValue) : new Profiles.Loader();
+    static Profiles.Loader random = Protocols.GameContext.GetCurrent().GetRenderer().IsEnabled() ? new Profiles.Loader(UInt64.MinValue, UInt64.MinValue) : new Profiles.Loader();
     
     /// <summary>
     /// Builds a column of up to three cell meshes per tile from seeded per-position generators, so

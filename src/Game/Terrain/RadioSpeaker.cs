@@ -50,9 +50,9 @@ namespace Game.Terrain
 
         public void UpdateSignal(UpdateContext q)
         {
-            // The state only changes while the renderer's D() is true. Otherwise the previous
+            // The state only changes while the renderer's IsEnabled() is true. Otherwise the previous
             // flags are kept.
-            if (global::Protocols.GameContext.GetCurrent().GetRenderer().D())
+            if (global::Protocols.GameContext.GetCurrent().GetRenderer().IsEnabled())
             {
                 TrackMap map = q.Input;
                 // An empty map, a map with no parts, or an EmptyTile at cell (0,0) counts as
