@@ -940,7 +940,7 @@ namespace Profiles
 				return;
 			case 5:
 				GameContext.GetCurrent().GetSaveManager().n();
-				GameContext.GetCurrent().GetViewManager().M();
+				GameContext.GetCurrent().GetViewManager().LoadBlueprint();
 				this.LoadEntityDefinitions();
 				this.SetReady(true);
 				return;
