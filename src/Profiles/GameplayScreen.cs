@@ -634,7 +634,7 @@ namespace Profiles
                     settingsManager.BlurStart = 0f;
                     settingsManager.BlurEnd = 20f;
                 }
-                settingsManager.anS = new Vector3(0f, 0.3f, 1f) * 0.2f;
+                settingsManager.PostProcessTint = new Vector3(0f, 0.3f, 1f) * 0.2f;
                 settingsManager.PostProcessEnabled = true;
             }
             GameModeBase currentMode = this.session.FindEntity<GameModeBase>();
