@@ -785,7 +785,7 @@ namespace Profiles
                                     {
                                         nextMode = new MainMenuScreen();
                                     }
-                                    Protocols.GameSession.GetAll().First().A(dcu);
+                                    Protocols.GameSession.GetAll().First().SetPosition(dcu);
                                     this.ScreenManager.ClearScreens();
                                     this.ScreenManager.AddScreen((IScreen)new GameplayScreen(nextMode, true));
                                 }
