@@ -634,7 +634,7 @@ namespace Profiles
                     settingsManager.BlurStart = 0f;
                     settingsManager.BlurEnd = 20f;
                 }
-                settingsManager.anS = new Vector3(0f, 0.3f, 1f) * 0.2f;
+                settingsManager.PostProcessTint = new Vector3(0f, 0.3f, 1f) * 0.2f;
                 settingsManager.PostProcessEnabled = true;
             }
             GameModeBase currentMode = this.session.FindEntity<GameModeBase>();
@@ -785,7 +785,7 @@ namespace Profiles
                                     {
                                         nextMode = new MainMenuScreen();
                                     }
-                                    Protocols.GameSession.GetAll().First().A(dcu);
+                                    Protocols.GameSession.GetAll().First().SetPosition(dcu);
                                     this.ScreenManager.ClearScreens();
                                     this.ScreenManager.AddScreen((IScreen)new GameplayScreen(nextMode, true));
                                 }
