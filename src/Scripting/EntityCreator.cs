@@ -228,7 +228,7 @@ namespace Scripting
 			Register(902, typeof(PlayScene), () => new PlayScene(null, null));
 			Register(903, typeof(PlayScene.UnitSlot), () => new PlayScene.UnitSlot());
 			Register(103, typeof(CrateEntity), () => new CrateEntity(null));
-			Register(104, typeof(Wagon), () => new Wagon(null, 0, ItemKind.Default, 0));
+			Register(104, typeof(Wagon), () => new Wagon(null, 0, ItemKind.None, 0));
 			Register(105, typeof(StandScreen), () => new StandScreen(null));
 			Register(106, typeof(EmptyTile), () => new EmptyTile(PairFactory.Create<int, int>(0, 0)));
 			Register(107, typeof(Locomotive), () => new Locomotive((StandScreen)null, Kind.Option0));
@@ -263,10 +263,10 @@ namespace Scripting
 			Register(138, typeof(PingPath), () => new PingPath());
 			Register(139, typeof(PingDraft), () => new PingDraft());
 			Register(141, typeof(Torch), () => new Torch());
-			Register(142, typeof(WagonVariant), () => new WagonVariant());
+			Register(142, typeof(ModelSwitchWagon), () => new ModelSwitchWagon());
 			Register(143, typeof(Pickup), () => new Pickup());
-			Register(144, typeof(WagonUpgrade), () => new WagonUpgrade());
-			Register(145, typeof(TimedEffect), () => new TimedEffect(null, 0));
+			Register(144, typeof(PortalWagon), () => new PortalWagon());
+			Register(145, typeof(Coupler), () => new Coupler(null, 0));
 			Register(147, typeof(FallingItem), () => new FallingItem(Microsoft.Xna.Framework.Vector3.Zero, 0f, Microsoft.Xna.Framework.Vector3.Zero, null));
 			Register(148, typeof(CoinDropper), () => new CoinDropper(Microsoft.Xna.Framework.Vector3.Zero));
 			Register(149, typeof(ToolbarPanel), () => new ToolbarPanel());
@@ -289,7 +289,7 @@ namespace Scripting
 			Register(210, typeof(LobbyMenu), () => new LobbyMenu());
 			Register(211, typeof(TutorialOption), () => new TutorialOption());
 			Register(212, typeof(ToggleOption), () => new ToggleOption(false));
-			Register(213, typeof(SettingsScreen), () => new SettingsScreen(null));
+			Register(213, typeof(SettingsScreen), () => new SettingsScreen());
 			Register(214, typeof(Meteor), () => new Meteor(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(1214, typeof(OffsetWagon), () => new OffsetWagon(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(215, typeof(Meteor.BlockDrop), () => new Meteor.BlockDrop(null, Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero));
@@ -307,7 +307,7 @@ namespace Scripting
 			Register(228, typeof(RandomJoinOption), () => new RandomJoinOption(false));
 			Register(229, typeof(SpeedGauge), () => new SpeedGauge(Contracts.Mode.Option0));
 			Register(230, typeof(ResultScreen.ReturnToLobbyAction), () => new ResultScreen.ReturnToLobbyAction());
-			Register(232, typeof(TierUnit), () => new TierUnit(ItemKind.Default, 0, 1, null));
+			Register(232, typeof(TierUnit), () => new TierUnit(ItemKind.None, 0, 1, null));
 			Register(233, typeof(CollectorWagon), () => new CollectorWagon());
 			Register(234, typeof(MineWagon), () => new MineWagon());
 			Register(235, typeof(Worker.WorkerAlert), () => new Worker.WorkerAlert(null, null, 3f));
@@ -330,7 +330,7 @@ namespace Scripting
 			Register(252, typeof(ToggleBinding), () => new ToggleBinding(null, true));
 			Register(253, typeof(DistanceSelector), () => new DistanceSelector());
 			Register(254, typeof(LinkedLocomotive), () => new LinkedLocomotive(false, Kind.Option1));
-			Register(255, typeof(ActivatableEntity), () => new ActivatableEntity(false, ItemKind.Default, 0));
+			Register(255, typeof(ActivatableEntity), () => new ActivatableEntity(false, ItemKind.None, 0));
 			Register(256, typeof(BotIntroduction), () => new BotIntroduction(null, null, null));
 			Register(257, typeof(SandboxIntroduction), () => new SandboxIntroduction(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero));
 			Register(258, typeof(Tunnel), () => new Tunnel());
@@ -359,7 +359,7 @@ namespace Scripting
 			Register(381, typeof(TimeGauge), () => new TimeGauge());
 			Register(382, typeof(TimeIntroduction), () => new TimeIntroduction(null, null));
 			Register(383, typeof(MiningSpeedGauge), () => new MiningSpeedGauge());
-			Register(384, typeof(ThemedDecoration), () => new ThemedDecoration(Kind.Option1));
+			Register(384, typeof(LabeledCharacter), () => new LabeledCharacter(Kind.Option1));
 			Register(385, typeof(ScrollingActionPanel), () => new ScrollingActionPanel());
 			Register(386, typeof(Wagons2.Crate), () => new Wagons2.Crate(null));
 			Register(387, typeof(ModelSpawner), () => new ModelSpawner(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.Zero, null));
