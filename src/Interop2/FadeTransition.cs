@@ -14,7 +14,7 @@ namespace Interop2 {
     /// A panel placed in the world that fades and slides in and out, reuses one countdown for both
     /// directions, and closes itself once a requested fade-out ends.
     /// </summary>
-    public class FadeTransition : Context, IEventListener {
+    public class FadeTransition : Context, Rendering.IEventListener {
         protected Vector3 currentOffset;
         protected float currentAlpha;
         public SceneNode Anchor;

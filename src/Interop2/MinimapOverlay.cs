@@ -17,7 +17,7 @@ using Wagons;
 
 namespace Interop2
 {
-	public class MinimapOverlay : Context, IEventListener, Support.IUpdatable
+	public class MinimapOverlay : Context, Rendering.IEventListener, Support.IUpdatable
 	{
 		public enum Size
 		{

@@ -19,7 +19,7 @@ using Callbacks;
 namespace Interop2
 {
     /// <summary> Displays a list of players grouped together </summary>
-    public class NameplateHud : Context, IEventListener
+    public class NameplateHud : Context, Rendering.IEventListener
     {
         EntityFilter<Worker> workers;
         StackPanel rootPanel;
