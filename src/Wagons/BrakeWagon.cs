@@ -240,7 +240,7 @@ namespace Wagons
             return (float)this.charges / (float)this.MaxCharges() * 0.9f + 0.1f;
         }
 
-        protected override bool TryRelease(bool q, bool r, Worker s)
+        public override bool TryRelease(bool q, bool r, Worker s)
         {
             // Predicts whether this request will succeed: either another charge can be added, or
             // the wagon is full and the door has finished opening. Non-authority callers only

@@ -224,7 +224,7 @@ namespace Wagons
 			this.bucketSlot = new Vector3(-0.25625f, 0f, 0.725f);
 			this.bucketOffset = new Vector3(0f, 0f, 1.6f);
 			this.labelAnchor = new Vector3(0f, 0f, 1.025f);
-			this.coD = 2;
+			this.MaxLevel = 2;
 			this.spreadTimer.Start();
 			this.shieldModel = GetPrimaryService().LoadModel("EnergyShield_5");
 		}
@@ -318,7 +318,7 @@ namespace Wagons
 			if (!IsVisibleToCamera && this.bucket != null)
 			{
 				WorldObject tile = q.Input.GetTileAt(TrackMap.ToTile(WorldPosition));
-				if (tile is CraterTile && BiomeExtensions.IsFlat(tile.GetKind()) && !this.bucket.Bg())
+				if (tile is CraterTile && BiomeExtensions.IsFlat(tile.GetKind()) && !this.bucket.IsFilled())
 				{
 					this.bucket.ApplyState(true);
 				}

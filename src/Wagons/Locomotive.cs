@@ -154,7 +154,7 @@ namespace Wagons
     {
       base.Add(frame);
       // Show the description only when not moving, not pinned and not held by a parent.
-      bool visible = movement.IsIdle() && !Pinned && !((SceneObject)this).HasParentLink;
+      bool visible = !movement.IsRunning && !Pinned && !((SceneObject)this).HasParentLink;
       MessageLabel label = descriptionLabel;
       if (label != null)
       {

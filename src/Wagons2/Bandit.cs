@@ -51,9 +51,9 @@ namespace Wagons2
         private const float ChaseSpeed = 1f;
         private const float IdleSpeed = 1f;
 
-        protected override void OnToggled(bool enabled)
+        protected override void OnActiveChanged(bool enabled)
         {
-            base.OnToggled(enabled);
+            base.OnActiveChanged(enabled);
 
             if (enabled)
             {

@@ -123,9 +123,9 @@ namespace Wagons2
 			Setup();
 		}
 		public override bool CanInteractWith ( Gameplay.Worker worker, Components.SceneObject target ) {
-			// Only an aggressive blob accepts a Breakable that passes Bg(); once fed, it turns
+			// Only an aggressive blob accepts a Breakable that is filled; once fed, it turns
 			// calm and stops accepting more.
-			return IsAggressive() && (object)target is Gameplay.Breakable && ((object)target as Gameplay.Breakable).Bg();
+			return IsAggressive() && (object)target is Gameplay.Breakable && ((object)target as Gameplay.Breakable).IsFilled();
 		}
 		protected override void OnActionStarted ( Statistics.UpdateContext context, Gameplay.Worker worker, Components.SceneObject target ) {
 			// The blob turns calm before the base action runs, so the flag is already false during
@@ -134,7 +134,7 @@ namespace Wagons2
 			base.OnActionStarted(context, worker, target);
 			((object)target as Gameplay.Breakable).ApplyState(false);
 			base.ShowTooltip("sfx_blob_stone", (string)null);
-			global::Effects.StatisticsUpdate.Schedule((Scripting.Context)this, GameEngine.StatisticsType.StonesFed, global::Statistics.StatisticsCategory.Add, 1f, worker, (int[])null);
+			global::Effects.StatisticsUpdate.Schedule((Scripting.Context)this, GameEngine.StatisticsType.BlobExtinguished, global::Statistics.StatisticsCategory.Add, 1f, worker, (int[])null);
 		}
 		public void SetLeader ( Game.Terrain.PhysicsBody body ) {
 			leader = body;
@@ -162,14 +162,14 @@ namespace Wagons2
 				case BlobCreature.BlobState.Attack: {
 					// Attack needs a wagon within attackRange (12); without one the blob falls
 					// back to Seek, which waits 2 s again before retrying.
-					if ((Scripting.Context)map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).a(position, attackRange) == (Scripting.Context)null) {
+					if ((Scripting.Context)map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).FindNearestWagon(position, attackRange) == (Scripting.Context)null) {
 						this.ChangeState(context, BlobCreature.BlobState.Seek);
 					}
 					else {
 						// The path goal is any tile whose centre lies within 2 of a wagon, with
 						// uniform step cost and no search limit.
 						path = map.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
-							return (Scripting.Context)map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).a(map.GetTileCenter(tile), 2f) != (Scripting.Context)null;
+							return (Scripting.Context)map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).FindNearestWagon(map.GetTileCenter(tile), 2f) != (Scripting.Context)null;
 						}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 							return 1f;
 						}, -1, -1, true);
@@ -272,7 +272,7 @@ namespace Wagons2
 						this.ChangeState(context, BlobCreature.BlobState.Seek);
 					}
 					else {
-						targetWagon = map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).a(position, 2f);
+						targetWagon = map.TrackLocator.Invoke(Position2, (Components.SceneObject)this).FindNearestWagon(position, 2f);
 						if ((Scripting.Context)targetWagon != (Scripting.Context)null) {
 							destination = targetWagon.Position2;
 							destination.Z = 0f;
@@ -403,7 +403,7 @@ namespace Wagons2
 			// On arrival the body is un-settled and stopped; path stays set, so the next tick
 			// moves only toward the same destination.
 			if (this.MoveAlongPath(0.9f)) {
-				((Game.Terrain.PhysicsBody)this).Settled = false;
+				this.Settled = false;
 				((Game.Terrain.PhysicsBody)this).Thrust(Microsoft.Xna.Framework.Vector3.Zero);
 			}
 		}

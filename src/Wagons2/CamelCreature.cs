@@ -69,8 +69,8 @@ namespace Wagons2
 		protected override void OnParentChanged ( Scripting.IMovable parent ) {
 			base.OnParentChanged(parent);
 		}
-		protected override void OnToggled ( bool enabled ) {
-			base.OnToggled(enabled);
+		protected override void OnActiveChanged ( bool enabled ) {
+			base.OnActiveChanged(enabled);
 			if (enabled) {
 				// Home is reset each time the camel is enabled, so HomeRadius (18) is measured
 				// from where it was last turned on.
@@ -213,7 +213,7 @@ namespace Wagons2
 				case CamelCreature.CamelState.Grab: {
 					// Drinking starts only on a usable source that is not attached to a parent;
 					// otherwise the camel wanders.
-					if (((Scripting.Context)drinkSource != (Scripting.Context)null) && drinkSource.Bg() && (!drinkSource.HasParentLink)) {
+					if (((Scripting.Context)drinkSource != (Scripting.Context)null) && drinkSource.IsFilled() && (!drinkSource.HasParentLink)) {
 						drinkSource.at();
 						stateTimer.Restart(2f);
 					}
@@ -309,7 +309,7 @@ namespace Wagons2
 			if ((null == path) || ((Scripting.Context)drinkSource == (Scripting.Context)null)) {
 				path = map.Pathfinder.FindPathToPredicate((Components.SceneObject)this, Position2, (System.Func<Discord.GridPoint2, bool>)delegate(Discord.GridPoint2 tile) {
 					Components.SceneObject node = map.GetNodeOnTile(tile);
-					return ((Scripting.Context)node != (Scripting.Context)null) && ((object)node is Gameplay.Breakable) && ((object)node as Gameplay.Breakable).Bg();
+					return ((Scripting.Context)node != (Scripting.Context)null) && ((object)node is Gameplay.Breakable) && ((object)node as Gameplay.Breakable).IsFilled();
 				}, (System.Func<Discord.GridPoint2, Discord.GridPoint2, float>)delegate(Discord.GridPoint2 from, Discord.GridPoint2 to) {
 					// Tiles next to a worker cost 20 instead of 1, so the path bends around
 					// players; the search is limited to 19.
@@ -323,7 +323,7 @@ namespace Wagons2
 					return;
 				}
 				Components.SceneObject target = map.GetNodeOnTile(Entities.TrackMap.ToTile(path.Last.Value));
-				if (((object)target is Gameplay.Breakable) && ((object)target as Gameplay.Breakable).Bg()) {
+				if (((object)target is Gameplay.Breakable) && ((object)target as Gameplay.Breakable).IsFilled()) {
 					// The last node is the source tile itself and is dropped, so the camel stops
 					// next to the source and does not walk into it.
 					path.RemoveLast();
@@ -336,7 +336,7 @@ namespace Wagons2
 					return;
 				}
 			}
-			if (((Scripting.Context)drinkSource == (Scripting.Context)null) || (drinkSource.HasParentLink) || (!drinkSource.Bg())) {
+			if (((Scripting.Context)drinkSource == (Scripting.Context)null) || (drinkSource.HasParentLink) || (!drinkSource.IsFilled())) {
 				this.ChangeState(context, CamelCreature.CamelState.Wander);
 			}
 			// The camel grabs only when the point 0.8 ahead of it is a Breakable, so it has to be

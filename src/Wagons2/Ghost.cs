@@ -175,7 +175,7 @@ namespace Wagons2
     private void SetState(UpdateContext q, GhostState r)
     {
       pendingState = null;
-      TrackMap map = q.Input;
+      Entities.TrackMap map = q.Input;
       state = r;
       stateSender.Remove(this);
       // Every state change first restores the default movement, so only Attack overrides it.

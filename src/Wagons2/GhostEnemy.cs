@@ -125,7 +125,7 @@ namespace Wagons2
 					if (stateTimer.IsExpired || target == null || target.Drag())
 					{
 						((SceneObject) this).Pinned = false;
-						((PhysicsBody) this).Settled = true;
+						this.Settled = true;
 						this.SetState(context, GhostState.Idle);
 						return;
 					}
@@ -182,7 +182,7 @@ namespace Wagons2
 					forwardSpeed = 8f;
 					turnRate = 0f;
 					((SceneObject) this).Pinned = true;
-					((PhysicsBody) this).Settled = false;
+					this.Settled = false;
 					stateTimer.Duration = 3f;
 					stateTimer.Start();
 					return;

@@ -443,7 +443,7 @@ namespace Wagons2
 					// conversion slot are sent together.
 					this.attachmentNotifier.Remove(this);
 					this.slotNotifier.Remove(this);
-					StatisticsUpdate.Schedule(this, StatisticsType.TransformedResources, StatisticsCategory.Wagons, 1f, null, null);
+					StatisticsUpdate.Schedule(this, StatisticsType.TransformedCommodities, StatisticsCategory.Add, 1f, null, null);
 				}
 			}
 		}
