@@ -63,6 +63,33 @@ namespace Statistics
 		}
 
 		/// <summary>
+		/// Lists the save games under SaveGames/; choosing one hands its path to onSelected.
+		/// </summary>
+		public static void OpenSaveGameList(Action<string> onSelected, Controller controller)
+		{
+			List<LayoutElement> items = new List<LayoutElement>();
+			foreach (string file in GameApp.FileStorage.Split(GameVersion.SaveGamesFolder(), "sav"))
+			{
+				string path = GameVersion.SaveGamesFolder() + "/" + file;
+				items.Add(MenuFactory2.CreateActionItem(System.IO.Path.GetFileNameWithoutExtension(file), delegate
+				{
+					onSelected(path);
+				}));
+			}
+			MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.BtnChooseSaveGame), items, null, true, controller);
+		}
+
+		/// <summary>
+		/// Keeps the last save as a save game of its own under SaveGames/, named after the time it
+		/// was made.
+		/// </summary>
+		public static void SubmitSave(byte[] data, int length, LoadOptions options)
+		{
+			DateTime made = options != null ? options.Timestamp : DateTime.Now;
+			GameApp.FileStorage.WriteBytes(GameVersion.SaveGamesFolder() + "/" + made.ToString("yyyy-MM-dd_HH-mm-ss") + ".sav", data, 0, length);
+		}
+
+		/// <summary>
 		/// Lists every achievement, the unlocked ones marked.
 		/// </summary>
 		public static void OpenAchievementsMenu(OptInPanel parent, Controller controller)

@@ -1207,7 +1207,7 @@ namespace Support
                 float num5 = num3;
                 foreach (ISceneItem current in visObjects)
                 {
-                    Vector3 vector2 = this.Camera.ToViewProjection(current.GetPosition() + current.GetModel().GetMeshes()[0].GetBoundsMin());
+                    Vector3 vector2 = this.Camera.ToViewProjection(current.GetPosition() + current.GetModel().GetFrames()[0].GetBoundsMin());
                     // Characters whose corner projects near the left or right screen edge (X at or
                     // below -0.7, or at or above 0.8) are left out of the bounds. Every other item
                     // counts with both its mesh min and max corners. Only the first mesh of each
@@ -1230,7 +1230,7 @@ namespace Support
                         {
                             num5 = vector2.Y;
                         }
-                        vector2 = this.Camera.ToViewProjection(current.GetPosition() + current.GetModel().GetMeshes()[0].GetBoundsMax());
+                        vector2 = this.Camera.ToViewProjection(current.GetPosition() + current.GetModel().GetFrames()[0].GetBoundsMax());
                         if (vector2.X > num2)
                         {
                             num2 = vector2.X;
@@ -2046,7 +2046,7 @@ namespace Support
             this.Device.Clear(Color.Transparent);
             ShapeTimeline prompt = Strings.BuildPromptForGroups(text, savedInputDevices, buttons);
             this.spriteBatch.Begin(SpriteSortMode.Texture, BlendState.AlphaBlend, SamplerState.PointClamp, null, null);
-            SpriteBatchExtensions.DrawTextUniform(this.spriteBatch, font, prompt.Name, new Vector2(0f, num), Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f,
+            SpriteBatchExtensions.DrawTextUniform(this.spriteBatch, font, prompt.Name(), new Vector2(0f, num), Color.White, 0f, Vector2.Zero, 1f, SpriteEffects.None, 0f,
                       prompt.GetShapesAt(gameTime));
             this.spriteBatch.End();
             this.Device.SetRenderTarget(null);

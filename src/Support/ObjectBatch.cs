@@ -37,6 +37,11 @@ namespace Support
 			instances.Add(instance);
 		}
 
+		public List<InstancedVertex> GetInstances()
+		{
+			return instances;
+		}
+
 		public void Clear()
 		{
 			instances.Clear();
