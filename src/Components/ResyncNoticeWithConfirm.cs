@@ -265,6 +265,12 @@ namespace Profiles
 		}
 
 		public bool KeepOpen;
+
+		/// <summary>
+		/// Set, also from another thread, when the work the panel waits for is over; the panel
+		/// closes on its next update.
+		/// </summary>
+		public volatile bool IsDone;
 		public Action? OnClosed;
 		private static Controller placeholderController = new GamePadController(-1, -1);
 		public Controller? ActiveInput;
@@ -303,6 +309,11 @@ namespace Profiles
         
 		public override void Update(Microsoft.Xna.Framework.GameTime t)
 		{
+			if (IsDone)
+			{
+				ExitScreen();
+				return;
+			}
 			if (ActiveInput != null && !ActiveInput.IsEnabled())
 			{
 				// If the controller goes disabled, a panel marked KeepOpen closes. Otherwise the

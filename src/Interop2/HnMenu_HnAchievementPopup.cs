@@ -42,9 +42,9 @@ namespace Wagons2
 
 			public Vector3 position;
 
-			public SupplyCrate body;
+			public Gameplay.Crate body;
 
-			public PendingDrop(SceneObject actor, Vector3 position, SupplyCrate body)
+			public PendingDrop(SceneObject actor, Vector3 position, Gameplay.Crate body)
 				: base(Switch.On)
 			{
 				this.actor = actor;
@@ -109,7 +109,7 @@ namespace Wagons2
 				this.Position2 = new Vector3(actor.Position2.X, actor.Position2.Y, this.Position2.Z) + this.SpawnOffset;
 				this.Drift(-this.SpawnOffset);
 			}
-			SupplyCrate crate = new SupplyCrate();
+			Gameplay.Crate crate = new Gameplay.Crate();
 			PendingDrop drop = new PendingDrop(actor, position, crate);
 			// The drop is queued only when the crate fits on the map; otherwise nothing is queued
 			// and false is returned.

@@ -203,7 +203,7 @@ namespace Interop2
             OptInPanel connectingScreen = null;
             StackPanel content = MenuFactory2.CreateStaticLabel(Strings.GetText(Strings.Instance.Connecting), Strings.GetText(Strings.Instance.PleaseWait), false);
             connectingScreen = new OptInPanel(content);
-            connectingScreen.IsBlocking = true;
+            connectingScreen.SetBlocking(true);
             IRenderer renderer = GameContext.GetCurrent().GetRenderer();
             if (renderer.GetScreen() != null && !renderer.GetScreen().IsExiting() && renderer.GetScreen().GetState() == IScreen.ActionState.Active && !(renderer.GetScreen() is OptInPanel))
             {
@@ -816,8 +816,8 @@ namespace Interop2
 
                     foreach (ClientIdentity identity in this.GetMatches())
                     {
-                        if (channelId != identity.ClientId && (channelId % Context.PeerIdRange) ==
-                            (identity.ClientId % Context.PeerIdRange))
+                        if (channelId != identity.ClientId && (channelId % Context.IdBlockSize) ==
+                            (identity.ClientId % Context.IdBlockSize))
                         {
                             Log.Write("Disconnect by user because of peerId wrap", Log.LogLevel.Info);
                             this.Restart();

@@ -10,7 +10,7 @@ namespace Statistics
 	/// <summary>
 	/// The stack of overlay screens, bottom first. Each frame every screen is updated from the
 	/// top down: the topmost screen that is not leaving also gets LateUpdate (the input, unless
-	/// it waits for PendingFrames), and every screen beneath a screen that is not a popup is told it is covered. Screens are drawn
+	/// it waits for PendingFrames), and every screen beneath a screen that is not a popup (or is a blocking one) is told it is covered; a screen that takes no input leaves it to the next. Screens are drawn
 	/// from the bottom up. Removals take effect at EndFrame, so a screen that closes during its
 	/// own update finishes that frame.
 	/// </summary>
@@ -181,12 +181,12 @@ namespace Statistics
 				{
 					continue;
 				}
-				if (!inputTaken)
+				if (!inputTaken && screen.acceptsInput)
 				{
 					screen.LateUpdate(gameTime);
 					inputTaken = true;
 				}
-				if (!screen.IsPopup)
+				if (!screen.IsPopup || screen.isBlocking)
 				{
 					covered = true;
 				}

@@ -68,6 +68,27 @@ namespace Statistics
 
 		internal bool isCovered;
 
+		internal bool isBlocking;
+
+		internal bool acceptsInput = true;
+
+		/// <summary>
+		/// A blocking popup still shows the screens beneath it but covers them as a full screen
+		/// does.
+		/// </summary>
+		public void SetBlocking(bool value)
+		{
+			isBlocking = value;
+		}
+
+		/// <summary>
+		/// A screen that takes no input leaves it to the screen beneath.
+		/// </summary>
+		public void SetAcceptsInput(bool value)
+		{
+			acceptsInput = value;
+		}
+
 		public ActionState GetState()
 		{
 			return state;
