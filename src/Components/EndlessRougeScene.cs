@@ -104,8 +104,8 @@ namespace Components
         public EndlessRougeScene(TrackMap map, SaveCode saveCode) : base(map, saveCode)
         {
             EventQueue = new TaskPicker(GameEngine.GameMode.EndlessRouge);
-            boltIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().GetAnimation("Bolt") };
-            skullIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().GetAnimation("Skull") };
+            boltIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode("Bolt") };
+            skullIcons = new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode("Skull") };
             AnalyticsId = WagonKind.Endless2;
             TrackUsageTask = new TimedBranchNode(Strings.Instance.TaskUseLessThanNTracks, 99f, false, new Func<IStatisticsTracker, float>(GetTrackUsage), new Func<float, float, RenderMode>((value, limit) => value <= limit ? RenderMode.Kept : RenderMode.Broken), null);
             shifterEnabled = new StringShifter().IsEnabled();

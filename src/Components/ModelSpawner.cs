@@ -63,7 +63,7 @@ namespace Components
         private void LoadDefinition(string name)
         {
             modelName = name;
-            definition = GameContext.GetCurrent().GetScreenManager().GetDefinition(name, (string)null) as ItemDefinition;
+            definition = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(name, (string)null) as ItemDefinition;
             if (definition == null)
             {
                 Destroy(false);

@@ -341,8 +341,8 @@ namespace Components
 			}
 			return Strings.BuildPromptFromBindings(Strings.GetText(textId), new List<SpriteAnimation>
 			{
-				GameContext.GetCurrent().GetScreenManager().c("PC/MouseLeft"),
-				GameContext.GetCurrent().GetScreenManager().c("PC/MouseRight")
+				GameContext.GetCurrent().GetScreenManager().FindNode("PC/MouseLeft"),
+				GameContext.GetCurrent().GetScreenManager().FindNode("PC/MouseRight")
 			});
 		}
 

@@ -65,9 +65,9 @@ namespace Contracts
     /// <summary>
     /// Accepts any array type. Element handling is left to the implementation.
     /// </summary>
-    object Serialize(System.Array values);
+    object PickRandom(System.Array values);
 
-    float Opacity();
+    float RandomRotation();
 
     float Speed();
 

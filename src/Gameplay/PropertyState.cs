@@ -151,7 +151,7 @@ namespace Gameplay
 
 		private void RandomizeRotation()
 		{
-			this.rotation.Z = this.GetPrimaryService().Opacity();
+			this.rotation.Z = this.GetPrimaryService().RandomRotation();
 		}
 
 		/// <summary>
@@ -182,7 +182,7 @@ namespace Gameplay
 			this.SetLayer(r);
 			// Two of the three entries are Young, so a new tree starts Young with double the
 			// weight of Grown.
-			this.growthStage = (GrowthStage)this.GetPrimaryService().Serialize(new GrowthStage[] { GrowthStage.Young, GrowthStage.Young, GrowthStage.Grown });
+			this.growthStage = (GrowthStage)this.GetPrimaryService().PickRandom(new GrowthStage[] { GrowthStage.Young, GrowthStage.Young, GrowthStage.Grown });
 			this.UpdateModel();
 			this.RandomizeRotation();
 			this.InvalidateMatrix();

@@ -134,13 +134,13 @@ namespace Profiles
             return this.transform;
         }
 
-        public object Serialize(Array array)
+        public object PickRandom(Array array)
         {
             // Returns a random element; an empty array gives no valid index to pick.
             return array.GetValue(this.random.NextIntBelow(array.Length));
         }
 
-        public float Opacity()
+        public float RandomRotation()
         {
             // Scales a unit random value to a full turn, giving an angle from 0 up to 2π radians.
             return 2f * (float)this.random.NextDouble() * 3.1415927f;

@@ -770,12 +770,12 @@ namespace Profiles
 		/// Picks a random element of a non-empty array with the shared generator. Each call
 		/// advances that generator.
 		/// </summary>
-		public object Serialize(Array array)
+		public object PickRandom(Array array)
 		{
 			return array.GetValue(this.random.NextIntBelow(array.Length));
 		}
 
-		public float Opacity()
+		public float RandomRotation()
 		{
 			// Returns a uniform angle in [0, 2π).
 			return 2f * (float)this.random.NextDouble() * 3.1415927f;

@@ -81,10 +81,10 @@ public class Balloon : Components.SceneObject, Layout.IMovement, Scripting.IUpda
 	}
 	
 	private void LoadModels(){
-		trackModel = GetPrimaryService().GetModel("Track_1_straight" + Contracts.BiomeExtensions.GetSuffix(GetLayer()));
-		balloonModel = GetPrimaryService().GetModel("Balloon_1");
+		trackModel = GetPrimaryService().LoadModel("Track_1_straight" + Contracts.BiomeExtensions.GetSuffix(GetLayer()));
+		balloonModel = GetPrimaryService().LoadModel("Balloon_1");
 		balloonModel.Play(Contracts.AnimationData.Type.Respawn);
-		renderState = GetPrimaryService().GetModel("Target_1");
+		renderState = GetPrimaryService().LoadModel("Target_1");
 	}
 	
 	public void Apply(Statistics.UpdateContext context){

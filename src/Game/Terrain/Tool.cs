@@ -171,8 +171,8 @@ namespace Game.Terrain
             iconLabel.Hide();
             List<SpriteAnimation> list = new List<SpriteAnimation>
             {
-                GetPrimaryService().c("WarningAni"),
-                GetPrimaryService().c(name)
+                GetPrimaryService().FindNode("WarningAni"),
+                GetPrimaryService().FindNode(name)
             };
             warningLabel = LabelFactory.CreateMessageLines(list);
             warningLabel.BaseOffset = new Vector3(0f, 0f, 0.6f);
