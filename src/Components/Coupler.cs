@@ -53,7 +53,7 @@ namespace Components
         {
             if (this.emitter != null)
             {
-                this.Spawn(new Screens.Emitter(this.emitter, false));
+                this.AddChild(new Screens.Emitter(this.emitter, false));
             }
             this.Destroy(false);
         }

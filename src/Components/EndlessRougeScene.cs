@@ -1210,7 +1210,7 @@ namespace Components
                 GetInputHandler().BeginAction(context, null);
                 if (station != null && WaitForMapParts().ConnectedRail != null)
                 {
-                    station.Activate();
+                    station.ApplyState(true);
                 }
             }
             if (near)

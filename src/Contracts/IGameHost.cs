@@ -67,7 +67,11 @@ namespace Contracts
     /// </summary>
     object PickRandom(System.Array values);
 
+<<<<<<< HEAD
     float RandomRotation();
+=======
+    float NextAngle();
+>>>>>>> main
 
     float Speed();
 

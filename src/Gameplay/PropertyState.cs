@@ -151,7 +151,11 @@ namespace Gameplay
 
 		private void RandomizeRotation()
 		{
+<<<<<<< HEAD
 			this.rotation.Z = this.GetPrimaryService().RandomRotation();
+=======
+			this.rotation.Z = this.GetPrimaryService().NextAngle();
+>>>>>>> main
 		}
 
 		/// <summary>

@@ -775,7 +775,11 @@ namespace Profiles
 			return array.GetValue(this.random.NextIntBelow(array.Length));
 		}
 
+<<<<<<< HEAD
 		public float RandomRotation()
+=======
+		public float NextAngle()
+>>>>>>> main
 		{
 			// Returns a uniform angle in [0, 2π).
 			return 2f * (float)this.random.NextDouble() * 3.1415927f;
@@ -940,7 +944,7 @@ namespace Profiles
 				return;
 			case 5:
 				GameContext.GetCurrent().GetSaveManager().n();
-				GameContext.GetCurrent().GetViewManager().M();
+				GameContext.GetCurrent().GetViewManager().LoadBlueprint();
 				this.LoadEntityDefinitions();
 				this.SetReady(true);
 				return;

@@ -55,7 +55,7 @@ namespace Game.Terrain
 						GrassTile2 snowGrass = new GrassTile2(Kind.Option3);
 						// Here the parent is set before Spawn; the space case below sets it after.
 						snowGrass.Parent = this.Parent;
-						base.Spawn(snowGrass);
+						base.AddChild(snowGrass);
 						this.SetAwake(true);
 					}
 					break;
@@ -84,7 +84,7 @@ namespace Game.Terrain
 					text = "Grass_1";
 					if (this.IsLocalAuthority) {
 						GrassTile2 spaceGrass = new GrassTile2(Kind.Option5);
-						base.Spawn(spaceGrass);
+						base.AddChild(spaceGrass);
 						spaceGrass.Parent = this.Parent;
 					}
 					// Unlike the snow case, this runs on every peer, not just the authority.
