@@ -67,11 +67,7 @@ namespace Contracts
     /// </summary>
     object PickRandom(System.Array values);
 
-<<<<<<< HEAD
-    float RandomRotation();
-=======
     float NextAngle();
->>>>>>> main
 
     float Speed();
 

@@ -721,11 +721,7 @@ namespace Wagons2
       /// </summary>
       public Snowman() : base(0f, 0.5f, 0f, new Shape(0.1f))
       {
-<<<<<<< HEAD
-         this.rotation.Z = base.GetPrimaryService().RandomRotation();
-=======
          this.rotation.Z = base.GetPrimaryService().NextAngle();
->>>>>>> main
          if ((double)this.rotation.Z <= -3.14159265358979)
          {
             this.rotation.Z += 1.57079637f;

@@ -118,11 +118,7 @@ namespace Gameplay
 			// The hit shape is fixed here, so later scale changes do not resize it.
 			hitShape = new Profiles.Shape(radius, radius, 0f, 0f);
 			// A random angle (0 to 2π) per axis; Opacity is the host's random-angle draw.
-<<<<<<< HEAD
-			SetVelocity(new Vector3(GetPrimaryService().RandomRotation(), GetPrimaryService().RandomRotation(), GetPrimaryService().RandomRotation()));
-=======
 			SetVelocity(new Vector3(GetPrimaryService().NextAngle(), GetPrimaryService().NextAngle(), GetPrimaryService().NextAngle()));
->>>>>>> main
 		}
 
 		public override void Initialize()

@@ -151,11 +151,7 @@ namespace Gameplay
 
 		private void RandomizeRotation()
 		{
-<<<<<<< HEAD
-			this.rotation.Z = this.GetPrimaryService().RandomRotation();
-=======
 			this.rotation.Z = this.GetPrimaryService().NextAngle();
->>>>>>> main
 		}
 
 		/// <summary>

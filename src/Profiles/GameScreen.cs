@@ -140,11 +140,7 @@ namespace Profiles
             return array.GetValue(this.random.NextIntBelow(array.Length));
         }
 
-<<<<<<< HEAD
-        public float RandomRotation()
-=======
         public float NextAngle()
->>>>>>> main
         {
             // Scales a unit random value to a full turn, giving an angle from 0 up to 2π radians.
             return 2f * (float)this.random.NextDouble() * 3.1415927f;

@@ -775,11 +775,7 @@ namespace Profiles
 			return array.GetValue(this.random.NextIntBelow(array.Length));
 		}
 
-<<<<<<< HEAD
-		public float RandomRotation()
-=======
 		public float NextAngle()
->>>>>>> main
 		{
 			// Returns a uniform angle in [0, 2π).
 			return 2f * (float)this.random.NextDouble() * 3.1415927f;

@@ -19,7 +19,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		turnRate=0.03f;
 		speed=0.2f;
 		pendingState=PufferfishState.Idle;
-		rotation.Z=GetPrimaryService().RandomRotation();
+		rotation.Z=GetPrimaryService().NextAngle();
 		InvalidateMatrix();
 		this.flockTargets=new System.Collections.Generic.List<Game.Terrain.PhysicsBody>();
 		stateTimer=new Protocols.Countdown(5f,Callbacks.Priority.Low,null,false);

@@ -41,7 +41,7 @@ namespace Game.Terrain
 
 			this.emitter.SetMode(ParticleEmitter.EmitterMode.Steam);
 			this.emitter.ParentNode = this;
-			this.rotation.Z = GameContext.GetCurrent().GetScreenManager().RandomRotation();
+			this.rotation.Z = GameContext.GetCurrent().GetScreenManager().NextAngle();
 			this.emitter.Position = Vector3.Transform(new Vector3(0f, 0f, 0f), Matrix.CreateRotationZ(-this.rotation.Z));
 			this.emitter.Restart();
 		}

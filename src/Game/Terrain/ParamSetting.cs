@@ -64,7 +64,7 @@ namespace Game.Terrain
 					text = "Grass_desert_1";
 					// Random Z rotation varies repeated tiles; the winter and space tiles keep
 					// theirs unrotated.
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				case Kind.Option4: {
@@ -72,12 +72,12 @@ namespace Game.Terrain
 						"Grass_lava_1",
 						"Grass_lava_2"
 					});
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				case Kind.Option6: {
 					text = "Grass_underwater";
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				case Kind.Option5: {
@@ -94,7 +94,7 @@ namespace Game.Terrain
 				case Kind.Option7:
 				case Kind.Option8: {
 					text = "Grass_mars";
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				// Unlisted layers fall back to the lava models.
@@ -103,7 +103,7 @@ namespace Game.Terrain
 						"Grass_lava_1",
 						"Grass_lava_2"
 					});
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 			}
