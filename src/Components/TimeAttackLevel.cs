@@ -273,7 +273,7 @@ namespace Components
 			for (int i = 0; i < hubs.Count; i++)
 			{
 				Hub hub = hubs[i];
-				if (!hub.Removed && hub.IsPlaced && !hub.IsDisabled && hub.GetOccupant() == null && head.X < hub.WorldPosition.X)
+				if (!hub.Removed && hub.IsPlaced && !hub.IsDisabled && hub.GetWagon() == null && head.X < hub.WorldPosition.X)
 				{
 					return i;
 				}

@@ -134,7 +134,7 @@ namespace Profiles
             return this.transform;
         }
 
-        public object Serialize(Array array)
+        public object PickRandom(Array array)
         {
             // Returns a random element; an empty array gives no valid index to pick.
             return array.GetValue(this.random.NextIntBelow(array.Length));

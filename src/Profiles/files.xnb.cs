@@ -770,7 +770,7 @@ namespace Profiles
 		/// Picks a random element of a non-empty array with the shared generator. Each call
 		/// advances that generator.
 		/// </summary>
-		public object Serialize(Array array)
+		public object PickRandom(Array array)
 		{
 			return array.GetValue(this.random.NextIntBelow(array.Length));
 		}

@@ -55,7 +55,7 @@ namespace Game.Terrain
 						GrassTile2 snowGrass = new GrassTile2(Kind.Option3);
 						// Here the parent is set before Spawn; the space case below sets it after.
 						snowGrass.Parent = this.Parent;
-						base.Spawn(snowGrass);
+						base.AddChild(snowGrass);
 						this.SetAwake(true);
 					}
 					break;
@@ -64,7 +64,7 @@ namespace Game.Terrain
 					text = "Grass_desert_1";
 					// Random Z rotation varies repeated tiles; the winter and space tiles keep
 					// theirs unrotated.
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				case Kind.Option4: {
@@ -72,19 +72,19 @@ namespace Game.Terrain
 						"Grass_lava_1",
 						"Grass_lava_2"
 					});
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				case Kind.Option6: {
 					text = "Grass_underwater";
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				case Kind.Option5: {
 					text = "Grass_1";
 					if (this.IsLocalAuthority) {
 						GrassTile2 spaceGrass = new GrassTile2(Kind.Option5);
-						base.Spawn(spaceGrass);
+						base.AddChild(spaceGrass);
 						spaceGrass.Parent = this.Parent;
 					}
 					// Unlike the snow case, this runs on every peer, not just the authority.
@@ -94,7 +94,7 @@ namespace Game.Terrain
 				case Kind.Option7:
 				case Kind.Option8: {
 					text = "Grass_mars";
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 				// Unlisted layers fall back to the lava models.
@@ -103,7 +103,7 @@ namespace Game.Terrain
 						"Grass_lava_1",
 						"Grass_lava_2"
 					});
-					this.rotation.Z = this.GetPrimaryService().RandomRotation();
+					this.rotation.Z = this.GetPrimaryService().NextAngle();
 					break;
 				}
 			}
