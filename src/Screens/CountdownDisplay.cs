@@ -56,15 +56,11 @@ namespace Screens
 			}
 		}
 
-		[System.ComponentModel.Browsable(false)]
-		public BoundingBox Bounds
+		public BoundingBox GetBounds()
 		{
-			get
-			{
-				// The bounds come from the first mesh of the model under the current transform.
-				BoundingBox boundingBox = this.model.GetFrames()[0].GetBounds();
-				return new BoundingBox(Vector3.Transform(boundingBox.Min, this.transform), Vector3.Transform(boundingBox.Max, this.transform));
-			}
+			// The bounds come from the first mesh of the model under the current transform.
+			BoundingBox boundingBox = this.model.GetFrames()[0].GetBounds();
+			return new BoundingBox(Vector3.Transform(boundingBox.Min, this.transform), Vector3.Transform(boundingBox.Max, this.transform));
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]

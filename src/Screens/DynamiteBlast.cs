@@ -66,7 +66,7 @@ namespace Screens
             this.trailEmitter = new Contracts.ParticleEmitter(null, 0.2f);
             this.trailEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Trail);
             this.trailEmitter.Restart();
-            this.trailEmitter.Scale(new Vector3(0.1f, 0.1f, 0.1f));
+            this.trailEmitter.Scale = new Vector3(0.1f, 0.1f, 0.1f);
         }
 
         public int Scale()
@@ -98,8 +98,8 @@ namespace Screens
         /// </summary>
         public void Resize(Statistics.UpdateContext context)
         {
-            Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_dynamite_explosion", position, context.Input.KindAt(position), null);
-            this.blastEmitter.Position(this.position);
+            Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_explosion", position, context.Input.GetSelectionInfo(position), null);
+            this.blastEmitter.Position = this.position;
             this.flightTimer.Start();
         }
 
@@ -123,7 +123,7 @@ namespace Screens
         /// </summary>
         public void Remove(Interop2.FrameContext frame)
         {
-            if (this.trailEmitter.IsActive())
+            if (this.trailEmitter.IsActive)
             {
                 Matrix mat = Matrix.Identity;
                 mat.Translation = this.position;
@@ -145,23 +145,23 @@ namespace Screens
             this.flightTimer.ApplyState(context);
             // The trail follows the rocket only during flight, so after the blast its particles
             // stay where they were.
-            if (this.flightTimer.IsRunning())
+            if (this.flightTimer.IsRunning)
             {
-                this.trailEmitter.Position(this.position);
+                this.trailEmitter.Position = this.position;
             }
             // Stopping the flight timer here keeps this branch from firing again on later frames.
-            if (this.flightTimer.IsExpired())
+            if (this.flightTimer.IsExpired)
             {
                 this.lifeTimer.Start();
                 this.trailEmitter.Stop();
                 this.flightTimer.Stop();
-                this.blastEmitter.Position(this.position);
+                this.blastEmitter.Position = this.position;
                 this.blastEmitter.Restart();
             }
             // Only the authority deactivates, so that removal happens on one machine.
-            if ((!this.trailEmitter.IsActive() && this.lifeTimer.IsExpired()) && this.HasAuthority)
+            if ((!this.trailEmitter.IsActive && this.lifeTimer.IsExpired) && this.IsMaster)
             {
-                this.SetActive(false);
+                this.SetAwake(false);
             }
         }
     }

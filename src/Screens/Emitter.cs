@@ -28,7 +28,7 @@ namespace Screens
         {
             this.emitter = q;
             this.drawEnabled = r;
-            if (q != null && !q.IsActive())
+            if (q != null && !q.IsActive)
             {
                 q.Restart();
             }
@@ -43,7 +43,7 @@ namespace Screens
         {
             this.emitter.Update(q, true);
             // The Destroy(false) call happens once the emitter reports that it is enabled.
-            if (this.emitter.IsEnabled())
+            if (this.emitter.IsEnabled)
             {
                 this.Destroy(false);
             }
@@ -55,7 +55,7 @@ namespace Screens
             {
                 // The radius scales with how full the emitter is. For example, 50 of 100 particles
                 // gives r × 0.5.
-                q.AddLight(this.emitter.Position(), 0f, 2.5f, r * this.emitter.ParticleCount() / this.emitter.capacity);
+                q.AddLight(this.emitter.Position, 0f, 2.5f, r * this.emitter.ParticleCount / this.emitter.capacity);
             }
         }
     }

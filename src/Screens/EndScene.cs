@@ -88,7 +88,7 @@ namespace Screens
 			base.Initialize();
 			// Incoming codes only create a table when none exists, so a table already held is
 			// never replaced here.
-			teamNames = LqFactory.Create<SaveCode>(Priority.High, (Context x) => (x as EndScene).lastFrame.GameMode(), delegate(Context x, SaveCode code)
+			teamNames = LqFactory.Create<SaveCode>(Priority.High, (Context x) => (x as EndScene).lastFrame.GameMode, delegate(Context x, SaveCode code)
 			{
 				if ((x as EndScene).lastFrame == null)
 					(x as EndScene).lastFrame = new HighScoreTable(code);
@@ -180,7 +180,7 @@ namespace Screens
 			Vector3 otherTeams = origRankIconPos() + new Vector3(FLAG_DISTANCE, -1.25f, 0.0f);
 
 			IController controller = GameApp.GetActiveScreen();
-			if (!lastFrameEvent.IsExpired() && lastFrame != null)
+			if (!lastFrameEvent.IsExpired && lastFrame != null)
 			{
 				int inLine = 0;
 				// With no active screen, or one with priority -1, workers are lined up in input

@@ -159,7 +159,7 @@ namespace Screens
 		/// </summary>
 		public void Prepare(UpdateContext update)
 		{
-			if (startDelay.IsExpired())
+			if (startDelay.IsExpired)
 			{
 				moveTimer.Start();
 				startDelay.Stop();
@@ -170,7 +170,7 @@ namespace Screens
 			}
 			// Clearing FadeCompleted after invoking makes this branch run only once; afterwards
 			// holdTimer keeps being advanced.
-			if (holdTimer.IsExpired() && FadeCompleted != null)
+			if (holdTimer.IsExpired && FadeCompleted != null)
 			{
 				DetachChildren();
 				DelayDone = true;
@@ -181,7 +181,7 @@ namespace Screens
 			{
 				holdTimer.ApplyState(update);
 			}
-			if (moveTimer.IsRunning())
+			if (moveTimer.IsRunning)
 			{
 				moveTimer.ApplyState(update);
 				position.Z = ComputeOffset();
@@ -200,7 +200,7 @@ namespace Screens
 					InvalidateMatrix();
 				}
 			}
-			if (moveTimer.IsExpired() && !holdTimer.IsRunning())
+			if (moveTimer.IsExpired && !holdTimer.IsRunning)
 			{
 				holdTimer.Start();
 			}

@@ -31,6 +31,12 @@ namespace Screens
 			bounds = box;
 		}
 
+		public Discord.MeshBuilder GetStaticMesh()
+		{
+			// The sprite is drawn each frame in Draw, so there is no static mesh to export.
+			return null;
+		}
+
 		public float GetSpriteHeight()
 		{
 			return Sprite.GetHeight();
@@ -81,9 +87,9 @@ namespace Screens
 			if (animate)
 			{
 				pulse.ApplyState((Statistics.UpdateContext)frame);
-				if (pulse.IsRunning())
+				if (pulse.IsRunning)
 				{
-					if (pulse.IsExpired())
+					if (pulse.IsExpired)
 					{
 						position.Z = endDepth;
 						InvalidateMatrix();

@@ -53,7 +53,7 @@ namespace Screens
 				// The first title waits TitleDuration. After that the timer restarts with
 				// LogoInterval (0.06), so later logos follow quickly. The index check stops the
 				// sequence after lastLogoIndex.
-				if (logoTimer.IsExpired() && nextLogoIndex <= lastLogoIndex)
+				if (logoTimer.IsExpired && nextLogoIndex <= lastLogoIndex)
 				{
 					string text = "";
 					if (GameplayScreen.CurrentSetting() == Kind.Option6)

@@ -29,7 +29,7 @@ namespace Screens
         public override void Resize(Statistics.UpdateContext context)
         {
             base.Resize(context);
-            Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_coins_select", Origin, context.Input.c(Origin));
+            Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_coins_select", Origin, context.Input.GetSelectionInfo(Origin));
         }
     }
 }

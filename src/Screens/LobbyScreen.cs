@@ -1003,8 +1003,8 @@ namespace Screens
                 // While the bot stands at the stand, or the timer is still running, it follows the
                 // first worker also at a stand, or stops. After the timer expires, it walks home
                 // if it is more than 1 unit away.
-                if (stands != null && (stands.IsStandAt(this.Bot.WorldPosition) || (this.standTimer.IsRunning() && !this.standTimer.IsExpired()))) {
-                    if (!this.standTimer.IsRunning()) {
+                if (stands != null && (stands.IsStandAt(this.Bot.WorldPosition) || (this.standTimer.IsRunning && !this.standTimer.IsExpired))) {
+                    if (!this.standTimer.IsRunning) {
                         this.standTimer.Start();
                     }
                     this.standTimer.ApplyState(context);
@@ -1020,7 +1020,7 @@ namespace Screens
                     if (!following) {
                         this.Bot.Thrust(Vector3.Zero);
                     }
-                } else if (this.standTimer.IsExpired() && (this.Bot.WorldPosition - this.Bot.HomePosition).LengthSquared() > 1f) {
+                } else if (this.standTimer.IsExpired && (this.Bot.WorldPosition - this.Bot.HomePosition).LengthSquared() > 1f) {
                     this.Bot.ReturnHome();
                 } else if (this.Bot.Thrust().LengthSquared() > 0f) {
                     this.Bot.Thrust(Vector3.Zero);

@@ -153,10 +153,10 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			return;
 		}
 		GameTime time = frame.Time;
-		if (spawnTimer.IsRunning())
+		if (spawnTimer.IsRunning)
 		{
 			spawnTimer.Update(time);
-			if (spawnTimer.IsExpired())
+			if (spawnTimer.IsExpired)
 			{
 				spawnTimer.Stop();
 				spawnCount++;
@@ -205,11 +205,11 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 				}
 			}
 		}
-		if (aS() == 0 && !spawnTimer.IsRunning())
+		if (aS() == 0 && !spawnTimer.IsRunning)
 		{
 			if (overTimeCountdown != null)
 			{
-				if (overTimeCountdown.IsExpired())
+				if (overTimeCountdown.IsExpired)
 				{
 					Destroy(false);
 					return;

@@ -339,9 +339,9 @@ namespace Screens
 
 			Layout.ErosionGenerator zsound_track = new Layout.ErosionGenerator();
 			zsound_track.Size = 30;
-			zsound_track.Layers(new Rendering.ControlBase[] { this.c_start_chunk });
+			zsound_track.Layers = new Rendering.ControlBase[] { this.c_start_chunk };
 			zsound_track.Rng = GameMode.CreateSink();
-			zsound_track.Repeats(true);
+			zsound_track.Repeats = true;
 			zsound_track.Wide = true;
 
 			this.QueueAction(zsound_track);
@@ -360,9 +360,9 @@ namespace Screens
 			this.c_finish_chunk.TileAt(1, 1).Hidden = false;
 
 			Layout.ErosionGenerator finish_track = new Layout.ErosionGenerator();
-			finish_track.Layers(new Rendering.ControlBase[] { this.c_finish_chunk });
+			finish_track.Layers = new Rendering.ControlBase[] { this.c_finish_chunk };
 			finish_track.Rng = GameMode.CreateSink();
-			finish_track.Converged(true);
+			finish_track.Converged = true;
 			finish_track.Wide = true;
 
 			this.QueueAction(finish_track);

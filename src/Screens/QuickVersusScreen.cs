@@ -316,9 +316,9 @@ public class QuickVersusScreen : Effects.LevelBase
 		ErosionGenerator generator = new ErosionGenerator();
 		List<ControlBase> list = new List<ControlBase>();
 		list.Add(finishChunk);
-		generator.Layers(list.ToArray());
+		generator.Layers = list.ToArray();
 		generator.Rng = GameMode.CreateSink();
-		generator.Converged(true);
+		generator.Converged = true;
 		QueueAction(generator);
 	}
 
@@ -341,9 +341,9 @@ public class QuickVersusScreen : Effects.LevelBase
 		List<ControlBase> list = new List<ControlBase>();
 		list.Add(startChunk);
 		generator.Size = 30;
-		generator.Layers(list.ToArray());
+		generator.Layers = list.ToArray();
 		generator.Rng = GameMode.CreateSink();
-		generator.Repeats(true);
+		generator.Repeats = true;
 		generator.Spread = 10;
 		QueueAction(generator);
 	}

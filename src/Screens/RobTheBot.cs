@@ -57,7 +57,7 @@ namespace Screens
                 }
                 else
                 {
-                    bot.A(game, human);
+                    bot.Update(game, human);
                 }
             }
         }
@@ -70,7 +70,7 @@ namespace Screens
             {
                 ((ComponentSlot<Worker>)human.stateMachine).SetActive(false);
                 bot = new PathChooser();
-                bot.A(true);
+                bot.SetActive(true);
             }
         }
     }

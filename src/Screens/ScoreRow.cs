@@ -49,11 +49,14 @@ namespace Screens
 			labelBox.SetKind(kind, false);
 		}
 
-		public override Vector3 Position4() => base.Position2;
-		public override void Position(Vector3 position)
+		public override Vector3 Position2
 		{
-			base.Position2 = position;
-			arrangeBoxes();
+			get => base.Position2;
+			set
+			{
+				base.Position2 = value;
+				arrangeBoxes();
+			}
 		}
 		public override Vector3 Position() => base.Position();
 		public override void SetPosition(Vector3 size)
@@ -116,7 +119,7 @@ namespace Screens
 
 		public bool HasMatch(UpdateContext context, Predicate<Worker> filter)
 		{
-			return valueBox.FindInside(context.Input.GetUnits(), filter) != null;
+			return valueBox.FindInside(context.Input.GetUnits(), BackActionButton.AsFilter(filter)) != null;
 		}
 
 		public void Draw(FrameContext frame)

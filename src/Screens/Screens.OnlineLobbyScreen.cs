@@ -149,7 +149,7 @@ namespace Screens {
 			}
 			// Pressing menu back while the connecting popup is up closes it. The region menu is
 			// then never opened, because OnConnectingClosed finds connectingPopup null.
-			if (connectingPopup != null && GameContext.GetCurrent().GetWorldState().A(ControllerState.Button.MenuBack, false, null)) {
+			if (connectingPopup != null && GameContext.GetCurrent().GetWorldState().IsTriggered(ControllerState.Button.MenuBack, false, null)) {
 				connectingPopup.ExitScreen();
 				connectingPopup = null;
 				GameApp.GetActiveScreen().Clear();

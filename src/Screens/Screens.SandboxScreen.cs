@@ -174,13 +174,13 @@ namespace Screens
 			DoorNotifier = NetSerializers.CreateSender<Breakable>(Priority.High, entity => (entity as SandboxScreen).Door, (entity, value) => (entity as SandboxScreen).Door = value, FindById);
 			TrapNotifier = NetSerializers.CreateSender<Gameplay.Rock>(Priority.High, entity => (entity as SandboxScreen).Trap, (entity, value) => (entity as SandboxScreen).Trap = value, FindById);
 			GateNotifier = NetSerializers.CreateSender<Barrel>(Priority.High, entity => (entity as SandboxScreen).Gate, (entity, value) => (entity as SandboxScreen).Gate = value, FindById);
-			ChargeTimerNotifier = chargeTimer.Sampler();
+			ChargeTimerNotifier = chargeTimer.Sampler;
 			CursorNotifier = NetSerializers.CreateSender<TrackPiece>(Priority.High, entity => (entity as SandboxScreen).cursor, (entity, value) => (entity as SandboxScreen).cursor = value, FindById);
 			PhaseNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).phase, delegate(Context entity, byte value)
 			{
 				(entity as SandboxScreen).phase = (PhaseKind)value;
 			});
-			CooldownNotifier = cooldownTimer.Sampler();
+			CooldownNotifier = cooldownTimer.Sampler;
 			EvaluatorNotifier = NetSerializers.CreateSender<Station>(Priority.High, entity => (entity as SandboxScreen).evaluator, (entity, value) => (entity as SandboxScreen).evaluator = value, FindById);
 			SkinNotifier = LqFactory.Create<byte>(Priority.High, entity => (byte)(entity as SandboxScreen).skin, delegate(Context entity, byte value)
 			{
@@ -799,7 +799,7 @@ namespace Screens
 				ControlBase[] endChunks = BuildEndChunks();
 				FlagLayerGenerator generator = new FlagLayerGenerator();
 				generator.Size = TotalCapacity;
-				generator.ExtraLayers(EndlessRougeScene.BuildSegments(Biome, GameMode.ForObject(this, ActionIndex), GetModeSetting().GetVariant()).Concat(endChunks).ToArray());
+				generator.ExtraLayers = EndlessRougeScene.BuildSegments(Biome, GameMode.ForObject(this, ActionIndex), GetModeSetting().GetVariant()).Concat(endChunks).ToArray();
 				generator.Rng = seedSink;
 				QueueAction(generator);
 			}
@@ -850,7 +850,7 @@ namespace Screens
 			case PhaseKind.Completing:
 			{
 				Board2.crashWarningMuted = true;
-				if (chargeTimer.IsRunning() && !chargeTimer.IsExpired())
+				if (chargeTimer.IsRunning && !chargeTimer.IsExpired)
 				{
 					float fraction = chargeTimer.GetElapsedFraction();
 					SetFocus(fraction);
@@ -860,7 +860,7 @@ namespace Screens
 					SetFocus(1f);
 				}
 				bool insideLobby = evaluator.GetLobbyHint().ContainsAll(Map.GetUnits());
-				if (!cooldownTimer.IsRunning())
+				if (!cooldownTimer.IsRunning)
 				{
 					evaluator.SetHintAlpha(0f, insideLobby);
 					break;
@@ -877,7 +877,7 @@ namespace Screens
 				break;
 			case PhaseKind.Building:
 			case PhaseKind.Built:
-				if (chargeTimer.IsRunning() && !chargeTimer.IsExpired())
+				if (chargeTimer.IsRunning && !chargeTimer.IsExpired)
 				{
 					float remaining = chargeTimer.GetRemainingFraction();
 					SetFocus(remaining);
@@ -936,12 +936,12 @@ namespace Screens
 				objectsPlaced = false;
 				Board2.autoReverse = true;
 				bool closeToCursor = Vector3.Distance(GetCursor().WorldPosition, Board2.GetHeadPosition()) < 4f;
-				if (!approachTimer.IsRunning() && GetCursor().Removed)
+				if (!approachTimer.IsRunning && GetCursor().Removed)
 				{
 					approachTimer.Start();
 					approachTimer.Reset(true);
 				}
-				else if (!approachTimer.IsRunning() && closeToCursor)
+				else if (!approachTimer.IsRunning && closeToCursor)
 				{
 					GridPoint2 tile = TrackMap.ToTile(GetCursor().WorldPosition);
 					Map.GetNodeAtCell(tile.X, tile.Y + 1);
@@ -976,7 +976,7 @@ namespace Screens
 				{
 					Board2.SetTargetSpeed(0f);
 					Board2.ReleaseBrakes();
-					if (approachTimer.IsExpired())
+					if (approachTimer.IsExpired)
 					{
 						approachTimer.Stop();
 						// A live cursor rail means a full stop and station cycle. A destroyed
@@ -1026,16 +1026,16 @@ namespace Screens
 					WaitForMapParts();
 					advanced = true;
 				}
-				else if (AllAtContinue() | allAtLobby && chargeTimer.IsExpired())
+				else if (AllAtContinue() | allAtLobby && chargeTimer.IsExpired)
 				{
 					// When the 4 s cooldown ends, this either leaves for the lobby or starts the
 					// next section. Leaving for the lobby returns before the speed settings at the
 					// bottom are applied.
-					if (!cooldownTimer.IsRunning())
+					if (!cooldownTimer.IsRunning)
 					{
 						cooldownTimer.Start();
 					}
-					else if (!cooldownTimer.IsExpired())
+					else if (!cooldownTimer.IsExpired)
 					{
 						cooldownTimer.Update(context.Time);
 					}
@@ -1127,7 +1127,7 @@ namespace Screens
 				loadingPanel?.ExitScreen();
 				loadingPanel = null;
 				// The cursor advances only after the charge timer finishes or stops running.
-				if (chargeTimer.IsRunning() && !chargeTimer.IsExpired())
+				if (chargeTimer.IsRunning && !chargeTimer.IsExpired)
 				{
 					chargeTimer.ApplyState(context);
 				}
@@ -1201,14 +1201,14 @@ namespace Screens
 			{
 				EntityFilter<Barrel> barrels = Filter<Barrel>(false);
 				barrels.Refresh();
-				foreach (Barrel barrel in barrels.Items())
+				foreach (Barrel barrel in barrels.Items)
 				{
 					barrel.Destroy(true);
 				}
 				barrels.Dispose();
 				EntityFilter<Breakable> breakables = Filter<Breakable>(false);
 				breakables.Refresh();
-				foreach (Breakable breakable in breakables.Items())
+				foreach (Breakable breakable in breakables.Items)
 				{
 					BuffWagon wagon = breakable.Parent as BuffWagon;
 					if (wagon == null || wagon.Removed)
@@ -1219,7 +1219,7 @@ namespace Screens
 				breakables.Dispose();
 				EntityFilter<Gameplay.Rock> rocks = Filter<Gameplay.Rock>(false);
 				rocks.Refresh();
-				foreach (Gameplay.Rock rock in rocks.Items())
+				foreach (Gameplay.Rock rock in rocks.Items)
 				{
 					rock.Destroy(true);
 				}
@@ -1332,7 +1332,7 @@ namespace Screens
 		/// </summary>
 		protected override bool IsMusicAllowed(MusicTheme theme)
 		{
-			if (base.IsMusicAllowed(theme) && !approachTimer.IsRunning() && GetPhase() != PhaseKind.Built)
+			if (base.IsMusicAllowed(theme) && !approachTimer.IsRunning && GetPhase() != PhaseKind.Built)
 			{
 				return GetPhase() != PhaseKind.Building;
 			}

@@ -106,7 +106,7 @@ namespace Screens
 
 		public override void Apply(UpdateContext q)
 		{
-			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired())
+			if (GetState() == ActionPanel.ActionState.Exiting && Timer.IsExpired)
 			{
 				Timer.Stop();
 				base.SetState(ActionPanel.ActionState.Idle);
@@ -128,7 +128,7 @@ namespace Screens
 			}
 			else
 			{
-				if (GetState() == ActionPanel.ActionState.Entering && Timer.IsExpired())
+				if (GetState() == ActionPanel.ActionState.Entering && Timer.IsExpired)
 				{
 					base.SetState(ActionPanel.ActionState.Active);
 					Timer.Stop();

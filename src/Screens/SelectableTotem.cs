@@ -27,7 +27,7 @@ namespace Screens
         public override void Resize(Statistics.UpdateContext context)
         {
             base.Resize(context);
-            Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_totem_select", Origin, context.Input.GetSelectionInfo(Origin));
+            Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_totem_select", Origin, context.Input.GetSelectionInfo(Origin));
         }
     }
 }

@@ -196,13 +196,13 @@ namespace Screens
         {
           // The countdown starts only once, so time keeps adding up while the condition holds;
           // Stop drops it as soon as the condition fails.
-          if (!holdCountdown.IsRunning())
+          if (!holdCountdown.IsRunning)
             holdCountdown.Start();
           holdCountdown.ApplyState(q);
         }
         else
           holdCountdown.Stop();
-        if (holdCountdown.IsExpired())
+        if (holdCountdown.IsExpired)
           BeginGame(q);
       }
     }
@@ -256,16 +256,16 @@ namespace Screens
     public void PreDraw(Interop2.FrameContext q)
     {
       // Both hints show the same countdown progress, 0 while it is not running.
-      float r = holdCountdown.IsRunning() ? holdCountdown.GetElapsedFraction() : 0.0f;
+      float r = holdCountdown.IsRunning ? holdCountdown.GetElapsedFraction() : 0.0f;
       firstHint.SetProgress(r);
       secondHint.SetProgress(r);
       // The confirm sound plays once when holding begins and is stopped by name whenever the
       // countdown is not running.
-      if (!wasHolding && holdCountdown.IsRunning())
+      if (!wasHolding && holdCountdown.IsRunning)
         global::Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_UI_confirm", new Microsoft.Xna.Framework.Vector3?(Position2), Contracts.Kind.Option0, "uiConfirm");
-      else if (!holdCountdown.IsRunning())
+      else if (!holdCountdown.IsRunning)
         global::Protocols.GameContext.GetCurrent().GetUserSession().StopSound("uiConfirm");
-      wasHolding = holdCountdown.IsRunning();
+      wasHolding = holdCountdown.IsRunning;
     }
   }
 }

@@ -332,9 +332,9 @@ namespace Screens
 				{
 					EntityFilter<PlayerProgress> filter = base.CreateFilter<PlayerProgress>(false);
 					filter.Refresh();
-					if (filter.Items().Count > 0)
+					if (filter.Items.Count > 0)
 					{
-						advanced = filter.Items().First<PlayerProgress>().IsAdvanced();
+						advanced = filter.Items.First<PlayerProgress>().IsAdvanced();
 					}
 					filter.Dispose();
 				}

@@ -236,7 +236,7 @@ namespace Screens
                     Support.ObjectLookup.ForEach<Rendering.IRenderPass, Station>(renderPasses, (Rendering.IRenderPass pass, Station visited) => pass.TrackDirty(visited), this);
                 }
             }
-            if (!this.GetStationActive() && this.HasAuthority)
+            if (!this.GetStationActive() && this.IsMaster)
             {
                 this.SetStationActive(true);
                 // The sandbox introduction appears at most once per station.

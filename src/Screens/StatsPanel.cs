@@ -37,15 +37,17 @@ namespace Screens
 			buffer.PushAll(xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 		}
 
-		public override Vector3 Position5()
+		public override Vector3 Position2
 		{
-			return base.Position2;
-		}
-
-		public override void Position(Vector3 position)
-		{
-			base.Position2 = position;
-			this.SetEnabled(false);
+			get
+			{
+				return base.Position2;
+			}
+			set
+			{
+				base.Position2 = value;
+				this.SetEnabled(false);
+			}
 		}
 
 		public BoundingBox GetBounds()
@@ -108,7 +110,7 @@ namespace Screens
 			totalLabel.SetSize(totalSize);
 			total.SetSize(totalSize);
 
-			heading.SetText(Strings.GetText(Strings.Instance.Stats)+ ": " + lastFrame.GameMode(), null);
+			heading.SetText(Strings.GetText(Strings.Instance.Stats)+ ": " + lastFrame.GameMode, null);
 			scoreHeading.SetText(Strings.GetText(Strings.Instance.Score), null);
 			rankHeading.SetText(Strings.GetText(Strings.Instance.Rank), null);
 			scoreHeading.SetTextScale(0.8f);
@@ -179,7 +181,7 @@ namespace Screens
 			float gameOverScore = 100.0f;
 			if (lastFrame.IsQuick())
 				gameOverScore = 240.0f;
-			frame.Input2.A(new InstancedVertex(Matrix.CreateScale(rankFlagSize, 1, (float)rankedTeamLength / gameOverScore)
+			frame.Input2.QueueDefaultInstance(new InstancedVertex(Matrix.CreateScale(rankFlagSize, 1, (float)rankedTeamLength / gameOverScore)
 				* Matrix.CreateTranslation((screenPosition + new Vector3(rankFlagSize/2, 0.6f, 0))),
 				new Vector4(0.9999f, 1, 1, 1), 0.00001f));
 		}

@@ -535,7 +535,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			// camera focus, when the tile at (9, 12) holds a Tunnel, when column CheckColumn of
 			// row 0 is an EmptyTile, when zoomed out to 60 or more, when the section is one column
 			// wide, or when Suppressed is set.
-			skip = view.Camera().GetFocusX() - 20f >= OffsetX + GetWidth() ||
+			skip = view.Camera.GetFocusX() - 20f >= OffsetX + GetWidth() ||
 			       this.TileAt(9, 12) != null && this.TileAt(9, 12).Child is Tunnel ||
 			       this.TileAt(CheckColumn, 0) is EmptyTile ||
 			       view.ZoomLevel >= 60f ||
@@ -566,7 +566,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		foreach (Rendering.Tile region in regions.Values.Distinct().Reverse()) {
 			if (region == null)
 				continue;
-			float cameraX = view.Camera().GetFocusX() - 15f;
+			float cameraX = view.Camera.GetFocusX() - 15f;
 			bool upperHalf = (float)region.Offset.Y > GetHeight() / 2f;
 			// Delay grows by one unit per 20 columns between the region and a point 15 columns
 			// left of the camera focus; with the focus at 100, a region at world column 125 waits
@@ -817,7 +817,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	private void OnNodeFaded(FadingNode fadedNode) {
 		bool allDone = true;
 		foreach (FadingNode node in fadingNodes) {
-			if (!node.DelayDone())
+			if (!node.DelayDone)
 				allDone = false;
 		}
 
