@@ -44,20 +44,22 @@ namespace Screens
       return area;
     }
 
-    public override Microsoft.Xna.Framework.Vector3 GetPosition()
-    {
-      return Position2;
-    }
-
     /// <summary>
-    /// The first hint is moved right away, then UpdateSlotsAt places both hints, keeping the second
-    /// below the first.
+    /// On set, the first hint is moved right away, then UpdateSlotsAt places both hints, keeping
+    /// the second below the first.
     /// </summary>
-    public override void SetPosition2(Microsoft.Xna.Framework.Vector3 q)
+    public override Microsoft.Xna.Framework.Vector3 Position2
     {
-      Position2 = q;
-      firstHint.SetPosition(WorldPosition);
-      UpdateSlotsAt((Scripting.Context) this);
+      get
+      {
+        return base.Position2;
+      }
+      set
+      {
+        base.Position2 = value;
+        firstHint.SetPosition(WorldPosition);
+        UpdateSlotsAt((Scripting.Context) this);
+      }
     }
 
     public override Microsoft.Xna.Framework.Vector3 Position()
@@ -121,7 +123,7 @@ namespace Screens
 
     private bool IsLocalWorker(Gameplay.Worker q)
     {
-      return ((Scripting.Context) q).IsLocal;
+      return q.IsLocal;
     }
 
     /// <summary>
@@ -262,9 +264,9 @@ namespace Screens
       // The confirm sound plays once when holding begins and is stopped by name whenever the
       // countdown is not running.
       if (!wasHolding && holdCountdown.IsRunning)
-        global::Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_UI_confirm", new Microsoft.Xna.Framework.Vector3?(Position2), Contracts.Kind.Option0, "uiConfirm");
+        global::Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_confirm", new Microsoft.Xna.Framework.Vector3?(Position2), Contracts.Kind.Option0, "uiConfirm");
       else if (!holdCountdown.IsRunning)
-        global::Protocols.GameContext.GetCurrent().GetUserSession().StopSound("uiConfirm");
+        global::Protocols.GameContext.GetCurrent().GetUserSession().StopSoundByName("uiConfirm");
       wasHolding = holdCountdown.IsRunning;
     }
   }
