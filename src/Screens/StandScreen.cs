@@ -443,9 +443,9 @@ namespace Screens
 				this.saveHint.SetPosition(new Vector3(column, 0f, 0f));
 				this.saveHint.SetSize(new Vector2(9f, 2.5f));
 				this.UpdateLabels();
-				if (this.RenderPasses != null)
+				if (this.listeners != null)
 				{
-					ObjectLookup.ForEach<IRenderPass, StandScreen>(this.RenderPasses, (IRenderPass pass, StandScreen screen) => pass.TrackDirty(screen), this);
+					ObjectLookup.ForEach<IRenderPass, StandScreen>(this.listeners, (IRenderPass pass, StandScreen screen) => pass.TrackDirty(screen), this);
 				}
 			}
 			// The stopped flag is raised once per stand visit, so the tutorial is added at most
@@ -455,7 +455,7 @@ namespace Screens
 				this.SetStoppedFlag(true);
 				if (!this.tutorialShown)
 				{
-					if (!this.HasChild<ShopTutorialStep>())
+					if (!this.HasComponent<ShopTutorialStep>())
 					{
 						base.AddChild(new ShopTutorialStep(this.upgradeHint.GetPosition(), this.newWagonHint.GetPosition(), this.newEngineHint.GetPosition(), character));
 					}
@@ -646,10 +646,10 @@ namespace Screens
 			if (value > 0f)
 			{
 				// The confirm sound is keyed "uiConfirm" so a zero value can stop it.
-				GameContext.GetCurrent().GetUserSession().PlaySound("sfx_UI_confirm", null, Kind.Option0, "uiConfirm");
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_confirm", null, Kind.Option0, "uiConfirm");
 				return;
 			}
-			GameContext.GetCurrent().GetUserSession().StopSound("uiConfirm");
+			GameContext.GetCurrent().GetUserSession().StopSoundByName("uiConfirm");
 		}
 
 		private void ApplyPieces(Context context, List<ShopItem> value)

@@ -123,9 +123,9 @@ namespace Screens
             RefreshHintTexts();
         }
 
-        protected override void OnEnabled(bool enabled)
+        protected override void OnActiveChanged(bool enabled)
         {
-            base.OnEnabled(enabled);
+            base.OnActiveChanged(enabled);
             if (enabled)
             {
                 // Credits mode uses the limited engine shelf.
@@ -180,7 +180,7 @@ namespace Screens
         public void ResetStation()
         {
             this.SetStationActive(false);
-            // These shelves are assumed to exist because OnEnabled creates them.
+            // These shelves are assumed to exist because OnActiveChanged creates them.
             this.enginePost.Clear();
             this.wagonPost.Clear();
             if (robot != (Scripting.Context)null)
@@ -227,7 +227,7 @@ namespace Screens
                 lobbyHint.SetPosition(new Microsoft.Xna.Framework.Vector3(x, 0f, 0f));
                 lobbyHint.SetSize(new Microsoft.Xna.Framework.Vector2(9f, 2.5f));
                 RefreshHintTexts();
-                System.Collections.Generic.List<Rendering.IRenderPass> renderPasses = RenderPasses;
+                System.Collections.Generic.List<Rendering.IRenderPass> renderPasses = listeners;
                 if (renderPasses == null)
                 {
                 }
@@ -326,10 +326,10 @@ namespace Screens
             if (alpha > 0f)
             {
                 // The confirm sound is keyed so that alpha 0 can stop it.
-                Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_UI_confirm", null, Contracts.Kind.Option0, "uiConfirm");
+                Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_confirm", null, Contracts.Kind.Option0, "uiConfirm");
                 return;
             }
-            Protocols.GameContext.GetCurrent().GetUserSession().StopSound("uiConfirm");
+            Protocols.GameContext.GetCurrent().GetUserSession().StopSoundByName("uiConfirm");
         }
     }
 }

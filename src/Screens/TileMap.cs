@@ -606,7 +606,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		if (view.ZoomLevel < 30f && (mode == MapMode.Transient || mode == MapMode.Initial) &&
 		    !(this.TileAt(CheckColumn, 0) is EmptyTile) &&
 		    (this.TileAt(9, 12) == null || !(this.TileAt(9, 12).Child is Tunnel))) {
-			GameContext.GetCurrent().GetUserSession().PlaySound("sfx_world_build", null, GetTerrainType(), null);
+			GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_world_build", null, GetTerrainType(), null);
 		}
 	}
 
