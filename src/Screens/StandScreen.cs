@@ -160,7 +160,7 @@ namespace Screens
 			// Owned count is train wagons of this kind at the tier or above, plus unbought shop
 			// upgrades of exactly this tier. For example, two tier-2 wagons plus one unbought
 			// tier-2 upgrade gives 3.
-			return train.GetWagonList().Where((WagonBase q) => q.GetKind() == kind && q.GetTier() >= tier).Count<WagonBase>() + this.pieces.Where(delegate(ShopItem q)
+			return train.GetWagonList().Where((WagonBase q) => q.GetKind() == kind && q.GetLevel() >= tier).Count<WagonBase>() + this.pieces.Where(delegate(ShopItem q)
 			{
 				TierUnit unit;
 				return ObjectLookup.TryCast<TierUnit, ShopItem>(q, out unit) && unit.GetWagonKind() == kind && unit.GetTier() == tier && !((ShopItem)unit).GetLayer();
@@ -173,10 +173,10 @@ namespace Screens
 			// nothing happens.
 			if (wagon != null && wagon.GetTrain() != null && item != null && item.GetOwner() != null && this.pieces.Contains(item))
 			{
-				if (wagon.GetTier() < wagon.MaxTier && wagon.GetKind() != ItemKind.None)
+				if (wagon.GetLevel() < wagon.MaxLevel && wagon.GetKind() != ItemKind.None)
 				{
-					int owned = this.CountOwned(wagon.GetTrain(), wagon.GetTier() + 1, wagon.GetKind());
-					TierUnit upgrade = new TierUnit(wagon.GetKind(), wagon.GetTier() + 1, owned, this);
+					int owned = this.CountOwned(wagon.GetTrain(), wagon.GetLevel() + 1, wagon.GetKind());
+					TierUnit upgrade = new TierUnit(wagon.GetKind(), wagon.GetLevel() + 1, owned, this);
 					((ShopItem)upgrade).SetQuantity(item.Drag());
 					item.SetQuantity(-1);
 					int index = this.pieces.IndexOf(item);
@@ -219,9 +219,9 @@ namespace Screens
 					counts[wagon.GetKind()] = 0;
 				}
 				counts[wagon.GetKind()]++;
-				if (wagon.GetTier() < wagon.MaxTier && wagon.GetKind() != ItemKind.None)
+				if (wagon.GetLevel() < wagon.MaxLevel && wagon.GetKind() != ItemKind.None)
 				{
-					upgrades.Add(PairFactory.Create<int, ItemKind>(wagon.GetTier() + 1, wagon.GetKind()));
+					upgrades.Add(PairFactory.Create<int, ItemKind>(wagon.GetLevel() + 1, wagon.GetKind()));
 				}
 			}
 			// Upgrades not offered last time are preferred. Already-offered ones are only a
@@ -258,7 +258,7 @@ namespace Screens
 			this.offeredUpgrades = chosen;
 			// Near the start of the track with replays enabled, a fixed set of wagons and an
 			// engine is offered instead of random picks.
-			if (GameContext.EnableReplays && train.GetPosition().X < 50f)
+			if (GameContext.EnableReplays && train.GetHeadPosition().X < 50f)
 			{
 				this.PlacePiece(grid, 1, 0, new Wagon(this, 0, ItemKind.Teleport, 0), false);
 				this.PlacePiece(grid, 1, 1, new Wagon(this, 0, ItemKind.Ghost, 0), false);
