@@ -44,20 +44,22 @@ namespace Screens
       return area;
     }
 
-    public override Microsoft.Xna.Framework.Vector3 GetPosition()
-    {
-      return Position2;
-    }
-
     /// <summary>
-    /// The first hint is moved right away, then UpdateSlotsAt places both hints, keeping the second
-    /// below the first.
+    /// On set, the first hint is moved right away, then UpdateSlotsAt places both hints, keeping
+    /// the second below the first.
     /// </summary>
-    public override void SetPosition2(Microsoft.Xna.Framework.Vector3 q)
+    public override Microsoft.Xna.Framework.Vector3 Position2
     {
-      Position2 = q;
-      firstHint.SetPosition(WorldPosition);
-      UpdateSlotsAt((Scripting.Context) this);
+      get
+      {
+        return base.Position2;
+      }
+      set
+      {
+        base.Position2 = value;
+        firstHint.SetPosition(WorldPosition);
+        UpdateSlotsAt((Scripting.Context) this);
+      }
     }
 
     public override Microsoft.Xna.Framework.Vector3 Position()
@@ -121,7 +123,7 @@ namespace Screens
 
     private bool IsLocalWorker(Gameplay.Worker q)
     {
-      return ((Scripting.Context) q).IsLocal;
+      return q.IsLocal;
     }
 
     /// <summary>
@@ -196,13 +198,13 @@ namespace Screens
         {
           // The countdown starts only once, so time keeps adding up while the condition holds;
           // Stop drops it as soon as the condition fails.
-          if (!holdCountdown.IsRunning())
+          if (!holdCountdown.IsRunning)
             holdCountdown.Start();
           holdCountdown.ApplyState(q);
         }
         else
           holdCountdown.Stop();
-        if (holdCountdown.IsExpired())
+        if (holdCountdown.IsExpired)
           BeginGame(q);
       }
     }
@@ -256,16 +258,16 @@ namespace Screens
     public void PreDraw(Interop2.FrameContext q)
     {
       // Both hints show the same countdown progress, 0 while it is not running.
-      float r = holdCountdown.IsRunning() ? holdCountdown.GetElapsedFraction() : 0.0f;
+      float r = holdCountdown.IsRunning ? holdCountdown.GetElapsedFraction() : 0.0f;
       firstHint.SetProgress(r);
       secondHint.SetProgress(r);
       // The confirm sound plays once when holding begins and is stopped by name whenever the
       // countdown is not running.
-      if (!wasHolding && holdCountdown.IsRunning())
-        global::Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_UI_confirm", new Microsoft.Xna.Framework.Vector3?(Position2), Contracts.Kind.Option0, "uiConfirm");
-      else if (!holdCountdown.IsRunning())
-        global::Protocols.GameContext.GetCurrent().GetUserSession().StopSound("uiConfirm");
-      wasHolding = holdCountdown.IsRunning();
+      if (!wasHolding && holdCountdown.IsRunning)
+        global::Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_UI_confirm", new Microsoft.Xna.Framework.Vector3?(Position2), Contracts.Kind.Option0, "uiConfirm");
+      else if (!holdCountdown.IsRunning)
+        global::Protocols.GameContext.GetCurrent().GetUserSession().StopSoundByName("uiConfirm");
+      wasHolding = holdCountdown.IsRunning;
     }
   }
 }
