@@ -42,7 +42,7 @@ namespace Entities
 
 		private Action<ISceneNode, bool> onCompleted;
 
-		protected const SortOrder HudLayer = SortOrder.awH;
+		protected const SortOrder HudLayer = SortOrder.None;
 
 		protected Sender StateBinding;
 
@@ -163,7 +163,7 @@ namespace Entities
 			{
 				return;
 			}
-			StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().b(SortOrder.awH);
+			StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.None);
 			ActionContext.World = q;
 			ActionContext.Scene = record;
 			// Two modes finish the action with a result; the other two only record the result and
@@ -197,9 +197,9 @@ namespace Entities
 		/// </summary>
 		public void BeginAction(UpdateContext q, ISceneNode r)
 		{
-			GameContext.GetCurrent().GetGameEvents().B(SortOrder.awH);
+			GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.None);
 			ActionContext.World = q;
-			ActionContext.Scene = GameContext.GetCurrent().GetGameEvents().b(SortOrder.awH);
+			ActionContext.Scene = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.None);
 			if (GetState() == ActionPanel.ActionState.Idle && r != null)
 			{
 				SetState(ActionPanel.ActionState.Entering);

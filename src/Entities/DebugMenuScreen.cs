@@ -50,7 +50,7 @@ namespace Entities
                 menu.AddMenuItem(null, new MenuEntry("Clear Stats etc.", "This clears all stats and achievements (locally and on Steam!). Can't be undone, thus use with special care!", delegate ()
                 {
                     GameContext.GetCurrent().GetMenuController().ResetProgress();
-                    GameContext.GetCurrent().GetGameEvents().ResetAll();
+                    GameContext.GetCurrent().GetGameEvents().Clear();
                     GameContext.GetCurrent().GetSaveManager().ClearAllStats();
                 }));
             }

@@ -27,7 +27,7 @@ namespace Entities
 		/// </summary>
 		public void Resize(Statistics.UpdateContext BCx)
 		{
-			Protocols.GameContext.GetCurrent().GetGameEvents().B(Statistics.SortOrder.awH);
+			Protocols.GameContext.GetCurrent().GetGameEvents().ResetAndGet(Statistics.SortOrder.None);
 			this.Destroy(false);
 		}
 	}

@@ -55,14 +55,14 @@ namespace Entities
                 added = true;
                 q.Input.BlockedNames.Get(q.Input).Add(pair);
                 q.Input.BlockedNames.ClearFor(this);
-                ClientIdentity identity = GameApp.GetActiveScreen().Find(GameApp.GetActiveHost().GetLocalUserId());
+                ClientIdentity identity = GameApp.GetActiveScreen().Find(GameApp.GetActiveScreen().GetLocalPlayerIndex());
                 if (identity == null)
                 {
                     return;
                 }
                 matcher.targetName = identity.RawId;
                 bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
-                int playerCount = GameApp.GetActiveHost().GetLobbySettings().PlayerCount;
+                int playerCount = GameApp.GetActiveHost().GetServerInfo().PlayerCount;
                 int votes = Enumerable.Count<Pair<string, string>>(q.Input.BlockedNames.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
                 {

@@ -1517,10 +1517,10 @@ namespace Entities
             // Only the host applies vote blocking. Each entry whose First equals the local id
             // counts as a vote against it.
             if (BlockedNames.IsAssigned && BlockedNames.Get (this).Count > 0 && GameApp.GetActiveHost ().IsHost ()) {
-                ClientIdentity identity = GameApp.GetActiveScreen ().Find (GameApp.GetActiveHost ().GetLocalUserId ());
+                ClientIdentity identity = GameApp.GetActiveScreen ().Find (GameApp.GetActiveScreen ().GetLocalPlayerIndex ());
                 if (identity != null) {
                     var ownName = identity.RawId;
-                    int players = GameApp.GetActiveHost ().GetLobbySettings ().PlayerCount;
+                    int players = GameApp.GetActiveHost ().GetServerInfo ().PlayerCount;
                     int votes = BlockedNames.Get (this).Count (entry => entry.First == ownName);
                     // At least one vote is needed, and one fewer than the lobby's player count: 4
                     // players need 3 votes. With 1 player the threshold is 0 and votes > 0

@@ -141,7 +141,7 @@ namespace Gameplay
 			if (Cooldown.IsExpired && !statisticsReported && thrower != null)
 			{
 				statisticsReported = true;
-				StatisticsUpdate.Schedule(this, StatisticsType.DynamiteExploded, StatisticsCategory.Add, 1f, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.DynamitesUsed, StatisticsCategory.Add, 1f, thrower);
 			}
 		}
 
@@ -280,27 +280,27 @@ namespace Gameplay
 			}
 			if (duckCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.DucksBlownUp, StatisticsCategory.Add, duckCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.KilledDucksWithDynamite, StatisticsCategory.Add, duckCount, thrower);
 			}
 			if (creatureCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.AnimalsBlownUp, StatisticsCategory.Add, creatureCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.KilledAnimals, StatisticsCategory.Add, creatureCount, thrower);
 			}
 			if (treeCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.TreesBlownUp, StatisticsCategory.Add, treeCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.TreesChopped, StatisticsCategory.Add, treeCount, thrower);
 			}
 			if (rockCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.RocksBlownUp, StatisticsCategory.Add, rockCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.RocksMined, StatisticsCategory.Add, rockCount, thrower);
 			}
 			if (speciesCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.AnimalSpeciesBlownUp, StatisticsCategory.Max, speciesCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.killedDifferentAnimalsAtOnceUsingDynamite, StatisticsCategory.Max, speciesCount, thrower);
 			}
 			if (snowmanCount > 0)
 			{
-				StatisticsUpdate.Schedule(this, StatisticsType.SnowmenBlownUp, StatisticsCategory.Add, snowmanCount, thrower);
+				StatisticsUpdate.Schedule(this, StatisticsType.KilledSnowmans, StatisticsCategory.Add, snowmanCount, thrower);
 			}
 			AddChild(new DynamiteBlast(WorldPosition, BlastSize));
 			foreach (Pair<SceneObject, Vector3> hit in hits)

@@ -372,7 +372,7 @@ namespace Gameplay
 				if (ObjectLookup.TryCast<Rock, SceneObject>(s, out tool)) {
 					tool.hasMined = true;
 				}
-				StatisticsUpdate.Schedule(this, StatisticsType.RocksMined, StatisticsCategory.Mining, 1f, r, null);
+				StatisticsUpdate.Schedule(this, StatisticsType.RocksMined, StatisticsCategory.Add, 1f, r, null);
 			}
 		}
 

@@ -401,7 +401,7 @@ namespace Gameplay
 				{
 					tool.hasFelled = true;
 				}
-				StatisticsUpdate.Schedule(this, StatisticsType.TreesChopped, StatisticsCategory.Gathering, 1f, r, null);
+				StatisticsUpdate.Schedule(this, StatisticsType.TreesChopped, StatisticsCategory.Add, 1f, r, null);
 			}
 		}
 

@@ -52,7 +52,7 @@ namespace Presentation
         {
         }
 
-        public void OnIdsReceived(List<long> ids)
+        public void ReportLoadingTimes(List<long> ids)
         {
         }
 

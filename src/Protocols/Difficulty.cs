@@ -7,8 +7,8 @@ namespace Protocols
     /// </summary>
     public enum Difficulty : int
     {
-        Easy,
-        Normal,
+        Open,
+        BetweenLevels,
         Hard,
     }
 }

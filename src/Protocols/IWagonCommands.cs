@@ -12,7 +12,7 @@ namespace Protocols
         /// Level, rotation, timestamp, seed and tool are all passed with the spawn.
         /// </summary>
         void OnSessionStats(Effects.StatisticsRecord data, Layout.SaveCode position, Int32 ownerId, Int32 level, Boolean upgraded, Single rotation, Int64 timestamp, Int32 seed, ToolKind tool);
-        void OnIdsReceived(ms.Collections.Generic.List<Int64> ids);
+        void ReportLoadingTimes(ms.Collections.Generic.List<Int64> ids);
         void OnItemEvent(Contracts.Kind kind, ItemKind item, Int32 amount, Single delay, Boolean force);
         /// <summary>
         /// The four 64-bit values travel together with the snapshot and tick.
