@@ -117,7 +117,7 @@ namespace Entities
             gameSession.GetEntityManager().SubscribeRemoved(OnEntityRemoved);
             startTime = DateTime.Now;
             session = gameSession;
-            GameApp.Profiler.Subscribe(false, OnProfilerEvent);
+            GameApp.Profiler.RunOnCondition(false, OnProfilerEvent);
         }
 
 

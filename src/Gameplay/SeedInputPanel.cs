@@ -126,7 +126,7 @@ namespace Gameplay
 				textBox.SetActive(true);
 				InputLabel.SetActive(true);
 				InputLabel.SetText($"{TypedText}|", (List<Discord.Entry>)null);
-				if (worker.GetAssignedController() is Profiles.GamePadController && Statistics.GameApp.Profiler.A(promptTitle, TypedText, IsReadOnly, MaxLength, OnTextEntered))
+				if (worker.GetAssignedController() is Profiles.GamePadController && Statistics.GameApp.Profiler.TryRequestLobby(promptTitle, TypedText, IsReadOnly, MaxLength, OnTextEntered))
 				{
 					return;
 				}
