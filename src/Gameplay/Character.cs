@@ -159,7 +159,7 @@ namespace Gameplay
 			}
 			if (renderState.GetMesh() != null)
 			{
-				renderState.GetMesh().aUf = true;
+				renderState.GetMesh().IsSelectable = true;
 			}
 			maskModel = GetPrimaryService().LoadModel("Station_mask");
 			// Keep an attached Floppy on top, since the model and its height may have just

@@ -50,7 +50,7 @@ namespace Gameplay
 			}
 			// The hard-rock flag is set only when the model loads.
 			if (this.renderState.GetMesh() != null) {
-				this.renderState.GetMesh().IsHardRock = true;
+				this.renderState.GetMesh().CastsShadow = true;
 			}
 			// The emitter is built once and later re-anchored to the new model.
 			if (this.emitter == null) {
