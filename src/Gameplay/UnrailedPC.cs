@@ -457,7 +457,7 @@ namespace Entities
 			}));
 			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Toggle SSAO", delegate
 			{
-				global::Protocols.GameContext.GetCurrent().GetViewManager().ann = !global::Protocols.GameContext.GetCurrent().GetViewManager().ann;
+				global::Protocols.GameContext.GetCurrent().GetViewManager().SsaoEnabled = !global::Protocols.GameContext.GetCurrent().GetViewManager().SsaoEnabled;
 			}));
 			this.menu.AddMenuItem(lc, new Effects.MenuEntry("Kill players", "Really?", new System.Action(this.KillPlayers)));
 			// The seed entry only shows the value; its action is empty.
