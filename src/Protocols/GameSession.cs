@@ -129,6 +129,11 @@ namespace Protocols
 			info.Position = position;
 		}
 
+		public void SetTeam(int team)
+		{
+			info.Team = (byte)team;
+		}
+
 		public void SetState(NetworkPlayerState state)
 		{
 			info.State = state;

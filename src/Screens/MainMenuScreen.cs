@@ -107,7 +107,7 @@ namespace Screens
                 reported = true;
             }
 
-            SetConditionValue("MainMenu");
+            SetModName("MainMenu");
 
             // The screen is cleared before pages are rebuilt, because BuildItems runs again every
             // time the menu is entered.
@@ -191,7 +191,7 @@ namespace Screens
                 // The start request goes to the play handler only outside debug mode.
                 SetStartHandler(SelectPlayRequest, true);
             }
-            SetPaused(false);
+            SetNetworked(false);
 
             MenuBuilder container2 = new MenuBuilder();
             container2.SetPosition(new Vector3(8.5f, 0, 0));

@@ -52,8 +52,8 @@ namespace Screens
 			menu.Add(characterCarousel);
 			wagonCarousel = new Post(!GameplayScreen.IsSettingEnabled(), wagonSelector, countUnlockedWagons(),
 										4, 3, Strings.GetText(Strings.Instance.WagonsUnlocked));
-			wagonCarousel.cki = 1;
-			wagonCarousel.ckJ = 0.5f;
+			wagonCarousel.StartOffset = 1;
+			wagonCarousel.ItemOffsetX = 0.5f;
 			menu.Add(wagonCarousel);
 			var pf = new BackActionButton(Strings.Instance.Statistics, null, delegate (UpdateContext context, Worker worker)
 			{
@@ -67,8 +67,8 @@ namespace Screens
 				new Vector3(pf.Position2.X - pf.Position().X + 13f,
 				pf.Position2.Y - 0.5f, pf.Position2.Z);
 
-			characterCarousel.at();
-			wagonCarousel.at();
+			characterCarousel.RequestRefresh();
+			wagonCarousel.RequestRefresh();
 
 			SetStartHandler((q, r) =>
 			{
@@ -187,8 +187,8 @@ namespace Screens
 						extraCarWagons.SetQuantity(i);
 						extraCarWagons.IsPlacing = true;
 						// Pinned when the statistic is missing or its value is below quantity i.
-						extraCarWagons.Pinned = !progress.intStatistics.a((int)extraCarWagons.Thrust()) ||
-							progress.intStatistics.A((int)extraCarWagons.Thrust()) < i;
+						extraCarWagons.Pinned = !progress.intStatistics.ContainsKey((int)extraCarWagons.Thrust()) ||
+							progress.intStatistics[(int)extraCarWagons.Thrust()] < i;
 						return extraCarWagons;
 					}
 					int num2 = WagonBase.a(wagonModifier);

@@ -181,8 +181,8 @@ namespace Screens
         {
             this.SetStationActive(false);
             // These shelves are assumed to exist because OnActiveChanged creates them.
-            this.enginePost.Clear();
-            this.wagonPost.Clear();
+            this.enginePost.ResetToFirstPage();
+            this.wagonPost.ResetToFirstPage();
             if (robot != (Scripting.Context)null)
             {
                 this.robot.SetActive(false);
@@ -208,9 +208,9 @@ namespace Screens
             robot.UpdateFacing();
             // Shelves and selector share column tile.X+5, at y 16, 11 and 19.
             this.enginePost.Position2 = new Microsoft.Xna.Framework.Vector3((tile.X + this.stationOffset), 16f, 0f);
-            enginePost.Activate();
+            enginePost.RequestRefresh();
             this.wagonPost.Position2 = new Microsoft.Xna.Framework.Vector3((tile.X + this.stationOffset), 11f, 0f);
-            wagonPost.Activate();
+            wagonPost.RequestRefresh();
             distanceSelector.Position2 = new Microsoft.Xna.Framework.Vector3((tile.X + this.stationOffset), 19f, 0f);
         }
 
