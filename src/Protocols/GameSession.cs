@@ -129,6 +129,11 @@ namespace Protocols
 			info.Position = position;
 		}
 
+		public int GetTeam()
+		{
+			return info.Team;
+		}
+
 		public void SetTeam(int team)
 		{
 			info.Team = (byte)team;

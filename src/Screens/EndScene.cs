@@ -62,15 +62,17 @@ namespace Screens
 			return Scripting.Layer.Back;
 		}
 
-		public override Vector3 Position4()
+		public override Vector3 Position2
 		{
-			return base.Position2;
-		}
-
-		public override void Position(Vector3 position)
-		{
-			base.Position2 = position;
-			this.SetEnabled(false);
+			get
+			{
+				return base.Position2;
+			}
+			set
+			{
+				base.Position2 = value;
+				this.SetEnabled(false);
+			}
 		}
 
 		public BoundingBox GetBounds()
@@ -197,12 +199,12 @@ namespace Screens
 							// gives 0.5.
 							worker.Drift(new Vector3(inLine / 4.0f - 0.5f, -1.0f, 0));
 							worker.UpdateRotationFromAim();
-							if (worker.FindCurrentWorkSite().c() == lastFrame.C())
+							if (worker.FindCurrentWorkSite().GetTeam() == lastFrame.C())
 							{
 								worker.Position2 = victoriousTeam;
 								victoriousTeam += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
 							}
-							else if (worker.FindCurrentWorkSite().c() != lastFrame.C())
+							else if (worker.FindCurrentWorkSite().GetTeam() != lastFrame.C())
 							{
 								worker.Position2 = otherTeams;
 								otherTeams += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
@@ -266,7 +268,7 @@ namespace Screens
 		/// </summary>
 		public void PreUpdate(FrameContext frame)
 		{
-			foreach (Worker worker in frame.axW.aG())
+			foreach (Worker worker in frame.Input.GetUnits())
 			{
 				if (isInsideFlag(origRankIconPos(), worker.WorldPosition))
 				{
@@ -297,7 +299,7 @@ namespace Screens
 		{
 			// The quad is centred half a flag right of and below the corner, covering the same
 			// square isInsideFlag tests.
-			frame.Input2.A(new InstancedVertex(Matrix.CreateScale(FLAG_SIZE, FLAG_SIZE, screenPos.Z) * Matrix.CreateTranslation((screenPos + new Vector3(FLAG_SIZE / 2, -FLAG_SIZE / 2, -screenPos.Z))), new Vector4(0.9999f, 1, 1, 1), 0.00001f));
+			frame.Input2.QueueDefaultInstance(new InstancedVertex(Matrix.CreateScale(FLAG_SIZE, FLAG_SIZE, screenPos.Z) * Matrix.CreateTranslation((screenPos + new Vector3(FLAG_SIZE / 2, -FLAG_SIZE / 2, -screenPos.Z))), new Vector4(0.9999f, 1, 1, 1), 0.00001f));
 		}
 
 		public void Attach(GameModeBase mode)

@@ -101,7 +101,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		particles = new ParticleState[settings.MaxParticles];
 	}
 
-	public void A(BinaryReader reader)
+	public void Read(BinaryReader reader)
 	{
 		string text = reader.ReadString();
 		settings = GameContext.GetCurrent().GetScreenManager().LoadOrDefault(text, (string)null) as EmitterSettings;
@@ -109,7 +109,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		SetValid(settings != null);
 	}
 
-	public void A(BinaryWriter writer)
+	public void Write(BinaryWriter writer)
 	{
 		writer.Write(settings.Id);
 	}
@@ -290,7 +290,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		if (settings.UseModelColor)
 		{
 			// Red is set to 255 in this mode, while the other branch caps red at 254.
-			color = new Microsoft.Xna.Framework.Color(255, 0, 0, color.A);
+			color = new Microsoft.Xna.Framework.Color(255, 0, 0, (int)color.A);
 		}
 		else
 		{
@@ -315,7 +315,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 			// Spawns on a random vertex of the model, falling back to the owner's model, then
 			// clears it so the particle is drawn as a sprite.
 			model = model ?? owner.RenderState;
-			ColoredVertex vertex = model.GetMesh().GetMeshData().A(random);
+			ColoredVertex vertex = model.GetMesh().GetMeshData().SamplePoint(random);
 			if (!settings.RandomPosition)
 			{
 				vector = settings.Radius * vertex.Position;
@@ -421,7 +421,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		if (model == null)
 		{
 			particles[index].Sprite.Alpha = 0.0001f;
-			frame.Input2.A(particles[index].Sprite);
+			frame.Input2.QueueDefaultInstance(particles[index].Sprite);
 			return;
 		}
 		List<MeshNode> list = model.GetFrames();
@@ -432,7 +432,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 		{
 			frameIndex = list.Count() - 1;
 		}
-		frame.Input2.A(list[frameIndex], particles[index].Sprite);
+		frame.Input2.QueueObjectInstance(list[frameIndex], particles[index].Sprite);
 	}
 
 	public void Process(FrameContext frame)

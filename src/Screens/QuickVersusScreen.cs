@@ -657,7 +657,7 @@ public class QuickVersusScreen : Effects.LevelBase
 						if (crater.FindChild<BridgeSupport>() == null)
 						{
 							// Walkable craters are bridged with wood, others with iron.
-							Map.CanPlaceOnPart(new MaterialBlock(BiomeExtensions.IsWalkable(crater.GetKind()) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Iron, MaterialBlock.WoodType.Dark), crater.WorldPosition, false, false, null);
+							Map.CanPlaceOnPart(new MaterialBlock(BiomeExtensions.IsWalkable(crater.GetKind()) ? MaterialBlock.MaterialKind.Wood : MaterialBlock.MaterialKind.Stone, MaterialBlock.WoodType.Dark), crater.WorldPosition, false, false, null);
 						}
 					}
 					else if (ObjectLookup.TryCast<Game.Terrain.Rock, WorldObject>(tile, out Game.Terrain.Rock rock))

@@ -622,7 +622,7 @@ namespace Screens
 		public void AddLevel(int amount = 1)
 		{
 			this.SetLevel(this.GetLevel() + amount);
-			StatisticsUpdate.Schedule(this, StatisticsType.MaxBolts, StatisticsCategory.Max, (float)this.GetLevel(), null, null);
+			StatisticsUpdate.Schedule(this, StatisticsType.MaxScrews, StatisticsCategory.Max, (float)this.GetLevel(), null, null);
 		}
 
 		public void SetProgress(float value, bool save)
