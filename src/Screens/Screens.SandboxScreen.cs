@@ -305,7 +305,7 @@ namespace Screens
 				// Joins the start track pieces from Track3 back to Track0, then Track5 to Track11,
 				// adding each to the train as a car. Changing this order changes which piece ends
 				// up at the head.
-				trackLevel.Track3.ConnectEnds(TrackPiece.Direction.West, TrackPiece.Direction.East);
+				trackLevel.Track3.ConnectEnds(TrackPiece.Direction.Left, TrackPiece.Direction.Right);
 				Board2.TryAppendCar(trackLevel.Track3, true, false);
 				Map.LinkTracks(trackLevel.Track2, trackLevel.Track3);
 				Board2.TryAppendCar(trackLevel.Track2, true, false);
@@ -1199,14 +1199,14 @@ namespace Screens
 		{
 			if (!objectsPlaced && Board2 != null)
 			{
-				EntityFilter<Barrel> barrels = Filter<Barrel>(false);
+				EntityFilter<Barrel> barrels = CreateFilter<Barrel>(false);
 				barrels.Refresh();
 				foreach (Barrel barrel in barrels.Items)
 				{
 					barrel.Destroy(true);
 				}
 				barrels.Dispose();
-				EntityFilter<Breakable> breakables = Filter<Breakable>(false);
+				EntityFilter<Breakable> breakables = CreateFilter<Breakable>(false);
 				breakables.Refresh();
 				foreach (Breakable breakable in breakables.Items)
 				{
@@ -1217,7 +1217,7 @@ namespace Screens
 					}
 				}
 				breakables.Dispose();
-				EntityFilter<Gameplay.Rock> rocks = Filter<Gameplay.Rock>(false);
+				EntityFilter<Gameplay.Rock> rocks = CreateFilter<Gameplay.Rock>(false);
 				rocks.Refresh();
 				foreach (Gameplay.Rock rock in rocks.Items)
 				{
@@ -1301,7 +1301,7 @@ namespace Screens
 		public override void ApplyFrame(UpdateContext context)
 		{
 			base.ApplyFrame(context);
-			if (IsRemote)
+			if (IsRemote())
 			{
 				UpdateCamera(context);
 			}

@@ -22,6 +22,7 @@ using Callbacks;
 using Components;
 using Interop2;
 using Game.Terrain;
+using HardRock = Game.Terrain.HardRock;
 
 public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatable, IRenderVisitor, IRenderContext {
 	public const int CheckColumn = 20;
@@ -108,7 +109,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			Log.Write("Warning! Setting null tile!", Log.LogLevel.Info);
 		if (tiles[x, y] != null)
 			tiles[x, y].Destroy(false);
-		if (tile != null && !tile.IsAttached)
+		if (tile != null && !tile.Managed)
 			base.AddChild(tile);
 		tiles[x, y] = tile;
 		tilesSender.Remove(this);
@@ -363,7 +364,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		if (x < 0 || y < 0 || x >= GetWidth() || y >= GetHeight())
 			return false;
 		Context existing = tiles[x, y].Decoration;
-		if (entity == null && existing != null && existing.IsAttached && !merge) {
+		if (entity == null && existing != null && existing.Managed && !merge) {
 			existing.Destroy(true);
 			existing = null;
 		}
@@ -398,7 +399,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 				}
 			}
 
-			if (entity != null && IsAttached && !(entity as Context).IsAttached && !merge)
+			if (entity != null && Managed && !(entity as Context).Managed && !merge)
 				base.AddChild(entity as Context);
 		}
 
@@ -449,14 +450,14 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	private WorldObject InitialRegionTile(int x, int y) {
 		WorldObject tile = this.TileAt(x, y);
 		if (tile.IsHighlighted && tile.IsSelected)
-			return BlockObject.Placeholder();
+			return BlockObject.Attach();
 		return tile;
 	}
 
 	private WorldObject RebuildRegionTile(int x, int y) {
 		WorldObject tile = this.TileAt(x, y);
 		if (tile.IsHighlighted && !tile.IsSelected)
-			return BlockObject.Placeholder();
+			return BlockObject.Attach();
 		return tile;
 	}
 
@@ -495,7 +496,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			// empty section keeps its old bounds.
 			if (GetStaticMesh().GetVertices().Count > 0) {
 				bounds = GetStaticMesh().GetBounds();
-				List<IRenderPass> passes = RenderPasses;
+				List<IRenderPass> passes = listeners;
 				if (passes != null)
 					ObjectLookup.ForEach<IRenderPass, TileMap>(passes, (pass, map) => pass.TrackDirty(map), this);
 			}
@@ -535,7 +536,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			// camera focus, when the tile at (9, 12) holds a Tunnel, when column CheckColumn of
 			// row 0 is an EmptyTile, when zoomed out to 60 or more, when the section is one column
 			// wide, or when Suppressed is set.
-			skip = view.Camera.GetFocusX() - 20f >= OffsetX + GetWidth() ||
+			skip = view.Camera.GetOffsetX() - 20f >= OffsetX + GetWidth() ||
 			       this.TileAt(9, 12) != null && this.TileAt(9, 12).Child is Tunnel ||
 			       this.TileAt(CheckColumn, 0) is EmptyTile ||
 			       view.ZoomLevel >= 60f ||
@@ -566,7 +567,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 		foreach (Rendering.Tile region in regions.Values.Distinct().Reverse()) {
 			if (region == null)
 				continue;
-			float cameraX = view.Camera.GetFocusX() - 15f;
+			float cameraX = view.Camera.GetOffsetX() - 15f;
 			bool upperHalf = (float)region.Offset.Y > GetHeight() / 2f;
 			// Delay grows by one unit per 20 columns between the region and a point 15 columns
 			// left of the camera focus; with the focus at 100, a region at world column 125 waits
@@ -743,7 +744,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	/// </summary>
 	private WorldObject TileAt(int x, int y) {
 		if (x < 0 || y < 0 || x >= GetWidth() || y >= GetHeight())
-			return BlockObject.Create(GetTerrainType());
+			return BlockObject.SetKind(GetTerrainType());
 		return tiles[x, y];
 	}
 
