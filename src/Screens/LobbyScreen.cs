@@ -429,7 +429,7 @@ namespace Screens
                 gameplay.World().GetEntityManager().RemoveAllOfType<Snowball>();
                 gameplay.World().GetEntityManager().RemoveAllOfType<TentacleHitEffect>();
             }
-            this.AddTitle(new LobbyMenu());
+            this.AddChild(new LobbyMenu());
             MenuBuilder menu = new MenuBuilder();
             menu.Origin(new Vector3(1f, 0f, 0f));
             SeedPicker seedPicker = null;
@@ -508,7 +508,7 @@ namespace Screens
             RandomJoinOption randomJoin = this.FindChild<RandomJoinOption>();
             // UpdateRoom is called only when some field really changed, to avoid resending the
             // room every frame.
-            if (randomJoin != null && room != null && this.IsHost) {
+            if (randomJoin != null && room != null && this.IsMaster) {
                 bool changed = false;
                 if (randomJoin.IsOn() && !room.IsVisible) {
                     room.IsVisible = true;
@@ -999,7 +999,7 @@ namespace Screens
             SeedPicker seedPicker = this.FindChild<SeedPicker>();
             DifficultyPicker difficultyPicker = this.FindChild<DifficultyPicker>();
             int minPlayers = 2;
-            if (this.IsHost) {
+            if (this.IsMaster) {
                 // While the bot stands at the stand, or the timer is still running, it follows the
                 // first worker also at a stand, or stops. After the timer expires, it walks home
                 // if it is more than 1 unit away.
@@ -1029,7 +1029,7 @@ namespace Screens
             }
             // After 3 radio hits (host, online, cross mode), the radio is replaced by an exploding
             // prop at the same position flattened to Z 0.
-            if (this.IsHost && this.IsOfflineMode() && this.isOnline && this.Bot.RadioHits >= 3) {
+            if (this.IsMaster && this.IsOfflineMode() && this.isOnline && this.Bot.RadioHits >= 3) {
                 RadioSpeaker radio = this.Bot.FindChild<RadioSpeaker>();
                 if (radio != null) {
                     Vector3 position = radio.WorldPosition;
@@ -1075,9 +1075,9 @@ namespace Screens
                 }
                 return;
             }
-            if (this.GameMode() == GameEngine.GameMode.EndlessRouge && this.Difficulty() == Contracts.Mode.Option4 && (difficultyPicker.IsPointerOverControl(context) || checkpoints.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal))) {
+            if (this.GameMode() == GameEngine.GameMode.EndlessRouge && this.Difficulty() == Contracts.Mode.Option4 && (difficultyPicker.IsPointerOverControl(context) || checkpoints.HasMatch(context, (Worker worker) => worker.IsLocal))) {
                 if (this.canShowHint) {
-                    if (checkpoints.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal)) {
+                    if (checkpoints.HasMatch(context, (Worker worker) => worker.IsLocal)) {
                         this.Bot.Say(Strings.GetText(Strings.Instance.DifficultyKidsExplanation) + "\n(" + Strings.GetText(Strings.Instance.DifficultyDescription) + ": " + Strings.GetText(Strings.Instance.DifficultyKids) + ")");
                     } else {
                         this.Bot.Say(Strings.GetText(Strings.Instance.DifficultyKidsExplanation));
@@ -1087,7 +1087,7 @@ namespace Screens
                 }
                 return;
             }
-            if (this.GameMode() == GameEngine.GameMode.EndlessRouge && checkpoints != null && checkpoints.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal)) {
+            if (this.GameMode() == GameEngine.GameMode.EndlessRouge && checkpoints != null && checkpoints.HasMatch(context, (Worker worker) => worker.IsLocal)) {
                 if (this.canShowHint) {
                     if (GameContext.EnableReplays) {
                         this.Bot.Say(Strings.GetText(Strings.Instance.CheckpointsFullVersionOnly));
@@ -1102,7 +1102,7 @@ namespace Screens
             // The savegame hint appears when a local worker is on the save button, or when this
             // host has a loaded savegame and players on the stands. Otherwise the hint is cleared
             // and may be shown again.
-            if ((saveButton == null || !saveButton.HasWorkerOnIt(context, (Worker worker) => worker.IsLocal)) && (!this.IsHost || this.savegame == null || this.savegame.Item2 == null || string.IsNullOrEmpty(this.savegame.Item1) || stands == null || !stands.HasAnyPlayerOnStands(context))) {
+            if ((saveButton == null || !saveButton.HasMatch(context, (Worker worker) => worker.IsLocal)) && (!this.IsMaster || this.savegame == null || this.savegame.Item2 == null || string.IsNullOrEmpty(this.savegame.Item1) || stands == null || !stands.HasAnyPlayerOnStands(context))) {
                 if (!this.canShowHint) {
                     this.canShowHint = true;
                     this.ResetHint(context.Input);
@@ -1110,7 +1110,7 @@ namespace Screens
             } else if (this.canShowHint) {
                 if (GameContext.EnableReplays) {
                     this.Bot.Say(Strings.GetText(Strings.Instance.SavegamesFullVersionOnly));
-                } else if (this.IsHost) {
+                } else if (this.IsMaster) {
                     this.Bot.Say(Strings.GetText(Strings.Instance.SavegamesOnlyLoadedOnce));
                 } else {
                     this.Bot.Say(Strings.GetText(Strings.Instance.ChooseSavegameOnlyForHost));
@@ -1133,7 +1133,7 @@ namespace Screens
         {
             // This is shown once per lobby, and only to an online host whose frame times peak
             // above 150 ms while averaging below 24 fps.
-            if (this.isOnline && this.IsHost && this.frameMonitor.PeakMilliseconds() > 150f && this.frameMonitor.AverageFps() < 24f && !this.slowHostShown && Strings.HasTranslation(Strings.Instance.SlowHostInformation)) {
+            if (this.isOnline && this.IsMaster && this.frameMonitor.PeakMilliseconds() > 150f && this.frameMonitor.AverageFps() < 24f && !this.slowHostShown && Strings.HasTranslation(Strings.Instance.SlowHostInformation)) {
                 this.slowHostShown = true;
                 ShapeTimeline timeline = new ShapeTimeline(Strings.GetText(Strings.Instance.SlowHostInformation), new List<SpriteAnimation>());
                 if (this.Bot != null) {
