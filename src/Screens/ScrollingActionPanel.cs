@@ -56,11 +56,11 @@ namespace Screens
 				// With no icon name, the text is built with no icon prefix.
 				if (string.IsNullOrEmpty(q.Fourth))
 				{
-					SetText(Strings.BuildPromptFromBindings(text, new List<SpriteAnimation>()));
+					SetSegments(new[] { Strings.BuildPromptFromBindings(text, new List<SpriteAnimation>()) });
 				}
 				else
 				{
-					SetText(Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().c(q.Fourth) }));
+					SetSegments(new[] { Strings.BuildPromptFromBindings("\uE000 " + text, new List<SpriteAnimation> { GameContext.GetCurrent().GetScreenManager().FindNode(q.Fourth) }) });
 				}
 				LabelBinding.Remove(this);
 			}
@@ -85,9 +85,9 @@ namespace Screens
 		/// </summary>
 		public void BeginLabeledAction(UpdateContext q, ISceneNode r, string s)
 		{
-			GameContext.GetCurrent().GetGameEvents().B(SortOrder.awH);
+			GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.None);
 			ActionContext.World = q;
-			ActionContext.Scene = GameContext.GetCurrent().GetGameEvents().b(SortOrder.awH);
+			ActionContext.Scene = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.None);
 			if (GetState() == ActionPanel.ActionState.Idle && r != null)
 			{
 				base.SetState(ActionPanel.ActionState.Entering);
