@@ -288,7 +288,7 @@ namespace Screens
 				kinds.Add(ItemKind.Cannon);
 				kinds.Add(ItemKind.Magnet);
 				kinds.Add(ItemKind.Brake);
-				if (train.GetTrainKind() == Kind.Option1)
+				if (train.GetTrainClass() == Kind.Option1)
 				{
 					kinds.Add(ItemKind.Milk);
 				}

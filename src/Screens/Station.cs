@@ -34,7 +34,7 @@ namespace Screens
 
         private bool introShown;
 
-        private Gameplay.Robot robot;
+        private Wagons2.Robot robot;
 
         protected Profiles.Sender promptSync;
 
@@ -105,7 +105,7 @@ namespace Screens
             {
                 (owner as Station).SetStationActive(value);
             });
-            promptSync = Statistics.NetSerializers.CreateSender<Gameplay.Robot>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as Station).robot, delegate (Scripting.Context owner, Gameplay.Robot value)
+            promptSync = Statistics.NetSerializers.CreateSender<Wagons2.Robot>(Callbacks.Priority.Low, (Scripting.Context owner) => (owner as Station).robot, delegate (Scripting.Context owner, Wagons2.Robot value)
             {
                 (owner as Station).robot = value;
             }, new Func<int, Scripting.Context>(this.FindById));
@@ -195,7 +195,7 @@ namespace Screens
         public void Place(Gameplay.Character character, Discord.GridPoint2 tile)
         {
             this.AddChild(new StationBuilder(tile, this, character));
-            robot = new Gameplay.Robot(false);
+            robot = new Wagons2.Robot(false);
             promptSync.Remove(this);
             RadioSpeaker speaker = new RadioSpeaker();
             this.AddChild(speaker);
