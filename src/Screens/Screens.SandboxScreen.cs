@@ -763,7 +763,7 @@ namespace Screens
 		private void DestroyStart()
 		{
 			GridPoint2 tile = TrackMap.ToTile(GetCursor().WorldPosition);
-			tile = PairFactory.Create(tile.X, tile.Y + 1);
+			tile = (GridPoint2)PairFactory.Create(tile.X, tile.Y + 1);
 			Character character = Map.GetNodeOnTile(tile) as Character;
 			AddChild(new ModelExplosion(character.RenderState.GetMesh(), character.WorldPosition, character.Velocity(), character.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 			character.Destroy(false);

@@ -260,7 +260,7 @@ namespace Screens
 			// engine is offered instead of random picks.
 			if (GameContext.EnableReplays && train.GetHeadPosition().X < 50f)
 			{
-				this.PlacePiece(grid, 1, 0, new Wagon(this, 0, ItemKind.Teleport, 0), false);
+				this.PlacePiece(grid, 1, 0, new Wagon(this, 0, ItemKind.Portal, 0), false);
 				this.PlacePiece(grid, 1, 1, new Wagon(this, 0, ItemKind.Ghost, 0), false);
 				this.PlacePiece(grid, 1, 2, new Wagon(this, 0, ItemKind.Supercharger, 0), false);
 				this.PlacePiece(grid, 2, 1, new Locomotive(this, Kind.Option2), false);
@@ -268,12 +268,12 @@ namespace Screens
 			else
 			{
 				List<ItemKind> kinds = new List<ItemKind>();
-				kinds.Add(ItemKind.Storage);
+				kinds.Add(ItemKind.Box);
 				kinds.Add(ItemKind.Compass);
 				kinds.Add(ItemKind.Light);
 				kinds.Add(ItemKind.Collector);
 				kinds.Add(ItemKind.Tank);
-				kinds.Add(ItemKind.Crafter);
+				kinds.Add(ItemKind.Crafting);
 				kinds.Add(ItemKind.Dynamite);
 				kinds.Add(ItemKind.Bucket);
 				if (GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
