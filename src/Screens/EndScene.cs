@@ -221,7 +221,7 @@ namespace Screens
 						Worker foundWorker = null;
 						foreach (Worker candidate in context.Input.GetUnits())
 						{
-							if (object.ReferenceEquals(candidate.A(players), player))
+							if (object.ReferenceEquals(candidate.GetWorkerIds(players), player))
 							{
 								foundWorker = candidate;
 								break;

@@ -163,7 +163,7 @@ namespace Screens
 			return train.GetWagonList().Where((WagonBase q) => q.GetKind() == kind && q.GetLevel() >= tier).Count<WagonBase>() + this.pieces.Where(delegate(ShopItem q)
 			{
 				TierUnit unit;
-				return ObjectLookup.TryCast<TierUnit, ShopItem>(q, out unit) && unit.GetWagonKind() == kind && unit.GetTier() == tier && !((ShopItem)unit).GetLayer();
+				return ObjectLookup.TryCast<TierUnit, ShopItem>(q, out unit) && unit.Thrust() == kind && unit.Drag() == tier && !((ShopItem)unit).GetLayer();
 			}).Count<ShopItem>();
 		}
 
