@@ -56,24 +56,14 @@ namespace Screens
 
 		private bool delayDone;
 
-		public Microsoft.Xna.Framework.BoundingBox Bounds
+		public Microsoft.Xna.Framework.BoundingBox GetBounds()
 		{
-			get
-			{
-				return bounds;
-			}
-			private set
-			{
-				bounds = value;
-			}
+			return bounds;
 		}
 
-		public MeshBuilder Content
+		public MeshBuilder GetStaticMesh()
 		{
-			get
-			{
-				return content;
-			}
+			return content;
 		}
 
 		public Rendering.Tile Controller
@@ -123,7 +113,7 @@ namespace Screens
 			startDelay = new Countdown(delay, Priority.Low);
 			if (mesh != null && mesh.GetVertices().Count > 0)
 			{
-				Bounds = mesh.GetBounds();
+				bounds = mesh.GetBounds();
 			}
 			// Slide distance is a random 30 to 50 units, negated unless upward.
 			float num = (float)((double)random.NextDouble() * 20.0 + 30.0);
