@@ -53,7 +53,7 @@ namespace Interop2 {
         /// Runs when the binding finishes; the flag defers the rest of the work to the next Update.
         /// </summary>
         private void OnRebound() {
-            this.OwnerNode.d().EnabledColor = MenuFactory2.PanelColor;
+            this.OwnerNode.EnabledColor = MenuFactory2.PanelColor;
             this.rebound = true;
         }
 
@@ -66,12 +66,12 @@ namespace Interop2 {
                 GameContext.GetCurrent().GetRenderer().PendingFrames = 2;
                 Reset();
             }
-            else if (this.allowRebind && (Parent as StackPanel).GetHorizontalSpace() &&
+            else if (this.allowRebind && (Parent as StackPanel).IsDirty &&
                      (gameTime.TotalGameTime - this.lastReboundTime > TimeSpan.FromSeconds(0.3))) {
                 if (input.ConsumeHeld(ControllerState.Button.MenuAccept, true)) {
                     input.BindAction(this.button, false, new Action(OnRebound));
                     // The highlight colour stays until OnRebound puts the panel colour back.
-                    this.OwnerNode.d().EnabledColor = new Color(238, 183, 23, 255);
+                    this.OwnerNode.EnabledColor = new Color(238, 183, 23, 255);
                 }
                 else if (input.ConsumePress(ControllerState.Button.SecondaryAction, true))
                     input.BindAction(this.button, true, new Action(OnRebound));

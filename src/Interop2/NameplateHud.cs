@@ -67,12 +67,12 @@ namespace Interop2
         } // OnWorkersChanged
         
         /// <inheritdoc/>
-        protected override void Initialize()
+        public override void Initialize()
         {
             base.Initialize();
 
             // Track joining and leaving players
-            workers = AddBind<Worker>( false );
+            workers = CreateFilter<Worker>( false );
             // Joins and leaves invalidate the list; changes to names or teams are caught by the
             // hash in DrawOverlay.
             workers.SubscribeAdded( OnWorkersChanged );
@@ -82,7 +82,7 @@ namespace Interop2
             // Steam username display setting
             if ( GameContext.GetCurrent().GetSettings().GetIntForMode( "SteamNameDisplay", 0, 1 ) != 2 )
             {
-                RemoveGrid( false );
+                SetAwake( false );
             }
 
             // Only the last entity is searched; every other NameplateHud on it is switched off so
@@ -92,7 +92,7 @@ namespace Interop2
             {
                 if ( huds[ i ] != this )
                 {
-                    huds[ i ].RemoveGrid( false );
+                    huds[ i ].SetAwake( false );
                 }
             }
         } // Initialize
@@ -234,7 +234,7 @@ namespace Interop2
             // group; otherwise an empty label keeps the row layout the same.
             if ( first.GroupId.IsSet( first ) && first.GroupId.Get( first ) == GameApp.GetActiveHost().GetLocalGroupId() )
             {
-                crown = new ScalableNode( GameContext.GetCurrent().GetScreenManager().GetTexture( "Emoji/Crown" ), 0.03f );
+                crown = new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadSettings( "Emoji/Crown" ), 0.03f );
                 crown.Padding.X = 0.005f;
             }
             else
@@ -255,7 +255,7 @@ namespace Interop2
                     name = "-";
                 }
 
-                return ( StackPanel )builder.Add(
+                return ( StackPanel )builder.WithStyle(
                     // Player icons
                     ( StackPanel )NodeBuilder.Create().WithChildren( row.Select<Worker, LayoutElement>( CreateWorkerIcon ) ),
                     null,
@@ -270,7 +270,7 @@ namespace Interop2
                     null,
                     null,
                     null
-                ).Add(
+                ).WithStyle(
                     // Name label
                     ( ImageElement )new TextureLabel( first.leaderboardNameProperty.GetOrDefault2( null, first ), name, iconSize * labelScale, false ),
                     null,
@@ -281,7 +281,7 @@ namespace Interop2
                     null,
                     Align.Left | Align.CenterV,
                     AxisMatch.None
-                ).Add(
+                ).WithStyle(
                     // Connection status
                     ( RichText )new ConnectionStatusNode( groupId ),
                     null,
@@ -314,7 +314,7 @@ namespace Interop2
                 name = "-";
             }
 
-            return ( StackPanel )builder.Add(
+            return ( StackPanel )builder.WithStyle(
                 // Player icons
                 ( StackPanel )NodeBuilder.Create().WithChildren( row.Select<Worker, LayoutElement>( CreateWorkerIcon ) ),
                 null,
@@ -329,7 +329,7 @@ namespace Interop2
                 null,
                 null,
                 null
-            ).Add(
+            ).WithStyle(
                 // Name label
                 ( ImageElement )new TextureLabel( first.leaderboardNameProperty.GetOrDefault2( null, first ), name, iconSize * labelScale, false ),
                 null,
@@ -340,7 +340,7 @@ namespace Interop2
                 null,
                 Align.Left | Align.CenterV,
                 AxisMatch.None
-            ).Add(
+            ).WithStyle(
                 // Connection status
                 ( RichText )new ConnectionStatusNode( groupId ),
                 null,

@@ -167,7 +167,7 @@ namespace Protocols {
                 text.Active(active.Value);
             }
             if (scale.HasValue) {
-                text.Scale(scale.Value);
+                text.FontScale = scale.Value;
             }
             return this;
         }

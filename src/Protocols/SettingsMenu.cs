@@ -564,16 +564,16 @@ namespace Protocols {
 		/// afterwards.
 		/// </summary>
 		public void ShowSection(String name) {
-			var menuIndex = (this.parser.GetNamedElement("menuDiv") as StackPanel).GetClampedIndex();
-			var sectionIndex = (this.parser.GetNamedElement(name) as StackPanel).GetClampedIndex();
+			var menuIndex = (this.parser.GetNamedElement("menuDiv") as StackPanel).SelectedIndex;
+			var sectionIndex = (this.parser.GetNamedElement(name) as StackPanel).SelectedIndex;
 			var firstVisible = (this.parser.GetNamedElement(name) as StackPanel).FirstVisibleIndex;
 			this.Build();
 			this.panel.ResetFrame();
-			(this.parser.GetNamedElement("menuDiv") as StackPanel).SetSelectedIndex(menuIndex);
+			(this.parser.GetNamedElement("menuDiv") as StackPanel).SelectedIndex = menuIndex;
 			// The menu list is restored without being marked dirty, while the section is marked
 			// dirty so it redraws.
 			this.parser.GetNamedElement("menuDiv").IsDirty = false;
-			(this.parser.GetNamedElement(name) as StackPanel).SetSelectedIndex(sectionIndex);
+			(this.parser.GetNamedElement(name) as StackPanel).SelectedIndex = sectionIndex;
 			(this.parser.GetNamedElement(name) as StackPanel).FirstVisibleIndex = firstVisible;
 			this.parser.GetNamedElement(name).IsDirty = true;
 			(this.parser.GetNamedElement("switch") as SwitchGroup).SelectIndex(menuIndex);

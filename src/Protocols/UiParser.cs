@@ -656,7 +656,7 @@ namespace Protocols
 
                     e.UpdateCallback += (GameTime gameTime, Controller input, bool flag) =>
                     {
-                        if (panel.GetHorizontalSpace() && GameContext.GetCurrent().GetWorldState().IsPressed(button, false, true, input))
+                        if (panel.IsDirty && GameContext.GetCurrent().GetWorldState().IsPressed(button, false, true, input))
                         {
                             func?.Invoke(panel);
                         }
@@ -1019,7 +1019,7 @@ namespace Protocols
         {
             if (args.Length == 1)
             {
-                return (StackPanel et) => { (namedElements[args[0]] as SwitchGroup).SelectIndex(et.OwnerNode.GetClampedIndex()); };
+                return (StackPanel et) => { (namedElements[args[0]] as SwitchGroup).SelectIndex(et.OwnerNode.SelectedIndex); };
             } else
             {
                 var cw = int.Parse(args[1]);

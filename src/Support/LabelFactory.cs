@@ -88,7 +88,7 @@ namespace Support
                 // equal the host's ReadyCount().
                 if (Parent.Team.GetCaptainId(Parent) == GameApp.GetActiveHost().ReadyCount())
                 {
-                    ScalableNode emoji = new ScalableNode(GameContext.GetCurrent().GetScreenManager().GetTexture("Emoji/Crown"), CrownScale);
+                    ScalableNode emoji = new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/Crown"), CrownScale);
                     emoji.Padding.Z = 0.02f;
                     panelComponent.WithStyle((LayoutElement)emoji);
                 }
@@ -104,19 +104,19 @@ namespace Support
         /// </summary>
         public static FadeTransition CreateEmojiLabel(string name)
         {
-            var t = GameContext.GetCurrent().GetScreenManager().GetTexture("Emoji/" + name);
+            var t = GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/" + name);
             if (t == null)
             {
-                t = GameContext.GetCurrent().GetScreenManager().GetTexture("Buttons/DEBUG");
+                t = GameContext.GetCurrent().GetScreenManager().LoadSettings("Buttons/DEBUG");
             }
             return Wrap(new ScalableNode(t, 0.12f) { Padding = new Vector4(0.01f) });
         }
         public static FadeTransition CreateSizedEmojiLabel(string name, float cSize, Vector4 cPadding)
         {
-            var t = GameContext.GetCurrent().GetScreenManager().GetTexture("Emoji/" + name);
+            var t = GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/" + name);
             if (t == null)
             {
-                t = GameContext.GetCurrent().GetScreenManager().GetTexture("Buttons/DEBUG");
+                t = GameContext.GetCurrent().GetScreenManager().LoadSettings("Buttons/DEBUG");
             }
             return Wrap(new ScalableNode(t, cSize) { Padding = cPadding});
         }
@@ -126,15 +126,15 @@ namespace Support
         /// </summary>
         public static FadeTransition CreateEmojiPair(string pLeftEmoji, string pRightEmoji)
         {
-            var tLeft = GameContext.GetCurrent().GetScreenManager().GetTexture("Emoji/" + pLeftEmoji);
-            var tRight = GameContext.GetCurrent().GetScreenManager().GetTexture("Emoji/" + pRightEmoji);
+            var tLeft = GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/" + pLeftEmoji);
+            var tRight = GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/" + pRightEmoji);
             if (tLeft == null)
             {
-                tLeft = GameContext.GetCurrent().GetScreenManager().GetTexture("Buttons/DEBUG");
+                tLeft = GameContext.GetCurrent().GetScreenManager().LoadSettings("Buttons/DEBUG");
             }
             if (tRight == null)
             {
-                tRight = GameContext.GetCurrent().GetScreenManager().GetTexture("Buttons/DEBUG");
+                tRight = GameContext.GetCurrent().GetScreenManager().LoadSettings("Buttons/DEBUG");
             }
 
             return Wrap((StackPanel)NodeBuilder.CreateStyled(new Vector4(0.01f)).WithStyle((LayoutElement)new ScalableNode(tLeft, 0.12f), new Vector4(0f, 0f, 0f, 0f)).WithStyle((LayoutElement)new ScalableNode(tRight, 0.12f)));
@@ -169,7 +169,7 @@ namespace Support
 
             var outerButton = new RichText(Strings.BuildPromptForCurrentGroups(Strings.GetText(Strings.Instance.JoinOurDiscord), new ControllerState.Button[] { ControllerState.Button.MainAction }), false);
 
-            outerButton.Scale(3f);
+            outerButton.FontScale = 3f;
 
             var ol = NodeBuilder.CreateStyled(new Vector4(0.025f), null, null, null, null, null, null, null, Stacking.Vertical)
                 .WithStyle((LayoutElement)new Profiles.Spacer(new Vector2(1.2f, 0)))
@@ -185,7 +185,7 @@ namespace Support
         public static MessageLabel CreateMessageBlock(ShapeTimeline pContent, Vector4 pBackgroundPadding, bool useCloseButton, float pFontScale = 3f)
         {
             RichText o = new RichText(pContent, useCloseButton);
-            o.Scale(pFontScale);
+            o.FontScale = pFontScale;
             o.Padding = pBackgroundPadding;
             var content = MakeOfComponents(o);
             return new MessageLabel(o, content);
