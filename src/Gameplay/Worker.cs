@@ -62,6 +62,7 @@ namespace Gameplay
 			RefreshHatSprite();
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
+			this.GroupId = LqFactory.Create<int>(Priority.Low);
 			this.pingController = new PingController();
 			AddChild(this.pingController);
 		}
@@ -762,6 +763,11 @@ namespace Gameplay
 		public TrackedValue<string> displayNameProperty;
 
 		public TrackedValue<string> leaderboardNameProperty;
+
+		/// <summary>
+		/// Group (team) the worker was spawned into; unset when it joined without one.
+		/// </summary>
+		public TrackedValue<int> GroupId;
 
 		public bool isDisabled;
 

@@ -79,9 +79,9 @@ namespace Interop2
 			return x + (19 - y) * 36;
 		}
 
-		protected override unsafe void LoadContent()
+		public override unsafe void Initialize()
 		{
-			base.LoadContent();
+			base.Initialize();
 			if (!GameContext.AllowTelemetry)
 			{
 				Destroy(false);
@@ -99,7 +99,7 @@ namespace Interop2
 			{
 				pixels[i] = Microsoft.Xna.Framework.Color.Transparent;
 			}
-			texture.SetDataPointerEXT(0, null, (IntPtr)pixels, texture.Width * texture.Height * sizeof(Microsoft.Xna.Framework.Color));
+			texture.SetData(new Span<Microsoft.Xna.Framework.Color>(pixels, texture.Width * texture.Height).ToArray());
 			ApplySettings();
 			puzzleBoard = new PuzzleBoard();
 			base.AddChild(puzzleBoard);
@@ -151,7 +151,7 @@ namespace Interop2
 				return;
 			}
 			float scale = iconScale / (float)texture.Height;
-			LayoutElement panel = ((ContainerBase)layout).GetHorizontalSpace()[0];
+			LayoutElement panel = ((ContainerBase)layout).elements[0];
 			float left = panel.Margin.X + panel.Spacing.X + panel.Padding.X;
 			float top = panel.Margin.Y + panel.Spacing.Y + panel.Padding.Y;
 			Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(viewStart - 10f, -20f);
@@ -172,7 +172,7 @@ namespace Interop2
 			{
 				return;
 			}
-			LayoutElement panel = ((ContainerBase)layout).GetHorizontalSpace()[0];
+			LayoutElement panel = ((ContainerBase)layout).elements[0];
 			float left = panel.Margin.X + panel.Spacing.X + panel.Padding.X;
 			float top = panel.Margin.Y + panel.Spacing.Y + panel.Padding.Y;
 			Microsoft.Xna.Framework.Vector2 origin = new Microsoft.Xna.Framework.Vector2(viewStart - 10f, -20f);
@@ -192,7 +192,7 @@ namespace Interop2
 			}
 		}
 
-		public unsafe void Render(FrameContext frame)
+		public unsafe void Draw(FrameContext frame)
 		{
 			if (!GameContext.AllowTelemetry)
 			{
@@ -319,7 +319,7 @@ namespace Interop2
 						}
 					}
 				}
-				texture.SetDataPointerEXT(0, null, (IntPtr)pixels, texture.Width * texture.Height * sizeof(Microsoft.Xna.Framework.Color));
+				texture.SetData(new Span<Microsoft.Xna.Framework.Color>(pixels, texture.Width * texture.Height).ToArray());
 			}
 			else if (!tenderOffScreen && puzzleBoard.NeedsRedraw)
 			{
@@ -328,7 +328,7 @@ namespace Interop2
 				// The board is copied with the same 10-column lead, shifted by how far its depth
 				// is from the current column.
 				puzzleBoard.CopyToBuffer(buffer, puzzleBoard.Depth - column + 10);
-				texture.SetDataPointerEXT(0, null, (IntPtr)pixels, texture.Width * texture.Height * sizeof(Microsoft.Xna.Framework.Color));
+				texture.SetData(new Span<Microsoft.Xna.Framework.Color>(pixels, texture.Width * texture.Height).ToArray());
 			}
 			// With no working compass wagon the buffers are still refreshed, but nothing is drawn.
 			if (noCompass)
@@ -348,7 +348,7 @@ namespace Interop2
 			overlay.GetSpriteBatch().End();
 			overlay.DrawOverlayTarget(Microsoft.Xna.Framework.Graphics.SamplerState.PointClamp, null);
 			layout.Draw(overlay, frame.Time, Microsoft.Xna.Framework.Vector2.Zero, 1f);
-			LayoutElement panel = ((ContainerBase)layout).GetHorizontalSpace()[0];
+			LayoutElement panel = ((ContainerBase)layout).elements[0];
 			float left = panel.Margin.X + panel.Spacing.X + panel.Padding.X;
 			float top = panel.Margin.Y + panel.Spacing.Y + panel.Padding.Y;
 			// Only 35 of the 36 texture columns are sampled, starting at the sub-column offset,
@@ -429,9 +429,9 @@ namespace Interop2
 			return new Microsoft.Xna.Framework.Vector2(0f, 0f);
 		}
 
-		public override unsafe void UnloadContent()
+		public override unsafe void Destroy()
 		{
-			base.UnloadContent();
+			base.Destroy();
 			if (texture != null)
 			{
 				texture.Dispose();

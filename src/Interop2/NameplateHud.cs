@@ -174,7 +174,7 @@ namespace Interop2
             rootPanel.Update( context.Time, ( Controller )null );
         } // DrawOverlay
 
-        public void RenderNameplates( FrameContext frame )
+        public void Draw( FrameContext frame )
         {
             // Pre-draw scene update
             DrawOverlay( frame );
@@ -213,7 +213,7 @@ namespace Interop2
 
             // Restore draw order
             overlay.GetSpriteBatch().Begin( SpriteSortMode.Deferred, BlendState.AlphaBlend );
-        } // RenderNameplates
+        } // Draw
 
         private LayoutElement BuildRow( int groupId, IEnumerable<Worker> row )
         {
@@ -383,7 +383,7 @@ namespace Interop2
                 // Players without a name are left out entirely, including from their team's row.
                 return !string.IsNullOrEmpty( worker.GetDisplayName() );     // Must have username
             }).GroupBy( 
-                ( Worker worker ) => worker.GroupId.GetOrDefault( -1, worker ) // Group by team
+                ( Worker worker ) => worker.GroupId.GetOrDefault2( -1, worker ) // Group by team
             ).Select<IGrouping<int, Worker>, LayoutElement>( 
                 BuildGroupRow                                               // Convert group to display unit
             );
@@ -416,7 +416,7 @@ namespace Interop2
         {
             // Repeats the same -1 default as the grouping key, so ungrouped players get group id
             // -1 for their connection status.
-            return BuildRow( group.First().GroupId.GetOrDefault( -1, group.First() ), group );
+            return BuildRow( group.First().GroupId.GetOrDefault2( -1, group.First() ), group );
         } // BuildGroupRow
     } // NameplateHud
 } // Interop2

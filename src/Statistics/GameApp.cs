@@ -538,7 +538,7 @@ namespace Statistics
 					worker.SetToolIndex(current.Third);
 					if (current.First >= 0)
 					{
-						worker.Ownership.Assign(current.First, worker);
+						worker.GroupId.Set(current.First, worker);
 					}
 					if (worker != null && !worker.Removed)
 					{
@@ -601,7 +601,7 @@ namespace Statistics
 			{
 				GameContext.GetCurrent().GetSaveManager().Update(q);
 			}
-			GameContext.GetCurrent().GetWorldState().FocusState.IsFocused = base.IsActive;
+			GameContext.GetCurrent().GetWorldState().FrameTimer.Enabled = base.IsActive;
 			base.Update(q);
 			GameContext.GetCurrent().GetRenderer().EndFrame();
 			if (GameApp.Profiler != null)

@@ -17,7 +17,7 @@ namespace Statistics
         public static float MinimumStep;
         protected ControllerManager theme = GameContext.GetCurrent().GetWorldState();
         protected IGameHost renderer = GameContext.GetCurrent().GetScreenManager();
-        protected float pixelStep = 1f / GameContext.GetCurrent().GetViewManager().a();
+        protected float pixelStep = 1f / GameContext.GetCurrent().GetViewManager().ViewportHeight;
         public StackPanel.ContainerCallback Trigger;
         public Align Alignment = Align.Left | Align.CenterV;
         public AxisMatch Orientation = AxisMatch.Horizontal;
@@ -245,7 +245,7 @@ namespace Statistics
 
                     if (q is ContainerBase container)
                     {
-                        foreach (LayoutElement r in container.GetHorizontalSpace())
+                        foreach (LayoutElement r in container.elements)
                             s.Push(r);
                     }
                 }
@@ -371,7 +371,7 @@ namespace Statistics
                 alignGroups.Clear();
                 while (stack.Count > 0)
                 {
-                    foreach (LayoutElement element in stack.Pop().GetHorizontalSpace())
+                    foreach (LayoutElement element in stack.Pop().elements)
                     {
                         if (element.SameWidthId != null)
                         {
