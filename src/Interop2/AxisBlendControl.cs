@@ -32,7 +32,7 @@ namespace Interop2
 
         public AxisBlendControl(float ratio)
         {
-            Orientation = AxisMatch.Horizontal;
+            Orientation = GameEngine.AxisMatch.Horizontal;
             // Clamped to 0..1 so neither width nor spacing can go negative.
             blendRatio = Math.Max(0f, Math.Min(1f, ratio));
         }

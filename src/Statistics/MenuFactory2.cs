@@ -130,7 +130,7 @@ namespace Statistics {
 				.WithStyle(new TextLabel(title, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), PanelColor, null, null, null, null, null, null, null, false)
 				.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
-				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
 			if (parent != null) {
@@ -152,7 +152,7 @@ namespace Statistics {
 				.WithStyle(new TextLabel(subtitle, false), new Vector4(0.015f), new Vector4(0f, 0f, 0f, 0.01f), OverlayColor, null, null, null, null, null, null, null, false)
 				.WithStyle(item, null, null, null, null, null, null, null, null)
 				.WithStyle((StackPanel)NodeBuilder.Create().WithChildren(items), null, null, OverlayColor, null, showButtons, showButtons, null, null, null, 0.4f, null, null)
-				.A(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
+				.WithStyle(BuildSelectBackMenu(), null, null, null, null, null, null, null, null, null, null, null, null);
 			OptInPanel dialogue = new OptInPanel((StackPanel)content, parent?.ActiveInput);
 			GameContext.GetCurrent().GetRenderer().AddScreen((IScreen)dialogue);
 			if (parent != null) {
@@ -474,7 +474,7 @@ namespace Statistics {
 			});
 
 			wrapper.UpdateCallback += (gameTime, input, focused) => {
-				bool active = wrapper.GetHorizontalSpace();
+				bool active = wrapper.IsDirty;
 				// Acts only when the active state changes while the owner node is dirty. Otherwise
 				// wasActive is left as it was, so the change is applied on a later frame.
 				if (wasActive != active && wrapper.OwnerNode.IsDirty) {
@@ -570,8 +570,8 @@ namespace Statistics {
 				// the grace period, and closes the menu either way. While the trigger is held, a
 				// direct shortcut key sends and closes at once.
 				if (!worker.GetAssignedController().IsHeld(ControllerState.Button.EmojiTrigger)) {
-					if (menu.F() >= 0) {
-						worker.ShowEmote(names[menu.F()]);
+					if (menu.RawSelectedIndex >= 0) {
+						worker.ShowEmote(names[menu.RawSelectedIndex]);
 					} else if (!timer.IsExpired && lastIndex >= 0) {
 						worker.ShowEmote(names[lastIndex]);
 					}
@@ -582,8 +582,8 @@ namespace Statistics {
 				// A highlighted button refreshes the remembered index and stops the timer. The
 				// timer starts once when the highlight is lost, so the grace period counts from
 				// that moment.
-				if (menu.F() >= 0) {
-					lastIndex = menu.F();
+				if (menu.RawSelectedIndex >= 0) {
+					lastIndex = menu.RawSelectedIndex;
 					timer.Stop();
 				} else if (!timer.IsRunning) {
 					timer.Start();
@@ -644,7 +644,7 @@ namespace Statistics {
 		public static StackPanel CreateGroupedList(List<Worker> workers, Func<IEnumerable<Worker>, LayoutElement> buildRow) {
 			IEnumerable<IGrouping<int, Worker>> groups = workers
 				.Where(worker => ((Context)worker).Slots.IsSet((Context)worker) && !((Context)worker).IsOwner)
-				.GroupBy(worker => ((Context)worker).Slots.A((Context)worker));
+				.GroupBy(worker => ((Context)worker).Slots.Get((Context)worker));
 			float iconSize = 0.03f;
 			Vector4 groupPadding = new Vector4(0.005f, 0f, 0.005f, 0f);
 			Vector4 iconPadding = new Vector4(0.005f, 0f, 0f, 0f);
