@@ -241,9 +241,9 @@ namespace Effects
             return (int)Math.Round((double)(train.GetHeadPosition().X - map.GetActiveLevel() + 0.6f));
         }
 
-        public override void ResetState()
+        public override void Reset()
         {
-            base.ResetState();
+            base.Reset();
             this.ActionQueue?.Stop();
         }
 
@@ -259,7 +259,7 @@ namespace Effects
             }
             // The worker is added as a child only when this level is attached; otherwise only its
             // position is set.
-            if (this.IsAttached)
+            if (this.Managed)
             {
                 base.AddChild(worker);
             }
@@ -458,7 +458,7 @@ namespace Effects
         {
             // The three props sit on row 8 at columns 2, 1 and 0.
             int column = 5;
-            this.PlaceEntity(new Rock(), column - 3, 8);
+            this.PlaceEntity(new Gameplay.Rock(), column - 3, 8);
             this.PlaceEntity(new Breakable(), column - 4, 8);
             this.PlaceEntity(new Barrel(), column - 5, 8);
         }
@@ -535,31 +535,31 @@ namespace Effects
                 // one. Variants not listed are not recorded.
                 switch (this.GetModeSetting().GetVariant())
                 {
-                    case Mode.Option0:
+                    case Contracts.Mode.Option0:
                         if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceEasy) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceEasy, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
-                    case Mode.Option1:
+                    case Contracts.Mode.Option1:
                         if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceMedium) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceMedium, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
-                    case Mode.Option2:
+                    case Contracts.Mode.Option2:
                         if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceHard) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceHard, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
-                    case Mode.Option4:
+                    case Contracts.Mode.Option4:
                         if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceExtreme) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceExtreme, StatisticsCategory.Max, (float)score, null, null);
                         }
                         break;
-                    case Mode.Option3:
+                    case Contracts.Mode.Option3:
                         if (GameContext.GetCurrent().GetMenuController().GetStatisticValue(StatisticsType.MaxDistanceKids) < score)
                         {
                             StatisticsUpdate.Schedule(this, StatisticsType.MaxDistanceKids, StatisticsCategory.Max, (float)score, null, null);
@@ -637,7 +637,7 @@ namespace Effects
         public void Apply(UpdateContext context)
         {
             // Game logic runs only on the host. OnFrame runs on every peer.
-            if (this.IsHost)
+            if (this.IsMaster)
             {
                 this.UpdateFrame(context);
             }
@@ -1144,7 +1144,7 @@ namespace Effects
         public virtual void ApplyFrame(UpdateContext context)
         {
             this.UpdateMusic(context);
-            if (!this.IsRemote)
+            if (!this.IsRemote())
             {
                 // Profiling reports only from the local, non-remote instance.
                 GameApp.Profiler?.UpdatePresence(this.AnalyticsId, context.Input.GetUnits().Count, this.GetModeSetting(), this.GetAnalyticsCount(), string.Empty);
