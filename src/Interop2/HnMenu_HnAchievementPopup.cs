@@ -54,7 +54,7 @@ namespace Wagons2
 
 			public override void Serialize(ref LqBuffer buffer)
 			{
-				buffer.Append(this.ActiveState);
+				buffer.Append(this.Slot);
 			}
 		}
 
@@ -78,7 +78,7 @@ namespace Wagons2
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, ActiveState);
+			buffer.PushAll(healthChannel, stateChannel, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		public AirdropPlane()
@@ -92,7 +92,7 @@ namespace Wagons2
 		private void InitializePlane()
 		{
 			this.pendingDrops = new List<PendingDrop>();
-			this.renderState = base.GetPrimaryService().Create("Plane_1");
+			this.renderState = base.GetPrimaryService().LoadModel("Plane_1");
 			this.turnRate = 0.02f;
 			this.renderState.Play(AnimationData.Type.Fly);
 			this.Settled = false;
@@ -153,7 +153,7 @@ namespace Wagons2
 			// after release.
 			drop.actor.Position2 = drop.position;
 			drop.actor.SetVelocity(this.Velocity());
-			base.GetTertiaryService().PlayAt("Airplane_Drop", this.WorldPosition, this.CurrentTile);
+			base.GetTertiaryService().PlaySoundByName("Airplane_Drop", this.WorldPosition, this.CurrentTile);
 		}
 
 		public override void Add(FrameContext frame)
