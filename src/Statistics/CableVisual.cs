@@ -18,7 +18,7 @@ namespace Statistics {
         public CableVisual(Particle point1, Particle point2) {
             this.point1 = point1;
             this.point2 = point2;
-            pokerCable = GameContext.GetCurrent().GetScreenManager().A("PlungerCable_1", AnimationData.Type.Idle);
+            pokerCable = GameContext.GetCurrent().GetScreenManager().CreateAsset("PlungerCable_1", AnimationData.Type.Idle);
             dist = 0.525f;
         }
 

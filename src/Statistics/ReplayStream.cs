@@ -60,7 +60,7 @@ namespace Statistics {
             stream.SaveState(powerups);
             long newLength = stream.Position;
 
-            string out_file = SaveFileSystem.a();
+            string out_file = SaveFileSystem.NewReplayPath();
             try {
                 GameApp.FileStorage.WriteBytes (out_file, newData, 0, (int)newLength);
 
