@@ -172,7 +172,7 @@ namespace Interop2 {
                 return;
             if (!this.content.IsArranged)
                 return;
-            var renderer = frame.Input2.b();
+            var renderer = frame.Input2.Batcher;
             // The current 2D batch is ended and begun again after the 3D sprite pass, so callers'
             // batching stays intact.
             renderer.GetSpriteBatch().End();
