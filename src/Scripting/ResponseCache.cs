@@ -54,7 +54,7 @@ namespace Scripting
 				// Falls back to the path without its query string for the stored response, and
 				// caches it for 24 hours (86,400,000 ms).
 				text = (text ?? path);
-				string text2 = GameContext.GetCurrent().GetScreenManager().LoadCachedResponse(text);
+				string text2 = GameContext.GetCurrent().GetScreenManager().GetPath(text);
 				Dictionary<string, Pair<string, long>> entries = ResponseCache.cache;
 				lock (entries)
 				{

@@ -159,7 +159,7 @@ namespace Scripting {
             if (this.IsAutoMode) {
                 return wagon.BH();
             }
-            return wagon.Bi() - 15f;
+            return wagon.GetMaxHeat() - 15f;
         }
 
         private bool IsMode(WorkMode value) {
@@ -242,23 +242,23 @@ namespace Scripting {
             this.milkWagons.Clear();
             Wagons.BrakeWagon brakeWagon = null;
             int minBrake = int.MaxValue;
-            Protocols.CommodityFlags milkFlags = Protocols.CommodityFlags.aPZ;
+            Protocols.CommodityFlags milkFlags = Protocols.CommodityFlags.None;
             this.stoneWagons.Clear();
             this.woodWagons.Clear();
             if (this.train != null) {
                 foreach (Gameplay.WagonBase wagon in this.train.GetWagonList()) {
-                    if (!wagon.b() && !wagon.B()) {
+                    if (!wagon.b() && !wagon.IsBlocked()) {
                         // Wagons not reachable within 30 steps are left out of every list here.
                         // The BuffWagon and needy checks below still see them.
                         if (!Presentation.CarryToWagonBehavior.CanReach(context.routeMap, context.worker, wagon, 30)) {
                             continue;
                         }
                         if (!(wagon is Wagons2.TransformerWagon)) {
-                            if (wagon.a(MaterialKind.Stone)) {
-                                this.stoneWagons.Add(Effects.PairFactory.Create<float, Gameplay.WagonBase>(wagon.A(MaterialKind.Stone), wagon));
+                            if (wagon.CanAcceptKind(MaterialKind.Stone)) {
+                                this.stoneWagons.Add(Effects.PairFactory.Create<float, Gameplay.WagonBase>(wagon.GetFillRatio(MaterialKind.Stone), wagon));
                             }
-                            if (wagon.a(MaterialKind.Wood)) {
-                                this.woodWagons.Add(Effects.PairFactory.Create<float, Gameplay.WagonBase>(wagon.A(MaterialKind.Wood), wagon));
+                            if (wagon.CanAcceptKind(MaterialKind.Wood)) {
+                                this.woodWagons.Add(Effects.PairFactory.Create<float, Gameplay.WagonBase>(wagon.GetFillRatio(MaterialKind.Wood), wagon));
                             }
                         }
                         if (wagon is Wagons2.BoxWagon) {
@@ -273,7 +273,7 @@ namespace Scripting {
                             context.ironCount += box.CountPrimary();
                         } else if (wagon is Wagons2.CraftingWagon) {
                             Wagons2.CraftingWagon crafter = wagon as Wagons2.CraftingWagon;
-                            if (crafter.GetNextItem() != null) {
+                            if (crafter.NextSlot() != null) {
                                 this.craftingWagons.Add(crafter);
                                 if (crafter.FillRatio() >= 1) {
                                     this.readyCraftingWagons.Add(crafter);
@@ -302,7 +302,7 @@ namespace Scripting {
                                     this.pickupWagons.Add(wagon);
                                 }
                             } else if (wagon is Wagons.SlotMachineWagon) {
-                                if ((wagon as Wagons.SlotMachineWagon).a(true, false, context.worker)) {
+                                if ((wagon as Wagons.SlotMachineWagon).TryRelease(true, false, context.worker)) {
                                     float distance = (wagon.WorldPosition - position).Length();
                                     if (distance < slotDistance) {
                                         slotDistance = distance;
@@ -310,7 +310,7 @@ namespace Scripting {
                                     }
                                 }
                             } else if (wagon is Wagons.BrakeWagon) {
-                                if ((wagon as Wagons.BrakeWagon).a(true, false, context.worker) && (wagon as Wagons.BrakeWagon).RemainingBrake() < minBrake) {
+                                if ((wagon as Wagons.BrakeWagon).TryRelease(true, false, context.worker) && (wagon as Wagons.BrakeWagon).RemainingBrake() < minBrake) {
                                     brakeWagon = wagon as Wagons.BrakeWagon;
                                 }
                             } else if (wagon is Wagons.MilkWagon) {
@@ -332,9 +332,9 @@ namespace Scripting {
                     // Wagons where B() holds are always needy. Overheating and tank wagons become
                     // needy once BJ() reaches the heat limit. Only the B() case sets
                     // hasNeedyWagon.
-                    if (wagon.B() || (wagon is Wagons.OverheatingWagon || wagon is Wagons2.TankWagon) && wagon.BJ() >= this.GetHeatLimit(wagon)) {
+                    if (wagon.IsBlocked() || (wagon is Wagons.OverheatingWagon || wagon is Wagons2.TankWagon) && wagon.GetHeat() >= this.GetHeatLimit(wagon)) {
                         this.needyWagons.Add(wagon);
-                        if (wagon.B()) {
+                        if (wagon.IsBlocked()) {
                             hasNeedyWagon = true;
                         }
                     }
@@ -372,7 +372,7 @@ namespace Scripting {
                 context.wantsCargo = true;
                 context.wantsDynamite = true;
             }
-            context.targetObject = context.worker.GetLayer();
+            context.targetObject = context.worker.GetCarriedItem();
             Presentation.BehaviorResult<Gameplay.Worker> behavior = null;
             Gameplay.Worker controlledWorker = this.FindControlledWorker(context.routeMap);
             // While aOl is above zero, the worker only emotes at the score-screen buttons. The
@@ -510,7 +510,7 @@ namespace Scripting {
                         // The creature scan covers a square 2×searchRadius wide (20 units) around
                         // the worker.
                         App.Contracts.AreaQuery area = new App.Contracts.AreaQuery(new Vector2(search.step.context.worker.WorldPosition.X, position.Y), 2f * this.searchRadius, 2f * this.searchRadius);
-                        search.step.context.routeMap.A(new Func<Layout.IEntity, bool>(search.RecordResourceTile), ref area);
+                        search.step.context.routeMap.Query(new Func<Layout.IEntity, bool>(search.RecordResourceTile), ref area);
                         search.foundObject = null;
                         path = null;
                         // A junction as the first lay tile is walked to directly, at most 25
@@ -550,7 +550,7 @@ namespace Scripting {
                         if (behavior == null) {
                             if (search.step.context.wantsBridge) {
                                 if (search.step.context.carriedWagon != null && search.step.context.routeMap.GetActiveBuilding() != null && search.step.context.routeMap.GetActiveBuilding().Parent is Wagons.BuffWagon) {
-                                    if (!search.step.context.routeMap.GetActiveBuilding().Bg() && Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) || search.step.context.carriedWagon.IsFull()) {
+                                    if (!search.step.context.routeMap.GetActiveBuilding().IsFilled() && Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) || search.step.context.carriedWagon.IsFull()) {
                                         behavior = new Presentation.PickupFromWagonTask(search.step.context.carriedWagon, 2);
                                         this.SetBehavior(behavior);
                                         return;
@@ -561,7 +561,7 @@ namespace Scripting {
                                         return;
                                     }
                                 } else if (this.IsAutoMode && search.step.context.carriedWagon == null && !search.step.needsSlowRoute && this.needyWagons.Count <= 0) {
-                                    if (!(search.step.context.routeMap.GetActiveBuilding() != null) || search.step.context.routeMap.GetActiveBuilding().Bg()) {
+                                    if (!(search.step.context.routeMap.GetActiveBuilding() != null) || search.step.context.routeMap.GetActiveBuilding().IsFilled()) {
                                         this.LastErrorReason = ErrorReason.WaitingForWagonNeedingWater;
                                         behavior = new TimedWaitBehavior();
                                         this.SetBehavior(behavior);
@@ -728,9 +728,9 @@ namespace Scripting {
                                         carryLimit = 1;
                                     }
                                 }
-                                behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetLayer(), targetWagon, carryLimit);
+                                behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetCarriedItem(), targetWagon, carryLimit);
                             } else if (bridgeSearch.step.context.hasStoneCargoNeed && cargoFilter.cargoKind.GetKind() == MaterialKind.Stone || bridgeSearch.step.context.hasCargoNeed && cargoFilter.cargoKind.GetKind() == MaterialKind.Wood) {
-                                behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetLayer(), this.FindClosest<Wagons2.TransformerWagon>(bridgeSearch.step.context.worker, this.transformerWagons.FindAll(new Predicate<Wagons2.TransformerWagon>(cargoFilter.MatchesCargoTarget))));
+                                behavior = new Presentation.CarryToWagonBehavior(bridgeSearch.step.context.worker.GetCarriedItem(), this.FindClosest<Wagons2.TransformerWagon>(bridgeSearch.step.context.worker, this.transformerWagons.FindAll(new Predicate<Wagons2.TransformerWagon>(cargoFilter.MatchesCargoTarget))));
                             } else if ((cargoFilter.cargoKind.WorldPosition - this.train.GetHeadPosition()).LengthSquared() >= this.resourceRange * this.resourceRange) {
                                 behavior = new Presentation.MoveToTask(Entities.TrackMap.ToTile(this.train.GetHeadPosition()));
                             } else {
@@ -739,7 +739,7 @@ namespace Scripting {
                         }
                     } else if (step.context.wantsDynamite && step.context.targetObject is Game.Terrain.MaterialBlock && (step.context.targetObject as Game.Terrain.MaterialBlock).GetKind() == MaterialKind.Stone && this.dynamiteWagons.Count > 0) {
                         Wagons2.DynamiteWagon2 dynamiteWagon = this.FindClosest<Wagons2.DynamiteWagon2>(step.context.worker, this.dynamiteWagons);
-                        behavior = new Presentation.CarryToWagonBehavior(step.context.worker.GetLayer(), dynamiteWagon);
+                        behavior = new Presentation.CarryToWagonBehavior(step.context.worker.GetCarriedItem(), dynamiteWagon);
                     } else if (step.context.targetObject is Gameplay.Rock && step.context.wantsPickaxe) {
                         if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apa) != 0) {
                             behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
@@ -758,10 +758,10 @@ namespace Scripting {
                         Gameplay.Breakable bucket = (Gameplay.Breakable)step.context.targetObject;
                         // Water is handled here only in a natural biome. It also needs no carried
                         // wagon, a needy wagon, or a bucket where Bg() is false.
-                        if (Contracts.BiomeExtensions.IsNatural(bucket.GetLayer()) && (step.context.carriedWagon == null || this.needyWagons.Count != 0 || !bucket.Bg())) {
-                            if (bucket.Bg()) {
+                        if (Contracts.BiomeExtensions.IsNatural(bucket.GetLayer()) && (step.context.carriedWagon == null || this.needyWagons.Count != 0 || !bucket.IsFilled())) {
+                            if (bucket.IsFilled()) {
                                 if (this.needyWagons.Count > 0) {
-                                    behavior = new Presentation.CarryItemTask(step.context.worker.GetLayer(), this.FindClosest<Gameplay.WagonBase>(step.context.worker, this.needyWagons));
+                                    behavior = new Presentation.CarryItemTask(step.context.worker.GetCarriedItem(), this.FindClosest<Gameplay.WagonBase>(step.context.worker, this.needyWagons));
                                     if (hasNeedyWagon) {
                                         ((Presentation.CarryItemTask)behavior).hasAimBonus = true;
                                     }
@@ -1676,7 +1676,7 @@ namespace Scripting {
                         }
                     } else {
                         if (this.step.context.wantsBridge && this.foundObject is Gameplay.Breakable) {
-                            if (this.step.context.carriedWagon != null || this.step.context.planner.needyWagons.Count > 0 || !(this.foundObject as Gameplay.Breakable).Bg()) {
+                            if (this.step.context.carriedWagon != null || this.step.context.planner.needyWagons.Count > 0 || !(this.foundObject as Gameplay.Breakable).IsFilled()) {
                                 return true;
                             }
                         }
