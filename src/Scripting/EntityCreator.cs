@@ -230,7 +230,7 @@ namespace Scripting
 			Register(103, typeof(CrateEntity), () => new CrateEntity(null));
 			Register(104, typeof(Wagon), () => new Wagon(null, 0, ItemKind.None, 0));
 			Register(105, typeof(StandScreen), () => new StandScreen(null));
-			Register(106, typeof(EmptyTile), () => new EmptyTile(PairFactory.Create<int, int>(0, 0)));
+			Register(106, typeof(EmptyTile), () => new EmptyTile(new GridPoint2(0, 0)));
 			Register(107, typeof(Locomotive), () => new Locomotive((StandScreen)null, Kind.Option0));
 			Register(108, typeof(ComboEffect), () => new ComboEffect(default(GridPoint2), null, null));
 			Register(109, typeof(ScrewPart), () => new ScrewPart());
