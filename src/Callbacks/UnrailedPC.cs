@@ -295,6 +295,10 @@ namespace Scripting
         /// Where the object is in the world.
         /// </summary>
         Microsoft.Xna.Framework.Vector3 WorldPosition { get; }
+
+        System.Collections.Generic.List<IMovable> Children { get; }
+
+        Microsoft.Xna.Framework.Matrix TransformMatrix { get; }
     }
 
     public interface ISelector

@@ -43,7 +43,7 @@ namespace Presentation {
             if (this.refreshTimer.IsExpired) {
                 this.refreshTimer.Stop();
                 this.refreshTimer.Start();
-                double ping = NetworkReplicator.GetCurrentGameState().GetPing(this.playerIndex);
+                double ping = NetworkReplicator.GetCurrentGameState().AverageDelta(this.playerIndex);
                 // A negative ping clears the text; above 500 ms the warning icon is appended, and
                 // 1000 ms or more shows " >1s" with the disconnected icon.
                 if (ping < 0.0) {

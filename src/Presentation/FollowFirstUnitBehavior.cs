@@ -35,7 +35,7 @@ namespace Presentation
             var startTile = worker.WorldPosition;
             // With no tracks the worker's own position is used, so the distance check cannot
             // trigger a replan.
-            var wagonTile = context.Input.Tracks.Count > 0 ? context.Input.Tracks[0].GetCenter() : startTile;
+            var wagonTile = context.Input.Tracks.Count > 0 ? context.Input.Tracks[0].GetHeadPosition() : startTile;
 
             if (!this.HasPath() || (startTile - wagonTile).LengthSquared() > appropriateDistance)
             {

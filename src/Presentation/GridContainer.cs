@@ -54,7 +54,7 @@ namespace Presentation {
         public GridContainer() {
             // Outside code sees a read-only view of the list, so children can only be added or
             // replaced through this class.
-            SetChildren((IList<LayoutElement>)new ReadOnlyCollection<LayoutElement>((IList<LayoutElement>) this.children));
+            elements = (IList<LayoutElement>)new ReadOnlyCollection<LayoutElement>((IList<LayoutElement>) this.children);
         }
         public override void AddChild(LayoutElement child) {
             child.Parent = this;

@@ -22,7 +22,7 @@ namespace Presentation
 
         public override void OnStart(Worker q, TrackMap r)
         {
-            lastEnginePosition = r.TrackLocator(q.Position2, q).GetPosition();
+            lastEnginePosition = r.TrackLocator(q.Position2, q).GetHeadPosition();
             base.OnStart(q, r);
         }
 
@@ -32,7 +32,7 @@ namespace Presentation
             {
                 return null;
             }
-            Vector3 enginePosition = q.Input.TrackLocator(r.Position2, r).GetPosition();
+            Vector3 enginePosition = q.Input.TrackLocator(r.Position2, r).GetHeadPosition();
             // Repath once that point moves more than 0.25 units (squared 0.0625).
             if (!HasPath() || (lastEnginePosition - enginePosition).LengthSquared() > 0.0625f)
             {

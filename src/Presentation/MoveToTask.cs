@@ -115,7 +115,7 @@ namespace Presentation
                         // centre, plus 100 for tiles not near a centre, so close, well-centred
                         // tiles win.
                         return false;
-                    }, (GridPoint2 q3, GridPoint2 r2) => ((q.Input.TrackLocator(r.Position2, r).GetPosition() - q.Input.GetTileCenter(r2)).LengthSquared() + ((TrackMap.IsNearCenter(q.Input.GetTileCenter(r2), 0.9f) ? 0 : 100))), 40, -1, true);
+                    }, (GridPoint2 q3, GridPoint2 r2) => ((q.Input.TrackLocator(r.Position2, r).GetHeadPosition() - q.Input.GetTileCenter(r2)).LengthSquared() + ((TrackMap.IsNearCenter(q.Input.GetTileCenter(r2), 0.9f) ? 0 : 100))), 40, -1, true);
                     if (linkedList != null)
                     {
                         SetPath(linkedList);

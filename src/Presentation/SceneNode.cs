@@ -121,7 +121,7 @@ namespace Presentation
             {
                 if (child is Context)
                 {
-                    ((Context)child).SetActive(false);
+                    ((Context)child).Destroy(false);
                 }
             }
             // Completed is cleared before deactivation, so RemoveBehavior is not triggered while
@@ -129,8 +129,8 @@ namespace Presentation
             foreach (FadeTransition behavior in behaviors)
             {
                 behavior.Hide();
-                ((Context)behavior).Completed = null;
-                behavior.SetActive(false);
+                ((Context)behavior).RemovedCallback = null;
+                behavior.Destroy(false);
             }
         }
 
@@ -293,7 +293,7 @@ namespace Presentation
         /// </summary>
         public void Attach(FadeTransition behavior)
         {
-            if (!behavior.IsAttached)
+            if (!behavior.Managed)
             {
                 base.AddChild(behavior);
             }
@@ -304,7 +304,7 @@ namespace Presentation
                 behaviors.Last().RequiresAnchor = false;
             }
             behaviors.Add(behavior);
-            behavior.Completed += context => RemoveBehavior((FadeTransition)context);
+            behavior.RemovedCallback += context => RemoveBehavior((FadeTransition)context);
         }
 
         public void RemoveBehavior(FadeTransition behavior)
@@ -335,7 +335,7 @@ namespace Presentation
                 if (value == null && parent != null)
                 {
                     IMovable oldParent = parent;
-                    parent.ChildList().Remove(this);
+                    parent.Children.Remove(this);
                     OnParentChanged(null);
                     parent = value;
                     // Marks this node and its subtree for a world rebuild, because the parent
@@ -347,7 +347,7 @@ namespace Presentation
                 {
                     if (parent == null)
                     {
-                        value.ChildList().Add(this);
+                        value.Children.Add(this);
                         OnParentChanged(value);
                         parent = value;
                         SetEnabled(true);
@@ -355,9 +355,9 @@ namespace Presentation
                     }
                     else if (parent != value)
                     {
-                        parent.ChildList().Remove(this);
+                        parent.Children.Remove(this);
                         parent.Stop();
-                        value.ChildList().Add(this);
+                        value.Children.Add(this);
                         OnParentChanged(value);
                         parent = value;
                         SetEnabled(true);
@@ -370,7 +370,7 @@ namespace Presentation
                 {
                     PreviousParent = Parent;
                     parentNotifier.Remove(this);
-                    if (!SuppressesRefresh)
+                    if (!IsRecursing())
                     {
                         SetEnabled(false);
                     }
@@ -389,7 +389,7 @@ namespace Presentation
         /// </summary>
         public virtual void SetEnabled(bool value)
         {
-            List<IRenderPass> listeners = Listeners;
+            List<IRenderPass> listeners = this.listeners;
             if (listeners != null)
             {
                 ObjectLookup.ForEach<IRenderPass, SceneNode>(listeners, InvokeListener, this);
@@ -579,7 +579,7 @@ namespace Presentation
                 // Row-vector convention: local first, then parent. Example: with a local
                 // translation of (1, 0, 0) and a parent translated by (5, 0, 0), the world
                 // translation is (6, 0, 0).
-                worldMatrix = localMatrix * Parent.GetWorldMatrix();
+                worldMatrix = localMatrix * Parent.TransformMatrix;
             }
         }
 

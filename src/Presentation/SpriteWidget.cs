@@ -91,13 +91,13 @@ namespace Presentation {
         public void Update(GameTime gameTime) {
             // A removed anchor deactivates the widget; a null anchor does not.
             if (this.Anchor?.Removed ?? false) {
-                this.SetActive(false);
+                this.Destroy(false);
             }
             this.EnsureArranged();
             this.root.Update(gameTime, this.InputState);
             // A dirty root after input also deactivates the widget.
             if (this.root.IsDirty) {
-                this.SetActive(false);
+                this.Destroy(false);
             }
         }
 

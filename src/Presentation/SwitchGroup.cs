@@ -43,7 +43,7 @@ namespace Presentation
 		public SwitchGroup()
 			: base()
 		{
-			SetChildren(new ReadOnlyCollection<LayoutElement>(Elements));
+			elements = new ReadOnlyCollection<LayoutElement>(Elements);
 			// With no children yet this selects a placeholder StackPanel, so current is never null
 			// after construction.
 			SelectIndex(0);

@@ -70,7 +70,7 @@ namespace Presentation
                     return true;
                 }
                 return false;
-            }, (cur, next) => (map.TrackLocator(((SceneNode)worker).Position2, worker).GetCenter() - map.GetTileCenter(next)).LengthSquared(), 30, -1, true);
+            }, (cur, next) => (map.TrackLocator(((SceneNode)worker).Position2, worker).GetHeadPosition() - map.GetTileCenter(next)).LengthSquared(), 30, -1, true);
 
             if (path != null)
             {
