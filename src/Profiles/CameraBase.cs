@@ -96,7 +96,7 @@ namespace Profiles
 			buffer.PushAll(this.Updater, Slot);
 		}
 
-		public override bool IsActive()
+		public override bool IsRemote()
 		{
 			return true;
 		}
@@ -267,9 +267,9 @@ namespace Profiles
 			}
 		}
 
-		public override void Render()
+		public override void Destroy()
 		{
-			base.Render();
+			base.Destroy();
 			this.Refresh();
 		}
 

@@ -620,7 +620,7 @@ namespace Support
         {
             float num = this.Camera.GetOffsetX();
             this.objectRenderer.Unload();
-            this.Camera.Render();
+            this.Camera.Destroy();
             this.objectRenderer = new Blueprint(this.Device, this.quadVertices, this.quadIndices);
             this.Camera = new OrthographicCamera(this.Device);
             this.Camera.MoveX(num);
