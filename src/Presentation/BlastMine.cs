@@ -5,7 +5,7 @@ namespace Presentation
 /// </summary>
 public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatable{
 	public override void Serialize(ref Callbacks.LqBuffer buffer){
-		buffer.PushAll(achievementSignal, centerSignal, radiusSignal, (Profiles.Sender)BaseSignal);
+		buffer.PushAll(achievementSignal, centerSignal, radiusSignal, (Profiles.Sender)Slot);
 	}
 	
 	public override void Initialize(){
@@ -41,15 +41,15 @@ public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatab
 		// squared-distance test below.
 		App.Contracts.AreaQuery area=new App.Contracts.AreaQuery(new Microsoft.Xna.Framework.Vector2(center.X,center.Y),2*radius,2*radius);
 		float radiusSquared=radius*radius;
-		this.QueryArea(delegate(Layout.IEntity entity){
+		this.Query(delegate(Layout.IEntity entity){
 			Microsoft.Xna.Framework.Vector3 entityPosition=entity.WorldCenter();
 			float distanceSquared=(entityPosition-center).LengthSquared();
 			if(entity is Gameplay.Worker && (entity as Scripting.Context).IsActive && distanceSquared<radiusSquared && ((Components.SceneObject)(entity as Gameplay.Worker)).CanAcceptItem(context.Input)){
 				AddChild(new Effects.ModelExplosion((entity as Gameplay.Worker).RenderState.GetRootNode(),entityPosition,entity.Velocity(),entity.Position(),Profiles.ParticleEmitter.EmitterPreset.Default));
 				// The achievement is unlocked only on the local instance, so remote copies do not
 				// unlock it again.
-				if(grantsAchievement && !IsRemote){
-					Protocols.GameContext.GetCurrent().GetSaveManager().UnlockAchievement(GameEngine.AchievementID.PufferfishExplosion);
+				if(grantsAchievement && !IsRemote()){
+					Protocols.GameContext.GetCurrent().GetSaveManager().UnlockAchievement(GameEngine.AchievementID._13_00_BLAST_FISHING);
 				}
 			}
 			return true;
@@ -58,7 +58,7 @@ public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatab
 		// Z is raised to at least 0.01 before the emitter is placed.
 		if(center.Z<0.01f){ center.Z=0.01f; }
 		// A radius up to 2.5 uses the small blast effect, and anything larger uses the large one.
-		emitter.SetMode(radius<=2.5f ? Contracts.ParticleEmitter.EmitterMode.SmallBlast : Contracts.ParticleEmitter.EmitterMode.LargeBlast);
+		emitter.SetMode(radius<=2.5f ? Contracts.ParticleEmitter.EmitterMode.SmallRedBurst : Contracts.ParticleEmitter.EmitterMode.RedBurst);
 		emitter.Position = center;
 		emitter.Restart();
 		AddChild(new Screens.Emitter(emitter,true));

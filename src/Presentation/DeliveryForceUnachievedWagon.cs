@@ -39,7 +39,7 @@ namespace Presentation {
 		private Vector3 beginPos;
 
 		public override void Serialize(ref LqBuffer buffer) {
-			buffer.PushAll(positionSender, (Sender)entitySender);
+			buffer.PushAll(positionSender, (Sender)Slot);
 		}
 
 		public override void Initialize() {
@@ -62,7 +62,7 @@ namespace Presentation {
         {
 			// beginPos.X drops by one per worker on each update, so each worker is placed one unit
 			// further along than the one before.
-			foreach (Worker worker in context.Input.GetWorkers())
+			foreach (Worker worker in context.Input.GetUnits())
             {
 				beginPos.X--;
 				// Workers are enabled and moved only while Z is non-negative; a negative Z
