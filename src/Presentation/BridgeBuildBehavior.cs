@@ -91,7 +91,7 @@ namespace Presentation
 
         private bool FindSuitableBridgeArea(Worker worker, TrackMap map)
         {
-            this.carryingWood = (worker.GetLayer() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
+            this.carryingWood = (worker.GetCarriedItem() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
             this.target.X = -1;
 
             // The goal lambda returns a float score; the path ends at a tile whose neighbours
@@ -123,12 +123,12 @@ namespace Presentation
         {
             // Carrying anything but a MaterialBlock ends the behaviour with an error, since
             // bridges need it.
-            if (worker.GetLayer() == null || !(worker.GetLayer() is MaterialBlock))
+            if (worker.GetCarriedItem() == null || !(worker.GetCarriedItem() is MaterialBlock))
             {
                 return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
             }
 
-            this.carryingWood = (worker.GetLayer() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
+            this.carryingWood = (worker.GetCarriedItem() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
             WorldObject surrounding = null;
 
             if (this.target.X != -1)
@@ -157,7 +157,7 @@ namespace Presentation
             {
                 surrounding = context.Input.GetTileAt(this.target);
                 // Placement is only checked here on arrival, with the result discarded.
-                context.Input.CanPlaceOnPart(worker.GetLayer(), surrounding.WorldPosition, false, false, null);
+                context.Input.CanPlaceOnPart(worker.GetCarriedItem(), surrounding.WorldPosition, false, false, null);
                 return null;
             }
             return rest;
@@ -165,7 +165,7 @@ namespace Presentation
 
         private bool FindSuitableBridgeVoid(Worker worker, TrackMap map)
         {
-            this.carryingWood = (worker.GetLayer() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
+            this.carryingWood = (worker.GetCarriedItem() as MaterialBlock).GetKind() == MaterialBlock.MaterialKind.Wood;
             this.target.X = -1;
 
             // The goal lambda writes target as a side effect, so after success target is the open

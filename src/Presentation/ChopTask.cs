@@ -50,7 +50,7 @@ namespace Presentation
 
         private bool IsTarget(Worker q, SceneObject r, GridPoint2 s)
         {
-            if ((chopping && r is PropertyState || !chopping && r is ObjectProperty) && r.CanInteractWith(q, q.GetLayer()) && allowedTiles.Contains(s))
+            if ((chopping && r is PropertyState || !chopping && r is ObjectProperty) && r.CanInteractWith(q, q.GetCarriedItem()) && allowedTiles.Contains(s))
             {
                 return true;
             }
@@ -61,7 +61,7 @@ namespace Presentation
         {
             if (chopping && r is PropertyState || !chopping && r is ObjectProperty)
             {
-                if (r.CanInteractWith(q, q.GetLayer()))
+                if (r.CanInteractWith(q, q.GetCarriedItem()))
                 {
                     float num;
                     // With a route, nearer tiles score higher (1/distance); a distance of 0 gets a
@@ -143,7 +143,7 @@ namespace Presentation
         /// </summary>
         private bool FindTarget(Worker q, TrackMap r)
         {
-            chopping = (q.GetLayer() is Barrel);
+            chopping = (q.GetCarriedItem() is Barrel);
             SceneObject candidate = null;
             List<TrackPiece> list = r.GetTrackChain(r.TrackLocator(q.Position2, q), null);
             frontTile = TrackMap.ToTile(list[list.Count - 1].WorldPosition);
@@ -212,16 +212,16 @@ namespace Presentation
                 return null;
             }
             // Only runs while holding a Barrel or a Rock.
-            if (r.GetLayer() == null || !(r.GetLayer() is Barrel) && !(r.GetLayer() is Gameplay.Rock))
+            if (r.GetCarriedItem() == null || !(r.GetCarriedItem() is Barrel) && !(r.GetCarriedItem() is Gameplay.Rock))
             {
                 return null;
             }
-            if (target == null || !target.CanInteractWith(r, r.GetLayer()))
+            if (target == null || !target.CanInteractWith(r, r.GetCarriedItem()))
             {
                 // Look for a new target when there is none or the old one cannot be worked any
                 // more.
                 r.ResetMotion();
-                if (target != null && !target.CanInteractWith(r, r.GetLayer()))
+                if (target != null && !target.CanInteractWith(r, r.GetCarriedItem()))
                 {
                     failures++;
                 }
@@ -231,7 +231,7 @@ namespace Presentation
                 }
                 if (!FindTarget(r, q.Input))
                 {
-                    if (r.GetLayer() is Barrel)
+                    if (r.GetCarriedItem() is Barrel)
                     {
                         return FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.NoTreeAccess);
                     }

@@ -46,11 +46,11 @@ namespace Presentation
             }
             TrackMap world = q.Input;
             // Ends at once if the worker no longer holds dynamite.
-            if (!(r.GetLayer() is Dynamite))
+            if (!(r.GetCarriedItem() is Dynamite))
             {
                 return null;
             }
-            if (r.GetLayer() is Dynamite && !HasPath())
+            if (r.GetCarriedItem() is Dynamite && !HasPath())
             {
                 LinkedList<Vector3> linkedList = world.Pathfinder.FindBestScorePath(r, r.WorldPosition, delegate(GridPoint2 q2)
                 {
@@ -61,7 +61,7 @@ namespace Presentation
                     {
                         return -1f;
                     }
-                    if (world.CanPlaceNode(q2, r.GetLayer(), true, true, true))
+                    if (world.CanPlaceNode(q2, r.GetCarriedItem(), true, true, true))
                     {
                         if (IsObstacle(world, new GridPoint2(q2.X, q2.Y + 1)))
                         {
@@ -116,7 +116,7 @@ namespace Presentation
                 // Plants at the tile centre, then hands over to a blocking behaviour sized by the
                 // dynamite radius.
                 Vector3 target = q.Input.GetTileCenter(targetTile);
-                Dynamite dynamite = r.GetLayer() as Dynamite;
+                Dynamite dynamite = r.GetCarriedItem() as Dynamite;
                 r.PlaceItem(q.Input, target);
                 r.ShowEmote("Dynamite");
                 return new WagonBlockBehavior(dynamite.GetRadius());

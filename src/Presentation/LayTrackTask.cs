@@ -42,7 +42,7 @@ namespace Presentation
 
         public override void OnStart(Worker q, TrackMap r)
         {
-            carriedObject = q.GetLayer();
+            carriedObject = q.GetCarriedItem();
             // The aim bonus is on only when the worker's state machine was not active at start.
             if (!q.stateMachine.IsActive())
             {
@@ -58,14 +58,14 @@ namespace Presentation
             }
 
             TrackMap world = q.Input;
-            if (r.GetLayer() != carriedObject || !(carriedObject is TrackPiece))
+            if (r.GetCarriedItem() != carriedObject || !(carriedObject is TrackPiece))
             {
                 return null;
             }
 
             // Repath when the track is not cached yet, it has moved, or the target tile is no
             // longer placeable.
-            if (track == null || lastTrackPosition != track.WorldPosition || !world.CanPlaceNode(targetTile, r.GetLayer(), true, true, true))
+            if (track == null || lastTrackPosition != track.WorldPosition || !world.CanPlaceNode(targetTile, r.GetCarriedItem(), true, true, true))
             {
                 track = world.GetTrackAt(trackTile);
                 // The track must still exist and be connected; otherwise the piece is put down
@@ -76,7 +76,7 @@ namespace Presentation
                 }
 
                 lastTrackPosition = track.WorldPosition;
-                if (world.CanPlaceNode(targetTile, r.GetLayer(), true, true, true))
+                if (world.CanPlaceNode(targetTile, r.GetCarriedItem(), true, true, true))
                 {
                     Vector3 vector3 = world.GetTileCenter(targetTile);
                     // Returns null when the target centre is not near a tile centre.

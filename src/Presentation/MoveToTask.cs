@@ -57,7 +57,7 @@ namespace Presentation
         /// </summary>
         public override void OnStart(Worker q, TrackMap r)
         {
-            carriedObject = q.GetLayer();
+            carriedObject = q.GetCarriedItem();
         }
 
         public override BehaviorResult<Worker> Execute(UpdateContext q, Worker r)
@@ -68,7 +68,7 @@ namespace Presentation
                 return null;
             }
 
-            if (r.GetLayer() != carriedObject)
+            if (r.GetCarriedItem() != carriedObject)
             {
                 return FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
             }

@@ -47,7 +47,7 @@ namespace Presentation
                     return true;
 
                 var creature = obj as Creature;
-                if (creature != null && !((SceneObject)creature).Hidden && dist < closestDistance && creature.CanInteractWith(worker, worker.GetLayer()))
+                if (creature != null && !((SceneObject)creature).Hidden && dist < closestDistance && creature.CanInteractWith(worker, worker.GetCarriedItem()))
                 {
                     this.target = creature;
                     closestDistance = dist;
@@ -69,10 +69,10 @@ namespace Presentation
 
         public override BehaviorResult<Worker> Execute(UpdateContext context, Worker worker)
         {
-            if (worker.GetLayer() == null || !(worker.GetLayer() is Barrel) && !(worker.GetLayer() is Gameplay.Rock))
+            if (worker.GetCarriedItem() == null || !(worker.GetCarriedItem() is Barrel) && !(worker.GetCarriedItem() is Gameplay.Rock))
                 return null;
 
-            if (this.target == null || !this.target.CanInteractWith(worker, worker.GetLayer()))
+            if (this.target == null || !this.target.CanInteractWith(worker, worker.GetCarriedItem()))
             {
                 worker.ResetMotion();
                 if (!this.FindTarget(worker, context.Input))

@@ -31,7 +31,7 @@ namespace Presentation
             }
             // Gives up if the creature is not selectable, the worker holds something, or the
             // creature has moved more than 2 units, since 4 is a squared distance.
-            if (!rideTarget.Selectable || r.GetLayer() != null || (ridePosition - rideTarget.WorldPosition).LengthSquared() > 4f)
+            if (!rideTarget.Selectable || r.GetCarriedItem() != null || (ridePosition - rideTarget.WorldPosition).LengthSquared() > 4f)
             {
                 return null;
             }

@@ -123,7 +123,7 @@ namespace Presentation
             if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
-            if (!this.wagon.Accepts(worker.GetLayer()) || this.item != worker.GetLayer())
+            if (!this.wagon.CanTake(worker.GetCarriedItem()) || this.item != worker.GetCarriedItem())
                 return null;
 
             // 0.0625 is 0.25 squared: the path is rebuilt once the wagon has moved more than a

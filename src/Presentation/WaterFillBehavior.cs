@@ -85,13 +85,13 @@ namespace Presentation
             if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
-            if (!(worker.GetLayer() is Breakable))
+            if (!(worker.GetCarriedItem() is Breakable))
             {
                 return this.FallbackFactory(GameEngine.DynamicObjects.Behaviors.ErrorReason.LostCarriedItem);
             }
 
             // A full carried item ends the behaviour.
-            if ((worker.GetLayer() as Breakable).IsFilled())
+            if ((worker.GetCarriedItem() as Breakable).IsFilled())
                 return null;
 
             if (!this.HasPath() && !this.FindWaterTile(worker, context.Input))
@@ -111,7 +111,7 @@ namespace Presentation
             }
 
             ((PhysicsBody)worker).Thrust(Vector3.Zero);
-            var carried = worker.GetLayer() as Breakable;
+            var carried = worker.GetCarriedItem() as Breakable;
             if (carried.CanInteractWith(worker, null))
             {
                 carried.ProcessAction(context, worker, null);
