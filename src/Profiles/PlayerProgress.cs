@@ -61,7 +61,7 @@ namespace Profiles
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
         {
-            buffer.PushAll(changeNotifier, StateSync);
+            buffer.PushAll(changeNotifier, (Sender)Slot);
         }
 
         /// <summary>

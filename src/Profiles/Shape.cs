@@ -130,12 +130,12 @@ namespace Profiles
         {
             if (this.kind == ShapeKind.Circle)
             {
-                return new AreaQuery(new Vector2(entity.GetPosition().X, entity.GetPosition().Y), this.GetRadius() * 2f, this.GetRadius() * 2f);
+                return new AreaQuery(new Vector2(entity.WorldPosition.X, entity.WorldPosition.Y), this.GetRadius() * 2f, this.GetRadius() * 2f);
             }
-            Vector2 point1 = Vector2.Transform(this.corner1, entity.GetTransform());
-            Vector2 point2 = Vector2.Transform(this.corner2, entity.GetTransform());
-            Vector2 point3 = Vector2.Transform(this.corner3, entity.GetTransform());
-            Vector2 point4 = Vector2.Transform(this.corner4, entity.GetTransform());
+            Vector2 point1 = Vector2.Transform(this.corner1, entity.TransformMatrix);
+            Vector2 point2 = Vector2.Transform(this.corner2, entity.TransformMatrix);
+            Vector2 point3 = Vector2.Transform(this.corner3, entity.TransformMatrix);
+            Vector2 point4 = Vector2.Transform(this.corner4, entity.TransformMatrix);
             float minX = this.MinOf(point1.X, point2.X, point3.X, point4.X);
             float maxX = this.MaxOf(point1.X, point2.X, point3.X, point4.X);
             float minY = this.MinOf(point1.Y, point2.Y, point3.Y, point4.Y);
@@ -150,18 +150,18 @@ namespace Profiles
         /// </summary>
         public bool Overlaps(IEntity entity, IEntity other)
         {
-            if (other.GetShape().kind != ShapeKind.Rectangle || this.kind != ShapeKind.Rectangle)
+            if (other.Collider().kind != ShapeKind.Rectangle || this.kind != ShapeKind.Rectangle)
             {
                 throw new Exception("not supported");
             }
-            Vector2 point1 = Vector2.Transform(this.corner1, entity.GetTransform());
-            Vector2 point2 = Vector2.Transform(this.corner2, entity.GetTransform());
-            Vector2 point3 = Vector2.Transform(this.corner3, entity.GetTransform());
-            Vector2 point4 = Vector2.Transform(this.corner4, entity.GetTransform());
-            Vector2 otherPoint1 = Vector2.Transform(other.GetShape().corner1, other.GetTransform());
-            Vector2 otherPoint2 = Vector2.Transform(other.GetShape().corner2, other.GetTransform());
-            Vector2 otherPoint3 = Vector2.Transform(other.GetShape().corner3, other.GetTransform());
-            Vector2 otherPoint4 = Vector2.Transform(other.GetShape().corner4, other.GetTransform());
+            Vector2 point1 = Vector2.Transform(this.corner1, entity.TransformMatrix);
+            Vector2 point2 = Vector2.Transform(this.corner2, entity.TransformMatrix);
+            Vector2 point3 = Vector2.Transform(this.corner3, entity.TransformMatrix);
+            Vector2 point4 = Vector2.Transform(this.corner4, entity.TransformMatrix);
+            Vector2 otherPoint1 = Vector2.Transform(other.Collider().corner1, other.TransformMatrix);
+            Vector2 otherPoint2 = Vector2.Transform(other.Collider().corner2, other.TransformMatrix);
+            Vector2 otherPoint3 = Vector2.Transform(other.Collider().corner3, other.TransformMatrix);
+            Vector2 otherPoint4 = Vector2.Transform(other.Collider().corner4, other.TransformMatrix);
             float minX = this.MinOf(point1.X, point2.X, point3.X, point4.X);
             float maxX = this.MaxOf(point1.X, point2.X, point3.X, point4.X);
             float minY = this.MinOf(point1.Y, point2.Y, point3.Y, point4.Y);
@@ -194,10 +194,10 @@ namespace Profiles
             {
                 pool = new ParticlePool(1);
             }
-            Shape otherShape = other.GetShape();
-            Vector2 position = new Vector2(entity.GetPosition().X, entity.GetPosition().Y);
-            Vector2 otherPosition = new Vector2(other.GetPosition().X, other.GetPosition().Y);
-            if (this.kind == ShapeKind.Circle && other.GetShape().kind == ShapeKind.Circle)
+            Shape otherShape = other.Collider();
+            Vector2 position = new Vector2(entity.WorldPosition.X, entity.WorldPosition.Y);
+            Vector2 otherPosition = new Vector2(other.WorldPosition.X, other.WorldPosition.Y);
+            if (this.kind == ShapeKind.Circle && other.Collider().kind == ShapeKind.Circle)
             {
                 float radiusSum = this.GetRadius() + otherShape.GetRadius();
                 Vector2 direction = otherPosition - position;
@@ -224,14 +224,14 @@ namespace Profiles
             }
             else if (this.kind == ShapeKind.Rectangle && otherShape.kind == ShapeKind.Rectangle)
             {
-                Vector2 point1 = Vector2.Transform(this.corner1, entity.GetTransform());
-                Vector2 point2 = Vector2.Transform(this.corner2, entity.GetTransform());
-                Vector2 point3 = Vector2.Transform(this.corner3, entity.GetTransform());
-                Vector2 point4 = Vector2.Transform(this.corner4, entity.GetTransform());
-                Vector2 otherPoint1 = Vector2.Transform(otherShape.corner1, other.GetTransform());
-                Vector2 otherPoint2 = Vector2.Transform(otherShape.corner2, other.GetTransform());
-                Vector2 otherPoint3 = Vector2.Transform(otherShape.corner3, other.GetTransform());
-                Vector2 otherPoint4 = Vector2.Transform(otherShape.corner4, other.GetTransform());
+                Vector2 point1 = Vector2.Transform(this.corner1, entity.TransformMatrix);
+                Vector2 point2 = Vector2.Transform(this.corner2, entity.TransformMatrix);
+                Vector2 point3 = Vector2.Transform(this.corner3, entity.TransformMatrix);
+                Vector2 point4 = Vector2.Transform(this.corner4, entity.TransformMatrix);
+                Vector2 otherPoint1 = Vector2.Transform(otherShape.corner1, other.TransformMatrix);
+                Vector2 otherPoint2 = Vector2.Transform(otherShape.corner2, other.TransformMatrix);
+                Vector2 otherPoint3 = Vector2.Transform(otherShape.corner3, other.TransformMatrix);
+                Vector2 otherPoint4 = Vector2.Transform(otherShape.corner4, other.TransformMatrix);
                 ParticleSlot slot = this.CollidePolygons(new Vector2[]
                 {
                     point1,
@@ -254,10 +254,10 @@ namespace Profiles
             }
             else if (this.kind == ShapeKind.Circle && otherShape.kind == ShapeKind.Rectangle)
             {
-                Vector2 otherPoint1 = Vector2.Transform(otherShape.corner1, other.GetTransform());
-                Vector2 otherPoint2 = Vector2.Transform(otherShape.corner2, other.GetTransform());
-                Vector2 otherPoint3 = Vector2.Transform(otherShape.corner3, other.GetTransform());
-                Vector2 otherPoint4 = Vector2.Transform(otherShape.corner4, other.GetTransform());
+                Vector2 otherPoint1 = Vector2.Transform(otherShape.corner1, other.TransformMatrix);
+                Vector2 otherPoint2 = Vector2.Transform(otherShape.corner2, other.TransformMatrix);
+                Vector2 otherPoint3 = Vector2.Transform(otherShape.corner3, other.TransformMatrix);
+                Vector2 otherPoint4 = Vector2.Transform(otherShape.corner4, other.TransformMatrix);
                 // The inside test is tried first because a centre deep inside the rectangle does
                 // not cross any edge. The edges are then tried in corner order, and the first hit
                 // wins. Height and width are passed in that order to match the parameter list.
@@ -312,10 +312,10 @@ namespace Profiles
             {
                 throw new Exception("Can only be called on rectangles");
             }
-            Vector2 point1 = Vector2.Transform(this.corner1, entity.GetTransform());
-            Vector2 point2 = Vector2.Transform(this.corner2, entity.GetTransform());
-            Vector2 point3 = Vector2.Transform(this.corner3, entity.GetTransform());
-            Vector2 point4 = Vector2.Transform(this.corner4, entity.GetTransform());
+            Vector2 point1 = Vector2.Transform(this.corner1, entity.TransformMatrix);
+            Vector2 point2 = Vector2.Transform(this.corner2, entity.TransformMatrix);
+            Vector2 point3 = Vector2.Transform(this.corner3, entity.TransformMatrix);
+            Vector2 point4 = Vector2.Transform(this.corner4, entity.TransformMatrix);
             return this.CollideCircleInsideRectangle(point, point1, point2, point3, point4, this.GetHeight(), this.GetWidth(), pool);
         }
 
