@@ -87,11 +87,11 @@ namespace Profiles
 			NodeBuilder row = NodeBuilder.Create()
 				.WithStyle(new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadSettings(AchievementExtensions.GetPath( q ) ), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
-				.WithText(new TextLabel( Strings.GetText( id ), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
-				.WithText(new TextLabel( Strings.GetText( id2 ), false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
+				.WithStyle(new TextLabel( Strings.GetText( id ), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
+				.WithStyle(new TextLabel( Strings.GetText( id2 ), false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
 				.WithStyle(new Spacer(new Vector2(0.5f, 0f)), null, null, null, null, null, null, null, null);
-			StackPanel panel = (StackPanel)row.WithContainer(column, null, new Vector4(0.005f, 0.006f, 0f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
-			this.content = (StackPanel)root.WithContainer(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
+			StackPanel panel = (StackPanel)row.WithStyle(column, null, new Vector4(0.005f, 0.006f, 0f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
+			this.content = (StackPanel)root.WithStyle(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
 			this.IsPopup = true;
 			this.SetDrawOnTop(true);
 			// Zero transition times leave all motion to the custom slide in Update.
@@ -111,7 +111,7 @@ namespace Profiles
 					s.ToString()
 				})), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
-				.WithText(new TextLabel( Strings.GetText( Strings.Instance.Kick ), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
+				.WithStyle(new TextLabel( Strings.GetText( Strings.Instance.Kick ), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
 				.WithStyle(
 					new ImageElement( text, 0.0255f ), 
 					null, 
@@ -123,8 +123,8 @@ namespace Profiles
 					null, 
 					new AxisMatch?( AxisMatch.Horizontal ))
 				.WithStyle(new Spacer(new Vector2(0.5f, 0f)), null, null, null, null, null, null, null, null);
-			StackPanel panel = (StackPanel)row.WithContainer(column, null, new Vector4(0.005f, 0.006f, 0.015f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
-			this.content = (StackPanel)root.WithContainer(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
+			StackPanel panel = (StackPanel)row.WithStyle(column, null, new Vector4(0.005f, 0.006f, 0.015f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
+			this.content = (StackPanel)root.WithStyle(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
 			this.IsPopup = true;
 			this.SetDrawOnTop(true);
 			this.TransitionOnTime = 0f;
@@ -154,11 +154,11 @@ namespace Profiles
 			NodeBuilder row = NodeBuilder.Create()
 				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("CharacterUnlock/Worker_" + q.ToString()), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
-				.WithText(new TextLabel(Strings.GetText( Strings.Instance.NewCharacterUnlocked), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
-				.WithText(new TextLabel(text, false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
+				.WithStyle(new TextLabel(Strings.GetText( Strings.Instance.NewCharacterUnlocked), false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
+				.WithStyle(new TextLabel(text, false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
 				.WithStyle(new Spacer(new Vector2(0.5f, 0f)), null, null, null, null, null, null, null, null);
-			StackPanel panel = (StackPanel)row.WithContainer(column, null, new Vector4(0.005f, 0.006f, 0.015f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
-			this.content = (StackPanel)root.WithContainer(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
+			StackPanel panel = (StackPanel)row.WithStyle(column, null, new Vector4(0.005f, 0.006f, 0.015f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
+			this.content = (StackPanel)root.WithStyle(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
 			this.IsPopup = true;
 			this.SetDrawOnTop(true);
 			this.TransitionOnTime = 0f;
@@ -201,11 +201,11 @@ namespace Profiles
 			NodeBuilder row = NodeBuilder.Create()
 				.WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("Achievements/2000Tracks"), 0.12f), null, new Vector4(0.01f), null, null, null, null, null, null);
 			StackPanel column = (StackPanel)NodeBuilder.Create()
-				.WithText(new TextLabel(text, false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
-				.WithText(new TextLabel(text2, false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
+				.WithStyle(new TextLabel(text, false), null, new Vector4(0f, 0.01f, 0f, 0.004f), null, null, null, null, null, null, null, new float?( 1.2f ), false)
+				.WithStyle(new TextLabel(text2, false), null, null, null, null, null, null, null, new AxisMatch?( AxisMatch.Horizontal ), new bool?( true ), null, false)
 				.WithStyle(new Spacer(new Vector2(0.5f, 0f)), null, null, null, null, null, null, null, null);
-			StackPanel panel = (StackPanel)row.WithContainer(column, null, new Vector4(0.005f, 0.006f, 0.015f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
-			this.content = (StackPanel)root.WithContainer(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
+			StackPanel panel = (StackPanel)row.WithStyle(column, null, new Vector4(0.005f, 0.006f, 0.015f, 0f), null, null, null, null, new Align?( Align.Left | Align.Right ), null, null, null, null, null);
+			this.content = (StackPanel)root.WithStyle(panel, null, new Vector4(0.03f), MenuFactory2.OverlayColor, null, null, null, new Align?( Align.CenterH | Align.Down ), new AxisMatch?( AxisMatch.None ), new Stacking?( Stacking.Horizontal ), null, null, null);
 			this.IsPopup = true;
 			this.SetDrawOnTop(true);
 			this.TransitionOnTime = 0f;
@@ -263,7 +263,7 @@ namespace Profiles
 				// The slide distance is the full height of the first horizontal child: its
 				// arranged size plus vertical padding and margins. Moving by this amount puts the
 				// panel completely off screen.
-				this.slideDistance = ((ContainerBase)this.content).GetHorizontalSpace()[0].ArrangedSize.Y + ((ContainerBase)this.content).GetHorizontalSpace()[0].Padding.Y + ((ContainerBase)this.content).GetHorizontalSpace()[0].Margin.W + ((ContainerBase)this.content).GetHorizontalSpace()[0].Margin.Y + ((ContainerBase)this.content).GetHorizontalSpace()[0].Padding.W;
+				this.slideDistance = ((ContainerBase)this.content).elements[0].ArrangedSize.Y + ((ContainerBase)this.content).elements[0].Padding.Y + ((ContainerBase)this.content).elements[0].Margin.W + ((ContainerBase)this.content).elements[0].Margin.Y + ((ContainerBase)this.content).elements[0].Padding.W;
 			}
 			base.Update(q);
 			// startTime stays 0 until the first update, so the clock starts when the popup is
