@@ -100,7 +100,7 @@ namespace Profiles {
         /// <param name="session">The running game session.</param>
         public RoomLoadingScreen(GameSession session) {
             _session = session;
-            SetHandlesInput(true);
+            SetAcceptsInput(true);
             TransitionOnTime = 0f;
             TransitionOffTime = 0f;
             _sceneRenderer = session.GetSystem<SceneRenderer>();
@@ -197,7 +197,7 @@ namespace Profiles {
                         // A character belongs to a player when its tool index matches the player
                         // id, its peer id matches the persistent id, and its state machine is off,
                         // which keeps bots out of the match.
-                        if (worker.GetToolIndex() == player.PlayerId && (Int32) worker.PeerId == player.PersistentId && !worker.stateMachine.IsActive()) {
+                        if (worker.GetToolIndex() == player.PlayerId && (Int32) worker.Slots == player.PersistentId && !worker.stateMachine.IsActive()) {
                             // A second match for the same player is marked as a duplicate; with
                             // three or more matches only the last one is removed in this pass.
                             if (found) {
@@ -220,7 +220,7 @@ namespace Profiles {
                             level.OnUnitPlaced(created);
                         }
                         created.SetToolIndex(player.PlayerId);
-                        peerId = created.PeerId;
+                        peerId = created.Slots;
                         peerId.Set(player.PersistentId, created);
                     }
                 }
@@ -228,7 +228,7 @@ namespace Profiles {
                 // A character whose peer id has no room entry any more is removed, and the time is
                 // stored so the room stays open for a few seconds after someone leaves.
                 foreach (Worker worker in level.Map.GetUnits()) {
-                    if (GameApp.GetActiveScreen().Find((Int32) worker.PeerId) == null) {
+                    if (GameApp.GetActiveScreen().Find((Int32) worker.Slots) == null) {
                         toRemove.Add(worker);
                         _lastPlayerLeftTime = gameTime.TotalGameTime.TotalSeconds;
                     }
@@ -244,7 +244,7 @@ namespace Profiles {
                 // Flushes the entity manager right away so removed characters are gone before bots
                 // are checked against the remaining units.
                 if (toRemove.Count > 0) {
-                    _session.GetSystem<EntityManager>().Update(new GameTime(), null);
+                    _session.GetSystem<EntityManager>().Present(new GameTime(), null);
                 }
                 toRemove.Clear();
 
@@ -253,16 +253,16 @@ namespace Profiles {
                 foreach (Worker bot in level.Map.GetUnits()) {
                     if (bot.stateMachine.IsActive()) {
                         Train train = map.TrackLocator(bot.WorldPosition, bot);
-                        peerId = bot.PeerId;
+                        peerId = bot.Slots;
                         Int32 botPeerId = peerId.GetOrDefault2(-1, bot);
                         foreach (Worker other in map.GetUnits()) {
                             if (map.TrackLocator(other.WorldPosition, other) == train) {
-                                peerId = other.PeerId;
+                                peerId = other.Slots;
                                 Int32 otherPeerId = peerId.GetOrDefault2(-1, other);
                                 if (botPeerId == otherPeerId) {
                                     break;
                                 }
-                                peerId = bot.PeerId;
+                                peerId = bot.Slots;
                                 peerId.Set(otherPeerId, bot);
                                 break;
                             }
@@ -285,9 +285,9 @@ namespace Profiles {
                     newBot.stateMachine.SetActive(true);
                     level.OnUnitPlaced(newBot);
                     _session.Add(newBot);
-                    peerId = newBot.PeerId;
+                    peerId = newBot.Slots;
                     if (!peerId.IsSet(newBot)) {
-                        peerId = newBot.PeerId;
+                        peerId = newBot.Slots;
                         peerId.Set(localId, newBot);
                     }
                 }
@@ -339,9 +339,9 @@ namespace Profiles {
             // Systems keep running while paused if we are reconnecting, so the network state can
             // move forward.
             if (!IsPaused || _reconnecting) {
-                _session.GetSystem<EntityManager>().Update(gameTime, gameTime);
-                _session.GetSystem<NetworkReplicator>().Update(gameTime, gameTime);
-                _session.GetSystem<SceneRenderer>().Update(gameTime, gameTime);
+                _session.GetSystem<EntityManager>().Present(gameTime, gameTime);
+                _session.GetSystem<NetworkReplicator>().Present(gameTime, gameTime);
+                _session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
             }
 
             ServerEntry roomInfo;
