@@ -276,7 +276,7 @@ namespace Profiles
                     }
                 }
             }
-            enumerator = this.map.GetPrimaryService().GetEnumerator();
+            enumerator = this.map.Enumerate().GetEnumerator();
             try
             {
                 while (enumerator.MoveNext())
@@ -296,7 +296,7 @@ namespace Profiles
                     }
                 }
             }
-            enumerator = this.mode.GetPrimaryService().GetEnumerator();
+            enumerator = this.mode.Enumerate().GetEnumerator();
             try
             {
                 while (enumerator.MoveNext())

@@ -538,7 +538,7 @@ namespace Statistics
                 // A locked sender is always sent unless full is set; otherwise only dirty senders
                 // get a 1 bit. Write applies the same test, so the mask and the payload stay
                 // aligned.
-                if ((full || !this.records[index].IsLocked()) && !GetBit(ref this.dirtyMask, index))
+                if ((full || !this.records[index].IsLocked) && !GetBit(ref this.dirtyMask, index))
                 {
                     bit = 0;
                 }
@@ -628,7 +628,7 @@ namespace Statistics
             {
                 for (int index = 0; index < this.records.count; index++)
                 {
-                    if (full || !this.records[index].IsLocked())
+                    if (full || !this.records[index].IsLocked)
                     {
                         if (!GetBit(ref this.dirtyMask, index))
                         {
@@ -642,7 +642,7 @@ namespace Statistics
             }
             for (int index = 0; index < this.records.count; index++)
             {
-                if (full || !this.records[index].IsLocked())
+                if (full || !this.records[index].IsLocked)
                 {
                     if (!GetBit(ref this.dirtyMask, index))
                     {
