@@ -67,12 +67,12 @@ namespace Interop2
         } // OnWorkersChanged
         
         /// <inheritdoc/>
-        protected override void Initialize()
+        public override void Initialize()
         {
             base.Initialize();
 
             // Track joining and leaving players
-            workers = AddBind<Worker>( false );
+            workers = CreateFilter<Worker>( false );
             // Joins and leaves invalidate the list; changes to names or teams are caught by the
             // hash in DrawOverlay.
             workers.SubscribeAdded( OnWorkersChanged );
@@ -82,7 +82,7 @@ namespace Interop2
             // Steam username display setting
             if ( GameContext.GetCurrent().GetSettings().GetIntForMode( "SteamNameDisplay", 0, 1 ) != 2 )
             {
-                RemoveGrid( false );
+                SetAwake( false );
             }
 
             // Only the last entity is searched; every other NameplateHud on it is switched off so
@@ -92,7 +92,7 @@ namespace Interop2
             {
                 if ( huds[ i ] != this )
                 {
-                    huds[ i ].RemoveGrid( false );
+                    huds[ i ].SetAwake( false );
                 }
             }
         } // Initialize
@@ -174,7 +174,7 @@ namespace Interop2
             rootPanel.Update( context.Time, ( Controller )null );
         } // DrawOverlay
 
-        public void RenderNameplates( FrameContext frame )
+        public void Draw( FrameContext frame )
         {
             // Pre-draw scene update
             DrawOverlay( frame );
@@ -213,7 +213,7 @@ namespace Interop2
 
             // Restore draw order
             overlay.GetSpriteBatch().Begin( SpriteSortMode.Deferred, BlendState.AlphaBlend );
-        } // RenderNameplates
+        } // Draw
 
         private LayoutElement BuildRow( int groupId, IEnumerable<Worker> row )
         {
@@ -234,7 +234,7 @@ namespace Interop2
             // group; otherwise an empty label keeps the row layout the same.
             if ( first.GroupId.IsSet( first ) && first.GroupId.Get( first ) == GameApp.GetActiveHost().GetLocalGroupId() )
             {
-                crown = new ScalableNode( GameContext.GetCurrent().GetScreenManager().GetTexture( "Emoji/Crown" ), 0.03f );
+                crown = new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadSettings( "Emoji/Crown" ), 0.03f );
                 crown.Padding.X = 0.005f;
             }
             else
@@ -255,7 +255,7 @@ namespace Interop2
                     name = "-";
                 }
 
-                return ( StackPanel )builder.Add(
+                return ( StackPanel )builder.WithStyle(
                     // Player icons
                     ( StackPanel )NodeBuilder.Create().WithChildren( row.Select<Worker, LayoutElement>( CreateWorkerIcon ) ),
                     null,
@@ -270,7 +270,7 @@ namespace Interop2
                     null,
                     null,
                     null
-                ).Add(
+                ).WithStyle(
                     // Name label
                     ( ImageElement )new TextureLabel( first.leaderboardNameProperty.GetOrDefault2( null, first ), name, iconSize * labelScale, false ),
                     null,
@@ -281,7 +281,7 @@ namespace Interop2
                     null,
                     Align.Left | Align.CenterV,
                     AxisMatch.None
-                ).Add(
+                ).WithStyle(
                     // Connection status
                     ( RichText )new ConnectionStatusNode( groupId ),
                     null,
@@ -314,7 +314,7 @@ namespace Interop2
                 name = "-";
             }
 
-            return ( StackPanel )builder.Add(
+            return ( StackPanel )builder.WithStyle(
                 // Player icons
                 ( StackPanel )NodeBuilder.Create().WithChildren( row.Select<Worker, LayoutElement>( CreateWorkerIcon ) ),
                 null,
@@ -329,7 +329,7 @@ namespace Interop2
                 null,
                 null,
                 null
-            ).Add(
+            ).WithStyle(
                 // Name label
                 ( ImageElement )new TextureLabel( first.leaderboardNameProperty.GetOrDefault2( null, first ), name, iconSize * labelScale, false ),
                 null,
@@ -340,7 +340,7 @@ namespace Interop2
                 null,
                 Align.Left | Align.CenterV,
                 AxisMatch.None
-            ).Add(
+            ).WithStyle(
                 // Connection status
                 ( RichText )new ConnectionStatusNode( groupId ),
                 null,
@@ -383,7 +383,7 @@ namespace Interop2
                 // Players without a name are left out entirely, including from their team's row.
                 return !string.IsNullOrEmpty( worker.GetDisplayName() );     // Must have username
             }).GroupBy( 
-                ( Worker worker ) => worker.GroupId.GetOrDefault( -1, worker ) // Group by team
+                ( Worker worker ) => worker.GroupId.GetOrDefault2( -1, worker ) // Group by team
             ).Select<IGrouping<int, Worker>, LayoutElement>( 
                 BuildGroupRow                                               // Convert group to display unit
             );
@@ -416,7 +416,7 @@ namespace Interop2
         {
             // Repeats the same -1 default as the grouping key, so ungrouped players get group id
             // -1 for their connection status.
-            return BuildRow( group.First().GroupId.GetOrDefault( -1, group.First() ), group );
+            return BuildRow( group.First().GroupId.GetOrDefault2( -1, group.First() ), group );
         } // BuildGroupRow
     } // NameplateHud
 } // Interop2
