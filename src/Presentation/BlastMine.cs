@@ -42,10 +42,10 @@ public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatab
 		App.Contracts.AreaQuery area=new App.Contracts.AreaQuery(new Microsoft.Xna.Framework.Vector2(center.X,center.Y),2*radius,2*radius);
 		float radiusSquared=radius*radius;
 		this.Query(delegate(Layout.IEntity entity){
-			Microsoft.Xna.Framework.Vector3 entityPosition=entity.WorldCenter();
+			Microsoft.Xna.Framework.Vector3 entityPosition=entity.WorldPosition;
 			float distanceSquared=(entityPosition-center).LengthSquared();
 			if(entity is Gameplay.Worker && (entity as Scripting.Context).IsActive && distanceSquared<radiusSquared && ((Components.SceneObject)(entity as Gameplay.Worker)).CanAcceptItem(context.Input)){
-				AddChild(new Effects.ModelExplosion((entity as Gameplay.Worker).RenderState.GetRootNode(),entityPosition,entity.Velocity(),entity.Position(),Profiles.ParticleEmitter.EmitterPreset.Default));
+				AddChild(new Effects.ModelExplosion((entity as Gameplay.Worker).RenderState.GetMesh(),entityPosition,entity.Velocity(),entity.Position(),Profiles.ParticleEmitter.EmitterPreset.Default));
 				// The achievement is unlocked only on the local instance, so remote copies do not
 				// unlock it again.
 				if(grantsAchievement && !IsRemote()){

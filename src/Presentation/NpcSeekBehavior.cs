@@ -36,9 +36,9 @@ namespace Presentation
             // The query box is twice the radius on each side, centred on the worker.
             AreaQuery range = new AreaQuery(new Vector2(worker.WorldPosition.X, pos.Y), 2F * this.searchRadius, 2F * this.searchRadius);
             var closestDistance = this.searchRadius * this.searchRadius;
-            map.ForEachInArea((IEntity obj) =>
+            map.Query((IEntity obj) =>
             {
-                float dist = (obj.GetPosition() - pos).LengthSquared();
+                float dist = (obj.WorldPosition - pos).LengthSquared();
                 if (obj is Bandit || obj is BlobCreature || obj is RockTile)
                     dist *= 0.1F;
 
