@@ -175,7 +175,7 @@ namespace Presentation
                 {
                     // Radii are stored squared so the goal test can compare against LengthSquared
                     // without a square root; a range of 4 becomes (4 - 1.5)^2 = 6.25.
-                    var reach = building.GetRange() - margin;
+                    var reach = building.GetShieldStrength() - margin;
                     zones.Add(PairFactory.Create(building.WorldPosition, reach * reach));
                 }
                 if (context.Input.Tracks.Count > 0)
