@@ -123,7 +123,7 @@ namespace Presentation
             if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0F)
                 return null;
 
-            if (!this.wagon.Accepts(worker.GetLayer()) || this.item != worker.GetLayer())
+            if (!this.wagon.CanTake(worker.GetCarriedItem()) || this.item != worker.GetCarriedItem())
                 return null;
 
             // 0.0625 is 0.25 squared: the path is rebuilt once the wagon has moved more than a
@@ -175,7 +175,7 @@ namespace Presentation
                 {
                     // Radii are stored squared so the goal test can compare against LengthSquared
                     // without a square root; a range of 4 becomes (4 - 1.5)^2 = 6.25.
-                    var reach = building.GetRange() - margin;
+                    var reach = building.GetShieldStrength() - margin;
                     zones.Add(PairFactory.Create(building.WorldPosition, reach * reach));
                 }
                 if (context.Input.Tracks.Count > 0)
