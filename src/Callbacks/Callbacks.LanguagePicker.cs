@@ -19,7 +19,7 @@ namespace Callbacks {
 			}
 			// Selects the current language, then clears the flag that this selection raised, so
 			// opening the screen does not rebuild it.
-			this.Attach(Strings.GetCurrentLanguage());
+			this.SelectValue(Strings.GetCurrentLanguage());
 			languageChanged = false;
 		}
 		public override void Apply(UpdateContext context) {

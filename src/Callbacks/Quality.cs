@@ -19,7 +19,7 @@ namespace Callbacks
 			items.Add(new ItemSlot<RenderQuality>(RenderQuality.Medium, Strings.GetText(Strings.Instance.High)));
 			items.Add(new ItemSlot<RenderQuality>(RenderQuality.High, Strings.GetText(Strings.Instance.Exquisite)));
 			items.Add(new ItemSlot<RenderQuality>(RenderQuality.Ultra, Strings.GetText(Strings.Instance.Exquisite) + " 2"));
-			Attach(GameContext.GetCurrent().GetViewManager().GetMode());
+			SelectValue(GameContext.GetCurrent().GetViewManager().GetMode());
 		}
 
 		/// <summary>

@@ -153,14 +153,14 @@ namespace Gameplay
             }
         }
 
-        protected override void SetVisible(bool q)
+        protected override void AttachChildren(bool q)
         {
-            base.SetVisible(q);
+            base.AttachChildren(q);
         }
 
-        protected override void NotifyWatcher()
+        protected override void OnAttached()
         {
-            base.NotifyWatcher();
+            base.OnAttached();
             watcher?.AssignUnit(this);
         }
 
