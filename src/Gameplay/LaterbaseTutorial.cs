@@ -111,6 +111,16 @@ namespace Screens
             return 0f;
         }
 
+        protected internal override float Opacity()
+        {
+            return -1f;
+        }
+
+        protected internal override Color ShadeAt(float height)
+        {
+            return this.GetTint();
+        }
+
         /// <summary>
         /// Clears the caller's flags and turns off WVP, debug overlays and tracks, whatever the
         /// caller asked for.

@@ -88,7 +88,7 @@ namespace Gameplay
 			this.mineTransform.Translation = this.WorldPosition;
 		}
 
-		public SceneObject GetParent() {
+		public SceneObject GetEntity() {
 			return base.FindChild<SceneObject>();
 		}
 
@@ -253,14 +253,14 @@ namespace Gameplay
 		}
 
 		public override SceneObject FindSelectable() {
-			if (this.GetParent() == null) {
+			if (this.GetEntity() == null) {
 				return null;
 			}
-			return this.GetParent().FindSelectable();
+			return this.GetEntity().FindSelectable();
 		}
 
 		public override SceneObject ResolveLink(SceneObject q, bool r) {
-			SceneObject parent = this.GetParent();
+			SceneObject parent = this.GetEntity();
 			if (parent != null) {
 				SceneObject result = parent.ResolveLink(q, r);
 				if (result == parent && !r && q != null) {
@@ -276,7 +276,7 @@ namespace Gameplay
 			if (!this.IsDepleted) {
 				return false;
 			}
-			SceneObject parent = this.GetParent();
+			SceneObject parent = this.GetEntity();
 			if (parent == null || parent.Hidden) {
 				if (!r) {
 					if (q is IChildHost) {
@@ -296,7 +296,7 @@ namespace Gameplay
 		}
 
 		public override bool CanLinkTo(SceneObject q) {
-			SceneObject parent = this.GetParent();
+			SceneObject parent = this.GetEntity();
 			if (parent == null || parent.Hidden) {
 				q.Position2 = this.WorldPosition;
 				return true;
@@ -305,7 +305,7 @@ namespace Gameplay
 		}
 
 		public override SceneObject FindSelectableRoot() {
-			SceneObject parent = this.GetParent();
+			SceneObject parent = this.GetEntity();
 			if (parent != null) {
 				return parent.FindSelectableRoot();
 			}
