@@ -88,7 +88,7 @@ namespace Gameplay
 			this.mineTransform.Translation = this.WorldPosition;
 		}
 
-		public SceneObject GetEntity() {
+		public SceneObject GetParent() {
 			return base.FindChild<SceneObject>();
 		}
 
@@ -253,14 +253,14 @@ namespace Gameplay
 		}
 
 		public override SceneObject FindSelectable() {
-			if (this.GetEntity() == null) {
+			if (this.GetParent() == null) {
 				return null;
 			}
-			return this.GetEntity().FindSelectable();
+			return this.GetParent().FindSelectable();
 		}
 
 		public override SceneObject ResolveLink(SceneObject q, bool r) {
-			SceneObject parent = this.GetEntity();
+			SceneObject parent = this.GetParent();
 			if (parent != null) {
 				SceneObject result = parent.ResolveLink(q, r);
 				if (result == parent && !r && q != null) {
@@ -276,7 +276,7 @@ namespace Gameplay
 			if (!this.IsDepleted) {
 				return false;
 			}
-			SceneObject parent = this.GetEntity();
+			SceneObject parent = this.GetParent();
 			if (parent == null || parent.Hidden) {
 				if (!r) {
 					if (q is IChildHost) {
@@ -296,7 +296,7 @@ namespace Gameplay
 		}
 
 		public override bool CanLinkTo(SceneObject q) {
-			SceneObject parent = this.GetEntity();
+			SceneObject parent = this.GetParent();
 			if (parent == null || parent.Hidden) {
 				q.Position2 = this.WorldPosition;
 				return true;
@@ -305,7 +305,7 @@ namespace Gameplay
 		}
 
 		public override SceneObject FindSelectableRoot() {
-			SceneObject parent = this.GetEntity();
+			SceneObject parent = this.GetParent();
 			if (parent != null) {
 				return parent.FindSelectableRoot();
 			}
