@@ -314,7 +314,7 @@ namespace Wagons
                     }
                 }
             }
-            SceneObject found = q.Input.FindNearest(WorldPosition, Range(), (SceneObject candidate) =>
+            SceneObject found = q.Input.FindNearestNode(WorldPosition, radius: Range(), filter: (SceneObject candidate) =>
             {
                 // Only blocks lying in the world are candidates; ones already carried are skipped.
                 if (candidate is MaterialBlock && candidate.Parent is WorldObject)

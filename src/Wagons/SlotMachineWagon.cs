@@ -189,7 +189,7 @@ namespace Wagons
       topSpin.ApplyState(q);
     }
 
-    protected override bool TryRelease(bool q, bool r, Worker s)
+    public override bool TryRelease(bool q, bool r, Worker s)
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.

@@ -298,7 +298,7 @@ namespace Wagons
 			}
 		}
 
-		protected override bool TryRelease(bool mustManuallyBeAccepted, bool mustBeVisible, Worker drinker)
+		public override bool TryRelease(bool mustManuallyBeAccepted, bool mustBeVisible, Worker drinker)
 		{
 			// A player who already has a speed boost cannot drink.
 			if (Milk >= 1f && !drinker.HasSpeedBoost())

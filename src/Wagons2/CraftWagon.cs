@@ -260,12 +260,12 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// Only runs where DCR holds, so the timer and the new piece are created in one place and
+        /// Only runs where IsMaster holds, so the timer and the new piece are created in one place and
         /// reach others through onPendingCraftChanged.
         /// </summary>
         private void StartCraftIfReady()
         {
-            if (!DCR)
+            if (!IsMaster)
             {
                 return;
             }
@@ -470,9 +470,9 @@ namespace Wagons2
         public override void UpdateVisuals(FrameContext q)
         {
             base.UpdateVisuals(q);
-            // Where DCR does not hold, the timer is driven from the synced pendingCraft: it runs
+            // Where IsMaster does not hold, the timer is driven from the synced pendingCraft: it runs
             // while a piece is pending and stops once it is cleared.
-            if (!DCR)
+            if (!IsMaster)
             {
                 if (pendingCraft != null && !craftTimer.IsRunning)
                 {

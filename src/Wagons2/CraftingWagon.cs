@@ -169,7 +169,7 @@ namespace Wagons2
         {
             if (item == null)
             {
-                if (!this.DCR || this.IsReplayed)
+                if (!this.IsMaster || this.IsReplayed)
                 {
                     this.craftTimer.Stop();
                 }
@@ -181,7 +181,7 @@ namespace Wagons2
                 this.craftedItem = item;
                 if (item != null)
                 {
-                    if (!this.DCR || this.IsReplayed)
+                    if (!this.IsMaster || this.IsReplayed)
                     {
                         this.craftTimer.Restart(this.ComputeRate());
                     }
@@ -347,7 +347,7 @@ namespace Wagons2
 
         private void TryStartCrafting()
         {
-            if (!this.DCR || this.IsReplayed)
+            if (!this.IsMaster || this.IsReplayed)
             {
                 return;
             }
@@ -545,7 +545,7 @@ namespace Wagons2
         public override void Add(Interop2.FrameContext frame)
         {
             base.Add(frame);
-            if (!this.DCR || this.IsReplayed)
+            if (!this.IsMaster || this.IsReplayed)
             {
                 craftTimer.ApplyState(frame);
             }

@@ -125,7 +125,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		base.SyncDynamite();
 		// Only the authoritative side writes the fuse count, so that the inventory size is
 		// mirrored onto the held dynamite.
-		if (IsAuthoritative && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel()) {
+		if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel()) {
 			GetDynamite().SetFuseCount(GetBoostedLevel());
 		}
 	}
@@ -201,7 +201,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
     /// current inventory as its fuse count.
     /// </summary>
     private void attackDynamite() {
-		if (!IsAuthoritative) {
+		if (!IsMaster) {
 			return;
 		}
 		Fuse.Restart(getDynamiteFastDuration());

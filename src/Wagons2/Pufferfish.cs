@@ -119,7 +119,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		}
 		// Looks for a worker within 3 units only while not hunting and without a leader.
 		if(state!=PufferfishState.Hunting && !hasLeader){
-			Components.SceneObject found=context.Input.FindNearest(Position2,IsValidTarget,3f);
+			Components.SceneObject found=context.Input.FindNearestNode(Position2,IsValidTarget,3f);
 			if(found!=null && !(found as Gameplay.Worker).isDisabled){
 				target=found;
 				EnterState(context,PufferfishState.Hunting);

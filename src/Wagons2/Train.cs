@@ -205,7 +205,7 @@ namespace Wagons2
                         int ai = ae.Y + ag;
                         // Cells with no height get no debris sprite.
                         if (q.GetTileAtCell(ah, ai).Height > 0f) {
-                            this.AddChild((Context)new EffectSprite(PairFactory.Create(ah, ai), false));
+                            this.AddChild((Context)new EffectSprite((GridPoint2)PairFactory.Create(ah, ai), false));
                         }
                     }
                 }
