@@ -90,7 +90,7 @@ namespace Wagons
         public override void Serialize(ref LqBuffer buffer)
         {
             buffer.PushAll(trainSender, reloadTimerSender, shotTimerSender, aimSender, stateSender, workersSender, shotSender,
-                indexSender, linkSender, loadSender, speedSender, cargoSender,
+                upgradeSync, slotSync, indexSync, burnSync, damageSync,
                 PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion,
                 updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
         }
@@ -102,17 +102,17 @@ namespace Wagons
             base.Initialize();
 
             // Registered before the train so the worker list resolves in the same pass.
-            workersSender = NetSerializers.RegisterSerializers<Worker>(Priority.High,
+            workersSender = NetSerializers.CreateSender<Worker>(Priority.High,
                 o => ((CannonWagon)o).workers,
                 (o, value) => ((CannonWagon)o).workers = value,
                 FindById);
-            trainSender = NetSerializers.RegisterSerializers<Train>(Priority.High,
+            trainSender = NetSerializers.CreateSender<Train>(Priority.High,
                 o => ((CannonWagon)o).train,
                 (o, value) => ((CannonWagon)o).train = value,
                 FindById);
             reloadTimerSender = reloadTimer.Sampler;
             shotTimerSender = shotTimer.Sampler;
-            aimSender = NetSerializers.RegisterSerializers(Priority.Medium,
+            aimSender = NetSerializers.CreateSender(Priority.Medium,
                 o => ((CannonWagon)o).aim,
                 (o, value) => ((CannonWagon)o).aim = value,
                 () => true);
@@ -120,7 +120,7 @@ namespace Wagons
             stateSender = LqFactory.Create<byte>(Priority.Medium,
                 o => (byte)((CannonWagon)o).state,
                 (o, value) => ((CannonWagon)o).state = (CannonWagonState)value);
-            shotSender = NetSerializers.RegisterSerializers<CannonShot>(Priority.Medium,
+            shotSender = NetSerializers.CreateSender<CannonShot>(Priority.Medium,
                 o => ((CannonWagon)o).shot,
                 (o, value) => ((CannonWagon)o).shot = value,
                 FindById);

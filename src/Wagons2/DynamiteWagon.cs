@@ -44,7 +44,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 	public override void Serialize(ref LqBuffer buffer) {
-		buffer.PushAll(fuseSender, wagonSender1, wagonSender2, wagonSender3, wagonSender4, wagonSender5, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
+		buffer.PushAll(fuseSender, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 	}
 
 	public override ItemKind GetKind() {
