@@ -143,7 +143,7 @@ namespace Wagons
             this.labelOffset2 = new Vector3(0.04f, 0f, 1.175f);
             this.labelOffset3 = new Vector3(0.04f, 0f, 1.225f);
             this.labelAnchor = new Vector3(0f, 0f, 1.075f);
-            this.barMesh = this.GetPrimaryService().LoadModel("BrakeWagonBar_1", AnimationData.Type.Idle);
+            this.barMesh = this.GetPrimaryService().CreateAsset("BrakeWagonBar_1", AnimationData.Type.Idle);
             // Starts the close timer at zero so it counts as expired on the first frame, keeping
             // the door from animating a close at spawn.
             this.closeTimer.Restart(0f);
@@ -209,7 +209,7 @@ namespace Wagons
                 num = 1;
             }
             this.renderState = this.GetPrimaryService().LoadModel("BrakeWagon_" + num);
-            this.barMesh = this.GetPrimaryService().LoadModel("BrakeWagonBar_" + num, AnimationData.Type.Idle);
+            this.barMesh = this.GetPrimaryService().CreateAsset("BrakeWagonBar_" + num, AnimationData.Type.Idle);
             switch (num)
             {
                 case 1:
@@ -426,7 +426,7 @@ namespace Wagons
             if (!IsHidden() && (int)this.renderState.GetAnimationType() == 0)
             {
                 // Shows brake uses left, e.g. 2 - 1 = 1.
-                q.Input2.GetTextRenderer().DrawText(string.Format("{0:0}", MaxBrakes() - this.brakeCount), this.WorldPosition + this.LabelOffset(), GetPrimaryService().GetFont(), 0.0026f, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option1);
+                q.Input2.GetTextRenderer().DrawText(string.Format("{0:0}", MaxBrakes() - this.brakeCount), this.WorldPosition + this.LabelOffset(), GetPrimaryService().Font(), 0.0026f, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option1);
             }
         }
 

@@ -256,7 +256,7 @@ namespace Wagons
 					(title as TextLabel).FontScale = 3f;
 				} else {
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
-						((SceneObject)this).GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
+						((SceneObject)this).GetPrimaryService ().FindNode (WagonNames.GetWagonName (Thrust ()))
 					}), false);
 					(title as RichText).Scale (3f);
 				}
@@ -302,7 +302,7 @@ namespace Wagons
 							// A value starting with "Emoji/" is a sprite path and is drawn as an
 							// icon; anything else is shown as text.
 							if (row.First.StartsWith ("Emoji/")) {
-								cell = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().GetSprite (row.First), 0.041f);
+								cell = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().LoadSettings (row.First), 0.041f);
 								cell.Padding = new Vector4 (-0.007f);
 							} else {
 								cell = new TextLabel (row.First, false);
@@ -311,7 +311,7 @@ namespace Wagons
 								// An icon second value is always shown. A text second value counts
 								// as the upgrade bonus and appears only when the level is above 0.
 								if (row.Second.StartsWith ("Emoji/")) {
-									ScalableNode icon = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().GetSprite (row.Second), 0.041f);
+									ScalableNode icon = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().LoadSettings (row.Second), 0.041f);
 									icon.Padding = new Vector4 (-0.007f);
 									cell = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, new GameEngine.Stacking? (GameEngine.Stacking.Horizontal), null)
 										.WithStyle (cell, null, null, null, null, null, null, null, null)
@@ -336,7 +336,7 @@ namespace Wagons
 							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithItem (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithChildren (items);
-						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
+						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().LoadSettings ("Wagons/" + modelName), 0.2f);
 						StackPanel body = (StackPanel)content
 							.WithStyle (picture, null, null, null, null, null, null, new GameEngine.Align? (GameEngine.Align.CenterV | GameEngine.Align.CenterH), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None))
 							.WithStyle (new Profiles.Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);

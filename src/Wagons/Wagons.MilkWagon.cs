@@ -266,7 +266,7 @@ namespace Wagons
 			passengers = new List<Creature>();
 			RefreshLevelVisuals();
 
-			plungerModel = GetPrimaryService().LoadMesh("Plunger_1", AnimationData.Type.Idle);
+			plungerModel = GetPrimaryService().CreateAsset("Plunger_1", AnimationData.Type.Idle);
 			herdLeaders = new List<PhysicsBody>();
 			// The wagon itself leads the herd for cows, camels and pufferfish.
 			herdLeaders.Add(this);
@@ -274,7 +274,7 @@ namespace Wagons
 			milkStages = new MeshNode[6];
 			// Stage meshes are numbered from 1 to 6 and stored at index stage minus 1.
 			for (int i = 1; i <= 6; ++i)
-				milkStages[i - 1] = GetPrimaryService().LoadMesh(
+				milkStages[i - 1] = GetPrimaryService().CreateAsset(
 					"MilkWagonMilk_3_" + i.ToString(), AnimationData.Type.Idle);
 		}
 
@@ -361,7 +361,7 @@ namespace Wagons
 			renderState = GetPrimaryService().LoadModel("MilkWagon_" + level.ToString());
 
 			if (level <= 2)
-				milkModel = GetPrimaryService().LoadMesh("MilkWagonMilk_" + level.ToString(),
+				milkModel = GetPrimaryService().CreateAsset("MilkWagonMilk_" + level.ToString(),
 					AnimationData.Type.Idle);
 		}
 
@@ -591,10 +591,10 @@ namespace Wagons
 				if (ropes.Count > index)
 				{
 					Rope rope = ropes[index];
-					rope.GetHead().MoveTo(WorldPosition + ropeAnchorOffset);
+					rope.GetHead().SetPosition(WorldPosition + ropeAnchorOffset);
 					// Each rope's head follows the wagon and its tail follows the passenger every
 					// frame before it is simulated.
-					rope.GetTail().MoveTo(passenger.WorldPosition + passenger.GetLookOffset() + ropeTargetOffset);
+					rope.GetTail().SetPosition(passenger.WorldPosition + passenger.GetLookOffset() + ropeTargetOffset);
 					rope.Simulate(state.PreviousTime);
 				}
 				index++;
