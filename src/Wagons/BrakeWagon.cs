@@ -426,7 +426,7 @@ namespace Wagons
             if (!IsHidden() && (int)this.renderState.GetAnimationType() == 0)
             {
                 // Shows brake uses left, e.g. 2 - 1 = 1.
-                q.Input2.GetTextRenderer().DrawText(string.Format("{0:0}", MaxBrakes() - this.brakeCount), this.WorldPosition + this.LabelOffset(), GetPrimaryService().Font(), 0.0026f, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option1);
+                q.Input2.Batcher.DrawString3D(string.Format("{0:0}", MaxBrakes() - this.brakeCount), this.WorldPosition + this.LabelOffset(), GetPrimaryService().Font(), 0.0026f, Microsoft.Xna.Framework.Color.White, Contracts.Axis.Option1);
             }
         }
 

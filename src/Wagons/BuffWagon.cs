@@ -506,7 +506,7 @@ namespace Wagons
 					}
 					// The bar empties as charge rises from readyThreshold toward MaxCharge. At
 					// level 0 that is 0.5 to 6, so a charge of 3.25 draws 0.5.
-					q.Input2.b().Draw2(1f - (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), vector, StatusBar.BarStyle.DrainLeft, 255);
+					q.Input2.Batcher.DrawModelScaled(1f - (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), vector, StatusBar.BarStyle.DrainLeft, 255);
 				}
 			}
 		}

@@ -234,7 +234,7 @@ namespace Wagons
         /// </summary>
         public void Update(FrameContext q) {
             if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
-                q.Input2.Batcher.Draw2(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
+                q.Input2.Batcher.DrawModelScaled(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }
         }
     }

@@ -157,7 +157,7 @@ rightItem.Remove(q);
 }
 }
 public override void Handle(FrameContext q) {
-q.Input2.GetRenderer().Draw3(Timer,Position2,StatusBar.BarStyle.FillRight,255);
+q.Input2.Batcher.DrawModel(Timer,Position2,StatusBar.BarStyle.FillRight,255);
 }
 }
 }

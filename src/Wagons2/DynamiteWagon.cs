@@ -286,7 +286,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		// The countdown text is hidden in the last 2.5 seconds, where the animation takes over. It
 		// is rounded up and padded: 7.2 s shows "008".
 		if (!IsInactive() && Fuse.IsRunning && !Fuse.IsExpired && Fuse.Remaining > MinIdleTimeForSoundFeedback) {
-			state.Input2.GetTextRenderer().DrawText(string.Format("{0:000}", (int)(Fuse.Remaining + 1f)), WorldPosition + progressOffset, GetPrimaryService().Font(), 0.0026f, Microsoft.Xna.Framework.Color.White, Axis.Option1);
+			state.Input2.Batcher.DrawString3D(string.Format("{0:000}", (int)(Fuse.Remaining + 1f)), WorldPosition + progressOffset, GetPrimaryService().Font(), 0.0026f, Microsoft.Xna.Framework.Color.White, Axis.Option1);
 		}
 	}
 

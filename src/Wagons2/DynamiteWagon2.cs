@@ -412,7 +412,7 @@ namespace Wagons2
             {
                 // Shows whole seconds rounded up as three digits, e.g. 12.3 s left reads "013"; it
                 // is hidden once the animation phase begins.
-                q.Input2.b().A(string.Format("{0:000}", (int)(fuseTimer.Remaining + 1f)), WorldPosition + countdownOffset, GetPrimaryService().c(), 0.0026f, Color.White, Axis.Option1);
+                q.Input2.Batcher.DrawString3D(string.Format("{0:000}", (int)(fuseTimer.Remaining + 1f)), WorldPosition + countdownOffset, GetPrimaryService().Font(), 0.0026f, Color.White, Axis.Option1);
             }
         }
 
