@@ -264,7 +264,7 @@ namespace Wagons
 					ControllerState.Button.SecondaryAction
 				});
 				infoPrompt.Scale (3f);
-				LayoutElement panel = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null).WithPanel (
+				LayoutElement panel = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null).WithStyle (
 					(StackPanel)NodeBuilder.Create ()
 						.WithStyle (title, null, null, null, null, null, null, null, null)
 						.WithStyle (infoPrompt, null, new Vector4? (new Vector4 (0f, 0.05f, 0f, 0f)), null, null, null, null, new GameEngine.Align? (GameEngine.Align.Right | GameEngine.Align.Up), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None)),
@@ -275,7 +275,7 @@ namespace Wagons
 				panel.UpdateCallback += delegate(GameTime gameTime, Controller input, bool handled) {
 					// This only fires while the popup is visible and no dialog is open, so a held
 					// button opens one dialog, not one per frame.
-					if (!this.infoDialogOpen && this.infoPopup != null && this.infoPopup.IsShown () && GameContext.GetCurrent ().GetWorldState ().WasPressedBy (ControllerState.Button.SecondaryAction, true, input)) {
+					if (!this.infoDialogOpen && this.infoPopup != null && this.infoPopup.IsShown () && GameContext.GetCurrent ().GetWorldState ().IsPressed (ControllerState.Button.SecondaryAction, true, controller: input)) {
 						// The controller that pressed the button owns the dialog. When none is
 						// passed in, it is looked up by the same button.
 						Controller activeInput = input ?? GameContext.GetCurrent ().GetWorldState ().FindPressed (ControllerState.Button.SecondaryAction, true);
@@ -321,11 +321,11 @@ namespace Wagons
 									bonus.TextColor = Color.DarkOrange;
 									cell = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, new GameEngine.Stacking? (GameEngine.Stacking.Horizontal), null)
 										.WithStyle (cell, null, null, null, null, null, null, null, null)
-										.WithItem (bonus, null, null, null, null, null, null, null, null, null, null, false);
+										.WithStyle (bonus, null, null, null, null, null, null, null, null, null, null, false);
 								}
 							}
 							StackPanel item = (StackPanel)NodeBuilder.CreateToggle ()
-								.WithItem (new TextLabel (line, false), null, null, null, null, null, null, null, null, null, null, false)
+								.WithStyle (new TextLabel (line, false), null, null, null, null, null, null, null, null, null, null, false)
 								.WithStyle (cell, null, null, null, null, null, null, null, null);
 							item.Margin = new Vector4 (0f, 0.015f, 0f, 0f);
 							items.Add (item);
@@ -333,14 +333,14 @@ namespace Wagons
 						string modelName = this.wagonModel.RenderState.Name;
 						NodeBuilder dialogBuilder = NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null);
 						NodeBuilder content = NodeBuilder.Create ()
-							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
-							.WithItem (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
+							.WithStyle (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
+							.WithStyle (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithChildren (items);
 						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().LoadSettings ("Wagons/" + modelName), 0.2f);
 						StackPanel body = (StackPanel)content
 							.WithStyle (picture, null, null, null, null, null, null, new GameEngine.Align? (GameEngine.Align.CenterV | GameEngine.Align.CenterH), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None))
 							.WithStyle (new Profiles.Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);
-						LayoutElement dialogContent = (StackPanel)dialogBuilder.WithPanel (body, null, null, null, null, null, null, null, null, null, new float? (1f), null, null);
+						LayoutElement dialogContent = (StackPanel)dialogBuilder.WithStyle (body, null, null, null, null, null, null, null, null, null, new float? (1f), null, null);
 						((OptInPanel)(object)MenuFactory2.CreateHoverPopup (Strings.GetText (nameId), dialogContent, delegate {
 							// Clearing the flag when the dialog closes lets the popup's button
 							// open the dialog again.
