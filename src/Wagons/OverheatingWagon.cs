@@ -173,7 +173,7 @@ namespace Wagons
             if (!this.IsSelectable2() && s is Breakable) {
                 base.SetHeat(0f);
                 (s as Breakable).ApplyState(false);
-                (s as Breakable).Consume();
+                (s as Breakable).PlayUseSound();
                 this.AddChild((Context)new CarBinding(this));
                 return;
             }

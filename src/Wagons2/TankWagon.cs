@@ -140,7 +140,7 @@ namespace Wagons2
                 this.SetHeat(0f);
                 this.GetTrain().SetHeat(0f);
                 (s as Breakable).ApplyState(false);
-                (s as Breakable).Consume();
+                (s as Breakable).PlayUseSound();
                 this.AddChild((Context)new CarBinding(this.GetTrain()));
             }
         }

@@ -251,7 +251,7 @@ namespace Wagons2
 				this.recipeLabel = null;
 			}
 			// Iterates a copy because removing a child changes Children during the loop.
-			foreach (IMovable child in new List<IMovable>(this.Children))
+			foreach (Context child in new List<Context>(this.GetChildren<Context>()))
 			{
 				child.Destroy(false);
 			}
