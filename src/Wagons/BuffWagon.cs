@@ -370,7 +370,7 @@ namespace Wagons
 				// squared distances, which avoids a square root.
 				AreaQuery area = new AreaQuery(new Vector2(pulseCenter.X, pulseCenter.Y), 2f * num, 2f * num);
 				float pulseRadiusSquared = num * num;
-				A(new Func<IEntity, bool>(delegate(IEntity entity)
+				Query(new Func<IEntity, bool>(delegate(IEntity entity)
 				{
 					float distanceSquared = (entity.WorldPosition - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;

@@ -279,7 +279,7 @@ namespace Wagons
 				{
 					int x = center.X + dx;
 					int y = center.Y + dy;
-					if (state.Input.GetCell(x, y).Darkness > 0f)
+					if (state.Input.GetTileAtCell(x, y).Height > 0f)
 					{
 						AddChild(new EffectSprite((GridPoint2) PairFactory.Create<int, int>(x, y), false));
 					}

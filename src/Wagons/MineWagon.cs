@@ -342,7 +342,7 @@ namespace Wagons
 			// The filter is released after every entity so it can be reused for the next collision
 			// test.
 			ParticlePool beamFilter = new ParticlePool(1);
-			A(new Func<IEntity, bool>(delegate(IEntity entity)
+			Query(new Func<IEntity, bool>(delegate(IEntity entity)
 			{
 				Vector3 position = entity.WorldPosition;
 				if (beamLine.CollideWithPoint(this, new Vector2(position.X, position.Y), beamFilter) != null)
