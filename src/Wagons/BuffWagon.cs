@@ -334,7 +334,7 @@ namespace Wagons
 				}
 				if (Charge >= this.readyThreshold)
 				{
-					this.bucket.b(ComputePulseRadius());
+					this.bucket.SetShieldStrength(ComputePulseRadius());
 					Vector3 bucketPosition = this.bucket.WorldPosition;
 					Dynamite nearbyDynamite = q.Input.FindBlockerNear(bucketPosition, 0f) as Dynamite;
 					// The list check means each dynamite gains only one extra fuse from this
@@ -428,7 +428,7 @@ namespace Wagons
 			}
 			if (this.bucket != null && Charge >= this.readyThreshold)
 			{
-				this.bucket.b(ComputePulseRadius());
+				this.bucket.SetShieldStrength(ComputePulseRadius());
 				// The sound plays only on the frame charge first crosses readyThreshold.
 				// previousCharge is updated below for that reason.
 				if (this.previousCharge < this.readyThreshold)
@@ -485,7 +485,7 @@ namespace Wagons
 			base.Destroy();
 			if (this.bucket != null)
 			{
-				this.bucket.b(3f);
+				this.bucket.SetShieldStrength(3f);
 			}
 		}
 		
