@@ -334,7 +334,7 @@ namespace Wagons
 				}
 				if (Charge >= this.readyThreshold)
 				{
-					this.bucket.b(ComputePulseRadius());
+					this.bucket.SetShieldStrength(ComputePulseRadius());
 					Vector3 bucketPosition = this.bucket.WorldPosition;
 					Dynamite nearbyDynamite = q.Input.FindBlockerNear(bucketPosition, 0f) as Dynamite;
 					// The list check means each dynamite gains only one extra fuse from this
@@ -370,7 +370,7 @@ namespace Wagons
 				// squared distances, which avoids a square root.
 				AreaQuery area = new AreaQuery(new Vector2(pulseCenter.X, pulseCenter.Y), 2f * num, 2f * num);
 				float pulseRadiusSquared = num * num;
-				A(new Func<IEntity, bool>(delegate(IEntity entity)
+				Query(new Func<IEntity, bool>(delegate(IEntity entity)
 				{
 					float distanceSquared = (entity.WorldPosition - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;
@@ -428,7 +428,7 @@ namespace Wagons
 			}
 			if (this.bucket != null && Charge >= this.readyThreshold)
 			{
-				this.bucket.b(ComputePulseRadius());
+				this.bucket.SetShieldStrength(ComputePulseRadius());
 				// The sound plays only on the frame charge first crosses readyThreshold.
 				// previousCharge is updated below for that reason.
 				if (this.previousCharge < this.readyThreshold)
@@ -485,7 +485,7 @@ namespace Wagons
 			base.Destroy();
 			if (this.bucket != null)
 			{
-				this.bucket.b(3f);
+				this.bucket.SetShieldStrength(3f);
 			}
 		}
 		
@@ -506,7 +506,7 @@ namespace Wagons
 					}
 					// The bar empties as charge rises from readyThreshold toward MaxCharge. At
 					// level 0 that is 0.5 to 6, so a charge of 3.25 draws 0.5.
-					q.Input2.b().Draw2(1f - (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), vector, StatusBar.BarStyle.DrainLeft, 255);
+					q.Input2.Batcher.DrawModelScaled(1f - (Charge - this.readyThreshold) / (MaxCharge - this.readyThreshold), vector, StatusBar.BarStyle.DrainLeft, 255);
 				}
 			}
 		}

@@ -173,7 +173,7 @@ namespace Wagons
             if (!this.IsSelectable2() && s is Breakable) {
                 base.SetHeat(0f);
                 (s as Breakable).ApplyState(false);
-                (s as Breakable).Consume();
+                (s as Breakable).PlayUseSound();
                 this.AddChild((Context)new CarBinding(this));
                 return;
             }
@@ -234,7 +234,7 @@ namespace Wagons
         /// </summary>
         public void Update(FrameContext q) {
             if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
-                q.Input2.Batcher.Draw2(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
+                q.Input2.Batcher.DrawModelScaled(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }
         }
     }

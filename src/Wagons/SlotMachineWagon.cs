@@ -189,7 +189,7 @@ namespace Wagons
       topSpin.ApplyState(q);
     }
 
-    protected override bool TryRelease(bool q, bool r, Worker s)
+    public override bool TryRelease(bool q, bool r, Worker s)
     {
       // The placement sound and the removal of the dash label happen only on a plain release while
       // the wheels are idle.
@@ -395,8 +395,8 @@ namespace Wagons
 
       public override void Initialize()
       {
-        positionSync = NetSerializers.CreateSender<Vector3>(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
-        rotationSync = NetSerializers.CreateSender<float>(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
+        positionSync = NetSerializers.CreateSender(Priority.Medium, (ValueFactory<Vector3>) ((q) => ((FallingItem) q).Velocity3), (ItemHandler<Vector3>) ((q, r) => ((FallingItem) q).Velocity3 = r), (Func<bool>) (() => false));
+        rotationSync = NetSerializers.CreateSender(Priority.Medium, (ValueFactory<float>) ((q) => ((FallingItem) q).position.Z), (ItemHandler<float>) ((q, r) =>
         {
           ((FallingItem) q).position.Z = r;
           ((FallingItem) q).InvalidateMatrix();

@@ -256,7 +256,7 @@ namespace Wagons
 					(title as TextLabel).FontScale = 3f;
 				} else {
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
-						((SceneObject)this).GetPrimaryService ().GetAnimation (WagonNames.GetWagonName (Thrust ()))
+						((SceneObject)this).GetPrimaryService ().FindNode (WagonNames.GetWagonName (Thrust ()))
 					}), false);
 					(title as RichText).Scale (3f);
 				}
@@ -264,7 +264,7 @@ namespace Wagons
 					ControllerState.Button.SecondaryAction
 				});
 				infoPrompt.Scale (3f);
-				LayoutElement panel = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null).WithPanel (
+				LayoutElement panel = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null).WithStyle (
 					(StackPanel)NodeBuilder.Create ()
 						.WithStyle (title, null, null, null, null, null, null, null, null)
 						.WithStyle (infoPrompt, null, new Vector4? (new Vector4 (0f, 0.05f, 0f, 0f)), null, null, null, null, new GameEngine.Align? (GameEngine.Align.Right | GameEngine.Align.Up), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None)),
@@ -275,7 +275,7 @@ namespace Wagons
 				panel.UpdateCallback += delegate(GameTime gameTime, Controller input, bool handled) {
 					// This only fires while the popup is visible and no dialog is open, so a held
 					// button opens one dialog, not one per frame.
-					if (!this.infoDialogOpen && this.infoPopup != null && this.infoPopup.IsShown () && GameContext.GetCurrent ().GetWorldState ().WasPressedBy (ControllerState.Button.SecondaryAction, true, input)) {
+					if (!this.infoDialogOpen && this.infoPopup != null && this.infoPopup.IsShown () && GameContext.GetCurrent ().GetWorldState ().IsPressed (ControllerState.Button.SecondaryAction, true, controller: input)) {
 						// The controller that pressed the button owns the dialog. When none is
 						// passed in, it is looked up by the same button.
 						Controller activeInput = input ?? GameContext.GetCurrent ().GetWorldState ().FindPressed (ControllerState.Button.SecondaryAction, true);
@@ -302,7 +302,7 @@ namespace Wagons
 							// A value starting with "Emoji/" is a sprite path and is drawn as an
 							// icon; anything else is shown as text.
 							if (row.First.StartsWith ("Emoji/")) {
-								cell = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().GetSprite (row.First), 0.041f);
+								cell = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().LoadSettings (row.First), 0.041f);
 								cell.Padding = new Vector4 (-0.007f);
 							} else {
 								cell = new TextLabel (row.First, false);
@@ -311,7 +311,7 @@ namespace Wagons
 								// An icon second value is always shown. A text second value counts
 								// as the upgrade bonus and appears only when the level is above 0.
 								if (row.Second.StartsWith ("Emoji/")) {
-									ScalableNode icon = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().GetSprite (row.Second), 0.041f);
+									ScalableNode icon = new ScalableNode (GameContext.GetCurrent ().GetScreenManager ().LoadSettings (row.Second), 0.041f);
 									icon.Padding = new Vector4 (-0.007f);
 									cell = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, new GameEngine.Stacking? (GameEngine.Stacking.Horizontal), null)
 										.WithStyle (cell, null, null, null, null, null, null, null, null)
@@ -321,11 +321,11 @@ namespace Wagons
 									bonus.TextColor = Color.DarkOrange;
 									cell = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, new GameEngine.Stacking? (GameEngine.Stacking.Horizontal), null)
 										.WithStyle (cell, null, null, null, null, null, null, null, null)
-										.WithItem (bonus, null, null, null, null, null, null, null, null, null, null, false);
+										.WithStyle (bonus, null, null, null, null, null, null, null, null, null, null, false);
 								}
 							}
 							StackPanel item = (StackPanel)NodeBuilder.CreateToggle ()
-								.WithItem (new TextLabel (line, false), null, null, null, null, null, null, null, null, null, null, false)
+								.WithStyle (new TextLabel (line, false), null, null, null, null, null, null, null, null, null, null, false)
 								.WithStyle (cell, null, null, null, null, null, null, null, null);
 							item.Margin = new Vector4 (0f, 0.015f, 0f, 0f);
 							items.Add (item);
@@ -333,14 +333,14 @@ namespace Wagons
 						string modelName = this.wagonModel.RenderState.Name;
 						NodeBuilder dialogBuilder = NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null);
 						NodeBuilder content = NodeBuilder.Create ()
-							.WithItem (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
-							.WithItem (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
+							.WithStyle (new TextLabel (this.description, false), null, null, null, null, null, null, null, null, null, null, false)
+							.WithStyle (new TextLabel (" ", false), null, null, null, null, null, null, null, null, null, null, false)
 							.WithChildren (items);
-						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().GetSprite ("Wagons/" + modelName), 0.2f);
+						ScalableNode picture = new ScalableNode (((SceneObject)this).GetPrimaryService ().LoadSettings ("Wagons/" + modelName), 0.2f);
 						StackPanel body = (StackPanel)content
 							.WithStyle (picture, null, null, null, null, null, null, new GameEngine.Align? (GameEngine.Align.CenterV | GameEngine.Align.CenterH), new GameEngine.AxisMatch? (GameEngine.AxisMatch.None))
 							.WithStyle (new Profiles.Spacer (new Vector2 (0.45f, 0f)), null, null, null, null, null, null, null, null);
-						LayoutElement dialogContent = (StackPanel)dialogBuilder.WithPanel (body, null, null, null, null, null, null, null, null, null, new float? (1f), null, null);
+						LayoutElement dialogContent = (StackPanel)dialogBuilder.WithStyle (body, null, null, null, null, null, null, null, null, null, new float? (1f), null, null);
 						((OptInPanel)(object)MenuFactory2.CreateHoverPopup (Strings.GetText (nameId), dialogContent, delegate {
 							// Clearing the flag when the dialog closes lets the popup's button
 							// open the dialog again.

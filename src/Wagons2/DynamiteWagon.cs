@@ -44,7 +44,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 	}
 
 	public override void Serialize(ref LqBuffer buffer) {
-		buffer.PushAll(fuseSender, wagonSender1, wagonSender2, wagonSender3, wagonSender4, wagonSender5, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
+		buffer.PushAll(fuseSender, upgradeSync, slotSync, indexSync, burnSync, damageSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slot);
 	}
 
 	public override ItemKind GetKind() {
@@ -125,7 +125,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		base.SyncDynamite();
 		// Only the authoritative side writes the fuse count, so that the inventory size is
 		// mirrored onto the held dynamite.
-		if (IsAuthoritative && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel()) {
+		if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel()) {
 			GetDynamite().SetFuseCount(GetBoostedLevel());
 		}
 	}
@@ -201,7 +201,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
     /// current inventory as its fuse count.
     /// </summary>
     private void attackDynamite() {
-		if (!IsAuthoritative) {
+		if (!IsMaster) {
 			return;
 		}
 		Fuse.Restart(getDynamiteFastDuration());
@@ -286,7 +286,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		// The countdown text is hidden in the last 2.5 seconds, where the animation takes over. It
 		// is rounded up and padded: 7.2 s shows "008".
 		if (!IsInactive() && Fuse.IsRunning && !Fuse.IsExpired && Fuse.Remaining > MinIdleTimeForSoundFeedback) {
-			state.Input2.GetTextRenderer().DrawText(string.Format("{0:000}", (int)(Fuse.Remaining + 1f)), WorldPosition + progressOffset, GetPrimaryService().GetRotation(), 0.0026f, Microsoft.Xna.Framework.Color.White, Axis.Option1);
+			state.Input2.Batcher.DrawString3D(string.Format("{0:000}", (int)(Fuse.Remaining + 1f)), WorldPosition + progressOffset, GetPrimaryService().Font(), 0.0026f, Microsoft.Xna.Framework.Color.White, Axis.Option1);
 		}
 	}
 
