@@ -15,7 +15,7 @@ namespace Components
 	/// </summary>
 	public abstract class DrawableComponent : IRenderLayerPass, ISession, IDisposable
 	{
-		public abstract void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime time, GameTime realTime);
+		public abstract void Render(RenderTarget2D target, BlueprintRenderer renderer, GameTime time, GameTime realTime);
 		public virtual void Dispose()
 		{
 		}

@@ -154,7 +154,7 @@ namespace Components
 			}
 			this.canSnap = !context.Input.HasPlayerParts;
 			// Hard rock blocks placement only when not zoomed.
-			this.isBlocked = (GameContext.GetCurrent().GetViewManager().ZoomLevel <= 0f && context.Input.GetTileAt(TrackMap.ToTile(this.cursor)) is HardRock);
+			this.isBlocked = (GameContext.GetCurrent().GetViewManager().ZoomLevel <= 0f && context.Input.GetTileAt(TrackMap.ToTile(this.cursor)) is Game.Terrain.HardRock);
 			if (context.Input.Tracks.Count > 1)
 			{
 				Vector3 trackPosition = context.Input.TrackLocator(worker.WorldPosition, worker).GetHeadPosition();

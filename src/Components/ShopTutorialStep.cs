@@ -30,7 +30,7 @@ namespace Components
     }
       
     protected override bool CanStart() {
-      if(!Protocols.GameContext.GetCurrent().GetSettings().GetBool("ShopIntroduction")) { // only show at first
+      if(!Protocols.GameContext.GetCurrent().GetSettings().GetBool("ShopIntroduction", false)) { // only show at first
         Protocols.GameContext.GetCurrent().GetSettings().SetBool("ShopIntroduction", true);
         return true;
       }

@@ -17,7 +17,7 @@ namespace Components {
         private readonly string tooltip;
         public float CornerSize;
 
-        private SpriteFont font = GameContext.GetCurrent().GetScreenManager().GetDefaultFont();
+        private SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
 
         private static float lineWidth = 0.0037037036f;
 
