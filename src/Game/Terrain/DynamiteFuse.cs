@@ -119,7 +119,7 @@ namespace Game.Terrain
         public override void Add(Interop2.FrameContext frame)
         {
             base.Add(frame);
-            this.SetLayer(frame.Input.KindAt(WorldPosition));
+            this.SetLayer(frame.Input.GetSelectionInfo(WorldPosition));
             if (this.fuseTimer.IsRunning)
             {
                 // Exp makes the sine's argument grow faster, so the override toggles faster and

@@ -66,7 +66,7 @@ namespace Game.Terrain
 				radius = q;
 				// The countdown length tracks the radius, so changing the radius also changes the
 				// fuse time.
-				Cooldown.Duration(q);
+				Cooldown.Duration = q;
 			}
 		}
 

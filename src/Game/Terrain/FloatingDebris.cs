@@ -27,7 +27,7 @@ namespace Game.Terrain
     public FloatingDebris(Vector3 start)
       : base(true, Priority.High, Switch.On)
     {
-      this.emitter = new ParticleEmitter((UpdateContext) null, 0.2f);
+      this.emitter = new ParticleEmitter((Profiles.Loader) null, 0.2f);
       this.emitter.ParentNode = this;
       this.emitter.Position = this.emitterOffset;
       this.emitter.SetMode(ParticleEmitter.EmitterMode.Trail);

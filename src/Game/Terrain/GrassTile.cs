@@ -26,14 +26,14 @@ namespace Game.Terrain
 		{
 		}
 
-		public SceneObject GetChild()
+		public SceneObject GetParent()
 		{
 			return base.FindChild<SceneObject>();
 		}
 
 		public override bool TryLink(SceneObject node, bool preview)
 		{
-			SceneObject child = this.GetChild();
+			SceneObject child = this.GetParent();
 			if (node is TrackPiece)
 			{
 				return false;
@@ -58,7 +58,7 @@ namespace Game.Terrain
 
 		public override SceneObject FindSelectableRoot()
 		{
-			SceneObject child = this.GetChild();
+			SceneObject child = this.GetParent();
 			SceneObject result;
 			if (child != null)
 			{
@@ -73,11 +73,11 @@ namespace Game.Terrain
 
 		public override SceneObject FindSelectable()
 		{
-			if (this.GetChild() == null)
+			if (this.GetParent() == null)
 			{
 				return null;
 			}
-			return this.GetChild().FindSelectable();
+			return this.GetParent().FindSelectable();
 		}
 
 		public override SceneObject ResolveLink(SceneObject node, bool preview)
@@ -86,7 +86,7 @@ namespace Game.Terrain
 			{
 				return null;
 			}
-			SceneObject child = this.GetChild();
+			SceneObject child = this.GetParent();
 			if (child != null)
 			{
 				SceneObject resolved = child.ResolveLink(node, preview);
@@ -107,7 +107,7 @@ namespace Game.Terrain
 			{
 				return false;
 			}
-			SceneObject child = this.GetChild();
+			SceneObject child = this.GetParent();
 			if (child == null || child.Hidden)
 			{
 				((SceneNode)node).Position2 = this.WorldPosition;

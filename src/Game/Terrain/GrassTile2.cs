@@ -11,16 +11,16 @@ namespace Game.Terrain
 	public class GrassTile2 : Components.SceneObject, Statistics.IStatisticsSource, Statistics.IAffected, Statistics.IStatisticsRecorder
 	{
 		/// <summary>
-		/// The argument is ignored; the answer is only the flag last set by SetAttached.
+		/// The argument is ignored; the answer is only the flag last set by Record.
 		/// </summary>
-		public bool IsAttached(Components.SceneObject q) {
+		public bool CanRecord(Components.SceneObject q) {
 			return this.attached;
 		}
 
 		/// <summary>
 		/// Passing null clears the flag; any non-null object sets it.
 		/// </summary>
-		public void SetAttached(Components.SceneObject q) {
+		public void Record(Components.SceneObject q) {
 			this.attached = (q != null);
 		}
 

@@ -48,7 +48,7 @@ namespace Game.Terrain
             base.Remove(q);
         }
 
-        public void UpdateSignal(UpdateContext q)
+        public void Prepare(UpdateContext q)
         {
             // The state only changes while the renderer's IsEnabled() is true. Otherwise the previous
             // flags are kept.

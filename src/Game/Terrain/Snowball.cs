@@ -154,7 +154,7 @@ namespace Game.Terrain
 			return false;
 		}
 
-        public void UpdatePosition(UpdateContext q)
+        public void Prepare(UpdateContext q)
 		{
 			// Height follows z = z0 + vz*t - 9t²: after 0.5 s the drop from gravity is 2.25.
 			Position2 = origin + velocity * elapsed + elapsed * elapsed * new Vector3(0f, 0f, -9f);
