@@ -60,10 +60,10 @@ namespace Components
 
 
         /// <summary>
-        /// Layout is 700 packed uint32 colours followed by Depth; ReadState must read in exactly
+        /// Layout is 700 packed uint32 colours followed by Depth; Read must read in exactly
         /// this order.
         /// </summary>
-        public void WriteState(BinaryWriter w)
+        public void Write(BinaryWriter w)
         {
             for (int t = 0; t < Data.Length; ++t)
             {
@@ -72,7 +72,7 @@ namespace Components
             w.Write(Depth);
         }
 
-        public void ReadState(BinaryReader r)
+        public void Read(BinaryReader r)
         {
             for (int t = 0; t < Data.Length; ++t)
             {
@@ -173,7 +173,7 @@ namespace Components
                 net.Screen.TryGetBytesIfChanged(RenderFlags.Board, ref DataId, out data);
                 if (data != null)
                 {
-                    ReadState(new BinaryReader(new System.IO.MemoryStream(data)));
+                    Read(new BinaryReader(new System.IO.MemoryStream(data)));
                     NeedsRedraw = true;
                 }
 

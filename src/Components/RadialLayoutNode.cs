@@ -80,7 +80,7 @@ namespace Components {
                                               child.Padding.Y + child.Padding.W);
                 // Only the selected child, while the menu is open, gets the highlight colour and
                 // its tooltip bubble drawn above the center.
-                if (i == this.GetSelectedIndex() && this.IsDirty) {
+                if (i == this.RawSelectedIndex && this.IsDirty) {
                     overlay.DrawScaledTexture(childPosition, backgroundSize, Vector2.Zero,
                         (child.EnabledColor * alpha)
                       );
@@ -88,7 +88,7 @@ namespace Components {
                     string text = ((TextLabelNode)child).GetVerticalSpace();
                     if (text != null) {
                         var labelPosition = center + new Vector2(0f, -0.18f);
-                        SpriteFont spriteFont = this.renderer.GetFont();
+                        SpriteFont spriteFont = this.renderer.Font();
                         // Tooltip text scales with the menu's height.
                         float textScale = 0.001f * this.ArrangedSize.Y;
                         var                       textSize = LanguageExtensions.MeasureText(spriteFont, text) * textScale;
@@ -172,7 +172,7 @@ namespace Components {
                 else {
                     this.selectDelay.Update(gameTime);
                     if (this.selectDelay.IsExpired || !this.selectDelay.IsRunning) {
-                        base.SetSelectedIndex(index);
+                        base.SelectedIndex = index;
                         this.pendingIndex = index;
                         this.UpdateCallback?.Invoke(gameTime, controller, true);
                     }
@@ -183,7 +183,7 @@ namespace Components {
             // timer's half second.
             if (this.releaseTimer.IsExpired || !this.releaseTimer.IsRunning) {
                 this.pendingIndex = -1;
-                base.SetSelectedIndex(-1);
+                base.SelectedIndex = -1;
                 this.selectDelay.Stop();
                 this.UpdateCallback?.Invoke(gameTime, controller, true);
                 return false;

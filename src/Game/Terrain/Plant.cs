@@ -27,7 +27,7 @@ namespace Game.Terrain {
         /// Initializes a new instance of <see cref="Plant"/>
         /// </summary>
         public Plant()
-            : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
+            : this(Contracts.Kind.Option1, (Discord.GridPoint2)Effects.PairFactory.Create<int, int>(0, 0), Gameplay.PropertyState.TreeOrigin.Planted) {
         }
         
         public override void Initialize() {
@@ -130,7 +130,7 @@ namespace Game.Terrain {
             // When DCS is set and there is no PropertyState child or it is fully chopped, the
             // plant shows the bare biome colour.
             if (DCS && (((sb == null) || sb.IsFullyChopped))) {
-                return Profiles.AssetLibrary.ConvertColorToGamma(TerrainTile.SetKind(GetKind()));
+                return Profiles.AssetLibrary.ConvertColorToGamma(TerrainTile.KindColor(GetKind()));
             }
             switch (GetKind()) {
                 case Contracts.Kind.Option1:
