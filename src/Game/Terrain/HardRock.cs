@@ -39,7 +39,7 @@ namespace Game.Terrain {
     /// Initializes a new instance of <see cref="HardRock"/>
     /// </summary>
     public HardRock()
-        : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), InitialDepth()) {
+        : this(Contracts.Kind.Option1, (Discord.GridPoint2)Effects.PairFactory.Create<int, int>(0, 0), InitialDepth()) {
     }
     
     /// <summary>
@@ -157,7 +157,7 @@ namespace Game.Terrain {
         Vector3 vector33 = new Vector3(GetOffsetX() + (x + 1) * 1f, this.GetOffsetY() + (y + 1) * 1f, num);
         Vector3 vector34 = new Vector3(GetOffsetX() + x * 1f, this.GetOffsetY() + (y + 1) * 1f, num);
         if (t) {
-            q.AddQuad(vector31, vector34, vector33, vector32, TerrainTile.SetKind(GetKind()));
+            q.AddQuad(vector31, vector34, vector33, vector32, TerrainTile.KindColor(GetKind()));
         }
 
         if (r) {
@@ -177,7 +177,7 @@ namespace Game.Terrain {
     }
 
     protected internal override Color GetTint() {
-        if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
+        if (isCellSet) { return TerrainTile.KindColor(GetKind()); }
         if (TileSet.GetMesh() != null) {
             // Picks the last vertex tint when the depth is above the Opacity threshold, and the
             // first vertex tint otherwise.
@@ -203,7 +203,7 @@ namespace Game.Terrain {
     }
 
     protected internal override Color ShadeAt(float q) {
-        if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
+        if (isCellSet) { return TerrainTile.KindColor(GetKind()); }
         if (TileSet.GetMesh() != null) {
             // The upper tint is only used for enclosed biomes; all other biomes always get the
             // first vertex tint.

@@ -70,7 +70,7 @@ namespace Game.Terrain {
     /// Initializes a new instance of <see cref="Rock"/>
     /// </summary>
     public Rock()
-        : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0)) {
+        : this(Contracts.Kind.Option1, (Discord.GridPoint2)Effects.PairFactory.Create<int, int>(0, 0)) {
     }
 
     protected override Components.SceneObject CreateOccupant() {
@@ -90,7 +90,7 @@ namespace Game.Terrain {
     }
 
     protected internal override Color GetTint() {
-        if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
+        if (isCellSet) { return TerrainTile.KindColor(GetKind()); }
         return TileSet.TintOverride.Value;
     }
 
@@ -140,7 +140,7 @@ namespace Game.Terrain {
         // the plain biome colour.
         if (DCS && (((puff == null) || puff.IsDepleted))) {
             GetKind();
-            return Profiles.AssetLibrary.ConvertColorToGamma(TerrainTile.SetKind(GetKind()));
+            return Profiles.AssetLibrary.ConvertColorToGamma(TerrainTile.KindColor(GetKind()));
         } if (GetKind() == Contracts.Kind.Option5) {
             return Color.Gray;
         } return Profiles.AssetLibrary.ConvertColorToGamma(TileSet.TintOverride.Value);
