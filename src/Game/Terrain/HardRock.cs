@@ -327,12 +327,12 @@ namespace Game.Terrain {
             // Index 0 is this tile, 1 to 4 are its neighbours. A neighbour channel equal to 5 gets
             // no generator, and its column is never filled. Seeds are 30 * x + y, e.g. (2, 3)
             // gives 63, so neighbours draw the same numbers as their own centre column.
-            Profiles.Loader[] ap = new Profiles.Loader[] { new Profiles.Loader((ulong)(ac * x + y), 0ul), t.aRM == 5 ? null : new Profiles.Loader((ulong)(ac * (x - 1) + y), 0ul), t.aRl == 5 ? null : new Profiles.Loader((ulong)(ac * x + y - 1), 0ul), t.aRm == 5 ? null : new Profiles.Loader((ulong)(ac * (x + 1) + y), 0ul), t.aRL == 5 ? null : new Profiles.Loader((ulong)(ac * x + y + 1), 0ul)};
+            Profiles.Loader[] ap = new Profiles.Loader[] { new Profiles.Loader((ulong)(ac * x + y), 0ul), t.Blue == 5 ? null : new Profiles.Loader((ulong)(ac * (x - 1) + y), 0ul), t.Green == 5 ? null : new Profiles.Loader((ulong)(ac * x + y - 1), 0ul), t.Alpha == 5 ? null : new Profiles.Loader((ulong)(ac * (x + 1) + y), 0ul), t.Red == 5 ? null : new Profiles.Loader((ulong)(ac * x + y + 1), 0ul)};
             int af=ap.Length,aj = 3;
             float[] av =
                 new float[]
                 {
-                    (t.aRM == 5 ? 1:0)+(t.aRl == 5 ? 1:0)+(t.aRm == 5 ? 1:0)+(t.aRL == 5 ? 1:0), t.aRM, t.aRl, t.aRm, t.aRL
+                    (t.Blue == 5 ? 1:0)+(t.Green == 5 ? 1:0)+(t.Alpha == 5 ? 1:0)+(t.Red == 5 ? 1:0), t.Blue, t.Green, t.Alpha, t.Red
                 };
             // Maps each value v to 1 - v / 4, e.g. a count of 2 gives 0.5. Weights 3 and 4 are
             // later divided by this, so a value of 4 gives division by zero.
