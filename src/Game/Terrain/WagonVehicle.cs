@@ -172,10 +172,10 @@ namespace Game.Terrain {
                         // The current frame indexes all offset arrays, so each array must have an
                         // entry for every frame.
                         int frame = worker.RenderState.GetFrame();
-                        this.Position2 = new global::Microsoft.Xna.Framework.Vector3(offsets.Item2[frame], offsets.Item3[frame], offsets.Item4[frame]);
+                        this.Position2 = new global::Microsoft.Xna.Framework.Vector3(offsets.Second[frame], offsets.Third[frame], offsets.Fourth[frame]);
                         // The velocity z is the negated third value of the frame's countdown
                         // snapshot.
-                        this.SetVelocity(new global::Microsoft.Xna.Framework.Vector3(0f, 0f, -offsets.Item1[frame].Item3));
+                        this.SetVelocity(new global::Microsoft.Xna.Framework.Vector3(0f, 0f, -offsets.First[frame].Third));
                     }
                 } else {
                     // Without a worker parent the vehicle sits at the origin with no velocity.
