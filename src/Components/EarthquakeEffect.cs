@@ -103,7 +103,7 @@ namespace Components
                 WorldObject worldObject = context.Input.GetTileAt(tile);
                 if (worldObject is BlockObject)
                     return false;
-                particle.Tint(worldObject.GetTint().ToVector4());
+                particle.Tint = worldObject.GetTint().ToVector4();
                 particle.position.Z = worldObject.GetTotalHeight();
                 return true;
             });
