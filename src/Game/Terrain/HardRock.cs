@@ -39,7 +39,7 @@ namespace Game.Terrain {
     /// Initializes a new instance of <see cref="HardRock"/>
     /// </summary>
     public HardRock()
-        : this(Contracts.Kind.Option1, Effects.PairFactory.Create<int, int>(0, 0), InitialDepth()) {
+        : this(Contracts.Kind.Option1, (Discord.GridPoint2)Effects.PairFactory.Create<int, int>(0, 0), InitialDepth()) {
     }
     
     /// <summary>
@@ -157,7 +157,7 @@ namespace Game.Terrain {
         Vector3 vector33 = new Vector3(GetOffsetX() + (x + 1) * 1f, this.GetOffsetY() + (y + 1) * 1f, num);
         Vector3 vector34 = new Vector3(GetOffsetX() + x * 1f, this.GetOffsetY() + (y + 1) * 1f, num);
         if (t) {
-            q.AddQuad(vector31, vector34, vector33, vector32, TerrainTile.SetKind(GetKind()));
+            q.AddQuad(vector31, vector34, vector33, vector32, TerrainTile.KindColor(GetKind()));
         }
 
         if (r) {
@@ -177,7 +177,7 @@ namespace Game.Terrain {
     }
 
     protected internal override Color GetTint() {
-        if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
+        if (isCellSet) { return TerrainTile.KindColor(GetKind()); }
         if (TileSet.GetMesh() != null) {
             // Picks the last vertex tint when the depth is above the Opacity threshold, and the
             // first vertex tint otherwise.
@@ -203,7 +203,7 @@ namespace Game.Terrain {
     }
 
     protected internal override Color ShadeAt(float q) {
-        if (isCellSet) { return TerrainTile.SetKind(GetKind()); }
+        if (isCellSet) { return TerrainTile.KindColor(GetKind()); }
         if (TileSet.GetMesh() != null) {
             // The upper tint is only used for enclosed biomes; all other biomes always get the
             // first vertex tint.
@@ -327,12 +327,12 @@ namespace Game.Terrain {
             // Index 0 is this tile, 1 to 4 are its neighbours. A neighbour channel equal to 5 gets
             // no generator, and its column is never filled. Seeds are 30 * x + y, e.g. (2, 3)
             // gives 63, so neighbours draw the same numbers as their own centre column.
-            Profiles.Loader[] ap = new Profiles.Loader[] { new Profiles.Loader((ulong)(ac * x + y), 0ul), t.aRM == 5 ? null : new Profiles.Loader((ulong)(ac * (x - 1) + y), 0ul), t.aRl == 5 ? null : new Profiles.Loader((ulong)(ac * x + y - 1), 0ul), t.aRm == 5 ? null : new Profiles.Loader((ulong)(ac * (x + 1) + y), 0ul), t.aRL == 5 ? null : new Profiles.Loader((ulong)(ac * x + y + 1), 0ul)};
+            Profiles.Loader[] ap = new Profiles.Loader[] { new Profiles.Loader((ulong)(ac * x + y), 0ul), t.Blue == 5 ? null : new Profiles.Loader((ulong)(ac * (x - 1) + y), 0ul), t.Green == 5 ? null : new Profiles.Loader((ulong)(ac * x + y - 1), 0ul), t.Alpha == 5 ? null : new Profiles.Loader((ulong)(ac * (x + 1) + y), 0ul), t.Red == 5 ? null : new Profiles.Loader((ulong)(ac * x + y + 1), 0ul)};
             int af=ap.Length,aj = 3;
             float[] av =
                 new float[]
                 {
-                    (t.aRM == 5 ? 1:0)+(t.aRl == 5 ? 1:0)+(t.aRm == 5 ? 1:0)+(t.aRL == 5 ? 1:0), t.aRM, t.aRl, t.aRm, t.aRL
+                    (t.Blue == 5 ? 1:0)+(t.Green == 5 ? 1:0)+(t.Alpha == 5 ? 1:0)+(t.Red == 5 ? 1:0), t.Blue, t.Green, t.Alpha, t.Red
                 };
             // Maps each value v to 1 - v / 4, e.g. a count of 2 gives 0.5. Weights 3 and 4 are
             // later divided by this, so a value of 4 gives division by zero.
