@@ -63,9 +63,9 @@ namespace Components
             finishX = u.Width() - 8;
         }
 
-        protected override void OnStart(bool q)
+        protected override void AttachChildren(bool q)
         {
-            base.OnStart(q);
+            base.AttachChildren(q);
 
             if (q)
             {

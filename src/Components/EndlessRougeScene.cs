@@ -290,16 +290,16 @@ namespace Components
             InputHandlerChanged = NetSerializers.CreateSender<ActionPanel>(Priority.High, scene => (scene as EndlessRougeScene).GetInputHandler(), (scene, value) => (scene as EndlessRougeScene).SetInputHandler(value), new Func<int, Context>(FindById));
         }
 
-        protected override void CreateEffects()
+        protected override void OnAttached()
         {
-            base.CreateEffects();
+            base.OnAttached();
             LogEntries = CreateFilter<PlayerProgress>(false);
             LogEntries.Refresh();
         }
 
-        protected override void OnStart(bool created)
+        protected override void AttachChildren(bool created)
         {
-            base.OnStart(created);
+            base.AttachChildren(created);
             if (created)
             {
                 tracker = new SpeedGauge(GetModeSetting().GetVariant());
@@ -2198,7 +2198,7 @@ namespace Components
             }
         }
 
-        public override void ApplyFrame(UpdateContext context)
+        public override void Prepare(UpdateContext context)
         {
             // A handled frame at Placed consumes the demo flag, so a demo request is seen once.
             if (state == RunState.Placed && context.Handled)
@@ -2210,7 +2210,7 @@ namespace Components
                     current.IsDemo = false;
                 }
             }
-            base.ApplyFrame(context);
+            base.Prepare(context);
             if (ActiveBolt != null)
             {
                 // The scoreboard is rebuilt only when screws, distance or stop force change, or on

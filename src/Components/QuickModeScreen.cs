@@ -274,9 +274,9 @@ namespace Components
 			}
 		}
 
-		public override void ApplyFrame(UpdateContext q)
+		public override void Prepare(UpdateContext q)
 		{
-			base.ApplyFrame(q);
+			base.Prepare(q);
 
 			LogStatistics();
 		}

@@ -305,14 +305,14 @@ namespace Components
 			return false;
 		}
 
-		protected override void CreateEffects()
+		protected override void OnAttached()
 		{
-			base.CreateEffects();
+			base.OnAttached();
 		}
 
-		protected override void OnStart(bool isNew)
+		protected override void AttachChildren(bool isNew)
 		{
-			base.OnStart(isNew);
+			base.AttachChildren(isNew);
 			if (isNew)
 			{
 				timeGauge = new TimeGauge();
@@ -956,7 +956,7 @@ namespace Components
 			}
 			// When the remaining time falls to the default delay, the level switches to its final
 			// phase. Restarting DayTimer begins the end sequence that Waiting checks in
-			// UpdateRunning and ApplyFrame.
+			// UpdateRunning and Prepare.
 			if (RoundClock.Remaining <= GetDefaultDelay() && State == PlayState.Running)
 			{
 				State = PlayState.Waiting;
@@ -1417,9 +1417,9 @@ namespace Components
 			}
 		}
 
-		public override void ApplyFrame(UpdateContext context)
+		public override void Prepare(UpdateContext context)
 		{
-			base.ApplyFrame(context);
+			base.Prepare(context);
 			// The HUD is rebuilt only when the whole second or the distance changes.
 			if (lastRemainingSeconds != (int)RoundClock.Remaining || GetActionCounter() != lastDistance)
 			{

@@ -13,7 +13,7 @@ namespace Effects {
         /// The piece binding is the only synced field; the terminator closes the list.
         /// </summary>
         public override void Serialize(ref global::Callbacks.LqBuffer buffer) {
-            buffer.PushAll(this.pieceBinding, (global::Profiles.Sender)Terminator);
+            buffer.PushAll(this.pieceBinding, (global::Profiles.Sender)Slot);
         }
 
         public override void Initialize() {
@@ -35,7 +35,7 @@ namespace Effects {
         public void Resize(global::Statistics.UpdateContext context) {
             // The piece may be null if the id could not be resolved on this side.
             if (this.piece != null)
-                this.piece.SetProgress(0f);
+                this.piece.SetHeat(0f);
             // Runs once on every peer, then goes to sleep.
             this.SetAwake(false);
         }

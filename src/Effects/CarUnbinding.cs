@@ -10,7 +10,7 @@ namespace Effects {
         global::Profiles.Sender pieceBinding;
 
         public override void Serialize(ref global::Callbacks.LqBuffer buffer) {
-            buffer.PushAll(this.pieceBinding, (global::Profiles.Sender)Terminator);
+            buffer.PushAll(this.pieceBinding, (global::Profiles.Sender)Slot);
         }
 
         public override void Initialize() {
@@ -32,7 +32,7 @@ namespace Effects {
         /// there is nothing to release from.
         /// </summary>
         public void Resize(global::Statistics.UpdateContext context) {
-            if (this.IsHost && this.piece != null && this.piece.GetTrain() != null)
+            if (this.IsLocalAuthority && this.piece != null && this.piece.GetTrain() != null)
                 this.piece.GetTrain().Release(this.piece);
             // Sleeps on every peer whether or not the release ran, so it never repeats.
             this.SetAwake(false);

@@ -26,14 +26,14 @@ namespace Effects
 
     public override void Serialize(ref LqBuffer q)
     {
-      q.PushAll(pickupSender, ownerSender, (Sender)activeSender);
+      q.PushAll(pickupSender, ownerSender, (Sender)Slot);
     }
 
     public override void Initialize()
     {
       base.Initialize();
-      pickupSender = NetSerializers.CreateSender<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Collector)q).pickup), (ItemHandler<Creature>)((Context q, Creature r) => ((Collector)q).pickup = r), base.Resolve);
-      ownerSender = NetSerializers.CreateSender<SceneObject>(Priority.Medium, (ValueFactory<SceneObject>)((Context q) => ((Collector)q).owner), (ItemHandler<SceneObject>)((Context q, SceneObject r) => ((Collector)q).owner = r), base.Resolve);
+      pickupSender = NetSerializers.CreateSender<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Collector)q).pickup), (ItemHandler<Creature>)((Context q, Creature r) => ((Collector)q).pickup = r), base.FindById);
+      ownerSender = NetSerializers.CreateSender<SceneObject>(Priority.Medium, (ValueFactory<SceneObject>)((Context q) => ((Collector)q).owner), (ItemHandler<SceneObject>)((Context q, SceneObject r) => ((Collector)q).owner = r), base.FindById);
     }
 
     public Collector(Creature q, SceneObject r)
@@ -56,13 +56,13 @@ namespace Effects
         // is counted once.
         pickup.TakeDamage();
         Worker worker;
-        if (IsLocal && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IInteractive)
+        if (IsOwner && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IInteractive)
         {
           StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalsKilled, StatisticsCategory.Add, 1f, worker, null);
         }
         // A snowman kill also counts as an animal kill when the pickup is IInteractive, as Duck
         // and Flamingo are.
-        if (IsLocal && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IHasEnabledState && ((IHasEnabledState)pickup).GetSnowman())
+        if (IsOwner && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IHasEnabledState && ((IHasEnabledState)pickup).IsEnabled)
         {
           StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.SnowmenKilled, StatisticsCategory.Add, 1f, worker, null);
         }

@@ -42,18 +42,18 @@ namespace Effects
 				return;
 			}
 			Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_player_dash", new System.Nullable<Microsoft.Xna.Framework.Vector3>(target.WorldPosition), context.Input.GetSelectionInfo(target.WorldPosition), (string)null);
-			string emitterName = context.Screen.GetString(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), (string)null);
+			string emitterName = context.Screen.GetString(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.DashEmitter, target), (string)null);
 			// A worker using the hearth dash emitter that has IsOwner set is moved over to the plain
 			// dash emitter key.
 			if ((emitterName == "EmitterDashHearth") && ((Scripting.Context)target).IsOwner) {
-				context.Screen.SetString(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.BdU, target), "EmitterDash");
+				context.Screen.SetString(Rendering.HandleExtensions.WithKey(Rendering.RenderFlags.DashEmitter, target), "EmitterDash");
 			}
 			// EmitterDash is the fallback name when no emitter is registered for the worker.
-			Profiles.EmitterSettings settings = (object)Protocols.GameContext.GetCurrent().GetScreenManager().A(emitterName, "EmitterDash") as Profiles.EmitterSettings;
-			this.A((Scripting.Context)settings.CreateEmitter((Components.SceneObject)target));
+			Profiles.EmitterSettings settings = (object)Protocols.GameContext.GetCurrent().GetScreenManager().LoadOrDefault(emitterName, "EmitterDash") as Profiles.EmitterSettings;
+			this.AddChild((Scripting.Context)settings.CreateEmitter((Components.SceneObject)target));
 			durationTimer.Start();
 		}
-		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
+		public override void Serialize ( ref Callbacks.LqBuffer buffer ) {
 			buffer.PushAll(targetSync, (Profiles.Sender)Slot);
 		}
 		[System.Runtime.CompilerServices.SpecialName]
@@ -72,7 +72,7 @@ namespace Effects
 		public DashAbility ( Gameplay.Worker worker ) : base(Scripting.Switch.On) {
 			target = worker;
 		}
-		public void Attach ( Statistics.UpdateContext context ) {
+		public void Apply ( Statistics.UpdateContext context ) {
 			durationTimer.ApplyState(context);
 			// The effect switches itself off once the 0.6 s duration has expired.
 			if (durationTimer.IsExpired) {

@@ -34,7 +34,7 @@ namespace Effects
 				// Distance is compared squared against RadiusSquared to avoid a square root.
 				if (entity is Worker && (entity as Context).IsOwner && distanceSquared < RadiusSquared && (entity as Worker).CanAcceptItem(Input.Input))
 				{
-					Owner.A(new ModelExplosion((entity as Worker).RenderState.GetMesh(), position, entity.Velocity(), entity.Position()));
+					Owner.AddChild(new ModelExplosion((entity as Worker).RenderState.GetMesh(), position, entity.Velocity(), entity.Position()));
 				}
 				return true;
 			}
@@ -50,7 +50,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(centerSync, radiusSync, Slot);
+			buffer.PushAll(centerSync, radiusSync, Slot);
 		}
 
 		public override void Initialize()
@@ -96,7 +96,7 @@ namespace Effects
 			// trims to the circle.
 			AreaQuery area = new AreaQuery(new Vector2(center.X, center.Y), 2f * radius, 2f * radius);
 			context.RadiusSquared = radius * radius;
-			A(context.ApplyBlastTo, ref area);
+			Query(context.ApplyBlastTo, ref area);
 			Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
 			// Z is raised to at least 0.01 before the emitter is placed, after the sound and query
 			// used the original center.

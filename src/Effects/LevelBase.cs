@@ -275,7 +275,7 @@ namespace Effects
             // returns false when every worker is taken or disabled.
             foreach (Worker worker in this.Map.GetUnits())
             {
-                if (worker.GetAssignedController() == null && ((Context)worker).IsEnabled)
+                if (worker.GetAssignedController() == null && ((Context)worker).IsActive)
                 {
                     worker.SetAssignedController(controller);
                     GameSession.AssignWorker(worker);
@@ -347,15 +347,15 @@ namespace Effects
             this.statisticsTimer.Start();
         }
 
-        protected override void CreateEffects()
+        protected override void OnAttached()
         {
-            base.CreateEffects();
+            base.OnAttached();
             this.Effects = this.CreateFilter<Tool>(false);
         }
 
-        protected override void OnStart(bool isStarting)
+        protected override void AttachChildren(bool isStarting)
         {
-            base.OnStart(isStarting);
+            base.AttachChildren(isStarting);
             if (isStarting)
             {
                 this.ActiveLayer = new ToolbarPanel();
@@ -812,7 +812,7 @@ namespace Effects
                         break;
                     case Choice.Option0:
                         sky = Binding.Option3;
-                        SoundCue? rain = GameContext.GetCurrent().GetUserSession().PlaySound("atm_rain", null, this.Biome, null);
+                        SoundCue? rain = GameContext.GetCurrent().GetUserSession().PlaySoundByName("atm_rain", null, this.Biome, null);
                         if (rain.HasValue)
                         {
                             this.Precipitation = rain.Value;
@@ -1141,7 +1141,7 @@ namespace Effects
         {
         }
 
-        public virtual void ApplyFrame(UpdateContext context)
+        public virtual void Prepare(UpdateContext context)
         {
             this.UpdateMusic(context);
             if (!this.IsRemote())
@@ -1158,10 +1158,10 @@ namespace Effects
             fraction = fraction / (1f - countdownShare);
             // Each train's tender, if it has one, is scaled by the same fraction, so the scale
             // grows over the countdown.
-            ObjectLookup.ForEach<Train, float>(context.Input.Tracks, (train, scale) => train.GetTender()?.SetScale(scale), fraction);
+            ObjectLookup.ForEach<Train, float>(context.Input.Tracks, (train, scale) => train.GetTender()?.UpdateCountdown(scale), fraction);
             if (context.Input.Tracks.Count > 0)
             {
-                GameContext.GetCurrent().GetViewManager().AmbientTint = BiomeExtensions.GetTint(context.Input.Tracks[0].GetTrainClass());
+                GameContext.GetCurrent().GetViewManager().BackgroundColor = BiomeExtensions.GetTint(context.Input.Tracks[0].GetTrainClass());
             }
         }
 

@@ -40,7 +40,7 @@ namespace Effects
 		/// </summary>
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.Push(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, Slot);
+			buffer.PushAll(OriginSync, SizeSync, VelocitySync, ModelSync, ShapeSync, Slot);
 		}
 
 		public override void Initialize()
@@ -74,10 +74,10 @@ namespace Effects
 			// "Block_1".
 			ModelSync = LqFactory.Create(Priority.Medium, GetModelIndex, delegate(Context context, int index)
 			{
-				MeshNode model = GameContext.GetCurrent().GetScreenManager().A(index);
+				MeshNode model = GameContext.GetCurrent().GetScreenManager().FindSlot(index);
 				if (model == null)
 				{
-					model = GameContext.GetCurrent().GetScreenManager().A("Block_1", AnimationData.Type.Idle);
+					model = GameContext.GetCurrent().GetScreenManager().CreateAsset("Block_1", AnimationData.Type.Idle);
 				}
 				(context as ModelExplosion).Model = model;
 			});
@@ -137,7 +137,7 @@ namespace Effects
 			}
 			else
 			{
-				result = GameContext.GetCurrent().GetScreenManager().A("Block_1", AnimationData.Type.Idle).GetRenderOrder();
+				result = GameContext.GetCurrent().GetScreenManager().CreateAsset("Block_1", AnimationData.Type.Idle).GetRenderOrder();
 			}
 			// Clamped to FrameCount, so the synced index never exceeds it.
 			return Math.Min(GameContext.FrameCount, result);

@@ -12,6 +12,8 @@ namespace Effects {
     using Protocols;
     using Screens;
     using TileMap = Screens.TileMap;
+    using Rock = Game.Terrain.Rock;
+    using HardRock = Game.Terrain.HardRock;
     using Scripting;
     using Statistics;
     using Wagons2;
@@ -235,7 +237,7 @@ namespace Effects {
             }
 
             if (map.Removed) {
-                SetActive(false);
+                SetAwake(false);
                 return;
             }
 
@@ -260,7 +262,7 @@ namespace Effects {
 
             // Deactivates once the head passes the far edge of this part.
             if (train.GetHeadPosition().X > map.OffsetX + map.GetWidth()) {
-                SetActive(false);
+                SetAwake(false);
                 return;
             }
         }

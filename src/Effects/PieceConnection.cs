@@ -14,7 +14,7 @@ namespace Effects {
         protected global::Profiles.Sender SecondBinding;
 
         public override void Serialize(ref global::Callbacks.LqBuffer buffer) {
-            buffer.PushAll(this.FirstBinding, this.SecondBinding, (global::Profiles.Sender)Terminator);
+            buffer.PushAll(this.FirstBinding, this.SecondBinding, (global::Profiles.Sender)Slot);
         }
 
         public override void Initialize() {
@@ -36,12 +36,12 @@ namespace Effects {
         public void Resize(global::Statistics.UpdateContext context) {
             // Both wagons leave any carrier first, on every peer, but only when both are known.
             if (this.first != null && this.second != null) {
-                this.first.SetCarrier((global::Gameplay.Worker)null);
-                this.second.SetCarrier((global::Gameplay.Worker)null);
+                this.first.ClearParentKeepingTransform();
+                this.second.ClearParentKeepingTransform();
             }
             // Only the host links the wagons and puts the event to sleep. Other peers stay awake
             // and clear the carriers again on each update.
-            if (this.IsHost) {
+            if (this.IsLocalAuthority) {
                 // The link goes through first's train; if first has no train, nothing is joined.
                 if (this.first != null && this.second != null && this.first.GetTrain() != null)
                     this.first.GetTrain().Link(this.first, this.second);

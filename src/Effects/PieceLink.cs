@@ -14,7 +14,7 @@ namespace Effects {
         protected global::Profiles.Sender SocketBinding;
 
         public override void Serialize(ref global::Callbacks.LqBuffer buffer) {
-            buffer.PushAll(this.PieceBinding, this.SocketBinding, (global::Profiles.Sender)Terminator);
+            buffer.PushAll(this.PieceBinding, this.SocketBinding, (global::Profiles.Sender)Slot);
         }
 
         public override void Initialize() {
@@ -42,8 +42,8 @@ namespace Effects {
         public void Resize(global::Statistics.UpdateContext context) {
             // Either side may be null if its id did not resolve; then nothing is carried.
             if (this.piece != null && this.worker != null)
-                this.piece.SetCarrier(this.worker);
-            if (this.IsHost)
+                this.piece.Parent = this.worker;
+            if (this.IsLocalAuthority)
                 this.SetAwake(false);
         }
 

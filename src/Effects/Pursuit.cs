@@ -22,13 +22,13 @@ namespace Effects
 
     public override void Serialize(ref LqBuffer q)
     {
-      q.PushAll(targetSender, rangeSender, (Sender)activeSender);
+      q.PushAll(targetSender, rangeSender, (Sender)Slot);
     }
 
     public override void Initialize()
     {
       base.Initialize();
-      targetSender = NetSerializers.CreateSender<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Pursuit)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Pursuit)q).target = r), base.Resolve);
+      targetSender = NetSerializers.CreateSender<Worker>(Priority.High, (ValueFactory<Worker>)((Context q) => ((Pursuit)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Pursuit)q).target = r), base.FindById);
       rangeSender = LqFactory.Create<float>(Priority.High, (ValueFactory<float>)((Context q) => ((Pursuit)q).range), (ItemHandler<float>)((Context q, float r) => ((Pursuit)q).range = r));
     }
 
@@ -43,7 +43,7 @@ namespace Effects
     {
       // Only frightens a target that still exists and is ready. Either way it sleeps after one
       // update.
-      if (target != null && ((Context)target).IsReady)
+      if (target != null && ((Context)target).IsInitialized)
       {
         target.Frighten(range);
       }

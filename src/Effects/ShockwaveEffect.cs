@@ -28,7 +28,7 @@ namespace Effects
 	{
 		private Microsoft.Xna.Framework.Vector3 center;
 		private Profiles.Sender centerSync;
-		public override void WriteState ( ref Callbacks.LqBuffer buffer ) {
+		public override void Serialize ( ref Callbacks.LqBuffer buffer ) {
 			buffer.PushAll(centerSync, (Profiles.Sender)Slot);
 		}
 		public override void Initialize () {
@@ -56,7 +56,7 @@ namespace Effects
 			emitter.Restart();
 			// The burst is handed to a child Emitter before this effect switches off, so the
 			// particles outlive the effect.
-			this.A((Scripting.Context)new Screens.Emitter(emitter, false));
+			this.AddChild((Scripting.Context)new Screens.Emitter(emitter, false));
 			this.Destroy(false);
 		}
 	}

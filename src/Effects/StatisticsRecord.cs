@@ -18,7 +18,7 @@ namespace Effects
 		/// <returns>The sum.</returns>
 		/// <param name="stat">Stat.</param>
     public float SumForCurrentLevel(GameEngine.StatisticsType stat) {
-      int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
+      int level = Statistics.GameApp.GetActiveScreen().GetLocalPlayerIndex();
       float sum = 0.0f;
 			foreach(System.Collections.Generic.KeyValuePair<Discord.GridPoint2, System.Collections.Generic.Dictionary<GameEngine.StatisticsType, float>> entry in statsByKey) {
         if(entry.Key.X == level) {
@@ -184,7 +184,7 @@ namespace Effects
 		/// <param name="stat">Stat.</param>
 		/// <param name="currentLevelOnly">Whether only keys of the current level count.</param>
     public float GetMaximum(GameEngine.StatisticsType stat, bool currentLevelOnly = false) {
-			int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
+			int level = Statistics.GameApp.GetActiveScreen().GetLocalPlayerIndex();
 			float max = float.MinValue;
 			foreach(Discord.GridPoint2 key in statsByKey.Keys)
         if(!currentLevelOnly || level == key.X) {
@@ -202,7 +202,7 @@ namespace Effects
 		/// <param name="stat">Statistic.</param>
 		public System.Collections.Generic.List<float> GetValuesForCurrentLevel(GameEngine.StatisticsType stat) {
 			System.Collections.Generic.List<float> values = new System.Collections.Generic.List<float>();
-      int level = Statistics.GameApp.GetActiveScreen().GetCurrentLevel();
+      int level = Statistics.GameApp.GetActiveScreen().GetLocalPlayerIndex();
 			foreach(Discord.GridPoint2 key in statsByKey.Keys)
 				if(level == key.X && statsByKey[key].ContainsKey(stat))
 					values.Add (statsByKey[key][stat]);

@@ -77,7 +77,7 @@ namespace Effects
                 {
 					// Target packs the worker's level (-1 when invalid) and tool index; (-1, -1)
 					// means the change is not tied to a spot.
-					dsd.Target = (GridPoint2)PairFactory.Create<int, int>(worker.Level.IsValid(worker) ? (int)worker.Level : -1, worker.GetToolIndex());
+					dsd.Target = (GridPoint2)PairFactory.Create<int, int>(worker.Slots.IsSet(worker) ? (int)worker.Slots : -1, worker.GetToolIndex());
                 } else
                 {
 					dsd.Target = (GridPoint2)PairFactory.Create<int, int>(-1, -1);
@@ -92,13 +92,13 @@ namespace Effects
 				dsd.Amount = value;
 				dsd.Statistic = statisticsType;
 				dsd.Operation = rule;
-				context.Add(new StatisticsUpdate(ref dsd));
+				context.AddChild(new StatisticsUpdate(ref dsd));
 			}
 		}
 
 		public void Resize(UpdateContext updateContext)
 		{
-			int trainType = GameApp.GetActiveScreen().GetTrainType();
+			int trainType = GameApp.GetActiveScreen().GetLocalPlayerIndex();
 			// A train type of -1 bypasses the filter.
 			if (debugData.ValueFilter != null && (trainType == -1 || debugData.ValueFilter.Length == 0 || debugData.ValueFilter.Contains(trainType)))
 			{
@@ -108,17 +108,17 @@ namespace Effects
 					{
 						case StatisticsCategory.Add:
 							GameContext.GetCurrent().GetGameEvents().UpdateGlobalAdd(debugData.Statistic, debugData.Amount);
-							if (!IsMenuLevel)
+							if (!IsReplayed)
 								GameContext.GetCurrent().GetMenuController().AddStatistic(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Max:
 							GameContext.GetCurrent().GetGameEvents().UpdateGlobalMax(debugData.Statistic, debugData.Amount);
-							if (!IsMenuLevel)
+							if (!IsReplayed)
 								GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Set:
 							GameContext.GetCurrent().GetGameEvents().SetGlobal(debugData.Statistic, debugData.Amount);
-							if (!IsMenuLevel)
+							if (!IsReplayed)
 								GameContext.GetCurrent().GetMenuController().SetStatistic(debugData.Statistic, debugData.Amount);
 							break;
 					}
@@ -130,25 +130,25 @@ namespace Effects
 							// Per-spot updates are recorded at that spot for the run, but the
 							// saved progress gets only the plain total.
 							GameContext.GetCurrent().GetGameEvents().UpdateAddAtKey(debugData.Target, debugData.Statistic, debugData.Amount);
-							if (!IsMenuLevel)
+							if (!IsReplayed)
 								GameContext.GetCurrent().GetMenuController().AddStatistic(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Max:
 							GameContext.GetCurrent().GetGameEvents().UpdateMaxAtKey(debugData.Target, debugData.Statistic, debugData.Amount);
-							if (!IsMenuLevel)
+							if (!IsReplayed)
 								GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(debugData.Statistic, debugData.Amount);
 							break;
 						case StatisticsCategory.Set:
 							GameContext.GetCurrent().GetGameEvents().SetAtKey(debugData.Target, debugData.Statistic, debugData.Amount);
-							if (!IsMenuLevel)
+							if (!IsReplayed)
 								GameContext.GetCurrent().GetMenuController().SetStatistic(debugData.Statistic, debugData.Amount);
 							break;
 					}
 				}
 			}
 
-			// Menu levels never touch the saved progress or trigger notices.
-			if (!IsMenuLevel)
+			// Replayed updates never touch the saved progress or trigger notices.
+			if (!IsReplayed)
 			{
 				if (debugData.Statistic == GameEngine.StatisticsType.StationReachedEndless || debugData.Statistic == GameEngine.StatisticsType.StationReachedQuick || debugData.Statistic == GameEngine.StatisticsType.StationReachedVersus)
 				{
@@ -158,7 +158,7 @@ namespace Effects
 					{
 						// Shows the unlock notice whenever a station statistic arrives, the
 						// progress reports it can level up, and the game is not paused.
-						NotificationPopup.ShowAchievement(AssetLibrary.unlockedIds[progress.GetLevel() - 1]);
+						NotificationPopup.ShowCharacterUnlock(AssetLibrary.unlockedIds[progress.GetLevel() - 1]);
 					}
 				}
 				else if (debugData.Statistic == GameEngine.StatisticsType.MaxDistanceHalloween && debugData.Amount >= 120f)

@@ -57,13 +57,13 @@ namespace Effects
 			// test keeps only those inside the circle.
 			AreaQuery area = new AreaQuery(new Vector2(position.X, position.Y), 2f * radius, 2f * radius);
 			float num = radius * radius;
-			A(delegate(IEntity entity)
+			Query(delegate(IEntity entity)
 			{
 				Vector3 vector = entity.WorldPosition;
 				float num2 = (vector - position).LengthSquared();
 				if (entity is Worker && ((Context)entity).IsOwner && num2 < num && ((Worker)entity).CanAcceptItem(q.Input))
 				{
-					A(new ModelExplosion(((Worker)entity).RenderState.c(), vector, entity.Velocity(), entity.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
+					AddChild(new ModelExplosion(((Worker)entity).RenderState.GetMesh(), vector, entity.Velocity(), entity.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
 				}
 				return true;
 			}, ref area);

@@ -26,8 +26,8 @@ namespace Effects
 
     public override void Initialize()
     {
-      hostSender = NetSerializers.CreateSender<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Tether)q).host), (ItemHandler<Creature>)((Context q, Creature r) => ((Tether)q).host = r), base.Resolve);
-      targetSender = NetSerializers.CreateSender<Worker>(Priority.Medium, (ValueFactory<Worker>)((Context q) => ((Tether)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Tether)q).target = r), base.Resolve);
+      hostSender = NetSerializers.CreateSender<Creature>(Priority.Medium, (ValueFactory<Creature>)((Context q) => ((Tether)q).host), (ItemHandler<Creature>)((Context q, Creature r) => ((Tether)q).host = r), base.FindById);
+      targetSender = NetSerializers.CreateSender<Worker>(Priority.Medium, (ValueFactory<Worker>)((Context q) => ((Tether)q).target), (ItemHandler<Worker>)((Context q, Worker r) => ((Tether)q).target = r), base.FindById);
       base.Initialize();
     }
 
@@ -46,7 +46,7 @@ namespace Effects
     public void Resize(UpdateContext q)
     {
       // Only the local side changes the parent. The others receive the result through sync.
-      if (host != null && IsLocal)
+      if (host != null && IsOwner)
       {
         if (target == null)
         {

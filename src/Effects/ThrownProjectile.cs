@@ -32,7 +32,7 @@ namespace Effects
 
 		public override void Serialize(ref LqBuffer buffer)
 		{
-			buffer.A(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.Slot);
+			buffer.PushAll(Motion, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)this.Slot);
 		}
 
 		public Scripting.Layer Layer() { return Scripting.Layer.Front; }
@@ -73,7 +73,7 @@ namespace Effects
 			// The throw sound plays once, on the first update.
 			if (!hasPlayedSound)
 			{
-				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_throws", WorldPosition, context.Input.c(WorldPosition), null);
+				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_throws", WorldPosition, context.Input.GetSelectionInfo(WorldPosition), null);
 				hasPlayedSound = true;
 			}
 

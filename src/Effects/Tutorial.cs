@@ -46,8 +46,8 @@ namespace Effects {
       float height = renderer.ViewportHeight;
       float textScale = 0.00015f * width;
       overlay.GetSpriteBatch().Begin(SpriteSortMode.Deferred, BlendState.AlphaBlend); // draw text
-      Vector2 promptSize = Protocols.GameContext.GetCurrent().GetScreenManager().Font().MeasureString(helpPrompt.Name) * textScale;
-      overlay.DrawRichText2D(helpPrompt.Name, helpPrompt.GetShapesAt(gameTime), new Vector2(width - promptSize.Y * 1.2f, height - promptSize.Y * 2), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().GetFont(), textScale, Color.White, Axis.Option2);
+      Vector2 promptSize = Protocols.GameContext.GetCurrent().GetScreenManager().Font().MeasureString(helpPrompt.Name()) * textScale;
+      overlay.DrawRichText2D(helpPrompt.Name(), helpPrompt.GetShapesAt(gameTime), new Vector2(width - promptSize.Y * 1.2f, height - promptSize.Y * 2), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), textScale, Color.White, Axis.Option2);
       overlay.GetSpriteBatch().End();
     }
   }
@@ -87,7 +87,7 @@ namespace Effects {
         GameContext.GetCurrent().GetRenderer().AddScreen(currentHint);
       } else if(restartRequested) {
         restartRequested = false;
-        currentHint.SkipTransition = true;
+        GameContext.GetCurrent().GetRenderer().RemoveScreen(currentHint);
         try {
           this.currentHint = CreateHint(System.Math.Max(0, hintIndex - 1));
           GameContext.GetCurrent().GetRenderer().AddScreen(currentHint);
@@ -111,7 +111,7 @@ namespace Effects {
         IsActive = false;
         return;
       }
-      if(GameContext.GetCurrent().GetSettings().GetBool("ForceIntroduction")) { // forced introductions are always shown
+      if(GameContext.GetCurrent().GetSettings().GetBool("ForceIntroduction", false)) { // forced introductions are always shown
         return;
       }
       if(!CanStart()) { // don't show this tutorial

@@ -82,7 +82,7 @@ namespace Effects
 				boxSize = frameSize * Protocols.GameContext.GetCurrent().GetViewManager().ViewportHeight * Protocols.GameContext.GetCurrent().GetViewManager().Batcher.Scale;
       }
 
-		public TutorialHint(System.Func<Vector3> source, Vector2 offset, Discord.ShapeTimeline description, Vector2 frameSize = new Vector2(), Callbacks.ControllerState.Button option = Callbacks.ControllerState.Button.MenuAccept) : this(source, offset, description.Name, frameSize) {
+		public TutorialHint(System.Func<Vector3> source, Vector2 offset, Discord.ShapeTimeline description, Vector2 frameSize = new Vector2(), Callbacks.ControllerState.Button option = Callbacks.ControllerState.Button.MenuAccept) : this(source, offset, description.Name(), frameSize) {
 			timeline = description;
 			continueButton = option;
 			continuePrompt = Protocols.Strings.BuildPromptForCurrentGroups(Protocols.Strings.GetText(Protocols.Strings.Instance.BtnContinue), option);
@@ -120,7 +120,7 @@ namespace Effects
           }
           lineCount++;
         } else if(timeline != null && "@".Contains(character)) {
-          shapes.Add(timeline.Shapes[markerCount]);
+          shapes.Add(timeline.Shapes()[markerCount]);
           markerCount++;
         }
       }
@@ -227,9 +227,9 @@ namespace Effects
         DrawBackdrop(renderer);
       }
 
-      overlay.DrawRichText2D(timeline.Name, timeline.GetShapesAt(gameTime), position, Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), textScale, Color.White, alignment);
-      Vector2 promptSize = Protocols.GameContext.GetCurrent().GetScreenManager().Font().MeasureString(continuePrompt.Name) * textScale;
-      overlay.DrawRichText2D(continuePrompt.Name, continuePrompt.GetShapesAt(gameTime), new Vector2(renderer.ViewportWidth - promptSize.Y * 1.2f, renderer.ViewportHeight - promptSize.Y * 2), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().GetFont(), textScale, Color.White, Contracts.Axis.Option2);
+      overlay.DrawRichText2D(timeline.Name(), timeline.GetShapesAt(gameTime), position, Vector2.Zero, Protocols.GameContext.GetCurrent().GetScreenManager().Font(), textScale, Color.White, alignment);
+      Vector2 promptSize = Protocols.GameContext.GetCurrent().GetScreenManager().Font().MeasureString(continuePrompt.Name()) * textScale;
+      overlay.DrawRichText2D(continuePrompt.Name(), continuePrompt.GetShapesAt(gameTime), new Vector2(renderer.ViewportWidth - promptSize.Y * 1.2f, renderer.ViewportHeight - promptSize.Y * 2), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), textScale, Color.White, Contracts.Axis.Option2);
 			overlay.GetSpriteBatch().End();
     }
 	}

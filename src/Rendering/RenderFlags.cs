@@ -14,6 +14,10 @@ namespace Rendering
         Transparent = 16u,
         Additive = 32u,
         /// <summary>
+        /// Key of the dash emitter a worker uses, in a ValueStore (WithKey adds the worker's bits).
+        /// </summary>
+        DashEmitter = 64u,
+        /// <summary>
         /// SortDefault and LayerDefault are zero, so they equal None and cannot be tested as bits.
         /// </summary>
         SortDefault = 0u,

@@ -827,9 +827,9 @@ public class QuickVersusScreen : Effects.LevelBase
 		}
 	}
 
-	public override void ApplyFrame(UpdateContext q)
+	public override void Prepare(UpdateContext q)
 	{
-		base.ApplyFrame(q);
+		base.Prepare(q);
 		UpdateStatusText();
 	}
 

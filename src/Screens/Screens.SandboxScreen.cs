@@ -238,9 +238,9 @@ namespace Screens
 			return level;
 		}
 
-		protected override void OnStart(bool started)
+		protected override void AttachChildren(bool started)
 		{
-			base.OnStart(started);
+			base.AttachChildren(started);
 			if (started)
 			{
 				navigator = new SpeedGauge(GetModeSetting().GetVariant());
@@ -833,7 +833,7 @@ namespace Screens
 		/// <summary>
 		/// In Preparing and Completing, focus rises with the charge timer's elapsed fraction. In
 		/// Building and Built, it falls with the remaining fraction. Remote copies also call this
-		/// from ApplyFrame.
+		/// from Prepare.
 		/// </summary>
 		private void UpdateCamera(UpdateContext context)
 		{
@@ -1298,9 +1298,9 @@ namespace Screens
 			}
 		}
 
-		public override void ApplyFrame(UpdateContext context)
+		public override void Prepare(UpdateContext context)
 		{
-			base.ApplyFrame(context);
+			base.Prepare(context);
 			if (IsRemote())
 			{
 				UpdateCamera(context);

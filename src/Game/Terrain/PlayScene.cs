@@ -56,9 +56,9 @@ namespace Game.Terrain
 		{
 			return true;
 		}
-		protected override void OnStart(bool starting)
+		protected override void AttachChildren(bool starting)
 		{
-			base.OnStart(starting);
+			base.AttachChildren(starting);
 			if (starting)
 			{
 				// The slot is created only on a fresh start.
@@ -492,9 +492,9 @@ namespace Game.Terrain
 			}
 			return base.IsBoltNearRoot();
 		}
-		public override void ApplyFrame(UpdateContext context)
+		public override void Prepare(UpdateContext context)
 		{
-			base.ApplyFrame(context);
+			base.Prepare(context);
 			if (TryAdvance() == EndlessRougeScene.RunState.Cancelled)
 			{
 				Screens.TileMap lastPart = context.Input.GetMapParts().Last();
