@@ -67,14 +67,17 @@ namespace Effects
                 this.Slot);
         }
 
-        public override double SpeedFloor()
+        public override double Mass
         {
-            // The floor is 0 in one mode and -70 otherwise.
-            if (this.IsOwner)
+            get
             {
-                return 0.0;
+                // The floor is 0 in one mode and -70 otherwise.
+                if (this.IsOwner)
+                {
+                    return 0.0;
+                }
+                return -70.0;
             }
-            return -70.0;
         }
 
         public bool HasLocomotive()
@@ -240,7 +243,7 @@ namespace Effects
 
         public float GetForwardForce()
         {
-            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().BE()) + this.GetGradeOffset();
+            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().GetLevel()) + this.GetGradeOffset();
             if (GameContext.GetCurrent().GetEnableSound())
             {
                 return this.GetSpeedLimit();
@@ -258,7 +261,7 @@ namespace Effects
 
         public float GetNextStepForce()
         {
-            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().BE() + 1) + this.GetGradeOffset();
+            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().GetLevel() + 1) + this.GetGradeOffset();
             if (this.boostEnabled)
             {
                 num += Math.Min(MaxBonus, 0.05f);
@@ -439,7 +442,7 @@ namespace Effects
             int num = 0;
             for (int i = this.tracks.Count - 1; i >= 0; i--)
             {
-                if (!this.tracks.A(i).IsStraight)
+                if (!this.tracks[i].IsStraight)
                 {
                     break;
                 }
@@ -618,11 +621,11 @@ namespace Effects
                 train.LinkWagons();
             }, delegate (int x)
             {
-                return this.d(x);
+                return this.FindById(x);
             });
             this.tracksSync = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context q) => ((Train)q).tracks.ToList(), new ItemHandler<List<TrackPiece>>(this.SetTracks), delegate (int x)
             {
-                return this.d(x);
+                return this.FindById(x);
             });
             this.carCountSync = LqFactory.Create<int>(Priority.High, (Context q) => ((Train)q).carCount, delegate (Context q, int r)
             {
@@ -851,7 +854,7 @@ namespace Effects
         {
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.C(0f);
+                wagon.SetHeat(0f);
             }
         }
 
@@ -859,7 +862,7 @@ namespace Effects
         {
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.C(wagon.Drag() - q);
+                wagon.SetHeat(wagon.GetHeat() - q);
             }
         }
 
@@ -867,7 +870,7 @@ namespace Effects
         {
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.ay();
+                wagon.ResetState();
             }
         }
 
@@ -891,9 +894,9 @@ namespace Effects
             return this.progress;
         }
 
-        public override void UpdateBase()
+        public override void Reset()
         {
-            base.UpdateBase();
+            base.Reset();
         }
 
         /// <summary>
@@ -935,7 +938,7 @@ namespace Effects
             foreach (WagonBase wagon in this.GetWagons())
             {
                 // Wagons in the burning state are left out of the search.
-                if (!wagon.B())
+                if (!wagon.IsBlocked())
                 {
                     float num2 = (wagon.WorldPosition - q).Length();
                     if (num2 < num)
@@ -988,9 +991,9 @@ namespace Effects
             {
                 this.trainClass = this.GetTrainClass();
                 this.doorSync.Remove(this);
-                if ((q as Hub).Bf() != null)
+                if ((q as Hub).GetWagon() != null)
                 {
-                    this.AppendWagon((q as Hub).BG());
+                    this.AppendWagon((q as Hub).TakeWagon());
                 }
             }
             return flag;
@@ -1060,7 +1063,7 @@ namespace Effects
             this.AppendWagon(new OverheatingWagon());
             foreach (ItemKind kind in q)
             {
-                this.AppendWagon(WagonBase.B(kind));
+                this.AppendWagon(WagonBase.Create(kind));
             }
         }
 
@@ -1076,7 +1079,7 @@ namespace Effects
                 WagonBase wagon = this.GetWagons()[i];
                 if (!(wagon is Wagons2.Train))
                 {
-                    savedConsist.Add(PairFactory.Create<ItemKind, int>(wagon.ax(), wagon.BE()));
+                    savedConsist.Add(PairFactory.Create<ItemKind, int>(wagon.GetKind(), wagon.GetLevel()));
                 }
             }
         }
@@ -1099,7 +1102,7 @@ namespace Effects
                 {
                     if (entry.First != ItemKind.apo)
                     {
-                        WagonBase wagon = WagonBase.B(entry.First);
+                        WagonBase wagon = WagonBase.Create(entry.First);
                         int level = entry.Second;
                         int num = 0;
                         if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)((byte)entry.First), out num))
@@ -1109,8 +1112,8 @@ namespace Effects
                         // A saved level is capped at the level unlocked in the menu, or 0 when
                         // none is recorded.
                         level = Math.Min(level, num);
-                        wagon.c(level);
-                        wagon.aY();
+                        wagon.SetLevel(level);
+                        wagon.ResetState();
                         this.AppendWagon(wagon);
                     }
                 }
@@ -1125,19 +1128,19 @@ namespace Effects
                 {
                     num = 0;
                 }
-                boxWagon.c(num);
-                boxWagon.aY();
+                boxWagon.SetLevel(num);
+                boxWagon.ResetState();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(0, out num))
                 {
                     num = 0;
                 }
-                ((WagonBase)craftingWagon).c(num);
+                ((WagonBase)craftingWagon).SetLevel(num);
                 craftingWagon.FillWorkers();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;
                 }
-                ((WagonBase)tankWagon).c(num);
+                ((WagonBase)tankWagon).SetLevel(num);
                 this.AppendWagon(tankWagon);
                 this.AppendWagon(boxWagon);
                 this.AppendWagon(craftingWagon);
@@ -1198,7 +1201,7 @@ namespace Effects
             ((SceneObject)r).SetLayer(this.GetTrainClass());
             r.Bc();
             this.wagonsSync.Remove(this);
-            if (!r.DCS)
+            if (!r.Managed)
             {
                 base.AddChild(r);
             }
@@ -1310,7 +1313,7 @@ namespace Effects
                 if (next != null && this.TryAppendCar(next, true, false))
                 {
                     this.CheckHeadTrack(q.Input);
-                    if (q.Input.GetTileAt(spot).aJ() > 0)
+                    if (q.Input.GetTileAt(spot).GetStage() > 0)
                     {
                         base.AddChild(new EffectSprite(spot, true));
                     }
@@ -1341,7 +1344,7 @@ namespace Effects
                     WagonBase cur = enumerator.Current;
                     cur.ApplyState(true);
                     ((PhysicsBody)cur).Velocity(Vector3.Zero);
-                    num2 -= cur.C();
+                    num2 -= cur.GetLength();
                 }
             }
             if (this.IsRunning())
@@ -1351,7 +1354,7 @@ namespace Effects
                 this.progress += num * (float)q.Time.ElapsedGameTime.TotalSeconds;
                 this.progressSync.Remove(this);
             }
-            if (this.GetWagons().Any((WagonBase w) => w.B()))
+            if (this.GetWagons().Any((WagonBase w) => w.IsBlocked()))
             {
                 if (!this.burnTimer.IsRunning)
                 {
@@ -1400,7 +1403,7 @@ namespace Effects
                 int num2 = this.GetWagons().Count - 4;
                 for (int i = 1; i < this.GetWagons().Count; i++)
                 {
-                    if (this.GetWagons()[i].BE() > 0)
+                    if (this.GetWagons()[i].GetLevel() > 0)
                     {
                         num++;
                     }
@@ -1510,7 +1513,7 @@ namespace Effects
                                     flag2 = true;
                                     break;
                                 }
-                                target = this.tracks.A(num2);
+                                target = this.tracks[num2];
                             }
                             if (target == null)
                             {
@@ -1712,7 +1715,7 @@ namespace Effects
                 int index = Math.Min((int)num4, this.carCount - 1);
                 // The index is capped at the newest piece and then moved into ring-buffer terms as
                 // elsewhere.
-                Vector3 v2 = this.tracks.A(index - (this.carCount - this.tracks.Count)).WorldPosition;
+                Vector3 v2 = this.tracks[index - (this.carCount - this.tracks.Count)].WorldPosition;
                 GridPoint2 other = TrackMap.ToTile(v2);
                 float num5 = 99999f;
                 if (num3 >= this.GetWagons().Count)
@@ -1808,7 +1811,7 @@ namespace Effects
             for (int i = 0; i < this.GetWagons().Count; i++)
             {
                 WagonBase wagon = this.GetWagons()[i];
-                num += wagon.C();
+                num += wagon.GetLength();
             }
             return num;
         }
@@ -1821,22 +1824,22 @@ namespace Effects
         {
             for (int i = 0; i < this.GetWagons().Count; i++)
             {
-                this.GetWagons()[i].A(this);
+                this.GetWagons()[i].SetTrain(this);
                 if (i > 0)
                 {
-                    this.GetWagons()[i].A(this.GetWagons()[i - 1]);
+                    this.GetWagons()[i].SetFrontWagon(this.GetWagons()[i - 1]);
                 }
                 else
                 {
-                    this.GetWagons()[i].A((WagonBase)null);
+                    this.GetWagons()[i].SetFrontWagon((WagonBase)null);
                 }
                 if (i + 1 < this.GetWagonList().Count)
                 {
-                    this.GetWagons()[i].a(this.GetWagons()[i + 1]);
+                    this.GetWagons()[i].SetBackWagon(this.GetWagons()[i + 1]);
                 }
                 else
                 {
-                    this.GetWagons()[i].a((WagonBase)null);
+                    this.GetWagons()[i].SetBackWagon((WagonBase)null);
                 }
             }
             for (int j = 0; j < this.GetWagons().Count; j++)
@@ -1874,7 +1877,7 @@ namespace Effects
             this.runningSync.Remove(this);
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.az();
+                wagon.StopEngine();
             }
             this.progressSync.Remove(this);
         }
@@ -1908,7 +1911,7 @@ namespace Effects
                 this.progressSync.Remove(this);
                 foreach (WagonBase wagon in this.GetWagons())
                 {
-                    wagon.aZ();
+                    wagon.StartEngine();
                 }
             }
         }

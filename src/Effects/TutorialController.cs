@@ -180,7 +180,7 @@ namespace Effects
                         // Barrel cells are zone-relative, so they are shifted by the player's
                         // slot. For example, (1,2) for player 1 at slot (14,0) becomes (15,2).
                         PlaceObject(barrels[r2], Offset(barrelCell, r2));
-                        barrels[r2].at();
+                        barrels[r2].ResetWarning();
                     }
                     break;
                 case TutorialController.TutorialStep.PlaceBridge:
@@ -209,48 +209,48 @@ namespace Effects
                         s = RemoveOffset(s, r2);
                         rockCells[r2] = s;
                         PlaceObject(rocks[r2], Offset(rockCells[r2], r2));
-                        rocks[r2].at();
+                        rocks[r2].ResetWarning();
                     }
                     break;
                 case TutorialController.TutorialStep.FillBucket:
                     for (r2 = 0; r2 < playerCount; r2++)
                     {
-                        // All four wagons get the cooldown rate and have the com flag cleared.
-                        // They are switched back on in FillTrain setup.
-                        Workers[r2].GetWagonList()[0].b(Wagons.OverheatingWagon.GetCooldownRate());
-                        Workers[r2].GetWagonList()[1].b(Wagons.OverheatingWagon.GetCooldownRate());
-                        Workers[r2].GetWagonList()[2].b(Wagons.OverheatingWagon.GetCooldownRate());
-                        Workers[r2].GetWagonList()[3].b(Wagons.OverheatingWagon.GetCooldownRate());
+                        // All four wagons get the cooldown rate as their maximum heat and are stopped.
+                        // They are started again in FillTrain setup.
+                        Workers[r2].GetWagonList()[0].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
+                        Workers[r2].GetWagonList()[1].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
+                        Workers[r2].GetWagonList()[2].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
+                        Workers[r2].GetWagonList()[3].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
                         // The overheating warning stays visible from this step until FinalMessage
                         // setup hides it.
                         Workers[r2].FindFirstWagon<Wagons.OverheatingWagon>().SetWarningVisible(true);
-                        Workers[r2].GetWagonList()[0].com = false;
-                        Workers[r2].GetWagonList()[1].com = false;
-                        Workers[r2].GetWagonList()[2].com = false;
-                        Workers[r2].GetWagonList()[3].com = false;
+                        Workers[r2].GetWagonList()[0].StopEngine();
+                        Workers[r2].GetWagonList()[1].StopEngine();
+                        Workers[r2].GetWagonList()[2].StopEngine();
+                        Workers[r2].GetWagonList()[3].StopEngine();
                         SpawnBreakable(r2);
-                        breakables[r2].at();
+                        breakables[r2].ResetWarning();
                     }
                     break;
                 case TutorialController.TutorialStep.FillTrain:
                     for (r2 = 0; r2 < playerCount; r2++)
                     {
-                        Workers[r2].GetWagonList()[0].b(Wagons.OverheatingWagon.GetWarmupLimit());
-                        Workers[r2].GetWagonList()[0].C(Workers[r2].GetWagonList()[0].Bi());
-                        Workers[r2].GetWagonList()[0].A(true);
-                        Workers[r2].GetWagonList()[0].com = true;
-                        Workers[r2].GetWagonList()[1].b(Wagons.OverheatingWagon.GetWarmupLimit());
-                        Workers[r2].GetWagonList()[1].C(Workers[r2].GetWagonList()[1].Bi());
-                        Workers[r2].GetWagonList()[1].A(true);
-                        Workers[r2].GetWagonList()[1].com = true;
-                        Workers[r2].GetWagonList()[2].b(Wagons.OverheatingWagon.GetWarmupLimit());
-                        Workers[r2].GetWagonList()[2].C(Workers[r2].GetWagonList()[2].Bi());
-                        Workers[r2].GetWagonList()[2].A(true);
-                        Workers[r2].GetWagonList()[2].com = true;
-                        Workers[r2].GetWagonList()[3].b(Wagons.OverheatingWagon.GetWarmupLimit());
-                        Workers[r2].GetWagonList()[3].C(Workers[r2].GetWagonList()[3].Bi());
-                        Workers[r2].GetWagonList()[3].A(true);
-                        Workers[r2].GetWagonList()[3].com = true;
+                        Workers[r2].GetWagonList()[0].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
+                        Workers[r2].GetWagonList()[0].SetHeat(Workers[r2].GetWagonList()[0].GetMaxHeat());
+                        Workers[r2].GetWagonList()[0].SetBlocked(true);
+                        Workers[r2].GetWagonList()[0].StartEngine();
+                        Workers[r2].GetWagonList()[1].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
+                        Workers[r2].GetWagonList()[1].SetHeat(Workers[r2].GetWagonList()[1].GetMaxHeat());
+                        Workers[r2].GetWagonList()[1].SetBlocked(true);
+                        Workers[r2].GetWagonList()[1].StartEngine();
+                        Workers[r2].GetWagonList()[2].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
+                        Workers[r2].GetWagonList()[2].SetHeat(Workers[r2].GetWagonList()[2].GetMaxHeat());
+                        Workers[r2].GetWagonList()[2].SetBlocked(true);
+                        Workers[r2].GetWagonList()[2].StartEngine();
+                        Workers[r2].GetWagonList()[3].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
+                        Workers[r2].GetWagonList()[3].SetHeat(Workers[r2].GetWagonList()[3].GetMaxHeat());
+                        Workers[r2].GetWagonList()[3].SetBlocked(true);
+                        Workers[r2].GetWagonList()[3].StartEngine();
                         // A bridge support is forced onto each zone's first bridge cell if the
                         // player did not leave one there. Later steps then always find it in
                         // place.
@@ -389,7 +389,7 @@ namespace Effects
                     {
                         // While holding the barrel, the pointer moves to the player's tree.
                         // Otherwise it points back to the barrel and re-arms it.
-                        if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Barrel)
+                        if (trackMap.GetUnits()[r].GetCarriedItem() is Gameplay.Barrel)
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
@@ -397,13 +397,13 @@ namespace Effects
                         }
                         else
                         {
-                            barrels[r].at();
+                            barrels[r].ResetWarning();
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                             cursors[r].CursorPosition = barrels[r].WorldPosition;
                         }
-                        // Done only when the held barrel reports cib. Merely picking it up is not
+                        // Done only when the held barrel has felled a tree. Merely picking it up is not
                         // enough.
-                        if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Barrel && ((Gameplay.Barrel)trackMap.GetUnits()[r].GetLayer()).cib)
+                        if (trackMap.GetUnits()[r].GetCarriedItem() is Gameplay.Barrel && ((Gameplay.Barrel)trackMap.GetUnits()[r].GetCarriedItem()).hasFelled)
                         {
                             stepDone[r] = true;
                         }
@@ -416,7 +416,7 @@ namespace Effects
                 case TutorialController.TutorialStep.MineIron:
                     for (int r = 0; r < playerCount; r++)
                     {
-                        if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Rock)
+                        if (trackMap.GetUnits()[r].GetCarriedItem() is Gameplay.Rock)
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
@@ -427,11 +427,11 @@ namespace Effects
                         }
                         else
                         {
-                            rocks[r].at();
+                            rocks[r].ResetWarning();
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                             cursors[r].CursorPosition = rocks[r].WorldPosition;
                         }
-                        if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Rock && ((Gameplay.Rock)trackMap.GetUnits()[r].GetLayer()).cib)
+                        if (trackMap.GetUnits()[r].GetCarriedItem() is Gameplay.Rock && ((Gameplay.Rock)trackMap.GetUnits()[r].GetCarriedItem()).hasMined)
                         {
                             stepDone[r] = true;
                         }
@@ -468,7 +468,7 @@ namespace Effects
                             // point at it even after the wagon slot empties.
                             craftedTracks[r] = (global::Game.Terrain.TrackPiece)craftingWagons[r].NextSlot();
                         }
-                        if (trackMap.GetUnits()[r].GetLayer() != null && trackMap.GetUnits()[r].GetLayer() is global::Game.Terrain.TrackPiece)
+                        if (trackMap.GetUnits()[r].GetCarriedItem() != null && trackMap.GetUnits()[r].GetCarriedItem() is global::Game.Terrain.TrackPiece)
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                             cursors[r].CursorPosition = trackMap.GetTileWorldPos(trackCells[0].X + playerOffsets[r].X, trackCells[0].Y + playerOffsets[r].Y);
@@ -496,7 +496,7 @@ namespace Effects
                         {
                             craftedTracks[r] = (global::Game.Terrain.TrackPiece)craftingWagons[r].NextSlot();
                         }
-                        var v = trackMap.GetUnits()[r].GetLayer();
+                        var v = trackMap.GetUnits()[r].GetCarriedItem();
                         // The kind value 0 is what this file treats as wood, both here and in
                         // HasWoodSource.
                         if (v is global::Game.Terrain.MaterialBlock block && (int)block.GetKind() == 0)
@@ -536,7 +536,7 @@ namespace Effects
                                 SpawnIron(r);
                                 ironPlaced[r] = true;
                             }
-                            if (trackMap.GetUnits()[r].GetLayer() is global::Game.Terrain.TrackPiece)
+                            if (trackMap.GetUnits()[r].GetCarriedItem() is global::Game.Terrain.TrackPiece)
                             {
                                 cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                                 cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(trackCells[1], r));
@@ -595,15 +595,15 @@ namespace Effects
                         {
                             SpawnTree(r);
                         }
-                        if (trackMap.GetUnits()[r].GetLayer() is Gameplay.Breakable)
+                        if (trackMap.GetUnits()[r].GetCarriedItem() is Gameplay.Breakable)
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
                             cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(breakableTargetCell, r));
                         }
-                        // Done as soon as the breakable reports Bg. Where it is then carried is
+                        // Done as soon as the breakable is filled. Where it is then carried is
                         // not checked here.
-                        if (breakables[r].Bg())
+                        if (breakables[r].IsFilled())
                         {
                             stepDone[r] = true;
                         }
@@ -627,39 +627,39 @@ namespace Effects
                         {
                             cursors[r].CursorPosition = Vector3.Zero;
                         }
-                        else if (!(trackMap.GetUnits()[r].GetLayer() is Gameplay.Breakable))
+                        else if (!(trackMap.GetUnits()[r].GetCarriedItem() is Gameplay.Breakable))
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.MainAction;
                             cursors[r].CursorPosition = breakables[r].WorldPosition;
-                            breakables[r].at();
+                            breakables[r].ResetWarning();
                         }
-                        else if (!breakables[r].Bg())
+                        else if (!breakables[r].IsFilled())
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
                             cursors[r].CursorPosition = trackMap.GetTileCenter(Offset(breakableTargetCell, r));
                         }
-                        else if (Workers[r].GetWagonList()[0].B())
+                        else if (Workers[r].GetWagonList()[0].IsBlocked())
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
                             cursors[r].CursorPosition = Workers[r].GetWagonList()[0].WorldPosition;
                         }
-                        else if (Workers[r].GetWagonList()[2].B())
+                        else if (Workers[r].GetWagonList()[2].IsBlocked())
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
                             cursors[r].CursorPosition = Workers[r].GetWagonList()[2].WorldPosition;
                         }
-                        else if (Workers[r].GetWagonList()[3].B())
+                        else if (Workers[r].GetWagonList()[3].IsBlocked())
                         {
                             cursors[r].PressedButton = Callbacks.ControllerState.Button.None;
                             cursors[r].AnimateSecondary = false;
                             cursors[r].CursorPosition = Workers[r].GetWagonList()[3].WorldPosition;
                         }
-                        // Done only while no wagon reports B. Otherwise done is cleared again and
+                        // Done only while no wagon burns. Otherwise done is cleared again and
                         // the waiting bubble is hidden, so this step can fall back.
-                        if (Workers[r].GetWagonList().All((Gameplay.WagonBase wagon) => !wagon.B()))
+                        if (Workers[r].GetWagonList().All((Gameplay.WagonBase wagon) => !wagon.IsBlocked()))
                         {
                             stepDone[r] = true;
                             continue;
@@ -745,7 +745,7 @@ namespace Effects
                 }
                 else
                 {
-                    if (trackMap.GetUnits()[r].GetSecondaryService() == null)
+                    if (trackMap.GetUnits()[r].GetCarriedItem() == null)
                     {
                         waitBubbles[r].BeginFadeOut();
                     }
@@ -816,8 +816,8 @@ namespace Effects
                 ironCells[q] = RemoveOffset(s, q);
             }
             Discord.GridPoint2 u = Offset(ironCells[q], q);
-            r.A(trackMap.GetNeighborhood(u.X, u.Y), GetMapHeight());
-            (trackMap.GetTileAt(u).DcE as Scripting.Context)?.Destroy(true);
+            r.UpdateNeighbors(trackMap.GetNeighborhood(u.X, u.Y), GetMapHeight());
+            (trackMap.GetTileAt(u).Decoration as Scripting.Context)?.Destroy(true);
             trackMap.PlaceNodeAt(r, u, false);
         }
 
@@ -924,7 +924,7 @@ namespace Effects
             {
                 if (u != null)
                 {
-                    u.Draw(q.Input2.b(), q.axw);
+                    u.Draw(q.Input2.Batcher, q.Time);
                 }
             }
         }
@@ -967,7 +967,7 @@ namespace Effects
                 return false;
             }
             bool r = false;
-            var s = trackMap.GetUnits()[q].GetLayer();
+            var s = trackMap.GetUnits()[q].GetCarriedItem();
             if (s != null && s is global::Game.Terrain.MaterialBlock heldBlock && (int)heldBlock.GetKind() == 0)
             {
                 return true;

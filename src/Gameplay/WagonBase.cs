@@ -181,6 +181,11 @@ namespace Gameplay
 			return maxHeat;
 		}
 
+		public void SetMaxHeat(float value)
+		{
+			maxHeat = value;
+		}
+
 		/// <summary>
 		/// Heat as a share of the maximum, 0 to 1.
 		/// </summary>
