@@ -33,7 +33,7 @@ namespace Effects {
         /// </summary>
         public void Resize(global::Statistics.UpdateContext context) {
             if (this.IsLocalAuthority && this.piece != null && this.piece.GetTrain() != null)
-                this.piece.GetTrain().Release(this.piece);
+                this.piece.GetTrain().RemoveWagon(this.piece);
             // Sleeps on every peer whether or not the release ran, so it never repeats.
             this.SetAwake(false);
         }

@@ -44,7 +44,7 @@ namespace Effects {
             if (this.IsLocalAuthority) {
                 // The link goes through first's train; if first has no train, nothing is joined.
                 if (this.first != null && this.second != null && this.first.GetTrain() != null)
-                    this.first.GetTrain().Link(this.first, this.second);
+                    this.first.GetTrain().InsertWagon(this.first.GetTrain().GetWagonList().IndexOf(this.first) + 1, this.second);
                 this.SetAwake(false);
             }
         }

@@ -577,7 +577,7 @@ namespace Effects
         {
             return this.GetWagonList().All(delegate (WagonBase q)
             {
-                return q.Thrust();
+                return q.IsWrecked();
             });
         }
 
@@ -1342,7 +1342,7 @@ namespace Effects
                 while (enumerator.MoveNext() && num2 >= (float)this.carCount)
                 {
                     WagonBase cur = enumerator.Current;
-                    cur.ApplyState(true);
+                    cur.SetWrecked(true);
                     ((PhysicsBody)cur).Velocity(Vector3.Zero);
                     num2 -= cur.GetLength();
                 }
@@ -1387,7 +1387,7 @@ namespace Effects
             if (!this.started)
             {
                 this.started = true;
-                this.UpdateBurnAndWarnings(null);
+                this.Prepare(null);
             }
         }
 
@@ -1419,7 +1419,7 @@ namespace Effects
             }
         }
 
-        public void UpdateBurnAndWarnings(UpdateContext q)
+        public void Prepare(UpdateContext q)
         {
             this.reachableCells.Clear();
             this.UpdateWagonStatistics();
@@ -1689,10 +1689,10 @@ namespace Effects
             float num2 = 0f;
             foreach (WagonBase wagon in this.GetWagons())
             {
-                num += wagon.Drag();
-                num2 += wagon.Bi();
+                num += wagon.GetHeat();
+                num2 += wagon.GetMaxHeat();
             }
-            // Divides summed drag by the summed second value; with no wagons this is 0/0 and
+            // Divides the summed heat by the summed maximum heat; with no wagons this is 0/0 and
             // returns NaN.
             return num / num2;
         }
@@ -1788,7 +1788,7 @@ namespace Effects
             {
                 return false;
             }
-            // Cells are worked out lazily on first use and reused until UpdateBurnAndWarnings
+            // Cells are worked out lazily on first use and reused until Prepare
             // clears them.
             if (this.reachableCells.Count == 0)
             {

@@ -211,6 +211,20 @@ namespace Gameplay
 			return train == null;
 		}
 
+		/// <summary>
+		/// A wagon the train pushed past the end of its track is wrecked and stays where it
+		/// stopped; once every wagon is wrecked the run is over.
+		/// </summary>
+		public bool IsWrecked()
+		{
+			return wrecked;
+		}
+
+		public void SetWrecked(bool value)
+		{
+			wrecked = value;
+		}
+
 		public void SetBlocked(bool value)
 		{
 			if (broken != value)
@@ -498,6 +512,8 @@ namespace Gameplay
 		private bool broken;
 
 		private bool running;
+
+		private bool wrecked;
 
 		private float heat;
 
