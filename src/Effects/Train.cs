@@ -1442,7 +1442,7 @@ namespace Effects
                     {
                         break;
                     }
-                    IEnumerator<ITrackPiece> enumerator2 = wagon.GetSecondaryService().GetEnumerator();
+                    IEnumerator<ITrackPiece> enumerator2 = wagon.AttachedParts.GetEnumerator();
                     while (enumerator2.MoveNext())
                     {
                         ITrackPiece piece = enumerator2.Current;

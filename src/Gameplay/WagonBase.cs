@@ -491,6 +491,11 @@ namespace Gameplay
 		/// </summary>
 		public Vector3 labelAnchor = new Vector3(0f, 0f, 1f);
 
+		/// <summary>
+		/// The bodies the train places along the track for this wagon.
+		/// </summary>
+		public List<ITrackPiece> AttachedParts = new List<ITrackPiece>();
+
 		protected Sender upgradeSync;
 
 		protected Sender slotSync;
