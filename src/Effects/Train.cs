@@ -1449,8 +1449,8 @@ namespace Effects
                         // Each body is handled at its midpoint: half its length is taken off
                         // before it is placed and the other half after, so the next body starts
                         // where this one ends.
-                        num -= (float)piece.C() / 2f;
-                        if (!piece.b())
+                        num -= (float)piece.GetMass() / 2f;
+                        if (!piece.IsLocked())
                         {
                             // The whole part of the remaining progress picks the track piece; the
                             // fractional part is the position along that piece.
@@ -1534,18 +1534,18 @@ namespace Effects
                             {
                                 // Velocity is derived from how far the body moved this frame; with
                                 // no update context or when stopped it is zeroed instead.
-                                piece.B((piece.Position - v) / (float)q.Time.ElapsedGameTime.TotalSeconds);
+                                piece.SetOffset((piece.Position - v) / (float)q.Time.ElapsedGameTime.TotalSeconds);
                             }
                             else
                             {
-                                piece.B(Vector3.Zero);
+                                piece.SetOffset(Vector3.Zero);
                             }
-                            if (piece.B())
+                            if (piece.IsBlocked())
                             {
                                 flag = true;
                             }
                         }
-                        num -= (float)piece.C() / 2f;
+                        num -= (float)piece.GetMass() / 2f;
                     }
                 }
             }
