@@ -215,8 +215,8 @@ namespace Effects
                 case TutorialController.TutorialStep.FillBucket:
                     for (r2 = 0; r2 < playerCount; r2++)
                     {
-                        // All four wagons get the cooldown rate as their maximum heat and are stopped.
-                        // They are started again in FillTrain setup.
+                        // All four wagons get the cooldown rate as their maximum heat and cannot be
+                        // selected; they are made selectable again in FillTrain setup.
                         Workers[r2].GetWagonList()[0].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
                         Workers[r2].GetWagonList()[1].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
                         Workers[r2].GetWagonList()[2].SetMaxHeat(Wagons.OverheatingWagon.GetCooldownRate());
@@ -224,10 +224,10 @@ namespace Effects
                         // The overheating warning stays visible from this step until FinalMessage
                         // setup hides it.
                         Workers[r2].FindFirstWagon<Wagons.OverheatingWagon>().SetWarningVisible(true);
-                        Workers[r2].GetWagonList()[0].StopEngine();
-                        Workers[r2].GetWagonList()[1].StopEngine();
-                        Workers[r2].GetWagonList()[2].StopEngine();
-                        Workers[r2].GetWagonList()[3].StopEngine();
+                        Workers[r2].GetWagonList()[0].Selectable = false;
+                        Workers[r2].GetWagonList()[1].Selectable = false;
+                        Workers[r2].GetWagonList()[2].Selectable = false;
+                        Workers[r2].GetWagonList()[3].Selectable = false;
                         SpawnBreakable(r2);
                         breakables[r2].ResetWarning();
                     }
@@ -238,19 +238,19 @@ namespace Effects
                         Workers[r2].GetWagonList()[0].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
                         Workers[r2].GetWagonList()[0].SetHeat(Workers[r2].GetWagonList()[0].GetMaxHeat());
                         Workers[r2].GetWagonList()[0].SetBlocked(true);
-                        Workers[r2].GetWagonList()[0].StartEngine();
+                        Workers[r2].GetWagonList()[0].Selectable = true;
                         Workers[r2].GetWagonList()[1].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
                         Workers[r2].GetWagonList()[1].SetHeat(Workers[r2].GetWagonList()[1].GetMaxHeat());
                         Workers[r2].GetWagonList()[1].SetBlocked(true);
-                        Workers[r2].GetWagonList()[1].StartEngine();
+                        Workers[r2].GetWagonList()[1].Selectable = true;
                         Workers[r2].GetWagonList()[2].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
                         Workers[r2].GetWagonList()[2].SetHeat(Workers[r2].GetWagonList()[2].GetMaxHeat());
                         Workers[r2].GetWagonList()[2].SetBlocked(true);
-                        Workers[r2].GetWagonList()[2].StartEngine();
+                        Workers[r2].GetWagonList()[2].Selectable = true;
                         Workers[r2].GetWagonList()[3].SetMaxHeat(Wagons.OverheatingWagon.GetWarmupLimit());
                         Workers[r2].GetWagonList()[3].SetHeat(Workers[r2].GetWagonList()[3].GetMaxHeat());
                         Workers[r2].GetWagonList()[3].SetBlocked(true);
-                        Workers[r2].GetWagonList()[3].StartEngine();
+                        Workers[r2].GetWagonList()[3].Selectable = true;
                         // A bridge support is forced onto each zone's first bridge cell if the
                         // player did not leave one there. Later steps then always find it in
                         // place.
