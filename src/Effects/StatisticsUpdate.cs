@@ -75,7 +75,7 @@ namespace Effects
 
 				if (worker != null)
                 {
-					// Target packs the worker's level (-1 when invalid) and tool index; (-1, -1)
+					// Target packs the worker's slot (-1 when unset) and tool index; (-1, -1)
 					// means the change is not tied to a spot.
 					dsd.Target = (GridPoint2)PairFactory.Create<int, int>(worker.Slots.IsSet(worker) ? (int)worker.Slots : -1, worker.GetToolIndex());
                 } else
