@@ -83,7 +83,7 @@ namespace Components
                 this.startAngle = GameContext.GetCurrent().GetViewManager().Camera.GetAngle();
             this.emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             this.emitter.Scale = new Vector3(40f, 0.0f, 1f);
-            this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Quake);
+            this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Leaves);
             // Particles that fall below the tile surface while moving down bounce with 5% of their
             // speed, reversed, and are snapped onto the surface.
             this.emitter.fadeAction = (Action<UpdateContext, Loader, Contracts.Particle>)((context, rng, particle) =>

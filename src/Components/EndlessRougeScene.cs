@@ -1255,7 +1255,7 @@ namespace Components
                             train.HaltWagons();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Add, 1f, null, null);
+                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationReachedEndless, StatisticsCategory.Add, 1f, null, null);
                     }
                     else
                     {
@@ -1265,7 +1265,7 @@ namespace Components
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Add, 1f, null, null);
+                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationMissedEndless, StatisticsCategory.Add, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Max, GetActionCount(), null, null);
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Add, 1f, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashLocation, StatisticsCategory.Max, GetActionCount(), null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainCrashed, StatisticsCategory.Add, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())
@@ -1933,15 +1933,15 @@ namespace Components
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
-            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
-            int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
+            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Ascending);
+            int longestRun = (int)record.GetMaximum(StatisticsType.TrackLength, true);
             GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
-            int skipped = (int)record.GetStatisticValue(StatisticsType.StationsSkipped);
+            int skipped = (int)record.GetStatisticValue(StatisticsType.StationMissedEndless);
             if (skipped > 0)
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
             }
-            int bestScore = (int)record.GetMaximum(StatisticsType.BestScore, true);
+            int bestScore = (int)record.GetMaximum(StatisticsType.MaxDistance, true);
             if (bestScore > 0)
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessBestScore, new SpawnEntry(source, bestScore));

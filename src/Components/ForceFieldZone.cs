@@ -52,7 +52,7 @@ namespace Components
             alwaysGrow = !GameContext.GetCurrent().GetRenderer().IsReducedEffects();
             emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             emitter.Scale = new Vector3(40f, 0, 1);
-            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.ForceField);
+            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Rain);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
             emitter.Restart();

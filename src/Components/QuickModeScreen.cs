@@ -268,7 +268,7 @@ namespace Components
 				if (!reverseReported && !IsReplayed)
 				{
 					reverseReported = true;
-					GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(GameEngine.StatisticsType.TrainReversed, 1f);
+					GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(GameEngine.StatisticsType.TrainCrashed, 1f);
 				}
 				CaptureScreenshot(true);
 			}
@@ -614,7 +614,7 @@ namespace Components
 			int wagons = activePiece.GetCarCount();
 			if (wagons >= 5)
 			{
-				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickWagonCount, StatisticsCategory.Wagons, wagons, null, null);
+				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickWagonCount, StatisticsCategory.Max, wagons, null, null);
 			}
 		}
 
@@ -779,7 +779,7 @@ namespace Components
 				{
 					if (!stationReported)
 					{
-						StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickStationReached, StatisticsCategory.Progress, 1f, null, null);
+						StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.StationReachedQuick, StatisticsCategory.Max, 1f, null, null);
 						stationReported = true;
 						GridPoint2 goal = TrackMap.ToTile(goalTile.WorldPosition);
 						Map.GetNodeAtCell(goal.X, goal.Y + 1);

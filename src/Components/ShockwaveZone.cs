@@ -33,7 +33,7 @@ namespace Components
         {
             emitter = new Contracts.ParticleEmitter((Loader)null, 0.2f);
             emitter.Scale = new Vector3(40f, 0, 1);
-            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Shockwave);
+            emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Snow);
             emitter.capacity = 0;
             emitter.fadeAction = HandleParticle;
             emitter.Restart();

@@ -498,7 +498,7 @@ namespace Components
 				ScoreSync.Remove(this);
 				IsPaused = false;
 				Board3.ReleaseBrakes();
-				foreach (ItemKind kind in new ItemKind[] { ItemKind.Storage, ItemKind.Crafter, ItemKind.Tank })
+				foreach (ItemKind kind in new ItemKind[] { ItemKind.Box, ItemKind.Crafting, ItemKind.Tank })
 				{
 					itemTable.Add(kind);
 				}
@@ -700,10 +700,10 @@ namespace Components
 					ItemKind.Dynamite,
 					ItemKind.Cannon,
 					ItemKind.Transformer,
-					ItemKind.Miner,
+					ItemKind.Mine,
 					ItemKind.Magnet,
-					ItemKind.Storage,
-					ItemKind.Crafter,
+					ItemKind.Box,
+					ItemKind.Crafting,
 					ItemKind.Tank,
 					ItemKind.Brake
 				})

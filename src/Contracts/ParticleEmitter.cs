@@ -1138,7 +1138,11 @@ namespace Contracts
 
             Bubbles,
 
-            VioletBurst
+            VioletBurst,
+
+            Burst,
+
+            Continuous
         }
 
         /// <summary>

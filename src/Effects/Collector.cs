@@ -58,13 +58,13 @@ namespace Effects
         Worker worker;
         if (IsLocal && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IInteractive)
         {
-          StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalsKilled, StatisticsCategory.Add, 1f, worker, null);
+          StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.KilledAnimals, StatisticsCategory.Add, 1f, worker, null);
         }
         // A snowman kill also counts as an animal kill when the pickup is IInteractive, as Duck
         // and Flamingo are.
         if (IsLocal && pickup.IsDead && ObjectLookup.TryCast<Worker, SceneObject>(owner, out worker) && pickup is IHasEnabledState && ((IHasEnabledState)pickup).GetSnowman())
         {
-          StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.SnowmenKilled, StatisticsCategory.Add, 1f, worker, null);
+          StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.KilledSnowmans, StatisticsCategory.Add, 1f, worker, null);
         }
       }
       SetAwake(false);

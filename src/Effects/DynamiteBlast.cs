@@ -105,7 +105,7 @@ namespace Effects
 				center.Z = 0.01f;
 			}
 			// Radius 2.5 or less uses the normal explosion, larger radii the large one.
-			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Explosion : Contracts.ParticleEmitter.EmitterMode.LargeExplosion);
+			emitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.SmallRedBurst : Contracts.ParticleEmitter.EmitterMode.RedBurst);
 			emitter.Position = center;
 			emitter.Restart();
 			AddChild(new Emitter(emitter, true));

@@ -52,7 +52,7 @@ namespace Effects
 		public void Resize ( Statistics.UpdateContext context ) {
 			Contracts.ParticleEmitter emitter = new Contracts.ParticleEmitter(null, 0.2f);
 			emitter.Position = center;
-			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BqG);
+			emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Dust);
 			emitter.Restart();
 			// The burst is handed to a child Emitter before this effect switches off, so the
 			// particles outlive the effect.

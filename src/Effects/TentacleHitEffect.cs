@@ -64,7 +64,7 @@ namespace Effects
 			{
 				position.Z = 0.01f;
 			}
-			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqa);
+			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.WhiteBurst);
 			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			AddChild(new Emitter(particleEmitter, true));

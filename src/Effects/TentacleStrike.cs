@@ -75,7 +75,7 @@ namespace Effects
 				position.Z = 0.01f;
 			}
 			// A blast radius of 2.5 or less uses the smaller particle mode.
-			particleEmitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.Bqd : Contracts.ParticleEmitter.EmitterMode.Bqe);
+			particleEmitter.SetMode((radius <= 2.5f) ? Contracts.ParticleEmitter.EmitterMode.SmallRedBurst : Contracts.ParticleEmitter.EmitterMode.RedBurst);
 			particleEmitter.Position = position;
 			particleEmitter.Restart();
 			AddChild(new Emitter(particleEmitter, true));

@@ -1097,7 +1097,7 @@ namespace Effects
             {
                 foreach (Pair<ItemKind, int> entry in list)
                 {
-                    if (entry.First != ItemKind.apo)
+                    if (entry.First != ItemKind.Locomotive)
                     {
                         WagonBase wagon = WagonBase.B(entry.First);
                         int level = entry.Second;
@@ -1297,7 +1297,7 @@ namespace Effects
                 return;
             }
             this.trackAhead = q.Input.GetTrackChain(this, null).Count;
-            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAj, StatisticsCategory.Max, (float)this.trackAhead, null, null);
+            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxTracksAheadOfTrain, StatisticsCategory.Max, (float)this.trackAhead, null, null);
             // A new track piece is only taken on once progress has reached the number of pieces
             // already laid.
             if (this.GetWagonList().Count > 0 && this.IsFullyPlaced())
@@ -1363,7 +1363,7 @@ namespace Effects
                 // seconds.
                 if (this.burnTimer.Elapsed >= 1f)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.Add, 1f, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TrainBurningDuration, StatisticsCategory.Add, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
                     timer.Elapsed = timer.Elapsed - 1f;
                     // Returning here skips nothing else, because the burn block is the last step
@@ -1407,11 +1407,11 @@ namespace Effects
                 }
                 if (num > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBX, StatisticsCategory.Max, (float)num, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.WagonsUpgraded, StatisticsCategory.Max, (float)num, null, null);
                 }
                 if (num2 > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBb, StatisticsCategory.Max, (float)num2, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.WagonsBought, StatisticsCategory.Max, (float)num2, null, null);
                 }
             }
         }

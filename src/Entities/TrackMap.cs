@@ -1035,8 +1035,8 @@ namespace Entities
                                     enabled++;
                                 }
                             }
-                            StatisticsUpdate.Schedule (this, StatisticsType.AnimalsBridged, StatisticsCategory.World, animals, worker, null);
-                            StatisticsUpdate.Schedule (this, StatisticsType.ObjectsBridged, StatisticsCategory.World, enabled, worker, null);
+                            StatisticsUpdate.Schedule (this, StatisticsType.AnimalsBridged, StatisticsCategory.Add, animals, worker, null);
+                            StatisticsUpdate.Schedule (this, StatisticsType.ObjectsBridged, StatisticsCategory.Add, enabled, worker, null);
                         }
                         return true;
                     }

@@ -29,7 +29,7 @@ namespace Gameplay {
     }
     
     public override Rendering.RenderQuality Kind() {
-        return Rendering.RenderQuality.Bci;
+        return Rendering.RenderQuality.Block;
     }
 
     protected internal override Color GetTint() {

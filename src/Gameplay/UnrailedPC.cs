@@ -536,21 +536,21 @@ namespace Entities
 		private void QuitToLobbyOnline()
 		{
 			// The match is reported before the screen stack is changed, while the session is still
-			// live. ToolKind apZ marks a quit and apy marks a restart.
-			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, true, global::Protocols.ToolKind.apZ);
+			// live. ToolKind Quit marks a quit and Restart marks a restart.
+			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, true, global::Protocols.ToolKind.Quit);
 			// The stack is cleared before the new screen is pushed onto it.
 			this.ScreenManager.ClearScreens();
 			this.ScreenManager.AddScreen(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
 		}
 		private void QuitToLobby()
 		{
-			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, false, global::Protocols.ToolKind.apZ);
+			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, false, global::Protocols.ToolKind.Quit);
 			this.ScreenManager.ClearScreens();
 			this.ScreenManager.AddScreen(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
 		}
 		private void RestartGame()
 		{
-			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, false, global::Protocols.ToolKind.apy);
+			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, false, global::Protocols.ToolKind.Restart);
 			this.ScreenManager.ClearScreens();
 			this.ScreenManager.AddScreen(new WorldGenerationScreen(false, false, null));
 		}

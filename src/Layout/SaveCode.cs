@@ -170,7 +170,7 @@ namespace Layout
             List<ItemKind> se = new List<ItemKind>();
             List<ItemKind> be = new List<ItemKind>()
                                 { ItemKind.Train, ItemKind.Manual, ItemKind.HandCar, ItemKind.None,
-                                ItemKind.TenderLocomotive, ItemKind.MilkTank, ItemKind.Rock1b, ItemKind.Lantern };
+                                ItemKind.TenderLocomotive, ItemKind.Milk, ItemKind.Rock1b, ItemKind.Light };
             if (BiomeExtensions.IsSolid(s))
             {
                 be.Add(ItemKind.WebTLTram);
@@ -178,11 +178,11 @@ namespace Layout
 
             if (GameContext.GetCurrent().GetAllowMods() == true)
             {
-                be.Add(ItemKind.CentipedeTrain);
+                be.Add(ItemKind.Buff);
             }
             if (GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
             {
-                be.Add(ItemKind.SupporterWagon);
+                be.Add(ItemKind.Supporter);
             }
             se.Add(ItemKind.None);
             se.Add(ItemKind.Shovel2);

@@ -98,7 +98,7 @@ namespace Profiles
         {
             completedFlags |= GetFlag(kind);
             changeNotifier.Remove(this);
-            Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CompletedBiomes, Statistics.StatisticsCategory.Progress, CountBits(completedFlags), null, null);
+            Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CompletedBiomes, Statistics.StatisticsCategory.Max, CountBits(completedFlags), null, null);
         }
 
         public bool HasFlag(Contracts.Kind kind)

@@ -5,18 +5,18 @@ using p = Microsoft.Xna.Framework;
 namespace Protocols
 {
     /// <summary>
-    /// Bit flags: the four inputs take the low four bits, the three outputs bits 4 to 6, and Extra
-    /// the top bit.
+    /// Bit flags a worker carries as boosts: one bit per animal species riding in a milk wagon
+    /// (Cow, Camel, Walrus, Pufferfish, Blob), two the buff wagon hands out, and Extra the top bit.
     /// </summary>
     [ms.Flags]
     public enum CommodityFlags : Byte
     {
         None = 0,
-        FirstInput = 1,
-        SecondInput = 2,
-        ThirdInput = 4,
-        FourthInput = 8,
-        FirstOutput = 16,
+        Cow = 1,
+        Camel = 2,
+        Walrus = 4,
+        Pufferfish = 8,
+        Blob = 16,
         SecondOutput = 32,
         ThirdOutput = 64,
         Extra = 128,

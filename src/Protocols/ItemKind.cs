@@ -49,5 +49,17 @@ namespace Protocols
         Domesticator,
         Portal,
         Crafting,
+        Magnet,
+        Heater,
+        Supporter,
+        DynamiteWagonFast,
+        // Kinds a station's item list names (Layout/SaveCode.cs).
+        Train,
+        Manual,
+        HandCar,
+        TenderLocomotive,
+        Rock1b,
+        WebTLTram,
+        Shovel2,
     }
 }

@@ -4,7 +4,8 @@ using ms = global::System;
 namespace Protocols
 {
     /// <summary>
-    /// Tool kinds; None is zero and means no tool.
+    /// Tool kinds; None is zero and means no tool. Match reports also use it for how a match
+    /// ended: Standard, Quick (a finished quick match), Quit or Restart.
     /// </summary>
     public enum ToolKind : Int32
     {
@@ -16,5 +17,9 @@ namespace Protocols
         Shield,
         Bolt,
         Track,
+        Standard,
+        Quick,
+        Quit,
+        Restart,
     }
 }

@@ -3,7 +3,9 @@ using ms = global::System;
 namespace Rendering
 {
     /// <summary>
-    /// Quality levels ordered from lowest to ultra.
+    /// Quality levels ordered from lowest to ultra. Tiles also report one as their kind: terrain
+    /// Low to High by biome, Rock for rocks, Block for blocks and props, Standard for craters and
+    /// BackgroundEffect for see-through tiles.
     /// </summary>
     public enum RenderQuality : int
     {
@@ -12,5 +14,9 @@ namespace Rendering
         Medium,
         High,
         Ultra,
+        Rock,
+        Block,
+        Standard,
+        BackgroundEffect,
     }
 }

@@ -212,7 +212,7 @@ namespace Rendering {
 
       ((Context) update.Input).AddChild(new MenuScreen());
       context.World = update;
-      context.Scene = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Current);
+      context.Scene = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Ascending);
       var list = availableTasks.FindAll(IsAvailable);
       // A refill triggers at one candidate or fewer, not only at zero, so a lone leftover task is
       // not picked again and again. The refill appends AllTasks without clearing, so remaining

@@ -48,7 +48,7 @@ namespace Screens
             return (other as Gameplay.Worker)?.IsCarryingFlagged() ?? false;
         }
         public override Rendering.RenderQuality Kind() {
-            return Rendering.RenderQuality.Bci;
+            return Rendering.RenderQuality.Block;
         }
         public override bool IsStatic() {
             return true;

@@ -62,7 +62,7 @@ namespace Screens
             this.position = startPosition;
             this.velocity = direction;
             this.blastEmitter = new Contracts.ParticleEmitter(null, 0.2f);
-            this.blastEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Explosion);
+            this.blastEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.SmallRedBurst);
             this.trailEmitter = new Contracts.ParticleEmitter(null, 0.2f);
             this.trailEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Trail);
             this.trailEmitter.Restart();

@@ -555,7 +555,7 @@ public class QuickVersusScreen : Effects.LevelBase
 					int team = GetLeadingTeam();
 					int[] playerIds = GameApp.GetActiveScreen().GetPlayers().Where((PlayerInfo i) => i.Team == team).Select((PlayerInfo i) => i.PersistentId)
 						.ToArray();
-					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickVsWins, StatisticsCategory.Add, 1f, null, playerIds);
+					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.StationReachedVersus, StatisticsCategory.Add, 1f, null, playerIds);
 				}
 				return true;
 			}

@@ -497,7 +497,7 @@ namespace Scripting {
                         behavior = new Presentation.BoltTargetBehavior(this.boltTiles);
                     } else if (step.context.wantsCargo && slotWagon != null && slotDistance < 5f) {
                         behavior = new Presentation.WagonTrackBehavior(slotWagon);
-                    } else if (step.context.wantsCargo && !step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apG) != 0) {
+                    } else if (step.context.wantsCargo && !step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.Camel) != 0) {
                         behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
                     } else if (step.context.wantsCargo && brakeWagon != null && step.context.trackChain.Count <= 2) {
                         behavior = new Presentation.WagonTrackBehavior(brakeWagon);
@@ -741,13 +741,13 @@ namespace Scripting {
                         Wagons2.DynamiteWagon2 dynamiteWagon = this.FindClosest<Wagons2.DynamiteWagon2>(step.context.worker, this.dynamiteWagons);
                         behavior = new Presentation.CarryToWagonBehavior(step.context.worker.GetCarriedItem(), dynamiteWagon);
                     } else if (step.context.targetObject is Gameplay.Rock && step.context.wantsPickaxe) {
-                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apa) != 0) {
+                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.Cow) != 0) {
                             behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
                         } else {
                             behavior = new Presentation.ChopTask(this, this.rockTiles);
                         }
                     } else if (step.context.targetObject is Gameplay.Barrel && step.context.wantsAxe) {
-                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apa) != 0) {
+                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.Cow) != 0) {
                             behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
                         } else {
                             behavior = new Presentation.ChopTask(this, this.treeTiles);

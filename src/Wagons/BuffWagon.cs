@@ -376,11 +376,11 @@ namespace Wagons
 					Worker worker = entity as Worker;
 					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
 					{
-						CommodityFlags flags = CommodityFlags.apc;
-						// From level 1 the shielded worker also receives the apb flag.
+						CommodityFlags flags = CommodityFlags.SecondOutput;
+						// From level 1 the shielded worker also receives the ThirdOutput flag.
 						if (GetBoostedLevel() >= 1)
 						{
-							flags |= CommodityFlags.apb;
+							flags |= CommodityFlags.ThirdOutput;
 						}
 						worker.AddStatusFlags(flags);
 					}

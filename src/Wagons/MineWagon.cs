@@ -218,11 +218,11 @@ namespace Wagons
 			this.cycleTimer.Start();
 			this.beamTimer = new Countdown(BeamDuration, Priority.High, null, false);
 			this.leftBeam = new Contracts.ParticleEmitter(null, 0.2f);
-			this.leftBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
+			this.leftBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.Jet);
 			this.leftBeam.ParentNode = (SceneObject)this;
 			this.leftBeam.Scale = new Vector3(C(), 0.1f, 0.1f);
 			this.rightBeam = new Contracts.ParticleEmitter(null, 0.2f);
-			this.rightBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
+			this.rightBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.Jet);
 			this.rightBeam.ParentNode = (SceneObject)this;
 			this.rightBeam.Velocity = new Vector3(0f, 0f, 3.1415927f);
 			this.rightBeam.Scale = new Vector3(C(), this.stepLength, 0.1f);

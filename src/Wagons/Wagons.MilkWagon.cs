@@ -451,9 +451,9 @@ namespace Wagons
 					passengers.Add(passenger);
 					AttachPassengers();
 
-					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalsInMilkWagon,
+					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxAnimalsAtMilkWagon,
 						StatisticsCategory.Max, passengers.Count, null, null);
-					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalSpeciesInMilkWagon,
+					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxDifferentAnimalsAtMilkWagon,
 						StatisticsCategory.Max, CountSpecies(), null, null);
 
 					return true;

@@ -191,7 +191,7 @@ namespace Wagons2
             {
                 if (context.Input.GetTileAt(Entities.TrackMap.ToTile(WorldPosition)).aP() == Contracts.Kind.Option4)
                 {
-                    Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aOU, Statistics.StatisticsCategory.Add, 1f);
+                    Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.BanditInHell, Statistics.StatisticsCategory.Add, 1f);
 
                     statisticReported = true;
                 }
@@ -604,7 +604,7 @@ namespace Wagons2
                 {
                     Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_bandit_steals", WorldPosition, CurrentTile);
 
-                    Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aOS, Statistics.StatisticsCategory.Add, 1f);
+                    Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.StolenCommodities, Statistics.StatisticsCategory.Add, 1f);
                 }
             }
         }

@@ -79,7 +79,7 @@ namespace Wagons2
 			stateTimer = new Protocols.Countdown(idleDuration, Callbacks.Priority.Low, (System.Action)null, false);
 			pendingState = new System.Nullable<BlobCreature.BlobState>(BlobCreature.BlobState.Seek);
 			particleEmitter = new Contracts.ParticleEmitter(null, 0.2f);
-			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqb);
+			particleEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Fire);
 			particleEmitter.Scale = Microsoft.Xna.Framework.Vector3.One * 0.5f;
 			particleEmitter.positionFunc = delegate(Microsoft.Xna.Framework.Vector3 origin, Profiles.Loader random) {
 				Microsoft.Xna.Framework.Vector3 offset = origin - position;

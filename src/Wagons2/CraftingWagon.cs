@@ -38,7 +38,7 @@ namespace Wagons2
         private bool refreshRequested = false;
         private Components.SceneObject craftedItem;
 
-        public override Protocols.ItemKind GetKind() { return Protocols.ItemKind.apg; }
+        public override Protocols.ItemKind GetKind() { return Protocols.ItemKind.Crafting; }
 
         public float FillRatio()
         {
@@ -404,7 +404,7 @@ namespace Wagons2
                 activeBlock.Destroy(true);
                 this.SetCraftedItem(null);
                 this.craftedItemSync.Remove(this);
-                Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.RailsCrafted, Statistics.StatisticsCategory.Add, 1f, null, null);
+                Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TracksCrafted, Statistics.StatisticsCategory.Add, 1f, null, null);
             } else {
                 if (this.GetCraftedItem() != null) {
                     this.GetCraftedItem().Destroy(false);
@@ -451,7 +451,7 @@ namespace Wagons2
                         float craftingTime = (int) this.activityTracker.Elapsed;
                         if (craftingTime > 0f)
                         {
-                            Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CraftingTime, Statistics.StatisticsCategory.Max, craftingTime, null, null);
+                            Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxCraftingWagonProductivityTime, Statistics.StatisticsCategory.Max, craftingTime, null, null);
                         }
                     }
                     else
@@ -470,7 +470,7 @@ namespace Wagons2
                         float idleTime = (int) this.activityTracker.Elapsed;
                         if (idleTime > 0f)
                         {
-                            Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.CraftingIdleTime, Statistics.StatisticsCategory.Max, idleTime, null, null);
+                            Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxCraftingWagonStallTime, Statistics.StatisticsCategory.Max, idleTime, null, null);
                         }
                     }
 

@@ -44,7 +44,7 @@ namespace Wagons2
 
         public override ItemKind GetKind()
         {
-            return ItemKind.DynamiteWagon;
+            return ItemKind.Dynamite;
         }
 
         /// <summary>

@@ -56,7 +56,7 @@ namespace Game.Terrain
             renderState = GetPrimaryService().LoadModel("Rocket_1");
             fuseTimer = new Protocols.Countdown(FuseSeconds, Callbacks.Priority.Medium, null, false);
             trailEmitter = new Contracts.ParticleEmitter(null, 0.2f);
-            trailEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Sparks);
+            trailEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Embers);
             // Each spark lives a random 0.4 to 0.8 seconds.
             trailEmitter.lifeFunc = ((Profiles.Loader random) => 0.4f + 0.4f * (float)random.NextDouble());
             trailEmitter.Scale = Vector3.One * 0.1f;

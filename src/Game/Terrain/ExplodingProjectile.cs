@@ -105,7 +105,7 @@ namespace Game.Terrain
 			renderState = GetPrimaryService().LoadModel("Projectile_1");
 			Cooldown = new Countdown(GetRadius(), Priority.Medium, null, false);
 			Emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BQx);
+			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Embers);
 			Emitter.Scale = Vector3.One * 0.3f;
 			Emitter.lifeFunc = ((Loader q) => 0.4f + 0.4f * (float)q.NextDouble());
 			Emitter.sizeFunc = ((Loader q) => Vector3.One * 0.2f);

@@ -64,7 +64,7 @@ namespace Game.Terrain
           this.landed = true;
           this.position.Z = 0.0f;
           this.fadeTimer.Start();
-          this.emitter.SetMode(ParticleEmitter.EmitterMode.Settled);
+          this.emitter.SetMode(ParticleEmitter.EmitterMode.Stream);
         }
         this.SetEnabled(false);
       }

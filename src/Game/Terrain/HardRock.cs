@@ -227,7 +227,7 @@ namespace Game.Terrain {
     }
 
     public override Rendering.RenderQuality Kind() {
-        return Rendering.RenderQuality.BcH;
+        return Rendering.RenderQuality.Rock;
     }
     
     public void SetCells(Contracts.TileNeighbors q, int r) {

@@ -29,7 +29,7 @@ namespace Game.Terrain
 		public Plant2()
 			: base(false, Priority.High, Scripting.Switch.On) {
 			this.emitter = new ParticleEmitter(null, 0.2f);
-			this.emitter.SetMode(ParticleEmitter.EmitterMode.Ambient);
+			this.emitter.SetMode(ParticleEmitter.EmitterMode.DustCloud);
 			this.emitter.Restart();
 			this.Hidden = true;
 		}

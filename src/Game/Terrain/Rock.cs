@@ -109,7 +109,7 @@ namespace Game.Terrain {
     }
 
     public override Rendering.RenderQuality Kind() {
-        return Rendering.RenderQuality.BcH;
+        return Rendering.RenderQuality.Rock;
     }
     
     public void Configure(Contracts.TileNeighbors q, Profiles.FlagSet r, bool s, bool t, int u) {

@@ -21,7 +21,7 @@ namespace Game.Terrain
         {
             renderState = GetPrimaryService().LoadModel("Screw_1");
             ScrewBody = new Contracts.ParticleEmitter(null, 0.2f);
-            ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Bqf);
+            ScrewBody.SetMode(Contracts.ParticleEmitter.EmitterMode.Glow);
             ScrewBody.Restart();
             ScrewBody.ParentNode = this;
             ScrewBody.Position = new Vector3(0f, 0f, 0.25f);

@@ -41,7 +41,7 @@ namespace Game.Terrain
 			: base(false, Callbacks.Priority.High, Scripting.Switch.On) {
 			this.storedItem = new Profiles.Loader();
 			this.emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Ambient);
+			this.emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.DustCloud);
 			this.emitter.Restart();
 			// The block starts hidden; the emitter is drawn anyway by Remove.
 			this.Hidden = true;
