@@ -1550,7 +1550,7 @@ namespace Effects
             // the sound key is unique per path id.
             if (!flag)
             {
-                GameContext.GetCurrent()?.GetUserSession()?.a("trainBurnSound" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent()?.GetUserSession()?.GetSoundHandle("trainBurnSound" + this.GetPathId().ToString())?.Stop(false);
             }
             // Crash warnings are only handled going forward and inside a real update;
             // EnsureStarted passes null, so nothing is checked there.
@@ -1573,14 +1573,14 @@ namespace Effects
                     this.GetTender()?.SetWarningVisible(true);
                     return;
                 }
-                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.Stop(false);
                 this.GetTender()?.SetWarningVisible(false);
             }
         }
 
         protected virtual void StopCrashWarning()
         {
-            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.Stop(false);
         }
 
         private void PlaceOnStraight(TrackPiece q, ITrackPiece r, float s)

@@ -61,7 +61,7 @@ namespace Entities
                     return;
                 }
                 matcher.targetName = identity.RawId;
-                bool isOwnerVote = GameApp.GetActiveHost().B() == Slot.GetOrDefault2(-1, this);
+                bool isOwnerVote = GameApp.GetActiveHost().GetAttempts() == Slot.GetOrDefault2(-1, this);
                 int playerCount = GameApp.GetActiveHost().GetServerInfo().PlayerCount;
                 int votes = Enumerable.Count<Pair<string, string>>(q.Input.BlockedNames.Get(q.Input), new Func<Pair<string, string>, bool>(matcher.MatchesTarget));
                 if (votes >= 1)
@@ -70,7 +70,7 @@ namespace Entities
                     {
                         Worker worker = Enumerable.FirstOrDefault<Worker>(q.Input.GetUnits());
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2(null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
-                        GameApp.GetActiveHost().SetBlocked(blocked);
+                        GameApp.GetActiveHost().Shutdown(blocked);
                         handled = true;
                     }
                 }

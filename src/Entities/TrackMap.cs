@@ -1516,7 +1516,7 @@ namespace Entities
             HasPlayerParts = GetUnits ().Any (unit => unit.stateMachine.IsActive ());
             // Only the host applies vote blocking. Each entry whose First equals the local id
             // counts as a vote against it.
-            if (BlockedNames.IsAssigned && BlockedNames.Get (this).Count > 0 && GameApp.GetActiveHost ().IsHost ()) {
+            if (BlockedNames.IsAssigned && BlockedNames.Get (this).Count > 0 && GameApp.GetActiveHost ().GetIsConnected ()) {
                 ClientIdentity identity = GameApp.GetActiveScreen ().Find (GameApp.GetActiveScreen ().GetLocalPlayerIndex ());
                 if (identity != null) {
                     var ownName = identity.RawId;
@@ -1528,7 +1528,7 @@ namespace Entities
                     if (votes >= players - 1 && votes > 0) {
                         var worker = context.Input.GetUnits ().FirstOrDefault ();
                         bool blocked = worker != null && worker.leaderboardNameProperty.GetOrDefault2 (null, worker) == "STEAM!!!!!!BLOCKED!!!!!";
-                        GameApp.GetActiveHost ().SetBlocked (blocked);
+                        GameApp.GetActiveHost ().Shutdown (blocked);
                     }
                 }
             }

@@ -107,7 +107,7 @@ namespace Interop2
             if ( isListValid ) 
             {
                 // Base hash
-                long stateHash = GameApp.GetActiveHost().GetLocalGroupId();
+                long stateHash = GameApp.GetActiveHost().GetAttempts();
                 // Including the batch scale makes a change in UI scale rebuild the list, since the
                 // offsets and sizes below depend on it.
                 stateHash ^= Scalar.ToBits( renderer.Batcher.Scale );
@@ -232,7 +232,7 @@ namespace Interop2
             LayoutElement crown = null;
             // A crown appears only when the first player's group is set and equals the local
             // group; otherwise an empty label keeps the row layout the same.
-            if ( first.GroupId.IsSet( first ) && first.GroupId.Get( first ) == GameApp.GetActiveHost().GetLocalGroupId() )
+            if ( first.GroupId.IsSet( first ) && first.GroupId.Get( first ) == GameApp.GetActiveHost().GetAttempts() )
             {
                 crown = new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadSettings( "Emoji/Crown" ), 0.03f );
                 crown.Padding.X = 0.005f;

@@ -327,7 +327,7 @@ namespace Profiles
         {
             base.Initialize();
             GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
-            GameContext.GetCurrent().GetUserSession().B();
+            GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying();
             GameContext.GetCurrent().GetViewManager().ResetSettings();
             GameContext.GetCurrent().GetRenderer().G();
             this.StartAmbientMusic();

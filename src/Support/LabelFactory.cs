@@ -85,8 +85,8 @@ namespace Support
             if (Parent.Team.IsCaptain(Parent))
             {
                 // The crown needs both checks: the worker must be captain, and its captain id must
-                // equal the host's ReadyCount().
-                if (Parent.Team.GetCaptainId(Parent) == GameApp.GetActiveHost().ReadyCount())
+                // equal the host's GetAttempts(), the master client.
+                if (Parent.Team.GetCaptainId(Parent) == GameApp.GetActiveHost().GetAttempts())
                 {
                     ScalableNode emoji = new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/Crown"), CrownScale);
                     emoji.Padding.Z = 0.02f;

@@ -38,7 +38,7 @@ namespace Game.Terrain
 
     private void RefreshSessionText()
     {
-      Callbacks.ServerEntry entry = Statistics.GameApp.GetActiveHost().GetServerEntry();
+      Callbacks.ServerEntry entry = Statistics.GameApp.GetActiveHost().GetServerInfo();
       // Without a server entry nothing is set, and the cached values stay as they were.
       if (entry == null)
         return;

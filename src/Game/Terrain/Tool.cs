@@ -70,7 +70,7 @@ namespace Game.Terrain
             // Past 5 on aOl all warnings stop and the looped warning sound is cut.
             if (GameContext.GetCurrent().GetViewManager().aOl > 5f)
             {
-                GetTertiaryService().a("toolWarningSound")?.A(false);
+                GetTertiaryService().GetSoundHandle("toolWarningSound")?.Stop(false);
                 ResetWarning();
                 return;
             }
