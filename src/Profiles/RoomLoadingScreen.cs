@@ -326,7 +326,7 @@ namespace Profiles {
                             if (_disconnectPanel != null) {
                                 CloseDisconnectPanel();
                             }
-                            GameContext.GetCurrent().GetRenderer().Stop();
+                            GameContext.GetCurrent().GetRenderer().CloseMenus();
                             _reconnectPopupShown = true;
                             MenuFactory2.CreateConfirmDialog(Strings.GetText(Strings.Instance.Error), Strings.GetText(Strings.Instance.YouWantToReconnect), RetryReconnect, LeaveToOnlineLobby, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
                         }

@@ -87,6 +87,20 @@ namespace Statistics
 		}
 
 		/// <summary>
+		/// Closes every popup screen (menus and dialogs) and keeps the screens beneath them.
+		/// </summary>
+		public void CloseMenus()
+		{
+			foreach (IScreen screen in screens.ToArray())
+			{
+				if (screen.IsPopup)
+				{
+					screen.ExitScreen();
+				}
+			}
+		}
+
+		/// <summary>
 		/// The topmost screen that stays, or null.
 		/// </summary>
 		public IScreen GetScreen()

@@ -104,6 +104,23 @@ namespace Statistics
 		}
 
 		/// <summary>
+		/// Lists every statistic with the value kept in the player's progress.
+		/// </summary>
+		public static void OpenStatisticsMenu(OptInPanel parent, Controller controller)
+		{
+			ProgressSaveData progress = GameContext.GetCurrent().GetMenuController();
+			List<LayoutElement> items = new List<LayoutElement>();
+			foreach (StatisticsType type in Enum.GetValues(typeof(StatisticsType)))
+			{
+				if (type != StatisticsType.None)
+				{
+					items.Add(MenuFactory2.CreateStaticLabel(type.ToString(), progress.GetStatisticValue(type).ToString(), false));
+				}
+			}
+			MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Statistics), items, parent, true, controller);
+		}
+
+		/// <summary>
 		/// Asks whether replays may be uploaded.
 		/// </summary>
 		public static void OpenPrivacyMenu(bool firstTime)
