@@ -434,6 +434,17 @@ namespace Layout
         /// The collision shape the collider manager indexes the entity by.
         /// </summary>
         Profiles.Shape Collider();
+
+        /// <summary>
+        /// The contacts the entity takes part in this step; the contact resolver fills and clears
+        /// them.
+        /// </summary>
+        System.Collections.Generic.List<Contracts.ParticleSlot> Contacts { get; }
+
+        /// <summary>
+        /// Only solid entities make contacts.
+        /// </summary>
+        bool IsSolid { get; }
     }
 }
 

@@ -464,12 +464,12 @@ namespace Entities {
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        private bool GetActive() {
+        public bool GetActive() {
             return active;
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        private void SetActive(bool value) {
+        public void SetActive(bool value) {
             active=value;
         }
 

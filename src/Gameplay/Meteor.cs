@@ -81,9 +81,9 @@ namespace Gameplay
 			return true;
 		}
 
-		public List<ParticleSlot> GetTrackedParts()
+		public List<ParticleSlot> Contacts
 		{
-			return trackedParts;
+			get { return trackedParts; }
 		}
 
 		public Profiles.Shape Collider()

@@ -40,7 +40,7 @@ namespace Interop2 {
             if (this.Texture != null && !this.Texture.GetTexture().IsDisposed) {
                 // The smaller of the two ratios keeps the sprite inside its box without
                 // stretching.
-                overlay.DrawSprite(this.Texture, position, Math.Min(this.ArrangedSize.Y / this.Texture.GetHeight(), this.ArrangedSize.X / this.Texture.GetWidth()), Color.White * alpha, 1f, Flags2.Center);
+                overlay.DrawSprite(this.Texture, position, Math.Min(this.ArrangedSize.Y / this.Texture.GetHeight(), this.ArrangedSize.X / this.Texture.GetWidth()), Color.White * alpha, 1f, Flags2.Option1);
             }
         }
     }

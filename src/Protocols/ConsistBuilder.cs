@@ -48,8 +48,8 @@ namespace Protocols {
 			PitWallWrapper wrapper = new PitWallWrapper(character);
 			grid.PlaceContentAt(0, 2, wrapper);
 			grid.PlaceContentAt(1, 2, character);
-			grid.TileAt(0, 2).Dca = false;
-			grid.TileAt(1, 2).Dca = false;
+			grid.TileAt(0, 2).SetActive(false);
+			grid.TileAt(1, 2).SetActive(false);
 			grid.PlaceContentAt(0, 1, new TrackPiece(true, false));
 			if (wagon != null) {
 				grid.PlaceContentAt(1, 1, new Hub(wagon));
@@ -63,7 +63,7 @@ namespace Protocols {
 				track.Selectable = true;
 			}
 			if (includeHub) {
-				grid.PlaceContentAt(2, 1, new om());
+				grid.PlaceContentAt(2, 1, new TrackEnd());
 			} else {
 				grid.PlaceContentAt(2, 1, new TrackPiece(true, false));
 			}

@@ -61,7 +61,7 @@ namespace Protocols
 			{
 				return Vector2.Zero;
 			}
-			if (object.ReferenceEquals(q, GameContext.GetCurrent().GetScreenManager().GetSymbolFont()))
+			if (object.ReferenceEquals(q, GameContext.GetCurrent().GetScreenManager().MonoFont()))
 			{
 				return vector;
 			}

@@ -164,7 +164,7 @@ namespace Protocols {
         public NodeBuilder WithStyle(RichText text, Vector4? padding = default, Vector4? margin = default, Color? color = default, Color? enabledColor = default, bool? isDirty = default(bool?), bool? enableNavigation = default, Align? alignment = default, AxisMatch? orientation = default, bool? active = default, float? scale = default) {
             this.WithStyle((LayoutElement)text, padding, margin, color, enabledColor, isDirty, enableNavigation, alignment, orientation);
             if (active.HasValue) {
-                text.Active(active.Value);
+                text.AutoWidth = active.Value;
             }
             if (scale.HasValue) {
                 text.FontScale = scale.Value;

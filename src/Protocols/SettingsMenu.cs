@@ -86,7 +86,7 @@ namespace Protocols {
 				GameModeBase mode = session.FindEntity<GameModeBase>();
 				UpdateContext context = new UpdateContext();
 				context.Input = session.FindEntity<TrackMap>();
-				mode.A(context, new MainMenuScreen());
+				mode.NavigateTo(context, new MainMenuScreen());
 				mode.Destroy(false);
 			}
 			if (this.themeChanged) {
@@ -600,7 +600,7 @@ namespace Protocols {
 			});
 			this.parser.RegisterElementFactory("test", args => {
 				var preferredRegion = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", "");
-				var regions = new List<RegionCode>(GameApp.GetActiveScreen().h());
+				var regions = new List<RegionCode>(GameApp.GetActiveScreen().GetItems());
 				regions.Sort((first, second) => {
 					// On first run the "cn" region is put first. All others are sorted by
 					// ascending weight.

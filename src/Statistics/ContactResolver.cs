@@ -45,7 +45,7 @@ namespace Statistics
             session = space;
             selector = space.GetSelector();
             maps = new EntityFilter<TrackMap>(space.GetEntityManager(), false, false);
-            tracker = new ItemTracker(space.GetEntityManager(), new AndFilter(new TypeFilter<PhysicsBody>(), new NotFilter(new TypeFilter<ja>())));
+            tracker = new ItemTracker(space.GetEntityManager(), new AndFilter(new TypeFilter<PhysicsBody>(), new NotFilter(new TypeFilter<IKinematic>())));
         }
 
         /// <summary>
@@ -56,8 +56,8 @@ namespace Statistics
         {
             foreach (ParticleSlot contact in GetContacts())
             {
-                contact.Primary.s().Clear();
-                contact.Secondary.s().Clear();
+                contact.Primary.Contacts.Clear();
+                contact.Secondary.Contacts.Clear();
             }
             GetContacts().Clear();
             pool.Release();
@@ -114,9 +114,9 @@ namespace Statistics
             {
                 return;
             }
-            // The negated Dca flag goes in as isRotating, and that skips the immovable-object
+            // The negated active flag goes in as isRotating, and that skips the immovable-object
             // visibility test in AddContact.
-            AddContact(block, probe, !nV.GetTileAtCell(i, j).Dca);
+            AddContact(block, probe, !nV.GetTileAtCell(i, j).GetActive());
         }
 
         /// <summary>
@@ -125,14 +125,14 @@ namespace Statistics
         /// </summary>
         private bool ExtentsOverlap(IEntity block, IEntity staticBlock)
         {
-            if (!staticBlock.r())
+            if (!staticBlock.IsSolid)
             {
                 return false;
             }
-            float num = block.S().GetMinExtent(block.WorldPosition);
-            float num2 = staticBlock.S().GetMinExtent(staticBlock.WorldPosition);
-            float num3 = block.S().GetMaxExtent(block.WorldPosition);
-            float num4 = staticBlock.S().GetMaxExtent(staticBlock.WorldPosition);
+            float num = block.Collider().GetMinExtent(block.WorldPosition);
+            float num2 = staticBlock.Collider().GetMinExtent(staticBlock.WorldPosition);
+            float num3 = block.Collider().GetMaxExtent(block.WorldPosition);
+            float num4 = staticBlock.Collider().GetMaxExtent(staticBlock.WorldPosition);
             if (num > num2 || num3 < num2)
             {
                 return num2 <= num && num4 >= num;
@@ -146,7 +146,7 @@ namespace Statistics
             {
                 return;
             }
-            ParticleSlot contact = block.S().Collide(block, staticBlock, pool);
+            ParticleSlot contact = block.Collider().Collide(block, staticBlock, pool);
             if (contact != null)
             {
                 // Contacts with a NaN or infinite offset or weight are dropped, so they never
@@ -158,8 +158,8 @@ namespace Statistics
                 GetContacts().Add(contact);
                 // Each contact is stored on both bodies and in the list, and Reset clears all
                 // three together.
-                block.s().Add(contact);
-                staticBlock.s().Add(contact);
+                block.Contacts.Add(contact);
+                staticBlock.Contacts.Add(contact);
             }
         }
 

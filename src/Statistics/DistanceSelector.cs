@@ -21,14 +21,14 @@ namespace Statistics
 
         public DistanceSelector() : base(Protocols.Strings.Instance.Distance, Scripting.Switch.On, true)
         {
-            base.GetLabel().SetStyle(Contracts.Kind.Option0, false);
+            base.GetTextBox().SetKind(Contracts.Kind.Option0, false);
             SetVisibility(Contracts.Kind.Option0);
             playerCount = -1;
         }
 
         public bool ApplyAnimations()
         {
-            return (items.Count > 0 && Protocols.GameContext.GetCurrent().GetViewManager().Alpha > 0f);
+            return (items.Count > 0 && Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f);
         }
 
         public override void Apply(UpdateContext context)

@@ -655,7 +655,7 @@ namespace Statistics {
 					// Every group has at least one member, so First() always finds one. The
 					// caption is taken from that first member, and the texture is looked up by the
 					// group key.
-					TextureLabel caption = new TextureLabel(group.First().leaderboardNameProperty.GetOrDefault((string)null, (Context)group.First()), GameApp.GetActiveScreen().b(group.Key).aZw, iconSize, false);
+					TextureLabel caption = new TextureLabel(group.First().leaderboardNameProperty.GetOrDefault((string)null, (Context)group.First()), GameApp.GetActiveScreen().Find(group.Key).DisplayName, iconSize, false);
 					return (StackPanel)row
 						.WithStyle((ImageElement)caption, null, groupPadding, null, null, null, null, null, null)
 						.WithStyle(buildRow(group), null, groupPadding, null, null, null, null, null, null);
