@@ -1933,7 +1933,7 @@ namespace Components
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
             }
-            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Ascending);
+            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Ascending);
             int longestRun = (int)record.GetMaximum(StatisticsType.TrackLength, true);
             GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetStatisticValue(StatisticsType.StationMissedEndless);
@@ -2120,7 +2120,7 @@ namespace Components
                     if (worker.IsActive)
                     {
                         float distance = Vector3.DistanceSquared(head, worker.WorldPosition);
-                        GameContext.GetCurrent().GetGameEvents().Record(StatisticsType.DistanceToTrain, distance);
+                        GameContext.GetCurrent().GetGameEvents().UpdateGlobalMax(StatisticsType.DistanceToTrain, distance);
                         if (!IsRemote())
                         {
                             GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(StatisticsType.DistanceToTrain, distance);

@@ -1267,7 +1267,7 @@ namespace Components
 			{
 				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackWagons, new SpawnEntry(GameApp.Profiler.GetUserId(-1), carCount));
 			}
-			int best = (int)GameContext.GetCurrent().GetGameEvents().GetSummary(SortOrder.Descending).GetValue(GameEngine.StatisticsType.TimeAttackBestScore, true);
+			int best = (int)GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Descending).GetMaximum(GameEngine.StatisticsType.TimeAttackBestScore, true);
 			GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
 			return true;
 		}

@@ -207,9 +207,9 @@ namespace Interop2
 			int compassLevel = -1;
 			foreach (CompassWagon wagon in compassWagons.Items)
 			{
-				if (!wagon.B())
+				if (!wagon.IsBlocked())
 				{
-					compassLevel = Math.Max(compassLevel, wagon.Be());
+					compassLevel = Math.Max(compassLevel, wagon.GetBoostedLevel());
 				}
 			}
 			if (compassLevel < 0)

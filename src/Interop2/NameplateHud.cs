@@ -113,7 +113,7 @@ namespace Interop2
                 stateHash ^= Scalar.ToBits( renderer.Batcher.Scale );
 
                 // Player states
-                context.Input.GetWorkers().ForEach( worker =>
+                context.Input.GetUnits().ForEach( worker =>
                 {
                     // Each player flips the bit at its id, so ids of 64 or more wrap by the shift
                     // count modulo 64, and the same player appearing twice cancels out. The float
@@ -121,7 +121,7 @@ namespace Interop2
                     // even when the id set is unchanged.
                     stateHash ^= ( 1L << worker.GetWorkerId() ) ^ Scalar.ToBits( ( float )worker.displayNameProperty.GetLatestTime() );
                 } );
-                context.Input.GetWorkers().ForEach( worker =>
+                context.Input.GetUnits().ForEach( worker =>
                 {
                     string displayName = worker.GetDisplayName();
                     if ( displayName != null )
@@ -152,7 +152,7 @@ namespace Interop2
             {
                 // Clear previous and make new player list
                 contentPanel.ClearChildren();
-                ( ( ContainerBase )contentPanel ).AddChild( BuildNameplates( context.Input.GetWorkers() ) );
+                ( ( ContainerBase )contentPanel ).AddChild( BuildNameplates( context.Input.GetUnits() ) );
 
                 // Ready to display data
                 isListValid = true;
@@ -243,8 +243,8 @@ namespace Interop2
             }
 
             string name;
-            // Previews, hidden players, or ping view being turned off all take this branch.
-            if ( IsPreview || first.IsHidden || !GameContext.GetCurrent().GetSettings().GetBoolForMode( "EnablePingView", false, true ) )
+            // Replays, hidden players, or ping view being turned off all take this branch.
+            if ( IsReplayed || first.IsHidden || !GameContext.GetCurrent().GetSettings().GetBoolForMode( "EnablePingView", false, true ) )
             {
                 // Username
                 name = first.GetDisplayName();

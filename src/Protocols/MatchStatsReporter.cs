@@ -28,7 +28,7 @@ namespace Protocols {
 				}
 				// Milliseconds are divided as integers before the float cast, so 2500 becomes 2
 				// seconds.
-				GameApp.Network.OnSessionStats(GameContext.GetCurrent().GetGameEvents().Get(SortOrder.Ascending), level.GetModeSetting(), num, count, won, (float)(millis / 1000L), level.GetStartTicks(), level.GetActionCount(), tool);
+				GameApp.Network.OnSessionStats(GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Ascending), level.GetModeSetting(), num, count, won, (float)(millis / 1000L), level.GetStartTicks(), level.GetActionCount(), tool);
 			}
 		}
 	}

@@ -68,7 +68,7 @@ namespace Statistics {
                 // rebuilt from the raw bytes with them and written again.
                 ReplayScreen replay = new ReplayScreen (new MemoryStream (newData), 1.0f, null, null);
                 replay.Initialize ();
-                replay.RunUntil (() => replay.GetReplay ().ClR, new GameTime (new TimeSpan (), new TimeSpan ()));
+                replay.RunUntil (() => replay.GetReplay ().finished, new GameTime (new TimeSpan (), new TimeSpan ()));
 
                 powerups = new LoadOptions (replay.GetWorld ().FindEntity<LevelBase> ());
 

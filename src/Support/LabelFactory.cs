@@ -79,14 +79,14 @@ namespace Support
             // while zoomed in.
             if (GameContext.GetCurrent().GetSettings().GetBoolForMode("EnablePingView", false, true) && !Parent.ForceSinglePlayer && !Parent.IsZoomedIn)
             {
-                panelComponent.WithStyle((RichText)new ConnectionStatusNode(Parent.Team.GetCaptainId(Parent)), null, new Vector4(0.02f, 0f, 0.01f, 0f), null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, null, 2f);
+                panelComponent.WithStyle((RichText)new ConnectionStatusNode(Parent.GroupId.Get(Parent)), null, new Vector4(0.02f, 0f, 0.01f, 0f), null, null, null, null, Align.Right | Align.CenterV, AxisMatch.None, null, 2f);
             }
 
-            if (Parent.Team.IsCaptain(Parent))
+            if (Parent.GroupId.IsSet(Parent))
             {
-                // The crown needs both checks: the worker must be captain, and its captain id must
+                // The crown needs both checks: the worker must have a group, and its group id must
                 // equal the host's GetAttempts(), the master client.
-                if (Parent.Team.GetCaptainId(Parent) == GameApp.GetActiveHost().GetAttempts())
+                if (Parent.GroupId.Get(Parent) == GameApp.GetActiveHost().GetAttempts())
                 {
                     ScalableNode emoji = new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("Emoji/Crown"), CrownScale);
                     emoji.Padding.Z = 0.02f;
