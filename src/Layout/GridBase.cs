@@ -532,10 +532,20 @@ namespace Layout
 		/// </summary>
 		public List<GridPoint2> FindPath ( GridPoint2 from, GridPoint2 to )
 		{
-			List<GridPoint2> path = new List<GridPoint2> ( );
 			if ( FindCostTo ( from, to ) < 0 ) {
-				return path;
+				return new List<GridPoint2> ( );
 			}
+			List<GridPoint2> path = BuildPath ( from, to );
+			path.Reverse ( );
+			return path;
+		}
+
+		/// <summary>
+		/// The route the last FindCostTo settled, cell by cell from to back to from.
+		/// </summary>
+		public List<GridPoint2> BuildPath ( GridPoint2 from, GridPoint2 to )
+		{
+			List<GridPoint2> path = new List<GridPoint2> ( );
 			int x = to.X, y = to.Y;
 			bool parity = false;
 			path.Add ( to );
@@ -567,7 +577,6 @@ namespace Layout
 					path.Add ( cell );
 				}
 			}
-			path.Reverse ( );
 			return path;
 		}
 
