@@ -1100,7 +1100,7 @@ namespace Effects
             {
                 foreach (Pair<ItemKind, int> entry in list)
                 {
-                    if (entry.First != ItemKind.apo)
+                    if (entry.First != ItemKind.Locomotive)
                     {
                         WagonBase wagon = WagonBase.Create(entry.First);
                         int level = entry.Second;
@@ -1300,7 +1300,7 @@ namespace Effects
                 return;
             }
             this.trackAhead = q.Input.GetTrackChain(this, null).Count;
-            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAj, StatisticsCategory.Max, (float)this.trackAhead, null, null);
+            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxTracksAheadOfTrain, StatisticsCategory.Max, (float)this.trackAhead, null, null);
             // A new track piece is only taken on once progress has reached the number of pieces
             // already laid.
             if (this.GetWagonList().Count > 0 && this.IsFullyPlaced())
@@ -1366,7 +1366,7 @@ namespace Effects
                 // seconds.
                 if (this.burnTimer.Elapsed >= 1f)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.Add, 1f, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TrainBurningDuration, StatisticsCategory.Add, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
                     timer.Elapsed = timer.Elapsed - 1f;
                     // Returning here skips nothing else, because the burn block is the last step
@@ -1410,11 +1410,11 @@ namespace Effects
                 }
                 if (num > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBX, StatisticsCategory.Max, (float)num, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.WagonsUpgraded, StatisticsCategory.Max, (float)num, null, null);
                 }
                 if (num2 > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBb, StatisticsCategory.Max, (float)num2, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.WagonsBought, StatisticsCategory.Max, (float)num2, null, null);
                 }
             }
         }
@@ -1553,7 +1553,7 @@ namespace Effects
             // the sound key is unique per path id.
             if (!flag)
             {
-                GameContext.GetCurrent()?.GetUserSession()?.a("trainBurnSound" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent()?.GetUserSession()?.GetSoundHandle("trainBurnSound" + this.GetPathId().ToString())?.Stop(false);
             }
             // Crash warnings are only handled going forward and inside a real update;
             // EnsureStarted passes null, so nothing is checked there.
@@ -1576,14 +1576,14 @@ namespace Effects
                     this.GetTender()?.SetWarningVisible(true);
                     return;
                 }
-                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.Stop(false);
                 this.GetTender()?.SetWarningVisible(false);
             }
         }
 
         protected virtual void StopCrashWarning()
         {
-            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.Stop(false);
         }
 
         private void PlaceOnStraight(TrackPiece q, ITrackPiece r, float s)

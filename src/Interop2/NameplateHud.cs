@@ -107,13 +107,13 @@ namespace Interop2
             if ( isListValid ) 
             {
                 // Base hash
-                long stateHash = GameApp.GetActiveHost().GetLocalGroupId();
+                long stateHash = GameApp.GetActiveHost().GetAttempts();
                 // Including the batch scale makes a change in UI scale rebuild the list, since the
                 // offsets and sizes below depend on it.
                 stateHash ^= Scalar.ToBits( renderer.Batcher.Scale );
 
                 // Player states
-                context.Input.GetWorkers().ForEach( worker =>
+                context.Input.GetUnits().ForEach( worker =>
                 {
                     // Each player flips the bit at its id, so ids of 64 or more wrap by the shift
                     // count modulo 64, and the same player appearing twice cancels out. The float
@@ -121,7 +121,7 @@ namespace Interop2
                     // even when the id set is unchanged.
                     stateHash ^= ( 1L << worker.GetWorkerId() ) ^ Scalar.ToBits( ( float )worker.displayNameProperty.GetLatestTime() );
                 } );
-                context.Input.GetWorkers().ForEach( worker =>
+                context.Input.GetUnits().ForEach( worker =>
                 {
                     string displayName = worker.GetDisplayName();
                     if ( displayName != null )
@@ -152,7 +152,7 @@ namespace Interop2
             {
                 // Clear previous and make new player list
                 contentPanel.ClearChildren();
-                ( ( ContainerBase )contentPanel ).AddChild( BuildNameplates( context.Input.GetWorkers() ) );
+                ( ( ContainerBase )contentPanel ).AddChild( BuildNameplates( context.Input.GetUnits() ) );
 
                 // Ready to display data
                 isListValid = true;
@@ -232,7 +232,7 @@ namespace Interop2
             LayoutElement crown = null;
             // A crown appears only when the first player's group is set and equals the local
             // group; otherwise an empty label keeps the row layout the same.
-            if ( first.GroupId.IsSet( first ) && first.GroupId.Get( first ) == GameApp.GetActiveHost().GetLocalGroupId() )
+            if ( first.GroupId.IsSet( first ) && first.GroupId.Get( first ) == GameApp.GetActiveHost().GetAttempts() )
             {
                 crown = new ScalableNode( GameContext.GetCurrent().GetScreenManager().LoadSettings( "Emoji/Crown" ), 0.03f );
                 crown.Padding.X = 0.005f;
@@ -243,8 +243,8 @@ namespace Interop2
             }
 
             string name;
-            // Previews, hidden players, or ping view being turned off all take this branch.
-            if ( IsPreview || first.IsHidden || !GameContext.GetCurrent().GetSettings().GetBoolForMode( "EnablePingView", false, true ) )
+            // Replays, hidden players, or ping view being turned off all take this branch.
+            if ( IsReplayed || first.IsHidden || !GameContext.GetCurrent().GetSettings().GetBoolForMode( "EnablePingView", false, true ) )
             {
                 // Username
                 name = first.GetDisplayName();

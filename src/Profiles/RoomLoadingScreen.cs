@@ -109,7 +109,7 @@ namespace Profiles {
             _startedAsMaster = GameApp.GetActiveHost().GetIsConnected();
             _levels = new EntityFilter<LevelBase>(session.GetEntityManager(), false, false);
             _levels.Refresh();
-            GameContext.GetCurrent().GetGameEvents().SetSortOrder(SortOrder.InGame);
+            GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.Ascending);
         }
 
         /// <summary>
@@ -326,7 +326,7 @@ namespace Profiles {
                             if (_disconnectPanel != null) {
                                 CloseDisconnectPanel();
                             }
-                            GameContext.GetCurrent().GetRenderer().Stop();
+                            GameContext.GetCurrent().GetRenderer().CloseMenus();
                             _reconnectPopupShown = true;
                             MenuFactory2.CreateConfirmDialog(Strings.GetText(Strings.Instance.Error), Strings.GetText(Strings.Instance.YouWantToReconnect), RetryReconnect, LeaveToOnlineLobby, false, Strings.Instance.BtnAccept, Strings.Instance.BtnReject);
                         }
