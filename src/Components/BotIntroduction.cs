@@ -142,7 +142,7 @@ namespace Components {
                     }
                     break;
                 case 1: {
-                        UpdateBubbleText(context, _player.GetInteractionMenu().GetSelection() != null && !_player.GetInteractionMenu().IsSelected());
+                        UpdateBubbleText(context, _player.GetInteractionMenu().FinishedLine() != null && !_player.GetInteractionMenu().HasDraft());
                     }
                     break;
                 case 2: {

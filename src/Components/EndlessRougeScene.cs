@@ -1979,7 +1979,7 @@ namespace Components
 
         private GridPoint2[] GetPingPath()
         {
-            PingLine line = Map.GetUnits()[0].GetInteractionMenu().GetPingLine();
+            PingLine line = Map.GetUnits()[0].GetInteractionMenu().FinishedLine();
             if (line != null)
             {
                 List<GridPoint2> path = new List<GridPoint2>();

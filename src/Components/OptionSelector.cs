@@ -14,7 +14,7 @@ namespace Components
             base.AddChild(new Effects.StackPanel());
             Effects.StackPanel row = new Effects.StackPanel();
             options.SwitchEnableSizeMatch = true;
-            row.Orientation2 = LayoutContext.Stacking.Horizontal;
+            row.Orientation2 = GameEngine.Stacking.Horizontal;
             base.AddChild(row);
             row.AddChild(previousArrow);
             row.AddChild(options);
@@ -56,9 +56,9 @@ namespace Components
 
         public override bool Update(Microsoft.Xna.Framework.GameTime gameTime, Callbacks.Controller controller)
         {
-            if (OwnerNode.IsDirty && OwnerNode.ResetTree() == FocusRoot)
+            if (OwnerNode.IsDirty && OwnerNode.SelectedElement == FocusRoot)
             {
-                if (theme.B(ButtonEvent.MenuLeft, false, controller) && (WrapAround2 || selectedIndex > 0))
+                if (theme.IsTriggered(ButtonEvent.MenuLeft, false, controller) && (WrapAround2 || selectedIndex > 0))
                 {
                     // Stepping left from index 1 reaches the first option, so the left arrow is
                     // hidden unless wrapping allows going further.
@@ -81,7 +81,7 @@ namespace Components
                     Trigger?.Invoke(OwnerNode);
                     options.TryNavigate();
                 }
-                else if (theme.B(ButtonEvent.MenuRight, false, controller) && (WrapAround2 || selectedIndex < options.Elements.Count - 1))
+                else if (theme.IsTriggered(ButtonEvent.MenuRight, false, controller) && (WrapAround2 || selectedIndex < options.Elements.Count - 1))
                 {
                     if (selectedIndex == 0)
                     {

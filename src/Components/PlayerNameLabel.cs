@@ -23,7 +23,7 @@ namespace Components
             string name = SteamFriends.B(user);
             if (name == null || name == "" || name == "[unknown]")
             {
-                font = GameContext.GetCurrent().GetScreenManager().d();
+                font = GameContext.GetCurrent().GetScreenManager().MonoFont();
                 return;
             }
             this.ApplyName(name);

@@ -58,7 +58,7 @@ namespace Components
         {
             // Only the host creates the crate, so a network game gets one copy; unknown names
             // spawn nothing.
-            if (IsHost && GameContext.GetCurrent().GetScreenManager().LoadOrDefault(ModelName, (string)null) != null)
+            if (IsLocalAuthority && GameContext.GetCurrent().GetScreenManager().LoadOrDefault(ModelName, (string)null) != null)
             {
                 Crate crate = new Crate(ModelName);
                 (crate as SceneNode).Position2 = Position;

@@ -107,7 +107,7 @@ namespace Components
 			// ResetTree reports. In practice, only the current one of several sibling dialogs is
 			// framed.
 			if (!Parent.IsDirty) return;
-			if ((Parent as StackPanel)?.ResetTree() != this) return;
+			if ((Parent as StackPanel)?.SelectedElement != this) return;
 
 			DrawCorner(p, q, Padding.X, Padding.Y);
 
@@ -196,7 +196,7 @@ namespace Profiles
 		public override void Initialize()
 		{
 			base.Initialize();
-			A(false);
+			SetBlocking(false);
 			if (!GameContext.GetAllowInput())
 			{
 				ActiveInput = null;
@@ -227,7 +227,7 @@ namespace Profiles
 			ActiveInput = null;
 			if (KeepOpen)
 			{
-				aXI = true;
+				IsDone = true;
 			}
 		}
 
@@ -363,13 +363,13 @@ namespace Profiles
 					}
 					if (quy is ContainerBase ljy)
 					{
-						foreach (var fry in ljy.GetHorizontalSpace())
+						foreach (var fry in ljy.elements)
 						{
 							le.Enqueue(fry);
 						}
 						if (quy.IsDirty)
 						{
-							if (killed || ljy.GetHorizontalSpace().Count == 0)
+							if (killed || ljy.elements.Count == 0)
 							{
 								quy.IsDirty = false;
 							}
@@ -431,7 +431,7 @@ namespace Profiles
 					}
 					if (ObjectLookup.TryCast(ko, out StackPanel a))
 					{
-						foreach (var sp in a.GetHorizontalSpace())
+						foreach (var sp in a.elements)
 						{
 							io.Enqueue(sp);
 						}
@@ -519,7 +519,7 @@ namespace Components
 			base.Update(t, p);
 			if (OwnerNode.IsDirty)
 			{
-				if (OwnerNode.ResetTree() == FocusRoot)
+				if (OwnerNode.SelectedElement == FocusRoot)
 				{
 					// Input applies only while the owner is dirty and this slider is the element
 					// its tree reports. Arrow input also cancels any partly typed number.
@@ -540,7 +540,7 @@ namespace Components
 					else if (p is KeyboardController && p.IsConnected())
 					{
 						// If several digit keys are down at once, the lowest digit wins.
-						var ky = theme.FrameTimer.B();
+						var ky = theme.FrameTimer.JustPressedKeys();
 						var typed = -1;
 						if (ky.Contains(Microsoft.Xna.Framework.Input.Keys.D0))
 						{
@@ -711,7 +711,7 @@ namespace Profiles
 			{
 				return GameContext.GetCurrent().GetScreenManager().Font();
 			}
-			return GameContext.GetCurrent().GetScreenManager().d();
+			return GameContext.GetCurrent().GetScreenManager().MonoFont();
 		}
 		public override Microsoft.Xna.Framework.Vector2 Measure(LayoutElement.LayoutContext frame)
 		{
@@ -805,7 +805,7 @@ namespace Profiles
 			{
 				return GameContext.GetCurrent().GetScreenManager().Font();
 			}
-			return GameContext.GetCurrent().GetScreenManager().d();
+			return GameContext.GetCurrent().GetScreenManager().MonoFont();
 		}
 		public override Microsoft.Xna.Framework.Vector2 Measure(LayoutElement.LayoutContext frame)
 		{
@@ -914,7 +914,7 @@ namespace Profiles
 			{
 				if (ObjectLookup.TryCast(f, out StackPanel panel))
 				{
-					foreach (var abm in panel.GetHorizontalSpace())
+					foreach (var abm in panel.elements)
 					{
 						if (abm is IStatisticsFlags xi)
 						{
@@ -936,7 +936,7 @@ namespace Profiles
 			Margin = Microsoft.Xna.Framework.Vector4.Zero;
 			Color = Microsoft.Xna.Framework.Color.Transparent;
 			if (nl)
-				font = GameContext.GetCurrent().GetScreenManager().d();
+				font = GameContext.GetCurrent().GetScreenManager().MonoFont();
 		}
 
 		/// <summary>
@@ -945,7 +945,7 @@ namespace Profiles
 		/// </summary>
 		public new void GetHorizontalSpace()
 		{
-			font = GameContext.GetCurrent().GetScreenManager().d();
+			font = GameContext.GetCurrent().GetScreenManager().MonoFont();
 		}
 
 		/// <summary>

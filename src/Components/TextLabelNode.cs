@@ -61,7 +61,7 @@ namespace Components {
         public override void Draw(OverlayRenderer overlay, GameTime gameTime, Vector2 position, float alpha) {
             base.Draw(overlay, gameTime, position, alpha);
             // Corner brackets are drawn only on the child the parent reports from ResetTree.
-            if ((object)(this.Parent as StackPanel)?.ResetTree() == this) {
+            if ((this.Parent as StackPanel)?.SelectedElement == this) {
                 this.DrawCorner(overlay, position, this.CornerSize, this.CornerSize);
                 Vector2 topRight = position;
                 topRight.X += this.ArrangedSize.X;

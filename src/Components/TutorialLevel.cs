@@ -24,7 +24,7 @@ namespace Components
 	{
 		public override void Serialize(ref LqBuffer q)
 		{
-			q.PushAll(this.MapStore, this.ValueStore, this.ModeStore, this.TimerStore, this.TerrainStore, this.ActionStore, this.StepStore, this.PlayerStore, this.TimeStore, this.CountStore, this.PausedStore, this.TickStore, this.BoardStore, this.StateStore);
+			q.PushAll(this.MapStore, this.ValueStore, this.ModeStore, this.TimerStore, this.TerrainStore, this.ActionStore, this.StepStore, this.PlayerStore, this.TimeStore, this.CountStore, this.PausedStore, this.TickStore, this.BoardStore, this.Slot);
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
@@ -58,7 +58,7 @@ namespace Components
 		{
 			this.tutorialIndex = r;
 			base.StartGame(q, r, s);
-			GameContext.GetCurrent().GetLobby().SetCountdown(0f);
+			GameContext.GetCurrent().GetLobby().ZoomLevel(0f);
 			// The same map action is queued twice and waited on twice; the two queue and wait
 			// pairs must stay matched.
 			TutorialMap map = new TutorialMap(3, this.tutorialIndex);
@@ -89,8 +89,8 @@ namespace Components
 
 		protected override void UpdateMusic(UpdateContext q)
 		{
-			float num = GameContext.GetCurrent().GetViewManager().Camera.GetTargetX();
-			Vector3 position = new Vector3(num, q.Input.GetHeightAt(num) / 2f, 0f);
+			float num = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
+			Vector3 position = new Vector3(num, q.Input.GetColumnOfX(num) / 2f, 0f);
 			this.Map.GetTileAt(TrackMap.ToTile(position));
 			// Requests the tutorial theme on the first five updates and whenever the queued theme
 			// is not Idle; after that it is sent only when another theme gets queued.

@@ -252,6 +252,22 @@ namespace Presentation
             InvalidateMatrix();
         }
 
+        /// <summary>
+        /// The position relative to the parent, as Position2 holds it.
+        /// </summary>
+        public virtual Vector3 GetPosition()
+        {
+            return Position2;
+        }
+
+        /// <summary>
+        /// Places the node at the given position relative to its parent.
+        /// </summary>
+        public virtual void Attach(Vector3 position)
+        {
+            Position2 = position;
+        }
+
         void IMovable.SetPositionValue(Vector3 value)
         {
             SetPosition(value);
