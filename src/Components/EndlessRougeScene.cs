@@ -369,7 +369,7 @@ namespace Components
             chunk.PlaceContentAt(2, row, station);
             if (!GetIsLive())
             {
-                station.ShowMarker();
+                station.AttachFloppy();
             }
             chunk.TileAt(3, row).Locked = false;
             TrackEnd end = new TrackEnd();
@@ -690,7 +690,7 @@ namespace Components
             {
                 return Vector3.Distance(WaitForMapParts().WorldPosition, head) < 1f;
             }
-            return WaitForMapParts().IsRemoved && CanFinishAt(ActiveBolt.GetHeadPosition());
+            return WaitForMapParts().Removed && CanFinishAt(ActiveBolt.GetHeadPosition());
         }
 
         private bool CanFinishAt(Vector3 position)
@@ -965,7 +965,7 @@ namespace Components
                             LayerBlendGenerator.BlendedLayer layer = FindJob<LayerBlendGenerator.BlendedLayer>();
                             if (layer != null)
                             {
-                                board.LoadFrom(layer, context.Input.GetMapParts().GetActive().OffsetX, false);
+                                board.LoadFrom(layer, context.Input.GetMapParts().PeekLast().OffsetX, false);
                             }
                         }
                     }
@@ -1001,7 +1001,7 @@ namespace Components
                                     if (layer != null)
                                     {
                                         layer.Rebuild(winning);
-                                        board.LoadFrom(layer, context.Input.GetMapParts().GetActive().OffsetX, winning);
+                                        board.LoadFrom(layer, context.Input.GetMapParts().PeekLast().OffsetX, winning);
                                     }
                                 }
                                 else
@@ -1010,7 +1010,7 @@ namespace Components
                                     if (layer != null)
                                     {
                                         layer.Rebuild(winning);
-                                        board.LoadFrom(layer, context.Input.GetMapParts().GetActive().OffsetX, false);
+                                        board.LoadFrom(layer, context.Input.GetMapParts().PeekLast().OffsetX, false);
                                     }
                                 }
                             }
@@ -1069,7 +1069,7 @@ namespace Components
                     MessagePump.Paused = false;
                     foreach (global::Effects.Train train in Map.Tracks)
                     {
-                        train.HaltWagons();
+                        train.ReleaseBrakes();
                     }
                     // The final biome (Option8) ends the endless loop: it builds a closing station
                     // at the far end of the last map part and routes the track there itself.
@@ -1136,7 +1136,7 @@ namespace Components
                                         Character nextStation = Map.GetNodeAtCell(nextCell.X, nextCell.Y + 1) as Character;
                                         if (nextStation != null)
                                         {
-                                            nextStation.ShowMarker();
+                                            nextStation.AttachFloppy();
                                         }
                                     }
                                 }
@@ -1195,7 +1195,7 @@ namespace Components
             bool near = Vector3.Distance(WaitForMapParts().WorldPosition, ActiveBolt.GetHeadPosition()) < 4f;
             // When the root tile has been removed (the station was blown up), the stop timer
             // starts without a station visit.
-            if (!StopTimer.IsRunning && WaitForMapParts().IsRemoved)
+            if (!StopTimer.IsRunning && WaitForMapParts().Removed)
             {
                 StopTimer.Start();
                 StopTimer.Reset(true);
@@ -1252,14 +1252,14 @@ namespace Components
                         speedTimer.Start();
                         foreach (global::Effects.Train train in Map.Tracks)
                         {
-                            train.HaltWagons();
+                            train.ReleaseBrakes();
                         }
                         ActiveBolt.RecordHeadSpeed();
                         global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Add, 1f, null, null);
                     }
                     else
                     {
-                        ActiveBolt.ContinueRun();
+                        ActiveBolt.StartRunning();
                         ActionIndex++;
                         SetState(RunState.Placing);
                         ActiveBolt.RecordHeadSpeed();
@@ -1895,19 +1895,19 @@ namespace Components
             IItemSource source = GameApp.Profiler.GetUserInfo(-1);
             // The distance board is always submitted. The board per difficulty depends on whether
             // the run was live, and variants other than 0 to 2 submit nothing per difficulty.
-            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessDistance, new SpawnEntry(source, GetActionCount()));
+            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecord, new SpawnEntry(source, GetActionCount()));
             if (GetIsLive())
             {
                 switch (GetModeSetting().GetVariant())
                 {
                     case Contracts.Mode.Option0:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordEasy, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option1:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordMedium, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option2:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1916,13 +1916,13 @@ namespace Components
                 switch (GetModeSetting().GetVariant())
                 {
                     case Contracts.Mode.Option0:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordEasyNonHardcore, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option1:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordMediumNonHardcore, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option2:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordHardNonHardcore, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1931,7 +1931,7 @@ namespace Components
             // when positive.
             if (cars >= 10)
             {
-                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
+                GameApp.Profiler.SubmitScore(LeaderboardID.LongestTrack, new SpawnEntry(source, cars));
             }
             global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
             int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
@@ -2120,7 +2120,7 @@ namespace Components
                     if (worker.IsActive)
                     {
                         float distance = Vector3.DistanceSquared(head, worker.WorldPosition);
-                        GameContext.GetCurrent().GetGameEvents().Record(StatisticsType.DistanceToTrain, distance);
+                        GameContext.GetCurrent().GetGameEvents().UpdateGlobalMax(StatisticsType.DistanceToTrain, distance);
                         if (!IsRemote())
                         {
                             GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(StatisticsType.DistanceToTrain, distance);

@@ -106,9 +106,9 @@ namespace Components
 			}
 		}
 
-		public override void ResetState()
+		public override void Reset()
 		{
-			base.ResetState();
+			base.Reset();
 		}
 
 		private void LogStatistics()
@@ -897,23 +897,23 @@ namespace Components
 			if (!activePiece.GetWagonList()[0].IsDestroyed())
 			{
 				IItemSource source = GameApp.Profiler.GetUserInfo(-1);
-				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecord, new SpawnEntry(source, GetActionCount()));
 				switch (GetModeSetting().GetVariant())
 				{
 					case Contracts.Mode.Option0:
-						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecordEasy, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Contracts.Mode.Option1:
-						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecordMedium, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Contracts.Mode.Option2:
-						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecordHard, new SpawnEntry(source, GetActionCount()));
 						break;
 				}
 				int wagons = activePiece.GetCarCount();
 				if (wagons >= 10)
 				{
-					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickWagons, new SpawnEntry(source, wagons));
+					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.LongestTrack, new SpawnEntry(source, wagons));
 				}
 			}
 			return !activePiece.GetWagonList()[0].IsDestroyed();
@@ -925,7 +925,7 @@ namespace Components
 		/// </summary>
 		public override Type GetUnitType()
 		{
-			if (Map.GetMapParts().CurrentIndex() == 0)
+			if (Map.GetMapParts().GetCount() == 0)
 			{
 				return typeof(UniformGenerator.UniformMap);
 			}
@@ -933,7 +933,7 @@ namespace Components
 			{
 				return typeof(PlayLevel);
 			}
-			if (Map.GetMapParts().CurrentIndex() == 1)
+			if (Map.GetMapParts().GetCount() == 1)
 			{
 				return typeof(WeightedGrid);
 			}

@@ -273,7 +273,7 @@ namespace Components
 			for (int i = 0; i < hubs.Count; i++)
 			{
 				Hub hub = hubs[i];
-				if (!hub.Removed && hub.IsPlaced && !hub.IsDisabled && hub.GetWagon() == null && head.X < hub.WorldPosition.X)
+				if (!hub.Removed && hub.Managed && !hub.IsDisabled && hub.GetWagon() == null && head.X < hub.WorldPosition.X)
 				{
 					return i;
 				}
@@ -287,7 +287,7 @@ namespace Components
 			for (int i = 0; i < hubs.Count; i++)
 			{
 				Hub hub = hubs[i];
-				if (!hub.Removed && hub.IsPlaced && head.X < hub.WorldPosition.X)
+				if (!hub.Removed && hub.Managed && head.X < hub.WorldPosition.X)
 				{
 					return i;
 				}
@@ -343,7 +343,7 @@ namespace Components
 			base.OnUpdate();
 			RefreshHud();
 			WorldEntity startEntity = null;
-			WorldObject[,] tiles = Map.GetMapParts()[1].Tiles;
+			WorldObject[,] tiles = Map.GetMapParts()[1].tiles;
 			foreach (WorldObject tile in tiles)
 			{
 				WorldEntity found;
@@ -378,7 +378,7 @@ namespace Components
 			section.PlaceContentAt(2, row, character);
 			if (!GetIsLive())
 			{
-				character.Freeze();
+				character.AttachFloppy();
 			}
 			section.TileAt(3, row).Locked = false;
 			TrackEnd trackEnd = new TrackEnd();
@@ -882,7 +882,7 @@ namespace Components
 			{
 				int hubIndex = freeHubIndices[i];
 				Hub hub = hubs[hubIndex];
-				if (!hub.Removed && hub.IsPlaced && !hub.IsDisabled && hub.ConnectedRail != null)
+				if (!hub.Removed && hub.Managed && !hub.IsDisabled && hub.ConnectedRail != null)
 				{
 					reachedIndex = i;
 					GridPoint2 tile = TrackMap.ToTile(hub.WorldPosition);
@@ -946,7 +946,7 @@ namespace Components
 				}
 			}
 			float headX = Board3.GetHeadPosition().X;
-			int distanceLeft = Map.GetMapParts().PeekLast().EndColumn - (int)headX;
+			int distanceLeft = Map.GetMapParts().PeekLast().OffsetX + Map.GetMapParts().PeekLast().GetWidth() - (int)headX;
 			// Once the train is within 4 columns of the generated end, it waits for the queued map
 			// parts and the pause is lifted.
 			if (distanceLeft < 4 && IsPaused)
@@ -1265,7 +1265,7 @@ namespace Components
 			// Only runs with at least 10 cars are submitted to the wagon leaderboard.
 			if (carCount >= 10)
 			{
-				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackWagons, new SpawnEntry(GameApp.Profiler.GetUserId(-1), carCount));
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.LongestTrack, new SpawnEntry(GameApp.Profiler.GetUserInfo(-1), carCount));
 			}
 			int best = (int)GameContext.GetCurrent().GetGameEvents().GetSummary(SortOrder.Descending).GetValue(GameEngine.StatisticsType.TimeAttackBestScore, true);
 			GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
