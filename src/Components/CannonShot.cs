@@ -57,16 +57,16 @@ namespace Components
         {
             useAnimationPredicates = true;
 
-            positionSensor = NetSerializers.RegisterSerializers(Priority.Medium,
+            positionSensor = NetSerializers.CreateSender(Priority.Medium,
                 o => ((CannonShot)o).Acceleration,
                 (o, value) => ((CannonShot)o).Acceleration = value,
                 () => false);
-            targetSender = NetSerializers.RegisterSerializers<PhysicsBody>(Priority.Medium,
+            targetSender = NetSerializers.CreateSender<PhysicsBody>(Priority.Medium,
                 o => ((CannonShot)o).target,
                 (o, value) => ((CannonShot)o).target = value,
-                Resolve);
+                FindById);
             // Height is synced only while the shot is still attached to its wagon.
-            speedSensor = NetSerializers.RegisterSerializers(Priority.Medium,
+            speedSensor = NetSerializers.CreateSender(Priority.Medium,
                 o => ((CannonShot)o).position.Z,
                 (o, value) =>
                 {

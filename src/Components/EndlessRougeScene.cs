@@ -1485,7 +1485,7 @@ namespace Components
         private void BlowUpStation()
         {
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
-            cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
+            cell = (GridPoint2)global::Effects.PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
             AddChild(new global::Effects.ModelExplosion(station.RenderState.GetMesh(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
@@ -1513,7 +1513,7 @@ namespace Components
             }
             foreach (Worker worker in Map.GetUnits())
             {
-                if (worker.GetLayer() is ShopItem && !(worker.GetLayer() as ShopItem).GetLayer() || worker.GetLayer() is WagonVehicle)
+                if (worker.GetCarriedItem() is ShopItem && !(worker.GetCarriedItem() as ShopItem).GetLayer() || worker.GetCarriedItem() is WagonVehicle)
                 {
                     return false;
                 }
@@ -1745,7 +1745,7 @@ namespace Components
                     }
                     for (int i = 0; i < count; i++)
                     {
-                        (walruses[i] as Walrus).SetHerd(walruses, null);
+                        (walruses[i] as Walrus).AssignHerd(walruses, null);
                         animals.AddContentAt(0, i, (SceneObject)walruses[i]);
                     }
                     break;
@@ -1784,7 +1784,7 @@ namespace Components
                     if (!noEnemies)
                     {
                         enemies = new ControlBase(1, 1, true, biome);
-                        enemies.SetTile(0, 0, new CraterTile(Kind.Option4, (GridPoint2)PairFactory.Create<int, int>(0, 0), false, 0));
+                        enemies.SetTile(0, 0, new CraterTile(Kind.Option4, (GridPoint2)global::Effects.PairFactory.Create<int, int>(0, 0), false, 0));
                         enemies.AddContentAt(0, 0, new BlobCreature());
                         // NextIntBelow(1) + 1 is always 1, so a single row of ghosts. Ghosts exist
                         // only when enemies are enabled.
@@ -1964,7 +1964,7 @@ namespace Components
             }
             ActiveBolt.EnsureStarted();
             float distance = Math.Max(ActiveBolt.GetHeadPosition().X, (float)start);
-            float scrollSpeed = GameContext.GetCurrent().GetViewManager().ScrollSpeed;
+            float scrollSpeed = GameContext.GetCurrent().GetViewManager().ZoomLevel;
             if (scrollSpeed > 0f)
             {
                 float blend = scrollSpeed / 45f;
@@ -2234,10 +2234,10 @@ namespace Components
         {
             // Speed is raised to the fourth power and scaled by 60, so 0.5 gives 3.75 and 1 gives
             // 60. This makes the camera ease in slowly.
-            GameContext.GetCurrent().GetViewManager().ScrollSpeed = speed * speed * speed * speed * 60f;
+            GameContext.GetCurrent().GetViewManager().ZoomLevel = speed * speed * speed * speed * 60f;
             if (rootTile != null)
             {
-                GameContext.GetCurrent().GetViewManager().ScrollTarget = rootTile.WorldPosition;
+                GameContext.GetCurrent().GetViewManager().ZoomCenter = rootTile.WorldPosition;
             }
         }
 

@@ -228,7 +228,7 @@ namespace Components
 				Breakable breakable = this.Nodes[i] as Breakable;
 				if (breakable != null)
 				{
-					this.breakableState = breakable.Bg();
+					this.breakableState = breakable.IsFilled();
 				}
 			}
 			while (this.segmentMatrices.Count + 1 < this.Nodes.Count)
@@ -359,7 +359,7 @@ namespace Components
 		/// </summary>
 		protected bool IsSpecialNode(SceneObject node)
 		{
-			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).Bg() != this.breakableState);
+			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).IsFilled() != this.breakableState);
 		}
 
 		public void Process(FrameContext frame)

@@ -106,7 +106,7 @@ namespace Components
                             TrackPiece _mediaComponent = node.Occupant as TrackPiece;
                             if (_mediaComponent == null)
                             {
-                                _mediaComponent = node.FindComponent<TrackPiece>();
+                                _mediaComponent = node.FindChild<TrackPiece>();
                             }
                             var colour = node.TintColor();
 

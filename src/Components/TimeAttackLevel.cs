@@ -1287,7 +1287,7 @@ namespace Components
 			}
 			Board3.EnsureStarted();
 			float value = Math.Max(Board3.GetHeadPosition().X, (float)minimum);
-			float tilt = GameContext.GetCurrent().GetViewManager().Tilt;
+			float tilt = GameContext.GetCurrent().GetViewManager().ZoomLevel;
 			// As the view tilts, the value blends toward the nearest half tile; e.g. with tilt
 			// 22.5 and value 13.3, the result is 0.5 * 13.5 + 0.5 * 13.3 = 13.4.
 			if (tilt > 0f)

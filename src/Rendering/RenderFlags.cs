@@ -28,5 +28,9 @@ namespace Rendering
         LayerFirst = 268435456u,
         LayerSecond = 536870912u,
         LayerMask = 805306368u,
+        /// <summary>
+        /// Key under which the puzzle board's serialized state is shared through the value store.
+        /// </summary>
+        Board = 1u,
     }
 }
