@@ -754,7 +754,7 @@ namespace Components
 				}
 				if (!BiomeExtensions.IsNatural(biome))
 				{
-					Board3.RefreshAppearance();
+					Board3.RefreshWagons();
 				}
 			}
 			// The pause flag is cleared once a new map part has been appended; the Retry and
@@ -817,7 +817,7 @@ namespace Components
 				Board3.autoReverse = false;
 				foreach (Train train in Map.Tracks)
 				{
-					train.RefreshAppearance();
+					train.RefreshWagons();
 				}
 				if (IsPaused)
 				{
