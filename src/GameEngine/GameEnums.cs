@@ -140,7 +140,9 @@ namespace GameEngine
         DynamitesUsed = 14,
         EndlessRecordEasyNonHardcore = 15,
         EndlessRecordMediumNonHardcore = 16,
-        EndlessRecordHardNonHardcore = 17
+        EndlessRecordHardNonHardcore = 17,
+        EndlessBestScore = 18,
+        TimeAttackScore = 19
     }
 
     public enum Stacking : int
