@@ -5,7 +5,7 @@ namespace Support
   /// </summary>
   public enum Flavor : byte
   {
-    Option0 = 0,
+    Reward = 0,
     Option1 = 1,
     Option2 = 2,
     Option3 = 3
