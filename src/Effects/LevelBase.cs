@@ -152,7 +152,7 @@ namespace Effects
             return this.isLive;
         }
 
-        private void SetIsLive(bool value)
+        protected void SetIsLive(bool value)
         {
             this.isLive = value;
         }

@@ -505,6 +505,13 @@ namespace Entities {
             }
         }
 
+        /// <summary>
+        /// The thing standing on this ground (its occupant), or null.
+        /// </summary>
+        public SceneObject GetEntity() {
+            return occupant;
+        }
+
         [System.ComponentModel.Browsable(false)]
         public SceneObject SecondaryOccupant {
             get {

@@ -307,9 +307,9 @@ namespace Gameplay
 			splash.Stop();
 		}
 
-		public override void DrawStatus(FrameContext frame)
+		public override void Update(FrameContext frame)
 		{
-			base.DrawStatus(frame);
+			base.Update(frame);
 			frame.Input2.Batcher.DrawModel(movement, WorldPosition + barOffset, StatusBar.BarStyle.DrainRight, barAlpha);
 			splash.Draw(frame.Input2);
 		}

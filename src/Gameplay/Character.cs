@@ -178,7 +178,7 @@ namespace Gameplay
 			AddChild((Context)new CoinDropper(WorldPosition + new Vector3(0f, 0f, renderState.GetHeight()) + new Vector3(-0.5f, 0f, -1f)));
 		}
 
-		public void AttachFloppy()
+		public void ShowMarker()
 		{
 			Floppy floppy = new Floppy();
 			floppy.Parent = this;

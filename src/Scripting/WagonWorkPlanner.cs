@@ -375,10 +375,10 @@ namespace Scripting {
             context.targetObject = context.worker.GetCarriedItem();
             Presentation.BehaviorResult<Gameplay.Worker> behavior = null;
             Gameplay.Worker controlledWorker = this.FindControlledWorker(context.routeMap);
-            // While aOl is above zero, the worker only emotes at the score-screen buttons. The
+            // While ZoomLevel is above zero, the worker only emotes at the score-screen buttons. The
             // behavior is dropped when the continue or lobby button is not near the view centre
             // (0.9).
-            if (Protocols.GameContext.GetCurrent().GetViewManager().aOl > 0f) {
+            if (Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f) {
                 this.LastErrorReason = ErrorReason.None;
                 Presentation.EmoteTask emote = new Presentation.EmoteTask();
                 behavior = emote;
@@ -1374,10 +1374,10 @@ namespace Scripting {
         }
 
         /// <summary>
-        /// Highlights are skipped while the score screen is active (aOl above zero).
+        /// Highlights are skipped while the score screen is active (ZoomLevel above zero).
         /// </summary>
         private void HighlightTile<T>(Interop2.FrameContext context, Discord.GridPoint2 tile) {
-            if (Protocols.GameContext.GetCurrent().GetViewManager().aOl > 0f) {
+            if (Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f) {
                 return;
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);
@@ -1387,7 +1387,7 @@ namespace Scripting {
         }
 
         private void HighlightTileBack<T>(Interop2.FrameContext context, Discord.GridPoint2 tile) {
-            if (Protocols.GameContext.GetCurrent().GetViewManager().aOl > 0f) {
+            if (Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f) {
                 return;
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);

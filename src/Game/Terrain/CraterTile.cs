@@ -136,7 +136,7 @@ namespace Game.Terrain
         /// test above a three-flag test would hide the three-flag shapes. Branches that do not
         /// assign rotation keep whatever rotation the tile already had.
         /// </summary>
-        public void ComputeCraterVariant(Contracts.TileNeighbors q, Profiles.FlagSet r, bool s, bool t, int u)
+        public void Configure(Contracts.TileNeighbors q, Profiles.FlagSet r, bool s, bool t, int u)
         {
             var rr = q.GetInnerEdgeFlags(u);
             // With no inner edges the variant is 7, which DrawFaces treats as a candidate for a

@@ -246,7 +246,7 @@ namespace Game.Terrain
 			if (Emitter.IsActive && !IsReady())
 			{
 				Vector3 vector = WorldPosition;
-				Vector3 position = GameContext.GetCurrent().GetViewManager().I().d(vector);
+				Vector3 position = GameContext.GetCurrent().GetViewManager().Camera.ProjectToGround(vector);
 				q.AddLight(position, 0f, 1.275f, r * 0.9f);
 				float z = vector.Z;
                 if (z >= 0f)

@@ -72,7 +72,7 @@ namespace Game.Terrain
 			// The ground-cover flag is set only when the model loads, so a failed load is skipped
 			// here rather than throwing.
 			if (this.renderState.GetMesh() != null) {
-				this.renderState.GetMesh().IsGroundCover = true;
+				this.renderState.GetMesh().IsStatic = true;
 			}
 		}
 

@@ -212,16 +212,16 @@ namespace Game.Terrain {
         } return Color.Black;
     }
 
-    public override Vector3 GetPosition() {
+    public override Vector3 Position2 { get {
         Vector3 position = base.Position2;
         // The Z value is dropped so callers get a ground-level position whatever height Position2
         // holds.
         position.Z = 0f;
         return position;
     }
-    public override void SetPosition3(Vector3 q) {
-        base.Position2 = q;
-    }
+    set {
+        base.Position2 = value;
+    } }
     public override bool CanEnter(Components.SceneObject q) {
         return HasMainObject() && (GetKind() == Contracts.Kind.Option6);
     }
@@ -230,7 +230,7 @@ namespace Game.Terrain {
         return Rendering.RenderQuality.BcH;
     }
     
-    public void SetCells(Contracts.TileNeighbors q, int r) {
+    public void UpdateNeighbors(Contracts.TileNeighbors q, int r) {
         solidFlags = q.GetEdgeFlags(r);
     }
     public void Configure(Contracts.TileNeighbors q, Profiles.FlagSet r, bool s, bool t, int u) {

@@ -53,7 +53,7 @@ namespace Game.Terrain
 		{
 			// Order is the wire order of synced fields; the reading side must push and pull them
 			// in this same sequence.
-			buffer.Push(KindSync, WoodTypeSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
+			buffer.PushAll(KindSync, WoodTypeSync, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		[Browsable(false)]
@@ -186,8 +186,8 @@ namespace Game.Terrain
 			base.OnParentChanged(movable);
 			if (movable is Worker && !Removed && Parent is WagonBase)
 			{
-				// While aOl is above zero no sound plays and the method returns.
-				if (GameContext.GetCurrent().GetViewManager().aOl > 0f)
+				// While ZoomLevel is above zero no sound plays and the method returns.
+				if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f)
 				{
 					return;
 				}
@@ -204,7 +204,7 @@ namespace Game.Terrain
 			}
 			if (movable is WagonBase && !Removed && Parent is Worker)
 			{
-				if (GameContext.GetCurrent().GetViewManager().aOl > 0f)
+				if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f)
 				{
 					return;
 				}
@@ -223,8 +223,8 @@ namespace Game.Terrain
 
 		protected override void OnParentAssigned(IMovable movable)
 		{
-			// Skipped when this block or its new parent has Removed set, or while aOl is above zero.
-			if (Removed || (Parent is Context && (Parent as Context).Removed) || GameContext.GetCurrent().GetViewManager().aOl > 0f)
+			// Skipped when this block or its new parent has Removed set, or while ZoomLevel is above zero.
+			if (Removed || (Parent is Context && (Parent as Context).Removed) || GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f)
 			{
 				return;
 			}
@@ -247,9 +247,9 @@ namespace Game.Terrain
 			{
 				return;
 			}
-			// The throw animation plays even when aOl is nonzero; only the sound is gated.
+			// The throw animation plays even when ZoomLevel is nonzero; only the sound is gated.
 			renderState.Play(ThrowAnimation);
-			if (GameContext.GetCurrent().GetViewManager().aOl == 0f)
+			if (GameContext.GetCurrent().GetViewManager().ZoomLevel == 0f)
 			{
 				Kind soundKind = SceneQueries.ResolveKind(movable, GetLayer());
 				switch (kind)

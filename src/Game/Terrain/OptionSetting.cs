@@ -47,7 +47,7 @@ namespace Game.Terrain
 		}
 
 		public override bool CanInteractWith(Worker q, SceneObject r) {
-			return r is Breakable && !(r as Breakable).IsBlocked();
+			return r is Breakable && !(r as Breakable).IsFilled();
 		}
 
 		public override void Remove(FrameContext q) {

@@ -110,7 +110,7 @@ namespace Game.Terrain
 				for (int row = 0; row < level.GetRows(); row++)
 				{
 					UnitProperty unit;
-					if (ObjectLookup.TryCast<UnitProperty, SceneObject>(level.GetTiles()[column, row].DcD, out unit))
+					if (ObjectLookup.TryCast<UnitProperty, SceneObject>(level.GetTiles()[column, row].Occupant, out unit))
 					{
 						// Each unit in a processed level reports to this scene.
 						unit.watcher = this;
@@ -119,7 +119,7 @@ namespace Game.Terrain
 			}
 			return level;
 		}
-		protected override bool IsInPlayState()
+		protected override bool CanLogStatistics()
 		{
 			// Play means any state but Ending, Cancelled or Recovering.
 			return TryAdvance() != EndlessRougeScene.RunState.Ending && TryAdvance() != EndlessRougeScene.RunState.Cancelled && TryAdvance() != EndlessRougeScene.RunState.Recovering;
@@ -160,7 +160,7 @@ namespace Game.Terrain
 				case EndlessRougeScene.RunState.Approaching:
 				{
 					TrackPiece waterTrack = unitSlot.Unit?.GetWaterEntity();
-					if (!StopTimer.B() && waterTrack?.ConnectedRail != null && waterTrack.IsDisabled && planner != null)
+					if (!StopTimer.IsRunning && waterTrack?.ConnectedRail != null && waterTrack.IsDisabled && planner != null)
 					{
 						foreach (MilkWagon wagon in ActiveBolt.EnumerateWagons<MilkWagon>())
 						{
@@ -180,7 +180,7 @@ namespace Game.Terrain
 						part.Suppressed = true;
 						part.UpdateTiles();
 						Map.AddMapPart(part);
-						((global::Effects.LevelBase)this).ClearJobs();
+						ClearJobs();
 						ActionQueue.Reset();
 						ActiveBolt.SetTargetSpeed(0.4f);
 						// ActionIndex and ProgressLevel are both set to 1000, so OnSummary's step
@@ -197,7 +197,7 @@ namespace Game.Terrain
 					// For example, with 5 cars this waits until the stop target reaches 5.
 					if (ActiveBolt.GetStopTarget() > ActiveBolt.GetCarCount() - 1)
 					{
-						base.GetInputHandler().A(context, (ISceneNode)null);
+						base.GetInputHandler().BeginAction(context, (ISceneNode)null);
 						ActiveBolt.SetTargetSpeed(0.9f);
 						LinkTrackFromUnit(planner.Target);
 						SetState(EndlessRougeScene.RunState.Ending);
@@ -266,7 +266,7 @@ namespace Game.Terrain
 							Biome = Kind.Option6;
 							AddChild(new AchievementSync(Kind.Option6));
 						}
-						((global::Effects.LevelBase)this).CaptureScreenshot(false);
+						CaptureScreenshot(false);
 						// The new unit comes from the newest part and gets the same watcher as in
 						// ProcessJob.
 						unitSlot.Unit = Map.GetMapParts().Last().FindTile<UnitProperty>();
@@ -279,8 +279,8 @@ namespace Game.Terrain
 						planner = null;
 						ActiveBolt.ReleaseBrakes();
 						ActiveBolt.SetTargetSpeed(0f);
-						DayTimer.d();
-						DayTimer.D();
+						DayTimer.Stop();
+						DayTimer.Start();
 						WeatherTriggered = true;
 						SetRootTile(lastTrack);
 						PrepareTileBelow();
@@ -300,7 +300,7 @@ namespace Game.Terrain
 						{
 							EventQueue.AddTask(TrackUsageTask);
 						}
-						base.GetInputHandler().A(context, EventQueue.PickTask(GetModeSetting().ForObject(this, ActionIndex), context));
+						base.GetInputHandler().BeginAction(context, EventQueue.PickTask(GetModeSetting().ForObject(this, ActionIndex), context));
 					}
 					break;
 				}
@@ -430,23 +430,23 @@ namespace Game.Terrain
 				}
 				foreach (Rendering.Tile tile in (Layout.Tiles))
 				{
-					tile.Anchor.Z = 0.5f;
+					tile.Anchor.X = (Scalar)0.5f;
 					tile.SetLocation(tile.Anchor);
 				}
 				Layout.PlaceChunk(sourceChunk, true);
 				List<ControlBase> boards = new List<ControlBase>();
 				ControlBase start = new ControlBase(4, 3, true, Kind.Option0);
 				start.IsDirty(true);
-				start.Overlay.X = 0;
+				start.Overlay.X = (Scalar)0;
 				start.ScrollX(1);
 				start.ScrollY(0);
 				Character character = new Character(biome);
 				start.PlaceContentAt(2, 2, character);
-				start.TileAt(2, 2).Dca = false;
+				start.TileAt(2, 2).Hidden = false;
 				if (biome != Kind.Option6)
 				{
 					start.PlaceContentAt(1, 2, new PitWallWrapper(character));
-					start.TileAt(1, 2).Dca = false;
+					start.TileAt(1, 2).Hidden = false;
 				}
 				// Track fills row 1 except the last column, e.g. width 4 puts track in columns 0
 				// to 2.
@@ -598,21 +598,21 @@ namespace Game.Terrain
 			{
 				PitWallWrapper wall = new PitWallWrapper(character);
 				chunk.PlaceContentAt(0, 3, wall);
-				chunk.TileAt(0, 3).Dca = false;
-				chunk.TileAt(2, 3).Dca = false;
+				chunk.TileAt(0, 3).Hidden = false;
+				chunk.TileAt(2, 3).Hidden = false;
 			}
 			if (showCharacter || GetModeSetting().GetVariant() == Contracts.Mode.Option4)
 			{
 				if (!GetIsLive())
 				{
-					character.IsCarryingFlagged();
+					character.ShowMarker();
 				}
 			}
 			chunk.PlaceContentAt(1, 3, character);
-			chunk.TileAt(1, 3).Dca = false;
+			chunk.TileAt(1, 3).Hidden = false;
 			chunk.IsDirty(true);
 			// For example, width 3 gives overlay Z 32.
-			chunk.Overlay.X = 35 - chunk.Width();
+			chunk.Overlay.X = (Scalar)(35 - chunk.Width());
 			return chunk;
 		}
 		public class UnitSlot : Context

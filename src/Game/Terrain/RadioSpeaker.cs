@@ -20,16 +20,16 @@ namespace Game.Terrain
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsIdle()
-        {
+        public override bool IsMovable
+        { get {
             return idle;
-        }
+        } }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsPlaying()
-        {
+        public override bool IsSolid
+        { get {
             return this.playing;
-        }
+        } }
 
         private bool idle = true;
 

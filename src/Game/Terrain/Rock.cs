@@ -136,9 +136,9 @@ namespace Game.Terrain {
     }
     public override Color TintColor() {
         var puff = FindChild<Gameplay.ObjectProperty>();
-        // When DCS is set and there is no ObjectProperty child or it is depleted, the tile shows
+        // When cells are set and there is no ObjectProperty child or it is depleted, the tile shows
         // the plain biome colour.
-        if (DCS && (((puff == null) || puff.IsDepleted))) {
+        if (isCellSet && (((puff == null) || puff.IsDepleted))) {
             GetKind();
             return Profiles.AssetLibrary.ConvertColorToGamma(TerrainTile.KindColor(GetKind()));
         } if (GetKind() == Contracts.Kind.Option5) {

@@ -42,7 +42,7 @@ namespace Game.Terrain
       // Without a server entry nothing is set, and the cached values stay as they were.
       if (entry == null)
         return;
-      sessionSuffix = Statistics.GameApp.GetActiveScreen().GetSessionSuffix();
+      sessionSuffix = Statistics.GameApp.GetActiveScreen().GetRegionCode();
       hideSessionId = global::Protocols.GameContext.GetCurrent().GetHideSessionId();
       if (hideSessionId)
       {
@@ -60,7 +60,7 @@ namespace Game.Terrain
     public override void PreDraw(Interop2.FrameContext q)
     {
       base.PreDraw(q);
-      char r = Statistics.GameApp.GetActiveScreen().GetSessionSuffix();
+      char r = Statistics.GameApp.GetActiveScreen().GetRegionCode();
       // Text is rebuilt only when the hide setting or the suffix changes since the last refresh.
       if (global::Protocols.GameContext.GetCurrent().GetHideSessionId() == hideSessionId && sessionSuffix == r)
         return;

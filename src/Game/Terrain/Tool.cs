@@ -56,7 +56,7 @@ namespace Game.Terrain
             renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo72);
         }
 
-        public virtual void DrawStatus(FrameContext frame)
+        public virtual void Update(FrameContext frame)
         {
             if (GameContext.GetCurrent().GetDebugMode())
             {
@@ -65,10 +65,10 @@ namespace Game.Terrain
             if (frame.Input != null)
             {
                 // Kind follows the position under the tool each frame when input data is present.
-                SetKind(frame.Input.c(WorldPosition));
+                SetKind(frame.Input.GetSelectionInfo(WorldPosition));
             }
-            // Past 5 on aOl all warnings stop and the looped warning sound is cut.
-            if (GameContext.GetCurrent().GetViewManager().aOl > 5f)
+            // Past 5 on ZoomLevel all warnings stop and the looped warning sound is cut.
+            if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 5f)
             {
                 GetTertiaryService().a("toolWarningSound")?.A(false);
                 ResetWarning();
@@ -84,7 +84,7 @@ namespace Game.Terrain
             {
                 ResetWarning();
             }
-            float screenX = frame.Input2.I().E(WorldPosition).X;
+            float screenX = frame.Input2.Camera.ToViewProjection(WorldPosition).X;
             // Off-screen means no parent link and screen X below -0.85, the left edge being -1.
             bool offScreen = !HasParentLink && screenX < WarningThreshold;
             // Sound only while still at or right of -1, so a tool far past the edge is silent; the

@@ -204,17 +204,17 @@ namespace Game.Terrain
             }
         }
 
-        public override bool CanAcceptRail()
-        {
+        public override bool HasPendingOverride
+        { get {
             // Rails cannot be accepted while any craft animation plays. Otherwise the piece needs
             // the pending override and must be unattached or a preview.
             return RenderState.GetAnimationType() != AnimationData.Type.Craft && RenderState.GetAnimationType() != AnimationData.Type.Craft1 && RenderState.GetAnimationType() != AnimationData.Type.Craft2 && RenderState.GetAnimationType() != AnimationData.Type.Craft2A && RenderState.GetAnimationType() != AnimationData.Type.Craft2B && RenderState.GetAnimationType() != AnimationData.Type.Craft3A && RenderState.GetAnimationType() != AnimationData.Type.Craft3B && (base.HasPendingOverride && (ConnectedRail == null || IsPreview));
         }
 
-        public override void SetSelectable(bool value)
+        set
         {
             base.HasPendingOverride = value;
-        }
+        } }
 
         /// <summary>
         /// Packs both ends into one byte: start in the low nibble, end in the high nibble. Example:
@@ -338,7 +338,7 @@ namespace Game.Terrain
         {
             base.OnParentChanged(value);
             // The pickup sound plays only when a piece moves from a wagon to a worker.
-            if (Parent is WagonBase && value is Worker && !IsSilent)
+            if (Parent is WagonBase && value is Worker && !IsReplayed)
             {
                 GetTertiaryService().PlaySoundByName("sfx_rail_pickup", WorldPosition, ((WagonBase)Parent).GetLayer(), null);
             }
@@ -735,7 +735,7 @@ namespace Game.Terrain
 
         protected override void OnParentAssigned(IMovable value)
         {
-            if (IsSilent)
+            if (IsReplayed)
             {
                 return;
             }
@@ -749,13 +749,13 @@ namespace Game.Terrain
 
         protected override void OnParentRemoved(IMovable value)
         {
-            if (IsSilent)
+            if (IsReplayed)
             {
                 return;
             }
             if (!(Parent is WagonBase) || Parent is CollectorWagon)
             {
-                if (ConnectedRail == null && GameContext.GetCurrent().GetViewManager().MuteTimer <= 0f)
+                if (ConnectedRail == null && GameContext.GetCurrent().GetViewManager().ZoomLevel <= 0f)
                 {
                     Kind kind = SceneQueries.ResolveKind(value, GetLayer());
                     GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_rail_throw", WorldPosition, kind, null);
