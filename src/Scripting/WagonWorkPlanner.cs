@@ -382,7 +382,7 @@ namespace Scripting {
                 this.LastErrorReason = ErrorReason.None;
                 Presentation.EmoteTask emote = new Presentation.EmoteTask();
                 behavior = emote;
-                Effects.LevelBase level = context.worker.IsOnGround();
+                Effects.LevelBase level = context.worker.GetComponent<Effects.LevelBase>();
                 if (level is Components.EndlessRougeScene) {
                     Screens.StandScreen stand = (level as Components.EndlessRougeScene).GetScoreboard();
                     if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().GetPosition(), 0.9f)) {
