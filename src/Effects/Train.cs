@@ -1439,7 +1439,7 @@ namespace Effects
                     {
                         break;
                     }
-                    IEnumerator<ITrackPiece> enumerator2 = wagon.GetSecondaryService().GetEnumerator();
+                    IEnumerator<ITrackPiece> enumerator2 = wagon.Pieces.GetEnumerator();
                     while (enumerator2.MoveNext())
                     {
                         ITrackPiece piece = enumerator2.Current;

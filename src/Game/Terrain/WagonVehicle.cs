@@ -51,7 +51,7 @@ namespace Game.Terrain {
 
         /// <summary>
         /// The attach binding goes through the getter and setter so that remote updates also keep
-        /// AttachedParts lists in step.
+        /// Pieces lists in step.
         /// </summary>
         public override void Initialize() {
             base.Initialize();
@@ -67,7 +67,7 @@ namespace Game.Terrain {
 
         public override void Serialize(ref global::Callbacks.LqBuffer buffer) {
             // The order of senders here is the wire order and must match on every peer.
-            buffer.PushAll(this.AttachBinding, this.PhysicsBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (global::Profiles.Sender)Terminator);
+            buffer.PushAll(this.AttachBinding, this.PhysicsBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (global::Profiles.Sender)Slot);
         }
 
         public WagonVehicle(global::Gameplay.WagonBase piece)
@@ -79,7 +79,7 @@ namespace Game.Terrain {
         public virtual bool TryConnect(global::Gameplay.WagonBase other) {
             if (other.GetTrain() == null)
                 return false;
-            return other.GetTrain().TryConnect(other, this.Piece);
+            return other.GetTrain().SwapWagons(other, this.Piece);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Game.Terrain {
             return global::Scripting.Layer.Front;
         }
 
-        public void Attach(global::Statistics.UpdateContext context) {
+        public void Apply(global::Statistics.UpdateContext context) {
             // Goes to sleep as soon as it is not held by a worker.
             if (!(this.Parent is global::Gameplay.Worker))
                 this.SetAwake(false);
@@ -117,7 +117,7 @@ namespace Game.Terrain {
         }
 
         /// <summary>
-        /// Keeps this vehicle listed in the AttachedParts of exactly one wagon, or of none when
+        /// Keeps this vehicle listed in the Pieces of exactly one wagon, or of none when
         /// null.
         /// </summary>
         public void SetAttachedPiece(global::Gameplay.WagonBase piece) {
@@ -125,13 +125,13 @@ namespace Game.Terrain {
             if (piece == this.attachedPiece)
                 return;
             if (piece == null && this.attachedPiece != null)
-                this.attachedPiece.AttachedParts.Remove(this);
+                this.attachedPiece.Pieces.Remove(this);
             else if (piece != null)
                 if (this.attachedPiece == null)
-                    piece.AttachedParts.Add(this);
+                    piece.Pieces.Add(this);
                 else if (this.attachedPiece != piece) {
-                    this.attachedPiece.AttachedParts.Remove(this);
-                    piece.AttachedParts.Add(this);
+                    this.attachedPiece.Pieces.Remove(this);
+                    piece.Pieces.Add(this);
                 }
             this.attachedPiece = piece;
             // While attached, the position comes from the local matrix and the vehicle is pinned.
@@ -186,7 +186,7 @@ namespace Game.Terrain {
         }
 
         public override void Destroy() {
-            // Detaches first so that no wagon keeps this vehicle in its AttachedParts after
+            // Detaches first so that no wagon keeps this vehicle in its Pieces after
             // release.
             this.SetAttachedPiece(null);
             base.Destroy();
