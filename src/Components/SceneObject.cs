@@ -72,6 +72,7 @@ namespace Components
 
         protected virtual bool ShouldUseAltStatus()             => false;
         protected virtual void ApplyState(bool q)               { }
+        public virtual bool IsStatic()                          => false;
 
         [Browsable(false)]
         public    float CurrentScale => RenderState?.GetHeight() ?? 0f;

@@ -1439,7 +1439,7 @@ namespace Effects
                     {
                         break;
                     }
-                    IEnumerator<ITrackPiece> enumerator2 = wagon.Pieces.GetEnumerator();
+                    IEnumerator<ITrackPiece> enumerator2 = wagon.GetSecondaryService().GetEnumerator();
                     while (enumerator2.MoveNext())
                     {
                         ITrackPiece piece = enumerator2.Current;

@@ -152,12 +152,6 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The bodies riding the track for this wagon (shop wagons and carried vehicles attached
-		/// to it); the train lays each one along the track behind the wagon.
-		/// </summary>
-		public readonly List<Protocols.ITrackPiece> Pieces = new List<Protocols.ITrackPiece>();
-
-		/// <summary>
 		/// The length the wagon takes up on the track.
 		/// </summary>
 		public float GetLength()

@@ -51,7 +51,7 @@ namespace Game.Terrain {
 
         /// <summary>
         /// The attach binding goes through the getter and setter so that remote updates also keep
-        /// Pieces lists in step.
+        /// AttachedParts lists in step.
         /// </summary>
         public override void Initialize() {
             base.Initialize();
@@ -117,7 +117,7 @@ namespace Game.Terrain {
         }
 
         /// <summary>
-        /// Keeps this vehicle listed in the Pieces of exactly one wagon, or of none when
+        /// Keeps this vehicle listed in the AttachedParts of exactly one wagon, or of none when
         /// null.
         /// </summary>
         public void SetAttachedPiece(global::Gameplay.WagonBase piece) {
@@ -125,13 +125,13 @@ namespace Game.Terrain {
             if (piece == this.attachedPiece)
                 return;
             if (piece == null && this.attachedPiece != null)
-                this.attachedPiece.Pieces.Remove(this);
+                this.attachedPiece.AttachedParts.Remove(this);
             else if (piece != null)
                 if (this.attachedPiece == null)
-                    piece.Pieces.Add(this);
+                    piece.AttachedParts.Add(this);
                 else if (this.attachedPiece != piece) {
-                    this.attachedPiece.Pieces.Remove(this);
-                    piece.Pieces.Add(this);
+                    this.attachedPiece.AttachedParts.Remove(this);
+                    piece.AttachedParts.Add(this);
                 }
             this.attachedPiece = piece;
             // While attached, the position comes from the local matrix and the vehicle is pinned.
@@ -186,7 +186,7 @@ namespace Game.Terrain {
         }
 
         public override void Destroy() {
-            // Detaches first so that no wagon keeps this vehicle in its Pieces after
+            // Detaches first so that no wagon keeps this vehicle in its AttachedParts after
             // release.
             this.SetAttachedPiece(null);
             base.Destroy();
