@@ -442,11 +442,11 @@ namespace Game.Terrain
 				start.ScrollY(0);
 				Character character = new Character(biome);
 				start.PlaceContentAt(2, 2, character);
-				start.TileAt(2, 2).Hidden = false;
+				start.TileAt(2, 2).Dca = false;
 				if (biome != Kind.Option6)
 				{
 					start.PlaceContentAt(1, 2, new PitWallWrapper(character));
-					start.TileAt(1, 2).Hidden = false;
+					start.TileAt(1, 2).Dca = false;
 				}
 				// Track fills row 1 except the last column, e.g. width 4 puts track in columns 0
 				// to 2.
@@ -598,8 +598,8 @@ namespace Game.Terrain
 			{
 				PitWallWrapper wall = new PitWallWrapper(character);
 				chunk.PlaceContentAt(0, 3, wall);
-				chunk.TileAt(0, 3).Hidden = false;
-				chunk.TileAt(2, 3).Hidden = false;
+				chunk.TileAt(0, 3).Dca = false;
+				chunk.TileAt(2, 3).Dca = false;
 			}
 			if (showCharacter || GetModeSetting().GetVariant() == Contracts.Mode.Option4)
 			{
@@ -609,7 +609,7 @@ namespace Game.Terrain
 				}
 			}
 			chunk.PlaceContentAt(1, 3, character);
-			chunk.TileAt(1, 3).Hidden = false;
+			chunk.TileAt(1, 3).Dca = false;
 			chunk.IsDirty(true);
 			// For example, width 3 gives overlay Z 32.
 			chunk.Overlay.X = (Scalar)(35 - chunk.Width());
