@@ -16,9 +16,9 @@ namespace Game.Terrain {
 
         global::Gameplay.WagonBase attachedPiece;
 
-        public override bool IsActive() {
+        public override bool IsSolid { get {
             return true;
-        }
+        } }
 
         public bool IsBlocked() {
             return false;
