@@ -167,7 +167,7 @@ namespace Layout
 			tile.SetOffsetX(0);
 			tile.SetOffsetY(-2);
 			tile.SetKind(this.kind);
-			((Context)tile).SetRecursing(false);
+			((Context)tile).SetDirty(false);
 			return tile;
 		}
 
@@ -239,7 +239,7 @@ namespace Layout
 			((SceneObject)tree).SetLayer(this.kind);
 			tree.SetVelocity(new Vector3(0f, 0f, z));
 			((SceneNode)tree).SetPosition(new Vector3(1f, 1f, 1f));
-			((Context)tree).SetRecursing(false);
+			((Context)tree).SetDirty(false);
 			return tree;
 		}
 
@@ -262,7 +262,7 @@ namespace Layout
 			grass.SetLayer(this.kind);
 			grass.SetVelocity(new Vector3(0f, 0f, 0f));
 			((SceneNode)grass).SetPosition(new Vector3(1f, 1f, 1f));
-			((Context)grass).SetRecursing(false);
+			((Context)grass).SetDirty(false);
 			return grass;
 		}
 
@@ -283,7 +283,7 @@ namespace Layout
 				((SceneNode)track).SetVelocity(new Vector3(0f, 0f, 0f));
 				((SceneNode)track).SetPosition(new Vector3(1f, 1f, 1f));
 			}
-			((Context)track).SetRecursing(false);
+			((Context)track).SetDirty(false);
 			return track;
 		}
 
@@ -380,7 +380,7 @@ namespace Layout
 			((SceneObject)this.Tunnel).SetLayer(this.kind);
 			((SceneNode)this.Tunnel).SetPosition(new Vector3(1f, 1f, 1f));
 			((SceneNode)this.Tunnel).Position2 = new Vector3(0f, 0f, 0f);
-			((Context)this.Tunnel).SetRecursing(false);
+			((Context)this.Tunnel).SetDirty(false);
 			// The tunnel sits at (6, 12), directly after the line of tracks from (6, 8) to (6,
 			// 11).
 			this.PlaceObject(6, 12, this.Tunnel);

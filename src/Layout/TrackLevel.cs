@@ -198,7 +198,7 @@ namespace Layout
 			tree.SetLayer(Kind.Option1);
 			tree.SetVelocity(new Vector3(0f, 0f, rotation));
 			tree.SetPosition(new Vector3(1f, 1f, 1f));
-			tree.SetRecursing(false);
+			tree.SetDirty(false);
 			this.PlaceContentClipped(row, col, tree);
 			return tree;
 		}
@@ -209,7 +209,7 @@ namespace Layout
 			grass.SetLayer(Kind.Option1);
 			grass.SetVelocity(new Vector3(0f, 0f, 0f));
 			grass.SetPosition(new Vector3(1f, 1f, 1f));
-			grass.SetRecursing(false);
+			grass.SetDirty(false);
 			this.PlaceContentClipped(row, col, grass);
 			return grass;
 		}
@@ -254,7 +254,7 @@ namespace Layout
 					tile.SetOffsetX(0);
 					tile.SetOffsetY(-2);
 					tile.SetKind(Kind.Option1);
-					tile.SetRecursing(false);
+					tile.SetDirty(false);
 					// The tile is fully set up before it is placed, so nothing is stored in a
 					// half-built state.
 					this.SetTileClipped(row, col, tile);
@@ -303,7 +303,7 @@ namespace Layout
 			tunnel.SetLabel("Tunnel");
 			tunnel.SetLayer(Kind.Option0);
 			tunnel.SetPosition(new Vector3(1f, 1f, 1f));
-			tunnel.SetRecursing(false);
+			tunnel.SetDirty(false);
 			this.PlaceContentClipped(6, 12, tunnel);
 			// This runs after the tunnel is placed, so it acts on the tile at (6, 12) that the
 			// tile pass created. It depends on row 6 being under the clip limit. At row 11 or

@@ -50,7 +50,7 @@ namespace Screens
 			// Units are placed on a fixed row at 9.5, offset by half a tile so they stand in the
 			// tile centre; x picks the column.
 			pk.Position2 = new Vector3(0.5f + x, 9.5f, 0f);
-			if (DCS) { this.AddChild(pk); }
+			if (IsActive) { this.AddChild(pk); }
 			return pk;
 		}
 		/// <inheritdoc />

@@ -111,6 +111,10 @@ namespace Screens
         {
         }
 
+        public void PreUpdate(Interop2.FrameContext frame)
+        {
+        }
+
         public void Process(Interop2.FrameContext frame)
         {
             this.trailEmitter.Draw(frame.Input2);

@@ -96,7 +96,7 @@ namespace Screens
 					(x as EndScene).lastFrame = new HighScoreTable(code);
 			});
 			// Incoming winners go through assignWinner, which also rebuilds the banner text.
-			winningTeamId = LqFactory.Create<int>(Priority.High, (Context x) => (x as EndScene).lastFrame.C(), assignWinner);
+			winningTeamId = LqFactory.Create<int>(Priority.High, (Context x) => (x as EndScene).lastFrame.HighlightIndex, assignWinner);
 		}
 
 		public EndScene() : base(false, Priority.High, Scripting.Switch.On)
@@ -119,15 +119,15 @@ namespace Screens
 		/// </summary>
 		private void composeText()
 		{
-			if (lastFrame == null || lastFrame.C() == -1)
+			if (lastFrame == null || lastFrame.HighlightIndex == -1)
 			{
 				this.resultsText.SetText(Strings.GetText(Strings.Instance.GameOver), null);
 				return;
 			}
 			// An index at or past teamIds.Length leaves the previous text unchanged.
-			if (lastFrame.C() < teamIds.Length)
+			if (lastFrame.HighlightIndex < teamIds.Length)
 			{
-				this.resultsText.SetText(string.Format(Strings.GetText(Strings.Instance.TeamWins), Strings.GetText(teamIds[lastFrame.C()])), null);
+				this.resultsText.SetText(string.Format(Strings.GetText(Strings.Instance.TeamWins), Strings.GetText(teamIds[lastFrame.HighlightIndex])), null);
 			}
 		}
 
@@ -143,7 +143,7 @@ namespace Screens
 		public void Process(FrameContext frame)
 		{
 			// Both flags are drawn only once a winner is known.
-			if (lastFrame != null && lastFrame.C() != -1)
+			if (lastFrame != null && lastFrame.HighlightIndex != -1)
 			{
 				renderBox(frame, origRankIconPos());
 				renderBox(frame, rankedRankIconPos());
@@ -199,12 +199,12 @@ namespace Screens
 							// gives 0.5.
 							worker.Drift(new Vector3(inLine / 4.0f - 0.5f, -1.0f, 0));
 							worker.UpdateRotationFromAim();
-							if (worker.FindCurrentWorkSite().GetTeam() == lastFrame.C())
+							if (worker.FindCurrentWorkSite().GetTeam() == lastFrame.HighlightIndex)
 							{
 								worker.Position2 = victoriousTeam;
 								victoriousTeam += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
 							}
-							else if (worker.FindCurrentWorkSite().GetTeam() != lastFrame.C())
+							else if (worker.FindCurrentWorkSite().GetTeam() != lastFrame.HighlightIndex)
 							{
 								worker.Position2 = otherTeams;
 								otherTeams += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
@@ -237,12 +237,12 @@ namespace Screens
 								foundWorker.Velocity(Vector3.Zero);
 								foundWorker.Drift(new Vector3(inLine / 4.0f - 0.5f, -1.0f, 0));
 								foundWorker.UpdateRotationFromAim();
-								if (player.Team == lastFrame.C())
+								if (player.Team == lastFrame.HighlightIndex)
 								{
 									foundWorker.Position2 = victoriousTeam;
 									victoriousTeam += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
 								}
-								else if (player.Team != lastFrame.C())
+								else if (player.Team != lastFrame.HighlightIndex)
 								{
 									foundWorker.Position2 = otherTeams;
 									otherTeams += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
@@ -250,9 +250,9 @@ namespace Screens
 							}
 							else
 							{
-								if (player.Team != lastFrame.C())
+								if (player.Team != lastFrame.HighlightIndex)
 									otherTeams += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
-								else if (player.Team == lastFrame.C())
+								else if (player.Team == lastFrame.HighlightIndex)
 									victoriousTeam += new Vector3(FLAG_DISTANCE, 0.0f, 0.0f);
 							}
 							inLine++;
@@ -316,7 +316,7 @@ namespace Screens
 			// With no table the winner is dropped and the text stays as it is.
 			if (scene.lastFrame != null)
 			{
-				scene.lastFrame.b(winner);
+				scene.lastFrame.HighlightIndex = winner;
 				composeText();
 			}
 		}

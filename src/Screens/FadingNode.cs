@@ -212,12 +212,12 @@ namespace Screens
 						if (item2 is Context && item2 == (item as WorldObject).SecondaryOccupant)
 						{
 							Microsoft.Xna.Framework.Vector3 savedPosition = item2.WorldPosition;
-							item2.A(null);
-							item2.A(savedPosition);
+							((SceneNode)item2).Parent = null;
+							((SceneNode)item2).Position2 = savedPosition;
 						}
 					}
 				}
-				item.A(null);
+				((SceneNode)item).Parent = null;
 			}
 		}
 

@@ -129,6 +129,22 @@ namespace Screens
         /// </summary>
         private Countdown standTimer = new Countdown(40f, Priority.Low, null, false);
 
+        /// <summary>
+        /// The lobby's guide bot; guideNotifier carries the reference to the peers.
+        /// </summary>
+        protected Robot Bot { get; set; }
+
+        private Sender guideNotifier;
+
+        public override void Initialize()
+        {
+            this.guideNotifier = NetSerializers.CreateSender<Robot>(Priority.Low, (Context owner) => (owner as LobbyScreen).Bot, delegate (Context owner, Robot value)
+            {
+                (owner as LobbyScreen).Bot = value;
+            }, new Func<int, Context>(this.FindById));
+            base.Initialize();
+        }
+
         public bool IsOfflineMode()
         {
             return GameApp.CrossEnabled;
@@ -143,7 +159,7 @@ namespace Screens
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(this.guideNotifier, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.switchNotifier);
+            buffer.PushAll(this.guideNotifier, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (Sender)this.Slot);
         }
 
         public BoundingBox GetBounds()
@@ -385,7 +401,7 @@ namespace Screens
         public override void BuildItems()
         {
             if (Bot != null) {
-                Bot.ResetPose();
+                Bot.ResetState();
             }
             if (spawnLocalWorkers && !isOnline) {
                 foreach (GameSession session in GameSession.GetAll()) {
@@ -595,7 +611,7 @@ namespace Screens
                             if (this.pendingJoinReport) {
                                 char regionCode = GameApp.GetActiveScreen().GetRegionCode();
                                 string token = currentRoom.Address + regionCode;
-                                GameApp.Profiler.ReportRoomJoined(this.createdRoom, this.createPrivateRoom, token);
+                                GameApp.Profiler.NotifyStatus(this.createdRoom, this.createPrivateRoom, token);
                                 this.pendingJoinReport = false;
                             }
                             RunState roomState = currentRoom.Connection;
@@ -811,7 +827,7 @@ namespace Screens
             if (client.GetIsPaused()) {
                 reason = client.GetIsClosing() ? Strings.Instance.YouHaveBeenBlocked : Strings.Instance.YouHaveBeenKicked;
             }
-            GameApp.Profiler.ClearSession();
+            GameApp.Profiler.ResetState();
             this.EndLobby(context, reason);
         }
 
@@ -832,7 +848,7 @@ namespace Screens
             }
             this.hasExited = true;
             if (this.isOnline) {
-                GameApp.Profiler.ClearSession();
+                GameApp.Profiler.ResetState();
                 GameApp.GetActiveScreen().LeaveRoom();
                 if (rejectReason == Strings.Instance.LobbyFull) {
                     this.ExitToScreen(context, new LobbyJoiner(""));
@@ -1012,7 +1028,7 @@ namespace Screens
                     for (int i = 0; i < context.Input.GetUnits().Count; i++) {
                         Worker worker = context.Input.GetUnits()[i];
                         if (stands.IsStandAt(worker.WorldPosition)) {
-                            this.Bot.Follow(worker);
+                            this.Bot.OnTargetSeen(worker);
                             following = true;
                             break;
                         }
@@ -1020,8 +1036,8 @@ namespace Screens
                     if (!following) {
                         this.Bot.Thrust(Vector3.Zero);
                     }
-                } else if (this.standTimer.IsExpired && (this.Bot.WorldPosition - this.Bot.HomePosition).LengthSquared() > 1f) {
-                    this.Bot.ReturnHome();
+                } else if (this.standTimer.IsExpired && (this.Bot.WorldPosition - this.Bot.targetPosition).LengthSquared() > 1f) {
+                    this.Bot.MoveToTarget();
                 } else if (this.Bot.Thrust().LengthSquared() > 0f) {
                     this.Bot.Thrust(Vector3.Zero);
                     this.standTimer.Stop();
@@ -1029,7 +1045,7 @@ namespace Screens
             }
             // After 3 radio hits (host, online, cross mode), the radio is replaced by an exploding
             // prop at the same position flattened to Z 0.
-            if (this.IsMaster && this.IsOfflineMode() && this.isOnline && this.Bot.RadioHits >= 3) {
+            if (this.IsMaster && this.IsOfflineMode() && this.isOnline && this.Bot.playCount >= 3) {
                 RadioSpeaker radio = this.Bot.FindChild<RadioSpeaker>();
                 if (radio != null) {
                     Vector3 position = radio.WorldPosition;
@@ -1040,24 +1056,24 @@ namespace Screens
             }
             if (GameContext.EnableReplays && this.GameMode() != GameEngine.GameMode.EndlessRouge) {
                 if (this.canShowHint) {
-                    this.Bot.Say(Strings.GetText(Strings.Instance.GameModesFullVersionOnly));
-                    this.Bot.Voice.Play();
+                    this.Bot.SetLabelText(Strings.GetText(Strings.Instance.GameModesFullVersionOnly));
+                    this.Bot.PlaySound();
                     this.canShowHint = false;
                 }
                 return;
             }
             if (this.GameMode() == GameEngine.GameMode.QuickVS && context.Input.GetUnits().FindAll((Worker worker) => !worker.IsBot).Count < minPlayers && stands != null && stands.HasPlayersOnStands(context)) {
                 if (this.canShowHint) {
-                    this.Bot.Say(string.Format(Strings.GetText(Strings.Instance.YouNeedAtLeastXPlayersToStart), minPlayers));
-                    this.Bot.Voice.Play();
+                    this.Bot.SetLabelText(string.Format(Strings.GetText(Strings.Instance.YouNeedAtLeastXPlayersToStart), minPlayers));
+                    this.Bot.PlaySound();
                     this.canShowHint = false;
                 }
                 return;
             }
             if ((this.GameMode() == GameEngine.GameMode.QuickVS || this.GameMode() == GameEngine.GameMode.Sandbox) && !GameContext.GetCurrent().GetSettings().GetBool("EndlessIntroductionBeta", false) && stands != null && stands.HasPlayersOnStands(context)) {
                 if (this.canShowHint) {
-                    this.Bot.Say(Strings.GetText(Strings.Instance.TutorialBotLobby));
-                    this.Bot.Voice.Play();
+                    this.Bot.SetLabelText(Strings.GetText(Strings.Instance.TutorialBotLobby));
+                    this.Bot.PlaySound();
                     this.canShowHint = false;
                 }
                 return;
@@ -1069,8 +1085,8 @@ namespace Screens
             }
             if (GameContext.EnableReplays && seedPicker != null && seedPicker.HasStandPlayers(context)) {
                 if (this.canShowHint) {
-                    this.Bot.Say(Strings.GetText(Strings.Instance.SeedFullVersionOnly));
-                    this.Bot.Voice.Play();
+                    this.Bot.SetLabelText(Strings.GetText(Strings.Instance.SeedFullVersionOnly));
+                    this.Bot.PlaySound();
                     this.canShowHint = false;
                 }
                 return;
@@ -1078,11 +1094,11 @@ namespace Screens
             if (this.GameMode() == GameEngine.GameMode.EndlessRouge && this.Difficulty() == Contracts.Mode.Option4 && (difficultyPicker.IsPointerOverControl(context) || checkpoints.HasMatch(context, (Worker worker) => worker.IsLocal))) {
                 if (this.canShowHint) {
                     if (checkpoints.HasMatch(context, (Worker worker) => worker.IsLocal)) {
-                        this.Bot.Say(Strings.GetText(Strings.Instance.DifficultyKidsExplanation) + "\n(" + Strings.GetText(Strings.Instance.DifficultyDescription) + ": " + Strings.GetText(Strings.Instance.DifficultyKids) + ")");
+                        this.Bot.SetLabelText(Strings.GetText(Strings.Instance.DifficultyKidsExplanation) + "\n(" + Strings.GetText(Strings.Instance.DifficultyDescription) + ": " + Strings.GetText(Strings.Instance.DifficultyKids) + ")");
                     } else {
-                        this.Bot.Say(Strings.GetText(Strings.Instance.DifficultyKidsExplanation));
+                        this.Bot.SetLabelText(Strings.GetText(Strings.Instance.DifficultyKidsExplanation));
                     }
-                    this.Bot.Voice.Play();
+                    this.Bot.PlaySound();
                     this.canShowHint = false;
                 }
                 return;
@@ -1090,11 +1106,11 @@ namespace Screens
             if (this.GameMode() == GameEngine.GameMode.EndlessRouge && checkpoints != null && checkpoints.HasMatch(context, (Worker worker) => worker.IsLocal)) {
                 if (this.canShowHint) {
                     if (GameContext.EnableReplays) {
-                        this.Bot.Say(Strings.GetText(Strings.Instance.CheckpointsFullVersionOnly));
+                        this.Bot.SetLabelText(Strings.GetText(Strings.Instance.CheckpointsFullVersionOnly));
                     } else {
-                        this.Bot.Say(Strings.GetText(Strings.Instance.CheckpointsExplanation));
+                        this.Bot.SetLabelText(Strings.GetText(Strings.Instance.CheckpointsExplanation));
                     }
-                    this.Bot.Voice.Play();
+                    this.Bot.PlaySound();
                     this.canShowHint = false;
                 }
                 return;
@@ -1109,13 +1125,13 @@ namespace Screens
                 }
             } else if (this.canShowHint) {
                 if (GameContext.EnableReplays) {
-                    this.Bot.Say(Strings.GetText(Strings.Instance.SavegamesFullVersionOnly));
+                    this.Bot.SetLabelText(Strings.GetText(Strings.Instance.SavegamesFullVersionOnly));
                 } else if (this.IsMaster) {
-                    this.Bot.Say(Strings.GetText(Strings.Instance.SavegamesOnlyLoadedOnce));
+                    this.Bot.SetLabelText(Strings.GetText(Strings.Instance.SavegamesOnlyLoadedOnce));
                 } else {
-                    this.Bot.Say(Strings.GetText(Strings.Instance.ChooseSavegameOnlyForHost));
+                    this.Bot.SetLabelText(Strings.GetText(Strings.Instance.ChooseSavegameOnlyForHost));
                 }
-                this.Bot.Voice.Play();
+                this.Bot.PlaySound();
                 this.canShowHint = false;
             }
         }
@@ -1137,7 +1153,7 @@ namespace Screens
                 this.slowHostShown = true;
                 ShapeTimeline timeline = new ShapeTimeline(Strings.GetText(Strings.Instance.SlowHostInformation), new List<SpriteAnimation>());
                 if (this.Bot != null) {
-                    this.Bot.Say(timeline);
+                    this.Bot.SetLabelFromKey(timeline);
                 }
             }
         }

@@ -147,7 +147,7 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 	public void PreUpdate(FrameContext frame)
 	{
 		// An owner that is no longer present ends the emitter immediately.
-		if ((owner != null) && !owner.DCS)
+		if ((owner != null) && !owner.IsActive)
 		{
 			this.Destroy(false);
 			return;
@@ -231,8 +231,8 @@ public class ParticleEmitter : Context, ISerializable, IMovement, IUpdatable, IE
 					next.origin = particles[lastIndex].Sprite.World.Translation;
 					next.StartRotation = particles[lastIndex].Rotation;
 				}
-				A((Context)next);
-				next.Attach((UpdateContext)frame);
+				AddChild((Context)next);
+				next.Apply((UpdateContext)frame);
 			}
 			if (settings.OverTime > 0f)
 			{

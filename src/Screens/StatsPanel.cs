@@ -74,10 +74,10 @@ namespace Screens
 			if (lastFrame == null)
 			{
 				lastFrame = new HighScoreTable(new SaveCode());
-				lastFrame.a(2);
-				lastFrame.A(2);
-				lastFrame.B(3);
-				lastFrame.b(6);
+				lastFrame.LastScore = 2;
+				lastFrame.LastRank = 2;
+				lastFrame.BestScore = 3;
+				lastFrame.HighlightIndex = 6;
 			}
 
 			this.SetPosition(new Vector3(LINE_LENGTH, LINE_HEIGHT, 1));
@@ -125,9 +125,9 @@ namespace Screens
 		private void composeTexts()
 		{
 			// Shown rank is one-based: A() of 0 displays as 1.
-			rankedTeamRank = lastFrame.A() + 1;
-			rankedTeamLength = lastFrame.a();
-			normalTeamLength = lastFrame.b();
+			rankedTeamRank = lastFrame.LastRank + 1;
+			rankedTeamLength = lastFrame.LastScore;
+			normalTeamLength = lastFrame.BestScore;
 			// While rankedTeamPosition stays -1, Draw and Process skip the world column
 			// entirely.
 			rankedTeamPosition = -1;

@@ -377,11 +377,11 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 						if (!merge) {
 							existing.Destroy(true);
 							if (entity is IChildHost) {
-								entity.MoveTo(tiles[x, y].WorldPosition);
-								entity.SetParent(null);
+								((SceneNode)entity).Position2 = tiles[x, y].WorldPosition;
+								((SceneNode)entity).Parent = null;
 							}
 							else {
-								entity.SetParent(tiles[x, y]);
+								((SceneNode)entity).Parent = tiles[x, y];
 							}
 						}
 					}
@@ -391,11 +391,11 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 			}
 			else if (!merge) {
 				if (entity is IChildHost) {
-					entity.MoveTo(tiles[x, y].WorldPosition);
-					entity.SetParent(null);
+					((SceneNode)entity).Position2 = tiles[x, y].WorldPosition;
+					((SceneNode)entity).Parent = null;
 				}
 				else {
-					entity.SetParent(tiles[x, y]);
+					((SceneNode)entity).Parent = tiles[x, y];
 				}
 			}
 
