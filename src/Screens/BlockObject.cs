@@ -47,6 +47,13 @@ namespace Screens
             // Null, non-workers and workers without a flagged item are all refused.
             return (other as Gameplay.Worker)?.IsCarryingFlagged() ?? false;
         }
+        protected internal override float Opacity() {
+            // No faces are drawn, so walls never split at a height.
+            return -1;
+        }
+        protected internal override Color ShadeAt(float height) {
+            return this.GetTint();
+        }
         public override Rendering.RenderQuality Kind() {
             return Rendering.RenderQuality.Bci;
         }

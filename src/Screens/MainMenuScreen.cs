@@ -254,10 +254,10 @@ namespace Screens
                 StackPanel discordPanel = (StackPanel)NodeBuilder.CreateStyled(new Vector4(MenuFactory2.BorderWidth), null, MenuFactory2.OverlayColor, null, null, null, null, null, Stacking.Horizontal, null)
                     .WithStyle(new TextLabel(Strings.GetText(Strings.Instance.JoinOurDiscordLong), false), null, null, null, null, null, null, null, null, null, null, false)
                     .WithStyle(new TextLabel("    ", false), null, null, null, null, null, null, null, null, null, null, false)
-                    .WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().GetSymbol("Discord"), 0.1f), null, null, null, null, null, null, Align.Right, null);
+                    .WithStyle(new ScalableNode(GameContext.GetCurrent().GetScreenManager().LoadSettings("Discord"), 0.1f), null, null, null, null, null, null, Align.Right, null);
 
                 List<Entry> discordSymbols = new List<Entry>();
-                discordSymbols.Add(GameContext.GetCurrent().GetScreenManager().GetSymbols("Discord").GetAt(0));
+                discordSymbols.Add(GameContext.GetCurrent().GetScreenManager().FindNode("Discord").GetFrame(0));
 
                 // The placeholder in the localized text is filled with a glyph from the symbol
                 // font.

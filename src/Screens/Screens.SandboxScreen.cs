@@ -630,7 +630,7 @@ namespace Screens
 			}
 			Board2.EnsureStarted();
 			float value = Math.Max(Board2.GetHeadPosition().X, minimum);
-			float focus = GameContext.GetCurrent().GetViewManager().FocusStrength;
+			float focus = GameContext.GetCurrent().GetViewManager().ZoomLevel;
 			if (focus > 0f)
 			{
 				float weight = focus / 45f;
@@ -817,7 +817,7 @@ namespace Screens
 			base.OnFrame(context);
 			UpdateCamera(context);
 			Board2.SetCurrentSpeed(0f);
-			if (GameContext.GetCurrent().GetViewManager().FocusStrength > 0f)
+			if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f)
 			{
 				for (int i = 0; i < context.Input.GetUnits().Count; i++)
 				{
@@ -988,7 +988,7 @@ namespace Screens
 							chargeTimer.Start();
 							foreach (Train train in Map.Tracks)
 							{
-								train.Halt();
+								train.ReleaseBrakes();
 							}
 							Board2.RecordHeadSpeed();
 							StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.JeepCrushed, StatisticsCategory.Add, 1f, null, null);
@@ -1320,10 +1320,10 @@ namespace Screens
 		/// </summary>
 		private void SetFocus(float strength)
 		{
-			GameContext.GetCurrent().GetViewManager().FocusStrength = strength * strength * strength * strength * 60f;
+			GameContext.GetCurrent().GetViewManager().ZoomLevel = strength * strength * strength * strength * 60f;
 			if (cursor != null)
 			{
-				GameContext.GetCurrent().GetViewManager().FocusPoint = cursor.WorldPosition;
+				GameContext.GetCurrent().GetViewManager().ZoomCenter = cursor.WorldPosition;
 			}
 		}
 

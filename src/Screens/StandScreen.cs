@@ -466,8 +466,8 @@ namespace Screens
 
 		public void Draw(FrameContext frame)
 		{
-			// Hints are drawn only on frames with elapsed time.
-			if (frame.Input2.Elapsed > 0f)
+			// Hints are drawn only while the station view (blueprint radius) is open.
+			if (frame.Input2.ZoomLevel > 0f)
 			{
 				this.saveHint.Draw(frame);
 				this.continueHint.Draw(frame);

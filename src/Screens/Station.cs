@@ -185,7 +185,7 @@ namespace Screens
             this.wagonPost.ResetToFirstPage();
             if (robot != (Scripting.Context)null)
             {
-                this.robot.SetActive(false);
+                this.robot.SetAwake(false);
                 this.robot = null;
                 // The robot is cleared and pushed so peers drop their reference too.
                 this.promptSync.Remove(this);
@@ -253,7 +253,7 @@ namespace Screens
 
         public void Draw(Interop2.FrameContext frame)
         {
-            if (frame.Input2.Alpha > 0f)
+            if (frame.Input2.ZoomLevel > 0f)
             {
                 this.lobbyHint.Draw(frame);
                 this.continueHint.Draw(frame);
