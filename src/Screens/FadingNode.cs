@@ -202,7 +202,7 @@ namespace Screens
 			// iterated.
 			foreach (IMovable item in new List<IMovable>(Children))
 			{
-				if (item is WorldObject && item.DCx)
+				if (item is WorldObject && (item as WorldObject).HasSecondaryObject())
 				{
 					foreach (IMovable item2 in new List<IMovable>((item as WorldObject).Children))
 					{

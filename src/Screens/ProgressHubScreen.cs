@@ -124,8 +124,8 @@ namespace Screens
 		}
 
 		/// <summary>
-		/// Returns the owned count plus a(modifier)+1 per tracked modifier, because i runs from 0
-		/// through a(modifier). For example, a=2 adds 3. This must match the order in
+		/// Returns the owned count plus MaxLevel+1 per tracked modifier, because i runs from 0
+		/// through its MaxLevel. For example, MaxLevel 2 adds 3. This must match the order in
 		/// wagonSelector.
 		/// </summary>
 		private int countUnlockedWagons()
@@ -139,7 +139,7 @@ namespace Screens
 				bool flag = true;
 				while (flag)
 				{
-					int num = WagonBase.a(wagonModifier);
+					int num = WagonBase.Create(wagonModifier).MaxLevel;
 					flag = (i < num);
 					search++;
 					i++;
@@ -191,7 +191,7 @@ namespace Screens
 							progress.intStatistics[(int)extraCarWagons.Thrust()] < i;
 						return extraCarWagons;
 					}
-					int num2 = WagonBase.a(wagonModifier);
+					int num2 = WagonBase.Create(wagonModifier).MaxLevel;
 					flag = (i < num2);
 					i++;
 					num++;

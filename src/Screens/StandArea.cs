@@ -230,7 +230,7 @@ namespace Screens
 
     public void Draw(Interop2.FrameContext q)
     {
-      if (IsHidden)
+      if (Removed)
         return;
       firstHint.Draw(q);
       // The second stand is drawn only in versus mode.

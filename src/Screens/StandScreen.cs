@@ -450,7 +450,7 @@ namespace Screens
 			}
 			// The stopped flag is raised once per stand visit, so the tutorial is added at most
 			// once per screen instance.
-			if (!this.GetStoppedFlag() && this.IsSpawned)
+			if (!this.GetStoppedFlag() && this.IsMaster)
 			{
 				this.SetStoppedFlag(true);
 				if (!this.tutorialShown)
