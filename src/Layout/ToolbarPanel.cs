@@ -78,7 +78,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		result.X += PanelOffset.X;
 		result.Y += PanelOffset.Y;
 		// Scaling comes before the pixel offset so offsetX is not multiplied by the screen scale.
-		result *= GameContext.GetCurrent().GetViewManager().a();
+		result *= GameContext.GetCurrent().GetViewManager().ViewportHeight;
 		result.X += offsetX;
 		return result;
 	}
@@ -88,7 +88,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		Vector2 result = Vector2.Zero;
 		result.X = (items[q].MeasureWidth(0.0002037037f) + ItemSpacing.X * 2f);
 		result.Y = (items[q].MeasureHeight(0.0002037037f) + ItemSpacing.Y * 2f);
-		result *= GameContext.GetCurrent().GetViewManager().a();
+		result *= GameContext.GetCurrent().GetViewManager().ViewportHeight;
 		return result;
 	}
 
@@ -99,12 +99,12 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		{
 			return;
 		}
-		q.Input2.A();
-		float scale = q.Input2.a();
+		_ = q.Input2.ViewportWidth;
+		float scale = q.Input2.ViewportHeight;
 		GameContext.GetCurrent().GetScreenManager().Font();
-		float num = q.Input2.b().auk;
-		// Text scale: base factor times UI scale times screen factor; with both factors 1 this is
-		// 0.0002037037.
+		float num = q.Input2.Batcher.Scale;
+		// Text scale follows the viewport height and the batcher scale: at 1080 pixels high and
+		// batcher scale 1 it is about 0.22.
 		float num2 = 0.0002037037f * scale * num;
 		if (GameApp.GetActiveScreen() != null)
 		{
