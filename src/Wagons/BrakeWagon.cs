@@ -419,7 +419,7 @@ namespace Wagons
         public void HandleEvent(FrameContext q)
         {
             // No label while the wagon is being held.
-            if (this.holder != null)
+            if (this.HasParentLink)
             {
                 return;
             }

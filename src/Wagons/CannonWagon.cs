@@ -137,7 +137,7 @@ namespace Wagons
 
             cannonModel = GetPrimaryService().LoadModel("CannonWagon_Canon");
             holderModel = GetPrimaryService().LoadModel("CannonWagon_CanonHolder");
-            tier = 0;
+            MaxLevel = 0;
         }
 
         public override bool CanInteractWith(Worker worker, SceneObject item)

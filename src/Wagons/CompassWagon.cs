@@ -220,7 +220,7 @@ namespace Wagons
 			{
 				return;
 			}
-			if (cos != null)
+			if (HasParentLink)
 			{
 				return;
 			}

@@ -6,15 +6,15 @@ namespace Wagons
     public class CrateEntity : Gameplay.ShopItem, Statistics.Passenger
     {
         [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsDraggable()
+        public override bool IsMovable
         {
-            return false;
+            get { return false; }
         }
 
         [System.Runtime.CompilerServices.SpecialName]
-        public override bool IsFixed()
+        public override bool IsSolid
         {
-            return true;
+            get { return true; }
         }
 
         public override void Serialize(

@@ -41,14 +41,14 @@ namespace Wagons
 			buffer.PushAll(activeSender, stoppedSender, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slots);
 		}
 
-		public override bool IsDraggable()
+		public override bool IsMovable
 		{
-			return true;
+			get { return true; }
 		}
 
-		public override bool IsFixed()
+		public override bool IsSolid
 		{
-			return true;
+			get { return true; }
 		}
 
 		private bool Active
@@ -78,11 +78,11 @@ namespace Wagons
 			}
 		}
 
-		public override bool IsSelectable()
+		public override bool Selectable
 		{
 			// The flamingo can be selected, and is drawn, only while it is inactive or
 			// stopped.
-			return !Active || stopped;
+			get { return !Active || stopped; }
 		}
 
 		private void SetUp()

@@ -50,9 +50,9 @@ namespace Wagons
     /// <summary>
     /// A halted engine counts as fixed in place.
     /// </summary>
-    public override bool IsFixed()
+    public override bool IsSolid
     {
-      return (Halted);
+      get { return (Halted); }
     }
     public Locomotive(StandScreen screen, Kind kind) : base(new Shape((1.6f), (0.9f), 0f, 0f), screen, 4)
     {
@@ -121,11 +121,11 @@ namespace Wagons
       }
     }
     /// <summary>
-    /// The label is attached here, after the base sound setup, so it moves with the engine node.
+    /// The label is attached here, once the engine is attached to the manager, so it moves with the engine node.
     /// </summary>
-    protected override void AttachEngineSound()
+    protected override void OnAttached()
     {
-      base.AttachEngineSound();
+      base.OnAttached();
       if (descriptionLabel != null)
       {
         ((SceneNode)this).Attach((FadeTransition)descriptionLabel);

@@ -206,7 +206,7 @@ namespace Wagons
 		public override void Add(FrameContext state)
 		{
 			base.Add(state);
-			if (!IsPreview || UpdateWhenHidden)
+			if (!IsMaster || IsReplayed)
 				cooldown.ApplyState(state);
 
 			if (GetWork() != null && cooldown.IsRunning && !cooldown.IsExpired)

@@ -214,7 +214,7 @@ namespace Wagons2
 					// Drinking starts only on a usable source that is not attached to a parent;
 					// otherwise the camel wanders.
 					if (((Scripting.Context)drinkSource != (Scripting.Context)null) && drinkSource.IsFilled() && (!drinkSource.HasParentLink)) {
-						drinkSource.at();
+						drinkSource.PlayUseSound();
 						stateTimer.Restart(2f);
 					}
 					else {

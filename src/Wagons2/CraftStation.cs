@@ -53,8 +53,8 @@ HeldEntity=new TrackPiece();
 HeldEntity.Parent=this;
 HeldEntity.Position2=Microsoft.Xna.Framework.Vector3.Zero;
 AddChild(HeldEntity);
-rightItem.SetVisible(false);
-leftItem.SetVisible(false);
+rightItem.SetAwake(false);
+leftItem.SetAwake(false);
 }
 protected override void OnRelease() {
 }

@@ -42,23 +42,23 @@ namespace Wagons2
 			buffer.PushAll(modelNameSender, positionSender, spawnPositionSender, stateSender, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
-		public override bool KeepOnNonBlueprint()
-		{
+		public override bool IsSolid
+		{ get {
 			if (definition == null)
 			{
 				return false;
 			}
 			return !definition.DestroyOnNonBlueprint;
-		}
+		} }
 
-		public override bool KeepOnBlueprint()
-		{
+		public override bool IsMovable
+		{ get {
 			if (definition == null)
 			{
 				return false;
 			}
 			return !definition.DestroyOnBlueprint;
-		}
+		} }
 
 		public Scripting.Layer Layer()
 		{
@@ -68,7 +68,7 @@ namespace Wagons2
 		public void LoadDefinition(string name)
 		{
 			modelName = name;
-			definition = (GameContext.GetCurrent().GetScreenManager().GetDefinition(name, (string)null) as ItemDefinition);
+			definition = (GameContext.GetCurrent().GetScreenManager().LoadOrDefault(name, (string)null) as ItemDefinition);
 			if (definition != null)
 			{
 				// Values pass to the base setters as shown, friction to Drag and restitution to

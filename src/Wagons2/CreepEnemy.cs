@@ -168,7 +168,7 @@ namespace Wagons2
 			speed = 6f;
 			forwardSpeed = 10f;
 			turnRate = 0f;
-			target = map.FindNearestUnit(Position2, 8f, (Worker worker) => !worker.Drag());
+			target = map.FindNearestUnit(Position2, 8f, (Worker worker) => !worker.IsDead());
 			targetSender.Remove(this);
 			if (target != null)
 			{

@@ -113,7 +113,7 @@ namespace Wagons2
       if (state == GhostState.Idle || state == GhostState.Search)
       {
         // A change of target forces a new Search so that the path is rebuilt.
-        Worker worker = q.Input.FindNearestUnit(Position2, 8f, (Worker w) => !w.Drag());
+        Worker worker = q.Input.FindNearestUnit(Position2, 8f, (Worker w) => !w.IsDead());
         if (worker != target)
         {
           target = worker;
@@ -143,8 +143,8 @@ namespace Wagons2
         }
         case GhostState.Attack:
         {
-          // Ends an attack after 3 s or when the target is gone or dragging, and releases the pin.
-          if (timer.IsExpired || target == null || target.Drag())
+          // Ends an attack after 3 s or when the target is gone or dead, and releases the pin.
+          if (timer.IsExpired || target == null || target.IsDead())
           {
             Pinned = false;
             Settled = true;
@@ -214,7 +214,7 @@ namespace Wagons2
         }
         case GhostState.Search:
         {
-          target = map.FindNearestUnit(Position2, 8f, (Worker w) => !w.Drag());
+          target = map.FindNearestUnit(Position2, 8f, (Worker w) => !w.IsDead());
           targetSender.Remove(this);
           if (target != null)
           {

@@ -83,9 +83,7 @@ namespace Wagons2
 			((PhysicsBody) this).Thrust(Vector3.Zero);
 			if (state == GhostState.Chase || state == GhostState.Idle)
 			{
-				// This filter uses Drag(), not IsDead(), so ghosts and creeps choose targets
-				// differently.
-				Worker nearest = context.Input.FindNearestUnit(Position2, 20f, (Worker worker) => !worker.Drag());
+				Worker nearest = context.Input.FindNearestUnit(Position2, 20f, (Worker worker) => !worker.IsDead());
 				if (nearest != target)
 				{
 					target = nearest;
@@ -120,9 +118,9 @@ namespace Wagons2
 					break;
 				case GhostState.Attack:
 					// The attack ends on timeout, on losing the target, or when the target is
-					// Drag(). In every case the Pinned and Settled flags set on entering Attack
+					// dead. In every case the Pinned and Settled flags set on entering Attack
 					// are undone before the ghost returns to Idle.
-					if (stateTimer.IsExpired || target == null || target.Drag())
+					if (stateTimer.IsExpired || target == null || target.IsDead())
 					{
 						((SceneObject) this).Pinned = false;
 						this.Settled = true;
@@ -187,7 +185,7 @@ namespace Wagons2
 					stateTimer.Start();
 					return;
 				case GhostState.Idle:
-					target = map.FindNearestUnit(Position2, 20f, (Worker worker) => !worker.Drag());
+					target = map.FindNearestUnit(Position2, 20f, (Worker worker) => !worker.IsDead());
 					targetSender.Remove(this);
 					if (target != null)
 					{

@@ -24,14 +24,14 @@ namespace Wagons2
 
 		public FadeTransition labelView;
 
-		public override bool IsAlwaysVisible()
+		public override bool IsMovable
 		{
-			return true;
+			get { return true; }
 		}
 
-		public override bool am()
+		public override bool IsSolid
 		{
-			return true;
+			get { return true; }
 		}
 
 		protected string GetLabelText()

@@ -241,7 +241,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		// While carried, the position comes from the model root node offset and the swim animation
 		// is skipped.
 		if(Parent is Gameplay.Worker){
-			var offset=renderState.GetMesh().Transform().Translation;
+			var offset=renderState.GetMesh().BaseTransform.Translation;
 			position=offset-offset*Position();
 			InvalidateMatrix();
 			return;
@@ -249,8 +249,8 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		UpdateAnimation(frame);
 	}
 	
-	public override void SyncTerrain(Statistics.UpdateContext context){
-		base.SyncTerrain(context);
+	public override void Prepare(Statistics.UpdateContext context){
+		base.Prepare(context);
 		// Scale grows from 1 up to 2 as inflation goes from 0 to 1.
 		float amount=System.Math.Min(1f,inflation);
 		SetPosition(new Microsoft.Xna.Framework.Vector3(1+amount,1+amount,1+amount));

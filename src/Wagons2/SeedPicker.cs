@@ -6,7 +6,7 @@ namespace Wagons2
   /// <summary>
   /// Text field showing the seed as a save code that also holds mode and difficulty.
   /// </summary>
-  public class SeedPicker : Gameplay.TextInputField
+  public class SeedPicker : Gameplay.SeedInputPanel
   {
     protected Profiles.Sender PartSync;
     private GameEngine.GameMode currentGameMode;
@@ -46,10 +46,10 @@ namespace Wagons2
       });
       PartSync = Callbacks.LqFactory.Create<byte>(animationClock, delegate(Scripting.Context q)
       {
-        return (byte) (int) ((SeedPicker) q).GetViewState();
+        return (byte) (int) ((SeedPicker) q).GetCurrentSeed();
       }, delegate(Scripting.Context q, byte r)
       {
-        ((SeedPicker) q).SetVisibility((Contracts.Kind) r);
+        ((SeedPicker) q).SetCurrentSeed((Contracts.Kind) r);
       });
     }
 
@@ -81,12 +81,12 @@ namespace Wagons2
     {
       string str = new Layout.SaveCode(GetSeed(), currentGameMode, currentDifficulty).ToString();
       // The max length follows the code length, so typed input must match it exactly.
-      maxLength = str.Length;
-      inputHint.SetText(str);
-      editText = str;
+      MaxLength = str.Length;
+      InputLabel.SetText(str);
+      TypedText = str;
     }
 
-    protected override void OnStandEnter(Statistics.UpdateContext q, Gameplay.Worker r)
+    protected override void TryEnterEdit(Statistics.UpdateContext q, Gameplay.Worker r)
     {
       if (global::Protocols.GameContext.EnableReplays)
         return;
@@ -94,17 +94,17 @@ namespace Wagons2
       {
         previousSeed = GetSeed();
         // The field starts empty with a cursor mark; the old seed is kept for restore.
-        editText = string.Empty;
-        inputHint.SetText(editText + "|");
+        TypedText = string.Empty;
+        InputLabel.SetText(TypedText + "|");
       }
-      base.OnStandEnter(q, r);
+      base.TryEnterEdit(q, r);
     }
 
-    protected override void ApplyTextEdit()
+    protected override void OnEditEnded()
     {
       LobbyScreen q;
       // Short input or a code that fails to parse restores the previous seed.
-      if (editText.Length < maxLength)
+      if (TypedText.Length < MaxLength)
       {
         SetSeed(previousSeed);
         RefreshSeedText();
@@ -112,8 +112,8 @@ namespace Wagons2
       else
       {
         // Input is cut to the code length before parsing.
-        editText = editText.Substring(0, maxLength);
-        Layout.SaveCode code = Layout.SaveCode.FromCode(editText);
+        TypedText = TypedText.Substring(0, MaxLength);
+        Layout.SaveCode code = Layout.SaveCode.FromCode(TypedText);
         if (code == null)
         {
           SetSeed(previousSeed);
@@ -138,16 +138,16 @@ namespace Wagons2
       q.LoadSavegame(null);
     }
 
-    public override void Update(Statistics.UpdateContext q)
+    public override void Apply(Statistics.UpdateContext q)
     {
       if (global::Protocols.GameContext.EnableReplays)
       {
-        inputHint.SetVisible(false);
+        InputLabel.SetVisible(false);
         textBox.SetVisible(false);
       }
       else
       {
-        base.Update(q);
+        base.Apply(q);
         if (!(Parent is LobbyScreen))
           return;
         LobbyScreen lobby = Parent as LobbyScreen;
@@ -160,11 +160,11 @@ namespace Wagons2
       }
     }
 
-    protected override bool IsValidSeedText(string q)
+    protected override bool IsValidSeed(string q)
     {
       string str = new Layout.SaveCode(GetSeed(), currentGameMode, currentDifficulty).ToString();
       // Beyond base checks, the text must be exactly as long as the current code.
-      if (base.IsValidSeedText(q))
+      if (base.IsValidSeed(q))
         return q.Length == str.Length;
       return false;
     }
@@ -183,7 +183,7 @@ namespace Wagons2
     {
       string str = global::Statistics.GameApp.Telemetry.GetClipboardText(global::Protocols.SkinKind.Default);
       // Invalid clipboard text is ignored, but the text is still refreshed.
-      if (IsValidSeedText(str))
+      if (IsValidSeed(str))
       {
         SetSeed(Layout.SaveCode.FromCode(str).GetSeed());
         global::Protocols.Log.Write("Paste: " + str, global::Protocols.Log.LogLevel.Info);
@@ -193,7 +193,7 @@ namespace Wagons2
 
     public bool HasStandPlayers(Statistics.UpdateContext q)
     {
-      return inputHint.GetWorkersInside(q.Input.GetWorkers(), p => ((Scripting.Context) p).IsLocal).Count > 0;
+      return InputLabel.GetWorkersInside(q.Input.GetUnits(), p => p.IsLocal).Count > 0;
     }
   }
 }

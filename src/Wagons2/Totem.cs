@@ -50,9 +50,9 @@ namespace Wagons2
             return null;
         }
 
-        protected override void InitLookup()
+        protected override void OnAttached()
         {
-            base.InitLookup();
+            base.OnAttached();
             progressFilter = CreateFilter<Profiles.PlayerProgress>(false);
             progressFilter.Refresh();
         }
@@ -62,9 +62,9 @@ namespace Wagons2
             totemModels[6].Update(frame.Time);
         }
 
-        public override bool IsSelectable()
+        public override bool Selectable
         {
-            return false;
+            get { return false; }
         }
 
         public override Components.SceneObject FindSelectableRoot()
