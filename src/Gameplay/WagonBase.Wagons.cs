@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 
 namespace Gameplay
@@ -6,7 +7,7 @@ namespace Gameplay
 	/// What the wagons of the Wagons and Wagons2 folders take from their base: the smoke the
 	/// wagon gives off and the sounds it plays where it stands.
 	/// </summary>
-	public abstract partial class WagonBase
+	public abstract partial class WagonBase : Layout.IRenderable
 	{
 		/// <summary>
 		/// The smoke (steam, sparks, bubbles by layer) the wagon gives off. It is made on first
@@ -32,6 +33,40 @@ namespace Gameplay
 		protected void PlaySound(string sound, string tag)
 		{
 			GetTertiaryService().PlaySoundByName(sound, new Vector3?(WorldPosition), GetLayer(), tag);
+		}
+
+		/// <summary>
+		/// The light pass: wagons that glow (a lamp, a charged bucket) add their lights here; a
+		/// plain wagon adds none.
+		/// </summary>
+		public virtual void Draw(Effects.Blueprint target, float delta)
+		{
+		}
+
+		/// <summary>
+		/// Runs after the level has changed (and its model was loaded): wagons set what their
+		/// level gives, such as a shield's strength or a dynamite's fuse count.
+		/// </summary>
+		protected virtual void OnUpgraded()
+		{
+		}
+
+		/// <summary>
+		/// The meshes Draw puts down, each with its tint (none for the plain colours): here the
+		/// wagon's model alone; a tank adds its tank tinted by heat.
+		/// </summary>
+		protected virtual List<Effects.Pair<Contracts.MeshNode, Vector4?>> GetMeshParts()
+		{
+			return new List<Effects.Pair<Contracts.MeshNode, Vector4?>> { Effects.PairFactory.Create(renderState.GetMesh(), default(Vector4?)) };
+		}
+
+		/// <summary>
+		/// A supercharger next to it lifts the wagon above its own level; a boosted wagon works
+		/// faster.
+		/// </summary>
+		public bool IsBoosted()
+		{
+			return GetBoostedLevel() > GetLevel();
 		}
 
 		private Contracts.ParticleEmitter smoke;

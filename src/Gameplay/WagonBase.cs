@@ -98,6 +98,7 @@ namespace Gameplay
 			level = value;
 			upgradeSync.Remove(this);
 			RefreshLevelVisuals();
+			OnUpgraded();
 		}
 
 		/// <summary>
@@ -394,7 +395,21 @@ namespace Gameplay
 		/// </summary>
 		public virtual void Draw(Matrix grounded, Matrix basic, FrameContext frame, Permissions permissions)
 		{
-			renderState.Draw(grounded, frame.Input2, permissions);
+			foreach (Pair<MeshNode, Vector4?> part in GetMeshParts())
+			{
+				if (part.First == null)
+				{
+					continue;
+				}
+				if (part.Second.HasValue)
+				{
+					part.First.DrawTinted(grounded, part.Second.Value, frame.Input2, permissions);
+				}
+				else
+				{
+					part.First.Draw(grounded, frame.Input2, permissions);
+				}
+			}
 		}
 
 		public virtual void DrawNormal(FrameContext frame)

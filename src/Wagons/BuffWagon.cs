@@ -356,7 +356,7 @@ namespace Wagons
 			}
 		}
 		
-		public void ApplyPulse(UpdateContext q)
+		public void Prepare(UpdateContext q)
 		{
 			if (IsReplayed)
 			{
@@ -374,7 +374,7 @@ namespace Wagons
 				{
 					float distanceSquared = (entity.WorldPosition - pulseCenter).LengthSquared();
 					Worker worker = entity as Worker;
-					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasJumpBoost())
+					if (worker != null && worker.IsOwner && distanceSquared < pulseRadiusSquared && !worker.HasSpeedBoost())
 					{
 						CommodityFlags flags = CommodityFlags.apc;
 						// From level 1 the shielded worker also receives the apb flag.
@@ -493,7 +493,7 @@ namespace Wagons
 		{
 			if (this.bucket != null && Charge >= this.readyThreshold)
 			{
-				if (q.Input2.aOl <= 0f)
+				if (q.Input2.ZoomLevel <= 0f)
 				{
 					Vector3 vector = this.bucket.WorldPosition;
 					if (this.bucket.Parent == this)
@@ -527,7 +527,7 @@ namespace Wagons
 			{
 				permissions |= Permissions.Option1;
 			}
-			if (this.bucket != null && Charge >= this.readyThreshold && q.Input2.aOl <= 0f)
+			if (this.bucket != null && Charge >= this.readyThreshold && q.Input2.ZoomLevel <= 0f)
 			{
 				Vector3 shieldPosition = this.bucket.WorldPosition;
 				shieldPosition.Z = 0f;

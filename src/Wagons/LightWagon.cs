@@ -18,6 +18,7 @@ using Protocols;
 using Scripting;
 using Statistics;
 using Support;
+using Interop2;
 
 namespace Wagons
 {

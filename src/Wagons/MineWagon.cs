@@ -220,12 +220,12 @@ namespace Wagons
 			this.leftBeam = new Contracts.ParticleEmitter(null, 0.2f);
 			this.leftBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.leftBeam.ParentNode = (SceneObject)this;
-			this.leftBeam.Scale = new Vector3(C(), 0.1f, 0.1f);
+			this.leftBeam.Scale = new Vector3(GetLength(), 0.1f, 0.1f);
 			this.rightBeam = new Contracts.ParticleEmitter(null, 0.2f);
 			this.rightBeam.SetMode(Contracts.ParticleEmitter.EmitterMode.BqE);
 			this.rightBeam.ParentNode = (SceneObject)this;
 			this.rightBeam.Velocity = new Vector3(0f, 0f, 3.1415927f);
-			this.rightBeam.Scale = new Vector3(C(), this.stepLength, 0.1f);
+			this.rightBeam.Scale = new Vector3(GetLength(), this.stepLength, 0.1f);
 		}
 		
 		protected override void AttachSprite()

@@ -215,7 +215,7 @@ namespace Wagons
                         r.BlurEnd = 10f;
                     }
 
-                    r.FogTint = 0.95f * r.FogTint + 0.05f * (new Vector3(0f, PulseFactor, 1f) * PulseFactor);
+                    r.PostProcessTint = 0.95f * r.PostProcessTint + 0.05f * (new Vector3(0f, PulseFactor, 1f) * PulseFactor);
                     r.PostProcessEnabled = true;
                 } else {
                     float ab = Math.Max(s * s * s - 0.2f, 0f);
@@ -223,7 +223,7 @@ namespace Wagons
                     r.DistortionScale = r.DistortionScale * 0.95f + 0.05f * ab;
                     r.BlurStart = 20f * ab;
                     r.BlurEnd = 33f;
-                    r.FogTint = r.FogTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().ColorAt(16).ToVector3(), ab * 0.28f);
+                    r.PostProcessTint = r.PostProcessTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().ColorAt(16).ToVector3(), ab * 0.28f);
                     r.PostProcessEnabled = false;
                 }
             }

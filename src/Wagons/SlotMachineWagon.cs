@@ -234,8 +234,8 @@ namespace Wagons
       // SetupVisuals.
       if (this.GetLevel() == 1) num = 1.05f;
       if (this.GetLevel() == 2) num = 1.1f;
-      s.Input2.A(topWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
-      s.Input2.A(bottomWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
+      s.Input2.QueueObject(topWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(-0.3125f, 0.0f, num)) * r, u);
+      s.Input2.QueueObject(bottomWheel.GetMesh(), Matrix.CreateTranslation(new Vector3(0.1875f, 0.0f, num )) * r, u);
     }
 
     public override void UpdateVisuals(FrameContext q)
@@ -306,7 +306,7 @@ namespace Wagons
           // The Off symbol detonates a dynamite on the wagon itself instead of launching it as a
           // prize.
           Dynamite dynamite = new Dynamite(this.GetBoostedLevel());
-          this.A(dynamite);
+          this.AddChild(dynamite);
           dynamite.Parent = this;
           dynamite.Trigger();
           break;
@@ -327,7 +327,7 @@ namespace Wagons
       // An empty item, as with the dynamite that goes off in place, is not launched.
       if (item.Children.Count == 0)
         return;
-      this.A(item);
+      this.AddChild(item);
       item.Children.ForEach(new Action<IMovable>(this.AdoptChild));
       item.Position2 = this.WorldPosition;
 
@@ -373,7 +373,7 @@ namespace Wagons
 
     private void AdoptChild(IMovable q)
     {
-      this.A(q as Context);
+      this.AddChild(q as Context);
     }
 
     /// <summary>

@@ -520,8 +520,8 @@ namespace Wagons
 				}
 			}
 
-			// Plungers and ropes are drawn only when the camera is close.
-			if (GameContext.GetCurrent().GetViewManager().CameraDistance < 10f)
+			// Plungers and ropes are drawn only while the zoom area is small.
+			if (GameContext.GetCurrent().GetViewManager().ZoomLevel < 10f)
 			{
 				int index = 0;
 				foreach (Creature passenger in passengers)

@@ -76,7 +76,7 @@ namespace Wagons2
             return this.craftTimer.Remaining;
         }
 
-        public override List<Effects.Pair<string, string>> BuildStats()
+        public override List<Effects.Pair<string, string>> GetStats()
         {
             List<Effects.Pair<string, string>> rows = new
                 List<Effects.Pair<string, string>>() {Effects.PairFactory.Create(Protocols.Strings.FormatSeconds(this.ComputeWeight(0, 0)), Protocols.Strings.FormatSeconds(this.ComputeWeight(this.GetLevel(), this.GetLevel()) - this.ComputeWeight(0, 0)))};
@@ -212,7 +212,7 @@ namespace Wagons2
 
                             if (sound.voice.HasValue)
                             {
-                                if (this.BF())
+                                if (this.IsBoosted())
                                 {
                                     sound.SetSpeed(2f);
                                 }
@@ -244,14 +244,14 @@ namespace Wagons2
                 this.FindById);
         }
 
-        public override void FillWorkers()
+        public override void ResetState()
         {
             Game.Terrain.TrackPiece output;
             while (this.Outputs().Count() < this.MaxOutputs())
             {
                 output = new Game.Terrain.TrackPiece();
                 ((Presentation.SceneNode) output).Parent = this;
-                this.A(output);
+                this.AddChild(output);
             }
         }
 
@@ -390,7 +390,7 @@ namespace Wagons2
                 this.GetCraftedItem().SetLayer(this.GetLayer());
                 ((Presentation.SceneNode)this.GetCraftedItem()).Position2 = new Vector3(0, 0, this.Outputs().Count() * ItemSpacing);
                 ((Presentation.SceneNode)this.GetCraftedItem()).Parent = this;
-                this.A(this.GetCraftedItem());
+                this.AddChild(this.GetCraftedItem());
             }
         }
 
@@ -433,7 +433,7 @@ namespace Wagons2
             }
             else
             {
-                if ((!IsVisibleToCamera && this.GetTrain() != null) && this.GetTrain().af())
+                if ((!IsVisibleToCamera && this.GetTrain() != null) && this.GetTrain().IsRunning())
                 {
                     if (this.craftTimer.IsRunning)
                     {
@@ -575,8 +575,8 @@ namespace Wagons2
                 }
                 else if (this.GetLevel() >= 2)
                 {
-                    this.RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
-                    this.GetCraftedItem().RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3 : Contracts.AnimationData.Type.Craft3B);
+                    this.RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3A : Contracts.AnimationData.Type.Craft3B);
+                    this.GetCraftedItem().RenderState.Play(this.alternateAnimation ? Contracts.AnimationData.Type.Craft3A : Contracts.AnimationData.Type.Craft3B);
                     foreach (Game.Terrain.TrackPiece track in Outputs().AsEnumerator())
                     {
                         track.RenderState.Play(Contracts.AnimationData.Type.IdleCraft3);

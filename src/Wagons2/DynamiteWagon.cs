@@ -90,7 +90,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		return false;
 	}
 
-	public override void SpawnDynamite() {
+	public override void ResetState() {
 		Dynamite dynamite = new Dynamite(0);
 		dynamite.Parent = this;
 		AddChild(dynamite);
@@ -121,8 +121,8 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		}
 	}
 
-	protected override void SyncDynamite() {
-		base.SyncDynamite();
+	protected override void OnUpgraded() {
+		base.OnUpgraded();
 		// Only the authoritative side writes the fuse count, so that the inventory size is
 		// mirrored onto the held dynamite.
 		if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel()) {
@@ -153,15 +153,15 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 		base.Reset();
 	}
 
-    protected override void TickDynamite() {
+    protected override void DropCargo() {
 		if (Fuse.IsExpired && GetDynamite() != null) {
 			GetDynamite().Trigger();
 		}
-		base.TickDynamite();
+		base.DropCargo();
 	}
 
-	protected override void CheckDynamite() {
-		base.CheckDynamite();
+	protected override void OnDetach() {
+		base.OnDetach();
 	}
 
 	/// <summary>

@@ -87,10 +87,10 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A new dynamite starts with fuse count 0; SyncDynamite later sets it to GetBoostedLevel() where IsMaster
+        /// A new dynamite starts with fuse count 0; OnUpgraded later sets it to GetBoostedLevel() where IsMaster
         /// holds.
         /// </summary>
-        public override void SpawnDynamite()
+        public override void ResetState()
         {
             Dynamite pn = new Dynamite(0);
             pn.Parent = this;
@@ -123,9 +123,9 @@ namespace Wagons2
             }
         }
 
-        protected override void SyncDynamite()
+        protected override void OnUpgraded()
         {
-            base.SyncDynamite();
+            base.OnUpgraded();
             if (IsMaster && GetDynamite() != null && GetDynamite().GetFuseCount() != GetBoostedLevel())
             {
                 GetDynamite().SetFuseCount(GetBoostedLevel());
@@ -181,19 +181,19 @@ namespace Wagons2
             base.Reset();
         }
 
-        protected override void TickDynamite()
+        protected override void DropCargo()
         {
             if (fuseTimer.IsExpired && GetDynamite() != null)
             {
                 GetDynamite().Trigger();
             }
 
-            base.TickDynamite();
+            base.DropCargo();
         }
 
-        protected override void CheckDynamite()
+        protected override void OnDetach()
         {
-            base.CheckDynamite();
+            base.OnDetach();
         }
 
         protected override void ReleaseCargo()
