@@ -87,11 +87,11 @@ namespace Wagons
 
         /// <summary>
         /// A refill is possible only with a filled Breakable, and only once heat reaches
-        /// refillThreshold or the wagon is selectable.
+        /// refillThreshold or the wagon is on fire.
         /// </summary>
         public override bool CanInteractWith(Worker q, SceneObject r) {
             if (r is Breakable && (r as Breakable).IsFilled()) {
-                if (base.GetHeat() >= refillThreshold || this.IsSelectable2()) {
+                if (base.GetHeat() >= refillThreshold || this.IsBlocked()) {
                     return canRefill;
                 }
             }
@@ -170,7 +170,7 @@ namespace Wagons
         /// A refill resets heat to 0 and consumes the Breakable instead of running the base action.
         /// </summary>
         protected override void OnActionStarted(UpdateContext q, Worker r, SceneObject s) {
-            if (!this.IsSelectable2() && s is Breakable) {
+            if (!this.IsBlocked() && s is Breakable) {
                 base.SetHeat(0f);
                 (s as Breakable).ApplyState(false);
                 (s as Breakable).PlayUseSound();
@@ -199,7 +199,7 @@ namespace Wagons
             Vector4.Lerp(this.GetPrimaryService().ColorAt(15).ToVector4(), this.GetPrimaryService().ColorAt(16).ToVector4(), s);
             this.smokeEmitter.Draw(r);
             if (this.IsHovered()) {
-                this.ghostModel.Draw(r);
+                this.SteamEmitter.Draw(r);
             } else {
                 base.Remove(q);
             }

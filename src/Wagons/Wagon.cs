@@ -32,7 +32,7 @@ namespace Wagons
 		protected int upgradeStep;
 		private int upgradeLevel;
 
-		public MeshBuilder Slot2 () { return this.meshBuilder; }
+		public MeshBuilder GetStaticMesh () { return this.meshBuilder; }
 		public override void Serialize (ref LqBuffer buffer)
 		{
 			buffer.PushAll (this.Observers, AttachedTracks, ExtraFlags, IntegerValues, OwnerSync, SlotSync, QuantitySync, PlacedSync, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, (Sender)Slots);
@@ -240,7 +240,7 @@ namespace Wagons
 				// A rebuild always replaces the popup, so the old one is closed before the new
 				// panel is attached.
 				if (this.infoPopup != null) {
-					this.infoPopup.Close (false);
+					this.infoPopup.Destroy (false);
 					this.infoPopup = null;
 				}
 				// Tier units show the upgrade text, formatted by the model, instead of the plain
@@ -258,12 +258,12 @@ namespace Wagons
 					title = new RichText (new ShapeTimeline ("\uE000 " + this.description, new List<SpriteAnimation> {
 						((SceneObject)this).GetPrimaryService ().FindNode (WagonNames.GetWagonName (Thrust ()))
 					}), false);
-					(title as RichText).Scale (3f);
+					(title as RichText).FontScale = 3f;
 				}
 				Profiles.ButtonPrompt infoPrompt = new Profiles.ButtonPrompt (Strings.GetText (Strings.Instance.Info), new ControllerState.Button[] {
 					ControllerState.Button.SecondaryAction
 				});
-				infoPrompt.Scale (3f);
+				infoPrompt.FontScale = 3f;
 				LayoutElement panel = (StackPanel)NodeBuilder.CreateStyled (null, null, null, null, null, null, null, null, null, null).WithStyle (
 					(StackPanel)NodeBuilder.Create ()
 						.WithStyle (title, null, null, null, null, null, null, null, null)
@@ -366,9 +366,9 @@ namespace Wagons
 				base.SetIndex (base.Thrust () + this.upgradeStep);
 			}
 		}
-		public override bool IsFixed ()
+		public override bool IsSolid
 		{
-			return this.IsPlacing;
+			get { return this.IsPlacing; }
 		}
 		private string description = string.Empty;
 		public WagonBase GetLayer ()
@@ -593,10 +593,10 @@ namespace Wagons
 				((SceneObject)this.wagonModel).Remove (frame);
 			}
 		}
-		public void OnTick (FrameContext frame)
+		public void PreDraw (FrameContext frame)
 		{
 		}
-		public void HandleInput (FrameContext frame)
+		public void Draw (FrameContext frame)
 		{
 			if (this.wagonModel.WorldPosition.LengthSquared () > 0.5f) {
 				if (!base.IsVisibleToCamera && !this.IsPlacing) {
@@ -604,7 +604,7 @@ namespace Wagons
 				}
 				IEntityBehavior behavior;
 				if (ObjectLookup.TryCast<IEntityBehavior, WagonBase> (this.wagonModel, out behavior)) {
-					behavior.HandleInput (frame);
+					behavior.Draw (frame);
 				}
 			}
 		}

@@ -189,7 +189,7 @@ namespace Wagons2
             // once in the bandit's lifetime.
             if (!statisticReported && statisticCheckDelay <= 0)
             {
-                if (context.Input.GetTileAt(Entities.TrackMap.ToTile(WorldPosition)).aP() == Contracts.Kind.Option4)
+                if (context.Input.GetTileAt(Entities.TrackMap.ToTile(WorldPosition)).GetKind() == Contracts.Kind.Option4)
                 {
                     Effects.StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aOU, Statistics.StatisticsCategory.Add, 1f);
 
@@ -544,7 +544,7 @@ namespace Wagons2
 
                         // Only nodes on the bandit's own terrain kind qualify; track counts only
                         // when canStealTrack is set.
-                        return node != null && map.GetTileAt(Entities.TrackMap.ToTile(node.WorldPosition)).aP() == ((Components.SceneObject)this).GetLayer() &&
+                        return node != null && map.GetTileAt(Entities.TrackMap.ToTile(node.WorldPosition)).GetKind() == ((Components.SceneObject)this).GetLayer() &&
                                (node is Game.Terrain.MaterialBlock ||
                                 (canStealTrack && node is Game.Terrain.TrackPiece));
                     },
@@ -565,7 +565,7 @@ namespace Wagons2
                 {
                     // A target on other terrain, or more than PursuitLimit (18) from home, is
                     // dropped and the bandit heads home.
-                    if (map.GetTileAt(Entities.TrackMap.ToTile(targetItem.WorldPosition)).aP() != ((Components.SceneObject)this).GetLayer() ||
+                    if (map.GetTileAt(Entities.TrackMap.ToTile(targetItem.WorldPosition)).GetKind() != ((Components.SceneObject)this).GetLayer() ||
                     (targetItem.WorldPosition - HomePosition).Length() > PursuitLimit)
                     {
                         EnterState(context, BanditState.Steal);
@@ -592,7 +592,7 @@ namespace Wagons2
 
                     Components.SceneObject next = map.GetNodeForPlacement(carryPosition, false, false, this);
 
-                    if (next == null || !(item is Statistics.IStatisticsFilter) || !(item as Statistics.IStatisticsFilter).A(next, stackLimit))
+                    if (next == null || !(item is Statistics.IStatisticsFilter) || !(item as Statistics.IStatisticsFilter).Accepts(next, stackLimit))
                     {
                         break;
                     }

@@ -398,7 +398,7 @@ namespace Wagons2
                 // The counter level decays by 0.3 per second and never goes below 0. The resulting
                 // speed boost is level * 0.45.
                 this.counterLevel = Math.Max(this.counterLevel - Train.PulseFactor * (float)q.Time.ElapsedGameTime.TotalSeconds, 0f);
-                q.Input.TrackLocator(this.Position2, this).SetSpeedBoost(this.counterLevel * Train.CounterScale);
+                q.Input.TrackLocator(this.Position2, this).SetGradeOffset(this.counterLevel * Train.CounterScale);
             }
         }
 
@@ -599,7 +599,7 @@ namespace Wagons2
             this.quickLoopSound = null;
         }
 
-        protected override void RefreshEffects() {
+        protected override void RefreshLevelVisuals() {
             this.ApplyTypeEffects();
         }
 

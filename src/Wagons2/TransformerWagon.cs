@@ -398,7 +398,7 @@ namespace Wagons2
 			}
 		}
 
-		public override void OnPostUpdate()
+		public override void ResetState()
 		{
 		}
 
