@@ -69,6 +69,12 @@ namespace Gameplay
 			return GetBoostedLevel() > GetLevel();
 		}
 
+		/// <summary>
+		/// The pieces that ride on this wagon's place on the track (a shop wagon being coupled on,
+		/// a wagon carried along): each keeps itself listed in exactly one wagon's list.
+		/// </summary>
+		public List<Protocols.ITrackPiece> AttachedParts = new List<Protocols.ITrackPiece>();
+
 		private Contracts.ParticleEmitter smoke;
 	}
 }

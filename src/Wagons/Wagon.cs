@@ -377,24 +377,24 @@ namespace Wagons
 		}
 		public void SetTrain (WagonBase train)
 		{
-			// Attaching to the same train again would add this wagon to Pieces twice, so it
+			// Attaching to the same train again would add this wagon to AttachedParts twice, so it
 			// returns early.
 			if (train == this.currentTrain) {
 				return;
 			}
-			// These branches keep this wagon in the Pieces list of exactly the train it points to,
+			// These branches keep this wagon in the AttachedParts list of exactly the train it points to,
 			// and in no other.
 			if (train == null) {
 				if (this.currentTrain != null) {
-					this.currentTrain.Pieces.Remove (this);
+					this.currentTrain.AttachedParts.Remove (this);
 				}
 			} else {
 				if (this.currentTrain == null) {
-					train.Pieces.Add (this);
+					train.AttachedParts.Add (this);
 				} else {
 					if (this.currentTrain != train) {
-						this.currentTrain.Pieces.Remove (this);
-						train.Pieces.Add (this);
+						this.currentTrain.AttachedParts.Remove (this);
+						train.AttachedParts.Add (this);
 					}
 				}
 			}
@@ -420,7 +420,7 @@ namespace Wagons
 		}
 		public override void Destroy()
 		{
-			// Detaching first removes this wagon from the train's Pieces before the children are
+			// Detaching first removes this wagon from the train's AttachedParts before the children are
 			// released.
 			this.SetTrain (null);
 			base.Destroy();
@@ -611,9 +611,9 @@ namespace Wagons
 		public override void Add (FrameContext frame)
 		{
 			this.UpdateSlotSelection ();
-			// The popup shows only while the wagon is highlighted, loose and not linked to a
+			// The popup shows only while a worker is using the wagon, loose and not linked to a
 			// parent.
-			bool showPopup = base.movement.IsHighlighted () && !this.Pinned && !base.HasParentLink;
+			bool showPopup = base.movement.IsRunning && !this.Pinned && !base.HasParentLink;
 			if (showPopup && (!this.infoPopup.IsNotHidden () && !this.infoDialogOpen)) {
 				this.infoPopup.BeginFadeIn ();
 			}
