@@ -425,27 +425,27 @@ namespace Wagons
 			this.SetTrain (null);
 			base.Destroy();
 		}
-		public bool IsSelectable2 ()
+		public bool IsPlaced
 		{
-			return false;
+			get { return false; }
+			set { }
 		}
-		public void SetSelectable (bool value)
+		public bool IsConnected
 		{
-		}
-		public bool IsHovered ()
-		{
-			return false;
+			get { return false; }
 		}
 		public void ApplyState (bool value)
 		{
 		}
-		public float GetWeight ()
+		public float Rotation
 		{
-			return 1.6f;
+			get { return 1.6f; }
 		}
 		public void Mass (float value)
 		{
 		}
+		Vector3 ITrackPiece.Position { get { return this.Position2; } set { this.Position2 = value; } }
+		Vector3 ITrackPiece.Direction { get { return this.Velocity (); } set { this.SetVelocity (value); } }
 		public override void Initialize ()
 		{
 			base.Initialize ();
