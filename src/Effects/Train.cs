@@ -1132,7 +1132,7 @@ namespace Effects
                     num = 0;
                 }
                 ((WagonBase)craftingWagon).c(num);
-                craftingWagon.FillWorkers();
+                craftingWagon.ResetState();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;
