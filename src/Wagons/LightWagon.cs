@@ -138,8 +138,8 @@ namespace Wagons
 		public LightWagon()
 			: base("LightWagon_1", 1.6f, 0.75f, Switch.On)
 		{
-			CargoOffset = new Vector3(0f, 0f, 0.775f);
-			CargoLayers = 1;
+			labelAnchor = new Vector3(0f, 0f, 0.775f);
+			MaxLevel = 1;
 
 			lightTimer.Start();
 		}
