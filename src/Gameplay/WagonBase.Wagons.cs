@@ -75,6 +75,18 @@ namespace Gameplay
 		/// </summary>
 		public List<Protocols.ITrackPiece> AttachedParts = new List<Protocols.ITrackPiece>();
 
+		/// <summary>
+		/// The heat from which a filled bucket may cool the wagon; the tutorial raises it step by
+		/// step.
+		/// </summary>
+		public float refillThreshold;
+
+		/// <summary>
+		/// Whether a filled bucket may cool the wagon at all (the tutorial holds it off until its
+		/// step).
+		/// </summary>
+		public bool canRefill = true;
+
 		private Contracts.ParticleEmitter smoke;
 	}
 }
