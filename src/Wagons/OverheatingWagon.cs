@@ -128,7 +128,7 @@ namespace Wagons
         }
 
         public override void Attach(UpdateContext q) {
-            if (!this.IsHovered() && this.GetOverheatActive()) {
+            if (!this.IsInactive() && this.GetOverheatActive()) {
                 this.overheatTimer.ApplyState(q);
                 this.UpdateStationCheck(q);
                 if (hasStationNearby) {
@@ -198,13 +198,13 @@ namespace Wagons
             float s = this.GetHeatFraction();
             Vector4.Lerp(this.GetPrimaryService().ColorAt(15).ToVector4(), this.GetPrimaryService().ColorAt(16).ToVector4(), s);
             this.smokeEmitter.Draw(r);
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 this.SteamEmitter.Draw(r);
             } else {
                 base.Remove(q);
             }
 
-            if (!this.IsHovered()) {
+            if (!this.IsInactive()) {
                 // On the Option6 layer, an underwater look is used instead, easing toward fixed
                 // values.
                 if (this.GetLayer() == Kind.Option6) {
@@ -233,7 +233,7 @@ namespace Wagons
         /// A heat bar is drawn for colour-blind mode.
         /// </summary>
         public void Update(FrameContext q) {
-            if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
+            if (!this.IsInactive() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
                 q.Input2.Batcher.DrawModelScaled(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }
         }

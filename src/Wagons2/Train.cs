@@ -162,11 +162,11 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A hovered (preview) locomotive keeps its emitters and never arms the explosion.
+        /// A locomotive on no train (a preview) keeps its emitters and never arms the explosion.
         /// </summary>
         protected override void OnAttached() {
             base.OnAttached();
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 return;
             }
             this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.None);
@@ -462,7 +462,7 @@ namespace Wagons2
                 this.SetLabelVisible(false);
             }
 
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 this.SetWarningVisible(false);
             }
 
@@ -609,10 +609,10 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// Sets the emitter behaviour for each layer. A hovered locomotive emits nothing.
+        /// Sets the emitter behaviour for each layer. A locomotive on no train emits nothing.
         /// </summary>
         public void ApplyTypeEffects() {
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 return;
             }
 
