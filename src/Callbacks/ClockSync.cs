@@ -99,6 +99,11 @@ namespace Callbacks
 
         public InsertMode Mode = InsertMode.SortedInsert;
 
+        /// <summary>
+        /// The monotonic send time (milliseconds) the network replicator last ran the session on.
+        /// </summary>
+        public double ReplicationTime { get; set; }
+
         public ClockSync()
         {
             this.Interval = 5;

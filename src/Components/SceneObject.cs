@@ -199,6 +199,8 @@ namespace Components
         }
 
         public virtual bool CanAcceptItem(TrackMap q)                  => false;
+        public virtual bool IsIdle()                                   => false;
+        public virtual bool IsPersistent()                             => false;
         public virtual bool CanInteractWith(Worker q, SceneObject r)   => false;
 
         /// <summary>

@@ -67,9 +67,9 @@ namespace Effects
                 this.Slot);
         }
 
-        public override double SpeedFloor()
+        public override double GetTimeOffset()
         {
-            // The floor is 0 in one mode and -70 otherwise.
+            // The owner plays its state on the shared clock; other peers play it 70 ms behind.
             if (this.IsOwner)
             {
                 return 0.0;

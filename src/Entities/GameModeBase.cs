@@ -66,6 +66,15 @@ namespace Entities
 		}
 
 		/// <summary>
+		/// Whether the workers on this screen may switch characters and leave by stepping into
+		/// the water tunnel.
+		/// </summary>
+		public virtual bool AllowsCharacterChange()
+		{
+			return true;
+		}
+
+		/// <summary>
 		/// A start point for a player near the middle of the view: the spawn row at the camera, a
 		/// few columns either way.
 		/// </summary>

@@ -249,7 +249,7 @@ namespace Entities
             // stops.
             if (steps > 0)
             {
-                ((IScreen)this.replay).B(this.replay.GetReplay().CurrentTime);
+                ((IScreen)this.replay).Update(this.replay.GetReplay().CurrentTime);
                 this.finished = true;
                 return;
             }

@@ -240,7 +240,7 @@ namespace Entities {
 						session.GetSystem<ReplayRecorder>().WriteState(writer, lastGameTime);
 						writer.Flush();
 						int reserve = 16384;
-						int replayLength = Math.Min(GetMaxReplaySize(!options.Hardcore), LastCheckpoint.Length - (int)zipStream.Position - reserve);
+						int replayLength = Math.Min(GetMaxReplaySize(!options.Hardcore), LastCheckpoint.Length - (int)ms.Position - reserve);
 						session.GetSystem<ReplayRecorder>().CopyTo(writer, replayLength);
 					}
 				}

@@ -328,13 +328,11 @@ namespace Entities {
         }
 
         [System.ComponentModel.Browsable(false)]
-        public BoundingBox Bounds {
-            get {
+        public BoundingBox GetBounds() {
                 // Model must be set, otherwise this throws; ApplyModel sets it whenever the kind
                 // changes.
                 BoundingBox bounds=Model.GetBounds();
                 return new BoundingBox(Vector3.Transform(bounds.Min, TransformMatrix), Vector3.Transform(bounds.Max, TransformMatrix));
-            }
         }
 
         [System.ComponentModel.Browsable(false)]

@@ -65,10 +65,9 @@ namespace Gameplay
         {
         }
 
-        [SpecialName]
-        public virtual bool IsInteractable()
+        public override bool IsInteractable
         {
-            return isInteractable;
+            get { return isInteractable; }
         }
 
         [SpecialName]
@@ -389,7 +388,7 @@ namespace Gameplay
 
         public override bool CanAcceptItem(Entities.TrackMap map)
         {
-            return IsInteractable();
+            return IsInteractable;
         }
 
         public override void Add(Interop2.FrameContext frame)

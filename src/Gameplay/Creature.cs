@@ -388,6 +388,12 @@ namespace Gameplay
          return true;
       }
       
+      /// <summary>True while the creature is after a target; bots that hunt say so.</summary>
+      public virtual bool IsChasing()
+      {
+         return false;
+      }
+      
       /// <summary>
       /// Only a local (not remote) creature with no parent can be pushed; carried ones follow their parent.
       /// </summary>

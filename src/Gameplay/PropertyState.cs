@@ -79,9 +79,9 @@ namespace Gameplay
 			this.UpdateModel();
 		}
 
-		protected override bool IsSolid3()
+		protected override bool UsesVertexBuffer
 		{
-			return true;
+			get { return true; }
 		}
 
 		protected override void ApplyTerrain()

@@ -177,7 +177,7 @@ namespace Gameplay
             base.Stop();
             foreach (IMovable item in this.Children)
             {
-                if (item.c().X > 0)
+                if (item.Position().X > 0)
                 {
                     (item as SceneNode).PositionZ = -1f;
                 }

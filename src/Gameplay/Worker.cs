@@ -635,6 +635,18 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// Takes one piece of the given material out of a transformer wagon into the hands.
+		/// </summary>
+		public void TakeFromWagon(Wagons2.TransformerWagon wagon, MaterialBlock.MaterialKind kind)
+		{
+			SceneObject piece = wagon.FindCargoOfKind(kind);
+			if (piece != null && GetCarriedItem() == null)
+			{
+				Hold(piece);
+			}
+		}
+
+		/// <summary>
 		/// Gives carried pieces to the wagon, at most limit of them.
 		/// </summary>
 		public void DeliverTo(WagonBase wagon, int limit)

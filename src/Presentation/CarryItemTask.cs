@@ -62,8 +62,8 @@ namespace Presentation
             if (jl == null)
             {
                 r.UpdateSurfaceAction(q);
-                // Ends once the item is no longer intact; until then it keeps acting each tick.
-                if (!(item as Breakable).IsIntact())
+                // Ends once the item is no longer filled; until then it keeps acting each tick.
+                if (!(item as Breakable).IsFilled())
                 {
                     return null;
                 }

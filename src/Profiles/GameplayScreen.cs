@@ -394,7 +394,7 @@ namespace Profiles
                 worker.SetToolIndex(current.GetLocalId());
                 if (!TrackMap.IsNearCenter(current.GetPosition(), 0.9f))
                 {
-                    current.SetPosition(GameModeBase.A((Loader)null));
+                    current.SetPosition(GameModeBase.GetSpawnPosition((Loader)null));
                 }
                 ((SceneNode)worker).Position2 = current.GetPosition();
                 this.session.Add(worker);
@@ -413,9 +413,9 @@ namespace Profiles
             ((SceneNode)q).Position2 = startPoint;
             if (!GameContext.GetCurrent().GetDebugMode())
             {
-                q.B(this.session.FindEntity<TrackMap>());
+                q.SetTrackMap(this.session.FindEntity<TrackMap>());
             }
-            q.ac();
+            q.BuildItems();
             this.session.Add(q);
             GameContext.GetCurrent().GetViewManager().ZoomCenter = new Vector3(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 10f, 0f);
             if (this.spawnPlayersOnEnter || r)
@@ -603,7 +603,7 @@ namespace Profiles
                 GameModeBase currentMode = this.session.FindEntity<GameModeBase>();
                 if (currentMode != null)
                 {
-                    currentMode.A(this.joiningController, this.map);
+                    currentMode.AddPlayer(this.joiningController, this.map);
                 }
             }
             this.joiningController = null;
@@ -652,7 +652,7 @@ namespace Profiles
                 currentMode = new LobbyJoiner(this.joinCode);
                 ((SceneNode)currentMode).Position2 = startPoint;
                 this.session.Add(currentMode);
-                currentMode.ac();
+                currentMode.BuildItems();
                 this.joinCode = string.Empty;
             }
             if (currentMode is LobbyJoiner || currentMode is OnlineLobbyScreen)
@@ -685,7 +685,7 @@ namespace Profiles
             }
             // Joining is allowed only while there are fewer than 4 local sessions and the mode
             // accepts joins. In the online lobby, assignment waits for the profiler callback.
-            if (currentMap != null && currentMode != null && currentMode.ab() && Protocols.GameSession.GetLocalCount() < 4)
+            if (currentMap != null && currentMode != null && currentMode.CanAcceptPlayers() && Protocols.GameSession.GetLocalCount() < 4)
             {
                 this.joiningController = this.Input.FindPressed(ControllerState.Button.Join, false);
                 if (this.joiningController != null && this.joiningController.IsUsable())
@@ -700,7 +700,7 @@ namespace Profiles
                     }
                 }
             }
-            if (currentMap != null && currentMode != null && currentMode.aC())
+            if (currentMap != null && currentMode != null && currentMode.AllowsCharacterChange())
             {
                 using (List<Worker>.Enumerator enumerator = currentMap.GetUnits().GetEnumerator())
                 {
@@ -715,11 +715,11 @@ namespace Profiles
                         {
                             if (currentPlayer.GetAssignedController().ConsumeHeld(ControllerState.Button.ChangeCharacter1, false))
                             {
-                                currentPlayer.A(Worker.GetWorkerIds(currentMap.GetUnits()));
+                                currentPlayer.SelectNextCharacter(Worker.GetWorkerIds(currentMap.GetUnits()));
                             }
                             else if (currentPlayer.GetAssignedController().ConsumeHeld(ControllerState.Button.ChangeCharacter2, false))
                             {
-                                currentPlayer.a(Worker.GetWorkerIds(currentMap.GetUnits()));
+                                currentPlayer.SelectPreviousCharacter(Worker.GetWorkerIds(currentMap.GetUnits()));
                             }
                             else if (this.map.GetNodeOnTile(TrackMap.ToTile(currentPlayer.WorldPosition - new Vector3(0f, 0.5f, 0f))) is UnitProperty)
                             {
@@ -744,7 +744,7 @@ namespace Profiles
                                     }
                                     Protocols.GameSession.A(currentPlayer);
                                     ((Context)currentPlayer).Destroy(true);
-                                    currentMode.a(currentMap);
+                                    currentMode.ResetHint(currentMap);
                                     GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_stone_throw", default(Vector3?), GameplayScreen.CurrentSetting(), (string)null);
                                 }
                                 else
@@ -872,7 +872,7 @@ namespace Profiles
                     part.UpdateTiles();
                     if (s)
                     {
-                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridLayout.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).ForEach(node => node.SetEnabled(false));
                     }
                     // Bridge supports in the desert terrain stay active only if the menu
                     // controller's list contains Option6.
@@ -880,7 +880,7 @@ namespace Profiles
                     {
                         return;
                     }
-                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).F(false);
+                    gridLayout.FindAll(new Func<SceneObject, bool>(node => node is BridgeSupport)).ForEach(node => node.SetEnabled(false));
                     return;
                 }
                 case Kind.Option6:
@@ -893,7 +893,7 @@ namespace Profiles
                     part2.UpdateTiles();
                     if (s)
                     {
-                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).F(false);
+                        gridPanel.FindAll(new Func<SceneObject, bool>(node => node is UnitProperty)).ForEach(node => node.SetEnabled(false));
                         return;
                     }
                     break;
@@ -917,7 +917,7 @@ namespace Profiles
                     {
                         for (int j = 0; j < gridBoard.Height(); j++)
                         {
-                            gridBoard.TileAt(i, j).aV();
+                            gridBoard.TileAt(i, j).IncrementStage();
                         }
                     }
                     Screens.TileMap part4 = new Screens.TileMap(0, new PlayLevel(gridBoard, Kind.Option1), (Screens.TileMap)null, 10);

@@ -42,7 +42,7 @@ namespace Profiles {
 			Progress = level.GetModeSetting();
 			EndlessRougeScene scene;
 			if (ObjectLookup.TryCast<EndlessRougeScene, LevelBase>(level, out scene)) {
-				Bolts = scene.GetScoreboard().GetBolts();
+				Bolts = scene.GetScoreboard().GetLevel();
 			}
 			Score = level.GetActionCount();
 			IsReplayable = level.IsReplayable;

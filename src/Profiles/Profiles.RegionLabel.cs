@@ -23,9 +23,9 @@ namespace Profiles {
 		}
 		public override Vector2 Measure(LayoutElement.LayoutContext context) {
 			Vector2 vector = font.MeasureString(text) * LayoutElement.MinimumStep;
-			// Fonts other than the screen manager's d() font take their height from 0.75 of the
+			// Fonts other than the screen manager's MonoFont (the Unicode font) take their height from 0.75 of the
 			// line spacing instead of the measured string height.
-			if (font != GameContext.GetCurrent().GetScreenManager().d()) {
+			if (font != GameContext.GetCurrent().GetScreenManager().MonoFont()) {
 				vector.Y = 0.75f * (float)font.LineSpacing * LayoutElement.MinimumStep;
 			}
 			return vector;

@@ -163,7 +163,7 @@ namespace Profiles
 		public ReplayScreen(System.IO.Stream stream, float speed = 1f, Statistics.IScreen returnTo = null, Callbacks.IController inputController = null)
 		{
 			controller = inputController;
-			base.B(true);
+			base.SetAcceptsInput(true);
 			player = new Entities.ReplayPlayer(new Scripting.EntityCreator(), stream);
 			player.PlaybackSpeed = speed;
 			returnScreen = returnTo;
@@ -298,9 +298,9 @@ namespace Profiles
 				return;
 			}
 			CameraBase camera = Protocols.GameContext.GetCurrent().GetViewManager().Camera;
-			// The map is looked up again when missing or when its DCS flag is set, since a reset
+			// The map is looked up again when missing or when it is no longer active, since a reset
 			// replaces the session.
-			if (trackMap == null || !trackMap.DCS)
+			if (trackMap == null || !trackMap.IsActive)
 			{
 				trackMap = session.FindEntity<Entities.TrackMap>();
 			}
@@ -330,7 +330,7 @@ namespace Profiles
 				camera.SetZoom(zoom);
 				if (trackMap != null && carIndex < trackMap.GetUnits().Count)
 				{
-					camera.SetPosition(-20f * camera.GetLookDirection() + trackMap.GetUnits()[carIndex].DCV + new Microsoft.Xna.Framework.Vector3(0f, 0f, 0.71f));
+					camera.SetPosition(-20f * camera.GetLookDirection() + trackMap.GetUnits()[carIndex].WorldPosition + new Microsoft.Xna.Framework.Vector3(0f, 0f, 0.71f));
 				}
 				break;
 			}
@@ -377,7 +377,7 @@ namespace Profiles
 				}
 				return;
 			}
-			Protocols.GameContext.GetCurrent().GetLobby().A(q, true);
+			Protocols.GameContext.GetCurrent().GetLobby().Update(q, true);
 			if (Input.IsPressed(Callbacks.ControllerState.Button.Menu, false, false, (Callbacks.Controller)null))
 			{
 				if (returnScreen == null)

@@ -109,7 +109,7 @@ namespace Profiles {
             _startedAsMaster = GameApp.GetActiveHost().GetIsConnected();
             _levels = new EntityFilter<LevelBase>(session.GetEntityManager(), false, false);
             _levels.Refresh();
-            GameContext.GetCurrent().GetGameEvents().SetSortOrder(SortOrder.InGame);
+            GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.InGame);
         }
 
         /// <summary>
@@ -338,7 +338,7 @@ namespace Profiles {
 
             // Systems keep running while paused if we are reconnecting, so the network state can
             // move forward.
-            if (!IsPaused || _reconnecting) {
+            if (!GameContext.GetCurrent().GetIsPaused() || _reconnecting) {
                 _session.GetSystem<EntityManager>().Present(gameTime, gameTime);
                 _session.GetSystem<NetworkReplicator>().Present(gameTime, gameTime);
                 _session.GetSystem<SceneRenderer>().Present(gameTime, gameTime);
@@ -468,7 +468,7 @@ namespace Profiles {
                         if (GameApp.GetActiveHost().GetIsConnected()) {
                             // The host sends the level's action count to the lobby every frame
                             // while the match runs.
-                            _lobby.Seek(level.GetActionCount());
+                            _lobby.SetRoomFlags(level.GetActionCount());
                         }
                         if (!GameApp.GetActiveHost().GetIsConnected() || !level.HasFinished()) {
                             return;
@@ -613,7 +613,7 @@ namespace Profiles {
 
             if (level != null && level.Map != null && level.Map.Tracks != null) {
                 for (Int32 i = 0; i < level.Map.Tracks.Count; i++) {
-                    if (level.Map.Tracks[i].GetKind() == Kind.Option8) {
+                    if (level.Map.Tracks[i].GetTrainClass() == Kind.Option8) {
                         hasSpecialTrack = true;
                     }
                 }
@@ -723,7 +723,7 @@ namespace Profiles {
                 _session.GetSystem<NetworkReplicator>().SetEnabled(false);
             }
             ScreenManager.CloseMenus();
-            _disconnectPanel = (OptInPanel) (Object) MenuFactory2.CreateDisconnectDialog(Strings.GetText(title), Strings.GetText(message), Strings.GetText(Strings.Instance.Disconnect), Strings.GetText(Strings.Instance.DisconnectGameQuestion), DisconnectToOnlineLobby);
+            _disconnectPanel = (OptInPanel) (Object) MenuFactory2.CreateConfirmedActionDialog(Strings.GetText(title), Strings.GetText(message), Strings.GetText(Strings.Instance.Disconnect), Strings.GetText(Strings.Instance.DisconnectGameQuestion), DisconnectToOnlineLobby);
         }
 
         private void CloseDisconnectPanel() {

@@ -461,9 +461,9 @@ namespace Statistics
                 {
                     sender.Unbind(null);
                 }
-                // Senders are released only when the context's k() check fails; otherwise they are
+                // Senders are released only when the context is no longer active; otherwise they are
                 // kept after being detached.
-                if (!this.context.k())
+                if (!this.context.IsActive)
                 {
                     sender.TryRelease();
                 }
@@ -480,7 +480,7 @@ namespace Statistics
             }
             if (GameApp.GetActiveScreen() != null)
             {
-                if (this.context.Bo() || this.context.Slots.IsSet(this.context))
+                if (this.context.GetDirty() || this.context.Slots.IsSet(this.context))
                 {
                     if (sender.Kind == Callbacks.Priority.Low)
                     {
@@ -670,7 +670,7 @@ namespace Statistics
         {
             this.ticking = true;
             bool active = false;
-            time += this.context.DCp;
+            time += this.context.GetTimeOffset();
             for (int index = 0; index < this.records.count; index++)
             {
                 Profiles.Sender sender = this.records[index];

@@ -183,6 +183,21 @@ namespace Statistics
 		public abstract void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime);
 
 		/// <summary>
+		/// Draws what the screen shows over its world (menus, labels); nothing by default.
+		/// </summary>
+		public virtual void DrawUi(GameTime gameTime)
+		{
+		}
+
+		/// <summary>
+		/// The screen and what it holds; a screen without a world holds only itself.
+		/// </summary>
+		public virtual System.Collections.IEnumerable EnumerateEntities()
+		{
+			yield return this;
+		}
+
+		/// <summary>
 		/// Moves the transition position one frame towards its end; false once it is there.
 		/// </summary>
 		private bool UpdateTransition(GameTime gameTime, float time, int direction)

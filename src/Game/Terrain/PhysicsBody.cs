@@ -102,6 +102,14 @@ namespace Game.Terrain {
 		public List<ParticleSlot> Contacts { get => this.contacts; private set => this.contacts = value; }
 		private List<ParticleSlot> contacts = new List<ParticleSlot>();
 		public virtual bool Collides(IEntity other) { return true; }
+		/// <summary>Bodies are drawn only while in view unless a subclass says otherwise.</summary>
+		public virtual bool IsAlwaysVisible() { return false; }
+		public virtual bool IsStatic2() { return false; }
+		public virtual bool IsVisibleToPlayer => true;
+		public virtual bool IsInteractable => true;
+		/// <summary>The position relative to the parent; subclasses that draw with an offset take it out.</summary>
+		public virtual Vector3 GetLocalPosition() { return Position2; }
+		public virtual void SetLocalPosition(Vector3 value) { Position2 = value; }
 
 
 		[System.ComponentModel.Browsable(false)]
