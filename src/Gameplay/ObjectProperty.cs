@@ -175,6 +175,14 @@ namespace Gameplay
 			base.OnActionUpdated(q, r, s);
 		}
 
+		/// <summary>
+		/// The ground under the rock hands its neighbourhood on; the rock takes its edge flags
+		/// from it as UpdateNeighbors does.
+		/// </summary>
+		public void Configure(TileNeighbors q, FlagSet r, bool s, bool t, int u) {
+			this.UpdateNeighbors(q, u);
+		}
+
 		public void UpdateNeighbors(TileNeighbors q, int r) {
 			FlagSet flags = q.GetEdgeFlags(r);
 			// Refreshes the edge puffs and sends the flags only when they change.

@@ -36,7 +36,7 @@ public class BlastMine : Scripting.Context, Layout.IScalable, Scripting.IUpdatab
 	public int Scale(){ return 0; }
 	
 	public void Resize(Statistics.UpdateContext context){
-		Protocols.GameContext.GetCurrent().GetUserSession().PlaySound("sfx_pufferfish_exploding",center,context.Input.GetSelectionInfo(center),null);
+		Protocols.GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_pufferfish_exploding",center,context.Input.GetSelectionInfo(center),null);
 		// The query box has a side of 2*radius. Entities in its corners are dropped by the
 		// squared-distance test below.
 		App.Contracts.AreaQuery area=new App.Contracts.AreaQuery(new Microsoft.Xna.Framework.Vector2(center.X,center.Y),2*radius,2*radius);

@@ -169,14 +169,14 @@ namespace Presentation
 
             if (!this.HasPath())
             {
-                var zones = new List<Pair<Vector3, float>>();
+                var zones = new List<Effects.Pair<Vector3, float>>();
                 var building = context.Input.GetActiveBuilding();
                 if (building != null)
                 {
                     // Radii are stored squared so the goal test can compare against LengthSquared
                     // without a square root; a range of 4 becomes (4 - 1.5)^2 = 6.25.
                     var reach = building.GetShieldStrength() - margin;
-                    zones.Add(PairFactory.Create(building.WorldPosition, reach * reach));
+                    zones.Add(Effects.PairFactory.Create(building.WorldPosition, reach * reach));
                 }
                 if (context.Input.Tracks.Count > 0)
                 {
@@ -186,7 +186,7 @@ namespace Presentation
                         if (wagon is TankWagon)
                         {
                             var reach = (wagon as TankWagon).GetShieldStrength() - margin;
-                            zones.Add(PairFactory.Create(wagon.WorldPosition, reach * reach));
+                            zones.Add(Effects.PairFactory.Create(wagon.WorldPosition, reach * reach));
                         }
                     }
                 }
