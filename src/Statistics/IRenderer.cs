@@ -56,7 +56,13 @@ namespace Statistics
 			screen.ScreenManager = this;
 			screen.Input = GameContext.GetCurrent().GetWorldState();
 			screen.isCovered = false;
-			screens.Add(screen);
+			// Screens drawn on top stay above the ones added after them.
+			int index = screens.Count;
+			while (!screen.drawOnTop && index > 0 && screens[index - 1].drawOnTop)
+			{
+				index--;
+			}
+			screens.Insert(index, screen);
 			screen.Initialize();
 		}
 

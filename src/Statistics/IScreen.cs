@@ -72,6 +72,8 @@ namespace Statistics
 
 		internal bool acceptsInput = true;
 
+		internal bool drawOnTop;
+
 		/// <summary>
 		/// A blocking popup still shows the screens beneath it but covers them as a full screen
 		/// does.
@@ -87,6 +89,14 @@ namespace Statistics
 		public void SetAcceptsInput(bool value)
 		{
 			acceptsInput = value;
+		}
+
+		/// <summary>
+		/// A screen drawn on top (a notification) stays above the screens added after it.
+		/// </summary>
+		public void SetDrawOnTop(bool value)
+		{
+			drawOnTop = value;
 		}
 
 		public ActionState GetState()
