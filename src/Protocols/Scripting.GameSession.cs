@@ -27,6 +27,8 @@ namespace Scripting
 
 		private GameTime previousDrawTime;
 
+		private GameTime currentTime;
+
 		public GameSession()
 		{
 			// The entity manager takes the selector while it attaches, so both exist first.
@@ -154,14 +156,24 @@ namespace Scripting
 		public void Update(GameTime gameTime, GameTime previousTime = null)
 		{
 			GameTime previous = previousTime ?? previousUpdateTime ?? gameTime;
+			currentTime = gameTime;
 			foreach (ISession system in systems.ToArray())
 			{
 				if (system is IPresentationPass pass && !IsPaused(system))
 				{
-					pass.Present(gameTime, previous);
+					pass.Present(currentTime, previous);
 				}
 			}
-			previousUpdateTime = gameTime;
+			previousUpdateTime = currentTime;
+		}
+
+		/// <summary>
+		/// A system that keeps its own clock (the network replicator, the replay player) sets the
+		/// time the passes after it in this Update or Draw run on.
+		/// </summary>
+		public void SetTime(GameTime time)
+		{
+			currentTime = time;
 		}
 
 		/// <summary>
@@ -170,14 +182,15 @@ namespace Scripting
 		public void Draw(RenderTarget2D target, Support.BlueprintRenderer renderer, GameTime gameTime)
 		{
 			GameTime previous = previousDrawTime ?? gameTime;
+			currentTime = gameTime;
 			foreach (ISession system in systems.ToArray())
 			{
 				if (system is IRenderLayerPass pass && !IsPaused(system))
 				{
-					pass.Render(target, renderer, gameTime, previous);
+					pass.Render(target, renderer, currentTime, previous);
 				}
 			}
-			previousDrawTime = gameTime;
+			previousDrawTime = currentTime;
 		}
 
 		/// <summary>
