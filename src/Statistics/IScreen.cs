@@ -72,6 +72,8 @@ namespace Statistics
 
 		internal bool acceptsInput = true;
 
+		internal bool drawOnTop;
+
 		/// <summary>
 		/// A blocking popup still shows the screens beneath it but covers them as a full screen
 		/// does.
@@ -87,6 +89,14 @@ namespace Statistics
 		public void SetAcceptsInput(bool value)
 		{
 			acceptsInput = value;
+		}
+
+		/// <summary>
+		/// A screen drawn on top (a notification) stays above the screens added after it.
+		/// </summary>
+		public void SetDrawOnTop(bool value)
+		{
+			drawOnTop = value;
 		}
 
 		public ActionState GetState()
@@ -181,6 +191,21 @@ namespace Statistics
 		}
 
 		public abstract void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime);
+
+		/// <summary>
+		/// Draws what the screen shows over its world (menus, labels); nothing by default.
+		/// </summary>
+		public virtual void DrawUi(GameTime gameTime)
+		{
+		}
+
+		/// <summary>
+		/// The screen and what it holds; a screen without a world holds only itself.
+		/// </summary>
+		public virtual System.Collections.IEnumerable EnumerateEntities()
+		{
+			yield return this;
+		}
 
 		/// <summary>
 		/// Moves the transition position one frame towards its end; false once it is there.
