@@ -1935,11 +1935,11 @@ namespace Components
             }
             global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Ascending);
             int longestRun = (int)record.GetMaximum(StatisticsType.TrackLength, true);
-            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
+            GameApp.Profiler.SubmitScore(LeaderboardID.RunningDistance, new SpawnEntry(source, longestRun));
             int skipped = (int)record.GetStatisticValue(StatisticsType.StationMissedEndless);
             if (skipped > 0)
             {
-                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
+                GameApp.Profiler.SubmitScore(LeaderboardID.StationsMissed, new SpawnEntry(source, skipped));
             }
             int bestScore = (int)record.GetMaximum(StatisticsType.MaxDistance, true);
             if (bestScore > 0)

@@ -1268,7 +1268,7 @@ namespace Components
 				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.LongestTrack, new SpawnEntry(GameApp.Profiler.GetUserInfo(-1), carCount));
 			}
 			int best = (int)GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Descending).GetMaximum(GameEngine.StatisticsType.TimeAttackBestScore, true);
-			GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserId(-1), best));
+			GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.TimeAttackScore, new SpawnEntry(GameApp.Profiler.GetUserInfo(-1), best));
 			return true;
 		}
 
