@@ -369,7 +369,7 @@ namespace Components
             chunk.PlaceContentAt(2, row, station);
             if (!GetIsLive())
             {
-                station.AttachFloppy();
+                station.ShowMarker();
             }
             chunk.TileAt(3, row).Locked = false;
             TrackEnd end = new TrackEnd();
@@ -1136,7 +1136,7 @@ namespace Components
                                         Character nextStation = Map.GetNodeAtCell(nextCell.X, nextCell.Y + 1) as Character;
                                         if (nextStation != null)
                                         {
-                                            nextStation.AttachFloppy();
+                                            nextStation.ShowMarker();
                                         }
                                     }
                                 }

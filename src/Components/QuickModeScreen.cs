@@ -894,7 +894,7 @@ namespace Components
 			// Scores are submitted only when the first wagon survives; a score goes to the overall
 			// board and to the board for the difficulty variant. The wagon board needs ten or more
 			// wagons.
-			if (!activePiece.GetWagonList()[0].IsDestroyed())
+			if (!activePiece.GetWagonList()[0].IsWrecked())
 			{
 				IItemSource source = GameApp.Profiler.GetUserInfo(-1);
 				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecord, new SpawnEntry(source, GetActionCount()));
@@ -916,7 +916,7 @@ namespace Components
 					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.LongestTrack, new SpawnEntry(source, wagons));
 				}
 			}
-			return !activePiece.GetWagonList()[0].IsDestroyed();
+			return !activePiece.GetWagonList()[0].IsWrecked();
 		}
 
 		/// <summary>

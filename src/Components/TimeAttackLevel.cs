@@ -378,7 +378,7 @@ namespace Components
 			section.PlaceContentAt(2, row, character);
 			if (!GetIsLive())
 			{
-				character.AttachFloppy();
+				character.ShowMarker();
 			}
 			section.TileAt(3, row).Locked = false;
 			TrackEnd trackEnd = new TrackEnd();
