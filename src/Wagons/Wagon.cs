@@ -504,9 +504,9 @@ namespace Wagons
 		}
 		public virtual bool CanAttach (WagonBase train)
 		{
-			// A wagon can attach only to a train with a stand, and only when the stand is open or
-			// accepts it.
-			return train.GetStand () != null && (train.GetStand ().IsOpen () || train.GetStand ().CanAccept (train, this.GetSlot () != null));
+			// A wagon can attach only to a wagon on a train, and only when the train has room for it or
+			// can give up the wagon it replaces.
+			return train.GetTrain () != null && (train.GetTrain ().HasRoomForCars () || train.GetTrain ().CanRemoveWagon (train, this.GetSlot () != null));
 		}
 		public override void Reset ()
 		{
@@ -534,13 +534,13 @@ namespace Wagons
 		private bool wasPendingOverride;
 		public virtual void RequestReplace ()
 		{
-			if (this.GetLayer () == null || this.GetLayer ().GetStand () == null) {
+			if (this.GetLayer () == null || this.GetLayer ().GetTrain () == null) {
 				return;
 			}
 			IMovable previousParent = this.Parent;
-			// A closed stand with a slot makes the replacement permanent, so the player is asked
-			// first.
-			if (!this.GetLayer ().GetStand ().IsOpen () && this.GetSlot () != null) {
+			// On a full train a shop wagon replaces the one it is dropped on for good, so the player is
+			// asked first.
+			if (!this.GetLayer ().GetTrain ().HasRoomForCars () && this.GetSlot () != null) {
 				MenuFactory2.CreateConfirmDialog (Strings.GetText (Strings.Instance.SureToReplace), Strings.GetText (Strings.Instance.ReplacingAWagonCanNotBeUndone), delegate {
 					// Anything may change while the dialog is open. If the wagon was destroyed,
 					// hidden or re-parented in the meantime, the confirmation does nothing.
