@@ -106,9 +106,9 @@ namespace Components
 			}
 		}
 
-		public override void ResetState()
+		public override void Reset()
 		{
-			base.ResetState();
+			base.Reset();
 		}
 
 		private void LogStatistics()
@@ -268,15 +268,15 @@ namespace Components
 				if (!reverseReported && !IsReplayed)
 				{
 					reverseReported = true;
-					GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(GameEngine.StatisticsType.TrainReversed, 1f);
+					GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(GameEngine.StatisticsType.TrainCrashed, 1f);
 				}
 				CaptureScreenshot(true);
 			}
 		}
 
-		public override void ApplyFrame(UpdateContext q)
+		public override void Prepare(UpdateContext q)
 		{
-			base.ApplyFrame(q);
+			base.Prepare(q);
 
 			LogStatistics();
 		}
@@ -614,7 +614,7 @@ namespace Components
 			int wagons = activePiece.GetCarCount();
 			if (wagons >= 5)
 			{
-				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickWagonCount, StatisticsCategory.Wagons, wagons, null, null);
+				StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickWagonCount, StatisticsCategory.Max, wagons, null, null);
 			}
 		}
 
@@ -779,7 +779,7 @@ namespace Components
 				{
 					if (!stationReported)
 					{
-						StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.QuickStationReached, StatisticsCategory.Progress, 1f, null, null);
+						StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.StationReachedQuick, StatisticsCategory.Max, 1f, null, null);
 						stationReported = true;
 						GridPoint2 goal = TrackMap.ToTile(goalTile.WorldPosition);
 						Map.GetNodeAtCell(goal.X, goal.Y + 1);
@@ -897,23 +897,23 @@ namespace Components
 			if (!activePiece.GetWagonList()[0].IsDestroyed())
 			{
 				IItemSource source = GameApp.Profiler.GetUserInfo(-1);
-				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScore, new SpawnEntry(source, GetActionCount()));
+				GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecord, new SpawnEntry(source, GetActionCount()));
 				switch (GetModeSetting().GetVariant())
 				{
 					case Contracts.Mode.Option0:
-						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreEasy, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecordEasy, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Contracts.Mode.Option1:
-						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreMedium, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecordMedium, new SpawnEntry(source, GetActionCount()));
 						break;
 					case Contracts.Mode.Option2:
-						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickScoreHard, new SpawnEntry(source, GetActionCount()));
+						GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickRecordHard, new SpawnEntry(source, GetActionCount()));
 						break;
 				}
 				int wagons = activePiece.GetCarCount();
 				if (wagons >= 10)
 				{
-					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.QuickWagons, new SpawnEntry(source, wagons));
+					GameApp.Profiler.SubmitScore(GameEngine.LeaderboardID.LongestTrack, new SpawnEntry(source, wagons));
 				}
 			}
 			return !activePiece.GetWagonList()[0].IsDestroyed();
@@ -925,7 +925,7 @@ namespace Components
 		/// </summary>
 		public override Type GetUnitType()
 		{
-			if (Map.GetMapParts().CurrentIndex() == 0)
+			if (Map.GetMapParts().GetCount() == 0)
 			{
 				return typeof(UniformGenerator.UniformMap);
 			}
@@ -933,7 +933,7 @@ namespace Components
 			{
 				return typeof(PlayLevel);
 			}
-			if (Map.GetMapParts().CurrentIndex() == 1)
+			if (Map.GetMapParts().GetCount() == 1)
 			{
 				return typeof(WeightedGrid);
 			}

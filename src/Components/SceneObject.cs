@@ -72,6 +72,7 @@ namespace Components
 
         protected virtual bool ShouldUseAltStatus()             => false;
         protected virtual void ApplyState(bool q)               { }
+        public virtual bool IsStatic()                          => false;
 
         [Browsable(false)]
         public    float CurrentScale => RenderState?.GetHeight() ?? 0f;
@@ -199,6 +200,8 @@ namespace Components
         }
 
         public virtual bool CanAcceptItem(TrackMap q)                  => false;
+        public virtual bool IsIdle()                                   => false;
+        public virtual bool IsPersistent()                             => false;
         public virtual bool CanInteractWith(Worker q, SceneObject r)   => false;
 
         /// <summary>

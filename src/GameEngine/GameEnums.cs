@@ -140,7 +140,9 @@ namespace GameEngine
         DynamitesUsed = 14,
         EndlessRecordEasyNonHardcore = 15,
         EndlessRecordMediumNonHardcore = 16,
-        EndlessRecordHardNonHardcore = 17
+        EndlessRecordHardNonHardcore = 17,
+        EndlessBestScore = 18,
+        TimeAttackScore = 19
     }
 
     public enum Stacking : int
@@ -174,6 +176,20 @@ namespace GameEngine
         StationMissedEndless = 110,
         CrashLocation = 111,
         MaxDifferentAnimalsAtMilkWagon = 112,
+        TrainLength = 113,
+        QuickWagonCount = 114,
+        TimeAttackWagons = 115,
+        TimeAttackScore = 116,
+        TimeAttackRunsFinished = 117,
+        TimeAttackBestScore = 118,
+        DistanceToTrain = 119,
+        AnimalsBridged = 120,
+        ObjectsBridged = 121,
+        CompletedBiomes = 122,
+        QuickVsFirstTeamWon = 123,
+        JeepExtractedAlive = 124,
+        JeepCrushed = 125,
+        OrbPickups = 126,
         KilledAnimals = 200,
         WalkedDistance = 201,
         DynamitesUsed = 202,

@@ -182,6 +182,11 @@ namespace Gameplay
 			return maxHeat;
 		}
 
+		public void SetMaxHeat(float value)
+		{
+			maxHeat = value;
+		}
+
 		/// <summary>
 		/// Heat as a share of the maximum, 0 to 1.
 		/// </summary>
@@ -205,6 +210,20 @@ namespace Gameplay
 		public bool IsInactive()
 		{
 			return train == null;
+		}
+
+		/// <summary>
+		/// A wagon the train pushed past the end of its track is wrecked and stays where it
+		/// stopped; once every wagon is wrecked the run is over.
+		/// </summary>
+		public bool IsWrecked()
+		{
+			return wrecked;
+		}
+
+		public void SetWrecked(bool value)
+		{
+			wrecked = value;
 		}
 
 		public void SetBlocked(bool value)
@@ -487,6 +506,11 @@ namespace Gameplay
 		/// </summary>
 		public Vector3 labelAnchor = new Vector3(0f, 0f, 1f);
 
+		/// <summary>
+		/// The bodies the train places along the track for this wagon.
+		/// </summary>
+		public List<ITrackPiece> AttachedParts = new List<ITrackPiece>();
+
 		protected Sender upgradeSync;
 
 		protected Sender slotSync;
@@ -508,6 +532,8 @@ namespace Gameplay
 		private bool broken;
 
 		private bool running;
+
+		private bool wrecked;
 
 		private float heat;
 

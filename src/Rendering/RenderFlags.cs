@@ -14,6 +14,10 @@ namespace Rendering
         Transparent = 16u,
         Additive = 32u,
         /// <summary>
+        /// Key of the dash emitter a worker uses, in a ValueStore (WithKey adds the worker's bits).
+        /// </summary>
+        DashEmitter = 64u,
+        /// <summary>
         /// SortDefault and LayerDefault are zero, so they equal None and cannot be tested as bits.
         /// </summary>
         SortDefault = 0u,
@@ -28,5 +32,9 @@ namespace Rendering
         LayerFirst = 268435456u,
         LayerSecond = 536870912u,
         LayerMask = 805306368u,
+        /// <summary>
+        /// Key under which the puzzle board's serialized state is shared through the value store.
+        /// </summary>
+        Board = 1u,
     }
 }

@@ -375,14 +375,14 @@ namespace Scripting {
             context.targetObject = context.worker.GetCarriedItem();
             Presentation.BehaviorResult<Gameplay.Worker> behavior = null;
             Gameplay.Worker controlledWorker = this.FindControlledWorker(context.routeMap);
-            // While aOl is above zero, the worker only emotes at the score-screen buttons. The
+            // While ZoomLevel is above zero, the worker only emotes at the score-screen buttons. The
             // behavior is dropped when the continue or lobby button is not near the view centre
             // (0.9).
-            if (Protocols.GameContext.GetCurrent().GetViewManager().aOl > 0f) {
+            if (Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f) {
                 this.LastErrorReason = ErrorReason.None;
                 Presentation.EmoteTask emote = new Presentation.EmoteTask();
                 behavior = emote;
-                Effects.LevelBase level = context.worker.IsOnGround();
+                Effects.LevelBase level = context.worker.GetComponent<Effects.LevelBase>();
                 if (level is Components.EndlessRougeScene) {
                     Screens.StandScreen stand = (level as Components.EndlessRougeScene).GetScoreboard();
                     if (!Entities.TrackMap.IsNearCenter(stand.GetContinueButton().GetPosition(), 0.9f)) {
@@ -497,7 +497,7 @@ namespace Scripting {
                         behavior = new Presentation.BoltTargetBehavior(this.boltTiles);
                     } else if (step.context.wantsCargo && slotWagon != null && slotDistance < 5f) {
                         behavior = new Presentation.WagonTrackBehavior(slotWagon);
-                    } else if (step.context.wantsCargo && !step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apG) != 0) {
+                    } else if (step.context.wantsCargo && !step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.Camel) != 0) {
                         behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
                     } else if (step.context.wantsCargo && brakeWagon != null && step.context.trackChain.Count <= 2) {
                         behavior = new Presentation.WagonTrackBehavior(brakeWagon);
@@ -741,13 +741,13 @@ namespace Scripting {
                         Wagons2.DynamiteWagon2 dynamiteWagon = this.FindClosest<Wagons2.DynamiteWagon2>(step.context.worker, this.dynamiteWagons);
                         behavior = new Presentation.CarryToWagonBehavior(step.context.worker.GetCarriedItem(), dynamiteWagon);
                     } else if (step.context.targetObject is Gameplay.Rock && step.context.wantsPickaxe) {
-                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apa) != 0) {
+                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.Cow) != 0) {
                             behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
                         } else {
                             behavior = new Presentation.ChopTask(this, this.rockTiles);
                         }
                     } else if (step.context.targetObject is Gameplay.Barrel && step.context.wantsAxe) {
-                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.apa) != 0) {
+                        if (!step.context.worker.HasSpeedBoost() && this.milkWagons.Count > 0 && (milkFlags & Protocols.CommodityFlags.Cow) != 0) {
                             behavior = new Presentation.WagonTrackBehavior(this.milkWagons[0]);
                         } else {
                             behavior = new Presentation.ChopTask(this, this.treeTiles);
@@ -1374,10 +1374,10 @@ namespace Scripting {
         }
 
         /// <summary>
-        /// Highlights are skipped while the score screen is active (aOl above zero).
+        /// Highlights are skipped while the score screen is active (ZoomLevel above zero).
         /// </summary>
         private void HighlightTile<T>(Interop2.FrameContext context, Discord.GridPoint2 tile) {
-            if (Protocols.GameContext.GetCurrent().GetViewManager().aOl > 0f) {
+            if (Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f) {
                 return;
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);
@@ -1387,7 +1387,7 @@ namespace Scripting {
         }
 
         private void HighlightTileBack<T>(Interop2.FrameContext context, Discord.GridPoint2 tile) {
-            if (Protocols.GameContext.GetCurrent().GetViewManager().aOl > 0f) {
+            if (Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f) {
                 return;
             }
             Entities.WorldObject tileObject = context.Input.GetTileAt(tile);

@@ -105,7 +105,7 @@ namespace Game.Terrain
 			renderState = GetPrimaryService().LoadModel("Projectile_1");
 			Cooldown = new Countdown(GetRadius(), Priority.Medium, null, false);
 			Emitter = new Contracts.ParticleEmitter(null, 0.2f);
-			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.BQx);
+			Emitter.SetMode(Contracts.ParticleEmitter.EmitterMode.Embers);
 			Emitter.Scale = Vector3.One * 0.3f;
 			Emitter.lifeFunc = ((Loader q) => 0.4f + 0.4f * (float)q.NextDouble());
 			Emitter.sizeFunc = ((Loader q) => Vector3.One * 0.2f);
@@ -246,7 +246,7 @@ namespace Game.Terrain
 			if (Emitter.IsActive && !IsReady())
 			{
 				Vector3 vector = WorldPosition;
-				Vector3 position = GameContext.GetCurrent().GetViewManager().I().d(vector);
+				Vector3 position = GameContext.GetCurrent().GetViewManager().Camera.ProjectToGround(vector);
 				q.AddLight(position, 0f, 1.275f, r * 0.9f);
 				float z = vector.Z;
                 if (z >= 0f)

@@ -16,9 +16,9 @@ namespace Game.Terrain {
 
         global::Gameplay.WagonBase attachedPiece;
 
-        public override bool IsActive() {
+        public override bool IsSolid { get {
             return true;
-        }
+        } }
 
         public bool IsBlocked() {
             return false;
@@ -67,7 +67,7 @@ namespace Game.Terrain {
 
         public override void Serialize(ref global::Callbacks.LqBuffer buffer) {
             // The order of senders here is the wire order and must match on every peer.
-            buffer.PushAll(this.AttachBinding, this.PhysicsBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (global::Profiles.Sender)Terminator);
+            buffer.PushAll(this.AttachBinding, this.PhysicsBinding, this.updateQueue, this.xNotifier, this.yNotifier, this.zNotifier, this.worldNotifier, this.parentNotifier, (global::Profiles.Sender)Slot);
         }
 
         public WagonVehicle(global::Gameplay.WagonBase piece)
@@ -79,7 +79,7 @@ namespace Game.Terrain {
         public virtual bool TryConnect(global::Gameplay.WagonBase other) {
             if (other.GetTrain() == null)
                 return false;
-            return other.GetTrain().TryConnect(other, this.Piece);
+            return other.GetTrain().SwapWagons(other, this.Piece);
         }
 
         /// <summary>
@@ -100,7 +100,7 @@ namespace Game.Terrain {
             return global::Scripting.Layer.Front;
         }
 
-        public void Attach(global::Statistics.UpdateContext context) {
+        public void Apply(global::Statistics.UpdateContext context) {
             // Goes to sleep as soon as it is not held by a worker.
             if (!(this.Parent is global::Gameplay.Worker))
                 this.SetAwake(false);
