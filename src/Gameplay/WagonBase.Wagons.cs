@@ -70,12 +70,6 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The pieces that ride on this wagon's place on the track (a shop wagon being coupled on,
-		/// a wagon carried along): each keeps itself listed in exactly one wagon's list.
-		/// </summary>
-		public List<Protocols.ITrackPiece> AttachedParts = new List<Protocols.ITrackPiece>();
-
-		/// <summary>
 		/// The heat from which a filled bucket may cool the wagon; the tutorial raises it step by
 		/// step.
 		/// </summary>

@@ -425,27 +425,30 @@ namespace Wagons
 			this.SetTrain (null);
 			base.Destroy();
 		}
-		public bool IsPlaced
+		public bool IsBlocked ()
 		{
-			get { return false; }
-			set { }
+			return false;
 		}
-		public bool IsConnected
+		public void SetSelectable (bool value)
 		{
-			get { return false; }
+		}
+		public bool IsLocked ()
+		{
+			return false;
 		}
 		public void ApplyState (bool value)
 		{
 		}
-		public float Rotation
+		public float GetMass ()
 		{
-			get { return 1.6f; }
+			return 1.6f;
 		}
 		public void Mass (float value)
 		{
 		}
 		Vector3 ITrackPiece.Position { get { return this.Position2; } set { this.Position2 = value; } }
 		Vector3 ITrackPiece.Direction { get { return this.Velocity (); } set { this.SetVelocity (value); } }
+		void ITrackPiece.SetOffset (Vector3 value) { this.Velocity (value); }
 		public override void Initialize ()
 		{
 			base.Initialize ();
