@@ -789,7 +789,7 @@ namespace Scripting {
                                 } else {
                                     behavior = new Presentation.CarryToWagonBehavior(step.context.targetObject, step.context.carriedWagon);
                                 }
-                            } else if ((step.context.worker.WorldPosition - controlledWorker.WorldPosition).Length() > bucket.BG() - RetryDelay) {
+                            } else if ((step.context.worker.WorldPosition - controlledWorker.WorldPosition).Length() > bucket.GetShieldStrength() - RetryDelay) {
                                 behavior = new Presentation.MoveToNearestTask();
                             }
                         }
