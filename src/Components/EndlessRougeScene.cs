@@ -290,16 +290,16 @@ namespace Components
             InputHandlerChanged = NetSerializers.CreateSender<ActionPanel>(Priority.High, scene => (scene as EndlessRougeScene).GetInputHandler(), (scene, value) => (scene as EndlessRougeScene).SetInputHandler(value), new Func<int, Context>(FindById));
         }
 
-        protected override void CreateEffects()
+        protected override void OnAttached()
         {
-            base.CreateEffects();
+            base.OnAttached();
             LogEntries = CreateFilter<PlayerProgress>(false);
             LogEntries.Refresh();
         }
 
-        protected override void OnStart(bool created)
+        protected override void AttachChildren(bool created)
         {
-            base.OnStart(created);
+            base.AttachChildren(created);
             if (created)
             {
                 tracker = new SpeedGauge(GetModeSetting().GetVariant());
@@ -369,7 +369,7 @@ namespace Components
             chunk.PlaceContentAt(2, row, station);
             if (!GetIsLive())
             {
-                station.ShowMarker();
+                station.AttachFloppy();
             }
             chunk.TileAt(3, row).Locked = false;
             TrackEnd end = new TrackEnd();
@@ -690,7 +690,7 @@ namespace Components
             {
                 return Vector3.Distance(WaitForMapParts().WorldPosition, head) < 1f;
             }
-            return WaitForMapParts().IsRemoved && CanFinishAt(ActiveBolt.GetHeadPosition());
+            return WaitForMapParts().Removed && CanFinishAt(ActiveBolt.GetHeadPosition());
         }
 
         private bool CanFinishAt(Vector3 position)
@@ -965,7 +965,7 @@ namespace Components
                             LayerBlendGenerator.BlendedLayer layer = FindJob<LayerBlendGenerator.BlendedLayer>();
                             if (layer != null)
                             {
-                                board.LoadFrom(layer, context.Input.GetMapParts().GetActive().OffsetX, false);
+                                board.LoadFrom(layer, context.Input.GetMapParts().PeekLast().OffsetX, false);
                             }
                         }
                     }
@@ -1001,7 +1001,7 @@ namespace Components
                                     if (layer != null)
                                     {
                                         layer.Rebuild(winning);
-                                        board.LoadFrom(layer, context.Input.GetMapParts().GetActive().OffsetX, winning);
+                                        board.LoadFrom(layer, context.Input.GetMapParts().PeekLast().OffsetX, winning);
                                     }
                                 }
                                 else
@@ -1010,7 +1010,7 @@ namespace Components
                                     if (layer != null)
                                     {
                                         layer.Rebuild(winning);
-                                        board.LoadFrom(layer, context.Input.GetMapParts().GetActive().OffsetX, false);
+                                        board.LoadFrom(layer, context.Input.GetMapParts().PeekLast().OffsetX, false);
                                     }
                                 }
                             }
@@ -1069,7 +1069,7 @@ namespace Components
                     MessagePump.Paused = false;
                     foreach (global::Effects.Train train in Map.Tracks)
                     {
-                        train.HaltWagons();
+                        train.ReleaseBrakes();
                     }
                     // The final biome (Option8) ends the endless loop: it builds a closing station
                     // at the far end of the last map part and routes the track there itself.
@@ -1136,7 +1136,7 @@ namespace Components
                                         Character nextStation = Map.GetNodeAtCell(nextCell.X, nextCell.Y + 1) as Character;
                                         if (nextStation != null)
                                         {
-                                            nextStation.ShowMarker();
+                                            nextStation.AttachFloppy();
                                         }
                                     }
                                 }
@@ -1195,7 +1195,7 @@ namespace Components
             bool near = Vector3.Distance(WaitForMapParts().WorldPosition, ActiveBolt.GetHeadPosition()) < 4f;
             // When the root tile has been removed (the station was blown up), the stop timer
             // starts without a station visit.
-            if (!StopTimer.IsRunning && WaitForMapParts().IsRemoved)
+            if (!StopTimer.IsRunning && WaitForMapParts().Removed)
             {
                 StopTimer.Start();
                 StopTimer.Reset(true);
@@ -1252,20 +1252,20 @@ namespace Components
                         speedTimer.Start();
                         foreach (global::Effects.Train train in Map.Tracks)
                         {
-                            train.HaltWagons();
+                            train.ReleaseBrakes();
                         }
                         ActiveBolt.RecordHeadSpeed();
-                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsReached, StatisticsCategory.Add, 1f, null, null);
+                        global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationReachedEndless, StatisticsCategory.Add, 1f, null, null);
                     }
                     else
                     {
-                        ActiveBolt.ContinueRun();
+                        ActiveBolt.StartRunning();
                         ActionIndex++;
                         SetState(RunState.Placing);
                         ActiveBolt.RecordHeadSpeed();
                         if (Biome != Kind.Option6)
                         {
-                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationsSkipped, StatisticsCategory.Add, 1f, null, null);
+                            global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.StationMissedEndless, StatisticsCategory.Add, 1f, null, null);
                         }
                     }
                     // Both outcomes pause, which holds the next step until the map advances.
@@ -1485,7 +1485,7 @@ namespace Components
         private void BlowUpStation()
         {
             GridPoint2 cell = TrackMap.ToTile(WaitForMapParts().WorldPosition);
-            cell = (GridPoint2)PairFactory.Create<int, int>(cell.X, cell.Y + 1);
+            cell = (GridPoint2)global::Effects.PairFactory.Create<int, int>(cell.X, cell.Y + 1);
             Character station = Map.GetNodeOnTile(cell) as Character;
             AddChild(new global::Effects.ModelExplosion(station.RenderState.GetMesh(), station.WorldPosition, station.Velocity(), station.Position(), Profiles.ParticleEmitter.EmitterPreset.Default));
             station.Destroy(false);
@@ -1513,7 +1513,7 @@ namespace Components
             }
             foreach (Worker worker in Map.GetUnits())
             {
-                if (worker.GetLayer() is ShopItem && !(worker.GetLayer() as ShopItem).GetLayer() || worker.GetLayer() is WagonVehicle)
+                if (worker.GetCarriedItem() is ShopItem && !(worker.GetCarriedItem() as ShopItem).GetLayer() || worker.GetCarriedItem() is WagonVehicle)
                 {
                     return false;
                 }
@@ -1745,7 +1745,7 @@ namespace Components
                     }
                     for (int i = 0; i < count; i++)
                     {
-                        (walruses[i] as Walrus).SetHerd(walruses, null);
+                        (walruses[i] as Walrus).AssignHerd(walruses, null);
                         animals.AddContentAt(0, i, (SceneObject)walruses[i]);
                     }
                     break;
@@ -1784,7 +1784,7 @@ namespace Components
                     if (!noEnemies)
                     {
                         enemies = new ControlBase(1, 1, true, biome);
-                        enemies.SetTile(0, 0, new CraterTile(Kind.Option4, (GridPoint2)PairFactory.Create<int, int>(0, 0), false, 0));
+                        enemies.SetTile(0, 0, new CraterTile(Kind.Option4, (GridPoint2)global::Effects.PairFactory.Create<int, int>(0, 0), false, 0));
                         enemies.AddContentAt(0, 0, new BlobCreature());
                         // NextIntBelow(1) + 1 is always 1, so a single row of ghosts. Ghosts exist
                         // only when enemies are enabled.
@@ -1874,8 +1874,8 @@ namespace Components
             // The crash is recorded once per run, guarded by crashLogged.
             if (ActiveBolt.IsReversed() && !crashLogged)
             {
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashDistance, StatisticsCategory.Max, GetActionCount(), null, null);
-                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.Crashes, StatisticsCategory.Add, 1f, null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.CrashLocation, StatisticsCategory.Max, GetActionCount(), null, null);
+                global::Effects.StatisticsUpdate.Schedule(this, StatisticsType.TrainCrashed, StatisticsCategory.Add, 1f, null, null);
                 crashLogged = true;
             }
             if (ActiveBolt.AllWagonsReady())
@@ -1895,19 +1895,19 @@ namespace Components
             IItemSource source = GameApp.Profiler.GetUserInfo(-1);
             // The distance board is always submitted. The board per difficulty depends on whether
             // the run was live, and variants other than 0 to 2 submit nothing per difficulty.
-            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessDistance, new SpawnEntry(source, GetActionCount()));
+            GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecord, new SpawnEntry(source, GetActionCount()));
             if (GetIsLive())
             {
                 switch (GetModeSetting().GetVariant())
                 {
                     case Contracts.Mode.Option0:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordEasy, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option1:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordMedium, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option2:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLiveHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordHard, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1916,13 +1916,13 @@ namespace Components
                 switch (GetModeSetting().GetVariant())
                 {
                     case Contracts.Mode.Option0:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessEasy, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordEasyNonHardcore, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option1:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessNormal, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordMediumNonHardcore, new SpawnEntry(source, GetActionCount()));
                         break;
                     case Contracts.Mode.Option2:
-                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessHard, new SpawnEntry(source, GetActionCount()));
+                        GameApp.Profiler.SubmitScore(LeaderboardID.EndlessRecordHardNonHardcore, new SpawnEntry(source, GetActionCount()));
                         break;
                 }
             }
@@ -1931,17 +1931,17 @@ namespace Components
             // when positive.
             if (cars >= 10)
             {
-                GameApp.Profiler.SubmitScore(LeaderboardID.EndlessTrainLength, new SpawnEntry(source, cars));
+                GameApp.Profiler.SubmitScore(LeaderboardID.LongestTrack, new SpawnEntry(source, cars));
             }
-            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().GetRecord(SortOrder.Current);
-            int longestRun = (int)record.GetMaximum(StatisticsType.LongestRun, true);
+            global::Effects.StatisticsRecord record = GameContext.GetCurrent().GetGameEvents().Find(SortOrder.Ascending);
+            int longestRun = (int)record.GetMaximum(StatisticsType.TrackLength, true);
             GameApp.Profiler.SubmitScore(LeaderboardID.EndlessLongestRun, new SpawnEntry(source, longestRun));
-            int skipped = (int)record.GetStatisticValue(StatisticsType.StationsSkipped);
+            int skipped = (int)record.GetStatisticValue(StatisticsType.StationMissedEndless);
             if (skipped > 0)
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessStationsSkipped, new SpawnEntry(source, skipped));
             }
-            int bestScore = (int)record.GetMaximum(StatisticsType.BestScore, true);
+            int bestScore = (int)record.GetMaximum(StatisticsType.MaxDistance, true);
             if (bestScore > 0)
             {
                 GameApp.Profiler.SubmitScore(LeaderboardID.EndlessBestScore, new SpawnEntry(source, bestScore));
@@ -1964,7 +1964,7 @@ namespace Components
             }
             ActiveBolt.EnsureStarted();
             float distance = Math.Max(ActiveBolt.GetHeadPosition().X, (float)start);
-            float scrollSpeed = GameContext.GetCurrent().GetViewManager().ScrollSpeed;
+            float scrollSpeed = GameContext.GetCurrent().GetViewManager().ZoomLevel;
             if (scrollSpeed > 0f)
             {
                 float blend = scrollSpeed / 45f;
@@ -1979,7 +1979,7 @@ namespace Components
 
         private GridPoint2[] GetPingPath()
         {
-            PingLine line = Map.GetUnits()[0].GetInteractionMenu().GetPingLine();
+            PingLine line = Map.GetUnits()[0].GetInteractionMenu().FinishedLine();
             if (line != null)
             {
                 List<GridPoint2> path = new List<GridPoint2>();
@@ -2120,7 +2120,7 @@ namespace Components
                     if (worker.IsActive)
                     {
                         float distance = Vector3.DistanceSquared(head, worker.WorldPosition);
-                        GameContext.GetCurrent().GetGameEvents().Record(StatisticsType.DistanceToTrain, distance);
+                        GameContext.GetCurrent().GetGameEvents().UpdateGlobalMax(StatisticsType.DistanceToTrain, distance);
                         if (!IsRemote())
                         {
                             GameContext.GetCurrent().GetMenuController().SetStatisticIfHigher(StatisticsType.DistanceToTrain, distance);
@@ -2198,7 +2198,7 @@ namespace Components
             }
         }
 
-        public override void ApplyFrame(UpdateContext context)
+        public override void Prepare(UpdateContext context)
         {
             // A handled frame at Placed consumes the demo flag, so a demo request is seen once.
             if (state == RunState.Placed && context.Handled)
@@ -2210,7 +2210,7 @@ namespace Components
                     current.IsDemo = false;
                 }
             }
-            base.ApplyFrame(context);
+            base.Prepare(context);
             if (ActiveBolt != null)
             {
                 // The scoreboard is rebuilt only when screws, distance or stop force change, or on
@@ -2234,10 +2234,10 @@ namespace Components
         {
             // Speed is raised to the fourth power and scaled by 60, so 0.5 gives 3.75 and 1 gives
             // 60. This makes the camera ease in slowly.
-            GameContext.GetCurrent().GetViewManager().ScrollSpeed = speed * speed * speed * speed * 60f;
+            GameContext.GetCurrent().GetViewManager().ZoomLevel = speed * speed * speed * speed * 60f;
             if (rootTile != null)
             {
-                GameContext.GetCurrent().GetViewManager().ScrollTarget = rootTile.WorldPosition;
+                GameContext.GetCurrent().GetViewManager().ZoomCenter = rootTile.WorldPosition;
             }
         }
 

@@ -67,14 +67,17 @@ namespace Effects
                 this.Slot);
         }
 
-        public override double SpeedFloor()
+        public override double Mass
         {
-            // The floor is 0 in one mode and -70 otherwise.
-            if (this.IsOwner)
+            get
             {
-                return 0.0;
+                // The floor is 0 in one mode and -70 otherwise.
+                if (this.IsOwner)
+                {
+                    return 0.0;
+                }
+                return -70.0;
             }
-            return -70.0;
         }
 
         public bool HasLocomotive()
@@ -240,7 +243,7 @@ namespace Effects
 
         public float GetForwardForce()
         {
-            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().BE()) + this.GetGradeOffset();
+            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().GetLevel()) + this.GetGradeOffset();
             if (GameContext.GetCurrent().GetEnableSound())
             {
                 return this.GetSpeedLimit();
@@ -258,7 +261,7 @@ namespace Effects
 
         public float GetNextStepForce()
         {
-            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().BE() + 1) + this.GetGradeOffset();
+            float num = TimeAttackLevel.ComputeSpeed(this.GetPowerClass(), this.GetTender().GetLevel() + 1) + this.GetGradeOffset();
             if (this.boostEnabled)
             {
                 num += Math.Min(MaxBonus, 0.05f);
@@ -439,7 +442,7 @@ namespace Effects
             int num = 0;
             for (int i = this.tracks.Count - 1; i >= 0; i--)
             {
-                if (!this.tracks.A(i).IsStraight)
+                if (!this.tracks[i].IsStraight)
                 {
                     break;
                 }
@@ -574,7 +577,7 @@ namespace Effects
         {
             return this.GetWagonList().All(delegate (WagonBase q)
             {
-                return q.Thrust();
+                return q.IsWrecked();
             });
         }
 
@@ -618,11 +621,11 @@ namespace Effects
                 train.LinkWagons();
             }, delegate (int x)
             {
-                return this.d(x);
+                return this.FindById(x);
             });
             this.tracksSync = NetSerializers.CreateSender<TrackPiece>(Priority.High, (Context q) => ((Train)q).tracks.ToList(), new ItemHandler<List<TrackPiece>>(this.SetTracks), delegate (int x)
             {
-                return this.d(x);
+                return this.FindById(x);
             });
             this.carCountSync = LqFactory.Create<int>(Priority.High, (Context q) => ((Train)q).carCount, delegate (Context q, int r)
             {
@@ -851,7 +854,7 @@ namespace Effects
         {
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.C(0f);
+                wagon.SetHeat(0f);
             }
         }
 
@@ -859,7 +862,7 @@ namespace Effects
         {
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.C(wagon.Drag() - q);
+                wagon.SetHeat(wagon.GetHeat() - q);
             }
         }
 
@@ -867,7 +870,7 @@ namespace Effects
         {
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.ay();
+                wagon.ResetState();
             }
         }
 
@@ -891,9 +894,9 @@ namespace Effects
             return this.progress;
         }
 
-        public override void UpdateBase()
+        public override void Reset()
         {
-            base.UpdateBase();
+            base.Reset();
         }
 
         /// <summary>
@@ -935,7 +938,7 @@ namespace Effects
             foreach (WagonBase wagon in this.GetWagons())
             {
                 // Wagons in the burning state are left out of the search.
-                if (!wagon.B())
+                if (!wagon.IsBlocked())
                 {
                     float num2 = (wagon.WorldPosition - q).Length();
                     if (num2 < num)
@@ -988,9 +991,9 @@ namespace Effects
             {
                 this.trainClass = this.GetTrainClass();
                 this.doorSync.Remove(this);
-                if ((q as Hub).Bf() != null)
+                if ((q as Hub).GetWagon() != null)
                 {
-                    this.AppendWagon((q as Hub).BG());
+                    this.AppendWagon((q as Hub).TakeWagon());
                 }
             }
             return flag;
@@ -1060,7 +1063,7 @@ namespace Effects
             this.AppendWagon(new OverheatingWagon());
             foreach (ItemKind kind in q)
             {
-                this.AppendWagon(WagonBase.B(kind));
+                this.AppendWagon(WagonBase.Create(kind));
             }
         }
 
@@ -1076,7 +1079,7 @@ namespace Effects
                 WagonBase wagon = this.GetWagons()[i];
                 if (!(wagon is Wagons2.Train))
                 {
-                    savedConsist.Add(PairFactory.Create<ItemKind, int>(wagon.ax(), wagon.BE()));
+                    savedConsist.Add(PairFactory.Create<ItemKind, int>(wagon.GetKind(), wagon.GetLevel()));
                 }
             }
         }
@@ -1097,9 +1100,9 @@ namespace Effects
             {
                 foreach (Pair<ItemKind, int> entry in list)
                 {
-                    if (entry.First != ItemKind.apo)
+                    if (entry.First != ItemKind.Locomotive)
                     {
-                        WagonBase wagon = WagonBase.B(entry.First);
+                        WagonBase wagon = WagonBase.Create(entry.First);
                         int level = entry.Second;
                         int num = 0;
                         if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)((byte)entry.First), out num))
@@ -1109,8 +1112,8 @@ namespace Effects
                         // A saved level is capped at the level unlocked in the menu, or 0 when
                         // none is recorded.
                         level = Math.Min(level, num);
-                        wagon.c(level);
-                        wagon.aY();
+                        wagon.SetLevel(level);
+                        wagon.ResetState();
                         this.AppendWagon(wagon);
                     }
                 }
@@ -1125,19 +1128,19 @@ namespace Effects
                 {
                     num = 0;
                 }
-                boxWagon.c(num);
-                boxWagon.aY();
+                boxWagon.SetLevel(num);
+                boxWagon.ResetState();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(0, out num))
                 {
                     num = 0;
                 }
-                ((WagonBase)craftingWagon).c(num);
+                ((WagonBase)craftingWagon).SetLevel(num);
                 craftingWagon.FillWorkers();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;
                 }
-                ((WagonBase)tankWagon).c(num);
+                ((WagonBase)tankWagon).SetLevel(num);
                 this.AppendWagon(tankWagon);
                 this.AppendWagon(boxWagon);
                 this.AppendWagon(craftingWagon);
@@ -1198,7 +1201,7 @@ namespace Effects
             ((SceneObject)r).SetLayer(this.GetTrainClass());
             r.Bc();
             this.wagonsSync.Remove(this);
-            if (!r.DCS)
+            if (!r.Managed)
             {
                 base.AddChild(r);
             }
@@ -1297,7 +1300,7 @@ namespace Effects
                 return;
             }
             this.trackAhead = q.Input.GetTrackChain(this, null).Count;
-            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAj, StatisticsCategory.Max, (float)this.trackAhead, null, null);
+            StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxTracksAheadOfTrain, StatisticsCategory.Max, (float)this.trackAhead, null, null);
             // A new track piece is only taken on once progress has reached the number of pieces
             // already laid.
             if (this.GetWagonList().Count > 0 && this.IsFullyPlaced())
@@ -1310,7 +1313,7 @@ namespace Effects
                 if (next != null && this.TryAppendCar(next, true, false))
                 {
                     this.CheckHeadTrack(q.Input);
-                    if (q.Input.GetTileAt(spot).aJ() > 0)
+                    if (q.Input.GetTileAt(spot).GetStage() > 0)
                     {
                         base.AddChild(new EffectSprite(spot, true));
                     }
@@ -1339,9 +1342,9 @@ namespace Effects
                 while (enumerator.MoveNext() && num2 >= (float)this.carCount)
                 {
                     WagonBase cur = enumerator.Current;
-                    cur.ApplyState(true);
+                    cur.SetWrecked(true);
                     ((PhysicsBody)cur).Velocity(Vector3.Zero);
-                    num2 -= cur.C();
+                    num2 -= cur.GetLength();
                 }
             }
             if (this.IsRunning())
@@ -1351,7 +1354,7 @@ namespace Effects
                 this.progress += num * (float)q.Time.ElapsedGameTime.TotalSeconds;
                 this.progressSync.Remove(this);
             }
-            if (this.GetWagons().Any((WagonBase w) => w.B()))
+            if (this.GetWagons().Any((WagonBase w) => w.IsBlocked()))
             {
                 if (!this.burnTimer.IsRunning)
                 {
@@ -1363,7 +1366,7 @@ namespace Effects
                 // seconds.
                 if (this.burnTimer.Elapsed >= 1f)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aAh, StatisticsCategory.Add, 1f, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.TrainBurningDuration, StatisticsCategory.Add, 1f, null, null);
                     TimeTracker timer = this.burnTimer;
                     timer.Elapsed = timer.Elapsed - 1f;
                     // Returning here skips nothing else, because the burn block is the last step
@@ -1384,7 +1387,7 @@ namespace Effects
             if (!this.started)
             {
                 this.started = true;
-                this.UpdateBurnAndWarnings(null);
+                this.Prepare(null);
             }
         }
 
@@ -1400,23 +1403,23 @@ namespace Effects
                 int num2 = this.GetWagons().Count - 4;
                 for (int i = 1; i < this.GetWagons().Count; i++)
                 {
-                    if (this.GetWagons()[i].BE() > 0)
+                    if (this.GetWagons()[i].GetLevel() > 0)
                     {
                         num++;
                     }
                 }
                 if (num > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBX, StatisticsCategory.Max, (float)num, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.WagonsUpgraded, StatisticsCategory.Max, (float)num, null, null);
                 }
                 if (num2 > 0)
                 {
-                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.aBb, StatisticsCategory.Max, (float)num2, null, null);
+                    StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.WagonsBought, StatisticsCategory.Max, (float)num2, null, null);
                 }
             }
         }
 
-        public void UpdateBurnAndWarnings(UpdateContext q)
+        public void Prepare(UpdateContext q)
         {
             this.reachableCells.Clear();
             this.UpdateWagonStatistics();
@@ -1439,15 +1442,15 @@ namespace Effects
                     {
                         break;
                     }
-                    IEnumerator<ITrackPiece> enumerator2 = wagon.GetSecondaryService().GetEnumerator();
+                    IEnumerator<ITrackPiece> enumerator2 = wagon.AttachedParts.GetEnumerator();
                     while (enumerator2.MoveNext())
                     {
                         ITrackPiece piece = enumerator2.Current;
                         // Each body is handled at its midpoint: half its length is taken off
                         // before it is placed and the other half after, so the next body starts
                         // where this one ends.
-                        num -= (float)piece.C() / 2f;
-                        if (!piece.b())
+                        num -= (float)piece.GetMass() / 2f;
+                        if (!piece.IsLocked())
                         {
                             // The whole part of the remaining progress picks the track piece; the
                             // fractional part is the position along that piece.
@@ -1510,7 +1513,7 @@ namespace Effects
                                     flag2 = true;
                                     break;
                                 }
-                                target = this.tracks.A(num2);
+                                target = this.tracks[num2];
                             }
                             if (target == null)
                             {
@@ -1531,18 +1534,18 @@ namespace Effects
                             {
                                 // Velocity is derived from how far the body moved this frame; with
                                 // no update context or when stopped it is zeroed instead.
-                                piece.B((piece.Position - v) / (float)q.Time.ElapsedGameTime.TotalSeconds);
+                                piece.SetOffset((piece.Position - v) / (float)q.Time.ElapsedGameTime.TotalSeconds);
                             }
                             else
                             {
-                                piece.B(Vector3.Zero);
+                                piece.SetOffset(Vector3.Zero);
                             }
-                            if (piece.B())
+                            if (piece.IsBlocked())
                             {
                                 flag = true;
                             }
                         }
-                        num -= (float)piece.C() / 2f;
+                        num -= (float)piece.GetMass() / 2f;
                     }
                 }
             }
@@ -1550,7 +1553,7 @@ namespace Effects
             // the sound key is unique per path id.
             if (!flag)
             {
-                GameContext.GetCurrent()?.GetUserSession()?.a("trainBurnSound" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent()?.GetUserSession()?.GetSoundHandle("trainBurnSound" + this.GetPathId().ToString())?.Stop(false);
             }
             // Crash warnings are only handled going forward and inside a real update;
             // EnsureStarted passes null, so nothing is checked there.
@@ -1573,14 +1576,14 @@ namespace Effects
                     this.GetTender()?.SetWarningVisible(true);
                     return;
                 }
-                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+                GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.Stop(false);
                 this.GetTender()?.SetWarningVisible(false);
             }
         }
 
         protected virtual void StopCrashWarning()
         {
-            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.A(false);
+            GameContext.GetCurrent().GetUserSession().GetSoundHandle("trainCrashWarning" + this.GetPathId().ToString())?.Stop(false);
         }
 
         private void PlaceOnStraight(TrackPiece q, ITrackPiece r, float s)
@@ -1686,10 +1689,10 @@ namespace Effects
             float num2 = 0f;
             foreach (WagonBase wagon in this.GetWagons())
             {
-                num += wagon.Drag();
-                num2 += wagon.Bi();
+                num += wagon.GetHeat();
+                num2 += wagon.GetMaxHeat();
             }
-            // Divides summed drag by the summed second value; with no wagons this is 0/0 and
+            // Divides the summed heat by the summed maximum heat; with no wagons this is 0/0 and
             // returns NaN.
             return num / num2;
         }
@@ -1712,7 +1715,7 @@ namespace Effects
                 int index = Math.Min((int)num4, this.carCount - 1);
                 // The index is capped at the newest piece and then moved into ring-buffer terms as
                 // elsewhere.
-                Vector3 v2 = this.tracks.A(index - (this.carCount - this.tracks.Count)).WorldPosition;
+                Vector3 v2 = this.tracks[index - (this.carCount - this.tracks.Count)].WorldPosition;
                 GridPoint2 other = TrackMap.ToTile(v2);
                 float num5 = 99999f;
                 if (num3 >= this.GetWagons().Count)
@@ -1785,7 +1788,7 @@ namespace Effects
             {
                 return false;
             }
-            // Cells are worked out lazily on first use and reused until UpdateBurnAndWarnings
+            // Cells are worked out lazily on first use and reused until Prepare
             // clears them.
             if (this.reachableCells.Count == 0)
             {
@@ -1808,7 +1811,7 @@ namespace Effects
             for (int i = 0; i < this.GetWagons().Count; i++)
             {
                 WagonBase wagon = this.GetWagons()[i];
-                num += wagon.C();
+                num += wagon.GetLength();
             }
             return num;
         }
@@ -1821,22 +1824,22 @@ namespace Effects
         {
             for (int i = 0; i < this.GetWagons().Count; i++)
             {
-                this.GetWagons()[i].A(this);
+                this.GetWagons()[i].SetTrain(this);
                 if (i > 0)
                 {
-                    this.GetWagons()[i].A(this.GetWagons()[i - 1]);
+                    this.GetWagons()[i].SetFrontWagon(this.GetWagons()[i - 1]);
                 }
                 else
                 {
-                    this.GetWagons()[i].A((WagonBase)null);
+                    this.GetWagons()[i].SetFrontWagon((WagonBase)null);
                 }
                 if (i + 1 < this.GetWagonList().Count)
                 {
-                    this.GetWagons()[i].a(this.GetWagons()[i + 1]);
+                    this.GetWagons()[i].SetBackWagon(this.GetWagons()[i + 1]);
                 }
                 else
                 {
-                    this.GetWagons()[i].a((WagonBase)null);
+                    this.GetWagons()[i].SetBackWagon((WagonBase)null);
                 }
             }
             for (int j = 0; j < this.GetWagons().Count; j++)
@@ -1874,7 +1877,7 @@ namespace Effects
             this.runningSync.Remove(this);
             foreach (WagonBase wagon in this.GetWagons())
             {
-                wagon.az();
+                wagon.StopEngine();
             }
             this.progressSync.Remove(this);
         }
@@ -1908,7 +1911,7 @@ namespace Effects
                 this.progressSync.Remove(this);
                 foreach (WagonBase wagon in this.GetWagons())
                 {
-                    wagon.aZ();
+                    wagon.StartEngine();
                 }
             }
         }

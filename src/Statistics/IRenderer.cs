@@ -56,7 +56,13 @@ namespace Statistics
 			screen.ScreenManager = this;
 			screen.Input = GameContext.GetCurrent().GetWorldState();
 			screen.isCovered = false;
-			screens.Add(screen);
+			// Screens drawn on top stay above the ones added after them.
+			int index = screens.Count;
+			while (!screen.drawOnTop && index > 0 && screens[index - 1].drawOnTop)
+			{
+				index--;
+			}
+			screens.Insert(index, screen);
 			screen.Initialize();
 		}
 
@@ -83,6 +89,20 @@ namespace Statistics
 			foreach (IScreen screen in screens)
 			{
 				RemoveScreen(screen);
+			}
+		}
+
+		/// <summary>
+		/// Closes every popup screen (menus and dialogs) and keeps the screens beneath them.
+		/// </summary>
+		public void CloseMenus()
+		{
+			foreach (IScreen screen in screens.ToArray())
+			{
+				if (screen.IsPopup)
+				{
+					screen.ExitScreen();
+				}
 			}
 		}
 

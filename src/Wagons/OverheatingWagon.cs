@@ -87,11 +87,11 @@ namespace Wagons
 
         /// <summary>
         /// A refill is possible only with a filled Breakable, and only once heat reaches
-        /// refillThreshold or the wagon is selectable.
+        /// refillThreshold or the wagon is on fire.
         /// </summary>
         public override bool CanInteractWith(Worker q, SceneObject r) {
             if (r is Breakable && (r as Breakable).IsFilled()) {
-                if (base.GetHeat() >= refillThreshold || this.IsSelectable2()) {
+                if (base.GetHeat() >= refillThreshold || this.IsBlocked()) {
                     return canRefill;
                 }
             }
@@ -128,7 +128,7 @@ namespace Wagons
         }
 
         public override void Attach(UpdateContext q) {
-            if (!this.IsHovered() && this.GetOverheatActive()) {
+            if (!this.IsInactive() && this.GetOverheatActive()) {
                 this.overheatTimer.ApplyState(q);
                 this.UpdateStationCheck(q);
                 if (hasStationNearby) {
@@ -170,7 +170,7 @@ namespace Wagons
         /// A refill resets heat to 0 and consumes the Breakable instead of running the base action.
         /// </summary>
         protected override void OnActionStarted(UpdateContext q, Worker r, SceneObject s) {
-            if (!this.IsSelectable2() && s is Breakable) {
+            if (!this.IsBlocked() && s is Breakable) {
                 base.SetHeat(0f);
                 (s as Breakable).ApplyState(false);
                 (s as Breakable).PlayUseSound();
@@ -198,13 +198,13 @@ namespace Wagons
             float s = this.GetHeatFraction();
             Vector4.Lerp(this.GetPrimaryService().ColorAt(15).ToVector4(), this.GetPrimaryService().ColorAt(16).ToVector4(), s);
             this.smokeEmitter.Draw(r);
-            if (this.IsHovered()) {
-                this.ghostModel.Draw(r);
+            if (this.IsInactive()) {
+                this.SteamEmitter.Draw(r);
             } else {
                 base.Remove(q);
             }
 
-            if (!this.IsHovered()) {
+            if (!this.IsInactive()) {
                 // On the Option6 layer, an underwater look is used instead, easing toward fixed
                 // values.
                 if (this.GetLayer() == Kind.Option6) {
@@ -215,7 +215,7 @@ namespace Wagons
                         r.BlurEnd = 10f;
                     }
 
-                    r.FogTint = 0.95f * r.FogTint + 0.05f * (new Vector3(0f, PulseFactor, 1f) * PulseFactor);
+                    r.PostProcessTint = 0.95f * r.PostProcessTint + 0.05f * (new Vector3(0f, PulseFactor, 1f) * PulseFactor);
                     r.PostProcessEnabled = true;
                 } else {
                     float ab = Math.Max(s * s * s - 0.2f, 0f);
@@ -223,7 +223,7 @@ namespace Wagons
                     r.DistortionScale = r.DistortionScale * 0.95f + 0.05f * ab;
                     r.BlurStart = 20f * ab;
                     r.BlurEnd = 33f;
-                    r.FogTint = r.FogTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().ColorAt(16).ToVector3(), ab * 0.28f);
+                    r.PostProcessTint = r.PostProcessTint * 0.95f + 0.05f * Vector3.Lerp(Vector3.Zero, this.GetPrimaryService().ColorAt(16).ToVector3(), ab * 0.28f);
                     r.PostProcessEnabled = false;
                 }
             }
@@ -233,7 +233,7 @@ namespace Wagons
         /// A heat bar is drawn for colour-blind mode.
         /// </summary>
         public void Update(FrameContext q) {
-            if (!this.IsHovered() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
+            if (!this.IsInactive() && GameContext.GetCurrent().GetSettings().GetBool("EnableColorBlindnessMode", false)) {
                 q.Input2.Batcher.DrawModelScaled(this.GetHeatFraction(), this.WorldPosition + this.markerOffset, StatusBar.BarStyle.DrainRight, this.markerAlpha);
             }
         }

@@ -451,9 +451,9 @@ namespace Wagons
 					passengers.Add(passenger);
 					AttachPassengers();
 
-					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalsInMilkWagon,
+					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxAnimalsAtMilkWagon,
 						StatisticsCategory.Max, passengers.Count, null, null);
-					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.AnimalSpeciesInMilkWagon,
+					StatisticsUpdate.Schedule(this, GameEngine.StatisticsType.MaxDifferentAnimalsAtMilkWagon,
 						StatisticsCategory.Max, CountSpecies(), null, null);
 
 					return true;
@@ -520,8 +520,8 @@ namespace Wagons
 				}
 			}
 
-			// Plungers and ropes are drawn only when the camera is close.
-			if (GameContext.GetCurrent().GetViewManager().CameraDistance < 10f)
+			// Plungers and ropes are drawn only while the zoom area is small.
+			if (GameContext.GetCurrent().GetViewManager().ZoomLevel < 10f)
 			{
 				int index = 0;
 				foreach (Creature passenger in passengers)

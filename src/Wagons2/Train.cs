@@ -162,11 +162,11 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// A hovered (preview) locomotive keeps its emitters and never arms the explosion.
+        /// A locomotive on no train (a preview) keeps its emitters and never arms the explosion.
         /// </summary>
         protected override void OnAttached() {
             base.OnAttached();
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 return;
             }
             this.smokeEmitter.SetMode(Contracts.ParticleEmitter.EmitterMode.None);
@@ -398,7 +398,7 @@ namespace Wagons2
                 // The counter level decays by 0.3 per second and never goes below 0. The resulting
                 // speed boost is level * 0.45.
                 this.counterLevel = Math.Max(this.counterLevel - Train.PulseFactor * (float)q.Time.ElapsedGameTime.TotalSeconds, 0f);
-                q.Input.TrackLocator(this.Position2, this).SetSpeedBoost(this.counterLevel * Train.CounterScale);
+                q.Input.TrackLocator(this.Position2, this).SetGradeOffset(this.counterLevel * Train.CounterScale);
             }
         }
 
@@ -462,7 +462,7 @@ namespace Wagons2
                 this.SetLabelVisible(false);
             }
 
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 this.SetWarningVisible(false);
             }
 
@@ -599,7 +599,7 @@ namespace Wagons2
             this.quickLoopSound = null;
         }
 
-        protected override void RefreshEffects() {
+        protected override void RefreshLevelVisuals() {
             this.ApplyTypeEffects();
         }
 
@@ -609,10 +609,10 @@ namespace Wagons2
         }
 
         /// <summary>
-        /// Sets the emitter behaviour for each layer. A hovered locomotive emits nothing.
+        /// Sets the emitter behaviour for each layer. A locomotive on no train emits nothing.
         /// </summary>
         public void ApplyTypeEffects() {
-            if (this.IsHovered()) {
+            if (this.IsInactive()) {
                 return;
             }
 
