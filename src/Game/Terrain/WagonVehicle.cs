@@ -49,6 +49,10 @@ namespace Game.Terrain {
         public void SetOffset(global::Microsoft.Xna.Framework.Vector3 value) {
         }
 
+        global::Microsoft.Xna.Framework.Vector3 global::Protocols.ITrackPiece.Position { get { return this.Position2; } set { this.Position2 = value; } }
+
+        global::Microsoft.Xna.Framework.Vector3 global::Protocols.ITrackPiece.Direction { get { return this.Velocity(); } set { this.SetVelocity(value); } }
+
         /// <summary>
         /// The attach binding goes through the getter and setter so that remote updates also keep
         /// AttachedParts lists in step.
