@@ -355,11 +355,11 @@ namespace Components
 
 		/// <summary>
 		/// A node counts as special when it is flagged Removed, is a block inside a BoxWagon, is a
-		/// wagon with b() set, is a depleted ObjectProperty, or is a Breakable whose state changed.
+		/// wrecked wagon, is a depleted ObjectProperty, or is a Breakable whose state changed.
 		/// </summary>
 		protected bool IsSpecialNode(SceneObject node)
 		{
-			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).b()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).IsFilled() != this.breakableState);
+			return node.Removed || (node is MaterialBlock && (node as MaterialBlock).Parent is BoxWagon) || (node is WagonBase && (node as WagonBase).IsWrecked()) || (node is ObjectProperty && (node as ObjectProperty).IsDepleted) || (node is Breakable && (node as Breakable).IsFilled() != this.breakableState);
 		}
 
 		public void Process(FrameContext frame)

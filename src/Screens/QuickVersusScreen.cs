@@ -574,12 +574,12 @@ public class QuickVersusScreen : Effects.LevelBase
 
 	private int GetWinningTeam()
 	{
-		// Both trains are done and the other tender reports b(): treated as no winner, -1.
-		if (firstTrain.AllWagonsReady() && secondTrain.GetTender().b())
+		// Both trains are done and the other tender is wrecked too: treated as no winner, -1.
+		if (firstTrain.AllWagonsReady() && secondTrain.GetTender().IsWrecked())
 		{
 			return -1;
 		}
-		if (secondTrain.AllWagonsReady() && firstTrain.GetTender().b())
+		if (secondTrain.AllWagonsReady() && firstTrain.GetTender().IsWrecked())
 		{
 			return -1;
 		}

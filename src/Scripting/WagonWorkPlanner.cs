@@ -152,12 +152,12 @@ namespace Scripting {
         }
 
         /// <summary>
-        /// In auto mode the limit is BH(). In manual mode it is Bi() minus 15, so Bi() = 100 adds
-        /// the wagon to needyWagons once BJ() reaches 85.
+        /// In auto mode the limit is the wagon's refill threshold. In manual mode it is the maximum
+        /// heat minus 15, so a maximum of 100 adds the wagon to needyWagons once its heat reaches 85.
         /// </summary>
         private float GetHeatLimit(Gameplay.WagonBase wagon) {
             if (this.IsAutoMode) {
-                return wagon.BH();
+                return wagon.refillThreshold;
             }
             return wagon.GetMaxHeat() - 15f;
         }
@@ -247,7 +247,7 @@ namespace Scripting {
             this.woodWagons.Clear();
             if (this.train != null) {
                 foreach (Gameplay.WagonBase wagon in this.train.GetWagonList()) {
-                    if (!wagon.b() && !wagon.IsBlocked()) {
+                    if (!wagon.IsWrecked() && !wagon.IsBlocked()) {
                         // Wagons not reachable within 30 steps are left out of every list here.
                         // The BuffWagon and needy checks below still see them.
                         if (!Presentation.CarryToWagonBehavior.CanReach(context.routeMap, context.worker, wagon, 30)) {
@@ -326,7 +326,7 @@ namespace Scripting {
                     }
                     // This repeats the BuffWagon pickup for unreachable wagons too. The last
                     // matching wagon in train order wins.
-                    if (!wagon.b() && wagon is Wagons.BuffWagon) {
+                    if (!wagon.IsWrecked() && wagon is Wagons.BuffWagon) {
                         context.carriedWagon = wagon as Wagons.BuffWagon;
                     }
                     // Wagons where B() holds are always needy. Overheating and tank wagons become
