@@ -388,6 +388,14 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// Seconds of breath left: a full breath lasts BreathTime.
+		/// </summary>
+		public float GetBreathSeconds()
+		{
+			return breathFuel * BreathTime;
+		}
+
+		/// <summary>
 		/// Fills the breath up (a geyser does this), to the given amount or to full.
 		/// </summary>
 		public void ResetBreathTimer(float? amount)

@@ -108,7 +108,7 @@ public class ToolbarPanel : Context, Rendering.IEventListener
 		float num2 = 0.0002037037f * scale * num;
 		if (GameApp.GetActiveScreen() != null)
 		{
-			GameApp.GetActiveScreen().J();
+			GameApp.GetActiveScreen().GetPriority();
 		}
 		Vector2 vector = new Vector2(ItemSpacing.X * scale * num, ItemSpacing.Y * scale * num);
 		Vector2 vector2 = new Vector2((float)offsetX + PanelOffset.X * scale * num, PanelOffset.Y * scale * num);

@@ -954,6 +954,15 @@ namespace Protocols
             return GetIsEditorMode();
         }
 
+        /// <summary>
+        /// The notice shown when play is asked for where the game cannot start it (outside debug
+        /// mode from the main menu).
+        /// </summary>
+        public void ShowPlayUnavailable()
+        {
+            Statistics.MenuFactory2.CreateInfoDialog(Strings.GetText(Strings.Instance.ThankYouForPlayingTheDemo), Strings.GetText(Strings.Instance.DemoMessage), delegate { }, false);
+        }
+
         [SpecialName]
         public bool GetDebugMode()
         {

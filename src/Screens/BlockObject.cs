@@ -44,8 +44,8 @@ namespace Screens
             base.DrawFaces(mesh, false, false, false, flags, stage);
         }
         public override bool CanEnter(Components.SceneObject other) {
-            // Null, non-workers and workers without a flagged item are all refused.
-            return (other as Gameplay.Worker)?.IsCarryingFlagged() ?? false;
+            // Null, non-workers and workers without a milk boost are all refused.
+            return (other as Gameplay.Worker)?.HasSpeedBoost() ?? false;
         }
         protected internal override float Opacity() {
             // No faces are drawn, so walls never split at a height.

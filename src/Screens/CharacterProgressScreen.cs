@@ -10,6 +10,11 @@ namespace Screens
 {
 	public class CharacterProgressScreen : GameModeBase
 	{
+		/// <summary>
+		/// Height of the menu origin; 0 puts it level with the other progress screens' menus.
+		/// </summary>
+		private float originY;
+
 		public CharacterProgressScreen() : base(Switch.Off)
 		{
 		}
@@ -17,7 +22,7 @@ namespace Screens
 		public override void BuildItems()
 		{
 			var menu = new MenuBuilder();
-			menu.Origin(new Vector3(-3.5f, CNq, 0f));
+			menu.Origin(new Vector3(-3.5f, originY, 0f));
 			var grid = new CharacterGrid();
 			menu.Add(grid);
 			// The unlock bar appears only while some available ids are still missing from the

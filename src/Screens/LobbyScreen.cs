@@ -436,6 +436,17 @@ namespace Screens
             });
         }
 
+        /// <summary>
+        /// Takes every worker off the map, dropping what it carries, so the lobby can spawn them
+        /// afresh.
+        /// </summary>
+        private void RemoveWorkers(TrackMap map)
+        {
+            foreach (Worker worker in map.GetUnits().ToList()) {
+                worker.RemoveFromMap(map);
+            }
+        }
+
         protected virtual void SetupLobbyObjects()
         {
             GameplayScreen gameplay = GameContext.GetCurrent().GetRenderer().GetScreen() as GameplayScreen;

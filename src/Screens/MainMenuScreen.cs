@@ -44,9 +44,9 @@ namespace Screens
 
         public override void NavigateTo(UpdateContext context, GameModeBase next)
         {
-            // Locks the companion entity before the base transition runs, so it stops reacting
-            // while the screen leaves.
-            page_markAchievement2?.SetLocked(true);
+            // Puts the companion entity to sleep before the base transition runs, so it stops
+            // reacting while the screen leaves.
+            page_markAchievement2?.SetAwake(false);
 
             base.NavigateTo(context, next);
         }
@@ -288,7 +288,7 @@ namespace Screens
         }
 
         /// <summary>
-        /// Only debug mode joins all workers, unlocks them and goes to the intro. In any other
+        /// Only debug mode joins all workers, wakes them and goes to the intro. In any other
         /// mode, play is reported as unavailable.
         /// </summary>
         public void OnPlayRequested(UpdateContext context)
@@ -298,13 +298,25 @@ namespace Screens
                 context.Input.GetUnits().ForEach(worker =>
                 {
                     GameSession.AssignWorker(worker);
-                    ((Context)worker).SetLocked(false);
+                    ((Context)worker).SetAwake(true);
                     ResetHint(context.Input);
                 });
                 NavigateTo(context, new IntroScreen());
                 return;
             }
             GameContext.GetCurrent().ShowPlayUnavailable();
+        }
+
+        /// <summary>
+        /// Forgets the buttons and the warning of the previous build, so Apply only looks at the
+        /// ones built next.
+        /// </summary>
+        private void ResetState()
+        {
+            page_highscore = null;
+            page_highscore_achievement = null;
+            page_markAchievement = null;
+            stupidControllerUserWarned = false;
         }
 
         private void SelectContinue(UpdateContext context, Worker p)

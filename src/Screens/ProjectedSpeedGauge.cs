@@ -100,12 +100,12 @@ namespace Screens
 			}
 
 			/// <summary>
-			/// A worker counts as a projection source when it holds a WorldEntity and its secondary
-			/// service is a LimitedWagon.
+			/// A worker counts as a projection source when it holds a WorldEntity and its carried
+			/// item is a LimitedWagon.
 			/// </summary>
 			internal bool IsProjectionSource(Worker q)
 			{
-				return q.FindChild<WorldEntity>() != null && q.GetSecondaryService() is LimitedWagon;
+				return q.FindChild<WorldEntity>() != null && q.GetCarriedItem() is LimitedWagon;
 			}
 		}
 	}

@@ -11,6 +11,8 @@ namespace Screens
     public class RobTheBot : TimedPowerUp
     {
         private const float powerUpTime = 50f;
+        // The bot's worker takes the fourth player slot, matching its unit index 3.
+        private const int botPlayerIndex = 3;
         private Worker human;
         private PathChooser bot;
         private Train train;
@@ -35,7 +37,7 @@ namespace Screens
             base.Begin(game);
             // A new worker is made on start and placed on a free tile near the train, searching
             // out to 10.
-            human = new Worker(3, mE.Type.P3, null, -1);
+            human = new Worker(3, botPlayerIndex, null, -1);
             human.stateMachine.SetActive(false);
             GridPoint2 match;
             game.Input.TryFindFreeTile(train.GetHeadPosition(), human, out match, 10, null);

@@ -150,7 +150,7 @@ namespace Screens
 		/// </summary>
 		private void RefreshResolutionLabel()
 		{
-			resolutionButton.D(true);
+			resolutionButton.IsEnabled(true);
 			resolutionButton.SetText(Strings.Instance.Resolution, "{0}:\n" + GameApp.FullscreenResolution.X.ToString() + "x" + GameApp.FullscreenResolution.Y.ToString(), Axis.Option0, null);
 		}
 

@@ -438,7 +438,7 @@ namespace Scripting {
                     this.LastErrorReason = ErrorReason.None;
                     this.SetBehavior(new Presentation.HeartEyesBehavior());
                     return;
-                } else if (!Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) && step.context.worker.GetJetpackFuel() < 9f) {
+                } else if (!Contracts.BiomeExtensions.IsNatural(this.train.GetTrainClass()) && step.context.worker.GetBreathSeconds() < 9f) {
                     this.SetBehavior(new Presentation.ShieldGuardBehavior());
                     return;
                 } else if (this.train.GetTrainClass() == Contracts.Kind.Option8) {

@@ -431,8 +431,8 @@ namespace Game.Terrain
         }
         public override bool CanEnter(Components.SceneObject q)
         {
-            // TryGet fills t; a worker carrying a flagged item may enter any kind.
-            if (Support.ObjectLookup.TryCast(q, out Gameplay.Worker t) && t.IsCarryingFlagged())
+            // TryGet fills t; a worker on a milk boost may enter any kind.
+            if (Support.ObjectLookup.TryCast(q, out Gameplay.Worker t) && t.HasSpeedBoost())
             {
                 return true;
             }
