@@ -1,3 +1,5 @@
+using System;
+using System.Runtime.CompilerServices;
 using Entities;
 using Layout;
 using Profiles;
@@ -16,6 +18,16 @@ namespace Components
 			{
 				AddChild(progress);
 			}
+		}
+
+		/// <summary>
+		/// Runs the type's static set-up ahead of its first use in the run, then tells the caller
+		/// when one is waiting.
+		/// </summary>
+		public void Preload(Type type, Action loaded)
+		{
+			RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+			loaded?.Invoke();
 		}
 
 		public override GameEngine.GameMode GetGameMode()

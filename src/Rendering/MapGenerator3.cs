@@ -467,7 +467,7 @@ namespace Layout {
 		}
 
 		public void Preload(Type type) {
-			GetMode().a(type, null);
+			GetMode().Preload(type, null);
 		}
 	}
 
