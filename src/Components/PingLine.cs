@@ -385,8 +385,8 @@ namespace Components
 				Vector3 position = this.GetNodePosition(i);
 				SceneObject node = this.Nodes[i];
 				// The end circle shows for an unsnapped last point only after more than 3 frames.
-				// It is never shown for II nodes.
-				if (!(node is II) && (i < this.Nodes.Count - 1 || node != null || this.emptyTailFrames > 3))
+				// It is never shown for nodes that draw their own outline (IEntityMover).
+				if (!(node is IEntityMover) && (i < this.Nodes.Count - 1 || node != null || this.emptyTailFrames > 3))
 				{
 					this.circleModel.Draw(Matrix.CreateTranslation(position), frame.Input2, Permissions.Combo143);
 				}
@@ -439,7 +439,7 @@ namespace Components
 			}
 			foreach (Worker worker in frame.Input.GetUnits())
 			{
-				worker.e(frame);
+				worker.PlayCloseAnimation(frame);
 			}
 		}
 

@@ -1412,7 +1412,7 @@ namespace Components
 				refreshTimer = 120;
 				for (int i = 1; i < Board3.GetWagons().Count; i++)
 				{
-					Board3.GetWagons()[i].Speed = 7;
+					Board3.GetWagons()[i].MaxLevel = 7;
 				}
 			}
 		}

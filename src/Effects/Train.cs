@@ -67,17 +67,15 @@ namespace Effects
                 this.Slot);
         }
 
-        public override double Mass
+        public override double GetTimeOffset()
         {
-            get
+            // The owner plays the train at the shared clock; the other peers play it 70 ms
+            // behind.
+            if (this.IsOwner)
             {
-                // The floor is 0 in one mode and -70 otherwise.
-                if (this.IsOwner)
-                {
-                    return 0.0;
-                }
-                return -70.0;
+                return 0.0;
             }
+            return -70.0;
         }
 
         public bool HasLocomotive()
@@ -782,6 +780,8 @@ namespace Effects
 
         private bool blocked;
 
+        private float stallTime;
+
         private readonly string encodedName = "CXleZ_\\i%\\o\\";
 
         /// <summary>
@@ -892,6 +892,15 @@ namespace Effects
         public float GetStopTarget()
         {
             return this.progress;
+        }
+
+        /// <summary>
+        /// Holds the train where it is for the given seconds; a longer stall already running is
+        /// kept.
+        /// </summary>
+        public void Stall(float q)
+        {
+            this.stallTime = Math.Max(this.stallTime, q);
         }
 
         public override void Reset()
@@ -1135,7 +1144,7 @@ namespace Effects
                     num = 0;
                 }
                 ((WagonBase)craftingWagon).SetLevel(num);
-                craftingWagon.FillWorkers();
+                craftingWagon.ResetState();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;
@@ -1199,7 +1208,7 @@ namespace Effects
             this.GetWagonList().Insert(q, r);
             this.LinkWagons();
             ((SceneObject)r).SetLayer(this.GetTrainClass());
-            r.Bc();
+            r.StopEngine();
             this.wagonsSync.Remove(this);
             if (!r.Managed)
             {
@@ -1347,7 +1356,12 @@ namespace Effects
                     num2 -= cur.GetLength();
                 }
             }
-            if (this.IsRunning())
+            if (this.stallTime > 0f)
+            {
+                // A stalled train keeps its progress until the stall has run out.
+                this.stallTime -= (float)q.Time.ElapsedGameTime.TotalSeconds;
+            }
+            else if (this.IsRunning())
             {
                 // Progress grows by effort times elapsed seconds; for example an effort of 0.7
                 // over a 0.5 s frame adds 0.35.

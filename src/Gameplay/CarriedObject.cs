@@ -33,6 +33,15 @@ namespace Gameplay
 
 		protected abstract void HandleInput(UpdateContext context);
 
+		/// <summary>
+		/// Whether a crafted piece waits on the object to be taken; a plain carried object makes
+		/// none.
+		/// </summary>
+		public virtual bool HasCraftTarget()
+		{
+			return false;
+		}
+
 		public SceneObject GetHeldEntity()
 		{
 			return HeldEntity;

@@ -698,6 +698,15 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// The stencil pass of a ping line: the worker's model is drawn into the mask, as items
+		/// are, so the line does not cover the worker.
+		/// </summary>
+		public void PlayCloseAnimation(FrameContext frame)
+		{
+			renderState.Draw(TransformMatrix, frame.Input2, Permissions.Combo76);
+		}
+
+		/// <summary>
 		/// A worker is simulated by the machine of the player it belongs to.
 		/// </summary>
 		public Scripting.Layer Layer()

@@ -292,7 +292,7 @@ namespace Wagons
 		{
 			if (!IsBlocked() && FirstFuel != null)
 			{
-				if (Settled || !base.Thrust())
+				if (Settled || !base.IsWrecked())
 				{
 					// The light flickers when the last block has under 5 seconds left.
 					if (Children.Count == 1 && burnTimer.Remaining < 5f)

@@ -100,7 +100,7 @@ namespace Wagons
         0.5f,
         0.5f,
         0.5f,
-        coQ,
+        GetLength(),
         1.25f,
         1.25f,
         0.5f,

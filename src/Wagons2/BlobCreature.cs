@@ -277,13 +277,13 @@ namespace Wagons2
 							destination = targetWagon.Position2;
 							destination.Z = 0f;
 						}
-						// Touching any wagon ends the attack: it triggers the wagon, turns the
+						// Touching any wagon ends the attack: it sets the wagon on fire, turns the
 						// blob calm and returns it to Seek.
 						foreach ( Contracts.ParticleSlot contact in ((Game.Terrain.PhysicsBody)this).Contacts ) {
 							Layout.IEntity other = contact.OtherLink((Layout.IEntity)this);
 							if ((object)other is Gameplay.WagonBase) {
 								targetWagon = (Gameplay.WagonBase)other;
-								targetWagon.GetBaseScale();
+								targetWagon.SetBlocked(true);
 								this.ChangeState(context, BlobCreature.BlobState.Seek);
 								this.SetAggressive(false);
 								base.ShowTooltip("sfx_blob_attacks", (string)null);
