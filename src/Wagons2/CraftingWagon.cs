@@ -13,7 +13,7 @@ namespace Wagons2
         {
             craftTimer = new Protocols.Countdown(this.ComputeRate(), Callbacks.Priority.High, (Action) null, false);
             this.labelAnchor = new Vector3(0, 0, 0.625f);
-            this.Selectable = true;
+            this.refreshRequested = true;
         }
 
         public override void Serialize(ref Callbacks.LqBuffer buffer)
