@@ -670,7 +670,7 @@ namespace Statistics
         {
             this.ticking = true;
             bool active = false;
-            time += this.context.GetTimeOffset();
+            time += this.context.Mass;
             for (int index = 0; index < this.records.count; index++)
             {
                 Profiles.Sender sender = this.records[index];

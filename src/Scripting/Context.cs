@@ -45,8 +45,8 @@ namespace Scripting
             }
         }
     
-        /// <summary>Milliseconds the entity's synced state is played behind the shared clock.</summary>
-        public virtual double GetTimeOffset() { return 0; }
+        [Browsable(false)]
+        public virtual double Mass { get { return 0; } }
 
         public virtual IEnumerable Enumerate()
         {
