@@ -109,7 +109,7 @@ namespace Profiles {
             _startedAsMaster = GameApp.GetActiveHost().GetIsConnected();
             _levels = new EntityFilter<LevelBase>(session.GetEntityManager(), false, false);
             _levels.Refresh();
-            GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.InGame);
+            GameContext.GetCurrent().GetGameEvents().ResetAndGet(SortOrder.Ascending);
         }
 
         /// <summary>
