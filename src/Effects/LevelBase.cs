@@ -592,7 +592,7 @@ namespace Effects
                 if (context.Input.Tracks.Count > 0)
                 {
                     StatisticsType statisticsType = StatisticsType.None;
-                    if (GameContext.GetCurrent().GetViewManager().IsInShop(context.Input.Tracks[0].GetHeadPosition()))
+                    if (GameContext.GetCurrent().GetViewManager().IsInZoomArea(context.Input.Tracks[0].GetHeadPosition()))
                     {
                         statisticsType = StatisticsType.TimeInShop;
                     }
@@ -660,7 +660,7 @@ namespace Effects
             float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
             Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
-            if (GameContext.GetCurrent().GetViewManager().IsInShop(focus))
+            if (GameContext.GetCurrent().GetViewManager().IsInZoomArea(focus))
             {
                 theme = MusicTheme.Shop;
             }

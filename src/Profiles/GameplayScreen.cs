@@ -436,7 +436,7 @@ namespace Profiles
         public override void Unload()
         {
             base.Unload();
-            base.A(true);
+            base.SetBlocking(true);
             if (this.session != null)
             {
                 this.session.Dispose();
