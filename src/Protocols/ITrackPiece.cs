@@ -5,14 +5,11 @@ using p = Microsoft.Xna.Framework;
 namespace Protocols
 {
     /// <summary>
-    /// A track piece; placement, position and direction can be set, while connection and rotation
-    /// are read-only.
+    /// A part the train lays along its track: position and direction can be set; burning, locking
+    /// and length are read from the part.
     /// </summary>
     public interface ITrackPiece
     {
-        Boolean IsPlaced { get; set; }
-        Boolean IsConnected { get; }
-        Single Rotation { get; }
         p.Vector3 Position { get; set; }
         p.Vector3 Direction { get; set; }
 
