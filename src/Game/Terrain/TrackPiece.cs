@@ -375,7 +375,7 @@ namespace Game.Terrain
                 return;
             }
             renderState = straightModel;
-            if (Parent != null && (Parent as Context).IsGrounded)
+            if (Parent is PhysicsBody && (Parent as PhysicsBody).IsOnGround())
             {
                 SetVelocity(Vector3.Zero);
             }
