@@ -5,7 +5,8 @@ using p = Microsoft.Xna.Framework;
 namespace Protocols
 {
     /// <summary>
-    /// A part the train carries along its track; position and direction can be set.
+    /// A part the train lays along its track: position and direction can be set; burning, locking
+    /// and length are read from the part.
     /// </summary>
     public interface ITrackPiece
     {
