@@ -67,15 +67,18 @@ namespace Effects
                 this.Slot);
         }
 
-        public override double GetTimeOffset()
+        public override double Mass
         {
-            // The owner plays the train at the shared clock; the other peers play it 70 ms
-            // behind.
-            if (this.IsOwner)
+            get
             {
-                return 0.0;
+                // The sync time offset: the owner plays the train at the shared clock, the other
+                // peers 70 ms behind.
+                if (this.IsOwner)
+                {
+                    return 0.0;
+                }
+                return -70.0;
             }
-            return -70.0;
         }
 
         public bool HasLocomotive()
