@@ -765,7 +765,7 @@ namespace Profiles
                                     // before the rebuild, so that player reappears at the same
                                     // spot.
                                     Vector3 dcu = ((SceneNode)currentMap.GetUnits()[0]).Position2;
-                                    GameContext.GetCurrent().GetRenderer().H<GameplayScreen>();
+                                    GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>();
                                     GameContext.GetCurrent().GetRenderer().PendingFrames = 1;
                                     GameModeBase nextMode = null;
                                     try
