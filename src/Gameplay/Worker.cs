@@ -851,5 +851,45 @@ namespace Gameplay
 		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown carryTimer = new Countdown(0f, Priority.Low, null, false);
+
+		/// <summary>
+		/// An action a worker runs after a delay. An entity kind the registry builds (id 219) for
+		/// the network and replay protocol; nothing in this commit spawns one.
+		/// </summary>
+		public class DelayedAction : Context
+		{
+			private readonly System.Action action;
+
+			private readonly float delay;
+
+			private readonly float elapsed;
+
+			public DelayedAction(System.Action action, float delay, float elapsed) : base(Switch.On)
+			{
+				this.action = action;
+				this.delay = delay;
+				this.elapsed = elapsed;
+			}
+		}
+
+		/// <summary>
+		/// An alert shown over a worker for a while. An entity kind the registry builds (id 235)
+		/// for the network and replay protocol; nothing in this commit spawns one.
+		/// </summary>
+		public class WorkerAlert : Context
+		{
+			private readonly Worker worker;
+
+			private readonly string message;
+
+			private readonly float duration;
+
+			public WorkerAlert(Worker worker, string message, float duration) : base(Switch.On)
+			{
+				this.worker = worker;
+				this.message = message;
+				this.duration = duration;
+			}
+		}
 	}
 }
