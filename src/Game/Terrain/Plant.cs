@@ -5,6 +5,8 @@ using System.Collections.Generic;
 namespace Game.Terrain {
     public class Plant : Entities.WorldObject, Components.IComposite, Layout.IAnimatable, Scripting.IUpdatable, Rendering.IRenderVisitor {
         private Gameplay.PropertyState.TreeOrigin treeOrigin;
+        // The cell flag Rock keeps as isCellSet; nothing sets it for a plant yet.
+        private bool DCS;
         protected Profiles.Sender GrowthProperty;
         protected Profiles.Sender TintProperty;
         public override void Serialize(ref Callbacks.LqBuffer q) {

@@ -211,7 +211,7 @@ namespace Game.Terrain
 				{
 					foreach (global::Effects.Train train in Map.Tracks)
 					{
-						train.aj();
+						train.RefreshWagons();
 					}
 					if (ActiveBolt.GetHeadPosition().X > unitSlot.Unit.WorldPosition.X + 2f)
 					{
@@ -287,7 +287,7 @@ namespace Game.Terrain
 						CompleteTurn();
 						RaiseEvent(EndlessRougeScene.RunEvent.Idle);
 						Vector3 conveyorPosition = lastTrack.WorldPosition + new Vector3(0f, -5f, 0f);
-						ActiveBolt.aK();
+						ActiveBolt.ScheduleRefresh();
 						AddChild(new Conveyor(conveyorPosition));
 						SetState(EndlessRougeScene.RunState.Waiting);
 						SetIsLive(true);
@@ -507,7 +507,7 @@ namespace Game.Terrain
 			}
 			if (TryAdvance() == EndlessRougeScene.RunState.Recovering)
 			{
-				ActiveBolt.GetTender().Bh();
+				ActiveBolt.GetTender().StopEffects();
 			}
 			if (TryAdvance() == EndlessRougeScene.RunState.Approaching)
 			{
