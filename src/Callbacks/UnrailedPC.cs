@@ -455,6 +455,8 @@ namespace Components
         void Add(Interop2.FrameContext item);
 
         void Remove(Interop2.FrameContext item);
+
+        bool IsStatic();
     }
 }
 

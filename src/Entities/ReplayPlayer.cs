@@ -675,7 +675,7 @@ namespace Entities
                 {
                     composite.Add(frameContext);
                 }
-                if (composite.IsDeferred())
+                if (composite.IsStatic())
                 {
                     deferred.Add(composite);
                 }

@@ -230,7 +230,7 @@ namespace Entities {
 			session.GetEntityManager().Present(null, null);
 			using (var ms = new MemoryStream(LastCheckpoint)) {
 				using (var zipStream = new DeflateStream(ms, CompressionLevel.Fastest, true)) {
-					zipStream.SetFlushMode(App.Contracts.BlendMode.Sync);
+					zipStream.Flush();
 					using (var writer = new BinaryWriter(zipStream)) {
 						var options = new LoadOptions(level);
 						options.MaxPlayers = maxPlayers;

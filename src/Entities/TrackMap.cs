@@ -666,10 +666,10 @@ namespace Entities
                     bool accepted = filter (node);
                     if (!accepted) {
                         var provider = node as IStatisticsProvider;
-                        if (provider == null || provider.GetEntity () == null || !filter (provider.GetEntity ())) {
+                        if (provider == null || provider.GetParent () == null || !filter (provider.GetParent ())) {
                             continue;
                         }
-                        node = provider.GetEntity ();
+                        node = provider.GetParent ();
                     }
                     float distance = (node.Position2 - position).LengthSquared ();
                     if (distance < bestDistance) {
@@ -1427,7 +1427,7 @@ namespace Entities
             }
             IStatisticsProvider provider = ground.Children.Find (child => child is IStatisticsProvider) as IStatisticsProvider;
             if (provider != null) {
-                return provider.GetEntity () as TrackPiece;
+                return provider.GetParent () as TrackPiece;
             }
             return null;
         }

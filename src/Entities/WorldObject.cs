@@ -506,7 +506,7 @@ namespace Entities {
         /// <summary>
         /// The thing standing on this ground (its occupant), or null.
         /// </summary>
-        public SceneObject GetEntity() {
+        public SceneObject GetParent() {
             return occupant;
         }
 

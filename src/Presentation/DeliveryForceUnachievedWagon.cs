@@ -15,7 +15,7 @@ using Statistics;
 
 namespace Presentation {
 	/// <summary>
-	/// Unlocks the DeliveryForce achievement on every update while BrokenDown is false.
+	/// Unlocks the underwater stage achievement (_03_05_DIVE_MASTER) on every update unless replayed.
 	/// </summary>
 	public class AchievementTrigger : Context, IScalable, IUpdatable {
 		public int Scale() {
@@ -23,8 +23,8 @@ namespace Presentation {
 		}
 
 		public void Resize(UpdateContext cbp) {
-			if (!BrokenDown) {
-				GameContext.GetCurrent().GetSaveManager().UnlockAchievement(AchievementID.DeliveryForce);
+			if (!IsReplayed) {
+				GameContext.GetCurrent().GetSaveManager().UnlockAchievement(AchievementID._03_05_DIVE_MASTER);
 			}
 		}
 

@@ -34,8 +34,8 @@ namespace Presentation
                 var startTile = TrackMap.ToTile(pos);
                 var path = context.Input.Pathfinder.FindPathToPredicate(worker, pos, (end) =>
                 {
-                    // Wanders to any tile more than 5 tiles from where thinking began.
-                    return end.DistanceTo(startTile) > 5F;
+                    // Wanders to a tile more than 5 tiles from where thinking began, each taken at PathChoiceChance.
+                    return end.DistanceTo(startTile) > 5F && this.TakesPathChoice();
                 }, (cur, next) => 1 + (TrackMap.IsNearCenter(context.Input.GetTileCenter(next), 0.9F) ? 0 : 100), 40, -1, true);
 
                 if (path != null)

@@ -280,8 +280,8 @@ namespace Profiles
 		public AreaQuery GetWorldBounds()
 		{
 			// The four NDC corners are intersected with the ground plane and combined into an
-			// axis-aligned box. An extra X margin is added when the sidebar is open: a width below
-			// 12 widens the left side, and a width above 12 widens the right side, each by half
+			// axis-aligned box. An extra X margin is added when the zoom area is open: a zoom level below
+			// 12 widens the left side, and one above 12 widens the right side, each by half
 			// the difference.
 			Vector3 topLeft = this.ScreenToWorld(new Vector2(-1f, 1f));
 			Vector3 topRight = this.ScreenToWorld(new Vector2(1f, 1f));
@@ -291,9 +291,9 @@ namespace Profiles
 			Vector3 max = Vector3.Max(topLeft, Vector3.Max(bottomLeft, Vector3.Max(topRight, bottomRight)));
 			float leftMargin = 0.5f;
 			float rightMargin = 0.5f;
-			if (GameContext.GetCurrent().GetViewManager().GetSidebar().IsOpen())
+			if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f)
 			{
-				float overflow = GameContext.GetCurrent().GetViewManager().GetSidebar().GetWidth() - 12f;
+				float overflow = GameContext.GetCurrent().GetViewManager().ZoomLevel - 12f;
 				if (overflow < 0f)
 				{
 					leftMargin -= overflow / 2f;
@@ -324,9 +324,9 @@ namespace Profiles
 			Vector3 max = Vector3.Max(transformedTopLeft, Vector3.Max(bottomLeft, Vector3.Max(topRight, bottomRight)));
 			float leftMargin = 0.5f;
 			float rightMargin = 0.5f;
-			if (GameContext.GetCurrent().GetViewManager().GetSidebar().IsOpen())
+			if (GameContext.GetCurrent().GetViewManager().ZoomLevel > 0f)
 			{
-				float overflow = GameContext.GetCurrent().GetViewManager().GetSidebar().GetWidth() - 12f;
+				float overflow = GameContext.GetCurrent().GetViewManager().ZoomLevel - 12f;
 				if (overflow < 0f)
 				{
 					leftMargin -= overflow / 2f;

@@ -64,7 +64,7 @@ namespace Screens
 		}
 
 		[System.Runtime.CompilerServices.SpecialName]
-		public bool IsPaused()
+		public bool IsStatic()
 		{
 			return false;
 		}

@@ -79,7 +79,7 @@ namespace Screens
             return Scripting.Layer.Back;
         }
 
-        public bool CanPush()
+        public bool IsStatic()
         {
             return false;
         }

@@ -21,6 +21,19 @@ namespace Scripting
         public bool hasAimBonus;
         public bool hasRangeBonus;
 
+        private static Profiles.Loader random = new Profiles.Loader();
+
+        /// <summary>
+        /// Percent chance that a path end the search reaches is taken (see TakesPathChoice); at 100
+        /// the first end found is taken.
+        /// </summary>
+        public int PathChoiceChance = 100;
+
+        protected bool TakesPathChoice()
+        {
+            return random.NextIntBelow(100) < PathChoiceChance;
+        }
+
         public AimingBehaviour(LinkedList<Vector3> path, Vector3 destination) : base(path, destination)
         {
             if (GameContext.GetCurrent().AllowReconnect)

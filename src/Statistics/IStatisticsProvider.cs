@@ -11,7 +11,7 @@ namespace Statistics
         /// <summary>
         /// The thing standing on this ground, or null.
         /// </summary>
-        Components.SceneObject GetEntity();
+        Components.SceneObject GetParent();
         void Configure(Contracts.TileNeighbors neighbors, Profiles.FlagSet flags, Boolean leftEdge, Boolean bottomEdge, Int32 height);
     }
 }
