@@ -190,6 +190,11 @@ namespace Callbacks
     {
         void Attach(Entities.GameModeBase owner);
 
+        /// <summary>
+        /// Places the element at the given position (a menu stack lays its elements out with it).
+        /// </summary>
+        void Attach(Vector3 position);
+
         [System.Runtime.CompilerServices.SpecialName]
         Vector3 Position();
 

@@ -56,6 +56,34 @@ namespace Contracts
 			Instance = this;
 		}
 
+		private int playerCount = -1;
+
+		private bool hasSpecialTrack;
+
+		/// <summary>
+		/// A team count above 0 keeps its own file, so solo runs (-1) are ranked apart from team
+		/// scores. Set before Load.
+		/// </summary>
+		public void SetPlayerCount(int count)
+		{
+			playerCount = count;
+			UpdateFileName();
+		}
+
+		/// <summary>
+		/// Runs with the special track keep a file of their own. Set before Load.
+		/// </summary>
+		public void SetHasSpecialTrack(bool value)
+		{
+			hasSpecialTrack = value;
+			UpdateFileName();
+		}
+
+		private void UpdateFileName()
+		{
+			fileName = "highscore_" + saveCode.ToString() + (playerCount > 0 ? "_" + playerCount : "") + (hasSpecialTrack ? "_special" : "") + ".txt";
+		}
+
 		public int EntryCount()
 		{
 			return entries.Count;

@@ -34,6 +34,12 @@ namespace Effects
 
         private bool isLive;
 
+        /// <summary>
+        /// Whether a replay of this level may be exported; LoadOptions copies it into the save and
+        /// replay header.
+        /// </summary>
+        public bool IsReplayable = true;
+
         private int tick;
 
         protected Sender MapStore;

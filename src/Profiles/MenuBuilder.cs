@@ -29,7 +29,7 @@ namespace Profiles
 		/// <summary>
 		/// Moving the origin does not re-lay the elements. Call Arrange afterwards.
 		/// </summary>
-		public void Origin(Vector3 position)
+		public void Attach(Vector3 position)
 		{
 			screenPosition = position;
 		}
@@ -84,7 +84,7 @@ namespace Profiles
 				for (int i = 0; i < elements.Count; i++)
 				{
 					IPositioned element = elements[i];
-					element.Origin(screenPosition + new Vector3(width, 0, 0));
+					element.Attach(screenPosition + new Vector3(width, 0, 0));
 					width += element.Position().X + spacing;
 					height = Math.Max(height, element.Position().Y);
 				}
@@ -96,7 +96,7 @@ namespace Profiles
 				for (int i = 0; i < elements.Count; i++)
 				{
 					IPositioned element = elements[i];
-					element.Origin(screenPosition - new Vector3(0, height, 0));
+					element.Attach(screenPosition - new Vector3(0, height, 0));
 					height += element.Position().Y + spacing;
 					width = Math.Max(width, element.Position().X);
 				}

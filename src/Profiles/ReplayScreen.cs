@@ -238,7 +238,7 @@ namespace Profiles
 		{
 			// Cleared so LoadSteps adds the nameplate and minimap overlays to the new session.
 			overlaysAdded = false;
-			session.Add(player, false);
+			session.Remove(player);
 			session.Dispose();
 			player.ResetTimeline();
 			Initialize();

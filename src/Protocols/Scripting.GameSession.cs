@@ -42,6 +42,14 @@ namespace Scripting
 			system.Attach(this);
 		}
 
+		/// <summary>
+		/// Takes the system out without disposing it, so it can be added to another session.
+		/// </summary>
+		public void Remove(ISession system)
+		{
+			systems.Remove(system);
+		}
+
 		public void Add(Context entity, bool activate = true)
 		{
 			entityManager.Add(entity, activate);

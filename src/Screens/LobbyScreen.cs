@@ -447,7 +447,7 @@ namespace Screens
             }
             this.AddChild(new LobbyMenu());
             MenuBuilder menu = new MenuBuilder();
-            menu.Origin(new Vector3(1f, 0f, 0f));
+            menu.Attach(new Vector3(1f, 0f, 0f));
             SeedPicker seedPicker = null;
             if (this.IsOfflineMode()) {
                 TimeAttackScreen timeAttack = new TimeAttackScreen();
@@ -480,7 +480,7 @@ namespace Screens
                 challenge.Position2 = seedPicker.Position2 + new Vector3(12.5f, 0f, 0f);
             }
             MenuBuilder standMenu = new MenuBuilder();
-            standMenu.Origin(new Vector3(-7f, 0f, 0f));
+            standMenu.Attach(new Vector3(-7f, 0f, 0f));
             if (this.isOnline) {
                 standMenu.Add(new SessionStatusPage());
             }

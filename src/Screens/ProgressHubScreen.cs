@@ -25,7 +25,7 @@ namespace Screens
 		public override void BuildItems()
 		{
 			MenuBuilder menu = new MenuBuilder();
-			menu.Origin(new Vector3(0f, 0f, 0f));
+			menu.Attach(new Vector3(0f, 0f, 0f));
 
 			var progress = GameContext.GetCurrent().GetMenuController();
 			string text = Strings.GetText(Strings.Instance.Characters);

@@ -52,7 +52,7 @@ namespace Screens {
 			lJ.Add(new BackActionButton(Strings.Instance.CreatePrivate, null, new Action<UpdateContext, Worker>(OnCreatePrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 			lJ.Add(new BackActionButton(Strings.Instance.JoinPrivate, null, new Action<UpdateContext, Worker>(OnJoinPrivate), Hint.Alignment.BrM, Axis.Option0, Switch.Off, null, true, false));
 			MenuBuilder lJ2 = new MenuBuilder();
-			lJ2.Origin(new Vector3(9.5f, 0f, 0f));
+			lJ2.Attach(new Vector3(9.5f, 0f, 0f));
 			// When Analytics.BannedFromLobbies is set, the ban dialog appears on the first build only. The
 			// buttons are still created below.
 			if (Analytics.BannedFromLobbies && !banNoticeShown) {

@@ -41,7 +41,7 @@ namespace Screens {
 			MenuBuilder lJ2 = new MenuBuilder();
 			lJ2.spacing = 0.5f;
 			// The second column is offset 8 units to the right of the first.
-			lJ2.Origin(lJ2.Origin() + new Vector3(8f, 0f, 0f));
+			lJ2.Attach(lJ2.Origin() + new Vector3(8f, 0f, 0f));
 			string text = Strings.GetText(Strings.Instance.SupporterPack);
 			Hint.Alignment dir = Hint.Alignment.BrN;
 			// A two-line supporter pack label switches to the BrM alignment.
