@@ -89,6 +89,14 @@ namespace Contracts
 			return entries.Count;
 		}
 
+		/// <summary>
+		/// The entries in rank order, best first.
+		/// </summary>
+		public IReadOnlyList<HighScoreEntry> GetEntries()
+		{
+			return entries;
+		}
+
 		public void AddScore(string q, int r)
 		{
 			HighScoreEntry hA = new HighScoreEntry(q, r);

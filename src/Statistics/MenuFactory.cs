@@ -104,6 +104,24 @@ namespace Statistics
 		}
 
 		/// <summary>
+		/// Lists the local high scores of the last played mode (the default mode before any game),
+		/// best first.
+		/// </summary>
+		public static void OpenHighscoreMenu(OptInPanel parent, Controller controller)
+		{
+			Contracts.HighScoreTable table = Contracts.HighScoreTable.Instance ?? new Contracts.HighScoreTable(new Layout.SaveCode());
+			table.Load();
+			List<LayoutElement> items = new List<LayoutElement>();
+			int rank = 1;
+			foreach (Contracts.HighScoreEntry entry in table.GetEntries())
+			{
+				items.Add(MenuFactory2.CreateStaticLabel(rank + ". " + entry.PlayerName, table.FormatScore(entry.Score), false));
+				rank++;
+			}
+			MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Highscore), items, parent, true, controller);
+		}
+
+		/// <summary>
 		/// Lists every statistic with the value kept in the player's progress.
 		/// </summary>
 		public static void OpenStatisticsMenu(OptInPanel parent, Controller controller)
