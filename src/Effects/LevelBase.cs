@@ -34,6 +34,12 @@ namespace Effects
 
         private bool isLive;
 
+        /// <summary>
+        /// Whether a replay of this level may be exported; LoadOptions copies it into the save and
+        /// replay header.
+        /// </summary>
+        public bool IsReplayable = true;
+
         private int tick;
 
         protected Sender MapStore;
@@ -592,7 +598,7 @@ namespace Effects
                 if (context.Input.Tracks.Count > 0)
                 {
                     StatisticsType statisticsType = StatisticsType.None;
-                    if (GameContext.GetCurrent().GetViewManager().IsInShop(context.Input.Tracks[0].GetHeadPosition()))
+                    if (GameContext.GetCurrent().GetViewManager().IsInZoomArea(context.Input.Tracks[0].GetHeadPosition()))
                     {
                         statisticsType = StatisticsType.TimeInShop;
                     }
@@ -660,7 +666,7 @@ namespace Effects
             float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
             Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
-            if (GameContext.GetCurrent().GetViewManager().IsInShop(focus))
+            if (GameContext.GetCurrent().GetViewManager().IsInZoomArea(focus))
             {
                 theme = MusicTheme.Shop;
             }
