@@ -22,7 +22,7 @@ namespace Screens
 		public override void BuildItems()
 		{
 			var menu = new MenuBuilder();
-			menu.Origin(new Vector3(-3.5f, originY, 0f));
+			menu.Attach(new Vector3(-3.5f, originY, 0f));
 			var grid = new CharacterGrid();
 			menu.Add(grid);
 			// The unlock bar appears only while some available ids are still missing from the
