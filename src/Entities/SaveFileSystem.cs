@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using Effects;
+using Entities;
+using Profiles;
 using Statistics;
 
 namespace Support
@@ -47,6 +51,20 @@ namespace Support
 			}
 			lastReplayStamp = stamp;
 			return GameVersion.ReplaysFolder() + "/" + stamp + ".replay";
+		}
+
+		/// <summary>
+		/// The save games under SaveGames/, at most MaxSlots: each one's load options, whether it
+		/// is the autosave, its path and its slot.
+		/// </summary>
+		public static IEnumerable<Quad<LoadOptions, bool, string, int>> ListSaves()
+		{
+			string[] files = GameApp.FileStorage.Split(GameVersion.SaveGamesFolder(), "sav");
+			for (int i = 0; i < files.Length && i < MaxSlots; i++)
+			{
+				string path = GameVersion.SaveGamesFolder() + "/" + files[i];
+				yield return new Quad<LoadOptions, bool, string, int>(SaveManager.ReadSaveFile(path), path == GetAutosavePath(), path, i);
+			}
 		}
 
 		private static string lastSave;

@@ -120,8 +120,8 @@ namespace Interop2 {
         /// </summary>
         public override void Unload() {
             base.Unload();
-            GameContext.GetCurrent().GetRenderer().A();
-            GameContext.GetCurrent().GetViewManager().K();
+            GameContext.GetCurrent().GetRenderer().OnResize();
+            GameContext.GetCurrent().GetViewManager().ResetSettings();
         }
     }
 }

@@ -591,7 +591,7 @@ namespace Presentation
 
 		public void Batch(int q,bool r,string[] s,uint[] t)
 		{
-			Statistics.MenuFactory.A(q,r);
+			Statistics.MenuFactory.ReportControllerLayout(q,r);
 		}
 
 		private void DetectControllerType(int q,string r,ref Profiles.GamePadController.Delta s)

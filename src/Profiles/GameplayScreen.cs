@@ -329,7 +329,7 @@ namespace Profiles
             GameContext.GetCurrent().GetUserSession().SetMusicPlaying(true);
             GameContext.GetCurrent().GetUserSession().SetAtmospherePlaying();
             GameContext.GetCurrent().GetViewManager().ResetSettings();
-            GameContext.GetCurrent().GetRenderer().G();
+            GameContext.GetCurrent().GetRenderer().OnResize();
             this.StartAmbientMusic();
             this.TransitionOffTime = 0f;
             this.TransitionOnTime = 0f;

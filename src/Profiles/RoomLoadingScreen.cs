@@ -695,7 +695,7 @@ namespace Profiles {
                         }
                     }
                 }
-                MenuFactory.OpenInGameMenu(true, worker, ReportMatch);
+                ScreenManager.AddScreen(new PauseMenuScreen(_session, true, _matchStopwatch.ElapsedMilliseconds));
             }
         }
 

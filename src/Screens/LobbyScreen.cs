@@ -904,7 +904,7 @@ namespace Screens
                 gameplay.AddCharacter(onlineLobby, true);
                 onlineLobby.NavigateTo(context, next);
             }
-            GameContext.GetCurrent().GetRenderer().Commit();
+            GameContext.GetCurrent().GetRenderer().EndFrame();
         }
 
         /// <summary>

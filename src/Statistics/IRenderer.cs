@@ -157,12 +157,24 @@ namespace Statistics
 		}
 
 		/// <summary>
-		/// True when the top screen is a popup shown over the screens beneath it.
+		/// True when the top screen is a popup shown over the screens beneath it, or while the
+		/// world is shown in overview.
 		/// </summary>
 		public bool IsOverlayActive()
 		{
 			IScreen top = GetScreen();
-			return top != null && top.IsPopup;
+			return overviewMode || (top != null && top.IsPopup);
+		}
+
+		private bool overviewMode;
+
+		/// <summary>
+		/// The world shown in overview is drawn blurred like the world under a popup; a level in
+		/// play turns it off every frame.
+		/// </summary>
+		public void SetOverviewMode(bool value)
+		{
+			overviewMode = value;
 		}
 
 		/// <summary>

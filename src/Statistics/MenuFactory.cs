@@ -16,6 +16,21 @@ namespace Statistics
 	public static class MenuFactory
 	{
 		/// <summary>
+		/// The pad layout ControllerManager reports (through the storage's Batch) once the pads
+		/// are settled: how many pads play, and whether no world view was up. This platform has no
+		/// pad dialog of its own, so the layout is only kept.
+		/// </summary>
+		public static void ReportControllerLayout(int count, bool withoutView)
+		{
+			ReportedControllers = count;
+			ReportedWithoutView = withoutView;
+		}
+
+		public static int ReportedControllers;
+
+		public static bool ReportedWithoutView;
+
+		/// <summary>
 		/// The tutorial's pause menu.
 		/// </summary>
 		public static void OpenPauseMenu(Controller controller)

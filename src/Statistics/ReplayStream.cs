@@ -46,7 +46,7 @@ namespace Statistics {
 
         public static void Save(string file, int length, int ignore = 4) {
             LoadOptions powerups = null;
-            foreach (Quad<LoadOptions, bool, string, int> entry in SaveFileSystem.B())
+            foreach (Quad<LoadOptions, bool, string, int> entry in SaveFileSystem.ListSaves())
             {
                 powerups = entry.First;
                 break;

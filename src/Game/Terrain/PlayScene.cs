@@ -515,10 +515,10 @@ namespace Game.Terrain
 			}
 			if (TryAdvance() == EndlessRougeScene.RunState.Ending)
 			{
-				GameContext.GetCurrent().GetRenderer().A(false);
+				GameContext.GetCurrent().GetRenderer().SetOverviewMode(false);
 				return;
 			}
-			GameContext.GetCurrent().GetRenderer().A(false);
+			GameContext.GetCurrent().GetRenderer().SetOverviewMode(false);
 		}
 		/// <summary>
 		/// Walks the connected track starting at the unit's water entity, trying right, left, up
