@@ -204,6 +204,17 @@ def model_names():
     return sorted(names)
 
 
+def sprite_names():
+    """Every string literal in src/ that could be a sprite path, the empty one included."""
+    names = set()
+    for folder, _, files in os.walk(SRC):
+        for file in files:
+            if file.endswith(".cs"):
+                text = open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
+                names.update(re.findall(r'"([A-Za-z0-9_/ .\-]{0,64})"', text))
+    return sorted(names)
+
+
 def main():
     shutil.rmtree(OUT, ignore_errors=True)
     data = os.path.join(SRC, "Content")
@@ -219,12 +230,16 @@ def main():
     for sprite in ("Splashscreen/Splashscreen_1080p", "Splashscreen/Splashscreen_4K", "Update/Underwater",
                    "Booth/BoothBannerReplay", "Booth/BoothBannerInGame", "Update/DemoBanner720h", "Update/DemoBanner1080h",
                    "Update/DemoBanner2160h", "Textures/Grid_1", "Textures/CircleGrid_2", "Textures/CircleGrid_3",
-                   "Textures/Blueprint_Skewed_1080p", "Textures/Blueprint_Skewed_4K") + tuple("Loading_Icon/Loading_Icon_%d" % i for i in range(8)):
+                   "Textures/Blueprint_Skewed_1080p", "Textures/Blueprint_Skewed_4K") + tuple("Loading_Icon/Loading_Icon_%d" % i for i in range(8)) + ("",):
         write("sprites/%s.xnb" % sprite, texture())
-    # The atlas index: one blank page and no named frames beyond a placeholder.
+    # The atlas index: one blank page, and a blank frame on it for every string literal in src/
+    # that could name a sprite (the empty name included: the loading screen asks for it).
     write("sprites/tex_0.xnb", texture(64, 64))
-    path = "\\Blank.png".encode("utf-8")
-    write("sprites/info", struct.pack("<i", len(path)) + path + struct.pack("<i8if", 0, 0, 0, 4, 4, 0, 0, 4, 4, 1.0) + b"\x00")
+    atlas = b""
+    for name in sprite_names():
+        path = ("\\" + name + ".png").encode("utf-8")
+        atlas += struct.pack("<i", len(path)) + path + struct.pack("<i8if", 0, 0, 0, 4, 4, 0, 0, 4, 4, 1.0)
+    write("sprites/info", atlas + b"\x00")
     for shader_name in ("shadowShader", "shadowShader.HQ"):
         write("shaders/%s.xnb" % shader_name, effect())
     names = model_names()

@@ -196,11 +196,11 @@ namespace Contracts
 			// uploads 32-bit indices, so the buffer type always follows the branch taken here.
 			if (this.GetMeshData().UsesIntIndices())
 			{
-				this.indexBuffer = new IndexBuffer(GameContext.GetCurrent().GetGraphicsDevice(), typeof(short), this.GetMeshData().GetIndexCount(), BufferUsage.None);
+				this.indexBuffer = new IndexBuffer(GameContext.GetCurrent().GetGraphicsDevice(), IndexElementSize.SixteenBits, this.GetMeshData().GetIndexCount(), BufferUsage.None);
 				this.GetIndexBuffer().SetData<short>(this.GetMeshData().GetShortIndices().ToArray());
 				return;
 			}
-			this.indexBuffer = new IndexBuffer(GameContext.GetCurrent().GetGraphicsDevice(), typeof(int), this.GetMeshData().GetIndexCount(), BufferUsage.None);
+			this.indexBuffer = new IndexBuffer(GameContext.GetCurrent().GetGraphicsDevice(), IndexElementSize.ThirtyTwoBits, this.GetMeshData().GetIndexCount(), BufferUsage.None);
 			this.GetIndexBuffer().SetData<int>(this.GetMeshData().GetIntIndices().ToArray());
 		}
 

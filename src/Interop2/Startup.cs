@@ -23,6 +23,8 @@ namespace Interop2
 				name == "freetype6.dll" ? NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
 			NativeLibrary.SetDllImportResolver(typeof(SDL2.SDL).Assembly, (name, assembly, path) =>
 				name == "SDL2" ? NativeLibrary.Load("libSDL2-2.0.so.0") : IntPtr.Zero);
+			// The crash report names the build, whose version class makes its folders in the storage.
+			GameApp.FileStorage = new CloudStorage();
 			CrashDumper.Install();
 			CompositePresenceService platform = new CompositePresenceService();
 			platform.AddHandler(new SteamPlatform(), true);

@@ -872,7 +872,9 @@ namespace Profiles
 				"Textures/CircleGrid_2",
 				"Textures/CircleGrid_3",
 				"Textures/Blueprint_Skewed_1080p",
-				"Textures/Blueprint_Skewed_4K"
+				"Textures/Blueprint_Skewed_4K",
+				// The loading screen's background, which LoadingScreen2 asks for by an empty name.
+				""
 			};
 			foreach (string text in array)
 			{

@@ -557,7 +557,7 @@ namespace Support
                 this.quadVertices.SetData<ColoredVertex>(array);
                 this.quadVertices.SetData<ColoredVertex>(array);
                 this.quadBinding = new VertexBufferBinding(this.quadVertices);
-                this.quadIndices = new IndexBuffer(this.Device, typeof(short), 6, BufferUsage.WriteOnly);
+                this.quadIndices = new IndexBuffer(this.Device, IndexElementSize.SixteenBits, 6, BufferUsage.WriteOnly);
                 this.quadIndices.SetData<short>(new short[]
                 {
                         0,
