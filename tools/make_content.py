@@ -127,7 +127,7 @@ PARAMETERS = [
     ("xBlueprintTextureOffset", 1, 3, 1, 2, 0), ("xBlueprintTextureSize", 1, 3, 1, 2, 0),
     ("xBlueprintTextureMax", 1, 3, 1, 2, 0), ("xPostProcessColor", 1, 3, 1, 3, 0),
     ("xPostProcessColorUniform", 0, 3, 1, 1, 0), ("xDepthOffset", 1, 3, 1, 3, 0),
-    ("SampleWeights", 0, 3, 1, 1, 32), ("SampleOffsets", 1, 3, 1, 2, 32),
+    ("SampleWeights", 0, 3, 1, 1, 13), ("SampleOffsets", 1, 3, 1, 2, 13),
     ("xShadowMap", 3, 7, 0, 0, 0), ("xScreenTexture", 3, 7, 0, 0, 0), ("xBlueprintTexture", 3, 7, 0, 0, 0),
 ]
 SCREEN_TECHNIQUES = ["Distort", "LampsInstanced", "PostProcessWithLampsInstanced", "BlackAndWhite"]
@@ -188,7 +188,7 @@ def box_mesh(colour=0xFFB0B0B0):
 def models(names):
     out = struct.pack("<i", len(names))
     for name in names:
-        out += struct.pack("<q", 0) + string(name) + string("") + b"\x00" + struct.pack("<i", -1)
+        out += struct.pack("<q", 0) + string(name) + string("") + b"\x01" + struct.pack("<i", -1)
         out += struct.pack("<i", 1) + string("Idle") + struct.pack("<i", 1) + box_mesh()
     return out
 
@@ -201,6 +201,11 @@ def model_names():
             if file.endswith(".cs"):
                 text = open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
                 names.update(re.findall(r'"([A-Z][A-Za-z0-9]*(?:_[A-Za-z0-9]+)*)"', text))
+                # A prefix the code joins a number to ("Tree_" + 1): its numbered names.
+                for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
+                    for i in range(16):
+                        # Titles look up their English and underwater variants too.
+                        names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
     return sorted(names)
 
 

@@ -152,10 +152,9 @@ namespace Entities
             // Every change to the level is pushed through ClockSync, which must exist by then.
             ClockSync.Remove (this);
         }
-        public override void Initialize ()
+        protected override void OnAttached ()
         {
-            base.Initialize ();
-            Start ();
+            base.OnAttached ();
             units = CreateFilter <Worker >(true);
             if (IsLocalAuthority && GameContext.AllowTelemetry) {
                 AddChild (new ValueStore());
@@ -163,10 +162,11 @@ namespace Entities
             Player = GetComponent <ValueStore >();
         }
         /// <summary>
-        /// The syncs are created in Start (the first step of Initialize), so calls that touch them
-        /// before Initialize reach null fields.
+        /// The syncs are created in Initialize, so calls that touch them before Initialize reach
+        /// null fields.
         /// </summary>
-        void Start () {
+        public override void Initialize () {
+            base.Initialize ();
             TracksSync = NetSerializers.CreateSender <Train>(Priority.High, map => (map as TrackMap).Tracks, (map, value) => (map as TrackMap).Tracks = value, FindById);
             PartsSync = NetSerializers.CreateSender <TileMap>(Priority.High, map => (map as TrackMap).MapPartsInternal ().ToList (), (map, value) => (map as TrackMap).SetMapParts (value), FindById);
             BuildingSync = NetSerializers.CreateSender <Breakable>(Priority.High, map => (map as TrackMap).GetActiveBuilding (), (map, value) => (map as TrackMap).SetActiveBuilding (value), FindById);

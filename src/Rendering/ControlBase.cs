@@ -360,6 +360,11 @@ namespace Rendering
                         constructor = candidate;
                     }
                 }
+                if (constructor == null)
+                {
+                    // An abstract field type (a plain SceneObject) stays null until it is assigned.
+                    continue;
+                }
                 SceneObject item = (SceneObject)constructor.Invoke(Array.ConvertAll(constructor.GetParameters(), parameter => parameter.DefaultValue));
                 fields[i].SetValue(this, item);
                 this.PlaceContentAt(i % this.Width(), i / this.Width(), item);

@@ -254,6 +254,8 @@ namespace Statistics
 					screen.Draw(null, renderer, gameTime);
 				}
 			}
+			// A screen may leave one of its own targets set; the frame is shown from the back buffer.
+			device?.SetRenderTarget(null);
 		}
 	}
 }
