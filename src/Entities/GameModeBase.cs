@@ -94,6 +94,12 @@ namespace Entities
 			Protocols.GameSession player = ControllerManager.FindTouch(controller);
 			if (player == null)
 			{
+				// A controller with no local player yet joins as a new one: the next character, at
+				// the spawn point, and its local session is made from the worker.
+				Worker joined = new Worker(map.GetUnits().Count, map.GetUnits().Count, controller, -1);
+				joined.Position2 = GetSpawnPosition(null);
+				AddChild(joined);
+				Protocols.GameSession.AssignWorker(joined);
 				return;
 			}
 			Worker worker = new Worker(map.GetUnits().Count, player.GetPlayerIndex(), controller, -1);
@@ -183,7 +189,7 @@ namespace Entities
 			next.SetTrackMap(context.Input ?? trackMap);
 			next.BuildItems();
 			session.Add(next);
-			Destroy();
+			Destroy(false);
 		}
 
 		private string modName = "";

@@ -34,6 +34,8 @@ namespace Scripting
 			// The entity manager takes the selector while it attaches, so both exist first.
 			Add(entityManager);
 			Add(colliders);
+			// The game keeps its live worlds, the newest last: that one is the world being played.
+			Protocols.GameContext.GetCurrent()?.GetEntities().Add(this);
 		}
 
 		public void Add(ISession system)
@@ -211,6 +213,7 @@ namespace Scripting
 				systems[i].Dispose();
 			}
 			systems.Clear();
+			Protocols.GameContext.GetCurrent()?.GetEntities().Remove(this);
 		}
 	}
 }
