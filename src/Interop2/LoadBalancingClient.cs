@@ -429,7 +429,7 @@ namespace Interop2
             sqlLobbyFilter += string.Join(" ", streamerRoomsNames.Select(x => string.Format("AND NOT (C2 = \"{0}\")", x.Replace("\"", "\"\""))));
             if ((int) GameApp.GetCrossplayMode() != 0)
             {
-                sqlLobbyFilter += string.Format("AND (C3 = 0 OR C3 = {0} )", 0);
+                sqlLobbyFilter += string.Format("AND (C3 = 0 OR C3 = {0} )", (int) GameApp.GetCrossplayMode());
             }
             else
             {

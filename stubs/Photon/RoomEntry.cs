@@ -1,9 +1,9 @@
 // Stands in for the rooms client library's player of a room (actor): its number, name, user id
 // and the custom data it set (SetPlayerData). Local, master and connected are read from the
-// client that lists it.
+// client that lists it. A value, as the game reads its last player before it has one.
 namespace Core
 {
-	public class RoomEntry
+	public struct RoomEntry
 	{
 		private readonly PhotonPeerTransport owner;
 		private readonly string name;

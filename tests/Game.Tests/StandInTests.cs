@@ -1,8 +1,17 @@
 using System;
+using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Threading;
+using Callbacks;
 using c;
 using Contracts;
+using Core;
 using GameEngine;
+using Interop2;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Presentation;
@@ -100,6 +109,112 @@ namespace Game.Tests
 			presence.UpdatePresence(WagonKind.LobbyPrivate, 3, code, 0, "abcd");
 			Assert.Equal(3, ChatService.Core.Current.Activity.PartySize);
 			presence.Shutdown();
+		}
+	
+		private static readonly string RoomsServer = FreeLoopbackAddress();
+
+		private static string FreeLoopbackAddress()
+		{
+			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+			probe.Start();
+			int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+			probe.Stop();
+			return "127.0.0.1:" + port;
+		}
+
+		/// <summary>
+		/// A LoadBalancingClient connected to the region's master server. The game's client takes the
+		/// process-wide transport (one player a process), so each client here is given a transport
+		/// of its own, as a separate process would have; the first one hosts the rooms server.
+		/// </summary>
+		private static LoadBalancingClient OnlineClient()
+		{
+			Environment.SetEnvironmentVariable("GAME_ROOMS_SERVER", RoomsServer);
+			LoadBalancingClient client = new LoadBalancingClient(false, "test");
+			PhotonPeerTransport own = new PhotonPeerTransport();
+			own.Setup("test-app", "test");
+			PhotonPeerTransport.Default.MessageReceived -= client.HandleIncomingMessage;
+			PhotonPeerTransport.Default.RegionListReceived -= client.SetRegionList;
+			typeof(LoadBalancingClient).GetField("client", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(client, own);
+			own.MessageReceived += client.HandleIncomingMessage;
+			own.RegionListReceived += client.SetRegionList;
+			Assert.True(client.ConnectAsync("eu", true).Result);
+			Until(() => client.GetPacketKind() == PacketKind.Hello, client);
+			return client;
+		}
+
+		private static void Until(Func<bool> done, params LoadBalancingClient[] clients)
+		{
+			Stopwatch watch = Stopwatch.StartNew();
+			while (!done())
+			{
+				Assert.True(watch.ElapsedMilliseconds < 10000, "timed out");
+				foreach (LoadBalancingClient client in clients)
+					client.Flush();
+				Thread.Sleep(2);
+			}
+		}
+
+		[Fact]
+		public void TwoClientsMeetInAPrivateRoomExchangeAnEntityUpdateAndSeeALeave()
+		{
+			StartContext();
+			GameApp.Profiler = new SteamPlatform();
+			LoadBalancingClient host = OnlineClient();
+			LoadBalancingClient guest = OnlineClient();
+			Assert.True(host.CreatePrivateRoom("k2m9", 1));
+			Until(() => host.GetPacketKind() == PacketKind.Ping, host);
+			guest.JoinPrivateRoom("k2m9");
+			Until(() => guest.GetPacketKind() == PacketKind.Ping && host.GetMatches().Count == 2, host, guest);
+			int guestActor = guest.GetPriority();
+
+			// A full world update is larger than one packet: it goes out in chunks and is put together again.
+			byte[] update = new byte[250000];
+			new Random(5).NextBytes(update);
+			List<byte[]> received = new List<byte[]>();
+			guest.SetTarget((kind, sender, data, length) => received.Add(data));
+			host.SendChunkTagged(40, update, 0, update.Length, true, guestActor);
+			Until(() => received.Count == 1, host, guest);
+			Assert.Equal(update, received[0]);
+
+			int left = -1;
+			host.SetState(actor => left = actor);
+			guest.LeaveRoom();
+			Until(() => left == guestActor && host.GetMatches().Count == 1, host, guest);
+			host.Pause();
+		}
+	
+		[Fact]
+		public void RandomJoinTakesOnlyARoomOfTheJoinersCrossplayMode()
+		{
+			StartContext();
+			GameApp.Profiler = new SteamPlatform();
+			LoadBalancingClient host = OnlineClient();
+			LoadBalancingClient guest = OnlineClient();
+			GameApp.CrossEnabled = true;
+			try
+			{
+				Assert.True(host.CreatePublicRoom(1));
+				Until(() => host.CreateView() != null, host);
+				ServerEntry room = host.CreateView();
+				room.IsVisible = true;
+				host.UpdateRoom(room);
+				Until(() => host.CreateView() != room && host.CreateView().IsVisible, host);
+
+				GameApp.CrossEnabled = false;
+				Assert.True(guest.JoinRandomRoom(1));
+				Until(() => guest.GetLastErrorCode() == 32760, guest);
+				GameApp.CrossEnabled = true;
+				Assert.True(guest.JoinRandomRoom(1));
+				Until(() => guest.GetPacketKind() == PacketKind.Ping && host.GetMatches().Count == 2, host, guest);
+				Assert.Equal(room.ServerName, guest.CreateView()?.ServerName ?? host.CreateView().ServerName);
+			}
+			finally
+			{
+				GameApp.CrossEnabled = false;
+				guest.Restart();
+				host.Pause();
+			}
 		}
 	}
 }
