@@ -27,9 +27,16 @@ namespace Game.Tests
 	{
 		static StandInTests()
 		{
-			// As Interop2.Startup does: the font renderer imports FreeType under its Windows name.
-			System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(typeof(GameContext).Assembly, (name, assembly, path) =>
-				name == "freetype6.dll" ? System.Runtime.InteropServices.NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
+			// As Interop2.Startup does: the font renderer imports FreeType under its Windows name
+			// (another test class may have set it already).
+			try
+			{
+				System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(typeof(GameContext).Assembly, (name, assembly, path) =>
+					name == "freetype6.dll" ? System.Runtime.InteropServices.NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
+			}
+			catch (InvalidOperationException)
+			{
+			}
 		}
 
 		private static GameContext StartContext()
@@ -65,7 +72,7 @@ namespace Game.Tests
 			Assert.False(sound.IsSoundPlaying("ui"));
 			Assert.False(sound.IsMusicPlaying());
 		}
-	
+
 		[Fact]
 		public void SteamPlatformReadsBackUnlocksRanksScoresAndKeepsTheSupporterPackUnowned()
 		{
@@ -183,7 +190,7 @@ namespace Game.Tests
 			Until(() => left == guestActor && host.GetMatches().Count == 1, host, guest);
 			host.Pause();
 		}
-	
+
 		[Fact]
 		public void RandomJoinTakesOnlyARoomOfTheJoinersCrossplayMode()
 		{
@@ -215,6 +222,25 @@ namespace Game.Tests
 				guest.Restart();
 				host.Pause();
 			}
+		}
+
+		[Fact]
+		public void JoiningByCodeAnswersAMissingRoomAndAFullRoomWithTheirCodes()
+		{
+			StartContext();
+			GameApp.Profiler = new SteamPlatform();
+			LoadBalancingClient host = OnlineClient();
+			LoadBalancingClient guest = OnlineClient();
+			guest.JoinPrivateRoom("zzzz");
+			Until(() => guest.GetLastErrorCode() == 32758, guest);
+			// Four players on the host's machine fill the room.
+			Assert.True(host.CreatePrivateRoom("f4ll", 4));
+			Until(() => host.GetPacketKind() == PacketKind.Ping, host);
+			guest.JoinPrivateRoom("f4ll");
+			Until(() => guest.GetLastErrorCode() == 32765, host, guest);
+			Assert.Equal(PacketKind.Hello, guest.GetPacketKind());
+			guest.Restart();
+			host.Pause();
 		}
 	}
 }
