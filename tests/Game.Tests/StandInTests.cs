@@ -117,7 +117,7 @@ namespace Game.Tests
 			Assert.Equal(3, ChatService.Core.Current.Activity.PartySize);
 			presence.Shutdown();
 		}
-	
+
 		private static readonly string RoomsServer = FreeLoopbackAddress();
 
 		private static string FreeLoopbackAddress()
@@ -170,7 +170,9 @@ namespace Game.Tests
 			LoadBalancingClient host = OnlineClient();
 			LoadBalancingClient guest = OnlineClient();
 			Assert.True(host.CreatePrivateRoom("k2m9", 1));
-			Until(() => host.GetPacketKind() == PacketKind.Ping, host);
+			Until(() => host.GetPacketKind() == PacketKind.Ping && host.CreateView() != null, host);
+			// The code the host is shown: the room's key and its region's letter.
+			Assert.Equal("k2m94", host.CreateView().Address + host.GetRegionCode());
 			guest.JoinPrivateRoom("k2m9");
 			Until(() => guest.GetPacketKind() == PacketKind.Ping && host.GetMatches().Count == 2, host, guest);
 			int guestActor = guest.GetPriority();
