@@ -28,7 +28,7 @@ namespace Callbacks
             Layout6,
         }
         const string LeftFileName = "keyboardremapleft.txt";
-        const string RightFileName = " keyboardremapright.txt";
+        const string RightFileName = "keyboardremapright.txt";
         const string SingleFileName = "keyboardremapsingle.txt";
         public string Name { get; private set; }
         private Dictionary<Button, List<Keys>> buttonKeys = new Dictionary<Button, List<Keys>>();

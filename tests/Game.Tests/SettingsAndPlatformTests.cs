@@ -1,0 +1,130 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Threading;
+using Callbacks;
+using Components;
+using Contracts;
+using Effects;
+using Entities;
+using GameEngine;
+using Layout;
+using Microsoft.Xna.Framework;
+using Presentation;
+using Profiles;
+using Protocols;
+using Scripting;
+using Statistics;
+using Xunit;
+
+namespace Game.Tests
+{
+	[Collection("Game")]
+	public class SettingsAndPlatformTests
+	{
+		private static readonly GameContext context = Start();
+
+		// As Interop2.Startup does: FreeType under its Windows name, the game's storage (rooted in a
+		// temp folder) and the platform service over the store platform and the chat presence; then
+		// a headless game context with its user's services.
+		private static GameContext Start()
+		{
+			Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName()));
+			try
+			{
+				NativeLibrary.SetDllImportResolver(typeof(GameApp).Assembly, (name, assembly, path) =>
+					name == "freetype6.dll" ? NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
+			}
+			catch (InvalidOperationException)
+			{
+			}
+			GameApp.FileStorage = new CloudStorage();
+			CompositePresenceService platform = new CompositePresenceService();
+			platform.AddHandler(new SteamPlatform(), true);
+			platform.AddHandler(new DiscordPresenceService(), false);
+			GameApp.Profiler = platform;
+			GameContext game = GameContext.CreateGame(false);
+			game.OnUserChange();
+			return game;
+		}
+
+		[Fact]
+		public void MusicVolumeSetInTheSettingsMenuIsReadBackFromSettingsFile()
+		{
+			context.MakeCurrent();
+			SettingsMenu menu = new SettingsMenu(new KeyboardController());
+			UiParser parser = (UiParser)typeof(SettingsMenu).GetField("parser", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(menu);
+			var factories = (Dictionary<string, Func<List<string>, LayoutElement>>)typeof(UiParser).GetField("elementFactories", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(parser);
+			NumberSlider slider = (NumberSlider)factories["AudioVolume"](new List<string> { "Music" });
+			slider.ValueChanged(40);
+			Assert.Equal(0.4f, context.GetUserSession().GetMusicVolume(), 3);
+			SavedSettings restarted = new SavedSettings();
+			Assert.True(restarted.Load());
+			Assert.Equal(40, restarted.GetInt(SavedSettings.MusicVolume, 30));
+		}
+
+		[Fact]
+		public void KeyCapturedForARebindIsWrittenAndLoadedByTheNextKeyboard()
+		{
+			context.MakeCurrent();
+			KeyboardController keyboard = new KeyboardController(KeyboardController.KeyboardSlot.Alternate);
+			keyboard.BindAction(ControllerState.Button.Dash, true, null);
+			Assert.True(GameApp.FileStorage.Exists("keyboardremapright.txt").Result);
+			KeyboardController next = new KeyboardController(KeyboardController.KeyboardSlot.Alternate);
+			Assert.Empty(next.GetButtonBindings(ControllerState.Button.Dash));
+		}
+
+		[Fact]
+		public void ProgressSavedIsReadBackByTheNextStart()
+		{
+			context.MakeCurrent();
+			ProgressSaveData progress = context.GetMenuController();
+			progress.UpdateStatistic(ItemKind.Dynamite, 7);
+			progress.SetStatistic(StatisticsType.CowsInSpace, 12.5f);
+			progress.unlockedAchievements.Add(Kind.Option6);
+			progress.SaveProgress();
+			ProgressSaveData restarted = new ProgressSaveData();
+			Assert.True(restarted.LoadProgress());
+			Assert.Equal(12.5f, restarted.GetStatisticValue(StatisticsType.CowsInSpace));
+			Assert.Contains(Kind.Option6, restarted.unlockedAchievements);
+			Assert.Equal(7, restarted.intStatistics[(int)ItemKind.Dynamite]);
+		}
+
+		[Fact]
+		public void AchievementRuleUnlocksOnTheStorePlatform()
+		{
+			context.MakeCurrent();
+			new AchievementBehavior(AchievementID._13_00_BLAST_FISHING).Resize(new UpdateContext());
+			F.SteamUserStats.A(AchievementID._13_00_BLAST_FISHING.ToString(), out bool achieved);
+			Assert.True(achieved);
+			Interop2.ISaveManager restarted = new Interop2.ISaveManager();
+			restarted.n();
+			Assert.Contains(AchievementID._13_00_BLAST_FISHING, restarted.N());
+		}
+
+		[Fact]
+		public void ConsoleLinesTeleportRepeatAndDestroyInTheRunningSession()
+		{
+			context.MakeCurrent();
+			Scripting.GameSession session = new Scripting.GameSession();
+			SceneNode mover = new SceneNode(Switch.On);
+			SceneNode target = new SceneNode(Switch.On);
+			SceneNode doomed = new SceneNode(Switch.On);
+			session.Add(mover);
+			session.Add(target);
+			session.Add(doomed);
+			target.Position2 = new Vector3(3f, 4f, 0f);
+			context.GetEntities().Add(session);
+			context.SetEnableChat(true);
+			Console.SetIn(new StringReader("bogus 1\nteleport " + mover.EntityId + " " + target.EntityId + "\nrepeat 2\ndestroy " + doomed.EntityId + "\n"));
+			GameContext.StartConsoleThread();
+			Assert.True(SpinWait.SpinUntil(() => mover.WorldPosition.X == 3f && mover.WorldPosition.Y == 4f, 5000));
+			target.Position2 = new Vector3(-2f, 1f, 0f);
+			Assert.True(SpinWait.SpinUntil(() => mover.WorldPosition.X == -2f && mover.WorldPosition.Y == 1f, 5000));
+			Assert.True(SpinWait.SpinUntil(() => { session.GetEntityManager().Present(null, null); return session.FindEntity(doomed.EntityId) == null; }, 5000));
+			context.GetEntities().Remove(session);
+		}
+	}
+}
