@@ -66,6 +66,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void SettingsFileSkipsCommentsAndBadLinesAndSplitsAtTabOrSpace()
+		{
+			context.MakeCurrent();
+			GameApp.FileStorage.WriteText("settings.txt", "# soundvolume 10\r\nsoundvolume 55\r\nbadline\r\npreferredonlineregion\teu west\r\n");
+			SavedSettings settings = new SavedSettings();
+			Assert.True(settings.Load());
+			Assert.Equal(55, settings.GetInt(SavedSettings.SoundVolume, 50));
+			Assert.Equal("eu west", settings.GetSetting(SavedSettings.PreferredOnlineRegion, ""));
+			Assert.False(settings.HasSetting("badline"));
+		}
+
+		[Fact]
 		public void KeyCapturedForARebindIsWrittenAndLoadedByTheNextKeyboard()
 		{
 			context.MakeCurrent();
@@ -90,6 +102,8 @@ namespace Game.Tests
 			Assert.Equal(12.5f, restarted.GetStatisticValue(StatisticsType.CowsInSpace));
 			Assert.Contains(Kind.Option6, restarted.unlockedAchievements);
 			Assert.Equal(7, restarted.intStatistics[(int)ItemKind.Dynamite]);
+			GameApp.FileStorage.WriteText("SaveGames/progress.sav", "not a progress file");
+			Assert.False(new ProgressSaveData().LoadProgress());
 		}
 
 		[Fact]
@@ -117,10 +131,16 @@ namespace Game.Tests
 			session.Add(doomed);
 			target.Position2 = new Vector3(3f, 4f, 0f);
 			context.GetEntities().Add(session);
-			context.SetEnableChat(true);
-			Console.SetIn(new StringReader("bogus 1\nteleport " + mover.EntityId + " " + target.EntityId + "\nrepeat 2\ndestroy " + doomed.EntityId + "\n"));
+			GameApp.FileStorage.WriteText("cheat.txt", "\nCheats");
+			DebugOverlay.CheatMenu.LoadCheats();
+			TextWriter output = Console.Out;
+			StringWriter log = new StringWriter();
+			Console.SetOut(TextWriter.Synchronized(log));
+			Console.SetIn(new StringReader("bogus 1\nlist SceneNode\nteleport " + mover.EntityId + " " + target.EntityId + "\nrepeat 2\ndestroy " + doomed.EntityId + "\n"));
 			GameContext.StartConsoleThread();
 			Assert.True(SpinWait.SpinUntil(() => mover.WorldPosition.X == 3f && mover.WorldPosition.Y == 4f, 5000));
+			Console.SetOut(output);
+			Assert.Contains("T List:", log.ToString());
 			target.Position2 = new Vector3(-2f, 1f, 0f);
 			Assert.True(SpinWait.SpinUntil(() => mover.WorldPosition.X == -2f && mover.WorldPosition.Y == 1f, 5000));
 			Assert.True(SpinWait.SpinUntil(() => { session.GetEntityManager().Present(null, null); return session.FindEntity(doomed.EntityId) == null; }, 5000));
