@@ -78,7 +78,7 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void KeyCapturedForARebindIsWrittenAndLoadedByTheNextKeyboard()
+		public void KeyUnboundForTheRightHalfIsWrittenAndLoadedByTheNextKeyboard()
 		{
 			context.MakeCurrent();
 			KeyboardController keyboard = new KeyboardController(KeyboardController.KeyboardSlot.Alternate);
