@@ -313,7 +313,7 @@ namespace Gameplay
                     // dialog was open.
                     if (Parent is LobbyScreen)
                     {
-                        var jsonn = GetCurrentWeeklyChallenge();
+                        var jsonn = GameApp.FileStorage.FetchWeeklySeed(0).Result ?? GetCurrentWeeklyChallenge();
                         if (jsonn != null)
                         {
                             var n = SaveCode.FromCode(jsonn);
