@@ -5,6 +5,9 @@ using System.Net.Sockets;
 using System.Runtime.InteropServices;
 using System.Threading;
 using Contracts;
+using System.Collections.Generic;
+using Profiles;
+using Effects;
 using Layout;
 using Presentation;
 using Protocols;
@@ -26,6 +29,9 @@ namespace Game.Tests
 
 		static string StartServer()
 		{
+			// As Interop2.Startup does: the storage's font renderer imports FreeType under its Windows name.
+			NativeLibrary.SetDllImportResolver(typeof(CloudStorage).Assembly, (name, assembly, path) =>
+				name == "freetype6.dll" ? NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
 			Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", Path.Combine(Root, "storage"));
 			Environment.SetEnvironmentVariable("GAME_SERVER_DATA", Path.Combine(Root, "server"));
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -46,6 +52,11 @@ namespace Game.Tests
 		{
 			Assert.Equal(Url, GameContext.ServerUrl());
 			GameContext.CreateGame(false);
+			if (GameApp.FileStorage == null)
+			{
+				GameApp.FileStorage = new CloudStorage();
+				GameApp.Profiler = new SteamPlatform();
+			}
 		}
 
 		[Fact]
@@ -58,6 +69,19 @@ namespace Game.Tests
 			SaveCode challenge = SaveCode.FromCode(week);
 			Assert.Equal(week, challenge.ToString());
 			Assert.NotEqual(challenge.GetSeed(), SaveCode.FromCode(storage.FetchWeeklySeed(1).Result).GetSeed());
+		}
+
+		[Fact]
+		public void UploadedReplayIsListedBackForTheReplayMenu()
+		{
+			IStorage storage = GameApp.FileStorage;
+			byte[] replay = { 1, 2, 3, 4, 5 };
+			storage.WriteBytes("Replays/round.replay", replay, 0, replay.Length);
+			LoadOptions options = new LoadOptions { Progress = new SaveCode(77, GameEngine.GameMode.Quick, Mode.Option0), PlayersById = new Dictionary<string, Pair<string, List<int>>>() };
+			Assert.True(storage.WriteResults("Replays/round.replay", options, true).Result);
+			Assert.False(storage.Exists("Replays/round.replay.notsubmitted").Result);
+			string list = new Scripting.ResponseCache().FetchResponse("replays", false);
+			Assert.Contains("OpenReplay:replay/", list);
 		}
 	}
 }
