@@ -80,8 +80,13 @@ namespace Game.Tests
 			LoadOptions options = new LoadOptions { Progress = new SaveCode(77, GameEngine.GameMode.Quick, Mode.Option0), PlayersById = new Dictionary<string, Pair<string, List<int>>>() };
 			Assert.True(storage.WriteResults("Replays/round.replay", options, true).Result);
 			Assert.False(storage.Exists("Replays/round.replay.notsubmitted").Result);
-			string list = new Scripting.ResponseCache().FetchResponse("replays", false);
-			Assert.Contains("OpenReplay:replay/", list);
+			// Off the main thread the parser asks the server; each listed replay is an entry that opens it.
+			UiParser parser = new UiParser();
+			LayoutElement menu = null;
+			Thread loader = new Thread(() => menu = parser.LoadUi("request:replays"));
+			loader.Start();
+			loader.Join();
+			Assert.IsType<Components.ConfirmDialog>(Assert.Single(((Effects.StackPanel)menu).elements));
 		}
 	}
 }
