@@ -29,9 +29,7 @@ namespace Game.Tests
 
 		static string StartServer()
 		{
-			// As Interop2.Startup does: the storage's font renderer imports FreeType under its Windows name.
-			NativeLibrary.SetDllImportResolver(typeof(CloudStorage).Assembly, (name, assembly, path) =>
-				name == "freetype6.dll" ? NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
+			GameHost.UseFreeType();
 			Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", Path.Combine(Root, "storage"));
 			Environment.SetEnvironmentVariable("GAME_SERVER_DATA", Path.Combine(Root, "server"));
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -52,11 +50,8 @@ namespace Game.Tests
 		{
 			Assert.Equal(Url, GameContext.ServerUrl());
 			GameContext.CreateGame(false);
-			if (GameApp.FileStorage == null)
-			{
-				GameApp.FileStorage = new CloudStorage();
-				GameApp.Profiler = new SteamPlatform();
-			}
+			GameApp.FileStorage = new CloudStorage();
+			GameApp.Profiler = new SteamPlatform();
 		}
 
 		[Fact]

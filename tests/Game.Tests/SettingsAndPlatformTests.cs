@@ -32,14 +32,7 @@ namespace Game.Tests
 		private static GameContext Start()
 		{
 			Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", Path.Combine(Path.GetTempPath(), "game-tests-" + Path.GetRandomFileName()));
-			try
-			{
-				NativeLibrary.SetDllImportResolver(typeof(GameApp).Assembly, (name, assembly, path) =>
-					name == "freetype6.dll" ? NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
-			}
-			catch (InvalidOperationException)
-			{
-			}
+			GameHost.UseFreeType();
 			GameApp.FileStorage = new CloudStorage();
 			CompositePresenceService platform = new CompositePresenceService();
 			platform.AddHandler(new SteamPlatform(), true);

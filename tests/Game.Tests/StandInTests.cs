@@ -27,16 +27,7 @@ namespace Game.Tests
 	{
 		static StandInTests()
 		{
-			// As Interop2.Startup does: the font renderer imports FreeType under its Windows name
-			// (another test class may have set it already).
-			try
-			{
-				System.Runtime.InteropServices.NativeLibrary.SetDllImportResolver(typeof(GameContext).Assembly, (name, assembly, path) =>
-					name == "freetype6.dll" ? System.Runtime.InteropServices.NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
-			}
-			catch (InvalidOperationException)
-			{
-			}
+			GameHost.UseFreeType();
 		}
 
 		private static GameContext StartContext()
