@@ -11,6 +11,8 @@ namespace Game.Tests
 	{
 		private static bool freeTypeSet;
 
+		private static bool sdlSet;
+
 		/// <summary>
 		/// The font renderer imports FreeType under its Windows name.
 		/// </summary>
@@ -23,6 +25,22 @@ namespace Game.Tests
 					NativeLibrary.SetDllImportResolver(typeof(GameContext).Assembly, (name, assembly, path) =>
 						name == "freetype6.dll" ? NativeLibrary.Load("libfreetype.so.6") : IntPtr.Zero);
 					freeTypeSet = true;
+				}
+			}
+		}
+
+		/// <summary>
+		/// The SDL bindings take the SDL library MonoGame has loaded.
+		/// </summary>
+		public static void UseSdl()
+		{
+			lock (typeof(GameHost))
+			{
+				if (!sdlSet)
+				{
+					NativeLibrary.SetDllImportResolver(typeof(SDL2.SDL).Assembly, (name, assembly, path) =>
+						name == "SDL2" ? NativeLibrary.Load("libSDL2-2.0.so.0") : IntPtr.Zero);
+					sdlSet = true;
 				}
 			}
 		}

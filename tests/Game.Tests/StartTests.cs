@@ -1,0 +1,60 @@
+using System.Collections.Generic;
+using System.Reflection;
+using Callbacks;
+using Discord;
+using Entities;
+using Interop2;
+using Presentation;
+using Profiles;
+using Protocols;
+using Screens;
+using Statistics;
+using Support;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The program's start, in a window under Xvfb: Program.Main's steps before Run, then the game's
+	/// own frames through the six loading steps to the menu world's intro, and a joining keyboard
+	/// player to the main menu. A step that throws fails the test.
+	/// </summary>
+	[Collection("Game")]
+	public class StartTests
+	{
+		[Fact]
+		public void StartReachesTheMainMenu()
+		{
+			GameHost.UseFreeType();
+			GameHost.UseSdl();
+			GameApp.FileStorage = new CloudStorage();
+			CompositePresenceService platform = new CompositePresenceService();
+			platform.AddHandler(new SteamPlatform(), true);
+			platform.AddHandler(new DiscordPresenceService(), false);
+			GameApp.Profiler = platform;
+			GameApp.SetActiveScreen(new LoadBalancingClient(false, GameVersion.CrossPlatformVersion()));
+			using (GameApp game = new GameApp())
+			{
+				GameModeBase mode = RunUntil(game, m => m is IntroScreen);
+				Assert.IsType<IntroScreen>(mode);
+				// What a key press of the keyboard player does: it joins the menu world.
+				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
+				Controller keyboard = System.Linq.Enumerable.First(controllers, c => c is Layout.KeyboardController);
+				mode.AddPlayer(keyboard, ((GameplayScreen)GameContext.GetCurrent().GetRenderer().GetScreen()).World().FindEntity<TrackMap>());
+				Assert.IsType<MainMenuScreen>(RunUntil(game, m => m is MainMenuScreen));
+			}
+		}
+
+		private static GameModeBase RunUntil(GameApp game, System.Func<GameModeBase, bool> reached)
+		{
+			GameModeBase mode = null;
+			for (int frame = 0; frame < 1200 && (mode == null || !reached(mode)); frame++)
+			{
+				game.RunOneFrame();
+				GameplayScreen world = GameContext.GetCurrent()?.GetRenderer().GetScreen() as GameplayScreen;
+				mode = world?.World()?.FindEntity<GameModeBase>();
+			}
+			return mode;
+		}
+	}
+}
