@@ -42,6 +42,7 @@ namespace Game.Tests
 				Controller keyboard = System.Linq.Enumerable.First(controllers, c => c is Layout.KeyboardController);
 				mode.AddPlayer(keyboard, ((GameplayScreen)GameContext.GetCurrent().GetRenderer().GetScreen()).World().FindEntity<TrackMap>());
 				Assert.IsType<MainMenuScreen>(RunUntil(game, m => m is MainMenuScreen));
+				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 			}
 		}
 
