@@ -11,7 +11,24 @@ namespace Game.Tests
 	{
 		private static bool freeTypeSet;
 
+
 		private static bool sdlSet;
+
+		/// <summary>
+		/// The game's storage, rooted in a temp folder, when no test has set it yet.
+		/// </summary>
+		public static void UseTempStorage()
+		{
+			lock (typeof(GameHost))
+			{
+				UseFreeType();
+				if (Statistics.GameApp.FileStorage == null)
+				{
+					Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "game-tests-" + System.IO.Path.GetRandomFileName()));
+					Statistics.GameApp.FileStorage = new Presentation.CloudStorage();
+				}
+			}
+		}
 
 		/// <summary>
 		/// The font renderer imports FreeType under its Windows name.

@@ -1,14 +1,85 @@
 using System;
 using System.Collections.Generic;
+using Components;
 using Contracts;
 using Effects;
+using Layout;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Protocols;
+using Scripting;
+using Statistics;
+using Support;
 using Xunit;
 
 namespace Game.Tests
 {
+	[Collection("Game")]
 	public class P1CoreTests
 	{
+		private sealed class Panel : IScreen
+		{
+			public override void Draw(RenderTarget2D target, BlueprintRenderer renderer, GameTime gameTime)
+			{
+			}
+		}
+
+		[Fact]
+		public void ScreenStackGivesInputToTheTopAndCoversOnlyBeneathAFullScreen()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			IRenderer stack = new IRenderer(null);
+			Panel world = new Panel();
+			Panel menu = new Panel { IsPopup = true };
+			stack.AddScreen(world);
+			stack.AddScreen(menu);
+			stack.Update(new GameTime());
+			Assert.Same(menu, stack.GetScreen());
+			Assert.True(stack.IsOverlayActive());
+			Assert.True(menu.IsActive());
+			Assert.False(world.IsActive());
+			Assert.Equal(IScreen.ActionState.Active, world.GetState());
+
+			Panel full = new Panel();
+			stack.AddScreen(full);
+			stack.Update(new GameTime());
+			Assert.False(stack.IsOverlayActive());
+			Assert.Equal(IScreen.ActionState.Closed, world.GetState());
+			Assert.Equal(IScreen.ActionState.Closed, menu.GetState());
+
+			// Closing the menus pops the popup and keeps the screens beneath; removals wait for the frame's end.
+			stack.CloseMenus();
+			stack.RemoveScreen(full);
+			Assert.Same(world, stack.GetScreen());
+			Assert.False(stack.IsOverlayActive());
+			stack.EndFrame();
+			stack.Update(new GameTime());
+			Assert.True(world.IsActive());
+			Assert.Equal(IScreen.ActionState.Active, world.GetState());
+		}
+
+		[Fact]
+		public void GameSessionFindsItsSystemsAndEntitiesAndAPausedSystemWaits()
+		{
+			Scripting.GameSession session = new Scripting.GameSession();
+			Assert.Same(session.GetEntityManager(), session.GetSystem<EntityManager>());
+			ValueStore store = new ValueStore();
+			session.Add(store);
+			Assert.Same(store, session.FindEntity<ValueStore>());
+			Assert.Same(store, session.GetEntity(store.EntityId));
+			session.MarkForRemoval(store.EntityId, false);
+			session.SetSystemPaused<EntityManager>(true);
+			session.Update(new GameTime());
+			Assert.Same(store, session.FindEntity(store.EntityId));
+			session.SetSystemPaused<EntityManager>(false);
+			session.Update(new GameTime());
+			Assert.Null(session.FindEntity(store.EntityId));
+			session.Dispose();
+		}
+
 		[Fact]
 		public void ScalarArithmeticRatiosAndOrdering()
 		{

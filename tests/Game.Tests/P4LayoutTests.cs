@@ -1,12 +1,35 @@
 using System.Collections.Generic;
 using App.Contracts;
+using Contracts;
+using GameEngine;
+using Layout;
+using Protocols;
 using Rendering;
 using Xunit;
 
 namespace Game.Tests
 {
+	[Collection("Game")]
 	public class P4LayoutTests
 	{
+		[Fact]
+		public void SaveCodeTextGivesBackSeedModeAndVariant()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			// All bits set: the code's text holds '/' written as '-'.
+			SaveCode code = new SaveCode(uint.MaxValue, GameMode.TimeAttack, Mode.Option3);
+			string text = code.ToString();
+			Assert.Contains("-", text);
+			SaveCode back = SaveCode.FromCode(text);
+			Assert.Equal(uint.MaxValue, back.GetSeed());
+			Assert.Equal(GameMode.TimeAttack, back.GetGameMode());
+			Assert.Equal(Mode.Option3, back.GetVariant());
+			Assert.Equal(text, back.ToString());
+		}
+
 		private struct Node : IIndexedValue
 		{
 			public string Name;

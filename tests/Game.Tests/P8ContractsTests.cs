@@ -1,13 +1,41 @@
 using System.Collections.Generic;
 using App.Contracts;
 using Discord;
+using Callbacks;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
+using Profiles;
 using Xunit;
 
 namespace Game.Tests
 {
+	[Collection("Game")]
 	public class P8ContractsTests
 	{
+		[Fact]
+		public void PadButtonCapturedForAnActionAndItsUnbindingAreLoadedByTheNextPad()
+		{
+			GameHost.UseTempStorage();
+			ButtonMapper pad = ButtonMapper.Create(GamePadController.Delta.Wireless);
+			pad.Rebind(ControllerState.Button.Dash, false, null);
+			GamePadState idle = new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(), new GamePadDPad());
+			GamePadState pressY = new GamePadState(new GamePadThumbSticks(), new GamePadTriggers(), new GamePadButtons(Buttons.Y), new GamePadDPad());
+			// The press that began the rebind is let go over the quiet frames; then Y is taken.
+			for (int frame = 0; frame < 6; frame++)
+			{
+				pad.Poll(idle, out _, out _, out _);
+			}
+			pad.Poll(pressY, out _, out _, out _);
+			ButtonMapper next = ButtonMapper.Create(GamePadController.Delta.Wireless);
+			next.Poll(pressY, out ControllerState.Button held, out _, out _);
+			Assert.True((held & ControllerState.Button.Dash) != 0);
+
+			next.Rebind(ControllerState.Button.Dash, true, null);
+			ButtonMapper unbound = ButtonMapper.Create(GamePadController.Delta.Wireless);
+			unbound.Poll(pressY, out held, out _, out _);
+			Assert.True((held & ControllerState.Button.Dash) == 0);
+		}
+
 		[Fact]
 		public void GridPointsConvertBothWaysAndActAsSetKeys()
 		{
