@@ -40,7 +40,7 @@ namespace Game.Tests
 				// What a key press of the keyboard player does: it joins the menu world.
 				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 				Controller keyboard = System.Linq.Enumerable.First(controllers, c => c is Layout.KeyboardController);
-				mode.AddPlayer(keyboard, ((GameplayScreen)GameContext.GetCurrent().GetRenderer().GetScreen()).World().FindEntity<TrackMap>());
+				mode.AddPlayer(keyboard, GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>().World().FindEntity<TrackMap>());
 				Assert.IsType<MainMenuScreen>(RunUntil(game, m => m is MainMenuScreen));
 			}
 		}
@@ -51,7 +51,8 @@ namespace Game.Tests
 			for (int frame = 0; frame < 1200 && (mode == null || !reached(mode)); frame++)
 			{
 				game.RunOneFrame();
-				GameplayScreen world = GameContext.GetCurrent()?.GetRenderer().GetScreen() as GameplayScreen;
+				// The menu world's screen, under any popup the menus open over it.
+				GameplayScreen world = GameContext.GetCurrent()?.GetRenderer().Find<GameplayScreen>();
 				mode = world?.World()?.FindEntity<GameModeBase>();
 			}
 			return mode;
