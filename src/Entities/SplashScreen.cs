@@ -35,7 +35,7 @@ namespace Entities
                 return;
             }
 
-            if (GetState() == IScreen.ActionState.Running && !timer.IsRunning)
+            if (GetState() == IScreen.ActionState.Active && !timer.IsRunning)
             {
                 timer.Start();
             }

@@ -132,7 +132,7 @@ namespace Entities
                 return;
             }
 
-            if (GetState() == IScreen.ActionState.Running)
+            if (GetState() == IScreen.ActionState.Active)
             {
                 if (delayFrames <= 0)
                 {
