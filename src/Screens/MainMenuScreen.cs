@@ -115,7 +115,7 @@ namespace Screens
             Reset();
 
             MenuBuilder container = new MenuBuilder();
-            container.SetPosition(new Vector3(0, 0, 0));
+            container.Attach(new Vector3(0, 0, 0));
 
             // The start button's target depends on mode: debug goes straight to a lobby, a player
             // who has not played the tutorial goes to the tutorial, and anyone else goes to the
@@ -194,7 +194,7 @@ namespace Screens
             SetNetworked(false);
 
             MenuBuilder container2 = new MenuBuilder();
-            container2.SetPosition(new Vector3(8.5f, 0, 0));
+            container2.Attach(new Vector3(8.5f, 0, 0));
 
             float state_renderLeft;
             if (GameContext.GetCurrent().GetShowGrid())
