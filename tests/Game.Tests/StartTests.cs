@@ -41,7 +41,12 @@ namespace Game.Tests
 				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 				Controller keyboard = System.Linq.Enumerable.First(controllers, c => c is Layout.KeyboardController);
 				mode.AddPlayer(keyboard, GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>().World().FindEntity<TrackMap>());
-				Assert.IsType<MainMenuScreen>(RunUntil(game, m => m is MainMenuScreen));
+				mode = RunUntil(game, m => m is MainMenuScreen);
+				Assert.IsType<MainMenuScreen>(mode);
+				// The menu's two columns stand apart: no two buttons on one spot, where a worker
+				// would select both.
+				List<Gameplay.BackActionButton> buttons = System.Linq.Enumerable.ToList(mode.GetChildren<Gameplay.BackActionButton>());
+				Assert.Equal(buttons.Count, System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(buttons, b => b.WorldPosition))));
 			}
 		}
 
