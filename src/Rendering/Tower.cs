@@ -453,9 +453,9 @@ namespace Rendering
                 SetAttackSpeed(2);
                 SetSecondaryElement((Scalar)3);
                 SetStrength((Scalar)2);
-                // Kinds Option1 and Option2 divide bonusFactor here and are excluded from the
+                // Kinds Option1 and Option2 multiply bonusFactor here and are excluded from the
                 // branch below.
-                bonusFactor /= Scalar.FromInt(20);
+                bonusFactor *= Scalar.Ratio(1, 20);
             }
             else if (state == Kind.Option2)
             {
@@ -463,7 +463,7 @@ namespace Rendering
                 SetAttackSpeed(2);
                 SetSecondaryElement((Scalar)4);
                 SetStrength((Scalar)2);
-                bonusFactor /= Scalar.FromInt(10);
+                bonusFactor *= Scalar.Ratio(1, 10);
             }
             // When replays are enabled, every kind other than Option1 and Option2 takes this fixed
             // setup and skips the per-kind switch.

@@ -47,6 +47,7 @@ namespace Game.Tests
 				// would select both.
 				List<Gameplay.BackActionButton> buttons = System.Linq.Enumerable.ToList(mode.GetChildren<Gameplay.BackActionButton>());
 				Assert.Equal(buttons.Count, System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(buttons, b => b.WorldPosition))));
+				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 			}
 		}
 
