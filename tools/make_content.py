@@ -201,6 +201,8 @@ def model_names():
             if file.endswith(".cs"):
                 text = open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
                 names.update(re.findall(r'"([A-Z][A-Za-z0-9]*(?:_[A-Za-z0-9]+)*)"', text))
+                # A title in a folder ("MenuTitles_1/Lobby") is looked up by its English name.
+                names.update(name + "_en" for name in re.findall(r'"([A-Z][A-Za-z0-9]*_[0-9]+/[A-Z][A-Za-z0-9]*)"', text))
                 # A prefix the code joins a number to ("Tree_" + 1): its numbered names.
                 for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
                     for i in range(16):

@@ -691,8 +691,8 @@ namespace Gameplay
 		public void RemoveFromMap(TrackMap map)
 		{
 			DropCarried(map);
-			map.GetUnits().Remove(this);
-			Destroy();
+			// Through the entity manager, so the map's unit list lets it go too.
+			Destroy(true);
 		}
 
 		/// <summary>
