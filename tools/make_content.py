@@ -193,32 +193,34 @@ def models(names):
     return out
 
 
-def model_names():
-    """Every string literal in src/ that names a model: a capitalised word, with _N suffixes."""
-    names = set()
+def sources():
+    """The text of every C# file in src/."""
     for folder, _, files in os.walk(SRC):
         for file in files:
             if file.endswith(".cs"):
-                text = open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
-                names.update(re.findall(r'"([A-Z][A-Za-z0-9]*(?:_[A-Za-z0-9]+)*)"', text))
-                # A title in a folder ("MenuTitles_1/Lobby") is looked up by its English name.
-                names.update(name + "_en" for name in re.findall(r'"([A-Z][A-Za-z0-9]*_[0-9]+/[A-Z][A-Za-z0-9]*)"', text))
-                # A prefix the code joins a number to ("Tree_" + 1): its numbered names.
-                for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
-                    for i in range(16):
-                        # Titles look up their English and underwater variants too.
-                        names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
+                yield open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
+
+
+def model_names():
+    """Every string literal in src/ that names a model: a capitalised word, with _N suffixes."""
+    names = set()
+    for text in sources():
+        names.update(re.findall(r'"([A-Z][A-Za-z0-9]*(?:_[A-Za-z0-9]+)*)"', text))
+        # A title in a folder ("MenuTitles_1/Lobby") is looked up by its English name.
+        names.update(name + "_en" for name in re.findall(r'"([A-Z][A-Za-z0-9]*_[0-9]+/[A-Z][A-Za-z0-9]*)"', text))
+        # A prefix the code joins a number to ("Tree_" + 1): its numbered names.
+        for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
+            for i in range(16):
+                # Titles look up their English and underwater variants too.
+                names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
     return sorted(names)
 
 
 def sprite_names():
     """Every string literal in src/ that could be a sprite path, the empty one included."""
     names = set()
-    for folder, _, files in os.walk(SRC):
-        for file in files:
-            if file.endswith(".cs"):
-                text = open(os.path.join(folder, file), encoding="utf-8", errors="replace").read()
-                names.update(re.findall(r'"([A-Za-z0-9_/ .\-]{0,64})"', text))
+    for text in sources():
+        names.update(re.findall(r'"([A-Za-z0-9_/ .\-]{0,64})"', text))
     return sorted(names)
 
 
