@@ -200,6 +200,11 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// Workers walk in the blueprint world of the menu as well as on the ground.
+		/// </summary>
+		public override bool IsMovable => true;
+
+		/// <summary>
 		/// The player entry of this worker: the one with its local index on its owner's machine.
 		/// </summary>
 		public PlayerInfo GetWorkerIds(IEnumerable<PlayerInfo> players)

@@ -124,12 +124,14 @@ namespace Layout
         /// </summary>
         public void CellWidth()
         {
+        	this.Width(MenuFloorWidth);
+        	this.Height(MenuFloorDepth);
         	PlaceDeclaredObjects();
         }
 
         /// <summary>
-        /// The base constructor gets the fixed 20 by 20 board size, so the base type is fully set
-        /// up before anything in this body runs.
+        /// The base constructor gets a 20 by 20 board, so the base type is fully set up before
+        /// anything in this body runs.
         /// </summary>
         public GridBoard() : base(20, 20, true, Kind.Option0)
         {

@@ -134,12 +134,14 @@ namespace Layout
         /// </summary>
         public void CellWidth()
         {
+        	this.Width(MenuFloorWidth);
+        	this.Height(MenuFloorDepth);
         	PlaceDeclaredObjects();
         }
 
         /// <summary>
         /// The base constructor runs before this body, so the grid size and the blocked default are
-        /// already in place when CellWidth is called. The two 20s fix the layout at 20 by 20, and
+        /// already in place when CellWidth is called, which sizes the layout to the menu floor.
         /// Kind.Option0, the default biome, is the layer of the flat ground.
         /// </summary>
         public GridLayout() : base(20, 20, true, Kind.Option0)

@@ -202,6 +202,8 @@ namespace Layout
 		/// </summary>
 		public void CellWidth()
 		{
+			this.Width(MenuFloorWidth);
+			this.Height(MenuFloorDepth);
 			PlaceDeclaredObjects();
 		}
 

@@ -319,6 +319,14 @@ namespace Rendering
         }
 
         /// <summary>
+        /// The menu world's patches (offset 5 rows down) cover the floor its screens stand on: 50
+        /// columns as the menu pages' floors, and rows -5 to 19, over the spawn row 17.
+        /// </summary>
+        protected const int MenuFloorWidth = 50;
+
+        protected const int MenuFloorDepth = 25;
+
+        /// <summary>
         /// Builds a patch from the map objects its class declares as public fields. Each field is
         /// given a new object of its type (made with its default arguments), placed in declaration
         /// order on the next cell, row by row from (0, 0); when the rows run out the patch grows

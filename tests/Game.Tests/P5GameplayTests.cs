@@ -1,12 +1,121 @@
+using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
+using System.Linq;
+using System.Reflection;
+using Callbacks;
 using Entities;
+using Microsoft.Xna.Framework.Input;
+using Profiles;
+using Protocols;
+using Screens;
+using Statistics;
 using Xunit;
 
 namespace Game.Tests
 {
+	[Collection("Game")]
 	public class P5GameplayTests
 	{
+		/// <summary>
+		/// Holds the given keys down as the window's key events do, for some frames of the game.
+		/// </summary>
+		private static void HoldKeys(GameApp game, int frames, params Keys[] keys)
+		{
+			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			down.AddRange(keys);
+			for (int frame = 0; frame < frames; frame++)
+			{
+				game.RunOneFrame();
+			}
+			down.RemoveAll(key => keys.Contains(key));
+			game.RunOneFrame();
+		}
+
+		/// <summary>
+		/// Walks the worker with the arrow keys until it stands in the box, near its middle.
+		/// </summary>
+		private static void WalkInto(GameApp game, Gameplay.Worker worker, Contracts.Hint box)
+		{
+			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			Microsoft.Xna.Framework.Vector3 target = box.GetPosition() + new Microsoft.Xna.Framework.Vector3(box.GetSize().X / 2f, -box.GetSize().Y / 2f, 0f);
+			for (int frame = 0; frame < 600 && (target - worker.WorldPosition).Length() > 0.4f; frame++)
+			{
+				down.Clear();
+				Microsoft.Xna.Framework.Vector3 way = target - worker.WorldPosition;
+				if (System.Math.Abs(way.X) > 0.2f)
+				{
+					down.Add(way.X > 0f ? Keys.Right : Keys.Left);
+				}
+				if (System.Math.Abs(way.Y) > 0.2f)
+				{
+					down.Add(way.Y > 0f ? Keys.Up : Keys.Down);
+				}
+				game.RunOneFrame();
+			}
+			down.Clear();
+			game.RunOneFrame();
+			Assert.True(box.Contains(worker), "the worker did not reach " + target + ", it stands at " + worker.WorldPosition);
+		}
+
+		private static T Press<T>(GameApp game, Keys key) where T : GameModeBase
+		{
+			if (key != Keys.None)
+			{
+				HoldKeys(game, 1, key);
+			}
+			T mode = null;
+			for (int frame = 0; frame < 120 && mode == null; frame++)
+			{
+				game.RunOneFrame();
+				mode = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>()?.World()?.FindEntity<T>();
+			}
+			Assert.True(mode != null, "no " + typeof(T).Name + " but " + GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>()?.World()?.FindEntity<GameModeBase>());
+			return mode;
+		}
+
+		private static Contracts.Hint Button(GameModeBase mode, Strings.Instance text)
+		{
+			return mode.GetChildren<Gameplay.BackActionButton>().Single(button => button.GetTextBox().GetText() == Strings.GetText(text)).GetTextBox();
+		}
+
+		/// <summary>
+		/// From the main menu world the keyboard player's worker walks (arrow keys, as the window's
+		/// key events hold them) onto Start game, past the tutorial lobby (Escape) to the network
+		/// screen, onto Local, and in the lobby onto the start area, where world generation begins.
+		/// </summary>
+		public static void WorkerWalksToTheLobby(GameApp game)
+		{
+			// One update a frame, so a key held for a frame is pressed once (a slow test frame would
+			// otherwise catch up with several updates and press the next screen's button too).
+			game.IsFixedTimeStep = false;
+			// Back in the menu world, as after a round, with the tutorial played.
+			GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
+			GameContext.GetCurrent().GetRenderer().ClearScreens();
+			GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(new MainMenuScreen(), true));
+			MainMenuScreen menu = Press<MainMenuScreen>(game, Keys.None);
+			TrackMap map = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>().World().FindEntity<TrackMap>();
+			Gameplay.Worker worker = map.GetUnits().Single();
+			Microsoft.Xna.Framework.Vector3 start = worker.WorldPosition;
+			HoldKeys(game, 30, Keys.Right);
+			Assert.True(worker.WorldPosition.X > start.X + 0.3f, "the worker did not move from " + start);
+			WalkInto(game, worker, Button(menu, Strings.Instance.StartGame));
+			NetworkScreen network = Press<NetworkScreen>(game, Keys.Space);
+			WalkInto(game, worker, Button(network, Strings.Instance.Local));
+			LobbyScreen lobby = Press<LobbyScreen>(game, Keys.Space);
+			worker = map.GetUnits().Single();
+			WalkInto(game, worker, (Contracts.Hint)typeof(StandArea).GetField("firstHint", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lobby.FindChild<StandArea>()));
+			// Four seconds on the start area start the world generation.
+			WorldGenerationScreen generation = null;
+			for (int frame = 0; frame < 2000 && generation == null; frame++)
+			{
+				game.RunOneFrame();
+				generation = GameContext.GetCurrent().GetRenderer().Find<WorldGenerationScreen>();
+			}
+			Rendering.MessagePump.Paused = true;
+			Assert.NotNull(generation);
+		}
+
 		[Fact]
 		public void ReplayBytesReachTheCompressorInOrderChunkByChunk()
 		{
