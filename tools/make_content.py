@@ -209,7 +209,10 @@ def model_names():
         # A title in a folder ("MenuTitles_1/Lobby") is looked up by its English name.
         names.update(name + "_en" for name in re.findall(r'"([A-Z][A-Za-z0-9]*_[0-9]+/[A-Z][A-Za-z0-9]*)"', text))
         # A prefix the code joins a number to ("Tree_" + 1): its numbered names.
+        # Or a member of an enum of its file ("Wood_" + woodType.ToString()).
+        members = re.findall(r'\b([A-Z][A-Za-z0-9]*)\s*(?:=[^,}]*)?[,}]', " ".join(re.findall(r'\benum\s+\w+\s*\{[^}]*\}', text)))
         for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
+            names.update(prefix + member for member in members)
             for i in range(16):
                 # Titles look up their English and underwater variants too.
                 names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))

@@ -1147,7 +1147,7 @@ namespace Effects
                     num = 0;
                 }
                 ((WagonBase)craftingWagon).SetLevel(num);
-                craftingWagon.ResetState();
+                craftingWagon.FillWorkers();
                 if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
                 {
                     num = 0;

@@ -21,7 +21,7 @@ namespace Gameplay
 	/// Base of every wagon: a model on the train with a level, a place between its front and
 	/// back neighbours, heat, and the state every wagon shares (on fire, running).
 	/// </summary>
-	public abstract partial class WagonBase : PhysicsBody, IMovement
+	public abstract partial class WagonBase : PhysicsBody, IMovement, ITrackPiece
 	{
 		/// <summary>
 		/// Wagons go from level 0 to 2 (model suffixes 1 to 3).
@@ -33,6 +33,7 @@ namespace Gameplay
 			this.modelName = model;
 			this.length = length;
 			this.renderState = GetPrimaryService().LoadModel(model);
+			AttachedParts.Add(this);
 		}
 
 		/// <summary>
@@ -356,6 +357,28 @@ namespace Gameplay
 			return Scripting.Layer.Front;
 		}
 
+		Vector3 ITrackPiece.Position { get { return Position2; } set { Position2 = value; } }
+
+		Vector3 ITrackPiece.Direction { get { return Velocity(); } set { SetVelocity(value); } }
+
+		/// <summary>
+		/// A wrecked wagon stays where it stopped: the train no longer places it.
+		/// </summary>
+		bool ITrackPiece.IsLocked()
+		{
+			return wrecked;
+		}
+
+		float ITrackPiece.GetMass()
+		{
+			return length;
+		}
+
+		void ITrackPiece.SetOffset(Vector3 value)
+		{
+			Velocity(value);
+		}
+
 		void IMovement.Apply(UpdateContext context)
 		{
 			this.Attach(context);
@@ -475,15 +498,13 @@ namespace Gameplay
 			return false;
 		}
 
-		public override void OnAttached(SceneObject child)
+		/// <summary>
+		/// A piece was put on or taken off the wagon (SceneNode.Parent tells both parents): the
+		/// cargo is laid out again.
+		/// </summary>
+		public override void Stop()
 		{
-			base.OnAttached(child);
-			ArrangeCargo();
-		}
-
-		public override void OnDetached(SceneObject child)
-		{
-			base.OnDetached(child);
+			base.Stop();
 			ArrangeCargo();
 		}
 
@@ -507,7 +528,8 @@ namespace Gameplay
 		public Vector3 labelAnchor = new Vector3(0f, 0f, 1f);
 
 		/// <summary>
-		/// The bodies the train places along the track for this wagon.
+		/// The bodies the train places along the track for this wagon: the wagon itself first,
+		/// then what is coupled to it.
 		/// </summary>
 		public List<ITrackPiece> AttachedParts = new List<ITrackPiece>();
 

@@ -244,7 +244,7 @@ namespace Wagons2
                 this.FindById);
         }
 
-        public override void ResetState()
+        public void FillWorkers()
         {
             Game.Terrain.TrackPiece output;
             while (this.Outputs().Count() < this.MaxOutputs())

@@ -1,0 +1,178 @@
+using System;
+using System.Linq;
+using Contracts;
+using Discord;
+using Entities;
+using Game.Terrain;
+using Gameplay;
+using Layout;
+using Microsoft.Xna.Framework;
+using Rendering;
+using Scripting;
+using Statistics;
+using Wagons2;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The train and its wagons on a few cells of track laid by hand, in a world session built as
+	/// GameplayScreen.BuildWorld builds one. The wagons load their models, so these checks run in
+	/// StartTests' window.
+	/// </summary>
+	internal static class P6WagonsTests
+	{
+		internal static void TrainAndWagonsRunOnLaidTrack(GameApp game)
+		{
+			TrainTakesTheLaidTrackAndCrashesAtItsEnd();
+			CraftingWagonTurnsOneWoodAndOneIronFromTheBoxIntoATrackPiece();
+			WaterFromAFilledBucketCoolsTheTankAndTheLocomotive();
+			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
+		}
+
+		/// <summary>
+		/// Straight pieces from column 2 on row 5, the train on the first ones, as
+		/// TutorialLevel.PlaceTrain lays a start; its default wagons come after.
+		/// </summary>
+		private static GameSession LayTrack(int pieces, int taken, out TrackMap map, out Effects.Train train)
+		{
+			GameSession session = new BatchBuilder().Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
+			map = new TrackMap();
+			session.Add(map);
+			map.AddMapPart(new Screens.TileMap(0, new PlayLevel(new ControlBase(20, 10, true, Kind.Option1), Kind.Option1), null, 10));
+			train = new Effects.Train(0);
+			session.Add(train);
+			map.Tracks.Add(train);
+			for (int x = 2; x < 2 + pieces; x++)
+			{
+				map.PlaceNode(new TrackPiece(), x, 5, false);
+				if (x < 2 + taken)
+				{
+					train.TryAppendCar(map.GetTrackAt(new GridPoint2(x, 5)), true, false);
+				}
+			}
+			train.ResetWagons();
+			train.ScheduleRefresh(0f);
+			return session;
+		}
+
+		private static double clock;
+
+		/// <summary>
+		/// The session's update passes, ten frames a second.
+		/// </summary>
+		private static void Run(GameSession session, float seconds)
+		{
+			for (int frame = 0; frame < seconds * 10f; frame++)
+			{
+				clock += 0.1;
+				session.Update(new GameTime(TimeSpan.FromSeconds(clock), TimeSpan.FromSeconds(0.1)));
+			}
+		}
+
+		private static MaterialBlock Load(GameSession session, BoxWagon box, MaterialBlock.MaterialKind kind)
+		{
+			MaterialBlock block = new MaterialBlock(kind);
+			session.Add(block);
+			Assert.True(box.TryLink(block, false));
+			return block;
+		}
+
+		private static void CraftingWagonTurnsOneWoodAndOneIronFromTheBoxIntoATrackPiece()
+		{
+			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
+			WagonBase crafting = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Crafting);
+			BoxWagon box = train.FindWagon<BoxWagon>();
+			// Coupling gives the crafting wagon no track pieces; it makes them.
+			Assert.Empty(crafting.GetChildren<TrackPiece>());
+			MaterialBlock wood = Load(session, box, MaterialBlock.MaterialKind.Wood);
+			Run(session, 4f);
+			Assert.Empty(crafting.GetChildren<TrackPiece>());
+			MaterialBlock iron = Load(session, box, MaterialBlock.MaterialKind.Stone);
+			Run(session, 1f);
+			// With both in the box the wagon takes one of each and starts the piece.
+			Assert.Equal(0, box.CountPrimary() + box.CountSecondary());
+			Assert.Equal(2, crafting.GetChildren<MaterialBlock>().Count());
+			Run(session, 3f);
+			// 3.2 s on, the wood and the iron are used up for one piece.
+			Assert.Single(crafting.GetChildren<TrackPiece>());
+			Assert.True(wood.Removed && iron.Removed);
+			session.Dispose();
+		}
+
+		private static void WaterFromAFilledBucketCoolsTheTankAndTheLocomotive()
+		{
+			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
+			WagonBase tank = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Tank);
+			train.GetTender().SetHeat(40f);
+			tank.SetHeat(40f);
+			Breakable bucket = new Breakable();
+			session.Add(bucket);
+			Assert.False(tank.CanInteractWith(null, bucket));
+			bucket.ApplyState(true);
+			UpdateContext context = new UpdateContext { Input = map };
+			for (int step = 1; step <= 3; step++)
+			{
+				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
+				tank.ProcessAction(context, null, bucket);
+			}
+			Assert.Equal(0f, tank.GetHeat());
+			Assert.Equal(0f, train.GetTender().GetHeat());
+			Assert.False(bucket.IsFilled());
+			// Off a train the tank has no locomotive to cool and keeps the water.
+			WagonBase loose = WagonBase.Create(Protocols.ItemKind.Tank);
+			session.Add(loose);
+			loose.SetHeat(40f);
+			bucket.ApplyState(true);
+			for (int step = 4; step <= 6; step++)
+			{
+				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
+				loose.ProcessAction(context, null, bucket);
+			}
+			Assert.Equal(40f, loose.GetHeat());
+			Assert.True(bucket.IsFilled());
+			session.Dispose();
+		}
+
+		private static void ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays()
+		{
+			GameSession session = LayTrack(12, 12, out TrackMap map, out Effects.Train train);
+			WagonBase last = train.GetWagons().Last();
+			BoxWagon first = train.FindWagon<BoxWagon>();
+			Assert.False(train.CanRemoveWagon(first, true));
+			BoxWagon coupled = new BoxWagon();
+			train.AppendWagon(coupled);
+			Run(session, 0.5f);
+			Assert.Same(train, coupled.GetTrain());
+			Assert.Equal(last.WorldPosition.Y, coupled.WorldPosition.Y);
+			Assert.Equal(last.WorldPosition.X - (last.GetLength() + coupled.GetLength()) / 2f, coupled.WorldPosition.X, 3);
+			// Two box wagons: one may go, then the other is the last again.
+			Assert.True(train.CanRemoveWagon(first, true));
+			train.RemoveWagon(first);
+			Assert.False(train.CanRemoveWagon(coupled, true));
+			Assert.False(train.CanRemoveWagon(train.GetTender(), false));
+			session.Dispose();
+		}
+
+		private static void TrainTakesTheLaidTrackAndCrashesAtItsEnd()
+		{
+			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
+			train.SetSpeedLimit(1f);
+			train.StartRunning();
+			Run(session, 3f);
+			// Running, the train has taken the free pieces ahead as it reached them: claimed and fixed.
+			TrackPiece fifth = map.GetTrackAt(new GridPoint2(6, 5));
+			Assert.Same(train, fifth.ConnectedRail);
+			Assert.True(fifth.IsDisabled);
+			Assert.False(train.AllWagonsReady());
+			// The wagons ride on the train's track, the locomotive first.
+			Assert.Same(train, map.GetTrackAt(TrackMap.ToTile(train.GetTender().WorldPosition)).ConnectedRail);
+			Assert.True(train.GetWagons().Zip(train.GetWagons().Skip(1), (front, back) => front.WorldPosition.X > back.WorldPosition.X && front.WorldPosition.Y == back.WorldPosition.Y).All(inOrder => inOrder));
+			Run(session, 20f);
+			Assert.Same(map.GetTrackAt(new GridPoint2(9, 5)), train.GetHeadCar());
+			Assert.True(train.IsReversed());
+			Assert.True(train.AllWagonsReady());
+			session.Dispose();
+		}
+	}
+}
