@@ -268,12 +268,13 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// Loads the model of the current level: the model name with the level's suffix 1..3.
+		/// Loads the model of the current level: the model name with the level's suffix 1..3 in
+		/// place of its number (a model without a number, as the cannon's, has no levels).
 		/// </summary>
 		protected virtual void RefreshLevelVisuals()
 		{
 			int underscore = modelName.LastIndexOf('_');
-			if (underscore < 0)
+			if (underscore < 0 || !int.TryParse(modelName.Substring(underscore + 1), out _))
 			{
 				return;
 			}

@@ -151,6 +151,10 @@ namespace Game.Tests
 			train.RemoveWagon(first);
 			Assert.False(train.CanRemoveWagon(coupled, true));
 			Assert.False(train.CanRemoveWagon(train.GetTender(), false));
+			// A wagon with no levels (its model has no level number) keeps its model when coupled.
+			WagonBase cannon = WagonBase.Create(Protocols.ItemKind.Cannon);
+			train.AppendWagon(cannon);
+			Assert.NotNull(cannon.RenderState);
 			session.Dispose();
 		}
 
