@@ -92,7 +92,7 @@ namespace Profiles
     {
       List<ItemKind> kinds = new List<ItemKind>
       {
-        ItemKind.Track,
+        ItemKind.Crafting,
 		ItemKind.Dynamite,
 		ItemKind.Tank,
 		ItemKind.Ghost,
@@ -145,7 +145,7 @@ namespace Profiles
       this.seenIds = new HashSet<int>();
       // Sets the same starting state as ResetProgress; keep both in step.
       this.unlockedAchievements.Add(Kind.Option1);
-      this.intStatistics[(int)ItemKind.Track] = 0;
+      this.intStatistics[(int)ItemKind.Crafting] = 0;
       this.intStatistics[(int)ItemKind.Tank] = 0;
       this.intStatistics[(int)ItemKind.Dynamite] = 0;
       this.isDirty = true;
@@ -318,7 +318,7 @@ namespace Profiles
       this.intStatistics.Clear();
       this.floatStatistics.Clear();
       this.unlockedAchievements.Add(Kind.Option1);
-      this.intStatistics[(int)ItemKind.Track] = 0;
+      this.intStatistics[(int)ItemKind.Crafting] = 0;
       this.intStatistics[(int)ItemKind.Tank] = 0;
       this.intStatistics[(int)ItemKind.Dynamite] = 0;
       this.isDirty = false;

@@ -1,7 +1,7 @@
 namespace Protocols {
 
     /// <summary>
-    /// Maps each wagon item kind to the name its wagon is known by, such as Track to "TrackWagon".
+    /// Maps each wagon item kind to the name its wagon is known by, such as Crafting to "TrackWagon".
     /// </summary>
     public static class WagonNames {
         /// <summary>
@@ -10,7 +10,7 @@ namespace Protocols {
         /// </summary>
         public static string GetWagonName(this global::Protocols.ItemKind kind) {
             switch (kind) {
-                case global::Protocols.ItemKind.Track:
+                case global::Protocols.ItemKind.Crafting:
                     return "TrackWagon";
                 case global::Protocols.ItemKind.Dynamite:
                     return "DynamiteWagon";

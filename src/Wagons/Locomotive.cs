@@ -71,8 +71,8 @@ namespace Wagons
     protected override void ApplyTerrain()
     {
       base.ApplyTerrain();
-      // Option1 gets no model and no description text.
-      if (((SceneObject)this).GetLayer() != Kind.Option1)
+      // Option0 (no engine kind) gets no model and no description text.
+      if (((SceneObject)this).GetLayer() != Kind.Option0)
       {
         renderState = ((SceneObject)this).GetPrimaryService().LoadModel(Wagons2.Train.GetTrainName(((SceneObject)this).GetLayer()));
         // Normal text is the fallback for any kind the switch does not list.
