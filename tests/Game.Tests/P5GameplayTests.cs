@@ -58,15 +58,19 @@ namespace Game.Tests
 			Assert.True(box.Contains(worker), "the worker did not reach " + target + ", it stands at " + worker.WorldPosition);
 		}
 
+		/// <summary>
+		/// Presses the key for one frame until the screen T is shown (a press in a frame the
+		/// button skips is pressed again).
+		/// </summary>
 		private static T Press<T>(GameApp game, Keys key) where T : GameModeBase
 		{
-			if (key != Keys.None)
-			{
-				HoldKeys(game, 1, key);
-			}
 			T mode = null;
 			for (int frame = 0; frame < 120 && mode == null; frame++)
 			{
+				if (frame % 30 == 0 && key != Keys.None)
+				{
+					HoldKeys(game, 1, key);
+				}
 				game.RunOneFrame();
 				mode = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>()?.World()?.FindEntity<T>();
 			}
@@ -86,9 +90,10 @@ namespace Game.Tests
 		/// </summary>
 		public static void WorkerWalksToTheLobby(GameApp game)
 		{
-			// One update a frame, so a key held for a frame is pressed once (a slow test frame would
-			// otherwise catch up with several updates and press the next screen's button too).
+			// One short update a frame, so a key held for a frame is pressed once (a slow test frame
+			// would otherwise catch up with several updates and press the next screen's button too).
 			game.IsFixedTimeStep = false;
+			game.MaxElapsedTime = System.TimeSpan.FromSeconds(1 / 30.0);
 			// Back in the menu world, as after a round, with the tutorial played.
 			GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
