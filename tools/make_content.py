@@ -188,7 +188,8 @@ def box_mesh(colour=0xFFB0B0B0):
 def models(names):
     out = struct.pack("<i", len(names))
     for name in names:
-        out += struct.pack("<q", 0) + string(name) + string("") + b"\x01" + struct.pack("<i", -1)
+        # Palette colour 1: trees and rocks take their tint from their model's colour.
+        out += struct.pack("<q", 0) + string(name) + string("") + b"\x01" + struct.pack("<i", 1)
         out += struct.pack("<i", 1) + string("Idle") + struct.pack("<i", 1) + box_mesh()
     return out
 

@@ -61,9 +61,12 @@ namespace Protocols
 			return Max(q, r);
 		}
 
+		/// <summary>
+		/// The reciprocal of q, e.g. FromInt(3) is a third and FromInt(-100) is -0.01.
+		/// </summary>
 		public static Scalar FromInt(int q)
 		{
-			return new Scalar((float)q);
+			return Ratio(1, q);
 		}
 
 		/// <summary>

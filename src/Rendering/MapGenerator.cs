@@ -97,7 +97,7 @@ namespace Rendering
         private List<Pair<int, int>> rankBuffer = new List<Pair<int, int>>();
         /// <summary>
         /// Tolerance used in AssignCells: a locked horizontal candidate may take a cell even when
-        /// it is up to 100 units farther from the cell centre than the current owner.
+        /// it is up to a hundredth of a unit farther from the cell centre than the current owner.
         /// </summary>
         private static Scalar closerBias = Scalar.FromInt(-100);
         private static DebugEventLog eventLog = new DebugEventLog();
@@ -510,7 +510,7 @@ namespace Rendering
             var num = 0;
             var num2 = 0;
             // Every border edge gets an equal starting weight. After each river, the weights
-            // nearest its start point are multiplied by 10.
+            // nearest its start point are cut to a tenth.
             for (var j = 0; j < settings.Range - 1; j++) {
                 for (var k = 0; k < settings.Rank - 1; k++) {
                     for (var dir = 0; dir < 4; dir++) {
@@ -639,7 +639,7 @@ namespace Rendering
                             oldDir = pptWayFront.Second;
                         }
                     }
-                    // Raises the weight of the closest half (plus one) of the edges to this start
+                    // Lowers the weight of the closest half (plus one) of the edges to this start
                     // point. Ties go to the higher index first. rankBuffer must be cleared each
                     // time because it is a shared field.
                     int num4 = 0;
@@ -728,7 +728,7 @@ namespace Rendering
                                 Scalar difference = GridBounds.Distance(cells[i, j].Anchor, center) - GridBounds.Distance(item.Anchor, center);
                                 // A later candidate wins a tie, because only a strictly negative
                                 // difference keeps the current owner. A locked horizontal tile
-                                // also wins when it is less than 100 units farther away.
+                                // also wins when it is less than a hundredth of a unit farther away.
                                 if (!difference.IsNegative() || (difference > closerBias && item.IsLocked && item.GetFirstConnector().isHorizontal)) {
                                     cells[i, j] = item;
                                 }
@@ -795,7 +795,41 @@ namespace Rendering
             }
             AssignCells(false);
             UpdateAnchors(Tick());
-            return GeneratePaths();
+            return GeneratePaths() && MarkRoute();
+        }
+
+        /// <summary>
+        /// Marks the regions a route runs through complete: a breadth-first search over the region
+        /// neighbours from the start cell's region to the nearest region holding a cell of the right
+        /// column, followed back by Parent. Complete regions are the only open cells of AdvanceTurn's
+        /// checks and never get mountains. The exit row is the middle of that region's rows on the
+        /// right column. False when no region there can be reached.
+        /// </summary>
+        private bool MarkRoute()
+        {
+            Tile start = cells[settings.Distance, startY];
+            Queue<Tile> open = new Queue<Tile>();
+            HashSet<Tile> reached = new HashSet<Tile>(IdentityComparer<Tile>.Instance) { start };
+            open.Enqueue(start);
+            while (open.Count > 0) {
+                Tile tile = open.Dequeue();
+                List<int> exitRows = Enumerable.Range(0, settings.Rank).Where(y => cells[settings.Range - 1, y] == tile).ToList();
+                if (exitRows.Count > 0) {
+                    endY = exitRows[exitRows.Count / 2];
+                    for (; tile != start; tile = tile.Parent) {
+                        tile.IsComplete = true;
+                    }
+                    start.IsComplete = true;
+                    return true;
+                }
+                foreach (Tile next in tile.Neighbours) {
+                    if (reached.Add(next)) {
+                        next.Parent = tile;
+                        open.Enqueue(next);
+                    }
+                }
+            }
+            return false;
         }
 
         /// <summary>
@@ -1257,8 +1291,7 @@ namespace Rendering
                     for (int i = 0; i < 3; i++) {
                         GridBounds pointA = anchors[triangle.vertexA];
                         GridBounds midPoint = (anchors[triangle.vertexB] + pointA) / (Scalar)2;
-                        // third is 3 here, so this value is three times the vertex sum, not the
-                        // centroid. The i loop repeats the same sums three times.
+                        // The i loop repeats the same sums three times.
                         GridBounds centroid = third * (pointA + anchors[triangle.vertexB] + anchors[triangle.vertexC]);
                         Scalar area = Scalar.Half * Scalar.Abs(midPoint.X * (centroid.Y - pointA.Y) + centroid.X * (pointA.Y - midPoint.Y) + pointA.X * (midPoint.Y - centroid.Y));
                         GridBounds subCentroid = third * (midPoint + centroid + pointA);

@@ -360,7 +360,7 @@ namespace Rendering
                 {
                     case Mode.Option0:
                     case Mode.Option4:
-                        // Low ranks (below 11) get a much heavier Forest weight than higher ranks.
+                        // Low ranks (below 11) get a much lighter Forest weight than higher ranks.
                         if (Rank < 11)
                         {
                             weights.ScaleWeight(CullMode.Forest, Scalar.FromInt(500));

@@ -84,7 +84,7 @@ namespace Game.Tests
 		public void ScalarArithmeticRatiosAndOrdering()
 		{
 			Scalar fifteenPercent = Scalar.Ratio(3, 20);
-			Assert.Equal(Scalar.FromInt(3), fifteenPercent * Scalar.FromInt(20));
+			Assert.Equal((Scalar)3f, fifteenPercent * (Scalar)20f);
 			Assert.Equal(Scalar.Half, Scalar.One() - Scalar.Half);
 			Assert.True(-Scalar.One() < Scalar.Zero());
 			Assert.True((Scalar.Zero() - Scalar.Ratio(1, 4)).IsNegative());
