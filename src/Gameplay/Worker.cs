@@ -531,7 +531,7 @@ namespace Gameplay
 				return false;
 			}
 			SceneObject item = map.GetNodeForPlacement(GetCarryPoint(), true, true, this);
-			if (item == null || item is Worker || (!force && !item.IsMovable))
+			if (item == null || item is Worker || (!force && !item.Selectable))
 			{
 				return false;
 			}
@@ -593,7 +593,7 @@ namespace Gameplay
 		public void InteractAt(TrackMap map, Vector3 position)
 		{
 			SceneObject item = map.GetNodeForPlacement(position, true, true, this);
-			WagonBase wagon = item as WagonBase;
+			WagonBase wagon = map.GetPartNear(position, 1f, this);
 			if (GetCarriedItem() != null)
 			{
 				if (wagon != null && wagon.CanTake(GetCarriedItem()))
@@ -612,18 +612,23 @@ namespace Gameplay
 				}
 				return;
 			}
-			if (item != null && !(item is Worker) && item.IsMovable)
+			if (item != null && !(item is Worker) && item.Selectable)
 			{
 				Hold(item);
 			}
 		}
 
 		/// <summary>
-		/// Works on what stands in front with the carried tool (chopping, mining, filling).
+		/// Works on what stands in front with the carried tool (chopping, mining, filling), or on
+		/// the wagon in front when the tool is for it (a filled bucket cools the tank).
 		/// </summary>
 		public void UpdateSurfaceAction(UpdateContext context)
 		{
-			SceneObject node = context.Input.GetNodeAt(GetCarryPoint(), false);
+			SceneObject node = context.Input.GetPartNear(GetCarryPoint(), 1f, this);
+			if (node == null || !node.CanInteractWith(this, GetCarriedItem()))
+			{
+				node = context.Input.GetNodeAt(GetCarryPoint(), false);
+			}
 			if (node != null && node != this)
 			{
 				node.ProcessAction(context, this, GetCarriedItem());
@@ -666,7 +671,7 @@ namespace Gameplay
 				{
 					break;
 				}
-				if (wagon.TryLink(item, true))
+				if (wagon.TryLink(item, false))
 				{
 					given++;
 				}

@@ -40,9 +40,12 @@ namespace Game.Tests
 			map = new TrackMap();
 			session.Add(map);
 			map.AddMapPart(new Screens.TileMap(0, new PlayLevel(new ControlBase(20, 10, true, Kind.Option1), Kind.Option1), null, 10));
-			train = new Effects.Train(0);
+			Effects.Train laid = new Effects.Train(0);
+			train = laid;
 			session.Add(train);
 			map.Tracks.Add(train);
+			// The level's CreateEntity: every point belongs to this train.
+			map.TrackLocator = (position, node) => laid;
 			for (int x = 2; x < 2 + pieces; x++)
 			{
 				map.PlaceNode(new TrackPiece(), x, 5, false);
@@ -53,6 +56,8 @@ namespace Game.Tests
 			}
 			train.ResetWagons();
 			train.ScheduleRefresh(0f);
+			// One frame sets the wagons on the track.
+			Run(session, 0.1f);
 			return session;
 		}
 
@@ -70,11 +75,19 @@ namespace Game.Tests
 			}
 		}
 
-		private static MaterialBlock Load(GameSession session, BoxWagon box, MaterialBlock.MaterialKind kind)
+		/// <summary>
+		/// A worker picks the block up where it lies two rows below the track and gives it to the
+		/// box wagon with its main action (Worker.InteractAt at its carry point).
+		/// </summary>
+		private static MaterialBlock Deliver(TrackMap map, Worker worker, BoxWagon box, MaterialBlock.MaterialKind kind)
 		{
 			MaterialBlock block = new MaterialBlock(kind);
-			session.Add(block);
-			Assert.True(box.TryLink(block, false));
+			map.PlaceNode(block, 4, 3, false);
+			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			worker.Position2 = box.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.Same(box, block.Parent);
 			return block;
 		}
 
@@ -83,12 +96,14 @@ namespace Game.Tests
 			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
 			WagonBase crafting = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Crafting);
 			BoxWagon box = train.FindWagon<BoxWagon>();
+			Worker worker = new Worker(0, 0, null, -1);
+			session.Add(worker);
 			// Coupling gives the crafting wagon no track pieces; it makes them.
 			Assert.Empty(crafting.GetChildren<TrackPiece>());
-			MaterialBlock wood = Load(session, box, MaterialBlock.MaterialKind.Wood);
+			MaterialBlock wood = Deliver(map, worker, box, MaterialBlock.MaterialKind.Wood);
 			Run(session, 4f);
 			Assert.Empty(crafting.GetChildren<TrackPiece>());
-			MaterialBlock iron = Load(session, box, MaterialBlock.MaterialKind.Stone);
+			MaterialBlock iron = Deliver(map, worker, box, MaterialBlock.MaterialKind.Stone);
 			Run(session, 1f);
 			// With both in the box the wagon takes one of each and starts the piece.
 			Assert.Equal(0, box.CountPrimary() + box.CountSecondary());
@@ -106,15 +121,27 @@ namespace Game.Tests
 			WagonBase tank = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Tank);
 			train.GetTender().SetHeat(40f);
 			tank.SetHeat(40f);
+			Worker worker = new Worker(0, 0, null, -1);
+			session.Add(worker);
 			Breakable bucket = new Breakable();
-			session.Add(bucket);
-			Assert.False(tank.CanInteractWith(null, bucket));
-			bucket.ApplyState(true);
+			map.PlaceNode(bucket, 4, 3, false);
+			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			// The worker works the tank with the bucket in its hands (Worker.UpdateSurfaceAction,
+			// as CarryItemTask does) for over a second: an empty bucket does nothing.
+			worker.Position2 = tank.WorldPosition - new Vector3(0.8f, 0f, 0f);
 			UpdateContext context = new UpdateContext { Input = map };
 			for (int step = 1; step <= 3; step++)
 			{
 				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
-				tank.ProcessAction(context, null, bucket);
+				worker.UpdateSurfaceAction(context);
+			}
+			Assert.Equal(40f, tank.GetHeat());
+			bucket.ApplyState(true);
+			for (int step = 4; step <= 6; step++)
+			{
+				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
+				worker.UpdateSurfaceAction(context);
 			}
 			Assert.Equal(0f, tank.GetHeat());
 			Assert.Equal(0f, train.GetTender().GetHeat());
@@ -124,10 +151,10 @@ namespace Game.Tests
 			session.Add(loose);
 			loose.SetHeat(40f);
 			bucket.ApplyState(true);
-			for (int step = 4; step <= 6; step++)
+			for (int step = 7; step <= 9; step++)
 			{
 				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
-				loose.ProcessAction(context, null, bucket);
+				loose.ProcessAction(context, worker, bucket);
 			}
 			Assert.Equal(40f, loose.GetHeat());
 			Assert.True(bucket.IsFilled());
