@@ -36,7 +36,9 @@ namespace Game.Tests
 		/// </summary>
 		private static GameSession LayTrack(int pieces, int taken, out TrackMap map, out Effects.Train train)
 		{
-			GameSession session = new BatchBuilder().Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
+			// The world's systems but the network's; the track connections are the game's own (internal) resolver.
+			ISession connections = (ISession)Activator.CreateInstance(typeof(TrackMap).Assembly.GetType("Entities.ConnectionResolver"));
+			GameSession session = new BatchBuilder().Add(new PhysicsSystem()).Add(connections).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
 			map = new TrackMap();
 			session.Add(map);
 			map.AddMapPart(new Screens.TileMap(0, new PlayLevel(new ControlBase(20, 10, true, Kind.Option1), Kind.Option1), null, 10));
