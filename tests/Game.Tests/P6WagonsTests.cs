@@ -25,7 +25,7 @@ namespace Game.Tests
 		internal static void TrainAndWagonsRunOnLaidTrack(GameApp game)
 		{
 			TrainTakesTheLaidTrackAndCrashesAtItsEnd();
-			CraftingWagonTurnsOneWoodAndOneIronFromTheBoxIntoATrackPiece();
+			CraftingWagonTurnsWoodAndIronFromTheBoxIntoTrackTheTrainRunsOn();
 			WaterFromAFilledBucketCoolsTheTankAndTheLocomotive();
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 		}
@@ -93,7 +93,7 @@ namespace Game.Tests
 			return block;
 		}
 
-		private static void CraftingWagonTurnsOneWoodAndOneIronFromTheBoxIntoATrackPiece()
+		private static void CraftingWagonTurnsWoodAndIronFromTheBoxIntoTrackTheTrainRunsOn()
 		{
 			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
 			WagonBase crafting = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Crafting);
@@ -112,8 +112,19 @@ namespace Game.Tests
 			Assert.Equal(2, crafting.GetChildren<MaterialBlock>().Count());
 			Run(session, 3f);
 			// 3.2 s on, the wood and the iron are used up for one piece.
-			Assert.Single(crafting.GetChildren<TrackPiece>());
+			TrackPiece rail = Assert.Single(crafting.GetChildren<TrackPiece>());
 			Assert.True(wood.Removed && iron.Removed);
+			// The worker takes it and lays it after the last piece, and the train takes it on.
+			worker.Position2 = crafting.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.Same(rail, worker.GetCarriedItem());
+			worker.Position2 = new Vector3(9.7f, 5.5f, 0f);
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.Same(rail, map.GetTrackAt(new GridPoint2(10, 5)));
+			train.SetSpeedLimit(1f);
+			train.StartRunning();
+			Run(session, 15f);
+			Assert.Same(rail, train.GetHeadCar());
 			session.Dispose();
 		}
 
