@@ -9,8 +9,8 @@ namespace Interop2
 {
 	/// <summary>
 	/// The player's achievements on this machine, kept in achievements.txt (one name a line). An
-	/// unlock is stored at once and handed to the platform; an unlock the platform does not take
-	/// yet is offered again on each Update.
+	/// unlock is stored at once, announced by a popup and handed to the platform; an unlock the
+	/// platform does not take yet is offered again on each Update.
 	/// </summary>
 	public class ISaveManager
 	{
@@ -51,6 +51,7 @@ namespace Interop2
 			if (unlocked.Add(id))
 			{
 				Save();
+				Profiles.NotificationPopup.ShowAchievement(id);
 				unreported.Add(id);
 				Update(null);
 			}

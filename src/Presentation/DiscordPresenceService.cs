@@ -329,7 +329,7 @@ namespace Presentation
 			}));
 		}
 
-		public void RunCallbacks()
+		public void Poll()
 		{
 			// Callbacks are pumped only after MarkUpdatePending has been called once, because
 			// nothing here clears the flag.
@@ -483,7 +483,7 @@ namespace Presentation
 		{
 		}
 
-		public void Poll()
+		public void RunCallbacks()
 		{
 		}
 

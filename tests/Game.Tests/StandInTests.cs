@@ -91,7 +91,7 @@ namespace Game.Tests
 			DiscordPresenceService presence = new DiscordPresenceService();
 			presence.StartSession();
 			presence.MarkUpdatePending();
-			presence.RunCallbacks();
+			presence.Poll();
 			Assert.Equal(ChatService.Core.Current.UserName, presence.GetUserName(0));
 
 			Layout.SaveCode code = new Layout.SaveCode();

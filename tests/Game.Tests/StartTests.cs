@@ -54,6 +54,7 @@ namespace Game.Tests
 				worker.RemoveFromMap(map);
 				game.RunOneFrame();
 				Assert.DoesNotContain(worker, map.GetUnits());
+				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 			}
 		}

@@ -1,0 +1,106 @@
+using System;
+using System.IO;
+using System.Linq;
+using GameEngine;
+using Protocols;
+using Statistics;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The platform jobs in the running game's menu world (StartTests' window): an achievement
+	/// rule unlocking through the platform service, a debug console line applied to the session,
+	/// and a chat-service join request answered through the game's dialog.
+	/// </summary>
+	internal static class PlatformJobTests
+	{
+		internal static void PlatformJobsRunInTheMenuWorld(GameApp game)
+		{
+			AchievementRuleUnlocksThroughThePlatform(game);
+			ConsoleLineIsAppliedToTheSession(game);
+			JoinRequestIsAnsweredThroughTheDialog(game);
+		}
+
+		/// <summary>
+		/// The underwater stage's rule entity unlocks its achievement on its update: stored here,
+		/// taken by the store platform and announced by a popup.
+		/// </summary>
+		private static void AchievementRuleUnlocksThroughThePlatform(GameApp game)
+		{
+			GameContext.GetCurrent().GetSaveManager().ClearAllStats();
+			Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last();
+			Presentation.AchievementTrigger rule = new Presentation.AchievementTrigger();
+			session.Add(rule);
+			// The store takes the unlock once it has its stats; until then the game offers it again
+			// each frame.
+			bool achieved = false;
+			for (int frame = 0; frame < 120 && !achieved; frame++)
+			{
+				game.RunOneFrame();
+				F.SteamUserStats.A("_03_05_DIVE_MASTER", out achieved);
+			}
+			rule.Destroy(false);
+			Assert.Contains(AchievementID._03_05_DIVE_MASTER, GameContext.GetCurrent().GetSaveManager().N());
+			Assert.True(achieved);
+			Assert.Equal("NotificationPopup", GameContext.GetCurrent().GetRenderer().GetScreen().GetType().Name);
+		}
+
+		/// <summary>
+		/// With the "Cheats" switch on, the console thread reads "teleport a b" from standard input
+		/// and moves entity a onto b's X/Y in the session.
+		/// </summary>
+		private static void ConsoleLineIsAppliedToTheSession(GameApp game)
+		{
+			Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last();
+			Gameplay.BackActionButton[] buttons = session.EnumerateOfType<Gameplay.BackActionButton>().ToArray();
+			Gameplay.BackActionButton moved = buttons[0];
+			Gameplay.BackActionButton target = buttons.First(b => b.WorldPosition.X != moved.WorldPosition.X || b.WorldPosition.Y != moved.WorldPosition.Y);
+			TextReader input = Console.In;
+			Console.SetIn(new StringReader("frobnicate 1\nteleport " + moved.EntityId + " " + target.EntityId + "\n"));
+			GameContext.GetCurrent().SetEnableChat(true);
+			DateTime end = DateTime.Now.AddSeconds(4);
+			while (DateTime.Now < end && moved.WorldPosition.X != target.WorldPosition.X)
+			{
+				game.RunOneFrame();
+			}
+			GameContext.GetCurrent().SetEnableChat(false);
+			Console.SetIn(input);
+			Assert.Equal(target.WorldPosition.X, moved.WorldPosition.X, 3);
+			Assert.Equal(target.WorldPosition.Y, moved.WorldPosition.Y, 3);
+		}
+
+		/// <summary>
+		/// A user asking through the chat service to join gets the allow-to-join dialog; accepting
+		/// it sends "yes" for that user back to the service.
+		/// </summary>
+		private static void JoinRequestIsAnsweredThroughTheDialog(GameApp game)
+		{
+			ChatService.Core chat = ChatService.Core.Current;
+			Profiles.OptInPanel before = GameContext.GetCurrent().GetRenderer().Find<Profiles.OptInPanel>();
+			chat.RaiseJoinRequest(4242, "Friend");
+			for (int frame = 0; frame < 10 && GameContext.GetCurrent().GetRenderer().Find<Profiles.OptInPanel>() == before; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Profiles.OptInPanel dialog = GameContext.GetCurrent().GetRenderer().Find<Profiles.OptInPanel>();
+			Assert.NotSame(before, dialog);
+			Profiles.MenuPrompt prompt = FindPrompt((LayoutElement)typeof(Profiles.OptInPanel).GetField("Root", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dialog));
+			prompt.Confirmed(prompt);
+			for (int frame = 0; frame < 3; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.Contains(new System.Collections.Generic.KeyValuePair<long, int>(4242, 1), chat.Replies);
+		}
+
+		private static Profiles.MenuPrompt FindPrompt(LayoutElement element)
+		{
+			if (element is Profiles.MenuPrompt prompt)
+			{
+				return prompt;
+			}
+			return (element as Profiles.ContainerBase)?.elements.Select(FindPrompt).FirstOrDefault(p => p != null);
+		}
+	}
+}
