@@ -632,7 +632,7 @@ namespace Gameplay
 			SceneObject node = context.Input.GetPartNear(GetCarryPoint(), 1f, this);
 			if (node == null || !node.CanInteractWith(this, GetCarriedItem()))
 			{
-				node = context.Input.GetNodeAt(GetCarryPoint(), false);
+				node = context.Input.GetNodeOnTile(TrackMap.ToTile(GetCarryPoint()));
 			}
 			if (node != null && node != this)
 			{

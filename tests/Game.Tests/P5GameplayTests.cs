@@ -5,6 +5,7 @@ using System.Linq;
 using System.Reflection;
 using Callbacks;
 using Entities;
+using Game.Terrain;
 using Microsoft.Xna.Framework.Input;
 using Profiles;
 using Protocols;
@@ -90,6 +91,7 @@ namespace Game.Tests
 		/// </summary>
 		public static void WorkerWalksToTheLobby(GameApp game)
 		{
+			AxeFellsATreeToItsWood();
 			// One short update a frame, so a key held for a frame is pressed once (a slow test frame
 			// would otherwise catch up with several updates and press the next screen's button too).
 			game.IsFixedTimeStep = false;
@@ -119,6 +121,61 @@ namespace Game.Tests
 			}
 			Rendering.MessagePump.Paused = true;
 			Assert.NotNull(generation);
+		}
+
+		/// <summary>
+		/// A worker with the axe in its hands (Worker.UpdateSurfaceAction, its held secondary
+		/// action) chops a planted tree until it falls and leaves its wood on its cell: light wood
+		/// for a tree of the plain biome. A bucket does nothing to a tree. What the worker puts
+		/// down lies on the cell in front, and the empty hands take the axe up again.
+		/// </summary>
+		private static void AxeFellsATreeToItsWood()
+		{
+			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
+			TrackMap map = new TrackMap();
+			session.Add(map);
+			map.AddMapPart(new Screens.TileMap(0, new Layout.PlayLevel(new Rendering.ControlBase(20, 10, true, Contracts.Kind.Option1), Contracts.Kind.Option1), null, 10));
+			Effects.Train train = new Effects.Train(0);
+			map.TrackLocator = (position, node) => train;
+			Gameplay.PropertyState tree = new Gameplay.PropertyState();
+			map.PlaceNode(tree, 5, 5, false);
+			Gameplay.Barrel axe = new Gameplay.Barrel();
+			map.PlaceNode(axe, 5, 3, false);
+			Gameplay.Breakable bucket = new Gameplay.Breakable();
+			map.PlaceNode(bucket, 5, 7, false);
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, null, -1);
+			session.Add(worker);
+			Statistics.UpdateContext context = new Statistics.UpdateContext { Input = map };
+			double clock = 0;
+			void Chop(int times)
+			{
+				for (int step = 0; step < times; step++)
+				{
+					clock += 0.6;
+					context.Time = new Microsoft.Xna.Framework.GameTime(System.TimeSpan.FromSeconds(clock), System.TimeSpan.FromSeconds(0.6));
+					worker.UpdateSurfaceAction(context);
+				}
+			}
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 7.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
+			Chop(20);
+			Assert.False(tree.IsFullyChopped);
+			Assert.True(worker.PlaceItem(map, new Microsoft.Xna.Framework.Vector3(6.5f, 7.5f, 0f)));
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 3.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			Assert.Same(axe, worker.GetCarriedItem());
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
+			Chop(20);
+			Assert.True(tree.IsFullyChopped);
+			Assert.True(worker.PlaceItem(map, new Microsoft.Xna.Framework.Vector3(4.5f, 6.5f, 0f)));
+			Assert.Null(worker.GetCarriedItem());
+			Assert.Equal(map.GetTileWorldPos(4, 6), axe.WorldPosition);
+			// The felled tree leaves its wood on its cell.
+			MaterialBlock wood = ((Presentation.SceneNode)map.GetTileAtCell(5, 5)).Children.OfType<MaterialBlock>().Single();
+			Assert.Equal(MaterialBlock.MaterialKind.Wood, wood.GetKind());
+			Assert.Equal(MaterialBlock.WoodType.Light, wood.ShouldUseAltStatus());
+			session.Dispose();
 		}
 
 		[Fact]
