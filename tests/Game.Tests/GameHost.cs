@@ -1,9 +1,28 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Runtime.InteropServices;
 using Protocols;
+using Xunit;
+using Xunit.Abstractions;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("Game.Tests.WindowLast", "Game.Tests")]
 
 namespace Game.Tests
 {
+	/// <summary>
+	/// The game window's collection runs last: the map generator's threads it leaves behind make
+	/// the game's context current again, under the contexts other tests build.
+	/// </summary>
+	public class WindowLast : ITestCollectionOrderer
+	{
+		public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> testCollections)
+		{
+			return testCollections.OrderBy(c => c.DisplayName.Contains("Window"));
+		}
+	}
+
 	/// <summary>
 	/// What Interop2.Startup sets before the game runs, once for the whole test run.
 	/// </summary>

@@ -29,6 +29,9 @@ namespace Game.Tests
 		private static void AchievementRuleUnlocksThroughThePlatform(GameApp game)
 		{
 			GameContext.GetCurrent().GetSaveManager().ClearAllStats();
+			// As in a new process: no popup of an earlier test's context waits at the queue's tail.
+			System.Type popup = typeof(GameContext).Assembly.GetType("Profiles.NotificationPopup");
+			popup.GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, System.Activator.CreateInstance(popup.GetField("queue", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).FieldType, true));
 			Scripting.GameSession session = GameContext.GetCurrent().GetEntities().Last();
 			Presentation.AchievementTrigger rule = new Presentation.AchievementTrigger();
 			session.Add(rule);
@@ -43,7 +46,9 @@ namespace Game.Tests
 			rule.Destroy(false);
 			Assert.Contains(AchievementID._03_05_DIVE_MASTER, GameContext.GetCurrent().GetSaveManager().N());
 			Assert.True(achieved);
-			Assert.Equal("NotificationPopup", GameContext.GetCurrent().GetRenderer().GetScreen().GetType().Name);
+			// A first start's opt-in panel may stand over the popup.
+			System.Collections.IEnumerable screens = (System.Collections.IEnumerable)typeof(IRenderer).GetField("screens", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetRenderer());
+			Assert.Contains(screens.Cast<object>(), s => s.GetType().Name == "NotificationPopup");
 		}
 
 		/// <summary>

@@ -19,7 +19,7 @@ namespace Game.Tests
 	/// own frames through the six loading steps to the menu world's intro, and a joining keyboard
 	/// player to the main menu. A step that throws fails the test.
 	/// </summary>
-	[Collection("Game")]
+	[Collection("Window")]
 	public class StartTests
 	{
 		[Fact]
@@ -27,12 +27,15 @@ namespace Game.Tests
 		{
 			GameHost.UseFreeType();
 			GameHost.UseSdl();
+			System.Environment.SetEnvironmentVariable("GAME_STORAGE_ROOT", System.IO.Path.Combine(System.IO.Path.GetTempPath(), "start-" + System.Guid.NewGuid().ToString("N")));
 			GameApp.FileStorage = new CloudStorage();
 			CompositePresenceService platform = new CompositePresenceService();
 			platform.AddHandler(new SteamPlatform(), true);
 			platform.AddHandler(new DiscordPresenceService(), false);
 			GameApp.Profiler = platform;
 			GameApp.SetActiveScreen(new LoadBalancingClient(false, GameVersion.CrossPlatformVersion()));
+			// As at the program's start, no context is current until the game builds its own.
+			GameContext.SetCurrent(null);
 			using (GameApp game = new GameApp())
 			{
 				GameModeBase mode = RunUntil(game, m => m is IntroScreen);
