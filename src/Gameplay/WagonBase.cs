@@ -483,6 +483,29 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// A burning wagon is worked with a filled bucket (the water hint asks for one; bots carry
+		/// water to burning wagons).
+		/// </summary>
+		public override bool CanInteractWith(Worker worker, SceneObject item)
+		{
+			return IsBlocked() && item is Breakable && (item as Breakable).IsFilled();
+		}
+
+		/// <summary>
+		/// The water puts the fire out: the wagon is cool again and the bucket is empty.
+		/// </summary>
+		protected override void OnActionStarted(UpdateContext context, Worker worker, SceneObject item)
+		{
+			if (IsBlocked() && item is Breakable)
+			{
+				SetBlocked(false);
+				SetHeat(0f);
+				(item as Breakable).ApplyState(false);
+				(item as Breakable).PlayUseSound();
+			}
+		}
+
+		/// <summary>
 		/// Whether the wagon takes this item from a worker; by default it takes nothing.
 		/// </summary>
 		public virtual bool CanTake(SceneObject item)

@@ -26,7 +26,7 @@ namespace Game.Tests
 		{
 			TrainTakesTheLaidTrackAndCrashesAtItsEnd();
 			CraftingWagonTurnsWoodAndIronFromTheBoxIntoTrackTheTrainRunsOn();
-			WaterFromAFilledBucketCoolsTheTankAndTheLocomotive();
+			WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut();
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 		}
 
@@ -128,7 +128,7 @@ namespace Game.Tests
 			session.Dispose();
 		}
 
-		private static void WaterFromAFilledBucketCoolsTheTankAndTheLocomotive()
+		private static void WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut()
 		{
 			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
 			WagonBase tank = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Tank);
@@ -159,12 +159,24 @@ namespace Game.Tests
 			Assert.Equal(0f, tank.GetHeat());
 			Assert.Equal(0f, train.GetTender().GetHeat());
 			Assert.False(bucket.IsFilled());
+			// Water puts a burning wagon out.
+			BoxWagon box = train.FindWagon<BoxWagon>();
+			box.SetBlocked(true);
+			bucket.ApplyState(true);
+			worker.Position2 = box.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			for (int step = 7; step <= 9; step++)
+			{
+				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
+				worker.UpdateSurfaceAction(context);
+			}
+			Assert.False(box.IsBlocked());
+			Assert.False(bucket.IsFilled());
 			// Off a train the tank has no locomotive to cool and keeps the water.
 			WagonBase loose = WagonBase.Create(Protocols.ItemKind.Tank);
 			session.Add(loose);
 			loose.SetHeat(40f);
 			bucket.ApplyState(true);
-			for (int step = 7; step <= 9; step++)
+			for (int step = 10; step <= 12; step++)
 			{
 				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
 				loose.ProcessAction(context, worker, bucket);
