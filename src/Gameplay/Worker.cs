@@ -586,9 +586,9 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The main action at a point: give what is carried to the wagon there when it takes it,
-		/// else put it down; with empty hands use the wagon there (or take from it), or else pick
-		/// up what lies there.
+		/// The main action at a point: give what is carried to the wagon there when it takes it
+		/// (a wagon from the station couples behind it), else put it down; with empty hands use
+		/// the wagon there (or take from it), or else pick up what lies there.
 		/// </summary>
 		public void InteractAt(TrackMap map, Vector3 position)
 		{
@@ -599,6 +599,13 @@ namespace Gameplay
 				if (wagon != null && wagon.CanTake(GetCarriedItem()))
 				{
 					DeliverTo(wagon, GetCarryCapacity());
+					return;
+				}
+				Wagons.Wagon offer = GetCarriedItem() as Wagons.Wagon;
+				if (wagon != null && offer != null && offer.CanAttach(wagon))
+				{
+					offer.SetTrain(wagon);
+					offer.RequestReplace();
 					return;
 				}
 				PlaceItem(map, position);

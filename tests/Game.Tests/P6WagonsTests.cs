@@ -192,9 +192,19 @@ namespace Game.Tests
 			WagonBase last = train.GetWagons().Last();
 			BoxWagon first = train.FindWagon<BoxWagon>();
 			Assert.False(train.CanRemoveWagon(first, true));
-			BoxWagon coupled = new BoxWagon();
-			train.AppendWagon(coupled);
+			// A worker puts a box wagon from the station on the last wagon: it couples behind it.
+			Worker worker = new Worker(0, 0, null, -1);
+			session.Add(worker);
+			Wagons.Wagon offer = new Wagons.Wagon(null, 0, Protocols.ItemKind.Box, 0);
+			map.PlaceNode(offer, 4, 3, false);
+			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			worker.Position2 = last.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			worker.InteractAt(map, worker.GetCarryPoint());
 			Run(session, 0.5f);
+			BoxWagon coupled = Assert.IsType<BoxWagon>(train.GetWagons().Last());
+			Assert.Same(last, train.GetWagons()[train.GetWagons().Count - 2]);
+			Assert.Null(offer.Parent);
 			Assert.Same(train, coupled.GetTrain());
 			Assert.Equal(last.WorldPosition.Y, coupled.WorldPosition.Y);
 			Assert.Equal(last.WorldPosition.X - (last.GetLength() + coupled.GetLength()) / 2f, coupled.WorldPosition.X, 3);
