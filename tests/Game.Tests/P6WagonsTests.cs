@@ -26,7 +26,7 @@ namespace Game.Tests
 		{
 			TrainTakesTheLaidTrackAndCrashesAtItsEnd();
 			CraftingWagonTurnsWoodAndIronFromTheBoxIntoTrackTheTrainRunsOn();
-			WaterFromAFilledBucketCoolsTheTankAndTheLocomotive();
+			WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut();
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 		}
 
@@ -128,7 +128,7 @@ namespace Game.Tests
 			session.Dispose();
 		}
 
-		private static void WaterFromAFilledBucketCoolsTheTankAndTheLocomotive()
+		private static void WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut()
 		{
 			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
 			WagonBase tank = train.GetWagons().Single(w => w.GetKind() == Protocols.ItemKind.Tank);
@@ -159,12 +159,24 @@ namespace Game.Tests
 			Assert.Equal(0f, tank.GetHeat());
 			Assert.Equal(0f, train.GetTender().GetHeat());
 			Assert.False(bucket.IsFilled());
+			// Water puts a burning wagon out.
+			BoxWagon box = train.FindWagon<BoxWagon>();
+			box.SetBlocked(true);
+			bucket.ApplyState(true);
+			worker.Position2 = box.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			for (int step = 7; step <= 9; step++)
+			{
+				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
+				worker.UpdateSurfaceAction(context);
+			}
+			Assert.False(box.IsBlocked());
+			Assert.False(bucket.IsFilled());
 			// Off a train the tank has no locomotive to cool and keeps the water.
 			WagonBase loose = WagonBase.Create(Protocols.ItemKind.Tank);
 			session.Add(loose);
 			loose.SetHeat(40f);
 			bucket.ApplyState(true);
-			for (int step = 7; step <= 9; step++)
+			for (int step = 10; step <= 12; step++)
 			{
 				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
 				loose.ProcessAction(context, worker, bucket);
@@ -180,9 +192,19 @@ namespace Game.Tests
 			WagonBase last = train.GetWagons().Last();
 			BoxWagon first = train.FindWagon<BoxWagon>();
 			Assert.False(train.CanRemoveWagon(first, true));
-			BoxWagon coupled = new BoxWagon();
-			train.AppendWagon(coupled);
+			// A worker puts a box wagon from the station on the last wagon: it couples behind it.
+			Worker worker = new Worker(0, 0, null, -1);
+			session.Add(worker);
+			Wagons.Wagon offer = new Wagons.Wagon(null, 0, Protocols.ItemKind.Box, 0);
+			map.PlaceNode(offer, 4, 3, false);
+			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			worker.Position2 = last.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			worker.InteractAt(map, worker.GetCarryPoint());
 			Run(session, 0.5f);
+			BoxWagon coupled = Assert.IsType<BoxWagon>(train.GetWagons().Last());
+			Assert.Same(last, train.GetWagons()[train.GetWagons().Count - 2]);
+			Assert.Null(offer.Parent);
 			Assert.Same(train, coupled.GetTrain());
 			Assert.Equal(last.WorldPosition.Y, coupled.WorldPosition.Y);
 			Assert.Equal(last.WorldPosition.X - (last.GetLength() + coupled.GetLength()) / 2f, coupled.WorldPosition.X, 3);
