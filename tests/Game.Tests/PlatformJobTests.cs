@@ -9,14 +9,17 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The platform jobs in the running game's menu world (StartTests' window): an achievement
-	/// rule unlocking through the platform service, a debug console line applied to the session,
+	/// The platform jobs in the running game's menu world (StartTests' window): its rich
+	/// presence, an achievement rule unlocking through the platform service, a debug console line applied to the session,
 	/// and a chat-service join request answered through the game's dialog.
 	/// </summary>
 	internal static class PlatformJobTests
 	{
 		internal static void PlatformJobsRunInTheMenuWorld(GameApp game)
 		{
+			// The menu world's rich presence has reached both platforms.
+			Assert.Equal(Strings.GetText(Strings.Instance.MainMenu), c.SteamFriends.GetRichPresence("status"));
+			Assert.Equal("MainMenu", ChatService.Core.Current.Activity.State);
 			AchievementRuleUnlocksThroughThePlatform(game);
 			ConsoleLineIsAppliedToTheSession(game);
 			JoinRequestIsAnsweredThroughTheDialog(game);
