@@ -462,10 +462,12 @@ namespace Statistics
                     sender.Unbind(null);
                 }
                 // Senders are released only when the context is no longer active; otherwise they are
-                // kept after being detached.
+                // kept after being detached. A context reused after the release (the view's shared
+                // camera) makes new ones in Initialize before its next record binds them.
                 if (!this.context.IsActive)
                 {
                     sender.TryRelease();
+                    this.context.IsInitialized = false;
                 }
             }
         }

@@ -1,0 +1,44 @@
+using System.IO;
+using Callbacks;
+using Effects;
+using Profiles;
+using Protocols;
+using Scripting;
+using Statistics;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// Online play in the start test's window: a joiner takes the host's world in full world updates
+	/// (NetworkReplicator.ApplyFullUpdate: the old records reset, then every entity read), and the
+	/// camera in them is the view's shared camera, handed out again by the entity factory.
+	/// </summary>
+	internal static class OnlineTests
+	{
+		internal static void JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(GameApp game)
+		{
+			EntityCreator creator = new EntityCreator();
+			CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera;
+			// The host's full world update with its camera, in the layout ReadAllEntities reads.
+			SyncRecord hostRecord = SyncFactory.Create(camera, false);
+			MemoryStream world = new MemoryStream();
+			BinaryWriter writer = new BinaryWriter(world);
+			writer.Write(1.0);
+			writer.Write(1);
+			writer.Write(true);
+			writer.Write(camera.EntityId);
+			writer.Write(creator.GetId(typeof(OrthographicCamera)));
+			hostRecord.Write(writer, 1.0, false);
+			hostRecord.Flush();
+
+			TimelineManager joiner = new TimelineManager(creator, true);
+			for (int update = 0; update < 2; update++)
+			{
+				joiner.ResetTimelines();
+				joiner.ReadAllEntities(new BinaryReader(new MemoryStream(world.ToArray())));
+			}
+			Xunit.Assert.Same(GameContext.GetCurrent().GetViewManager().Camera, camera);
+			Xunit.Assert.True(camera.IsInitialized);
+		}
+	}
+}
