@@ -188,7 +188,8 @@ def box_mesh(colour=0xFFB0B0B0):
 def models(names):
     out = struct.pack("<i", len(names))
     for name in names:
-        out += struct.pack("<q", 0) + string(name) + string("") + b"\x01" + struct.pack("<i", -1)
+        # Palette colour 1: trees and rocks take their tint from their model's colour.
+        out += struct.pack("<q", 0) + string(name) + string("") + b"\x01" + struct.pack("<i", 1)
         out += struct.pack("<i", 1) + string("Idle") + struct.pack("<i", 1) + box_mesh()
     return out
 
@@ -209,7 +210,10 @@ def model_names():
         # A title in a folder ("MenuTitles_1/Lobby") is looked up by its English name.
         names.update(name + "_en" for name in re.findall(r'"([A-Z][A-Za-z0-9]*_[0-9]+/[A-Z][A-Za-z0-9]*)"', text))
         # A prefix the code joins a number to ("Tree_" + 1): its numbered names.
+        # Or a member of an enum of its file ("Wood_" + woodType.ToString()).
+        members = re.findall(r'\b([A-Z][A-Za-z0-9]*)\s*(?:=[^,}]*)?[,}]', " ".join(re.findall(r'\benum\s+\w+\s*\{[^}]*\}', text)))
         for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
+            names.update(prefix + member for member in members)
             for i in range(16):
                 # Titles look up their English and underwater variants too.
                 names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))

@@ -54,7 +54,9 @@ namespace Game.Tests
 				worker.RemoveFromMap(map);
 				game.RunOneFrame();
 				Assert.DoesNotContain(worker, map.GetUnits());
+				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
+				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 			}
 		}
