@@ -60,6 +60,7 @@ namespace Game.Tests
 				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 			}
 		}
 
