@@ -1,7 +1,11 @@
 using System;
+using System.Linq;
+using System.Reflection;
 using System.Collections.Generic;
 using App.Contracts;
 using Contracts;
+using Entities;
+using Statistics;
 using Discord;
 using GameEngine;
 using Layout;
@@ -128,6 +132,30 @@ namespace Game.Tests
 			var closed = new BitmaskGrid((x, y) => x != 2, 5, 5);
 			closed.Initialize((x, y) => PathSearchBase.Terrain2.Open, 1, 2, 4, int.MaxValue);
 			Assert.Equal(-1, closed.FindCostTo(new GridPoint2(0, 0), new GridPoint2(4, 0)));
+		}
+
+		/// <summary>
+		/// Runs on the start test's window after the Endless level of seed 42 is set up: the map
+		/// generator finishes, the screen goes on to the gameplay screen, and the level's first
+		/// sections, its train and the workers' start area are on the map.
+		/// </summary>
+		internal static void EndlessWorldIsGeneratedAndLaidOut(GameApp game)
+		{
+			WorldGenerationScreen generation = GameContext.GetCurrent().GetRenderer().Find<WorldGenerationScreen>();
+			FieldInfo nextField = typeof(WorldGenerationScreen).GetField("nextScreen", BindingFlags.NonPublic | BindingFlags.Instance);
+			Rendering.MessagePump.Paused = false;
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			while (nextField.GetValue(generation) == null && watch.Elapsed.TotalSeconds < 60)
+			{
+				game.RunOneFrame();
+			}
+			Rendering.MessagePump.Paused = true;
+			Scripting.GameSession session = (Scripting.GameSession)typeof(WorldGenerationScreen).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(generation);
+			Assert.IsType<GameplayScreen2>(nextField.GetValue(generation));
+			TrackMap map = session.FindEntity<TrackMap>();
+			Assert.True(map.GetMapParts().GetCount() >= 2);
+			Assert.NotEmpty(Assert.Single(map.Tracks).GetWagons());
+			Assert.NotEmpty(map.GetUnits());
 		}
 	}
 }

@@ -55,6 +55,7 @@ namespace Game.Tests
 				game.RunOneFrame();
 				Assert.DoesNotContain(worker, map.GetUnits());
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
+				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 			}
 		}
 
