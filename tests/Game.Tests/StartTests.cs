@@ -54,8 +54,10 @@ namespace Game.Tests
 				worker.RemoveFromMap(map);
 				game.RunOneFrame();
 				Assert.DoesNotContain(worker, map.GetUnits());
+				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
+				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 			}
 		}
 
