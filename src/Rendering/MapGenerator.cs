@@ -1012,6 +1012,12 @@ namespace Rendering
                 return false;
             }
             List<GridPoint2> list = TestPathCostFinderFinder.FindPath(new GridPoint2(Settings().Distance, startY), new GridPoint2(settings.Range - 1, endY));
+            // The nearest edge cell may be reached while the exit is not (a one-cell passage the
+            // traced route already takes); FindPath then gives no route.
+            if (list.Count == 0) {
+                this.ReportFailure(true, "NoPathFound2", endY);
+                return false;
+            }
             CellGrid shore = settings.CreateTargetSelector();
             shore.SetPredicate((int x, int y) =>
             {
