@@ -209,9 +209,6 @@ def model_names():
         names.update(re.findall(r'"([A-Z][A-Za-z0-9]*(?:_[A-Za-z0-9]+)*)"', text))
         # A title in a folder ("MenuTitles_1/Lobby") is looked up by its English name.
         names.update(name + "_en" for name in re.findall(r'"([A-Z][A-Za-z0-9]*_[0-9]+/[A-Z][A-Za-z0-9]*)"', text))
-        # Wood blocks join their wood type's name to "Wood_".
-        for body in re.findall(r"enum WoodType\s*\{([^}]*)\}", text):
-            names.update("Wood_" + member for member in re.findall(r"([A-Z][A-Za-z0-9]*)\s*=", body))
         # A prefix joined to a number, a shape and a biome suffix ("Track_" + 1 + "_curve" + "_space"):
         # the shape is a literal "_word" of the same file, the suffixes are GetSuffix's.
         for prefix in re.findall(r'"([A-Z][A-Za-z0-9]*_)"\s*;', text):
