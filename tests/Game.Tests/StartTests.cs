@@ -59,6 +59,7 @@ namespace Game.Tests
 				Assert.DoesNotContain(worker, map.GetUnits());
 				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
+				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 			}
