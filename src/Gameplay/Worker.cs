@@ -200,6 +200,11 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// Workers walk in the blueprint world of the menu as well as on the ground.
+		/// </summary>
+		public override bool IsMovable => true;
+
+		/// <summary>
 		/// The player entry of this worker: the one with its local index on its owner's machine.
 		/// </summary>
 		public PlayerInfo GetWorkerIds(IEnumerable<PlayerInfo> players)
@@ -634,7 +639,7 @@ namespace Gameplay
 			SceneObject node = context.Input.GetPartNear(GetCarryPoint(), 1f, this);
 			if (node == null || !node.CanInteractWith(this, GetCarriedItem()))
 			{
-				node = context.Input.GetNodeAt(GetCarryPoint(), false);
+				node = context.Input.GetNodeOnTile(TrackMap.ToTile(GetCarryPoint()));
 			}
 			if (node != null && node != this)
 			{

@@ -61,7 +61,7 @@ namespace Game.Tests
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
-				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
+				P5GameplayTests.WorkerWalksToTheLobby(game);
 			}
 		}
 
