@@ -295,7 +295,7 @@ namespace Entities {
 							Console.WriteLine("CreateSaveGameData.CopyMostRecentReplayDataUpTo()");
 							writer.Flush();
 							int reserve = 16384;
-							session.GetSystem<ReplayRecorder>().CopyTo(writer, buffer.Length - (int)stream.Position - CheckpointSize - reserve);
+							session.GetSystem<ReplayRecorder>().CopyTo(writer, buffer.Length - (int)ms.Position - CheckpointSize - reserve);
 							Log.Write("CreateSaveGameData: replay size = " + (ms.Position - position).ToString(), Log.LogLevel.Info);
 							position = ms.Position;
 						}

@@ -17,6 +17,7 @@ using Profiles;
 using Protocols;
 using Scripting;
 using Statistics;
+using Support;
 using Xunit;
 
 namespace Game.Tests
@@ -56,6 +57,26 @@ namespace Game.Tests
 			SavedSettings restarted = new SavedSettings();
 			Assert.True(restarted.Load());
 			Assert.Equal(40, restarted.GetInt(SavedSettings.MusicVolume, 30));
+		}
+
+		/// <summary>
+		/// In StartTests' window, after LocalPlayTests built the Endless level: the running game is
+		/// saved as a save game under SaveGames/ and loaded back into the same world.
+		/// </summary>
+		public static void SaveGameIsLoadedBackIntoTheSameWorld(GameApp game)
+		{
+			FieldInfo sessionField = typeof(WorldGenerationScreen).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
+			WorldGenerationScreen generation = GameContext.GetCurrent().GetRenderer().Find<WorldGenerationScreen>();
+			Scripting.GameSession session = (Scripting.GameSession)sessionField.GetValue(generation);
+			SaveManager saves = session.GetSystem<SaveManager>();
+			game.RunOneFrame();
+			Assert.True(saves.TrySaveCheckpoint(false));
+			Assert.True(SaveManager.WriteSaveFile(SaveManager.GetScratchBuffer(), SaveManager.LastSaveSize, GameVersion.SaveGamesFolder() + "/round.sav"));
+			int entities = System.Linq.Enumerable.Count(session.GetEntityManager().EnumerateOfType<Context>());
+			LoadOptions loaded = saves.LoadFromFile(GameVersion.SaveGamesFolder() + "/round.sav");
+			Assert.Equal(42u, loaded.Progress.GetSeed());
+			Assert.Equal(entities, System.Linq.Enumerable.Count(session.GetEntityManager().EnumerateOfType<Context>()));
+			Assert.NotNull(session.FindEntity<TrackMap>());
 		}
 
 		[Fact]

@@ -56,6 +56,7 @@ namespace Game.Tests
 				Assert.DoesNotContain(worker, map.GetUnits());
 				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
+				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 			}
 		}
