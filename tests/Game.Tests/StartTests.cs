@@ -59,7 +59,7 @@ namespace Game.Tests
 				Assert.DoesNotContain(worker, map.GetUnits());
 				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
-				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
+				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 			}
