@@ -61,6 +61,7 @@ namespace Game.Tests
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 			}
 		}
