@@ -66,7 +66,7 @@ namespace Interop2 {
                 GameContext.GetCurrent().GetRenderer().PendingFrames = 2;
                 Reset();
             }
-            else if (this.allowRebind && (Parent as StackPanel).IsDirty &&
+            else if (this.allowRebind && (Parent as StackPanel).IsHovered &&
                      (gameTime.TotalGameTime - this.lastReboundTime > TimeSpan.FromSeconds(0.3))) {
                 if (input.ConsumeHeld(ControllerState.Button.MenuAccept, true)) {
                     input.BindAction(this.button, false, new Action(OnRebound));

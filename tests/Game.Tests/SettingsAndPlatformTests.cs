@@ -69,7 +69,14 @@ namespace Game.Tests
 			WorldGenerationScreen generation = GameContext.GetCurrent().GetRenderer().Find<WorldGenerationScreen>();
 			Scripting.GameSession session = (Scripting.GameSession)sessionField.GetValue(generation);
 			SaveManager saves = session.GetSystem<SaveManager>();
-			game.RunOneFrame();
+			// The generation runs on until the round's station (the scene's scoreboard) stands.
+			Rendering.MessagePump.Paused = false;
+			EndlessRougeScene scene = session.FindEntity<EndlessRougeScene>();
+			for (int frame = 0; frame < 600 && scene != null && scene.GetScoreboard() == null; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Rendering.MessagePump.Paused = true;
 			Assert.True(saves.TrySaveCheckpoint(false));
 			Assert.True(SaveManager.WriteSaveFile(SaveManager.GetScratchBuffer(), SaveManager.LastSaveSize, GameVersion.SaveGamesFolder() + "/round.sav"));
 			int entities = System.Linq.Enumerable.Count(session.GetEntityManager().EnumerateOfType<Context>());
