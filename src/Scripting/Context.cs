@@ -322,6 +322,8 @@ namespace Scripting
             selector = entitySelector;
             Managed = true;
             Removed = false;
+            // Entities no sync registry claims (a screen's minimap, for one) set up here.
+            if (!IsInitialized) Initialize();
             // manager is already set here, so AddChild hands children straight to the manager
             // instead of queueing them again.
             if (attachChildren) AttachChildren(attachChildren);

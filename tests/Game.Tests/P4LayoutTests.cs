@@ -137,7 +137,7 @@ namespace Game.Tests
 		/// <summary>
 		/// Runs on the start test's window after the Endless level of seed 42 is set up: the map
 		/// generator finishes, the screen goes on to the gameplay screen, and the level's first
-		/// sections, its train and the workers' start area are on the map.
+		/// sections, its train and the workers' start area are on the map, and its frames run.
 		/// </summary>
 		internal static void EndlessWorldIsGeneratedAndLaidOut(GameApp game)
 		{
@@ -156,6 +156,13 @@ namespace Game.Tests
 			Assert.True(map.GetMapParts().GetCount() >= 2);
 			Assert.NotEmpty(Assert.Single(map.Tracks).GetWagons());
 			Assert.NotEmpty(map.GetUnits());
+			// The gameplay screen draws its frames: the renderer gives up after 100 failed draws,
+			// as when the screen's minimap was never set up.
+			for (int frame = 0; frame < 120; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.NotNull(GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>());
 		}
 	}
 }
