@@ -135,13 +135,17 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Runs on the start test's window after the Endless level of seed 42 is set up: the map
-		/// generator finishes, the screen goes on to the gameplay screen, and the level's first
-		/// sections, its train and the workers' start area are on the map, and its frames run.
+		/// Runs on the start test's window: the Endless world of seed 77 is generated, the screen
+		/// goes on to the gameplay screen, the level's first sections, its train and the workers'
+		/// start area are on the map, and its frames run.
 		/// </summary>
 		internal static void EndlessWorldIsGeneratedAndLaidOut(GameApp game)
 		{
-			WorldGenerationScreen generation = GameContext.GetCurrent().GetRenderer().Find<WorldGenerationScreen>();
+			IEnumerable<Callbacks.Controller> controllers = (IEnumerable<Callbacks.Controller>)typeof(Callbacks.ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
+			List<Effects.Quad<int, int, int, Callbacks.Controller>> players = new List<Effects.Quad<int, int, int, Callbacks.Controller>> { Effects.PairFactory.Create<int, int, int, Callbacks.Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)) };
+			GameContext.GetCurrent().GetRenderer().ClearScreens();
+			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(77u, GameMode.Endless, Mode.Option0), players, null, false);
+			GameContext.GetCurrent().GetRenderer().AddScreen(generation);
 			FieldInfo nextField = typeof(WorldGenerationScreen).GetField("nextScreen", BindingFlags.NonPublic | BindingFlags.Instance);
 			Rendering.MessagePump.Paused = false;
 			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();

@@ -63,6 +63,7 @@ namespace Game.Tests
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
+				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 			}
 		}
 
