@@ -60,9 +60,9 @@ namespace Statistics
 		public static void OpenReplayMenu(OptInPanel parent, Controller controller, Action onClosed = null)
 		{
 			List<LayoutElement> items = new List<LayoutElement>();
-			foreach (string file in GameApp.FileStorage.Split(GameVersion.ReplaysFolder(), "*"))
+			foreach (string file in GameApp.FileStorage.Split(GameVersion.ReplaysFolder(), "replay"))
 			{
-				string path = file;
+				string path = GameVersion.ReplaysFolder() + "/" + file;
 				items.Add(MenuFactory2.CreateActionItem(System.IO.Path.GetFileNameWithoutExtension(path), delegate
 				{
 					IRenderer renderer = GameContext.GetCurrent().GetRenderer();

@@ -13,6 +13,12 @@ using Presentation;
 using Protocols;
 using Statistics;
 using Xunit;
+using System.Linq;
+using System.Reflection;
+using Callbacks;
+using Entities;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 
 namespace Game.Tests
 {
@@ -82,6 +88,50 @@ namespace Game.Tests
 			loader.Start();
 			loader.Join();
 			Assert.IsType<Components.ConfirmDialog>(Assert.Single(((Effects.StackPanel)menu).elements));
+		}
+
+		/// <summary>
+		/// A short round built from a seed with the keyboard player walking is recorded, saved under
+		/// Replays/, and played back (fast-forwarded) by the replay screen to the round's end state,
+		/// where its end menu opens. Runs in StartTests' window.
+		/// </summary>
+		public static void RecordedRoundPlaysBackToTheSameEndState(GameApp game)
+		{
+			IRenderer screens = GameContext.GetCurrent().GetRenderer();
+			IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
+			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>> { PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)) };
+			Rendering.MessagePump.Paused = false;
+			screens.ClearScreens();
+			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(7u, GameEngine.GameMode.Endless, Mode.Option0), players, null, false);
+			screens.AddScreen(generation);
+			for (int frame = 0; frame < 1200 && screens.Find<GameplayScreen2>() == null; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Scripting.GameSession round = (Scripting.GameSession)typeof(WorldGenerationScreen).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(generation);
+			Assert.NotNull(screens.Find<GameplayScreen2>());
+			// Two seconds of play with the right key held (the SDL window's key list).
+			List<Keys> keys = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			keys.Add(Keys.D);
+			for (int frame = 0; frame < 120; frame++)
+			{
+				game.RunOneFrame();
+			}
+			keys.Remove(Keys.D);
+			game.RunOneFrame();
+			ReplayRecorder recorder = round.GetSystem<ReplayRecorder>();
+			recorder.Stop();
+			Vector3 end = round.FindEntity<TrackMap>().GetUnits().Single().WorldPosition;
+			string path = recorder.SaveReplayAsync("Quit", false).Result;
+			Assert.StartsWith("Replays/", path);
+			ReplayScreen replay = new ReplayScreen(path, 1f, null, null);
+			screens.ClearScreens();
+			screens.AddScreen(replay);
+			game.RunOneFrame();
+			replay.RunUntil(() => replay.GetReplay().IsFinished(), new GameTime());
+			Assert.Equal(end, replay.GetWorld().FindEntity<TrackMap>().GetUnits().Single().WorldPosition);
+			game.RunOneFrame();
+			Assert.NotNull(screens.Find<ReplayMenuScreen>());
 		}
 	}
 }
