@@ -223,8 +223,6 @@ def model_names():
             for i in range(32):
                 # Titles look up their English and underwater variants too.
                 names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
-                # A part and biome joined after the number ("Track_" + 2 + "_curve" + "_mars").
-                names.update(prefix + str(i) + part + biome for part in re.findall(r'"(_[a-z]+)"', text) for biome in ("", "_space", "_mars"))
     return sorted(names)
 
 
