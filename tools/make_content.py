@@ -214,7 +214,7 @@ def model_names():
         members = re.findall(r'\b([A-Z][A-Za-z0-9]*)\s*(?:=[^,}]*)?[,}]', " ".join(re.findall(r'\benum\s+\w+\s*\{[^}]*\}', text)))
         for prefix in re.findall(r'"([A-Z][A-Za-z0-9_]*_)"', text):
             names.update(prefix + member for member in members)
-            for i in range(16):
+            for i in range(32):
                 # Titles look up their English and underwater variants too.
                 names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
     return sorted(names)

@@ -17,5 +17,23 @@ namespace Components
 		{
 			return GetModeSetting().GetGameMode();
 		}
+
+		/// <summary>
+		/// A bots-only game starts with no players: once the run has started the level fills its
+		/// four bot slots (HasOpenSlots) with workers of the bot id and no controller, which
+		/// PlaceUnit hands to their planner, and each takes up what lies at its feet.
+		/// </summary>
+		public override bool StartGame(EntityManager entities, int count, bool force)
+		{
+			if (!base.StartGame(entities, count, force))
+			{
+				return false;
+			}
+			for (int index = 0; GetModeSetting().GetGameMode() == GameEngine.GameMode.BotsOnly && index < 4; index++)
+			{
+				OnUnitPlaced(SpawnUnit(index, Profiles.AssetLibrary.LevelCount, null));
+			}
+			return true;
+		}
 	}
 }

@@ -79,9 +79,9 @@ namespace Interop2
 			return x + (19 - y) * 36;
 		}
 
-		public override unsafe void Initialize()
+		protected override unsafe void OnAttached()
 		{
-			base.Initialize();
+			base.OnAttached();
 			if (!GameContext.AllowTelemetry)
 			{
 				Destroy(false);

@@ -123,9 +123,9 @@ namespace Screens
             RefreshHintTexts();
         }
 
-        protected override void OnActiveChanged(bool enabled)
+        protected override void AttachChildren(bool enabled)
         {
-            base.OnActiveChanged(enabled);
+            base.AttachChildren(enabled);
             if (enabled)
             {
                 // Credits mode uses the limited engine shelf.

@@ -472,7 +472,7 @@ namespace Statistics
 					BonusSpawner.Active = false;
 					if (GameContext.AllowTelemetry)
 					{
-						level = new EndlessRougeScene(map, t);
+						level = new BotLevel(map, t);
 					}
 					else
 					{
@@ -485,7 +485,7 @@ namespace Statistics
 				case GameMode.EndlessRouge:
 					if (GameContext.AllowTelemetry)
 					{
-						level = new EndlessRougeScene(map, t);
+						level = new BotLevel(map, t);
 					}
 					else
 					{
