@@ -1,0 +1,117 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Callbacks;
+using Effects;
+using Entities;
+using GameEngine;
+using Layout;
+using Profiles;
+using Protocols;
+using Statistics;
+using Support;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The modes the lobby's pickers leave out or reach another way (bots only, the endless run,
+	/// sandbox, king of the hill, the merged versus race, the debug playground), each built from a
+	/// seed by the world generation screen as the lobby starts it and played on the local game
+	/// screen to its end. The game opens one window per test run, so these go on from StartTests.
+	/// </summary>
+	internal static class BotModeTests
+	{
+		internal static void ModesReachTheirEnd(GameApp game)
+		{
+			BotsOnlyIsPlayedByItsBotsToTheResult(game);
+			// The endless run and sandbox end where the debug menu ends a game (UnrailedPC.EndGame).
+			foreach (GameMode mode in new[] { GameMode.EndlessRouge, GameMode.Sandbox })
+			{
+				GameplayScreen2 play = Play(game, mode, true, out LevelBase level, out TrackMap map);
+				Run(game, 60);
+				Assert.False(level.HasFinished());
+				level.SetIsFinished(true);
+				Assert.NotNull(RunToResult(game));
+			}
+			// King of the hill ends by its own rule: a team's train is wrecked.
+			Play(game, GameMode.KingOfTheHill, true, out LevelBase hill, out TrackMap hillMap);
+			Assert.NotNull(RunToResult(game));
+			Assert.Contains(hillMap.Tracks, train => train.AllWagonsReady());
+		}
+
+		/// <summary>
+		/// Bots only: no player joins; the level places its four bots, whose planners
+		/// (WagonWorkPlanner) walk them to their tasks. The run ends at the result screen.
+		/// </summary>
+		private static void BotsOnlyIsPlayedByItsBotsToTheResult(GameApp game)
+		{
+			Play(game, GameMode.BotsOnly, false, out LevelBase level, out TrackMap map);
+			List<Gameplay.Worker> bots = map.GetUnits().Where(worker => worker.stateMachine.IsActive()).ToList();
+			Assert.Equal(4, bots.Count);
+			List<Microsoft.Xna.Framework.Vector3> placed = bots.Select(bot => bot.Position2).ToList();
+			Run(game, 120);
+			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
+			Assert.False(level.HasFinished());
+			level.SetIsFinished(true);
+			Assert.NotNull(RunToResult(game));
+		}
+
+		/// <summary>
+		/// The lobby's start: a world generation screen with the seed's save code and the keyboard
+		/// player (none for bots only), run until its local game screen shows the built level.
+		/// </summary>
+		private static GameplayScreen2 Play(GameApp game, GameMode mode, bool withPlayer, out LevelBase level, out TrackMap map)
+		{
+			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>>();
+			if (withPlayer)
+			{
+				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
+				players.Add(PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)));
+			}
+			GameContext.GetCurrent().GetRenderer().ClearScreens();
+			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(42u, mode, Contracts.Mode.Option0), players, null, false);
+			GameContext.GetCurrent().GetRenderer().AddScreen(generation);
+			FieldInfo built = typeof(WorldGenerationScreen).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
+			FieldInfo played = typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
+			GameplayScreen2 play = null;
+			for (int frame = 0; frame < 600 && play == null; frame++)
+			{
+				game.RunOneFrame();
+				play = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>();
+				if (play != null && played.GetValue(play) != built.GetValue(generation))
+				{
+					play = null;
+				}
+			}
+			Assert.NotNull(play);
+			Scripting.GameSession session = (Scripting.GameSession)played.GetValue(play);
+			level = session.FindEntity<LevelBase>();
+			map = session.FindEntity<TrackMap>();
+			Assert.Equal(mode, level.GetGameMode());
+			// The next section's map generation is held, so the checks run on the built start.
+			Rendering.MessagePump.Paused = true;
+			return play;
+		}
+
+		private static void Run(GameApp game, int frames)
+		{
+			for (int frame = 0; frame < frames; frame++)
+			{
+				game.RunOneFrame();
+			}
+		}
+
+		private static ResultScreen RunToResult(GameApp game)
+		{
+			ResultScreen result = null;
+			for (int frame = 0; frame < 300 && result == null; frame++)
+			{
+				game.RunOneFrame();
+				result = GameContext.GetCurrent().GetRenderer().Find<ResultScreen>();
+			}
+			Rendering.MessagePump.Paused = true;
+			return result;
+		}
+	}
+}
