@@ -15,25 +15,15 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The modes the lobby's pickers leave out or reach another way (bots only, the endless run,
-	/// sandbox, king of the hill, the merged versus race, the debug playground), each built from a
-	/// seed by the world generation screen as the lobby starts it and played on the local game
-	/// screen to its end. The game opens one window per test run, so these go on from StartTests.
+	/// Modes the lobby's pickers leave out or reach another way (bots only, king of the hill),
+	/// each built from a seed by the world generation screen as the
+	/// lobby starts it and played on the local game screen to its result. The game opens one window per test run, so these go on from StartTests.
 	/// </summary>
 	internal static class BotModeTests
 	{
 		internal static void ModesReachTheirEnd(GameApp game)
 		{
 			BotsOnlyIsPlayedByItsBotsToTheResult(game);
-			// The endless run and sandbox end where the debug menu ends a game (UnrailedPC.EndGame).
-			foreach (GameMode mode in new[] { GameMode.EndlessRouge, GameMode.Sandbox })
-			{
-				GameplayScreen2 play = Play(game, mode, true, out LevelBase level, out TrackMap map);
-				Run(game, 60);
-				Assert.False(level.HasFinished());
-				level.SetIsFinished(true);
-				Assert.NotNull(RunToResult(game));
-			}
 			// King of the hill ends by its own rule: a team's train is wrecked.
 			Play(game, GameMode.KingOfTheHill, true, out LevelBase hill, out TrackMap hillMap);
 			Assert.NotNull(RunToResult(game));

@@ -61,9 +61,9 @@ namespace Game.Tests
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				BotModeTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
-				BotModeTests.ModesReachTheirEnd(game);
 			}
 		}
 
