@@ -64,6 +64,7 @@ namespace Game.Tests
 				BotModeTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
+				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 			}
 		}
 
