@@ -61,6 +61,7 @@ namespace Game.Tests
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				BotModeTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
