@@ -217,6 +217,8 @@ def model_names():
             for i in range(16):
                 # Titles look up their English and underwater variants too.
                 names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
+                # Or a number, a part of its file and a biome's suffix ("Track_" + 2 + "_straight" + "_mars").
+                names.update(prefix + str(i) + tail + biome for tail in re.findall(r'"(_[a-z][A-Za-z0-9]*)"', text) for biome in ("", "_space", "_mars"))
     return sorted(names)
 
 

@@ -63,7 +63,10 @@ namespace Entities
 				viewManager.ResetSettings();
 			}
 			matchStopwatch.Start();
-			session.Add(new MinimapOverlay());
+			// The overlay is a local entity: no replay timeline initializes it, so it is initialized here once added.
+			MinimapOverlay minimap = new MinimapOverlay();
+			session.Add(minimap);
+			minimap.Initialize();
 		}
 
 		public override void Unload()

@@ -220,7 +220,6 @@ namespace Entities
             if (stage == 2)
             {
                 GameApp.PlaceStartingBlocks(session, saveCode.GetGameMode(), items, saveCode, skipIntroCheck);
-                session.GetEntityManager().RemoveAllOfType<LevelBase>();
 
                 if (saveCode.GetGameMode() == GameMode.Tutorial)
                 {

@@ -94,6 +94,9 @@ namespace Entities {
             // SetKind runs before Position3 is set; it calls ApplyModel, which TerrainTile
             // overrides to set the stage, so notifiers must already exist.
             this.SetKind(initialKind);
+            // Option0 is the kind it already has, where SetKind calls no ApplyModel.
+            if(initialKind==Contracts.Kind.Option0)
+                this.ApplyModel();
             Position3=position;
             this.SetActive(true);
         }

@@ -89,6 +89,8 @@ namespace Gameplay
 		public HardRock(Kind q)
 			: base(false, 0f, 0.5f, 0f, new Shape(1f, 1f, 0f, 0f), Priority.High, Scripting.Switch.On) {
 			this.SetLayer(q);
+			// Option0 is the layer it already has, where SetLayer loads no model and no puffs.
+			this.RefreshModel();
 		}
 
 		public void UpdateNeighbors(TileNeighbors q, int r) {

@@ -57,6 +57,7 @@ namespace Game.Tests
 				PlatformJobTests.PlatformJobsRunInTheMenuWorld(game);
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				ModeTests.ModesReachPlay(game);
 			}
 		}
 
