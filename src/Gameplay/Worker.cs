@@ -200,6 +200,11 @@ namespace Gameplay
 		}
 
 		/// <summary>
+		/// Workers walk in the blueprint world of the menu as well as on the ground.
+		/// </summary>
+		public override bool IsMovable => true;
+
+		/// <summary>
 		/// The player entry of this worker: the one with its local index on its owner's machine.
 		/// </summary>
 		public PlayerInfo GetWorkerIds(IEnumerable<PlayerInfo> players)
@@ -586,9 +591,9 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// The main action at a point: give what is carried to the wagon there when it takes it,
-		/// else put it down; with empty hands use the wagon there (or take from it), or else pick
-		/// up what lies there.
+		/// The main action at a point: give what is carried to the wagon there when it takes it
+		/// (a wagon from the station couples behind it), else put it down; with empty hands use
+		/// the wagon there (or take from it), or else pick up what lies there.
 		/// </summary>
 		public void InteractAt(TrackMap map, Vector3 position)
 		{
@@ -599,6 +604,13 @@ namespace Gameplay
 				if (wagon != null && wagon.CanTake(GetCarriedItem()))
 				{
 					DeliverTo(wagon, GetCarryCapacity());
+					return;
+				}
+				Wagons.Wagon offer = GetCarriedItem() as Wagons.Wagon;
+				if (wagon != null && offer != null && offer.CanAttach(wagon))
+				{
+					offer.SetTrain(wagon);
+					offer.RequestReplace();
 					return;
 				}
 				PlaceItem(map, position);
@@ -627,7 +639,7 @@ namespace Gameplay
 			SceneObject node = context.Input.GetPartNear(GetCarryPoint(), 1f, this);
 			if (node == null || !node.CanInteractWith(this, GetCarriedItem()))
 			{
-				node = context.Input.GetNodeAt(GetCarryPoint(), false);
+				node = context.Input.GetNodeOnTile(TrackMap.ToTile(GetCarryPoint()));
 			}
 			if (node != null && node != this)
 			{
