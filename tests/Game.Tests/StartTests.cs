@@ -65,6 +65,7 @@ namespace Game.Tests
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
+				ModeTests.ModesReachPlay(game);
 			}
 		}
 
