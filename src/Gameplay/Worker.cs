@@ -63,6 +63,13 @@ namespace Gameplay
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.GroupId = LqFactory.Create<int>(Priority.Low);
+			if (controller != null)
+			{
+				// A player at this machine carries the platform user's name and global id (its name
+				// label); other machines get them through the tracked values.
+				this.displayNameProperty.Set(GameApp.Profiler.GetUserName(-1), this);
+				this.leaderboardNameProperty.Set(GameApp.Profiler.GetPrefixedPartyId(-1), this);
+			}
 			this.pingController = new PingController();
 			AddChild(this.pingController);
 		}

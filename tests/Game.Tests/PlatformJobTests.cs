@@ -23,6 +23,24 @@ namespace Game.Tests
 			AchievementRuleUnlocksThroughThePlatform(game);
 			ConsoleLineIsAppliedToTheSession(game);
 			JoinRequestIsAnsweredThroughTheDialog(game);
+			NameLabelShowsThePlayersName();
+		}
+
+		/// <summary>
+		/// A worker a local controller joins with carries the platform user's name and id; its
+		/// name label resolves the id to that name and renders it.
+		/// </summary>
+		private static void NameLabelShowsThePlayersName()
+		{
+			System.Collections.Generic.IEnumerable<Callbacks.Controller> controllers = (System.Collections.Generic.IEnumerable<Callbacks.Controller>)typeof(Callbacks.ControllerManager).GetField("controllers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, controllers.First(c => c is Layout.KeyboardController), -1);
+			string name = GameApp.Profiler.GetUserName(-1);
+			Assert.False(string.IsNullOrEmpty(name));
+			Assert.Equal(name, worker.GetDisplayName());
+			Effects.TextureLabel label = new Effects.TextureLabel(worker.leaderboardNameProperty.GetOrDefault((string)null, worker), worker.GetDisplayName(), 0.055f, false);
+			Assert.True(label.Measure(new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(1f, 1f))).X > 0f);
+			Assert.Equal(name, typeof(Interop2.ImageElement).GetField("TexturePath", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(label));
+			worker.Destroy(false);
 		}
 
 		/// <summary>
