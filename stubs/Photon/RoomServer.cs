@@ -506,8 +506,8 @@ namespace Core
 			peer.Room = room;
 			peer.ActorNumber = room.NextActor++;
 			room.Actors.Add(peer);
-			this.SendJoinResult(peer, 0);
 			this.SendRoomState(room);
+			this.SendJoinResult(peer, 0);
 			foreach (Peer other in room.Actors)
 			{
 				if (other != peer)
