@@ -311,7 +311,7 @@ namespace Gameplay
 					recorder.Record(null);
 				}
 				SceneObject wood = new MaterialBlock(MaterialBlock.MaterialKind.Wood, this.woodType);
-				wood.Parent = this.Parent;
+				wood.Parent = this;
 				this.AddChild(wood);
 				// Setting the count one past the last frame is what makes IsFullyChopped true.
 				this.ChopTo(AnimationData.FrameCounts[AnimationData.Type.Mine] + 1);

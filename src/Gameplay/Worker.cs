@@ -101,6 +101,12 @@ namespace Gameplay
 			return workerId;
 		}
 
+		public void SetWorkerId(int value)
+		{
+			workerId = value;
+			RefreshHatSprite();
+		}
+
 		public Color GetWorkerColor()
 		{
 			return AssetLibrary.GetCharacterColor(workerId);

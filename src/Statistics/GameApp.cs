@@ -538,7 +538,7 @@ namespace Statistics
 					worker.SetToolIndex(current.Third);
 					if (current.First >= 0)
 					{
-						worker.GroupId.Set(current.First, worker);
+						worker.SetWorkerId(current.First);
 					}
 					if (worker != null && !worker.Removed)
 					{

@@ -171,8 +171,10 @@ namespace Game.Tests
 			Assert.True(worker.PlaceItem(map, new Microsoft.Xna.Framework.Vector3(4.5f, 6.5f, 0f)));
 			Assert.Null(worker.GetCarriedItem());
 			Assert.Equal(map.GetTileWorldPos(4, 6), axe.WorldPosition);
-			// The felled tree leaves its wood on its cell.
-			MaterialBlock wood = ((Presentation.SceneNode)map.GetTileAtCell(5, 5)).Children.OfType<MaterialBlock>().Single();
+			// The felled tree leaves its wood on its cell, and the empty hands take it up.
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			MaterialBlock wood = (MaterialBlock)worker.GetCarriedItem();
 			Assert.Equal(MaterialBlock.MaterialKind.Wood, wood.GetKind());
 			Assert.Equal(MaterialBlock.WoodType.Light, wood.ShouldUseAltStatus());
 			session.Dispose();
