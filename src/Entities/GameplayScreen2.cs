@@ -63,10 +63,7 @@ namespace Entities
 				viewManager.ResetSettings();
 			}
 			matchStopwatch.Start();
-			// The overlay is a local entity: no replay timeline initializes it, so it is initialized here once added.
-			MinimapOverlay minimap = new MinimapOverlay();
-			session.Add(minimap);
-			minimap.Initialize();
+			session.Add(new MinimapOverlay());
 		}
 
 		public override void Unload()

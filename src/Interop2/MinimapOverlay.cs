@@ -79,9 +79,9 @@ namespace Interop2
 			return x + (19 - y) * 36;
 		}
 
-		protected override unsafe void OnAttached()
+		public override unsafe void Initialize()
 		{
-			base.OnAttached();
+			base.Initialize();
 			if (!GameContext.AllowTelemetry)
 			{
 				Destroy(false);
