@@ -16,8 +16,9 @@ namespace Game.Tests
 {
 	/// <summary>
 	/// Modes the lobby's pickers leave out or reach another way (bots only, king of the hill),
-	/// each built from a seed by the world generation screen as the
-	/// lobby starts it and played on the local game screen to its result. The game opens one window per test run, so these go on from StartTests.
+	/// each built from a seed by the world generation screen as the lobby starts it and played
+	/// on the local game screen to its result. The game opens one window per test run, so these
+	/// go on from StartTests.
 	/// </summary>
 	internal static class BotModeTests
 	{
