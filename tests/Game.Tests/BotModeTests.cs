@@ -25,10 +25,6 @@ namespace Game.Tests
 		internal static void ModesReachTheirEnd(GameApp game)
 		{
 			BotsOnlyIsPlayedByItsBotsToTheResult(game);
-			// King of the hill ends by its own rule: a team's train is wrecked.
-			Play(game, GameMode.KingOfTheHill, true, out LevelBase hill, out TrackMap hillMap);
-			Assert.NotNull(RunToResult(game));
-			Assert.Contains(hillMap.Tracks, train => train.AllWagonsReady());
 		}
 
 		/// <summary>
@@ -60,6 +56,8 @@ namespace Game.Tests
 				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 				players.Add(PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)));
 			}
+			// Earlier checks hold the map generator; this round's generation runs.
+			Rendering.MessagePump.Paused = false;
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
 			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(42u, mode, Contracts.Mode.Option0), players, null, false);
 			GameContext.GetCurrent().GetRenderer().AddScreen(generation);

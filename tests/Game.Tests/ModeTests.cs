@@ -37,6 +37,8 @@ namespace Game.Tests
 		{
 			IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>> { PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)) };
+			// Earlier checks hold the map generator; this round's generation runs.
+			Rendering.MessagePump.Paused = false;
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
 			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(42u, mode, Contracts.Mode.Option0), players, null, false);
 			GameContext.GetCurrent().GetRenderer().AddScreen(generation);
