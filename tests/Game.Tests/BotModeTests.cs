@@ -37,11 +37,7 @@ namespace Game.Tests
 			List<Gameplay.Worker> bots = map.GetUnits().Where(worker => worker.stateMachine.IsActive()).ToList();
 			Assert.Equal(4, bots.Count);
 			List<Microsoft.Xna.Framework.Vector3> placed = bots.Select(bot => bot.Position2).ToList();
-			// The planners take their first tasks within a few seconds; a busy machine gives fewer frames a second.
-			for (int frame = 0; frame < 900 && !bots.Any(bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f); frame++)
-			{
-				game.RunOneFrame();
-			}
+			Run(game, 120);
 			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
@@ -85,6 +81,14 @@ namespace Game.Tests
 			// The next section's map generation is held, so the checks run on the built start.
 			Rendering.MessagePump.Paused = true;
 			return play;
+		}
+
+		private static void Run(GameApp game, int frames)
+		{
+			for (int frame = 0; frame < frames; frame++)
+			{
+				game.RunOneFrame();
+			}
 		}
 
 		private static ResultScreen RunToResult(GameApp game)
