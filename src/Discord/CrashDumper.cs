@@ -98,6 +98,7 @@ namespace Discord
             private int m_WritePos;
             private int m_WriteLatestPos;
             private bool m_Rewritten;
+            private Task m_Pending = Task.CompletedTask;
 
             public BufferedConsoleWriter(TextWriter writer)
             {
@@ -138,7 +139,10 @@ namespace Discord
 
                 Array.Copy(buffer, index, m_Buffered, finalValue - count, count);
 
-                Task.Run(() =>
+                // Each write runs after the one before it (the console's writer takes one call at
+                // a time): a burst of writes would otherwise fill the thread pool with tasks
+                // waiting for an earlier one that gets no thread.
+                m_Pending = m_Pending.ContinueWith(_ =>
                 {
                     var realWrite = finalValue - count;
 

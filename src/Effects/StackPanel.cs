@@ -634,7 +634,7 @@ namespace Effects
 				}
 			}
 			bool result = false;
-			if (this.IsDirty && base.elements.Count > 0)
+			if (this.IsDirty)
 			{
 				if (this.theme.IsUp(ControllerState.Button.MenuAccept, false, true, controller) && this.children.Count > 0)
 				{

@@ -130,7 +130,7 @@ namespace Entities
 			foreach (Worker worker in context.Input.GetUnits().ToList())
 			{
 				Controller controller = worker.GetAssignedController();
-				if (controller != null && controller.ConsumePress(button, false))
+				if (controller != null && controller.ConsumeHeld(button, true))
 				{
 					startHandler(context, worker);
 					return;

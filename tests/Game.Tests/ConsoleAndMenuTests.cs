@@ -1,0 +1,96 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading.Tasks;
+using Entities;
+using Microsoft.Xna.Framework.Input;
+using Profiles;
+using Protocols;
+using Screens;
+using Statistics;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The menus' Back in the menu world (StartTests' window), and the console output the crash
+	/// dumper buffers.
+	/// </summary>
+	public class ConsoleAndMenuTests
+	{
+		/// <summary>
+		/// In the progress hub (whose Back leaves it for the main menu) a list dialog with no
+		/// entries, as an empty high score table gives, closes on Back, and that Back does not
+		/// also leave the hub.
+		/// </summary>
+		internal static void BackClosesAnEmptyListDialogOnly(GameApp game)
+		{
+			IRenderer renderer = GameContext.GetCurrent().GetRenderer();
+			renderer.ClearScreens();
+			renderer.AddScreen(new GameplayScreen(new ProgressHubScreen(), true));
+			ProgressHubScreen hub = null;
+			for (int frame = 0; frame < 120 && hub == null; frame++)
+			{
+				game.RunOneFrame();
+				hub = renderer.Find<GameplayScreen>()?.World()?.FindEntity<ProgressHubScreen>();
+			}
+			Assert.NotNull(hub);
+			Gameplay.Worker worker = renderer.Find<GameplayScreen>().World().FindEntity<TrackMap>().GetUnits().First();
+			OptInPanel dialog = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Highscore), new List<LayoutElement>(), null, true, worker.GetAssignedController());
+			for (int frame = 0; frame < 20; frame++)
+			{
+				game.RunOneFrame();
+			}
+			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			down.Add(Keys.Back);
+			game.RunOneFrame();
+			down.Remove(Keys.Back);
+			for (int frame = 0; frame < 10; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.NotSame(dialog, renderer.GetScreen());
+			Assert.Same(hub, renderer.Find<GameplayScreen>().World().FindEntity<GameModeBase>());
+		}
+
+		/// <summary>
+		/// Console lines written in a burst from two threads, one of them a pool thread as the
+		/// debug console's, all reach the console through the crash dumper's buffer, each thread's
+		/// in its order.
+		/// </summary>
+		[Fact]
+		public void ConsoleBurstReachesTheConsoleInOrder()
+		{
+			StringWriter console = new StringWriter();
+			TextWriter buffered = TextWriter.Synchronized((TextWriter)Activator.CreateInstance(typeof(Discord.CrashDumper).GetNestedType("BufferedConsoleWriter", BindingFlags.NonPublic), console));
+			Task pool = Task.Run(() =>
+			{
+				for (int i = 0; i < 20000; i++)
+				{
+					buffered.WriteLine("p" + i);
+				}
+			});
+			for (int i = 0; i < 2000; i++)
+			{
+				buffered.WriteLine("m" + i);
+			}
+			pool.Wait();
+			string[] lines = null;
+			for (DateTime end = DateTime.Now.AddSeconds(20); DateTime.Now < end; System.Threading.Thread.Sleep(50))
+			{
+				lock (console)
+				{
+					lines = console.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+				}
+				if (lines.Length == 22000)
+				{
+					break;
+				}
+			}
+			Assert.Equal(Enumerable.Range(0, 20000).Select(i => "p" + i), lines.Where(l => l[0] == 'p'));
+			Assert.Equal(Enumerable.Range(0, 2000).Select(i => "m" + i), lines.Where(l => l[0] == 'm'));
+		}
+	}
+}
