@@ -169,11 +169,11 @@ namespace Layout
             s = comp[temp.counter.NextIntBelow(comp.Count)];
             List<ItemKind> se = new List<ItemKind>();
             List<ItemKind> be = new List<ItemKind>()
-                                { ItemKind.Train, ItemKind.Manual, ItemKind.HandCar, ItemKind.None,
-                                ItemKind.TenderLocomotive, ItemKind.Milk, ItemKind.Rock1b, ItemKind.Light };
+                                { ItemKind.Dynamite, ItemKind.Ghost, ItemKind.Supercharger, ItemKind.Crafting,
+                                ItemKind.Compass, ItemKind.Milk, ItemKind.Transformer, ItemKind.Light };
             if (BiomeExtensions.IsSolid(s))
             {
-                be.Add(ItemKind.WebTLTram);
+                be.Add(ItemKind.Brake);
             }
 
             if (GameContext.GetCurrent().GetAllowMods() == true)
@@ -184,9 +184,9 @@ namespace Layout
             {
                 be.Add(ItemKind.Supporter);
             }
-            se.Add(ItemKind.None);
-            se.Add(ItemKind.Shovel2);
-            se.Add(ItemKind.Pickaxe);
+            se.Add(ItemKind.Crafting);
+            se.Add(ItemKind.Tank);
+            se.Add(ItemKind.Box);
             se.Add(be[temp.counter.NextIntBelow(be.Count)]);
             List<ItemKind> orderd = null;
             do

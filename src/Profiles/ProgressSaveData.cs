@@ -147,7 +147,7 @@ namespace Profiles
       this.unlockedAchievements.Add(Kind.Option1);
       this.intStatistics[(int)ItemKind.Crafting] = 0;
       this.intStatistics[(int)ItemKind.Tank] = 0;
-      this.intStatistics[(int)ItemKind.Dynamite] = 0;
+      this.intStatistics[(int)ItemKind.Box] = 0;
       this.isDirty = true;
       this.autoSaveTimer.Start();
     }
@@ -320,7 +320,7 @@ namespace Profiles
       this.unlockedAchievements.Add(Kind.Option1);
       this.intStatistics[(int)ItemKind.Crafting] = 0;
       this.intStatistics[(int)ItemKind.Tank] = 0;
-      this.intStatistics[(int)ItemKind.Dynamite] = 0;
+      this.intStatistics[(int)ItemKind.Box] = 0;
       this.isDirty = false;
       this.SaveProgress();
       this.autoSaveTimer.Start();

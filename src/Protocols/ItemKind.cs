@@ -53,13 +53,5 @@ namespace Protocols
         Heater,
         Supporter,
         DynamiteWagonFast,
-        // Kinds a station's item list names (Layout/SaveCode.cs).
-        Train,
-        Manual,
-        HandCar,
-        TenderLocomotive,
-        Rock1b,
-        WebTLTram,
-        Shovel2,
     }
 }

@@ -1033,8 +1033,8 @@ namespace Rendering
                 switch (shore.ClassifyCell(x, y)) {
                     case CellGrid.CellState.Empty:
                         return PathSearchBase.Terrain2.Blocked;
-                    case CellGrid.CellState.Single:
-                    case CellGrid.CellState.Pair:
+                    case CellGrid.CellState.Quad:
+                    case CellGrid.CellState.Full:
                         return PathSearchBase.Terrain2.Rough;
                     default:
                         return PathSearchBase.Terrain2.Steep;
@@ -1083,8 +1083,8 @@ namespace Rendering
                         var cellState = shore.ClassifyCell(item2.X, item2.Y);
                         switch (cellState) {
                             case CellGrid.CellState.Empty:
-                            case CellGrid.CellState.Single:
-                            case CellGrid.CellState.Pair:
+                            case CellGrid.CellState.Quad:
+                            case CellGrid.CellState.Full:
                                 break;
                             default:
                                 blockedCells.Remove(item2);
