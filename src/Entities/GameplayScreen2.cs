@@ -106,6 +106,13 @@ namespace Entities
 		{
 			base.LateUpdate(gameTime);
 			HandleInput();
+			// As RoomLoadingScreen does at the start signal: the level's update (its introduction,
+			// which the train's start timer waits for) runs once the map has units.
+			if (levelUpdatePending && levels.Items.Count > 0 && levels.Items.First().Map?.GetUnits().Count > 0)
+			{
+				levels.Items.First().OnUpdate();
+				levelUpdatePending = false;
+			}
 		}
 
 		/// <summary>
@@ -192,5 +199,7 @@ namespace Entities
 		private bool disposeOnExit = true;
 
 		private bool finished;
+
+		private bool levelUpdatePending = true;
 	}
 }

@@ -33,6 +33,10 @@ namespace Game.Tests
 		/// </summary>
 		private static void BotsOnlyIsPlayedByItsBotsToTheResult(GameApp game)
 		{
+			// The endless and bot introductions were seen in an earlier round (their hints hold the
+			// round until a player accepts them).
+			GameContext.GetCurrent().GetSettings().SetBool("EndlessIntroductionBeta", true);
+			GameContext.GetCurrent().GetSettings().SetBool("BotIntroduction", true);
 			Play(game, GameMode.BotsOnly, false, out LevelBase level, out TrackMap map);
 			List<Gameplay.Worker> bots = map.GetUnits().Where(worker => worker.stateMachine.IsActive()).ToList();
 			Assert.Equal(4, bots.Count);

@@ -33,7 +33,7 @@ namespace Game.Tests
 		/// <summary>
 		/// The world generation screen with the keyboard player, run until its next screen is on.
 		/// </summary>
-		private static Scripting.GameSession Generate(GameApp game, GameMode mode, System.Func<bool> inPlay)
+		internal static Scripting.GameSession Generate(GameApp game, GameMode mode, System.Func<bool> inPlay)
 		{
 			IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>> { PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)) };

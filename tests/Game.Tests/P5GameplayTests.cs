@@ -21,7 +21,7 @@ namespace Game.Tests
 		/// <summary>
 		/// Holds the given keys down as the window's key events do, for some frames of the game.
 		/// </summary>
-		private static void HoldKeys(GameApp game, int frames, params Keys[] keys)
+		internal static void HoldKeys(GameApp game, int frames, params Keys[] keys)
 		{
 			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			down.AddRange(keys);
