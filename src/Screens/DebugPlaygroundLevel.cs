@@ -25,6 +25,8 @@ namespace Screens
 		public override bool StartGame(Components.EntityManager q, int r, bool s)
 		{
 			base.StartGame(q, r, s);
+			AddChild(c_lastraillayer);
+			Map.Tracks.Add(c_lastraillayer);
 			// Добаим статик берег
 			this.QueueAction(new Layout.FixedMapGenerator(Map));
 			// Waits for the fixed map generator queued above to finish before the level reports it

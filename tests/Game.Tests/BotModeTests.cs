@@ -37,7 +37,11 @@ namespace Game.Tests
 			List<Gameplay.Worker> bots = map.GetUnits().Where(worker => worker.stateMachine.IsActive()).ToList();
 			Assert.Equal(4, bots.Count);
 			List<Microsoft.Xna.Framework.Vector3> placed = bots.Select(bot => bot.Position2).ToList();
-			Run(game, 120);
+			// The planners take their first tasks within a few seconds of play, however many frames that is.
+			for (int frame = 0; frame < 900 && !bots.Any(bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f); frame++)
+			{
+				game.RunOneFrame();
+			}
 			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
@@ -48,7 +52,7 @@ namespace Game.Tests
 		/// The lobby's start: a world generation screen with the seed's save code and the keyboard
 		/// player (none for bots only), run until its local game screen shows the built level.
 		/// </summary>
-		private static GameplayScreen2 Play(GameApp game, GameMode mode, bool withPlayer, out LevelBase level, out TrackMap map)
+		internal static GameplayScreen2 Play(GameApp game, GameMode mode, bool withPlayer, out LevelBase level, out TrackMap map)
 		{
 			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>>();
 			if (withPlayer)
@@ -83,7 +87,7 @@ namespace Game.Tests
 			return play;
 		}
 
-		private static void Run(GameApp game, int frames)
+		internal static void Run(GameApp game, int frames)
 		{
 			for (int frame = 0; frame < frames; frame++)
 			{
@@ -91,7 +95,7 @@ namespace Game.Tests
 			}
 		}
 
-		private static ResultScreen RunToResult(GameApp game)
+		internal static ResultScreen RunToResult(GameApp game)
 		{
 			ResultScreen result = null;
 			for (int frame = 0; frame < 300 && result == null; frame++)

@@ -62,6 +62,7 @@ namespace Game.Tests
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				BotModeTests.ModesReachTheirEnd(game);
+				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);

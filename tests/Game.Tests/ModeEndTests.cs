@@ -1,0 +1,108 @@
+using System;
+using System.Linq;
+using Contracts;
+using Effects;
+using Entities;
+using Game.Terrain;
+using GameEngine;
+using Gameplay;
+using Layout;
+using Microsoft.Xna.Framework;
+using Rendering;
+using Scripting;
+using Statistics;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The modes the lobby's pickers, a typed save code or the debug menu reach besides tutorial,
+	/// endless and quick, each built from a seed by the world generation screen and played on the
+	/// local game screen to the end its level's rule reads; and a bot's task sequence. These go on
+	/// in StartTests' window.
+	/// </summary>
+	internal static class ModeEndTests
+	{
+		internal static void ModesReachTheirEnd(GameApp game)
+		{
+			BotMinesTheIronRockAndItsIronLiesOnItsCell();
+			// King of the hill: both bases' trains run from the start on their few pieces of
+			// track; the first one wrecked ends the match.
+			BotModeTests.Play(game, GameMode.KingOfTheHill, true, out Effects.LevelBase hill, out TrackMap hillMap);
+			Assert.NotNull(BotModeTests.RunToResult(game));
+			Assert.Contains(hillMap.Tracks, train => train.AllWagonsReady());
+			// The endless rules (Halloween's and the lobby's endless run) and the sandbox end when
+			// their train is wrecked at the end of its track: the game screen then shows the result.
+			// A player who has seen their introductions gets no hints over the game.
+			Protocols.GameContext.GetCurrent().GetSettings().SetBool("EndlessIntroductionBeta", true);
+			Protocols.GameContext.GetCurrent().GetSettings().SetBool("SandboxIntroduction", true);
+			foreach (GameMode mode in new[] { GameMode.Halloween, GameMode.Sandbox })
+			{
+				BotModeTests.Play(game, mode, true, out Effects.LevelBase level, out TrackMap map);
+				BotModeTests.Run(game, 10);
+				Assert.False(level.HasFinished());
+				foreach (WagonBase wagon in map.Tracks[0].GetWagonList())
+				{
+					wagon.SetWrecked(true);
+				}
+				Assert.True(level.HasFinished());
+				Assert.True(BotModeTests.RunToResult(game) != null, mode + " shows no result");
+			}
+			// The debug playground has no track of its own and never ends: its frames of play run on.
+			BotModeTests.Play(game, GameMode.DebugPlayground, true, out Effects.LevelBase playground, out TrackMap field);
+			BotModeTests.Run(game, 30);
+			Assert.False(playground.HasFinished());
+			Assert.NotNull(Protocols.GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>());
+		}
+
+		/// <summary>
+		/// A bot holding the pickaxe, its planner set on iron (WaterFocus), beside a few pieces of
+		/// track: the planner gives it a ChopTask, which walks it to the iron rock and mines it to
+		/// the end. The mined rock's iron lies on its cell, where empty hands take it up.
+		/// </summary>
+		private static void BotMinesTheIronRockAndItsIronLiesOnItsCell()
+		{
+			ISession connections = (ISession)Activator.CreateInstance(typeof(TrackMap).Assembly.GetType("Entities.ConnectionResolver"));
+			GameSession session = new BatchBuilder().Add(new PhysicsSystem()).Add(connections).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
+			TrackMap map = new TrackMap();
+			session.Add(map);
+			map.AddMapPart(new Screens.TileMap(0, new PlayLevel(new ControlBase(20, 10, true, Kind.Option1), Kind.Option1), null, 10));
+			Effects.Train train = new Effects.Train(0);
+			session.Add(train);
+			map.Tracks.Add(train);
+			map.TrackLocator = (position, node) => train;
+			for (int x = 2; x < 10; x++)
+			{
+				map.PlaceNode(new TrackPiece(), x, 5, false);
+				if (x < 5)
+				{
+					train.TryAppendCar(map.GetTrackAt(new Discord.GridPoint2(x, 5)), true, false);
+				}
+			}
+			train.ResetWagons();
+			train.ScheduleRefresh(0f);
+			ObjectProperty rock = new ObjectProperty();
+			map.PlaceNode(rock, 9, 2, false);
+			map.PlaceNode(new Gameplay.Rock(), 5, 2, false);
+			Worker bot = new Worker(0, 0, null, -1);
+			session.Add(bot);
+			bot.Position2 = new Vector3(4.7f, 2.5f, 0f);
+			Assert.True(bot.TryTakeItem(map, false));
+			bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.WaterFocus;
+			bot.stateMachine.SetActive(true);
+			double clock = 0;
+			for (int frame = 0; frame < 600 && !rock.IsDepleted; frame++)
+			{
+				clock += 0.05;
+				session.Update(new GameTime(TimeSpan.FromSeconds(clock), TimeSpan.FromSeconds(0.05)));
+			}
+			Assert.True(rock.IsDepleted);
+			bot.stateMachine.SetActive(false);
+			Assert.True(bot.PlaceItem(map, map.GetTileCenter(new Discord.GridPoint2(7, 0))));
+			bot.Position2 = rock.WorldPosition - new Vector3(0.8f, 0f, 0f);
+			Assert.True(bot.TryTakeItem(map, false));
+			Assert.Equal(MaterialBlock.MaterialKind.Stone, ((MaterialBlock)bot.GetCarriedItem()).GetKind());
+			session.Dispose();
+		}
+	}
+}
