@@ -72,7 +72,7 @@ namespace Entities
 
             if (isAutotest)
             {
-                savedGameSeed = new SaveCode(1u, GameMode.Endless, Contracts.Mode.Option0);
+                savedGameSeed = new SaveCode(1u, GameMode.Tutorial, Contracts.Mode.Option0);
             }
 
             this.items = items;
@@ -87,7 +87,7 @@ namespace Entities
 
             if (loadDefaultGame)
             {
-                saveCode = new SaveCode(1u, GameMode.Endless, Contracts.Mode.Option0);
+                saveCode = new SaveCode(1u, GameMode.Tutorial, Contracts.Mode.Option0);
             }
             else
             {

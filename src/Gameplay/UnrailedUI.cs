@@ -83,7 +83,7 @@ namespace Gameplay
 		public virtual void Apply(UpdateContext context)
 		{
 			textBox.SetActive(textBox.FindInside(context.Input.GetUnits(), null) != null);
-			if (textBox.IsPressed(context.Input.GetUnits()))
+			if (textBox.ContainsAll(context.Input.GetUnits()))
 			{
 				if (!guiEvent.IsRunning)
 				{

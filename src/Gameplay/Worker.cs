@@ -311,9 +311,12 @@ namespace Gameplay
 			return firstUpdate;
 		}
 
+		/// <summary>
+		/// A worker put to sleep stops where it stands; its input still steers it (the tutorial's
+		/// workers sleep until its bridge step, through steps they walk in).
+		/// </summary>
 		public void SetAwake(bool value)
 		{
-			awake = value;
 			if (!value)
 			{
 				Thrust(Vector3.Zero);
@@ -439,9 +442,12 @@ namespace Gameplay
 			confusionTimer.Restart(seconds);
 		}
 
+		/// <summary>
+		/// The dash's timer: it runs from the worker's first dash on.
+		/// </summary>
 		public Countdown GetCarryTimer()
 		{
-			return carryTimer;
+			return dashTimer;
 		}
 
 		/// <summary>
@@ -565,7 +571,6 @@ namespace Gameplay
 		{
 			item.Parent = this;
 			item.Position2 = new Vector3(ReachDistance, 0f, 0.5f);
-			carryTimer.Restart(0.3f);
 		}
 
 		private void DropCarried(TrackMap map)
@@ -754,7 +759,7 @@ namespace Gameplay
 
 		/// <summary>
 		/// One update (the entity updater runs it): timers, then the controller's stick, dash and
-		/// actions, unless the input is locked, the worker is disabled, asleep or dead, or a bot
+		/// actions, unless the input is locked, the worker is disabled or dead, or a bot
 		/// steers it.
 		/// </summary>
 		public void Apply(UpdateContext context)
@@ -769,7 +774,6 @@ namespace Gameplay
 			dashCooldown.ApplyState(context);
 			boostTimer.ApplyState(context);
 			confusionTimer.ApplyState(context);
-			carryTimer.ApplyState(context);
 			stunTimer.ApplyState(context);
 			if (GameplayScreen.CurrentSetting() == Kind.Option6)
 			{
@@ -790,7 +794,7 @@ namespace Gameplay
 			{
 				statusFlags = CommodityFlags.None;
 			}
-			if (Removed || isDisabled || !awake || IsStunned())
+			if (Removed || isDisabled || IsStunned())
 			{
 				return;
 			}
@@ -863,8 +867,6 @@ namespace Gameplay
 
 		private bool controllerActive = true;
 
-		private bool awake = true;
-
 		private bool tutorialActive;
 
 		private bool firstUpdate;
@@ -887,8 +889,6 @@ namespace Gameplay
 		private Countdown stunTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
-
-		private Countdown carryTimer = new Countdown(0f, Priority.Low, null, false);
 
 		/// <summary>
 		/// An action a worker runs after a delay. An entity kind the registry builds (id 219) for
