@@ -39,7 +39,8 @@ namespace Entities
 
 		/// <summary>
 		/// One entry per local player (character, no peer, local id, controller), then the
-		/// tutorial world is generated in place of the screens shown.
+		/// tutorial world is generated in place of the screens shown; the code of no mode it keeps
+		/// for after the tutorial marks it played and opens the network screen.
 		/// </summary>
 		private void StartTutorial(UpdateContext context)
 		{
@@ -48,7 +49,7 @@ namespace Entities
 			{
 				players.Add(PairFactory.Create<int, int, int, Controller>(session.GetPlayerIndex(), -1, session.GetLocalId(), session.Controller));
 			}
-			SaveCode saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Contracts.Mode.Option0);
+			SaveCode saveCode = new SaveCode(0u, GameEngine.GameMode.None, Contracts.Mode.Option0);
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
 			GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(true, saveCode, players, null, false));
 		}

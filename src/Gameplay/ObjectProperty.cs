@@ -329,11 +329,11 @@ namespace Gameplay
 				if (this.Parent is IStatisticsRecorder) {
 					(this.Parent as IStatisticsRecorder).Record(null);
 				}
-				// q chooses whether a stone block drops; it is parented to the rock's own parent.
+				// q chooses whether a stone block drops; the depleted rock holds it.
 				if (q) {
 					MaterialBlock block = new MaterialBlock(MaterialBlock.MaterialKind.Stone, MaterialBlock.WoodType.Dark);
 					base.AddChild(block);
-					block.Parent = this.Parent;
+					block.Parent = this;
 				}
 				this.Selectable = false;
 				this.Settled = false;

@@ -74,14 +74,15 @@ namespace Screens
 			var tutorialButton = new TutorialStartButton(Strings.Instance.PlayTutorialStandHere, null, (context) =>
 			{
 				// Adds one entry per session, with -1 in the second slot. It then calls f() on the
-				// renderer before pushing world generation with a tutorial SaveCode.
+				// renderer before pushing the tutorial's world generation; its SaveCode of no mode, kept
+				// for after the tutorial, marks it played and comes back here.
 				var list = new List<Quad<int, int, int, Controller>>();
 				var loader = new Loader();
 				foreach (var session in Protocols.GameSession.GetAll())
 				{
 					list.Add(PairFactory.Create(session.GetPlayerIndex(), -1, session.GetLocalId(), session.Controller));
 				}
-				var saveCode = new SaveCode(0u, GameEngine.GameMode.Tutorial, Contracts.Mode.Option0);
+				var saveCode = new SaveCode(0u, GameEngine.GameMode.None, Contracts.Mode.Option0);
 				GameContext.GetCurrent().GetRenderer().ClearScreens();
 				GameContext.GetCurrent().GetRenderer().AddScreen(new WorldGenerationScreen(true, saveCode, list, null, false));
 			}, Axis.Option0, Switch.Off);
