@@ -69,6 +69,7 @@ namespace Game.Tests
 				ModeTests.ModesReachPlay(game);
 				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
 				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
+				QuickModeTests.QuickRoundsReachPlay(game);
 			}
 		}
 
