@@ -329,7 +329,7 @@ namespace Gameplay
 				if (this.Parent is IStatisticsRecorder) {
 					(this.Parent as IStatisticsRecorder).Record(null);
 				}
-				// q chooses whether a stone block drops; the depleted rock holds it.
+				// q chooses whether a stone block drops; the mined rock holds it on its cell.
 				if (q) {
 					MaterialBlock block = new MaterialBlock(MaterialBlock.MaterialKind.Stone, MaterialBlock.WoodType.Dark);
 					base.AddChild(block);

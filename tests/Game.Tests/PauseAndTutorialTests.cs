@@ -184,7 +184,15 @@ namespace Game.Tests
 			Scripting.GameSession session = (Scripting.GameSession)typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(again);
 			Assert.Equal(GameMode.Endless, session.FindEntity<LevelBase>().GetGameMode());
 			session.FindEntity<LevelBase>().SetIsFinished(true);
-			RunUntil(game, () => Screens().Find<ResultScreen>(), 120);
+			// The round's introduction hints, if up, are accepted first.
+			RunUntil(game, () =>
+			{
+				if (Screens().GetScreen() is TutorialHint)
+				{
+					Press(game, 2, Keys.Enter);
+				}
+				return Screens().Find<ResultScreen>();
+			}, 120);
 			Assert.NotNull(session.FindEntity<Screens.EndScene>());
 			Assert.NotNull(session.FindEntity<Screens.StatsPanel>());
 			Press(game, 1, Keys.Enter);
