@@ -68,6 +68,7 @@ namespace Game.Tests
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				ModeTests.ModesReachPlay(game);
 				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
+				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);
 				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
 				QuickModeTests.QuickRoundsReachPlay(game);
 			}
