@@ -85,6 +85,8 @@ namespace Contracts
 
 		private readonly HashSet<Worker> pressing = new HashSet<Worker>();
 
+		private HashSet<Worker> holding = new HashSet<Worker>();
+
 		/// <summary>
 		/// Draws the text upper-cased.
 		/// </summary>
@@ -348,22 +350,26 @@ namespace Contracts
 		}
 
 		/// <summary>
-		/// A worker in the box holding confirm, or null. The press is remembered for FindReleased.
+		/// A worker in the box that took up confirm since the last call, or null: holding it down
+		/// counts once. The press is remembered for FindReleased.
 		/// </summary>
 		public Worker FindPressed(IEnumerable<Worker> workers, Func<Worker, bool> filter = null)
 		{
 			Worker found = null;
+			HashSet<Worker> held = new HashSet<Worker>();
 			foreach (Worker worker in GetWorkersInside(workers, filter))
 			{
 				if (worker.IsConfirmPressed)
 				{
 					pressing.Add(worker);
-					if (found == null)
+					held.Add(worker);
+					if (found == null && !holding.Contains(worker))
 					{
 						found = worker;
 					}
 				}
 			}
+			holding = held;
 			return found;
 		}
 

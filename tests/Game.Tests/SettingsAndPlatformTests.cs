@@ -109,6 +109,30 @@ namespace Game.Tests
 			Assert.Empty(next.GetButtonBindings(ControllerState.Button.Dash));
 		}
 
+		/// <summary>
+		/// A menu-world text zone (the settings toggles, the menu buttons) takes a confirm held over
+		/// several frames as one press; letting go and pressing again is the next one.
+		/// </summary>
+		[Fact]
+		public void ConfirmHeldInATextZoneCountsOnce()
+		{
+			context.MakeCurrent();
+			KeyboardController keyboard = new KeyboardController();
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, keyboard, -1);
+			Gameplay.Worker[] workers = { worker };
+			Hint zone = new Hint();
+			zone.SetPosition(worker.WorldPosition);
+			MethodInfo setButtons = typeof(ControllerState).GetMethod("SetButtons", BindingFlags.NonPublic | BindingFlags.Instance);
+			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
+			Assert.Same(worker, zone.FindPressed(workers));
+			Assert.Null(zone.FindPressed(workers));
+			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.None });
+			Assert.Null(zone.FindPressed(workers));
+			Assert.Same(worker, zone.FindReleased(workers));
+			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
+			Assert.Same(worker, zone.FindPressed(workers));
+		}
+
 		[Fact]
 		public void ProgressSavedIsReadBackByTheNextStart()
 		{
