@@ -62,10 +62,13 @@ namespace Game.Tests
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				BotModeTests.ModesReachTheirEnd(game);
+				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				ModeTests.ModesReachPlay(game);
+				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
+				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
 			}
 		}
 
