@@ -50,6 +50,18 @@ namespace Game.Tests
 			game.RunOneFrame();
 		}
 
+		/// <summary>
+		/// Escape until the menu T is up (a press in a frame the screen skips is pressed again).
+		/// </summary>
+		private static void OpenMenu<T>(GameApp game) where T : IScreen
+		{
+			RunUntil(game, () =>
+			{
+				Press(game, 1, Keys.Escape);
+				return Screens().Find<T>();
+			}, 10);
+		}
+
 		private static T RunUntil<T>(GameApp game, System.Func<T> found, int frames = 600) where T : class
 		{
 			T result = found();
@@ -140,17 +152,14 @@ namespace Game.Tests
 			Assert.Equal(TutorialController.TutorialStep.MineWood, tutorial.CurrentStep);
 			Press(game, 2, Keys.Enter);
 			RunUntil(game, () => Screens().Find<ReadyCheckScreen>() == null ? play : null, 120);
-			Press(game, 1, Keys.Escape);
-			RunUntil(game, () => Screens().Find<PauseMenu>(), 5);
+			OpenMenu<PauseMenu>(game);
 			Press(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<PauseMenu>() == null ? play : null, 120);
-			Press(game, 1, Keys.Escape);
-			RunUntil(game, () => Screens().Find<PauseMenu>(), 5);
+			OpenMenu<PauseMenu>(game);
 			Press(game, 1, Keys.Down);
 			Press(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<PlayScreen>() != play ? Screens().Find<PlayScreen>() : null, 120);
-			Press(game, 1, Keys.Escape);
-			RunUntil(game, () => Screens().Find<PauseMenu>(), 5);
+			OpenMenu<PauseMenu>(game);
 			Press(game, 1, Keys.Down);
 			Press(game, 1, Keys.Down);
 			Press(game, 1, Keys.Enter);
@@ -170,12 +179,10 @@ namespace Game.Tests
 				Generate(false, GameMode.Endless);
 			}
 			GameplayScreen2 play = RunUntil(game, () => Screens().Find<GameplayScreen2>());
-			Press(game, 1, Keys.Escape);
-			RunUntil(game, () => Screens().Find<PauseMenuScreen>(), 5);
+			OpenMenu<PauseMenuScreen>(game);
 			Press(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<PauseMenuScreen>() == null ? play : null, 120);
-			Press(game, 1, Keys.Escape);
-			RunUntil(game, () => Screens().Find<PauseMenuScreen>(), 5);
+			OpenMenu<PauseMenuScreen>(game);
 			Press(game, 1, Keys.Down);
 			Press(game, 1, Keys.Down);
 			Rendering.MessagePump.Paused = false;
