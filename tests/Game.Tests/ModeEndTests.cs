@@ -16,10 +16,10 @@ using Xunit;
 namespace Game.Tests
 {
 	/// <summary>
-	/// The modes the lobby's pickers, a typed save code or the debug menu reach besides tutorial,
-	/// endless and quick, each built from a seed by the world generation screen and played on the
-	/// local game screen to the end its level's rule reads; and a bot's task sequence. These go on
-	/// in StartTests' window.
+	/// The modes the lobby's mode picker or a save code typed into its seed field reach besides
+	/// tutorial, endless and quick, each built from a seed by the world generation screen and played
+	/// on the local game screen to the end its level's rule reads; and a bot's task sequence. These
+	/// go on in StartTests' window.
 	/// </summary>
 	internal static class ModeEndTests
 	{
