@@ -53,7 +53,7 @@ namespace Gameplay
 		/// </summary>
 		private const float ReachDistance = 0.8f;
 
-		public Worker(int index, int workerId, Controller controller, int toolIndex) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.High, Switch.On)
+		public Worker(int index, int workerId, Controller controller, int toolIndex) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.Low, Switch.On)
 		{
 			this.workerId = workerId;
 			this.controller = controller;
@@ -70,8 +70,22 @@ namespace Gameplay
 				this.displayNameProperty.Set(GameApp.Profiler.GetUserName(-1), this);
 				this.leaderboardNameProperty.Set(GameApp.Profiler.GetPrefixedPartyId(-1), this);
 			}
+			this.workerIdSync = LqFactory.Create<int>(Priority.Low, q => ((Worker)q).workerId, (q, r) => { ((Worker)q).workerId = r; ((Worker)q).RefreshHatSprite(); });
+			this.toolIndexSync = LqFactory.Create<int>(Priority.Low, q => ((Worker)q).toolIndex, (q, r) => ((Worker)q).toolIndex = r);
 			this.pingController = new PingController();
 			AddChild(this.pingController);
+		}
+
+		private Sender workerIdSync, toolIndexSync;
+
+		/// <summary>
+		/// The sync layout: the character id, the local index and the player's names and group,
+		/// then the body's channels as every character pushes them, with the owner's peer id (Slot)
+		/// last, so another machine's copy is matched to its player (GetWorkerIds).
+		/// </summary>
+		public override void Serialize(ref LqBuffer buffer)
+		{
+			buffer.PushAll(workerIdSync, toolIndexSync, displayNameProperty, leaderboardNameProperty, GroupId, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
 		}
 
 		/// <summary>
@@ -112,6 +126,7 @@ namespace Gameplay
 		{
 			workerId = value;
 			RefreshHatSprite();
+			workerIdSync.Remove(this);
 		}
 
 		public Color GetWorkerColor()
@@ -165,6 +180,7 @@ namespace Gameplay
 				{
 					workerId = id;
 					RefreshHatSprite();
+					workerIdSync.Remove(this);
 					return;
 				}
 			}
@@ -186,6 +202,7 @@ namespace Gameplay
 		public void SetToolIndex(int value)
 		{
 			toolIndex = value;
+			toolIndexSync.Remove(this);
 		}
 
 		/// <summary>

@@ -40,5 +40,32 @@ namespace Game.Tests
 			Xunit.Assert.Same(GameContext.GetCurrent().GetViewManager().Camera, camera);
 			Xunit.Assert.True(camera.IsInitialized);
 		}
+
+		/// <summary>
+		/// A host's worker reaches a joiner with its character id, local index and owner's peer id,
+		/// so the joiner's lobby (LobbyScreen.UpdateNetwork) finds its player in the room and keeps
+		/// it instead of destroying it every frame.
+		/// </summary>
+		internal static void HostsWorkerReachesAJoinerWithItsPlayersIds(GameApp game)
+		{
+			Gameplay.Worker host = new Gameplay.Worker(0, 3, null, 1);
+			host.Initialize();
+			host.Slots.Set(7, host);
+			SyncRecord hostRecord = SyncFactory.Create(host, false);
+			MemoryStream update = new MemoryStream();
+			hostRecord.Write(new BinaryWriter(update), 1.0, false);
+			hostRecord.Flush();
+
+			// The joiner's copy, as its entity factory makes it.
+			Gameplay.Worker copy = new Gameplay.Worker(1, 1, null, -1);
+			copy.Initialize();
+			SyncRecord copyRecord = SyncFactory.Create(copy, false);
+			copyRecord.Read(new BinaryReader(new MemoryStream(update.ToArray())), 1.0, false);
+			copyRecord.Tick(1.0);
+			PlayerInfo hostsPlayer = new PlayerInfo { PlayerId = 1, PersistentId = 7 };
+			Xunit.Assert.Same(hostsPlayer, copy.GetWorkerIds(new[] { new PlayerInfo { PlayerId = 0, PersistentId = 7 }, hostsPlayer }));
+			Xunit.Assert.Equal(3, copy.GetWorkerId());
+			copyRecord.Flush();
+		}
 	}
 }

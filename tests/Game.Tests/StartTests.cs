@@ -63,6 +63,7 @@ namespace Game.Tests
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				BotModeTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
+				OnlineTests.HostsWorkerReachesAJoinerWithItsPlayersIds(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				ModeTests.ModesReachPlay(game);
