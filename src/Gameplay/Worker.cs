@@ -328,9 +328,12 @@ namespace Gameplay
 			return firstUpdate;
 		}
 
+		/// <summary>
+		/// A worker put to sleep stops where it stands; its input still steers it (the tutorial's
+		/// workers sleep until its bridge step, through steps they walk in).
+		/// </summary>
 		public void SetAwake(bool value)
 		{
-			awake = value;
 			if (!value)
 			{
 				Thrust(Vector3.Zero);
@@ -456,9 +459,12 @@ namespace Gameplay
 			confusionTimer.Restart(seconds);
 		}
 
+		/// <summary>
+		/// The dash's timer: it runs from the worker's first dash on.
+		/// </summary>
 		public Countdown GetCarryTimer()
 		{
-			return carryTimer;
+			return dashTimer;
 		}
 
 		/// <summary>
@@ -582,7 +588,6 @@ namespace Gameplay
 		{
 			item.Parent = this;
 			item.Position2 = new Vector3(ReachDistance, 0f, 0.5f);
-			carryTimer.Restart(0.3f);
 		}
 
 		private void DropCarried(TrackMap map)
@@ -771,7 +776,7 @@ namespace Gameplay
 
 		/// <summary>
 		/// One update (the entity updater runs it): timers, then the controller's stick, dash and
-		/// actions, unless the input is locked, the worker is disabled, asleep or dead, or a bot
+		/// actions, unless the input is locked, the worker is disabled or dead, or a bot
 		/// steers it.
 		/// </summary>
 		public void Apply(UpdateContext context)
@@ -786,7 +791,6 @@ namespace Gameplay
 			dashCooldown.ApplyState(context);
 			boostTimer.ApplyState(context);
 			confusionTimer.ApplyState(context);
-			carryTimer.ApplyState(context);
 			stunTimer.ApplyState(context);
 			if (GameplayScreen.CurrentSetting() == Kind.Option6)
 			{
@@ -807,7 +811,7 @@ namespace Gameplay
 			{
 				statusFlags = CommodityFlags.None;
 			}
-			if (Removed || isDisabled || !awake || IsStunned())
+			if (Removed || isDisabled || IsStunned())
 			{
 				return;
 			}
@@ -880,8 +884,6 @@ namespace Gameplay
 
 		private bool controllerActive = true;
 
-		private bool awake = true;
-
 		private bool tutorialActive;
 
 		private bool firstUpdate;
@@ -904,8 +906,6 @@ namespace Gameplay
 		private Countdown stunTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
-
-		private Countdown carryTimer = new Countdown(0f, Priority.Low, null, false);
 
 		/// <summary>
 		/// An action a worker runs after a delay. An entity kind the registry builds (id 219) for
