@@ -64,6 +64,7 @@ namespace Game.Tests
 				BotModeTests.ModesReachTheirEnd(game);
 				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
+				OnlineTests.HostsWorkerReachesAJoinerWithItsPlayersIds(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				ModeTests.ModesReachPlay(game);
