@@ -265,7 +265,7 @@ namespace Entities
             timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
             // The elapsed time of this step is the recording time covered by the skip, not real
             // time.
-            replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(nextFrameTime - startTime));
+            CurrentTime = replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(nextFrameTime - startTime));
             session.Update(replayTime);
             timelines.ReleasePooledTimelines(100);
         }
@@ -307,8 +307,8 @@ namespace Entities
             }
             timelines.ClearPendingInserts();
             timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
-            replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(delta));
-            session.Update(replayTime);
+            CurrentTime = replayTime = new GameTime(TimeSpan.FromMilliseconds(elapsed), TimeSpan.FromMilliseconds(delta));
+            session.SetTime(replayTime);
         }
 
         /// <summary>

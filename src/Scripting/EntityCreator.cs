@@ -161,6 +161,7 @@ namespace Scripting
 				if (GameContext.GetCurrent().GetViewManager() != null)
 				{
 					GameContext.GetCurrent().GetViewManager().Camera.Reset();
+					GameContext.GetCurrent().GetViewManager().Camera.IsInitialized = false;
 					return GameContext.GetCurrent().GetViewManager().Camera;
 				}
 				return new OrthographicCamera(null);

@@ -66,6 +66,7 @@ namespace Game.Tests
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				ModeTests.ModesReachPlay(game);
+				ReplayAndServerTests.RecordedRoundPlaysBackToTheSameEndState(game);
 			}
 		}
 
