@@ -62,10 +62,15 @@ namespace Game.Tests
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				BotModeTests.ModesReachTheirEnd(game);
+				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				ModeTests.ModesReachPlay(game);
+				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
+				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);
+				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
+				QuickModeTests.QuickRoundsReachPlay(game);
 				ReplayAndServerTests.RecordedRoundPlaysBackToTheSameEndState(game);
 			}
 		}
