@@ -838,14 +838,6 @@ namespace Gameplay
 			}
 		}
 
-		/// <summary>
-		/// The names and group other machines and replays read, then a physics body's sync layout.
-		/// </summary>
-		public override void Serialize(ref LqBuffer buffer)
-		{
-			buffer.PushAll(displayNameProperty, leaderboardNameProperty, GroupId, PositionXMotion, PositionYMotion, VelocityXMotion, VelocityYMotion, StateMotion, updateQueue, xNotifier, yNotifier, zNotifier, worldNotifier, parentNotifier, Slot);
-		}
-
 		public WagonWorkPlanner stateMachine;
 
 		public TrackedValue<string> displayNameProperty;
