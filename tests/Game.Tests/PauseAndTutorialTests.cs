@@ -202,8 +202,11 @@ namespace Game.Tests
 			}, 120);
 			Assert.NotNull(session.FindEntity<Screens.EndScene>());
 			Assert.NotNull(session.FindEntity<Screens.StatsPanel>());
-			Press(game, 1, Keys.Enter);
-			RunUntil(game, () => Screens().Find<ResultScreen>() == null ? Screens().GetScreen() : null, 120);
+			RunUntil(game, () =>
+			{
+				Press(game, 1, Keys.Enter);
+				return Screens().Find<ResultScreen>() == null ? Screens().GetScreen() : null;
+			}, 10);
 		}
 	}
 }

@@ -55,6 +55,9 @@ namespace Game.Tests
 	{
 		internal static void QuickRoundsReachPlay(GameApp game)
 		{
+			// A player who has seen their introductions gets no hints over the game.
+			GameContext.GetCurrent().GetSettings().SetBool("quickIntroduction", true);
+			GameContext.GetCurrent().GetSettings().SetBool("BotIntroduction", true);
 			QuickTrainIsBuiltAndTheRoundEnds(game);
 			VersusTrainsCreepAndNoTeamLeads(game);
 			Rendering.MessagePump.Paused = true;

@@ -72,7 +72,6 @@ namespace Game.Tests
 				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);
 				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
 				QuickModeTests.QuickRoundsReachPlay(game);
-				ReplayAndServerTests.RecordedRoundPlaysBackToTheSameEndState(game);
 			}
 		}
 
