@@ -228,7 +228,7 @@ namespace Protocols
                                             GameContext.WriteLine("Name\tId\tPosX\tPosY\tModel\tModelId");
                                             foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>())
                                             {
-                                                GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetLabel(), worker.EntityId, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.Name, worker.GetWorkerId()));
+                                                GameContext.WriteLine(string.Format("{0}\t{1}\t{2:0.00}\t{3:0.00}\t{4}\t{5}", worker.GetDisplayName(), worker.EntityId, worker.WorldPosition.X, worker.WorldPosition.Y, worker.RenderState.Name, worker.GetWorkerId()));
                                             }
                                             break;
                                         }

@@ -36,28 +36,13 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// Holds the keys down as the window's key events do, for some frames of the game.
-		/// </summary>
-		private static void Press(GameApp game, int frames, params Keys[] keys)
-		{
-			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-			down.AddRange(keys);
-			for (int frame = 0; frame < frames; frame++)
-			{
-				game.RunOneFrame();
-			}
-			down.RemoveAll(key => keys.Contains(key));
-			game.RunOneFrame();
-		}
-
-		/// <summary>
 		/// Escape until the menu T is up (a press in a frame the screen skips is pressed again).
 		/// </summary>
 		private static void OpenMenu<T>(GameApp game) where T : IScreen
 		{
 			RunUntil(game, () =>
 			{
-				Press(game, 1, Keys.Escape);
+				P5GameplayTests.HoldKeys(game, 1, Keys.Escape);
 				return Screens().Find<T>();
 			}, 10);
 		}
@@ -138,31 +123,31 @@ namespace Game.Tests
 			Assert.IsType<Components.TutorialLevel>(session.FindEntity<LevelBase>());
 			TutorialController tutorial = session.FindEntity<TutorialController>();
 			RunUntil(game, () => tutorial.CurrentStep == TutorialController.TutorialStep.Move ? Screens().Find<ReadyCheckScreen>() : null, 300);
-			Press(game, 2, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 2, Keys.Enter);
 			RunUntil(game, () => Screens().Find<ReadyCheckScreen>() == null ? play : null, 120);
 			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			down.Add(Keys.Right);
 			RunUntil(game, () => tutorial.CurrentStep == TutorialController.TutorialStep.Dash ? play : null, 400);
 			down.Remove(Keys.Right);
-			Press(game, 2, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 2, Keys.Enter);
 			for (int frame = 0; frame < 200 && tutorial.CurrentStep == TutorialController.TutorialStep.Dash; frame++)
 			{
-				Press(game, 2, Keys.LeftShift);
+				P5GameplayTests.HoldKeys(game, 2, Keys.LeftShift);
 			}
 			Assert.Equal(TutorialController.TutorialStep.MineWood, tutorial.CurrentStep);
-			Press(game, 2, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 2, Keys.Enter);
 			RunUntil(game, () => Screens().Find<ReadyCheckScreen>() == null ? play : null, 120);
 			OpenMenu<PauseMenu>(game);
-			Press(game, 1, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<PauseMenu>() == null ? play : null, 120);
 			OpenMenu<PauseMenu>(game);
-			Press(game, 1, Keys.Down);
-			Press(game, 1, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Down);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<PlayScreen>() != play ? Screens().Find<PlayScreen>() : null, 120);
 			OpenMenu<PauseMenu>(game);
-			Press(game, 1, Keys.Down);
-			Press(game, 1, Keys.Down);
-			Press(game, 1, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Down);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Down);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<GameplayScreen>(), 120);
 			Assert.True(GameContext.GetCurrent().GetSettings().GetBool("tutorialPlayed", false));
 		}
@@ -180,13 +165,13 @@ namespace Game.Tests
 			}
 			GameplayScreen2 play = RunUntil(game, () => Screens().Find<GameplayScreen2>());
 			OpenMenu<PauseMenuScreen>(game);
-			Press(game, 1, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 			RunUntil(game, () => Screens().Find<PauseMenuScreen>() == null ? play : null, 120);
 			OpenMenu<PauseMenuScreen>(game);
-			Press(game, 1, Keys.Down);
-			Press(game, 1, Keys.Down);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Down);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Down);
 			Rendering.MessagePump.Paused = false;
-			Press(game, 1, Keys.Enter);
+			P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 			GameplayScreen2 again = RunUntil(game, () => Screens().Find<GameplayScreen2>() != play ? Screens().Find<GameplayScreen2>() : null);
 			Scripting.GameSession session = (Scripting.GameSession)typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(again);
 			Assert.Equal(GameMode.Endless, session.FindEntity<LevelBase>().GetGameMode());
@@ -196,7 +181,7 @@ namespace Game.Tests
 			{
 				if (Screens().GetScreen() is TutorialHint)
 				{
-					Press(game, 2, Keys.Enter);
+					P5GameplayTests.HoldKeys(game, 2, Keys.Enter);
 				}
 				return Screens().Find<ResultScreen>();
 			}, 120);
@@ -204,7 +189,7 @@ namespace Game.Tests
 			Assert.NotNull(session.FindEntity<Screens.StatsPanel>());
 			RunUntil(game, () =>
 			{
-				Press(game, 1, Keys.Enter);
+				P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 				return Screens().Find<ResultScreen>() == null ? Screens().GetScreen() : null;
 			}, 10);
 		}

@@ -73,8 +73,8 @@ namespace Game.Tests
 		}
 
 		/// <summary>
-		/// With the "Cheats" switch on, the console thread reads "teleport a b" from standard input
-		/// and moves entity a onto b's X/Y in the session.
+		/// With the "Cheats" switch on, the console thread reads "players" and "teleport a b" from
+		/// standard input: it lists the workers by name and moves entity a onto b's X/Y.
 		/// </summary>
 		private static void ConsoleLineIsAppliedToTheSession(GameApp game)
 		{
@@ -82,8 +82,15 @@ namespace Game.Tests
 			Gameplay.BackActionButton[] buttons = session.EnumerateOfType<Gameplay.BackActionButton>().ToArray();
 			Gameplay.BackActionButton moved = buttons[0];
 			Gameplay.BackActionButton target = buttons.First(b => b.WorldPosition.X != moved.WorldPosition.X || b.WorldPosition.Y != moved.WorldPosition.Y);
+			System.Collections.Generic.IEnumerable<Callbacks.Controller> controllers = (System.Collections.Generic.IEnumerable<Callbacks.Controller>)typeof(Callbacks.ControllerManager).GetField("controllers", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, controllers.First(c => c is Layout.KeyboardController), -1);
+			session.Add(worker);
 			TextReader input = Console.In;
-			Console.SetIn(new StringReader("frobnicate 1\nteleport " + moved.EntityId + " " + target.EntityId + "\n"));
+			System.Reflection.FieldInfo output = typeof(GameContext).GetField("consoleOut", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+			object stdout = output.GetValue(null);
+			MemoryStream printed = new MemoryStream();
+			output.SetValue(null, new StreamWriter(printed));
+			Console.SetIn(new StringReader("frobnicate 1\nplayers\nteleport " + moved.EntityId + " " + target.EntityId + "\n"));
 			GameContext.GetCurrent().SetEnableChat(true);
 			DateTime end = DateTime.Now.AddSeconds(4);
 			while (DateTime.Now < end && moved.WorldPosition.X != target.WorldPosition.X)
@@ -92,6 +99,10 @@ namespace Game.Tests
 			}
 			GameContext.GetCurrent().SetEnableChat(false);
 			Console.SetIn(input);
+			output.SetValue(null, stdout);
+			worker.Destroy(false);
+			// The player list's Name column holds the local player's name.
+			Assert.Contains("\n" + GameApp.Profiler.GetUserName(-1) + "\t" + worker.EntityId + "\t", System.Text.Encoding.UTF8.GetString(printed.ToArray()));
 			Assert.Equal(target.WorldPosition.X, moved.WorldPosition.X, 3);
 			Assert.Equal(target.WorldPosition.Y, moved.WorldPosition.Y, 3);
 		}
