@@ -97,7 +97,8 @@ namespace Entities
 			// The session is handed to the result screen, so it is not disposed on exit.
 			disposeOnExit = false;
 			session.SetSystemPaused<EntityUpdater>(true);
-			GameplayScreen gameplay = new GameplayScreen(new Game.Terrain.SaveTaskScene(saveTask), false);
+			// The round's players are back in the menu world, where the back button leads on.
+			GameplayScreen gameplay = new GameplayScreen(new Game.Terrain.SaveTaskScene(saveTask), true);
 			ScreenManager.ClearScreens();
 			ScreenManager.AddScreen(new ResultScreen(session, null, gameplay, null));
 		}

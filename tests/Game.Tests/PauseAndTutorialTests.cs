@@ -155,7 +155,8 @@ namespace Game.Tests
 		/// <summary>
 		/// In a local round (the one the mode checks left in play) Escape opens the pause menu:
 		/// Enter resumes, Restart (down twice) builds the round again; at the end of that one the
-		/// overlay shows the end-of-round banner and the stats panel until Enter.
+		/// overlay shows the end-of-round banner and the stats panel until Enter, then the menu world
+		/// with the round's player.
 		/// </summary>
 		private static void LocalRoundPausesRestartsAndEnds(GameApp game)
 		{
@@ -192,6 +193,8 @@ namespace Game.Tests
 				P5GameplayTests.HoldKeys(game, 1, Keys.Enter);
 				return Screens().Find<ResultScreen>() == null ? Screens().GetScreen() : null;
 			}, 10);
+			// The round's player is back in the menu world after it, to take its back button.
+			RunUntil(game, () => Screens().Find<GameplayScreen>()?.World().FindEntity<TrackMap>()?.GetUnits().FirstOrDefault(), 60);
 		}
 	}
 }
