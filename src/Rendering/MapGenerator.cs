@@ -803,7 +803,8 @@ namespace Rendering
         /// neighbours from the start cell's region to the nearest region holding a cell of the right
         /// column, followed back by Parent. Complete regions are the only open cells of AdvanceTurn's
         /// checks and never get mountains. The exit row is the middle of that region's rows on the
-        /// right column. False when no region there can be reached.
+        /// right column, kept Rank - Ammo rows off either edge (TimeAttackLevel.ProcessJob locks
+        /// the tiles two rows above and one below it). False when no region there can be reached.
         /// </summary>
         private bool MarkRoute()
         {
@@ -813,7 +814,7 @@ namespace Rendering
             open.Enqueue(start);
             while (open.Count > 0) {
                 Tile tile = open.Dequeue();
-                List<int> exitRows = Enumerable.Range(0, settings.Rank).Where(y => cells[settings.Range - 1, y] == tile).ToList();
+                List<int> exitRows = Enumerable.Range(settings.Rank - settings.GetAmmo(), 2 * settings.GetAmmo() - settings.Rank).Where(y => cells[settings.Range - 1, y] == tile).ToList();
                 if (exitRows.Count > 0) {
                     endY = exitRows[exitRows.Count / 2];
                     for (; tile != start; tile = tile.Parent) {

@@ -121,6 +121,8 @@ namespace Screens
 			base.StartGame(q, r, s);
 			DelayActPreField.Add(Contracts.Kind.Option1, 1f);
 			Layout.UniformGenerator rail_layer = new Layout.UniformGenerator(Biome, LayerSize);
+			// The start row must lie in the 10-row halves the erosion generator builds after it.
+			rail_layer.Level = 7;
 			Map.SetActiveLevel(25);
 			rail_layer.Size = LayerSize;
 			this.QueueAction(rail_layer);
@@ -342,6 +344,8 @@ namespace Screens
 			zsound_track.Layers = new Rendering.ControlBase[] { this.c_start_chunk };
 			zsound_track.Rng = GameMode.CreateSink();
 			zsound_track.Repeats = true;
+			// The route starts 10 columns in, off the blocked edge of the uniform start section.
+			zsound_track.Spread = 10;
 			zsound_track.Wide = true;
 
 			this.QueueAction(zsound_track);

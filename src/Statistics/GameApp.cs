@@ -532,7 +532,7 @@ namespace Statistics
 			int num = 0;
 			foreach (Quad<int, int, int, Controller> current in s)
 			{
-				Worker worker = level.SpawnUnit(num, current.Second, current.Fourth);
+				Worker worker = level.SpawnUnit(num, current.First, current.Fourth);
 				if (worker != null)
 				{
 					worker.SetToolIndex(current.Third);

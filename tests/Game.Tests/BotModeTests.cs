@@ -56,13 +56,18 @@ namespace Game.Tests
 		/// The lobby's start: a world generation screen with the seed's save code and the keyboard
 		/// player (none for bots only), run until its local game screen shows the built level.
 		/// </summary>
-		internal static GameplayScreen2 Play(GameApp game, GameMode mode, bool withPlayer, out LevelBase level, out TrackMap map)
+		internal static GameplayScreen2 Play(GameApp game, GameMode mode, bool withPlayer, out LevelBase level, out TrackMap map, bool withHelperBot = false)
 		{
 			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>>();
 			if (withPlayer)
 			{
 				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 				players.Add(PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)));
+			}
+			// The lobby's helper bot entry: the bot id, no peer, the default tool, no controller.
+			if (withHelperBot)
+			{
+				players.Add(PairFactory.Create<int, int, int, Controller>(AssetLibrary.LevelCount, -1, GameSession.DefaultLocalId, null));
 			}
 			// Earlier checks hold the map generator; this round's generation runs.
 			Rendering.MessagePump.Paused = false;

@@ -48,11 +48,40 @@ namespace Game.Tests
 				Assert.True(level.HasFinished());
 				Assert.True(BotModeTests.RunToResult(game) != null, mode + " shows no result");
 			}
+			// Time attack: with its introduction seen, the train runs off its ten start tracks
+			// and is wrecked at their end, which ends the run on the result screen.
+			Protocols.GameContext.GetCurrent().GetSettings().SetBool("timeIntroduction", true);
+			BotModeTests.Play(game, GameMode.TimeAttack, true, out Effects.LevelBase timed, out TrackMap timedMap);
+			for (int frame = 0; frame < 600 && !timed.HasFinished(); frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.True(timedMap.Tracks[0].AllWagonsReady());
+			Assert.NotNull(BotModeTests.RunToResult(game));
+			HelperBotGoesToWorkBesideThePlayer(game);
 			// The debug playground has no track of its own and never ends: its frames of play run on.
 			BotModeTests.Play(game, GameMode.DebugPlayground, true, out Effects.LevelBase playground, out TrackMap field);
 			BotModeTests.Run(game, 30);
 			Assert.False(playground.HasFinished());
 			Assert.NotNull(Protocols.GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>());
+		}
+
+		/// <summary>
+		/// The lobby adds a helper bot to a lone player's endless round: its entry carries the bot
+		/// id, which the level's placing reads to switch the bot's planner on; the bot walks to work.
+		/// </summary>
+		private static void HelperBotGoesToWorkBesideThePlayer(GameApp game)
+		{
+			Protocols.GameContext.GetCurrent().GetSettings().SetBool("BotIntroduction", true);
+			BotModeTests.Play(game, GameMode.EndlessRouge, true, out Effects.LevelBase level, out TrackMap map, true);
+			Worker helper = Assert.Single(map.GetUnits(), worker => worker.stateMachine.IsActive());
+			Assert.Equal(Profiles.AssetLibrary.LevelCount, helper.GetWorkerId());
+			Vector3 placed = helper.Position2;
+			for (int frame = 0; frame < 300 && (helper.Position2 - placed).Length() < 0.5f; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.True((helper.Position2 - placed).Length() >= 0.5f);
 		}
 
 		/// <summary>
