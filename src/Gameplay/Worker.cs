@@ -53,7 +53,7 @@ namespace Gameplay
 		/// </summary>
 		private const float ReachDistance = 0.8f;
 
-		public Worker(int index, int workerId, Controller controller, int toolIndex) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.High, Switch.On)
+		public Worker(int index, int workerId, Controller controller, int toolIndex) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.Low, Switch.On)
 		{
 			this.workerId = workerId;
 			this.controller = controller;

@@ -226,6 +226,7 @@ namespace Scripting
 			Register(100, typeof(CannonFireEffect), () => new CannonFireEffect(Microsoft.Xna.Framework.Vector3.Zero));
 			Register(101, typeof(QuickVersusLevel), () => new QuickVersusLevel(null, null));
 			Register(102, typeof(EndlessRougeScene), () => new EndlessRougeScene(null, null));
+			Register(405, typeof(BotLevel), () => new BotLevel(null, null));
 			Register(902, typeof(PlayScene), () => new PlayScene(null, null));
 			Register(903, typeof(PlayScene.UnitSlot), () => new PlayScene.UnitSlot());
 			Register(103, typeof(CrateEntity), () => new CrateEntity(null));

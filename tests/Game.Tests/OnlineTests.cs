@@ -67,5 +67,21 @@ namespace Game.Tests
 			Xunit.Assert.Equal(3, copy.GetWorkerId());
 			copyRecord.Flush();
 		}
+
+		/// <summary>
+		/// The level GameApp.CreateScene makes for an online endless run (BotLevel under the
+		/// telemetry flag) reaches a joiner in the host's full world update: its type has a
+		/// registry id, so ReadAllEntities does not stop at an unknown type.
+		/// </summary>
+		internal static void OnlineEndlessLevelReadsBackFromAFullUpdate(GameApp game)
+		{
+			EntityCreator creator = new EntityCreator();
+			Scripting.GameSession session = GameApp.CreateScene(new Scripting.GameSession(), GameEngine.GameMode.EndlessRouge, new Quad<int, int, int, Controller>[0]);
+			TimelineManager host = new TimelineManager(creator, true);
+			host.RegisterEntity(session.FindEntity<LevelBase>(), 1.0);
+			MemoryStream world = new MemoryStream();
+			host.WriteAll(session.GetEntityManager(), new BinaryWriter(world), 1.0);
+			new TimelineManager(creator, true).ReadAllEntities(new BinaryReader(new MemoryStream(world.ToArray())));
+		}
 	}
 }
