@@ -21,15 +21,15 @@ namespace Callbacks
 		}
 
 		/// <summary>
-		/// Delegates with no target are keyed by their delegate type, so two different static
-		/// methods of the same delegate type share one key and one index. Delegates with a target
-		/// are keyed by the identity hash of the delegate instance.
+		/// Delegates with no target (static methods) are keyed by their method, so every delegate
+		/// of one static method shares one index. Delegates with a target are keyed by the identity
+		/// hash of the delegate instance.
 		/// </summary>
 		private static int GetKey(T0 handler)
 		{
 			if (handler.Target == null)
 			{
-				return RuntimeHelpers.GetHashCode(handler.GetType().UnderlyingSystemType);
+				return RuntimeHelpers.GetHashCode(handler.Method);
 			}
 			return RuntimeHelpers.GetHashCode(handler);
 		}

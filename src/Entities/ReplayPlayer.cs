@@ -221,10 +221,13 @@ namespace Entities
             // headless.
             Protocols.GameContext.GetCurrent().IsHeadless = !Support.GameVersion.IsCompatibleVersion(recordingLabel);
             // World updates run on both sides of the timeline reset so entities from the previous
-            // part are flushed before new state is read.
+            // part are flushed before new state is read; that flush is the update the reset skips,
+            // so the first frames read are applied by the next call (a fast-forward that ends in
+            // this part has no other).
             session.GetEntityManager().Present(null, null);
             timelines.ResetTimelines();
             session.GetEntityManager().Present(null, null);
+            timelines.ApplyPendingChanges(session.GetEntityManager(), elapsed);
             // Two frames are read up front so there is an interval to interpolate within. Playback
             // starts at the first frame's time, and the second becomes the next target.
             double firstTime = ReadFrame();

@@ -100,6 +100,8 @@ namespace Game.Tests
 			IRenderer screens = GameContext.GetCurrent().GetRenderer();
 			IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>> { PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)) };
+			// A player who has seen the endless introduction gets no hints over the round.
+			GameContext.GetCurrent().GetSettings().SetBool("EndlessIntroductionBeta", true);
 			Rendering.MessagePump.Paused = false;
 			screens.ClearScreens();
 			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(7u, GameEngine.GameMode.Endless, Mode.Option0), players, null, false);

@@ -72,6 +72,7 @@ namespace Game.Tests
 				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);
 				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
 				QuickModeTests.QuickRoundsReachPlay(game);
+				ReplayAndServerTests.RecordedRoundPlaysBackToTheSameEndState(game);
 			}
 		}
 
