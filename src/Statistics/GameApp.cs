@@ -536,9 +536,9 @@ namespace Statistics
 				if (worker != null)
 				{
 					worker.SetToolIndex(current.Third);
-					if (current.First >= 0)
+					if (current.Second >= 0)
 					{
-						worker.SetWorkerId(current.First);
+						worker.Slots.Set(current.Second, worker);
 					}
 					if (worker != null && !worker.Removed)
 					{
