@@ -86,6 +86,7 @@ namespace Game.Tests
 				tower.Level = Mode.Option0;
 				tower.Range = 20;
 				tower.State = Kind.Option1;
+				tower.SetAmmo(tower.Rank - 2);
 				tower.SetIsSniping(true);
 				tower.ApplyUpgrade();
 				return new MapGenerator(seed, null, tower, null);
