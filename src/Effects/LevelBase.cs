@@ -643,7 +643,7 @@ namespace Effects
         public void Apply(UpdateContext context)
         {
             // Game logic runs only on the host. OnFrame runs on every peer.
-            if (this.IsMaster)
+            if (this.IsLocalAuthority)
             {
                 this.UpdateFrame(context);
             }
