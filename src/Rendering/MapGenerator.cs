@@ -754,10 +754,11 @@ namespace Rendering
 
         /// <summary>
         /// Lays out the regions for a turn. Patch regions take their own cells at the patch
-        /// offsets, with their anchors moved to the centre of those cells on the map. Every other
-        /// region gets an anchor drawn from the turn's stream by FindSpawnPoint; the anchors are
-        /// relaxed GetAttackSpeed() times, each free cell goes to the nearest anchor, the regions
-        /// get their kinds, and the rivers are carved. False when a relaxation or the rivers fail.
+        /// offsets (a sold first patch left out, as everywhere else), with their anchors moved to
+        /// the centre of those cells on the map. Every other region gets an anchor drawn from the
+        /// turn's stream by FindSpawnPoint; the anchors are relaxed GetAttackSpeed() times, each
+        /// free cell goes to the nearest anchor, the regions get their kinds, the route is marked
+        /// and the rivers are carved around it. False when a relaxation, the route or the rivers fail.
         /// </summary>
         private bool PlaceAnchors(ulong turn)
         {
@@ -765,7 +766,7 @@ namespace Rendering
             cells = new Tile[settings.Range, settings.Rank];
             edgeTiles.Clear();
             waterPaths.Clear();
-            for (int p = 0; p < patches.Length; p++) {
+            for (int p = settings.GetIsSold() ? 1 : 0; p < patches.Length; p++) {
                 int offsetX = (int)patchOffsets[p].X;
                 int offsetY = (int)patchOffsets[p].Y;
                 foreach (IGrouping<Tile, GridPoint2> region in patchRegions[p].GroupBy(entry => entry.Value, entry => entry.Key)) {
@@ -795,14 +796,14 @@ namespace Rendering
             }
             AssignCells(false);
             UpdateAnchors(Tick());
-            return GeneratePaths() && MarkRoute();
+            return MarkRoute() && GeneratePaths();
         }
 
         /// <summary>
         /// Marks the regions a route runs through complete: a breadth-first search over the region
         /// neighbours from the start cell's region to the nearest region holding a cell of the right
         /// column, followed back by Parent. Complete regions are the only open cells of AdvanceTurn's
-        /// checks and never get mountains. The exit row is the middle of that region's rows on the
+        /// checks and never get mountains; their cells are marked, so GeneratePaths' rivers go round them. The exit row is the middle of that region's rows on the
         /// right column, kept Rank - Ammo rows off either edge (TimeAttackLevel.ProcessJob locks
         /// the tiles two rows above and one below it). False when no region there can be reached.
         /// </summary>
@@ -821,6 +822,9 @@ namespace Rendering
                         tile.IsComplete = true;
                     }
                     start.IsComplete = true;
+                    foreach (Tile region in regions.Where(tile => tile.IsComplete)) {
+                        region.Marked.UnionWith(region.Cells);
+                    }
                     return true;
                 }
                 foreach (Tile next in tile.Neighbours) {

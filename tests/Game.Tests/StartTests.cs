@@ -68,6 +68,7 @@ namespace Game.Tests
 				OnlineTests.OnlineEndlessLevelReadsBackFromAFullUpdate(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
+				StationTests.NextSectionIsGenerated(game);
 				ModeTests.ModesReachPlay(game);
 				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
 				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);

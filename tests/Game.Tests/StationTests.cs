@@ -1,0 +1,37 @@
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using Effects;
+using Entities;
+using Layout;
+using Protocols;
+using Statistics;
+using Xunit;
+
+namespace Game.Tests
+{
+	/// <summary>
+	/// The endless round P4LayoutTests left in play: its first stop queued the next section (the
+	/// next biome's layers blended with the current one's, LayerBlendGenerator), which the map
+	/// worker must finish, or the round hangs at the station.
+	/// </summary>
+	internal static class StationTests
+	{
+		internal static void NextSectionIsGenerated(GameApp game)
+		{
+			GameplayScreen2 play = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>();
+			Scripting.GameSession session = (Scripting.GameSession)typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(play);
+			Components.Mode level = session.FindEntity<Components.Mode>();
+			Rendering.MessagePump pump = (Rendering.MessagePump)typeof(LevelBase).GetField("ActionQueue", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(level);
+			FieldInfo ready = typeof(Rendering.MessagePump).GetField("readyLevels", BindingFlags.NonPublic | BindingFlags.Instance);
+			Rendering.MessagePump.Paused = false;
+			System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+			while (level.FindJob<LayerBlendGenerator.BlendedLayer>() == null && !((IEnumerable<Rendering.LevelBase>)ready.GetValue(pump)).Any(part => part is LayerBlendGenerator.BlendedLayer) && watch.Elapsed.TotalSeconds < 60)
+			{
+				System.Threading.Thread.Sleep(50);
+			}
+			Rendering.MessagePump.Paused = true;
+			Assert.True(watch.Elapsed.TotalSeconds < 60);
+		}
+	}
+}
