@@ -124,6 +124,19 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A session holding a plain 20x10 map whose track locator finds the given train.
+		/// </summary>
+		internal static TrackMap PlainMap(Effects.Train train, out Scripting.GameSession session)
+		{
+			session = new Scripting.BatchBuilder().Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
+			TrackMap map = new TrackMap();
+			session.Add(map);
+			map.AddMapPart(new Screens.TileMap(0, new Layout.PlayLevel(new Rendering.ControlBase(20, 10, true, Contracts.Kind.Option1), Contracts.Kind.Option1), null, 10));
+			map.TrackLocator = (position, node) => train;
+			return map;
+		}
+
+		/// <summary>
 		/// A worker with the axe in its hands (Worker.UpdateSurfaceAction, its held secondary
 		/// action) chops a planted tree until it falls and leaves its wood on its cell: light wood
 		/// for a tree of the plain biome. A bucket does nothing to a tree. What the worker puts
@@ -131,12 +144,8 @@ namespace Game.Tests
 		/// </summary>
 		private static void AxeFellsATreeToItsWood()
 		{
-			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
-			TrackMap map = new TrackMap();
-			session.Add(map);
-			map.AddMapPart(new Screens.TileMap(0, new Layout.PlayLevel(new Rendering.ControlBase(20, 10, true, Contracts.Kind.Option1), Contracts.Kind.Option1), null, 10));
 			Effects.Train train = new Effects.Train(0);
-			map.TrackLocator = (position, node) => train;
+			TrackMap map = PlainMap(train, out Scripting.GameSession session);
 			Gameplay.PropertyState tree = new Gameplay.PropertyState();
 			map.PlaceNode(tree, 5, 5, false);
 			Gameplay.Barrel axe = new Gameplay.Barrel();

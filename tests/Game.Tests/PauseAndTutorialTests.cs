@@ -78,12 +78,8 @@ namespace Game.Tests
 		/// </summary>
 		private static void MinedIronLiesOnItsRockToBeTaken()
 		{
-			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new PhysicsSystem()).Add(new SceneRenderer()).Add(new OrderedUpdateSystem(false)).Add(new EntityUpdater()).Add(new EmptyGameSystem()).ToBatch();
-			TrackMap map = new TrackMap();
-			session.Add(map);
-			map.AddMapPart(new Screens.TileMap(0, new Layout.PlayLevel(new Rendering.ControlBase(20, 10, true, Contracts.Kind.Option1), Contracts.Kind.Option1), null, 10));
 			Effects.Train train = new Effects.Train(0);
-			map.TrackLocator = (position, node) => train;
+			TrackMap map = P5GameplayTests.PlainMap(train, out Scripting.GameSession session);
 			Gameplay.ObjectProperty rock = new Gameplay.ObjectProperty(Contracts.Kind.Option1, false);
 			map.PlaceNode(rock, 5, 5, false);
 			Gameplay.Rock pickaxe = new Gameplay.Rock();
