@@ -49,10 +49,11 @@ namespace Game.Tests
 				Assert.True(BotModeTests.RunToResult(game) != null, mode + " shows no result");
 			}
 			// Time attack: with its introduction seen, the train runs off its ten start tracks
-			// and is wrecked at their end, which ends the run on the result screen.
+			// and is wrecked at their end, which ends the run on the result screen. The game's clock
+			// runs at most a frame's time per frame on an idle machine: that takes thousands of frames.
 			Protocols.GameContext.GetCurrent().GetSettings().SetBool("timeIntroduction", true);
 			BotModeTests.Play(game, GameMode.TimeAttack, true, out Effects.LevelBase timed, out TrackMap timedMap);
-			for (int frame = 0; frame < 600 && !timed.HasFinished(); frame++)
+			for (int frame = 0; frame < 6000 && !timed.HasFinished(); frame++)
 			{
 				game.RunOneFrame();
 			}
