@@ -32,10 +32,10 @@ namespace Screens
 		private const float MaxBlockedSpeed = 2f;
 		private const int LayerSize = 20;
 		/// <summary>
-		/// Rows are mirrored as MirrorRow - y, so row 0 maps to 19 and the two lanes sit
-		/// symmetrically in a 20-row map.
+		/// The second lane lies SecondLaneRows rows down and ErosionGenerator.Scale columns right of the
+		/// first, where MergedMap clones the second half's start and finish chunks.
 		/// </summary>
-		private const int MirrorRow = 19;
+		private const int SecondLaneRows = 11;
 
 		/// <inheritdoc />
 		public override void Serialize(ref Callbacks.LqBuffer q)
@@ -89,7 +89,7 @@ namespace Screens
 		private Discord.GridPoint2 GetStartCell(int id)
 		{
 			// Only the chunk origin matters; ids 0 and 2 share the first lane, 1 and 3 the
-			// mirrored one a column further on.
+			// second lane a column further on.
 			Vector3 BBH = c_start_chunk.TileAt(0, 0).Position2;
 			int xr = (int)BBH.X;
 			int yr = (int)BBH.Y;
@@ -98,10 +98,10 @@ namespace Screens
 			switch(id)
 			{
 				case 0: return ret + new Discord.GridPoint2(10, yr);
-				// For yr = 0 this gives row 18, one row inside the mirrored track row 19.
-				case 1: return ret + new Discord.GridPoint2(11, MirrorRow - yr - 1);
+				// For yr = 0 this gives row 12, one row inside the second lane's track row 11.
+				case 1: return ret + new Discord.GridPoint2(11 + Layout.ErosionGenerator.Scale, SecondLaneRows + yr + 1);
 				case 2: return ret + new Discord.GridPoint2(10, yr);
-				case 3: return ret + new Discord.GridPoint2(11, MirrorRow - yr - 1);
+				case 3: return ret + new Discord.GridPoint2(11 + Layout.ErosionGenerator.Scale, SecondLaneRows + yr + 1);
 			}
 			return ret;
 		}
@@ -153,31 +153,31 @@ namespace Screens
 			{
 				// Заполним с одной и с другой стороны
 				Map.PlaceNode(new Game.Terrain.TrackPiece(), wx, yr, false);
-				// Both lanes get a track row across the start chunk width, the second mirrored
-				// across MirrorRow.
-				Map.PlaceNode(new Game.Terrain.TrackPiece(), wx, MirrorRow - yr, false);
+				// Both lanes get a track row across the start chunk width, the second on the
+				// second half's copy of the chunk.
+				Map.PlaceNode(new Game.Terrain.TrackPiece(), wx + Layout.ErosionGenerator.Scale, SecondLaneRows + yr, false);
 			}
 			Map.PlaceNode(new Gameplay.Character(Biome), 2 + xr, 1 + yr, false);
-			Map.PlaceNode(new Gameplay.Character(Biome), 2 + xr, MirrorRow - yr - 1, false);
+			Map.PlaceNode(new Gameplay.Character(Biome), 2 + xr + Layout.ErosionGenerator.Scale, SecondLaneRows + yr + 1, false);
 			// Only the first wideBlocks tiles become part of each train's starting track; the rest
 			// of the row stays loose.
 			for (int wx = xr; wx < wideBlocks + xr; wx++)
 			{
 				// Заполним с одной и с другой стороны
 				c_player_path.TryAppendCar(Map.GetNodeAtCell(wx, yr) as Game.Terrain.TrackPiece, true, false);
-				c_ai_path.TryAppendCar(Map.GetNodeAtCell(wx, MirrorRow - yr) as Game.Terrain.TrackPiece, true, false);
+				c_ai_path.TryAppendCar(Map.GetNodeAtCell(wx + Layout.ErosionGenerator.Scale, SecondLaneRows + yr) as Game.Terrain.TrackPiece, true, false);
 			}
 			c_player_path.ScheduleRefresh(0f);
 			c_ai_path.ScheduleRefresh(0f);
 			// Obstacles go one row beside each lane, at columns 5 to 7 from the chunk start.
 			this.SpawnWallSet(yr + 1, xr);
-			this.SpawnWallSet(MirrorRow - yr - 1, xr);
+			this.SpawnWallSet(SecondLaneRows + yr + 1, xr + Layout.ErosionGenerator.Scale);
 			Vector3 BBH = c_finish_chunk.TileAt(0, 0).WorldPosition;
 			xr = (int)BBH.X;
 			yr = (int)BBH.Y;
 
 			c_player_path.SetNextCell(new Discord.GridPoint2(xr + 1, yr));
-			c_ai_path.SetNextCell(new Discord.GridPoint2(xr + 1, MirrorRow - yr));
+			c_ai_path.SetNextCell(new Discord.GridPoint2(xr + 1 + Layout.ErosionGenerator.Scale, SecondLaneRows + yr));
 
 			// These two pieces sit between the finish cells and count as the finish; HasFinished
 			// checks their disabled state.
@@ -191,14 +191,14 @@ namespace Screens
 			// Потом барьер
 			Map.PlaceNode(this.rail_blocker, xr + 1, yr, false);
 			Map.PlaceNode(new Game.Terrain.TrackPiece(true, false), xr + 2, yr, false);
-			Map.PlaceNode(new Game.Terrain.TrackPiece(true, false), xr, MirrorRow - yr, false);
+			Map.PlaceNode(new Game.Terrain.TrackPiece(true, false), xr + Layout.ErosionGenerator.Scale, SecondLaneRows + yr, false);
 			// Потом барьер
-			Map.PlaceNode(this.player_vert_empty_rail_blocker, xr + 1, MirrorRow - yr, false);
-			Map.PlaceNode(new Game.Terrain.TrackPiece(true, false), xr + 2, MirrorRow - yr, false);
+			Map.PlaceNode(this.player_vert_empty_rail_blocker, xr + 1 + Layout.ErosionGenerator.Scale, SecondLaneRows + yr, false);
+			Map.PlaceNode(new Game.Terrain.TrackPiece(true, false), xr + 2 + Layout.ErosionGenerator.Scale, SecondLaneRows + yr, false);
 			Map.PlaceNode(new Gameplay.Character(Biome), 1 + xr, 1 + yr, false);
-			Map.PlaceNode(new Gameplay.Character(Biome), 1 + xr, MirrorRow - yr - 1, false);
-			// Turns the mirrored character by pi so it faces its own lane.
-			Map.GetNodeAtCell(1 + xr, MirrorRow - yr - 1).SetVelocity(new Vector3(0, 0, (float)Math.PI));
+			Map.PlaceNode(new Gameplay.Character(Biome), 1 + xr + Layout.ErosionGenerator.Scale, SecondLaneRows + yr + 1, false);
+			// Turns the second lane's character by pi so it faces its own lane.
+			Map.GetNodeAtCell(1 + xr + Layout.ErosionGenerator.Scale, SecondLaneRows + yr + 1).SetVelocity(new Vector3(0, 0, (float)Math.PI));
 
 			// Recomputed after all track is placed, since PlaceNextRail only acts for trains that
 			// have an optimal path.
@@ -207,9 +207,11 @@ namespace Screens
 			Layout.ErosionGenerator NextLayer = new Layout.ErosionGenerator();
 			NextLayer.Active = false;
 			NextLayer.Rng = GameMode.CreateSink();
-			this.SetStatsKey(Rendering.CellRules.SetBlockedRules);
 			this.SetDifficulty(Contracts.Mode.Option2);
 			this.QueueAction(NextLayer);
+			// The blocked rules hold for the sections after this one: the route search finds no
+			// wood or iron under them, so this section could never be generated.
+			this.SetStatsKey(Rendering.CellRules.SetBlockedRules);
 			WaitForMapParts();
 
 			return true;

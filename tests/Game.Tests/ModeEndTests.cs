@@ -31,6 +31,7 @@ namespace Game.Tests
 			BotModeTests.Play(game, GameMode.KingOfTheHill, true, out Effects.LevelBase hill, out TrackMap hillMap);
 			Assert.NotNull(BotModeTests.RunToResult(game));
 			Assert.Contains(hillMap.Tracks, train => train.AllWagonsReady());
+			QuickVersusMergedLanesRaceToTheirEnd(game);
 			// The endless rules (Halloween's and the lobby's endless run) and the sandbox end when
 			// their train is wrecked at the end of its track: the game screen then shows the result.
 			// A player who has seen their introductions gets no hints over the game.
@@ -64,6 +65,29 @@ namespace Game.Tests
 			BotModeTests.Run(game, 30);
 			Assert.False(playground.HasFinished());
 			Assert.NotNull(Protocols.GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>());
+		}
+
+		/// <summary>
+		/// Quick versus on the merged map, with the lobby's helper bot as the second player: both
+		/// lanes' trains start on as much track, the second on the map's second half (11 rows
+		/// down, ErosionGenerator.Scale columns right); the second train wrecked ends the race on the
+		/// result screen.
+		/// </summary>
+		private static void QuickVersusMergedLanesRaceToTheirEnd(GameApp game)
+		{
+			BotModeTests.Play(game, GameMode.QuickVSMerged, true, out Effects.LevelBase level, out TrackMap map, true);
+			BotModeTests.Run(game, 10);
+			Assert.Equal(2, map.Tracks.Count);
+			Assert.NotEmpty(map.GetTrackChain(map.Tracks[1], null));
+			Assert.Equal(map.GetTrackChain(map.Tracks[0], null).Count, map.GetTrackChain(map.Tracks[1], null).Count);
+			Assert.True(map.Tracks[1].GetHeadPosition().Y > 10);
+			Assert.False(level.HasFinished());
+			foreach (WagonBase wagon in map.Tracks[1].GetWagonList())
+			{
+				wagon.SetWrecked(true);
+			}
+			Assert.True(level.HasFinished());
+			Assert.NotNull(BotModeTests.RunToResult(game));
 		}
 
 		/// <summary>
