@@ -270,7 +270,7 @@ namespace Entities
                 do {
                     last = next;
                     next = last?.NeighbourAtEnd (this);
-                } while (next != null && !((SceneObject)next).Selectable);
+                } while (next != null && !((SceneObject)last).Selectable);
                 if (last != null) {
                     GridPoint2 tile = ToTile (last.WorldPosition);
                     GridPoint2[] path = null;
