@@ -828,6 +828,10 @@ namespace Gameplay
 			{
 				TryDash();
 			}
+			if (controller.ConsumeHeld(ControllerState.Button.EmojiTrigger))
+			{
+				AddChild(MenuFactory2.CreateEmojiPicker(this, false));
+			}
 			if (controller.ConsumePress(ControllerState.Button.MainAction, false))
 			{
 				InteractAt(context.Input, GetCarryPoint());
