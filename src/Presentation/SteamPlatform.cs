@@ -505,7 +505,7 @@ namespace Presentation
             {
                 if (ep.Level != 0)
                 {
-                    SteamUserStats.A(ep.State, (int)Visibility.Option1, scoreCollector.Quantity, null, 0);
+                    SteamUserStats.A(ep.State, (int)Visibility.Option1, scoreCollector.Level, null, 0);
                 }
                 callbacks.Remove(cb);
             });

@@ -74,7 +74,7 @@ namespace Game.Tests
 
 			steam.MarkUpdatePending();
 			Assert.True(steam.TryUnlockAchievement(AchievementID._01_01_DISTANCE_200_EASY));
-			steam.SubmitScore(LeaderboardID.QuickRecord, new SpawnEntry(null, 0, 4200));
+			steam.SubmitScore(LeaderboardID.QuickRecord, new SpawnEntry(null, 4200));
 			steam.Poll();
 			steam.Poll();
 			Assert.Contains(AchievementID._01_01_DISTANCE_200_EASY, context.GetSaveManager().N());
