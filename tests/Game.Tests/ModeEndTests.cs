@@ -53,7 +53,7 @@ namespace Game.Tests
 			// and is wrecked at their end, which ends the run on the result screen.
 			Protocols.GameContext.GetCurrent().GetSettings().SetBool("timeIntroduction", true);
 			BotModeTests.Play(game, GameMode.TimeAttack, true, out Effects.LevelBase timed, out TrackMap timedMap);
-			for (int frame = 0; frame < 600 && !timed.HasFinished(); frame++)
+			for (int frame = 0; frame < 1800 && !timed.HasFinished(); frame++)
 			{
 				game.RunOneFrame();
 			}

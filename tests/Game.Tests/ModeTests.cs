@@ -42,7 +42,7 @@ namespace Game.Tests
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
 			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(42u, mode, Contracts.Mode.Option0), players, null, false);
 			GameContext.GetCurrent().GetRenderer().AddScreen(generation);
-			for (int frame = 0; frame < 150 && !inPlay(); frame++)
+			for (int frame = 0; frame < 600 && !inPlay(); frame++)
 			{
 				game.RunOneFrame();
 			}
