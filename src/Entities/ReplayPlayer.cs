@@ -168,7 +168,7 @@ namespace Entities
                 reader.Dispose();
             }
             finished = true;
-            Protocols.GameContext.GetCurrent().GetGameEvents().Remove(Statistics.SortOrder.Ascending);
+            Protocols.GameContext.GetCurrent().GetGameEvents().Remove(Statistics.SortOrder.ReplayClosed);
         }
 
         public void Render(RenderTarget2D target, Support.BlueprintRenderer renderer, GameTime gameTime, GameTime previousTime)

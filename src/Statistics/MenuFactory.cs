@@ -47,11 +47,15 @@ namespace Statistics
 		}
 
 		/// <summary>
-		/// The menu over a replay that was paused or has ended.
+		/// The menu over a replay that was paused or has ended. The replay asks for it on every
+		/// frame after its end, so it is opened once.
 		/// </summary>
 		public static void OpenReplayEndMenu(ReplayScreen replay, Controller controller, bool showQuitToLobby, bool isPause)
 		{
-			GameContext.GetCurrent().GetRenderer().AddScreen(new ReplayMenuScreen(replay, null, replay.GetWorld(), isPause, showQuitToLobby, null));
+			if (GameContext.GetCurrent().GetRenderer().Find<ReplayMenuScreen>() == null)
+			{
+				GameContext.GetCurrent().GetRenderer().AddScreen(new ReplayMenuScreen(replay, null, replay.GetWorld(), isPause, showQuitToLobby, null));
+			}
 		}
 
 		/// <summary>

@@ -10,5 +10,6 @@ namespace Statistics
         None,
         Ascending,
         Descending,
+        ReplayClosed,
     }
 }

@@ -133,7 +133,15 @@ namespace Game.Tests
 			replay.RunUntil(() => replay.GetReplay().IsFinished(), new GameTime());
 			Assert.Equal(end, replay.GetWorld().FindEntity<TrackMap>().GetUnits().Single().WorldPosition);
 			game.RunOneFrame();
-			Assert.NotNull(screens.Find<ReplayMenuScreen>());
+			ReplayMenuScreen endMenu = screens.Find<ReplayMenuScreen>();
+			Assert.NotNull(endMenu);
+			// The ended replay asks for its end menu every frame; it stays the one menu.
+			game.RunOneFrame();
+			Assert.Same(endMenu, screens.Find<ReplayMenuScreen>());
+			// Its first entry leads back to the menu world, which goes on running.
+			P5GameplayTests.HoldKeys(game, 2, Keys.Enter);
+			game.RunOneFrame();
+			Assert.NotNull(screens.Find<GameplayScreen>());
 		}
 	}
 }
