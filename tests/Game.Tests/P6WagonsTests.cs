@@ -34,7 +34,7 @@ namespace Game.Tests
 		/// Straight pieces from column 2 on row 5, the train on the first ones, as
 		/// TutorialLevel.PlaceTrain lays a start; its default wagons come after.
 		/// </summary>
-		private static GameSession LayTrack(int pieces, int taken, out TrackMap map, out Effects.Train train)
+		internal static GameSession LayTrack(int pieces, int taken, out TrackMap map, out Effects.Train train)
 		{
 			// The world's systems but the network's; the track connections are the game's own (internal) resolver.
 			ISession connections = (ISession)Activator.CreateInstance(typeof(TrackMap).Assembly.GetType("Entities.ConnectionResolver"));

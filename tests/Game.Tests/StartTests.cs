@@ -61,6 +61,7 @@ namespace Game.Tests
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				StationTests.HelpRouteGoesOnFromTheTrackEnd(game);
 				BotModeTests.ModesReachTheirEnd(game);
 				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);

@@ -33,5 +33,20 @@ namespace Game.Tests
 			Rendering.MessagePump.Paused = true;
 			Assert.True(watch.Elapsed.TotalSeconds < 60);
 		}
+
+		/// <summary>
+		/// The help cheat (ShowHelp) lays the path the map computes from the end of the train's
+		/// track: on a straight track whose last piece is still selectable, as laid, the path
+		/// starts at that piece and runs straight on to the train's next cell, not round it from
+		/// the piece before.
+		/// </summary>
+		internal static void HelpRouteGoesOnFromTheTrackEnd(GameApp game)
+		{
+			Scripting.GameSession session = P6WagonsTests.LayTrack(4, 2, out TrackMap map, out Effects.Train train);
+			train.SetNextCell(new Discord.GridPoint2(12, 5));
+			map.RecomputeOptimalPaths();
+			Assert.Equal("5,5 6,5 7,5 8,5 9,5 10,5 11,5 12,5", string.Join(" ", map.OptimalPaths[train].Select(cell => cell.X + "," + cell.Y)));
+			session.Dispose();
+		}
 	}
 }
