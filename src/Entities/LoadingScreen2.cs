@@ -79,6 +79,7 @@ namespace Entities
             if (GameContext.GetCurrent().AllowReconnect)
             {
                 Tower.ResetLimit(1000);
+                GameContext.GetCurrent().GetGameEvents().ResetAndGet(Statistics.SortOrder.Ascending);
                 SaveCode saveCode = new SaveCode(1234u, GameMode.BotsOnly, Mode.Option2);
                 ScreenManager.AddScreen(new WorldGenerationScreen(false, saveCode, new List<Quad<int, int, int, Controller>>(), null, true));
                 return;
