@@ -333,7 +333,9 @@ namespace Core
 					}
 					else
 					{
-						this.Enter(peer, this.NewRoom(peer, name, false, false, playerCount, mode, connection, status, 0));
+						// The game's new-room flag (CreatePublicRoom's) also opens the room to random joins:
+						// its lobby reads the public choice back from the room's visibility.
+						this.Enter(peer, this.NewRoom(peer, name, false, createOnly, playerCount, mode, connection, status, 0));
 					}
 
 					break;

@@ -196,10 +196,9 @@ namespace Game.Tests
 			{
 				Assert.True(host.CreatePublicRoom(1));
 				Until(() => host.CreateView() != null, host);
+				// A public room is open to random joins as created (its lobby reads the choice back).
 				ServerEntry room = host.CreateView();
-				room.IsVisible = true;
-				host.UpdateRoom(room);
-				Until(() => host.CreateView() != room && host.CreateView().IsVisible, host);
+				Assert.True(room.IsVisible);
 
 				GameApp.CrossEnabled = false;
 				Assert.True(guest.JoinRandomRoom(1));
