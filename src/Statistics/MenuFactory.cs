@@ -100,12 +100,16 @@ namespace Statistics
 
 		/// <summary>
 		/// Keeps the last save as a save game of its own under SaveGames/, named after the time it
-		/// was made.
+		/// was made. The game screen flushes the last save on every frame: it is written once.
 		/// </summary>
 		public static void SubmitSave(byte[] data, int length, LoadOptions options)
 		{
 			DateTime made = options != null ? options.Timestamp : DateTime.Now;
-			GameApp.FileStorage.WriteBytes(GameVersion.SaveGamesFolder() + "/" + made.ToString("yyyy-MM-dd_HH-mm-ss") + ".sav", data, 0, length);
+			string path = GameVersion.SaveGamesFolder() + "/" + made.ToString("yyyy-MM-dd_HH-mm-ss") + ".sav";
+			if (!GameApp.FileStorage.Exists(path).Result)
+			{
+				GameApp.FileStorage.WriteBytes(path, data, 0, length);
+			}
 		}
 
 		/// <summary>
