@@ -459,7 +459,7 @@ namespace Core
 				RoomWire.Send(current.Stream, current.SendLock, op, write);
 				return true;
 			}
-			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
 			{
 				this.incoming.Enqueue(Tuple.Create<Connection, byte[]>(current, null));
 				return false;
@@ -505,7 +505,7 @@ namespace Core
 					{
 						frame = RoomWire.Receive(opened.Stream);
 					}
-					catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+					catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
 					{
 						frame = null;
 					}

@@ -269,7 +269,7 @@ namespace Core
 					}
 				}
 			}
-			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
 			{
 				// A dropped connection ends the peer: it leaves its room below.
 			}
@@ -606,7 +606,7 @@ namespace Core
 			{
 				RoomWire.Send(peer.Stream, peer.SendLock, op, write);
 			}
-			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException)
+			catch (Exception ex) when (ex is IOException || ex is ObjectDisposedException || ex is InvalidOperationException)
 			{
 				// The peer's own thread sees the closed connection and takes it out of its room.
 			}

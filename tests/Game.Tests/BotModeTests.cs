@@ -77,7 +77,7 @@ namespace Game.Tests
 			FieldInfo built = typeof(WorldGenerationScreen).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
 			FieldInfo played = typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
 			GameplayScreen2 play = null;
-			for (int frame = 0; frame < 600 && play == null; frame++)
+			for (int frame = 0; frame < 3000 && play == null; frame++)
 			{
 				game.RunOneFrame();
 				play = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>();
@@ -104,10 +104,14 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// Frames until the result screen shows: the game's clock runs a frame's time per frame on an
+		/// idle machine, and a wreck or the result's delay can take thousands.
+		/// </summary>
 		internal static ResultScreen RunToResult(GameApp game)
 		{
 			ResultScreen result = null;
-			for (int frame = 0; frame < 300 && result == null; frame++)
+			for (int frame = 0; frame < 3000 && result == null; frame++)
 			{
 				game.RunOneFrame();
 				result = GameContext.GetCurrent().GetRenderer().Find<ResultScreen>();
