@@ -58,6 +58,7 @@ namespace Game.Tests
 			// A player who has seen their introductions gets no hints over the game.
 			GameContext.GetCurrent().GetSettings().SetBool("quickIntroduction", true);
 			GameContext.GetCurrent().GetSettings().SetBool("BotIntroduction", true);
+			GameContext.GetCurrent().GetSettings().SetBool("PvPIntroduction", true);
 			QuickTrainIsBuiltAndTheRoundEnds(game);
 			VersusTrainsCreepAndNoTeamLeads(game);
 			Rendering.MessagePump.Paused = true;
@@ -88,7 +89,7 @@ namespace Game.Tests
 		/// <summary>
 		/// Quick versus: each team's train (engine, tank, box and crafting wagons) creeps at the
 		/// race speed until its own goal is reached; with neither goal reached no team leads and
-		/// the race goes on.
+		/// the race goes on. A wrecked train ends the race for the other team, on the result screen.
 		/// </summary>
 		private static void VersusTrainsCreepAndNoTeamLeads(GameApp game)
 		{
@@ -99,6 +100,15 @@ namespace Game.Tests
 			Assert.All(level.Map.Tracks, train => Assert.Equal(0.065f, train.GetSpeedLimit(), 3));
 			Assert.Equal(-1, level.GetTeamCount());
 			Assert.False(level.HasFinished());
+			// The second train wrecked ends the race: the first train's team (1) has won.
+			foreach (Gameplay.WagonBase wagon in level.Map.Tracks[1].GetWagonList())
+			{
+				wagon.SetWrecked(true);
+			}
+			Assert.True(level.HasFinished());
+			Assert.Equal(1, level.GetTeamCount());
+			Run(game, () => GameContext.GetCurrent().GetRenderer().Find<ResultScreen>() != null, 300);
+			Assert.NotNull(GameContext.GetCurrent().GetRenderer().Find<ResultScreen>());
 		}
 
 		private static LevelBase Play(GameApp game, GameMode mode)
