@@ -35,6 +35,7 @@ namespace Entities
         /// </summary>
         private static readonly byte[] ReplayBuffer = new byte[BufferSize];
         private static bool isRecording;
+        private static Task<string> saveJob;
         private const InputKey Compression = InputKey.Default;
         private TimelineManager timelines;
         private BufferedStream2 compressedStream;
@@ -89,6 +90,8 @@ namespace Entities
 
         public ReplayRecorder(EntityCreator entityCreator)
         {
+            // The previous round's save job still writes the shared buffer; it ends before this recorder takes it.
+            saveJob?.Wait();
             isRecording = true;
             timelines = new TimelineManager(entityCreator, false);
             replayStream = new ReplayStream(ReplayBuffer);
@@ -344,7 +347,7 @@ namespace Entities
                          && ((job.sourceState is EndlessRougeScene) || (job.sourceState is HalloweenLevel) || (job.sourceState is TimeAttackLevel))
                          && job.sourceState.GetModeSetting().GetVariant() != Contracts.Mode.Option4;
 
-            return Task.Run<string>(job.Run);
+            return saveJob = Task.Run<string>(job.Run);
         }
 
         public bool IsReplayStopped()
