@@ -773,6 +773,7 @@ namespace Rendering
                     if (region.Key == null) {
                         continue;
                     }
+                    region.Key.Neighbours.Clear();
                     GridBounds centre = new GridBounds(Scalar.Zero(), Scalar.Zero());
                     foreach (GridPoint2 cell in region) {
                         centre.X += (Scalar)(cell.X + offsetX);
