@@ -105,15 +105,15 @@ namespace Game.Tests
 		{
 			IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 			List<Quad<int, int, int, Controller>> players = new List<Quad<int, int, int, Controller>> { PairFactory.Create<int, int, int, Controller>(0, 0, 0, controllers.First(c => c is KeyboardController)) };
-			// As the lobby's seed picker: the first seed whose biome and wagons a fresh profile has.
+			// As the lobby's seed picker at its default difficulty (Option1): the first seed whose biome and wagons a fresh profile has.
 			uint seed = 1;
-			while (!new SaveCode(seed, mode, Contracts.Mode.Option0).IsModeAvailable())
+			while (!new SaveCode(seed, mode, Contracts.Mode.Option1).IsModeAvailable())
 			{
 				seed++;
 			}
 			Rendering.MessagePump.Paused = false;
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
-			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(seed, mode, Contracts.Mode.Option0), players, null, false);
+			WorldGenerationScreen generation = new WorldGenerationScreen(false, new SaveCode(seed, mode, Contracts.Mode.Option1), players, null, false);
 			GameContext.GetCurrent().GetRenderer().AddScreen(generation);
 			FieldInfo built = typeof(WorldGenerationScreen).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
 			FieldInfo played = typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance);
