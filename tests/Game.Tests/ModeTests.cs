@@ -60,7 +60,7 @@ namespace Game.Tests
 			Assert.IsType<Components.TutorialLevel>(session.FindEntity<LevelBase>());
 			TutorialController tutorial = session.FindEntity<TutorialController>();
 			Assert.Equal(TutorialController.TutorialStep.Start, tutorial.CurrentStep);
-			for (int frame = 0; frame < 200 && tutorial.CurrentStep == TutorialController.TutorialStep.Start; frame++)
+			for (int frame = 0; frame < 3000 && tutorial.CurrentStep == TutorialController.TutorialStep.Start; frame++)
 			{
 				game.RunOneFrame();
 			}

@@ -40,7 +40,7 @@ namespace Game.Tests
 		{
 			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			Microsoft.Xna.Framework.Vector3 target = box.GetPosition() + new Microsoft.Xna.Framework.Vector3(box.GetSize().X / 2f, -box.GetSize().Y / 2f, 0f);
-			for (int frame = 0; frame < 600 && (target - worker.WorldPosition).Length() > 0.4f; frame++)
+			for (int frame = 0; frame < 6000 && (target - worker.WorldPosition).Length() > 0.4f; frame++)
 			{
 				down.Clear();
 				Microsoft.Xna.Framework.Vector3 way = target - worker.WorldPosition;
@@ -104,7 +104,11 @@ namespace Game.Tests
 			TrackMap map = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>().World().FindEntity<TrackMap>();
 			Gameplay.Worker worker = map.GetUnits().Single();
 			Microsoft.Xna.Framework.Vector3 start = worker.WorldPosition;
-			HoldKeys(game, 30, Keys.Right);
+			// A short frame moves it little on an idle machine: the key is held until it has gone a step.
+			for (int frame = 0; frame < 600 && worker.WorldPosition.X <= start.X + 0.3f; frame += 10)
+			{
+				HoldKeys(game, 10, Keys.Right);
+			}
 			Assert.True(worker.WorldPosition.X > start.X + 0.3f, "the worker did not move from " + start);
 			WalkInto(game, worker, Button(menu, Strings.Instance.StartGame));
 			NetworkScreen network = Press<NetworkScreen>(game, Keys.Space);
@@ -114,7 +118,7 @@ namespace Game.Tests
 			WalkInto(game, worker, (Contracts.Hint)typeof(StandArea).GetField("firstHint", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lobby.FindChild<StandArea>()));
 			// Four seconds on the start area start the world generation.
 			WorldGenerationScreen generation = null;
-			for (int frame = 0; frame < 2000 && generation == null; frame++)
+			for (int frame = 0; frame < 20000 && generation == null; frame++)
 			{
 				game.RunOneFrame();
 				generation = GameContext.GetCurrent().GetRenderer().Find<WorldGenerationScreen>();

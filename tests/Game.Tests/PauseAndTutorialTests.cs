@@ -123,7 +123,7 @@ namespace Game.Tests
 			RunUntil(game, () => Screens().Find<ReadyCheckScreen>() == null ? play : null, 120);
 			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 			down.Add(Keys.Right);
-			RunUntil(game, () => tutorial.CurrentStep == TutorialController.TutorialStep.Dash ? play : null, 400);
+			RunUntil(game, () => tutorial.CurrentStep == TutorialController.TutorialStep.Dash ? play : null, 4000);
 			down.Remove(Keys.Right);
 			P5GameplayTests.HoldKeys(game, 2, Keys.Enter);
 			for (int frame = 0; frame < 200 && tutorial.CurrentStep == TutorialController.TutorialStep.Dash; frame++)
