@@ -36,9 +36,9 @@ namespace Gameplay
     private void OnBack(Statistics.UpdateContext q, Worker r)
     {
       Entities.SaveManager.ResetLastSaveSize();
-      // A ready (connected) active screen is closed before the lobby is ended.
+      // A ready (connected) active screen is disconnected before the lobby is ended.
       if (Statistics.GameApp.GetActiveScreen() != null && Statistics.GameApp.GetActiveScreen().IsReady())
-        Statistics.GameApp.GetActiveScreen().Close();
+        Statistics.GameApp.GetActiveScreen().Restart();
       if (!(Parent is LobbyScreen))
         return;
       (Parent as LobbyScreen).EndLobby(q, global::Protocols.Strings.Instance.None);
