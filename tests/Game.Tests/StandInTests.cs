@@ -217,6 +217,30 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void BackFromAnOnlineLobbyLeavesTheClientAbleToConnectAgain()
+		{
+			StartContext();
+			GameApp.Profiler = new SteamPlatform();
+			LoadBalancingClient client = OnlineClient();
+			IController before = GameApp.GetActiveScreen();
+			GameApp.SetActiveScreen(client);
+			try
+			{
+				// The lobby's Back button pressed while connected.
+				typeof(Gameplay.BackScreen).GetMethod("OnBack", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(new Gameplay.BackScreen(), new object[] { null, null });
+				// The online screen opens again (auto region), then a random match connects.
+				client.Configure(false).Exists("");
+				Assert.True(client.ConnectAsync(null, false).Result);
+				Until(() => client.GetPacketKind() == PacketKind.Hello, client);
+			}
+			finally
+			{
+				GameApp.SetActiveScreen(before);
+				client.Pause();
+			}
+		}
+
+		[Fact]
 		public void JoiningByCodeAnswersAMissingRoomAndAFullRoomWithTheirCodes()
 		{
 			StartContext();
