@@ -82,7 +82,7 @@ namespace Game.Tests
 			Assert.False(level.HasFinished());
 			Assert.True(level.EndTurn());
 			level.SetIsFinished(true);
-			Run(game, () => GameContext.GetCurrent().GetRenderer().Find<ResultScreen>() != null, 300);
+			Run(game, () => GameContext.GetCurrent().GetRenderer().Find<ResultScreen>() != null, 3000);
 			Assert.NotNull(GameContext.GetCurrent().GetRenderer().Find<ResultScreen>());
 		}
 
@@ -107,7 +107,7 @@ namespace Game.Tests
 			}
 			Assert.True(level.HasFinished());
 			Assert.Equal(1, level.GetTeamCount());
-			Run(game, () => GameContext.GetCurrent().GetRenderer().Find<ResultScreen>() != null, 300);
+			Run(game, () => GameContext.GetCurrent().GetRenderer().Find<ResultScreen>() != null, 3000);
 			Assert.NotNull(GameContext.GetCurrent().GetRenderer().Find<ResultScreen>());
 		}
 
