@@ -92,10 +92,11 @@ namespace Game.Tests
 		public static void WorkerWalksToTheLobby(GameApp game)
 		{
 			AxeFellsATreeToItsWood();
-			// One short update a frame, so a key held for a frame is pressed once (a slow test frame
-			// would otherwise catch up with several updates and press the next screen's button too).
-			game.IsFixedTimeStep = false;
+			// One update of a thirtieth of a second a frame, so a key held for a frame is pressed once
+			// (a slow test frame would otherwise catch up with several updates and press the next
+			// screen's button too), and a frame moves the game as far on an idle machine as on a busy one.
 			game.MaxElapsedTime = System.TimeSpan.FromSeconds(1 / 30.0);
+			game.TargetElapsedTime = game.MaxElapsedTime;
 			// Back in the menu world, as after a round, with the tutorial played.
 			GameContext.GetCurrent().GetSettings().SetBool("tutorialPlayed", true);
 			GameContext.GetCurrent().GetRenderer().ClearScreens();
