@@ -540,6 +540,16 @@ namespace Entities
 			global::Protocols.MatchStatsReporter.ReportMatchResult(this.session, this.matchStartTime, true, global::Protocols.ToolKind.Quit);
 			// The stack is cleared before the new screen is pushed onto it.
 			this.ScreenManager.ClearScreens();
+			// The lobby sets the shared room Idle, which takes every player back with the room's
+			// master; a joined player instead leaves the room to the online lobby, as the round's
+			// disconnect does, and the master's round goes on without it.
+			if (!Statistics.GameApp.GetActiveHost().GetIsConnected())
+			{
+				Entities.SaveManager.ResetLastSaveSize();
+				Statistics.GameApp.GetActiveScreen().Restart();
+				this.ScreenManager.AddScreen(new Profiles.GameplayScreen(new Screens.OnlineLobbyScreen(), true));
+				return;
+			}
 			this.ScreenManager.AddScreen(new Profiles.GameplayScreen(new Screens.LobbyScreen(), false));
 		}
 		private void QuitToLobby()
