@@ -373,9 +373,12 @@ namespace Contracts
 			return found;
 		}
 
+		/// <summary>
+		/// True while a worker in the box holds confirm (a station's stand fills while it is held).
+		/// </summary>
 		public bool IsPressed(IEnumerable<Worker> workers)
 		{
-			return FindPressed(workers) != null;
+			return FindInside(workers, worker => worker.IsConfirmPressed) != null;
 		}
 
 		/// <summary>

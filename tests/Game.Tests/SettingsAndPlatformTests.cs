@@ -111,7 +111,8 @@ namespace Game.Tests
 
 		/// <summary>
 		/// A menu-world text zone (the settings toggles, the menu buttons) takes a confirm held over
-		/// several frames as one press; letting go and pressing again is the next one.
+		/// several frames as one press; letting go and pressing again is the next one. A station's
+		/// stand (IsPressed) fills for as long as confirm is held.
 		/// </summary>
 		[Fact]
 		public void ConfirmHeldInATextZoneCountsOnce()
@@ -126,6 +127,7 @@ namespace Game.Tests
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
 			Assert.Same(worker, zone.FindPressed(workers));
 			Assert.Null(zone.FindPressed(workers));
+			Assert.True(zone.IsPressed(workers) && zone.IsPressed(workers));
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.None });
 			Assert.Null(zone.FindPressed(workers));
 			Assert.Same(worker, zone.FindReleased(workers));
