@@ -93,6 +93,14 @@ namespace Entities
 				return;
 			}
 			finished = true;
+			// A round ended at a station's save button goes back to the lobby, as RoomLoadingScreen
+			// does, whose screen writes the save (FlushLastSave); no result, replay or high score.
+			if (levels.Items.First().IsAutoPlay())
+			{
+				ScreenManager.ClearScreens();
+				ScreenManager.AddScreen(new GameplayScreen(new LobbyScreen(), false));
+				return;
+			}
 			Task<string> saveTask = FinishMatch(uploadEnabled);
 			// The session is handed to the result screen, so it is not disposed on exit.
 			disposeOnExit = false;
