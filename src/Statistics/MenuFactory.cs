@@ -82,7 +82,8 @@ namespace Statistics
 		}
 
 		/// <summary>
-		/// Lists the save games under SaveGames/; choosing one hands its path to onSelected.
+		/// Lists the save games under SaveGames/; choosing one hands its path to onSelected. The
+		/// progress file shares the folder and extension: only files that read as a save are listed.
 		/// </summary>
 		public static void OpenSaveGameList(Action<string> onSelected, Controller controller)
 		{
@@ -90,6 +91,10 @@ namespace Statistics
 			foreach (string file in GameApp.FileStorage.Split(GameVersion.SaveGamesFolder(), "sav"))
 			{
 				string path = GameVersion.SaveGamesFolder() + "/" + file;
+				if (SaveManager.ReadSaveFile(path) == null)
+				{
+					continue;
+				}
 				items.Add(MenuFactory2.CreateActionItem(System.IO.Path.GetFileNameWithoutExtension(file), delegate
 				{
 					onSelected(path);
