@@ -7,7 +7,7 @@ namespace Components
 	/// The endless run for bots-only and endless games while telemetry is on: it reports the mode
 	/// its save code names (BotsOnly or EndlessRouge) instead of always EndlessRouge.
 	/// </summary>
-	public class BotLevel : EndlessRougeScene
+	public class BotLevel : Game.Terrain.PlayScene
 	{
 		public BotLevel(TrackMap map, SaveCode saveCode) : base(map, saveCode)
 		{

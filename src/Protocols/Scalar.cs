@@ -28,7 +28,7 @@ namespace Protocols
 		/// <summary>
 		/// A value small enough to count as nothing (a near-zero test, a weight that only just exists).
 		/// </summary>
-		public static Scalar Small => new Scalar(0.0001f);
+		public static Scalar Small => new Scalar(0.01f);
 
 		public static Scalar Zero()
 		{
