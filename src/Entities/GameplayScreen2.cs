@@ -77,13 +77,14 @@ namespace Entities
 		}
 
 		/// <summary>
-		/// Runs the session while no other screen (the in-game menu) covers this one; once the
-		/// level has finished the match is closed and the result screen takes over the session.
+		/// Runs the session while no other screen covers this one and the in-game menu (a popup,
+		/// which pauses the sounds of a local round) is not up; once the level has finished the
+		/// match is closed and the result screen takes over the session.
 		/// </summary>
 		public override void Update(GameTime gameTime)
 		{
 			base.Update(gameTime);
-			if (isCovered || finished)
+			if (isCovered || finished || ScreenManager.Find<PauseMenuScreen>() != null)
 			{
 				return;
 			}
