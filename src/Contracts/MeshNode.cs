@@ -278,7 +278,7 @@ namespace Contracts
 
 		public void DrawWithMaterial(Matrix transform, Entry material, BlueprintRenderer renderer, Permissions permissions)
 		{
-			renderer.DrawTexturedMesh(this.vertexBuffer, this.indexBuffer, this.GetPrimitiveCount(), material, this.GetCombinedMatrix() * transform, Color.White.ToVector4(), permissions);
+			renderer.DrawTexturedMesh(this.GetVertexBuffer(), this.GetIndexBuffer(), this.GetPrimitiveCount(), material, this.GetCombinedMatrix() * transform, Color.White.ToVector4(), permissions);
 		}
 
 		public BoundingBox GetBounds()

@@ -823,6 +823,33 @@ namespace Gameplay
 			}
 			ControllerState state = controller.GetState();
 			pingController.Tick(this, controller, context, new Vector3(state.GetStick(), 0f));
+			if (pingController.HasDraft())
+			{
+				// While its ping line is drawn the worker stands and the stick moves the line's
+				// cursor: accept adds a point, or ends the line where it can end; cancel takes the
+				// last point back.
+				Walk(Vector2.Zero);
+				if (controller.ConsumePress(ControllerState.Button.PingAccept, false))
+				{
+					if (pingController.CanFinish() || pingController.IsFull())
+					{
+						pingController.Finish();
+					}
+					else
+					{
+						pingController.AddPoint(controller);
+					}
+				}
+				else if (controller.ConsumePress(ControllerState.Button.PingCancel, false))
+				{
+					pingController.Undo(true);
+				}
+				return;
+			}
+			if (controller.ConsumeHeld(ControllerState.Button.PingStart))
+			{
+				pingController.BeginDraft(controller, context, this, true, false);
+			}
 			Walk(state.GetStick());
 			if (controller.ConsumePress(ControllerState.Button.Dash, false))
 			{
