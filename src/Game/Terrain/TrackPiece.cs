@@ -282,6 +282,7 @@ namespace Game.Terrain
         /// <summary>
         /// Handler for a replicated parent. On the authority, a piece that is not selectable, or
         /// whose rail auto-reverses, refuses to be reparented, and the world reference is reset.
+        /// A piece read in from a stream (remote, as while a save game loads) takes its parent.
         /// </summary>
         private void ApplyReplicatedParent(Context value)
         {
@@ -289,7 +290,7 @@ namespace Game.Terrain
             {
                 return;
             }
-            if (IsLocalAuthority && !IsReplayed)
+            if (IsLocalAuthority && !IsReplayed && !IsRemote())
             {
                 if (!Selectable || (ConnectedRail?.autoReverse ?? false))
                 {
