@@ -1019,11 +1019,11 @@ namespace Effects
             part = this.ProcessJob(part);
             if (part.IsTerminal())
             {
-                // A terminal part chains onto the part before the last one. The oldest part is
-                // then removed from the front and reset, so the map keeps a sliding window of
-                // parts.
+                // A terminal part chains onto the part before the last one: it takes the last
+                // part's place and its highlighted tiles, so the last part is removed and reset
+                // (the highlighted tiles stay).
                 previous = this.Map.GetMapParts()[this.Map.GetMapParts().GetCount() - 2];
-                TileMap removed = this.Map.GetMapParts().RemoveFirst();
+                TileMap removed = this.Map.GetMapParts().RemoveLast();
                 Log.Write(string.Format("Deleted mapPart with XOFFset {0}", removed.OffsetX), Log.LogLevel.Info);
                 removed.ResetAll(true);
             }

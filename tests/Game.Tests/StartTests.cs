@@ -70,6 +70,7 @@ namespace Game.Tests
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				StationTests.NextSectionIsGenerated(game);
+				StationTests.ContinuedRoundKeepsItsSections(game);
 				ModeTests.ModesReachPlay(game);
 				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
 				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);

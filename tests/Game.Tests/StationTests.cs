@@ -35,6 +35,25 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Leaving the station (Placing) attaches the blended section waited for above, a terminal part: it takes
+		/// the last section's place, and the sections before it, with the train's track and the
+		/// station, stay on the map.
+		/// </summary>
+		internal static void ContinuedRoundKeepsItsSections(GameApp game)
+		{
+			GameplayScreen2 play = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>();
+			Scripting.GameSession session = (Scripting.GameSession)typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(play);
+			Components.EndlessRougeScene level = session.FindEntity<Components.EndlessRougeScene>();
+			List<Screens.TileMap> before = session.FindEntity<TrackMap>().GetMapParts().ToList();
+			typeof(Components.EndlessRougeScene).GetMethod("SetState", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(level, new object[] { System.Enum.Parse(typeof(Components.EndlessRougeScene).GetNestedType("RunState", BindingFlags.NonPublic), "Placing") });
+			((LevelBase)level).WaitForMapParts();
+			Rendering.MessagePump.Paused = true;
+			List<Screens.TileMap> after = session.FindEntity<TrackMap>().GetMapParts().ToList();
+			Assert.Equal(before.Take(before.Count - 1), after.Take(after.Count - 1));
+			Assert.Equal(before.Last().OffsetX, after.Last().OffsetX);
+		}
+
+		/// <summary>
 		/// The help cheat (ShowHelp) lays the path the map computes from the end of the train's
 		/// track: on a straight track whose last piece is still selectable, as laid, the path
 		/// starts at that piece and runs straight on to the train's next cell, not round it from
