@@ -1381,7 +1381,7 @@ namespace Entities
                 IMovable child = ground.Children [i];
                 if (child is TrackPiece) {
                     count++;
-                } else if (child is IStatisticsProvider) {
+                } else if (child is IStatisticsSource) {
                     for (int j = 0; j < ((SceneNode)child).Children.Count; j++) {
                         if (((SceneNode)child).Children [j] is TrackPiece) {
                             count++;
@@ -1425,7 +1425,7 @@ namespace Entities
             if (track != null) {
                 return track;
             }
-            IStatisticsProvider provider = ground.Children.Find (child => child is IStatisticsProvider) as IStatisticsProvider;
+            IStatisticsSource provider = ground.Children.Find (child => child is IStatisticsSource) as IStatisticsSource;
             if (provider != null) {
                 return provider.GetParent () as TrackPiece;
             }

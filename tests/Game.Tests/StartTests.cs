@@ -62,6 +62,7 @@ namespace Game.Tests
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				StationTests.HelpRouteGoesOnFromTheTrackEnd(game);
+				StationTests.TrackOnABridgeIsTheCellsTrack(game);
 				BotModeTests.ModesReachTheirEnd(game);
 				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);

@@ -67,5 +67,23 @@ namespace Game.Tests
 			Assert.Equal("5,5 6,5 7,5 8,5 9,5 10,5 11,5 12,5", string.Join(" ", map.OptimalPaths[train].Select(cell => cell.X + "," + cell.Y)));
 			session.Dispose();
 		}
+
+		/// <summary>
+		/// A track laid on a bridge stands on the bridge, not on the crater: the map finds it there
+		/// (FindTrackAt takes the thing on the ground's holder), so the next piece links to it and
+		/// the help route does not tear the bridge down as an unconnected cell.
+		/// </summary>
+		internal static void TrackOnABridgeIsTheCellsTrack(GameApp game)
+		{
+			Scripting.GameSession session = P6WagonsTests.LayTrack(4, 4, out TrackMap map, out Effects.Train train);
+			Discord.GridPoint2 cell = new Discord.GridPoint2(6, 5);
+			map.GetPartAtColumn(6).SetTile(6, 5, new Game.Terrain.CraterTile(Contracts.Kind.Option1, cell));
+			Assert.True(map.CanPlaceOnPart(new Game.Terrain.MaterialBlock(Game.Terrain.MaterialBlock.MaterialKind.Wood, Game.Terrain.MaterialBlock.WoodType.Dark), map.GetTileCenter(cell), false));
+			Game.Terrain.TrackPiece piece = new Game.Terrain.TrackPiece();
+			Assert.True(map.TryConnectTrack(piece, map.GetTileCenter(cell), null, map.GetTrackAt(new Discord.GridPoint2(5, 5))));
+			Assert.Same(piece, map.GetTrackAt(cell));
+			Assert.Same(train, piece.ConnectedRail);
+			session.Dispose();
+		}
 	}
 }

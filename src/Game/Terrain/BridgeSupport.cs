@@ -10,7 +10,7 @@ namespace Game.Terrain
 	/// tools put down on the tile are placed on the bridge. It looks like the bridge of its layer's
 	/// kind; until a layer is set, a bridge over walkable ground is wooden and any other is iron.
 	/// </summary>
-	public class BridgeSupport : SceneObject
+	public class BridgeSupport : SceneObject, Statistics.IStatisticsSource
 	{
 		public BridgeSupport() : this(true)
 		{
@@ -24,6 +24,14 @@ namespace Game.Terrain
 		protected override void ApplyTerrain()
 		{
 			this.renderState = this.GetPrimaryService().LoadModel(this.GetLayer().GetBridgeName());
+		}
+
+		/// <summary>
+		/// The object on top (a track laid over the crater), which the map's track lookups take.
+		/// </summary>
+		public SceneObject GetParent()
+		{
+			return this.FindChild<SceneObject>();
 		}
 
 		/// <summary>
