@@ -134,9 +134,18 @@ namespace Protocols
 			return info.Team;
 		}
 
+		/// <summary>
+		/// A changed team is handed to the online controller as SetState does, so the room's
+		/// player list (which the host's round start reads) carries it.
+		/// </summary>
 		public void SetTeam(int team)
 		{
+			if (info.Team == team)
+			{
+				return;
+			}
 			info.Team = (byte)team;
+			Refresh();
 		}
 
 		public void SetState(NetworkPlayerState state)

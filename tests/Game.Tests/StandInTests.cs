@@ -240,6 +240,39 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A joiner standing on the versus lobby's second stand (StandArea: SetTeam(1)) reaches the
+		/// host's player list with that team, which the host's round start reads to make the teams.
+		/// </summary>
+		[Fact]
+		public void AJoinersStandTeamReachesTheHostsPlayerList()
+		{
+			StartContext();
+			GameApp.Profiler = new SteamPlatform();
+			LoadBalancingClient host = OnlineClient();
+			LoadBalancingClient guest = OnlineClient();
+			IController before = GameApp.GetActiveScreen();
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, new Layout.KeyboardController(), -1);
+			try
+			{
+				Assert.True(host.CreatePrivateRoom("t3am", 1));
+				Until(() => host.GetPacketKind() == PacketKind.Ping, host);
+				guest.JoinPrivateRoom("t3am");
+				Until(() => guest.GetPacketKind() == PacketKind.Ping && host.GetMatches().Count == 2, host, guest);
+				GameApp.SetActiveScreen(guest);
+				Protocols.GameSession.AssignWorker(worker);
+				worker.FindCurrentWorkSite().SetTeam(1);
+				Until(() => System.Linq.Enumerable.Any(host.GetPlayers(), player => !player.IsLocal && player.Team == 1), host, guest);
+			}
+			finally
+			{
+				Protocols.GameSession.A(worker);
+				GameApp.SetActiveScreen(before);
+				guest.Restart();
+				host.Pause();
+			}
+		}
+
 		[Fact]
 		public void JoiningByCodeAnswersAMissingRoomAndAFullRoomWithTheirCodes()
 		{
