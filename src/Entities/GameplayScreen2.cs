@@ -61,6 +61,14 @@ namespace Entities
 			else
 			{
 				viewManager.ResetSettings();
+				// A loaded game's workers come asleep and without controllers (SaveManager): each
+				// local player takes a free worker of the level, and all are woken, as the menu's
+				// play path joins and wakes its workers.
+				foreach (Protocols.GameSession player in Protocols.GameSession.GetAll().ToList())
+				{
+					levels.Items.First().TryPlaceUnit(player.Controller);
+				}
+				levels.Items.First().Map.GetUnits().ForEach(worker => ((Context)worker).SetAwake(true));
 			}
 			matchStopwatch.Start();
 			session.Add(new MinimapOverlay());

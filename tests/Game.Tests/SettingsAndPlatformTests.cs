@@ -77,6 +77,8 @@ namespace Game.Tests
 				game.RunOneFrame();
 			}
 			Rendering.MessagePump.Paused = true;
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, null, Protocols.GameSession.GetAll()[0].GetLocalId());
+			session.Add(worker);
 			Assert.True(saves.TrySaveCheckpoint(false));
 			Assert.True(SaveManager.WriteSaveFile(SaveManager.GetScratchBuffer(), SaveManager.LastSaveSize, GameVersion.SaveGamesFolder() + "/round.sav"));
 			int entities = System.Linq.Enumerable.Count(session.GetEntityManager().EnumerateOfType<Context>());
@@ -84,6 +86,14 @@ namespace Game.Tests
 			Assert.Equal(42u, loaded.Progress.GetSeed());
 			Assert.Equal(entities, System.Linq.Enumerable.Count(session.GetEntityManager().EnumerateOfType<Context>()));
 			Assert.NotNull(session.FindEntity<TrackMap>());
+			// The load leaves the workers asleep and without controllers; the loaded round's screen
+			// hands the local player's controller on and wakes them.
+			Assert.False(worker.IsAwake);
+			GameplayScreen2 play = new GameplayScreen2(session, false);
+			GameContext.GetCurrent().GetRenderer().AddScreen(play);
+			GameContext.GetCurrent().GetRenderer().RemoveScreen(play);
+			Assert.True(worker.IsAwake);
+			Assert.NotNull(worker.GetAssignedController());
 		}
 
 		[Fact]
