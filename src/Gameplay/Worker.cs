@@ -817,7 +817,7 @@ namespace Gameplay
 			}
 			// A bot's planner steers it; it does nothing while the planner is inactive.
 			stateMachine.Update(context, this);
-			if (InputLocked || !controllerActive || controller == null)
+			if (!controllerActive || controller == null)
 			{
 				return;
 			}
@@ -883,8 +883,6 @@ namespace Gameplay
 		public bool isDisabled;
 
 		public float speedMultiplier = 1f;
-
-		public bool InputLocked;
 
 		public bool IsConfirmPressed
 		{

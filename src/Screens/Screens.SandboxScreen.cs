@@ -810,7 +810,8 @@ namespace Screens
 		}
 
 		/// <summary>
-		/// Player input stays locked for as long as the camera focus is nonzero.
+		/// Workers are marked zoomed in (their name tags leave out the ping readout) while the
+		/// camera focus is nonzero.
 		/// </summary>
 		protected override void OnFrame(UpdateContext context)
 		{
@@ -821,7 +822,7 @@ namespace Screens
 			{
 				for (int i = 0; i < context.Input.GetUnits().Count; i++)
 				{
-					context.Input.GetUnits()[i].InputLocked = true;
+					context.Input.GetUnits()[i].IsZoomedIn = true;
 				}
 			}
 			if (Board2.IsReversed())

@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Contracts;
 using Effects;
 using Entities;
@@ -8,6 +10,7 @@ using GameEngine;
 using Gameplay;
 using Layout;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Rendering;
 using Scripting;
 using Statistics;
@@ -40,6 +43,18 @@ namespace Game.Tests
 			foreach (GameMode mode in new[] { GameMode.Halloween, GameMode.Sandbox })
 			{
 				BotModeTests.Play(game, mode, true, out Effects.LevelBase level, out TrackMap map);
+				if (mode == GameMode.Sandbox)
+				{
+					// The sandbox starts at its station, the view's focus held until every worker
+					// stands on the continue stand: the player walks there on its keys.
+					Worker player = map.GetUnits().Single();
+					Vector3 placed = player.WorldPosition;
+					List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+					down.Add(Keys.Right);
+					BotModeTests.Run(game, 30);
+					down.Clear();
+					Assert.True(player.WorldPosition.X > placed.X + 0.5f, "the sandbox player stands at " + player.WorldPosition);
+				}
 				BotModeTests.Run(game, 10);
 				Assert.False(level.HasFinished());
 				foreach (WagonBase wagon in map.Tracks[0].GetWagonList())
