@@ -524,17 +524,31 @@ namespace Gameplay
 			}
 			if (!dashTimer.IsExpired)
 			{
-				Thrust(Facing() * DashSpeed);
+				base.Thrust(Facing() * DashSpeed);
 				return;
 			}
 			if (stick.LengthSquared() < ControllerState.DeadZone * ControllerState.DeadZone)
 			{
-				Thrust(Vector3.Zero);
+				base.Thrust(Vector3.Zero);
 				return;
 			}
 			rotation.Z = (float) Math.Atan2(stick.Y, stick.X);
 			InvalidateMatrix();
-			Thrust(new Vector3(stick, 0f) * speed);
+			base.Thrust(new Vector3(stick, 0f) * speed);
+		}
+
+		/// <summary>
+		/// A bot's path step (AimingBehaviour.MoveTo): walks toward the direction at the worker's
+		/// speed as the stick does, however far the next point lies; a zero direction stands still.
+		/// </summary>
+		public new void Thrust(Vector3 direction)
+		{
+			if (direction.X == 0f && direction.Y == 0f)
+			{
+				base.Thrust(Vector3.Zero);
+				return;
+			}
+			Walk(Vector2.Normalize(new Vector2(direction.X, direction.Y)));
 		}
 
 		/// <summary>

@@ -160,12 +160,20 @@ namespace Game.Tests
 			bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.WaterFocus;
 			bot.stateMachine.SetActive(true);
 			double clock = 0;
+			int reached = -1;
 			for (int frame = 0; frame < 600 && !rock.IsDepleted; frame++)
 			{
 				clock += 0.05;
 				session.Update(new GameTime(TimeSpan.FromSeconds(clock), TimeSpan.FromSeconds(0.05)));
+				if (reached < 0 && (bot.Position2 - rock.WorldPosition).Length() < 1f)
+				{
+					reached = frame;
+				}
 			}
 			Assert.True(rock.IsDepleted);
+			// The path's steps are walked at the worker's walking speed: the four cells to the rock
+			// take well under five seconds.
+			Assert.InRange(reached, 0, 100);
 			bot.stateMachine.SetActive(false);
 			Assert.True(bot.PlaceItem(map, map.GetTileCenter(new Discord.GridPoint2(7, 0))));
 			bot.Position2 = rock.WorldPosition - new Vector3(0.8f, 0f, 0f);
