@@ -790,8 +790,7 @@ namespace Gameplay
 
 		/// <summary>
 		/// One update (the entity updater runs it): timers, then the controller's stick, dash and
-		/// actions, unless the input is locked, the worker is disabled or dead, or a bot
-		/// steers it.
+		/// actions, unless the worker is disabled or dead, or a bot steers it.
 		/// </summary>
 		public void Apply(UpdateContext context)
 		{
