@@ -1,5 +1,7 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using Contracts;
 using Effects;
 using Entities;
@@ -8,6 +10,7 @@ using GameEngine;
 using Gameplay;
 using Layout;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Input;
 using Rendering;
 using Scripting;
 using Statistics;
@@ -40,6 +43,18 @@ namespace Game.Tests
 			foreach (GameMode mode in new[] { GameMode.Halloween, GameMode.Sandbox })
 			{
 				BotModeTests.Play(game, mode, true, out Effects.LevelBase level, out TrackMap map);
+				if (mode == GameMode.Sandbox)
+				{
+					// The sandbox starts at its station, the view's focus held until every worker
+					// stands on the continue stand: the player walks there on its keys.
+					Worker player = map.GetUnits().Single();
+					Vector3 placed = player.WorldPosition;
+					List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+					down.Add(Keys.Right);
+					BotModeTests.Run(game, 30);
+					down.Clear();
+					Assert.True(player.WorldPosition.X > placed.X + 0.5f, "the sandbox player stands at " + player.WorldPosition);
+				}
 				BotModeTests.Run(game, 10);
 				Assert.False(level.HasFinished());
 				foreach (WagonBase wagon in map.Tracks[0].GetWagonList())
@@ -145,12 +160,20 @@ namespace Game.Tests
 			bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.WaterFocus;
 			bot.stateMachine.SetActive(true);
 			double clock = 0;
+			int reached = -1;
 			for (int frame = 0; frame < 600 && !rock.IsDepleted; frame++)
 			{
 				clock += 0.05;
 				session.Update(new GameTime(TimeSpan.FromSeconds(clock), TimeSpan.FromSeconds(0.05)));
+				if (reached < 0 && (bot.Position2 - rock.WorldPosition).Length() < 1f)
+				{
+					reached = frame;
+				}
 			}
 			Assert.True(rock.IsDepleted);
+			// The path's steps are walked at the worker's walking speed: the four cells to the rock
+			// take well under five seconds.
+			Assert.InRange(reached, 0, 100);
 			bot.stateMachine.SetActive(false);
 			Assert.True(bot.PlaceItem(map, map.GetTileCenter(new Discord.GridPoint2(7, 0))));
 			bot.Position2 = rock.WorldPosition - new Vector3(0.8f, 0f, 0f);
