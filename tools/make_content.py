@@ -225,6 +225,8 @@ def model_names():
                 names.update(prefix + str(i) + variant for variant in ("", "_en", "_Underwater", "_Underwater_en"))
                 # Or a number, a part of its file and a biome's suffix ("Track_" + 2 + "_straight" + "_mars").
                 names.update(prefix + str(i) + tail + biome for tail in re.findall(r'"(_[a-z][A-Za-z0-9]*)"', text) for biome in ("", "_space", "_mars"))
+    # The characters' models: "Worker_" + id for every id of AssetLibrary.characterInfos (1 to 44).
+    names.update("Worker_%d" % i for i in range(45))
     return sorted(names)
 
 

@@ -23,7 +23,7 @@ namespace Game.Tests
 		/// <summary>
 		/// In the progress hub (whose Back leaves it for the main menu) a list dialog with no
 		/// entries, as an empty high score table gives, closes on Back, and that Back does not
-		/// also leave the hub.
+		/// also leave the hub. Every character its carousel shows has a model.
 		/// </summary>
 		internal static void BackClosesAnEmptyListDialogOnly(GameApp game)
 		{
@@ -37,6 +37,8 @@ namespace Game.Tests
 				hub = renderer.Find<GameplayScreen>()?.World()?.FindEntity<ProgressHubScreen>();
 			}
 			Assert.NotNull(hub);
+			// The hub's character carousel shows every character id: each has its model.
+			Assert.All(AssetLibrary.GetGroupedIds().SelectMany(ids => ids), id => Assert.NotNull(new Gameplay.WorkerActor(id).RenderState));
 			Gameplay.Worker worker = renderer.Find<GameplayScreen>().World().FindEntity<TrackMap>().GetUnits().First();
 			OptInPanel dialog = MenuFactory2.CreateListDialog(Strings.GetText(Strings.Instance.Highscore), new List<LayoutElement>(), null, true, worker.GetAssignedController());
 			for (int frame = 0; frame < 20; frame++)
