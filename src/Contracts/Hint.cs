@@ -85,7 +85,7 @@ namespace Contracts
 
 		private readonly HashSet<Worker> pressing = new HashSet<Worker>();
 
-		private HashSet<Worker> holding = new HashSet<Worker>();
+		private HashSet<Worker> holding;
 
 		/// <summary>
 		/// Draws the text upper-cased.
@@ -351,7 +351,8 @@ namespace Contracts
 
 		/// <summary>
 		/// A worker in the box that took up confirm since the last call, or null: holding it down
-		/// counts once. The press is remembered for FindReleased.
+		/// counts once, and a confirm already held at the first call waits for its release. The
+		/// press is remembered for FindReleased.
 		/// </summary>
 		public Worker FindPressed(IEnumerable<Worker> workers, Func<Worker, bool> filter = null)
 		{
@@ -363,7 +364,7 @@ namespace Contracts
 				{
 					pressing.Add(worker);
 					held.Add(worker);
-					if (found == null && !holding.Contains(worker))
+					if (found == null && holding != null && !holding.Contains(worker))
 					{
 						found = worker;
 					}
