@@ -417,7 +417,7 @@ namespace Screens
                 connectingText.Parent = this;
                 connectingText.GetTextBox().SetColor(AssetLibrary.colorPalette[GameplayScreen.GetSettingCode()].ToVector4());
                 this.AddChild(connectingText);
-                this.AddChild(new BackScreen());
+                new BackScreen().Attach(this);
                 return;
             }
             this.SetupLobbyObjects();
@@ -498,7 +498,7 @@ namespace Screens
             StandArea stands;
             standMenu.Add(stands = new StandArea());
             standMenu.Attach(this);
-            this.AddChild(new BackScreen());
+            new BackScreen().Attach(this);
             // Only offline lobbies restore the last snapshot. Online settings come from the host's
             // room.
             if (!this.isOnline && LobbyScreen.lastSnapshot != null) {

@@ -115,6 +115,8 @@ namespace Game.Tests
 			NetworkScreen network = Press<NetworkScreen>(game, Keys.Space);
 			WalkInto(game, worker, Button(network, Strings.Instance.Local));
 			LobbyScreen lobby = Press<LobbyScreen>(game, Keys.Space);
+			// The lobby's Back button is the lobby's child (BackScreen.OnBack ends its parent lobby).
+			Assert.Same(lobby, lobby.FindChild<Gameplay.BackScreen>()?.Parent);
 			worker = map.GetUnits().Single();
 			WalkInto(game, worker, (Contracts.Hint)typeof(StandArea).GetField("firstHint", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(lobby.FindChild<StandArea>()));
 			// Four seconds on the start area start the world generation.
