@@ -47,6 +47,14 @@ namespace Game.Tests
 				game.RunOneFrame();
 			}
 			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
+			// With no player's ping line, the bots plan along the train's optimal path and lay track
+			// on the train's chain.
+			int laid = map.GetTrackChain(map.Tracks[0], null).Count;
+			for (int frame = 0; frame < 3600 && map.GetTrackChain(map.Tracks[0], null).Count <= laid; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.True(map.GetTrackChain(map.Tracks[0], null).Count > laid);
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
 			Assert.NotNull(RunToResult(game));
