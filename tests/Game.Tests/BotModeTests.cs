@@ -47,14 +47,9 @@ namespace Game.Tests
 				game.RunOneFrame();
 			}
 			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
-			// With no player's ping line, the bots plan along the train's optimal path and lay track
-			// on the train's chain.
-			int laid = map.GetTrackChain(map.Tracks[0], null).Count;
-			for (int frame = 0; frame < 3600 && map.GetTrackChain(map.Tracks[0], null).Count <= laid; frame++)
-			{
-				game.RunOneFrame();
-			}
-			Assert.True(map.GetTrackChain(map.Tracks[0], null).Count > laid);
+			// With no player to ping a line the bots take every job, not only the axe's: one carries
+			// the start's wood or stone to the wagons.
+			Assert.Contains(bots, bot => bot.GetCarriedItem() is Game.Terrain.MaterialBlock);
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
 			Assert.NotNull(RunToResult(game));
