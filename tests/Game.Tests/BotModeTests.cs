@@ -47,6 +47,9 @@ namespace Game.Tests
 				game.RunOneFrame();
 			}
 			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
+			// With no player to ping a line the bots take every job, not only the axe's: one carries
+			// the start's wood or stone to the wagons.
+			Assert.Contains(bots, bot => bot.GetCarriedItem() is Game.Terrain.MaterialBlock);
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
 			Assert.NotNull(RunToResult(game));
