@@ -1136,19 +1136,19 @@ namespace Effects
                 TankWagon tankWagon = new TankWagon();
                 CraftingWagon craftingWagon = new CraftingWagon();
                 int num = 0;
-                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(9, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)ItemKind.Box, out num))
                 {
                     num = 0;
                 }
                 boxWagon.SetLevel(num);
                 boxWagon.ResetState();
-                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(0, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)ItemKind.Crafting, out num))
                 {
                     num = 0;
                 }
                 ((WagonBase)craftingWagon).SetLevel(num);
                 craftingWagon.FillWorkers();
-                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue(2, out num))
+                if (!GameContext.GetCurrent().GetMenuController().intStatistics.TryGetValue((int)ItemKind.Tank, out num))
                 {
                     num = 0;
                 }

@@ -29,6 +29,7 @@ namespace Game.Tests
 			WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut();
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 			TheShopsBucketAndMagnetWagonsCoupleAsTheBucketAndMinerWagons();
+			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
 		}
 
 		/// <summary>
@@ -265,6 +266,30 @@ namespace Game.Tests
 			Assert.True(train.IsReversed());
 			Assert.True(train.AllWagonsReady());
 			session.Dispose();
+		}
+
+		/// <summary>
+		/// With no saved consist (a train that only had its tender), RestoreWagons builds the tank,
+		/// box and crafting wagons at the levels ProgressSaveData holds under their kinds.
+		/// </summary>
+		private static void AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu()
+		{
+			Profiles.ProgressSaveData progress = Protocols.GameContext.GetCurrent().GetMenuController();
+			Protocols.ItemKind[] kinds = { Protocols.ItemKind.Tank, Protocols.ItemKind.Box, Protocols.ItemKind.Crafting };
+			int[] kept = kinds.Select(kind => progress.intStatistics[(int)kind]).ToArray();
+			foreach (Protocols.ItemKind kind in kinds)
+			{
+				progress.intStatistics[(int)kind] = 1;
+			}
+			new Effects.Train(0).AppendWagon(new Wagons.OverheatingWagon());
+			Effects.Train train = new Effects.Train(1);
+			train.RestoreWagons();
+			for (int i = 0; i < kinds.Length; i++)
+			{
+				progress.intStatistics[(int)kinds[i]] = kept[i];
+			}
+			Assert.Equal(kinds, train.GetWagons().Skip(1).Select(wagon => wagon.GetKind()));
+			Assert.All(train.GetWagons().Skip(1), wagon => Assert.Equal(1, wagon.GetLevel()));
 		}
 	}
 }
