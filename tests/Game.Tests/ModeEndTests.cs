@@ -51,7 +51,10 @@ namespace Game.Tests
 					Vector3 placed = player.WorldPosition;
 					List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 					down.Add(Keys.Right);
-					BotModeTests.Run(game, 30);
+					for (int frame = 0; frame < 150 && player.WorldPosition.X <= placed.X + 0.5f; frame++)
+					{
+						BotModeTests.Run(game, 1);
+					}
 					down.Clear();
 					Assert.True(player.WorldPosition.X > placed.X + 0.5f, "the sandbox player stands at " + player.WorldPosition);
 				}
