@@ -134,6 +134,11 @@ namespace Game.Tests
 			Hint zone = new Hint();
 			zone.SetPosition(worker.WorldPosition);
 			MethodInfo setButtons = typeof(ControllerState).GetMethod("SetButtons", BindingFlags.NonPublic | BindingFlags.Instance);
+			// The press that opened a screen is still held when that screen's zone at the same spot
+			// first looks: it counts only after release (one Space went main menu -> network -> lobby).
+			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
+			Assert.Null(zone.FindPressed(workers));
+			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.None });
 			Assert.Null(zone.FindPressed(workers));
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
 			Assert.Same(worker, zone.FindPressed(workers));
@@ -142,26 +147,6 @@ namespace Game.Tests
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.None });
 			Assert.Null(zone.FindPressed(workers));
 			Assert.Same(worker, zone.FindReleased(workers));
-			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
-			Assert.Same(worker, zone.FindPressed(workers));
-		}
-
-		// The press that opened a screen is still held when that screen's zone at the same spot first
-		// looks: it must not count there (one Space went main menu -> network screen -> lobby).
-		[Fact]
-		public void ConfirmHeldBeforeAZoneCountsOnlyAfterRelease()
-		{
-			context.MakeCurrent();
-			KeyboardController keyboard = new KeyboardController();
-			Gameplay.Worker worker = new Gameplay.Worker(0, 0, keyboard, -1);
-			Gameplay.Worker[] workers = { worker };
-			Hint zone = new Hint();
-			zone.SetPosition(worker.WorldPosition);
-			MethodInfo setButtons = typeof(ControllerState).GetMethod("SetButtons", BindingFlags.NonPublic | BindingFlags.Instance);
-			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
-			Assert.Null(zone.FindPressed(workers));
-			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.None });
-			Assert.Null(zone.FindPressed(workers));
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
 			Assert.Same(worker, zone.FindPressed(workers));
 		}
