@@ -504,11 +504,11 @@ namespace Components
 				}
 				if (remainingBiomes.Contains(Kind.Option1) || remainingBiomes.Contains(Kind.Option2) || remainingBiomes.Contains(Kind.Option3) || remainingBiomes.Contains(Kind.Option4))
 				{
-					itemTable.Add(ItemKind.Heater);
+					itemTable.Add(ItemKind.Tank);
 				}
 				if ((GetModeSetting().GetSeed() & 1u) != 0u && GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
 				{
-					itemTable.Add(ItemKind.Supporter);
+					itemTable.Add(ItemKind.SlotMachine);
 				}
 				return true;
 			}
@@ -701,7 +701,7 @@ namespace Components
 					ItemKind.Cannon,
 					ItemKind.Transformer,
 					ItemKind.Mine,
-					ItemKind.Magnet,
+					ItemKind.Mine,
 					ItemKind.Box,
 					ItemKind.Crafting,
 					ItemKind.Tank,

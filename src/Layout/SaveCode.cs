@@ -182,7 +182,7 @@ namespace Layout
             }
             if (GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
             {
-                be.Add(ItemKind.Supporter);
+                be.Add(ItemKind.SlotMachine);
             }
             se.Add(ItemKind.Crafting);
             se.Add(ItemKind.Tank);

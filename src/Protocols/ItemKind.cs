@@ -43,18 +43,12 @@ namespace Protocols
         Collector,
         Mine,
         SlotMachine,
+        Buff,
         Cannon,
         Seed,
         Domesticator,
         Portal,
         Crafting,
         DynamiteWagonFast,
-        // Other names the station's shop (Screens/StandScreen.cs) and the time-attack table
-        // (Components/TimeAttackLevel.cs) give wagon kinds: the bucket wagon (BuffWagon), the
-        // miner, the tank that shows the engine's heat and the supporter pack's slot machine.
-        Buff = Bucket,
-        Magnet = Mine,
-        Heater = Tank,
-        Supporter = SlotMachine,
     }
 }

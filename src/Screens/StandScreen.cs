@@ -275,10 +275,10 @@ namespace Screens
 				kinds.Add(ItemKind.Tank);
 				kinds.Add(ItemKind.Crafting);
 				kinds.Add(ItemKind.Dynamite);
-				kinds.Add(ItemKind.Bucket);
+				kinds.Add(ItemKind.Buff);
 				if (GameContext.GetCurrent().GetSettings().GetBool("SupporterWagon", false) && GameContext.GetUseDebugCamera())
 				{
-					kinds.Add(ItemKind.Supporter);
+					kinds.Add(ItemKind.SlotMachine);
 				}
 				if (GameContext.GetCurrent().GetAllowMods())
 				{
@@ -286,7 +286,7 @@ namespace Screens
 				}
 				kinds.Add(ItemKind.Transformer);
 				kinds.Add(ItemKind.Cannon);
-				kinds.Add(ItemKind.Magnet);
+				kinds.Add(ItemKind.Mine);
 				kinds.Add(ItemKind.Brake);
 				if (train.GetTrainClass() == Kind.Option1)
 				{

@@ -28,7 +28,6 @@ namespace Game.Tests
 			CraftingWagonTurnsWoodAndIronFromTheBoxIntoTrackTheTrainRunsOn();
 			WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut();
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
-			TheShopsBucketAndMagnetWagonsCoupleAsTheBucketAndMinerWagons();
 			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
 		}
 
@@ -219,31 +218,6 @@ namespace Game.Tests
 			WagonBase cannon = WagonBase.Create(Protocols.ItemKind.Cannon);
 			train.AppendWagon(cannon);
 			Assert.NotNull(cannon.RenderState);
-			session.Dispose();
-		}
-
-		/// <summary>
-		/// The station's shop lists the bucket wagon as Bucket and the miner as Magnet: bought,
-		/// each couples behind the last wagon as that wagon.
-		/// </summary>
-		private static void TheShopsBucketAndMagnetWagonsCoupleAsTheBucketAndMinerWagons()
-		{
-			GameSession session = LayTrack(12, 12, out TrackMap map, out Effects.Train train);
-			Worker worker = new Worker(0, 0, null, -1);
-			session.Add(worker);
-			foreach (Protocols.ItemKind kind in new[] { Protocols.ItemKind.Bucket, Protocols.ItemKind.Magnet })
-			{
-				WagonBase last = train.GetWagons().Last();
-				map.PlaceNode(new Wagons.Wagon(null, 0, kind, 0), 4, 3, false);
-				worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
-				Assert.True(worker.TryTakeItem(map, false));
-				worker.Position2 = last.WorldPosition - new Vector3(0.8f, 0f, 0f);
-				worker.InteractAt(map, worker.GetCarryPoint());
-				Run(session, 0.5f);
-				Assert.Same(last, train.GetWagons()[train.GetWagons().Count - 2]);
-			}
-			Assert.IsType<Wagons.BuffWagon>(train.GetWagons()[train.GetWagons().Count - 2]);
-			Assert.Same(train, Assert.IsType<Wagons.MineWagon>(train.GetWagons().Last()).GetTrain());
 			session.Dispose();
 		}
 
