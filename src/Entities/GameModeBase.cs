@@ -22,7 +22,11 @@ namespace Entities
 	/// </summary>
 	public abstract class GameModeBase : SceneNode, IMovement, IRenderContext
 	{
-		protected GameModeBase(Switch state) : base(state)
+		/// <summary>
+		/// With the animation clock the node's position and parent senders exist, which a
+		/// networked screen (the online lobby) sends to the other players.
+		/// </summary>
+		protected GameModeBase(Switch state) : base(false, Priority.Medium, state)
 		{
 		}
 

@@ -69,6 +69,29 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// The host's lobby reaches a joiner at the host's place, so the joiner's stands (its
+		/// children) stand where the host's do and the joiner's worker can take a versus team.
+		/// </summary>
+		internal static void HostsLobbyReachesAJoinerAtItsPlace(GameApp game)
+		{
+			Screens.LobbyScreen host = new Screens.LobbyScreen(false, false, false, false);
+			host.Position2 = new Microsoft.Xna.Framework.Vector3(12f, 17f, 0f);
+			host.Initialize();
+			SyncRecord hostRecord = SyncFactory.Create(host, false);
+			MemoryStream update = new MemoryStream();
+			hostRecord.Write(new BinaryWriter(update), 1.0, false);
+			hostRecord.Flush();
+
+			Screens.LobbyScreen copy = new Screens.LobbyScreen(false, false, false, false);
+			copy.Initialize();
+			SyncRecord copyRecord = SyncFactory.Create(copy, false);
+			copyRecord.Read(new BinaryReader(new MemoryStream(update.ToArray())), 1.0, false);
+			copyRecord.Tick(1.0);
+			Xunit.Assert.Equal(host.Position2, copy.Position2);
+			copyRecord.Flush();
+		}
+
+		/// <summary>
 		/// The level GameApp.CreateScene makes for an online endless run (BotLevel under the
 		/// telemetry flag) reaches a joiner in the host's full world update: its type has a
 		/// registry id, so ReadAllEntities does not stop at an unknown type.

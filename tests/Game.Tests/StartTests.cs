@@ -67,6 +67,7 @@ namespace Game.Tests
 				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);
 				OnlineTests.HostsWorkerReachesAJoinerWithItsPlayersIds(game);
+				OnlineTests.HostsLobbyReachesAJoinerAtItsPlace(game);
 				OnlineTests.OnlineEndlessLevelReadsBackFromAFullUpdate(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
