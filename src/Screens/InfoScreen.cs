@@ -9,7 +9,9 @@ namespace Screens
 {
 	/// <summary>
 	/// The information page of the main menu's corner button. The main menu clears the screens
-	/// before it opens this one, so closing it (with back) brings the main menu back.
+	/// before it opens this one, so closing it (with back) brings the main menu back, with the
+	/// local players' workers spawned as the settings menu's rebuild does: their controllers stay
+	/// taken by their sessions, so the join button would not bring them back.
 	/// </summary>
 	public class InfoScreen : OptInPanel
 	{
@@ -28,7 +30,7 @@ namespace Screens
 
 		private void ReturnToMainMenu()
 		{
-			GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(new MainMenuScreen(), false));
+			GameContext.GetCurrent().GetRenderer().AddScreen(new GameplayScreen(new MainMenuScreen(), true));
 		}
 	}
 }

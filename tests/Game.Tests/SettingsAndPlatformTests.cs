@@ -15,6 +15,7 @@ using Microsoft.Xna.Framework;
 using Presentation;
 using Profiles;
 using Protocols;
+using Screens;
 using Scripting;
 using Statistics;
 using Support;
@@ -94,6 +95,26 @@ namespace Game.Tests
 			GameContext.GetCurrent().GetRenderer().RemoveScreen(play);
 			Assert.True(worker.IsAwake);
 			Assert.NotNull(worker.GetAssignedController());
+		}
+
+		/// <summary>
+		/// In StartTests' window, in the main menu with the joined keyboard player: the corner info
+		/// button clears the screens and opens InfoScreen; closing it builds the menu world again
+		/// with that player's worker (its controller stays taken, so joining could not bring it back).
+		/// </summary>
+		public static void InfoScreenClosedBringsTheMenuBackWithItsPlayer(GameApp game)
+		{
+			InfoScreen info = new InfoScreen();
+			GameContext.GetCurrent().GetRenderer().ClearScreens();
+			GameContext.GetCurrent().GetRenderer().AddScreen(info);
+			game.RunOneFrame();
+			info.IsDone = true;
+			for (int frame = 0; frame < 5; frame++)
+			{
+				game.RunOneFrame();
+			}
+			TrackMap map = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen>().World().FindEntity<TrackMap>();
+			Assert.Same(Protocols.GameSession.GetAll()[0].Controller, Assert.Single(map.GetUnits()).GetAssignedController());
 		}
 
 		[Fact]
