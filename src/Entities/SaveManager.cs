@@ -180,7 +180,9 @@ namespace Entities {
 				int playerIndex = GameApp.GetActiveScreen().GetLocalPlayerIndex();
 				entity.Slots.ClearFor(entity);
 				if (playerIndex == -1) {
-					entity.Slots.Set(-1, entity);
+					// Offline the owner goes back to its default, unset: an owner set (even to -1)
+					// makes IsLocalAuthority false, and the loaded level would never update.
+					entity.Slots.Revert(entity);
 				} else {
 					entity.Slots.Set(playerIndex, entity);
 				}

@@ -87,6 +87,9 @@ namespace Game.Tests
 			Assert.Equal(42u, loaded.Progress.GetSeed());
 			Assert.Equal(entities, System.Linq.Enumerable.Count(session.GetEntityManager().EnumerateOfType<Context>()));
 			Assert.NotNull(session.FindEntity<TrackMap>());
+			// Offline the loaded level is this machine's to run (its frames drive the train and the
+			// station's stands).
+			Assert.True(session.FindEntity<LevelBase>().IsLocalAuthority);
 			// The load leaves the workers asleep and without controllers; the loaded round's screen
 			// hands the local player's controller on and wakes them.
 			Assert.False(worker.IsAwake);
