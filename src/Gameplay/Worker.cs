@@ -690,6 +690,13 @@ namespace Gameplay
 			{
 				node = context.Input.GetNodeOnTile(TrackMap.ToTile(GetCarryPoint()));
 			}
+			// At water (a flat crater or a geyser in front) the carried bucket fills itself, as
+			// WaterFillBehavior has a bot's bucket do.
+			WorldObject ground = context.Input.GetTileAt(TrackMap.ToTile(GetCarryPoint()));
+			if (GetCarriedItem() is Breakable && (node is OptionSetting || (ground is CraterTile && BiomeExtensions.IsFlat(ground.GetKind()) && (node == null || !node.CanInteractWith(this, GetCarriedItem())))))
+			{
+				node = GetCarriedItem();
+			}
 			if (node != null && node != this)
 			{
 				node.ProcessAction(context, this, GetCarriedItem());

@@ -151,7 +151,16 @@ namespace Game.Tests
 				worker.UpdateSurfaceAction(context);
 			}
 			Assert.Equal(40f, tank.GetHeat());
-			bucket.ApplyState(true);
+			// Facing water (a flat crater) the bucket fills.
+			map.GetPartAtColumn(4).SetTile(4, 7, new CraterTile(Kind.Option1, new GridPoint2(4, 7)));
+			worker.Position2 = new Vector3(3.7f, 7.5f, 0f);
+			for (int step = 4; step <= 6; step++)
+			{
+				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
+				worker.UpdateSurfaceAction(context);
+			}
+			Assert.True(bucket.IsFilled());
+			worker.Position2 = tank.WorldPosition - new Vector3(0.8f, 0f, 0f);
 			for (int step = 4; step <= 6; step++)
 			{
 				context.Time = new GameTime(TimeSpan.FromSeconds(step * 0.6), TimeSpan.FromSeconds(0.6));
