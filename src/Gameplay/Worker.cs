@@ -610,7 +610,7 @@ namespace Gameplay
 			if (item != null)
 			{
 				item.ClearParentKeepingTransform();
-				map.TryPlaceNode(item, GetCarryPoint());
+				map.CanPlaceOnPart(item, GetCarryPoint(), true, false, this);
 			}
 		}
 
@@ -636,7 +636,7 @@ namespace Gameplay
 				return false;
 			}
 			item.ClearParentKeepingTransform();
-			return map.TryPlaceNode(item, position);
+			return map.CanPlaceOnPart(item, position, true, false, this);
 		}
 
 		/// <summary>

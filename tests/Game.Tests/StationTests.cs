@@ -76,6 +76,16 @@ namespace Game.Tests
 		internal static void TrackOnABridgeIsTheCellsTrack(GameApp game)
 		{
 			Scripting.GameSession session = P6WagonsTests.LayTrack(4, 4, out TrackMap map, out Effects.Train train);
+			// A worker puts a wood block down on water: it becomes a bridge there.
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, null, -1);
+			session.Add(worker);
+			map.GetPartAtColumn(12).SetTile(12, 8, new Game.Terrain.CraterTile(Contracts.Kind.Option1, new Discord.GridPoint2(12, 8)));
+			map.PlaceNode(new Game.Terrain.MaterialBlock(Game.Terrain.MaterialBlock.MaterialKind.Wood, Game.Terrain.MaterialBlock.WoodType.Dark), 12, 7, false);
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(11.7f, 7.5f, 0f);
+			Assert.True(worker.TryTakeItem(map, false));
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(11.7f, 8.5f, 0f);
+			Assert.True(worker.PlaceItem(map, worker.GetCarryPoint()));
+			Assert.NotNull(map.GetTileAt(new Discord.GridPoint2(12, 8)).FindChild<Game.Terrain.BridgeSupport>());
 			Discord.GridPoint2 cell = new Discord.GridPoint2(6, 5);
 			map.GetPartAtColumn(6).SetTile(6, 5, new Game.Terrain.CraterTile(Contracts.Kind.Option1, cell));
 			Assert.True(map.CanPlaceOnPart(new Game.Terrain.MaterialBlock(Game.Terrain.MaterialBlock.MaterialKind.Wood, Game.Terrain.MaterialBlock.WoodType.Dark), map.GetTileCenter(cell), false));
