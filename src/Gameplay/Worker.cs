@@ -610,7 +610,7 @@ namespace Gameplay
 			if (item != null)
 			{
 				item.ClearParentKeepingTransform();
-				map.TryPlaceNode(item, GetCarryPoint());
+				map.CanPlaceOnPart(item, GetCarryPoint(), true, false, this);
 			}
 		}
 
@@ -636,7 +636,7 @@ namespace Gameplay
 				return false;
 			}
 			item.ClearParentKeepingTransform();
-			return map.TryPlaceNode(item, position);
+			return map.CanPlaceOnPart(item, position, true, false, this);
 		}
 
 		/// <summary>
@@ -689,6 +689,13 @@ namespace Gameplay
 			if (node == null || !node.CanInteractWith(this, GetCarriedItem()))
 			{
 				node = context.Input.GetNodeOnTile(TrackMap.ToTile(GetCarryPoint()));
+			}
+			// At water (a flat crater or a geyser in front) the carried bucket fills itself, as
+			// WaterFillBehavior has a bot's bucket do.
+			WorldObject ground = context.Input.GetTileAt(TrackMap.ToTile(GetCarryPoint()));
+			if (GetCarriedItem() is Breakable && (node is OptionSetting || (ground is CraterTile && BiomeExtensions.IsFlat(ground.GetKind()) && (node == null || !node.CanInteractWith(this, GetCarriedItem())))))
+			{
+				node = GetCarriedItem();
 			}
 			if (node != null && node != this)
 			{
