@@ -112,6 +112,14 @@ namespace Scripting
 			return this;
 		}
 
+		/// <summary>
+		/// A walk that ends, or is dropped for another behaviour, stops its owner where it stands.
+		/// </summary>
+		public override void OnEnd(T owner, Entities.TrackMap map)
+		{
+			MoveTo(owner, Vector3.Zero);
+		}
+
 		private static float PlanarDistance(Vector3 a, Vector3 b)
 		{
 			return new Vector2(a.X - b.X, a.Y - b.Y).Length();

@@ -50,6 +50,14 @@ namespace Game.Tests
 			// With no player to ping a line the bots take every job, not only the axe's: one carries
 			// the start's wood or stone to the wagons.
 			Assert.Contains(bots, bot => bot.GetCarriedItem() is Game.Terrain.MaterialBlock);
+			// At a station the view turns to it (the level's scroll speed) and the bots' walks end
+			// there: each stops where it stands instead of walking on in its last direction.
+			GameContext.GetCurrent().GetViewManager().ZoomLevel = 60f;
+			Run(game, 5);
+			placed = bots.Select(bot => bot.Position2).ToList();
+			Run(game, 60);
+			Assert.All(bots, bot => Assert.InRange((bot.Position2 - placed[bots.IndexOf(bot)]).Length(), 0f, 0.5f));
+			GameContext.GetCurrent().GetViewManager().ZoomLevel = 0f;
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
 			Assert.NotNull(RunToResult(game));

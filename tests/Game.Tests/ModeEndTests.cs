@@ -159,6 +159,9 @@ namespace Game.Tests
 			Worker bot = new Worker(0, 0, null, -1);
 			session.Add(bot);
 			bot.Position2 = new Vector3(4.7f, 2.5f, 0f);
+			// The planner's tasks keep to cells in view: the view looks at these, wherever the
+			// rounds before left it.
+			Protocols.GameContext.GetCurrent().GetViewManager().Camera.MoveX(6f);
 			Assert.True(bot.TryTakeItem(map, false));
 			bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.WaterFocus;
 			bot.stateMachine.SetActive(true);
