@@ -104,6 +104,14 @@ namespace Callbacks
         /// </summary>
         public double ReplicationTime { get; set; }
 
+        /// <summary>
+        /// The offset kept against the synced clock, in seconds.
+        /// </summary>
+        public float GetTimeOffset()
+        {
+            return (float)this.timeOffset.TotalSeconds;
+        }
+
         public ClockSync()
         {
             this.Interval = 5;

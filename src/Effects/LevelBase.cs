@@ -907,7 +907,7 @@ namespace Effects
         {
             if (GameContext.GetCurrent().GetReplayRecorder().Synced)
             {
-                return (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime;
+                return GameContext.GetCurrent().GetReplayRecorder().GetTimeOffset();
             }
             return 0f;
         }
@@ -921,10 +921,10 @@ namespace Effects
                 this.progress = this.GetBaseValue();
                 this.ValueStore.Remove(this);
             }
-            // With chat enabled, the synced clock time is added to the camera's x position.
+            // With chat enabled, the clock's time offset is added to the camera's x position.
             if (GameContext.GetCurrent().GetEnableChat())
             {
-                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + GameContext.GetCurrent().GetReplayRecorder().GetTimeOffset());
             }
             else
             {

@@ -58,6 +58,11 @@ namespace Game.Tests
 			Run(game, 60);
 			Assert.All(bots, bot => Assert.InRange((bot.Position2 - placed[bots.IndexOf(bot)]).Length(), 0f, 0.5f));
 			GameContext.GetCurrent().GetViewManager().ZoomLevel = 0f;
+			// With cheats on the view still looks at the round (the planners keep to what is in view).
+			GameContext.GetCurrent().SetEnableChat(true);
+			Run(game, 2);
+			GameContext.GetCurrent().SetEnableChat(false);
+			Assert.InRange(GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 0f, 100f);
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
 			Assert.NotNull(RunToResult(game));
