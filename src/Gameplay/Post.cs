@@ -165,7 +165,7 @@ namespace Gameplay
 
         /// <summary>
         /// Besides filtering, this has a side effect. In compact mode, a worker holding a ShopItem
-        /// or having a layer gets a HoldCooldown of 30 updates, because the zone checks call this.
+        /// or any other carried item gets a HoldCooldown of 30 updates, because the zone checks call this.
         /// </summary>
         private bool IsEligible(Worker worker)
         {
@@ -177,7 +177,7 @@ namespace Gameplay
             {
                 return false;
             }
-            if (worker.GetCarriedItem() is ShopItem || worker.GetLayer() != null)
+            if (worker.GetCarriedItem() is ShopItem || worker.GetCarriedItem() != null)
             {
                 if (IsCompact)
                 {
