@@ -641,7 +641,8 @@ namespace Gameplay
 
 		/// <summary>
 		/// The main action at a point: give what is carried to the wagon there when it takes it
-		/// (a wagon from the station couples behind it), else put it down; with empty hands use
+		/// (a wagon from the station couples behind it, an engine from the station or shelf becomes
+		/// the train's engine), else put it down; with empty hands use
 		/// the wagon there (or take from it), or else pick up what lies there.
 		/// </summary>
 		public void InteractAt(TrackMap map, Vector3 position)
@@ -660,6 +661,12 @@ namespace Gameplay
 				{
 					offer.SetTrain(wagon);
 					offer.RequestReplace();
+					return;
+				}
+				Wagons.Locomotive engine = GetCarriedItem() as Wagons.Locomotive;
+				if (wagon is Wagons2.Train && engine != null && wagon.GetTrain() != null)
+				{
+					wagon.AddChild(new ShopPlacement(engine, wagon.GetTrain()));
 					return;
 				}
 				PlaceItem(map, position);

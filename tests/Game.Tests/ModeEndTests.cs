@@ -57,6 +57,21 @@ namespace Game.Tests
 					}
 					down.Clear();
 					Assert.True(player.WorldPosition.X > placed.X + 0.5f, "the sandbox player stands at " + player.WorldPosition);
+					// An engine from the station's engine shelf, carried onto the train's engine,
+					// becomes the train's class (the biome of the sandbox's next section).
+					Screens.Station station = (Screens.Station)level.GetType().GetMethod("GetEvaluator").Invoke(level, null);
+					Post shelf = (Post)typeof(Screens.Station).GetField("enginePost", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(station);
+					Protocols.GameContext.GetCurrent().GetMenuController().unlockedAchievements.Add(Kind.Option2);
+					shelf.ResetToFirstPage();
+					shelf.RequestRefresh();
+					BotModeTests.Run(game, 2);
+					Vector3 slot = new Vector3((int)shelf.WorldPosition.X + 5.5f, (int)shelf.WorldPosition.Y - 1.5f, 0f);
+					Wagons.LinkedLocomotive engine = (Wagons.LinkedLocomotive)map.GetNodeOnTile(TrackMap.ToTile(slot));
+					player.InteractAt(map, slot);
+					Assert.Same(engine, player.GetCarriedItem());
+					player.InteractAt(map, map.Tracks[0].GetWagonList()[0].WorldPosition);
+					BotModeTests.Run(game, 2);
+					Assert.Equal(((Components.SceneObject)engine).GetLayer(), map.Tracks[0].GetTrainClass());
 				}
 				BotModeTests.Run(game, 10);
 				Assert.False(level.HasFinished());
