@@ -921,10 +921,11 @@ namespace Effects
                 this.progress = this.GetBaseValue();
                 this.ValueStore.Remove(this);
             }
-            // With chat enabled, the synced clock time is added to the camera's x position.
+            // With chat enabled, the debug overlay's offset (V/B keys) is added to the camera's x
+            // position.
             if (GameContext.GetCurrent().GetEnableChat())
             {
-                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + (float)GameContext.GetCurrent().GetReplayRecorder().LocalTime);
+                GameContext.GetCurrent().GetViewManager().Camera.MoveX(this.GetBaseValue() + GameContext.GetCurrent().GetLobby().ZoomLevel());
             }
             else
             {

@@ -48,5 +48,28 @@ namespace Game.Tests
 			Assert.True(train.IsRunning());
 			Assert.True(train.GetHeadPosition().X > start);
 		}
+
+		/// <summary>
+		/// With the console on, the level's camera stands at its distance plus the debug overlay's
+		/// offset (V/B), not off the map by the clock's milliseconds, where the view's left edge
+		/// would put every creature to sleep.
+		/// </summary>
+		internal static void ConsoleCameraStandsAtTheLevelPlusTheOverlayOffset(GameApp game)
+		{
+			GameplayScreen2 play = GameContext.GetCurrent().GetRenderer().Find<GameplayScreen2>();
+			Scripting.GameSession session = (Scripting.GameSession)typeof(GameplayScreen2).GetField("session", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(play);
+			LevelBase level = session.FindEntity<LevelBase>();
+			bool console = GameContext.GetCurrent().GetEnableChat();
+			GameContext.GetCurrent().SetEnableChat(false);
+			level.UpdateTimers();
+			float plain = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
+			GameContext.GetCurrent().SetEnableChat(true);
+			GameContext.GetCurrent().GetLobby().ZoomLevel(2f);
+			level.UpdateTimers();
+			Assert.Equal(plain + 2f, GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX(), 3);
+			GameContext.GetCurrent().GetLobby().ZoomLevel(0f);
+			GameContext.GetCurrent().SetEnableChat(console);
+			level.UpdateTimers();
+		}
 	}
 }

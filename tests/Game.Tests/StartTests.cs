@@ -76,6 +76,7 @@ namespace Game.Tests
 				StationTests.ContinuedRoundKeepsItsSections(game);
 				ModeTests.ModesReachPlay(game);
 				EndlessPlayTests.EndlessTrainStartsAfterItsStartTimer(game);
+				EndlessPlayTests.ConsoleCameraStandsAtTheLevelPlusTheOverlayOffset(game);
 				PauseAndTutorialTests.PauseMenusAndTutorialWork(game);
 				ConsoleAndMenuTests.BackClosesAnEmptyListDialogOnly(game);
 				QuickModeTests.QuickRoundsReachPlay(game);
