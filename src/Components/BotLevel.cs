@@ -21,9 +21,9 @@ namespace Components
 		/// <summary>
 		/// A bots-only game starts with no players: once the run has started the level fills its
 		/// four bot slots (HasOpenSlots) with workers of the bot id and no controller, which
-		/// PlaceUnit hands to their planner, and each takes up what lies at its feet. With no player
-		/// to ping a line, the planners run in manual mode (not IsAutoMode): every task is open and
-		/// the track plan follows the train's optimal path.
+		/// PlaceUnit hands to their planner, each placed into the running round (OnUnitPlaced). With
+		/// no player to ping a line, the planners run in manual mode (not IsAutoMode): every task is
+		/// open and the track plan follows the train's optimal path.
 		/// </summary>
 		public override bool StartGame(EntityManager entities, int count, bool force)
 		{

@@ -49,6 +49,11 @@ namespace Gameplay
 		private const float StunTime = 2f;
 
 		/// <summary>
+		/// Seconds a killed worker lies dead before it stands again.
+		/// </summary>
+		private const float RespawnTime = 3f;
+
+		/// <summary>
 		/// Distance in front of the worker where items are carried and placed.
 		/// </summary>
 		private const float ReachDistance = 0.8f;
@@ -270,11 +275,11 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// A worker taken off the map counts as dead.
+		/// A worker taken off the map counts as dead, as does a killed one until it stands again.
 		/// </summary>
 		public bool IsDead()
 		{
-			return Removed;
+			return Removed || !deadTimer.IsExpired;
 		}
 
 		public bool IsAlive
@@ -577,25 +582,44 @@ namespace Gameplay
 		}
 
 		/// <summary>
-		/// Picks up the item at the given point if the hands are free.
+		/// Kills the worker (a meteor, the debug menu's "Kill players"): it puts down what it
+		/// carries and lies dead for RespawnTime, then stands again where it fell; with
+		/// respawnAtOnce (a worker placed into a running round) it stands at once. False when it
+		/// is dead already.
 		/// </summary>
-		public bool TryTakeItem(TrackMap map, bool force)
+		public bool TryTakeItem(TrackMap map, bool respawnAtOnce)
 		{
-			if (GetCarriedItem() != null && !force)
+			if (IsDead())
 			{
 				return false;
 			}
-			SceneObject item = map.GetNodeForPlacement(GetCarryPoint(), true, true, this);
-			if (item == null || item is Worker || (!force && !item.Selectable))
+			DropCarried(map);
+			Thrust(Vector3.Zero);
+			if (!respawnAtOnce)
 			{
-				return false;
+				deadTimer.Restart(RespawnTime);
 			}
-			if (GetCarriedItem() != null)
-			{
-				DropCarried(map);
-			}
-			Hold(item);
 			return true;
+		}
+
+		/// <summary>
+		/// A blast, a tentacle or a thrown item hits the worker: it dies (TryTakeItem). False when
+		/// it is dead already.
+		/// </summary>
+		public override bool CanAcceptItem(TrackMap map)
+		{
+			return TryTakeItem(map, false);
+		}
+
+		/// <summary>
+		/// The worker's model is not drawn while it lies dead.
+		/// </summary>
+		public override void Remove(FrameContext frame)
+		{
+			if (!IsDead())
+			{
+				base.Remove(frame);
+			}
 		}
 
 		private void Hold(SceneObject item)
@@ -819,6 +843,7 @@ namespace Gameplay
 			boostTimer.ApplyState(context);
 			confusionTimer.ApplyState(context);
 			stunTimer.ApplyState(context);
+			deadTimer.ApplyState(context);
 			if (GameplayScreen.CurrentSetting() == Kind.Option6)
 			{
 				breathFuel -= (float) context.Time.ElapsedGameTime.TotalSeconds / BreathTime;
@@ -838,7 +863,7 @@ namespace Gameplay
 			{
 				statusFlags = CommodityFlags.None;
 			}
-			if (Removed || isDisabled || IsStunned())
+			if (IsDead() || isDisabled || IsStunned())
 			{
 				return;
 			}
@@ -962,6 +987,8 @@ namespace Gameplay
 		private Countdown stunTimer = new Countdown(0f, Priority.Low, null, false);
 
 		private Countdown confusionTimer = new Countdown(0f, Priority.Low, null, false);
+
+		private Countdown deadTimer = new Countdown(0f, Priority.Low, null, false);
 
 		/// <summary>
 		/// An action a worker runs after a delay. An entity kind the registry builds (id 219) for

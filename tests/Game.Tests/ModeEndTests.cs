@@ -177,7 +177,8 @@ namespace Game.Tests
 			// The planner's tasks keep to cells in view: the view looks at these, wherever the
 			// rounds before left it.
 			Protocols.GameContext.GetCurrent().GetViewManager().Camera.MoveX(6f);
-			Assert.True(bot.TryTakeItem(map, false));
+			bot.InteractAt(map, bot.GetCarryPoint());
+			Assert.NotNull(bot.GetCarriedItem());
 			bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.WaterFocus;
 			bot.stateMachine.SetActive(true);
 			double clock = 0;
@@ -198,7 +199,8 @@ namespace Game.Tests
 			bot.stateMachine.SetActive(false);
 			Assert.True(bot.PlaceItem(map, map.GetTileCenter(new Discord.GridPoint2(7, 0))));
 			bot.Position2 = rock.WorldPosition - new Vector3(0.8f, 0f, 0f);
-			Assert.True(bot.TryTakeItem(map, false));
+			bot.InteractAt(map, bot.GetCarryPoint());
+			Assert.NotNull(bot.GetCarriedItem());
 			Assert.Equal(MaterialBlock.MaterialKind.Stone, ((MaterialBlock)bot.GetCarriedItem()).GetKind());
 			session.Dispose();
 		}

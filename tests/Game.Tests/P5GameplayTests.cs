@@ -173,13 +173,15 @@ namespace Game.Tests
 				}
 			}
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 7.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
 			Chop(20);
 			Assert.False(tree.IsFullyChopped);
 			Assert.True(worker.PlaceItem(map, new Microsoft.Xna.Framework.Vector3(6.5f, 7.5f, 0f)));
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 3.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			Assert.Same(axe, worker.GetCarriedItem());
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
 			Chop(20);
@@ -189,7 +191,8 @@ namespace Game.Tests
 			Assert.Equal(map.GetTileWorldPos(4, 6), axe.WorldPosition);
 			// The felled tree leaves its wood on its cell, and the empty hands take it up.
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			MaterialBlock wood = (MaterialBlock)worker.GetCarriedItem();
 			Assert.Equal(MaterialBlock.MaterialKind.Wood, wood.GetKind());
 			Assert.Equal(MaterialBlock.WoodType.Light, wood.ShouldUseAltStatus());

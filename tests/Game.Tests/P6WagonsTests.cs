@@ -87,7 +87,8 @@ namespace Game.Tests
 			MaterialBlock block = new MaterialBlock(kind);
 			map.PlaceNode(block, 4, 3, false);
 			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			worker.Position2 = box.WorldPosition - new Vector3(0.8f, 0f, 0f);
 			worker.InteractAt(map, worker.GetCarryPoint());
 			Assert.Same(box, block.Parent);
@@ -140,7 +141,8 @@ namespace Game.Tests
 			Breakable bucket = new Breakable();
 			map.PlaceNode(bucket, 4, 3, false);
 			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			// The worker works the tank with the bucket in its hands (Worker.UpdateSurfaceAction,
 			// as CarryItemTask does) for over a second: an empty bucket does nothing.
 			worker.Position2 = tank.WorldPosition - new Vector3(0.8f, 0f, 0f);
@@ -208,7 +210,8 @@ namespace Game.Tests
 			Wagons.Wagon offer = new Wagons.Wagon(null, 0, Protocols.ItemKind.Box, 0);
 			map.PlaceNode(offer, 4, 3, false);
 			worker.Position2 = new Vector3(3.7f, 3.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			worker.Position2 = last.WorldPosition - new Vector3(0.8f, 0f, 0f);
 			worker.InteractAt(map, worker.GetCarryPoint());
 			Run(session, 0.5f);

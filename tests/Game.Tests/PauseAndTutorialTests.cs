@@ -88,7 +88,8 @@ namespace Game.Tests
 			session.Add(worker);
 			Statistics.UpdateContext context = new Statistics.UpdateContext { Input = map };
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 3.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
 			for (int hit = 1; hit <= 20 && !rock.IsDepleted; hit++)
 			{
@@ -98,7 +99,8 @@ namespace Game.Tests
 			Assert.True(rock.IsDepleted);
 			Assert.True(pickaxe.hasMined);
 			Assert.True(worker.PlaceItem(map, new Microsoft.Xna.Framework.Vector3(6.5f, 5.5f, 0f)));
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			Assert.Equal(Game.Terrain.MaterialBlock.MaterialKind.Stone, ((Game.Terrain.MaterialBlock)worker.GetCarriedItem()).GetKind());
 			session.Dispose();
 		}

@@ -21,6 +21,7 @@ namespace Game.Tests
 			Assert.Equal(Strings.GetText(Strings.Instance.MainMenu), c.SteamFriends.GetRichPresence("status"));
 			Assert.Equal("MainMenu", ChatService.Core.Current.Activity.State);
 			AchievementRuleUnlocksThroughThePlatform(game);
+			CarriedPufferfishBlastsItsWorkerForTheAchievement();
 			ConsoleLineIsAppliedToTheSession(game);
 			JoinRequestIsAnsweredThroughTheDialog(game);
 			NameLabelShowsThePlayersName();
@@ -70,6 +71,37 @@ namespace Game.Tests
 			// A first start's opt-in panel may stand over the popup.
 			System.Collections.IEnumerable screens = (System.Collections.IEnumerable)typeof(IRenderer).GetField("screens", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetRenderer());
 			Assert.Contains(screens.Cast<object>(), s => s.GetType().Name == "NotificationPopup");
+		}
+
+		/// <summary>
+		/// A worker carries a pufferfish until it blows up (full in five seconds): its blast kills
+		/// the worker (BlastMine through Worker.CanAcceptItem) and unlocks blast fishing; the
+		/// worker stands again after its respawn time.
+		/// </summary>
+		private static void CarriedPufferfishBlastsItsWorkerForTheAchievement()
+		{
+			Entities.TrackMap map = P5GameplayTests.PlainMap(new Effects.Train(0), out Scripting.GameSession session);
+			map.PlaceNode(new Wagons2.Pufferfish(), 5, 3, false);
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, null, -1);
+			session.Add(worker);
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 3.5f, 0f);
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.IsType<Wagons2.Pufferfish>(worker.GetCarriedItem());
+			double clock = 0;
+			for (int frame = 0; frame < 60 && !worker.IsDead(); frame++)
+			{
+				clock += 0.1;
+				session.Update(new Microsoft.Xna.Framework.GameTime(TimeSpan.FromSeconds(clock), TimeSpan.FromSeconds(0.1)));
+			}
+			Assert.True(worker.IsDead());
+			Assert.Contains(AchievementID._13_00_BLAST_FISHING, GameContext.GetCurrent().GetSaveManager().N());
+			for (int frame = 0; frame < 40; frame++)
+			{
+				clock += 0.1;
+				session.Update(new Microsoft.Xna.Framework.GameTime(TimeSpan.FromSeconds(clock), TimeSpan.FromSeconds(0.1)));
+			}
+			Assert.False(worker.IsDead());
+			session.Dispose();
 		}
 
 		/// <summary>

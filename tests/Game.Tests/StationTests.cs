@@ -82,7 +82,8 @@ namespace Game.Tests
 			map.GetPartAtColumn(12).SetTile(12, 8, new Game.Terrain.CraterTile(Contracts.Kind.Option1, new Discord.GridPoint2(12, 8)));
 			map.PlaceNode(new Game.Terrain.MaterialBlock(Game.Terrain.MaterialBlock.MaterialKind.Wood, Game.Terrain.MaterialBlock.WoodType.Dark), 12, 7, false);
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(11.7f, 7.5f, 0f);
-			Assert.True(worker.TryTakeItem(map, false));
+			worker.InteractAt(map, worker.GetCarryPoint());
+			Assert.NotNull(worker.GetCarriedItem());
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(11.7f, 8.5f, 0f);
 			Assert.True(worker.PlaceItem(map, worker.GetCarryPoint()));
 			Assert.NotNull(map.GetTileAt(new Discord.GridPoint2(12, 8)).FindChild<Game.Terrain.BridgeSupport>());
