@@ -375,11 +375,11 @@ namespace Contracts
 		}
 
 		/// <summary>
-		/// True while a worker in the box holds confirm (a station's stand fills while it is held).
+		/// True while a worker stands in the box (a station's stand fills while it is stood on).
 		/// </summary>
 		public bool IsPressed(IEnumerable<Worker> workers)
 		{
-			return FindInside(workers, worker => worker.IsConfirmPressed) != null;
+			return FindInside(workers) != null;
 		}
 
 		/// <summary>

@@ -33,10 +33,11 @@ namespace Game.Tests
 		/// </summary>
 		private static void BotsOnlyIsPlayedByItsBotsToTheResult(GameApp game)
 		{
-			// The endless and bot introductions were seen in an earlier round (their hints hold the
-			// round until a player accepts them).
+			// The endless, bot and shop introductions were seen in an earlier round (their hints hold
+			// the round until a player accepts them).
 			GameContext.GetCurrent().GetSettings().SetBool("EndlessIntroductionBeta", true);
 			GameContext.GetCurrent().GetSettings().SetBool("BotIntroduction", true);
+			GameContext.GetCurrent().GetSettings().SetBool("ShopIntroduction", true);
 			Play(game, GameMode.BotsOnly, false, out LevelBase level, out TrackMap map);
 			List<Gameplay.Worker> bots = map.GetUnits().Where(worker => worker.stateMachine.IsActive()).ToList();
 			Assert.Equal(4, bots.Count);
@@ -58,6 +59,21 @@ namespace Game.Tests
 			Run(game, 60);
 			Assert.All(bots, bot => Assert.InRange((bot.Position2 - placed[bots.IndexOf(bot)]).Length(), 0f, 0.5f));
 			GameContext.GetCurrent().GetViewManager().ZoomLevel = 0f;
+			// The round runs on to its station (the bot timer's help route lays the track) and turns
+			// the view to it. The station's stands are stood on: the bots, which hold no confirm,
+			// walk into the continue box, and the round leaves the station.
+			Rendering.MessagePump.Paused = false;
+			for (int frame = 0; frame < 600 && !level.CanContinue(); frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.True(level.CanContinue());
+			for (int frame = 0; frame < 3000 && level.CanContinue(); frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.False(level.CanContinue());
+			Assert.Contains(bots, bot => ((Components.EndlessRougeScene)level).GetScoreboard().GetContinueButton().Contains(bot));
 			Assert.False(level.HasFinished());
 			level.SetIsFinished(true);
 			Assert.NotNull(RunToResult(game));

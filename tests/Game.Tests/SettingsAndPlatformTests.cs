@@ -146,7 +146,7 @@ namespace Game.Tests
 		/// <summary>
 		/// A menu-world text zone (the settings toggles, the menu buttons) takes a confirm held over
 		/// several frames as one press; letting go and pressing again is the next one. A station's
-		/// stand (IsPressed) fills for as long as confirm is held.
+		/// stand (IsPressed) fills for as long as a worker stands on it, confirm held or not.
 		/// </summary>
 		[Fact]
 		public void ConfirmHeldInATextZoneCountsOnce()
@@ -167,8 +167,8 @@ namespace Game.Tests
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
 			Assert.Same(worker, zone.FindPressed(workers));
 			Assert.Null(zone.FindPressed(workers));
-			Assert.True(zone.IsPressed(workers) && zone.IsPressed(workers));
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.None });
+			Assert.True(zone.IsPressed(workers));
 			Assert.Null(zone.FindPressed(workers));
 			Assert.Same(worker, zone.FindReleased(workers));
 			setButtons.Invoke(keyboard.GetState(), new object[] { ControllerState.Button.MenuAccept });
