@@ -175,8 +175,9 @@ namespace Game.Tests
 			session.Add(bot);
 			bot.Position2 = new Vector3(4.7f, 2.5f, 0f);
 			// The planner's tasks keep to cells in view: the view looks at these, wherever the
-			// rounds before left it.
+			// rounds before left it, and no station's view is up.
 			Protocols.GameContext.GetCurrent().GetViewManager().Camera.MoveX(6f);
+			Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel = 0f;
 			Assert.True(bot.TryTakeItem(map, false));
 			bot.stateMachine.Mode = WagonWorkPlanner.WorkMode.WaterFocus;
 			bot.stateMachine.SetActive(true);
