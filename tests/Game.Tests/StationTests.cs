@@ -89,8 +89,11 @@ namespace Game.Tests
 			Discord.GridPoint2 cell = new Discord.GridPoint2(6, 5);
 			map.GetPartAtColumn(6).SetTile(6, 5, new Game.Terrain.CraterTile(Contracts.Kind.Option1, cell));
 			Assert.True(map.CanPlaceOnPart(new Game.Terrain.MaterialBlock(Game.Terrain.MaterialBlock.MaterialKind.Wood, Game.Terrain.MaterialBlock.WoodType.Dark), map.GetTileCenter(cell), false));
+			// The worker lays a piece it carries there.
 			Game.Terrain.TrackPiece piece = new Game.Terrain.TrackPiece();
-			Assert.True(map.TryConnectTrack(piece, map.GetTileCenter(cell), null, map.GetTrackAt(new Discord.GridPoint2(5, 5))));
+			piece.Parent = worker;
+			worker.Position2 = map.GetTileCenter(cell) - new Microsoft.Xna.Framework.Vector3(0.8f, 0f, 0f);
+			Assert.True(worker.PlaceItem(map, worker.GetCarryPoint(), map.GetTrackAt(new Discord.GridPoint2(5, 5))));
 			Assert.Same(piece, map.GetTrackAt(cell));
 			Assert.Same(train, piece.ConnectedRail);
 			session.Dispose();

@@ -1,6 +1,7 @@
 using Callbacks;
 using Components;
 using Contracts;
+using Microsoft.Xna.Framework;
 using Scripting;
 
 namespace Game.Terrain
@@ -48,6 +49,19 @@ namespace Game.Terrain
 				item.Parent = this;
 			}
 			return true;
+		}
+
+		/// <summary>
+		/// What is put on the bridge stands on its middle, as on the other holders (a piece laid by
+		/// a worker comes with its place in the world).
+		/// </summary>
+		public override void Stop()
+		{
+			base.Stop();
+			foreach (SceneObject item in this.GetChildren<SceneObject>())
+			{
+				item.Position2 = Vector3.Zero;
+			}
 		}
 	}
 }
