@@ -227,12 +227,20 @@ namespace Gameplay
 			wrecked = value;
 		}
 
+		/// <summary>
+		/// Sets the wagon on fire or puts it out. A wagon set on fire is at its full heat; it
+		/// burns until its heat falls below that (Attach).
+		/// </summary>
 		public void SetBlocked(bool value)
 		{
 			if (broken != value)
 			{
 				broken = value;
 				burnSync.Remove(this);
+				if (value && heat < maxHeat)
+				{
+					SetHeat(maxHeat);
+				}
 			}
 		}
 
@@ -387,14 +395,19 @@ namespace Gameplay
 
 		/// <summary>
 		/// One update (the entity updater runs it through IMovement.Apply): a running wagon whose
-		/// heat reaches the maximum catches fire, and a wagon that catches fire drops its cargo
-		/// once.
+		/// heat reaches the maximum catches fire, a burning wagon whose heat has fallen below it
+		/// goes out (the tank, which shows the locomotive's heat, with the locomotive; water
+		/// poured into the tank cools both), and a wagon that catches fire drops its cargo once.
 		/// </summary>
 		public virtual void Attach(UpdateContext context)
 		{
 			if (running && IsLocalAuthority && !broken && heat >= maxHeat)
 			{
 				SetBlocked(true);
+			}
+			else if (IsLocalAuthority && broken && heat < maxHeat)
+			{
+				SetBlocked(false);
 			}
 			if (IsBlocked() && !cargoDropped)
 			{

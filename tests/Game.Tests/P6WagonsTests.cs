@@ -160,6 +160,9 @@ namespace Game.Tests
 				worker.UpdateSurfaceAction(context);
 			}
 			Assert.True(bucket.IsFilled());
+			// A burning locomotive and tank go out with the water the tank takes.
+			train.GetTender().SetBlocked(true);
+			tank.SetBlocked(true);
 			worker.Position2 = tank.WorldPosition - new Vector3(0.8f, 0f, 0f);
 			for (int step = 4; step <= 6; step++)
 			{
@@ -169,6 +172,9 @@ namespace Game.Tests
 			Assert.Equal(0f, tank.GetHeat());
 			Assert.Equal(0f, train.GetTender().GetHeat());
 			Assert.False(bucket.IsFilled());
+			Run(session, 0.1f);
+			Assert.False(tank.IsBlocked());
+			Assert.False(train.GetTender().IsBlocked());
 			// Water puts a burning wagon out.
 			BoxWagon box = train.FindWagon<BoxWagon>();
 			box.SetBlocked(true);
