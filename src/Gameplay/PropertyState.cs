@@ -311,14 +311,14 @@ namespace Gameplay
 					recorder.Record(null);
 				}
 				SceneObject wood = new MaterialBlock(MaterialBlock.MaterialKind.Wood, this.woodType);
-				wood.Parent = this;
+				wood.Parent = this.Parent;
 				this.AddChild(wood);
 				// Setting the count one past the last frame is what makes IsFullyChopped true.
 				this.ChopTo(AnimationData.FrameCounts[AnimationData.Type.Mine] + 1);
 				this.Selectable = false;
 				this.Settled = false;
 				this.SetVelocity(Vector3.Zero);
-				this.SetAwake(false);
+				this.Destroy(false);
 				if (Ability.ContainsAbility<GoldenAxe>())
 				{
 					this.AddChild(BonusSpawner.CreateAt(this.Position2));

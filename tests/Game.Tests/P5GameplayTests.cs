@@ -189,13 +189,16 @@ namespace Game.Tests
 			Assert.True(worker.PlaceItem(map, new Microsoft.Xna.Framework.Vector3(4.5f, 6.5f, 0f)));
 			Assert.Null(worker.GetCarriedItem());
 			Assert.Equal(map.GetTileWorldPos(4, 6), axe.WorldPosition);
-			// The felled tree leaves its wood on its cell, and the empty hands take it up.
+			// The felled tree leaves its cell with the next update and its wood lies there; the empty
+			// hands take it up, and a track piece can then be laid on the cell.
+			session.Update(new Microsoft.Xna.Framework.GameTime());
 			worker.Position2 = new Microsoft.Xna.Framework.Vector3(4.7f, 5.5f, 0f);
 			worker.InteractAt(map, worker.GetCarryPoint());
 			Assert.NotNull(worker.GetCarriedItem());
 			MaterialBlock wood = (MaterialBlock)worker.GetCarriedItem();
 			Assert.Equal(MaterialBlock.MaterialKind.Wood, wood.GetKind());
 			Assert.Equal(MaterialBlock.WoodType.Light, wood.ShouldUseAltStatus());
+			Assert.True(map.CanPlaceOnPart(new TrackPiece(), map.GetTileWorldPos(5, 5), false, true));
 			session.Dispose();
 		}
 
