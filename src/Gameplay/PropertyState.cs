@@ -299,7 +299,8 @@ namespace Gameplay
 
 		/// <summary>
 		/// Felling does nothing if the tree is already down. Otherwise it drops wood into the
-		/// parent, marks the tree fully chopped, and stops its physics.
+		/// parent, marks the tree fully chopped, stops its physics and takes the tree off its
+		/// cell, where the wood then lies.
 		/// </summary>
 		public void FellTree()
 		{
