@@ -48,8 +48,12 @@ namespace Game.Tests
 				game.RunOneFrame();
 			}
 			Assert.Contains(bots, bot => (bot.Position2 - placed[bots.IndexOf(bot)]).Length() > 0.5f);
-			// With no player to ping a line the bots take every job, not only the axe's: one carries
-			// the start's wood or stone to the wagons.
+			// With no player to ping a line the bots take every job, not only the axe's: one walks to
+			// the start's wood or stone and carries it to the wagons.
+			for (int frame = 0; frame < 900 && !bots.Any(bot => bot.GetCarriedItem() is Game.Terrain.MaterialBlock); frame++)
+			{
+				game.RunOneFrame();
+			}
 			Assert.Contains(bots, bot => bot.GetCarriedItem() is Game.Terrain.MaterialBlock);
 			// At a station the view turns to it (the level's scroll speed) and the bots' walks end
 			// there: each stops where it stands instead of walking on in its last direction.
