@@ -72,7 +72,9 @@ namespace Game.Tests
 				game.RunOneFrame();
 			}
 			Assert.True(level.CanContinue());
-			for (int frame = 0; frame < 3000 && level.CanContinue(); frame++)
+			// The next section is generated on the map worker's thread: the wait is in seconds, so a
+			// machine that runs frames fast gives it the same time.
+			for (System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 120 && level.CanContinue(); )
 			{
 				game.RunOneFrame();
 			}
