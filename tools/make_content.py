@@ -6,7 +6,7 @@ The art, fonts, shaders and models of the game are not in the repository: this m
 stand-ins in the formats the code reads (XNB for MonoGame's ContentManager, the custom binary
 formats of Profiles/files.xnb.cs), and copies the data files shipped in src/Content.
 """
-import os, re, shutil, struct, sys
+import ctypes, ctypes.util, os, re, shutil, struct, sys
 
 SRC, OUT = sys.argv[1], sys.argv[2]
 XNA = ", Microsoft.Xna.Framework, Version=4.0.0.0, Culture=neutral, PublicKeyToken=842cf8be1de50553"
@@ -51,11 +51,82 @@ def texture(width=4, height=4, rgba=(0, 0, 0, 0)):
     return xnb(["Microsoft.Xna.Framework.Content.Texture2DReader" + XNAG], texture_body(width, height, rgba))
 
 
-def sprite_font(size):
-    """A SpriteFont with blank glyphs for ASCII, Latin-1 and the inline icons U+E000..U+E004."""
+class FtBitmap(ctypes.Structure):
+    _fields_ = [("rows", ctypes.c_uint), ("width", ctypes.c_uint), ("pitch", ctypes.c_int), ("buffer", ctypes.POINTER(ctypes.c_ubyte)),
+                ("num_grays", ctypes.c_ushort), ("pixel_mode", ctypes.c_ubyte), ("palette_mode", ctypes.c_ubyte), ("palette", ctypes.c_void_p)]
+
+
+class FtGlyphSlot(ctypes.Structure):
+    _fields_ = [("library", ctypes.c_void_p), ("face", ctypes.c_void_p), ("next", ctypes.c_void_p), ("glyph_index", ctypes.c_uint),
+                ("generic", ctypes.c_void_p * 2), ("metrics", ctypes.c_long * 8), ("linear_advance", ctypes.c_long * 2),
+                ("advance", ctypes.c_long * 2), ("format", ctypes.c_uint), ("bitmap", FtBitmap), ("bitmap_left", ctypes.c_int), ("bitmap_top", ctypes.c_int)]
+
+
+class FtSize(ctypes.Structure):
+    _fields_ = [("face", ctypes.c_void_p), ("generic", ctypes.c_void_p * 2), ("x_ppem", ctypes.c_ushort), ("y_ppem", ctypes.c_ushort),
+                ("x_scale", ctypes.c_long), ("y_scale", ctypes.c_long), ("ascender", ctypes.c_long), ("descender", ctypes.c_long), ("height", ctypes.c_long)]
+
+
+class FtFace(ctypes.Structure):
+    _fields_ = [("longs", ctypes.c_long * 5), ("names", ctypes.c_char_p * 2), ("num_fixed_sizes", ctypes.c_int), ("available_sizes", ctypes.c_void_p),
+                ("num_charmaps", ctypes.c_int), ("charmaps", ctypes.c_void_p), ("generic", ctypes.c_void_p * 2), ("bbox", ctypes.c_long * 4),
+                ("units_per_em", ctypes.c_ushort), ("shorts", ctypes.c_short * 7), ("glyph", ctypes.POINTER(FtGlyphSlot)), ("size", ctypes.POINTER(FtSize))]
+
+
+def sprite_font(size, ttf="/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf"):
+    """A SpriteFont for ASCII, Latin-1 and the inline icons U+E000..U+E004 (blank), rasterised by FreeType at size pixels."""
     chars = [chr(c) for c in range(32, 127)] + [chr(c) for c in range(160, 256)] + [chr(c) for c in range(0xE000, 0xE005)]
-    width = size // 2 + 1
+    ft = ctypes.CDLL(ctypes.util.find_library("freetype") or "libfreetype.so.6")
+    library, face = ctypes.c_void_p(), ctypes.POINTER(FtFace)()
+    assert ft.FT_Init_FreeType(ctypes.byref(library)) == 0 and ft.FT_New_Face(library, ttf.encode(), 0, ctypes.byref(face)) == 0
+    ft.FT_Set_Pixel_Sizes(face, 0, size)
+    metrics = face.contents.size.contents
+    ascender, line = (metrics.ascender + 63) >> 6, (metrics.height + 63) >> 6
+    # Glyphs in rows on a 2048 pixel wide page, 8 pixels apart (the mip levels stay apart too);
+    # an icon or a missing glyph is blank, a square wide.
+    glyphs, x, y, row = [], 8, 8, 0
+    for c in chars:
+        if ft.FT_Get_Char_Index(face, ctypes.c_ulong(ord(c))) == 0:
+            glyphs.append((b"", 0, 0, 0, 0, 0, 0, size))
+            continue
+        assert ft.FT_Load_Char(face, ctypes.c_ulong(ord(c)), 4) == 0  # FT_LOAD_RENDER: an 8-bit grey bitmap
+        slot = face.contents.glyph.contents
+        w, h, pitch = slot.bitmap.width, slot.bitmap.rows, slot.bitmap.pitch
+        grey = b"".join(ctypes.string_at(ctypes.addressof(slot.bitmap.buffer.contents) + i * pitch, w) for i in range(h)) if w else b""
+        if x + w + 8 > 2048:
+            x, y, row = 8, y + row + 8, 0
+        glyphs.append((grey, x, y, w, h, slot.bitmap_left if w else 0, ascender - slot.bitmap_top, (slot.advance[0] + 32) >> 6))
+        x, row = x + w + 8, max(row, h)
+    ft.FT_Done_Face(face)
+    ft.FT_Done_FreeType(library)
+    width, height = 2048, y + row + 8
+    plane = bytearray(width * height)
     rect = lambda x, y, w, h: struct.pack("<iiii", x, y, w, h)
+    bounds, cropping, kerning = b"", b"", b""
+    for grey, gx, gy, w, h, left, top, advance in glyphs:
+        for i in range(h):
+            plane[(gy + i) * width + gx:(gy + i) * width + gx + w] = grey[i * w:(i + 1) * w]
+        bounds += rect(gx, gy, w, h)
+        cropping += rect(0, top, advance, line)
+        # Kerning: left bearing, width, right bearing (the rest of the advance).
+        kerning += struct.pack("<fff", left, w, advance - left - w)
+    # Colour pixels, premultiplied white (every channel the coverage), with every mip level down
+    # to 1x1 (2x2 averages): the code draws text several times smaller than the font.
+    head, levels = struct.pack("<iII", 0, width, height), []
+    while True:
+        pixels = bytearray(len(plane) * 4)
+        for channel in range(4):
+            pixels[channel::4] = plane
+        levels.append(struct.pack("<I", len(pixels)) + pixels)
+        if width == height == 1:
+            break
+        rows = [plane[i * width:(i + 1) * width] for i in range(height)]
+        half_w, half_h = max(width // 2, 1), max(height // 2, 1)
+        pick = lambda r, k: r[k:2 * half_w:2] if width > 1 else r  # the even or odd pixels of a row
+        pairs = ((rows[2 * i], rows[min(2 * i + 1, height - 1)]) for i in range(half_h))
+        plane = b"".join(bytes((a + b + c + d + 2) // 4 for a, b, c, d in zip(pick(top, 0), pick(top, 1), pick(low, 0), pick(low, 1)))
+                         for top, low in pairs)
+        width, height = half_w, half_h
     readers = ["Microsoft.Xna.Framework.Content.SpriteFontReader" + XNAG,
                "Microsoft.Xna.Framework.Content.Texture2DReader" + XNAG,
                "Microsoft.Xna.Framework.Content.ListReader`1[[Microsoft.Xna.Framework.Rectangle" + XNA + "]]",
@@ -65,12 +136,12 @@ def sprite_font(size):
                "Microsoft.Xna.Framework.Content.ListReader`1[[Microsoft.Xna.Framework.Vector3" + XNA + "]]",
                "Microsoft.Xna.Framework.Content.Vector3Reader"]
     n = len(chars)
-    body = s7(2) + texture_body(width, size)
-    body += s7(3) + struct.pack("<i", n) + rect(0, 0, width, size) * n
-    body += s7(3) + struct.pack("<i", n) + rect(0, 0, width, size) * n
+    body = s7(2) + head + struct.pack("<I", len(levels)) + b"".join(levels)
+    body += s7(3) + struct.pack("<i", n) + bounds
+    body += s7(3) + struct.pack("<i", n) + cropping
     body += s7(5) + struct.pack("<i", n) + "".join(chars).encode("utf-8")
-    body += struct.pack("<if", size, 0.0)
-    body += s7(7) + struct.pack("<i", n) + struct.pack("<fff", 0.0, float(width), 0.0) * n
+    body += struct.pack("<if", line, 0.0)
+    body += s7(7) + struct.pack("<i", n) + kerning
     body += b"\x01" + b"?"
     return xnb(readers, body)
 
@@ -245,7 +316,9 @@ def main():
         for file in files:
             rel = os.path.relpath(os.path.join(folder, file), data)
             write(rel, open(os.path.join(folder, file), "rb").read())
-    for name, size in (("font", 24), ("fontUnicode", 24), ("polyrail", 40), ("monorail", 16)):
+    # Sizes in pixels: the code scales text down from the font's own size (labels by 0.288 at 45
+    # pixels a world unit, keycaps by 0.35 in a 72 pixel box, the overlay by 0.00025 of its height).
+    for name, size in (("font", 80), ("fontUnicode", 80), ("polyrail", 128), ("monorail", 48)):
         write("fonts/%s.xnb" % name, sprite_font(size))
     for ttf, source in (("NotoSansCJKjp-Bold.otf", "/usr/share/fonts/truetype/droid/DroidSansFallbackFull.ttf"),
                         ("m6x11ed.ttf", "/usr/share/fonts/truetype/dejavu/DejaVuSans-Bold.ttf")):
