@@ -58,6 +58,34 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A worker on the main menu's Settings button (near its top-left, beside the corner info
+		/// button) presses Space: the settings panel opens over the menu world, not the info page.
+		/// </summary>
+		internal static void SettingsButtonOpensTheSettingsPanel(GameApp game)
+		{
+			IRenderer renderer = GameContext.GetCurrent().GetRenderer();
+			GameplayScreen world = renderer.Find<GameplayScreen>();
+			Gameplay.BackActionButton settings = world.World().FindEntity<MainMenuScreen>().GetChildren<Gameplay.BackActionButton>().First(b => b.GetTextBox().GetText() == Strings.GetText(Strings.Instance.Settings));
+			world.World().FindEntity<TrackMap>().GetUnits().First().Position2 = settings.WorldPosition + new Microsoft.Xna.Framework.Vector3(0.5f, -0.2f, 0f);
+			// The first start's dialogs over the menu (privacy question, news) are closed first.
+			for (int frame = 0; frame < 30 || renderer.GetScreen() is OptInPanel; frame++)
+			{
+				(renderer.GetScreen() as OptInPanel)?.IsDone = true;
+				game.RunOneFrame();
+			}
+			List<Keys> down = (List<Keys>)typeof(Keyboard).GetField("_keys", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+			down.Add(Keys.Space);
+			game.RunOneFrame();
+			down.Remove(Keys.Space);
+			for (int frame = 0; frame < 10; frame++)
+			{
+				game.RunOneFrame();
+			}
+			Assert.IsType<OptInPanel>(renderer.GetScreen());
+			Assert.Same(world, renderer.Find<GameplayScreen>());
+		}
+
+		/// <summary>
 		/// Console lines written in a burst from two threads, one of them a pool thread as the
 		/// debug console's, all reach the console through the crash dumper's buffer, each thread's
 		/// in its order.

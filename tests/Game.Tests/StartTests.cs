@@ -50,6 +50,7 @@ namespace Game.Tests
 				// would select both.
 				List<Gameplay.BackActionButton> buttons = System.Linq.Enumerable.ToList(mode.GetChildren<Gameplay.BackActionButton>());
 				Assert.Equal(buttons.Count, System.Linq.Enumerable.Count(System.Linq.Enumerable.Distinct(System.Linq.Enumerable.Select(buttons, b => b.WorldPosition))));
+				ConsoleAndMenuTests.SettingsButtonOpensTheSettingsPanel(game);
 				SettingsAndPlatformTests.InfoScreenClosedBringsTheMenuBackWithItsPlayer(game);
 				// Online lobbies take the workers off the map (LobbyScreen.RemoveWorkers): a worker
 				// removed leaves the map's units, or the lobby would destroy it every frame.
