@@ -61,20 +61,13 @@ namespace Gameplay
 		public Worker(int index, int workerId, Controller controller, int toolIndex) : base(false, 1f, 1f, 0.9f, new Shape(0.4f), Priority.Low, Switch.On)
 		{
 			this.workerId = workerId;
-			this.controller = controller;
 			this.toolIndex = toolIndex;
 			this.stateMachine = new WagonWorkPlanner();
 			RefreshHatSprite();
 			this.displayNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.leaderboardNameProperty = LqFactory.Create<string>(Priority.Low);
 			this.GroupId = LqFactory.Create<int>(Priority.Low);
-			if (controller != null)
-			{
-				// A player at this machine carries the platform user's name and global id (its name
-				// label); other machines get them through the tracked values.
-				this.displayNameProperty.Set(GameApp.Profiler.GetUserName(-1), this);
-				this.leaderboardNameProperty.Set(GameApp.Profiler.GetPrefixedPartyId(-1), this);
-			}
+			SetAssignedController(controller);
 			this.workerIdSync = LqFactory.Create<int>(Priority.Low, q => ((Worker)q).workerId, (q, r) => { ((Worker)q).workerId = r; ((Worker)q).RefreshHatSprite(); });
 			this.toolIndexSync = LqFactory.Create<int>(Priority.Low, q => ((Worker)q).toolIndex, (q, r) => ((Worker)q).toolIndex = r);
 			this.pingController = new PingController();
@@ -108,6 +101,14 @@ namespace Gameplay
 
 		public void SetAssignedController(Controller value)
 		{
+			if (value != null && value != controller)
+			{
+				// A player at this machine carries the platform user's name and global id (its name
+				// label) from the moment it has its controller (made with it, or handed it later in
+				// an online room or a loaded save); other machines get them through the tracked values.
+				this.displayNameProperty.Set(GameApp.Profiler.GetUserName(-1), this);
+				this.leaderboardNameProperty.Set(GameApp.Profiler.GetPrefixedPartyId(-1), this);
+			}
 			controller = value;
 		}
 

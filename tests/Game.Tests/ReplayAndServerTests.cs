@@ -91,6 +91,32 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A worker made without a controller (a room player's, a loaded save's) and handed its
+		/// player's controller later carries the platform user's names, so the round's replay
+		/// recorder counts it as the replay's player.
+		/// </summary>
+		[Fact]
+		public void WorkerGivenItsControllerLaterIsTheReplaysPlayer()
+		{
+			// The map generator thread is held, so the level's generation does not run on after the test.
+			Rendering.MessagePump.Paused = true;
+			Scripting.GameSession round = GameApp.CreateScene(new Scripting.GameSession(), GameEngine.GameMode.Quick, new Quad<int, int, int, Controller>[0], new SaveCode(7u, GameEngine.GameMode.Quick, Mode.Option0));
+			ReplayRecorder recorder = new ReplayRecorder(new Scripting.EntityCreator());
+			round.Add(recorder);
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, null, -1);
+			round.Add(worker);
+			worker.SetAssignedController(new KeyboardController());
+			round.Update(new GameTime());
+			string path = recorder.SaveReplayAsync("End", false).Result;
+			LoadOptions saved = new LoadOptions();
+			using (Stream file = GameApp.FileStorage.OpenStream(path).Result)
+			{
+				saved.ReadFields(new BinaryReader(file));
+			}
+			Assert.Equal(GameApp.Profiler.GetUserName(-1), saved.PlayersById[GameApp.Profiler.GetPrefixedPartyId(-1)].First);
+		}
+
+		/// <summary>
 		/// A short round built from a seed with the keyboard player walking is recorded, saved under
 		/// Replays/, and played back (fast-forwarded) by the replay screen to the round's end state,
 		/// where its end menu opens. Runs in StartTests' window.
