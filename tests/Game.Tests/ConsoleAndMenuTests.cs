@@ -83,6 +83,13 @@ namespace Game.Tests
 			}
 			Assert.IsType<OptInPanel>(renderer.GetScreen());
 			Assert.Same(world, renderer.Find<GameplayScreen>());
+			for (int frame = 0; frame < 30 && renderer.GetScreen() is OptInPanel; frame++)
+			{
+				down.Add(Keys.Back);
+				game.RunOneFrame();
+				down.Remove(Keys.Back);
+				game.RunOneFrame();
+			}
 		}
 
 		/// <summary>
