@@ -76,7 +76,10 @@ def sprite_font(size):
 
 
 # --- Effects: a placeholder MGFX (MonoGame's OpenGL effect format) -------------------------------
-SCENE_VS = """#ifdef GL_ES
+# The scene's vertex shaders put each vertex at xWorldViewProjection (vs_uniforms_vec4[0..3], the
+# matrix's columns) and hand on its colour; MonoGame's fix-ups follow (posFixup flips y in a render
+# target, and clip z goes from Direct3D's 0..w to OpenGL's -w..w).
+VS_HEAD = """#ifdef GL_ES
 precision highp float;
 #endif
 uniform vec4 vs_uniforms_vec4[5];
@@ -84,32 +87,69 @@ uniform vec4 posFixup;
 attribute vec4 vs_v0;
 attribute vec4 vs_v1;
 varying vec4 vFrontColor;
-void main()
-{
-	gl_Position = vec4(dot(vs_v0, vs_uniforms_vec4[0]), dot(vs_v0, vs_uniforms_vec4[1]), dot(vs_v0, vs_uniforms_vec4[2]), dot(vs_v0, vs_uniforms_vec4[3]));
-	vFrontColor = vs_v1 * vs_uniforms_vec4[4];
-	gl_Position.y = gl_Position.y * posFixup.y;
+"""
+VS_CLIP = """	gl_Position = vec4(dot(pos, vs_uniforms_vec4[0]), dot(pos, vs_uniforms_vec4[1]), dot(pos, vs_uniforms_vec4[2]), dot(pos, vs_uniforms_vec4[3]));
+"""
+VS_FIXUP = """	gl_Position.y = gl_Position.y * posFixup.y;
 	gl_Position.xy += posFixup.zw * gl_Position.ww;
 	gl_Position.z = gl_Position.z * 2.0 - gl_Position.w;
 }
 """
-COLOR_PS = """#ifdef GL_ES
+SCENE_VS = VS_HEAD + "void main()\n{\n\tvec4 pos = vs_v0;\n" + VS_CLIP + "\tvFrontColor = vs_v1 * vs_uniforms_vec4[4];\n" + VS_FIXUP
+# Instanced: the instance's world rows (BlendWeight 0-3) move the vertex before the view-projection,
+# its tint (Color 1) and alpha (Color 2) colour it (Contracts/InstancedVertex.cs).
+INSTANCED_VS = VS_HEAD + """attribute vec4 vs_v2;
+attribute vec4 vs_v3;
+attribute vec4 vs_v4;
+attribute vec4 vs_v5;
+attribute vec4 vs_v6;
+attribute vec4 vs_v7;
+void main()
+{
+	vec4 pos = vs_v0.x * vs_v2 + vs_v0.y * vs_v3 + vs_v0.z * vs_v4 + vs_v0.w * vs_v5;
+""" + VS_CLIP + "\tvFrontColor = vs_v1 * vec4(vs_v6.xyz, vs_v7.x);\n" + VS_FIXUP
+# Textured: the meshes have no texture coordinates; the texture spans the model box's x and y
+# (-0.4..0.4, the top of the texture at +y).
+TEXTURED_VS = VS_HEAD + """varying vec2 vTexCoord;
+void main()
+{
+	vec4 pos = vs_v0;
+	vTexCoord = vec2(vs_v0.x / 0.8 + 0.5, 0.5 - vs_v0.y / 0.8);
+""" + VS_CLIP + "\tvFrontColor = vs_v1 * vs_uniforms_vec4[4];\n" + VS_FIXUP
+# The screen quad (the renderer's X -50..59, Y -80..80) covers the window at any camera and depth,
+# and each pixel shows the scene target at its own place on the screen.
+SCREEN_VS = VS_HEAD + """varying vec4 vScreen;
+void main()
+{
+	gl_Position = vec4(sign(vs_v0.xy), 0.0, 1.0);
+	vScreen = gl_Position;
+	gl_Position.y = gl_Position.y * posFixup.y;
+	gl_Position.xy += posFixup.zw * gl_Position.ww;
+}
+"""
+PS_HEAD = """#ifdef GL_ES
 precision mediump float;
 #endif
-varying vec4 vFrontColor;
+"""
+COLOR_PS = PS_HEAD + """varying vec4 vFrontColor;
 void main()
 {
 	gl_FragColor = vFrontColor;
 }
 """
-SCREEN_PS = """#ifdef GL_ES
-precision mediump float;
-#endif
-uniform vec4 ps_uniforms_vec4[1];
-uniform sampler2D ps_s0;
+TEXTURE_PS = PS_HEAD + """uniform sampler2D ps_s0;
+varying vec4 vFrontColor;
+varying vec2 vTexCoord;
 void main()
 {
-	gl_FragColor = texture2D(ps_s0, gl_FragCoord.xy * ps_uniforms_vec4[0].xy);
+	gl_FragColor = texture2D(ps_s0, vTexCoord) * vFrontColor;
+}
+"""
+SCREEN_PS = PS_HEAD + """uniform sampler2D ps_s0;
+varying vec4 vScreen;
+void main()
+{
+	gl_FragColor = vec4(texture2D(ps_s0, vScreen.xy / vScreen.w * vec2(0.5, -0.5) + 0.5).rgb, 1.0);
 }
 """
 # name, class (0 scalar, 1 vector, 2 matrix, 3 object), type (1 bool, 3 single, 7 texture2D), rows, columns, elements
@@ -150,24 +190,33 @@ def shader(vertex, code, samplers, cbuffers, attributes):
     out = bytes([1 if vertex else 0]) + struct.pack("<i", len(code)) + code.encode("ascii")
     out += bytes([len(samplers)]) + b"".join(bytes([0, 0, 0, 0]) + string(n) + bytes([p]) for n, p in samplers)
     out += bytes([len(cbuffers)]) + bytes(cbuffers)
-    out += bytes([len(attributes)]) + b"".join(string(n) + bytes([u, 0]) + struct.pack("<h", 0) for n, u in attributes)
+    out += bytes([len(attributes)]) + b"".join(string(n) + bytes([u, i]) + struct.pack("<h", 0) for n, u, i in attributes)
     return out
 
 
 def effect():
     index = {p[0]: i for i, p in enumerate(PARAMETERS)}
-    body = struct.pack("<i", 2)
+    body = struct.pack("<i", 1)
     body += string("vs_uniforms_vec4") + struct.pack("<hi", 80, 2) + struct.pack("<iH", index["xWorldViewProjection"], 0) + struct.pack("<iH", index["xColor"], 64)
-    body += string("ps_uniforms_vec4") + struct.pack("<hi", 16, 1) + struct.pack("<iH", index["xScreenTexelSize"], 0)
-    body += struct.pack("<i", 3)
-    body += shader(True, SCENE_VS, [], [0], [("vs_v0", 0), ("vs_v1", 1)])
+    # Attributes by vertex element usage (0 Position, 1 Color, 7 BlendWeight) and usage index.
+    mesh = [("vs_v0", 0, 0), ("vs_v1", 1, 0)]
+    instance = [("vs_v2", 7, 0), ("vs_v3", 7, 1), ("vs_v4", 7, 2), ("vs_v5", 7, 3), ("vs_v6", 1, 1), ("vs_v7", 1, 2)]
+    body += struct.pack("<i", 7)
+    body += shader(True, SCENE_VS, [], [0], mesh)
+    body += shader(True, INSTANCED_VS, [], [0], mesh + instance)
+    body += shader(True, TEXTURED_VS, [], [0], mesh)
+    body += shader(True, SCREEN_VS, [], [0], mesh)
     body += shader(False, COLOR_PS, [], [], [])
-    body += shader(False, SCREEN_PS, [("ps_s0", index["xScreenTexture"])], [1], [])
+    body += shader(False, TEXTURE_PS, [("ps_s0", index["xBlueprintTexture"])], [], [])
+    body += shader(False, SCREEN_PS, [("ps_s0", index["xScreenTexture"])], [], [])
     body += struct.pack("<i", len(PARAMETERS)) + b"".join(parameter(*p) for p in PARAMETERS)
-    techniques = [(t, 2) for t in SCREEN_TECHNIQUES] + [(t, 1) for t in SCENE_TECHNIQUES]
+    # Each technique's vertex and pixel shader: the screen ones, the instanced, the textured (the
+    # blueprint overlay samples xBlueprintTexture too), the rest in their vertex colours.
+    scene = lambda t: (1, 4) if "Instanced" in t else (2, 5) if "Textured" in t or t == "ShadowedSceneBlueprint" else (0, 4)
+    techniques = [(t, (3, 6)) for t in SCREEN_TECHNIQUES] + [(t, scene(t)) for t in SCENE_TECHNIQUES]
     body += struct.pack("<i", len(techniques))
-    for name, pixel in techniques:
-        body += string(name) + struct.pack("<ii", 0, 1) + string("") + struct.pack("<iii", 0, 0, pixel) + b"\x00\x00\x00"
+    for name, (vertex, pixel) in techniques:
+        body += string(name) + struct.pack("<ii", 0, 1) + string("") + struct.pack("<iii", 0, vertex, pixel) + b"\x00\x00\x00"
     mgfx = b"MGFX" + bytes([10, 0]) + struct.pack("<i", 0x52414C31) + body + b"MGFX"
     return xnb(["Microsoft.Xna.Framework.Content.EffectReader" + XNAG], struct.pack("<i", len(mgfx)) + mgfx)
 

@@ -396,6 +396,10 @@ namespace Statistics
 		private void OnPreparingDeviceSettings(object q, PreparingDeviceSettingsEventArgs r)
 		{
 			r.GraphicsDeviceInformation.GraphicsProfile = GraphicsProfile.HiDef;
+			// Each ApplyChanges resets the device with new parameters: the back buffer keeps its
+			// contents across target switches only when every reset asks for it (MonoGame clears it
+			// otherwise when a target is set back).
+			r.GraphicsDeviceInformation.PresentationParameters.RenderTargetUsage = RenderTargetUsage.PreserveContents;
 		}
 
 		protected override void Initialize()

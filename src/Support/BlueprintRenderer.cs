@@ -862,6 +862,13 @@ namespace Support
             // scene targets use single-float colour so they can hold depth.
             this.shadowMapTarget = new RenderTarget2D(this.Device, this.shadowMapWidth, this.shadowMapHeight, false, SurfaceFormat.Single, DepthFormat.Depth24, 0, RenderTargetUsage.PlatformContents);
             this.screenTarget = new RenderTarget2D(this.Device, num, num2, false, this.Device.DisplayMode.Format, DepthFormat.Depth24Stencil8, this.multiSampleCount, RenderTargetUsage.PlatformContents);
+            // MonoGame clamps MultiSampleCount to the device's most but makes the buffers with the
+            // count asked, which the device refuses above its most: ask again at the clamped count.
+            if (this.screenTarget.MultiSampleCount != this.multiSampleCount)
+            {
+                this.screenTarget.Dispose();
+                this.screenTarget = new RenderTarget2D(this.Device, num, num2, false, this.Device.DisplayMode.Format, DepthFormat.Depth24Stencil8, this.screenTarget.MultiSampleCount, RenderTargetUsage.PlatformContents);
+            }
             // spareTarget is disposed above but not recreated here.
             this.spareTarget = null;
             this.sceneTarget = new RenderTarget2D(this.Device, num, num2, false, SurfaceFormat.Single, DepthFormat.Depth24, GameApp.EnableVsync ? 0 : 0, RenderTargetUsage.PlatformContents);

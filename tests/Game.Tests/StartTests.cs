@@ -40,6 +40,12 @@ namespace Game.Tests
 			{
 				GameModeBase mode = RunUntil(game, m => m is IntroScreen);
 				Assert.IsType<IntroScreen>(mode);
+				// The window shows the menu world: more than a fifth of the back buffer is brighter
+				// than 8 % grey, not the black each frame is cleared to.
+				Microsoft.Xna.Framework.Color[] pixels = new Microsoft.Xna.Framework.Color[game.GraphicsDevice.PresentationParameters.BackBufferWidth * game.GraphicsDevice.PresentationParameters.BackBufferHeight];
+				game.GraphicsDevice.GetBackBufferData(pixels);
+				int lit = System.Linq.Enumerable.Count(pixels, p => System.Math.Max(p.R, System.Math.Max(p.G, p.B)) > 20);
+				Assert.True(lit * 5 > pixels.Length, lit + " of " + pixels.Length + " pixels lit");
 				// What a key press of the keyboard player does: it joins the menu world.
 				IEnumerable<Controller> controllers = (IEnumerable<Controller>)typeof(ControllerManager).GetField("controllers", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(GameContext.GetCurrent().GetWorldState());
 				Controller keyboard = System.Linq.Enumerable.First(controllers, c => c is Layout.KeyboardController);
