@@ -55,9 +55,9 @@ namespace Game.Tests
 				// The menu's labels ("Start game") are drawn with the game's font: its letters have pixels.
 				Microsoft.Xna.Framework.Graphics.SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
 				Microsoft.Xna.Framework.Rectangle letter = font.GetGlyphs()['S'].BoundsInTexture;
-				Microsoft.Xna.Framework.Color[] pixels = new Microsoft.Xna.Framework.Color[letter.Width * letter.Height];
-				font.Texture.GetData(0, letter, pixels, 0, pixels.Length);
-				Assert.Contains(pixels, p => p.A > 128);
+				Microsoft.Xna.Framework.Color[] glyph = new Microsoft.Xna.Framework.Color[letter.Width * letter.Height];
+				font.Texture.GetData(0, letter, glyph, 0, glyph.Length);
+				Assert.Contains(glyph, p => p.A > 128);
 				// The menu's two columns stand apart: no two buttons on one spot, where a worker
 				// would select both.
 				List<Gameplay.BackActionButton> buttons = System.Linq.Enumerable.ToList(mode.GetChildren<Gameplay.BackActionButton>());
