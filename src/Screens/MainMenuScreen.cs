@@ -163,7 +163,7 @@ namespace Screens
                 page_markAchievement.Parent = this;
                 AddChild(page_markAchievement);
                 // Placed at the bottom-left corner, outside the centered column: its box ends a
-                // spacing short of the column at x 0 (the default 7 wide box reached into it).
+                // spacing short of the column at x 0.
                 page_markAchievement.Position2 = new Vector3(-6f, -4.45f, 0);
                 page_markAchievement.SetPosition(new Vector3(5f, 2f, 1f));
             }
