@@ -96,12 +96,18 @@ namespace Contracts
 		{
 		}
 
-		public Hint(bool visible)
+		/// <summary>
+		/// Without boxed the text stands on its own, with no background or border (the themed
+		/// menu's panels).
+		/// </summary>
+		public Hint(bool boxed)
 		{
-			this.visible = visible;
+			visible = true;
+			showBackground = boxed;
+			showBorder = boxed;
 		}
 
-		public Hint(Vector2 size, bool visible) : this(visible)
+		public Hint(Vector2 size, bool boxed) : this(boxed)
 		{
 			this.size = size;
 		}
@@ -246,20 +252,12 @@ namespace Contracts
 		}
 
 		/// <summary>
-		/// Moves the text by x, y world units within the box.
+		/// Fits the text into the first width world units of the box rather than all of it (text
+		/// wider than that is drawn smaller) and moves it top units down.
 		/// </summary>
-		public void SetTextOffset(float x, float y)
+		public void SetTextOffset(float width, float top)
 		{
-			textOffset = new Vector2(x, y);
-		}
-
-		/// <summary>
-		/// Grows the box by x on each side and y above and below.
-		/// </summary>
-		public void SetPadding(float x, float y)
-		{
-			position += new Vector3(-x, y, 0f);
-			size += new Vector2(2f * x, 2f * y);
+			textOffset = new Vector2(width, top);
 		}
 
 		public bool IsVisible()
@@ -425,6 +423,11 @@ namespace Contracts
 			entries = null;
 		}
 
+		/// <summary>
+		/// Draws the box on the ground in world units (1 a line of text), so it turns and
+		/// foreshortens with the camera as the ground does; the border's pixels are measured where
+		/// the box stands.
+		/// </summary>
 		public void Draw(FrameContext frame)
 		{
 			if (!visible || alpha <= 0f)
@@ -432,29 +435,34 @@ namespace Contracts
 				return;
 			}
 			OverlayRenderer overlay = frame.Input2.Batcher;
-			Vector2 topLeft = overlay.ProjectToScreen(position);
-			Vector2 bottomRight = overlay.ProjectToScreen(position + new Vector3(size.X, -size.Y, 0f));
-			Vector2 extent = bottomRight - topLeft;
+			Vector2 topLeft = new Vector2(position.X, -position.Y);
+			Vector2 extent = size;
+			float pixel = size.Y / Math.Max(Vector2.Distance(overlay.ProjectToScreen(position), overlay.ProjectToScreen(position - new Vector3(0f, size.Y, 0f))), 1f);
 			Color tint = new Color(color) * alpha;
-			overlay.GetSpriteBatch().Begin();
+			overlay.BeginOverlay(false, true);
 			if (showBackground)
 			{
-				overlay.DrawRectangleAt((int)topLeft.X, (int)topLeft.Y, (int)extent.X, (int)extent.Y, Vector2.Zero, Color.Black * (active ? 0.6f : 0.4f) * alpha);
+				overlay.DrawLineSegment(topLeft + new Vector2(0f, extent.Y / 2f), extent.X, 0f, extent.Y, Vector2.Zero, Color.Black * (active ? 0.6f : 0.4f) * alpha);
 			}
 			if (progress > 0f)
 			{
-				overlay.DrawRectangleAt((int)topLeft.X, (int)topLeft.Y, (int)(extent.X * MathHelper.Clamp(progress, 0f, 1f)), (int)extent.Y, Vector2.Zero, tint * 0.5f);
+				overlay.DrawLineSegment(topLeft + new Vector2(0f, extent.Y / 2f), extent.X * MathHelper.Clamp(progress, 0f, 1f), 0f, extent.Y, Vector2.Zero, tint * 0.5f);
 			}
 			if (showBorder && borderWidth > 0f)
 			{
-				overlay.DrawBox(topLeft, extent, Vector2.Zero, highlighted || active ? 2f * borderWidth : borderWidth, tint);
+				overlay.DrawBox(topLeft, extent, Vector2.Zero, (highlighted || active ? 2f * borderWidth : borderWidth) * pixel, tint);
 			}
 			SpriteFont font = GameContext.GetCurrent().GetScreenManager().Font();
-			float unit = extent.Y / Math.Max(size.Y, 0.01f);
-			float scale = unit * textScale / font.LineSpacing;
+			float scale = textScale / font.LineSpacing;
 			string shown = Uppercase ? text.ToUpperInvariant() : text;
 			Vector2 textSize = font.MeasureString(shown) * scale;
-			Vector2 at = topLeft + textOffset * unit;
+			float fit = (textOffset.X > 0f ? textOffset.X : size.X) - 0.4f;
+			if (fit > 0f && textSize.X > fit)
+			{
+				scale *= fit / textSize.X;
+				textSize = font.MeasureString(shown) * scale;
+			}
+			Vector2 at = topLeft + new Vector2(0f, textOffset.Y);
 			Axis horizontal = axis;
 			if (alignment == Alignment.Left || alignment == Alignment.BottomLeft)
 			{
@@ -466,11 +474,11 @@ namespace Contracts
 			}
 			if (horizontal == Axis.Option0)
 			{
-				at.X += unit * 0.2f;
+				at.X += 0.2f;
 			}
 			else if (horizontal == Axis.Option2)
 			{
-				at.X += extent.X - unit * 0.2f;
+				at.X += extent.X - 0.2f;
 			}
 			else
 			{
@@ -485,7 +493,7 @@ namespace Contracts
 				at.Y += (extent.Y - textSize.Y) / 2f;
 			}
 			overlay.DrawRichText2D(shown, entries == null ? null : new List<Entry>(entries), at, Vector2.Zero, font, scale, tint, horizontal);
-			overlay.GetSpriteBatch().End();
+			overlay.EndOverlay();
 		}
 	}
 }

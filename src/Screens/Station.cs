@@ -264,7 +264,7 @@ namespace Screens
         {
             this.continueHint.SetText(Protocols.Strings.GetText(Protocols.Strings.Instance.ContinueStandHere), null);
             this.lobbyHint.SetText(Protocols.Strings.GetText(Protocols.Strings.Instance.LobbyStandHere), null);
-            this.GetLobbyHint().SetPadding(9f, 0.5f);
+            this.GetLobbyHint().SetTextOffset(9f, 0.5f);
         }
 
         public void PreDraw(Interop2.FrameContext frame)

@@ -77,6 +77,7 @@ namespace Game.Tests
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
 				StationTests.HelpRouteGoesOnFromTheTrackEnd(game);
 				StationTests.TrackOnABridgeIsTheCellsTrack(game);
+				StationTests.LobbyStandKeepsItsBox(game);
 				BotModeTests.ModesReachTheirEnd(game);
 				ModeEndTests.ModesReachTheirEnd(game);
 				OnlineTests.JoinersSecondFullWorldUpdateTakesTheViewsCameraAgain(game);

@@ -99,5 +99,18 @@ namespace Game.Tests
 			Assert.Same(train, piece.ConnectedRail);
 			session.Dispose();
 		}
+
+		/// <summary>
+		/// The station's lobby stand is its 9 x 2.5 box beside the station however often the layout
+		/// runs: a worker a few cells to its left is not on it.
+		/// </summary>
+		internal static void LobbyStandKeepsItsBox(GameApp game)
+		{
+			Screens.Station station = new Screens.Station();
+			station.UpdateLayout(new Discord.GridPoint2(20, 5), null);
+			station.UpdateLayout(new Discord.GridPoint2(20, 5), null);
+			Assert.True(station.GetLobbyHint().Contains(new Microsoft.Xna.Framework.Vector3(26f, -1f, 0f)));
+			Assert.False(station.GetLobbyHint().Contains(new Microsoft.Xna.Framework.Vector3(22f, -1f, 0f)));
+		}
 	}
 }
