@@ -40,8 +40,12 @@ namespace Game.Tests
 			{
 				GameModeBase mode = RunUntil(game, m => m is IntroScreen);
 				Assert.IsType<IntroScreen>(mode);
-				// The window shows the menu world: more than a fifth of the back buffer is brighter
-				// than 8 % grey, not the black each frame is cleared to.
+				// A second of frames into the intro the window shows the menu world: more than a fifth
+				// of the back buffer is brighter than 8 % grey, not the black each frame is cleared to.
+				for (int frame = 0; frame < 60; frame++)
+				{
+					game.RunOneFrame();
+				}
 				Microsoft.Xna.Framework.Color[] pixels = new Microsoft.Xna.Framework.Color[game.GraphicsDevice.PresentationParameters.BackBufferWidth * game.GraphicsDevice.PresentationParameters.BackBufferHeight];
 				game.GraphicsDevice.GetBackBufferData(pixels);
 				int lit = System.Linq.Enumerable.Count(pixels, p => System.Math.Max(p.R, System.Math.Max(p.G, p.B)) > 20);
