@@ -365,17 +365,18 @@ namespace App.Contracts
 
 		public IEnumerable<T0> GetValues()
 		{
-			// Scans the whole array, including freed and unused slots, and skips null values, so
+			// Scans the used part of the array, skips freed slots and null values, so
 			// stored nulls are never returned. The version is not checked here.
 			Entry[] snapshot = entries;
+			int used = count;
 			if (snapshot == null)
 			{
 				yield break;
 			}
-			for (int i = 0; i < snapshot.Length; i++)
+			for (int i = 0; i < snapshot.Length && i < used; i++)
 			{
 				Entry entry = snapshot[i];
-				if (entry.value != null)
+				if (entry.hashCode >= 0 && entry.value != null)
 				{
 					yield return entry.value;
 				}
