@@ -408,9 +408,9 @@ namespace Callbacks
                 Queue<Sample> queue = this.sampleQueues[channel];
                 List<Sample> list = this.sampleLists[channel];
                 queue.Enqueue(sample);
-                // Only Append mode keeps the list sorted by Gap ascending; SortedInsert places
+                // Only SortedInsert mode keeps the list sorted by Gap ascending; Append places
                 // every new sample at the front.
-                if (this.Mode == InsertMode.Append)
+                if (this.Mode == InsertMode.SortedInsert)
                 {
                     for (i = 0; i < list.Count; i++)
                     {
