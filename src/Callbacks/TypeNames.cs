@@ -59,10 +59,12 @@ namespace Callbacks
             {
                 Type w = q.DeclaringType;
                 // A nested type's argument list includes its parent's parameters, so the parent is
-                // closed with them. MakeGenericType throws if the counts differ.
+                // closed with the leading ones, as many as the parent's arity.
                 if (w.IsGenericType)
                 {
-                    w = w.MakeGenericType(q.GetGenericArguments());
+                    Type[] a = q.GetGenericArguments();
+                    Array.Resize(ref a, w.GetGenericArguments().Length);
+                    w = w.MakeGenericType(a);
                 }
                 r = w.GetDisplayName() + "." + r;
             }
