@@ -870,13 +870,14 @@ namespace Components
                 GridPoint2 cell;
                 Vector3 tail = Map.GetTrackChain(ActiveBolt, null).Last().WorldPosition;
                 Vector3 below = tail + new Vector3(0f, -1f, 0f);
-                // The tile below the tail is tried first. Success there clears pending, and the
-                // second search at the tail then places the piece.
+                // The tile below the tail is tried first. Success there places the piece and
+                // clears pending; otherwise the search at the tail places the piece.
                 if (Map.GetTileAt(TrackMap.ToTile(below)) is TerrainTile && context.Input.TryFindRoute(below, piece, out cell, SearchRadius) && context.Input.CanPlaceOnPart(piece, context.Input.GetTileCenter(cell), false, false, null))
                 {
                     pending = false;
+                    return;
                 }
-                if (!pending && context.Input.TryFindRoute(tail, piece, out cell, SearchRadius))
+                if (context.Input.TryFindRoute(tail, piece, out cell, SearchRadius))
                 {
                     context.Input.CanPlaceOnPart(piece, context.Input.GetTileCenter(cell), false, false, null);
                     pending = false;
