@@ -19,6 +19,7 @@ namespace Components
         /// </summary>
         public PlayerNameLabel(ViewHandle user) : base(0.0255f)
         {
+            this.user = user;
             Padding = new Vector4(0.02f, 0.005f, 0f, 0f);
             string name = SteamFriends.B(user);
             if (name == null || name == "" || name == "[unknown]")
@@ -35,13 +36,14 @@ namespace Components
                 string name = SteamFriends.B(user);
                 if (name != null && name != "" && name != "[unknown]")
                 {
-                    text = " ";
+                    this.ApplyName(name);
                 }
             }
             return base.Update(gameTime, controller);
         }
         private void ApplyName(string name)
         {
+            text = name;
             base.LoadTexture(name);
         }
     }
