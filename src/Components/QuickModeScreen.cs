@@ -183,7 +183,7 @@ namespace Components
 					// the last map part; endX is that part's offset plus width. For example,
 					// offset 40 and width 12 give endX 52 and a goal at column 50.
 					goalTile = new TrackPiece();
-					tileBindings.Remove(goalTile);
+					tileBindings.Remove(this);
 					startX = (int)startTracks[0].WorldPosition.X;
 					rowCounter.Remove(this);
 					endX = lastPart.OffsetX + lastPart.GetWidth();
