@@ -426,7 +426,7 @@ namespace Profiles
 					var ko = io.Dequeue();
 					if (ko.IsDirty)
 					{
-						ko.IsDirty = true;
+						ko.IsDirty = false;
 						break;
 					}
 					if (ObjectLookup.TryCast(ko, out StackPanel a))
