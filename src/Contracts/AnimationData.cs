@@ -542,6 +542,10 @@ namespace Contracts
 			new float[6] { 1f, 1f, 1f, 1f, 1f, 1f }
 		},
 		{
+			Type.Opened,
+			new float[1] { 1f }
+		},
+		{
 			Type.IdleCart,
 			new float[1] { 1f }
 		},
