@@ -121,12 +121,12 @@ namespace Contracts
 			}
 			else
 			{
-				// Walks from the end and inserts at the last index whose score is greater than the
+				// Walks from the end and inserts at the first index whose score is greater than the
 				// new one. The list has to stay sorted for this to be correct.
 				for (int num = entries.Count - 1; num >= 0; num--)
 				{
 					HighScoreEntry hA3 = entries[num];
-					if (hA.Score < hA3.Score)
+					if (hA.Score < hA3.Score && (num == 0 || hA.Score >= entries[num - 1].Score))
 					{
 						flag = true;
 						LastRank = num;
