@@ -106,9 +106,10 @@ namespace Contracts
             renderer.DrawRectangleAt(460, 220, world_2px, 40, Vector2.Zero, Color.Green);
             // Once currentStep reaches the step count, the step label and status text are replaced
             // by "Done".
-            if (currentStep < steps.Length)
+            int step = currentStep;
+            if (step < steps.Length)
             {
-                renderer.DrawStringAligned(steps[currentStep], new Vector2((float)(graphicsDevice.Viewport.Width / 2) - OverlayRenderer.MeasureText(GameContext.GetCurrent().GetScreenManager().Font(), steps[currentStep], 0.75f).X / 2f, 300f), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), 0.75f, Axis.Option0);
+                renderer.DrawStringAligned(steps[step], new Vector2((float)(graphicsDevice.Viewport.Width / 2) - OverlayRenderer.MeasureText(GameContext.GetCurrent().GetScreenManager().Font(), steps[step], 0.75f).X / 2f, 300f), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), 0.75f, Axis.Option0);
                 renderer.DrawStringAligned(this.GetStatusText(), new Vector2((float)(graphicsDevice.Viewport.Width / 2) - OverlayRenderer.MeasureText(GameContext.GetCurrent().GetScreenManager().Font(), this.GetStatusText(), 0.5f).X / 2f, 400f), Vector2.Zero, GameContext.GetCurrent().GetScreenManager().Font(), 0.5f, Axis.Option0);
                 return;
             }
