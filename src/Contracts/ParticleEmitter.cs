@@ -855,7 +855,7 @@ namespace Contracts
             // Forward is the emitter's +Y axis in world space, found by subtracting the
             // translation from the transformed unit Y.
             Vector3 forward = Vector3.Transform(new Vector3(0f, 1f, 0f), WorldMatrix) - WorldMatrix.Translation;
-            Vector3 origin = Vector3.Transform(position, WorldMatrix);
+            Vector3 origin = WorldMatrix.Translation;
             float side = Vector3.Dot(spawn - origin, forward);
             // Particles get a push of 2 units along forward, toward whichever side of the origin
             // they spawned on. Math.Sign gives 0 exactly on the plane, so no push is added there.
@@ -1722,12 +1722,12 @@ namespace Contracts
                 var num = particle.Progress();
                 var num2 = 0.75f;
                 // Up to 75% of life the tint moves from start to middle colour. After that it
-                // moves from end colour back toward middle as p goes from 0.75 to 1, so it starts
+                // moves from middle colour toward end colour as p goes from 0.75 to 1, so it starts
                 // at the middle colour and reaches the end colour only at p = 1.
                 if (num < num2)
                     particle.Tint = Vector4.Lerp(midStart, midColor, num / num2);
                 else
-                    particle.Tint = Vector4.Lerp(midColor, midEnd, (1f - num) / (1f - num2));
+                    particle.Tint = Vector4.Lerp(midColor, midEnd, (num - num2) / (1f - num2));
                 particle.Size = (1f - num * num) * 0.4f;
             }
         }
