@@ -164,8 +164,6 @@ namespace Contracts
             // The shadow shader is pushed to the view manager because it kept a reference to the
             // old effect.
             GameContext.GetCurrent().GetViewManager().SetEffect(Effects["shaders/shadowShader"]);
-
-            throw new InvalidOperationException("Please Update");
         }
 
         public Effect GetEffect(string name)
