@@ -72,10 +72,8 @@ namespace Discord
                 if (item == null)
                 {
                     i = startIndex;
-                    // SkipItems leaves i on the first token after the item; the decrement takes it
-                    // back by one.
+                    // SkipItems leaves i on the first token after the item, which is the next id.
                     SkipItems(ref i, nodes);
-                    --i;
                     continue;
                 }
             }
@@ -119,7 +117,7 @@ namespace Discord
         /// </summary>
         static private bool TryParseVector3(string text, out Vector3 vector3)
         {
-            if (float.TryParse(text, out var f)){
+            if (float.TryParse(text, NumberStyles.Float, CultureInfo.InvariantCulture, out var f)){
                 vector3 = new Vector3(f);
                 return true;
             }
@@ -134,7 +132,7 @@ namespace Discord
             {   
                 // Once one part fails, success stays false. The count still goes up, so the final
                 // check covers both bad parts and a wrong number of parts.
-                success &= float.TryParse(tt, out f);
+                success &= float.TryParse(tt, NumberStyles.Float, CultureInfo.InvariantCulture, out f);
 
                 if (success) 
                     switch (valueCount)
@@ -288,8 +286,9 @@ namespace Discord
                         type = value;
                         break;
                     case "price":
-                        // A non-integer price throws here instead of being logged.
-                        price = int.Parse(value);
+                        // A non-integer price is logged and left at 0.
+                        if (!int.TryParse(value, out price))
+                            LogHandlingError(nodes[nextIndex], "Price needs to be an integer");
                         break;
                     case "name":
                         // An unknown name leaves nameId at the enum's default, because the
@@ -329,9 +328,8 @@ namespace Discord
                items.Add(id, item);
 
             var propertyCounter = properyIndex + 1;
-            // If there was no properties entry, properyIndex is 0. The root's children would then
-            // be read as properties, so every item should carry one.
-            propertiesAmount = nodes[properyIndex].ChildCount;
+            // If there was no properties entry, properyIndex is 0 and no properties are read.
+            propertiesAmount = properyIndex > 0 ? nodes[properyIndex].ChildCount : 0;
 
             JsonParser.JsonNode valueToken = null;
             var valueBuffer = new List<string>();
