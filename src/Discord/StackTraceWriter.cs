@@ -151,7 +151,7 @@ namespace Discord
 				{
 					// Generic parameter types have no FullName, so the type that reflected them is
 					// printed.
-					pType = pType.ReflectedType;
+					pType = pType.ReflectedType ?? pType;
 				}
 
 				sb.Append(pType.ToString());
