@@ -955,6 +955,7 @@ namespace Effects
                     if (this.Map.TryFindFreeTile(origin, entity, out freeTile, 10, null))
                     {
                         origin = this.Map.GetTileCenter(freeTile);
+                        entity.Position2 = origin;
                     }
                 }
                 else
