@@ -179,10 +179,13 @@ namespace Effects {
                     GridPoint2 kf = new GridPoint2(i, j);
                     // Spreads the tile weight to nearby cells closer than 4; later tiles overwrite
                     // earlier ones.
-                    for (int k = i - 2; k < 5; k++) {
-                        for (int l = j - 2; l < 5; l++) {
+                    for (int k = i - 2; k <= i + 2; k++) {
+                        for (int l = j - 2; l <= j + 2; l++) {
                             GridPoint2 neighbour = new GridPoint2(k, l);
                             if (kf.DistanceTo(neighbour) >= 4)
+                                continue;
+                            if (k < 0 || l < 0 || k >= map.GetWidth() || l >= map.GetHeight() ||
+                                distances[k, l] <= 0 || distances[k, l] >= reach)
                                 continue;
                             candidates.AddOrSet(neighbour, value);
                         }
@@ -194,10 +197,13 @@ namespace Effects {
             // Cells near each unit get weight 1.3, applied last so they override tile weights.
             foreach (var worker in workers) {
                 var kf = TrackMap.ToTile(worker.WorldPosition);
-                for (int k = kf.X - 2; k < 5; k++) {
-                    for (int l = kf.Y - 2; l < 5; l++) {
+                kf.X -= map.OffsetX;
+                for (int k = kf.X - 2; k <= kf.X + 2; k++) {
+                    for (int l = kf.Y - 2; l <= kf.Y + 2; l++) {
                         GridPoint2 neighbour = new GridPoint2(k, l);
                         if (kf.DistanceTo(neighbour) >= 4)
+                            continue;
+                        if (k < 0 || l < 0 || k >= map.GetWidth() || l >= map.GetHeight())
                             continue;
                         candidates.AddOrSet(neighbour, 1.3f);
                     }
