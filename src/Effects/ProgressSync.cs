@@ -27,6 +27,16 @@ namespace Effects
 				((Context x, int amount) => {(x as ProgressSync).value = amount;}));
 		}
 	
+		public override void Serialize(ref LqBuffer buffer)
+		{
+			buffer.PushAll
+			(
+				this.kindSender, 
+				this.valueSender, 
+				((Sender)this.Slot)
+			);
+		}
+	
 		public ProgressSync(ItemKind statistic, int value):base(Switch.On)
 		{
 			this.statistic = statistic;
