@@ -416,7 +416,7 @@ namespace Effects
 				{
 					// The swap is deferred and run at the end of Update, after the children loop,
 					// so the list is not modified while being iterated.
-					this.pendingSwap = delegate ()
+					this.pendingSwap += delegate ()
 					{
 						this.children[index] = element;
 						this.Reset();
@@ -615,7 +615,8 @@ namespace Effects
 							this.nextContainer.IsDirty = true;
 							this.nextContainer.SelectedIndex = 0;
 							this.IsDirty = false;
-							this.nextContainer.FocusGained?.Invoke(this);
+							this.nextContainer.WasFocused = true;
+							this.nextContainer.FocusGained?.Invoke(this.nextContainer);
 						}
 						else if ((this.FirstVisibleIndex + this.visibleCount <= this.SelectedIndex && this.FirstVisibleIndex + this.visibleCount < this.children.Count) || (this.WrapAround && this.FirstVisibleIndex + this.visibleCount < this.children.Count))
 						{
