@@ -384,9 +384,9 @@ namespace Effects
             {
                 num = ((this.speedHistory.Count <= 1) ? this.GetCurrentSpeed() : this.speedHistory[this.speedHistory.Count - 2]);
             }
-            // A negative difference is passed to Math.Pow with a fractional exponent, which yields
-            // NaN.
-            return Train.ComputeResistance(num - this.GetCurrentSpeed(), this.GetPowerClass());
+            // A negative difference is raised to zero before Math.Pow, since a fractional exponent
+            // cannot take a negative base.
+            return Train.ComputeResistance(Math.Max(num - this.GetCurrentSpeed(), 0f), this.GetPowerClass());
         }
 
         public float GetBrakeEffort()
