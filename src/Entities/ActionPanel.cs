@@ -278,12 +278,12 @@ namespace Entities
 		}
 
 		/// <summary>
-		/// q = 0 gives 0 and q = 0.1 gives 1; beyond that the cosine wraps, so only fractions up to
-		/// 0.1 give a single fade.
+		/// q = 0 gives 0 and q = 1 gives 1; the curve rises smoothly between them, so fractions
+		/// from 0 to 1 give a single fade.
 		/// </summary>
 		private float Ease(float q)
 		{
-			return 0.5f * (float)(Math.Cos((double)q * 15.707963267948966 - 3.141592653589793) + 1.0);
+			return 0.5f * (float)(Math.Cos((double)q * 3.141592653589793 - 3.141592653589793) + 1.0);
 		}
 
 		public override Vector2 Draw(FrameContext q, float r, Vector2 s, Vector2 u)
