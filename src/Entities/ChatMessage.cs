@@ -15,6 +15,8 @@ namespace Entities
 
 		private ChatBox owner;
 
+		private bool addedToOwner;
+
 		private Sender textSender;
 
 		private Sender ownerSender;
@@ -58,9 +60,10 @@ namespace Entities
 		/// </summary>
 		public void Resize(UpdateContext context)
 		{
-			if (owner != null && Text != string.Empty)
+			if (!addedToOwner && owner != null && Text != string.Empty)
 			{
 				owner.AddMessage(this);
+				addedToOwner = true;
 			}
 		}
 	}
