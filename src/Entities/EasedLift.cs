@@ -79,9 +79,9 @@ namespace Entities
             // middle.
             if (fraction <= 0.5f)
             {
-                return this.Sigmoid(fraction);
+                return this.Sigmoid(2f * fraction);
             }
-            return this.Sigmoid(1f - fraction);
+            return this.Sigmoid(2f * (1f - fraction));
         }
 
         private float Sigmoid(float fraction)
