@@ -592,8 +592,8 @@ namespace Entities
             {
                 if (isMaster)
                 {
-                    // Returning false keeps the packet in the queue.
-                    return false;
+                    // A master ignores full updates; the packet is dropped.
+                    return true;
                 }
 
                 Log.Write("NetRepl: Full update received at=" + sendTime, Log.LogLevel.Info);
