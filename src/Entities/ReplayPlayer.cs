@@ -376,7 +376,7 @@ namespace Entities
                         return true;
                     }
                 }
-            } while (level.GetActionCount() + 15 <= Profile.Score);
+            } while (!finished && level.GetActionCount() + 15 <= Profile.Score);
             playbackSpeed = 1;
             return false;
         }
