@@ -368,6 +368,7 @@ namespace Entities {
             if(offsetX!=value) {
                 offsetX=value;
                 this.position=Position2;
+                stageMatrixDirty=true;
                 offsetXNotifier.Remove(this);
                 this.InvalidateMatrix();
             }
@@ -383,6 +384,7 @@ namespace Entities {
             if(offsetY!=value) {
                 offsetY=value;
                 this.position=Position2;
+                stageMatrixDirty=true;
                 offsetYNotifier.Remove(this);
                 this.InvalidateMatrix();
             }
@@ -428,6 +430,7 @@ namespace Entities {
                 if(!gridPosition.Equals(value)&&value.X!=-1) {
                     gridPosition=value;
                     this.position=Position2;
+                    stageMatrixDirty=true;
                     positionNotifier.Remove(this);
                     this.InvalidateMatrix();
                 }
@@ -449,9 +452,9 @@ namespace Entities {
                 return new Vector3(Position3.X+0.5f+GetOffsetX(), Position3.Y+0.5f+GetOffsetY(), Elevation());
             }
             set {
-                // Rounding goes back to the nearest cell; Math.Round rounds halves to even, so 2.5
-                // goes to 2.
-                Position3=new GridPoint2((int)Math.Round(value.X), (int)Math.Round(value.Y));
+                // The offsets are removed and the result floored to the containing cell, so 2.5
+                // with no offset goes to 2.
+                Position3=new GridPoint2((int)Math.Floor(value.X-GetOffsetX()), (int)Math.Floor(value.Y-GetOffsetY()));
                 this.InvalidateMatrix();
             }
         }
