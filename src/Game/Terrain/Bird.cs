@@ -137,7 +137,7 @@ namespace Game.Terrain
                 // the vertical part is dropped.
                 flightVelocity = new Microsoft.Xna.Framework.Vector3(FlySpeed, 0f, 0f);
             }
-            else if (descending && Position2.Z >= MinAltitude)
+            else if (descending && Position2.Z <= MinAltitude)
             {
                 flightVelocity = new Microsoft.Xna.Framework.Vector3(flightVelocity.X, flightVelocity.Y, 0f);
             }
