@@ -154,6 +154,7 @@ namespace Game.Terrain
             else if (rr.FirstFlag && rr.FourthFlag && rr.SecondFlag)
             {
                 variant = 3;
+                rotation = 0;
                 return;
             }
             else if (rr.FirstFlag && rr.ThirdFlag && rr.SecondFlag)
