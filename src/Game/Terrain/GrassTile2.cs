@@ -62,9 +62,8 @@ namespace Game.Terrain
 					break;
 				}
 				default: {
-					// This model is replaced right after the switch, when LoadModel runs again
-					// with the still-empty name.
-					this.renderState = this.GetPrimaryService().LoadModel("Grass_1");
+					// Any other layer uses the plain grass model, loaded right after the switch.
+					text = "Grass_1";
 					break;
 				}
 			}
