@@ -335,7 +335,7 @@ namespace Game.Terrain {
                     (t.Blue == 5 ? 1:0)+(t.Green == 5 ? 1:0)+(t.Alpha == 5 ? 1:0)+(t.Red == 5 ? 1:0), t.Blue, t.Green, t.Alpha, t.Red
                 };
             // Maps each value v to 1 - v / 4, e.g. a count of 2 gives 0.5. Weights 3 and 4 are
-            // later divided by this, so a value of 4 gives division by zero.
+            // later divided by this, so a value of 4 leaves only types 3 and 4 where they are allowed.
             av = av.Select(el => 1f-el/4f).ToArray();
             byte[,] ax = new byte[af,aj];
             for (int ay=0;ay<af;ay++)
@@ -345,8 +345,10 @@ namespace Game.Terrain {
                     for (int az=0; az<aj;az++)
                     {
                         float[] ba = Weights.Clone() as float[];
-                        ba[3] /= av[ay];
-                        ba[4] /= av[ay];
+                        if (av[ay] != 0) {
+                            ba[3] /= av[ay];
+                            ba[4] /= av[ay];
+                        }
                         // The top layer can only be type 1 or 2.
                         if (az==0) { // nur oben
                             ba[0] = ba[3] = ba[4] = 0;
@@ -368,6 +370,9 @@ namespace Game.Terrain {
                         }
                         if (chunkSide.GetFlag(ay)) {
                             ba[4] = 0;
+                        }
+                        if (av[ay] == 0 && (ba[3] > 0 || ba[4] > 0)) {
+                            ba[0] = ba[1] = ba[2] = 0;
                         }
                         Profiles.WeightedTable<byte> baa = new Profiles.WeightedTable<byte>();
                         for (byte bab = 0; bab < ba.Length; bab++)
