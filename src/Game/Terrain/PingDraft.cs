@@ -76,6 +76,7 @@ namespace Game.Terrain
 				{
 					break;
 				}
+				this.Positions.RemoveAt(index);
 				this.Nodes.RemoveAt(index);
 			}
 		}
