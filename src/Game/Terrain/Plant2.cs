@@ -42,7 +42,7 @@ namespace Game.Terrain
 
 		[SpecialName]
 		public override BoundingBox GetBounds() {
-			BoundingBox boundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f, 0.5f, 1f));
+			BoundingBox boundingBox = new BoundingBox(new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, 0.5f, 1f));
 			return new BoundingBox(Vector3.Transform(boundingBox.Min, this.TransformMatrix), Vector3.Transform(boundingBox.Max, this.TransformMatrix));
 		}
 
