@@ -55,9 +55,9 @@ namespace Game.Terrain
 
 		[SpecialName]
 		public override BoundingBox GetBounds() {
-			// Local box is one unit wide and spans height 0 to 1 starting from -0.5, then is moved
-			// to world space by the transform.
-			BoundingBox boundingBox = new BoundingBox(new Vector3(-0.5f), new Vector3(0.5f, 0.5f, 1f));
+			// Local box is one unit wide, centred on the block, and spans height 0 to 1, then is
+			// moved to world space by the transform.
+			BoundingBox boundingBox = new BoundingBox(new Vector3(-0.5f, -0.5f, 0f), new Vector3(0.5f, 0.5f, 1f));
 			return new BoundingBox(Vector3.Transform(boundingBox.Min, this.TransformMatrix), Vector3.Transform(boundingBox.Max, this.TransformMatrix));
 		}
 
