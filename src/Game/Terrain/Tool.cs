@@ -116,6 +116,11 @@ namespace Game.Terrain
                 // Back in view: fade the icon in again.
                 if (!offScreen && !iconLabel.IsNotHidden())
                 {
+                    if (warningLabel.Anchor != null)
+                    {
+                        warningLabel.Hide();
+                        RemoveBehavior(warningLabel);
+                    }
                     Attach(iconLabel);
                     iconLabel.BeginFadeIn();
                 }
