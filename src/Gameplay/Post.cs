@@ -248,10 +248,10 @@ namespace Gameplay
                     if (value == 0)
                     {
                         workerCooldowns.Remove(item);
-                        return;
+                        continue;
                     }
                     workerCooldowns[item] = value - 1;
-                    return;
+                    continue;
                 }
                 if (IsInLeftZone(item))
                 {
