@@ -280,6 +280,9 @@ namespace Layout
 			}
 			accumulateCost = false;
 			seen.SetAll ( false );
+			int startSlot = IndexOf ( from.X, from.Y, false );
+			seen [startSlot] = true;
+			Moves [startSlot] = 0;
 			Queue<SearchNode> queue = new Queue<SearchNode> ( );
 			queue.Enqueue ( new SearchNode ( from.X, from.Y, false ) );
 			SearchNode current = new SearchNode ( 0, 0, true );
