@@ -45,20 +45,20 @@ namespace Layout
                         k++;
                         section.Add(new Discord.GridPoint2(cmi, cmj));
                         int cmk;
-                        for (cmk = cmj; cmk >= 0; cmk--)
+                        for (cmk = cmj - 1; cmk >= 0; cmk--)
                         {
-                            var nn = crater.ContentAt(cmi, cmj);
+                            var nn = crater.ContentAt(cmi, cmk);
                             if (!(nn is Game.Terrain.TargetBlock || nn is Gameplay.Acorn))
                                 break;
-                            section.Add(new Discord.GridPoint2(cmi, cmj));
+                            section.Add(new Discord.GridPoint2(cmi, cmk));
                         }
 
-                        for (cmk = cmj; cmk < crater.Height(); cmk++)
+                        for (cmk = cmj + 1; cmk < crater.Height(); cmk++)
                         {
-                            var nn = crater.ContentAt(cmi, cmj);
+                            var nn = crater.ContentAt(cmi, cmk);
                             if (!(nn is Game.Terrain.TargetBlock || nn is Gameplay.Acorn))
                                 break;
-                            section.Add(new Discord.GridPoint2(cmi, cmj));
+                            section.Add(new Discord.GridPoint2(cmi, cmk));
                         }
                     }
                 }
