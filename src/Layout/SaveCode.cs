@@ -287,6 +287,10 @@ namespace Layout
             {
                 return null;
             }
+            if (bytes.Length < 5)
+            {
+                return null;
+            }
             SaveCode code = new SaveCode();
             code.ReadHeader(new BinaryReader(new MemoryStream(bytes)));
             // Undefined values from a code that was typed or damaged fall back to Option0 and
