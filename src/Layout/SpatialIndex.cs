@@ -86,8 +86,8 @@ namespace Layout
 		public SpatialIndex(EntityManager manager)
 		{
 			this.entityManager = manager;
-			// Added entities are indexed through the update subscription, so an entity seen twice
-			// would reach Dictionary.Add a second time and throw.
+			// Added entities are indexed through the update subscription; an entity seen again is
+			// marked dirty rather than added a second time.
 			this.entityManager.SubscribeUpdated(new System.Action<Context>(this.OnEntityAdded));
 			this.entityManager.SubscribeRemoved(new System.Action<Context>(this.OnEntityRemoved));
 			// Identity comparison keeps lookups tied to the object instance even if T0 overrides
@@ -137,7 +137,14 @@ namespace Layout
 		{
 			if (this.IsMatchingType(entity))
 			{
-				this.AddItem(entity as T0);
+				if (this.itemIds.ContainsKey(entity as T0))
+				{
+					this.dirtyItems.Add(entity as T0);
+				}
+				else
+				{
+					this.AddItem(entity as T0);
+				}
 			}
 		}
 
