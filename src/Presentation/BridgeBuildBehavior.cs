@@ -136,7 +136,7 @@ namespace Presentation
                 surrounding = context.Input.GetTileAt(this.target);
             }
 
-            if (this.target.X != -1 || !(surrounding is CraterTile) || BiomeExtensions.IsWalkable(surrounding.GetKind()) != this.carryingWood)
+            if (this.target.X == -1 || !(surrounding is CraterTile) || BiomeExtensions.IsWalkable(surrounding.GetKind()) != this.carryingWood)
             {
                 // With no target areas only the route-scored search runs; otherwise the area
                 // search runs first and the scored search is the fallback.
