@@ -238,8 +238,8 @@ namespace Presentation
 		[System.Diagnostics.CodeAnalysis.SuppressMessage("Style", "IDE0060:Nicht verwendete Parameter entfernen")]
 		public void SetPartyId(string partyId)
 		{
-			// The party id is forwarded through SetSecret, not SetPartyId.
-			primary.SetSecret(partyId);
+			// The party id is forwarded through SetPartyId.
+			primary.SetPartyId(partyId);
 		}
 
 		bool IGameClient.TryRequestLobby(string lobbyId, string password, bool isPrivate, int maxPlayers, Action<bool, string> callback)
