@@ -36,6 +36,7 @@ namespace Presentation
             // The query box is twice the radius on each side, centred on the worker.
             AreaQuery range = new AreaQuery(new Vector2(worker.WorldPosition.X, pos.Y), 2F * this.searchRadius, 2F * this.searchRadius);
             var closestDistance = this.searchRadius * this.searchRadius;
+            this.target = null;
             map.Query((IEntity obj) =>
             {
                 float dist = (obj.WorldPosition - pos).LengthSquared();
