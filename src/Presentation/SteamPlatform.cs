@@ -224,7 +224,7 @@ namespace Presentation
             }
         }
         /// <summary>
-        /// The ticket is created on the first call and reused afterwards. Each byte becomes two
+        /// The ticket is created on the first call and reused until it is cancelled. Each byte becomes two
         /// lowercase hex digits, e.g. bytes 0x0A 0xFF give "0aff". The argument is not read.
         /// </summary>
         public string GetAuthTicket(bool shouldSpoof)
@@ -250,6 +250,7 @@ namespace Presentation
             if (authTicket != null)
             {
                 DisplayInfo.A(authTicket.Item1);
+                authTicket = null;
             }
         }
         /// <summary>
