@@ -262,7 +262,12 @@ namespace Presentation
 			{
 				lock (this)
 				{
+					bool selected = current == Elements[num];
 					Elements[num] = r;
+					if (selected)
+					{
+						SelectIndex(num);
+					}
 					Reset();
 				}
 				return true;
