@@ -69,6 +69,7 @@ namespace Presentation {
         public override void Reset() {
             base.Reset();
             this.hasWorker = false;
+            this.workerIndex = -1;
         }
         public override void Draw(OverlayRenderer renderer, GameTime gameTime, Vector2 position, float alpha) {
             if (this.hasWorker) {
