@@ -148,7 +148,7 @@ public class EmitterSettings : Resolved
 	}
 
 	/// <summary>
-	/// Model names are appended, so a list given after a preset extends that preset's list.
+	/// Model names are appended, so a list given after a preset extends a copy of that preset's list.
 	/// </summary>
 	public override bool SetValue(string key, List<string> value)
 	{
@@ -162,6 +162,10 @@ public class EmitterSettings : Resolved
 			if (this.Models == null)
 			{
 				this.Models = new List<ModelAsset>();
+			}
+			else
+			{
+				this.Models = new List<ModelAsset>(this.Models);
 			}
 			foreach (string name in value)
 			{
