@@ -157,18 +157,20 @@ namespace Profiles
                 VerticalBuffer.Stop();
                 VerticalBuffer.Start();
             }
+            HorizontalBuffer.Update(gameTime);
+            VerticalBuffer.Update(gameTime);
             float a = 0f;
             ControllerState.Button b = ControllerState.Button.None;
             Vector2 vector = Vector2.Zero;
             Vector2 vector2 = Vector2.Zero;
             GamePadState gamePadState = globlaInputs.GamePads()[Port];
             Replayable.PacketNumber = gamePadState.PacketNumber;
-            // b is overwritten by Poll below, so this mask has no effect on what is stored.
+            Inputs?.Poll(gamePadState, out b, out vector, out vector2);
+            // Join is stripped from the polled buttons while this pad is not usable.
             if (!IsUsable())
             {
                 b &= ~ControllerState.Button.Join;
             }
-            Inputs?.Poll(gamePadState, out b, out vector, out vector2);
             // Trigger pressure is always 0 here, so SecondaryAction is never derived from it on
             // this path.
             Replayable.Update(b, a, vector, vector2, gameTime, false);
@@ -407,9 +409,9 @@ namespace Profiles
 
             public override object GetKey()
             {
-                // Shift binds last: (port + 1 + side) << 16. Port 0 left gives 1 << 16 = 65536,
+                // Side tag sits above the port: port + ((1 + side) << 16). Port 0 left gives 65536,
                 // right gives 2 << 16; never equal to a bare port, so halves and pads hash apart.
-                return GetOwnerPort() + (1 + (int)LookSide) << 16;
+                return GetOwnerPort() + ((1 + (int)LookSide) << 16);
             }
 
             public override int GetId()
@@ -471,7 +473,7 @@ namespace Profiles
                     VerticalBuffer.Stop();
                     VerticalBuffer.Start();
                 }
-                // Unlike the full pad, this ticks the buffers itself so they can expire.
+                // The buffers are ticked here so they can expire.
                 HorizontalBuffer.Update(gameTime);
                 VerticalBuffer.Update(gameTime);
                 float num = 0f;
