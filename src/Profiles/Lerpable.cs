@@ -741,6 +741,8 @@ namespace Profiles
 			{
 				Timeline2<T0>.getterTable.Remove(this.getterId);
 				Timeline2<T0>.blenderTable.Remove(this.blenderId);
+				Timeline2<T0>.handles.ReleaseHandle(this.primaryHandle);
+				Timeline2<T0>.handles.ReleaseHandle(this.secondaryHandle);
 			}
 
 			private int getterId;
