@@ -290,7 +290,7 @@ namespace Profiles
             int slot;
             var rings = buffer.GetSlots(id, out slot);
             if (rings[slot].HasValue)
-                return rings[slot].Value as A;
+                return (rings[slot].Value as A) ?? fallback;
             return fallback;
         }
 
@@ -400,6 +400,7 @@ namespace Profiles
             {
                 Initialize(priority);
                 wasSet = true;
+                savedValue = value;
                 Value = value;
                 HasValue = true;
             }
@@ -476,7 +477,7 @@ namespace Profiles
                 {
                     // Extrapolates from the two newest samples when the time lies before all
                     // stored samples.
-                    if (count >= 1) return Timeline<T0>.DefaultExtrapolator(Slots.Get(SlotIndex(0)), Slots.Get(SlotIndex(1)), time, out interpolated);
+                    if (count >= 2) return Timeline<T0>.DefaultExtrapolator(Slots.Get(SlotIndex(0)), Slots.Get(SlotIndex(1)), time, out interpolated);
                     if (count == 1) return Timeline<T0>.DefaultExtrapolator(Slots.Get(SlotIndex(0)), TimedValue<T0>.Empty, time, out interpolated);
 
                     interpolated = false;
