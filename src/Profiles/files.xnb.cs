@@ -1519,6 +1519,9 @@ namespace Profiles
 		/// </summary>
 		public SpriteAnimation GetTextIcon(string text, SpriteFont spriteFont)
 		{
+			// The text is upper-cased before the cache lookup, so it is also measured, drawn and
+			// stored under the upper-cased key.
+			text = text.ToUpper();
 			if (this.textIcons.ContainsKey(text))
 			{
 				return this.textIcons[text];
@@ -1528,10 +1531,6 @@ namespace Profiles
 			GraphicsDevice graphicsDevice = GameContext.GetCurrent().GetGraphicsDevice();
 			SpriteBatch spriteBatch = new SpriteBatch(graphicsDevice);
 			List<Entry> list2 = new List<Entry>();
-			// The text is upper-cased before it is measured and used as the cache key. The first
-			// lookup uses the original case, though, so text that is not already upper case misses
-			// the cache on every call.
-			text = text.ToUpper();
 			Vector2 textSize = 0.35f * LanguageExtensions.MeasureText(spriteFont, text);
 			// Centres text drawn at scale 0.35 in a 72x72 box. For text measuring 100x40, the
 			// scaled size is 35x14, so the start is (36-17.5, 36-7) = (18.5, 29).
