@@ -332,7 +332,7 @@ namespace Protocols
                                                             // round.
                                                             GameContext.syncReady = false;
                                                             GameContext.syncRequested = true;
-                                                            while (GameContext.syncReady)
+                                                            while (!GameContext.syncReady)
                                                             {
                                                                 Thread.Sleep(16);
                                                             }
