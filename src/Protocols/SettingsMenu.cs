@@ -668,7 +668,9 @@ namespace Protocols {
 				GameContext.GetCurrent().GetSettings().SetBool("PlayStationOnly", enabled);
 				// The section is rebuilt so the cross-play checkbox picks up its new read-only
 				// state.
+				this.isClosing = true;
 				this.ShowSection("PS4");
+				this.isClosing = false;
 			};
 			return checkbox;
 		}
