@@ -95,7 +95,7 @@ namespace Protocols
             typeParser.Add("toggleB", (List<string> attributes) => { return new ToggleIndicator(); });
             typeParser.Add("select", (List<string> attributes) => { return new OptionSelector(0); });
             typeParser.Add("HoverSwitch", (List<string> attributes) => { return new SelectableGroup(); });
-            typeParser.Add("UiProgress", (List<string> attributes) => { return new AxisBlendControl(float.Parse(attributes[0])); });
+            typeParser.Add("UiProgress", (List<string> attributes) => { return new AxisBlendControl(ParseFloat(attributes[0])); });
             typeParser.Add("UiToggleBlock", (List<string> attributes) => { return new Checkbox(attributes[0], bool.Parse(attributes[1]), "✓", "×"); });
             typeParser.Add("UiUGCPlayerBlockToggleBlock", (List<string> attributes) => {
                 bool active = GameApp.Profiler.CanJoin(attributes[0], false);
@@ -268,6 +268,7 @@ namespace Protocols
         /// <param name="f">the parent instance</param>
         private UiParser(UiParser f)
         {
+            mainThreadId = f.mainThreadId;
             templates = f.templates;
             styleClasses = f.styleClasses;
             dataSources = new Dictionary<string, Pair<List<JsonParser.JsonNode>, string>>(f.dataSources);
@@ -330,13 +331,13 @@ namespace Protocols
             {
                 string escaped = EscapeJson(values[i]);
                 escaped = escaped.Substring(1, escaped.Length - 2);
+                text = text.Replace("\"%%" + variable + i.ToString() + "\"", values[i]);
+                text = text.Replace("%" + variable + i.ToString(), escaped);
                 if (i == 0)
                 {
                     text = text.Replace("\"%%" + variable + "\"", values[i]);
                     text = text.Replace("%" + variable, escaped);
                 }
-                text = text.Replace("\"%%" + variable + i.ToString() + "\"", values[i]);
-                text = text.Replace("%" + variable + i.ToString(), escaped);
             }
             new JsonParser().Parse(text, out tokens);
             int index = 0;
