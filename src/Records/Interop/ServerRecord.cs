@@ -51,9 +51,13 @@ namespace Records.Interop
 
         public void SetTitle(string q)
         {
-            // Replaces the buffer with one sized to the UTF-8 text plus a terminator, not the 32
-            // bytes the layout declares. The limit counts bytes, not characters, so "é" takes 2.
-            titleBytes = System.Text.Encoding.UTF8.GetBytes(q + '\0');
+            // Fills a buffer of the 32 bytes the layout declares with the UTF-8 text and a
+            // terminator. The limit counts bytes, not characters, so "é" takes 2.
+            byte[] b = System.Text.Encoding.UTF8.GetBytes(q);
+            int n = Math.Min(b.Length, 31);
+            while (n > 0 && n < b.Length && (b[n] & 0xC0) == 0x80) n--;
+            titleBytes = new byte[32];
+            Array.Copy(b, titleBytes, n);
         }
 
         public string GetFolder()
@@ -98,7 +102,11 @@ namespace Records.Interop
         {
             // The declared size is 128 bytes, including the terminator, so up to 127 bytes of
             // UTF-8 text.
-            fileNameBytes = System.Text.Encoding.UTF8.GetBytes(q + '\0');
+            byte[] b = System.Text.Encoding.UTF8.GetBytes(q);
+            int n = Math.Min(b.Length, 127);
+            while (n > 0 && n < b.Length && (b[n] & 0xC0) == 0x80) n--;
+            fileNameBytes = new byte[128];
+            Array.Copy(b, fileNameBytes, n);
         }
     }
 }
