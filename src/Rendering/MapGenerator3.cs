@@ -166,11 +166,11 @@ namespace Rendering {
 						// Each neighbour count is squared and divided by 16, then scaled down by
 						// how common the kind already is on the map; 4 stone neighbours with 50
 						// stone cells in total gives 0.1 + 16/16/50 = 0.12. A kind with a count of
-						// zero gives a division by zero and an infinite or NaN weight.
-						weights.AddOrSet(CullMode.Stone, 0.1f + (float)(stone * stone) / 16f * 1f / (float)counts[CullMode.Stone]);
-						weights.AddOrSet(CullMode.Sand, 0.1f + (float)(sand * sand) / 16f * 1f / (float)counts[CullMode.Sand]);
-						weights.AddOrSet(CullMode.Road, 0.01f + (float)(road * road) / 16f * 1f / (float)counts[CullMode.Road]);
-						weights.AddOrSet(CullMode.Forest, 0.1f + (float)(forest * forest) / 16f * 1f / (float)counts[CullMode.Forest]);
+						// zero is divided by one instead, leaving only its base weight.
+						weights.AddOrSet(CullMode.Stone, 0.1f + (float)(stone * stone) / 16f * 1f / (float)Math.Max(1, counts[CullMode.Stone]));
+						weights.AddOrSet(CullMode.Sand, 0.1f + (float)(sand * sand) / 16f * 1f / (float)Math.Max(1, counts[CullMode.Sand]));
+						weights.AddOrSet(CullMode.Road, 0.01f + (float)(road * road) / 16f * 1f / (float)Math.Max(1, counts[CullMode.Road]));
+						weights.AddOrSet(CullMode.Forest, 0.1f + (float)(forest * forest) / 16f * 1f / (float)Math.Max(1, counts[CullMode.Forest]));
 						// The counts must move with the cell's kind, because the weights of later
 						// cells in the same pass divide by them.
 						counts[kinds[x, y]]--;
@@ -632,6 +632,7 @@ namespace Layout {
 		public override void Enter(TrackMap map, Mode mode, int index) {
 			SetIndex(index);
 			SetMode(mode);
+			running = true;
 			startedHandlers?.Invoke(this);
 		}
 
