@@ -167,7 +167,7 @@ namespace Rendering
 				if (!pendingGenerators.IsEmpty)
 				{
 					// Holding syncRoot during generation makes Reset wait until the current
-					// generator has finished.
+					// generator has finished, except while the worker waits on Paused.
 					lock (syncRoot)
 					{
 						if (pendingGenerators.TryDequeue(out var result))
@@ -196,7 +196,7 @@ namespace Rendering
 			}
 			while (Paused)
 			{
-				Thread.Sleep(100);
+				Monitor.Wait(syncRoot, 100);
 			}
 			LevelBase level = generator.Generate(lastLevel, LastFrame);
 			lastLevel = level;
