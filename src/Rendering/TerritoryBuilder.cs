@@ -208,9 +208,12 @@ namespace Rendering {
 				Tile jq2 = new Tile();
 				jq2.SetFirstConnector(jq.GetFirstConnector());
 				Vector2 center = jq.Offset;
-				// Offset is turned back into a sum so moved cells can be subtracted, then divided
-				// again below.
-				jq.Offset *= jq.Cells.Count;
+				// Offset is rebuilt as the sum of the cells so moved cells can be subtracted, then
+				// divided again below.
+				jq.Offset = Vector2.Zero;
+				foreach (GridPoint2 cell in jq.Cells) {
+					jq.Offset += new Vector2(cell.X, cell.Y);
+				}
 				jq2.IsLocked = true;
 				Vector2 vector = new Vector2(farthest.X, farthest.Y) - center;
 				foreach (GridPoint2 item3 in new List<GridPoint2>(jq.Cells)) {
