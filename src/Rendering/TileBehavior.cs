@@ -150,7 +150,7 @@ namespace Rendering
                 var normalVector = group.Anchor - current.Anchor;
                 var linePoint = -GridBounds.Dot(normalVector, (group.Anchor + current.Anchor) / (Scalar)2);
                 var t1 = Scalar.Abs(GridBounds.Dot(normalVector, myPoint) + linePoint) / normalVector.Length();
-                var t2 = Scalar.Abs(GridBounds.Dot(normalVector, myPoint) - linePoint) / normalVector.Length();
+                var t2 = Scalar.Abs(GridBounds.Dot(normalVector, myPoint) + linePoint) / normalVector.Length();
 
                 // A neighbour sharing this anchor gives a zero normal and NaN distances, which are
                 // ignored.
