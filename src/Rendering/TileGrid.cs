@@ -379,7 +379,7 @@ namespace Rendering {
         private static int[] NeighbourMasks = {
             0b01010,
             0b00101,
-            0b100001,
+            0b100010,
             0b1000001,
             0b00000,
             0b100000100,
