@@ -40,7 +40,7 @@ namespace Screens
         public override void DrawFaces(Discord.MeshBuilder mesh, bool drawTop = false, bool drawSides = false, bool drawBottom = false, Profiles.FlagSet flags = null, int stage = 0) {
             // Empties the caller's flag set, and passes false for all three faces whatever the
             // caller asked for.
-            flags.Clear();
+            flags?.Clear();
             base.DrawFaces(mesh, false, false, false, flags, stage);
         }
         public override bool CanEnter(Components.SceneObject other) {
