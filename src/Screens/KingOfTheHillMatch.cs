@@ -109,7 +109,7 @@ namespace Screens {
 				}
 			}
 			Map.PlaceNode(new Character(Biome), (int)leftBasePosition.X, (int)leftBasePosition.Y + 1, false);
-			Map.PlaceNode(new Character(Biome), (int)leftBasePosition.X, (int)rightBasePosition.Y + 1, false);
+			Map.PlaceNode(new Character(Biome), (int)rightBasePosition.X, (int)rightBasePosition.Y + 1, false);
 			leftBase.ScheduleRefresh(0f);
 			rightBase.ScheduleRefresh(0f);
 			// Each barricade row sits one row below its start cell. The left row covers X..X+2,
