@@ -301,9 +301,9 @@ namespace Screens
 					Game.Terrain.TrackPiece cur = bZO.GetTrackAt(pos);
 					if (cur == null)
 					{
-						// If the first path cell is empty, last is still null here and this line
-						// throws.
-						if (last.IsDisabled && !last.IsPreview)
+						// If the first path cell is empty, last is still null here and nothing is
+						// placed.
+						if (last == null || (last.IsDisabled && !last.IsPreview))
 						{
 							return;
 						}
