@@ -306,7 +306,7 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	}
 
 	internal bool IsNonDefaultMode() {
-		return mode != MapMode.Transient || mode != MapMode.Initial;
+		return mode != MapMode.Transient && mode != MapMode.Initial;
 	}
 
 	public MeshNode GetPrimaryBatch() {
