@@ -21,9 +21,14 @@ namespace Scripting
 
 		public override void Flush()
 		{
-			// Writes the pending partial byte with the unused high bits zero, but does not reset
-			// it, so a second Flush or further bool writes repeat those bits.
-			base.Write(BitWriter.PackBits(this.bits));
+			// Writes the pending partial byte, if any, with the unused high bits zero, then starts
+			// a new byte.
+			if (this.currentWriteBit > 0)
+			{
+				base.Write(BitWriter.PackBits(this.bits));
+				this.currentWriteBit = 0;
+				this.bits = new bool[8];
+			}
 			base.Flush();
 		}
 
