@@ -150,7 +150,15 @@ namespace Scripting
 
 		public JsonParser.ParseResult Parse(string json, out List<JsonParser.JsonNode> nodes)
 		{
-			nodes = new List<JsonParser.JsonNode>();
+			if (this.SavedNodes == null)
+			{
+				this.SavedNodes = new List<JsonParser.JsonNode>();
+			}
+			if (this.SavedNodes.Count > this.NodeCount)
+			{
+				this.SavedNodes.RemoveRange(this.NodeCount, this.SavedNodes.Count - this.NodeCount);
+			}
+			nodes = this.SavedNodes;
 			// count starts at the nodes already made by earlier calls and ends up as the returned
 			// total when parsing succeeds.
 			int count = this.NodeCount;
@@ -294,6 +302,8 @@ namespace Scripting
 		public int NodeCount;
 
 		public int ParentIndex;
+
+		private List<JsonParser.JsonNode> SavedNodes;
 
 		public enum ParseResult
 		{
