@@ -33,7 +33,7 @@ namespace Scripting
 			if (useLocal)
 			{
 				Pair<string, long> entry;
-				if (ResponseCache.cache.TryGetValue(path, out entry))
+				if (ResponseCache.TryGetCached(path, out entry))
 				{
 					// Stored times are expiry times, yet an expired entry is still returned; only
 					// CacheHits changes.
@@ -47,7 +47,7 @@ namespace Scripting
 				{
 					this.CacheHits++;
 				}
-				if (text != null && ResponseCache.cache.TryGetValue(text, out entry))
+				if (text != null && ResponseCache.TryGetCached(text, out entry))
 				{
 					return entry.First;
 				}
@@ -98,7 +98,7 @@ namespace Scripting
 							Dictionary<string, Pair<string, long>> entries = ResponseCache.cache;
 							lock (entries)
 							{
-								// Writes are locked, but TryGetValue and Clear elsewhere are not.
+								// Reads, writes and Clear all lock the shared cache.
 								ResponseCache.cache[path] = PairFactory.Create<string, long>(text4, num);
 							}
 							return text4;
@@ -111,7 +111,18 @@ namespace Scripting
 
 		public void ClearCache()
 		{
-			ResponseCache.cache.Clear();
+			lock (ResponseCache.cache)
+			{
+				ResponseCache.cache.Clear();
+			}
+		}
+
+		private static bool TryGetCached(string key, out Pair<string, long> entry)
+		{
+			lock (ResponseCache.cache)
+			{
+				return ResponseCache.cache.TryGetValue(key, out entry);
+			}
 		}
 
 		private static Dictionary<string, Pair<string, long>> cache = new Dictionary<string, Pair<string, long>>();
