@@ -138,9 +138,9 @@ namespace Scripting
 			{
 				throw new IndexOutOfRangeException();
 			}
-			// The contiguous case keeps Head, so shrinking below Head+Count is never reached here
-			// because of the Count check, but growing keeps slots in place.
-			if (this.Head + this.Count <= this.capacity)
+			// The contiguous case keeps Head and slots in place when Head+Count fits the new
+			// capacity; otherwise the elements are repacked from 0.
+			if (this.Head + this.Count <= this.capacity && this.Head + this.Count <= newCapacity)
 			{
 				Array.Resize<T>(ref this.items, newCapacity);
 			}
@@ -149,9 +149,9 @@ namespace Scripting
 				T[] array = new T[newCapacity];
 				// The wrapped case copies the tail segment and then the front segment into a new
 				// array starting at 0.
-				int num = this.capacity - this.Head;
+				int num = Math.Min(this.capacity - this.Head, this.Count);
 				Array.Copy(this.items, this.Head, array, 0, num);
-				Array.Copy(this.items, 0, array, num, (this.Head + this.Count) % this.capacity);
+				Array.Copy(this.items, 0, array, num, this.Count - num);
 				this.Head = 0;
 				this.items = array;
 			}
