@@ -270,11 +270,11 @@ namespace Statistics
 
         public virtual void StopAllSounds()
         {
-            // Only handles whose voices report finished are paused before the engine mute; the
-            // whole tag table is cleared afterwards either way.
-            foreach(var sample in staticSoundSamples.Values.Where(q => q.IsFinished()))
+            // Every tagged voice is stopped before the engine mute; the whole tag table is
+            // cleared afterwards.
+            foreach(var sample in staticSoundSamples.Values)
             {
-                sample.Pause();
+                sample.Stop(true);
             }
             GameContext.GetCurrent().GetScreenManager().Screen().SetMuted(true);
             staticSoundSamples.Clear();
