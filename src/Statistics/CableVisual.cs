@@ -34,7 +34,7 @@ namespace Statistics {
             up.Normalize();
             Vector3 side = Vector3.Cross(up, dirOrg);
             side.Normalize();
-            up = Vector3.Cross(up, side);
+            up = Vector3.Cross(dirOrg, side);
 
             // Rows hold the local basis (X along the cable, then up, then side) and the
             // translation sits in the fourth row, as XNA row-vector matrices expect.
