@@ -234,7 +234,7 @@ namespace Statistics
 				case StatisticsScope.BorderlessWindowed:
 					GameApp.GraphicsManager.IsEnabled = false;
 					// Outside Windows, borderless mode goes through a borderless fullscreen SDL
-					// window; on Windows it stays a plain window moved to the origin.
+					// window; on Windows it is a borderless window moved to the origin.
 					if (Environment.OSVersion.Platform != PlatformID.Win32NT)
 					{
 						GameApp.window.IsBorderlessEXT = true;
@@ -242,6 +242,7 @@ namespace Statistics
 					}
 					else
 					{
+						GameApp.window.IsBorderlessEXT = true;
 						GameApp.GraphicsManager.IsFullScreen = false;
 					}
 					SDL2.SDL.SDL_SetWindowPosition(GameApp.window.Handle, 0, 0);
@@ -296,7 +297,7 @@ namespace Statistics
 			}
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionwidth", GameApp.storedResolution.X);
 			GameContext.GetCurrent().GetSettings().SetInt("resolutionheight", GameApp.storedResolution.Y);
-			GameContext.GetCurrent().GetSettings().SetInt("windowmode", 2);
+			GameContext.GetCurrent().GetSettings().SetInt("windowmode", (int)GameApp.GetWindowMode());
 		}
 
 		private static void EnsureStoredResolution()
