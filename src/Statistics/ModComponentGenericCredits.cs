@@ -163,7 +163,7 @@ namespace Statistics
         public int Index;
         public int LineSpacing = 2;
         public string Title;
-        public bool IsScrolling;
+        public bool IsScrolling = true;
         public int Indent = 1;
         public List<CreditEntry> Entries = new List<CreditEntry>();
         /// <summary>
