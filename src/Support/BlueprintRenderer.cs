@@ -897,6 +897,7 @@ namespace Support
             // unchanged.
             int num = GameContext.GetCurrent().GetSettings().GetInt("quality", 3);
             this.SetMode((RenderQuality)num, true);
+            this.shadowsEnabled = this.shadowsEnabled && GameContext.GetCurrent().GetSettings().GetBool("shadows", true);
             // The 1080p blueprint texture is used at heights up to 1080 and the 4K one above.
             // Debug mode always uses 4K.
             if (GameApp.FullscreenResolution.Y <= 1080)
@@ -1049,7 +1050,7 @@ namespace Support
             {
                 if (GameApp.IsSceneLoading())
                 {
-                    foreach (IUpdatable current in GameContext.GetCurrent().GetEntities().LastOrDefault<GameSession>()?.EnumerateOfType<IUpdatable>())
+                    foreach (IUpdatable current in GameContext.GetCurrent().GetEntities().LastOrDefault<GameSession>()?.EnumerateOfType<IUpdatable>() ?? Enumerable.Empty<IUpdatable>())
                     {
                         current.Update();
                     }
