@@ -216,8 +216,9 @@ namespace Wagons
 
                     Dynamite dynamite = new Dynamite(0);
                     AddChild(dynamite);
-                    // The stone block is put to sleep; the dynamite replaces it as the payload.
+                    // The stone block is put to sleep and destroyed; the dynamite replaces it as the payload.
                     block.SetAwake(false);
+                    block.Destroy(true);
 
                     shot = new CannonShot(dynamite, target, false, 2f, false);
                 }
