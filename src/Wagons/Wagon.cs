@@ -592,7 +592,7 @@ namespace Wagons
 		{
 			// A model within about 0.707 of the origin (squared length 0.5) is treated as not yet
 			// placed and is skipped.
-			if (this.wagonModel.WorldPosition.LengthSquared () > 0.5f && (this.IsPlacing || base.IsVisibleToCamera)) {
+			if (this.wagonModel != null && this.wagonModel.WorldPosition.LengthSquared () > 0.5f && (this.IsPlacing || base.IsVisibleToCamera)) {
 				((SceneObject)this.wagonModel).Remove (frame);
 			}
 		}
@@ -601,7 +601,7 @@ namespace Wagons
 		}
 		public void Draw (FrameContext frame)
 		{
-			if (this.wagonModel.WorldPosition.LengthSquared () > 0.5f) {
+			if (this.wagonModel != null && this.wagonModel.WorldPosition.LengthSquared () > 0.5f) {
 				if (!base.IsVisibleToCamera && !this.IsPlacing) {
 					return;
 				}
