@@ -355,6 +355,7 @@ namespace Wagons2
                     }
 
                     targetPosition = HomePosition;
+                    nextWaypoint = path.First;
 
                     break;
                 }
@@ -571,6 +572,12 @@ namespace Wagons2
                         EnterState(context, BanditState.Steal);
                         return;
                     }
+                }
+
+                if (targetItem == null)
+                {
+                    EnterState(context, BanditState.Patrol);
+                    return;
                 }
 
                 targetPosition = targetItem.WorldPosition;
