@@ -71,7 +71,7 @@ rightItem.Position2=Microsoft.Xna.Framework.Vector3.Transform(rightOffset,Transf
 rightItem.SetVelocity(Velocity());
 }
 if(HeldEntity!=null) {
-HeldEntity.SetTransform(Position2,Velocity());
+HeldEntity.SetTransform(centerOffset,Microsoft.Xna.Framework.Vector3.Zero);
 }
 }
 /// <summary>
