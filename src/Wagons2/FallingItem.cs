@@ -22,6 +22,8 @@ namespace Wagons2
         public FallingItem(Vector3 start, float speed, Vector3 velocity, Components.SceneObject target)
             : base(start, speed, target)
         {
+            launchVelocity = velocity;
+
             if (target != null)
             {
                 var startFlat = new Vector2(StartPosition.X, StartPosition.Y);
