@@ -47,11 +47,11 @@ namespace Wagons2
 
         /// <summary>
         /// Shows the percentage gain over a speed lower by 30. For example, at tier 1 the speed is
-        /// 60, giving 100*(60/30 - 1) = 100. At tier 0 this divides by zero.
+        /// 60, giving 100*(60/30 - 1) = 100. At tier 0 the gain is shown as 0.
         /// </summary>
         public override string FormatDescription(string q) {
             float r = this.GetMaxSpeed();
-            r = 100f * (r / (r - 30f) - 1f);
+            r = r > 30f ? 100f * (r / (r - 30f) - 1f) : 0f;
             return string.Format(q, r.ToString());
         }
 
