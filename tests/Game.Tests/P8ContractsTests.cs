@@ -107,5 +107,16 @@ namespace Game.Tests
 			index.Score((r, item) => { hit.Add(item); return 0f; }, ref ray);
 			Assert.Single(hit);
 		}
+
+		[Fact]
+		public void QuickTimeBelowEveryOtherTakesTheTopRank()
+		{
+			Contracts.HighScoreTable table = new Contracts.HighScoreTable(new Layout.SaveCode(42u, GameEngine.GameMode.Quick, Contracts.Mode.Option0));
+			table.AddScore("a", 300);
+			table.AddScore("b", 200);
+			table.AddScore("c", 100);
+			Assert.Equal(0, table.LastRank);
+			Assert.Equal(new[] { 100, 200, 300 }, new[] { table.GetEntries()[0].Score, table.GetEntries()[1].Score, table.GetEntries()[2].Score });
+		}
 	}
 }
