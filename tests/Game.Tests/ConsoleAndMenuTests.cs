@@ -93,6 +93,19 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// The crash dumper writes the frame of a generic method that takes an array of its type
+		/// parameter with that parameter's type.
+		/// </summary>
+		[Fact]
+		public void CrashTraceWritesAGenericArrayParameter()
+		{
+			Exception thrown = Record.Exception(() => Array.IndexOf<int>(null, 1));
+			System.Text.StringBuilder trace = new System.Text.StringBuilder();
+			Discord.StackTraceWriter.AppendStackTrace(trace, false, new System.Diagnostics.StackTrace(thrown));
+			Assert.Contains("System.Array.IndexOf[T] (T[] array, ", trace.ToString());
+		}
+
+		/// <summary>
 		/// Console lines written in a burst from two threads, one of them a pool thread as the
 		/// debug console's, all reach the console through the crash dumper's buffer, each thread's
 		/// in its order.
