@@ -110,6 +110,30 @@ namespace Game.Tests
 		/// debug console's, all reach the console through the crash dumper's buffer, each thread's
 		/// in its order.
 		/// </summary>
+		/// <summary>
+		/// Two sections of a panel reparsed in one frame (UiParser.Reparse) both take their new
+		/// element at the panel's next Update.
+		/// </summary>
+		[Fact]
+		public void TwoChildrenReplacedInOneFrameAreBothSwapped()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			Effects.StackPanel panel = new Effects.StackPanel();
+			Effects.StackPanel first = new Effects.StackPanel();
+			Effects.StackPanel second = new Effects.StackPanel();
+			panel.AddChild(first);
+			panel.AddChild(second);
+			Effects.StackPanel newFirst = new Effects.StackPanel();
+			Effects.StackPanel newSecond = new Effects.StackPanel();
+			Assert.True(panel.ReplaceChild(first, newFirst));
+			Assert.True(panel.ReplaceChild(second, newSecond));
+			panel.Update(new Microsoft.Xna.Framework.GameTime(), new Layout.KeyboardController());
+			Assert.Equal(new LayoutElement[] { newFirst, newSecond }, panel.elements);
+		}
+
 		[Fact]
 		public void ConsoleBurstReachesTheConsoleInOrder()
 		{
