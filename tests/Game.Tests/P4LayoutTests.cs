@@ -36,6 +36,13 @@ namespace Game.Tests
 			Assert.Equal(text, back.ToString());
 		}
 
+		[Fact]
+		public void ShortSaveCodeGivesNull()
+		{
+			// Three characters decode to two bytes, fewer than the five of the header.
+			Assert.Null(SaveCode.FromCode("AAA"));
+		}
+
 		private struct Node : IIndexedValue
 		{
 			public string Name;
