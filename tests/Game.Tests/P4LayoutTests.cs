@@ -142,6 +142,18 @@ namespace Game.Tests
 			Assert.Equal(-1, closed.FindCostTo(new GridPoint2(0, 0), new GridPoint2(4, 0)));
 		}
 
+		[Fact]
+		public void APathTracedFromACellOfAnEarlierRouteEnds()
+		{
+			var grid = new BitmaskGrid((x, y) => true, 4, 3);
+			grid.Initialize((x, y) => PathSearchBase.Terrain2.Open, 1, 2, 4, int.MaxValue);
+			Assert.True(grid.TracePath(new GridPoint2(1, 0), new GridPoint2(3, 2)));
+			// The second trace starts on the first route's cell (2, 2).
+			var trace = System.Threading.Tasks.Task.Run(() => grid.TracePath(new GridPoint2(2, 2), new GridPoint2(2, 1)));
+			Assert.True(trace.Wait(5000), "the trace did not end");
+			Assert.True(trace.Result);
+		}
+
 		/// <summary>
 		/// Runs on the start test's window: the Endless world of seed 77 is generated, the screen
 		/// goes on to the gameplay screen, the level's first sections, its train and the workers'
