@@ -142,6 +142,41 @@ namespace Game.Tests
 			Assert.Equal(-1, closed.FindCostTo(new GridPoint2(0, 0), new GridPoint2(4, 0)));
 		}
 
+		private class Marker : Scripting.Context, IRenderVisitor
+		{
+			public Marker() : base(Scripting.Switch.Off)
+			{
+			}
+
+			public void AddListener(IRenderPass pass)
+			{
+			}
+
+			public void RemoveListener(IRenderPass pass)
+			{
+			}
+
+			public Microsoft.Xna.Framework.BoundingBox GetBounds()
+			{
+				return new Microsoft.Xna.Framework.BoundingBox(Microsoft.Xna.Framework.Vector3.Zero, Microsoft.Xna.Framework.Vector3.One);
+			}
+		}
+
+		[Fact]
+		public void ASpatialIndexBuiltBeforeTheUpdatePassGetsThroughIt()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			var manager = new Components.EntityManager();
+			manager.Add(new Marker());
+			var index = new Layout.SpatialIndex<Marker>(manager);
+			// The update pass reports the entity the index already holds.
+			manager.Present();
+			index.FlushDirtyEntities();
+		}
+
 		[Fact]
 		public void APathTracedFromACellOfAnEarlierRouteEnds()
 		{
