@@ -37,6 +37,15 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void HalvesOfTwoSplitPadsAreDifferentControllers()
+		{
+			GameHost.UseTempStorage();
+			Controller firstRight = new GamePadController.SideController(GamePadController.SideController.Side.Right, new GamePadController(0, 0));
+			Controller secondLeft = new GamePadController.SideController(GamePadController.SideController.Side.Left, new GamePadController(1, 1));
+			Assert.NotEqual(firstRight, secondLeft);
+		}
+
+		[Fact]
 		public void GridPointsConvertBothWaysAndActAsSetKeys()
 		{
 			GridPoint2 cell = new GridPoint(3, -4).ToCoordinate();
