@@ -206,6 +206,14 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void TemplateValueForTheIndexedFirstPlaceholderIsPutInWhole()
+		{
+			context.MakeCurrent();
+			LayoutElement label = (LayoutElement)typeof(UiParser).GetMethod("InstantiateTemplate", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(new UiParser(), new object[] { "[\"text\", \"%v0 %v1\"]", "v", new[] { "A", "B" } });
+			Assert.Equal("A B", label.GetLabel());
+		}
+
+		[Fact]
 		public void ConsoleLinesTeleportRepeatAndDestroyInTheRunningSession()
 		{
 			context.MakeCurrent();
