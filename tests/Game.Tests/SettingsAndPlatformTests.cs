@@ -214,6 +214,18 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ReplacedSelectedChildOfASwitchGroupIsShownInItsPlace()
+		{
+			context.MakeCurrent();
+			StackPanel first = new StackPanel();
+			StackPanel replacement = new StackPanel();
+			SwitchGroup group = new SwitchGroup(first, new StackPanel());
+			Assert.True(group.ReplaceChild(first, replacement));
+			Assert.Same(replacement, group.GetHorizontalSpace());
+			Assert.Equal("0", group.GetLabel());
+		}
+
+		[Fact]
 		public void ConsoleLinesTeleportRepeatAndDestroyInTheRunningSession()
 		{
 			context.MakeCurrent();
