@@ -189,6 +189,20 @@ namespace Game.Tests
 			Assert.True(trace.Result);
 		}
 
+		[Fact]
+		public void RockHeightFallsFromTheAnchorToTheBorderWithTheNeighbourRegion()
+		{
+			// A rock region of peak 5 anchored at (2, 2), its neighbour's anchor at (6, 1). The cell
+			// (0, 5), centre (0.5, 5.5), lies 18 / sqrt(17) = 4.37 from their border and sqrt(14.5)
+			// = 3.81 from its anchor: (5 - 1) * 4.37 / (4.37 + 3.81) + 1 = 3.14.
+			Rendering.Tile region = new Rendering.Tile { Anchor = new GridBounds((Scalar)2f, (Scalar)2f) };
+			region.SetKind(CullMode.Road);
+			region.GetFirstConnector().radius = (Scalar)5f;
+			region.Neighbours.Add(new Rendering.Tile { Anchor = new GridBounds((Scalar)6f, (Scalar)1f) });
+			MethodInfo height = typeof(TileBehavior).GetMethod("ComputeHeight", BindingFlags.NonPublic | BindingFlags.Instance);
+			Assert.Equal(3.14f, (float)(Scalar)height.Invoke(region.GetFirstConnector(), new object[] { region, new GridPoint2(0, 5), new Tower(12) }), 2);
+		}
+
 		/// <summary>
 		/// Runs on the start test's window: the Endless world of seed 77 is generated, the screen
 		/// goes on to the gameplay screen, the level's first sections, its train and the workers'
