@@ -29,6 +29,7 @@ namespace Game.Tests
 			WaterFromAFilledBucketCoolsTheTankAndTheLocomotiveAndPutsAFireOut();
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
+			ATankAtLevelZeroShowsAGainOfZero();
 		}
 
 		/// <summary>
@@ -282,6 +283,17 @@ namespace Game.Tests
 			}
 			Assert.Equal(kinds, train.GetWagons().Skip(1).Select(wagon => wagon.GetKind()));
 			Assert.All(train.GetWagons().Skip(1), wagon => Assert.Equal(1, wagon.GetLevel()));
+		}
+
+		/// <summary>
+		/// At level 0 the tank's speed is 30, the base its gain is measured from: the description
+		/// shows a gain of 0.
+		/// </summary>
+		private static void ATankAtLevelZeroShowsAGainOfZero()
+		{
+			WagonBase tank = WagonBase.Create(Protocols.ItemKind.Tank);
+			tank.SetLevel(0);
+			Assert.Equal("0", tank.FormatDescription("{0}"));
 		}
 	}
 }
