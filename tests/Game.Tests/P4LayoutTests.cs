@@ -43,6 +43,15 @@ namespace Game.Tests
 			Assert.Null(SaveCode.FromCode("AAA"));
 		}
 
+		[Fact]
+		public void CreditsScrollFromTheThirdSectionOn()
+		{
+			// The first two sections stand still; each later one scrolls, so its entries' triggers
+			// are as wide as the section.
+			Assert.False(CreditsCatalog.GetSection(1).IsScrolling);
+			Assert.All(CreditsCatalog.GetSections().Skip(2), section => Assert.True(section.IsScrolling));
+		}
+
 		private struct Node : IIndexedValue
 		{
 			public string Name;
