@@ -30,6 +30,7 @@ namespace Game.Tests
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
 			ATankAtLevelZeroShowsAGainOfZero();
+			ACannonTurnsLoadedStoneIntoOneShot();
 		}
 
 		/// <summary>
@@ -294,6 +295,26 @@ namespace Game.Tests
 			WagonBase tank = WagonBase.Create(Protocols.ItemKind.Tank);
 			tank.SetLevel(0);
 			Assert.Equal("0", tank.FormatDescription("{0}"));
+		}
+
+		/// <summary>
+		/// Stone put into a cannon wagon becomes one dynamite shot at a worker on the train it aims
+		/// at: the stone is used up and no second shot follows it.
+		/// </summary>
+		private static void ACannonTurnsLoadedStoneIntoOneShot()
+		{
+			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
+			Wagons.CannonWagon cannon = new Wagons.CannonWagon(train);
+			train.AppendWagon(cannon);
+			Worker worker = new Worker(0, 0, null, -1);
+			session.Add(worker);
+			worker.Position2 = new Vector3(3.5f, 7.5f, 0f);
+			MaterialBlock stone = new MaterialBlock(MaterialBlock.MaterialKind.Stone);
+			stone.Parent = cannon;
+			Run(session, 0.3f);
+			Assert.True(stone.Removed);
+			Assert.Single(cannon.GetChildren<Components.CannonShot>());
+			session.Dispose();
 		}
 	}
 }
