@@ -192,9 +192,9 @@ namespace Contracts
 			this.primitiveCount = this.GetMeshData().GetIndexCount() / 3;
 			this.vertexBuffer = new VertexBuffer(GameContext.GetCurrent().GetGraphicsDevice(), typeof(ColoredVertex), this.GetMeshData().GetVertices().Count, BufferUsage.WriteOnly);
 			this.GetVertexBuffer().SetData<ColoredVertex>(this.GetMeshData().GetVertices().ToArray());
-			// The true branch of UsesIntIndices uploads 16-bit indices and the other branch
+			// The true branch of UsesShortIndices uploads 16-bit indices and the other branch
 			// uploads 32-bit indices, so the buffer type always follows the branch taken here.
-			if (this.GetMeshData().UsesIntIndices())
+			if (this.GetMeshData().UsesShortIndices())
 			{
 				this.indexBuffer = new IndexBuffer(GameContext.GetCurrent().GetGraphicsDevice(), IndexElementSize.SixteenBits, this.GetMeshData().GetIndexCount(), BufferUsage.None);
 				this.GetIndexBuffer().SetData<short>(this.GetMeshData().GetShortIndices().ToArray());

@@ -32,10 +32,10 @@ namespace Discord
 		}
 
 		/// <summary>
-		/// Despite the name, this returns true while the builder is still on short indices
+		/// Returns true while the builder is still on short indices
 		/// (intIndices == null).
 		/// </summary>
-		public bool UsesIntIndices()
+		public bool UsesShortIndices()
 		{
 			return intIndices == null;
 		}
@@ -58,7 +58,7 @@ namespace Discord
 
 		private int GetIndex(int i)
 		{
-			if (!UsesIntIndices())
+			if (!UsesShortIndices())
 			{
 				return intIndices[i];
 			}
@@ -67,7 +67,7 @@ namespace Discord
 
 		public int GetIndexCount()
 		{
-			if (!UsesIntIndices())
+			if (!UsesShortIndices())
 			{
 				return intIndices.Count;
 			}
@@ -76,7 +76,7 @@ namespace Discord
 
 		private void AddIndex(int index)
 		{
-			if (!UsesIntIndices())
+			if (!UsesShortIndices())
 			{
 				intIndices.Add(index);
 				return;
@@ -240,7 +240,7 @@ namespace Discord
 		{
 			var kc = new MeshBuilder();
 			kc.Name = Name + "'";
-			if (UsesIntIndices())
+			if (UsesShortIndices())
 			{
 				kc.shortIndices.AddRange(shortIndices);
 			}
@@ -324,7 +324,7 @@ namespace Discord
 				vertex.Tint = sourceVertex.Tint;
 				vertices.Add(vertex);
 			}
-			if (model.GetMeshData().UsesIntIndices())
+			if (model.GetMeshData().UsesShortIndices())
 			{
 				foreach (var num in model.GetMeshData().shortIndices)
 				{
