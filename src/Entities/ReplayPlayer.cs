@@ -478,7 +478,7 @@ namespace Entities
         {
             if (trackMaps.Items.Count != 0)
             {
-                return trackMaps.Items.First().GetPartWidth(0);
+                return trackMaps.Items.First().GetPartHeight(0);
             }
             return 20;
         }

@@ -329,7 +329,7 @@ namespace Entities
                     if (!part.GetTileLocal (x, y).IsHighlighted || !part.GetTileLocal (x, y).IsSelected) {
                         IMovable node = GetNodeAtCell (x, y);
                         if (node is IStatisticsSink) {
-                            (node as IStatisticsSink).UpdateNeighbors (GetNeighborhood (x, y), GetPartWidth (x));
+                            (node as IStatisticsSink).UpdateNeighbors (GetNeighborhood (x, y), GetPartHeight (x));
                         }
                     }
                 }
@@ -1105,7 +1105,7 @@ namespace Entities
             }
             return part.GetTileLocal (x, y);
         }
-        public int GetPartWidth (int x)
+        public int GetPartHeight (int x)
         {
             TileMap part = GetPartAtColumn (x);
             if (part == null) {
@@ -1115,7 +1115,7 @@ namespace Entities
         }
         public int GetColumnOfX (float x)
         {
-            return GetPartWidth ((int)Math.Floor (x));
+            return GetPartHeight ((int)Math.Floor (x));
         }
         /// <summary>
         /// The part is picked by FindPartIndex, so the column is not checked against the part's

@@ -27,7 +27,7 @@ namespace Layout
         {
             int width = 0;
             // Every part is assumed to share part 0's height.
-            int height = map.GetPartWidth(0);
+            int height = map.GetPartHeight(0);
             for (int i = 0; i < map.GetMapParts().GetCount(); i++)
             {
                 width += map.GetMapParts()[i].GetWidth();

@@ -20,7 +20,7 @@ namespace Protocols {
         public static GridPoint2[] FindPath(TrackMap map, int partIndex, GridPoint2 start, GridPoint2 targetOffset, GridPoint2 target)
         {
             // This value is used as the grid height.
-            int height = map.GetPartWidth(start.X);
+            int height = map.GetPartHeight(start.X);
             TileMap lastPart = map.GetMapParts().Last();
             int num = lastPart.OffsetX + lastPart.GetWidth();
             int offset = map.GetMapParts()[partIndex].OffsetX;

@@ -481,7 +481,7 @@ namespace Wagons2
                     base.Position2,
                     cell =>
                     {
-                        if (cell.Y == map.GetPartWidth(cell.X) && map.GetTileAtCell(cell.X, cell.Y + 1).GetType() == typeof(Screens.BlockObject))
+                        if (cell.Y == map.GetPartHeight(cell.X) && map.GetTileAtCell(cell.X, cell.Y + 1).GetType() == typeof(Screens.BlockObject))
                         {
                             targetPosition = Entities.TrackMap.CellToWorld(cell.X, cell.Y + 1);
                             return true;
