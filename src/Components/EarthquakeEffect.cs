@@ -210,7 +210,7 @@ namespace Components
                 // The emitter's height is set once, lazily, from the column under the camera,
                 // because the camera may not exist at construction.
                 if ((double)this.emitter.Scale.Y == 0.0)
-                    this.emitter.Scale = new Vector3(40f, (float)frame.Input.GetColumnOfX(frame.Input2.Camera.GetOffsetX()), 1f);
+                    this.emitter.Scale = new Vector3(40f, (float)frame.Input.GetHeightAtX(frame.Input2.Camera.GetOffsetX()), 1f);
                 this.rotateTimer.ApplyState((UpdateContext)frame);
                 this.cycleTimer.ApplyState((UpdateContext)frame);
                 this.shakeTimer.ApplyState((UpdateContext)frame);

@@ -74,7 +74,7 @@ namespace Components
             }
             if (emitter.Scale.Y == 0)
             {
-                emitter.Scale = new Vector3(40f, frame.Input.GetColumnOfX(frame.Input2.Camera.GetOffsetX()), 1);
+                emitter.Scale = new Vector3(40f, frame.Input.GetHeightAtX(frame.Input2.Camera.GetOffsetX()), 1);
             }
             CameraBase camera = GameContext.GetCurrent().GetViewManager().Camera;
             emitter.Position = new Vector3(camera.GetPosition().X + 4f, emitter.Scale.Y / 2f, 10);

@@ -214,7 +214,7 @@ namespace Components
 					}
 					// Moves 11 world units per second at full stick.
 					this.cursor += CursorSpeed * (float)context.Time.ElapsedGameTime.TotalSeconds * direction;
-					float upperLimit = context.Input.GetColumnOfX(this.cursor.X) - 0.5f;
+					float upperLimit = context.Input.GetHeightAtX(this.cursor.X) - 0.5f;
 					if (upperLimit > 0f)
 					{
 						Screens.TileMap tileMap = context.Input.GetMapParts()[0];

@@ -90,7 +90,7 @@ namespace Components
 		protected override void UpdateMusic(UpdateContext q)
 		{
 			float num = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
-			Vector3 position = new Vector3(num, q.Input.GetColumnOfX(num) / 2f, 0f);
+			Vector3 position = new Vector3(num, q.Input.GetHeightAtX(num) / 2f, 0f);
 			this.Map.GetTileAt(TrackMap.ToTile(position));
 			// Requests the tutorial theme on the first five updates and whenever the queued theme
 			// is not Idle; after that it is sent only when another theme gets queued.

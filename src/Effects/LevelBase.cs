@@ -664,7 +664,7 @@ namespace Effects
         protected virtual void UpdateMusic(UpdateContext context)
         {
             float cameraX = GameContext.GetCurrent().GetViewManager().Camera.GetOffsetX();
-            Vector3 focus = new Vector3(cameraX, context.Input.GetColumnOfX(cameraX) / 2f, 0f);
+            Vector3 focus = new Vector3(cameraX, context.Input.GetHeightAtX(cameraX) / 2f, 0f);
             MusicTheme theme = MusicTheme.Default;
             if (GameContext.GetCurrent().GetViewManager().IsInZoomArea(focus))
             {

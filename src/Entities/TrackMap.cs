@@ -681,14 +681,14 @@ namespace Entities
             return nearest;
         }
         /// <summary>
-        /// Counts accepted scene objects in an area from (fromX, 0) to (toX, the value GetColumnOfX
+        /// Counts accepted scene objects in an area from (fromX, 0) to (toX, the value GetHeightAtX
         /// gives for toX). When no filter is given, every scene object counts.
         /// </summary>
         public int CountNodes (float fromX, float toX, Func <SceneObject , bool > filter = null)
         {
             filter = filter ??(Func <SceneObject , bool >)(node => true);
             int count = 0;
-            AreaQuery area = new AreaQuery (new Vector2 (fromX, 0), new Vector2 (toX, GetColumnOfX (toX)));
+            AreaQuery area = new AreaQuery (new Vector2 (fromX, 0), new Vector2 (toX, GetHeightAtX (toX)));
             Query (entity =>
             {
                 if (entity is SceneObject)
@@ -1113,7 +1113,7 @@ namespace Entities
             }
             return part.GetHeight ();
         }
-        public int GetColumnOfX (float x)
+        public int GetHeightAtX (float x)
         {
             return GetPartHeight ((int)Math.Floor (x));
         }

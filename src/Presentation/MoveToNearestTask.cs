@@ -32,7 +32,7 @@ namespace Presentation
             {
                 target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
                 Vector3 dCV = target.WorldPosition;
-                int num = q.Input.GetColumnOfX(dCV.X);
+                int num = q.Input.GetHeightAtX(dCV.X);
                 // Clamps target Y to between -1 and the column value from its X.
                 dCV.Y = System.Math.Max(System.Math.Min(dCV.Y, num), -1f);
                 Vector3 dCV2 = r.WorldPosition;

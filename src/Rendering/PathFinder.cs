@@ -307,7 +307,7 @@ namespace Rendering
             }
             else
             {
-                int h = map.GetColumnOfX(vpos.X);
+                int h = map.GetHeightAtX(vpos.X);
                 if (vpos.Y >= h)
                 {
                     vpos.Y = h;
