@@ -47,7 +47,7 @@ namespace Components
         protected Protocols.Countdown movement = new Protocols.Countdown(1f, Priority.Low, null, false);
 
         [Browsable(false)]
-        public bool IsVisibleToCamera => GameContext.GetCurrent().GetViewManager().IsInZoomArea(WorldPosition);
+        public bool IsInZoomArea => GameContext.GetCurrent().GetViewManager().IsInZoomArea(WorldPosition);
 
         [Browsable(false)]                                             protected Screens.TileMap  bufferHolder;
         [Browsable(false)]                                             protected int             uploadOffset;

@@ -38,10 +38,10 @@ namespace Components
     }
 
     protected override bool IsComplete(Statistics.UpdateContext context) {
-      if(!wasVisible && ((SceneObject)context.Input.Tracks[0].GetWagons()[0]).IsVisibleToCamera) {
+      if(!wasVisible && ((SceneObject)context.Input.Tracks[0].GetWagons()[0]).IsInZoomArea) {
         wasVisible = true;
       }
-      return hintIndex > 0 && wasVisible && (!((SceneObject)context.Input.Tracks[0].GetWagons()[0]).IsVisibleToCamera);
+      return hintIndex > 0 && wasVisible && (!((SceneObject)context.Input.Tracks[0].GetWagons()[0]).IsInZoomArea);
     }
 
     protected override TutorialHint CreateHint(int index) {

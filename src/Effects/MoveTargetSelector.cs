@@ -238,7 +238,7 @@ namespace Effects {
             Train train = context.Input.Tracks.FirstOrDefault();
             spawnTimer.ApplyState(context);
             // Nothing happens while the tender is visible to the camera.
-            if (((SceneObject)train.GetTender()).IsVisibleToCamera) {
+            if (((SceneObject)train.GetTender()).IsInZoomArea) {
                 return;
             }
 

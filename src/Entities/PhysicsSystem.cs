@@ -46,7 +46,7 @@ namespace Entities
                     continue;
                 }
 
-                var visible = label.IsVisibleToCamera;
+                var visible = label.IsInZoomArea;
                 // Integrated when movable and visible, or solid and not visible; other bodies stay
                 // where they are.
                 if (!(label.IsMovable && visible || label.IsSolid && !visible))

@@ -244,7 +244,7 @@ namespace Entities
 			{
 				// Warning is only raised while the first wagon is on camera; the list is indexed
 				// directly, so a targeted train must have at least one wagon.
-				IsWarning = ((SceneObject)GetTarget().GetWagonList()[0]).IsVisibleToCamera;
+				IsWarning = ((SceneObject)GetTarget().GetWagonList()[0]).IsInZoomArea;
 				// v is clamped so that speeds above the range stay fully at WarningColor.
 				float x = (float)Math.Min(Math.Max(v, 0f), 1f);
 				tint = Color.Lerp(CautionColor, WarningColor, x);

@@ -744,7 +744,7 @@ namespace Wagons2
       
       public override void Attach(UpdateContext q)
       {
-         if (base.IsVisibleToCamera)
+         if (base.IsInZoomArea)
          {
             return;
          }
@@ -807,7 +807,7 @@ namespace Wagons2
       
       public override void Attach(UpdateContext q)
       {
-         if (base.IsVisibleToCamera)
+         if (base.IsInZoomArea)
          {
             return;
          }
@@ -1083,7 +1083,7 @@ namespace Wagons2
       
       public override void Remove(FrameContext q)
       {
-         if (!base.IsSolid && !base.IsVisibleToCamera)
+         if (!base.IsSolid && !base.IsInZoomArea)
          {
             return;
          }

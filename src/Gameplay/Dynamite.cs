@@ -107,7 +107,7 @@ namespace Gameplay
 		public override void Arm()
 		{
 			base.Arm();
-			if (!IsVisibleToCamera)
+			if (!IsInZoomArea)
 			{
 				GameContext.GetCurrent().GetUserSession().PlaySoundByName("sfx_dynamite_timer", WorldPosition, Marker);
 			}

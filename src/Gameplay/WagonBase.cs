@@ -264,7 +264,7 @@ namespace Gameplay
 
 		public bool IsHidden()
 		{
-			return !IsVisibleToCamera;
+			return !IsInZoomArea;
 		}
 
 		/// <summary>

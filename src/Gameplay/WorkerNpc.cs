@@ -265,7 +265,7 @@ namespace Gameplay
 				this.Destroy(true);
 				return;
 			}
-			if (!this.IsSolid && !((SceneObject) this).IsVisibleToCamera)
+			if (!this.IsSolid && !((SceneObject) this).IsInZoomArea)
 			{
 				return;
 			}

@@ -238,7 +238,7 @@ namespace Interop2
 			refreshTimer.Update(frame.Time);
 			int column = (int)viewStart;
 			float offset = viewStart - (float)column;
-			bool tenderOffScreen = frame.Input.Tracks[0].GetTender() != null && !((SceneObject)frame.Input.Tracks[0].GetTender()).IsVisibleToCamera;
+			bool tenderOffScreen = frame.Input.Tracks[0].GetTender() != null && !((SceneObject)frame.Input.Tracks[0].GetTender()).IsInZoomArea;
 			// The terrain pixels are rebuilt only while the tender is off screen, and then only
 			// when the timer has run out or been stopped, or the view has moved into a new whole
 			// column.

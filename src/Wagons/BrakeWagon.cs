@@ -313,7 +313,7 @@ namespace Wagons
             base.Attach(q);
             // While visible to the camera the wagon is held in its reset state: charges, speed
             // offset and use count are all zeroed every tick.
-            if (IsVisibleToCamera)
+            if (IsInZoomArea)
             {
                 if (this.charges != 0)
                 {
@@ -328,7 +328,7 @@ namespace Wagons
                 }
                 return;
             }
-            if (!IsBlocked() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsInZoomArea)
             {
                 this.idleTimer.ApplyState(q);
                 if (!this.idleTimer.IsRunning)
@@ -443,7 +443,7 @@ namespace Wagons
             }
             // Closing takes priority over opening: while the cooldown runs, the door plays its
             // close animation synced to closeTimer.
-            if (this.brakeTimer.IsRunning || (IsVisibleToCamera && this.doorTimer.IsRunning))
+            if (this.brakeTimer.IsRunning || (IsInZoomArea && this.doorTimer.IsRunning))
             {
                 if (!this.closeTimer.IsRunning)
                 {

@@ -315,7 +315,7 @@ namespace Wagons
 				this.bucket = null;
 				this.TargetFinder.Remove(this);
 			}
-			if (!IsVisibleToCamera && this.bucket != null)
+			if (!IsInZoomArea && this.bucket != null)
 			{
 				WorldObject tile = q.Input.GetTileAt(TrackMap.ToTile(WorldPosition));
 				if (tile is CraterTile && BiomeExtensions.IsFlat(tile.GetKind()) && !this.bucket.IsFilled())
@@ -421,7 +421,7 @@ namespace Wagons
 		public override void Add(FrameContext q)
 		{
 			base.Add(q);
-			if (IsVisibleToCamera)
+			if (IsInZoomArea)
 			{
 				GetTertiaryService().GetSoundHandle("wagonBucketEnergy" + GetTrain().GetPathId().ToString())?.Stop(false);
 				return;

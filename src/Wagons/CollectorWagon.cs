@@ -256,7 +256,7 @@ namespace Wagons
         public override void UpdateVisuals(FrameContext q)
         {
             base.UpdateVisuals(q);
-            bool flag = IsVisibleToCamera;
+            bool flag = IsInZoomArea;
             // Particles only run while burning, off camera, with a block targeted.
             if (GetCollectedBlock() != null && this.loadTimer.IsRunning && !flag)
             {
@@ -348,7 +348,7 @@ namespace Wagons
             {
                 SetCollectedBlock(null);
             }
-            if (!IsBlocked() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsInZoomArea)
             {
                 this.loadTimer.ApplyState(q);
                 if (this.loadTimer.IsExpired)

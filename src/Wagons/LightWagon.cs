@@ -219,7 +219,7 @@ namespace Wagons
 
 			base.Attach(state);
 
-			if (!IsBlocked() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsInZoomArea)
 			{
 				burnTimer.ApplyState(state);
 

@@ -378,7 +378,7 @@ namespace Wagons
 				return;
 			}
 			base.Attach(q);
-			if (!IsBlocked() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsInZoomArea)
 			{
 				this.fuelTimer.ApplyState(q);
 				// When fuel runs out, the ore being burned is destroyed and the next stone is
@@ -472,7 +472,7 @@ namespace Wagons
 			float num;
 			if (this.beamTimer.IsRunning)
 			{
-				if (IsVisibleToCamera)
+				if (IsInZoomArea)
 				{
 					this.leftBeam.Stop();
 					this.rightBeam.Stop();
@@ -499,7 +499,7 @@ namespace Wagons
 				this.leftBeam.Stop();
 				this.rightBeam.Stop();
 			}
-			if (this.fuelTimer.IsRunning && !IsVisibleToCamera)
+			if (this.fuelTimer.IsRunning && !IsInZoomArea)
 			{
 				RenderState.Play(AnimationData.Type.Crunch);
 				GetTertiaryService().PlaySoundByName("sfx_wagon_miner", WorldPosition, GetLayer(), "WMine" + GetTrain()?.GetPathId());

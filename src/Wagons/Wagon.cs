@@ -547,7 +547,7 @@ namespace Wagons
 				MenuFactory2.CreateConfirmDialog (Strings.GetText (Strings.Instance.SureToReplace), Strings.GetText (Strings.Instance.ReplacingAWagonCanNotBeUndone), delegate {
 					// Anything may change while the dialog is open. If the wagon was destroyed,
 					// hidden or re-parented in the meantime, the confirmation does nothing.
-					if (this.Removed || !this.IsVisibleToCamera || ((ShopItem)this).GetLayer () || this.Parent != previousParent) {
+					if (this.Removed || !this.IsInZoomArea || ((ShopItem)this).GetLayer () || this.Parent != previousParent) {
 						return;
 					}
 					WagonBase train = this.GetLayer ();
@@ -592,7 +592,7 @@ namespace Wagons
 		{
 			// A model within about 0.707 of the origin (squared length 0.5) is treated as not yet
 			// placed and is skipped.
-			if (this.wagonModel != null && this.wagonModel.WorldPosition.LengthSquared () > 0.5f && (this.IsPlacing || base.IsVisibleToCamera)) {
+			if (this.wagonModel != null && this.wagonModel.WorldPosition.LengthSquared () > 0.5f && (this.IsPlacing || base.IsInZoomArea)) {
 				((SceneObject)this.wagonModel).Remove (frame);
 			}
 		}
@@ -602,7 +602,7 @@ namespace Wagons
 		public void Draw (FrameContext frame)
 		{
 			if (this.wagonModel != null && this.wagonModel.WorldPosition.LengthSquared () > 0.5f) {
-				if (!base.IsVisibleToCamera && !this.IsPlacing) {
+				if (!base.IsInZoomArea && !this.IsPlacing) {
 					return;
 				}
 				IEntityBehavior behavior;

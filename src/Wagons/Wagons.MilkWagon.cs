@@ -394,7 +394,7 @@ namespace Wagons
 				AttachPassengers();
 			}
 
-			if (!IsBlocked() && !IsVisibleToCamera)
+			if (!IsBlocked() && !IsInZoomArea)
 			{
 				// Milk grows once per passenger, so three animals fill it three times as fast.
 				foreach (Creature passenger in passengers)

@@ -44,7 +44,7 @@ namespace Wagons
         {
             base.Remove(q);
             // The anchor is drawn only when the crate is not visible to the camera.
-            if (this.IsVisibleToCamera)
+            if (this.IsInZoomArea)
               return;
             this.Anchor.Draw(q.Input2);
         }

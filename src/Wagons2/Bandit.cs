@@ -164,7 +164,7 @@ namespace Wagons2
         /// </summary>
         public override void Attach(Statistics.UpdateContext context)
         {
-            if (IsVisibleToCamera)
+            if (IsInZoomArea)
             {
                 return;
             }

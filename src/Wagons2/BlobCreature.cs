@@ -214,7 +214,7 @@ namespace Wagons2
 		public override void Attach ( Statistics.UpdateContext context ) {
 			// Logic runs only while the creature is not visible to the camera; otherwise the whole
 			// update is skipped.
-			if (((Components.SceneObject)this).IsVisibleToCamera) {
+			if (((Components.SceneObject)this).IsInZoomArea) {
 				return;
 			}
 			if (pendingState.HasValue) {

@@ -114,7 +114,7 @@ namespace Wagons2
 			if (global::Protocols.GameContext.EnableReplays) {
 				return;
 			}
-			if (((Components.SceneObject)this).IsVisibleToCamera) {
+			if (((Components.SceneObject)this).IsInZoomArea) {
 				return;
 			}
 			this.UpdateBehaviour(context);

@@ -198,7 +198,7 @@ namespace Wagons2
     public override void Attach(UpdateContext q)
     {
       // Cows that are visible to the camera or held by a parent skip the whole behaviour update.
-      if (base.IsVisibleToCamera || base.Parent != null)
+      if (base.IsInZoomArea || base.Parent != null)
       {
         return;
       }

@@ -318,7 +318,7 @@ namespace Wagons2
 
         public override Components.SceneObject FindSelectable()
         {
-            if (this.IsBlocked() || IsVisibleToCamera)
+            if (this.IsBlocked() || IsInZoomArea)
             {
                 return null;
             }
@@ -433,7 +433,7 @@ namespace Wagons2
             }
             else
             {
-                if ((!IsVisibleToCamera && this.GetTrain() != null) && this.GetTrain().IsRunning())
+                if ((!IsInZoomArea && this.GetTrain() != null) && this.GetTrain().IsRunning())
                 {
                     if (this.craftTimer.IsRunning)
                     {

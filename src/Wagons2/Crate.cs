@@ -161,7 +161,7 @@ namespace Wagons2
 				Destroy(false);
 				return;
 			}
-			bool visible = IsVisibleToCamera;
+			bool visible = IsInZoomArea;
 			if ((!visible && definition.DestroyOnNonBlueprint) || (visible && definition.DestroyOnBlueprint))
 			{
 				Destroy(false);

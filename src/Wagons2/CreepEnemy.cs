@@ -70,7 +70,7 @@ namespace Wagons2
 		public override void Attach(UpdateContext context)
 		{
 			// Updates are skipped while the creep is visible to the camera.
-			if (((SceneObject) this).IsVisibleToCamera)
+			if (((SceneObject) this).IsInZoomArea)
 			{
 				return;
 			}
@@ -221,7 +221,7 @@ namespace Wagons2
 				// Tiles of kind Option5 play no step sound.
 				if (context.Input.GetTileAt(TrackMap.ToTile(Position2)).GetKind() != Kind.Option5)
 				{
-					if (((SceneObject) this).IsVisibleToCamera)
+					if (((SceneObject) this).IsInZoomArea)
 					{
 						this.ShowTooltip("sfx_shop_footsteps", null);
 					}

@@ -216,7 +216,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 
         // The fuse advances only while the wagon is unblocked and not visible to the camera;
         // otherwise it is paused.
-        if (!IsBlocked() && !IsVisibleToCamera) {
+        if (!IsBlocked() && !IsInZoomArea) {
 			if (GetDynamite() != null) {
 				Fuse.Resume();
 			}
@@ -236,7 +236,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
         }
         // wasOnRails tracks the previous visibility state, so the removal runs once, on the tick
         // where the wagon becomes visible.
-        if (IsVisibleToCamera)
+        if (IsInZoomArea)
         {
             if (!wasOnRails)
             {
@@ -253,7 +253,7 @@ public class DynamiteWagon : WagonBase, IUpdateListener, IStatisticsRecorder {
 
 	public override void UpdateVisuals(FrameContext state) {
 		base.UpdateVisuals(state);
-		if (IsVisibleToCamera) {
+		if (IsInZoomArea) {
 			renderState.Play(AnimationData.Type.Idle);
 			return;
 		}

@@ -316,7 +316,7 @@ namespace Wagons2
             fuseTimer.ApplyState(q);
             // The fuse runs only while IsBlocked() is false and the wagon is not visible to the camera;
             // otherwise it pauses.
-            if (!IsBlocked() && !IsVisibleToCamera)
+            if (!IsBlocked() && !IsInZoomArea)
             {
                 if (GetDynamite() != null)
                 {
@@ -346,7 +346,7 @@ namespace Wagons2
                 fuseTimer.Pause();
             }
 
-            if (IsVisibleToCamera)
+            if (IsInZoomArea)
             {
                 // isBurning makes the fuse state go out once each time the wagon becomes visible,
                 // not every tick.
@@ -367,7 +367,7 @@ namespace Wagons2
         public override void UpdateVisuals(FrameContext q)
         {
             base.UpdateVisuals(q);
-            if (IsVisibleToCamera)
+            if (IsInZoomArea)
             {
                 renderState.Play(AnimationData.Type.Idle);
                 return;

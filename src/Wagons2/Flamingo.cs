@@ -86,7 +86,7 @@ namespace Wagons2
 
     public override void Attach(UpdateContext q)
     {
-      if (base.IsVisibleToCamera)
+      if (base.IsInZoomArea)
       {
         return;
       }

@@ -65,7 +65,7 @@ namespace Wagons2
 
 		public override void Attach(UpdateContext context)
 		{
-			if (((SceneObject) this).IsVisibleToCamera)
+			if (((SceneObject) this).IsInZoomArea)
 			{
 				return;
 			}

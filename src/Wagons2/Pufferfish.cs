@@ -107,7 +107,7 @@ public class Pufferfish : Gameplay.Creature, Game.Terrain.IShopReceiver, Entitie
 		if(Parent is Gameplay.Worker && !(Parent as Gameplay.Worker).isDisabled){
 			UpdateInflation(context,true);
 		}
-		if(IsVisibleToCamera || Parent!=null){
+		if(IsInZoomArea || Parent!=null){
 			return;
 		}
 		if(pendingState.HasValue){

@@ -200,7 +200,7 @@ namespace Wagons2
 		public override void UpdateVisuals(FrameContext frame)
 		{
 			base.UpdateVisuals(frame);
-			if (this.GetFirstCargo() != null && !this.IsVisibleToCamera)
+			if (this.GetFirstCargo() != null && !this.IsInZoomArea)
 			{
 				this.renderState.Play(AnimationData.Type.IdleSuperchargerWagon);
 				this.GetTertiaryService().PlaySoundByName("sfx_wagon_supercharger", new Vector3?(this.WorldPosition), this.GetLayer(), "superchargeSound");
@@ -213,8 +213,8 @@ namespace Wagons2
 		public override void Attach(UpdateContext context)
 		{
 			base.Attach(context);
-			// Consumption pauses while IsBlocked() is true or IsVisibleToCamera is set.
-			if (this.IsBlocked() || this.IsVisibleToCamera)
+			// Consumption pauses while IsBlocked() is true or IsInZoomArea is set.
+			if (this.IsBlocked() || this.IsInZoomArea)
 			{
 				return;
 			}

@@ -444,7 +444,7 @@ namespace Wagons2
         public override void Add(FrameContext q) {
             base.Add(q);
             this.SteamEmitter.Update(q, true);
-            if (this.IsVisibleToCamera) {
+            if (this.IsInZoomArea) {
                 this.SetLabelVisible(true);
                 // The text is rebuilt only when the wagon count changes or the label is marked
                 // dirty.

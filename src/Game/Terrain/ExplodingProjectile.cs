@@ -125,7 +125,7 @@ namespace Game.Terrain
 		{
 			Cooldown.ApplyState(q);
 			// A visible projectile under a CannonShot is removed without exploding.
-			if (base.Parent is CannonShot && base.IsVisibleToCamera)
+			if (base.Parent is CannonShot && base.IsInZoomArea)
 			{
 				Destroy(false);
 			}

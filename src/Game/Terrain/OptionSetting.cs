@@ -53,7 +53,7 @@ namespace Game.Terrain
 		public override void Remove(FrameContext q) {
 			base.Remove(q);
 			// The emitter is drawn only while the geyser itself is not visible to the camera.
-			if (!this.IsVisibleToCamera) {
+			if (!this.IsInZoomArea) {
 				this.emitter.Draw(q.Input2);
 			}
 		}

@@ -41,7 +41,7 @@ namespace Game.Terrain
         public override void Remove(FrameContext q)
         {
             // Skips the base update when the speaker is neither solid nor seen by the camera.
-            if (!IsSolid && !IsVisibleToCamera)
+            if (!IsSolid && !IsInZoomArea)
             {
                 return;
             }
