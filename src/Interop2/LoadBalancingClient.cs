@@ -24,6 +24,8 @@ namespace Interop2
         private const string RegionalPrimaryAppId = "YOUR_PHOTON_APP_ID_4";
         private const int MaxPacketSize = 200000;
         private const int HeaderSize = 9;
+        // Senders chunk at most their 1 MiB replication stream buffer.
+        private const int MaxMessageSize = 1048576;
         public const bool IsVerbose = true;
 
         private ChunkWriter target;
@@ -765,7 +767,7 @@ namespace Interop2
                         int msgOffset = BitConverter.ToInt32(data, 1);
                         int msgSize = BitConverter.ToInt32(data, 5);
                         int chunkLength = dataLength - 9;
-                        if (msgSize <= 0 || msgOffset < 0 || msgOffset > msgSize - chunkLength)
+                        if (msgSize <= 0 || msgSize > MaxMessageSize || msgOffset < 0 || msgOffset > msgSize - chunkLength)
                         {
                             return;
                         }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using Components;
 using Contracts;
 using Effects;
+using Interop2;
 using Layout;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
@@ -136,6 +137,17 @@ namespace Game.Tests
 			Assert.Equal(2, queue.Dequeue().First);
 			Assert.Equal(3, queue.Dequeue().First);
 			Assert.Equal(0, queue.GetCount());
+		}
+
+		[Fact]
+		public void ChunkClaimingAHugeMessageIsDroppedWithoutReservingIt()
+		{
+			LoadBalancingClient client = new LoadBalancingClient(false, "test");
+			byte[] chunk = new byte[10];
+			BitConverter.GetBytes(1 << 30).CopyTo(chunk, 5);
+			long before = GC.GetAllocatedBytesForCurrentThread();
+			client.HandleIncomingMessage(2, 126, chunk, chunk.Length);
+			Assert.True(GC.GetAllocatedBytesForCurrentThread() - before < 1 << 20);
 		}
 	}
 }
