@@ -135,7 +135,8 @@ namespace Interop2
         {
             if (string.IsNullOrEmpty(authTicket))
             {
-                authTicket = "ticket=" + GameApp.Profiler.GetAuthTicket(useFallback);
+                string ticket = GameApp.Profiler.GetAuthTicket(useFallback);
+                authTicket = string.IsNullOrEmpty(ticket) ? "" : "ticket=" + ticket;
             }
 
             return authTicket;

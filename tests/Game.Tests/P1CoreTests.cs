@@ -149,5 +149,23 @@ namespace Game.Tests
 			client.HandleIncomingMessage(2, 126, chunk, chunk.Length);
 			Assert.True(GC.GetAllocatedBytesForCurrentThread() - before < 1 << 20);
 		}
+
+		[Fact]
+		public void ConnectWithoutAnAuthTicketIsRefusedAtOnce()
+		{
+			IGameClient before = GameApp.Profiler;
+			GameApp.Profiler = new DemoPlatformService();
+			try
+			{
+				LoadBalancingClient client = new LoadBalancingClient(false, "test");
+				bool? connected = null;
+				client.Subscribe(ok => connected = ok);
+				Assert.False(connected);
+			}
+			finally
+			{
+				GameApp.Profiler = before;
+			}
+		}
 	}
 }
