@@ -272,7 +272,7 @@ namespace Interop2
 
         /// <summary>
         /// Writes glyph coverage column by column into fontGlyph. Each column is PixelSize bytes,
-        /// and length comes back as advance width times PixelSize.
+        /// and length comes back as advance width (at most the buffer's width) times PixelSize.
         /// </summary>
         private unsafe void RenderStringMesh(string txText, byte* fontGlyph, ref int length, int FontIndex = 0)
         {
@@ -308,10 +308,9 @@ namespace Interop2
                             {
                                 Int32 glyphWinX = x + nNativeStruct.bitmapLeft + textWidth;
                                 Int32 glyphWinY = y + selectedFont.lineHeight - nNativeStruct.bitmapTop;
-                                // Only negative coordinates are skipped. A glyph taller than
-                                // PixelSize or wider than its share of the buffer writes outside
-                                // it.
-                                if (glyphWinX < 0 || glyphWinY < 0)
+                                // Ink outside the buffer (PixelSize rows, a PixelSize-wide cell
+                                // per char) is skipped, so wide or deep glyphs are cropped.
+                                if (glyphWinX < 0 || glyphWinY < 0 || glyphWinY >= (Int32)PixelSize || glyphWinX >= txText.Length * (Int32)PixelSize)
                                     continue;
 
                                 // Column-major layout: byte address = x * PixelSize + y. For
@@ -324,7 +323,7 @@ namespace Interop2
                         textWidth += (Int32)(nNativeStruct.advance[0] >> 6);
                     }
                 }
-                length = textWidth * (Int32)PixelSize;
+                length = Math.Min(textWidth, txText.Length * (Int32)PixelSize) * (Int32)PixelSize;
             }
         }
 

@@ -167,5 +167,17 @@ namespace Game.Tests
 				GameApp.Profiler = before;
 			}
 		}
+
+		[Fact]
+		public void TextWiderThanItsCellsIsCroppedToItsBuffer()
+		{
+			GameHost.UseFreeType();
+			FontRenderer renderer = new FontRenderer();
+			byte[] font = System.IO.File.ReadAllBytes("Content/fonts/m6x11ed.ttf");
+			int face = renderer.AddFace(font, "m6x11ed");
+			// A "W" of this face advances 50 pixels, more than its 45-pixel cell.
+			renderer.RenderString("WWWW", out Discord.GridPoint2 bounds, face);
+			Assert.Equal(4 * 45, bounds.X);
+		}
 	}
 }
