@@ -400,7 +400,7 @@ namespace Callbacks
         {
             double time = q.ReadDouble();
             int count = q.ReadInt32();
-            // Ids known before the read are captured here, before timelines is cleared below.
+            // Ids known before the read; those the stream does not name are removed at the end.
             List<int> list = new List<int>(this.timelines.Keys);
             this.pendingCreates.Clear();
             this.dueDestroys.Clear();
@@ -411,7 +411,6 @@ namespace Callbacks
             this.createdOrder.Clear();
             this.removedEntities.Clear();
             this.removedOrder.Clear();
-            this.timelines.Clear();
             for (int i = 0; i < count; i++)
             {
                 if ((i + 1) % 1000 == 0)

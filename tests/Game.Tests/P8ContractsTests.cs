@@ -127,5 +127,30 @@ namespace Game.Tests
 			Assert.Equal(0, table.LastRank);
 			Assert.Equal(new[] { 100, 200, 300 }, new[] { table.GetEntries()[0].Score, table.GetEntries()[1].Score, table.GetEntries()[2].Score });
 		}
+
+		[Fact]
+		public void FullStateReadKeepsTrackedEntitiesItNamesAndRemovesTheRest()
+		{
+			if (Protocols.GameContext.GetCurrent() == null)
+			{
+				Protocols.GameContext.CreateGame(false).MakeCurrent();
+			}
+			Scripting.EntityCreator creator = new Scripting.EntityCreator();
+			Wagons2.Duck kept = new Wagons2.Duck();
+			kept.Initialize();
+			Wagons2.Duck stale = new Wagons2.Duck();
+			stale.Initialize();
+			TimelineManager joiner = new TimelineManager(creator, true);
+			joiner.RegisterEntity(kept, 1.0);
+			joiner.RegisterEntity(stale, 1.0);
+			// The host's full state names only the kept duck.
+			TimelineManager host = new TimelineManager(creator, true);
+			host.RegisterEntity(kept, 1.0);
+			System.IO.MemoryStream world = new System.IO.MemoryStream();
+			host.WriteAll(null, new System.IO.BinaryWriter(world), 2.0);
+			joiner.ReadAllEntities(new System.IO.BinaryReader(new System.IO.MemoryStream(world.ToArray())));
+			Assert.True(stale.Removed);
+			Assert.False(kept.Removed);
+		}
 	}
 }
