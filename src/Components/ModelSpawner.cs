@@ -38,7 +38,7 @@ namespace Components
 
         public override void Serialize(ref LqBuffer buffer)
         {
-            buffer.PushAll(positionSender, directionSender, Slot);
+            buffer.PushAll(positionSender, directionSender, modelNameSender, Slot);
         }
 
         public override void Initialize()

@@ -31,6 +31,7 @@ namespace Game.Tests
 			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
 			ATankAtLevelZeroShowsAGainOfZero();
 			ACannonTurnsLoadedStoneIntoOneShot();
+			ACratesParticleBurstReachesAPeer();
 		}
 
 		/// <summary>
@@ -314,6 +315,33 @@ namespace Game.Tests
 			Run(session, 0.3f);
 			Assert.True(stone.Removed);
 			Assert.Single(cannon.GetChildren<Components.CannonShot>());
+			session.Dispose();
+		}
+
+		/// <summary>
+		/// The burst a timed-out crate leaves (Crate: a ModelSpawner with its item's id) reaches a
+		/// peer's copy, which spawns the same particles from the item's model.
+		/// </summary>
+		private static void ACratesParticleBurstReachesAPeer()
+		{
+			Components.ModelSpawner host = new Components.ModelSpawner(Vector3.Zero, Vector3.UnitZ, "PhysicalBall");
+			host.Initialize();
+			SyncRecord hostRecord = SyncFactory.Create(host, false);
+			System.IO.MemoryStream update = new System.IO.MemoryStream();
+			hostRecord.Write(new System.IO.BinaryWriter(update), 1.0, false);
+			hostRecord.Flush();
+
+			// The peer's copy, as its entity factory makes it.
+			Context copy = new EntityCreator().Create(typeof(Components.ModelSpawner));
+			copy.Initialize();
+			SyncRecord copyRecord = SyncFactory.Create(copy, false);
+			copyRecord.Read(new System.IO.BinaryReader(new System.IO.MemoryStream(update.ToArray())), 1.0, false);
+			copyRecord.Tick(1.0);
+			copyRecord.Flush();
+			GameSession session = LayTrack(2, 1, out TrackMap map, out Effects.Train train);
+			session.Add(copy);
+			Run(session, 0.1f);
+			Assert.NotNull(session.FindEntity<Screens.Emitter>());
 			session.Dispose();
 		}
 	}
