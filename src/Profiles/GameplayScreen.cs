@@ -241,6 +241,11 @@ namespace Profiles
             this.mode = r;
             this.TransitionOffTime = 0f;
             this.TransitionOnTime = 0f;
+            this.demoCountdown = new Protocols.Countdown(GameContext.GetCurrent().GetScrollSpeed(), Priority.Low, (Action)null, false);
+            if (GameContext.GetCurrent().GetDebugModeFlag())
+            {
+                this.demoCountdown.Start();
+            }
         }
 
         public static Vector3 MakeOffset(float q)

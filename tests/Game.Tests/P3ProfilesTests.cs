@@ -43,5 +43,31 @@ namespace Game.Tests
 			Assert.Equal(5, random.NextIntInRange(5, 5));
 			Assert.Equal(5, random.NextIntInRange(5, 2));
 		}
+
+		/// <summary>
+		/// A game screen built over a session that already holds its world runs its frames in the
+		/// debug-mode build as well, where its idle timer counts down to the demo video.
+		/// </summary>
+		[Fact]
+		public void ScreenOverAnExistingSessionRunsAFrameInTheDebugBuild()
+		{
+			GameHost.UseTempStorage();
+			Protocols.GameContext.CreateGame(true);
+			Statistics.GameApp.Profiler = new Interop2.DemoPlatformService();
+			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new Entities.NetworkReplicator(new Scripting.EntityCreator(), Callbacks.ChannelKind.Option6, Callbacks.ChannelKind.Option7, Callbacks.ChannelKind.Option8)).Add(new Entities.EmptyGameSystem()).ToBatch();
+			session.Add(new Entities.TrackMap());
+			Statistics.IRenderer stack = new Statistics.IRenderer(null);
+			stack.AddScreen(new GameplayScreen(session, new Game.Terrain.SaveTaskScene()));
+			Protocols.GameContext.SetIsEditorMode(true);
+			try
+			{
+				stack.Update(new Microsoft.Xna.Framework.GameTime(System.TimeSpan.Zero, System.TimeSpan.FromSeconds(0.1)));
+			}
+			finally
+			{
+				Protocols.GameContext.SetIsEditorMode(false);
+			}
+			session.Dispose();
+		}
 	}
 }
