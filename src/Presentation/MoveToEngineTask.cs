@@ -36,10 +36,9 @@ namespace Presentation
             // Repath once that point moves more than 0.25 units (squared 0.0625).
             if (!HasPath() || (lastEnginePosition - enginePosition).LengthSquared() > 0.0625f)
             {
-                Vector3 unitPosition = r.WorldPosition;
-                // The score does not depend on the tile it is given, so every tile scores the
-                // same, 1/(1+squared distance).
-                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindBestScorePath(r, r.WorldPosition, (GridPoint2 q2) => 1f / (1f + (enginePosition - unitPosition).LengthSquared()), null, 30, -1);
+                // Each tile scores 1/(1+squared distance) from its centre to that point, so the
+                // nearest reachable tile wins.
+                LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindBestScorePath(r, r.WorldPosition, (GridPoint2 q2) => 1f / (1f + (enginePosition - q.Input.GetTileCenter(q2)).LengthSquared()), null, 30, -1);
                 if (linkedList != null)
                 {
                     lastEnginePosition = enginePosition;

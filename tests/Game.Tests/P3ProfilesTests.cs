@@ -69,5 +69,32 @@ namespace Game.Tests
 			}
 			session.Dispose();
 		}
+
+		/// <summary>
+		/// A worker the planner sends to the engine (MoveToEngineTask) walks toward the engine's
+		/// head car from across the map, the task run each frame as the planner runs it. The
+		/// worker loads its model, so this runs in StartTests' window.
+		/// </summary>
+		internal static void WorkerSentToTheEngineWalksTowardIt()
+		{
+			Scripting.GameSession session = P6WagonsTests.LayTrack(4, 4, out Entities.TrackMap map, out Effects.Train train);
+			Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel = 0f;
+			Gameplay.Worker worker = new Gameplay.Worker(0, 0, null, -1);
+			session.Add(worker);
+			worker.Position2 = new Microsoft.Xna.Framework.Vector3(15.5f, 2.5f, 0f);
+			Presentation.MoveToEngineTask task = new Presentation.MoveToEngineTask();
+			task.OnStart(worker, map);
+			Statistics.UpdateContext context = new Statistics.UpdateContext { Input = map };
+			for (int frame = 1; frame <= 60; frame++)
+			{
+				context.Time = new Microsoft.Xna.Framework.GameTime(System.TimeSpan.FromSeconds(frame * 0.05), System.TimeSpan.FromSeconds(0.05));
+				task.Execute(context, worker);
+				session.Update(context.Time);
+			}
+			// The head car stands at x 5 (its wagons dropped onto the track): the worker has come
+			// more than two cells nearer in three seconds.
+			Assert.True(worker.WorldPosition.X < 13.5f, "the worker stands at " + worker.WorldPosition + ", the engine at " + train.GetHeadPosition());
+			session.Dispose();
+		}
 	}
 }

@@ -79,6 +79,7 @@ namespace Game.Tests
 				LocalPlayTests.EndlessLevelIsBuiltFromTheSeed(game);
 				SettingsAndPlatformTests.SaveGameIsLoadedBackIntoTheSameWorld(game);
 				P6WagonsTests.TrainAndWagonsRunOnLaidTrack(game);
+				P3ProfilesTests.WorkerSentToTheEngineWalksTowardIt();
 				StationTests.HelpRouteGoesOnFromTheTrackEnd(game);
 				StationTests.TrackOnABridgeIsTheCellsTrack(game);
 				StationTests.LobbyStandKeepsItsBox(game);
