@@ -56,9 +56,6 @@ namespace Gameplay
 
 		public void Tick(UpdateContext context)
 		{
-			// The timer is advanced here and again in UpdatePrimedState, so each tick advances it
-			// twice.
-			Timer.Update(context.Time);
 			this.UpdatePrimedState(context);
 			this.HandleInput(context);
 		}

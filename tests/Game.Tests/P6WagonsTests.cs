@@ -31,6 +31,7 @@ namespace Game.Tests
 			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
 			ATankAtLevelZeroShowsAGainOfZero();
 			ACannonTurnsLoadedStoneIntoOneShot();
+			ACraftStationCountsItsCraftDownOnceATick();
 		}
 
 		/// <summary>
@@ -314,6 +315,27 @@ namespace Game.Tests
 			Run(session, 0.3f);
 			Assert.True(stone.Removed);
 			Assert.Single(cannon.GetChildren<Components.CannonShot>());
+			session.Dispose();
+		}
+
+		/// <summary>
+		/// A craft station with wood and stone on its seats starts its 3 second craft; a tick of one
+		/// second leaves two of them.
+		/// </summary>
+		private static void ACraftStationCountsItsCraftDownOnceATick()
+		{
+			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
+			CraftStation station = new CraftStation();
+			session.Add(station);
+			Assert.True(station.TryLink(new MaterialBlock(MaterialBlock.MaterialKind.Wood), false));
+			Assert.True(station.TryLink(new MaterialBlock(MaterialBlock.MaterialKind.Stone), false));
+			UpdateContext context = new UpdateContext { Input = map, Time = new GameTime() };
+			station.Tick(context);
+			context.Time = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+			station.Tick(context);
+			Protocols.Countdown timer = (Protocols.Countdown)typeof(CarriedObject).GetField("Timer", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(station);
+			Assert.True(timer.IsRunning);
+			Assert.Equal(2f, timer.Remaining, 3);
 			session.Dispose();
 		}
 	}
