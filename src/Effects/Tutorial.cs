@@ -76,7 +76,7 @@ namespace Effects {
         return;
       } else if(IsComplete(context)) {
         IsActive = false;
-        currentHint.ExitScreen();
+        currentHint?.ExitScreen();
       } else if(currentHint == null || currentHint.GetState() == IScreen.ActionState.Closed) {
         this.currentHint = CreateHint(hintIndex);
         hintIndex++;

@@ -24,6 +24,34 @@ namespace Game.Tests
 			}
 		}
 
+		private sealed class DoneStep : TutorialStep
+		{
+			protected override bool CanStart() => true;
+
+			protected override TutorialHint CreateHint(int index) => null;
+
+			protected override bool IsComplete(Statistics.UpdateContext context) => true;
+		}
+
+		[Fact]
+		public void TutorialStepAlreadyDoneBeforeItsFirstHintEndsWithoutOne()
+		{
+			// A window's context, which is not the ready server's one that shows no tutorial.
+			GameHost.UseTempStorage();
+			GameContext previous = GameContext.GetCurrent();
+			GameContext.CreateWithGame(null, null, new Microsoft.Xna.Framework.Content.ContentManager(new GameServiceContainer(), "Content"));
+			try
+			{
+				DoneStep step = new DoneStep();
+				step.Apply(new Statistics.UpdateContext());
+				Assert.False(step.IsActive);
+			}
+			finally
+			{
+				GameContext.SetCurrent(previous);
+			}
+		}
+
 		[Fact]
 		public void ScreenStackGivesInputToTheTopAndCoversOnlyBeneathAFullScreen()
 		{
