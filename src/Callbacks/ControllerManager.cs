@@ -213,8 +213,8 @@ private  bool IsKeyboardAvailable()
                 return new Contracts.SpriteAnimation[] { activeController.GetButtonBinding(query.button) };
             }
             // Duplicate bindings are removed, so controllers sharing a layout yield a single
-            // entry; the order of the result is not defined. source must be non-null on this path.
-            return new HashSet<Contracts.SpriteAnimation>(source.Select<Controller, Contracts.SpriteAnimation>(query.QueryController)).ToArray<Contracts.SpriteAnimation>();
+            // entry; the order of the result is not defined. No source means every available one.
+            return new HashSet<Contracts.SpriteAnimation>((source ?? availableControllers).Select<Controller, Contracts.SpriteAnimation>(query.QueryController)).ToArray<Contracts.SpriteAnimation>();
         }
 
         public virtual List<Contracts.SpriteAnimation[]> QueryButtons(Callbacks.ControllerState.Button[] buttons, bool activeOnly = false, Controller[] source = null)

@@ -37,6 +37,31 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ButtonQueryWithoutAListNorAnActiveControllerGivesTheAvailableOnes()
+		{
+			GameHost.UseTempStorage();
+			GameHost.UseSdl();
+			// The pads' glyphs come from the game's own screen manager, not an unloaded window's.
+			Protocols.GameContext previous = Protocols.GameContext.GetCurrent();
+			Protocols.GameContext.CreateGame(false);
+			try
+			{
+				ControllerManager manager = new ControllerManager();
+				// The keyboard's glyphs need the window's fonts; with it disabled the pads are left.
+				manager.LastController().SetEnabled(false);
+				Assert.Contains(manager.FirstCell().GetButtonBinding(ControllerState.Button.Help), manager.QueryButton(ControllerState.Button.Help, true));
+			}
+			finally
+			{
+				// An earlier test's context is made current again; with none this one stays.
+				if (previous != null)
+				{
+					Protocols.GameContext.SetCurrent(previous);
+				}
+			}
+		}
+
+		[Fact]
 		public void HalvesOfTwoSplitPadsAreDifferentControllers()
 		{
 			GameHost.UseTempStorage();
