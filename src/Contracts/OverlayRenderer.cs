@@ -466,8 +466,8 @@ public class OverlayRenderer
 		}
 		// Size is given in output units. Dividing by the sprite's dimensions turns it into a
 		// per-axis scale factor.
-		size.Y /= triangle.GetWidth();
-		size.X /= triangle.GetHeight();
+		size.X /= triangle.GetWidth();
+		size.Y /= triangle.GetHeight();
 		triangle.Draw(batch, position + offset, new Rectangle(0, 0, triangle.GetWidth(), triangle.GetHeight()), color, 0f, Vector2.Zero, size, spriteEffects, 0f);
 	}
 
