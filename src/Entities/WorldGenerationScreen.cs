@@ -98,7 +98,7 @@ namespace Entities
             if (randomSeed)
             {
                 uint seed = RandomHelpers.NextUInt32(new Random());
-                saveCode = new SaveCode(seed, WorldGenerationScreen.lastSaveCode.GetGameMode(), WorldGenerationScreen.lastSaveCode.GetVariant());
+                saveCode = new SaveCode(seed, saveCode.GetGameMode(), saveCode.GetVariant());
             }
             else
             {

@@ -202,6 +202,19 @@ namespace Game.Tests
 			session.Dispose();
 		}
 
+		/// <summary>
+		/// A default game started with a fresh seed is the default tutorial, whatever round was
+		/// generated before it.
+		/// </summary>
+		[Fact]
+		public void DefaultGameWithARandomSeedIsTheTutorial()
+		{
+			new WorldGenerationScreen(false, new Layout.SaveCode(7u, GameEngine.GameMode.Endless, Contracts.Mode.Option0), new List<Effects.Quad<int, int, int, Controller>>(), null, false);
+			WorldGenerationScreen generation = new WorldGenerationScreen(true, true, null);
+			Layout.SaveCode code = (Layout.SaveCode)typeof(WorldGenerationScreen).GetField("saveCode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(generation);
+			Assert.Equal(GameEngine.GameMode.Tutorial, code.GetGameMode());
+		}
+
 		[Fact]
 		public void ReplayBytesReachTheCompressorInOrderChunkByChunk()
 		{
