@@ -250,12 +250,13 @@ namespace Game.Terrain
 						ActiveBolt.SetCurrentSpeed(ActiveBolt.GetHeadPosition().X);
 						ActiveBolt.RecordHeadSpeed();
 						ActiveBolt.SetTargetSpeed(0f);
-						// A stored kind means Option6 is ending, so the run resumes that kind and
-						// moves Biome on. Otherwise the current Biome is stored and Option6
+						// A stored kind means Option6 is ending, so the run resumes that kind, clears
+						// it and moves Biome on. Otherwise the current Biome is stored and Option6
 						// starts, so Option6 alternates with themed stages.
 						if (unitSlot.KindSlot.IsSet(this))
 						{
 							CurrentBiome = (Kind)unitSlot.KindSlot;
+							unitSlot.KindSlot.Revert(this);
 							Biome = BiomeExtensions.NextBiome(CurrentBiome);
 							AddChild(new AchievementTrigger());
 						}
