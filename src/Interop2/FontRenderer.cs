@@ -285,14 +285,14 @@ namespace Interop2
 
                 GlyphBufferUnion mString = default(GlyphBufferUnion);
                 mString.byteView = Encoding.UTF32.GetBytes(txText);
-                // Indexing by char position assumes one UTF-32 code point per char. A surrogate
-                // pair shifts every later index and reads past the code points.
+                // One UTF-32 code point per 4 bytes; a surrogate pair is one code point, so a
+                // string can hold fewer code points than chars.
                 resultInDWords = mString.codepointView;
 
 
                 textWidth = 0;
 
-                for (Int32 i = 0; i < txText.Length; ++i)
+                for (Int32 i = 0; i < mString.byteView.Length / 4; ++i)
                 {
 
                     if (returnValueOKOrError(FT_Load_Char(selectedFont.face, resultInDWords[i], FT_LOAD_RENDER), "FT_Load_Char " + txText[i].ToString(), false))

@@ -206,6 +206,11 @@ namespace Game.Tests
 			// A "W" of this face advances 50 pixels, more than its 45-pixel cell.
 			renderer.RenderString("WWWW", out Discord.GridPoint2 bounds, face);
 			Assert.Equal(4 * 45, bounds.X);
+
+			// A surrogate pair is one code point: one glyph, here as wide as any other missing one.
+			renderer.RenderString("\U000F0000", out Discord.GridPoint2 supplementary, face);
+			renderer.RenderString("\u4E00", out Discord.GridPoint2 missing, face);
+			Assert.Equal(missing.X, supplementary.X);
 		}
 	}
 }
