@@ -67,7 +67,8 @@ namespace Game.Tests
 			// the view to it. The station's stands are stood on: the bots, which hold no confirm,
 			// walk into the continue box, and the round leaves the station.
 			Rendering.MessagePump.Paused = false;
-			for (int frame = 0; frame < 600 && !level.CanContinue(); frame++)
+			// The wait is in seconds: a machine that runs frames fast plays one update a frame.
+			for (System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew(); watch.Elapsed.TotalSeconds < 120 && !level.CanContinue(); )
 			{
 				game.RunOneFrame();
 			}

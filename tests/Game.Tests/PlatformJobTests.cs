@@ -154,6 +154,8 @@ namespace Game.Tests
 			}
 			Profiles.OptInPanel dialog = GameContext.GetCurrent().GetRenderer().Find<Profiles.OptInPanel>();
 			Assert.NotSame(before, dialog);
+			// The dialog's first update lays it out, which hands its prompt its owner.
+			game.RunOneFrame();
 			Profiles.MenuPrompt prompt = FindPrompt((LayoutElement)typeof(Profiles.OptInPanel).GetField("Root", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dialog));
 			prompt.Confirmed(prompt);
 			for (int frame = 0; frame < 3; frame++)
