@@ -240,7 +240,7 @@ private  bool IsKeyboardAvailable()
             foreach (Gameplay.Worker worker in session.EnumerateOfType<Gameplay.Worker>()) {
                 // Workers whose controller is still enabled are left alone, as are those whose
                 // controller is neither a gamepad nor a half of one.
-                if (worker.GetAssignedController().IsEnabled() || (!Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out Profiles.GamePadController gamePad) && !Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out gamePad))) {
+                if (worker.GetAssignedController() == null || worker.GetAssignedController().IsEnabled() || (!Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController(), out Profiles.GamePadController gamePad) && !Support.ObjectLookup.TryCast<Profiles.GamePadController, Controller>(worker.GetAssignedController().GetParent(), out gamePad))) {
                     continue;
                 }
                 // A split gamepad is merged back only when the other half is no longer registered;

@@ -59,7 +59,7 @@ namespace Screens {
 			}
 		}
 		public void ReopenAccessibility(UpdateContext context) {
-			this.NavigateTo(context, new LanguageScreen());
+			this.NavigateTo(context, new AccessibilityScreen());
 			Destroy(false);
 		}
 		public AccessibilityScreen()

@@ -137,6 +137,11 @@ namespace Screens {
 		public override void Apply(UpdateContext context) {
 			base.Apply(context);
 			string @string = GameContext.GetCurrent().GetSettings().GetSetting("PreferredOnlineRegion", string.Empty);
+			// On the first run an empty stored region stands for the unsaved "cn" default that
+			// BuildItems applied.
+			if (@string == string.Empty && GameApp.IsFirstRun) {
+				@string = "cn";
+			}
 			// The label is only rebuilt when the stored region differs from what was last shown.
 			// An invalid stored value is shown and remembered as empty.
 			if (@string != currentRegion) {

@@ -45,6 +45,54 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// Reopening the accessibility screen after a change puts a fresh accessibility screen in
+		/// its place, not another menu.
+		/// </summary>
+		[Fact]
+		public void AccessibilityScreenReopensAsAnAccessibilityScreen()
+		{
+			GameHost.UseTempStorage();
+			Protocols.GameContext.CreateGame(false);
+			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new Entities.EmptyGameSystem()).ToBatch();
+			Screens.AccessibilityScreen screen = new Screens.AccessibilityScreen();
+			screen.BuildItems();
+			session.Add(screen);
+			screen.ReopenAccessibility(new Statistics.UpdateContext());
+			Assert.Contains(session.EnumerateOfType<Entities.GameModeBase>(), mode => mode is Screens.AccessibilityScreen && mode != screen);
+			Assert.Null(session.FindEntity<Screens.LanguageScreen>());
+			session.Dispose();
+		}
+
+		/// <summary>
+		/// On the first run with no stored region the online menu applies and shows the default
+		/// region, and its updates keep showing it.
+		/// </summary>
+		[Fact]
+		public void OnlineMenuKeepsShowingTheUnsavedDefaultRegionOnTheFirstRun()
+		{
+			GameHost.UseTempStorage();
+			Protocols.GameContext.CreateGame(false);
+			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new Entities.EmptyGameSystem()).ToBatch();
+			Entities.TrackMap map = new Entities.TrackMap();
+			session.Add(map);
+			Statistics.GameApp.IsFirstRun = true;
+			try
+			{
+				Screens.OnlineLobbyScreen lobby = new Screens.OnlineLobbyScreen();
+				lobby.BuildItems();
+				session.Add(lobby);
+				lobby.Apply(new Statistics.UpdateContext { Input = map });
+				string region = Protocols.Strings.GetText(Protocols.Strings.Instance.RegionCN);
+				Assert.Contains(lobby.GetChildren<Gameplay.BackActionButton>(), button => button.GetTextBox().GetText().EndsWith("\n" + region));
+			}
+			finally
+			{
+				Statistics.GameApp.IsFirstRun = false;
+				session.Dispose();
+			}
+		}
+
+		/// <summary>
 		/// A game screen built over a session that already holds its world runs its frames in the
 		/// debug-mode build as well, where its idle timer counts down to the demo video.
 		/// </summary>

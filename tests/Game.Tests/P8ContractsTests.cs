@@ -61,6 +61,36 @@ namespace Game.Tests
 			}
 		}
 
+		/// <summary>
+		/// A refresh on a menu that takes players releases workers on lost pads and passes over a
+		/// worker with no controller (a bot or another player's) without failing.
+		/// </summary>
+		[Fact]
+		public void RefreshOnAMenuPassesOverAWorkerWithoutController()
+		{
+			GameHost.UseTempStorage();
+			GameHost.UseSdl();
+			Protocols.GameContext previous = Protocols.GameContext.GetCurrent();
+			Protocols.GameContext.CreateGame(false);
+			Scripting.GameSession session = new Scripting.BatchBuilder().Add(new Entities.EmptyGameSystem()).ToBatch();
+			try
+			{
+				session.Add(new Screens.LanguageScreen());
+				session.Add(new Gameplay.Worker(0, 0, null, -1));
+				ControllerManager manager = new ControllerManager();
+				manager.Update(new GameTime(System.TimeSpan.FromSeconds(1), System.TimeSpan.FromSeconds(0.1)));
+				Assert.False(manager.needsRefresh);
+			}
+			finally
+			{
+				session.Dispose();
+				if (previous != null)
+				{
+					Protocols.GameContext.SetCurrent(previous);
+				}
+			}
+		}
+
 		[Fact]
 		public void HalvesOfTwoSplitPadsAreDifferentControllers()
 		{
