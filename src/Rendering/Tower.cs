@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using App.Contracts;
 using Contracts;
 using Entities;
@@ -540,7 +541,7 @@ namespace Rendering
             {
                 // The part count is read from the first entity's track map; when there are no
                 // entities or fewer than 3 parts, the larger factor of 3 applies.
-                RingBuffer<TileMap> parts = GameContext.GetCurrent().GetEntities()?[0].FindEntity<TrackMap>()?.GetMapParts();
+                RingBuffer<TileMap> parts = GameContext.GetCurrent().GetEntities()?.FirstOrDefault()?.FindEntity<TrackMap>()?.GetMapParts();
                 if (parts == null || parts.GetCount() < 3)
                 {
                     bonusFactor *= (Scalar)3;

@@ -328,7 +328,9 @@ namespace Wagons2
                 return nn;
             }
 
-            if (TryLink(v, dryRun))
+            // TryLink refuses while the output waits, which the real exchange has taken by now; a
+            // dry run, which leaves it in place, asks whether the freed slots take the ingredient.
+            if (dryRun ? CanTake(v) : TryLink(v, dryRun))
             {
                 return nn;
             }

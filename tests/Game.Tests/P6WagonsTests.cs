@@ -30,6 +30,8 @@ namespace Game.Tests
 			ACoupledWagonRidesBehindTheLastAndTheLastOfAKindStays();
 			AFirstRoundsWagonsStartAtTheLevelsUnlockedInTheMenu();
 			ATankAtLevelZeroShowsAGainOfZero();
+			AWaitingRailIsOfferedForAnIngredientInADryRunAsInTheExchange();
+			AStageSetUpWithNoSessionOpenTakesTheFactorOfAMapWithoutParts();
 			ACannonTurnsLoadedStoneIntoOneShot();
 			ACratesParticleBurstReachesAPeer();
 			ACraftStationCountsItsCraftDownOnceATick();
@@ -297,6 +299,48 @@ namespace Game.Tests
 			WagonBase tank = WagonBase.Create(Protocols.ItemKind.Tank);
 			tank.SetLevel(0);
 			Assert.Equal("0", tank.FormatDescription("{0}"));
+		}
+
+		/// <summary>
+		/// Wood and stone in a rail craft wagon become a rail; once it is crafted, a worker with
+		/// wood may swap it for the rail, and the dry run (CanPlaceNode's check) says so as well.
+		/// </summary>
+		private static void AWaitingRailIsOfferedForAnIngredientInADryRunAsInTheExchange()
+		{
+			GameSession session = LayTrack(8, 3, out TrackMap map, out Effects.Train train);
+			RailCraftWagon craft = new RailCraftWagon();
+			train.AppendWagon(craft);
+			Assert.True(craft.TryLink(new MaterialBlock(MaterialBlock.MaterialKind.Wood), false));
+			Assert.True(craft.TryLink(new MaterialBlock(MaterialBlock.MaterialKind.Stone), false));
+			Run(session, 3.5f);
+			Components.SceneObject rail = Assert.IsType<TrackPiece>(craft.GetOutput());
+			MaterialBlock wood = new MaterialBlock(MaterialBlock.MaterialKind.Wood);
+			Assert.Same(rail, craft.ResolveLink(wood, true));
+			Assert.Same(rail, craft.ResolveLink(wood, false));
+			Assert.Same(wood, craft.GetCraftSlot());
+			session.Dispose();
+		}
+
+		/// <summary>
+		/// A stage of mode Option3 set up while no session is open (the context's list is empty)
+		/// takes the factor of 3 of a map without parts: 3/20 of 20 * 20 gives 60.
+		/// </summary>
+		private static void AStageSetUpWithNoSessionOpenTakesTheFactorOfAMapWithoutParts()
+		{
+			System.Collections.Generic.List<GameSession> sessions = Protocols.GameContext.GetCurrent().GetEntities();
+			GameSession[] open = sessions.ToArray();
+			sessions.Clear();
+			Tower tower = new Tower(20) { Level = Mode.Option3 };
+			tower.SetTargetingHandler(CellRules.SetDefaults);
+			try
+			{
+				tower.ApplyUpgrade();
+			}
+			finally
+			{
+				sessions.AddRange(open);
+			}
+			Assert.Equal(60, tower.ComputeBonus());
 		}
 
 		/// <summary>
