@@ -167,21 +167,21 @@ namespace Screens
 		public void Process(FrameContext frame)
 		{
 			if (rankedTeamLength != -1)
-				renderBox(frame, nowColumn.GetPosition());
+				renderBox(frame, nowColumn.GetPosition(), rankedTeamLength);
 			if (normalTeamLength != -1)
-				renderBox(frame, totalLabel.GetPosition());
+				renderBox(frame, totalLabel.GetPosition(), normalTeamLength);
 			if (rankedTeamPosition != -1)
-				renderBox(frame, total.GetPosition());
+				renderBox(frame, total.GetPosition(), rankedTeamPosition);
 		}
 
-		private void renderBox(FrameContext frame, Vector3 screenPosition)
+		private void renderBox(FrameContext frame, Vector3 screenPosition, int score)
 		{
 			// Bar height is the score over a cap of 100, or 240 in quick games. A score of 50 in a
 			// normal game gives a bar at 0.5 scale.
 			float gameOverScore = 100.0f;
 			if (lastFrame.IsQuick())
 				gameOverScore = 240.0f;
-			frame.Input2.QueueDefaultInstance(new InstancedVertex(Matrix.CreateScale(rankFlagSize, 1, (float)rankedTeamLength / gameOverScore)
+			frame.Input2.QueueDefaultInstance(new InstancedVertex(Matrix.CreateScale(rankFlagSize, 1, (float)score / gameOverScore)
 				* Matrix.CreateTranslation((screenPosition + new Vector3(rankFlagSize/2, 0.6f, 0))),
 				new Vector4(0.9999f, 1, 1, 1), 0.00001f));
 		}

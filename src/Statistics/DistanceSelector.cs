@@ -37,8 +37,9 @@ namespace Statistics
             {
                 base.Apply(context);
             }
-            // The list is rebuilt whenever the player count changes, including the first update.
-            if (context.Input.GetUnits().Count != this.playerCount)
+            // The list is rebuilt whenever the player count changes, including the first update,
+            // and while it is still empty, so trains loaded later fill it.
+            if (context.Input.GetUnits().Count != this.playerCount || items.Count == 0)
             {
                 this.playerCount = context.Input.GetUnits().Count;
                 this.RebuildItems(context);

@@ -202,11 +202,14 @@ namespace Statistics
                 return;
             }
 
-            // Vertical spacing is cleared for the same reason as horizontal; unlike the horizontal
-            // case a negative remainder is not rejected here.
+            // Vertical spacing is cleared for the same reason as horizontal, and as there no extra
+            // height leaves the element unchanged.
             Spacing.Y = Spacing.W = 0;
 
             q = q - GetVerticalSpace();
+
+            if (q <= 1e-06)
+                return;
 
             if (Orientation.HasFlag(AxisMatch.Vertical))
                 ArrangedSize.Y += q;

@@ -385,7 +385,7 @@ namespace Statistics {
 					int id = ids[i];
 					if (id == -1) {
 						result.Add(default(T));
-					} else if (i < count && current[i].EntityId == id) {
+					} else if (i < count && (Context) current[i] != null && current[i].EntityId == id) {
 						result.Add(current[i]);
 					} else {
 						Context found = context.FindById(id);

@@ -187,6 +187,68 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void AReceivedIdListReplacesANullEntryOfTheLocalList()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			Scripting.GameSession session = new Scripting.GameSession();
+			Presentation.SceneNode first = new Presentation.SceneNode(Scripting.Switch.On), second = new Presentation.SceneNode(Scripting.Switch.On), holder = new Presentation.SceneNode(Scripting.Switch.On);
+			session.Add(first);
+			session.Add(second);
+			session.Add(holder);
+			// The sender's list is [first, second]; the receiver still has null where first goes.
+			List<Presentation.SceneNode> local = new List<Presentation.SceneNode> { null, second };
+			Profiles.Sender sync = NetSerializers.CreateSender<Presentation.SceneNode>(Callbacks.Priority.High, context => context == holder ? local : new List<Presentation.SceneNode> { first, second }, (context, value) => local = value, holder.FindById);
+			System.IO.MemoryStream stream = new System.IO.MemoryStream();
+			sync.Write(first, new System.IO.BinaryWriter(stream));
+			stream.Position = 0;
+			sync.Read(new System.IO.BinaryReader(stream), 1.0, false);
+			sync.Contains(holder, 1.0);
+			Assert.Equal(new[] { first, second }, local);
+			session.Dispose();
+		}
+
+		[Fact]
+		public void MinHeightBelowThePaddedHeightLeavesTheElementAsMeasured()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			// An empty panel with 0.1 of padding above and below is 0.2 high; a MinHeight of 0.15
+			// asks for no more, whether the panel stretches or is centred.
+			foreach (AxisMatch orientation in new[] { AxisMatch.Horizontal, AxisMatch.Vertical })
+			{
+				Effects.StackPanel panel = new Effects.StackPanel { Padding = new Microsoft.Xna.Framework.Vector4(0f, 0.1f, 0f, 0.1f), MinHeight = 0.15f, Orientation = orientation };
+				Assert.Equal(0.2f, ((LayoutElement)panel).MeasureSize(new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(1f, 1f))).Y, 3);
+				Assert.Equal(0f, panel.ArrangedSize.Y);
+			}
+		}
+
+		[Fact]
+		public void DistanceSelectorFillsWhenTheTrainComesAfterItsFirstUpdate()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			Scripting.GameSession session = new Scripting.GameSession();
+			TrackMap map = new TrackMap();
+			session.Add(map);
+			DistanceSelector selector = new DistanceSelector();
+			session.Add(selector);
+			UpdateContext context = new UpdateContext { Input = map };
+			selector.Apply(context);
+			// The train is loaded later; the player count stays the same.
+			map.Tracks.Add(new Effects.Train(0));
+			selector.Apply(context);
+			Assert.Equal(0, selector.SelectedValue() % 35);
+			session.Dispose();
+		}
+
+		[Fact]
 		public void APathTracedFromACellOfAnEarlierRouteEnds()
 		{
 			var grid = new BitmaskGrid((x, y) => true, 4, 3);
