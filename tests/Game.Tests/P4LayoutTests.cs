@@ -248,6 +248,25 @@ namespace Game.Tests
 			session.Dispose();
 		}
 
+		/// <summary>
+		/// Runs on the start test's window: each bar of the stats panel stands as high as its own
+		/// column's score over the cap of 100, the now score 30 and the local best 80.
+		/// </summary>
+		internal static void StatsBarsStandAtTheirOwnScores()
+		{
+			HighScoreTable shared = HighScoreTable.Instance;
+			HighScoreTable table = new HighScoreTable(new SaveCode(7u, GameMode.Endless, Mode.Option0)) { LastScore = 30, BestScore = 80 };
+			HighScoreTable.Instance = shared;
+			Screens.StatsPanel panel = new Screens.StatsPanel(table);
+			Support.BlueprintRenderer view = GameContext.GetCurrent().GetViewManager();
+			MeshNode mesh = (MeshNode)typeof(Support.BlueprintRenderer).GetField("defaultMesh", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view);
+			List<InstancedVertex> bars = ((List<Support.ObjectBatch>)typeof(Support.BlueprintRenderer).GetField("objectBatches", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view))[mesh.GetRenderOrder()].GetInstances();
+			int before = bars.Count;
+			panel.Process(new Interop2.FrameContext { Input2 = view });
+			Assert.Equal(new[] { 0.3f, 0.8f }, bars.Skip(before).Select(bar => (float)Math.Round(bar.World.M33, 3)));
+			bars.RemoveRange(before, bars.Count - before);
+		}
+
 		[Fact]
 		public void APathTracedFromACellOfAnEarlierRouteEnds()
 		{

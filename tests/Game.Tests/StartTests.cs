@@ -91,6 +91,7 @@ namespace Game.Tests
 				OnlineTests.OnlineEndlessLevelReadsBackFromAFullUpdate(game);
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
+				P4LayoutTests.StatsBarsStandAtTheirOwnScores();
 				StationTests.NextSectionIsGenerated(game);
 				StationTests.ContinuedRoundKeepsItsSections(game);
 				ModeTests.ModesReachPlay(game);
