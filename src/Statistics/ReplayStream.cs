@@ -80,6 +80,7 @@ namespace Statistics {
 
                 GameApp.FileStorage.WriteBytes (out_file, newData, 0, (int)newLength);
             } catch (Exception) {
+                throw;
             }
         }
 

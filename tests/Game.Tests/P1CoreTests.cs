@@ -110,6 +110,39 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void ReplaySavedWithOptionsItCannotPlayReportsTheFailure()
+		{
+			GameHost.UseTempStorage();
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			// The first save game, written by a newer build, gives the replay options its player refuses.
+			Profiles.LoadOptions options = new Profiles.LoadOptions { Build = "2.99-newer", Progress = new SaveCode(7u, GameEngine.GameMode.Quick, Contracts.Mode.Option0), PlayersById = new Dictionary<string, Effects.Pair<string, List<int>>>() };
+			System.IO.MemoryStream save = new System.IO.MemoryStream();
+			using (System.IO.BinaryWriter writer = new System.IO.BinaryWriter(new System.IO.Compression.DeflateStream(save, System.IO.Compression.CompressionLevel.Optimal, true)))
+			{
+				writer.Write(0);
+				options.WriteFields(writer);
+			}
+			string savePath = GameVersion.SaveGamesFolder() + "/newer.sav";
+			Assert.True(Entities.SaveManager.WriteSaveFile(save.ToArray(), (int)save.Length, savePath));
+			string raw = System.IO.Path.GetTempFileName();
+			byte[] empty = new byte[8];
+			new ReplayStream(empty);
+			System.IO.File.WriteAllBytes(raw, empty);
+			try
+			{
+				Assert.Equal("Replay incompatible", Assert.ThrowsAny<Exception>(() => ReplayStream.Save(raw, 8)).Message);
+			}
+			finally
+			{
+				GameApp.FileStorage.Delete(savePath);
+				System.IO.File.Delete(raw);
+			}
+		}
+
+		[Fact]
 		public void ScalarArithmeticRatiosAndOrdering()
 		{
 			Scalar fifteenPercent = Scalar.Ratio(3, 20);
