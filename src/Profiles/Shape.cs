@@ -668,8 +668,8 @@ namespace Profiles
         /// <summary>
         /// Tests the local, untransformed corners against a triangle that approximates the cone:
         /// apex at origin, reach range and half-width range*tan(halfAngle). direction is assumed to
-        /// be a unit vector. The rectangle is split into the triangles (1,2,3) and (1,2,4), and the
-        /// result is true only if the cone overlaps both of them.
+        /// be a unit vector. The rectangle is split into the triangles (1,2,3) and (1,3,4), and the
+        /// result is true if the cone overlaps either of them.
         /// </summary>
         public bool IntersectsSector(Vector2 origin, Vector2 direction, float halfAngle, float range)
         {
@@ -687,6 +687,7 @@ namespace Profiles
             int pass = 0;
             while (true)
             {
+                bool separated = false;
                 for (int i = 0; i < 3; i++)
                 {
                     int next = (i + 1) % 3;
@@ -694,7 +695,7 @@ namespace Profiles
                     // triangle are on the outer side of one edge, the two do not intersect.
                     if (this.IsNotCounterClockwise(shapeTriangle.GetVertex(i), shapeTriangle.GetVertex(next), sectorTriangle.GetVertex(0)) && this.IsNotCounterClockwise(shapeTriangle.GetVertex(i), shapeTriangle.GetVertex(next), sectorTriangle.GetVertex(1)) && this.IsNotCounterClockwise(shapeTriangle.GetVertex(i), shapeTriangle.GetVertex(next), sectorTriangle.GetVertex(2)))
                     {
-                        return false;
+                        separated = true;
                     }
                 }
                 for (int j = 0; j < 3; j++)
@@ -702,12 +703,16 @@ namespace Profiles
                     int next = (j + 1) % 3;
                     if (this.IsNotCounterClockwise(sectorTriangle.GetVertex(j), sectorTriangle.GetVertex(next), shapeTriangle.GetVertex(0)) && this.IsNotCounterClockwise(sectorTriangle.GetVertex(j), sectorTriangle.GetVertex(next), shapeTriangle.GetVertex(1)) && this.IsNotCounterClockwise(sectorTriangle.GetVertex(j), sectorTriangle.GetVertex(next), shapeTriangle.GetVertex(2)))
                     {
-                        return false;
+                        separated = true;
                     }
+                }
+                if (!separated)
+                {
+                    return true;
                 }
                 pass++;
                 firstPoint = this.corner1 - origin;
-                secondPoint = this.corner2 - origin;
+                secondPoint = this.corner3 - origin;
                 thirdPoint = this.corner4 - origin;
                 this.EnsureCounterClockwise(firstPoint, ref secondPoint, ref thirdPoint);
                 shapeTriangle = new Shape.Triangle(firstPoint, secondPoint, thirdPoint);
@@ -716,7 +721,7 @@ namespace Profiles
                     break;
                 }
             }
-            return true;
+            return false;
         }
 
         /// <summary>

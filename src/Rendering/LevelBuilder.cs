@@ -131,9 +131,9 @@ namespace Rendering
             world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY - 0, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
             world.SetTile(PositionAbsToRel(ExtremeWidth - 3, baseY + 1, vertical), new HardRock(layer, (GridPoint2)PairFactory.Create(0, 0), 1.2f));
 
-            // The cart is added to the free list using the unswapped position (0, baseY), unlike
+            // The cart is added to the free list on the first track cell, at the same position as
             // the track pieces placed below.
-            world.AddContent((GridPoint2)PairFactory.Create(0, baseY), cart);
+            world.AddContent(PositionAbsToRel(0, baseY, vertical), cart);
             world.PlaceContent(PositionAbsToRel(0, baseY, vertical), link1);
             world.PlaceContent(PositionAbsToRel(1, baseY, vertical), link2);
             world.PlaceContent(PositionAbsToRel(2, baseY, vertical), locA);

@@ -40,7 +40,10 @@ namespace Screens
             human = new Worker(3, botPlayerIndex, null, -1);
             human.stateMachine.SetActive(false);
             GridPoint2 match;
-            game.Input.TryFindFreeTile(train.GetHeadPosition(), human, out match, 10, null);
+            if (game.Input.TryFindFreeTile(train.GetHeadPosition(), human, out match, 10, null))
+            {
+                human.Position2 = game.Input.GetTileCenter(match);
+            }
         }
 
         public override void Update(UpdateContext game)

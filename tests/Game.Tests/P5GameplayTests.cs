@@ -92,6 +92,8 @@ namespace Game.Tests
 		public static void WorkerWalksToTheLobby(GameApp game)
 		{
 			AxeFellsATreeToItsWood();
+			TheMineCartLevelsCartStandsOnItsTrack();
+			RobTheBotsWorkerStartsBesideTheTrain();
 			// One update of a thirtieth of a second a frame, so a key held for a frame is pressed once
 			// (a slow test frame would otherwise catch up with several updates and press the next
 			// screen's button too), and a frame moves the game as far on an idle machine as on a busy one.
@@ -213,6 +215,45 @@ namespace Game.Tests
 			WorldGenerationScreen generation = new WorldGenerationScreen(true, true, null);
 			Layout.SaveCode code = (Layout.SaveCode)typeof(WorldGenerationScreen).GetField("saveCode", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(generation);
 			Assert.Equal(GameEngine.GameMode.Tutorial, code.GetGameMode());
+		}
+
+		/// <summary>
+		/// A 2x2 rectangle is hit by a narrow cone that reaches only its top middle (above both
+		/// diagonals) or only its right half, and missed by a cone that points away.
+		/// </summary>
+		[Fact]
+		public void ASectorHitsAnyPartOfARectangle()
+		{
+			Shape square = new Shape(2f, 2f);
+			Assert.True(square.IntersectsSector(new Microsoft.Xna.Framework.Vector2(0f, 3f), new Microsoft.Xna.Framework.Vector2(0f, -1f), 0.1f, 2.5f));
+			Assert.True(square.IntersectsSector(new Microsoft.Xna.Framework.Vector2(3f, 0f), new Microsoft.Xna.Framework.Vector2(-1f, 0f), 0.1f, 2.5f));
+			Assert.False(square.IntersectsSector(new Microsoft.Xna.Framework.Vector2(3f, 0f), new Microsoft.Xna.Framework.Vector2(1f, 0f), 0.1f, 2.5f));
+		}
+
+		/// <summary>
+		/// The mine-cart level (always laid out vertically) puts its cart on the first cell of its
+		/// track, where the first cart link lies.
+		/// </summary>
+		private static void TheMineCartLevelsCartStandsOnItsTrack()
+		{
+			Rendering.ControlBase level = new Rendering.LevelBuilder().Generate();
+			Game.Terrain.MineCart cart = level.ContentList().OfType<Game.Terrain.MineCart>().Single();
+			Assert.IsType<Game.Terrain.CartLink>(level.ContentAt((int)cart.Position2.X, (int)cart.Position2.Y));
+		}
+
+		/// <summary>
+		/// Rob the Bot's worker starts on the free tile nearest the train's head.
+		/// </summary>
+		private static void RobTheBotsWorkerStartsBesideTheTrain()
+		{
+			Effects.Train train = new Effects.Train(0);
+			TrackMap map = PlainMap(train, out Scripting.GameSession session);
+			map.PlaceNode(new Gameplay.PropertyState(), 0, 0, false);
+			RobTheBot powerUp = new RobTheBot(train);
+			powerUp.Update(new Statistics.UpdateContext { Input = map, Time = new Microsoft.Xna.Framework.GameTime() });
+			Gameplay.Worker worker = (Gameplay.Worker)typeof(RobTheBot).GetField("human", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(powerUp);
+			Assert.Equal(map.GetTileWorldPos(0, 1), worker.Position2);
+			session.Dispose();
 		}
 
 		[Fact]
