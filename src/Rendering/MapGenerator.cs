@@ -1208,9 +1208,8 @@ namespace Rendering
                         }
                     }
                 }
-                // If water was found on the last pop, the stack may be empty even though water was
-                // reached, and that case is reported as NoWater too.
-                if (testS.Count == 0)
+                // Water found on the last pop leaves the stack empty, so the flag decides.
+                if (!foundWater)
                 {
                     ReportFailure(true, "NoWater", 0);
                     return false;

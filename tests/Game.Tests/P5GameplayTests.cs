@@ -231,6 +231,38 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A 4x4 section whose start (0, 0) has a single diagonal neighbour on the grid, an
+		/// impassable water cell (as a patch's crater gives): the water search finds it while
+		/// looking around its last cell, and the route along row 0 is accepted.
+		/// </summary>
+		[Fact]
+		public void WaterSeenFromTheSearchsLastCellCounts()
+		{
+			Rendering.Tower tower = new Rendering.Tower(4);
+			tower.SetTargetingHandler(Rendering.CellRules.SetDefaults);
+			tower.Level = Contracts.Mode.Option0;
+			tower.Range = 4;
+			Rendering.MapGenerator generator = new Rendering.MapGenerator(1, null, tower, null);
+			generator.SetStartY(0);
+			generator.SetEndY(0);
+			Rendering.CullMode[] rows = { Rendering.CullMode.Forest, Rendering.CullMode.Stone, Rendering.CullMode.Stone, Rendering.CullMode.Sand };
+			Rendering.Tile[,] cells = new Rendering.Tile[4, 4];
+			for (int x = 0; x < 4; x++)
+			{
+				for (int y = 0; y < 4; y++)
+				{
+					cells[x, y] = new Rendering.Tile();
+					cells[x, y].SetKind(rows[y]);
+				}
+			}
+			cells[1, 1].SetKind(Rendering.CullMode.Water);
+			cells[1, 1].GetFirstConnector().isVertical = false;
+			typeof(Rendering.MapGenerator).GetField("cells", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, cells);
+			Assert.True(generator.TryConnectPath());
+			Assert.Equal(4, generator.PathCells.Count);
+		}
+
+		/// <summary>
 		/// The mine-cart level (always laid out vertically) puts its cart on the first cell of its
 		/// track, where the first cart link lies.
 		/// </summary>
