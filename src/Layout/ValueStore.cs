@@ -203,7 +203,7 @@ namespace Layout
 			bool found = this.cachedValues.TryGetValue(key, out cached);
 			// Bytes are returned whenever the cache is missing or stale, telling the caller to
 			// decode again.
-			if (cached.First != raw.First)
+			if (!found || cached.First != raw.First)
 			{
 				bytes = raw.Second;
 			}

@@ -30,6 +30,10 @@ namespace Presentation
             if (!HasPath() || target.Removed)
             {
                 target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
+                if (target == null)
+                {
+                    return null;
+                }
                 LinkedList<Vector3> linkedList = q.Input.Pathfinder.FindPathByDistance(r, r.WorldPosition, target.WorldPosition, null, 2.5f);
                 if (linkedList != null)
                 {

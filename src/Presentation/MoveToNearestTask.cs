@@ -31,6 +31,10 @@ namespace Presentation
             if (!HasPath() || target.Removed)
             {
                 target = q.Input.GetUnits().FirstOrDefault((Worker q2) => !q2.stateMachine.IsActive());
+                if (target == null)
+                {
+                    return null;
+                }
                 Vector3 dCV = target.WorldPosition;
                 int num = q.Input.GetHeightAtX(dCV.X);
                 // Clamps target Y to between -1 and the column value from its X.

@@ -314,13 +314,10 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	}
 
 	/// <summary>
-	/// Coordinates below OffsetX are passed through unchanged instead of going negative, unlike
-	/// ToLocalY.
+	/// Coordinates below OffsetX go negative, as in ToLocalY, so they fall off this section's grid.
 	/// </summary>
 	private int ToLocalX(int x) {
-		if (x >= OffsetX)
-			return x - OffsetX;
-		return x;
+		return x - OffsetX;
 	}
 
 	private int ToLocalY(int y) {

@@ -119,6 +119,26 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A worker sent to the nearest free worker (MoveToNearestTask) while no worker is free
+		/// takes no step.
+		/// </summary>
+		[Fact]
+		public void MoveToNearestTaskWithNoFreeWorkerTakesNoStep()
+		{
+			if (Protocols.GameContext.GetCurrent() == null)
+			{
+				Protocols.GameContext.CreateGame(false).MakeCurrent();
+			}
+			Protocols.GameContext.GetCurrent().GetViewManager().ZoomLevel = 0f;
+			Scripting.GameSession session = new Scripting.GameSession();
+			Entities.TrackMap map = new Entities.TrackMap();
+			session.Add(map);
+			Statistics.UpdateContext context = new Statistics.UpdateContext { Input = map };
+			Assert.Null(new Presentation.MoveToNearestTask().Execute(context, new Gameplay.Worker(0, 0, null, -1)));
+			session.Dispose();
+		}
+
+		/// <summary>
 		/// A worker the planner sends to the engine (MoveToEngineTask) walks toward the engine's
 		/// head car from across the map, the task run each frame as the planner runs it. The
 		/// worker loads its model, so this runs in StartTests' window.
