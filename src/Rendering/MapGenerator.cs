@@ -1413,8 +1413,8 @@ namespace Rendering
         }
         /// <summary>
         /// Gives one symbol per region. Flagged regions (complete, locked, or missing either
-        /// connector flag) get an uppercase symbol plus a legend line. A locked tile's own cell
-        /// gets a second symbol that is linked to its region symbol.
+        /// connector flag) get an uppercase symbol (lowercase once those run out) plus a legend
+        /// line. A locked tile's own cell gets a second symbol that is linked to its region symbol.
         /// </summary>
         public string ToLabeledText()
         {
@@ -1431,10 +1431,9 @@ namespace Rendering
                     char c = '\0';
                     if (!dictionary.TryGetValue(tile, out c)) {
                         if (tile.IsComplete || tile.IsLocked || !tile.GetFirstConnector().isVertical || !tile.GetFirstConnector().isHorizontal) {
-                            // num2 is compared with LowerSymbols, not UpperSymbols, so the
-                            // uppercase symbols run out after 26 and this throws. The byte
-                            // counters also wrap after 255.
-                            c = ((num2 < LowerSymbols.Length) ? UpperSymbols[num2++] : UpperSymbols[num++]);
+                            // After the 26 uppercase symbols, flagged regions take the next
+                            // lowercase symbol. The byte counters wrap after 255.
+                            c = ((num2 < UpperSymbols.Length) ? UpperSymbols[num2++] : LowerSymbols[num++]);
                             stringBuilder.Append(c);
                             stringBuilder.Append(':');
                             if (tile.IsComplete) {
@@ -1458,7 +1457,7 @@ namespace Rendering
                     if (tile.IsLocked && tile.ContainsCell(new GridPoint2(i, num4))) {
                         char c2 = c;
                         if (!dictionary2.TryGetValue(tile, out c)) {
-                            c = ((num2 < LowerSymbols.Length) ? UpperSymbols[num2++] : UpperSymbols[num++]);
+                            c = ((num2 < UpperSymbols.Length) ? UpperSymbols[num2++] : LowerSymbols[num++]);
                             dictionary2.Add(tile, c);
                             stringBuilder.Append(c);
                             stringBuilder.Append('|');

@@ -21,16 +21,16 @@ namespace Screens
 		protected float MinBarWidth = 2.5f;
 
 		/// <summary>
-		/// The scale accessors read and write Position2, and setting it lays the labels out again.
+		/// The scale accessors read and write the scale, and setting it lays the labels out again.
 		/// </summary>
 		public override Vector3 Position()
 		{
-			return base.Position2;
+			return scale;
 		}
 
 		public override void SetPosition(Vector3 value)
 		{
-			base.Position2 = value;
+			base.SetPosition(value);
 			OnBehaviorDetached(this);
 		}
 

@@ -58,6 +58,26 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A menu stack lays the progress hub's panels out by their scale: a 12 by 3 panel is 12 by
+		/// 4 with its progress row, so the next panel stands 5 below it.
+		/// </summary>
+		[Fact]
+		public void MenuStacksScaledPanelsByTheirSize()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			ScaledWidget first = new ScaledWidget(false, 12f, 3f, "", Scripting.Switch.Off);
+			ScaledWidget second = new ScaledWidget(false, 12f, 3f, "", Scripting.Switch.Off);
+			MenuBuilder menu = new MenuBuilder();
+			menu.Add(first);
+			menu.Add(second);
+			Assert.Equal(new Microsoft.Xna.Framework.Vector3(12f, 4f, 1f), first.Position());
+			Assert.Equal(-5f, second.Position2.Y);
+		}
+
+		/// <summary>
 		/// A worker on the main menu's Settings button (near its top-left, beside the corner info
 		/// button) presses Space: the settings panel opens over the menu world, not the info page.
 		/// </summary>

@@ -128,6 +128,31 @@ namespace Game.Tests
 			Assert.Equal(19, first.PathCells[first.PathCells.Count - 1].X);
 		}
 
+		/// <summary>
+		/// A 6 by 5 map of 30 complete one-cell regions: after the 26 uppercase symbols the
+		/// flagged regions take lowercase ones.
+		/// </summary>
+		[Fact]
+		public void LabeledTextGivesMoreThan26FlaggedRegionsASymbol()
+		{
+			Tower tower = new Tower(5);
+			tower.Range = 6;
+			MapGenerator generator = new MapGenerator(1, null, tower, null);
+			Rendering.Tile[,] cells = new Rendering.Tile[6, 5];
+			for (int x = 0; x < 6; x++)
+			{
+				for (int y = 0; y < 5; y++)
+				{
+					cells[x, y] = new Rendering.Tile();
+					cells[x, y].IsComplete = true;
+				}
+			}
+			typeof(MapGenerator).GetField("cells", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(generator, cells);
+			string text = generator.ToLabeledText();
+			Assert.Contains("Z:o", text);
+			Assert.EndsWith("YZabcd\n", text);
+		}
+
 		[Fact]
 		public void PathSearchTakesTheShortestWayAroundAWall()
 		{
