@@ -317,6 +317,8 @@ public class TileMap : Context, IEntityBehavior, IAnimatable, Scripting.IUpdatab
 	/// Coordinates below OffsetX go negative, as in ToLocalY, so they fall off this section's grid.
 	/// </summary>
 	private int ToLocalX(int x) {
+		if (x >= OffsetX)
+			return x - OffsetX;
 		return x - OffsetX;
 	}
 
