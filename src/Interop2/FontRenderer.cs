@@ -115,7 +115,22 @@ namespace Interop2
         public uint PixelSize
         {
             get { return this.fontSize; }
-            set { this.fontSize = value; }
+            set
+            {
+                this.fontSize = value;
+                // Faces already added take the new size, with their baseline and bounds.
+                for (Int32 i = 0; i < fonts.Count; ++i)
+                {
+                    FaceEntry entry = fonts[i];
+                    returnValueOKOrError(FT_Set_Pixel_Sizes(entry.face, 0, value), "FT_Set_Pixel_Sizes", false);
+                    if (returnValueOKOrError(FT_Load_Char(entry.face, 65, FT_LOAD_RENDER), "FT_Load_Char A", false))
+                        entry.lineHeight = ((FtFaceRecord)Marshal.PtrToStructure(entry.metricsPointer, typeof(FtFaceRecord))).bitmapInfo.rows + 1;
+                    fonts[i] = entry;
+                    minOffsets[i] = value;
+                    maxOffsets[i] = 0;
+                    SetFontBounds(i);
+                }
+            }
         }
 
         /// <summary>

@@ -126,16 +126,19 @@ namespace Layout
                 grid = seeded;
             }
 
+            // Without a tile map the previous grid gives the height.
+            var height = map != null ? map.GetHeight () : grid.GetRows ();
+
             // Each call returns a fresh generator with its own Rng clone, because workers run at
             // the same time and must not share mutable state.
             var act = new Func<MapGenerator> (() => {
 
-                var tower = new Tower (map.GetHeight ());
+                var tower = new Tower (height);
                 if (Filter != null)
                     tower.SetTargetingHandler (Filter);
                 tower.Level = Style;
                 tower.Range = Size;
-                tower.Rank = map.GetHeight ();
+                tower.Rank = height;
                 tower.State = Kind;
                 tower.SetIsFiring (GetVerbose ());
                 tower.SetIsUpgrading (GetSymmetric ());

@@ -230,6 +230,22 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void FaceResizedAfterAddingRendersAsOneAddedAtThatSize()
+		{
+			GameHost.UseFreeType();
+			byte[] font = System.IO.File.ReadAllBytes("Content/fonts/m6x11ed.ttf");
+			FontRenderer resized = new FontRenderer();
+			int face = resized.AddFace(font, "m6x11ed");
+			resized.PixelSize = 20;
+			FontRenderer fresh = new FontRenderer();
+			fresh.PixelSize = 20;
+			int freshFace = fresh.AddFace(font, "m6x11ed");
+			byte[] expected = fresh.RenderString("Ab", out Discord.GridPoint2 expectedBounds, freshFace);
+			Assert.Equal(expected, resized.RenderString("Ab", out Discord.GridPoint2 bounds, face));
+			Assert.Equal(expectedBounds, bounds);
+		}
+
+		[Fact]
 		public void TextWiderThanItsCellsIsCroppedToItsBuffer()
 		{
 			GameHost.UseFreeType();

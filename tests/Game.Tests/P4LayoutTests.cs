@@ -128,6 +128,22 @@ namespace Game.Tests
 			Assert.Equal(19, first.PathCells[first.PathCells.Count - 1].X);
 		}
 
+		/// <summary>
+		/// Without a tile map the builder grows the next section on the previous grid (its tiles
+		/// need the game's models, so the window chain runs this).
+		/// </summary>
+		internal static void BuilderGrowsOnAPreviousGridWithoutATileMap()
+		{
+			WeightedGrid previous = Generate(77).BuildMap();
+			ParallelMapBuilder builder = new ParallelMapBuilder();
+			builder.Kind = Kind.Option1;
+			builder.Rng = new SaveCode.SeedSink();
+			LevelBase next = builder.Generate(previous, null);
+			// The previous grid's 12 rows, not the 10 by 20 fallback.
+			Assert.Equal(20, next.GetColumns());
+			Assert.Equal(12, next.GetRows());
+		}
+
 		[Fact]
 		public void PathSearchTakesTheShortestWayAroundAWall()
 		{
