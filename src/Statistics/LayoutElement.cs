@@ -237,20 +237,17 @@ namespace Statistics
             while (s.Count > 0)
             {
                 LayoutElement q = s.Pop();
-                // Unarranged elements are skipped together with their children, so a subtree that
-                // was already reset is not walked again.
-                if (q.IsArranged)
-                {
-                    q.Spacing = Vector4.Zero;
-                    
-                    q.IsArranged = false;
-                    q.ArrangedSize = Vector2.Zero;
+                // Unarranged elements are walked too: Reset clears IsArranged only up the ancestor
+                // chain, so their other children may still be arranged.
+                q.Spacing = Vector4.Zero;
+                
+                q.IsArranged = false;
+                q.ArrangedSize = Vector2.Zero;
 
-                    if (q is ContainerBase container)
-                    {
-                        foreach (LayoutElement r in container.elements)
-                            s.Push(r);
-                    }
+                if (q is ContainerBase container)
+                {
+                    foreach (LayoutElement r in container.elements)
+                        s.Push(r);
                 }
             }
         }

@@ -60,15 +60,15 @@ namespace Statistics
 
 		/// <summary>
 		/// Removals are collected first, because the set cannot change while it is being
-		/// enumerated. A callback that schedules or cancels others during Tick is still iterating
-		/// the live set.
+		/// enumerated. The loop walks a copy, so a callback may schedule or cancel others during
+		/// Tick; one cancelled earlier in the same pass no longer fires.
 		/// </summary>
 		public static void UpdateAll(GameTime q)
 		{
 			List<ScheduledCallback> list = new List<ScheduledCallback>();
-			foreach (ScheduledCallback current in ScheduledCallback.pending)
+			foreach (ScheduledCallback current in new List<ScheduledCallback>(ScheduledCallback.pending))
 			{
-				if (current.Tick(q))
+				if (ScheduledCallback.pending.Contains(current) && current.Tick(q))
 				{
 					list.Add(current);
 				}

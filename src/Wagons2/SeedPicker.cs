@@ -74,6 +74,7 @@ namespace Wagons2
         code = new Layout.SaveCode(seed, gameMode, difficulty);
       }
       while (!code.IsModeAvailable());
+      seedSync.Remove(this);
       RefreshSeedText();
     }
 

@@ -110,6 +110,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void CallbackThatSchedulesAnotherWhileFiringLetsTheUpdateGoOn()
+		{
+			int fired = 0;
+			ScheduledCallback.Schedule(0f, () => ScheduledCallback.Schedule(0f, () => fired++));
+			GameTime frame = new GameTime(TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(0.1));
+			ScheduledCallback.UpdateAll(frame);
+			ScheduledCallback.UpdateAll(frame);
+			Assert.Equal(1, fired);
+		}
+
+		[Fact]
 		public void ReplaySavedWithOptionsItCannotPlayReportsTheFailure()
 		{
 			GameHost.UseTempStorage();

@@ -37,6 +37,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void RandomizedSeedIsMarkedForTheOtherPlayers()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			// The seed picker's record, as the host's lobby sends it; its change queues an insert.
+			Wagons2.SeedPicker picker = new Wagons2.SeedPicker();
+			SyncRecord record = SyncFactory.Create(picker, false);
+			record.Reset();
+			bool changed = false;
+			record.Changed += (r, c) => changed = true;
+			picker.RandomizeSeed(Mode.Option1, GameMode.Endless);
+			Assert.True(changed);
+		}
+
+		[Fact]
 		public void ShortSaveCodeGivesNull()
 		{
 			// Three characters decode to two bytes, fewer than the five of the header.
@@ -225,6 +242,26 @@ namespace Game.Tests
 				Assert.Equal(0.2f, ((LayoutElement)panel).MeasureSize(new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(1f, 1f))).Y, 3);
 				Assert.Equal(0f, panel.ArrangedSize.Y);
 			}
+		}
+
+		[Fact]
+		public void ResetTreeAfterAChildsResetClearsItsSiblingToo()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			Effects.StackPanel root = new Effects.StackPanel();
+			Effects.StackPanel first = new Effects.StackPanel();
+			Effects.StackPanel second = new Effects.StackPanel { MinWidth = 0.3f };
+			root.AddChild(first);
+			root.AddChild(second);
+			((LayoutElement)root).MeasureSize(new LayoutElement.LayoutContext(new Microsoft.Xna.Framework.Vector2(1f, 1f)));
+			// The first child's Reset clears IsArranged on it and the root, not on the second child.
+			first.Reset();
+			root.ResetTree();
+			Assert.False(second.IsArranged);
+			Assert.Equal(0f, second.ArrangedSize.X);
 		}
 
 		[Fact]
