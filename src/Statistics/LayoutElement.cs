@@ -237,17 +237,21 @@ namespace Statistics
             while (s.Count > 0)
             {
                 LayoutElement q = s.Pop();
-                // Unarranged elements are walked too: Reset clears IsArranged only up the ancestor
-                // chain, so their other children may still be arranged.
-                q.Spacing = Vector4.Zero;
-                
-                q.IsArranged = false;
-                q.ArrangedSize = Vector2.Zero;
-
-                if (q is ContainerBase container)
+                // Unarranged leaves are skipped; containers are walked even when unarranged, as
+                // Reset clears IsArranged only up the ancestor chain and their children may still be
+                // arranged.
+                if (q.IsArranged || q is ContainerBase)
                 {
-                    foreach (LayoutElement r in container.elements)
-                        s.Push(r);
+                    q.Spacing = Vector4.Zero;
+                    
+                    q.IsArranged = false;
+                    q.ArrangedSize = Vector2.Zero;
+
+                    if (q is ContainerBase container)
+                    {
+                        foreach (LayoutElement r in container.elements)
+                            s.Push(r);
+                    }
                 }
             }
         }
