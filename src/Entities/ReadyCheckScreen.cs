@@ -135,7 +135,7 @@ namespace Entities
 
             public override Vector2 Measure(LayoutElement.LayoutContext context)
             {
-                return LanguageExtensions.MeasureText(this.font, "") * LayoutElement.MinimumStep * TextScale;
+                return LanguageExtensions.MeasureText(this.font, "\uE000 ×") * LayoutElement.MinimumStep * TextScale;
             }
 
             public override void Draw(OverlayRenderer renderer, GameTime gameTime, Vector2 position, float scale)

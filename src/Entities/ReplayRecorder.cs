@@ -334,6 +334,8 @@ namespace Entities
             job.context.PlayersById = players;
             job.context.MaxPlayers = maxPlayers;
             job.context.Crashes = job.sourceState.GetTick();
+            // The recording stops first, so its last frame is in the stream the job takes.
+            Stop();
             job.replayStream = replayStream;
             // The stream belongs to the job from here on. Clearing it makes IsReplayStopped true
             // and makes further saves return null.

@@ -465,6 +465,8 @@ namespace Entities
             Dictionary <TrackPiece , Train > owners = new Dictionary <TrackPiece , Train >(IdentityComparer <TrackPiece >.Instance);
             foreach (Train train in Tracks) {
                 List <TrackPiece > chain = GetTrackChain (train, null);
+                // A train without a head car gives a chain of a single null entry.
+                chain.Remove (null);
                 foreach (TrackPiece piece in chain) {
                     piece.SetRecursing (false);
                     if (owners.ContainsKey (piece)) {

@@ -56,7 +56,7 @@ namespace Gameplay
 			var flag = movement.IsRunning;
 			if (flag)
 			{
-				nameLabel.IsNotHidden();
+				nameLabel.BeginFadeIn();
 			}
 			if (!flag && nameLabel.IsShown())
 			{

@@ -94,6 +94,9 @@ namespace Game.Tests
 			AxeFellsATreeToItsWood();
 			TheMineCartLevelsCartStandsOnItsTrack();
 			RobTheBotsWorkerStartsBesideTheTrain();
+			ReadyMarkIsMeasuredWithItsIconAndMark();
+			WorkerActorShowsItsNameWhileItMoves();
+			ReachabilityUpdateTakesATrainWithoutCars();
 			// One update of a thirtieth of a second a frame, so a key held for a frame is pressed once
 			// (a slow test frame would otherwise catch up with several updates and press the next
 			// screen's button too), and a frame moves the game as far on an idle machine as on a busy one.
@@ -286,6 +289,42 @@ namespace Game.Tests
 			Gameplay.Worker worker = (Gameplay.Worker)typeof(RobTheBot).GetField("human", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(powerUp);
 			Assert.Equal(map.GetTileWorldPos(0, 1), worker.Position2);
 			session.Dispose();
+		}
+
+		/// <summary>
+		/// A train without cars on the map leaves the reachability update to the other trains.
+		/// </summary>
+		private static void ReachabilityUpdateTakesATrainWithoutCars()
+		{
+			Effects.Train train = new Effects.Train(0);
+			TrackMap map = PlainMap(train, out Scripting.GameSession session);
+			map.Tracks.Add(train);
+			map.UpdateReachability(new Discord.GridPoint2(5, 5));
+			session.Dispose();
+		}
+
+		/// <summary>
+		/// A player's ready mark in the ready check's row is as wide as the icon and mark it draws.
+		/// </summary>
+		private static void ReadyMarkIsMeasuredWithItsIconAndMark()
+		{
+			System.Type type = typeof(ReadyCheckScreen).GetNestedType("ReadyStatusLabel", BindingFlags.NonPublic);
+			LayoutElement mark = (LayoutElement)System.Activator.CreateInstance(type, new Gameplay.Worker(0, 0, null, -1), null);
+			Assert.True(mark.Measure(new LayoutElement.LayoutContext(Microsoft.Xna.Framework.Vector2.One)).X > 0f);
+		}
+
+		/// <summary>
+		/// A character figure whose name has faded out shows its name again while its action timer
+		/// runs.
+		/// </summary>
+		private static void WorkerActorShowsItsNameWhileItMoves()
+		{
+			Gameplay.WorkerActor actor = new Gameplay.WorkerActor(AssetLibrary.GetGroupedIds().First().First());
+			Interop2.FadeTransition name = (Interop2.FadeTransition)typeof(Gameplay.WorkerActor).GetField("nameLabel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(actor);
+			name.Hide();
+			((Countdown)typeof(Components.SceneObject).GetField("movement", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(actor)).Start();
+			actor.Add(new Interop2.FrameContext { Time = new Microsoft.Xna.Framework.GameTime() });
+			Assert.True(name.IsNotHidden());
 		}
 
 		[Fact]

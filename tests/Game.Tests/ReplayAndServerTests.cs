@@ -117,6 +117,21 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// A recorder whose replay was saved before it was stopped is disposed with its round.
+		/// </summary>
+		[Fact]
+		public void RecorderSavedBeforeItsStopIsDisposed()
+		{
+			Rendering.MessagePump.Paused = true;
+			Scripting.GameSession round = GameApp.CreateScene(new Scripting.GameSession(), GameEngine.GameMode.Quick, new Quad<int, int, int, Controller>[0], new SaveCode(7u, GameEngine.GameMode.Quick, Mode.Option0));
+			ReplayRecorder recorder = new ReplayRecorder(new Scripting.EntityCreator());
+			round.Add(recorder);
+			round.Update(new GameTime());
+			Assert.StartsWith("Replays/", recorder.SaveReplayAsync("End", false).Result);
+			recorder.Dispose();
+		}
+
+		/// <summary>
 		/// A short round built from a seed with the keyboard player walking is recorded, saved under
 		/// Replays/, and played back (fast-forwarded) by the replay screen to the round's end state,
 		/// where its end menu opens. Runs in StartTests' window.
