@@ -377,10 +377,8 @@ namespace Interop2
                     RenderString(allBasicLetterSet, out bounds2, fontIndex);
                     minOffsets[fontIndex] = (uint)(PixelSize - bounds2.X);
 
-                    // Only the first length / PixelSize bytes are checked, with the row taken as i
-                    // % PixelSize. That covers just the first width columns and not the whole
-                    // rendered area.
-                    for (Int32 i = 0; i < bFontEnuLength / PixelSize; ++i)
+                    // Every rendered byte is checked, with the row taken as i % PixelSize.
+                    for (Int32 i = 0; i < bFontEnuLength; ++i)
                     {
                         int ix = (int)(i % PixelSize);
                         if (BufferBoundsTest[i] > 0)
@@ -442,7 +440,7 @@ namespace Interop2
                 }
 
                 //now go and clip out useless parts
-                bounds.Y = newFontHeight - newFontHeightInit;
+                bounds.Y = newFontHeight - newFontHeightInit + 1;
 
                 byte[] result = new byte[(bounds.Y) * (bounds.X) * 4];
 

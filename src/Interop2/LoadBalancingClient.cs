@@ -573,6 +573,7 @@ namespace Interop2
                 else if (this.lastClientState == LeaderboardKind.Disconnected)
                 {
                     this.nextConnectCallback?.Invoke(false);
+                    this.nextConnectCallback = null;
                 }
 
                 if (this.lastClientState == LeaderboardKind.Joined)

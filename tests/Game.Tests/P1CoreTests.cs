@@ -223,6 +223,37 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PendingConnectIsToldOfADisconnectOnce()
+		{
+			IGameClient before = GameApp.Profiler;
+			GameApp.Profiler = new Presentation.SteamPlatform();
+			string rooms = Environment.GetEnvironmentVariable("GAME_ROOMS_SERVER");
+			System.Net.Sockets.TcpListener server = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+			server.Start();
+			try
+			{
+				// A transport of its own that reaches a listener, which answers nothing.
+				Environment.SetEnvironmentVariable("GAME_ROOMS_SERVER", server.LocalEndpoint.ToString());
+				LoadBalancingClient client = new LoadBalancingClient(false, "test");
+				Core.PhotonPeerTransport transport = new Core.PhotonPeerTransport();
+				transport.Setup("test-app", "test");
+				typeof(LoadBalancingClient).GetField("client", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).SetValue(client, transport);
+				int failures = 0;
+				client.Subscribe(ok => failures += ok ? 0 : 1);
+				client.Restart();
+				client.Flush();
+				client.Flush();
+				Assert.Equal(1, failures);
+			}
+			finally
+			{
+				server.Stop();
+				Environment.SetEnvironmentVariable("GAME_ROOMS_SERVER", rooms);
+				GameApp.Profiler = before;
+			}
+		}
+
+		[Fact]
 		public void ConnectWithoutAnAuthTicketIsRefusedAtOnce()
 		{
 			IGameClient before = GameApp.Profiler;
@@ -254,6 +285,29 @@ namespace Game.Tests
 			byte[] expected = fresh.RenderString("Ab", out Discord.GridPoint2 expectedBounds, freshFace);
 			Assert.Equal(expected, resized.RenderString("Ab", out Discord.GridPoint2 bounds, face));
 			Assert.Equal(expectedBounds, bounds);
+		}
+
+		[Fact]
+		public void LettersWithAndWithoutDescendersComeOutEquallyHigh()
+		{
+			GameHost.UseFreeType();
+			FontRenderer renderer = new FontRenderer();
+			int face = renderer.AddFace(System.IO.File.ReadAllBytes("Content/fonts/m6x11ed.ttf"), "m6x11ed");
+			// Both are cropped to the rows all the face's letters span, "g" reaching below "A".
+			renderer.RenderString("A", out Discord.GridPoint2 capital, face);
+			renderer.RenderString("g", out Discord.GridPoint2 descender, face);
+			Assert.Equal(capital.Y, descender.Y);
+		}
+
+		[Fact]
+		public void RenderedTextKeepsItsTopAndBottomInkedRows()
+		{
+			GameHost.UseFreeType();
+			FontRenderer renderer = new FontRenderer();
+			int face = renderer.AddFace(System.IO.File.ReadAllBytes("Content/fonts/m6x11ed.ttf"), "m6x11ed");
+			// The face's top and bottom inked rows are both kept.
+			renderer.RenderString("Ag", out Discord.GridPoint2 bounds, face);
+			Assert.Equal((int)(renderer.maxOffsets[face] - renderer.minOffsets[face]) + 1, bounds.Y);
 		}
 
 		[Fact]
