@@ -931,8 +931,8 @@ namespace Entities
             GridPoint2 tile = ToTile (position);
             GetTileAtCell (tile.X, tile.Y);
             SceneObject occupant = GetNodeOnTile (tile);
-            // GetTrackChain is called on the worker's train before any check, so the worker must
-            // have a train.
+            // GetTrackChain is called on the worker's train before any check; with no train found
+            // the chain holds just null, and a track that passes the checks is placed unlinked.
             TrackPiece last = previous == null ? GetTrackChain (TrackLocator (worker.WorldPosition, worker), null).Last () : previous;
             if (!CanPlaceNode (tile, track, true, false, true)) {
                 return false;
@@ -1451,13 +1451,13 @@ namespace Entities
         }
         /// <summary>
         /// Follows end points from the head car to the first missing piece, the stop piece, a
-        /// repeated piece, or a piece that does not face the current one. A null head car yields a
-        /// list holding just null. Contains makes the walk quadratic in chain length.
+        /// repeated piece, or a piece that does not face the current one. A null train or head car
+        /// yields a list holding just null. Contains makes the walk quadratic in chain length.
         /// </summary>
         public List <TrackPiece > GetTrackChain (Train train, TrackPiece stopAt = null)
         {
             List <TrackPiece > chain = new List <TrackPiece >();
-            TrackPiece current = train.GetHeadCar ();
+            TrackPiece current = train?.GetHeadCar ();
             chain.Add (current);
             TrackPiece next;
             for (; current != null; current = next) {

@@ -123,7 +123,7 @@ namespace Layout
             for (int iter = 0; iter < lengthOfMap; iter++) {
                 if (isSecondRailroadNotned) {
                     result[iter, limitY] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY));
-                    result[iter, limitY + 1] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY * 2 + 1));
+                    result[iter, limitY + 1] = new BlockObject(tileKind, (GridPoint2)PairFactory.Create(iter, limitY + 1));
 
                 }
                 for (int iter2 = 0; iter2 < limitY; iter2++) {

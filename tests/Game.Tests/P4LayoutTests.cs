@@ -204,6 +204,20 @@ namespace Game.Tests
 		}
 
 		/// <summary>
+		/// With the split flag a 20-row section walls off rows 9 and 10; each wall tile records
+		/// its own row (its tiles need the game's models, so the window chain runs this).
+		/// </summary>
+		internal static void SplitSectionsWallTilesRecordTheirOwnRows()
+		{
+			Screens.TileMap input = new Screens.TileMap(0, new PlayLevel(new ControlBase(10, 20, true, Kind.Option1), Kind.Option1), null, 5);
+			VoronoiGenerator generator = new VoronoiGenerator(10, false, true);
+			generator.Rng = new SaveCode.SeedSink();
+			LevelBase section = generator.Generate(null, input);
+			Assert.Equal(new GridPoint2(3, 9), section.GetTiles()[3, 9].Position3);
+			Assert.Equal(new GridPoint2(3, 10), section.GetTiles()[3, 10].Position3);
+		}
+
+		/// <summary>
 		/// Without a tile map the builder grows the next section on the previous grid (its tiles
 		/// need the game's models, so the window chain runs this).
 		/// </summary>

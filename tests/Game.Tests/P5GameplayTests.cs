@@ -93,6 +93,7 @@ namespace Game.Tests
 		{
 			AxeFellsATreeToItsWood();
 			TheMineCartLevelsCartStandsOnItsTrack();
+			ATrackConnectedWithNoTrainFoundIsPlaced();
 			RobTheBotsWorkerStartsBesideTheTrain();
 			ReadyMarkIsMeasuredWithItsIconAndMark();
 			WorkerActorShowsItsNameWhileItMoves();
@@ -288,6 +289,19 @@ namespace Game.Tests
 			powerUp.Update(new Statistics.UpdateContext { Input = map, Time = new Microsoft.Xna.Framework.GameTime() });
 			Gameplay.Worker worker = (Gameplay.Worker)typeof(RobTheBot).GetField("human", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(powerUp);
 			Assert.Equal(map.GetTileWorldPos(0, 1), worker.Position2);
+			session.Dispose();
+		}
+
+		/// <summary>
+		/// A track connected with no previous piece where the locator finds no train is placed on
+		/// its cell, linked to nothing.
+		/// </summary>
+		private static void ATrackConnectedWithNoTrainFoundIsPlaced()
+		{
+			TrackMap map = PlainMap(null, out Scripting.GameSession session);
+			TrackPiece track = new TrackPiece();
+			Assert.True(map.TryConnectTrack(track, map.GetTileWorldPos(8, 5), new Gameplay.Worker(0, 0, null, -1)));
+			Assert.Same(track, map.GetTrackAt(new Discord.GridPoint2(8, 5)));
 			session.Dispose();
 		}
 

@@ -92,6 +92,7 @@ namespace Game.Tests
 				P5GameplayTests.WorkerWalksToTheLobby(game);
 				P4LayoutTests.EndlessWorldIsGeneratedAndLaidOut(game);
 				P4LayoutTests.StatsBarsStandAtTheirOwnScores();
+				P4LayoutTests.SplitSectionsWallTilesRecordTheirOwnRows();
 				P4LayoutTests.BuilderGrowsOnAPreviousGridWithoutATileMap();
 				StationTests.NextSectionIsGenerated(game);
 				StationTests.ContinuedRoundKeepsItsSections(game);
