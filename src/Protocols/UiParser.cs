@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -200,7 +201,11 @@ namespace Protocols
         private ResponseCache responseCache = new ResponseCache();
         private Dictionary<string, Pair<List<JsonParser.JsonNode>, string>> dataSources = new Dictionary<string, Pair<List<JsonParser.JsonNode>, string>>();
         private Dictionary<string, Func<string[], StackPanel.ContainerCallback>> eventHandlers = new Dictionary<string, Func<string[], StackPanel.ContainerCallback>>();
-        private Dictionary<string, LayoutElement> namedElements = new Dictionary<string, LayoutElement>();
+        /// <summary>
+        /// Concurrent, as a delayed reparse fills it on a pool thread while the ui callbacks read and
+        /// set it on the main thread.
+        /// </summary>
+        private ConcurrentDictionary<string, LayoutElement> namedElements = new ConcurrentDictionary<string, LayoutElement>();
         private Dictionary<int, Entry> entries = new Dictionary<int, Entry>(DelegateEqualityComparer<int>.Default());
         private readonly Dictionary<string, Func<List<string>, LayoutElement>> elementFactories = new Dictionary<string, Func<List<string>, LayoutElement>>(GetStaticElementFactories());
         /// <summary>
@@ -570,7 +575,7 @@ namespace Protocols
             lock (this)
             {
                 responseCache.CacheHits = 0;
-                var ggg = new Dictionary<string, LayoutElement>(namedElements);
+                var ggg = new ConcurrentDictionary<string, LayoutElement>(namedElements);
                 try
                 {
                     newItem = ParseElement(ref index, tokens, ref raw);

@@ -58,8 +58,8 @@ namespace Scripting
 		{
 			if (Matches(entity))
 			{
-				// Adding an entity that is already tracked leaves the set unchanged but still
-				// raises Added.
+				// Adding an entity that is already tracked leaves the set unchanged and raises
+				// nothing.
 				Track(entity);
 			}
 		}
@@ -79,8 +79,10 @@ namespace Scripting
 		}
 		private void Track(Context entity)
 		{
-			items.Add(entity);
-			Added?.Invoke(entity);
+			if (items.Add(entity))
+			{
+				Added?.Invoke(entity);
+			}
 		}
 		public void Dispose()
 		{

@@ -53,7 +53,7 @@ namespace Statistics
             {
                 q.Padding = (Vector4) r;
                 // Padding above unit length breaks into the debugger when one is attached.
-                if (q.Padding.Length() > 1f)
+                if (q.Padding.Length() > 1f && Debugger.IsAttached)
                     Debugger.Break();
             }, UiParser.PropertyType.Vector4);
             UiParser.RegisterProperty("Margin", (q, r) => q.Margin = (Vector4) r, UiParser.PropertyType.Vector4);
@@ -118,16 +118,19 @@ namespace Statistics
                 if (ArrangedSize.Y < MinHeight)
                     ArrangeVertical(MinHeight);
                 
-                // Snaps the size down to a multiple of MinimumStep, e.g. 0.1003 becomes 0.1, so
-                // aligned elements land on the same grid.
-                ArrangedSize.X -= ArrangedSize.X % MinimumStep;
-                ArrangedSize.Y -= ArrangedSize.Y % MinimumStep;
+                // Snaps the size toward zero to a multiple of MinimumStep, e.g. 0.1003 becomes
+                // 0.10025, so aligned elements land on the same grid. The step count is rounded to
+                // three decimals first: the float step is a hair over 0.00025, so a value on the
+                // grid such as 0.01 counts a hair under 40 steps and would otherwise lose one.
+                ArrangedSize.X = MathF.Truncate(MathF.Round(ArrangedSize.X / MinimumStep, 3)) * MinimumStep;
+                ArrangedSize.Y = MathF.Truncate(MathF.Round(ArrangedSize.Y / MinimumStep, 3)) * MinimumStep;
 
-                // Padding is snapped the same way so content width stays on the step grid.
-                Padding.X -= Padding.X % MinimumStep;
-                Padding.Y -= Padding.Y % MinimumStep;
-                Padding.Z -= Padding.Z % MinimumStep;
-                Padding.W -= Padding.W % MinimumStep;
+                // Padding is snapped the same way so content width stays on the step grid, and
+                // padding already on it keeps its value pass after pass.
+                Padding.X = MathF.Truncate(MathF.Round(Padding.X / MinimumStep, 3)) * MinimumStep;
+                Padding.Y = MathF.Truncate(MathF.Round(Padding.Y / MinimumStep, 3)) * MinimumStep;
+                Padding.Z = MathF.Truncate(MathF.Round(Padding.Z / MinimumStep, 3)) * MinimumStep;
+                Padding.W = MathF.Truncate(MathF.Round(Padding.W / MinimumStep, 3)) * MinimumStep;
             
                 // Registered after snapping, so the group compares the widths that will actually
                 // be drawn.

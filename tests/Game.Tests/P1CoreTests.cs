@@ -91,6 +91,23 @@ namespace Game.Tests
 		}
 
 		[Fact]
+		public void PaddingOnTheStepGridKeepsItsValueOverLayoutPasses()
+		{
+			if (GameContext.GetCurrent() == null)
+			{
+				GameContext.CreateGame(false).MakeCurrent();
+			}
+			// A hundredth is forty steps; every layout pass snaps the padding again.
+			Effects.StackPanel panel = new Effects.StackPanel { Padding = new Vector4(0.01f) };
+			for (int pass = 0; pass < 3; pass++)
+			{
+				panel.Reset();
+				((LayoutElement)panel).MeasureSize(new LayoutElement.LayoutContext(Vector2.One));
+			}
+			Assert.Equal(0.01f, panel.Padding.X, 5);
+		}
+
+		[Fact]
 		public void GameSessionFindsItsSystemsAndEntitiesAndAPausedSystemWaits()
 		{
 			Scripting.GameSession session = new Scripting.GameSession();
