@@ -726,7 +726,7 @@ namespace Profiles
 
         /// <summary>
         /// Layout: one kind byte, then either the radius or the eight corner coordinates. Width,
-        /// height and boundingRadius are not written, so Read leaves them as they were.
+        /// height and boundingRadius are not written; Read works them out from what it reads.
         /// </summary>
         public void Write(BinaryWriter writer)
         {
@@ -762,7 +762,7 @@ namespace Profiles
                 {
                     // Reads with ReadSingle what Write wrote with NetSerializers.WriteFloatBits.
                     // The two must stay byte-compatible.
-                    this.SetRadius(reader.ReadSingle());
+                    this.SetCircle(reader.ReadSingle());
                 }
             }
             else
@@ -779,6 +779,9 @@ namespace Profiles
                 this.corner3.Y = reader.ReadSingle();
                 this.corner4.X = reader.ReadSingle();
                 this.corner4.Y = reader.ReadSingle();
+                this.SetWidth(Vector2.Distance(this.corner1, this.corner2));
+                this.SetHeight(Vector2.Distance(this.corner2, this.corner3));
+                this.boundingRadius = Vector2.Distance(this.corner1, this.corner3) / 2f;
             }
         }
 

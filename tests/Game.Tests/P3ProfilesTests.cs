@@ -31,6 +31,22 @@ namespace Game.Tests
 			Assert.Equal(stepped.NextUInt32(), jumped.NextUInt32());
 		}
 
+		/// <summary>
+		/// A rectangle read into a fresh shape has the size and reach of the one written.
+		/// </summary>
+		[Fact]
+		public void RectangleReadIntoAFreshShapeKeepsItsSizeAndReach()
+		{
+			var stream = new MemoryStream();
+			new Shape(2f, 1f).Write(new BinaryWriter(stream));
+			stream.Position = 0;
+			var copy = new Shape();
+			copy.Read(new BinaryReader(stream));
+			Assert.Equal(2f, copy.GetWidth(), 3);
+			Assert.Equal(1f, copy.GetHeight(), 3);
+			Assert.Equal(1.118f, copy.GetMaxExtent(Microsoft.Xna.Framework.Vector3.Zero), 3);
+		}
+
 		[Fact]
 		public void RangeDrawsStayInsideAndAnEmptyRangeGivesItsMinimum()
 		{
