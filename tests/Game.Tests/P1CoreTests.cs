@@ -305,26 +305,17 @@ namespace Game.Tests
 		}
 
 		[Fact]
-		public void LettersWithAndWithoutDescendersComeOutEquallyHigh()
+		public void RenderedTextSpansEveryInkedRowOfTheFace()
 		{
 			GameHost.UseFreeType();
 			FontRenderer renderer = new FontRenderer();
 			int face = renderer.AddFace(System.IO.File.ReadAllBytes("Content/fonts/m6x11ed.ttf"), "m6x11ed");
-			// Both are cropped to the rows all the face's letters span, "g" reaching below "A".
+			// Both are cropped to the rows all the face's letters span, "g" reaching below "A", and
+			// the face's top and bottom inked rows are both kept.
 			renderer.RenderString("A", out Discord.GridPoint2 capital, face);
 			renderer.RenderString("g", out Discord.GridPoint2 descender, face);
 			Assert.Equal(capital.Y, descender.Y);
-		}
-
-		[Fact]
-		public void RenderedTextKeepsItsTopAndBottomInkedRows()
-		{
-			GameHost.UseFreeType();
-			FontRenderer renderer = new FontRenderer();
-			int face = renderer.AddFace(System.IO.File.ReadAllBytes("Content/fonts/m6x11ed.ttf"), "m6x11ed");
-			// The face's top and bottom inked rows are both kept.
-			renderer.RenderString("Ag", out Discord.GridPoint2 bounds, face);
-			Assert.Equal((int)(renderer.maxOffsets[face] - renderer.minOffsets[face]) + 1, bounds.Y);
+			Assert.Equal((int)(renderer.maxOffsets[face] - renderer.minOffsets[face]) + 1, capital.Y);
 		}
 
 		[Fact]
